@@ -1,0 +1,357 @@
+namespace Jalmevik.Forest.Tiger
+{
+    using g;
+    using Sybase.DataWindow;
+    using System;
+    using System.Collections.Generic;
+    using System.Drawing;
+    using System.Windows.Forms;
+    using Jalmevik.DataWindow.Controls;
+
+    /// <summary>
+    /// Commission-rate adjustment bill for consignment and leasing suppliers; each detail row
+    /// carries a cost price plus a drop rate, and headers carry a validity window that can be ended
+    /// early.
+    /// </summary>
+    internal class w_bill_dropdisc_sale : w_bill_adjust
+    {
+        /// <summary>
+        /// Registers the per-window settings shown in the configuration dialog, and limits the
+        /// supplier business modes this window accepts to the two listed.
+        /// </summary>
+        public w_bill_dropdisc_sale()
+        {
+            List<xdic> list = new List<xdic> {
+                new xdic { { 
+                    "code", "AutoTre" }, { 
+                    "title", "单据自动复核" }, { 
+                    "type", "checkbox" }, { 
+                    "text", "单据自动复核" }, { 
+                    "value", "单据自动复核\tYES/单据自动复核\tNO" }, { 
+                    "default", "NO" }, { 
+                    "tips", "慎重启用,自动复核后未及时更换价签,容易带来客诉!" }
+                 },
+                new xdic { { 
+                    "code", "remark" }, { 
+                    "title", "备注" }, { 
+                    "type", "text" }, { 
+                    "value", "" }, { 
+                    "default", "" }
+                 }
+            };
+            (appconfig[ClassName] as xdic)["ApplicationConfig"] = list;
+            (appconfig[ClassName] as xdic)["jyfs"] = "联营,租赁";
+        }
+
+        /// <summary>
+        /// When CenterID is set, header buttons do nothing, so only a session with an empty
+        /// CenterID can use the header lookups.
+        /// </summary>
+        public override void dw_1_ButtonClicked(object sender, ButtonClickedEventArgs e)
+        {
+            if (CenterID != string.Empty)
+            {
+                return;
+            }
+            base.dw_1_ButtonClicked(sender, e);
+        }
+
+        /// <summary>
+        /// Validates the chosen supplier against the provider dropdown and rejects any supplier
+        /// whose jyfs is not one of the two accepted modes.
+        /// </summary>
+        public override void dw_1_ItemChanged(object sender, ItemChangedEventArgs e)
+        {
+            DataWindowChild child = null;
+            int num = 0;
+            string str = string.Empty;
+            string str2 = string.Empty;
+            // The base handler runs first and may already have rejected the change, which is
+            // checked right after.
+            base.dw_1_ItemChanged(sender, e);
+            if (e.Action != ItemChangedAction.Reject)
+            {
+                string str4 = e.ColumnName;
+                if (str4 != "provider")
+                {
+                    return;
+                }
+                child = this.dw_1.GetChild("provider");
+                // FindRow returns 0 or less when no dropdown row has this code, which is treated
+                // as an invalid supplier.
+                num = child.FindRow("code='" + e.Data + "'", 1, child.RowCount);
+                if (num <= 0)
+                {
+                    MsgBox.Show("无效的供应商,请检查!");
+                    e.Action = ItemChangedAction.Reject;
+                }
+                else
+                {
+                    str = child.GetItemString(num, "jyfs");
+                    if ((str != "联营") && (str != "租赁"))
+                    {
+                        MsgBox.Show("该供应商非联营供应商,不允许进行本项操作!");
+                        e.Action = ItemChangedAction.Reject;
+                    }
+                    else
+                    {
+                        child = this.dw_1.GetChild("contractid");
+                        // The filter stays on the contract dropdown, so it lists only this
+                        // supplier's contracts until another supplier is picked.
+                        child.SetFilter("provider='" + e.Data + "'");
+                        child.Filter();
+                        // A contract is filled in only when exactly one matches; with zero or
+                        // several the user must choose.
+                        if (child.RowCount == 1)
+                        {
+                            str2 = child.GetItemString(1, "id");
+                            this.dw_1.SetItemString(e.RowNumber, "contractid", str2);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps droprate and cost_new consistent, with cost_new always equal to costprice plus
+        /// droprate. For example, costprice 12.5 with droprate 1.5 gives cost_new 14.0, and editing
+        /// cost_new to 11.0 gives droprate -1.5.
+        /// </summary>
+        public override void dw_2_ItemChanged(object sender, ItemChangedEventArgs e)
+        {
+            double num = 0.0;
+            double num2 = 0.0;
+            double num3 = 0.0;
+            switch (e.ColumnName)
+            {
+                case "droprate":
+                    // A null costprice counts as 0, so cost_new then equals the rate entered.
+                    num2 = !this.dw_2.IsItemNull(e.RowNumber, "costprice") ? this.dw_2.GetItemDouble(e.RowNumber, "costprice") : 0.0;
+                    // double.Parse throws on empty or non-numeric input, because nothing here
+                    // catches it.
+                    num3 = double.Parse(e.Data);
+                    num = num2 + num3;
+                    this.dw_2.SetItemDouble(e.RowNumber, "cost_new", num);
+                    break;
+
+                case "cost_new":
+                    num = double.Parse(e.Data);
+                    num2 = !this.dw_2.IsItemNull(e.RowNumber, "costprice") ? this.dw_2.GetItemDouble(e.RowNumber, "costprice") : 0.0;
+                    num3 = num - num2;
+                    this.dw_2.SetItemDouble(e.RowNumber, "droprate", num3);
+                    break;
+
+                default:
+                    base.dw_2_ItemChanged(sender, e);
+                    break;
+            }
+        }
+
+        public override void SetFormLayout()
+        {
+            base.SetFormLayout();
+            Panel panel = CreateHButtonPanel("引入商品,批量设置", 3, 0);
+            splitContainer1.Panel2.Controls.Add(panel);
+            panel.BringToFront();
+            panel.Location = new Point(10, 0x19);
+        }
+
+        /// <summary>
+        /// After the base fills a commodity row, its current rate seeds the old, base and new cost
+        /// columns, so droprate starts at 0 and agio at 100.
+        /// </summary>
+        public override bool SetDataWindowCommodityInfo(n_dwobject dw_target, int ai_row, object obj, bool ab_refresh = true, string as_dropcolumn = "")
+        {
+            bool flag = false;
+            double num = 0.0;
+            flag = base.SetDataWindowCommodityInfo(dw_target, ai_row, obj, ab_refresh, as_dropcolumn);
+            if (flag)
+            {
+                num = this.dw_2.IsItemNull(ai_row, "rate") ? 0.0 : this.dw_2.GetItemDouble(ai_row, "rate");
+                this.dw_2.SetItemDouble(ai_row, "cost_old", num);
+                this.dw_2.SetItemDouble(ai_row, "costprice", num);
+                this.dw_2.SetItemDouble(ai_row, "cost_new", num);
+                this.dw_2.SetItemDouble(ai_row, "agio", 100.0);
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// Batch setting only handles droprate and cost_new; every other column returns false. The
+        /// value is written first and then the ItemChanged logic runs so that the paired column is
+        /// recomputed.
+        /// </summary>
+        public override bool BatchSetDataWindowData(int ai_row, string as_column, string as_data)
+        {
+            ItemChangedEventArgs data = new ItemChangedEventArgs(ai_row, as_column, as_data, 0);
+            string str = as_column;
+            if (str == null)
+            {
+                return false;
+            }
+            if (!(str == "droprate"))
+            {
+                if (str != "cost_new")
+                {
+                    return false;
+                }
+            }
+            this.dw_2.SetItemDouble(ai_row, as_column, double.Parse(as_data));
+            this.dw_2_ItemChanged(this.dw_2, data);
+            return true;
+        }
+
+        /// <summary>
+        /// Table names and procedures must be set before base initialisation, which reads them.
+        /// </summary>
+        public override void ue_initializtion()
+        {
+            this.is_bill_code = "bill_128";
+            this.is_bill_type = "商品扣率调整单(销量)";
+            // Substring(2) and Substring(0, 2) throw if the organ code is shorter than 2
+            // characters or the configured message is shorter than 2 characters.
+            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            this.is_verify_proc = "up_dropdisc_verify";
+            this.is_treasurer_proc = "up_dropdisc_treasurer";
+            this.DSTable = "adjust_fath";
+            this.FathTable = "adjust_fath";
+            this.DetailTable = "adjust_chi";
+            this.is_query_window = "dw_basic_bill_query";
+            base.ue_initializtion();
+            // Adds the stop and postpone menu items to the base list.
+            base.is_MenuItems = base.is_MenuItems + ",m_stop,m_postpone,";
+            this.dw_1.DataWindowObject = "dw_bill_dropdisc_sale_fath";
+            this.dw_2.DataWindowObject = "dw_bill_dropdisc_sale_chi";
+            this.dw_3.DataWindowObject = "dw_bill_dropdisc_sale_fath_foot";
+            this.dw_tree.DataWindowObject = "dw_bill_dropdisc_sale_fath_tree";
+            // The tree and footer share dw_1's rows, so edits in one appear in all three.
+            this.dw_1.ShareData(this.dw_tree);
+            this.dw_1.ShareData(this.dw_3);
+            this.dw_1.InsertRow(0);
+        }
+
+        /// <summary>
+        /// A new bill defaults to a seven-day window starting today. For example, a start on the
+        /// 10th ends on the 17th.
+        /// </summary>
+        public override bool ue_addtive()
+        {
+            if (!base.ue_addtive())
+            {
+                return false;
+            }
+            if (this.CenterID != string.Empty)
+            {
+                // moreitem is stored with leading and trailing commas around the organ code.
+                this.dw_1.SetItemString(this.dw_1.il_CurrentRow, "moreitem", "," + SYS.organ_code + ",");
+            }
+            this.dw_1.SetItemDateTime(this.dw_1.il_CurrentRow, "startdate", DateTime.Today);
+            this.dw_1.SetItemDateTime(this.dw_1.il_CurrentRow, "enddate", DateTime.Today.AddDays(7.0));
+            return true;
+        }
+
+        /// <summary>
+        /// Ends a verified bill early by moving enddate to the day before startdate and then
+        /// re-running the verify procedure. The method returns false when the bill is unverified,
+        /// unsaved, has no current row, or the user does not confirm.
+        /// </summary>
+        public override bool ue_stop()
+        {
+            bool flag = true;
+            string str = string.Empty;
+            DateTime time = new DateTime(0x7d0, 1, 1);
+            DateTime today = DateTime.Today;
+            string str2 = string.Empty;
+            string str3 = DateTime.Today.AddDays(-1.0).ToString("yyyy-MM-dd");
+            if (!this.ib_verify)
+            {
+                return false;
+            }
+            if (this.is_billid == string.Empty)
+            {
+                return false;
+            }
+            if ((this.dw_main.il_CurrentRow <= 0) || (this.dw_main.il_CurrentRow > this.dw_main.RowCount))
+            {
+                return false;
+            }
+            if (this.dw_main.DataWindowColumnExists("startdate") && (this.dw_main.il_CurrentRow > 0))
+            {
+                // A missing startdate falls back to 2000-01-01, and a missing enddate falls back
+                // to today.
+                time = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "startdate") ? DateTime.Parse("2000-01-01") : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "startdate");
+            }
+            if (this.dw_main.DataWindowColumnExists("enddate") && (this.dw_main.il_CurrentRow > 0))
+            {
+                today = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "enddate") ? DateTime.Today : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "enddate");
+            }
+            if (MessageBox.Show("是否确认终止单据?", "询问", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
+            {
+                return false;
+            }
+            // The window is only rewritten while enddate is not before startdate. For example,
+            // startdate 2024-05-10 makes enddate 2024-05-09, so the range becomes empty.
+            if (today >= time)
+            {
+                today = time.AddDays(-1.0);
+                str3 = today.ToString("yyyy-MM-dd");
+                str = string.Format("update {0} set enddate='{2}' where id='{1}';", this.FathTable, this.is_billid, str3);
+                if (!zg.ExecuteSQLTransaction(str))
+                {
+                    MsgBox.ShowError("终止失败:" + zg.ErrorMessage, new object[0]);
+                    return false;
+                }
+                str = string.Format("execute {0} '{1}','{2}','{3}'", this.is_verify_proc, SYS.corpid, this.is_billid, this.op_name);
+                flag = zg.ExecuteProc(str);
+                str2 = "终止" + this.FormTitle + ":" + this.is_billid + (flag ? "成功" : "失败");
+                str = this.GenerateOperatorLogSQL(null, str2);
+                // The operator log is written whether or not the procedure succeeded.
+                zg.ExecuteSQLTransaction(str);
+                MsgBox.Show(str2);
+                if (!flag)
+                {
+                    return false;
+                }
+                this.dw_main.SetItemDateTime(this.dw_main.il_CurrentRow, "enddate", DateTime.Parse(str3));
+                // The in-memory row is marked unmodified, because the database has already been
+                // updated directly and saving it again would be redundant.
+                this.dw_main.SetRowStatus(this.dw_main.il_CurrentRow, DataBuffer.Primary, RowStatus.NotModified);
+            }
+            this.ue_refresh();
+            return flag;
+        }
+
+        public override string GetMenuConfig(string as_menu, string as_item)
+        {
+            string @enabled = string.Empty;
+            if ((as_menu != "m_stop") || (as_item != "enabled"))
+            {
+                return base.GetMenuConfig(as_menu, as_item);
+            }
+            if (this.dw_main.il_CurrentRow <= 0)
+            {
+                return base.GetMenuConfig(as_menu, as_item);
+            }
+            // The fallback dates make a row with a null enddate look already ended, because 1990
+            // is earlier than 2000.
+            DateTime time = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "startdate") ? new DateTime(0x7d0, 1, 1) : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "startdate");
+            DateTime time2 = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "enddate") ? new DateTime(0x7c6, 1, 1) : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "enddate");
+            if (time2 >= time)
+            {
+                @enabled = "true";
+            }
+            this.ue_setMenu(as_menu, "enabled", "true");
+            return @enabled;
+        }
+
+        /// <summary>
+        /// Every request from this window asks for supplier control.
+        /// </summary>
+        public override xdic NewRequestJson(string as_type = "", xdic js = null)
+        {
+            js = base.NewRequestJson(as_type, null);
+            js["provider_ctrl"] = "YES";
+            return js;
+        }
+    }
+}

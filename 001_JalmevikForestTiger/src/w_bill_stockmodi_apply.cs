@@ -1,0 +1,114 @@
+namespace Jalmevik.Forest.Tiger { using static Jalmevik.Program; using static Jalmevik.Sys; using static Jalmevik.Forest.Bone;
+	using System; using System.Collections; using System.Drawing; using System.Windows.Forms; using System.Diagnostics;
+	using Sybase.DataWindow; using Jalmevik.Data; using Jalmevik.Forest.Data; using Jalmevik.Forest.Data.Trunk; using Jalmevik.FormJSon;
+	using CefSharp; using QRCoder;
+    /// <summary>
+    /// 商品库存修正
+    /// </summary>
+    class w_bill_stockmodi_apply:w_bill_stockapply {
+		public w_bill_stockmodi_apply() {
+
+		}
+		public override void ue_initializtion() {
+			base.ue_initializtion();     //初始化前置条件			
+			is_bill_code="bill_066";	//单据参数编码	
+			is_bill_type="商品库存修正申请单";				//单据名称
+			// The prefix comes from the bill_066 message; a message under two characters throws.
+			is_bill_title=SYS.organ_code.Substring(2)+GetSystemConfig( is_bill_code , "message" , "" ).Substring( 0 , 2 );		//单据前缀
+			//调用复核后的存储过程名称集
+			is_verify_proc="up_stockmodi_apply_fd_verify";			//复核存储过程
+			is_treasurer_proc = "up_stockmodi_apply_fd_treasurer";		//审批存储过程						
+			DSTable="billdata_fath";						//单据内容数据表
+			FathTable="billdata_fath";					//主表数据表
+			DetailTable="billdata_chi";				//明细数据表
+			is_query_window="dw_basic_bill_query";	//单据查询窗体
+			dw_1.DataWindowObject="dw_bill_stockmodi_apply_fd_fath";	//主表信息界面
+			dw_2.DataWindowObject="dw_bill_stockmodi_apply_fd_chi";	//明细数据界面
+			dw_3.DataWindowObject="dw_bill_stockmodi_apply_fd_fath_foot";	//附表信息界面
+			dw_tree.DataWindowObject="dw_bill_stockmodi_apply_fd_fath_tree";	//数据导航界面
+		}
+		//界面初始化
+		public override void SetFormLayout() {
+			base.SetFormLayout();      //初始化前置条件
+
+			if( CenterID == string.Empty && this.ParentForm?.GetType().Name == "w_data_treasurer" ) {
+				Panel bpanel = CreateHButtonPanel( "保存审批" , 3 , 0 );
+				splitContainer1.Panel2.Controls.Add( bpanel );
+				bpanel.BringToFront();
+				bpanel.Location = new Point( 10 , 25 );
+			}
+		}
+		
+		public override bool ue_addtive() {
+			bool bret = false;
+
+			bret = base.ue_addtive();
+			if( !bret ) return bret;
+			
+			// Clears jyfs on each new bill, so a category must be chosen before items are checked.
+			dw_1.SetItemString(dw_1.il_CurrentRow,"jyfs","");
+			return bret;
+		}
+
+        //数据复核
+        public override bool VerifyCommodityInfo(xdic rs, xdic cfg = null, string as_change = null ) {
+			bool ll_ret = false;
+			string jyfs=string.Empty;
+			
+			jyfs = dw_1.IsItemNull( dw_1.il_CurrentRow , "jyfs" )?string.Empty:dw_1.GetItemString(dw_1.il_CurrentRow,"jyfs");
+			if(jyfs.Length<1)throw new WarningException("请先正确设置申请商品课别!");
+		
+			if( cfg == null ) cfg=new xdic( "nature" , "单品,散货,组装商品,生鲜成品,生鲜原料,散货进货码"
+				, "style" , "0,1,2,3,4,5,6,7,8" ,"MastMinUnit","YES") ;
+			if( as_change == null ) as_change = "YES";
+			
+			ll_ret = base.VerifyCommodityInfo( rs , cfg , as_change );
+			if( !ll_ret ) return ll_ret;
+				
+			// The item's sort code has to start with the selected category.
+			if(! rs.GetString("sort").StartsWith(jyfs) ) throw new WarningException("该商品不属于当前课别");
+			
+			return ll_ret;
+		}
+
+		//定制复核界面
+		public override bool ue_refresh() {
+			bool bret = false;
+			
+			bret = base.ue_refresh();			//当前窗体的刷新操作
+			if( !bret ) return false;
+			
+			if( CenterID == string.Empty && this.ParentForm?.GetType().Name == "w_data_treasurer" ) {
+				dw_2.SetRedrawOff();	//关闭界面重绘制功能
+				dw_2.Modify( "Datawindow.Readonly='no'" );	//解除datawindow的只读属性
+				// In the treasurer view only cost_new can be edited, with tab sequence 35.
+				dw_2.Modify( "cost_new.tabsequence=35" );
+				dw_2.Modify( "code.tabsequence=0" );
+				dw_2.Modify( "barcode.tabsequence=0" );
+				dw_2.Modify( "amount.tabsequence=0" );
+				dw_2.SetRedrawOn();//打开界面重绘制功能
+			}
+			
+			return bret;
+		}
+
+		//右键设置菜单处理
+		public override void RightMenuClicked(object sender,EventArgs e) {
+			string btntext=string.Empty;
+			if(sender is Button) {
+				btntext=(sender as Button).Text;
+			}
+			switch(btntext) {
+			case "保存审批":
+				// The success message does not depend on whether ue_save succeeded.
+				ue_save();
+				MsgBox.Show("数据保存成功!");
+				break;
+
+			default:
+				base.RightMenuClicked(sender,e);
+				break;
+			}
+		}
+	}
+}

@@ -1,0 +1,35 @@
+namespace Jalmevik.Forest.Tiger
+{
+    /// <summary>
+    /// Joint-operation supplier contracts; only suppliers whose trading mode is the single listed
+    /// value can be chosen.
+    /// </summary>
+    internal class w_datum_contract_ly : w_datum_contract
+    {
+        public w_datum_contract_ly()
+        {
+            this.isProviderFilter = "jyfs in ('联营')";
+        }
+
+        public override void ue_initializtion()
+        {
+            base.ue_initializtion();
+            this.is_bill_code = "bill_038";
+            this.is_bill_type = "联营供应商合同";
+            // Substring(0, 4) throws if the bill_038 config message is shorter than four
+            // characters.
+            this.is_bill_title = Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 4);
+            this.is_verify_proc = "up_contract_verify";
+            this.is_cancel_proc = "up_contract_rollback";
+            this.is_treasurer_proc = string.Empty;
+            this.DSTable = "contract";
+            this.FathTable = "contract";
+            this.DetailTable = "";
+            this.is_query_window = "dw_datum_contract_query";
+            this.SetDataWindowObject("dw_1", "dw_datum_contract_ly", null);
+            this.SetTabPageText("1", "合同管理");
+            this.ue_Setdwctrs();
+            this.dw_tree.DataWindowObject = "dw_datum_contract_list";
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Jalmevik.Forest.Tiger
+{
+    using Gob;
+    using Sybase.DataWindow;
+    using System.Windows.Forms;
+    using Maxshop;
+
+    internal class w_repo_onway : w_basic_zgreport
+    {
+        public w_repo_onway()
+        {
+        }
+
+        public override void ue_initializtion()
+        {
+            // Base initialization runs first, so these settings override whatever it set.
+            base.ue_initializtion();
+            this.DSTable = "commodity";
+            is_query_window = "dw_datum_commodity_query";
+            dw_report.DataWindowObject = "dw_repo_commodity_grid";
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Data;
+using System.Windows.Forms;
+using static Jalmevik.NoName;
+
+using g;
+using static Jalmevik.Helper;
+namespace Jalmevik.Forest.Tiger
+{
+	/// <summary>
+	/// Summary description for w_shopex_pay.
+	/// </summary>
+	internal class w_shopex_pay : MISWebBrowserForm
+	{
+		public string is_LibraryList = string.Empty;
+		public bool DisplayEnd=false;
+
+		public w_shopex_pay()
+		{
+
+		}
+		
+		protected override void OnLoad(EventArgs e)
+		{
+			string page= string.Empty;
+			xdic m=null;
+			base.OnLoad(e);
+			// Tag must hold an xdic with corpid and organ before the form loads.
+			m=this.Tag as xdic;
+			this.Text="服务状态查询";
+			
+			string corpid=m.GetString("corpid");
+			string organ=m.GetString("organ");
+			// The hash of corpid followed by organ is passed with the page request.
+			string hash=Helper.hash(corpid+organ);
+			
+			
+			// A module named shopex, in any case, gets the other host and sends the operator as
+			// provider; all other modules send appname=Maxmis.
+			if(ModuleFileName.ToLower()=="shopex")
+			{
+				page="http://doc2.service.example:3000/v4/service/shopex.html?corpid="+corpid+"&organ="+organ+"&provider="+op_code+"&hash="+hash;	
+			}
+			else
+			{
+				m["hash"]=hash;
+				page="http://doc.service.example/v4/service/shopex.html?corpid="+corpid+"&organ="+organ+"&appname=Maxmis&hash="+hash;	
+			}
+			OpenUrl(page);
+			// DisplayEnd becomes true only once the browser reports that a frame has finished
+			// loading.
+			Browser.BrowserFrameLoadEnd+=new EventHandler((s1,e1)=>
+			{
+				DisplayEnd=true;
+			});
+		}
+	}
+}
