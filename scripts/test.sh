@@ -1,0 +1,18 @@
+#!/usr/bin/env bash
+# Installs what is missing (Debian packages), builds everything and runs the tests.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+need=()
+for p in mono-devel libgdiplus xvfb xauth mariadb-server unixodbc odbc-mariadb; do
+  dpkg -s "$p" >/dev/null 2>&1 || need+=("$p")
+done
+if [ ${#need[@]} -gt 0 ]; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
+fi
+[ -x scripts/db.sh ] && scripts/db.sh
+export MONO_IOMAP=all
+for p in stubs/*/*.csproj 002_Jalmevik/*.csproj 001_JalmevikForestTiger/Maxmis.csproj; do
+  [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:NoSummary
+done
+xvfb-run -a dotnet test tests/Tests.csproj -nologo
