@@ -4,10 +4,7 @@ using System.Windows.Forms;
 using DevExpress.Spreadsheet;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraSpreadsheet;
-using DevExpress.XtraSpreadsheet.Services.Implementation;
-using BuiltInPropertyInfo = DevExpress.XtraSpreadsheet.API.Native.Implementation.UserProperties.BuiltInPropertyInfo;
 using System.Drawing.Printing;
-using DevExpress.XtraPrintingLinks;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
-using StreamBitmap = System.IO.Stream;
 namespace Jalmevik.Forest.Tiger
 {
 	public class w_screen_lock : Form

@@ -12,8 +12,6 @@ using System.IO;
 using System.Security.Principal;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Jalmevik.Extend.IO;
-using Jalmevik.FWS;
 namespace Jalmevik.Forest.Tiger
 {
     static class Program

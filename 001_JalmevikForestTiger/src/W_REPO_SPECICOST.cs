@@ -6,11 +6,9 @@ using System.Linq;
 using System.Text;
 using System.Collections.Generic;
 
-using Sybase.DataWindow;
 
 using g;
 using Jalmevik;
-using Maxshop;
 
 namespace Jalmevik.Forest.Tiger
 {

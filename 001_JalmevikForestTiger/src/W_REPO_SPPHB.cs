@@ -2,11 +2,9 @@ using System.Data;
 using System.Windows.Forms;
 using System.Text;
 
-using Sybase.DataWindow;
 
 using g;
 using Jalmevik;
-using Maxshop;
 
 
 namespace Jalmevik.Forest.Tiger

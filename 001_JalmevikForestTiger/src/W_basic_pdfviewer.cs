@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using g;
 using Jalmevik.Forest.Tiger;
-using n_basic;
-using Sybase.PowerBuilder;
 using System.Net;
 using System.IO;
 using PdfiumViewer;

@@ -1,4 +1,5 @@
 using Sybase.DataWindow; using System; using System.Collections; using System.Collections.Generic; using System.Linq; using System.Windows.Forms; using System.IO; using g;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using Jalmevik.Forest.Maxpos.DeviceInterface;
 
 namespace Jalmevik.Forest.Tiger

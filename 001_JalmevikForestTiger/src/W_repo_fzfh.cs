@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using n_check;
-using n_watchdog;
 using System.Media;
 using g;
-using Jalmevik.Forest.Tiger.CardManager;
-using Jalmevik.Forest.Tiger.RegisterSetup;
-using Jalviza.Controls;
 namespace Jalmevik.Forest.Tiger
 { 
     /// <summary>

@@ -1,15 +1,8 @@
 using System;
 using System.Windows.Forms;
-using n_check;
-using n_watchdog;
 using System.Media;
 using g;
 using System.Drawing;
-using Jalviza;
-using Jalviza.Controls;
-using n_tag;
-using Jalmevik.Forest.Tiger.CardManager;
-using Jalmevik.Forest.Tiger.RegisterSetup;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

@@ -1,14 +1,10 @@
 namespace Jalmevik.Forest.Tiger
 {
-    using DataWindow;
-    using Maxshop;
-    using Maxshop.Controls;
     using System.Drawing;
     using System.Linq.Expressions;
     using System.Windows.Forms;
     using System.Windows.Forms.DataVisualization.Charting;
     using Jalmevik;
-    using Jalmevik.DataWindow;
     internal class w_datum_commodity_ly : w_datum_commodity_single
     {
         public w_datum_commodity_ly()

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using System.IO;
 using MessageBox = System.MsgBox;
 using System.Collections.Generic;

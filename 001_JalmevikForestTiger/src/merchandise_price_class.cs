@@ -8,8 +8,7 @@ namespace Jalmevik.Forest.Tiger {
     using System.Windows.Forms;
     using System.IO;
     using Sybase.DataWindow;
-    using n_dwobject;
-    using DevExpress.XtraEditors;
+    using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
     using g;
 
     class w_bill_commodity_pos : w_bill_adjust {

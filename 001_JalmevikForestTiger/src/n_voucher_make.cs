@@ -9,7 +9,7 @@ using Jalmevik;
 
 namespace Jalmevik.Forest.Tiger
 {
-	using dic =Jalmevik.g.xdic;
+	using dic = g.xdic;
 	public class n_voucher_make
 	{
 		public string is_corpid = string.Empty;

@@ -1,5 +1,4 @@
 using Jalmevik;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

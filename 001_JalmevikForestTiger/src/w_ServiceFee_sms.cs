@@ -4,7 +4,6 @@ namespace Jalmevik.Forest.Tiger
     using System;
     using System.Collections.Generic;
     using System.Windows.Forms;
-    using Sybase.DataWindow;
     using System.Drawing;
     using System.IO;
     using System.Linq;

@@ -4,7 +4,6 @@ using System.Drawing;
 
 using g;
 using Sybase.DataWindow;
-using n_dwobject;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using Jalmevik;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,7 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using MessageBox = System.MsgBox;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

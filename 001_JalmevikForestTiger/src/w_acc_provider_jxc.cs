@@ -3,7 +3,6 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using MessageBox = System.MsgBox;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Web.Security;

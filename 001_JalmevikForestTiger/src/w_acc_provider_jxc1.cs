@@ -3,8 +3,6 @@ using System;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using MessageBox = System.MsgBox;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,17 +1,11 @@
 using System;
 using System.Linq;
 using Sybase.DataWindow;
-using Cef3.Json;
-using Cef3.Windows;
-using Cef3.XControls;
-using Cef3.DataControls;
 using System.Web;
 using System.Data;
 using System.Text;
 using System.Text.RegularExpressions;
-using Cef3.Data.Client;
 using System.Windows.Forms;
-using g;
 using System.Collections.Generic;
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,5 +1,3 @@
-using OfficeComponent.DataReader;
-using OfficeComponent.Word;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -18,9 +16,6 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Xml.Serialization;
 using System.Globalization;
-using Php2Cs.Com.Phpvm.Lib;
-using Maxshop;
-using Maxshop.Controls;
 using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger

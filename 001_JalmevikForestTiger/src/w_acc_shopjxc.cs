@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using g;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -3,15 +3,12 @@ using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
-using Sybase.DataWindow;
 using System.Web;
 using Microsoft.Win32;
 
 
 using System.Data.OleDb;
 
-using QRCoder;
-using g;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

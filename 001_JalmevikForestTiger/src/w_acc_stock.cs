@@ -11,8 +11,6 @@ using Microsoft.Win32;
 using System.Data.OleDb;
 using System.Linq;
 
-using QRCoder;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

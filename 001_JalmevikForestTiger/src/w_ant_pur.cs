@@ -5,9 +5,7 @@ using System.Text;
 using System.Xml.Serialization;
 using System.Windows.Forms;
 using System.Threading;
-using Sybase.DataWindow;
 using Jalmevik;
-using Jalmevik.Forest.Cuckoo;
 using g;
 
 namespace Jalmevik.Forest.Tiger

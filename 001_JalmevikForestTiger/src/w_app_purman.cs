@@ -2,15 +2,8 @@ using System.Windows;
 using System.Windows.Forms;
 using System.IO.Ports;
 using System.Net.Sockets;
-using Sybase.DataWindow.Util;
-using StreamExecution;
-using Newtonsoft.Json.Linq;
-using uDataWindow;
-using tts;
 using Jalmevik;
-using Sybase.DataWindow;
 using Jalmevik.Forest.Tiger;
-using FastReport;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

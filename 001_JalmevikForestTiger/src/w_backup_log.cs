@@ -3,8 +3,6 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
-using Maxis.Utility;
-using Jalmevik.Controls;
 using System.Linq;
 using System.ServiceProcess;
 

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
+using ItemChangedEventHandler = Sybase.DataWindow.ItemChangedEventHandler;
 namespace Jalmevik.Forest.Tiger
 {
     public partial class w_basic_color_col : wpfc_w_response

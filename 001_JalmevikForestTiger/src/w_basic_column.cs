@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.Remoting;
-using DevExpress.XtraPrinting;
 using Jalmevik;
 using FR.Common;
 using System.Speech.Synthesis;

@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.IO;
 using System.Reflection;
-using g = Zongsoft.Collections;
 
 
 namespace Jalmevik.Forest.Tiger

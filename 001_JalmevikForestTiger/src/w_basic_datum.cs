@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using g;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Data.SqlTypes;
 using System.Drawing;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using g;
 
 namespace Jalmevik.Forest.Tiger

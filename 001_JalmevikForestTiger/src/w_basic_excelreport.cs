@@ -5,28 +5,19 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using Jalviza;
 using System.IO.Ports;
 using System.Web;
 using System.Security.Cryptography;
-using n_webbrw;
 using g;
 using System.IO;
-using System.Xml;
 using System.Net.Sockets;
 using System.Speech.Synthesis;
 using DevExpress.Spreadsheet;
 using DevExpress.XtraSpreadsheet;
-using DevExpress.Utils;
-using DevExpress.XtraPrinting;
 using System.Collections;
 using System.IO.Compression;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
-using JalmevikBase;
-using FastReport;
-using FRCore;
 
 namespace Jalmevik.Forest.Tiger
 {

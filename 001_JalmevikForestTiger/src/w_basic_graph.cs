@@ -1,4 +1,3 @@
-using Sybase.DataWindow;
 using System;
 using System.Collections.Generic;
 

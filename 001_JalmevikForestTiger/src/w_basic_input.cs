@@ -5,16 +5,10 @@ using System.IO.Ports;
 using System.Web;
 using System.Security.Cryptography;
 
-using n_webbrw;
-using g;
 
 using System.Net.Sockets;
 using System.Speech.Synthesis;
 
-using DevExpress.XtraSpreadsheet;
-using Sybase.DataWindow;
-using Jalviza;
-using JalmevikBase;
 namespace Jalmevik.Forest.Tiger
 {
     public partial class w_basic_input : Form

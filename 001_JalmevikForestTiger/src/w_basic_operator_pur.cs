@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using Sybase.PowerBuilder;
 
-using m=Jalmevik.Module;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,4 +1,3 @@
-using Jalmevik.Pub;
 using System;
 using System.Linq;
 using System.Text;

@@ -1,5 +1,4 @@
 using Jalmevik.Forest.Tiger;
-using Jalmevik.Pub;
 using System.Text;
 using System.Windows.Forms;
 

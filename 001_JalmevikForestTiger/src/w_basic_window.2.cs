@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Data;
 using Sybase.DataWindow;
-using Jalmevik.Sheet;
 using xdic = g.xdic;
 
 namespace Jalmevik.Forest.Tiger

@@ -4,11 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using Jalmevik.Forest;
-using n_webservice;
 using Jalmevik;
-using Jalmevik.Decimal.Win;
-using g = Jalmevik.Decimal.core;
-using TinySoftware;
 using Sybase.DataWindow;
 
 

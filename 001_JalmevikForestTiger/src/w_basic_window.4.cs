@@ -11,12 +11,10 @@ using System.Windows.Forms;
 using Sybase.DataWindow;
 using System.Web;
 using System.Data.OleDb;
-using n_dwobject = global::n_dwobject;
-using g = Jalmevik.Forest.Tiger.ForestJson;
 
 namespace Jalmevik.Forest.Tiger
 {
-    public class w_basic_window : wpfc_w_sheet
+    public partial class w_basic_window : wpfc_w_sheet
     {
         public List<g.xdic> purList { get; set; } = null;
 

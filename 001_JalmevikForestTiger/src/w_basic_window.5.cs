@@ -7,14 +7,10 @@ using System.Linq;
 using System.Text;
 using System.Drawing;
 using System.ComponentModel;
-using FastReport.Utils;
 using System.Windows.Forms;
 using FastReport;
-using FastReport.Data;
-using FastReport.Editor;
 using FR.Common;
 
-using DevExpress.Spreadsheet.Charts;
 using System.Xml;
 using Sybase.DataWindow;
 using System.Drawing.Printing;

@@ -1,27 +1,19 @@
-using DevExpress.Spreadsheet;
-using DevExpress.XtraSpreadsheet;
-using Maxshop;
-using PdfiumViewer;
-using QRCoder;
 using Sybase.DataWindow;
-using g = Jalmevik.NoName;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Jalmevik.NoName;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Windows.Forms.DataVisualization.Charting;
-using Maxshop.Controls;
 using System.Runtime.Remoting;
 using System.Runtime.ExceptionServices;
 
 namespace Jalmevik.Forest.Tiger
 {
-	public class w_basic_window : Jalmevik.Forest.Tiger.wpfc_w_sheet
+	public partial class w_basic_window : Jalmevik.Forest.Tiger.wpfc_w_sheet
 	{
 		public n_dwobject dw_1 { get; set; }
 		public n_dwobject dw_2 { get; set; }

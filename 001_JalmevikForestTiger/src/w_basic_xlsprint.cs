@@ -6,9 +6,6 @@ using System.Windows.Forms;
 using System.Runtime.Remoting;
 
 using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.Control;
-using DevExpress.XtraPrintingLinks;
-using DevExpress.XtraPrinting.Preview;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,6 +1,5 @@
 using Sybase.DataWindow;
-using Sybase.PowerBuilder.DataWindow;
-using Sybase.PowerBuilder.DataWindow.Win;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using g = global::Jalmevik.Org;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 namespace Jalmevik.Forest.Tiger
 {

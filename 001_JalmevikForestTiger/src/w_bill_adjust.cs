@@ -1,7 +1,3 @@
-using Sybase.DataWindow;
-using Sybase.PowerBuilder.DataWindow;
-using Sybase.PowerBuilder.DataWindow.Win;
-using g;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ namespace Jalmevik.Forest.Tiger
 {
 	using System.Windows.Forms;
 	
-	using Sybase.DataWindow;
  
 
 	/// <summary>

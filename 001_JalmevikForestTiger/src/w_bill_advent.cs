@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using Jalmevik.Forest.Tiger;
 
 namespace Jalmevik.Forest.Tiger

@@ -4,8 +4,8 @@ using System.Text;
 using System.Windows.Forms;
 using System.Data;
 using g;
-using Maxshop;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

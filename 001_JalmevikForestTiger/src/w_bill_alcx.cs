@@ -1,8 +1,5 @@
 using System;
 using System.Windows.Forms;
-using g;
-using Maxshop;
-using Sybase.DataWindow;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

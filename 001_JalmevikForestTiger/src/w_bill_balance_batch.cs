@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 namespace Jalmevik.Forest.Tiger
 {

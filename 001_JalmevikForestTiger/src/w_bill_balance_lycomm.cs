@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -6,10 +6,8 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
-using Jalmevik.NoName;
 using g;
 using Sybase.DataWindow;
-using g.forest;
 using System.Diagnostics;
 using System.Security.Cryptography;
 namespace Jalmevik.Forest.Tiger

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
-using Jalmevik.NoName;
 using g;
 using Sybase.DataWindow;
 namespace Jalmevik.Forest.Tiger

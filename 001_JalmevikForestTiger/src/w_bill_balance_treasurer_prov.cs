@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
-using Jalmevik.NoName;
-using g;
 using Sybase.DataWindow;
 namespace Jalmevik.Forest.Tiger
 {

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using g;
 using Sybase.DataWindow;
-using Sybase.DataWindow.Util;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 namespace Jalmevik.Forest.Tiger
 {

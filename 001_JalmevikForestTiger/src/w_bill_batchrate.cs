@@ -3,18 +3,16 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Data;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Drawing;
 using g;
 
-using Jalmevik.Excel;
-using Jalmevik.NoName;
 using System.Linq;
 using System.Text;
 using System.IO;
 using System.Web;
 using System.ServiceProcess;
 
-using Jalmevik.ToolsEx;
 
 namespace Jalmevik.Forest.Tiger
 {

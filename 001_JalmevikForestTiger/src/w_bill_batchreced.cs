@@ -15,11 +15,8 @@ namespace Jalmevik.Forest.Tiger
     using System.Windows.Forms;
 
     using Sybase.DataWindow;
-    using Jalmevik.IO;
 
     using g;
-    using g.module;
-    using g.module.parameter;
 
     /// <summary>
     /// Description of w_bill_batchreced.

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using g = Jalmevik.FWS.Connector;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Sybase.DataWindow;
 using System.Windows.Forms;
-using Jalmevik.fastReport;
 using System.Text;
-using Jalmevik.Maxshop;
 
 namespace Jalmevik.Forest.Tiger
 {

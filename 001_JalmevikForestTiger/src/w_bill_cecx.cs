@@ -8,10 +8,11 @@ using System.Windows.Forms;
 using System.Data.Odbc;
 
 using System.Collections.Generic;
-using DataWindowNet;
+using g;
 
 using System.Linq;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 namespace Jalmevik.Forest.Tiger
 {
 	class w_bill_cecx:w_bill_adjust

@@ -4,10 +4,10 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Data;
 using System.Drawing;
 using Jalmevik.Forest.Tiger;
-using Maxshop.Controls;
 
 namespace Jalmevik.Forest.Tiger
 {

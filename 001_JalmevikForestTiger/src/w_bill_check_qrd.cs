@@ -1,10 +1,8 @@
 namespace Jalmevik.Forest.Tiger
 {
 	using System.Windows.Forms;
-	using Sybase.DataWindow;
 	using Microsoft.Win32;
 	
-	using g;
 	
 	internal class w_bill_check_qrd : w_basic_bill
 	{

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using zg = g.ComponentX;
-using Sybase.DataWindow;
-using xopp = NB.Lib.Office.XOpenOffice;
+using static Jalmevik.Forest.Tiger.Program;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -8,9 +8,7 @@ using System.Windows.Forms;
 using Sybase.DataWindow;
 using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using Jalmevik;
-using Jalmevik.Forms;
 using g;
-using base_sys;
 
 using System.Text;
 

@@ -3,10 +3,8 @@
 using System;
 using System.Collections.Generic;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Windows.Forms;
-using Xdic = g.xdic;
-using FastReport;
-using FastReport.Data;
 #endregion
 
 namespace Jalmevik.Forest.Tiger

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Windows.Forms;
 using System.Data;
 using System.Text;

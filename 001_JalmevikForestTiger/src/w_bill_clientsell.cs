@@ -2,16 +2,15 @@ namespace Jalmevik.Forest.Tiger
 {
 	using System;
 	using System.Collections.Generic;
-	using Jalmevik.FWS;
 	using System.Drawing;
 	using System.Data;
 	using System.Linq;
 	using System.Windows.Forms;
 	using System.Threading;
 	using Sybase.DataWindow;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 	using g;
 	using System.Runtime.Remoting;
-	using Sybase.PowerBuilder;
 	using Microsoft.VisualBasic;
 	using System.Net.Sockets;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using Jalmevik.Forest.Web;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -11,6 +11,7 @@ namespace Jalmevik.Forest.Tiger
     using System.Threading;
     using System.Windows.Forms;
     using Sybase.DataWindow;
+    using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
     internal class w_bill_commodity : w_basic_zgbill
     {

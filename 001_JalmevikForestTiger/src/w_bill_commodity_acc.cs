@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.IO;
-using Sybase.DataWindow;
 using Jalmevik;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using Jalmevik;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using g = Jalmevik.Zoo_public;
 using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger

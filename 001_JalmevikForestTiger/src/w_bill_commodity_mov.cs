@@ -5,8 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using g;
 using Sybase.DataWindow;
-using WeifenLuo.WinFormsUI.Docking;
-using zoodb;
 
 namespace Jalmevik.Forest.Tiger
 {

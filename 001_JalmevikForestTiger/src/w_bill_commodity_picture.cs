@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using g;
-using Maxshop.Control;
 using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger

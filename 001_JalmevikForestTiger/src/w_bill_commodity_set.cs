@@ -1,7 +1,5 @@
-using DevExpress.XtraPrinting;
 using g;
 using Sybase.DataWindow;
-using SybaseDataStore;
 using System;
 using System.Collections;
 using System.Collections.Generic;

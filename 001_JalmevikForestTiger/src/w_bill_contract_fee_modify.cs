@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using Jalmevik;
 using System.Linq;//启用类似T-SQL中的Where，动态LINQ
 using g;
@@ -10,7 +11,6 @@ using System.Windows.Forms;
 using System.Diagnostics;//引用Process类
 using System.Threading;//引用线程类
 using System.IO;//文件目录相关
-using DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

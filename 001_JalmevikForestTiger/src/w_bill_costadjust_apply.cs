@@ -1,6 +1,8 @@
-namespace Jalmevik.Forest.Tiger { using static Jalmevik.Program; using static Jalmevik.Sys; using static Jalmevik.Forest.Bone;
+namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 	using System; using System.Windows.Forms; using System.Drawing;
-	using Sybase.DataWindow; using Jalmevik.Data; using Jalmevik.Forest.Data; 
+	using g;
+	using Sybase.DataWindow;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 	/// <summary>
     /// 商品成本调整申请单
     /// </summary>

@@ -1,8 +1,7 @@
 using System;
 using System.Windows.Forms;
-using Jalmevik.Forest.Common;
 using Sybase.DataWindow;
-using MsgBox = System.MsgBox;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 namespace Jalmevik.Forest.Tiger
 {

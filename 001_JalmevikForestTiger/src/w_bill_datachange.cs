@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Forest;
-using Maxshop;
 using System.Text;
-using g;
-using Sybase.PowerBuilder.DataWindow;
-using Sybase.PowerBuilder.DataWindow.Win;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

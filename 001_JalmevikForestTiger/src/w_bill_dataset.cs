@@ -6,12 +6,10 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using Jalmevik;
-using Jalmevik.Chrome;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using g;
 #region Additional Namespaces
-using Jalmevik.Controls;
-using Jalmevik.Maxshop;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Speech.Synthesis;
 using System.Speech.Recognition;

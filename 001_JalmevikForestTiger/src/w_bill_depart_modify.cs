@@ -1,12 +1,12 @@
 #define AJUST4all
 using System;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Linq;
 using System.Drawing;
-using MaxDBAccess;
-using MaxLibrary;
+using g;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

@@ -9,12 +9,9 @@ namespace Jalmevik.Forest.Tiger
 	using System.Text;
 	using System.Windows.Forms;
 	
-	using PowerBuilder;
 	using Sybase.DataWindow;
-	using Gob.Cef3.WinForms;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 	using g;
-	using Maxshop;
-	using Maxshop.Controls;
 
 	/// <summary>
 	/// 价格调整单

@@ -7,12 +7,9 @@ namespace Jalmevik.Forest.Tiger
 	using System.Text;
 	using System.Windows.Forms;
 	
-	using PowerBuilder;
 	using Sybase.DataWindow;
-	using Gob.Cef3.WinForms;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 	using g;
-	using Maxshop;
-	using Maxshop.Controls;
 
 	/// <summary>
 	/// 票据类单据

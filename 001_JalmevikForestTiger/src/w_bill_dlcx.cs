@@ -2,6 +2,7 @@
 using Sybase.DataWindow;
 using System;
 using System.Collections.Generic;
+using g;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

@@ -661,8 +661,8 @@ namespace Jalmevik.Forest.Tiger
                                     List<g.xdic> lstItems = this.zg.GetSQLJSon(str6) as List<g.xdic>;
                                     foreach (g.xdic xdic in lstItems)
                                     {
-                                        str2 = base.ForestJson.GetItem(xdic, "code");
-                                        str5 = base.ForestJson.GetItem(xdic, "price");
+                                        str2 = ForestJson.GetItem(xdic, "code");
+                                        str5 = ForestJson.GetItem(xdic, "price");
                                         if (str2 != string.Empty)
                                         {
                                             if (!base_function.IsNumber(str5))

@@ -6,13 +6,7 @@ namespace Jalmevik.Forest.Tiger {
 	using System.Text;
 	using System.Web;
 	using Sybase.DataWindow;
-	using Jalmevik.Forest.Tiger.Properties;
 	using Jalmevik.Forest.Tiger;
-	using API=Jalmevik.Forest.API.V50.API;
-	using g=Jalmevik.Forest.API.V50.DataBase.g;
-	using gw=Jalmevik.Forest.API.V50.API.gw;
-	using sql=System.Data.SqlClient;
-    using ga=Jalmevik.Forest.Tiger.gx.au;
 	/// <summary>
 	/// Bundle-promotion bill form. The header row in dw_1 is shared with the tree and footer views,
 	/// so edits to one show in all three.

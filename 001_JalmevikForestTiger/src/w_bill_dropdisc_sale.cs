@@ -2,11 +2,11 @@ namespace Jalmevik.Forest.Tiger
 {
     using g;
     using Sybase.DataWindow;
+    using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
     using System;
     using System.Collections.Generic;
     using System.Drawing;
     using System.Windows.Forms;
-    using Jalmevik.DataWindow.Controls;
 
     /// <summary>
     /// Commission-rate adjustment bill for consignment and leasing suppliers; each detail row

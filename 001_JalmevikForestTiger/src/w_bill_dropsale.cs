@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using Jalmevik.Forest.Tiger.Message;
 
 namespace Jalmevik.Forest.Tiger
 {

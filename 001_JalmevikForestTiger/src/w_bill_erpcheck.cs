@@ -3,10 +3,8 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using Sybase.DataWindow;
-using Quavebex.DataWindow.Translator;
-using Sybase.DataWindow.Web;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
-using g;	//引用公共函数
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -2,13 +2,13 @@ namespace Jalmevik.Forest.Tiger
 {
     using g;
     using Sybase.DataWindow;
+    using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
     using System;
     using System.Collections.Generic;
     using System.Drawing;
     using System.Linq;
     using System.Text;
     using System.Windows.Forms;
-    using Jalmevik.DataWindow.Controls;
 
     /// <summary>
     /// Online-shop price setting bill; each detail row shows this month's sales and the last online

@@ -1,6 +1,6 @@
 using System;
 using Sybase.DataWindow;
-using zg = g.ComponentX;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Windows.Forms;
 
 namespace Jalmevik.Forest.Tiger

@@ -1,10 +1,9 @@
 namespace Jalmevik.Forest.Tiger {
 	using System;
 	using System.Windows.Forms;
-	using Jalmevik.Data;
-	using Maxshop;
 
 	using Sybase.DataWindow;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 	/// <summary>
 	/// Window that registers one fee item for several suppliers; each detail row is one supplier,

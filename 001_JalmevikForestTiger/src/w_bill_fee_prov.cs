@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using g;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,10 +1,9 @@
 namespace Jalmevik.Forest.Tiger {
 	using System;
 	using System.Windows.Forms;
-	using Jalmevik.Data;
-	using Maxshop;
 
 	using Sybase.DataWindow;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 	/// <summary>
 	/// Window for special adjustments to supplier payables; each detail row is keyed by its code,

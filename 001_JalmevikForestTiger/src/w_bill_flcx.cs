@@ -4,11 +4,9 @@ using System.Linq;
 using System.Windows.Forms;
 
 using Sybase.DataWindow;
-using Quavebex.DataWindow.Translator;
-using Sybase.DataWindow.Web;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 using g;    //引用公共函数
-using Thd;   //第三方接口
 
 namespace Jalmevik.Forest.Tiger
 {

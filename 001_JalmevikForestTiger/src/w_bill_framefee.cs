@@ -2,11 +2,8 @@ using System;
 using System.Windows.Forms;
 
 using Sybase.DataWindow;
-using Quavebex.DataWindow.Translator;
-using Sybase.DataWindow.Web;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
-using g;    //引用公共函数
-using Thd;
 
 namespace Jalmevik.Forest.Tiger
 {

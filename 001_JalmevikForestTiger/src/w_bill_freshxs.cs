@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using gobject;
-using TelecomSoft.Zkit;
 namespace Jalmevik.Forest.Tiger
 {
-	using g = gobject.base_function;
-	using zg = gobject.jalmevik;
+	using static Jalmevik.Forest.Tiger.Program;
 	using Sybase.DataWindow;
 	/// <summary>
 	/// Bill form for time-slot pricing of fresh goods; dw_4 holds the time slots of the bill, dw_2
@@ -144,7 +141,7 @@ namespace Jalmevik.Forest.Tiger
 			ls_message = this.GetWindowConfig("", "freshxs_message", "message", "");
 			foreach (string item in ls_message.Split(','))
 			{
-				if (!g.IsNumber(item.Trim()))
+				if (!base_function.IsNumber(item.Trim()))
 					continue;
 				// Slot start is now plus the offset: at 09:15 with offset 3 it starts at 12:15.
 				// Every slot ends at 23:59:59 today.
@@ -310,7 +307,7 @@ namespace Jalmevik.Forest.Tiger
 						sql = string.Format("select sum(cur_stock.sum_cost) / sum(cur_stock.amount) from cur_stock,sys_depart " +
 							"where cur_stock.code='{0}' and cur_stock.depart=sys_depart.code and sys_depart.branch_id='{1}' having sum(cur_stock.amount)>0 ", code.Replace("'", "''"), (SYS.organ_code ?? string.Empty).Replace("'", "''"));
 						ls_amount = zg.GetSQLResult(sql).Replace("\r\n","").Replace("\n","");
-						if (ls_amount != string.Empty && g.IsNumber(ls_amount))
+						if (ls_amount != string.Empty && base_function.IsNumber(ls_amount))
 						{
 							costprice = Double.Parse(ls_amount);
 							if ((nature.IndexOf("联营") < 0) && (costprice > price))
@@ -357,7 +354,7 @@ namespace Jalmevik.Forest.Tiger
 							ls_amount = ForestJson.GetItem(item, "price");
 							if (code == string.Empty)
 								continue;
-							if (!g.IsNumber(ls_amount))
+							if (!base_function.IsNumber(ls_amount))
 								continue;
 							price = Double.Parse(ls_amount);
 							sql = string.Format("code='{0}'", code);

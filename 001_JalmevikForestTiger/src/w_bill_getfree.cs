@@ -3,7 +3,6 @@ namespace Jalmevik.Forest.Tiger
 	using System;
 	using System.Windows.Forms;
 	using Gob;
-	using Sybase.Windows.Automation;
 	using Sybase.DataWindow;
 	using System.Drawing.Printing;
 	using System.Runtime.InteropServices;

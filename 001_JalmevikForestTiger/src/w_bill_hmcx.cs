@@ -1,7 +1,8 @@
-namespace Jalmevik.Forest.Tiger { using static Jalmevik.Program; using static Jalmevik.Sys; using static Jalmevik.Forest.Bone;
+namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 	using System; using System.Collections; using System.Collections.Generic; using System.Windows.Forms; using System.Diagnostics;
-	using Sybase.DataWindow; using Jalmevik.Data; using Jalmevik.Forest.Data; using Jalmevik.Forest.Data.Trunk; using Jalmevik.FormJSon;
-	using CefSharp; using QRCoder;
+	using g;
+	using Sybase.DataWindow;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
     /// <summary>
     /// 会员特价购
     /// </summary>

@@ -4,8 +4,7 @@ namespace Jalmevik.Forest.Tiger
 	using System.Windows.Forms;
 	using System.Linq;
 	using Gob;
-	using Sybase.Windows.Automation;
-	using Sybase.DataWindow;
+	using g;
 	using System.Drawing.Printing;
 	using System.Collections.Generic;
 	

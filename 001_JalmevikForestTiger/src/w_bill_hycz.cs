@@ -9,11 +9,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
 
-using DevExpress.Spreadsheet;
-using DevExpress.XtraSpreadsheet;
-using DevExpress.Export;
 
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 using g;
 #endregion

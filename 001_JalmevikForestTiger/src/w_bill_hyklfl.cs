@@ -6,13 +6,10 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Jalmevik.Forest;
-using Jalmevik.Net;
-using Jalmevik.Data;
-using Jalmevik.Form;
-using Jalmevik.Print;
 using System.IO;
 using g;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

@@ -5,7 +5,7 @@ namespace Jalmevik.Forest.Tiger
 	using System.Data;
 	using System.Collections.Generic;
 	using Gob;
-	using Sybase.Windows.Automation;
+	using g;
 	using Sybase.DataWindow;
 	using System.Drawing.Printing;
 	using System.Text;

@@ -3,7 +3,7 @@ namespace Jalmevik.Forest.Tiger
 	using System;
 	using System.Windows.Forms;
 	using Gob;
-	using Sybase.Windows.Automation;
+	using g;
 	using Sybase.DataWindow;
 	using System.Drawing.Printing;
 	using System.Runtime.InteropServices;

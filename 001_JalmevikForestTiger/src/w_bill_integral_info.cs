@@ -3,8 +3,7 @@ namespace Jalmevik.Forest.Tiger
 	using System.Collections.Generic;
 	using System.Windows.Forms;
 	using Gob;
-	using Sybase.Windows.Automation;
-	using Sybase.DataWindow;
+	using g;
 	using System.Drawing.Printing;
 	// 积分设定
 	internal class w_bill_integral_info:w_bill_integral_set {

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using g;
 using Jalmevik;
-using System.MsgBox;
-using base_function;
-using DataWindowBrowser;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

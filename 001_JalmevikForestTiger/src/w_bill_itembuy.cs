@@ -1,7 +1,3 @@
-using DevExpress.XtraPrinting;
-using g;
-using Sybase.DataWindow;
-using SybaseDataStore;
 using System.Linq.Expressions;
 using System.Windows.Forms;
 using Jalmevik;

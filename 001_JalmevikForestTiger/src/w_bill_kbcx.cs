@@ -4,10 +4,8 @@ using System.Windows.Forms;
 using System.Drawing;
 using g;
 using Jalmevik;
-using System.MsgBox;
-using base_function;
-using DataWindowBrowser;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

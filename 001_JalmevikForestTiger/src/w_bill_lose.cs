@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using g;
 using Jalmevik;
-using base_function;
-using DataWindowBrowser;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -2,12 +2,10 @@ namespace Jalmevik.Forest.Tiger {
 	using System;
 	using System.Drawing;
 	using System.Windows.Forms;
-	using static Jalmevik.Program;
-	using static Jalmevik.Sys;
-	using static Jalmevik.Forest.Bone;
+	using g;
+	using static Jalmevik.Forest.Tiger.Program;
 	using Sybase.DataWindow;
-	using Jalmevik.Data;
-	using Jalmevik.Forest.Data;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
     /// <summary>
     /// 商品报损申请单

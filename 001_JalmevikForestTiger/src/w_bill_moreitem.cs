@@ -1,7 +1,5 @@
 namespace Jalmevik.Forest.Tiger
 {
-    using Sybase.DataWindow;
-    using Jalmevik.DataWindow.Controls;
 
     /// <summary>
     /// Product picking bill, reusing the stock-in bill behaviour with its own tables and

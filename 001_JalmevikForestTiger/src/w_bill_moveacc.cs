@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using g;
 using Jalmevik;
-using base_function;
-using System.MsgBox;
-using DataWindowBrowser;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Jalmevik;
-using PowerBuilder.DataWindow;
 
 namespace Jalmevik.Forest.Tiger// object: w_bill_moveerr
 {

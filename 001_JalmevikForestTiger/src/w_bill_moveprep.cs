@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using g;
 
 //订单票据：商品配送申请单
 namespace Jalmevik.Forest.Tiger {

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using g;
 
-using Jalmevik.Excel;
-using Jalmevik.NoName;
 using System.Web;
 using System.ServiceProcess;
 
-using Jalmevik.ToolsEx;
 using System.Collections;
 
 namespace Jalmevik.Forest.Tiger

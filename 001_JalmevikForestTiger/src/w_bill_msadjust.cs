@@ -4,9 +4,6 @@ using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using Jalmevik;
-using PowerBuilder.DataWindow;
-using Jalmevik.Controls;
-using g = Solbevik.Booster;
 using Sybase.DataWindow;
 using System.Linq;
 

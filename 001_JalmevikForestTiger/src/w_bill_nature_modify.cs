@@ -4,15 +4,9 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
-using DevExpress.XtraSpreadsheet.Model;
-using DevExpress.Spreadsheet;
-using DevExpress.XtraRichEdit.API.Native;
-using FastReport.Utils;
 using g;
-using zGraphics;
-using WareHouse;
-using Sybase.Base;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Text;
 using Sybase.DataWindow; 
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Linq; 
 using g;
 

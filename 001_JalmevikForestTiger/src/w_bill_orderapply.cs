@@ -1,11 +1,5 @@
 using System.Windows.Forms;
 using Jalmevik.Forest;
-using Jalmevik.Net;
-using Jalmevik.Data;
-using Jalmevik.Form;
-using Jalmevik.Print;
-using g;
-using Sybase.DataWindow;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

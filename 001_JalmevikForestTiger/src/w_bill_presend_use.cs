@@ -1,26 +1,13 @@
 using System.Windows.Forms;
 
-using FastReport;
-using FastReport.Utils;
-using g  = Jalmevik.Framework.Helper.Tools.CLRHelper.GenericHelper;
 using System.Drawing;
-using Jalmevik.Framework.Helper.Tools.CLRHelper;
 using Gob;
-using Maxshop.Client;
 using System.Web;
-using Maxshop.WCR.Controls;
-using Maxshop.WCR;
 using System.Speech.Synthesis;
-using Jalmevik.Framework;
-using Maxshop.Misc;
 using System.ServiceProcess;
-using Maxshop;
-using DevExpress.XtraSpreadsheet;
-using DevExpress.Spreadsheet.Functions;
 
 using System.Data.Sql;
 using Jalmevik;
-using GIT;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -4,10 +4,8 @@ using System.Linq.Expressions;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using Jalmevik.Forest;
-using g = Jalmevik.Forest;
-using Jalmevik.Framework;
-using Jalmevik.Hortense;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

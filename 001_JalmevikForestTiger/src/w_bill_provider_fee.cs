@@ -1,6 +1,5 @@
 namespace Jalmevik.Forest.Tiger
 {
-    using Sybase.DataWindow;
     using System.Windows.Forms;
     internal class w_bill_provider_fee : w_basic_bill
     {

@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Sybase.DataWindow;
 using Jalmevik.Forest;
-using g = Jalmevik.Forest;
-using Jalmevik.Framework;
-using Jalmevik.Hortense;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

@@ -11,17 +11,8 @@ using System.Windows.Forms;
 
 using g;
 
-using Printer = System.Drawing.Printing.PrinterSettings;
 
-using DataTable = System.Data.DataTable;
-using Font = System.Drawing.Font;
 
-using DevExpress.Spreadsheet;
-using DevExpress.XtraSpreadsheet;
-using DevExpress.Export;
-using DevExpress.XtraRichEdit;
-using DevExpress.Data;
-using DevExpress.Office.Utils;
 
 using Sybase.DataWindow;
 

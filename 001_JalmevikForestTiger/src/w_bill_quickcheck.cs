@@ -1,8 +1,5 @@
-using DevExpress.XtraPrinting;
 using g;
-using Maxshop.Controls;
 using Sybase.DataWindow;
-using SybaseDataStore;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

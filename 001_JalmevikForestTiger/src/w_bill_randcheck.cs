@@ -1,5 +1,4 @@
 using System;
-using Sybase.DataWindow;
 using System.Windows.Forms;
 
 namespace Jalmevik.Forest.Tiger

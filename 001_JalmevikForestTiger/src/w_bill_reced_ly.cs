@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using Jalmevik.Forest;
 
 namespace Jalmevik.Forest.Tiger

@@ -1,4 +1,3 @@
-using Sybase.DataWindow;
 using Jalmevik.Forest;
 
 namespace Jalmevik.Forest.Tiger

@@ -2,8 +2,8 @@ namespace Jalmevik.Forest.Tiger
 {
     using System;
     using System.Windows.Forms;
-    using Maxshop;
     using Sybase.DataWindow;
+    using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
     /// <summary>
     /// Goods-receipt form for serialised items. Enter on an empty last line copies the item from
@@ -67,7 +67,7 @@ namespace Jalmevik.Forest.Tiger
                         this.dw_2.SetItemString(this.dw_2.RowCount, "corpid", SYS.corpid);
                         // Moving down adds a fresh row, and focus goes back to its barcode for the
                         // next scan.
-                        this.base_function.KeyPress("down");
+                        base_function.KeyPress("down");
                         this.dw_2.SetColumn("barcode");
                     }
                 }

@@ -2,8 +2,6 @@ namespace Jalmevik.Forest.Tiger
 {
     using System;
     using System.Windows.Forms;
-    using Maxshop;
-    using Sybase.DataWindow;
     using System.Speech.Synthesis;
     using System.Media;
     using System.Security.Cryptography;

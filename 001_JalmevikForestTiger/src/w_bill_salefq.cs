@@ -5,14 +5,7 @@ using System.Linq;
 using System.Data;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
-using DevExpress.XtraSpreadsheet.Model;
-using DevExpress.Spreadsheet;
-using DevExpress.XtraRichEdit.API.Native;
-using FastReport.Utils;
 using g;
-using zGraphics;
-using WareHouse;
-using Sybase.Base;
 using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger

@@ -12,7 +12,6 @@ using System.IO.Ports;
 using Sybase.DataWindow;
 using System.Speech.Synthesis;
 using Jalmevik.Forest.Maxpos;
-using FastReport;
 
 namespace Jalmevik.Forest.Tiger
 {
@@ -893,7 +892,7 @@ namespace Jalmevik.Forest.Tiger
                     List<xdic> lt_rows = zg.GetSQLJSon(ls_billid) as List<xdic>;
                     if (lt_rows != null && lt_rows.Count > 0)
                         lt_rs.AddRange(lt_rows);
-                    w_choose = new Jalmevik.Forest.Maxpos.w_basic_choose();
+                    w_choose = new w_basic_choose();
                     w_choose.is_LibraryList = is_LibraryList;
                     w_choose.dwobject = "dw_sales_list";
                     w_choose.Tag = lt_rs;

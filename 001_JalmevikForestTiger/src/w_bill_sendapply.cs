@@ -7,8 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using Jalmevik.FWS;
-using g = global;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 namespace Jalmevik.Forest.Tiger
 {

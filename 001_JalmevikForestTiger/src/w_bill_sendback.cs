@@ -1,8 +1,6 @@
 using Sybase.DataWindow;
 using System;
 using System.Windows.Forms;
-using Jalmevik.FWS;
-using g = global;
 
 namespace Jalmevik.Forest.Tiger
 {

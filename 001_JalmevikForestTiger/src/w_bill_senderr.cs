@@ -3,16 +3,14 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Data;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using g;
 
-using Jalmevik.Excel;
-using Jalmevik.NoName;
 using System.Linq;
 using System.Text;
 using System.Web;
 using System.ServiceProcess;
 
-using Jalmevik.ToolsEx;
 
 namespace Jalmevik.Forest.Tiger
 {

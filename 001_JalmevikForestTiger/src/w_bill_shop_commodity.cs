@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

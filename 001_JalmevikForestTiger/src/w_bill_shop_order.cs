@@ -1,9 +1,6 @@
 using System.Runtime.Remoting;
 using System.Windows.Forms;
 using static Jalmevik.NoName;
-using static Jalmevik.Helper;
-using g;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

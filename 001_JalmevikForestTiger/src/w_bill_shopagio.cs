@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Data;
 using g;
-using Jalmevik.Forest.Controls;
 
 
 namespace Jalmevik.Forest.Tiger

@@ -1,12 +1,13 @@
 namespace Jalmevik.Forest.Tiger
 {
     using Sybase.DataWindow;
+    using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
     using System;
     using System.Collections.Generic;
     using System.Windows.Forms;
     using System.Data.Common;
     using Jalmevik;
-    using Ixtabex.Library;
+    using g;
     using System.Dynamic;
     using System.Linq.Expressions;
     using System.Linq;

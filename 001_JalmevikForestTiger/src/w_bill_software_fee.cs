@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Jalmevik.Forest.Common;
 using Sybase.DataWindow;
 using MsgBox = System.MsgBox;
 

@@ -5,8 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 using g;
 using Sybase.DataWindow;
-using WeifenLuo.WinFormsUI.Docking;
-using zoodb;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -5,8 +5,10 @@ namespace Jalmevik.Forest.Tiger
 	using System.Data;
 	using System.Text;
 	using System.Windows.Forms;
+	using g;
 	using Jalmevik;
 	using Sybase.DataWindow;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 	/// <summary>
 	/// Spend-and-save promotion setup by product category. It reuses the salefq header and detail

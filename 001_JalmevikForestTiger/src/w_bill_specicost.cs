@@ -1,12 +1,13 @@
 namespace Jalmevik.Forest.Tiger
 {
     using Sybase.DataWindow;
+    using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
     using System;
     using System.Collections.Generic;
     using System.Data;
     using System.Windows.Forms;
     using Jalmevik;
-    using Ixtabex.Library;
+    using g;
     using Microsoft.VisualBasic;
     using System.Linq;
  
@@ -129,7 +130,7 @@ namespace Jalmevik.Forest.Tiger
             }
             return _txt;
         }
-        public override Ixtabex.Library.xdic NewRequestJson(string as_type = "",Ixtabex.Library.xdic js=null)
+        public override g.xdic NewRequestJson(string as_type = "",g.xdic js=null)
         {
             js = base.NewRequestJson(as_type);
             // Every request from this window asks for provider control.

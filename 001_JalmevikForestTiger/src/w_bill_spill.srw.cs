@@ -1,7 +1,5 @@
 using System;
-using Sybase.DataWindow;
 using System.Windows.Forms;
-using Maxmis;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -2,8 +2,7 @@ using System;
 using System.Web;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using FastReport;
-using FastReport.Data;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using g;
 
 namespace Jalmevik.Forest.Tiger

@@ -5,8 +5,10 @@ namespace Jalmevik.Forest.Tiger
 	using System.Data;
 	using System.Linq;
 	using System.Windows.Forms;
+	using g;
 	using Jalmevik;
 	using Sybase.DataWindow;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 	/// <summary>
 	/// Standing stock settings per store. For each product it records current and new minimum

@@ -8,14 +8,9 @@ using Sybase.DataWindow;
 using System.Data.OleDb;
 using System.Data.Odbc;
 using System.Collections;
-using Maxshop;
-using Maxshop.Controls;
 using Jalmevik.Forest.Tiger;
 using Jalmevik;
 using g;
-using FR;
-using DevExpress.Spreadsheet;
-using DevExpress.XtraSpreadsheet;
 
 namespace Jalmevik.Forest.Tiger
 {

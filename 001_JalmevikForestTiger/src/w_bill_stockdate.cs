@@ -1,7 +1,5 @@
 using System.Net.Sockets;
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,7 +1,7 @@
-namespace Jalmevik.Forest.Tiger { using static Jalmevik.Program; using static Jalmevik.Sys; using static Jalmevik.Forest.Bone;
+namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 	using System; using System.Collections; using System.Drawing; using System.Windows.Forms; using System.Diagnostics;
-	using Sybase.DataWindow; using Jalmevik.Data; using Jalmevik.Forest.Data; using Jalmevik.Forest.Data.Trunk; using Jalmevik.FormJSon;
-	using CefSharp; using QRCoder;
+	using g;
+	using Sybase.DataWindow;
     /// <summary>
     /// 商品库存修正
     /// </summary>

@@ -2,7 +2,6 @@ using System;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using g;
 
 
 namespace Jalmevik.Forest.Tiger

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

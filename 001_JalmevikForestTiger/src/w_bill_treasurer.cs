@@ -157,7 +157,7 @@ namespace Jalmevik.Forest.Tiger
                                     MsgBox.ShowError("暂时未开通此单据的取消记帐功能!", new object[0]);
                                     continue;
                             }
-                            this.u_infobox.setinfo("正在记帐：" + id);
+                            u_infobox.setinfo("正在记帐：" + id);
                             // Each argument is a single-quoted literal run through uf_sqlvalue.
                             // s_proc is not quoted, so it must stay one of the fixed names chosen
                             // by the switch above.
@@ -187,7 +187,7 @@ namespace Jalmevik.Forest.Tiger
             }
             finally
             {
-                this.u_infobox.setinfo("");
+                u_infobox.setinfo("");
                 this.dw_report.SetRedrawOn();
             }
             // This returns true even when a procedure failed. The failure is reported only by the
@@ -305,7 +305,7 @@ namespace Jalmevik.Forest.Tiger
                             // message.
                             continue;
                     }
-                    this.u_infobox.setinfo("正在记帐：" + id);
+                    u_infobox.setinfo("正在记帐：" + id);
                     string ssql = string.Format("execute {0} '{1}','{2}','{3}' ", new object[] { s_proc, uf_sqlvalue(corpid), uf_sqlvalue(id), uf_sqlvalue(op_name) });
                     if (!this.zg.ExecuteProc(ssql))
                     {
@@ -325,7 +325,7 @@ namespace Jalmevik.Forest.Tiger
             }
             finally
             {
-                this.u_infobox.setinfo("");
+                u_infobox.setinfo("");
                 this.dw_report.SetRedrawOn();
             }
             return true;

@@ -1,7 +1,7 @@
 namespace Jalmevik.Forest.Tiger
 {
     using g;
-    using Sybase.DataWindow;
+    using System;
     using System.Collections.Generic;
     using System.Windows.Forms;
 
@@ -109,7 +109,7 @@ namespace Jalmevik.Forest.Tiger
                             MsgBox.ShowError("暂时未开通此单据的取消记帐功能!", new object[0]);
                             continue;
                     }
-                    this.u_infobox.setinfo("正在记帐：" + id);
+                    u_infobox.setinfo("正在记帐：" + id);
                     string ssql = string.Format("execute {0} '{1}','{2}','{3}' ", new object[] { s_proc, uf_sqlvalue(corpid), uf_sqlvalue(id), uf_sqlvalue(op_name) });
                     if (!this.zg.ExecuteProc(ssql))
                     {
@@ -127,7 +127,7 @@ namespace Jalmevik.Forest.Tiger
             }
             finally
             {
-                this.u_infobox.setinfo("");
+                u_infobox.setinfo("");
                 this.dw_report.SetRedrawOn();
             }
             return true;

@@ -53,9 +53,7 @@ using Sybase.DataWindow;
 using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 
-using Pub.basic;
 
-using Pub.gui;
 
 #endregion
 

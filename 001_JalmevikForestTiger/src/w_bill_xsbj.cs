@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using dw = Sybase.DataWindow;
-using nn = Jalmevik.NoName;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

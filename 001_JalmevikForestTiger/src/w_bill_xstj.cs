@@ -1,6 +1,4 @@
-using Fan;
 using g;
-using Maxis;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -6,10 +6,7 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using g;
-using Jalmevik.Forest.Benly;
-using Jalmevik.Forest.Amanda;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,12 +1,10 @@
 using System;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
-using Sybase.DataWindow;
 using System.Web;
 using Microsoft.Win32;
 
 
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -4,9 +4,6 @@ namespace Jalmevik.Forest.Tiger {
 	using System.Text;
 	using System.Windows.Forms;
 
-	using Jalmevik.Data;
-	using Maxshop;
-	using Sybase.DataWindow;
 
 	/// <summary>
 	/// Window for contract fees that adds a setting for the fee charged when a new product is

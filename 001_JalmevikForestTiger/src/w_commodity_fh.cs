@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using Jalmevik.Net;
 using g;
 
 namespace Jalmevik.Forest.Tiger

@@ -1,9 +1,5 @@
-using Sybase.PowerBuilder.DataWindow;
-using Sybase.PowerBuilder.DataWindow.Win;
 using Jalmevik;
-using Maxshop;
 using Sybase.DataWindow;
-using Forest;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Drawing2D;

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
-using Sybase.DataWindow;
 using g;
 
 namespace Jalmevik.Forest.Tiger

@@ -3,7 +3,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,12 +1,11 @@
 using Microsoft.VisualBasic;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Text;
-using Maxshop.Controls;
-using PdfiumViewer;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -2,9 +2,6 @@ using Microsoft.VisualBasic;
 using Sybase.DataWindow;
 using System.Drawing;
 using System.Windows.Forms;
-using Maxshop.Controls;
-using PdfiumViewer;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

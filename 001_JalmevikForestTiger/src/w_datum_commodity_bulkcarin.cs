@@ -1,9 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Maxshop.Controls;
 using Sybase.DataWindow;
-using g;
 using Jalmevik.Forest.Tiger;
 
 namespace Jalmevik.Forest.Tiger

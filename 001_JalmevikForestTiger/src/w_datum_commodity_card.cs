@@ -1,4 +1,3 @@
-using g;
 using System.Windows.Forms;
 using Jalmevik.Forest.Tiger;
 using System.Text;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Jalmevik.Forest.Tiger;
 using System.Text;
 using System;
-using Jalmevik.Bird;
 using System.Drawing;
 using Sybase.DataWindow;
 namespace Jalmevik.Forest.Tiger

@@ -1,4 +1,3 @@
-using g;
 using System;
 using System.Text;
 using Sybase.DataWindow;

@@ -1,13 +1,12 @@
 using Microsoft.VisualBasic;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Data;
 using System.Text;
-using Maxshop.Controls;
-using PdfiumViewer;
 using g;
 
 namespace Jalmevik.Forest.Tiger

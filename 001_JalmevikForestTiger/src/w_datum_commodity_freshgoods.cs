@@ -1,4 +1,3 @@
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

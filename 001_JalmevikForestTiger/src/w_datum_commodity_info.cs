@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Jalmevik.Bird;
-using Jalmevik.DotNet;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,8 +1,5 @@
 namespace Jalmevik.Forest.Tiger
 {
-    using DataWindow;
-    using Maxshop;
-    using Maxshop.Controls;
     using Sybase.DataWindow;
     using System;
     using System.Collections.Generic;
@@ -14,7 +11,6 @@ namespace Jalmevik.Forest.Tiger
     using System.Threading;
     using System.Windows.Forms;
     using System.Windows.Forms.DataVisualization.Charting;
-    using DevExpress.Data;
     using System.ComponentModel;
     using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 

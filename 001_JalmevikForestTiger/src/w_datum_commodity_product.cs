@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Jalmevik.DataWindow;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Windows.Forms;
-using Jalviza.Controls;
-using Jalmevik.Controls;
 using System.Drawing;
-using Jalviza.WeighDataBinding;
-using Jalviza.WeighControl;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Runtime.InteropServices;
 namespace Jalmevik.Forest.Tiger

@@ -16,8 +16,7 @@ using System.Xml.XPath;
 using System.Runtime.InteropServices;
 
 using g;
-using zg = Jalmevik.PubFunction;
-using n_httpobject = JalmevikObject.n_http_object;
+using static Jalmevik.Forest.Tiger.Program;
 
 namespace Jalmevik.Forest.Tiger {
 	/// <summary>

@@ -6,12 +6,11 @@ using System.ComponentModel;
 using System.Text;
 using System.IO;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Data;
 using System.Linq;
 using Jalmevik;
-using Jalmevik.XForest;
-using Jalmevik.Zoocube.Damon;
-using Jalmevik.ClientLibary;
+using g;
 using Jalmevik.Forest.Maxpos;
 
 namespace  Jalmevik.Forest.Tiger

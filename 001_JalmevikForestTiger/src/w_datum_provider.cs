@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using Sybase.DataWindow;
-using ForestJson = g.JSON;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Text;
 using System.Windows.Forms;
 using System.Data;
-using System.MsgBox;
 using System.IO;
 using System.Web;
-using OfficeComponent;
 using System;
-using base_function = System.MsgBox.CommonFunction;
 using System.Drawing;
 using Jalmevik.Forest;
 

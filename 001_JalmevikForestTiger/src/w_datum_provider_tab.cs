@@ -1,8 +1,4 @@
-using Sybase.DataWindow;
 using System.Windows.Forms;
-using System.MsgBox;
-using base_function = System.MsgBox.CommonFunction;
-using ForestJson = g.JSON;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,4 +1,3 @@
-using Maxshop;
 using Sybase.DataWindow;
 using System;
 using System.Collections.Generic;

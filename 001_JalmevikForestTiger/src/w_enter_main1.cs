@@ -1,9 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Jalmevik.Forest.OwnerHotel;
-using Jalmevik.Forest.Work;
-using DevExpress.XtraSpreadsheet.Menu;
-using QRCoder;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,18 +1,5 @@
-using Maxshop.Data;
 using System;
 
-using DB = Maxshop.Data.DB;
-using Maxshop.Repertoire.Staff;
-using Maxshop;
-using Maxshop.Book.Data;
-using Maxshop.Repertoire.Lookup;
-using Jalmevik.Common;
-using Maxshop.Data.Report;
-using Maxshop.Repertoire.Commodity;
-using Maxshop.Repertoire.Client;
-using Maxshop.Business.Book;
-using Maxshop.Controls.ReceiptPrint;
-using Maxshop.Controls;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -4,7 +4,6 @@ namespace Jalmevik.Forest.Tiger
 	using Sybase.DataWindow;
 	using System.Windows.Forms;
 	using System.Drawing;
-	using FR;
 	
 	internal class w_feeitem_set : w_basic_zgreport
 	{

@@ -6,6 +6,7 @@ using System.Data;
 using System.ComponentModel;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Windows.Forms;
+using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,13 +1,9 @@
-using DataWindow;
-using Forest;
-using g=Jalmevik.Forest.Gecco;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using Maxshop;
 using System.Drawing;
 using System.Data;
 
@@ -182,7 +178,7 @@ namespace Jalmevik.Forest.Tiger
             bool ln_row = false;
             this.IsSysEvent = true;
             if (this.iShowtips)
-                this.u_infobox.setinfo("正在连接服务器查询数据，请稍候......");
+                u_infobox.setinfo("正在连接服务器查询数据，请稍候......");
             try
             {
                 this.IsAppEvent = true;
@@ -192,7 +188,7 @@ namespace Jalmevik.Forest.Tiger
             {
                 throw new Exception(this.WindowName + "\r\n" + ex.Message + "\r\n" + ex.StackTrace);
             }
-            this.u_infobox.setinfo("");
+            u_infobox.setinfo("");
             return ln_row;
         }
 

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.Collections.Generic;
 using Sybase.DataWindow;
-using Jalmevik.Reman;
 
 
 #endregion

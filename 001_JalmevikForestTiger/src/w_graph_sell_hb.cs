@@ -3,44 +3,14 @@ using System.Windows.Forms;
 using System.Linq;
 
 using Jalmevik;
-using Jalmevik.WindowsBase;
-using Jalmevik.Forest.Cotton.Classic;
-using Jalmevik.Forest.Cotton;
-using Sybase.DataWindow;
-using Jalmevik.PRTk;
 using System.Text;
 using g;
-using Jalmevik.Forest.Magpie;
-using Jalmevik.Forest.Oak;
 using System.Windows.Forms.DataVisualization.Charting;
-using System.Forest.Tiger;
-using Jalmevik.Forest.Marsh.Basic;
-using Forest.Marsh.UI;
-using Forest.Marsh.Http;
-using Jalmevik.Forest.Marsh.Aop;
-using Jalmevik.Hawk.Peanut;
-using GS.SOAP;
-using Jalmevik.Forest.Marsh;
-using Jalmevik.Forest.Burn;
-using Jalmevik.Forest.Oleaster;
-using Jalmevik.David;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraPrintingLinks;
-using Jalmevik.Forest.Spruce;
 using System.Data;
 using System.Data.OleDb;
-using System.Forest.Palm;
 using System.Drawing.Printing;
-using ZFW;
 using System.Linq.Expressions;
-using Jalmevik.Forest.Magpie.Syrupy;
 using System.IO.Compression;
-using Maxshop.Tiger;
-using System.WindowsBase;
-using Jalmevik.Forest.Stem;
-using GS.SocketClient;
-using Jalmevik.Forest.Rootlet;
-using Jalmevik.Laurel;
 
 
 namespace Jalmevik.Forest.Tiger

@@ -1,13 +1,9 @@
-using DataWindow;
-using Forest;
-using g=Jalmevik.Forest.Gecco;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using Maxshop;
 using System.Drawing;
 using System.Data;
 

@@ -4,15 +4,11 @@ using System.Data;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using g;
 using System.Reflection;
-using Jalmevik.Phoenix;
-using Cyber.ERP;
-using ForestEditor;
 using System.Linq.Expressions;
 using System.Windows.Forms.DataVisualization.Charting;
 
@@ -92,9 +88,9 @@ namespace Jalmevik.Forest.Tiger
 			string ls_startdate=string.Format("{0:d}",dt.AddDays(-1));
 			string ls_enddate=string.Format("{0:d}",dt.AddDays(-1));
             
-			this.ForestJson.SetItem(qs,"startdate",ls_startdate);
-			this.ForestJson.SetItem(qs,"enddate",ls_enddate);
-			this.ForestJson.SetItem(qs,"item","大类");
+			ForestJson.SetItem(qs,"startdate",ls_startdate);
+			ForestJson.SetItem(qs,"enddate",ls_enddate);
+			ForestJson.SetItem(qs,"item","大类");
 			
 			this.ue_query(qs);
         }

@@ -5,7 +5,7 @@ using System.Windows.Forms.DataVisualization.Charting;
 using System.Data;
 using System.Windows.Forms;
 using System.Drawing;
-using Jalmevik.NoName;
+using g;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Microsoft.VisualBasic;
 using System.Text;
-using Sybase.DataWindow;
 using g;
 using System.Drawing;
 using System.Windows.Forms.DataVisualization.Charting;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using WinFormExtension;
 using g;
 using Jalmevik;
 

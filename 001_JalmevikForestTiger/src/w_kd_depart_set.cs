@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using Jalmevik.Forest.Tiger;
 namespace Jalmevik.Forest.Tiger
 {

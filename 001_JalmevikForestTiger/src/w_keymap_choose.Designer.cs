@@ -1,7 +1,4 @@
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using Jalviza;
-using Jalviza.Win;
 
 namespace Jalmevik.Forest.Tiger
 {

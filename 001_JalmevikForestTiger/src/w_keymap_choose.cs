@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using g;
 
 using Sybase.DataWindow;
-using Jalviza;
-using Jalviza.Win;
 
 
 namespace Jalmevik.Forest.Tiger

@@ -7,8 +7,8 @@ using System.Windows.Forms;
 using g;
 
 using Sybase.DataWindow;
-using Jalviza;
-using Jalviza.Win;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
+using ItemChangedEventHandler = Sybase.DataWindow.ItemChangedEventHandler;
 using System.IO;
 
 namespace Jalmevik.Forest.Tiger

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using Jalmevik.ChromeTab;
-using Jalmevik.g;
-using Jalmevik.SQLServer;
 
 namespace Jalmevik.Forest.Tiger
 {

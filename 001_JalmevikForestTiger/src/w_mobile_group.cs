@@ -5,8 +5,8 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using Jalmevik;
-using Jalmevik.Forest.Cuckoo;
 using g;
 
 namespace Jalmevik.Forest.Tiger

@@ -13,23 +13,7 @@ using System.Windows.Forms.Layout;
 using Sybase.DataWindow;
 using System.Data.Odbc;
 using g;
-using im;
-using n;
-using modmessagebox;
-using modfunction;
-using modsingle;
-using modWinProcess;
-using FastReport;
-using FastReport.Table;
-using OfficeComponent;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraRichEdit;
-using DevExpress.XtraSpreadsheet;
-using DevExpress.Spreadsheet.Export.Xlsx;
-using DevExpress.Compression;
 using Jalmevik;
-using Jalmevik.Function;
-using Maxshop.WebComponent;
 
 
 namespace Jalmevik.Forest.Tiger

@@ -7,13 +7,9 @@ using System.Windows.Forms;
 using System.Data;
 using System.IO.Ports;
 using System.Net.Sockets;
-using Sybase.DataWindow.Util;
-using StreamExecution;
-using Newtonsoft.Json.Linq;
-using uDataWindow;
-using tts;
 using Jalmevik;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using Jalmevik.Forest.Tiger;
 
 namespace Jalmevik.Forest.Tiger

@@ -1,24 +1,8 @@
 using System;
 using System.Windows.Forms;
 using Jalmevik;
-using Jalmevik.WindowsBase;
-using Jalmevik.Forest.Cotton.Classic;
-using Jalmevik.Forest.Cotton;
-using Sybase.DataWindow;
-using Jalmevik.PRTk;
-using Jalmevik.Forest.Magpie;
-using Jalmevik.Forest.Oak;
-using Jalmevik.Forest.Marsh.Basic;
-using Forest.Marsh.Http;
-using Jalmevik.Forest.Tiger.Graph;
-using Maxshop.Tiger;
-using Jalmevik.Forest.Marsh;
-using Jalmevik.Forest.Burn;
-using Jalmevik.Forest.Oleaster;
-using GS.SOAP;
+using g;
 using System.IO.Compression;
-using System.Forest.Palm;
-using Jalmevik.David;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

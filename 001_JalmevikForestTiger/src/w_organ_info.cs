@@ -9,12 +9,10 @@ using System.Text;
 using System.Windows.Forms;
 
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 using g;
-using Maxis.Report07;
 using Jalmevik;
-using Maxshop;
-using Maxshop.Mobile.Yendi;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -7,11 +7,6 @@ using System.Speech.Synthesis;
 
 using g;
 
-using MW;
-using u_ds;
-using u_dw;
-using w;
-using m;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System.Drawing;
 
-using n_dwobject;
 
 using Jalmevik.Forest;
 

@@ -8,32 +8,13 @@ using System.Text;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 
-using Sybase.DataWindow;
-using BelsavioForest;
 
-using ZLIB_WRAPPER;
 
-using n_cst_res;
-using n_cst_messagebox;
-using n_cst_filesrvwin;
-using n_cst_ToolUpdate;
-using n_cst_datetime;
-using n_cst_string;
-using n_cst_filetransfer;
-using n_cst_calc;
-using n_cst_setsql;
-using cn;
-using gc = cn.globalClass;
 
-using cst = Jalmevik.Maxshop.clsHGdefine.cst;
-using ajson = clsHGdefine.AppJson;
-using g=Jalmevik.NoName;
-using dwo = Sybase.DataWindow.DataWindowObject;
 
 namespace Jalmevik.Forest.Tiger
 {
 	using Jalmevik;
-	using Jalmevik.Maxshop;
 
     class w_payment_feeset : w_basic_zgreport
     {
@@ -142,7 +123,7 @@ namespace Jalmevik.Forest.Tiger
                 json = ForestJson.to_result(mylist, "ALL");
                 // The lookup file is written per company and overwritten each time, before the
                 // dialog opens, whether or not the user saves.
-                path = g.ApplicationPath + "\\temp\\"+SYS.corpid+"_d_dddw_data\\";
+                path = NoName.ApplicationPath + "\\temp\\"+SYS.corpid+"_d_dddw_data\\";
                 if(!Directory.Exists(path)) Directory.CreateDirectory(path);
                 path+="d_dddw_payment_class.txt";
                 File.WriteAllText(path, json);

@@ -5,10 +5,6 @@ using System.Text;
 using System.Speech.Synthesis;
 
 using g;
-using u_ds;
-using u_dw;
-using w;
-using m;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

@@ -4,12 +4,6 @@ using System.Threading;
 using System.IO;
 using System.Windows.Forms;
 
-using Jalmevik.Widget;
-using Jalmevik.Action;
-using Jalmevik.Global;
-using Sybase.DataWindow;
-using Sybase.DataWindow.Web;
-using Sybase.DataWindow.Validation;
 using g;
 
 namespace Jalmevik.Forest.Tiger

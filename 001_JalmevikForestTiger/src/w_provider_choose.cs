@@ -11,7 +11,6 @@ using g;
 using Jalmevik;
 using Sybase.DataWindow;
 using System.Collections;
-using Jalmevik.IBPS;
 
 namespace Jalmevik.Forest.Tiger
 {

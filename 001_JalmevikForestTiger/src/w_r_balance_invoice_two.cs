@@ -5,7 +5,6 @@ using g;
 using System.Windows.Forms;
 using System.Drawing;
 using Sybase.DataWindow;
-using n_dwobject;
 
 namespace Jalmevik.Forest.Tiger
 {

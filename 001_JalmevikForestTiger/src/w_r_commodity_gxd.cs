@@ -1,8 +1,6 @@
 namespace Jalmevik.Forest.Tiger
 {
-    using g;
     using System.Windows.Forms;
-    using Sybase.DataWindow;
     using System.Drawing;
 
     /// <summary>

@@ -3,7 +3,6 @@ using System.Data;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 
 
 namespace Jalmevik.Forest.Tiger

@@ -5,7 +5,6 @@ using System.Text;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using g;
 
 namespace Jalmevik.Forest.Tiger

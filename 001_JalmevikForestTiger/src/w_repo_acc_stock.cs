@@ -6,9 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using Jalmevik.FWS;
 using System.Text.RegularExpressions;
-using QRCoder;
 using System.Drawing.Imaging;
 using g;
 namespace Jalmevik.Forest.Tiger

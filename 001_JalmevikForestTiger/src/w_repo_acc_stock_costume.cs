@@ -6,10 +6,8 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
-using Forestobjects;
 using Sybase.DataWindow;
 
-using Jalmevik.FWS;
 
 using g;
 

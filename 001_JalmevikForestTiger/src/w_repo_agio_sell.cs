@@ -1,4 +1,3 @@
-using Jalmevik.Forest.Basic;
 
 namespace Jalmevik.Forest.Tiger
 {

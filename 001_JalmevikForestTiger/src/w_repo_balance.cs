@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Linq;
 using System.ServiceProcess;
-using g = Jalmevik.NoName;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

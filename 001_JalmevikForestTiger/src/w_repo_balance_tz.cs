@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using System.ServiceProcess;
-using g = Jalmevik.NoName;
 using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
@@ -140,12 +139,12 @@ namespace Jalmevik.Forest.Tiger
                 if (ls_title != string.Empty) MessageBox.Show(ls_title, "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
-            string path = g.ApplicationPath + "\\RepoPrint\\";
+            string path = NoName.ApplicationPath + "\\RepoPrint\\";
             if (this.dw_main == null) return false;
             if (!this.dw_main.IsValid) return false;
             if (!System.IO.Directory.Exists(path)) System.IO.Directory.CreateDirectory(path);
             // Millisecond timestamp keeps the file name distinct per print.
-            ls_filename = string.Format(g.ApplicationPath + "\\RepoPrint\\{0}.psr", System.DateTime.Now.ToString("yyyyMMddHHmmssfff"));
+            ls_filename = string.Format(NoName.ApplicationPath + "\\RepoPrint\\{0}.psr", System.DateTime.Now.ToString("yyyyMMddHHmmssfff"));
             dw_print.SetRedrawOff();
             this.dw_print.DataWindowObject = "dw_repo_balance_tz";
             this.dw_print.Reset();

@@ -1,11 +1,7 @@
 using System.Windows.Forms;
 using System.Collections.Generic;
-using g = Jalmevik.NoName;
 using System.Drawing;
 using System.Drawing.Printing;
-using Sybase.DataWindow;
-using Jalmevik.Bases;
-using Sybase.Collections;
 using Microsoft.Win32;
 
 namespace Jalmevik.Forest.Tiger

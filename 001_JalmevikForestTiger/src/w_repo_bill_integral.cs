@@ -2,12 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using Sybase.DataWindow;
-using Sybase.DataWindow.Web;
 using System.ServiceProcess;
-using n_dwobject;
 
-using g=Jalmevik.Forest.Tiger;
 
 namespace Jalmevik.Forest.Tiger
 {

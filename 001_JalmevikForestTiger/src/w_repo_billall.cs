@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Linq;
 using System.Drawing;
 using System.ServiceProcess;
-using g = Jalmevik.NoName;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

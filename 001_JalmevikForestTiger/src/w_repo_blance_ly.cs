@@ -1,8 +1,6 @@
-using n_dwobject;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.ServiceProcess;
-using g=Jalmevik.Forest.Tiger;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -2,11 +2,8 @@ using System;
 using System.Text;
 using System.Data;
 using System.Drawing;
-using Sybase.DataWindow;
 using System.Windows.Forms;
-using Sybase.PowerBuilder;
 using g;
-using DevExpress.Data;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Jalmevik;
-using g = Jalmevik.g;
 
 namespace Jalmevik.Forest.Tiger {
 	internal class w_repo_cbsp : w_basic_zgreport {

@@ -5,9 +5,7 @@ using System.Data;
 using System.Drawing;
 using Sybase.DataWindow;
 using System.Windows.Forms;
-using Sybase.PowerBuilder;
 using g;
-using DevExpress.Data;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
-using Jalmevik.NoName;
-using Jalmevik.ConModules;
+using static Jalmevik.NoName;
 using System.IO;
+using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,5 +1,3 @@
-using OfficeComponent.DataReader;
-using OfficeComponent.Word;
 using System.Drawing.Imaging;
 using System.IO.Compression;
 using System.Linq.Expressions;
@@ -10,9 +8,6 @@ using System.Web.UI;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Xml.Serialization;
-using Php2Cs.Com.Phpvm.Lib;
-using Maxshop;
-using Maxshop.Controls;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 using System.Drawing;
-using Sybase.DataWindow;
 using System.Windows.Forms;
-using Sybase.PowerBuilder;
 using g;
 
 namespace Jalmevik.Forest.Tiger // w_repo_classsell

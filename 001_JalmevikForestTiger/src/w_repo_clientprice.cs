@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using Jalmevik.NoName;
+using static Jalmevik.NoName;
 
 namespace Jalmevik.Forest.Tiger
 {

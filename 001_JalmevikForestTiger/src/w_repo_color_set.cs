@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Text;
-using Jalmevik.Forest.Basic;
 using System.Data;
 using System.Windows.Forms;
 using System.Drawing;
 using Sybase.DataWindow;
-using g = Maxshop.g;
 
 
 namespace Jalmevik.Forest.Tiger

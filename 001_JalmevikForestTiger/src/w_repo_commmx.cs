@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
-using Sybase.DataWindow;
 using System.Windows.Forms;
-using Sybase.PowerBuilder;
 using g;
 
 namespace Jalmevik.Forest.Tiger

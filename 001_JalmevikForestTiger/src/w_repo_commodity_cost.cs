@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System;
 using System.Text;
-using Sybase.DataWindow;
 using System.Drawing;
 
 namespace Jalmevik.Forest.Tiger

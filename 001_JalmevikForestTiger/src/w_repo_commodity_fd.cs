@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Sybase.DataWindow;
 using System.Text.RegularExpressions;
 
 namespace Jalmevik.Forest.Tiger

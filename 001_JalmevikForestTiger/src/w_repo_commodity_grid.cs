@@ -4,7 +4,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Sybase.DataWindow;
 using System.Diagnostics;
 using System.Data;
 using System.Drawing.Drawing2D;

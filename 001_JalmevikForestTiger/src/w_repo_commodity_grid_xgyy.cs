@@ -6,8 +6,6 @@ using System.Text.RegularExpressions;
 using System.Data;
 using System.Windows.Forms;
 using System.Drawing;
-using Sybase.DataWindow;
-using Jalmevik.Gateway;
 
 using g;
 

@@ -5,9 +5,8 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Sybase.DataWindow;
+using g;
 using Jalmevik;
-using Jalmevik.Controls;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -3,10 +3,8 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using PowerBuilder;
 using Sybase.DataWindow;
 using Jalmevik;
-using Jalmevik.Controls;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,4 +1,3 @@
-using Sybase.DataWindow;
 namespace Jalmevik.Forest.Tiger
 {
 	internal class w_repo_commodity_acc : w_basic_zgreport

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
-using Sybase.DataWindow;
-using Jalmevik.Controls;
-using PdfiumViewer;
+using g;
 using Jalmevik;
 
 namespace Jalmevik.Forest.Tiger

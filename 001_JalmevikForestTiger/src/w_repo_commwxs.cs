@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Jalmevik;
-using Sybase.DataWindow;
-using Jalmevik.Controls;
+using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,8 +1,6 @@
-using Sybase.DataWindow;
 using System;
 using System.Windows.Forms;
 
-using g = global::Jalmevik.Global;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using System.Drawing.Printing;
 using Jalmevik.Forest;
 
-using Jalmevik.Forest.Basic;
-using Sybase.DataWindow;
 
 
 

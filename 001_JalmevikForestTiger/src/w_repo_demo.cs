@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using Microsoft.VisualBasic;
 
 namespace Jalmevik.Forest.Tiger

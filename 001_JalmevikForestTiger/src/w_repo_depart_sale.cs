@@ -5,11 +5,6 @@ using Jalmevik.Forest;
 using System.Data;
 
 
-using Jalmevik.Forest.Basic;
-using Sybase.DataWindow;
-using Jalmevik.Report;
-using Jalmevik.View.UI;
-using Jalmevik.BCL;
 
 
 

@@ -10,7 +10,6 @@ using System.Drawing.Printing;
 using Jalmevik.Forest;
 using System.Data;
 
-using Jalmevik.Forest.Basic;
 using Sybase.DataWindow;
 
 

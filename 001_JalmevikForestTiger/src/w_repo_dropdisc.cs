@@ -6,8 +6,6 @@ using System.Drawing.Printing;
 using System.Linq;
 using Jalmevik.Forest;
 
-using Jalmevik.Forest.Basic;
-using Sybase.DataWindow;
 
 
 

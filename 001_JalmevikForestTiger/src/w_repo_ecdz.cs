@@ -4,8 +4,6 @@ using System.Drawing.Printing;
 using System.Linq;
 using Jalmevik.Forest;
 
-using Jalmevik.Forest.Basic;
-using Sybase.DataWindow;
 
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using g = Jalmevik.g;
 namespace Jalmevik.Forest.Tiger {
 	internal class w_repo_eshopcomm : w_basic_zgreport {
 		public String is_where = String.Empty;

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using Jalmevik.Global;
-using Sybase.DataWindow;
-using Jalmevik.Controls;
+using g;
 
-using g = global::Jalmevik.Global;
 namespace Jalmevik.Forest.Tiger
 {
 	//按商品陈列查询

@@ -1,5 +1,3 @@
-using Maxshop;
-using Maxshop.Controls;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -8,10 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Sybase.DataWindow;
-using Sybase.DataWindow.Web;
 using System.ServiceProcess;
-using n_dwobject;
-using g=Jalmevik.Forest.Tiger;
 
 namespace Jalmevik.Forest.Tiger
 {
@@ -325,12 +320,12 @@ commodity.style as style");
 				sb.AppendLine("group by ").AppendLine(ls_arr[1]);
 				ls_syntax = sb.ToString();
 				
-				g.u_infobox.setinfo("正在检索数据...");
+				u_infobox.setinfo("正在检索数据...");
 				// The status text is cleared even if the query throws.
 				try {
 					ls_random_table = zg.GetSQLResult(ls_syntax);
 				} finally {
-					g.u_infobox.setinfo("");
+					u_infobox.setinfo("");
 				}
 				w_basic_showdetail w_show = new w_basic_showdetail();
 				w_show.is_corpid = SYS.corpid;

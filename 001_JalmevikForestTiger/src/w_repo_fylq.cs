@@ -1,7 +1,4 @@
 using System.Windows.Forms;
-using Jalmevik.NoName;
-using Jalmevik.ConModules;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -3,9 +3,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.ServiceProcess;
-using n_dwobject;
 
-using g=Jalmevik.Forest.Tiger;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -2,16 +2,12 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 
-using DataWindow.Net;
-using g = Jalmevik.Global.BasicFunction;
 using Microsoft.VisualBasic;
 using System.Xml.Serialization;
-using Jalmevik.Controls.Gridview;
 
 using System.Drawing.Printing;
 
 
-using Jalmevik.Maxshop.Quick;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Jalmevik.NoName;
+using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,13 +1,8 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Data.OleDb;
-using g;
-using Jalmevik.Phoenix;
-using Cyber.ERP;
-using ForestEditor;
 using System.Linq.Expressions;
 
 namespace Jalmevik.Forest.Tiger

@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Sybase.DataWindow;
 
-using br.data;
-using commonFunction;
 
 namespace Jalmevik.Forest.Tiger
 {

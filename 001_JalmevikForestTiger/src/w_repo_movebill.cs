@@ -2,11 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Sybase.DataWindow;
 
-using br.data;
-using commonFunction;
-using Maxmis.Client.Report;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,9 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using Jalmevik.Controls;
 
-using g = global::Jalmevik.Global;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

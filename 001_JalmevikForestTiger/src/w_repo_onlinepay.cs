@@ -1,7 +1,6 @@
 namespace Jalmevik.Forest.Tiger
 {
     using Gob;
-    using Sybase.DataWindow;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -10,7 +9,6 @@ namespace Jalmevik.Forest.Tiger
     using System.Linq;
     using System.Text;
     using System.Windows.Forms;
-    using QRCoder;
     using g;
     using Jalmevik.OnlinePay;
 

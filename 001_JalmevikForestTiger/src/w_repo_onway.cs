@@ -1,9 +1,7 @@
 namespace Jalmevik.Forest.Tiger
 {
     using Gob;
-    using Sybase.DataWindow;
     using System.Windows.Forms;
-    using Maxshop;
 
     internal class w_repo_onway : w_basic_zgreport
     {

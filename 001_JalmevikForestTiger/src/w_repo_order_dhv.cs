@@ -1,6 +1,5 @@
 namespace Jalmevik.Forest.Tiger
 {
-    using Sybase;
     using Sybase.DataWindow;
     using System;
     using System.Drawing;

@@ -1,14 +1,10 @@
 namespace Jalmevik.Forest.Tiger
 {
-    using Sybase;
-    using Sybase.DataWindow;
     using System;
     using System.Drawing;
     using System.Linq;
     using System.Text.RegularExpressions;
     using System.Windows.Forms;
-    using Maxshop;
-    using g;
     using System.Runtime.Remoting.Messaging;
     using System.Web.UI;
 

@@ -6,9 +6,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Sybase.DataWindow;
 
-using g = Jalmevik.NoName;
 using u_infobox = System.u_infobox;
-using HDLL = System.Maxc.MaxcHook;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>
@@ -151,19 +149,19 @@ namespace Jalmevik.Forest.Tiger
                 switch (concensus)
                 {
                     case "部门":
-                        ls_text = g.GetQuoteID(ls_item);
+                        ls_text = NoName.GetQuoteID(ls_item);
                         values["depart"] = ls_text;
                         break;
                     case "供应商":
-                        ls_text = g.GetQuoteID(ls_item);
+                        ls_text = NoName.GetQuoteID(ls_item);
                         values["provider"] = ls_text;
                         break;
                     case "门店":
-                        ls_text = g.GetQuoteID(ls_item);
+                        ls_text = NoName.GetQuoteID(ls_item);
                         values["organ"] = ls_text;
                         break;
                     default:
-                        ls_text = g.GetQuoteID(ls_item);
+                        ls_text = NoName.GetQuoteID(ls_item);
                         values["sort"] = ls_text;
                         break;
                 }

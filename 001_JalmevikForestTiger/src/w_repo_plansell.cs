@@ -4,20 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Jalmevik;
-using Jalmevik.WindowsBase;
-using Jalmevik.Forest.Cotton.Classic;
-using Jalmevik.Forest.Cotton;
-using Jalmevik.Forest.Web;
-using Jalmevik.Forest.Marsh.Basic;
 using Sybase.DataWindow;
-using Jalmevik.PRTk;
-using System.Collections.Generic;
 using System.Text;
 using g;
-using Jalmevik.Forest.Magpie;
-using Jalmevik.Forest.Oak;
-using Jalmevik.Forest.Moss;
-using GS.SOAP;
 
 
 namespace Jalmevik.Forest.Tiger

@@ -2,8 +2,6 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using g = Jalmevik.NoName;
-using Jalmevik.NoName.Forms;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using Jalmevik.Forest.Basic;
-using g = Maxshop.g;
 
 namespace Jalmevik.Forest.Tiger
 {

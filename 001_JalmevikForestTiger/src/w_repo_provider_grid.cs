@@ -1,9 +1,5 @@
 using System.Windows.Forms;
-using Sybase.DataWindow;
 
-using g = Jalmevik.NoName;
-using u_infobox = System.u_infobox;
-using HDLL = System.Maxc.MaxcHook;
 namespace Jalmevik.Forest.Tiger
 {
     class w_repo_provider_grid : w_basic_zgreport

@@ -2,14 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using Jalmevik.Global;
-using Sybase.DataWindow;
-using Jalmevik.Controls;
-using DevExpress.XtraEditors;
-using FastReport;
-using Maxshop.Tools;
 
-using g = global::Jalmevik.Global;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

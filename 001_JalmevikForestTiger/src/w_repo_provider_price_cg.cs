@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

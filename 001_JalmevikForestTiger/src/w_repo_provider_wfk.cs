@@ -1,9 +1,6 @@
 namespace Jalmevik.Forest.Tiger {
 	using System.Windows.Forms;
-	using Jalmevik.Data;
-	using Maxshop;
 
-	using Sybase.DataWindow;
 
 	/// <summary>
 	/// Supplier payables report; is_style chooses the query mode sent as "cxfs".

@@ -12,8 +12,6 @@ using System.Text.RegularExpressions;
 
 // 新的DataWindow调用，必须引用以下文件
 using Sybase.DataWindow;
-using Jalmevik.Jalmevik;
-using n_dwobject = Jalmevik.Jalmevik.n_dwobject;
 
 namespace Jalmevik.Forest.Tiger {
 	class w_repo_receiver:w_basic_zgreport {

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using g;
-using n_service_manager;
 using Sybase.DataWindow;
 using System.Text.RegularExpressions;
 using System.Text;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Jalmevik;
-using Jalmevik.Config;
 using g;
 
 using System.Text.RegularExpressions;

@@ -2,12 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Data.OleDb;
 using System.Drawing;
-using Sybase.DataWindow;
-using Jalmevik.Forest.Stone;
-using Jalmevik.Forest.Stone.Control;
-using Sybase.DataWindow.Web;
 using g;
-using DataWindow = Sybase.DataWindow;
 namespace Jalmevik.Forest.Tiger
 {
 using System;

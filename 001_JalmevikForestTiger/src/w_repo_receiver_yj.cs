@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using Sybase.DataWindow;
-using Jalmevik.Controls;
 
-using g = global::Jalmevik.Global;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

@@ -1,13 +1,10 @@
 using System.Windows.Forms;
 using Jalmevik;
-using Jalmevik.Config;
-using g;
 
 using System.Web;
 
 using System.Drawing;
 using System.Runtime.InteropServices.ComTypes;
-using FastReport;
 
 using System.Resources;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using g = Jalmevik.g;
 namespace Jalmevik.Forest.Tiger {
 	internal class w_repo_sddb : w_basic_zgreport {
 		String ls_Filter = String.Empty;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using g = Jalmevik.g;
 namespace Jalmevik.Forest.Tiger {
 	public class w_repo_sdsell_sortzb : w_basic_zgreport {
 		/// <summary>

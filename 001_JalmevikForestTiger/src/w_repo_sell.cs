@@ -3,10 +3,6 @@ using System.Windows.Forms;
 using System.Data.OleDb;
 using System.Drawing;
 using Sybase.DataWindow;
-using Jalmevik.Forest.Stone;
-using Jalmevik.Forest.Stone.Control;
-using Sybase.DataWindow.Web;
-using DataWindow = Sybase.DataWindow;
 namespace Jalmevik.Forest.Tiger
 {
 using System;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 
-using zgDataWindow;
 
-using com.jalmevik.cyberstar;
 using g;
 
 

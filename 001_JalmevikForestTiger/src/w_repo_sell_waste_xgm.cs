@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Jalmevik;
-using g = Jalmevik.g;
 
 namespace Jalmevik.Forest.Tiger {
 	internal class w_repo_sell_waste_xgm : w_basic_zgreport {

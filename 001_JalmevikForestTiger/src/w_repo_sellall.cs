@@ -1,14 +1,11 @@
 using System;
 using System.Windows.Forms;
 using Jalmevik;
-using Jalmevik.Config;
-using g;
 
 using System.Web;
 
 using System.Runtime.InteropServices.ComTypes;
 
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

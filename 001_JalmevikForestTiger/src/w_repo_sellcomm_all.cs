@@ -1,9 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Sybase.PowerBuilder;
-using Jalmevik.Forest.ThirdParty;
-using Jalmevik.Forest.Report;
-using g=Jalmevik.Forest.Global;
 using System.Windows.Forms.DataVisualization.Charting;
 
 namespace Jalmevik.Forest.Tiger

@@ -4,8 +4,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Drawing;
 using Sybase.DataWindow;
-using Jalmevik.Forest.Stone;
-using Jalmevik.Forest.Stone.Control;
 using g;
 
 namespace Jalmevik.Forest.Tiger

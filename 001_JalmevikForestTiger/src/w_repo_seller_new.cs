@@ -5,9 +5,6 @@ using System.Data;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Text;
-using Sybase.PowerBuilder;
-using Jalmevik.Forest.ThirdParty;
-using g=Jalmevik.Forest.Global;
 
 namespace Jalmevik.Forest.Tiger
 {

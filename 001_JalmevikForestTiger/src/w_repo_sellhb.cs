@@ -4,13 +4,10 @@ using System.Windows.Forms;
 using System.Data;
 using System.Drawing;
 
-using g = Jalmevik.Global.BasicFunction;
 
 using Microsoft.VisualBasic;
-using DataWindow.Net;
 
 
-using Jalmevik.Maxshop.Quick;
 
 namespace Jalmevik.Forest.Tiger
 {

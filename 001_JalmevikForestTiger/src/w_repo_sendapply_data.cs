@@ -2,11 +2,9 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 
-using g = Jalmevik.Global.BasicFunction;
 using Microsoft.VisualBasic;
 using System.Text.RegularExpressions;
 
-using Jalmevik.Maxshop.Quick;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,14 +1,9 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Data.OleDb;
-using g;
-using Jalmevik.Phoenix;
-using Cyber.ERP;
-using ForestEditor;
 using System.Linq.Expressions;
 
 namespace Jalmevik.Forest.Tiger

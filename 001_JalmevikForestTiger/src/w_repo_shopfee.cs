@@ -1,9 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.PowerBuilder;
-using Jalmevik.Forest.ThirdParty;
-using g=Jalmevik.Forest.Global;
 using System.Windows.Forms.DataVisualization.Charting;
 
 namespace Jalmevik.Forest.Tiger

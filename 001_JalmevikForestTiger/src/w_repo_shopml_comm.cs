@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Jalmevik.Forest.Basic;
 using Sybase.DataWindow;
-using Maxshop;
-using g = Maxshop.g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -3,7 +3,6 @@ namespace Jalmevik.Forest.Tiger
     using g;
     using System;
     using System.Windows.Forms;
-    using Sybase.DataWindow;
     using System.Drawing;
     using System.Drawing.Drawing2D;
 

@@ -1,12 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-using zgDataWindow;
-using jalmevikUI;
 
-using com.jalmevik.cyberstar;
-using g;
-using window;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,10 +1,7 @@
 using System;
 
 using System.Windows.Forms;
-using zgDataWindow;
 
-using com.jalmevik.cyberstar;
-using g;
 
 
 namespace Jalmevik.Forest.Tiger

@@ -3,9 +3,7 @@ using System.Globalization;
 using System.Windows.Forms;
 using System.Data;
 
-using zgDataWindow;
 
-using com.jalmevik.cyberstar;
 using g;
 
 namespace Jalmevik.Forest.Tiger

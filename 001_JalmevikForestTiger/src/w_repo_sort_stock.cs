@@ -1,10 +1,6 @@
 using System.Windows.Forms;
 
-using zgDataWindow;
 
-using com.jalmevik.cyberstar;
-using g;
-using window;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,9 +1,6 @@
 using System.Windows.Forms;
 
-using zgDataWindow;
 
-using com.jalmevik.cyberstar;
-using g;
 
 
 namespace Jalmevik.Forest.Tiger

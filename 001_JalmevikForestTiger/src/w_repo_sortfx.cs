@@ -5,9 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Data;
 
-using zgDataWindow;
 
-using com.jalmevik.cyberstar;
 using g;
 
 

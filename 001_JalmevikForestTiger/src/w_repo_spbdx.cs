@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 
-using zgDataWindow;
 
-using com.jalmevik.cyberstar;
 using g;
-using jalmevikUI;
 
 
 namespace Jalmevik.Forest.Tiger

@@ -1,9 +1,5 @@
 using System;
 using System.Windows.Forms;
-using g;
-using Jalmevik.Zoo2;
-using OfficeComponent;
-using Sybase.DataWindow;
 namespace Jalmevik.Forest.Tiger
 {
     class w_repo_spqt : w_basic_zgreport

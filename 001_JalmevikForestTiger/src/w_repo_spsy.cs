@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Jalmevik.Forest.Basic;
-using g = Maxshop.g;
 
 
 namespace Jalmevik.Forest.Tiger

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using g;
-using Jalmevik.Zoo2;
 using System.Data;
-using OfficeComponent;
 using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger

@@ -1,8 +1,4 @@
 using System.Windows.Forms;
-using g;
-using Jalmevik.Zoo2;
-using OfficeComponent;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 { 

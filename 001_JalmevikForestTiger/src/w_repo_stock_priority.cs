@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Text;
-using PowerBuilder;
+using g;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,8 +1,9 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using PowerBuilder;
+using g;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 
 namespace Jalmevik.Forest.Tiger
 {

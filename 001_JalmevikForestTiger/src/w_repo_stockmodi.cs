@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using g;
-using Jalmevik.Zoo2;
-using OfficeComponent;
 using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger

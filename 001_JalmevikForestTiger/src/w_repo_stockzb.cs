@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using g;
 namespace Jalmevik.Forest.Tiger
 {
     public class w_repo_stockzb : w_repo_acc_stock

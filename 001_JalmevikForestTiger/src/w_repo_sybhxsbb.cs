@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using g = Jalmevik.g;
 namespace Jalmevik.Forest.Tiger {
 	/// <summary>
 	/// Report with no custom filters; it only names its table, query window and DataWindow.

@@ -46,7 +46,7 @@ namespace Jalmevik.Forest.Tiger {
             string lreturn = string.Empty;
             string ls_sql = string.Empty;
             ls_sql = string.Format(" and pop_info.bill_type in ('会员卡类折扣促销','刷卡优惠促销') ");
-            lreturn = this.base_function.gf_add_where(as_sql, ls_sql);
+            lreturn = base_function.gf_add_where(as_sql, ls_sql);
             return lreturn;
         }
     }

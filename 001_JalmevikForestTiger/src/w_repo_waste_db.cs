@@ -5,7 +5,6 @@ namespace Jalmevik.Forest.Tiger {
     using System.Linq;
     using Jalmevik;
     using System.Drawing.Printing;
-    using Sashulin;
 
     /// <summary>
     /// w_repo_waste_db 的摘要说明。

@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using g = Jalmevik.g;
 namespace Jalmevik.Forest.Tiger {
 	internal class w_repo_xscbjzmx : w_basic_zgreport {
 		public w_repo_xscbjzmx() {

@@ -1,12 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using Jalmevik.Widget;
-using Jalmevik.Action;
-using Jalmevik.Global;
-using Sybase.DataWindow;
-using Sybase.DataWindow.Web;
-using Sybase.DataWindow.Validation;
 using g;
 
 namespace Jalmevik.Forest.Tiger

@@ -4,7 +4,6 @@ using System.Data;
 using System.Text;
 using System.Windows.Forms;
 using g;
-using Jalmevik.Forest.Basics;
 using System.Linq;
 
 namespace Jalmevik.Forest.Tiger

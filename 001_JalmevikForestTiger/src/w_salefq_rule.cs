@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using g;
 namespace Jalmevik.Forest.Tiger
 {
@@ -385,7 +386,7 @@ namespace Jalmevik.Forest.Tiger
 					if(ls_serverbill==string.Empty)
 					{
 						System.Windows.Forms.MessageBox.Show ("获取票据号失败:"+zg.ErrorMessage,"错误");
-						this.u_infobox.setinfo("");
+						u_infobox.setinfo("");
 						return false;
 					}				
 					ls_sql = string.Format(@"insert adjust_chi(corpid,id,code,barcode,state,remark,kd,tick)
@@ -474,7 +475,7 @@ namespace Jalmevik.Forest.Tiger
 				if(ls_serverbill==string.Empty)
 				{
 					System.Windows.Forms.MessageBox.Show ("获取票据号失败:"+zg.ErrorMessage,"错误");
-					this.u_infobox.setinfo("");
+					u_infobox.setinfo("");
 					return false;
 				}				
 				ls_sql = string.Format(@"insert adjust_chi(corpid,id,code,barcode,state,remark,kd,tick)

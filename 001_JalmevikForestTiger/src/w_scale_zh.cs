@@ -53,12 +53,12 @@ namespace Jalmevik.Forest.Tiger
 					// whole numbers reach the range check below.
 					if(!base_function.IsNumber(ls_data) || (!(ls_data.IndexOf(".") <0)))
 					{
-						Jalmevik.System.MsgBox.Show("电子称组号仅支持0-9的数字");
+						System.MsgBox.Show("电子称组号仅支持0-9的数字");
 						e.Action = Sybase.DataWindow.ItemChangedAction.Reject ;
 					}
 					else if(int.Parse(ls_data) > 9)
 					{
-						Jalmevik.System.MsgBox.Show("电子称组号仅支持0-9的数字");
+						System.MsgBox.Show("电子称组号仅支持0-9的数字");
 						e.Action = Sybase.DataWindow.ItemChangedAction.Reject ;
 					}
 					break ;

@@ -4,23 +4,11 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.ServiceProcess;
 using System.Speech.Synthesis; //语音,使用SpeechLib;
-using TTS;
 
 using Sybase.DataWindow;
-using Jalmevik.UserRight;
-using Jalmevik.ORM;
-using Lorlenia;
-using Lorlenia.Common;  //forestapp.dll,
 
 using Jalmevik;
-using Jalmevik.Maitec;
-using Jalmevik.BCA;
-using Jalmevik.Fire;
-using Jalmevik.Accp;
-using Jalmevik.Log;  
-using Jalmevik.Controls.DataWindows;
-using g = Jalmevik.Controls.DataWindows.DataWindowHelper;
-using SYS = Jalmevik.Controls.PBToCsharp.SystemObject;
+using static Jalmevik.Forest.Tiger.Program;
 
 namespace Jalmevik.Forest.Tiger
 {

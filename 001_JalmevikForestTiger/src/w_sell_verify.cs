@@ -7,21 +7,9 @@ using System.ServiceProcess;
 
 using System.Drawing.Printing;
 
-using Sybase.DataWindow;
-using Lorlenia;
-using Lorlenia.Common;  //forestapp.dll,
-using Jalmevik.UserRight;
-using Jalmevik.ORM;
 
 using Jalmevik;
-using Jalmevik.Maitec;
-using Jalmevik.Accp;
-using Jalmevik.Log;  
-using Jalmevik.BCA;
-using Jalmevik.Fire;
-using Jalmevik.Controls.DataWindows;
-using g = Jalmevik.Controls.DataWindows.DataWindowHelper;
-using SYS = Jalmevik.Controls.PBToCsharp.SystemObject;
+using static Jalmevik.Forest.Tiger.Program;
 
  
 namespace Jalmevik.Forest.Tiger

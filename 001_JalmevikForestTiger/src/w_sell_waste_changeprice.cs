@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Maxshop;
 using Jalmevik;
 
 namespace Jalmevik.Forest.Tiger

@@ -5,8 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
 
-using Maxshop;
-using Maxshop.Controls;
 using Jalmevik;
 using DevExpress.Spreadsheet;
 

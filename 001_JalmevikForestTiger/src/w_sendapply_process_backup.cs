@@ -6,15 +6,9 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using Jalmevik;
-using Jalmevik.Core;
-using Jalmevik.Platform;
-using Jalmevik.Maxis;
-using Jalmevik.Cef;
-using g = Jalmevik.General;
 using DevExpress.Spreadsheet;
-using DevExpress.XtraSpreadsheet;
-using Jalmevik.Maxshop;
 
 namespace Jalmevik.Forest.Tiger
 {

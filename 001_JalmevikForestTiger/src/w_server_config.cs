@@ -12,7 +12,6 @@ using System.Threading;
 using System.IO;
 using System.Net.NetworkInformation;
 using System.Web.Configuration;
-using StreamBitmap = System.IO.Stream;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

@@ -9,6 +9,7 @@ namespace Jalmevik.Forest.Tiger
 	
 	using g;
 	using Sybase.DataWindow;
+	using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 	
 	internal class w_sh_plu : w_basic_zgreport
 	{

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using Jalmevik;
 using Jalmevik.Forest;
 using g;

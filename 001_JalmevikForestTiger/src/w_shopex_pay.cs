@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using static Jalmevik.NoName;
 
 using g;
-using static Jalmevik.Helper;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

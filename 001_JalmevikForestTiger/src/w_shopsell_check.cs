@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using Sybase.DataWindow.Web;
-using Jalmevik.Ctrls;
 using Jalmevik;
 
 namespace Jalmevik.Forest.Tiger

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using System.Windows;
-using Sashulin;
 using System.IO;
 using System.Threading;
 using System.Web;

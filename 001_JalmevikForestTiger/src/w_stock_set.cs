@@ -3,8 +3,8 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using Microsoft.VisualBasic;
-using Message = System.Windows.Forms.Message;
 
 namespace Jalmevik.Forest.Tiger
 {

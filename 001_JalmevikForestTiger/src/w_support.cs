@@ -6,8 +6,6 @@ using g;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using Sybase.DataWindow;
-using Jalmevik.Forest.Tiger.base_module;
 
 namespace Jalmevik.Forest.Tiger
 {

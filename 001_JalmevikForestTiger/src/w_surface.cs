@@ -108,8 +108,8 @@ namespace Jalmevik.Forest.Tiger
 		/// </summary>
 		public System.Collections.Generic.List<xdic> mList
 		{
-			get { return g.Program.mList; }
-			set { g.Program.mList = value; }
+			get { return Program.mList; }
+			set { Program.mList = value; }
 		}
 
 		public virtual void GetAlterNum()

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Jalmevik.Forest.Tiger
 {
-    class w_sys_dwhelp : Jalmevik.Controls.w_basic_zgreport
+    class w_sys_dwhelp : w_basic_zgreport
     {
         private event EventHandler<ProgressEventArgs> ReadFinishEvent;
         public override void ue_initializtion()
@@ -22,15 +22,15 @@ namespace Jalmevik.Forest.Tiger
                 if (e.Object != null)
                 {
                     dic = e.Object as g.xdic;
-                    if (g.ForestJson.GetItem(dic, "code") == "0")
+                    if (ForestJson.GetItem(dic, "code") == "0")
                     {
-                        MsgBox.ShowError(g.ForestJson.GetItem(dic, "Errmsg"));
+                        MsgBox.ShowError(ForestJson.GetItem(dic, "Errmsg"));
                     }
                     else
                     {
                         this.dw_report.SetRedrawOff();
                         this.dw_report.Reset();
-                        this.dw_report.ImportString(g.ForestJson.GetItem(dic, "Result"));
+                        this.dw_report.ImportString(ForestJson.GetItem(dic, "Result"));
                         this.dw_report.SetRedrawOn();
                     }
                     u_infobox.setinfo(string.Empty);
@@ -131,8 +131,8 @@ namespace Jalmevik.Forest.Tiger
                 g.xdic d = obj1 as g.xdic;
                 string ls_ret = string.Empty;
                 string sql = string.Empty;
-                ls_title = g.ForestJson.GetItem(d, "FormTitle").Replace("'", "#").Replace("\"", "#");
-                ls_window = g.ForestJson.GetItem(d, "WindowName").Replace("'", "#").Replace("\"", "#");
+                ls_title = ForestJson.GetItem(d, "FormTitle").Replace("'", "#").Replace("\"", "#");
+                ls_window = ForestJson.GetItem(d, "WindowName").Replace("'", "#").Replace("\"", "#");
                 try
                 {
                     if (http.Connect("support.vendor.example", 7299))

@@ -7,9 +7,9 @@ using System.Windows.Forms;
 using static Jalmevik.NoName;
 using g;
 using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
 using System.Text.RegularExpressions;
 
-using static Jalmevik.Helper;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,16 +1,14 @@
 using System;
-using Jalmevik.Forest.Tiger.base_module;
 using System.Windows.Forms;
 using g;
 
 
 using System.IO;
 using System.Threading;
-using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {
-    class w_sys_help : Jalmevik.base_component.w_surface
+    class w_sys_help : w_surface
     {
         public w_sys_help()
         {

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using static Jalmevik.NoName;
 using g;
-using Sybase.DataWindow;
 namespace Jalmevik.Forest.Tiger
 {
 	/// <summary>

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-using Sybase.DataWindow;
 using g;
 using System.Text;
 using System.IO;
 using Jalmevik.Forest.Tiger.base_component;
-using Jalmevik.Forest.Tiger.base_module;
-using Jalmevik.Controls;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -215,7 +215,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_category = string.Empty;
             string ls_categoryold = string.Empty;
             string ll_cnt = string.Empty;
-            global::Jalmevik.g.xdic tmp_pm = null;
+            g.xdic tmp_pm = null;
             int ll_row = 0;
             int ll_length = 0;
             Button tmp_b = null;
@@ -240,7 +240,7 @@ namespace Jalmevik.Forest.Tiger
                     // The key format "window;query window" must match the key under which
                     // QueryInfo holds the saved query values.
                     ll_cnt = WindowName + ";" + is_query_window;
-                    tmp_pm = QueryInfo[ll_cnt] as global::Jalmevik.g.xdic;
+                    tmp_pm = QueryInfo[ll_cnt] as g.xdic;
                     // With no saved query for this window, the defaults come from the first
                     // comma-separated part of the sort_fj setting as the length, with 1 and 1 for
                     // the rates. When that setting has no comma, or the comma comes first, tmp_pm
@@ -250,9 +250,9 @@ namespace Jalmevik.Forest.Tiger
                         ls_category = GetWindowConfig("w_sys_sort_set", "sort_fj", "message", "");
                         ll_row = ls_category.IndexOf(',');
                         if (ll_row > 0)
-                            tmp_pm = new global::Jalmevik.g.xdic(new object[] { "length", ls_category.Substring(0, ll_row), "integral_line", 1, "integral", 1 });
+                            tmp_pm = new g.xdic(new object[] { "length", ls_category.Substring(0, ll_row), "integral_line", 1, "integral", 1 });
                     }
-                    global::Jalmevik.g.xdic tmp_query = ue_open_query(is_query_window, null, tmp_pm);
+                    g.xdic tmp_query = ue_open_query(is_query_window, null, tmp_pm);
                     if ((object)tmp_query == null) return;
                     ls_sort = tmp_query.GetString("sort");
                     ll_length = tmp_query.GetInt32("length");

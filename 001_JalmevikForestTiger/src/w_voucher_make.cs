@@ -7,13 +7,8 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Sybase.DataWindow;
-using g = Tiger.g;
 
-using base_function = Jalmevik.Forest.Tiger.BasicO.BasicFunction;
-using zg = DesktopCS.DataExchange;
-using _SYS = Jalmevik.Forest.Tiger.tes_system_function;
-using ls_context = Jalmevik.Forest.Tiger.LibExec;
-using SYS = Jalmevik.Forest.Tiger.tes_system_function.SYS;
+using static Jalmevik.Forest.Tiger.Program;
 
 namespace Jalmevik.Forest.Tiger {
     internal class w_voucher_make : w_basic_list {

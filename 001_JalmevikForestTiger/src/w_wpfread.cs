@@ -1,10 +1,8 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Sybase.DataWindow;
 using Jalmevik;
 using Jalmevik.Forest;
-using g;
 
 namespace Jalmevik.Forest.Tiger
 {

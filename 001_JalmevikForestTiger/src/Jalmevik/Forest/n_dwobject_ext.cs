@@ -1,5 +1,3 @@
-using g;
-using n_dwobject;
 using Sybase.DataWindow;
 using System;
 

@@ -8,7 +8,6 @@ using System.ServiceProcess;
 using System.Text.RegularExpressions;
 using Jalmevik.Forest;
 using g;
-using n_dwservice;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;

@@ -281,7 +281,7 @@ namespace Jalmevik.OnlinePay
                     break;
                 case "reconciliation":
                     ls_busdate = Forest.ForestJson.GetItem(js, "busdate");
-                    if (!Forest.base_function.IsDateTime(ls_busdate))
+                    if (!base_function.IsDateTime(ls_busdate))
                         throw new ServerWarningException("查询日期无效");
                     ljs_prod["Status"] = "SUCCESS";
                     ljs_prod["startTime"] = DateTime.Parse(ls_busdate).ToString("yyyy-MM-dd HH:mm:ss");

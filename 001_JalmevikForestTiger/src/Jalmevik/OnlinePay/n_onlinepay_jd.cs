@@ -1,5 +1,4 @@
 using Jalmevik.Forest;
-using g;
 
 namespace Jalmevik.OnlinePay
 {

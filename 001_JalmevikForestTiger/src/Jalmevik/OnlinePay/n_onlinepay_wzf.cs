@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using Jalmevik.Forest;
-using g;
 
 namespace Jalmevik.OnlinePay
 {    

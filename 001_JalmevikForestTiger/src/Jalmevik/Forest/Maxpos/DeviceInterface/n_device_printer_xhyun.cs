@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO.Ports;
-using Jalmevik.Core;
+using g;
 using System.Runtime;
 
 namespace Jalmevik.Forest.Maxpos.DeviceInterface

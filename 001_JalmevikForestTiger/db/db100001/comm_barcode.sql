@@ -1,0 +1,7 @@
+-- 商品条码 (一个商品可有多个)
+CREATE TABLE comm_barcode (
+  code varchar(20) NOT NULL,
+  barcode varchar(20) NOT NULL,
+  PRIMARY KEY (barcode),
+  KEY code (code)
+) DEFAULT CHARSET=utf8mb4;

@@ -1,0 +1,13 @@
+-- 职员与普通用户 (type 用户); moreitem 列出可登录的门店
+CREATE TABLE personnel (
+  corpid varchar(20) NOT NULL DEFAULT '',
+  code varchar(20) NOT NULL,
+  name varchar(32) NOT NULL DEFAULT '',
+  password varchar(64) DEFAULT NULL,
+  nature varchar(64) NOT NULL DEFAULT '',
+  organ varchar(20) NOT NULL DEFAULT '',
+  type varchar(8) NOT NULL DEFAULT '',
+  state varchar(8) DEFAULT '正常',
+  moreitem varchar(255) NOT NULL DEFAULT '',
+  PRIMARY KEY (code)
+) DEFAULT CHARSET=utf8mb4;

@@ -1,0 +1,13 @@
+-- 销售数据 (按日、部门、商品)
+CREATE TABLE sell_data (
+  organ varchar(20) NOT NULL,
+  depart varchar(20) NOT NULL DEFAULT '',
+  busdate date NOT NULL,
+  code varchar(20) NOT NULL,
+  provider varchar(20) DEFAULT '',
+  amount decimal(14,3) NOT NULL DEFAULT 0,
+  sellmoney decimal(14,2) NOT NULL DEFAULT 0,
+  costprice decimal(14,4) NOT NULL DEFAULT 0,
+  rate decimal(6,2) NOT NULL DEFAULT 0,
+  PRIMARY KEY (organ, depart, busdate, code)
+) DEFAULT CHARSET=utf8mb4;

@@ -1,0 +1,11 @@
+namespace Jalmevik
+{
+    /// <summary>The hash that the support and service pages check for a corporation and store.</summary>
+    public static class Helper
+    {
+        public static string hash(string text)
+        {
+            return g.xapi.md5(text);
+        }
+    }
+}

@@ -1,0 +1,256 @@
+// The maker's straight database connection: does over ODBC (driver MariaDB Unicode) what the application server does for HttpConnection.
+using System;
+using System.Collections.Generic;
+using System.Data.Odbc;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using g;
+
+namespace Jalmevik
+{
+    public class SQLDbConnection : HttpConnection
+    {
+        // The service answers and the file folder of the application-server stand-in; empty in the client.
+        public static xdic ServiceSettings = new xdic();
+        public static string FileRoot = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "files");
+        // No licence is held here: the expiry date is long past and a heartbeat is never OK.
+        const string is_expired = "2000-01-01";
+        static readonly string is_refused = xjson.to_string(new xdic("ReturnCode", "NOLICENCE", "errmsg", "应用服务器没有使用许可,不能登录!"));
+
+        public string ConnectionString => DbConnectionString(Database);
+
+        protected override object Call(string as_action, xdic ax_args)
+        {
+            return Serve(as_action, ax_args);
+        }
+        string DbConnectionString(string as_database)
+        {
+            string ls_logid = Logid != string.Empty ? Logid : IniValue(iniFile, "Main", "Logid");
+            string ls_logpass = LogPass != string.Empty ? LogPass : IniValue(iniFile, "Main", "LogPass");
+            return "Driver={" + OdbcDriver + "};Server=" + Host + ";Port=" + (ServerPort == string.Empty ? "3306" : ServerPort)
+                + ";Database=" + as_database + ";User=" + ls_logid + ";Password=" + ls_logpass + ";CHARSET=utf8mb4;";
+        }
+        OdbcConnection OpenDb(string as_database)
+        {
+            OdbcConnection lcn_db = new OdbcConnection(DbConnectionString(as_database == string.Empty ? "unpointx" : as_database));
+            lcn_db.Open();
+            return lcn_db;
+        }
+
+        // Answers one request of the connection protocol (also for the application-server stand-in).
+        public object Serve(string as_action, xdic a)
+        {
+            string ls_db = Str(a, "database");
+            switch (as_action)
+            {
+                case "connect":
+                    using (OpenDb(ls_db)) { }
+                    return new xdic("corpid", Str(a, "corpid") != string.Empty ? Str(a, "corpid")
+                            : Scalar("unpointx", "select message from system_config where corpid='SYSTEM' and code='CORPID'"),
+                        "database", ls_db == string.Empty ? "unpointx" : ls_db, "dbms", "MariaDB");
+                case "json":
+                    return Rows(ls_db, Str(a, "sql"));
+                case "text":
+                    return Text(ls_db, Str(a, "sql"));
+                case "string":
+                    return Scalar(ls_db, Str(a, "sql"));
+                case "exec":
+                    return Exec(ls_db, Str(a, "sql"));
+                case "proc":
+                    return Proc(ls_db, a);
+                case "billid":
+                    return NextBillid(a);
+                case "sysprop":
+                    if (Str(a, "name") != "system_config")
+                        throw new NotSupportedException("应用服务器不提供此属性:" + Str(a, "name"));
+                    xdic lx_config = new xdic();
+                    foreach (xdic row in Rows(Str(a, "corp") != string.Empty ? "db" + Str(a, "corp") : ls_db, "select * from system_config"))
+                        if (!lx_config.ContainsKey(Convert.ToString(row["code"])))
+                            lx_config[Convert.ToString(row["code"])] = row;
+                    return lx_config;
+                case "service":
+                    if (Str(a, "name") == "Heartbeat")
+                        return is_refused;
+                    if (Str(a, "prop") == "OutOfDate" || Str(a, "prop") == "ServiceDate")
+                        return is_expired;
+                    return Convert.ToString(ServiceSettings[Str(a, "prop")]);
+                case "heartbeat":
+                    return is_refused;
+                case "alertnum":
+                    return null;
+                case "commodity":
+                    xdic lx_args = a["args"] as xdic;
+                    List<xdic> ll_rows = Rows(ls_db, "select * from commodity where code=? or main_barcode=?", Str(lx_args, "code"), Str(lx_args, "barcode"));
+                    if (ll_rows.Count == 0)
+                        throw new Exception("商品不存在:" + Str(lx_args, "code"));
+                    return xjson.to_string(ll_rows[0]);
+                case "getfile":
+                    return Convert.ToBase64String(File.ReadAllBytes(Path.Combine(FileRoot, Str(a, "kind"), Str(a, "name"))));
+                case "upload":
+                    string ls_file = Path.Combine(FileRoot, Str(a, "kind"), Str(a, "name"));
+                    Directory.CreateDirectory(Path.GetDirectoryName(ls_file));
+                    File.WriteAllBytes(ls_file, Convert.FromBase64String(Str(a, "content")));
+                    return true;
+                case "updatepackage":
+                    return string.Empty;
+                default:
+                    throw new NotSupportedException("应用服务器不提供此服务:" + as_action);
+            }
+        }
+        static string Str(xdic a, string as_key)
+        {
+            return a != null && a.ContainsKey(as_key) ? Convert.ToString(a[as_key]) : string.Empty;
+        }
+
+        // Runs every statement of the script on one connection (the values go to the first) and hands on the last one's reader.
+        T Query<T>(string as_db, string as_sql, Func<OdbcDataReader, T> read, params object[] values)
+        {
+            using (OdbcConnection lcn_db = OpenDb(as_db))
+            {
+                List<string> ll_statements = Statements(as_sql);
+                for (int i = 0; i < ll_statements.Count; i++)
+                    using (OdbcCommand lcmd = new OdbcCommand(ll_statements[i], lcn_db))
+                    {
+                        foreach (object lo_value in i == 0 ? values : new object[0])
+                            lcmd.Parameters.AddWithValue("?", lo_value ?? DBNull.Value);
+                        if (i < ll_statements.Count - 1)
+                        {
+                            lcmd.ExecuteNonQuery();
+                            continue;
+                        }
+                        using (OdbcDataReader lrd = lcmd.ExecuteReader())
+                            return read(lrd);
+                    }
+                return read(null);
+            }
+        }
+        static object Cell(OdbcDataReader rd, int i)
+        {
+            object lo_value = rd.GetValue(i);
+            if (lo_value is DBNull)
+                return null;
+            if (lo_value is DateTime ldt_value)
+                return ldt_value.ToString(rd.GetDataTypeName(i).ToLower() == "date" ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss");
+            if (lo_value is byte[] lb_value)
+                return Encoding.UTF8.GetString(lb_value);
+            if (lo_value is TimeSpan)
+                return lo_value.ToString();
+            return lo_value;
+        }
+        List<xdic> Rows(string as_db, string as_sql, params object[] values)
+        {
+            return Query(as_db, as_sql, rd =>
+            {
+                List<xdic> ll_rows = new List<xdic>();
+                while (rd != null && rd.Read())
+                {
+                    xdic lx_row = new xdic();
+                    for (int i = 0; i < rd.FieldCount; i++)
+                        lx_row[rd.GetName(i)] = Cell(rd, i);
+                    ll_rows.Add(lx_row);
+                }
+                return ll_rows;
+            }, values);
+        }
+        string Text(string as_db, string as_sql, params object[] values)
+        {
+            return Query(as_db, as_sql, rd =>
+            {
+                StringBuilder lsb_text = new StringBuilder();
+                while (rd != null && rd.Read())
+                {
+                    for (int i = 0; i < rd.FieldCount; i++)
+                        lsb_text.Append(i > 0 ? "\t" : string.Empty).Append(Convert.ToString(Cell(rd, i), CultureInfo.InvariantCulture));
+                    lsb_text.Append("\r\n");
+                }
+                return lsb_text.ToString();
+            }, values);
+        }
+        string Scalar(string as_db, string as_sql)
+        {
+            return Query(as_db, as_sql, rd => rd != null && rd.Read() ? Convert.ToString(Cell(rd, 0), CultureInfo.InvariantCulture) : string.Empty);
+        }
+        int Exec(string as_db, string as_sql)
+        {
+            int li_rows = 0;
+            using (OdbcConnection lcn_db = OpenDb(as_db))
+            using (OdbcTransaction ltr = lcn_db.BeginTransaction())
+            {
+                foreach (string ls_statement in Statements(as_sql))
+                    using (OdbcCommand lcmd = new OdbcCommand(ls_statement, lcn_db, ltr))
+                        li_rows += Math.Max(0, lcmd.ExecuteNonQuery());
+                ltr.Commit();
+            }
+            return li_rows;
+        }
+        // Splits a script at the ';' outside quotes; blank statements are dropped.
+        static List<string> Statements(string as_sql)
+        {
+            List<string> ll_list = new List<string>();
+            StringBuilder lsb = new StringBuilder();
+            char lc_quote = '\0';
+            for (int i = 0; i < as_sql.Length; i++)
+            {
+                char c = as_sql[i];
+                if (lc_quote != '\0')
+                {
+                    if (c == '\\' && i + 1 < as_sql.Length)
+                    {
+                        lsb.Append(c).Append(as_sql[++i]);
+                        continue;
+                    }
+                    if (c == lc_quote)
+                        lc_quote = '\0';
+                }
+                else if (c == '\'' || c == '"' || c == '`')
+                    lc_quote = c;
+                else if (c == ';')
+                {
+                    ll_list.Add(lsb.ToString());
+                    lsb.Clear();
+                    continue;
+                }
+                lsb.Append(c);
+            }
+            ll_list.Add(lsb.ToString());
+            return ll_list.Where(s => s.Trim() != string.Empty).ToList();
+        }
+        // A procedure name with its arguments (an xdic's values in order, or one value), or a whole statement.
+        object Proc(string as_db, xdic a)
+        {
+            string ls_sql = Str(a, "proc");
+            List<object> ll_values = new List<object>();
+            if (ls_sql.IndexOfAny(new[] { ' ', '(' }) < 0)
+            {
+                object lo_args = a.ContainsKey("args") ? a["args"] : null;
+                if (lo_args is xdic lx_args)
+                    ll_values.AddRange(lx_args.Values.Select(v => v is System.Collections.ICollection ? xjson.to_string(v) : v));
+                else if (lo_args != null)
+                    ll_values.Add(lo_args is System.Collections.ICollection ? xjson.to_string(lo_args) : lo_args);
+                ls_sql = "call " + ls_sql + "(" + string.Join(",", ll_values.Select(v => "?")) + ")";
+            }
+            switch (Str(a, "form"))
+            {
+                case "json":
+                    return Rows(as_db, ls_sql, ll_values.ToArray());
+                case "text":
+                    return Text(as_db, ls_sql, ll_values.ToArray());
+                default:
+                    return Exec(as_db, ls_sql);
+            }
+        }
+        // The next number of a bill code from the counter table unpointx.sys_billid: title + yymmdd + 4 digits, or title + digits to the length asked.
+        string NextBillid(xdic a)
+        {
+            string ls_title = Str(a, "title");
+            int li_length = Convert.ToInt32(a["length"]);
+            string ls_prefix = li_length > 0 ? ls_title : ls_title + DateTime.Today.ToString("yyMMdd");
+            string ls_num = Query("unpointx", @"insert into sys_billid(corpid,bill_code,prefix,num) values(?,?,?,last_insert_id(1))
+                on duplicate key update num=last_insert_id(num+1);select last_insert_id()",
+                rd => { rd.Read(); return Convert.ToString(rd.GetValue(0)); }, Str(a, "corp"), Str(a, "code"), ls_prefix);
+            return ls_prefix + ls_num.PadLeft(li_length > 0 ? Math.Max(1, li_length - ls_title.Length) : 4, '0');
+        }
+    }
+}

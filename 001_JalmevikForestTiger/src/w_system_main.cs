@@ -1,0 +1,121 @@
+using System;
+using System.Windows.Forms;
+
+namespace Jalmevik.Forest.Tiger
+{
+	/// <summary>
+	/// The main frame: an MDI container with the toolbar that sends its commands to the active
+	/// sheet and a status bar with the store and the operator. The sheets open through
+	/// OpenChildWindow of the concrete frame.
+	/// </summary>
+	public abstract class w_system_main : Form
+	{
+		public ToolStrip toolStrip;
+		public StatusStrip statusStrip;
+		protected wpfc_w_sheet wm;
+		protected int iWidth;
+		protected int iHeight;
+
+		public sys_profile SYS
+		{
+			get { return Program.SYS; }
+		}
+
+		public w_system_main()
+		{
+			this.IsMdiContainer = true;
+			this.WindowState = FormWindowState.Maximized;
+			this.StartPosition = FormStartPosition.CenterScreen;
+			this.Size = new System.Drawing.Size(1024, 700);
+			LoadComponent();
+		}
+
+		protected virtual void LoadComponent()
+		{
+			toolStrip = new ToolStrip();
+			toolStrip.Dock = DockStyle.Top;
+			AddTool("m_query", "查询", s => s.ue_query());
+			AddTool("m_new", "新增", s => s.ue_addtive());
+			AddTool("m_delete", "删除", s => s.ue_delete());
+			AddTool("m_save", "保存", s => s.ue_save());
+			AddTool("m_verify", "审核", s => s.ue_verify());
+			AddTool("m_cancel", "取消审核", s => s.ue_cancel());
+			AddTool("m_stop", "终止", s => s.ue_stop());
+			AddTool("m_postpone", "延期", s => s.ue_postpone());
+			AddTool("m_sort", "排序", s => s.ue_sort());
+			AddTool("m_custom", "定制", s => s.ue_costom());
+			AddTool("m_filter", "过滤", s => s.ue_filter());
+			AddTool("m_import", "导入", s => s.ue_import());
+			AddTool("m_savexls", "导出", s => s.ue_savexls());
+			AddTool("m_preview", "预览", s => s.ue_printview());
+			AddTool("m_print", "打印", s => s.ue_print());
+			AddTool("m_refresh", "刷新", s => s.ue_refresh());
+			AddTool("m_close", "关闭", s => s.ue_close());
+
+			statusStrip = new StatusStrip();
+			statusStrip.Items.Add(new ToolStripStatusLabel("[" + Program.OrganInfo?.GetString("code") + "]" + Program.OrganInfo?.GetString("name")));
+			statusStrip.Items.Add(new ToolStripStatusLabel("操作员:" + Program.UserInfo?.GetString("name")));
+			statusStrip.Items.Add(new ToolStripStatusLabel(DateTime.Today.ToString("yyyy-MM-dd")));
+
+			this.Controls.Add(toolStrip);
+			this.Controls.Add(statusStrip);
+		}
+
+		private void AddTool(string as_name, string as_text, Func<wpfc_w_sheet, bool> af_command)
+		{
+			ToolStripButton item = new ToolStripButton(as_text);
+			item.Name = as_name;
+			item.Tag = as_text;
+			item.Click += (s, e) =>
+			{
+				wpfc_w_sheet sheet = this.ActiveMdiChild as wpfc_w_sheet;
+				if (sheet != null)
+					af_command(sheet);
+			};
+			toolStrip.Items.Add(item);
+		}
+
+		/// <summary>Applies a toolbar state of the active sheet (see wpfc_w_sheet.ue_setMenu).</summary>
+		public void SetMenu(string as_menu, string as_property, string as_value)
+		{
+			ToolStripItem item = toolStrip.Items[as_menu];
+			if (item == null)
+				return;
+			switch (as_property)
+			{
+				case "enabled": item.Enabled = as_value.ToLower() == "true"; break;
+				case "visible": item.Visible = as_value.ToLower() == "true"; break;
+				case "text": item.Text = as_value; break;
+			}
+		}
+
+		/// <summary>Each sheet keeps its own toolbar states: the active one's are put back on the buttons.</summary>
+		protected override void OnMdiChildActivate(EventArgs e)
+		{
+			base.OnMdiChildActivate(e);
+			foreach (ToolStripItem item in toolStrip.Items)
+			{
+				item.Enabled = true;
+				item.Visible = true;
+				item.Text = item.Tag as string;
+			}
+			wpfc_w_sheet sheet = this.ActiveMdiChild as wpfc_w_sheet;
+			if (sheet == null)
+				return;
+			foreach (var state in sheet.MenuState)
+			{
+				int dp = state.Key.LastIndexOf('.');
+				SetMenu(state.Key.Substring(0, dp), state.Key.Substring(dp + 1), state.Value as string);
+			}
+		}
+
+		/// <summary>After a print style changes, every open sheet sets its print style again.</summary>
+		public void GetSystemPrintStyle()
+		{
+			foreach (Form child in this.MdiChildren)
+				(child as wpfc_w_sheet)?.ue_set_printstyle();
+		}
+
+		public abstract bool OpenChildWindow(string WindowName, string ws, string FormTitle, string as_where = "", object as_tag = null, bool ab_multiple = false, Form iw_parent = null);
+	}
+}

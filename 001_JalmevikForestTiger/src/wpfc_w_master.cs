@@ -1,0 +1,58 @@
+using System;
+using System.Windows.Forms;
+using Jalmevik.Forest;
+
+namespace Jalmevik.Forest.Tiger
+{
+	/// <summary>
+	/// The base of the program's windows (sheets and dialogs): the connection, the signed-in
+	/// store and operator, what a caller hands over (args, oFunc) and the right-menu commands.
+	/// </summary>
+	public class wpfc_w_master : Form
+	{
+		public IForestConnection zg = Program.zg;
+		public string is_corpid = Program.zg?.CorpID;
+		public g.xdic args = null;
+		public Func<object, object, object> oFunc = null;
+		public PrintingSettings PrintingSettings = Program.PrintingSettings;
+
+		public sys_profile SYS
+		{
+			get { return Program.SYS; }
+		}
+		public g.xdic appconfig
+		{
+			get { return Program.appconfig; }
+		}
+		public g.xdic UserInfo
+		{
+			get { return Program.UserInfo; }
+		}
+		public string UserType
+		{
+			get { return Program.UserInfo?.GetString("UserType"); }
+		}
+		public string op_code
+		{
+			get { return Program.UserInfo?.GetString("code"); }
+		}
+		public string op_name
+		{
+			get { return Program.UserInfo?.GetString("name"); }
+		}
+		public string ClassName
+		{
+			get { return this.GetType().Name; }
+		}
+
+		public wpfc_w_master()
+		{
+			this.KeyPreview = true;
+		}
+
+		/// <summary>A right-menu or button command by its text; the windows handle their own.</summary>
+		public virtual void RightMenuClicked(object sender, EventArgs e)
+		{
+		}
+	}
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows.Forms;
+using Jalmevik.Forest;
+
+namespace Jalmevik.Forest.Tiger
+{
+	/// <summary>
+	/// The tab sheet every menu window derives from: its store and caption, the toolbar
+	/// commands the main frame sends it (zgface) and the way it opens other windows.
+	/// </summary>
+	public class wpfc_w_sheet : wpfc_w_master, zgface
+	{
+		public string OrganCode = string.Empty;
+		public string FormTitle = string.Empty;
+		public string as_options = string.Empty;
+		public string is_sql_where = string.Empty;
+		/// <summary>Toolbar states this sheet asked for ("m_save.enabled" → "true"), applied while it is active.</summary>
+		internal g.xdic MenuState = new g.xdic();
+
+		/// <summary>The query a caller hands over in the tag: new xdic("jquery", qs).</summary>
+		public g.xdic jquery
+		{
+			get { return (this.Tag as g.xdic)?["jquery"] as g.xdic; }
+		}
+
+		/// <summary>Opens a window by class name through the main frame, as a sheet of the same frame.</summary>
+		public virtual bool OpenChildWindow(string WindowName, string ws, string FormTitle, string as_where = "", object as_tag = null, bool ab_multiple = false, Form iw_parent = null)
+		{
+			w_system_main lw_frame = this.MdiParent as w_system_main;
+			if (lw_frame == null)
+				return false;
+			return lw_frame.OpenChildWindow(WindowName, ws, FormTitle, as_where, as_tag, ab_multiple, iw_parent ?? lw_frame);
+		}
+
+		/// <summary>Sets a toolbar button of the frame (m_save, m_delete ...): enabled, visible or text.</summary>
+		public void ue_setMenu(string as_menu, string as_property, string as_value)
+		{
+			string ls_property = as_property.ToLower() == "enable" ? "enabled" : as_property.ToLower();
+			MenuState[as_menu + "." + ls_property] = as_value;
+			w_system_main lw_frame = this.MdiParent as w_system_main;
+			if (lw_frame != null && lw_frame.ActiveMdiChild == this)
+				lw_frame.SetMenu(as_menu, ls_property, as_value);
+		}
+
+		/// <summary>Runs a job off the UI thread; a background thread ends with the program.</summary>
+		public Thread CreateBackgroundThread(Action<object> ao_job, object ao_arg, bool ab_background)
+		{
+			Thread th = new Thread(() => ao_job(ao_arg));
+			th.IsBackground = ab_background;
+			th.Start();
+			return th;
+		}
+
+		public virtual void QuickFindRow(object obj)
+		{
+		}
+
+		#region 菜单按钮方法
+		public virtual bool ue_query() { return true; }
+		public virtual bool ue_addtive() { return true; }
+		public virtual bool ue_delete() { return true; }
+		public virtual bool ue_save() { return true; }
+		public virtual bool ue_saveas() { return true; }
+		public virtual bool ue_sort() { return true; }
+		public virtual bool ue_costom() { return true; }
+		public virtual bool ue_print() { return true; }
+		public virtual bool ue_printview() { return true; }
+		public virtual bool ue_first() { return true; }
+		public virtual bool ue_prov() { return true; }
+		public virtual bool ue_next() { return true; }
+		public virtual bool ue_end() { return true; }
+		public virtual bool ue_close()
+		{
+			this.Close();
+			return true;
+		}
+		public virtual bool ue_showMenu() { return true; }
+		public virtual bool ue_refresh() { return true; }
+		public virtual bool ue_openfile() { return true; }
+		public virtual bool ue_verify() { return true; }
+		public virtual bool ue_cancel() { return true; }
+		public virtual bool ue_stop() { return true; }
+		public virtual bool ue_postpone() { return true; }
+		public virtual bool ue_filter() { return true; }
+		public virtual bool ue_import() { return true; }
+		public virtual bool ue_preview() { return true; }
+		public virtual bool ue_prnsetup() { return true; }
+		public virtual bool ue_savexls() { return true; }
+		public virtual bool ue_help() { return true; }
+		public virtual bool TreeAdd() { return true; }
+		public virtual bool TreeAddAll() { return true; }
+		public virtual bool TreeRemove() { return true; }
+		public virtual bool TreeRemoveAll() { return true; }
+		public virtual bool ue_key_F7() { return true; }
+		public virtual bool ue_key_F8() { return true; }
+		public virtual bool ue_key_F9() { return true; }
+		public virtual bool uf_refresh() { return true; }
+		public virtual bool ue_today() { return true; }
+		public virtual bool ue_noprint() { return true; }
+		public virtual bool ue_showtree() { return true; }
+		public virtual bool ue_advance_query() { return true; }
+		public virtual bool ue_set_printstyle() { return true; }
+		public virtual bool ue_batch() { return true; }
+		public virtual bool ue_batch(object sender) { return true; }
+		#endregion
+	}
+}

@@ -1,0 +1,85 @@
+// Stands in for the maker's application server: JSON over HTTP on 127.0.0.1, the client's requests run on MariaDB through SQLDbConnection.Serve; it holds no licence.
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using g;
+using Jalmevik;
+using Jalmevik.Forest;
+
+namespace AppServer
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            Start(ForestClient.FromJson(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "appserver.json"))) as xdic);
+            Thread.Sleep(Timeout.Infinite);
+        }
+        // Listens on 127.0.0.1 at the settings' Port; each request is answered on the thread pool.
+        public static HttpListener Start(xdic ax_settings)
+        {
+            SQLDbConnection.ServiceSettings = ax_settings["Service"] as xdic ?? new xdic();
+            SQLDbConnection.FileRoot = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Convert.ToString(ax_settings["Files"]));
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + ax_settings["Port"] + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (listener.IsListening)
+                    {
+                        HttpListenerContext ctx = listener.GetContext();
+                        ThreadPool.QueueUserWorkItem(o => Answer(ctx, ax_settings));
+                    }
+                }
+                catch (HttpListenerException) { }
+                catch (ObjectDisposedException) { }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+        static void Answer(HttpListenerContext ctx, xdic ax_settings)
+        {
+            SQLDbConnection engine = new SQLDbConnection
+            {
+                ServerName = Convert.ToString(ax_settings["DbServer"]),
+                ServerPort = Convert.ToString(ax_settings["DbPort"]),
+                Logid = Convert.ToString(ax_settings["Logid"]),
+                LogPass = Convert.ToString(ax_settings["LogPass"])
+            };
+            string ls_path = ctx.Request.Url.AbsolutePath;
+            string ls_reply;
+            try
+            {
+                if (ls_path.StartsWith("/forest/"))
+                {
+                    xdic lx_args;
+                    using (StreamReader lrd = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
+                        lx_args = ForestClient.FromJson(lrd.ReadToEnd()) as xdic;
+                    ls_reply = xjson.to_string(new xdic("data", engine.Serve(ls_path.Substring(8), lx_args)));
+                }
+                else if (ls_path == "/Server/Token/TestHome")
+                {
+                    // The server search of w_server_config looks for "corpid:" and the store codes.
+                    string ls_corpid = Convert.ToString((engine.Serve("connect", new xdic()) as xdic)["corpid"]);
+                    ls_reply = "corpid:" + ls_corpid + " organ:" + engine.Serve("text", new xdic("database", "db" + ls_corpid, "sql", "select code from sys_organ"));
+                }
+                else
+                {
+                    ctx.Response.StatusCode = 404;
+                    ls_reply = string.Empty;
+                }
+            }
+            catch (Exception e)
+            {
+                ls_reply = xjson.to_string(new xdic("error", e.Message));
+            }
+            byte[] lb_reply = Encoding.UTF8.GetBytes(ls_reply);
+            ctx.Response.ContentType = "application/json; charset=utf-8";
+            ctx.Response.OutputStream.Write(lb_reply, 0, lb_reply.Length);
+            ctx.Response.Close();
+        }
+    }
+}

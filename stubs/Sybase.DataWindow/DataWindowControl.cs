@@ -1,0 +1,253 @@
+// Stands in for Sybase.DataWindow.DataWindowControl: a plain editable grid of the definition's visible columns.
+using System;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Sybase.DataWindow
+{
+    public class DataWindowControl : UserControl, IDataWindowBase
+    {
+        internal readonly Dw Dw = new Dw();
+        readonly DataGridView grid = new DataGridView
+        {
+            Dock = DockStyle.Fill, VirtualMode = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false,
+            AllowUserToResizeRows = false, RowHeadersWidth = 24, BackgroundColor = SystemColors.Window, BorderStyle = System.Windows.Forms.BorderStyle.None
+        };
+        bool filling;
+        BandType band = BandType.Detail;
+
+        public event ItemChangedEventHandler ItemChanged;
+        public event ItemFocusChangedEventHandler ItemFocusChanged;
+        public event RowFocusChangedEventHandler RowFocusChanged;
+        public event RowFocusChangingEventHandler RowFocusChanging;
+        public event ButtonClickedEventHandler ButtonClicked;
+
+        public DataWindowControl()
+        {
+            Controls.Add(grid);
+            Dw.Changed += Fill;
+            grid.CellValueNeeded += (s, e) => e.Value = CellText(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name);
+            grid.CellValuePushed += (s, e) => ApplyEdit(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name, Convert.ToString(e.Value));
+            grid.CellFormatting += (s, e) => { if (Dw.Row(e.RowIndex + 1)?.Selected == true) e.CellStyle.BackColor = SystemColors.Highlight; };
+            grid.CurrentCellChanged += (s, e) => { if (!filling && grid.CurrentCell != null) Focus(grid.CurrentCell.RowIndex + 1, grid.Columns[grid.CurrentCell.ColumnIndex].Name); };
+            grid.CellContentClick += (s, e) =>
+            {
+                if (e.RowIndex >= 0 && grid.Columns[e.ColumnIndex] is DataGridViewButtonColumn)
+                    ButtonClicked?.Invoke(this, new ButtonClickedEventArgs(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name));
+            };
+            grid.MouseDown += (s, e) => { band = Hit().Band.Type; OnMouseDown(e); };
+            grid.Click += (s, e) => OnClick(e);
+            grid.DoubleClick += (s, e) => OnDoubleClick(e);
+            grid.MouseUp += (s, e) => OnMouseUp(e);
+            grid.MouseMove += (s, e) => OnMouseMove(e);
+            grid.MouseWheel += (s, e) => OnMouseWheel(e);
+            grid.KeyDown += (s, e) => OnKeyDown(e);
+            grid.GotFocus += (s, e) => OnGotFocus(e);
+        }
+
+        void Fill(bool shape)
+        {
+            if (InvokeRequired) { BeginInvoke(new Action<bool>(Fill), shape); return; }
+            filling = true;
+            try
+            {
+                if (shape || grid.Columns.Count == 0) Columns();
+                grid.RowCount = Dw.B.P.Count;
+                if (Dw.Current > 0 && Dw.Current <= grid.RowCount && grid.Columns.Count > 0)
+                {
+                    var col = grid.Columns.Contains(Dw.CurrentColumn) && grid.Columns[Dw.CurrentColumn].Visible ? grid.Columns[Dw.CurrentColumn] : grid.Columns.GetFirstColumn(DataGridViewElementStates.Visible);
+                    if (col != null) grid.CurrentCell = grid.Rows[Dw.Current - 1].Cells[col.Index];
+                }
+                grid.Invalidate();
+            }
+            finally { filling = false; }
+        }
+
+        /// <summary>One grid column per visible column, computed field or button of the detail band, in x order, headed by its "_t" text.</summary>
+        void Columns()
+        {
+            grid.Columns.Clear();
+            var def = Dw.Def;
+            var objs = def.Objs.Where(o => (o.Kind == "column" || o.Kind == "compute" || o.Kind == "button")
+                && (o.Get("band", "detail").StartsWith("detail", StringComparison.OrdinalIgnoreCase))).ToList();
+            if (!objs.Any(o => o.Kind == "column")) objs.InsertRange(0, def.Cols.Select(c => new DwObj { Kind = "column", P = { ["name"] = c.Name, ["tabsequence"] = "10" } }));
+            bool ro = Describe("DataWindow.ReadOnly").StartsWith("y", StringComparison.OrdinalIgnoreCase);
+            foreach (var o in objs.OrderBy(o => int.TryParse(o.Get("x"), out int x) ? x : 0))
+            {
+                DataGridViewColumn gc = o.Kind == "button" ? new DataGridViewButtonColumn { Text = o.Get("text", o.Name), UseColumnTextForButtonValue = true } : (DataGridViewColumn)new DataGridViewTextBoxColumn();
+                gc.Name = o.Name;
+                gc.HeaderText = def.Obj(o.Name + "_t")?.Get("text") ?? o.Name;
+                gc.Width = int.TryParse(o.Get("width"), out int w) ? Math.Max(30, w / 4) : 90;
+                gc.Visible = !o.Get("visible", "1").StartsWith("0");
+                string tab = o.Get("tabsequence", "0");
+                gc.ReadOnly = ro || o.Kind != "column" || tab == "0" || tab == "32766" || o.Get("protect", "0").StartsWith("1");
+                gc.SortMode = DataGridViewColumnSortMode.NotSortable;
+                grid.Columns.Add(gc);
+            }
+        }
+
+        string CellText(int row, string col)
+        {
+            var o = Dw.Def.Obj(col);
+            if (o?.Kind == "button") return null;
+            try { return o != null && (o.Get("dddw.name") != null || o.Get("values") != null) ? Dw.LookupDisplay(row, col) : DwExpr.Str(Dw.Value(row, col)); }
+            catch (ArgumentException) { return string.Empty; }
+        }
+
+        /// <summary>A value typed by the user: ItemChanged decides; an accepted value goes into the buffer.</summary>
+        int ApplyEdit(int row, string col, string text)
+        {
+            if (Dw.Row(row) == null) return -1;
+            var e = new ItemChangedEventArgs(row, col, text, 0);
+            ItemChanged?.Invoke(this, e);
+            if (e.Action != ItemChangedAction.Accept) { grid.InvalidateRow(row - 1); return -1; }
+            try { Dw.SetItem(row, col, text); }
+            catch (FormatException) { return -1; }
+            return 1;
+        }
+
+        void Focus(int row, string col)
+        {
+            if (row != Dw.Current)
+            {
+                var c = new RowFocusChangingEventArgs(row);
+                RowFocusChanging?.Invoke(this, c);
+                Dw.Current = row;
+                RowFocusChanged?.Invoke(this, new RowFocusChangedEventArgs(row));
+            }
+            if (!string.Equals(col, Dw.CurrentColumn, StringComparison.OrdinalIgnoreCase))
+            {
+                Dw.CurrentColumn = col;
+                ItemFocusChanged?.Invoke(this, new ItemFocusChangedEventArgs(row, col, 0));
+            }
+        }
+
+        ObjectAtPointer Hit()
+        {
+            var h = grid.HitTest(grid.PointToClient(Cursor.Position).X, grid.PointToClient(Cursor.Position).Y);
+            var o = new ObjectAtPointer { RowNumber = h.RowIndex + 1 };
+            string name = h.ColumnIndex >= 0 ? grid.Columns[h.ColumnIndex].Name : string.Empty;
+            o.Band.Type = h.Type == DataGridViewHitTestType.ColumnHeader ? BandType.Header : h.RowIndex >= 0 ? BandType.Detail : BandType.Foreground;
+            o.Gob.Name = o.Band.Type == BandType.Header ? name + "_t" : name;
+            return o;
+        }
+
+        public ObjectAtPointer ObjectUnderMouse => Hit();
+        public BandType CurrentBand => band;
+
+        public string LibraryList
+        {
+            get => Dw.Library;
+            set { Dw.Library = value ?? string.Empty; if (Dw.Object != string.Empty && Dw.Def.Cols.Count == 0) Dw.Load(Dw.Object); }
+        }
+
+        public string DataWindowObject { get => Dw.Object; set => Dw.Load(value); }
+        public string ReadOnly { get => Describe("DataWindow.ReadOnly"); set => Modify("DataWindow.ReadOnly='" + value + "'"); }
+        public DataWindowScrollBars ScrollBars { get => (DataWindowScrollBars)grid.ScrollBars; set => grid.ScrollBars = (ScrollBars)(int)value; }
+        public new DataWindowBorderStyle BorderStyle
+        {
+            get => base.BorderStyle == System.Windows.Forms.BorderStyle.None ? DataWindowBorderStyle.None : DataWindowBorderStyle.FixedSingle;
+            set => base.BorderStyle = value == DataWindowBorderStyle.None ? System.Windows.Forms.BorderStyle.None : value == DataWindowBorderStyle.FixedSingle || value == DataWindowBorderStyle.Box ? System.Windows.Forms.BorderStyle.FixedSingle : System.Windows.Forms.BorderStyle.Fixed3D;
+        }
+        public Icon Icon { get; set; }
+        public bool TitleBar { get; set; }
+        public bool ControlBox { get; set; }
+        public bool MinimizeBox { get; set; }
+        public bool MaximizeBox { get; set; }
+
+        public int RowCount => Dw.B.P.Count;
+        public int CurrentRow => Dw.Current;
+        public int ModifiedCount => Dw.ModifiedCount;
+        public int DeletedCount => Dw.B.D.Count;
+        public int FilteredCount => Dw.B.F.Count;
+
+        public bool IsItemNull(int row, string col, DataBuffer buffer = DataBuffer.Primary, bool original = false) => Dw.GetItem(row, col, buffer, original) == null;
+        public string GetItemString(int row, string col, DataBuffer buffer = DataBuffer.Primary, bool original = false) => Dw.GetString(row, col, buffer, original);
+        public double GetItemDouble(int row, string col, DataBuffer buffer = DataBuffer.Primary, bool original = false) => (double)Dw.GetNumber(row, col, buffer, original);
+        public decimal GetItemDecimal(int row, string col, DataBuffer buffer = DataBuffer.Primary, bool original = false) => Dw.GetNumber(row, col, buffer, original);
+        public DateTime GetItemDateTime(int row, string col, DataBuffer buffer = DataBuffer.Primary, bool original = false) => Dw.GetDate(row, col, buffer, original);
+        public DateTime GetItemDate(int row, string col, DataBuffer buffer = DataBuffer.Primary, bool original = false) => Dw.GetDate(row, col, buffer, original).Date;
+        public TimeSpan GetItemTime(int row, string col) => Dw.GetDate(row, col, DataBuffer.Primary, false).TimeOfDay;
+        public int SetItem(int row, string col, object value) { Dw.SetItem(row, col, value); return 1; }
+        public int SetItemString(int row, string col, object value) => SetItem(row, col, value);
+        public int SetItemDouble(int row, string col, object value) => SetItem(row, col, value);
+        public int SetItemDecimal(int row, string col, object value) => SetItem(row, col, value);
+        public int SetItemDateTime(int row, string col, object value) => SetItem(row, col, value);
+        public int SetItemDate(int row, string col, DateTime value) => SetItem(row, col, value.Date);
+        public int SetItemTime(int row, string col, object value) => SetItem(row, col, value is TimeSpan t ? DateTime.Today.Add(t) : value);
+        public int SetItemNull(int row, string col) => SetItem(row, col, null);
+
+        public int InsertRow(int before = 0) => Dw.InsertRow(before);
+        public int DeleteRow(int row) => Dw.DeleteRow(row);
+        public int FindRow(string expr, int start, int end) => Dw.FindRow(expr, start, end);
+        public int SetFilter(string expr) { Dw.Def.Dw["table.filter"] = expr ?? string.Empty; return 1; }
+        public int Filter() => Dw.Filter();
+        public int SetSort(string expr) { Dw.Def.Dw["table.sort"] = expr ?? string.Empty; return 1; }
+        public int Sort() => Dw.Sort();
+        public int Reset() { Dw.Reset(); return 1; }
+        public int ResetUpdateStatus() { Dw.ResetUpdateStatus(); return 1; }
+        public int AcceptText() => grid.IsCurrentCellInEditMode && !grid.EndEdit() ? -1 : 1;
+        public int SetText(string text) => ApplyEdit(Dw.Current, Dw.CurrentColumn, text);
+        public int ShareData(IDataWindowBase target) { Dw.ShareData(Of(target)); return 1; }
+        public int RowsMove(int start, int end, DataBuffer from, IDataWindowBase target, int before, DataBuffer to) => Dw.RowsMove(start, end, from, Of(target), before, to);
+        public DataWindowChild GetChild(string col) => Dw.GetChild(col);
+        public string Describe(string path) => Dw.Describe(path);
+        public string Modify(string text) => Dw.Modify(text);
+        public int Create(string syntax) { Dw.Object = string.Empty; Dw.SetDef(DwDef.Parse(syntax)); return 1; }
+        public int ImportString(string text, FileSaveAsType type = FileSaveAsType.Text) => Dw.ImportString(text, type);
+        public int SaveAs(string file, FileSaveAsType type) => Dw.SaveAs(file, type);
+        public void SetRedrawOff() => Dw.Redraw = 1;
+        public void SetRedrawOn() { Dw.Redraw = 0; Dw.Notify(true); }
+        /// <summary>The grid marks the current row itself.</summary>
+        public int SetRowFocusIndicator(RowFocusIndicator indicator) => 1;
+        public bool IsSelected(int row) => Dw.Row(row)?.Selected == true;
+
+        public int SelectRow(int row, bool select)
+        {
+            foreach (var r in row == 0 ? Dw.B.P : Dw.B.P.Skip(row - 1).Take(1)) r.Selected = select;
+            grid.Invalidate();
+            return 1;
+        }
+
+        public int SetColumn(string col)
+        {
+            Dw.CurrentColumn = col;
+            Fill(false);
+            return 1;
+        }
+
+        public int ScrollToRow(int row)
+        {
+            row = Math.Min(Math.Max(row, 1), RowCount);
+            if (row > 0 && grid.Columns.Count > 0 && grid.RowCount >= row)
+                grid.CurrentCell = grid.Rows[row - 1].Cells[grid.CurrentCell?.ColumnIndex ?? grid.Columns.GetFirstColumn(DataGridViewElementStates.Visible)?.Index ?? 0];
+            else Dw.Current = row;
+            return 1;
+        }
+
+        /// <summary>Prints the visible columns' header texts and rows as plain text lines.</summary>
+        public int Print()
+        {
+            var cols = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).ToList();
+            var lines = new[] { string.Join("\t", cols.Select(c => c.HeaderText)) }
+                .Concat(Enumerable.Range(1, RowCount).Select(r => string.Join("\t", cols.Select(c => CellText(r, c.Name))))).ToList();
+            int next = 0;
+            using (var doc = new PrintDocument())
+            {
+                doc.PrintPage += (s, e) =>
+                {
+                    float y = e.MarginBounds.Top;
+                    for (; next < lines.Count && y < e.MarginBounds.Bottom; next++, y += Font.Height)
+                        e.Graphics.DrawString(lines[next], Font, Brushes.Black, e.MarginBounds.Left, y);
+                    e.HasMorePages = next < lines.Count;
+                };
+                doc.Print();
+            }
+            return 1;
+        }
+
+        internal static Dw Of(IDataWindowBase x) => (x as DataWindowControl)?.Dw ?? (x as DataStore)?.Dw ?? (x as DataWindowChild)?.Dw;
+    }
+}

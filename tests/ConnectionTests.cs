@@ -1,0 +1,103 @@
+// The connection classes against MariaDB (scripts/db.sh): straight over ODBC, and over HTTP through the application-server stand-in.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Jalmevik;
+using Jalmevik.Forest;
+using Xunit;
+
+namespace Tests
+{
+    public class AppServerFixture : IDisposable
+    {
+        public readonly int Port = FreePort();
+        readonly HttpListener listener;
+        public AppServerFixture()
+        {
+            listener = AppServer.Program.Start(new g.xdic("Port", Port, "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", "files"));
+        }
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+        public void Dispose() => listener.Close();
+    }
+
+    public class ConnectionTests : IClassFixture<AppServerFixture>
+    {
+        readonly AppServerFixture server;
+        public ConnectionTests(AppServerFixture f) => server = f;
+
+        public static IEnumerable<object[]> Kinds => new[] { new object[] { "HTTP" }, new object[] { "ODBC" } };
+        HttpConnection Conn(string kind) => kind == "HTTP"
+            ? new HttpConnection { ServerName = "127.0.0.1", ServerPort = server.Port.ToString() }
+            : new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+
+        [Theory, MemberData(nameof(Kinds))]
+        public void StartPathSwitchesFromUnpointxToTheCompanyDatabase(string kind)
+        {
+            IForestConnection zg = Conn(kind);
+            Assert.True(zg.Connect(), zg.ErrorMessage);
+            Assert.Equal("unpointx", zg.Database);
+            Assert.Equal("100001", zg.CorpID);
+            zg.Database = "db" + zg.GetSQLString("select message from unpointx.system_config where corpid='SYSTEM' and code='CORPID'");
+            zg.Close();
+            Assert.True(zg.Connect());
+            HttpConnection hc = zg.Clone() as HttpConnection;
+            List<g.xdic> rows = hc.GetSQLJSon("select code,name from SYS_ORGAN where branch_id=(select message from system_config where code='MS')") as List<g.xdic>;
+            Assert.Equal("总店", rows[0]["name"]);
+            Assert.Equal("0001\t总店\r\n", hc.GetSQLResult("select code,name from sys_organ"));
+            Assert.Equal("0001", (((g.xdic)hc.GetSystemProperty("100001", "system_config"))["MS"] as g.xdic)["message"]);
+        }
+
+        [Theory, MemberData(nameof(Kinds))]
+        public void ScriptIsAllOrNothingAndKeepsQuotedSemicolons(string kind)
+        {
+            IForestConnection zg = Conn(kind);
+            zg.Database = "db100001";
+            string code = "T" + kind;
+            Assert.True(zg.ExecuteSQLTransaction($"delete from comm_barcode where code='{code}'; insert into comm_barcode(code,barcode) values('{code}','{code};1');"), zg.ErrorMessage);
+            Assert.False(zg.ExecuteSQLTransaction($"delete from comm_barcode where code='{code}'; insert into no_such_table values(1)"));
+            Assert.NotEqual(string.Empty, zg.ErrorMessage);
+            Assert.Equal(code + ";1", zg.GetString($"select barcode from comm_barcode where code='{code}'"));
+            zg.ExecuteSQL($"delete from comm_barcode where code='{code}'");
+        }
+
+        [Fact]
+        public void ServerBillidsFollowEachOther()
+        {
+            IForestConnection zg = Conn("HTTP");
+            string first = zg.GetServerBillid("100001", "bill_test", "01DH");
+            Assert.StartsWith("01DH" + DateTime.Today.ToString("yyMMdd"), first);
+            Assert.Equal(long.Parse(first.Substring(4)) + 1, long.Parse(zg.GetServerBillid("100001", "bill_test", "01DH").Substring(4)));
+            Assert.Equal(10, zg.GetServerBillid("100001", "bill_test", "01DX", 10).Length);
+        }
+
+        [Fact]
+        public void StandInRefusesTheLicenceQuestions()
+        {
+            IForestConnection zg = Conn("HTTP");
+            Assert.True(DateTime.Parse(zg.GetServiceProperty("sys_config", "OutOfDate")) < DateTime.Today.AddDays(-3));
+            Assert.NotEqual("OK", (g.xjson.to_object(zg.GetServiceProperty("Heartbeat", "{}")) as g.xdic)["ReturnCode"]);
+            Assert.NotEqual("OK", (g.xjson.to_object(zg.SendHeartbeat(new g.xdic())) as g.xdic)["ReturnCode"]);
+        }
+
+        [Fact]
+        public void OpenTakesTheStoreServerFromTheIniAndTheCompanyDatabase()
+        {
+            string ini = Path.GetTempFileName();
+            File.WriteAllText(ini, "[Main]\r\nServer=127.0.0.2\r\n[0001]\r\nServer=127.0.0.1:" + server.Port + "\r\n");
+            HttpConnection zg = new HttpConnection { ServerName = "127.0.0.2", ServerPort = "1" };
+            zg.Open(ini, "0001", string.Empty);
+            Assert.Equal("db100001", zg.Database);
+            Assert.Equal("0001", zg.GetString("select message from system_config where code='MS'"));
+            File.Delete(ini);
+        }
+    }
+}
