@@ -3,7 +3,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 need=()
-for p in mono-devel libgdiplus xvfb xauth mariadb-server unixodbc odbc-mariadb; do
+for p in mono-devel libgdiplus xvfb xauth mariadb-server unixodbc odbc-mariadb gcc libc6-dev; do
   dpkg -s "$p" >/dev/null 2>&1 || need+=("$p")
 done
 if [ ${#need[@]} -gt 0 ]; then
@@ -12,6 +12,7 @@ if [ ${#need[@]} -gt 0 ]; then
 fi
 [ -x scripts/db.sh ] && scripts/db.sh
 export MONO_IOMAP=all
+bash stubs/CardDevice/build.sh
 for p in stubs/*/*.csproj 002_Jalmevik/*.csproj 001_JalmevikForestTiger/Maxmis.csproj; do
   [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:NoSummary
 done

@@ -57,6 +57,20 @@ namespace Tests
         }
 
         [Fact]
+        public void IniWrittenInGbkIsReadAndSavedInGbk()
+        {
+            string ls_file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ini");
+            var gbk = System.Text.Encoding.GetEncoding(936);
+            File.WriteAllText(ls_file, "[0001]\r\nName=中心店\r\n", gbk);
+            var ini = new OptionCarry(ls_file);
+            Assert.Equal("中心店", ini.GetString("0001", "Name"));
+            ini.SetString("0001", "Server", "127.0.0.1");
+            ini.Save();
+            Assert.Equal("[0001]\r\nName=中心店\r\nServer=127.0.0.1\r\n", File.ReadAllText(ls_file, gbk));
+            File.Delete(ls_file);
+        }
+
+        [Fact]
         public void AddWhereGoesIntoTheTopLevelWhereBeforeGroupBy()
         {
             Assert.Equal("select * from t where 1=1 and a=1 ",

@@ -642,7 +642,7 @@ UPDATE sell_data INNER JOIN provider_price ON provider_price.code=sell_data.code
                 QueryInfo = new g.xdic();
                 FilterInfo = new g.xdic();
                 w_system_main mdlg = null;
-                ls_window="w_main";
+                ls_window="w_main_chrome";
                 handle = Activator.CreateInstance(null, "Jalmevik.Forest.Tiger." + ls_window);
                 mdlg = (w_system_main)handle.Unwrap();
                 mdlg.ShowDialog();

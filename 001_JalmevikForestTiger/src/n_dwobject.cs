@@ -12,21 +12,27 @@ using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {
+    /// <summary>A column or computed field of a grid, as dwColumn lists them.</summary>
+    public class DataWindowColumn
+    {
+        public string ColumnName = string.Empty;
+        public bool Visible;
+        public string Type = string.Empty;
+        public string Band = string.Empty;
+        public string Expression = string.Empty;
+        public string ColTitle = string.Empty;
+        public string ColumnType = string.Empty;
+    }
+
     /// <summary>
     /// The program's own DataWindow control: rows in and out as List&lt;xdic&gt;, the commit SQL of the
     /// changed rows, the right-click menu and the column settings the windows read.
     /// </summary>
     public class n_dwobject : DataWindowControl
     {
-        public class DataWindowColumn
+        /// <summary>The items of dwColumn, for the callers that name them n_dwobject.DataWindowColumn.</summary>
+        public class DataWindowColumn : Tiger.DataWindowColumn
         {
-            public string ColumnName = string.Empty;
-            public bool Visible;
-            public string Type = string.Empty;
-            public string Band = string.Empty;
-            public string Expression = string.Empty;
-            public string ColTitle = string.Empty;
-            public string ColumnType = string.Empty;
         }
 
         string is_sql_set, is_sql_for, is_objectlist;
@@ -111,7 +117,7 @@ namespace Jalmevik.Forest.Tiger
             return list.FindAll(row => string.Equals(row.GetString("name"), as_name, StringComparison.OrdinalIgnoreCase));
         }
 
-        public List<DataWindowColumn> dwColumn =>
+        public List<Tiger.DataWindowColumn> dwColumn =>
             config.FindAll(row => row.GetString("type") == "column" || row.GetString("type") == "compute").Select(row => new DataWindowColumn
             {
                 ColumnName = row.GetString("name"),
@@ -121,7 +127,7 @@ namespace Jalmevik.Forest.Tiger
                 Expression = row.GetString("expression"),
                 ColTitle = GetProperty(row.GetString("name") + "_t", "text").Trim('"', '?', '!'),
                 ColumnType = Dw.Def.Col(row.GetString("name"))?.Type ?? string.Empty
-            }).ToList();
+            }).ToList<Tiger.DataWindowColumn>();
 
         public bool DataWindowColumnExists(string as_column) => !string.IsNullOrEmpty(as_column) && Dw.Def.Col(as_column) != null;
         public bool DataWindowObjectExists(string as_name) => DataWindowColumnExists(as_name) || Dw.Def.Obj(as_name ?? string.Empty) != null;

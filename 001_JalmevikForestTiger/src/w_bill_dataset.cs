@@ -12,7 +12,6 @@ using g;
 #region Additional Namespaces
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Speech.Synthesis;
-using System.Speech.Recognition;
 #endregion
 
 namespace Jalmevik.Forest.Tiger

@@ -3,7 +3,6 @@ namespace Jalmevik.Forest.Tiger
 	using System;
 	using System.Windows.Forms;
 	using System.Linq;
-	using Gob;
 	using g;
 	using System.Drawing.Printing;
 	using System.Collections.Generic;

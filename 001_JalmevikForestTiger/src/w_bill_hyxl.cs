@@ -4,7 +4,6 @@ namespace Jalmevik.Forest.Tiger
 	using System.Windows.Forms;
 	using System.Data;
 	using System.Collections.Generic;
-	using Gob;
 	using g;
 	using Sybase.DataWindow;
 	using System.Drawing.Printing;

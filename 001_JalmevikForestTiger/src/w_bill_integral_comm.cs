@@ -2,7 +2,6 @@ namespace Jalmevik.Forest.Tiger
 {
 	using System;
 	using System.Windows.Forms;
-	using Gob;
 	using g;
 	using Sybase.DataWindow;
 	using System.Drawing.Printing;

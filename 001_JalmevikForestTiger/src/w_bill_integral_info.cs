@@ -2,7 +2,6 @@ namespace Jalmevik.Forest.Tiger
 {
 	using System.Collections.Generic;
 	using System.Windows.Forms;
-	using Gob;
 	using g;
 	using System.Drawing.Printing;
 	// 积分设定

@@ -143,7 +143,7 @@ namespace Jalmevik.Forest.Tiger
         /// <param name="ab_refresh"></param>
         /// <param name="as_dropcolumn"></param>
         /// <returns></returns>
-        public override bool SetDataWindowCommodityInfo(Zgwin.Common.n_dwobject dw_target, int ai_row, object obj, bool ab_refresh = true, string as_dropcolumn = "")
+        public override bool SetDataWindowCommodityInfo(n_dwobject dw_target, int ai_row, object obj, bool ab_refresh = true, string as_dropcolumn = "")
         {
             bool ok = false;
             as_dropcolumn = as_dropcolumn + "," + "depart" + ",";

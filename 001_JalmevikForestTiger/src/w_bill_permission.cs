@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 
-using Gob;
 using System.Web;
 using System.Speech.Synthesis;
 using System.ServiceProcess;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using Gob;
 using System.Web;
 using System.Speech.Synthesis;
 using System.ServiceProcess;

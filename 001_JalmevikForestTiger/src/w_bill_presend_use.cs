@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 
 using System.Drawing;
-using Gob;
 using System.Web;
 using System.Speech.Synthesis;
 using System.ServiceProcess;

@@ -238,7 +238,7 @@ namespace Jalmevik.Forest.Tiger
             }
             return ls_filter;
         }
-        public override string GetCommodityQueryString(Jalviza.DbConnection.IForestConnection zg1, string as_info, ref string as_barcode, ref bool ab_choose, ref string as_errmsg)
+        public override string GetCommodityQueryString(IForestConnection zg1, string as_info, ref string as_barcode, ref bool ab_choose, ref string as_errmsg)
         {
             string ls_sql = string.Empty;
             string ls_count = string.Empty;

@@ -1266,7 +1266,7 @@ namespace Jalmevik.Forest.Tiger {
 					lxx1["barcode"] = lxx1["barcode"] ?? lxx1["main_barcode"];
 					ForestJson.GenerateSign(lxx1,ls_app);
 					ls_url = string.Format("http://mall.example/api/GetCommodityInfo.aspx");
-					string ls_data = "data=" + JalmevikObject.n_http_object.urlencode(g.xjson.to_string(lxx1));
+					string ls_data = "data=" + n_httpobject.urlencode(g.xjson.to_string(lxx1));
 					string ls_result = n_httpobject.GetWebMethodResult(ls_url,"POST",null,ls_data);
 
 					lxx1 = g.xjson.to_object(ls_result) as xdic;

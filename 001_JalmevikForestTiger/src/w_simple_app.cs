@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using System.Windows;
 using System.IO;
 using System.Threading;
 using System.Web;

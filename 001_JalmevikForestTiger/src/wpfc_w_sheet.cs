@@ -19,11 +19,13 @@ namespace Jalmevik.Forest.Tiger
 		/// <summary>Toolbar states this sheet asked for ("m_save.enabled" → "true"), applied while it is active.</summary>
 		internal g.xdic MenuState = new g.xdic();
 
-		/// <summary>The query a caller hands over in the tag: new xdic("jquery", qs).</summary>
+		/// <summary>The last query conditions; before the first query, those a caller hands over in the tag: new xdic("jquery", qs).</summary>
 		public g.xdic jquery
 		{
-			get { return (this.Tag as g.xdic)?["jquery"] as g.xdic; }
+			get { return __jquery ?? (this.Tag as g.xdic)?["jquery"] as g.xdic; }
+			set { __jquery = value; }
 		}
+		private g.xdic __jquery = null;
 
 		/// <summary>Opens a window by class name through the main frame, as a sheet of the same frame.</summary>
 		public virtual bool OpenChildWindow(string WindowName, string ws, string FormTitle, string as_where = "", object as_tag = null, bool ab_multiple = false, Form iw_parent = null)

@@ -169,7 +169,7 @@ namespace Sybase.DataWindow
         public decimal GetItemDecimal(int row, string col, DataBuffer buffer = DataBuffer.Primary, bool original = false) => Dw.GetNumber(row, col, buffer, original);
         public DateTime GetItemDateTime(int row, string col, DataBuffer buffer = DataBuffer.Primary, bool original = false) => Dw.GetDate(row, col, buffer, original);
         public DateTime GetItemDate(int row, string col, DataBuffer buffer = DataBuffer.Primary, bool original = false) => Dw.GetDate(row, col, buffer, original).Date;
-        public TimeSpan GetItemTime(int row, string col) => Dw.GetDate(row, col, DataBuffer.Primary, false).TimeOfDay;
+        public DateTime GetItemTime(int row, string col) => Dw.GetDate(row, col, DataBuffer.Primary, false);
         public int SetItem(int row, string col, object value) { Dw.SetItem(row, col, value); return 1; }
         public int SetItemString(int row, string col, object value) => SetItem(row, col, value);
         public int SetItemDouble(int row, string col, object value) => SetItem(row, col, value);
@@ -188,7 +188,7 @@ namespace Sybase.DataWindow
         public int Sort() => Dw.Sort();
         public int Reset() { Dw.Reset(); return 1; }
         public int ResetUpdateStatus() { Dw.ResetUpdateStatus(); return 1; }
-        public int AcceptText() => grid.IsCurrentCellInEditMode && !grid.EndEdit() ? -1 : 1;
+        public bool AcceptText() => !grid.IsCurrentCellInEditMode || grid.EndEdit();
         public int SetText(string text) => ApplyEdit(Dw.Current, Dw.CurrentColumn, text);
         public int ShareData(IDataWindowBase target) { Dw.ShareData(Of(target)); return 1; }
         public int RowsMove(int start, int end, DataBuffer from, IDataWindowBase target, int before, DataBuffer to) => Dw.RowsMove(start, end, from, Of(target), before, to);

@@ -31,3 +31,7 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_02', 'APP_0201', 'APP_0201', '销售分析', 'FRAME', '', 2, 1),
   ('100001', 'maxmis', 'APP_02', 'APP_0201', 'APP_020101', '销售报表', 'WINDOW', 'w_repo_sell', 3, 1),
   ('100001', 'maxmis', 'APP_02', 'APP_0201', 'APP_020102', '销售综合分析', 'WINDOW', 'w_repo_sell_ana', 3, 2);
+INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
+  ('100001', 'maxmis', 'APP_09', '', 'APP_09', '价格管理', 'APP', '', 1, 9),
+  ('100001', 'maxmis', 'APP_09', 'APP_0901', 'APP_0901', '调价', 'FRAME', '', 2, 1),
+  ('100001', 'maxmis', 'APP_09', 'APP_0901', 'APP_090101', '商品售价变更单', 'WINDOW', 'w_bill_msadjust', 3, 1);

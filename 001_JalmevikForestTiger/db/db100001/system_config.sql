@@ -16,3 +16,5 @@ CREATE TABLE system_config (
 INSERT INTO system_config (corpid, code, message, title) VALUES
   ('100001', 'MS', '0001', '本店'),
   ('100001', 'Version_DB', '1088', '数据库版本');
+INSERT INTO system_config (corpid, code, message, title) VALUES
+  ('100001', 'bill_041', 'TJ', '商品售价变更单单号前缀');

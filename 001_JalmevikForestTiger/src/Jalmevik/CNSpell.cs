@@ -1,9 +1,9 @@
+// Chinese text helpers: pinyin initials (GB2312 level-1 characters, by code range) and amounts in capital figures.
 using System;
 using System.Text;
 
 namespace Jalmevik
 {
-    /// <summary>Chinese text helpers: pinyin initials (GB2312 level-1 characters, by code range) and amounts in capital figures.</summary>
     public static class CNSpell
     {
         // First GB2312 code of each initial, A to Z without I, U, V; the last number ends the level-1 characters.
@@ -11,7 +11,6 @@ namespace Jalmevik
         const string Initials = "abcdefghjklmnopqrstwxyz";
         const string Digits = "零壹贰叁肆伍陆柒捌玖";
 
-        /// <summary>The lower-case pinyin initial of each Chinese character; letters and digits stay, other characters are left out.</summary>
         public static string GetSpellCode(string text)
         {
             StringBuilder lsb_code = new StringBuilder();
@@ -31,7 +30,6 @@ namespace Jalmevik
             return lsb_code.ToString();
         }
 
-        /// <summary>An amount in capital figures: 1234.5 gives 壹仟贰佰叁拾肆元伍角整.</summary>
         public static string CmycurD(decimal amount)
         {
             string ls_sign = amount < 0 ? "负" : string.Empty;

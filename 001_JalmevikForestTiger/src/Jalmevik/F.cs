@@ -1,9 +1,9 @@
+// Start-up of the desktop program: visual styles, the title and the wait box shown while it connects.
 using System;
 using System.Windows.Forms;
 
 namespace Jalmevik
 {
-    /// <summary>Start-up of the desktop program: visual styles, the title and the wait box shown while it connects.</summary>
     public static class F
     {
         public static string Title = string.Empty;

@@ -1,6 +1,6 @@
+// The hash that the support and service pages check for a corporation and store.
 namespace Jalmevik
 {
-    /// <summary>The hash that the support and service pages check for a corporation and store.</summary>
     public static class Helper
     {
         public static string hash(string text)

@@ -1,3 +1,4 @@
+// JSON rows as report tables: plain values in Table11, the rows of their j-th list field in Table2j, and so on down.
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
@@ -5,7 +6,6 @@ using g;
 
 namespace Jalmevik
 {
-    /// <summary>JSON rows as report tables: the rows' plain values in Table11, the rows of their j-th list field in Table2j, and so on down.</summary>
     public static class JsonToDataTable
     {
         public static List<DataTable> ToDataTableList(string json)

@@ -1,20 +1,17 @@
+// Where the program runs from and under which name (maxmis, mislite, elvatix ... share the code).
 using System;
 using System.IO;
 using System.Reflection;
 
 namespace Jalmevik
 {
-    /// <summary>Where the program runs from and under which name (maxmis, mislite, elvatix ... share the code).</summary>
     public static class NoName
     {
-        /// <summary>The exe's folder, without a trailing separator.</summary>
         public static readonly string ApplicationPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
 
-        /// <summary>The exe's file name without extension ("maxmis" when there is no entry assembly).</summary>
         public static string ModuleFileName = Assembly.GetEntryAssembly() == null
             ? "maxmis" : Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location);
 
-        /// <summary>The code in a "[code]name" text; the text itself when it has no brackets.</summary>
         public static string GetQuoteID(string text)
         {
             if (string.IsNullOrEmpty(text)) return string.Empty;

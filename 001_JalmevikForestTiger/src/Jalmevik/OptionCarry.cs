@@ -1,3 +1,4 @@
+// An ini file ([section], key=value, names ignore case); security strings are kept enciphered in it (xsec, fixed key).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -5,10 +6,6 @@ using System.Text;
 
 namespace Jalmevik
 {
-    /// <summary>
-    /// An ini file ([section] and key=value lines, names ignore case), read on construction and written by Save.
-    /// Security strings are kept enciphered in the file (xsec with the key below).
-    /// </summary>
     public class OptionCarry
     {
         const string SecurityKey = "Jalmevik.OptionCarry.v3";
@@ -26,7 +23,6 @@ namespace Jalmevik
             if (il_lines.Count > 0 && il_lines[il_lines.Count - 1] == string.Empty) il_lines.RemoveAt(il_lines.Count - 1);
         }
 
-        /// <summary>The section names in file order.</summary>
         public List<string> Sections
         {
             get
@@ -58,7 +54,6 @@ namespace Jalmevik
             return int.TryParse(GetString(section, key), out li_value) ? li_value : defaultValue;
         }
 
-        /// <summary>Sets a value; null removes the key.</summary>
         public void SetString(string section, string key, string value)
         {
             int li_line = FindKey(section, key);
@@ -87,7 +82,6 @@ namespace Jalmevik
             il_lines.Insert(li_end, ls_line);
         }
 
-        /// <summary>The deciphered value; a value that is not enciphered is given as it is.</summary>
         public string GetSecurityString(string section, string key)
         {
             string ls_value = GetString(section, key);
@@ -106,7 +100,6 @@ namespace Jalmevik
             Save(ie_encoding, false);
         }
 
-        /// <summary>Writes the file in that encoding; ab_createFolder makes its folder first.</summary>
         public void Save(Encoding encoding, bool ab_createFolder)
         {
             if (ab_createFolder) Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(is_file)));

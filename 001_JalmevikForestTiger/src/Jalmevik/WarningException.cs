@@ -1,8 +1,8 @@
+// Expected refusals whose message is shown to the user as it is (ServerWarningException: from a server's answer).
 using System;
 
 namespace Jalmevik
 {
-    /// <summary>An expected refusal whose message is shown to the user as it is.</summary>
     public class WarningException : Exception
     {
         public WarningException(string message) : base(message)
@@ -10,7 +10,6 @@ namespace Jalmevik
         }
     }
 
-    /// <summary>A refusal that comes from a server's answer.</summary>
     public class ServerWarningException : WarningException
     {
         public ServerWarningException(string message) : base(message)

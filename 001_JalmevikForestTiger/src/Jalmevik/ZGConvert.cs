@@ -1,6 +1,6 @@
+// The exe's folder under its older name.
 namespace Jalmevik
 {
-    /// <summary>The exe's folder under its older name.</summary>
     public static class ZGConvert
     {
         public static string ApplicationPath

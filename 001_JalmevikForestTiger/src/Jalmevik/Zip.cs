@@ -1,12 +1,11 @@
+// Zip files over System.IO.Compression.
 using System.IO;
 using System.IO.Compression;
 
 namespace Jalmevik
 {
-    /// <summary>Zip files over System.IO.Compression.</summary>
     public static class Zip
     {
-        /// <summary>Packs the files matching "folder\pattern" (paths kept relative to the folder) into a new zip file.</summary>
         public static void Compress(string source, string zipFile, string password, string comment, SearchOption option)
         {
             string ls_source = source.Replace('\\', Path.DirectorySeparatorChar);
@@ -19,7 +18,6 @@ namespace Jalmevik
                     lz_zip.CreateEntryFromFile(ls_file, ls_file.Substring(ls_dir.Length).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '/'));
         }
 
-        /// <summary>Unpacks a zip file into a folder, overwriting files already there.</summary>
         public static void Decompress(string zipFile, string targetFolder)
         {
             string ls_target = Path.GetFullPath(targetFolder.Replace('\\', Path.DirectorySeparatorChar));

@@ -1,3 +1,4 @@
+// The program's shared helpers: checks of text, SQL where-clauses, files, the local PC and the self-update.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,10 +17,8 @@ using System.Windows.Forms;
 
 namespace Jalmevik
 {
-    /// <summary>The program's shared helpers: checks of text, SQL where-clauses, files, the local PC and the self-update.</summary>
-    public class base_function
+    public static class base_function
     {
-        /// <summary>Names of the development PCs (they skip the start-up reminders); none here.</summary>
         public static readonly string DevelopmentComputer = string.Empty;
 
         static int ii_update_minutes = 0;
@@ -58,14 +57,12 @@ namespace Jalmevik
             return Guid.NewGuid().ToString().ToUpper();
         }
 
-        /// <summary>How often sub occurs in text.</summary>
         public static int gf_posdegree(string text, string sub)
         {
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(sub)) return 0;
             return (text.Length - text.Replace(sub, string.Empty).Length) / sub.Length;
         }
 
-        /// <summary>A value as an SQL literal: NULL, a number, or quoted text.</summary>
         public static string AddToSQLString(object value)
         {
             if (value == null || value is DBNull) return "NULL";
@@ -75,7 +72,6 @@ namespace Jalmevik
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>The code with its EAN-8/EAN-13 check digit recomputed.</summary>
         public static string GetBarcode(string code)
         {
             int li_sum = 0;
@@ -85,7 +81,6 @@ namespace Jalmevik
             return code.Substring(0, li_len) + ((10 - li_sum % 10) % 10).ToString();
         }
 
-        /// <summary>The cell at a 1-based row and column of tab-separated lines.</summary>
         public static string GetCellFromString(string text, int row, int column)
         {
             string[] ls_rows = (text ?? string.Empty).Replace("\r\n", "\n").Split('\n');
@@ -95,10 +90,6 @@ namespace Jalmevik
         }
 
         #region SQL where-clauses
-        /// <summary>
-        /// Adds a condition (" and ...") to the statement's top-level where clause, before its group by / having /
-        /// order by / limit; a statement without a where gets " where 1=1" first. Unions: only the first select.
-        /// </summary>
         public static string gf_add_where(string sql, string condition)
         {
             if (string.IsNullOrWhiteSpace(condition) || string.IsNullOrEmpty(sql)) return sql;
@@ -107,7 +98,6 @@ namespace Jalmevik
             return AddWhere(sql, condition);
         }
 
-        /// <summary>gf_add_where on each select of a union (ai_part 0), or on the ai_part-th one only.</summary>
         public static string gf_add_where_union(string sql, string condition, int ai_part)
         {
             if (string.IsNullOrWhiteSpace(condition) || string.IsNullOrEmpty(sql)) return sql;
@@ -128,7 +118,6 @@ namespace Jalmevik
             return lsb_sql.ToString();
         }
 
-        /// <summary>The first ai_count table names of the top-level from clause, joined by commas.</summary>
         public static string gf_get_sqltable(string sql, int ai_count = 1)
         {
             string ls_masked = Mask(sql);
@@ -165,7 +154,6 @@ namespace Jalmevik
             return Regex.Matches(masked, @"\bunion\b", RegexOptions.IgnoreCase).Cast<Match>().Select(m => m.Index).ToList();
         }
 
-        /// <summary>The SQL with quoted text and everything inside parentheses blanked, so that only top-level words remain.</summary>
         static string Mask(string sql)
         {
             char[] lc_out = sql.ToCharArray();
@@ -201,7 +189,6 @@ namespace Jalmevik
             return File.Exists(fileName) ? new FileInfo(fileName).Length : 0;
         }
 
-        /// <summary>A text file in its own encoding (UTF-8 or GBK), "" when it is missing.</summary>
         public static string ReadAllFormatText(string fileName)
         {
             System.Text.Encoding le_enc;
@@ -213,7 +200,6 @@ namespace Jalmevik
             return ReadAllFormatText(fileName);
         }
 
-        /// <summary>Writes the text as UTF-8, making the folder first.</summary>
         public static void ue_writeFile(string fileName, string text)
         {
             string ls_dir = Path.GetDirectoryName(Path.GetFullPath(fileName));
@@ -226,7 +212,6 @@ namespace Jalmevik
             return Directory.Exists(path) ? Directory.GetFiles(path, pattern, option).ToList() : new List<string>();
         }
 
-        /// <summary>Deletes the files of a folder that match the pattern; files in use stay.</summary>
         public static void DeleteFile(string path, string pattern)
         {
             foreach (string ls_file in GetDirectoryFileList(path, pattern, SearchOption.TopDirectoryOnly))
@@ -305,7 +290,6 @@ namespace Jalmevik
             catch (Exception) { return false; }
         }
 
-        /// <summary>The ID of a remote-support program installed here (TeamViewer's ClientID), "" when there is none.</summary>
         public static string GetRemoteDestopID(string program)
         {
             string[] ls_keys = program.ToLower() == "teamviewer"
@@ -326,7 +310,6 @@ namespace Jalmevik
             return string.Empty;
         }
 
-        /// <summary>Sends a key to the focused control: "tab", "down", "enter" ...</summary>
         public static void KeyPress(string key)
         {
             SendKeys.Send("{" + key.ToUpper() + "}");
@@ -334,16 +317,11 @@ namespace Jalmevik
         #endregion
 
         #region self-update
-        /// <summary>Sets how many minutes pass between two asks for an update package.</summary>
         public static void GetUpdatePackage(int minutes)
         {
             ii_update_minutes = minutes;
         }
 
-        /// <summary>
-        /// Asks the application server (GET /Server/Update/Package?appname=&amp;version=) for a newer package and keeps
-        /// it as update\&lt;module&gt;.zip for the next start; with no package (or no answer) nothing happens.
-        /// </summary>
         public static void GetUpdatePackage(string server, int port)
         {
             string ls_dir = Path.Combine(NoName.ApplicationPath, "update");
@@ -361,8 +339,9 @@ namespace Jalmevik
                 using (MemoryStream lm_data = new MemoryStream())
                 {
                     lo_resp.GetResponseStream().CopyTo(lm_data);
-                    if (lo_resp.StatusCode != HttpStatusCode.OK || lm_data.Length < 4) return;
-                    File.WriteAllBytes(Path.Combine(ls_dir, NoName.ModuleFileName + ".zip"), lm_data.ToArray());
+                    byte[] lb_zip = lm_data.ToArray();
+                    if (lo_resp.StatusCode != HttpStatusCode.OK || lb_zip.Length < 4 || lb_zip[0] != 'P' || lb_zip[1] != 'K') return;
+                    File.WriteAllBytes(Path.Combine(ls_dir, NoName.ModuleFileName + ".zip"), lb_zip);
                 }
             }
             catch (WebException) { }
@@ -370,10 +349,6 @@ namespace Jalmevik
             catch (UriFormatException) { }
         }
 
-        /// <summary>
-        /// Installs a package that GetUpdatePackage kept: files in use are renamed to *.tmp (deleted at the next start),
-        /// the new ones unpacked, and the program started again (false: this one ends). No package: true.
-        /// </summary>
         public static bool AutoUpdate()
         {
             string ls_zip = Path.Combine(NoName.ApplicationPath, "update", NoName.ModuleFileName + ".zip");

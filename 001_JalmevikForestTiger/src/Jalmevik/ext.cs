@@ -1,3 +1,4 @@
+// Extensions of text used by the windows (checks, right part, error box) and the QR-code picture of a text (QRCoder).
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
@@ -6,7 +7,6 @@ using QRCoder;
 
 namespace Jalmevik
 {
-    /// <summary>Extensions of text used by the windows (checks, right part) and the QR-code picture of a text.</summary>
     public static class ext
     {
         public static bool IsNumber(this string text)
@@ -19,12 +19,16 @@ namespace Jalmevik
             return base_function.IsDateTime(text);
         }
 
+        public static void ShowError(this string text)
+        {
+            System.MsgBox.ShowError(text);
+        }
+
         public static string right(this string text, int length)
         {
             return g.xapi.right(text, length);
         }
 
-        /// <summary>Writes the text's QR code as a square bitmap of ai_size pixels.</summary>
         public static void to_QrCode(string text, string fileName, int ai_size)
         {
             using (QRCodeGenerator lo_gen = new QRCodeGenerator())

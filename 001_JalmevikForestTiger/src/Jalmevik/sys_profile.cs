@@ -5,6 +5,7 @@ using System.Text;
 using g;
 using Jalmevik.Forest.Tiger;
 using Jalmevik;
+using Jalmevik.Forest;
 
 namespace Jalmevik
 {

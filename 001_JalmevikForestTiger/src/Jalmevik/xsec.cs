@@ -1,3 +1,4 @@
+// The framework's reversible cipher: AES-256-CBC, key = SHA-256 of the key text, base64 of IV + cipher text.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -5,10 +6,8 @@ using System.Text;
 
 namespace Jalmevik
 {
-    /// <summary>The framework's reversible cipher: AES-256-CBC, key = SHA-256 of the key text, base64 of IV + cipher text.</summary>
     public static class xsec
     {
-        /// <summary>The plain text, or "" when the text is not a cipher text of that key.</summary>
         public static string v3decrypt(string text, string key)
         {
             try

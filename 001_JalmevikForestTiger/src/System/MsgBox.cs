@@ -1,21 +1,18 @@
+// The program's message boxes; where no user can answer (MAXMIS_NOUI set, another host than the program, no display) the text goes to the console and the log.
 using System.Windows.Forms;
 
 namespace System
 {
-    /// <summary>
-    /// The program's message boxes. With no interactive user (or MAXMIS_NOUI set) nothing is shown:
-    /// the text goes to the console and the log, and AnswerYesNo answers Yes only when MAXMIS_NOUI is "yes".
-    /// </summary>
     public static class MsgBox
     {
-        /// <summary>The shared helpers under their other name (using base_function = System.MsgBox.CommonFunction).</summary>
-        public class CommonFunction : Jalmevik.base_function
-        {
-        }
-
         internal static bool NoUI
         {
-            get { return !Environment.UserInteractive || Environment.GetEnvironmentVariable("MAXMIS_NOUI") != null; }
+            get
+            {
+                return Environment.GetEnvironmentVariable("MAXMIS_NOUI") != null
+                    || Reflection.Assembly.GetEntryAssembly() != typeof(MsgBox).Assembly
+                    || (Environment.OSVersion.Platform == PlatformID.Unix && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")));
+            }
         }
 
         public static void Show(string text)
@@ -23,9 +20,9 @@ namespace System
             Box(text, "提示", MessageBoxIcon.Information);
         }
 
-        public static void ShowError(string text)
+        public static void ShowError(string text, params object[] args)
         {
-            Box(text, "错误", MessageBoxIcon.Error);
+            Box(args.Length > 0 ? string.Format(text, args) : text, "错误", MessageBoxIcon.Error);
         }
 
         public static void ShowWarning(string text)
@@ -33,10 +30,9 @@ namespace System
             Box(text, "警告", MessageBoxIcon.Warning);
         }
 
-        /// <summary>A short note that closes itself after two seconds.</summary>
-        public static void ShowToast(string text)
+        public static void ShowToast(string text, string caption = "")
         {
-            u_infobox.show(text, 2000);
+            u_infobox.show(string.IsNullOrEmpty(caption) ? text : caption + ": " + text, 2000);
         }
 
         public static DialogResult AnswerYesNo(string text)

@@ -1,10 +1,10 @@
+// The small topmost box that tells what a long job is doing (setinfo("") hides it), on its own UI thread.
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 
 namespace System
 {
-    /// <summary>The small topmost box that tells what a long job is doing; setinfo("") hides it. Runs on its own UI thread.</summary>
     public static class u_infobox
     {
         static readonly object io_lock = new object();
@@ -12,12 +12,11 @@ namespace System
         static Label ilb_text;
         static Windows.Forms.Timer it_hide;
 
-        public static void setinfo(string info)
+        public static void setinfo(string info = "")
         {
             show(info, 0);
         }
 
-        /// <summary>Shows the text (hides the box for empty text); with ai_ms > 0 the box hides itself after that time.</summary>
         internal static void show(string info, int ai_ms)
         {
             if (MsgBox.NoUI)

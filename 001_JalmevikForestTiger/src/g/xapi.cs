@@ -1,3 +1,4 @@
+// String, hash and time helpers of the framework.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -6,7 +7,6 @@ using System.Text.RegularExpressions;
 
 namespace g
 {
-    /// <summary>String, hash and time helpers of the framework.</summary>
     public static class xapi
     {
         static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -28,7 +28,6 @@ namespace g
             return (text ?? string.Empty).Split(separators, StringSplitOptions.None);
         }
 
-        /// <summary>Replaces every occurrence, ignoring case.</summary>
         public static string replace(string text, string oldValue, string newValue)
         {
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(oldValue)) return text ?? string.Empty;
@@ -47,7 +46,6 @@ namespace g
                 return Hex(lo_md5.ComputeHash(lf_file));
         }
 
-        /// <summary>SHA-1 in lower-case hex; with a key it is the HMAC-SHA1.</summary>
         public static string sha1(string text, Encoding encoding = null, string key = null)
         {
             Encoding le_enc = encoding ?? Encoding.UTF8;
@@ -62,19 +60,16 @@ namespace g
             return Convert.ToBase64String((encoding ?? Encoding.UTF8).GetBytes(text ?? string.Empty));
         }
 
-        /// <summary>16 random hex characters.</summary>
         public static string nonce()
         {
             return Guid.NewGuid().ToString("N").Substring(0, 16);
         }
 
-        /// <summary>Seconds since 1970-01-01 UTC now.</summary>
         public static long timestamp()
         {
             return (long)(DateTime.UtcNow - UnixEpoch).TotalSeconds;
         }
 
-        /// <summary>Seconds since 1970-01-01 UTC of a local time.</summary>
         public static int unixtime(DateTime time)
         {
             return (int)(time.ToUniversalTime() - UnixEpoch).TotalSeconds;

@@ -1,9 +1,9 @@
+// Framework switches from the appSettings of the exe's .config file.
 using System;
 using System.Configuration;
 
 namespace g
 {
-    /// <summary>Framework switches from the appSettings of the exe's .config file.</summary>
     public class xcfg
     {
         public static readonly xcfg Default = new xcfg();

@@ -1,3 +1,4 @@
+// The framework's row and parameter bag: case-insensitive keys, a missing key reads as null, typed getters give "", 0 or 1900-01-01.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -5,22 +6,30 @@ using System.Globalization;
 
 namespace g
 {
-    /// <summary>
-    /// The framework's row and parameter bag: a string-keyed dictionary whose keys ignore case.
-    /// A missing key reads as null; the typed getters give "", 0 or 1900-01-01 for a missing or null value.
-    /// </summary>
     public class xdic : Dictionary<string, object>
     {
-        public static readonly DateTime DefaultDate = new DateTime(1900, 1, 1);
+        static readonly DateTime DefaultDate = new DateTime(1900, 1, 1);
 
         public xdic() : base(StringComparer.OrdinalIgnoreCase)
         {
         }
-        /// <summary>Built from key/value pairs: new xdic("code", "A", "title", "B").</summary>
         public xdic(params object[] pairs) : this()
         {
             for (int i = 0; i + 1 < pairs.Length; i += 2)
                 this[Convert.ToString(pairs[i])] = pairs[i + 1];
+        }
+
+        object io_pending_key;
+
+        public void Add(object item)
+        {
+            if (io_pending_key == null)
+            {
+                io_pending_key = item;
+                return;
+            }
+            this[Convert.ToString(io_pending_key)] = item;
+            io_pending_key = null;
         }
 
         public new object this[string key]
@@ -45,7 +54,6 @@ namespace g
         public long GetLong(string key) { return (long)ToDecimal(this[key]); }
         public DateTime GetDateTime(string key) { return ToDateTime(this[key]); }
 
-        /// <summary>Follows a dotted path through nested rows: query("data.list").</summary>
         public object query(string path)
         {
             object lo_value = this;
@@ -58,7 +66,6 @@ namespace g
             return lo_value;
         }
 
-        /// <summary>The text of a value: dates as yyyy-MM-dd HH:mm:ss, numbers invariant, rows and lists as JSON.</summary>
         public static string ToText(object value)
         {
             if (value == null || value is DBNull) return string.Empty;

@@ -1,9 +1,9 @@
+// Settings text by name (keys ignore case; a missing key reads as null).
 using System;
 using System.Collections.Generic;
 
 namespace g
 {
-    /// <summary>Settings text by name, keys ignore case; a missing key reads as null.</summary>
     public class xdicstring : Dictionary<string, string>
     {
         public xdicstring() : base(StringComparer.OrdinalIgnoreCase)

@@ -1,8 +1,8 @@
+// Writes caught exceptions to the log.
 using System;
 
 namespace g
 {
-    /// <summary>Writes caught exceptions to the log.</summary>
     public static class xerr
     {
         public static void save_exception(Exception ex)
@@ -10,7 +10,6 @@ namespace g
             save(ex, true);
         }
 
-        /// <summary>Logs the message, and with ab_detail the stack trace as well.</summary>
         public static void save(Exception ex, bool ab_detail = false)
         {
             xlog.write(xloglevel.error, ab_detail ? ex.ToString() : ex.Message);

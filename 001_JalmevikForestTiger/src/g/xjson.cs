@@ -1,3 +1,4 @@
+// JSON text to and from the framework's values (objects are xdic, arrays object[], dates yyyy-MM-dd HH:mm:ss), over Newtonsoft.Json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,7 +7,6 @@ using Newtonsoft.Json.Linq;
 
 namespace g
 {
-    /// <summary>JSON text to and from the framework's values: objects are xdic, arrays object[], dates yyyy-MM-dd HH:mm:ss.</summary>
     public static class xjson
     {
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings
@@ -21,7 +21,6 @@ namespace g
             return JsonConvert.SerializeObject(value, settings);
         }
 
-        /// <summary>Parses JSON text; null for empty or invalid text.</summary>
         public static object to_object(string json)
         {
             if (string.IsNullOrWhiteSpace(json)) return null;
@@ -40,7 +39,6 @@ namespace g
             }
         }
 
-        /// <summary>The text escaped for the inside of a JSON string, without the quotes.</summary>
         public static string encode_string(string text)
         {
             string ls_json = JsonConvert.ToString(text ?? string.Empty);

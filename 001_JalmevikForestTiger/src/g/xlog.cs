@@ -1,3 +1,4 @@
+// The log file userdata/log/yyyyMMdd.log beside the exe; the pipe log copies each line to the console.
 using System;
 using System.IO;
 
@@ -5,7 +6,6 @@ namespace g
 {
     public enum xloglevel { debug, info, error }
 
-    /// <summary>The log file userdata\log\yyyyMMdd.log beside the exe; the pipe log copies each line to the console.</summary>
     public static class xlog
     {
         static readonly object io_lock = new object();

@@ -1,6 +1,6 @@
+// Message box called from the browser pages' script host.
 namespace g
 {
-    /// <summary>Message box called from the browser pages' script host.</summary>
     public static class xmsgbox
     {
         public static void info(string text)

@@ -1,3 +1,4 @@
+// Rows (xdic, lists, JSON text) read, copied, signed and turned into SQL statements (one per row) or import text.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +10,6 @@ using g;
 
 namespace Jalmevik.Forest
 {
-    /// <summary>Rows (xdic, lists of xdic, JSON text) read, copied, signed and turned into SQL statements or import text.</summary>
     public static class ForestJson
     {
         public static string GetItem(object row, string key)
@@ -37,19 +37,16 @@ namespace Jalmevik.Forest
             ((IDictionary<string, object>)row)[key] = value;
         }
 
-        /// <summary>True when the value is a date or text that reads as one.</summary>
         public static bool IsDateTime(xdic row, string key)
         {
             return row[key] is DateTime || base_function.IsDateTime(row.GetString(key));
         }
 
-        /// <summary>A deep copy of a row.</summary>
         public static xdic Clone(xdic row)
         {
             return (xdic)Copy(row);
         }
 
-        /// <summary>A deep copy: rows stay xdic, lists become object[].</summary>
         public static object Clone(object value)
         {
             return Copy(value);
@@ -65,7 +62,6 @@ namespace Jalmevik.Forest
             if (items != null) list.AddRange(items);
         }
 
-        /// <summary>Reads "a=1&amp;b=2" (URL-encoded) into the settings.</summary>
         public static void ImportQueryString(IDictionary<string, string> target, string query)
         {
             foreach (string ls_pair in (query ?? string.Empty).TrimStart('?').Split('&'))
@@ -77,7 +73,6 @@ namespace Jalmevik.Forest
             }
         }
 
-        /// <summary>Signs a request: sign = upper-case MD5 of "k=v&amp;..." over the other keys in ordinal order, then "&amp;key=secret".</summary>
         public static void GenerateSign(xdic row, string secret)
         {
             row.Remove("sign");
@@ -91,7 +86,6 @@ namespace Jalmevik.Forest
             row["sign"] = xapi.md5(lsb_text.ToString()).ToUpper();
         }
 
-        /// <summary>Rows as import text: the listed columns ("ALL": every key of each row) joined by the separator, one line per row.</summary>
         public static string to_result(object rows, string columns, string separator = "\t")
         {
             StringBuilder lsb_text = new StringBuilder();
@@ -104,12 +98,7 @@ namespace Jalmevik.Forest
             return lsb_text.ToString();
         }
 
-        /// <summary>
-        /// One insert statement per row, each ended by the separator. The options say "replace" (or "insertfs=replace")
-        /// for replace into; the columns are the listed ones (empty: all) less the excluded ones, each only where the row has it.
-        /// ai_flag: the callers pass 0.
-        /// </summary>
-        public static string to_sql(object rows, string table, string options, string columns = "", string excludes = "", string separator = ";", int ai_flag = 0)
+        public static string to_sql(this object rows, string table, string options, string columns = "", string excludes = "", string separator = ";", int ai_flag = 0)
         {
             string ls_verb = Options(options).Contains("insertfs=replace") ? "replace into " : "insert into ";
             StringBuilder lsb_sql = new StringBuilder();
@@ -123,7 +112,6 @@ namespace Jalmevik.Forest
             return lsb_sql.ToString();
         }
 
-        /// <summary>One update statement per row: the listed columns (empty: all but the keys) set where the key columns equal the row's.</summary>
         public static string to_updatesql(object rows, string table, string keyColumns, string columns, string excludes = "", string separator = ";")
         {
             List<string> ll_keys = Columns(keyColumns);
@@ -163,7 +151,6 @@ namespace Jalmevik.Forest
             return value;
         }
 
-        /// <summary>The rows of a value: a row, a list or array of rows, or JSON text of either.</summary>
         static List<xdic> Rows(object rows)
         {
             if (rows is string) rows = xjson.to_object((string)rows);
@@ -184,7 +171,6 @@ namespace Jalmevik.Forest
             return ll_cols.Where(c => !ll_skip.Contains(c, StringComparer.OrdinalIgnoreCase)).ToList();
         }
 
-        /// <summary>The options as lower-case "name=value" items; a bare "replace" stands for insertfs=replace.</summary>
         static List<string> Options(string options)
         {
             return (options ?? string.Empty).ToLower().Split('&').Select(o => o.Trim() == "replace" ? "insertfs=replace" : o.Trim()).ToList();

@@ -1,0 +1,19 @@
+-- 调价单明细: 原售价、新售价、新会员价、毛利率
+CREATE TABLE adjust_chi (
+  id varchar(20) NOT NULL,
+  code varchar(20) NOT NULL,
+  name varchar(64) DEFAULT '',
+  nature varchar(8) DEFAULT '',
+  costprice decimal(14,4) DEFAULT 0,
+  price_old decimal(12,2) DEFAULT 0,
+  price_new decimal(12,2) DEFAULT 0,
+  memp_new decimal(12,2) DEFAULT 0,
+  mlv decimal(8,2) DEFAULT NULL,
+  hymlv decimal(8,2) DEFAULT NULL,
+  stock_amou decimal(14,3) NOT NULL DEFAULT 0,
+  stock_cost decimal(14,2) NOT NULL DEFAULT 0,
+  spec_costprice decimal(14,4) NOT NULL DEFAULT 0,
+  item_source varchar(16) NOT NULL DEFAULT '',
+  remark varchar(64) DEFAULT '',
+  PRIMARY KEY (id, code)
+) DEFAULT CHARSET=utf8mb4;

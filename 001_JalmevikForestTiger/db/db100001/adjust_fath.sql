@@ -1,0 +1,15 @@
+-- 调价单单头 (商品售价变更单 bill_041 等)
+CREATE TABLE adjust_fath (
+  id varchar(20) NOT NULL,
+  corpid varchar(20) NOT NULL DEFAULT '',
+  organ_code varchar(20) NOT NULL DEFAULT '',
+  moreitem varchar(255) DEFAULT '',
+  provider varchar(20) DEFAULT '',
+  busdate date DEFAULT NULL,
+  operator varchar(20) DEFAULT '',
+  recdate datetime DEFAULT NULL,
+  verifier varchar(20) DEFAULT '',
+  ver_date datetime DEFAULT NULL,
+  remark varchar(255) DEFAULT '',
+  PRIMARY KEY (id)
+) DEFAULT CHARSET=utf8mb4;

@@ -1,0 +1,114 @@
+// The start path behind the licence check: login rules, the menu rows of a user, and opening windows by class name from the main frame.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Jalmevik;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>What Program sets up before the expiry check: connection, store, OrganInfo; plus an ordinary user with one window.</summary>
+    public class StartPathFixture : IDisposable
+    {
+        public StartPathFixture()
+        {
+            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
+            NoName.ModuleFileName = "maxmis";
+            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            Program.zg.Open(string.Empty, "0001", string.Empty);
+            Program.is_Corpid = Program.zg.CorpID;
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<g.xdic>)[0];
+            Program.zg.ExecuteSQLTransaction(@"delete from personnel where code='T01'; delete from operator_pur where operator='T01';
+                insert into personnel(corpid,code,name,password,nature,organ,type,moreitem) values('100001','T01','收银员甲','1234','操作员','0001','用户','0001');
+                insert into operator_pur(appname,type,corpid,organ,operator,subapp_id,sub_name,state) values('maxmis','功能','100001','0001','T01','APP_010101','供应商资料','正常');");
+        }
+
+        public void Dispose()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from personnel where code='T01'; delete from operator_pur where operator='T01';");
+        }
+    }
+
+    public class StartPathTests : IClassFixture<StartPathFixture>
+    {
+        [Fact]
+        public void SuperUserLogsInWithTheOperatorPassword()
+        {
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            Assert.Equal("超级用户", Program.UserInfo["UserType"]);
+        }
+
+        [Fact]
+        public void OrdinaryUserLogsInAndWrongPasswordIsRefused()
+        {
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "T01", "1234", ref ls_err), ls_err);
+            Assert.Equal("普通用户", Program.UserInfo["UserType"]);
+            Assert.False(Program.MaxLogin("100001", "T01", "4321", ref ls_err));
+            Assert.Equal("登录口令不正确!", ls_err);
+            Assert.False(Program.MaxLogin("100001", "nobody", "1234", ref ls_err));
+            Assert.Equal("无效的用户名密码,请检查!", ls_err);
+        }
+
+        [Fact]
+        public void MenuRowsOfAnOrdinaryUserEnableOnlyHisWindowAndItsParents()
+        {
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "T01", "1234", ref ls_err), ls_err);
+            Program.GetWebAppMenu();
+            string[] ll_open = Program.mList.Where(row => row.GetString("state") == "正常").Select(row => row.GetString("id")).ToArray();
+            Assert.Equal(new[] { "APP_01", "APP_0101", "APP_010101" }, ll_open);
+            Assert.Equal("w_datum_provider", Program.mList.First(row => row.GetString("id") == "APP_010101").GetString("window"));
+        }
+
+        [Fact]
+        public void FrameOpensSheetsAsTabsDialogsModallyAndWarnsForUnknownClasses()
+        {
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            Program.SYS.corpid = "100001";
+            w_main_chrome frame = new w_main_chrome();
+            Assert.True(frame.OpenChildWindow("w_sys_app", "M", "主菜单", "", null, false, frame));
+            w_sys_app menu = frame.browserContainer1.TabForms.Single() as w_sys_app;
+            Assert.Same(frame, menu.MdiParent);
+            Assert.Contains(menu, frame.MdiChildren);
+            Assert.Equal("w_sys_app", menu.Tag);
+            // A second open of the same class selects the open tab.
+            Assert.True(menu.OpenChildWindow("w_sys_app", "M", "主菜单"));
+            Assert.Single(frame.browserContainer1.TabForms);
+
+            Form shown = null;
+            EventHandler close = (s, e) =>
+            {
+                Form dialog = Application.OpenForms.OfType<w_corp_verify>().FirstOrDefault();
+                if (dialog == null) return;
+                shown = dialog;
+                dialog.DialogResult = DialogResult.OK;
+            };
+            Application.Idle += close;
+            Assert.True(menu.OpenChildWindow("w_corp_verify", "M", "计算机绑定信息"));
+            Application.Idle -= close;
+            Assert.Equal("100001", shown.Tag);
+            Assert.Single(frame.browserContainer1.TabForms);
+
+            TextWriter lw_out = Console.Out;
+            StringWriter lw_log = new StringWriter();
+            Console.SetOut(lw_log);
+            try
+            {
+                Assert.False(menu.OpenChildWindow("w_no_such_window", "M", "不存在"));
+            }
+            finally
+            {
+                Console.SetOut(lw_out);
+            }
+            Assert.Contains("w_no_such_window", lw_log.ToString());
+            frame.Dispose();
+        }
+    }
+}
