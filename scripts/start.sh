@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 scripts/db.sh
 scripts/appserver.sh
-dotnet build 001_JalmevikForestTiger/Maxmis.csproj -nologo -v q -clp:NoSummary ${ART:+--artifacts-path "$ART"}
+dotnet build 001_JalmevikForestTiger/Maxmis.csproj -nologo -v q -clp:ErrorsOnly ${ART:+--artifacts-path "$ART"}
 dir=${ART:+$ART/bin/Maxmis/debug}
 dir=${dir:-001_JalmevikForestTiger/bin/Debug/net48}
 port=$(grep -oP '"Port"\s*:\s*\K\d+' stubs/AppServer/appserver.json)

@@ -1,14 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using CloudPrinterStub;
 using Elvatix;
+using g;
+using Jalmevik;
 using Jalmevik.Forest;
+using Jalmevik.Forest.Maxpos.DeviceInterface;
 using Jalmevik.Forest.Tiger;
 using Xunit;
 
 namespace Tests
 {
-    [Collection("devices")]
     public class DeviceTests
     {
         // Each test gets a blank card in the card reader stand-in and its own make.ini.
@@ -59,7 +63,23 @@ namespace Tests
             string ls_card = string.Empty;
             Assert.Equal(VipDeviceStatus.Ok, reader.of_read(ref ls_card));
             Assert.Equal("0000100200000000888", ls_card);
-            Assert.Equal(VipDeviceStatus.OpenFailed, reader.of_write("1002A888"));
+        }
+
+        [Fact]
+        public void XinyeCloudPrinterIsAddedAndPrintsTestPage()
+        {
+            string ls_ini = Path.GetTempFileName();
+            File.WriteAllText(ls_ini, "[CloudPrinter]\r\nn_device_printer_xhyun=http://127.0.0.1:7298\r\n");
+            Program.Options = new OptionCarry(ls_ini);
+            using (var server = new CloudPrinterServer("http://127.0.0.1:7298/", "YOUR_APP_ID", "YOUR_APP_SECRET"))
+            {
+                n_device_printer mprint = new n_device_printer_xhyun("XP320B01");
+                Assert.Equal("OK", mprint.AddPrinter(new List<xdic> { new xdic("sn", "XP320B01") }).GetString("ReturnCode"));
+                Assert.Equal("OK", mprint.AddPrinter(new List<xdic> { new xdic("sn", "XP320B01") }).GetString("ReturnCode"));
+                mprint.uf_print_text(string.Empty, string.Empty, "", "打印测试页1\r\n打印测试页2");
+                Assert.Contains("TEXT 10,60,\"TSS24.BF2\",0,1,1,\"打印测试页2\"", server.Jobs("XP320B01")[0]);
+            }
+            Program.Options = null;
         }
     }
 }

@@ -33,6 +33,7 @@ namespace Tests
         }
     }
 
+    [Collection("Program")]
     public class StartPathTests : IClassFixture<StartPathFixture>
     {
         [Fact]

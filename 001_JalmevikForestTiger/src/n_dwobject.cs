@@ -246,7 +246,7 @@ namespace Jalmevik.Forest.Tiger
                     if (ls_columns != string.Empty && ls_columns.IndexOf("," + c.Name + ",", StringComparison.OrdinalIgnoreCase) < 0) continue;
                     object lo_value = Dw.Value(i, c.Name);
                     if (lo_value == null && !lb_null) continue;
-                    row[c.Name] = lb_dddw && lo_value != null && (GetProperty(c.Name, "dddw.name") != "?" || GetProperty(c.Name, "values") != "?") ? Dw.LookupDisplay(i, c.Name) : lo_value;
+                    row[c.Name] = lb_dddw && lo_value != null && (Dw.Def.Obj(c.Name)?.Get("dddw.name") ?? Dw.Def.Obj(c.Name)?.Get("values")) != null ? Dw.LookupDisplay(i, c.Name) : lo_value;
                 }
                 list.Add(row);
             }
@@ -340,7 +340,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_table = is_UpdateTable;
             if (ls_table == string.Empty) return string.Empty;
             var cols = Dw.Def.Cols.Where(c => c.Update).ToList();
-            if (cols.Count == 0) cols = Dw.Def.Cols.ToList();
+            if (cols.Count == 0) cols = Dw.Def.Cols.Where(c => (c.DbName ?? string.Empty).IndexOf('.') < 0 || c.DbName.StartsWith(ls_table + ".", StringComparison.OrdinalIgnoreCase)).ToList();
             var keys = Dw.Def.Cols.Where(c => c.Key).ToList();
             if (keys.Count == 0) keys = cols;
             var sb = new StringBuilder();

@@ -139,7 +139,7 @@ namespace Jalmevik.Forest.Tiger
                         return;
                     }
 
-                    url = string.Format("https://api.kingdee.com/koas/user/sms_login_vcode?client_id={0}&client_secret={1}", client_id, client_secret);
+                    url = ApiHost("https://api.kingdee.com") + string.Format("/koas/user/sms_login_vcode?client_id={0}&client_secret={1}", client_id, client_secret);
 
                     object obj = objhandle.Unwrap();
                     Form w = obj as Form;
@@ -168,7 +168,7 @@ namespace Jalmevik.Forest.Tiger
                 // call feed account_applist, and icrmid from that call feeds get_service_gateway.
                 if (kiss_account == null && string.IsNullOrEmpty(auth_data))
                 {
-                    url = "https://api.kingdee.com/koas/user/account?access_token=" + access_token;
+                    url = ApiHost("https://api.kingdee.com") + "/koas/user/account?access_token=" + access_token;
 
                     header = new xdic();
                     header["KIS-Timestamp"] = ((int)(DateTime.Now.ToLocalTime() - DateTime.Parse("1970-01-01").ToLocalTime()).TotalSeconds).ToString();
@@ -200,7 +200,7 @@ namespace Jalmevik.Forest.Tiger
 
                 if (string.IsNullOrEmpty(icrmid) && string.IsNullOrEmpty(auth_data))
                 {
-                    url = "https://api.kingdee.com/koas/user/account_applist?access_token=" + access_token;
+                    url = ApiHost("https://api.kingdee.com") + "/koas/user/account_applist?access_token=" + access_token;
 
                     header = new xdic();
                     header["KIS-Timestamp"] = ((int)(DateTime.Now.ToLocalTime() - DateTime.Parse("1970-01-01").ToLocalTime()).TotalSeconds).ToString();
@@ -227,7 +227,7 @@ namespace Jalmevik.Forest.Tiger
                 // again for this instance.
                 if (string.IsNullOrEmpty(auth_data))
                 {
-                    url = "https://api.kingdee.com/koas/user/get_service_gateway?access_token=" + access_token;
+                    url = ApiHost("https://api.kingdee.com") + "/koas/user/get_service_gateway?access_token=" + access_token;
 
                     header = new xdic();
                     header["KIS-Timestamp"] = ((int)(DateTime.Now.ToLocalTime() - DateTime.Parse("1970-01-01").ToLocalTime()).TotalSeconds).ToString();
@@ -322,7 +322,7 @@ namespace Jalmevik.Forest.Tiger
                 this.url = accountInfo.GetString("parm");
                 if (this.url == string.Empty)
                 {
-                    APIClient client = new APIClient(client_id, client_secret);
+                    APIClient client = new APIClient(client_id, client_secret) { _baseUrl = ApiHost("https://api.kingdee.com") };
                     APIRequest req = new APIRequest();
                     req.Params.Add("app_key", app_key);
 
@@ -365,7 +365,7 @@ namespace Jalmevik.Forest.Tiger
                 pc_text = GenerateSign(header, qs);
                 header["X-Api-Signature"] = pc_text;
 
-                url = "https://api.kingdee.com" + header.GetString("url") + "?";
+                url = ApiHost("https://api.kingdee.com") + header.GetString("url") + "?";
                 foreach (KeyValuePair<string, object> item in qs)
                 {
                     has_value += item.Key + "=" + n_httpobject.urlencode(item.Value.ToString()) + "&";
@@ -423,7 +423,7 @@ namespace Jalmevik.Forest.Tiger
             // are reused by later calls.
             if (provider_list == null) 
             {
-                url = "https://api.kingdee.com/koas/APP006992/api/Vendor/List?access_token=" + access_token;
+                url = ApiHost("https://api.kingdee.com") + "/koas/APP006992/api/Vendor/List?access_token=" + access_token;
 
                 header = new xdic();
                 header["KIS-TraceID"] = base_function.GetMac();
@@ -474,7 +474,7 @@ namespace Jalmevik.Forest.Tiger
 
             if (sys_depart == null)
             {
-                url = "https://api.kingdee.com/koas/APP006992/api/Department/List?access_token=" + access_token;
+                url = ApiHost("https://api.kingdee.com") + "/koas/APP006992/api/Department/List?access_token=" + access_token;
 
                 // header may be the fresh instance from the start of the method when the vendor
                 // list was already loaded, so every required field is set again here.
@@ -521,7 +521,7 @@ namespace Jalmevik.Forest.Tiger
 
             if (sys_FItemClassID == null)
             {
-                url = "https://api.kingdee.com/koas/APP006992/api/AccountingItem/List?access_token=" + access_token;
+                url = ApiHost("https://api.kingdee.com") + "/koas/APP006992/api/AccountingItem/List?access_token=" + access_token;
 
                 header["KIS-TraceID"] = base_function.GetMac();
                 header["KIS-AuthData"] = auth_data;

@@ -166,7 +166,7 @@ namespace Jalmevik.Forest.Tiger
 				xdic body = new xdic(){
 					{"items",voucher}
 				};		
-				url = "http://api.kingdee.com/jdy/gl/voucher_save?access_token="+this.access_token;  
+				url = ApiHost("http://api.kingdee.com") + "/jdy/gl/voucher_save?access_token="+this.access_token;  
 				sResult = n_httpobject.GetWebMethodResult(url,"POST",null,xjson.to_string(body),head,"application/json"); 
 				
 				// The token is masked before the request is written to the log file.

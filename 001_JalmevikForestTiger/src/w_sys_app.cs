@@ -24,15 +24,23 @@ namespace Jalmevik.Forest.Tiger
 			};
 			this.Controls.Add(tv_menu);
 			this.Text = "主菜单";
+			this.is_MenuItems = string.Empty;
 		}
 
+		/// <summary>The menu rows are read in the background after login: the tree waits for them.</summary>
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			ue_refresh();
+			Timer lt_wait = new Timer();
+			lt_wait.Interval = 100;
+			lt_wait.Tick += (s, a) =>
+			{
+				if (ue_refresh()) lt_wait.Dispose();
+			};
+			lt_wait.Start();
 		}
 
-		/// <summary>Builds the tree again from the menu rows (they are read in the background after login).</summary>
+		/// <summary>Builds the tree again from the menu rows; false while they are not read yet.</summary>
 		public override bool ue_refresh()
 		{
 			List<xdic> ll_rows = Program.mList;

@@ -34,10 +34,14 @@ namespace Jalmevik.Forest.Tiger
 		{
 			toolStrip = new ToolStrip();
 			toolStrip.Dock = DockStyle.Top;
+			AddTool("m_tree", "目录", s => s.ue_showtree());
+			AddTool("m_open", "打开", s => s.ue_openfile());
 			AddTool("m_query", "查询", s => s.ue_query());
+			AddTool("m_advance_query", "高级查询", s => s.ue_advance_query());
 			AddTool("m_new", "新增", s => s.ue_addtive());
 			AddTool("m_delete", "删除", s => s.ue_delete());
 			AddTool("m_save", "保存", s => s.ue_save());
+			AddTool("m_saveas", "另存", s => s.ue_saveas());
 			AddTool("m_verify", "审核", s => s.ue_verify());
 			AddTool("m_cancel", "取消审核", s => s.ue_cancel());
 			AddTool("m_stop", "终止", s => s.ue_stop());
@@ -47,6 +51,10 @@ namespace Jalmevik.Forest.Tiger
 			AddTool("m_filter", "过滤", s => s.ue_filter());
 			AddTool("m_import", "导入", s => s.ue_import());
 			AddTool("m_savexls", "导出", s => s.ue_savexls());
+			AddTool("m_first", "首页", s => s.ue_first());
+			AddTool("m_prov", "上页", s => s.ue_prov());
+			AddTool("m_next", "下页", s => s.ue_next());
+			AddTool("m_end", "末页", s => s.ue_end());
 			AddTool("m_preview", "预览", s => s.ue_printview());
 			AddTool("m_print", "打印", s => s.ue_print());
 			AddTool("m_refresh", "刷新", s => s.ue_refresh());
@@ -89,19 +97,31 @@ namespace Jalmevik.Forest.Tiger
 			}
 		}
 
-		/// <summary>Each sheet keeps its own toolbar states: the active one's are put back on the buttons.</summary>
+		/// <summary>The active sheet puts its own buttons on the toolbar (none without a sheet).</summary>
 		protected override void OnMdiChildActivate(EventArgs e)
 		{
 			base.OnMdiChildActivate(e);
-			foreach (ToolStripItem item in toolStrip.Items)
-			{
-				item.Enabled = true;
-				item.Visible = true;
-				item.Text = item.Tag as string;
-			}
 			wpfc_w_sheet sheet = this.ActiveMdiChild as wpfc_w_sheet;
 			if (sheet == null)
+			{
+				foreach (ToolStripItem item in toolStrip.Items)
+					item.Visible = false;
 				return;
+			}
+			sheet.ue_RemoveMenu();
+			sheet.ue_showMenu();
+		}
+
+		/// <summary>Shows the buttons named in the sheet's is_MenuItems, with the states it set (ue_setMenu).</summary>
+		public void ShowMenu(wpfc_w_sheet sheet)
+		{
+			string ls_items = "," + sheet.is_MenuItems + ",";
+			foreach (ToolStripItem item in toolStrip.Items)
+			{
+				item.Visible = ls_items.IndexOf("," + item.Name + ",") >= 0;
+				item.Enabled = true;
+				item.Text = item.Tag as string;
+			}
 			foreach (var state in sheet.MenuState)
 			{
 				int dp = state.Key.LastIndexOf('.');

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Jalmevik.Forest;
 
 namespace Jalmevik.Forest.Tiger
 {
@@ -15,6 +14,8 @@ namespace Jalmevik.Forest.Tiger
 		public g.xdic args = null;
 		public Func<object, object, object> oFunc = null;
 		public PrintingSettings PrintingSettings = Program.PrintingSettings;
+		/// <summary>The library the window's DataWindow objects are read from.</summary>
+		public string is_LibraryList = string.Empty;
 
 		public sys_profile SYS
 		{
@@ -48,6 +49,12 @@ namespace Jalmevik.Forest.Tiger
 		public wpfc_w_master()
 		{
 			this.KeyPreview = true;
+			is_LibraryList = GetLibraryList();
+		}
+
+		public virtual string GetLibraryList()
+		{
+			return "app_keeper.dll";
 		}
 
 		/// <summary>A right-menu or button command by its text; the windows handle their own.</summary>

@@ -1,8 +1,7 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Jalmevik.Forest;
 
 namespace Jalmevik.Forest.Tiger
 {
@@ -16,6 +15,8 @@ namespace Jalmevik.Forest.Tiger
 		public string FormTitle = string.Empty;
 		public string as_options = string.Empty;
 		public string is_sql_where = string.Empty;
+		/// <summary>The toolbar buttons this sheet shows while it is active (m_query,m_save,...).</summary>
+		public string is_MenuItems = "m_query,m_savexls,m_print,m_close";
 		/// <summary>Toolbar states this sheet asked for ("m_save.enabled" → "true"), applied while it is active.</summary>
 		internal g.xdic MenuState = new g.xdic();
 
@@ -46,13 +47,32 @@ namespace Jalmevik.Forest.Tiger
 				lw_frame.SetMenu(as_menu, ls_property, as_value);
 		}
 
-		/// <summary>Runs a job off the UI thread; a background thread ends with the program.</summary>
-		public Thread CreateBackgroundThread(Action<object> ao_job, object ao_arg, bool ab_background)
+		/// <summary>Takes buttons off this sheet's toolbar (",m_new,m_delete,").</summary>
+		public void RemoveMenu(string as_menus)
 		{
-			Thread th = new Thread(() => ao_job(ao_arg));
+			string[] ls_remove = as_menus.Split(',');
+			is_MenuItems = string.Join(",", is_MenuItems.Split(',').Where(menu => menu != string.Empty && !ls_remove.Contains(menu)));
+		}
+
+		/// <summary>Hook before the toolbar is shown: a sheet takes off the buttons it does not use.</summary>
+		public virtual bool ue_RemoveMenu()
+		{
+			return true;
+		}
+
+		/// <summary>Puts this sheet's buttons on the frame's toolbar; overrides adjust is_MenuItems first.</summary>
+		public virtual bool ue_showMenu()
+		{
+			(this.MdiParent as w_system_main)?.ShowMenu(this);
+			return true;
+		}
+
+		/// <summary>Runs a job off the UI thread; a background thread ends with the program.</summary>
+		public void CreateBackgroundThread(ParameterizedThreadStart ao_job, object ao_arg, bool ab_background)
+		{
+			Thread th = new Thread(ao_job);
 			th.IsBackground = ab_background;
-			th.Start();
-			return th;
+			th.Start(ao_arg);
 		}
 
 		public virtual void QuickFindRow(object obj)
@@ -78,7 +98,6 @@ namespace Jalmevik.Forest.Tiger
 			this.Close();
 			return true;
 		}
-		public virtual bool ue_showMenu() { return true; }
 		public virtual bool ue_refresh() { return true; }
 		public virtual bool ue_openfile() { return true; }
 		public virtual bool ue_verify() { return true; }

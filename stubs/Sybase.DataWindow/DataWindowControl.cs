@@ -16,6 +16,7 @@ namespace Sybase.DataWindow
             AllowUserToResizeRows = false, RowHeadersWidth = 24, BackgroundColor = SystemColors.Window, BorderStyle = System.Windows.Forms.BorderStyle.None
         };
         bool filling;
+        int lastEdit;
         BandType band = BandType.Detail;
 
         public event ItemChangedEventHandler ItemChanged;
@@ -35,7 +36,7 @@ namespace Sybase.DataWindow
             grid.CellContentClick += (s, e) =>
             {
                 if (e.RowIndex >= 0 && grid.Columns[e.ColumnIndex] is DataGridViewButtonColumn)
-                    ButtonClicked?.Invoke(this, new ButtonClickedEventArgs(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name));
+                    ButtonClicked?.Invoke(this, new ButtonClickedEventArgs(e.RowIndex + 1));
             };
             grid.MouseDown += (s, e) => { band = Hit().Band.Type; OnMouseDown(e); };
             grid.Click += (s, e) => OnClick(e);
@@ -102,10 +103,11 @@ namespace Sybase.DataWindow
             if (Dw.Row(row) == null) return -1;
             var e = new ItemChangedEventArgs(row, col, text, 0);
             ItemChanged?.Invoke(this, e);
+            lastEdit = -1;
             if (e.Action != ItemChangedAction.Accept) { grid.InvalidateRow(row - 1); return -1; }
             try { Dw.SetItem(row, col, text); }
             catch (FormatException) { return -1; }
-            return 1;
+            return lastEdit = 1;
         }
 
         void Focus(int row, string col)
@@ -114,10 +116,12 @@ namespace Sybase.DataWindow
             {
                 var c = new RowFocusChangingEventArgs(row);
                 RowFocusChanging?.Invoke(this, c);
+                if (c.Cancel) { BeginInvoke(new Action<bool>(Fill), false); return; }
                 Dw.Current = row;
                 RowFocusChanged?.Invoke(this, new RowFocusChangedEventArgs(row));
             }
-            if (!string.Equals(col, Dw.CurrentColumn, StringComparison.OrdinalIgnoreCase))
+            if (Dw.CurrentColumn == string.Empty) Dw.CurrentColumn = col;
+            else if (!string.Equals(col, Dw.CurrentColumn, StringComparison.OrdinalIgnoreCase))
             {
                 Dw.CurrentColumn = col;
                 ItemFocusChanged?.Invoke(this, new ItemFocusChangedEventArgs(row, col, 0));
@@ -188,7 +192,12 @@ namespace Sybase.DataWindow
         public int Sort() => Dw.Sort();
         public int Reset() { Dw.Reset(); return 1; }
         public int ResetUpdateStatus() { Dw.ResetUpdateStatus(); return 1; }
-        public bool AcceptText() => !grid.IsCurrentCellInEditMode || grid.EndEdit();
+        /// <summary>Ends the edit of the current item; false when ItemChanged rejected the value.</summary>
+        public bool AcceptText()
+        {
+            lastEdit = 1;
+            return (!grid.IsCurrentCellInEditMode || grid.EndEdit()) && lastEdit == 1;
+        }
         public int SetText(string text) => ApplyEdit(Dw.Current, Dw.CurrentColumn, text);
         public int ShareData(IDataWindowBase target) { Dw.ShareData(Of(target)); return 1; }
         public int RowsMove(int start, int end, DataBuffer from, IDataWindowBase target, int before, DataBuffer to) => Dw.RowsMove(start, end, from, Of(target), before, to);

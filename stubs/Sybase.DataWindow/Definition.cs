@@ -36,6 +36,7 @@ namespace Sybase.DataWindow
         public DwCol Col(string name) => Cols.FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
         public DwObj Obj(string name) => Objs.FirstOrDefault(o => string.Equals(o.Name, name, StringComparison.OrdinalIgnoreCase));
 
+        /// <summary>Reads a definition; one written with table columns only shows each of them as an editable column.</summary>
         public static DwDef Parse(string text)
         {
             var def = new DwDef();
@@ -50,6 +51,9 @@ namespace Sybase.DataWindow
                 if (!r.Take('(')) continue;
                 def.Add(kind, r.List());
             }
+            if (!def.Objs.Any(o => o.Kind == "column"))
+                foreach (var c in def.Cols)
+                    def.Objs.Add(new DwObj { Kind = "column", P = { ["band"] = "detail", ["name"] = c.Name, ["tabsequence"] = "10", ["visible"] = "1" } });
             return def;
         }
 

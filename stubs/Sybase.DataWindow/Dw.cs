@@ -67,6 +67,7 @@ namespace Sybase.DataWindow
             SetBuffers(new DwBuffers());
             children.Clear();
             Current = 0;
+            CurrentColumn = string.Empty;
             if (!string.IsNullOrEmpty(def.Data)) ImportString(def.Data, FileSaveAsType.Text);
             Notify(true);
         }

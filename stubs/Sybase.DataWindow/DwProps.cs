@@ -86,8 +86,8 @@ namespace Sybase.DataWindow
             return err;
         }
 
-        public string DataText(char sep, DataBuffer buf = DataBuffer.Primary) =>
-            string.Join("\r\n", List(buf).Select(r => string.Join(sep.ToString(), Def.Cols.Select(c =>
+        public string DataText(char sep) =>
+            string.Join("\r\n", B.P.Select(r => string.Join(sep.ToString(), Def.Cols.Select(c =>
             {
                 string s = r.Cur.TryGetValue(c.Name, out object v) ? DwExpr.Str(v) : string.Empty;
                 return sep == ',' && (s.Contains(",") || s.Contains("\"") || s.Contains("\n")) ? "\"" + s.Replace("\"", "\"\"") + "\"" : s;

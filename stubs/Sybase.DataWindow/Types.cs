@@ -30,7 +30,7 @@ namespace Sybase.DataWindow
 
     public enum RowStatus { NotModified, DataModified, New, NewModified, NewAndModified = NewModified }
 
-    public enum BandType { Detail, Header, Footer, Summary, Foreground }
+    public enum BandType { Detail, Header, Footer, Foreground }
 
     public enum RowFocusIndicator
     {
@@ -71,9 +71,8 @@ namespace Sybase.DataWindow
 
     public class ButtonClickedEventArgs : EventArgs
     {
-        public ButtonClickedEventArgs(int row, string button) { Row = row; ButtonName = button; }
+        public ButtonClickedEventArgs(int row) { Row = row; }
         public int Row { get; }
-        public string ButtonName { get; }
     }
 
     public delegate void ItemChangedEventHandler(object sender, ItemChangedEventArgs e);

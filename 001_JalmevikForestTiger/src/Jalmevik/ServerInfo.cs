@@ -5,7 +5,14 @@ namespace Jalmevik
     /// </summary>
     public static class ServerInfo
     {
-        public static string ElephantHost { get; } = "http://dc.vendor.example:3000";
-        public static string ApiHost { get; } = "http://api2.vendor.example:3000";
+        public static string ElephantHost => Setting("ElephantHost", "http://dc.vendor.example:3000");
+        public static string ApiHost => Setting("ApiHost", "http://api2.vendor.example:3000");
+
+        // [ServerInfo] of the program's ini points a host elsewhere.
+        static string Setting(string as_key, string as_default)
+        {
+            string ls_host = Jalmevik.Forest.Tiger.Program.Options?.GetString("ServerInfo", as_key) ?? string.Empty;
+            return ls_host == string.Empty ? as_default : ls_host;
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace if_jdy
     /// </summary>
     public class APIClient
     {
-        private string _baseUrl = "https://api.kingdee.com/";
+        public string _baseUrl = "https://api.kingdee.com/";
         public string _clientId = string.Empty;
         public string _clientSecret = string.Empty;
 

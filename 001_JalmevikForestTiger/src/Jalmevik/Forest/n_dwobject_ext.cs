@@ -1,5 +1,6 @@
 using Sybase.DataWindow;
 using System;
+using Jalmevik.Forest.Tiger;
 
 namespace Jalmevik.Forest
 {

@@ -370,7 +370,7 @@ namespace Jalmevik.OnlinePay
                 timestamp = GenerateSign(ls_str, ls_curl, Timestamp.ToString(), "");
             }
 
-            ls_url = "https://openapi.duolabao.com" + ls_curl;
+            ls_url = (ForestJson.GetItem(sys_config, "ApiHost") == string.Empty ? "https://openapi.duolabao.com" : ForestJson.GetItem(sys_config, "ApiHost")) + ls_curl;
             // The header token is the signature returned by GenerateSign, despite the variable
             // name.
             key = string.Format("accessKey={0}&timestamp={1}&token={2}", AccessKey, Timestamp, timestamp);

@@ -191,6 +191,7 @@ namespace Jalmevik.OnlinePay
                     ls_url = "https://pay.sc.189.cn/haipay/device-binding";
                     break;
             }
+            if (ForestJson.GetItem(sys_config, "ApiHost") != string.Empty) ls_url = ls_url.Replace("https://pay.sc.189.cn", ForestJson.GetItem(sys_config, "ApiHost"));
 
             // Sale lines are rewritten in place into the gateway's goods fields. The price is the
             // unit price in cents rounded down, for example a sum_sell of 10.00 over 3 units gives

@@ -1,0 +1,77 @@
+// The batch picker: the rows of a list DataWindow under the batch condition, narrowed by the conditions in Tag; Tag takes back the ticked rows.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using g;
+using Jalmevik;
+
+namespace Jalmevik.Forest.Tiger
+{
+	public class w_basic_batch : wpfc_w_response
+	{
+		public n_dwobject dw_preview = new n_dwobject { Name = "dw_preview", Dock = DockStyle.Fill };
+		public string is_LibraryList = string.Empty;
+		public string is_ListWindow = string.Empty;
+		public string is_QueryWindow = string.Empty;
+		public string is_batch_condition = string.Empty;
+		public string as_organ = string.Empty;
+		public string OrganCode = string.Empty;
+		public string CenterID = string.Empty;
+		public string iw_parent = string.Empty;
+		public string SelectColumn = "ifchoosed";
+		public object DefaultData = null;
+		public bool AutoRetreive = true;
+		public Func<object, object> sFunc = null;
+
+		public w_basic_batch()
+		{
+			Button lb_ok = new Button { Text = "确定", Dock = DockStyle.Right, DialogResult = DialogResult.OK };
+			Button lb_cancel = new Button { Text = "取消", Dock = DockStyle.Right, DialogResult = DialogResult.Cancel };
+			Panel lp_button = new Panel { Dock = DockStyle.Bottom, Height = 30 };
+			lp_button.Controls.Add(lb_ok);
+			lp_button.Controls.Add(lb_cancel);
+			Text = "批量选择";
+			FormBorderStyle = FormBorderStyle.Sizable;
+			Size = new Size(800, 550);
+			AcceptButton = lb_ok;
+			CancelButton = lb_cancel;
+			Controls.Add(dw_preview);
+			Controls.Add(lp_button);
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			dw_preview.LibraryList = is_LibraryList;
+			dw_preview.DataWindowObject = is_ListWindow == string.Empty ? "dw_batch_commodity_list" : is_ListWindow;
+			if (AutoRetreive) Retrieve();
+		}
+
+		/// <summary>The list's SQL under the batch condition; then only rows matching Tag's values in the list's columns stay.</summary>
+		public void Retrieve()
+		{
+			string ls_sql = dw_preview.is_sql;
+			if (is_batch_condition.Trim() != string.Empty) ls_sql = base_function.gf_add_where(ls_sql, is_batch_condition);
+			dw_preview.Reset();
+			dw_preview.ImportString(zg.GetSQLResult(ls_sql));
+			xdic qs = Tag as xdic;
+			if (qs == null) return;
+			string ls_filter = string.Join(" and ", qs.Where(kv => kv.Value is string && (string)kv.Value != string.Empty && dw_preview.DataWindowColumnExists(kv.Key))
+				.Select(kv => string.Format("{0}='{1}'", kv.Key, ((string)kv.Value).Replace("'", "~'"))));
+			dw_preview.SetFilter(ls_filter);
+			dw_preview.Filter();
+		}
+
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (DialogResult == DialogResult.OK)
+			{
+				dw_preview.AcceptText();
+				Tag = dw_preview.DataWindowColumnExists(SelectColumn) ? dw_preview.ExportJson(1, dw_preview.RowCount, SelectColumn + "=1") : dw_preview.ExportJson(1, dw_preview.RowCount, "isSelected()");
+			}
+			base.OnFormClosing(e);
+		}
+	}
+}

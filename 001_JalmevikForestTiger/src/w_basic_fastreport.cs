@@ -1,0 +1,7 @@
+// The base of the reports printed through a FastReport template: a report sheet.
+namespace Jalmevik.Forest.Tiger
+{
+	public class w_basic_fastreport : w_basic_zgreport
+	{
+	}
+}

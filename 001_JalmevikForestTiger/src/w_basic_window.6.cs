@@ -1,0 +1,842 @@
+// The members of w_basic_window that its pieces and its bill and report subclasses share: the query flow, the grids and the command hooks.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using g;
+using Jalmevik;
+using Jalmevik.Forest;
+using Sybase.DataWindow;
+
+namespace Jalmevik.Forest.Tiger
+{
+	public partial class w_basic_window
+	{
+		public n_dwobject dw_main { get; set; }
+		public n_dwobject dw_report = new n_dwobject();
+		public n_dwobject dw_query = new n_dwobject();
+		public n_dwobject dw_temp = new n_dwobject();
+		public n_dwobject dw_excel = new n_dwobject();
+		public Panel panel1 = new Panel();
+		public Label label1 = new Label();
+		public TextBox QuickBox = new TextBox();
+		public List<n_dwobject> dwctrls = new List<n_dwobject>();
+		public List<n_dwobject> dw_chi = new List<n_dwobject>();
+		public List<str_bill_print> bill_style = new List<str_bill_print>();
+		public Control GotFocusControl = null;
+		public List<xdic> system_dws = null;
+
+		public string is_LibraryList = string.Empty;
+		public string is_query_window = string.Empty;
+		public string DSTable = string.Empty;
+		public string FathTable = string.Empty;
+		public string DetailTable = string.Empty;
+		public string ReplaceFromQueryWindow = "NO";
+		public string is_ShopWindow = "NO";
+		public string is_batch_window = string.Empty;
+		public string is_batch_condition = string.Empty;
+		public string is_billid = string.Empty;
+		public string is_keycolumn = "id";
+		public string WindowName = string.Empty;
+		public string CenterID = string.Empty;
+		public string Errmsg = string.Empty;
+		public bool ib_verify = false;
+		public bool RemeberLastResult = false;
+
+		public w_basic_window()
+		{
+			is_LibraryList = GetLibraryList();
+			WindowName = this.GetType().Name;
+			panel1.Dock = DockStyle.Top;
+			panel1.Height = 40;
+			label1.Text = "常用条件";
+			label1.AutoSize = true;
+			label1.Location = new Point(5, 13);
+			QuickBox.Location = new Point(65, 9);
+			QuickBox.Width = 160;
+			QuickBox.KeyDown += (s, e) => QuickBox_EditChanged(s, e);
+			panel1.Controls.Add(label1);
+			panel1.Controls.Add(QuickBox);
+			dw_report.Name = "dw_report";
+			dw_report.Dock = DockStyle.Fill;
+			dw_report.DoubleClick += (s, e) => dw_report_DoubleClick(s, e);
+			dw_report.ItemChanged += (s, e) => dw_report_ItemChanged(s, e);
+			dw_query.Name = "dw_query";
+			dw_query.Dock = DockStyle.Fill;
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			CreateComponent();
+			SetFormLayout();
+			ue_initializtion();
+			SetDataObject(this);
+			SetOperatorMenu();
+			if (jquery != null) ue_query(jquery, null, true);
+		}
+
+		/// <summary>Puts the report grid and the condition panel on the sheet; subclasses add their option boxes to panel1.</summary>
+		public virtual void SetFormLayout()
+		{
+			Controls.Add(dw_report);
+			Controls.Add(panel1);
+		}
+
+		public virtual void ue_initializtion()
+		{
+			if (dw_main == null) dw_main = dw_report;
+			dw_report.LibraryList = is_LibraryList;
+			dw_query.LibraryList = is_LibraryList;
+			dw_temp.LibraryList = is_LibraryList;
+		}
+
+		public virtual string GetLibraryList()
+		{
+			return "app_keeper.dll";
+		}
+
+		public virtual string GetCommodityListDataWindowObject()
+		{
+			return string.Empty;
+		}
+
+		public virtual void SetDataObject(Control c)
+		{
+			if (c == null) c = this;
+			foreach (Control iv_c in c.Controls)
+			{
+				if (iv_c is n_dwobject)
+				{
+					if (!dwctrls.Contains(iv_c as n_dwobject)) dwctrls.Add(iv_c as n_dwobject);
+					iv_c.GotFocus += (s, e) => GotFocusControl = s as Control;
+				}
+				else SetDataObject(iv_c);
+			}
+		}
+
+		#region 查询
+		public override bool ue_query()
+		{
+			xdic qs = ue_open_query(is_query_window, string.Empty, null);
+			if (qs == null) return false;
+			return ue_query(qs, null, true);
+		}
+
+		/// <summary>Checks the conditions, keeps them in jquery and fills the main grid from them.</summary>
+		public virtual bool ue_query(object qs, IForestConnection zg1 = null, bool ab_redraw = true)
+		{
+			string ls_errmsg = string.Empty;
+			xdic lqs = qs as xdic ?? new xdic();
+			if (!CheckQuery(ref ls_errmsg) || !CheckQuery(ref ls_errmsg, lqs))
+			{
+				if (ls_errmsg != string.Empty) MsgBox.ShowError(ls_errmsg);
+				return false;
+			}
+			if (!ModifyQueryData(lqs)) return false;
+			SetOtherQueryCondition(lqs);
+			jquery = lqs;
+			return GetQueryResult(zg1 ?? zg, lqs, string.Empty);
+		}
+
+		/// <summary>Shows the query DataWindow as a dialog, filled with the last and the default conditions; null when cancelled.</summary>
+		public virtual xdic ue_open_query(string as_query_window, string as_filter = "", object as_data = null)
+		{
+			xdic qs = jquery == null ? new xdic() : ForestJson.Clone(jquery);
+			if (as_data is xdic) foreach (var kv in (xdic)as_data) qs[kv.Key] = kv.Value;
+			InitQuery(qs);
+			if (string.IsNullOrEmpty(as_query_window)) return GetQueryData(qs, as_query_window);
+
+			dw_query.LibraryList = is_LibraryList;
+			dw_query.DataWindowObject = as_query_window;
+			dw_query.Reset();
+			dw_query.InsertRow(0);
+			ModifyDefaultQueryData(qs);
+			foreach (var kv in qs)
+				if (kv.Value != null && dw_query.DataWindowColumnExists(kv.Key)) dw_query.SetItem(1, kv.Key, kv.Value);
+
+			using (Form lw_query = new Form())
+			{
+				Button lb_ok = new Button { Text = "确定", DialogResult = DialogResult.OK, Dock = DockStyle.Right };
+				Button lb_cancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, Dock = DockStyle.Right };
+				Panel lp_button = new Panel { Dock = DockStyle.Bottom, Height = 30 };
+				lp_button.Controls.Add(lb_ok);
+				lp_button.Controls.Add(lb_cancel);
+				lw_query.Text = "查询条件";
+				lw_query.StartPosition = FormStartPosition.CenterParent;
+				lw_query.Size = new Size(600, 400);
+				lw_query.AcceptButton = lb_ok;
+				lw_query.CancelButton = lb_cancel;
+				lw_query.Controls.Add(dw_query);
+				lw_query.Controls.Add(lp_button);
+				DialogResult lr_value = lw_query.ShowDialog(this);
+				lw_query.Controls.Remove(dw_query);
+				if (lr_value != DialogResult.OK) return null;
+			}
+			dw_query.AcceptText();
+			return GetQueryData(qs, as_query_window);
+		}
+
+		/// <summary>The conditions of the query DataWindow's first row, over those given.</summary>
+		public virtual xdic GetQueryData(xdic qs, string QueryWindow = "")
+		{
+			if (qs == null) qs = new xdic();
+			if (QueryWindow != string.Empty && dw_query.DataWindowObject == QueryWindow && dw_query.RowCount > 0)
+				foreach (var kv in dw_query.ExportJson(1, 1)[0]) qs[kv.Key] = kv.Value;
+			return qs;
+		}
+
+		public virtual void InitQuery(xdic qs)
+		{
+		}
+
+		/// <summary>Default conditions: start and end date of today.</summary>
+		public virtual void ModifyDefaultQueryData(xdic qs)
+		{
+			foreach (string ls_col in new[] { "startdate", "enddate", "busdate1", "busdate2" })
+				if (qs[ls_col] == null && dw_query.DataWindowColumnExists(ls_col)) qs[ls_col] = DateTime.Today;
+		}
+
+		public virtual bool ModifyQueryData(xdic obj = null)
+		{
+			return true;
+		}
+
+		public virtual bool CheckQuery(ref string as_errmsg)
+		{
+			return true;
+		}
+
+		public virtual bool CheckQuery(ref string as_errmsg, xdic qs)
+		{
+			return true;
+		}
+
+		/// <summary>The main grid's SQL with the conditions, the sheet's own where text, the operator rights and the providers.</summary>
+		public virtual string GetQuerySQL(xdic qs)
+		{
+			string ls_sql = GetQuerySyntax(dw_main);
+			if (ls_sql.TrimStart().StartsWith("execute", StringComparison.OrdinalIgnoreCase)) return GenerateProcedureString(qs ?? new xdic(), ls_sql);
+			ls_sql = GenerateSQlQuery(qs, ls_sql);
+			if (is_sql_where.Trim() != string.Empty) ls_sql = base_function.gf_add_where(ls_sql, is_sql_where);
+			ls_sql = AddOperatorPurCondition(ls_sql, op_code);
+			return AddProviderToQuery(ls_sql, GetProviderList(SYS.organ_code));
+		}
+
+		/// <summary>Runs the query as text rows into the main grid.</summary>
+		public virtual bool GetQueryResult(IForestConnection zg1, object qs, string as_curentid = "")
+		{
+			if (zg1 == null) zg1 = zg;
+			string ls_data = zg1.GetSQLResult(GetQuerySQL(qs as xdic));
+			if (zg1.ErrorMessage != string.Empty && string.IsNullOrEmpty(ls_data))
+			{
+				MsgBox.ShowError("查询失败:" + zg1.ErrorMessage);
+				return false;
+			}
+			ls_data = ModifyQueryResult(zg1, ls_data);
+			dw_main.SetRedrawOff();
+			dw_main.Reset();
+			if (!string.IsNullOrEmpty(ls_data)) dw_main.ImportString(ls_data, FileSaveAsType.Text);
+			GetOtherResult(zg1, qs as xdic);
+			bool lb_return = ue_retrieveend(zg1, as_curentid);
+			dw_main.SetRedrawOn();
+			return lb_return;
+		}
+
+		/// <summary>Runs the query as JSON rows into the main grid.</summary>
+		public virtual bool GetQueryJson(IForestConnection zg1, object qs, string as_curentid = "")
+		{
+			if (zg1 == null) zg1 = zg;
+			List<xdic> list = zg1.GetSQLJSon(GetQuerySQL(qs as xdic)) as List<xdic>;
+			if (list == null)
+			{
+				MsgBox.ShowError("查询失败:" + zg1.ErrorMessage);
+				return false;
+			}
+			dw_main.SetRedrawOff();
+			dw_main.Reset();
+			dw_main.ImportJson(list);
+			GetOtherResult(zg1, qs as xdic);
+			bool lb_return = ue_retrieveend(zg1, as_curentid);
+			dw_main.SetRedrawOn();
+			return lb_return;
+		}
+
+		public virtual bool ue_retrieveend(IForestConnection zgpipe, string as_currentid = "", string as_redraw = "YES")
+		{
+			if (dw_main.RowCount > 0) dw_main.ScrollToRow(1);
+			ue_setMenu("m_savexls", "enabled", dw_main.RowCount > 0 ? "true" : "false");
+			return true;
+		}
+
+		/// <summary>A condition of one query item: dates by the table's busdate, other items as columns of the table.</summary>
+		public virtual string AddCondition(string ls_item, string ls_value)
+		{
+			string ls_table = DSTable == string.Empty ? string.Empty : DSTable + ".";
+			string ls_esc = ls_value.Replace("\\", "\\\\").Replace("'", "''");
+			switch (ls_item.ToLower())
+			{
+				case "startdate":
+					return string.Format(" and {0}busdate>='{1}' ", ls_table, ls_esc);
+				case "enddate":
+					return string.Format(" and {0}busdate<date_add('{1}',interval 1 day) ", ls_table, ls_esc);
+				case "organ":
+				case "depart":
+				case "provider":
+				case "code":
+					return string.Format(" and {0}{1}='{2}' ", ls_table, ls_item, ls_esc);
+			}
+			return string.Empty;
+		}
+
+		public virtual string AddOtherCondition(xdic dic)
+		{
+			return string.Empty;
+		}
+		#endregion
+
+		#region 控件
+		/// <summary>A row of radio buttons; "***" in an item adds a text box after it.</summary>
+		public virtual GroupBox CreateHRedioBox(string as_items, string as_checked, int ai_space, string as_name = "")
+		{
+			return CreateBox(as_items, "," + as_checked + ",", ai_space, as_name, true, true);
+		}
+
+		public virtual GroupBox CreateVRedioBox(string as_items, string as_checked, int ai_space, string as_name = "", int ai_x = 0, int ai_height = 16)
+		{
+			return CreateBox(as_items, "," + as_checked + ",", ai_space, as_name, true, false);
+		}
+
+		public virtual GroupBox CreateHCheckBox(string as_items, string as_checked, int ai_space, string as_name = "", int ai_x = 0, int ai_height = 16)
+		{
+			return CreateBox(as_items, "," + as_checked + ",", ai_space, as_name, false, true);
+		}
+
+		public virtual GroupBox CreateVCheckBox(string as_items, string as_checked, int ai_space, string as_name = "", int ai_x = 0, int ai_height = 16)
+		{
+			return CreateBox(as_items, "," + as_checked + ",", ai_space, as_name, false, false);
+		}
+
+		private GroupBox CreateBox(string as_items, string as_checked, int ai_space, string as_name, bool ab_radio, bool ab_horizontal)
+		{
+			GroupBox lg_box = new GroupBox();
+			lg_box.Name = as_name;
+			lg_box.Text = as_name.StartsWith("gbox") ? string.Empty : as_name;
+			int li_x = 5, li_y = 12;
+			foreach (string ls_item in as_items.Split(','))
+			{
+				ButtonBase lb_item = ab_radio ? (ButtonBase)new RadioButton() : new CheckBox();
+				lb_item.Text = ls_item.Replace("***", string.Empty);
+				lb_item.Name = ls_item;
+				lb_item.Tag = ls_item;
+				lb_item.AutoSize = true;
+				lb_item.Location = new Point(li_x, li_y);
+				if (ab_radio)
+				{
+					(lb_item as RadioButton).Checked = as_checked.Contains("," + ls_item + ",");
+					(lb_item as RadioButton).CheckedChanged += (s, e) => radio_CheckedChanged(s, e);
+				}
+				else
+				{
+					(lb_item as CheckBox).Checked = as_checked.Contains("," + ls_item + ",");
+					(lb_item as CheckBox).CheckedChanged += (s, e) => chk1_CheckedChanged(s, e);
+				}
+				lg_box.Controls.Add(lb_item);
+				int li_width = lb_item.PreferredSize.Width;
+				if (ls_item.Contains("***"))
+				{
+					TextBox lt_value = new TextBox { Tag = ls_item, Width = 40, Location = new Point(li_x + li_width, li_y - 3) };
+					if (ab_radio) lt_value.TextChanged += (s, e) => RadioTextBox_TextChanged(s, e);
+					else lt_value.TextChanged += (s, e) => GroupTextBox_TextChanged(s, e);
+					lg_box.Controls.Add(lt_value);
+					li_width += 45;
+				}
+				if (ab_horizontal) li_x += li_width + ai_space;
+				else li_y += lb_item.PreferredSize.Height + ai_space;
+			}
+			lg_box.Size = ab_horizontal ? new Size(li_x + 5, 36) : new Size(160, li_y + 5);
+			return lg_box;
+		}
+
+		/// <summary>A row of buttons whose clicks go to RightMenuClicked.</summary>
+		public virtual Panel CreateHButtonPanel(string as_items, int ai_space, int ai_x = 0)
+		{
+			Panel lp_panel = new Panel { Height = 30 };
+			int li_x = ai_x;
+			foreach (string ls_item in as_items.Split(','))
+			{
+				Button lb_item = CreateButton(ls_item);
+				lb_item.Location = new Point(li_x, 2);
+				lp_panel.Controls.Add(lb_item);
+				li_x += lb_item.Width + ai_space;
+			}
+			lp_panel.Width = li_x;
+			return lp_panel;
+		}
+
+		public virtual Panel CreateQuickMenuPanel(string as_items, bool ab_vertical, string as_name = "")
+		{
+			Panel lp_panel = CreateHButtonPanel(as_items, 3, 0);
+			lp_panel.Name = as_name;
+			return lp_panel;
+		}
+
+		public virtual Button CreateButton(string as_text)
+		{
+			Button lb_item = new Button { Text = as_text, AutoSize = true };
+			lb_item.Click += (s, e) => RightMenuClicked(s, e);
+			return lb_item;
+		}
+
+		public virtual void radio_CheckedChanged(object sender, EventArgs e)
+		{
+		}
+
+		public virtual void chk1_CheckedChanged(object sender, EventArgs e)
+		{
+		}
+
+		public virtual void RadioTextBox_TextChanged(object sender, EventArgs e)
+		{
+		}
+
+		public virtual void GroupTextBox_TextChanged(object sender, EventArgs e)
+		{
+		}
+
+		public virtual void QuickBox_EditChanged(object sender, KeyEventArgs e)
+		{
+			if (e != null && e.KeyCode != Keys.Enter) return;
+			string ls_errmsg = string.Empty;
+			if (!SetQuickQueryString(zg, dw_query, QuickBox.Text.Trim(), ref ls_errmsg) && ls_errmsg != string.Empty)
+				MsgBox.ShowError(ls_errmsg);
+		}
+
+		/// <summary>The quick box's text as a code condition of the query.</summary>
+		public virtual bool SetQuickQueryString(IForestConnection zgp, n_dwobject dw_quick, string as_data, ref string as_errmsg)
+		{
+			if (as_data == string.Empty) return false;
+			xdic qs = jquery == null ? new xdic() : ForestJson.Clone(jquery);
+			qs["code"] = as_data;
+			return ue_query(qs, zgp, true);
+		}
+
+		public virtual void dw_report_DoubleClick(object sender, EventArgs e)
+		{
+		}
+
+		public virtual void dw_report_ItemChanged(object sender, Sybase.DataWindow.ItemChangedEventArgs e)
+		{
+		}
+		#endregion
+
+		/// <summary>Loads the drop-down lists of a grid's columns through the connection.</summary>
+		public virtual void DataWindowChildLoadInfo(object as_type)
+		{
+			DataWindowChildLoadInfo(null, dw_main ?? dw_report, string.Empty, as_type as string);
+		}
+
+		public virtual void DataWindowChildLoadInfo(IForestConnection zg1, object dwo = null, string as_column = "", string as_type = "", string as_redraw = "YES", string as_reset = "no")
+		{
+			if (zg1 == null) zg1 = zg;
+			List<n_dwobject> list = dwo is IEnumerable<n_dwobject> ? ((IEnumerable<n_dwobject>)dwo).ToList()
+				: new List<n_dwobject> { dwo as n_dwobject ?? dwctrls.Find(row => row.Name == dwo as string) ?? dw_main };
+			foreach (n_dwobject dw in list)
+			{
+				if (dw == null || dw.DataWindowObject == string.Empty) continue;
+				foreach (var column in dw.dwColumn)
+				{
+					if (as_column != string.Empty && column.ColumnName != as_column) continue;
+					if (dw.Describe(column.ColumnName + ".dddw.name").Trim('?', '!') == string.Empty) continue;
+					if (dw.GetChild(column.ColumnName).RowCount == 0 || as_reset == "yes") dw.DataWindowChildRemoteRetrieve(zg1, column.ColumnName);
+				}
+			}
+		}
+
+		public virtual void ue_search(n_dwobject dws, string as_condition, int ai_start)
+		{
+			if (as_condition == "adfasfadfdas") as_condition = dws.is_SearchCondition;
+			else dws.is_SearchCondition = as_condition;
+			int ll_row = dws.FindRow(as_condition, ai_start, dws.RowCount);
+			if (ll_row <= 0)
+			{
+				MsgBox.Show("没有找到符合条件的记录!");
+				return;
+			}
+			dws.ScrollToRow(ll_row);
+			dws.SelectRow(0, false);
+			dws.SelectRow(ll_row, true);
+		}
+
+		/// <summary>Keeps a grid's layout as the operator's own style in a local file, or drops it for the definition's.</summary>
+		public virtual void SystemDWSProcess(n_dwobject dwo, string as_text)
+		{
+			if (dwo == null || dwo.DataWindowObject == string.Empty) return;
+			string ls_file = System.IO.Path.Combine(Jalmevik.NoName.ApplicationPath, "dwstyle", ClassName + "." + dwo.Name + "." + op_code + ".srd");
+			if (as_text.StartsWith("设置为"))
+			{
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(ls_file));
+				System.IO.File.WriteAllText(ls_file, dwo.Describe("DataWindow.Syntax"), Encoding.UTF8);
+			}
+			else if (as_text.StartsWith("清除") || as_text.StartsWith("恢复"))
+			{
+				if (System.IO.File.Exists(ls_file)) System.IO.File.Delete(ls_file);
+				List<xdic> list = dwo.ExportJson(1, dwo.RowCount, "exportnull=yes");
+				string ls_object = dwo.DataWindowObject;
+				dwo.DataWindowObject = string.Empty;
+				dwo.DataWindowObject = ls_object;
+				dwo.ImportJson(list);
+			}
+		}
+
+		public virtual void ShowReceiptInfo(string as_text, List<xdic> list)
+		{
+			if (list.Count > 0) ShowDetailInfo("dw_sell_waste_detail", list[0]);
+		}
+
+		public virtual void PrintLabel()
+		{
+			List<xdic> list = dw_main.ExportJson(1, dw_main.RowCount, "isSelected()");
+			if (list.Count == 0) list = dw_main.ExportJson(1, dw_main.RowCount);
+			if (list.Count > 0) CreateEmptyLabel(new xdic(), list);
+		}
+
+		/// <summary>Saves a grid's rows to a JSON file.</summary>
+		public virtual void ExportJson(n_dwobject dwo, string as_name)
+		{
+			if (dwo == null) return;
+			using (SaveFileDialog ld_file = new SaveFileDialog { FileName = as_name + ".json", Filter = "json|*.json" })
+			{
+				if (ld_file.ShowDialog() != DialogResult.OK) return;
+				System.IO.File.WriteAllText(ld_file.FileName, xjson.to_string(dwo.ExportJson(1, dwo.RowCount)), Encoding.UTF8);
+			}
+		}
+
+		/// <summary>Appends the rows of a JSON file (or of the given data) to a grid.</summary>
+		public virtual void ImportJson(n_dwobject dwo, object obj1)
+		{
+			if (dwo == null) return;
+			if (obj1 == null)
+				using (OpenFileDialog ld_file = new OpenFileDialog { Filter = "json|*.json" })
+				{
+					if (ld_file.ShowDialog() != DialogResult.OK) return;
+					obj1 = System.IO.File.ReadAllText(ld_file.FileName, Encoding.UTF8);
+				}
+			dwo.ImportJson(obj1);
+		}
+
+		/// <summary>A FastReport template listing the header and detail columns, one text per column.</summary>
+		public virtual void CreateFastReportTemplate(List<xdic> columns_fath, List<xdic> columns_head, List<xdic> columns_body, string tFile)
+		{
+			StringBuilder ls_frx = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<Report>\r\n<ReportPage Name=\"Page1\">\r\n");
+			int li_band = 0;
+			foreach (List<xdic> list in new[] { columns_fath, columns_head, columns_body })
+			{
+				li_band++;
+				ls_frx.AppendFormat("<DataBand Name=\"Data{0}\" Height=\"20\">\r\n", li_band);
+				int li_x = 0;
+				foreach (xdic column in list)
+				{
+					ls_frx.AppendFormat("<TextObject Name=\"Text{0}_{1}\" Left=\"{2}\" Width=\"100\" Height=\"18\" Text=\"[{1}]\"/>\r\n", li_band, System.Security.SecurityElement.Escape(column.GetString("name")), li_x);
+					li_x += 100;
+				}
+				ls_frx.Append("</DataBand>\r\n");
+			}
+			ls_frx.Append("</ReportPage>\r\n</Report>\r\n");
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(tFile));
+			System.IO.File.WriteAllText(tFile, ls_frx.ToString(), Encoding.UTF8);
+		}
+
+		#region 子类的挂钩
+		/// <summary>Builds the sheet's controls before its layout; the report grid is the main grid unless a subclass says otherwise.</summary>
+		public virtual void CreateComponent()
+		{
+			if (dw_main == null) dw_main = dw_report;
+		}
+
+		/// <summary>The toolbar buttons this sheet offers: query, export and print for a report grid.</summary>
+		protected virtual void SetOperatorMenu()
+		{
+			ue_setMenu("m_query", "enabled", "true");
+			ue_setMenu("m_savexls", "enabled", "true");
+			ue_setMenu("m_print", "enabled", "true");
+		}
+
+		protected virtual void ue_resize()
+		{
+		}
+
+		protected override void OnResize(EventArgs e)
+		{
+			base.OnResize(e);
+			ue_resize();
+		}
+
+		public virtual void LoadDataWindowData(object obj1)
+		{
+		}
+
+		public virtual List<xdic> CreateMenuList(string as_menu)
+		{
+			return new List<xdic>();
+		}
+
+		public virtual bool SetMenuEnabled(string as_menu)
+		{
+			return true;
+		}
+
+		public virtual bool SetColumnVisible(IForestConnection zg1, string as_organ_code)
+		{
+			return true;
+		}
+
+		public virtual void SetControlStyle(object obj, string as_redraw = "YES")
+		{
+		}
+
+		public virtual bool ue_CloseQuery()
+		{
+			return true;
+		}
+
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (!ue_CloseQuery()) e.Cancel = true;
+			base.OnFormClosing(e);
+		}
+
+		public virtual bool ue_option()
+		{
+			return true;
+		}
+
+		public virtual bool ue_saveas(n_dwobject dwo)
+		{
+			return ue_savexls();
+		}
+
+		public virtual bool ue_show_billinfo(n_dwobject n_dws)
+		{
+			return true;
+		}
+
+		public virtual object oFunc1(object sender, object obj1)
+		{
+			return null;
+		}
+
+		public virtual object SetChooseInfo()
+		{
+			return null;
+		}
+
+		public virtual xdic GetExcelImportConfig(n_dwobject dwo = null)
+		{
+			return new xdic();
+		}
+
+		public virtual string GetQuickQueryString(IForestConnection zg1, string as_info, ref string as_barcode, ref bool ab_choose, ref string as_errmsg)
+		{
+			return as_info;
+		}
+
+		public virtual string GetCommodityQueryString(IForestConnection zg1, string as_info, ref string as_barcode, ref bool ab_choose, ref string as_errmsg)
+		{
+			return as_info;
+		}
+
+		public virtual string GetQuickSearchCondition(string as_item, string as_data)
+		{
+			return AddCondition(as_item, as_data);
+		}
+
+		public virtual string AddQuickCondition(string as_item, string as_value)
+		{
+			return AddCondition(as_item, as_value);
+		}
+
+		public virtual xdic GetQuickObject(xdic qs)
+		{
+			return qs;
+		}
+
+		public virtual string AddOperatorTreePurCondition(string as_sql, string as_operator)
+		{
+			return as_sql;
+		}
+
+		public virtual string GetDetailDataColumn(n_dwobject dwDetail)
+		{
+			return string.Empty;
+		}
+
+		public virtual xdic SetRightData(xdic dic)
+		{
+			return dic;
+		}
+
+		public virtual string GetRightWhere(xdic dic)
+		{
+			return string.Empty;
+		}
+
+		public virtual void ShowSortTree()
+		{
+		}
+
+		public virtual void SortTreeSelectChanged(xdic dic)
+		{
+		}
+
+		public virtual void QuickBox_TextChanged(object sender, KeyEventArgs e)
+		{
+		}
+
+		public virtual void dw_tree_RowFocusChanged(object sender, RowFocusChangedEventArgs e)
+		{
+		}
+
+		public virtual void dw_tree_DoubleClick(object sender, EventArgs e)
+		{
+		}
+
+		public virtual void dw_2_ItemFocusChanged(object sender, ItemFocusChangedEventArgs e)
+		{
+		}
+
+		public virtual void dw_report_ItemFocusChanged(object sender, ItemFocusChangedEventArgs e)
+		{
+		}
+
+		public virtual int dw_report_CheckDataInput(object sender, Sybase.DataWindow.ItemChangedEventArgs e)
+		{
+			return 0;
+		}
+		#endregion
+
+		#region 命令
+		public virtual bool ue_import(object sender)
+		{
+			return ue_import();
+		}
+
+		public virtual bool ue_treasurer(string as_type)
+		{
+			return true;
+		}
+
+		public virtual bool ue_know()
+		{
+			return true;
+		}
+
+		public virtual bool ue_batch_verify()
+		{
+			return true;
+		}
+
+		public virtual bool ue_batch_cancel()
+		{
+			return true;
+		}
+
+		public virtual bool ue_sql_query()
+		{
+			return true;
+		}
+
+		public virtual bool ue_CheckData(int ai_state)
+		{
+			return true;
+		}
+
+		public virtual void ue_save_sucess(int ai_row, bool ab_refresh)
+		{
+		}
+
+		public virtual bool CheckDataWindowDeleteStatus(string as_name)
+		{
+			return true;
+		}
+
+		/// <summary>The operator's right to a command ("A" add, "D" delete ...) from the rights list of the login.</summary>
+		public virtual bool uf_pur(string PurCode, ref string as_Errmsg)
+		{
+			return uf_pur(op_code, ClassName, PurCode, ref as_Errmsg);
+		}
+
+		public virtual bool uf_pur(string as_operator, string PurCode, ref string as_Errmsg)
+		{
+			return uf_pur(as_operator, ClassName, PurCode, ref as_Errmsg);
+		}
+
+		public virtual bool uf_pur(string as_operator, string as_window, string PurCode, ref string as_Errmsg)
+		{
+			if (UserType == "超级用户") return true;
+			xdic row = (purList ?? Program.purList)?.Find(r => r.GetString("type") == "功能" && r.GetString("subapp_id") == as_window && r.GetString("funct").Contains(PurCode));
+			if (row == null || row.GetString("state") != "禁用") return true;
+			as_Errmsg = "没有此项操作权限!";
+			return false;
+		}
+
+		/// <summary>A connection for this sheet: the program's one, connected.</summary>
+		public virtual bool ConnectToServer(ref IForestConnection zg1, string ShopCode)
+		{
+			if (zg1 == null) zg1 = zg;
+			return zg1.IsConnected || zg1.Connect();
+		}
+
+		public virtual string GenerateCommitSQL(string as_dwname)
+		{
+			return string.Empty;
+		}
+
+		public virtual void GenerateOperatorLogSQL(StringBuilder as_syntax)
+		{
+		}
+
+		public virtual n_dwobject GetBatchDataWindowObject()
+		{
+			return dw_2;
+		}
+
+		public virtual string GetBatchDataWindowColumn()
+		{
+			return "code";
+		}
+
+		public virtual bool SetDataWindowCommodityInfo(n_dwobject dwo, int ai_row, xdic json, bool ab_all)
+		{
+			foreach (var kv in json)
+				if (kv.Value != null && dwo.DataWindowColumnExists(kv.Key)) dwo.SetItem(ai_row, kv.Key, kv.Value);
+			return true;
+		}
+
+		public virtual void SetDataWindowCommodityExInfo(List<xdic> list)
+		{
+		}
+
+		public virtual xdic NewRequestJson(string as_type, xdic json)
+		{
+			return json;
+		}
+
+		public virtual xdic NewResultJson(xdic json, string as_type)
+		{
+			return json;
+		}
+
+		public virtual xdic ModifyRequestJson(string as_type, xdic json)
+		{
+			return json;
+		}
+
+		public virtual void SetExtFunc(Form form, object obj1)
+		{
+		}
+		#endregion
+	}
+}

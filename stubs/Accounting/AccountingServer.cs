@@ -1,0 +1,97 @@
+// Stands in for the accounting packages' web APIs (Yonyou U8 Cloud /u8cloud/api/gl/voucher/insert and uapbd/custdoc/insert|update, Kingdee 精斗云 /jdy/gl/voucher_save): checks the login, keeps vouchers and suppliers, refuses an unbalanced voucher.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Web.Script.Serialization;
+
+namespace AccountingStub
+{
+	public class AccountingServer : IDisposable
+	{
+		readonly HttpListener __listener = new HttpListener();
+		readonly JavaScriptSerializer __json = new JavaScriptSerializer();
+		readonly string __user, __password, __token;
+		// the vouchers posted, as received; suppliers by code
+		public readonly List<Dictionary<string, object>> Vouchers = new List<Dictionary<string, object>>();
+		public readonly Dictionary<string, object> Suppliers = new Dictionary<string, object>();
+
+		// prefix: http://127.0.0.1:port/; U8 Cloud answers usercode/password, 精斗云 the access_token
+		public AccountingServer( string prefix, string user, string password, string token )
+		{
+			__user = user;
+			__password = password;
+			__token = token;
+			__listener.Prefixes.Add( prefix );
+			__listener.Start();
+			new Thread( serve ) { IsBackground = true }.Start();
+		}
+
+		public void Dispose()
+		{
+			__listener.Close();
+		}
+
+		// args: prefix user password token
+		static void Main( string[] args )
+		{
+			using ( new AccountingServer( args.Length > 0 ? args[ 0 ] : "http://127.0.0.1:7298/", args.Length > 1 ? args[ 1 ] : "admin", args.Length > 2 ? args[ 2 ] : "admin", args.Length > 3 ? args[ 3 ] : "token" ) )
+			{
+				Console.WriteLine( "Accounting API stand-in on " + ( args.Length > 0 ? args[ 0 ] : "http://127.0.0.1:7298/" ) );
+				Thread.Sleep( Timeout.Infinite );
+			}
+		}
+
+		private void serve()
+		{
+			while ( __listener.IsListening )
+			{
+				HttpListenerContext ctx;
+				try { ctx = __listener.GetContext(); }
+				catch ( Exception ) { return; }
+				HttpListenerRequest rq = ctx.Request;
+				Dictionary<string, object> body = __json.DeserializeObject( new StreamReader( rq.InputStream, Encoding.UTF8 ).ReadToEnd() ) as Dictionary<string, object>;
+				object answer;
+				lock ( Vouchers )
+					answer = handle( rq.Url.AbsolutePath, rq.Url.AbsolutePath.StartsWith( "/jdy/" ) ? rq.QueryString[ "access_token" ] == __token : rq.Headers[ "usercode" ] == __user && rq.Headers[ "password" ] == __password, body );
+				byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( answer ) );
+				ctx.Response.ContentType = "application/json; charset=utf-8";
+				ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
+				ctx.Response.Close();
+			}
+		}
+
+		static object answer( string code, string msg ) => code == null ? new Dictionary<string, object> { { "status", "success" } }
+			: new Dictionary<string, object> { { "status", "failed" }, { "errorcode", code }, { "errormsg", msg } };
+
+		private object handle( string path, bool login, Dictionary<string, object> body )
+		{
+			if ( !login ) return answer( "-1", "用户名或密码错误" );
+			if ( body == null ) return answer( "-2", "请求数据格式错误" );
+			switch ( path )
+			{
+				case "/u8cloud/api/gl/voucher/insert":
+				case "/jdy/gl/voucher_save":
+					Dictionary<string, object> v = ( Dictionary<string, object> )body[ path.StartsWith( "/jdy/" ) ? "items" : "voucher" ];
+					object[] lines = ( object[] )( v.ContainsKey( "details" ) ? v[ "details" ] : v[ "entries" ] );
+					if ( lines.Length == 0 ) return answer( "-3", "凭证没有分录" );
+					decimal debit = lines.Sum( l => Convert.ToDecimal( ( ( Dictionary<string, object> )l )[ "debitamount" ] ?? 0 ) );
+					decimal credit = path.StartsWith( "/jdy/" ) ? lines.Sum( l => ( ( Dictionary<string, object> )l )[ "dc" ].Equals( -1 ) ? Convert.ToDecimal( ( ( Dictionary<string, object> )l )[ "mc" ] ?? 0 ) : 0 )
+						: lines.Sum( l => Convert.ToDecimal( ( ( Dictionary<string, object> )l )[ "creditamount" ] ?? 0 ) );
+					if ( debit != credit ) return answer( "-4", "借贷不平衡" );
+					Vouchers.Add( v );
+					return answer( null, null );
+				case "/u8cloud/api/uapbd/custdoc/insert":
+				case "/u8cloud/api/uapbd/custdoc/update":
+					string code = Convert.ToString( ( ( Dictionary<string, object> )( ( Dictionary<string, object> )body[ "cbdocvo" ] )[ "parentvo" ] )[ "custcode" ] );
+					if ( path.EndsWith( "insert" ) && Suppliers.ContainsKey( code ) ) return answer( "-32000", "客商编码重复" );
+					Suppliers[ code ] = body[ "cbdocvo" ];
+					return answer( null, null );
+			}
+			return answer( "-404", "接口不存在" );
+		}
+	}
+}
