@@ -10,9 +10,11 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>What Program sets up before the expiry check: connection, store, OrganInfo; plus an ordinary user with one window.</summary>
+    /// <summary>What Program sets up before the expiry check: connection, store, OrganInfo; plus an ordinary user (a code of this run) with one window.</summary>
     public class StartPathFixture : IDisposable
     {
+        public readonly string Code = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
         public StartPathFixture()
         {
             Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
@@ -22,20 +24,22 @@ namespace Tests
             Program.is_Corpid = Program.zg.CorpID;
             Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
             Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<g.xdic>)[0];
-            Program.zg.ExecuteSQLTransaction(@"delete from personnel where code='T01'; delete from operator_pur where operator='T01';
-                insert into personnel(corpid,code,name,password,nature,organ,type,moreitem) values('100001','T01','收银员甲','1234','操作员','0001','用户','0001');
-                insert into operator_pur(appname,type,corpid,organ,operator,subapp_id,sub_name,state) values('maxmis','功能','100001','0001','T01','APP_010101','供应商资料','正常');");
+            Program.zg.ExecuteSQLTransaction($@"insert into personnel(corpid,code,name,password,nature,organ,type,moreitem) values('100001','{Code}','收银员甲','1234','操作员','0001','用户','0001');
+                insert into operator_pur(appname,type,corpid,organ,operator,subapp_id,sub_name,state) values('maxmis','功能','100001','0001','{Code}','APP_010101','供应商资料','正常');");
         }
 
         public void Dispose()
         {
-            Program.zg.ExecuteSQLTransaction("delete from personnel where code='T01'; delete from operator_pur where operator='T01';");
+            Program.zg.ExecuteSQLTransaction($"delete from personnel where code='{Code}'; delete from operator_pur where operator='{Code}';");
         }
     }
 
     [Collection("Program")]
     public class StartPathTests : IClassFixture<StartPathFixture>
     {
+        readonly string user;
+        public StartPathTests(StartPathFixture f) => user = f.Code;
+
         [Fact]
         public void SuperUserLogsInWithTheOperatorPassword()
         {
@@ -48,9 +52,9 @@ namespace Tests
         public void OrdinaryUserLogsInAndWrongPasswordIsRefused()
         {
             string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "T01", "1234", ref ls_err), ls_err);
+            Assert.True(Program.MaxLogin("100001", user, "1234", ref ls_err), ls_err);
             Assert.Equal("普通用户", Program.UserInfo["UserType"]);
-            Assert.False(Program.MaxLogin("100001", "T01", "4321", ref ls_err));
+            Assert.False(Program.MaxLogin("100001", user, "4321", ref ls_err));
             Assert.Equal("登录口令不正确!", ls_err);
             Assert.False(Program.MaxLogin("100001", "nobody", "1234", ref ls_err));
             Assert.Equal("无效的用户名密码,请检查!", ls_err);
@@ -60,7 +64,7 @@ namespace Tests
         public void MenuRowsOfAnOrdinaryUserEnableOnlyHisWindowAndItsParents()
         {
             string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "T01", "1234", ref ls_err), ls_err);
+            Assert.True(Program.MaxLogin("100001", user, "1234", ref ls_err), ls_err);
             Program.GetWebAppMenu();
             string[] ll_open = Program.mList.Where(row => row.GetString("state") == "正常").Select(row => row.GetString("id")).ToArray();
             Assert.Equal(new[] { "APP_01", "APP_0101", "APP_010101" }, ll_open);
