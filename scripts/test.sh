@@ -16,4 +16,7 @@ bash stubs/CardDevice/build.sh
 for p in stubs/*/*.csproj 002_Jalmevik/*.csproj 001_JalmevikForestTiger/Maxmis.csproj; do
   [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:NoSummary
 done
-xvfb-run -a dotnet test tests/Tests.csproj -nologo
+xvfb-run -a dotnet test tests/Tests.csproj -nologo --filter 'FullyQualifiedName!~Tests.WebTests'
+# The web part's tests in a process of their own, as on its web server: once the client's code has
+# touched System.Web, Mono's web configuration takes over the process's connection strings.
+dotnet test tests/Tests.csproj -nologo --no-build --filter 'FullyQualifiedName~Tests.WebTests'

@@ -265,15 +265,15 @@ namespace Jalmevik.Forest.Tiger
 
         /// <summary>
         /// Writes data rows into the grid rows with the same key columns (as_keys); without keys the
-        /// first data row goes into rows start..end. Only as_columns and as_columns2 are written when
-        /// given, else every column of the data. Rows that were unchanged stay unchanged: the values
+        /// first data row goes into rows start..end. Only as_columns (less as_columns2) are written when
+        /// given, else every column of the data but as_columns2. Rows that were unchanged stay unchanged: the values
         /// are the database's.
         /// </summary>
         public int UpdateFromJson(object ao_data, string as_keys, string as_columns = "", string as_columns2 = "", int al_start = 0, int al_end = 0)
         {
             var rows = ao_data is xdic ? new List<xdic> { (xdic)ao_data } : (ao_data as IEnumerable)?.OfType<xdic>().ToList() ?? new List<xdic>();
             string[] keys = Split(as_keys);
-            string[] cols = Split(as_columns).Concat(Split(as_columns2)).ToArray();
+            string[] cols = Split(as_columns), except = Split(as_columns2);
             if (al_start <= 0) al_start = 1;
             if (al_end <= 0 || al_end > RowCount) al_end = RowCount;
             int li_count = 0;
@@ -283,7 +283,7 @@ namespace Jalmevik.Forest.Tiger
                     if (keys.Length == 0 ? data != rows[0] : keys.Any(k => Compare(Dw.Value(i, k) ?? string.Empty, data[k] ?? string.Empty) != 0)) continue;
                     bool lb_clean = Dw.Row(i).Status == RowStatus.NotModified;
                     foreach (var kv in data)
-                        if (DataWindowColumnExists(kv.Key) && (cols.Length == 0 ? !keys.Contains(kv.Key, StringComparer.OrdinalIgnoreCase) : cols.Contains(kv.Key, StringComparer.OrdinalIgnoreCase)))
+                        if (DataWindowColumnExists(kv.Key) && (cols.Length == 0 ? !keys.Contains(kv.Key, StringComparer.OrdinalIgnoreCase) : cols.Contains(kv.Key, StringComparer.OrdinalIgnoreCase)) && !except.Contains(kv.Key, StringComparer.OrdinalIgnoreCase))
                             SetItem(i, kv.Key, kv.Value);
                     if (lb_clean) Dw.SetStatus(i, RowStatus.NotModified, DataBuffer.Primary);
                     li_count++;

@@ -210,7 +210,7 @@ class w_sell_waste_reced : w_sell_waste_day
 
     }
 
-    public override string AddCondition(zg.xdic rq)
+    public override string AddCondition(g.xdic rq)
     {
         // The refund type is forced on every query, so this report only ever lists refund
         // receipts.

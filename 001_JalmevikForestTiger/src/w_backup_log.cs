@@ -95,7 +95,7 @@ namespace Jalmevik.Forest.Tiger
                     ls_program = ls_Backup + @"\Backup.exe";
                     if (!File.Exists(ls_program))
                     { 
-                        ls_url = "http://dl.example:3000/download/SetupFiles/Backup.zip";
+                        ls_url = ServerInfo.DownloadHost + "/download/SetupFiles/Backup.zip";
                         ls_target = NoName.ApplicationPath + @"\Temp\Backup.zip";
                         if (File.Exists(ls_target)) File.Delete(ls_target);
                         w_splash w_box = new w_splash();

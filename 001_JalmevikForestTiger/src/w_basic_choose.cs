@@ -16,7 +16,7 @@ namespace Jalmevik.Forest.Tiger
 		/// <summary>"all"/"json": every row back; "list": the ticked rows; otherwise the ticked codes joined by commas.</summary>
 		public string ReturnType = string.Empty;
 		public string SelectColumn = "ifchoosed";
-		public Func<object, object> sFunc = null;
+		public Dictionary<string, Func<object, object>> sFunc = null;
 
 		public w_basic_choose()
 		{

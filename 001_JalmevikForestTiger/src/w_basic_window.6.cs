@@ -25,10 +25,21 @@ namespace Jalmevik.Forest.Tiger
 		public List<n_dwobject> dwctrls = new List<n_dwobject>();
 		public List<n_dwobject> dw_chi = new List<n_dwobject>();
 		public List<str_bill_print> bill_style = new List<str_bill_print>();
+		public n_dwobject dw_tree = new n_dwobject { Name = "dw_tree" };
+		public n_dwobject dw_4 = new n_dwobject { Name = "dw_4", Visible = false };
+		public n_dwobject dw_print = new n_dwobject { Name = "dw_print", Visible = false };
+		public n_dwobject dw_quick = new n_dwobject { Name = "dw_quick" };
+		public n_dwobject dw_commodity_list = new n_dwobject { Name = "dw_commodity_list", Visible = false };
+		public SplitContainer splitContainer1 = new SplitContainer { Dock = DockStyle.Fill, Visible = false };
+		public Panel panelTree = new Panel { Dock = DockStyle.Left, Width = 240, Visible = false };
+		public TextBox txtInput = new TextBox { Multiline = true, Dock = DockStyle.Fill, Visible = false };
+		public DevExpress.XtraSpreadsheet.SpreadsheetControl spc = null;
+		public List<System.Threading.Thread> ThList = new List<System.Threading.Thread>();
+		public List<xdic> MixQueryItem = new List<xdic>();
+		public List<string> BillRetrieved = new List<string>();
 		public Control GotFocusControl = null;
 		public List<xdic> system_dws = null;
 
-		public string is_LibraryList = string.Empty;
 		public string is_query_window = string.Empty;
 		public string DSTable = string.Empty;
 		public string FathTable = string.Empty;
@@ -42,12 +53,39 @@ namespace Jalmevik.Forest.Tiger
 		public string WindowName = string.Empty;
 		public string CenterID = string.Empty;
 		public string Errmsg = string.Empty;
+		public string is_sql = string.Empty;
+		public string is_main_dw = "dw_report";
+		public string DataWindowClearDate = "YES";
+		public string RemoveObjectList = string.Empty;
+		public string ControlList = string.Empty;
+		public string RemoveMenuItems = string.Empty;
+		public string AdvanceMenu = string.Empty;
+		public string QueryFilter = string.Empty;
+		public string QueryType = "sql";
+		public string ImportFilter = string.Empty;
+		public string ReturnWindow = string.Empty;
+		public string IsDataManage = "NO";
+		public string CorpName = string.Empty;
+		public string cxfs = string.Empty;
+		public string WorkStation = Environment.MachineName;
+		public string CurrentDirectory = Program.CurrentDirectory;
 		public bool ib_verify = false;
+		public bool ShowOnly = false;
+		public bool IsSysEvent = false;
+		public bool IsAppEvent = false;
+		public bool iShowtips = true;
 		public bool RemeberLastResult = false;
+
+		public string ApplicationName => Jalmevik.NoName.ModuleFileName;
+		public xdic OrganInfo => Program.OrganInfo;
+		public xdic QueryInfo => Program.QueryInfo;
+		public xdic FilterInfo => Program.FilterInfo;
+		public xdicstring sys_config => Program.sys_config;
+		public List<xdic> operator_pur => Program.operator_pur;
+		public OptionCarry opt => Program.Options;
 
 		public w_basic_window()
 		{
-			is_LibraryList = GetLibraryList();
 			WindowName = this.GetType().Name;
 			panel1.Dock = DockStyle.Top;
 			panel1.Height = 40;
@@ -93,11 +131,6 @@ namespace Jalmevik.Forest.Tiger
 			dw_temp.LibraryList = is_LibraryList;
 		}
 
-		public virtual string GetLibraryList()
-		{
-			return "app_keeper.dll";
-		}
-
 		public virtual string GetCommodityListDataWindowObject()
 		{
 			return string.Empty;
@@ -108,6 +141,7 @@ namespace Jalmevik.Forest.Tiger
 			if (c == null) c = this;
 			foreach (Control iv_c in c.Controls)
 			{
+				if (RemoveObjectList.Contains("," + iv_c.Name + ",")) continue;
 				if (iv_c is n_dwobject)
 				{
 					if (!dwctrls.Contains(iv_c as n_dwobject)) dwctrls.Add(iv_c as n_dwobject);
@@ -145,6 +179,7 @@ namespace Jalmevik.Forest.Tiger
 		public virtual xdic ue_open_query(string as_query_window, string as_filter = "", object as_data = null)
 		{
 			xdic qs = jquery == null ? new xdic() : ForestJson.Clone(jquery);
+			if (DataWindowClearDate == "YES") foreach (string ls_key in qs.Keys.Where(k => qs[k] is DateTime).ToList()) qs.Remove(ls_key);
 			if (as_data is xdic) foreach (var kv in (xdic)as_data) qs[kv.Key] = kv.Value;
 			InitQuery(qs);
 			if (string.IsNullOrEmpty(as_query_window)) return GetQueryData(qs, as_query_window);
@@ -157,6 +192,13 @@ namespace Jalmevik.Forest.Tiger
 			foreach (var kv in qs)
 				if (kv.Value != null && dw_query.DataWindowColumnExists(kv.Key)) dw_query.SetItem(1, kv.Key, kv.Value);
 
+			if (!ShowQueryDialog(this, dw_query)) return null;
+			return GetQueryData(qs, as_query_window);
+		}
+
+		/// <summary>Shows a query DataWindow in a dialog of its own; true when the operator confirms.</summary>
+		public static bool ShowQueryDialog(IWin32Window owner, n_dwobject dwo)
+		{
 			using (Form lw_query = new Form())
 			{
 				Button lb_ok = new Button { Text = "确定", DialogResult = DialogResult.OK, Dock = DockStyle.Right };
@@ -169,14 +211,12 @@ namespace Jalmevik.Forest.Tiger
 				lw_query.Size = new Size(600, 400);
 				lw_query.AcceptButton = lb_ok;
 				lw_query.CancelButton = lb_cancel;
-				lw_query.Controls.Add(dw_query);
+				lw_query.Controls.Add(dwo);
 				lw_query.Controls.Add(lp_button);
-				DialogResult lr_value = lw_query.ShowDialog(this);
-				lw_query.Controls.Remove(dw_query);
-				if (lr_value != DialogResult.OK) return null;
+				DialogResult lr_value = lw_query.ShowDialog(owner);
+				lw_query.Controls.Remove(dwo);
+				return lr_value == DialogResult.OK && dwo.AcceptText();
 			}
-			dw_query.AcceptText();
-			return GetQueryData(qs, as_query_window);
 		}
 
 		/// <summary>The conditions of the query DataWindow's first row, over those given.</summary>
@@ -226,7 +266,7 @@ namespace Jalmevik.Forest.Tiger
 		}
 
 		/// <summary>Runs the query as text rows into the main grid.</summary>
-		public virtual bool GetQueryResult(IForestConnection zg1, object qs, string as_curentid = "")
+		public virtual bool GetQueryResult(IForestConnection zg1, object qs = null, string as_curentid = "")
 		{
 			if (zg1 == null) zg1 = zg;
 			string ls_data = zg1.GetSQLResult(GetQuerySQL(qs as xdic));
@@ -299,7 +339,7 @@ namespace Jalmevik.Forest.Tiger
 
 		#region 控件
 		/// <summary>A row of radio buttons; "***" in an item adds a text box after it.</summary>
-		public virtual GroupBox CreateHRedioBox(string as_items, string as_checked, int ai_space, string as_name = "")
+		public virtual GroupBox CreateHRedioBox(string as_items, string as_checked, int ai_space = 10, string as_name = "")
 		{
 			return CreateBox(as_items, "," + as_checked + ",", ai_space, as_name, true, true);
 		}
@@ -347,7 +387,9 @@ namespace Jalmevik.Forest.Tiger
 				int li_width = lb_item.PreferredSize.Width;
 				if (ls_item.Contains("***"))
 				{
-					TextBox lt_value = new TextBox { Tag = ls_item, Width = 40, Location = new Point(li_x + li_width, li_y - 3) };
+					TextBox lt_value = new TextBox { Width = 40, Location = new Point(li_x + li_width, li_y - 3) };
+					lt_value.Tag = lb_item.Name;
+					if (ab_radio) lb_item.Tag = lt_value;
 					if (ab_radio) lt_value.TextChanged += (s, e) => RadioTextBox_TextChanged(s, e);
 					else lt_value.TextChanged += (s, e) => GroupTextBox_TextChanged(s, e);
 					lg_box.Controls.Add(lt_value);
@@ -390,6 +432,60 @@ namespace Jalmevik.Forest.Tiger
 			return lb_item;
 		}
 
+		public virtual GroupBox CreateHButton(string as_items, int ai_space, int ai_x = 0)
+		{
+			GroupBox lg_box = new GroupBox { Height = 36 };
+			Panel lp_panel = CreateHButtonPanel(as_items, ai_space, ai_x);
+			lp_panel.Location = new Point(3, 8);
+			lg_box.Controls.Add(lp_panel);
+			lg_box.Width = lp_panel.Width + 6;
+			return lg_box;
+		}
+
+		public virtual GroupBox CreateQuickGroupBox(string as_name)
+		{
+			return new GroupBox { Name = as_name, Size = new Size(200, 36) };
+		}
+
+		/// <summary>A titled text box whose changes go to GroupTextBox_TextChanged.</summary>
+		public virtual GroupBox CreateTextGroupBox(string as_title, string as_value, string as_name, int ai_width)
+		{
+			GroupBox lg_box = new GroupBox { Name = as_name, Text = as_title, Size = new Size(ai_width + 12, 40) };
+			TextBox lt_value = new TextBox { Text = as_value, Width = ai_width, Location = new Point(6, 14) };
+			lt_value.TextChanged += (s, e) => GroupTextBox_TextChanged(s, e);
+			lg_box.Controls.Add(lt_value);
+			return lg_box;
+		}
+
+		public virtual DateTimePicker CreateDateTimePicker()
+		{
+			return new DateTimePicker { Format = DateTimePickerFormat.Short, Width = 110 };
+		}
+
+		/// <summary>Shows a menu of the items at the mouse; a click goes to RightMenuClicked with the grid that asked.</summary>
+		public virtual void CreateRightMenu(object sender, string as_items)
+		{
+			ContextMenuStrip lm_menu = new ContextMenuStrip();
+			foreach (string ls_item in as_items.Split(','))
+			{
+				ToolStripMenuItem lm_item = new ToolStripMenuItem(ls_item) { Tag = sender };
+				lm_item.Click += (s, e) => RightMenuClicked(s, e);
+				lm_menu.Items.Add(lm_item);
+			}
+			lm_menu.Show(Cursor.Position);
+		}
+
+		public virtual RadioButton GetGroupBoxRadioOptions(GroupBox gb)
+		{
+			return gb.Controls.OfType<RadioButton>().FirstOrDefault(r => r.Checked);
+		}
+
+		/// <summary>The checked items of a box, joined by commas.</summary>
+		public virtual string GetGroupBoxOptions(GroupBox gb)
+		{
+			return string.Join(",", gb.Controls.OfType<CheckBox>().Where(c => c.Checked).Select(c => c.Tag as string ?? c.Text));
+		}
+
 		public virtual void radio_CheckedChanged(object sender, EventArgs e)
 		{
 		}
@@ -421,6 +517,11 @@ namespace Jalmevik.Forest.Tiger
 			xdic qs = jquery == null ? new xdic() : ForestJson.Clone(jquery);
 			qs["code"] = as_data;
 			return ue_query(qs, zgp, true);
+		}
+
+		public void RightMenuClicked(object sender)
+		{
+			RightMenuClicked(sender, EventArgs.Empty);
 		}
 
 		public virtual void dw_report_DoubleClick(object sender, EventArgs e)
@@ -548,6 +649,53 @@ namespace Jalmevik.Forest.Tiger
 			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(tFile));
 			System.IO.File.WriteAllText(tFile, ls_frx.ToString(), Encoding.UTF8);
 		}
+
+		#region 配置
+		/// <summary>An item (message, title) of this window's setting row in window_config.</summary>
+		public virtual string GetWindowConfig(string as_code, string as_item, string as_default)
+		{
+			return GetWindowConfig(ClassName, as_code, as_item, as_default);
+		}
+
+		public virtual string GetWindowConfig(string as_window, string as_code, string as_item, string as_default)
+		{
+			List<xdic> window_config = zg.GetSQLJSon("select `window`,code,title,message from window_config") as List<xdic> ?? new List<xdic>();
+			xdic row = window_config.Find(r => r.GetString("code") == as_code && (as_window == string.Empty || r.GetString("window") == as_window));
+			return row == null || row.GetString(as_item) == string.Empty ? as_default : row.GetString(as_item);
+		}
+
+		/// <summary>The setting items with the values of the saved settings of the same code.</summary>
+		public virtual List<xdic> SetWindowConfig(List<xdic> items, List<xdic> configs)
+		{
+			foreach (xdic item in items)
+			{
+				xdic config = configs.Find(r => r.GetString("code") == item.GetString("code"));
+				if (config != null && config != item) item["message"] = config["message"];
+			}
+			return items;
+		}
+
+		public virtual bool VerifyConfigInfo(List<xdic> list)
+		{
+			return list.TrueForAll(r => r.GetString("code") != string.Empty);
+		}
+
+		/// <summary>The code length of a category level (大类, 中类, 明细类) from the grades of comm_sort.</summary>
+		public virtual int GetSortLength(string as_type, string as_default)
+		{
+			List<xdic> list = zg.GetSQLJSon("select grade,max(length(code)) as len from comm_sort group by grade order by grade") as List<xdic>;
+			if (list == null || list.Count == 0) return 10;
+			int li_index = as_type == "大类" ? 0 : as_type == "中类" ? Math.Min(1, list.Count - 1) : list.Count - 1;
+			return list[li_index].GetInt32("len");
+		}
+
+		/// <summary>An SQL text kept as a resource of the program.</summary>
+		public virtual string readres(string as_namespace, string as_file)
+		{
+			using (System.IO.Stream lst_res = GetType().Assembly.GetManifestResourceStream(as_namespace + "." + as_file))
+				return lst_res == null ? string.Empty : new System.IO.StreamReader(lst_res, Encoding.UTF8).ReadToEnd();
+		}
+		#endregion
 
 		#region 子类的挂钩
 		/// <summary>Builds the sheet's controls before its layout; the report grid is the main grid unless a subclass says otherwise.</summary>
@@ -718,6 +866,112 @@ namespace Jalmevik.Forest.Tiger
 		#endregion
 
 		#region 命令
+		public virtual bool ue_import(n_dwobject dwo, string as_data = "", string as_column = "")
+		{
+			return ue_import();
+		}
+
+		/// <summary>Saves a grid's rows as an Excel file chosen by the operator.</summary>
+		public virtual bool ue_savexls(n_dwobject dwo, object obj1, string as_file)
+		{
+			if (as_file == string.Empty)
+				using (SaveFileDialog ld_file = new SaveFileDialog { FileName = FormTitle + ".xls", Filter = "Excel(HTML)|*.xls" })
+				{
+					if (ld_file.ShowDialog() != DialogResult.OK) return false;
+					as_file = ld_file.FileName;
+				}
+			return dwo.SaveAs(as_file, FileSaveAsType.HtmlTable) == 1;
+		}
+
+		public virtual bool uf_pur(string PurCode)
+		{
+			string ls_errmsg = string.Empty;
+			bool lb_return = uf_pur(PurCode, ref ls_errmsg);
+			if (!lb_return && ls_errmsg != string.Empty) MsgBox.ShowWarning(ls_errmsg);
+			return lb_return;
+		}
+
+		/// <summary>The SELECT list and GROUP BY list of a statement kept to the given columns (the rest become null or sums).</summary>
+		public virtual string[] DynamicSQLGroup(string as_sql, string as_groupby)
+		{
+			string ls_sql = dw_main.DynamicSQLGroup(as_sql, as_groupby);
+			System.Text.RegularExpressions.Match lm = System.Text.RegularExpressions.Regex.Match(ls_sql, @"^\s*select\s+(.*?)\s+from\s.*?(?:\bgroup\s+by\s+(.*?))?(?:\s+order\s+by.*)?$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+			return new[] { lm.Groups[1].Value, lm.Groups[2].Value };
+		}
+
+		/// <summary>The rows of an Excel file (or of the given spreadsheet) under its first row's titles; config maps a title to a column name, titles lists the accepted titles.</summary>
+		public virtual List<xdic> ConvertExcelToJson(DevExpress.XtraSpreadsheet.SpreadsheetControl sp, string as_file, xdic config, string as_titles)
+		{
+			if (sp == null) sp = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
+			if (!string.IsNullOrEmpty(as_file)) sp.LoadDocument(as_file);
+			var sheet = sp.ActiveWorksheet;
+			List<string> keys = new List<string>();
+			for (int c = 0; sheet[0, c].Value.ToString() != string.Empty; c++)
+			{
+				string ls_title = sheet[0, c].Value.ToString().Trim();
+				keys.Add(as_titles != null && !("," + as_titles + ",").Contains("," + ls_title + ",") ? null : (config?[ls_title] as string ?? ls_title));
+			}
+			List<xdic> list = new List<xdic>();
+			for (int r = 1; keys.Count > 0 && Enumerable.Range(0, keys.Count).Any(c => sheet[r, c].Value.ToString() != string.Empty); r++)
+			{
+				xdic row = new xdic();
+				for (int c = 0; c < keys.Count; c++)
+					if (keys[c] != null) row[keys[c]] = sheet[r, c].Value.ToString();
+				list.Add(row);
+			}
+			return list;
+		}
+
+		/// <summary>Adds computed columns to a grid from rows of name/title/expression.</summary>
+		public virtual void CreateDataWindowColumn(n_dwobject dwo, object obj1, bool ab_reset = false)
+		{
+			IEnumerable<xdic> list = obj1 as IEnumerable<xdic> ?? (obj1 is xdic ? new[] { (xdic)obj1 } : new xdic[0]);
+			foreach (xdic column in list)
+			{
+				string ls_name = column.GetString("name");
+				if (ls_name == string.Empty || (!ab_reset && dwo.DataWindowObjectExists(ls_name))) continue;
+				dwo.Modify(string.Format("create compute(band=detail alignment=\"1\" expression=\"{0}\" border=\"0\" x=\"{1}\" y=\"8\" height=\"60\" width=\"240\" name={2} visible=\"1\" )",
+					column.GetString("expression").Replace("\"", "~\""), dwo.GetDataWindowWidth() + 10, ls_name));
+				dwo.Modify(string.Format("create text(band=header alignment=\"2\" text=\"{0}\" border=\"0\" x=\"{1}\" y=\"8\" height=\"60\" width=\"240\" name={2}_t )", column.GetString("title"), dwo.GetDataWindowWidth() + 10, ls_name));
+			}
+		}
+
+		public virtual void SetReportTotalInfo()
+		{
+		}
+
+		/// <summary>The commodity of a code or barcode, through the server's commodity service, into dw_commodity_list.</summary>
+		public virtual string GetCommodityCode(string as_data, ref string as_name)
+		{
+			xdic row = xjson.to_object(zg.GetCommodityInfo(new xdic("code", as_data, "barcode", as_data))) as xdic;
+			if (zg.IsCompleted != 1 || row == null) return string.Empty;
+			dw_commodity_list.LibraryList = is_LibraryList;
+			dw_commodity_list.DataWindowObject = GetCommodityListDataWindowObject();
+			dw_commodity_list.Reset();
+			dw_commodity_list.ImportJson(row);
+			as_name = row.GetString("name");
+			return row.GetString("code");
+		}
+
+		public virtual bool DataWindowCheckBeforeChanged(n_dwobject dwo, int ai_row, string as_column, string as_data, ref string as_name)
+		{
+			return as_data != string.Empty;
+		}
+
+		public virtual bool SetDataWindowCommodityInfo(n_dwobject dw_target, int ai_row, object obj, bool ab_refresh = true, string as_dropcolumn = "")
+		{
+			xdic json = obj as xdic ?? (obj as IList<xdic>)?.FirstOrDefault() ?? (obj as object[])?.OfType<xdic>().FirstOrDefault();
+			if (json == null) return false;
+			if (as_dropcolumn != string.Empty) json.Remove(as_dropcolumn);
+			return SetDataWindowCommodityInfo(dw_target, ai_row, json, ab_refresh);
+		}
+
+		public virtual bool SetDataWindowCommodityInfo(n_dwobject dw_target, int ai_row, n_dwobject dw_source, int ai_current_row, bool ab_refresh = true, string as_dropcolumn = "")
+		{
+			if (ai_current_row < 1 || ai_current_row > dw_source.RowCount) return false;
+			return SetDataWindowCommodityInfo(dw_target, ai_row, (object)dw_source.ExportJson(ai_current_row, ai_current_row)[0], ab_refresh, as_dropcolumn);
+		}
+
 		public virtual bool ue_import(object sender)
 		{
 			return ue_import();
@@ -819,7 +1073,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 		}
 
-		public virtual xdic NewRequestJson(string as_type, xdic json)
+		public virtual xdic NewRequestJson(string as_type = "", xdic json = null)
 		{
 			return json;
 		}

@@ -19,6 +19,7 @@ namespace Jalmevik.Forest.Tiger
 		/// Counts only print dialogs the user confirmed.
 		/// </summary>
 		public int PrintedTimes { get; set; }
+		public DevExpress.XtraSpreadsheet.SpreadsheetControl spc = null;
 
 		private System.Windows.Forms.FlowLayoutPanel flowLayoutPanel1;
 		private System.Windows.Forms.Button pagesetupbutton;

@@ -9,6 +9,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			dw_main = dw_report;
 			dw_report.RightMenu = "复制,-,升序,降序,-,查找,导出,打印,Excel导出";
+			if (appconfig != null && !(appconfig[ClassName] is g.xdic)) appconfig[ClassName] = new g.xdic();
 		}
 	}
 }

@@ -539,7 +539,7 @@ namespace Jalmevik.Forest.Tiger
                                     Thread workingThread = new Thread(new ParameterizedThreadStart((System.Object obj1) =>
                                     {
                                         int li_row1 = e.RowNumber;
-                                        string la = "http://api.commodity-catalog.example/v4_1/lion/GetCommodityInfo";
+                                        string la = ServerInfo.CatalogHost + "/v4_1/lion/GetCommodityInfo";
                                         try
                                         {
                                             string Secrect = Program.GetSystemConfig("AppSecrect", "message", "");
@@ -880,7 +880,7 @@ namespace Jalmevik.Forest.Tiger
                 try
                 {
                     this.dw_2.SetRedrawOff();
-                    string da = "http://api.commodity-catalog.example/v4_1/lion/GetCommodityInfo";
+                    string da = ServerInfo.CatalogHost + "/v4_1/lion/GetCommodityInfo";
                     string Secrect = Program.GetSystemConfig("AppSecrect", "message", "");
                     g.xdic PostJson = new g.xdic();
                     PostJson["corpid"] = this.SYS.corpid;

@@ -640,7 +640,7 @@ namespace Jalmevik.Forest.Tiger
                     break;
             }
         }
-        public override List<xdic> ConvertExcelToJson(object Excel, string ls_file, xdic config,string findstr)
+        public override List<xdic> ConvertExcelToJson(DevExpress.XtraSpreadsheet.SpreadsheetControl Excel, string ls_file, xdic config,string findstr)
         {
             List<xdic> lt_rs = new List<xdic>();
             lt_rs = base.ConvertExcelToJson(Excel, ls_file, config, findstr);

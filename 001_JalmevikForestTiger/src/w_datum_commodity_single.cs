@@ -383,7 +383,7 @@ namespace Jalmevik.Forest.Tiger {
 						// result only reaches the form when the "code" column is later changed and
 						// the list is searched for a matching barcode.
 						System.Threading.Thread td1 = new System.Threading.Thread(delegate(object obj1){
-							string ls_url = "http://api.example/v4_1/lion/GetCommodityInfo";
+							string ls_url = ServerInfo.CatalogHost + "/v4_1/lion/GetCommodityInfo";
 							try{
 								string ls_app = Program.GetSystemConfig("AppSecrect","message","");
 								// Barcodes shorter than 8 characters are not sent to the catalogue
@@ -1255,7 +1255,7 @@ namespace Jalmevik.Forest.Tiger {
 
 			xdic ldic = dw_1.ExportJson(e.RowNumber,e.RowNumber,"","").FirstOrDefault();
 			System.Threading.Thread td1 = new System.Threading.Thread(delegate(object obj1){
-				ls_url = "http://mall.example/api/GetCommodityInfo.aspx";
+				ls_url = ServerInfo.MallHost + "/api/GetCommodityInfo.aspx";
 				try{
 					string ls_app = Program.GetSystemConfig("AppSecrect","message","");
 					xdic lxx1 = obj1 as xdic;
@@ -1265,7 +1265,7 @@ namespace Jalmevik.Forest.Tiger {
 					// Fall back to main_barcode when the exported row has no barcode column.
 					lxx1["barcode"] = lxx1["barcode"] ?? lxx1["main_barcode"];
 					ForestJson.GenerateSign(lxx1,ls_app);
-					ls_url = string.Format("http://mall.example/api/GetCommodityInfo.aspx");
+					ls_url = string.Format(ServerInfo.MallHost + "/api/GetCommodityInfo.aspx");
 					string ls_data = "data=" + n_httpobject.urlencode(g.xjson.to_string(lxx1));
 					string ls_result = n_httpobject.GetWebMethodResult(ls_url,"POST",null,ls_data);
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Windows;
 using System.Linq;
 using System.Windows.Forms;
 using System.Data;

@@ -1,7 +1,16 @@
-// The base of the stock-account reports (receiving, item movements): a report sheet whose rows are movements of the account tables.
+// The base of the stock-account reports (receiving, item movements): a report sheet over the account table, by movement kind.
 namespace Jalmevik.Forest.Tiger
 {
 	public class w_repo_account : w_basic_zgreport
 	{
+		public string is_default = "全部";
+		public string is_resume = string.Empty;
+		public string as_where = string.Empty;
+
+		/// <summary>The kind of movement the report is kept to (as_where), added to every query.</summary>
+		public override string AddOtherCondition(g.xdic dic)
+		{
+			return as_where;
+		}
 	}
 }

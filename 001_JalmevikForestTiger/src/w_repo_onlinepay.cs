@@ -1,6 +1,5 @@
 namespace Jalmevik.Forest.Tiger
 {
-    using Gob;
     using System;
     using System.Collections.Generic;
     using System.Data;

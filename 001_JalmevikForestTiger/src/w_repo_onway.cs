@@ -1,6 +1,5 @@
 namespace Jalmevik.Forest.Tiger
 {
-    using Gob;
     using System.Windows.Forms;
 
     internal class w_repo_onway : w_basic_zgreport

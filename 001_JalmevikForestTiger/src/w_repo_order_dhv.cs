@@ -4,7 +4,6 @@ namespace Jalmevik.Forest.Tiger
     using System;
     using System.Drawing;
     using System.Windows.Forms;
-    using Gob;
     using g;
 
     internal class w_repo_order_dhv : w_basic_zgreport

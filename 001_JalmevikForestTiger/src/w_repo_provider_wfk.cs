@@ -29,20 +29,20 @@ namespace Jalmevik.Forest.Tiger {
 			dw_report.RightExtMenu += ",-,应付款台帐,";
 		}
 
-		public override void ModifyDefaultQueryData(XmlObject.xdic qs) {
+		public override void ModifyDefaultQueryData(g.xdic qs) {
 			base.ModifyDefaultQueryData(qs);
 			qs["operator"] = op_code;
 			qs["cxfs"] = is_style;
 		}
 
-		public override bool ModifyQueryData(XmlObject.xdic obj = null) {
+		public override bool ModifyQueryData(g.xdic obj = null) {
 			bool lb_return = false;
 			lb_return = base.ModifyQueryData(obj);
 			if(!lb_return) return false;
 
 			// A null query object gets a new local instance here, so the caller never sees the
 			// added "cxfs" value.
-			if(obj == null) obj = new XmlObject.xdic();
+			if(obj == null) obj = new g.xdic();
 
 			obj["cxfs"] = is_style;
 

@@ -9,6 +9,7 @@ namespace Jalmevik.Forest.Tiger
 		private System.Windows.Forms.Button cmdCancel;
 		private System.ComponentModel.IContainer components = null;
 		public n_dwobject dw_1;
+		public string dwobject = string.Empty;
 		private System.Windows.Forms.Button cmbDel;
 		public System.Windows.Forms.Button cmbAdd;
 		public w_scale_zh()

@@ -30,7 +30,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_corpid = dic.GetString("corpid");
             string ls_organ = dic.GetString("code");
             string ls_hash = Jalmevik.Helper.hash(ls_corpid + ls_organ);
-            ls_url = "http://portal.vendor.example/go/workorder?corpid=" + ls_corpid + "&organ=" + ls_organ + "&op_code=" + op_code + "&hash=" + ls_hash;
+            ls_url = ServerInfo.PortalHost + "/go/workorder?corpid=" + ls_corpid + "&organ=" + ls_organ + "&op_code=" + op_code + "&hash=" + ls_hash;
             this.OpenUrl(ls_url);
         }
         public string GetCorpInfo()
@@ -130,7 +130,7 @@ namespace Jalmevik.Forest.Tiger
                         // download the installer package
                         ls_target = NoName.ApplicationPath + @"\temp\TeamViewer_" + DateTime.Now.Ticks.ToString() + ".zip";
                         http = new HttpConnection();
-                        http.Connect("support.vendor.example", 7299);
+                        http.Connect(ServerInfo.SupportHost, 7299);
                         if (!http.GetFile("SoftWare", "TeamViewer.zip", ls_target))
                         {
                             ls_errmsg = "文件下载失败:" + http.ErrorMessage;

@@ -21,7 +21,7 @@ namespace Jalmevik.Forest.Tiger
             base.OnLoad(e);
             string ls_url = string.Empty;
             g.xdic dic = this.Tag as g.xdic;
-            ls_url = string.Format(@"http://portal.vendor.example/go/help?Appname={0}&WindowName={1}&FormTitle={2}", NoName.ModuleFileName,
+            ls_url = string.Format(ServerInfo.PortalHost + @"/go/help?Appname={0}&WindowName={1}&FormTitle={2}", NoName.ModuleFileName,
                 ForestJson.GetItem(dic, "WindowName"), ForestJson.GetItem(dic, "FormTitle"));
             this.Browser.OpenUrl(ls_url);
             ue_showMenu();
@@ -53,7 +53,7 @@ namespace Jalmevik.Forest.Tiger
                 Thread thrdx = new Thread(new ThreadStart(() =>
                 {
                     HttpConnection http = new HttpConnection();
-                    if (http.Connect("support.vendor.example", 7299))
+                    if (http.Connect(ServerInfo.SupportHost, 7299))
                     {
                         http.GetFile("HelpFiles", ls_file, ls_localfile);
                     }

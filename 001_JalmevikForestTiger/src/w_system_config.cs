@@ -123,7 +123,7 @@ namespace Jalmevik.Forest.Tiger
             dic["op_name"] = this.op_name;
             dic["data"] = list.FindAll(row => row.GetString("code") != string.Empty);
             ForestJson.GenerateSign(dic, string.Empty);
-            ls_url = "http://api.vendor.example:3000/lion/?Action=UploadSystemConfig";
+            ls_url = Jalmevik.ServerInfo.VendorHost + "/lion/?Action=UploadSystemConfig";
             ls_jsonstring = xjson.to_string(dic);
             ls_result = n_httpobject.GetWebMethodResult(ls_url, "POST", null, ls_jsonstring);
             dic = xjson.to_object(ls_result) as xdic;

@@ -34,7 +34,7 @@ namespace Jalmevik.Forest.Tiger
             if (System.IO.File.Exists(ls_FileName))
                 System.IO.File.Delete(ls_FileName);
 
-            if (hp.Connect("update.example", 7299) == false)
+            if (hp.Connect(ServerInfo.UpdateHost, 7299) == false)
             {
                 System.MsgBox.Show("更新服务器连接失败,请稍后再试!");
                 IsCompleted = true;

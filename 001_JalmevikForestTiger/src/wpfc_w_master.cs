@@ -50,11 +50,18 @@ namespace Jalmevik.Forest.Tiger
 		{
 			this.KeyPreview = true;
 			is_LibraryList = GetLibraryList();
+			// Each window keeps its options under its class name (its constructor may fill them).
+			if (Program.appconfig != null && !(Program.appconfig[ClassName] is g.xdic)) Program.appconfig[ClassName] = new g.xdic();
 		}
 
 		public virtual string GetLibraryList()
 		{
 			return "app_keeper.dll";
+		}
+
+		public IForestConnection InitFromIForestConnection(IForestConnection zgSource)
+		{
+			return Program.InitFromIForestConnection(zgSource);
 		}
 
 		/// <summary>A right-menu or button command by its text; the windows handle their own.</summary>

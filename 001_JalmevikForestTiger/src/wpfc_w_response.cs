@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace Jalmevik.Forest.Tiger
@@ -13,6 +14,18 @@ namespace Jalmevik.Forest.Tiger
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.ShowInTaskbar = false;
+		}
+
+		public List<n_dwobject> dwctrls = new List<n_dwobject>();
+
+		/// <summary>Fills the drop-down children of the dialog's grids (as_reset "yes": again).</summary>
+		public virtual void DataWindowChildLoadInfo(IForestConnection zg1, object dwo = null, string as_column = "", string as_type = "", string as_redraw = "YES", string as_reset = "no")
+		{
+			foreach (n_dwobject dw in dwctrls)
+				foreach (var column in dw.dwColumn)
+					if ((as_column == string.Empty || column.ColumnName == as_column) && dw.Describe(column.ColumnName + ".dddw.name").Trim('?', '!') != string.Empty
+						&& (dw.GetChild(column.ColumnName).RowCount == 0 || as_reset == "yes"))
+						dw.DataWindowChildRemoteRetrieve(zg1 ?? zg, column.ColumnName);
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)

@@ -1,4 +1,4 @@
-// Stands in for the maker's application server: JSON over HTTP on 127.0.0.1, the client's requests run on MariaDB through SQLDbConnection.Serve; it holds no licence.
+// Stands in for the maker's application server: JSON over HTTP on 127.0.0.1, the client's requests run on MariaDB through SQLDbConnection.Serve, and the vendor's barcode catalogue (GetCommodityInfo) from the commodity table; it holds no licence.
 using System;
 using System.IO;
 using System.Net;
@@ -40,6 +40,32 @@ namespace AppServer
             }) { IsBackground = true }.Start();
             return listener;
         }
+        // The vendor's barcode catalogue (GetCommodityInfo): the commodity rows of the asking company that carry the barcodes; the mall page lookup gets them with no page url.
+        static string Catalogue(SQLDbConnection engine, HttpListenerRequest request)
+        {
+            string ls_body;
+            using (StreamReader lrd = new StreamReader(request.InputStream, Encoding.UTF8))
+                ls_body = lrd.ReadToEnd();
+            if (ls_body.StartsWith("data="))
+                ls_body = Uri.UnescapeDataString(ls_body.Substring(5).Replace("+", " "));
+            xdic lx_ask = xjson.to_object(ls_body) as xdic;
+            object lo_barcodes = lx_ask["barcode"];
+            System.Collections.Generic.List<xdic> ll_found = new System.Collections.Generic.List<xdic>();
+            foreach (object lo_barcode in lo_barcodes as object[] ?? new object[] { lo_barcodes })
+            {
+                try
+                {
+                    xdic lx_row = ForestClient.FromJson(Convert.ToString(engine.Serve("commodity", new xdic("database", "db" + lx_ask["corpid"], "args", new xdic("barcode", lo_barcode))))) as xdic;
+                    lx_row["barcode"] = lx_row["main_barcode"];
+                    lx_row["url"] = string.Empty;
+                    ll_found.Add(lx_row);
+                }
+                catch (Exception) { }
+            }
+            if (ll_found.Count == 0)
+                return xjson.to_string(new xdic("ReturnCode", "FAIL", "Errmsg", "商品库中没有此条码"));
+            return xjson.to_string(new xdic("ReturnCode", "OK", "CommodityList", ll_found.ToArray(), "CommodityInfo", ll_found.ToArray()));
+        }
         static void Answer(HttpListenerContext ctx, xdic ax_settings)
         {
             SQLDbConnection engine = new SQLDbConnection
@@ -66,6 +92,8 @@ namespace AppServer
                     string ls_corpid = Convert.ToString((engine.Serve("connect", new xdic()) as xdic)["corpid"]);
                     ls_reply = "corpid:" + ls_corpid + " organ:" + engine.Serve("text", new xdic("database", "db" + ls_corpid, "sql", "select code from sys_organ"));
                 }
+                else if (ls_path.EndsWith("/GetCommodityInfo") || ls_path.EndsWith("/GetCommodityInfo.aspx"))
+                    ls_reply = Catalogue(engine, ctx.Request);
                 else
                 {
                     ctx.Response.StatusCode = 404;

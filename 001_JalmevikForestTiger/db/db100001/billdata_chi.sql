@@ -1,7 +1,7 @@
 -- 票据明细 (每张票据的商品行)
 CREATE TABLE billdata_chi (
   id varchar(20) NOT NULL,
-  nd int NOT NULL,
+  nd int NOT NULL AUTO_INCREMENT,
   corpid varchar(20) NOT NULL DEFAULT '',
   code varchar(20) NOT NULL,
   barcode varchar(20) NOT NULL DEFAULT '',
@@ -11,5 +11,6 @@ CREATE TABLE billdata_chi (
   costprice decimal(14,4) NOT NULL DEFAULT 0,
   sum_cost decimal(14,2) NOT NULL DEFAULT 0,
   sum_sell decimal(14,2) NOT NULL DEFAULT 0,
-  PRIMARY KEY (id, nd)
+  PRIMARY KEY (id, nd),
+  KEY nd (nd)
 ) DEFAULT CHARSET=utf8mb4;

@@ -10,3 +10,6 @@ CREATE TABLE sell_waste_day (
   sellmoney decimal(14,2) NOT NULL DEFAULT 0,
   PRIMARY KEY (nd)
 ) DEFAULT CHARSET=utf8mb4;
+-- 收银员, 小票号, 付款方式与金额 (收银员对帐表、时段图表要用)
+ALTER TABLE sell_waste_day ADD COLUMN IF NOT EXISTS receid varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS receipt varchar(20) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS payment varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS sum_sell decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS selltime datetime DEFAULT NULL;

@@ -4,8 +4,9 @@ CREATE TABLE sys_depart (
   code varchar(20) NOT NULL,
   name varchar(64) NOT NULL DEFAULT '',
   organ_code varchar(20) NOT NULL DEFAULT '',
+  organ varchar(20) NOT NULL DEFAULT '',
   nature varchar(8) NOT NULL DEFAULT '',
   state varchar(8) NOT NULL DEFAULT '正常',
   PRIMARY KEY (code)
 ) DEFAULT CHARSET=utf8mb4;
-INSERT INTO sys_depart (corpid, code, name, organ_code, nature) VALUES ('100001', '000101', '食品部', '0001', 'S2');
+INSERT INTO sys_depart (corpid, code, name, organ_code, organ, nature) VALUES ('100001', '000101', '食品部', '0001', '0001', 'S2');

@@ -231,6 +231,10 @@ namespace Jalmevik
                     ll_values.Add(lo_args is System.Collections.ICollection ? xjson.to_string(lo_args) : lo_args);
                 ls_sql = "call " + ls_sql + "(" + string.Join(",", ll_values.Select(v => "?")) + ")";
             }
+            // The server's own dialect: execute name 'a','b' is call name('a','b').
+            System.Text.RegularExpressions.Match lm_exec = System.Text.RegularExpressions.Regex.Match(ls_sql, @"^\s*exec(ute)?\s+(\w+)\s*(.*?)\s*;?\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+            if (lm_exec.Success)
+                ls_sql = "call " + lm_exec.Groups[2].Value + "(" + lm_exec.Groups[3].Value + ")";
             switch (Str(a, "form"))
             {
                 case "json":

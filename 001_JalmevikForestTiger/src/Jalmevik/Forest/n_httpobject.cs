@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Text;
-using System.Web;
 
 namespace Jalmevik.Forest
 {
@@ -28,7 +27,7 @@ namespace Jalmevik.Forest
         }
         public static string urlencode(string as_text)
         {
-            return HttpUtility.UrlEncode(as_text, Encoding.UTF8);
+            return WebUtility.UrlEncode(as_text);
         }
         public static bool DownloadFile(string as_url, string as_file)
         {

@@ -1,0 +1,28 @@
+-- 结算单单头 (厂商结算单 bill_021, 客户结算单 bill_022): 本次结算金额 sum_bala, 费用 sum_fee, 实付 sum_pay
+CREATE TABLE balance_fath (
+  id varchar(20) NOT NULL,
+  corpid varchar(20) NOT NULL DEFAULT '',
+  bill_type varchar(20) NOT NULL DEFAULT '',
+  organ_code varchar(20) NOT NULL DEFAULT '',
+  organ varchar(20) NOT NULL DEFAULT '',
+  provider varchar(20) NOT NULL DEFAULT '',
+  contractid varchar(32) NOT NULL DEFAULT '',
+  zgcode varchar(20) NOT NULL DEFAULT '',
+  busdate date DEFAULT NULL,
+  startdate date DEFAULT NULL,
+  enddate date DEFAULT NULL,
+  paydate date DEFAULT NULL,
+  sum_bala decimal(14,2) NOT NULL DEFAULT 0,
+  sum_fee decimal(14,2) NOT NULL DEFAULT 0,
+  sum_pay decimal(14,2) NOT NULL DEFAULT 0,
+  sum_invoice decimal(14,2) NOT NULL DEFAULT 0,
+  operator varchar(20) NOT NULL DEFAULT '',
+  recdate datetime DEFAULT NULL,
+  manager varchar(20) NOT NULL DEFAULT '',
+  verifier varchar(20) DEFAULT NULL,
+  ver_date datetime DEFAULT NULL,
+  treasurer varchar(20) DEFAULT NULL,
+  tre_date datetime DEFAULT NULL,
+  remark varchar(255) NOT NULL DEFAULT '',
+  PRIMARY KEY (id)
+) DEFAULT CHARSET=utf8mb4;

@@ -1,0 +1,11 @@
+-- 特供价 (供应商在门店的特殊进价): 有效期内最低的 spec_costprice 用于促销单的新进价
+CREATE TABLE specicost_info (
+  id varchar(20) NOT NULL DEFAULT '',
+  organ varchar(20) NOT NULL,
+  code varchar(20) NOT NULL,
+  provider varchar(20) NOT NULL,
+  spec_costprice decimal(14,4) NOT NULL DEFAULT 0,
+  startdate date NOT NULL,
+  enddate date NOT NULL,
+  PRIMARY KEY (organ, code, provider, startdate)
+) DEFAULT CHARSET=utf8mb4;

@@ -1,0 +1,132 @@
+// The bill sheet: a bill number from the server on add, head (dw_1) and lines (dw_2) saved together, verify and cancel through the bill's procedures, opened again by its id.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using g;
+using Jalmevik;
+using Jalmevik.Forest;
+using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
+
+namespace Jalmevik.Forest.Tiger
+{
+	public class w_basic_bill : w_basic_zgdatum
+	{
+		public w_basic_bill()
+		{
+			is_keycolumn = "id";
+			is_MenuItems = "m_new,m_delete,m_save,m_verify,m_cancel,m_query,m_print,m_close";
+		}
+
+		public override void ue_initializtion()
+		{
+			base.ue_initializtion();
+			if (dw_2.is_FindStr == string.Empty) dw_2.is_FindStr = "isnull(code) or code=''";
+			if (dw_2.is_Primary == string.Empty) dw_2.is_Primary = "code";
+			dw_2.is_FathColumns = "id";
+			dw_2.is_UnionColumn = "id";
+			dw_2.CorrelationKeyColumn = "id";
+		}
+
+		/// <summary>A verified bill is read-only.</summary>
+		public override bool GetReadOnly()
+		{
+			return ib_verify || base.GetReadOnly();
+		}
+
+		/// <summary>The current bill: its id and whether it is verified.</summary>
+		public override void LoadDataWindowData(object obj1)
+		{
+			is_billid = obj1 as string ?? string.Empty;
+			int li_row = dw_1.il_CurrentRow;
+			ib_verify = li_row > 0 && dw_1.DataWindowColumnExists("verifier") && !dw_1.IsItemNull(li_row, "verifier") && dw_1.GetItemString(li_row, "verifier") != string.Empty;
+			base.LoadDataWindowData(obj1);
+			ue_setMenu("m_verify", "enabled", ib_verify ? "false" : "true");
+			ue_setMenu("m_cancel", "enabled", ib_verify ? "true" : "false");
+		}
+
+		#region 新增
+		/// <summary>A new bill: its number from the server (bill code, title prefix), the store, the day and the maker.</summary>
+		public override bool ue_addtive()
+		{
+			ib_verify = false;
+			if (!base.ue_addtive()) return false;
+			string ls_id = zg.GetServerBillid(SYS.corpid, is_bill_code, is_bill_title);
+			if (ls_id == string.Empty)
+			{
+				MsgBox.ShowError("获取单据号失败:" + zg.ErrorMessage);
+				return false;
+			}
+			int li_row = dw_1.il_CurrentRow;
+			dw_1.SetItem(li_row, "id", ls_id);
+			foreach (string ls_col in new[] { "organ", "organ_code" })
+				if (dw_1.DataWindowColumnExists(ls_col) && dw_1.IsItemNull(li_row, ls_col)) dw_1.SetItem(li_row, ls_col, SYS.organ_code);
+			if (dw_1.DataWindowColumnExists("busdate")) dw_1.SetItem(li_row, "busdate", DateTime.Today);
+			if (dw_1.DataWindowColumnExists("bill_type") && is_bill_type != string.Empty) dw_1.SetItem(li_row, "bill_type", is_bill_type);
+			is_billid = ls_id;
+			if (!BillRetrieved.Contains(ls_id)) BillRetrieved.Add(ls_id);
+			if (dw_2.IsValid) dw_2.InsertRow(0);
+			return true;
+		}
+		#endregion
+
+		#region 审核
+		/// <summary>Saves, checks (state 2) and runs the verify procedure (corpid, id, operator); the head then shows the verifier.</summary>
+		public override bool ue_verify()
+		{
+			return RunBillProc("V", is_verify_proc, "审核");
+		}
+
+		/// <summary>Takes a verified bill back (state 4 check, cancel procedure).</summary>
+		public override bool ue_cancel()
+		{
+			return RunBillProc("Q", is_cancel_proc, "取消审核");
+		}
+
+		bool RunBillProc(string as_pur, string as_proc, string as_title)
+		{
+			string ls_err = string.Empty;
+			if (is_billid == string.Empty)
+			{
+				MsgBox.ShowError("请先新增或选择单据!");
+				return false;
+			}
+			if (as_proc == string.Empty)
+			{
+				MsgBox.ShowError("此模块无" + as_title + "功能!");
+				return false;
+			}
+			if (as_pur == "V" == ib_verify)
+			{
+				MsgBox.ShowError(ib_verify ? "单据已经审核!" : "单据还未审核!");
+				return false;
+			}
+			if (!uf_pur(as_pur, ref ls_err))
+			{
+				MsgBox.ShowError(ls_err);
+				return false;
+			}
+			if (as_pur == "V" && !ue_save()) return false;
+			if (!ue_CheckData(as_pur == "V" ? 2 : 4)) return false;
+			zg.GetProcResult(as_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", is_billid, "operator", op_name }));
+			if (zg.IsCompleted != 1)
+			{
+				MsgBox.ShowError(as_title + "失败:" + zg.ErrorMessage);
+				return false;
+			}
+			int li_row = dw_1.il_CurrentRow;
+			List<xdic> list = zg.GetSQLJSon(string.Format("select * from {0} where id='{1}'", FathTable, is_billid.Replace("'", "''"))) as List<xdic>;
+			if (list != null && list.Count > 0)
+			{
+				foreach (var kv in list[0])
+					if (dw_1.DataWindowColumnExists(kv.Key)) dw_1.SetItem(li_row, kv.Key, kv.Value);
+				dw_1.SetRowStatus(li_row, DataBuffer.Primary, RowStatus.NotModified);
+			}
+			LoadDataWindowData(is_billid);
+			return true;
+		}
+		#endregion
+
+	}
+}

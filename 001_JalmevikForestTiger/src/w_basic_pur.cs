@@ -1,0 +1,92 @@
+// The operator-rights sheet: the operators (dw_1) beside the rights of the chosen one (purinfo); saving writes the operators and every loaded operator's rights.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Windows.Forms;
+using g;
+
+namespace Jalmevik.Forest.Tiger
+{
+	public class w_basic_pur : w_base_component
+	{
+		public w_basic_purinfo purinfo = new w_basic_purinfo();
+		public Panel panel2 = new Panel { Dock = DockStyle.Left, Width = 420 };
+		public n_dwobject dw_3 = new n_dwobject { Name = "dw_3" };
+		public string branch_id => Program.branch_id;
+
+		public w_basic_pur()
+		{
+			dw_1 = new n_dwobject { Name = "dw_1", Dock = DockStyle.Fill };
+			dw_1.RowFocusChanged += (s, e) => dw_1_RowFocusChanged(s, e);
+			dw_1.ItemChanged += (s, e) => dw_1_ItemChanged(s, e);
+			is_MenuItems = "m_new,m_delete,m_save,m_print,m_close";
+			// Wide enough for the list and the rights: a docked child form of negative width brings Mono down.
+			Size = new System.Drawing.Size(1000, 600);
+		}
+
+		public override void SetFormLayout()
+		{
+			panel2.Controls.Add(dw_1);
+			Controls.Add(purinfo);
+			Controls.Add(panel2);
+			Controls.Add(panel1);
+			purinfo.Show();
+		}
+
+		public override void ue_initializtion()
+		{
+			base.ue_initializtion();
+			dw_main = dw_1;
+			is_main_dw = "dw_1";
+			dw_1.LibraryList = is_LibraryList;
+			dw_3.LibraryList = is_LibraryList;
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			dw_1.SetRedrawOff();
+			dw_1.Reset();
+			dw_1.ImportJson(zg.GetSQLJSon(dw_1.is_sql));
+			dw_1.ResetUpdateStatus();
+			dw_1.SetRedrawOn();
+			if (dw_1.RowCount > 0) dw_1_RowFocusChanged(dw_1, new Sybase.DataWindow.RowFocusChangedEventArgs(1));
+		}
+
+		public override void dw_1_RowFocusChanged(object sender, Sybase.DataWindow.RowFocusChangedEventArgs e)
+		{
+			if (e.RowNumber <= 0 || e.RowNumber > dw_1.RowCount || !dw_1.DataWindowColumnExists("code")) return;
+			purinfo.LoadOperatorPur(dw_1.GetItemString(e.RowNumber, "code"), SYS.organ_code);
+		}
+
+		// Copies the rights of one operator to another; the subclasses write their own table.
+		public virtual void ue_inherit_pur(string ls_source, string ls_target)
+		{
+		}
+
+		public override bool ue_save()
+		{
+			StringBuilder lsb_sql = new StringBuilder();
+			dw_1.AcceptText();
+			purinfo.SyncCurrent();
+			lsb_sql.Append(dw_1.DataWindowGenerateCommitSQL());
+			foreach (xdic item in purinfo.list)
+			{
+				lsb_sql.AppendFormat("delete from operator_pur where appname='{0}' and type='权限' and organ='{1}' and operator='{2}';",
+					purinfo.Appname.Replace("'", "''"), item.GetString("organ").Replace("'", "''"), item.GetString("operator").Replace("'", "''"));
+				List<xdic> rows = w_basic_purinfo.Leaves(item).ConvertAll(leaf => new xdic("appname", purinfo.Appname, "type", "权限", "corpid", SYS.corpid, "organ", item["organ"],
+					"operator", item["operator"], "subapp_id", leaf["subapp_id"], "sub_name", leaf["sub_name"], "funct", leaf["funct"], "state", leaf["state"]));
+				lsb_sql.Append(ForestJson.to_sql(rows, "operator_pur", "replace", "appname,type,corpid,organ,operator,subapp_id,sub_name,funct,state"));
+			}
+			if (!zg.ExecuteSQLTransaction(lsb_sql.ToString()))
+			{
+				MsgBox.ShowError("数据保存失败:" + zg.ErrorMessage);
+				return false;
+			}
+			dw_1.ResetUpdateStatus();
+			purinfo.dw_pur.ResetUpdateStatus();
+			ue_setMenu("m_save", "enabled", "false");
+			return true;
+		}
+	}
+}

@@ -1,0 +1,56 @@
+// The master-data sheet whose detail grids sit on the pages of a tab control, each read when its page is shown.
+using System;
+using System.Windows.Forms;
+
+namespace Jalmevik.Forest.Tiger
+{
+	public class w_basic_tabpage : w_basic_zgdatum
+	{
+		public TabControl tabControl1 = new TabControl();
+
+		public override void CreateComponent()
+		{
+			base.CreateComponent();
+			splitContainer1.Panel2.Controls.Remove(dw_2);
+			tabControl1.Dock = DockStyle.Fill;
+			splitContainer1.Panel2.Controls.Add(tabControl1);
+			tabControl1.BringToFront();
+			tabControl1.SelectedIndexChanged += (s, e) => tabControl1_SelectedIndexChanged(s, e);
+			SetDataWindowObject("dw_2", string.Empty, null);
+		}
+
+		/// <summary>Puts a grid on a page of its own (c names the page; none makes one titled by the grid).</summary>
+		public virtual void SetDataWindowObject(string as_dwname, string as_dataobject, Control c = null)
+		{
+			n_dwobject dw = dwctrls.Find(row => row.Name == as_dwname) ?? (as_dwname == "dw_2" ? dw_2 : as_dwname == "dw_3" ? dw_3 : as_dwname == "dw_4" ? dw_4 : null);
+			if (dw == null) return;
+			if (as_dataobject != string.Empty) dw.DataWindowObject = as_dataobject;
+			if (c == null)
+			{
+				c = new TabPage(as_dwname);
+				tabControl1.TabPages.Add(c as TabPage);
+			}
+			dw.Dock = DockStyle.Fill;
+			dw.Visible = true;
+			c.Controls.Add(dw);
+		}
+
+		/// <summary>The caption of page as_index (1 is the first); missing pages are added.</summary>
+		public virtual void SetTabPageText(string as_index, string as_text)
+		{
+			int li_index = int.Parse(as_index) - 1;
+			while (tabControl1.TabPages.Count <= li_index) tabControl1.TabPages.Add(new TabPage());
+			tabControl1.TabPages[li_index].Text = as_text;
+		}
+
+		public virtual void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			if (!IsFormLoading && dw_1.il_CurrentRow > 0) LoadDataWindowData(GetCorrelationData(dw_1.il_CurrentRow));
+		}
+
+		public virtual string GetTabRetrieveCondition(string dwname, string as_uncolumn = "", string as_fathcol = "")
+		{
+			return string.Empty;
+		}
+	}
+}

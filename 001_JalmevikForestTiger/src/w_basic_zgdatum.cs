@@ -1,0 +1,773 @@
+// The master-data sheet: a list (dw_tree) sharing the records of the form (dw_1), detail grids (dw_2..dw_4) keyed to the current record; add, edit, save, delete.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using g;
+using Jalmevik;
+using Jalmevik.Forest;
+using Sybase.DataWindow;
+using ItemChangedEventArgs = Sybase.DataWindow.ItemChangedEventArgs;
+
+namespace Jalmevik.Forest.Tiger
+{
+	public class w_basic_zgdatum : w_base_component
+	{
+		public n_dwobject dw_3 { get; set; }
+		public n_dwobject dw_5 { get; set; }
+		public string is_bill_code = string.Empty;
+		public string is_verify_proc = string.Empty;
+		public string is_cancel_proc = string.Empty;
+		public string is_treasurer_proc = string.Empty;
+		public string is_bill_type = string.Empty;
+		public string is_bill_title = string.Empty;
+		public string is_print_id = string.Empty;
+		/// <summary>A condition the commodity lookups of the sheet add (" and commodity.nature in (...)").</summary>
+		public string ItemFilter = string.Empty;
+		/// <summary>The store's own warehouse that stock requests go out of; empty until a sheet sets it.</summary>
+		public string store_organ = string.Empty;
+		public int ai_masklen = 4;
+		public bool IsAppCall = false;
+		public bool IsFormLoading = true;
+		public bool IsFormClosing = false;
+
+		public w_basic_zgdatum()
+		{
+			is_keycolumn = "code";
+			is_main_dw = "dw_1";
+			is_MenuItems = "m_new,m_delete,m_save,m_query,m_refresh,m_close";
+			dw_1 = new n_dwobject { Name = "dw_1" };
+			dw_2 = new n_dwobject { Name = "dw_2" };
+			dw_3 = new n_dwobject { Name = "dw_3" };
+			dw_5 = new n_dwobject { Name = "dw_5", Visible = false };
+			if (appconfig != null && !(appconfig[ClassName] is xdic)) appconfig[ClassName] = new xdic();
+		}
+
+		/// <summary>The settings of this window (appconfig by class name).</summary>
+		public xdic CurrentOption
+		{
+			get { return appconfig?[ClassName] as xdic; }
+		}
+
+		/// <summary>The stores of the signed-in store's group, comma separated.</summary>
+		public string OrganList
+		{
+			get { return OrganInfo?.GetString("OrganList") ?? string.Empty; }
+		}
+
+		#region 界面
+		/// <summary>The sheet is laid out by CreateComponent (no report grid, no condition panel); subclasses add their panels.</summary>
+		public override void SetFormLayout()
+		{
+		}
+
+		protected override void SetOperatorMenu()
+		{
+			foreach (string ls_menu in new[] { "m_new", "m_delete", "m_query", "m_refresh" })
+				ue_setMenu(ls_menu, "enabled", "true");
+		}
+
+		/// <summary>The list on the left, the form on top of the right, the detail grid below it and the totals row at the bottom.</summary>
+		public override void CreateComponent()
+		{
+			splitContainer1.Dock = DockStyle.Fill;
+			splitContainer1.Visible = true;
+			splitContainer1.SplitterDistance = 220;
+			Controls.Add(splitContainer1);
+			dw_tree.Dock = DockStyle.Fill;
+			splitContainer1.Panel1.Controls.Add(dw_tree);
+			dw_2.Dock = DockStyle.Fill;
+			dw_1.Dock = DockStyle.Top;
+			dw_1.Height = 160;
+			dw_3.Dock = DockStyle.Bottom;
+			dw_3.Height = 30;
+			splitContainer1.Panel2.Controls.Add(dw_2);
+			splitContainer1.Panel2.Controls.Add(dw_1);
+			splitContainer1.Panel2.Controls.Add(dw_3);
+			splitContainer1.Panel2.Controls.Add(dw_4);
+			splitContainer1.Panel2.Resize += (s, e) => { if (!IsFormLoading) ue_resize(); };
+		}
+
+		/// <summary>A captioned text box whose Enter goes to PanelTxt_KeyDown and double-click to txt_DoubleClick ("V": caption above the box).</summary>
+		public virtual Panel CreateTextBox(string as_title, string as_style, int ai_space, int ai_x = 0)
+		{
+			Panel lp_panel = new Panel { Width = 260, Height = as_style == "V" ? 44 + ai_space : 26, Left = ai_x };
+			Label ll_title = new Label { Text = as_title, AutoSize = true, Location = new System.Drawing.Point(0, 3) };
+			TextBox lt_text = new TextBox { Name = as_title, Width = 250 };
+			lt_text.Location = as_style == "V" ? new System.Drawing.Point(0, 20 + ai_space) : new System.Drawing.Point(ll_title.PreferredWidth + ai_space, 0);
+			lt_text.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) PanelTxt_KeyDown(s, e); };
+			lt_text.DoubleClick += (s, e) => txt_DoubleClick(s, e);
+			lp_panel.Controls.Add(ll_title);
+			lp_panel.Controls.Add(lt_text);
+			return lp_panel;
+		}
+
+		protected override void ue_resize()
+		{
+		}
+
+		public override void ue_initializtion()
+		{
+			dw_main = dw_1;
+			base.ue_initializtion();
+			foreach (n_dwobject dw in new[] { dw_1, dw_2, dw_3, dw_4, dw_5, dw_tree })
+				dw.LibraryList = is_LibraryList;
+			dw_1.is_FindStr = "isnull(" + is_keycolumn + ") or " + is_keycolumn + "=''";
+			dw_1.is_Primary = is_keycolumn;
+		}
+
+		/// <summary>After ue_initializtion has named the DataWindow objects: the detail list, the list sharing the form's rows, the events.</summary>
+		public override void SetDataObject(Control c)
+		{
+			if (c == this && IsFormLoading)
+			{
+				dw_main = dwctrls.Find(row => row.Name == is_main_dw) ?? dw_1;
+				SetMainDataWindow();
+				SetDetailDataWindow();
+				ue_sharedata();
+				AddControlEvent();
+				CreateDataWindowStyleColumn();
+				if (dw_1.RowCount == 0 && dw_1.IsValid) dw_1.InsertRow(0);
+				SetControlStyle(null);
+				IsFormLoading = false;
+				ue_resize();
+			}
+			base.SetDataObject(c);
+		}
+
+		/// <summary>Column styles the sheet sets up once its objects are known (colours of verified rows ...).</summary>
+		public virtual void CreateDataWindowStyleColumn()
+		{
+		}
+
+		public virtual void SetMainDataWindow()
+		{
+			dw_chi.Clear();
+			if (dw_1.IsValid) dw_chi.Add(dw_1);
+		}
+
+		public virtual void SetDetailDataWindow()
+		{
+			if (dw_2.IsValid && !dw_chi.Contains(dw_2)) dw_chi.Add(dw_2);
+		}
+
+		/// <summary>The list shows the form's rows unless a subclass shared them already.</summary>
+		public virtual void ue_sharedata()
+		{
+			if (dw_tree.IsValid && !dw_tree.IsShardData) dw_1.ShareData(dw_tree);
+			dw_tree.IsShardData = true;
+		}
+
+		public virtual void AddControlEvent()
+		{
+			dw_1.ItemChanged += (s, e) => dw_1_ItemChanged(s, e);
+			dw_2.ItemChanged += (s, e) => dw_2_ItemChanged(s, e);
+			dw_3.ItemChanged += (s, e) => dw_3_ItemChanged(s, e);
+			dw_4.ItemChanged += (s, e) => dw_4_ItemChanged(s, e);
+			dw_1.ButtonClicked += (s, e) => dw_1_ButtonClicked(s, e);
+			dw_1.RowFocusChanged += (s, e) => dw_1_RowFocusChanged(s, e);
+			dw_2.ItemFocusChanged += (s, e) => dw_2_ItemFocusChanged(s, e);
+			dw_2.DoubleClick += (s, e) => dw_2_DoubleClick(s, e);
+			dw_3.RowFocusChanged += (s, e) => dw_3_RowFocusChanged(s, e);
+			dw_tree.RowFocusChanged += (s, e) => dw_tree_RowFocusChanged(s, e);
+		}
+
+		/// <summary>Read-only when the sheet says so (a verified bill, a store that does not manage the data).</summary>
+		public override void SetControlStyle(object obj, string as_redraw = "YES")
+		{
+			string ls_readonly = GetReadOnly() ? "yes" : "no";
+			foreach (n_dwobject dw in dw_chi)
+				if (dw.IsValid) dw.Modify("DataWindow.ReadOnly='" + ls_readonly + "'");
+		}
+
+		/// <summary>At a branch of a centre the centre's data is read-only unless the branch manages data.</summary>
+		public virtual bool GetReadOnly()
+		{
+			return CenterID != string.Empty && IsDataManage != "YES";
+		}
+
+		/// <summary>The toolbar items of the sheet; subclasses add their own commands.</summary>
+		public override List<xdic> CreateMenuList(string as_menu)
+		{
+			List<xdic> list = new List<xdic>();
+			foreach (string ls_item in is_MenuItems.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+				list.Add(new xdic(new object[] { "name", ls_item, "title", ls_item }));
+			return list;
+		}
+		#endregion
+
+		#region 配置
+		/// <summary>A window setting: the window_config row of the window and code, else the default its ApplicationConfig names, else as_default.</summary>
+		public override string GetWindowConfig(string as_code, string as_item, string as_default)
+		{
+			return GetWindowConfig(ClassName, as_code, as_item, as_default);
+		}
+
+		public virtual string GetWindowConfig(string as_window, string as_code)
+		{
+			return GetWindowConfig(as_window, as_code, "message", string.Empty);
+		}
+
+		public override string GetWindowConfig(string as_window, string as_code, string as_item, string as_default)
+		{
+			if (as_window == string.Empty) as_window = ClassName;
+			if (as_item == string.Empty) as_item = "message";
+			List<xdic> rows = appconfig["window_config"] as List<xdic>;
+			if (rows == null)
+			{
+				rows = zg.GetSQLJSon("select `window`,code,title,message from window_config") as List<xdic> ?? new List<xdic>();
+				appconfig["window_config"] = rows;
+			}
+			xdic row = rows.Find(r => r.GetString("window").Equals(as_window, StringComparison.OrdinalIgnoreCase) && r.GetString("code").Equals(as_code, StringComparison.OrdinalIgnoreCase));
+			if (row != null) return row.GetString(as_item);
+			List<xdic> items = (appconfig[as_window] as xdic)?["ApplicationConfig"] as List<xdic>;
+			xdic item = items?.Find(r => r.GetString("code").Equals(as_code, StringComparison.OrdinalIgnoreCase));
+			if (item == null) return as_default;
+			string ls_default = item.GetString("default");
+			// A listbox default names the shown text; the value after the tab is what the code compares.
+			foreach (string ls_pair in item.GetString("value").Split('/'))
+			{
+				string[] ls_kv = ls_pair.Split('\t');
+				if (ls_kv.Length == 2 && ls_kv[0] == ls_default) return ls_kv[1];
+			}
+			return ls_default;
+		}
+
+		public virtual string GetWindowOptionEx(string as_type)
+		{
+			return string.Empty;
+		}
+
+		public virtual string GetWindowParm(string as_parm)
+		{
+			return (args ?? jquery)?.GetString(as_parm) ?? string.Empty;
+		}
+
+		public virtual string GetMenuConfig(string as_menu, string as_item)
+		{
+			return string.Empty;
+		}
+
+	#endregion
+
+		#region 查询与浏览
+		public override string AddCondition(string ls_item, string ls_value)
+		{
+			if (ls_value == string.Empty) return string.Empty;
+			if (ls_item.ToLower() == is_keycolumn && FathTable != string.Empty)
+				return string.Format(" and {0}.{1}='{2}' ", FathTable, is_keycolumn, ls_value.Replace("\\", "\\\\").Replace("'", "''"));
+			return base.AddCondition(ls_item, ls_value);
+		}
+
+		public virtual string AddDetailCondition(string ls_item, string ls_data)
+		{
+			return string.Empty;
+		}
+
+		public virtual string GetDetailQueryString(string ls_detail_where)
+		{
+			return ls_detail_where;
+		}
+
+		/// <summary>Rows of a text file, tab separated, whose columns as_config names in order; ai_skip header lines are left out.</summary>
+		public virtual List<xdic> ConvertTextToJson(string as_file, string as_config, int ai_skip)
+		{
+			string[] ls_columns = as_config.Split(',');
+			List<xdic> list = new List<xdic>();
+			foreach (string ls_line in System.IO.File.ReadAllLines(as_file, System.Text.Encoding.Default).Skip(ai_skip))
+			{
+				if (ls_line.Trim() == string.Empty) continue;
+				string[] ls_values = ls_line.Split('\t');
+				xdic row = new xdic();
+				for (int i = 0; i < ls_columns.Length && i < ls_values.Length; i++)
+					if (ls_columns[i] != string.Empty) row[ls_columns[i]] = ls_values[i].Trim();
+				list.Add(row);
+			}
+			return list;
+		}
+
+		/// <summary>The import columns of the form: the title of each column of dw_1 names it.</summary>
+		public virtual xdic GetProviderImportConfig()
+		{
+			xdic lx_config = new xdic();
+			foreach (var column in dw_1.dwColumn)
+				if (column.ColTitle != string.Empty) lx_config[column.ColTitle] = column.ColumnName;
+			return lx_config;
+		}
+
+		public virtual string GetDefaultCondition()
+		{
+			return string.Empty;
+		}
+
+		public override string GetQuickQueryString(IForestConnection zg1, string as_info, ref string as_barcode, ref bool ab_choose, ref string as_errmsg)
+		{
+			return AddCondition(is_keycolumn, as_info);
+		}
+
+		/// <summary>The sheet's supplier condition from a typed code or part of a name.</summary>
+		public virtual string GetProviderQueryString(IForestConnection zg1, string as_info, ref string as_barcode, ref bool ab_choose, ref string as_errmsg)
+		{
+			string ls_info = as_info.Trim().Replace("\\", "\\\\").Replace("'", "''");
+			if (ls_info == string.Empty) return string.Empty;
+			if (zg1.GetString(string.Format("select code from provider where code='{0}'", ls_info)) != string.Empty)
+				return string.Format(" and {0}.provider='{1}' ", DSTable, ls_info);
+			return string.Format(" and {0}.provider in (select code from provider where name like '%{1}%') ", DSTable, ls_info);
+		}
+
+		public override string GetCommodityQueryString(IForestConnection zg1, string as_info, ref string as_barcode, ref bool ab_choose, ref string as_errmsg)
+		{
+			return GetQuickQueryString(zg1, as_info, ref as_barcode, ref ab_choose, ref as_errmsg);
+		}
+
+		/// <summary>After a query: the first record becomes current and its details are read.</summary>
+		public override bool ue_retrieveend(IForestConnection zgpipe, string as_currentid = "", string as_redraw = "YES")
+		{
+			int li_row = 1;
+			if (as_currentid != string.Empty) li_row = Math.Max(1, dw_1.FindRow(is_keycolumn + "='" + as_currentid.Replace("'", "~'") + "'", 1, dw_1.RowCount));
+			foreach (n_dwobject dw in dw_chi)
+				if (dw != dw_1) dw.Reset();
+			dw_1.ResetUpdateStatus();
+			if (dw_1.RowCount == 0) return true;
+			dw_1.ScrollToRow(li_row);
+			dw_tree_RowNumberFocusChanged(dw_tree, new RowFocusChangedEventArgs(li_row), as_redraw == "YES");
+			return true;
+		}
+
+		public override void dw_tree_RowFocusChanged(object sender, RowFocusChangedEventArgs e)
+		{
+			if (IsAppEvent || e.RowNumber < 1) return;
+			dw_tree_RowNumberFocusChanged(sender, e, true);
+		}
+
+		/// <summary>Makes a record of the list current and reads its detail grids.</summary>
+		public virtual void dw_tree_RowNumberFocusChanged(object sender, RowFocusChangedEventArgs e, bool ab_redraw = true)
+		{
+			if (e.RowNumber < 1 || e.RowNumber > dw_1.RowCount) return;
+			IsAppEvent = true;
+			dw_1.il_CurrentRow = e.RowNumber;
+			dw_1.ScrollToRow(e.RowNumber);
+			IsAppEvent = false;
+			LoadDataWindowData(GetCorrelationData(e.RowNumber));
+			SetControlStyle(null);
+		}
+
+		public override object GetCorrelationData(int ai_row)
+		{
+			if (ai_row < 1 || ai_row > dw_1.RowCount || dw_1.IsItemNull(ai_row, is_keycolumn)) return string.Empty;
+			return dw_1.GetItemString(ai_row, is_keycolumn);
+		}
+
+		/// <summary>Reads every detail grid for the key of the current record (an empty key empties them).</summary>
+		public override void LoadDataWindowData(object obj1)
+		{
+			string ls_key = obj1 as string ?? string.Empty;
+			if (ls_key != string.Empty && !BillRetrieved.Contains(ls_key)) BillRetrieved.Add(ls_key);
+			foreach (n_dwobject dw in dw_chi)
+			{
+				if (dw == dw_1 || !dw.IsValid || dw.IsShardData) continue;
+				dw.SetRedrawOff();
+				dw.Reset();
+				if (ls_key != string.Empty)
+				{
+					string ls_data = zg.GetSQLResult(base_function.gf_add_where(dw.is_sql, GetDetailQueryString(GetDetailRetrieveCondition(dw, ls_key))));
+					if (!string.IsNullOrEmpty(ls_data)) dw.ImportString(ls_data, FileSaveAsType.Text);
+					dw.ResetUpdateStatus();
+				}
+				dw.SetRedrawOn();
+			}
+		}
+
+		/// <summary>The where condition of a detail grid: its linking column equal to the record's key.</summary>
+		public virtual string GetDetailRetrieveCondition(n_dwobject dwDetail, object obj)
+		{
+			string ls_column = GetDetailRetrieveColumn(dwDetail);
+			string ls_table = GetDataSourceTable(dwDetail.Name);
+			if (ls_column.IndexOf('.') < 0 && ls_table != string.Empty) ls_column = ls_table + "." + ls_column;
+			return string.Format("{0}='{1}'", ls_column, Convert.ToString(obj).Replace("\\", "\\\\").Replace("'", "''"));
+		}
+
+		/// <summary>The column (table-qualified or not) the detail grid is read by.</summary>
+		public virtual string GetDetailRetrieveColumn(n_dwobject dwDetail)
+		{
+			return GetDetailDataColumn(dwDetail);
+		}
+
+		/// <summary>The column of a detail grid that holds the record's key.</summary>
+		public override string GetDetailDataColumn(n_dwobject dwDetail)
+		{
+			return dwDetail.CorrelationKeyColumn != string.Empty ? dwDetail.CorrelationKeyColumn : is_keycolumn;
+		}
+
+		public virtual string GetDataWindowDataColumn(n_dwobject dwDetail)
+		{
+			return GetDetailDataColumn(dwDetail);
+		}
+
+		public virtual string GetDataSourceTable(string dwname)
+		{
+			n_dwobject dw = dwctrls.Find(row => row.Name == dwname) ?? (dwname == "dw_2" ? dw_2 : dwname == "dw_3" ? dw_3 : dwname == "dw_4" ? dw_4 : null);
+			if (dw == null) return string.Empty;
+			if (dw == dw_2 && DetailTable != string.Empty) return DetailTable;
+			return dw.is_UpdateTable;
+		}
+
+		public virtual string GetDwdetailUnionColname(string dwname)
+		{
+			return is_keycolumn;
+		}
+
+		public virtual string GetDwdetailUnionCondition(string dwname, string as_currentid)
+		{
+			return string.Empty;
+		}
+		#endregion
+
+		#region 新增与编辑
+		/// <summary>A new record: an unfinished row is reused, the details are emptied and the key column gets the focus.</summary>
+		public override bool ue_addtive()
+		{
+			if (!base.ue_addtive()) return false;
+			if (!ue_CheckData(13)) return false;
+			int ll_row = dw_1.FindRow(dw_1.is_FindStr, 1, dw_1.RowCount);
+			if (ll_row == 0) ll_row = dw_1.InsertRow(0);
+			IsAppEvent = true;
+			dw_1.ScrollToRow(ll_row);
+			dw_1.il_CurrentRow = ll_row;
+			IsAppEvent = false;
+			if (dw_1.DataWindowColumnExists("corpid")) dw_1.SetItem(ll_row, "corpid", SYS.corpid);
+			if (dw_1.DataWindowColumnExists("operator")) dw_1.SetItem(ll_row, "operator", op_name);
+			if (dw_1.DataWindowColumnExists("recdate")) dw_1.SetItem(ll_row, "recdate", DateTime.Now);
+			foreach (n_dwobject dw in dw_chi)
+				if (dw != dw_1 && !dw.IsShardData) dw.Reset();
+			SetControlStyle(null);
+			if (dw_1.DataWindowColumnExists(is_keycolumn)) dw_1.SetColumn(is_keycolumn);
+			ue_setMenu("m_save", "enabled", "true");
+			return uf_afteradd();
+		}
+
+		/// <summary>A new code must not exist yet; the detail rows take it as their key.</summary>
+		public override void dw_1_ItemChanged(object sender, ItemChangedEventArgs e)
+		{
+			base.dw_1_ItemChanged(sender, e);
+			if (e.Action != ItemChangedAction.AcceptText || e.ColumnName != is_keycolumn || DSTable == string.Empty) return;
+			if (dw_1.GetRowStatus(e.RowNumber, DataBuffer.Primary) != RowStatus.New && dw_1.GetRowStatus(e.RowNumber, DataBuffer.Primary) != RowStatus.NewModified) return;
+			string ls_found = zg.GetString(string.Format("select 1 from {0} where {1}='{2}'", DSTable, is_keycolumn, e.Data.Replace("\\", "\\\\").Replace("'", "''")));
+			if (ls_found != string.Empty)
+			{
+				MsgBox.ShowError("编码" + e.Data + "已经存在!");
+				e.Action = ItemChangedAction.Reject;
+				return;
+			}
+			SetDetailKey(e.Data);
+		}
+
+		/// <summary>Stamps the record's key (and corpid) on every detail row.</summary>
+		public virtual void SetDetailKey(string as_key)
+		{
+			foreach (n_dwobject dw in dw_chi)
+			{
+				if (dw == dw_1 || !dw.IsValid || dw.IsShardData) continue;
+				string ls_column = GetDetailDataColumn(dw);
+				for (int i = 1; i <= dw.RowCount; i++)
+				{
+					if (dw.DataWindowColumnExists(ls_column) && dw.GetItemString(i, ls_column) != as_key) dw.SetItem(i, ls_column, as_key);
+					if (dw.DataWindowColumnExists("corpid") && dw.IsItemNull(i, "corpid")) dw.SetItem(i, "corpid", SYS.corpid);
+				}
+			}
+		}
+
+		/// <summary>A line's code: the commodity is looked up, checked and copied into the line.</summary>
+		public virtual void dw_2_ItemChanged(object sender, ItemChangedEventArgs e)
+		{
+			string ls_errmsg = string.Empty;
+			if (!DataWindowCheckBeforeChanged(dw_2, e.RowNumber, e.ColumnName, e.Data, ref ls_errmsg))
+			{
+				if (ls_errmsg != string.Empty) MsgBox.ShowError(ls_errmsg);
+				e.Action = ItemChangedAction.Reject;
+				return;
+			}
+			if (e.ColumnName == "code" && e.Data.Trim() != string.Empty)
+			{
+				xdic rs = NewRequestJson("", new xdic(new object[] { "sender", dw_2.Name }));
+				rs["code"] = e.Data.Trim();
+				rs["barcode"] = e.Data.Trim();
+				string ls_info = zg.GetCommodityInfo(rs);
+				xdic json = zg.IsCompleted == 1 ? xjson.to_object(ls_info) as xdic : null;
+				string ls_drop = string.Empty;
+				if (json == null)
+				{
+					MsgBox.ShowError("无效的商品编号:" + e.Data + "\r\n" + zg.ErrorMessage);
+					e.Action = ItemChangedAction.Reject;
+					return;
+				}
+				if (!VerifyCommodityInfo(json) || dw_2_CheckDataInput(sender, e, json.GetString("code"), ref ls_drop) == 1)
+				{
+					e.Action = ItemChangedAction.Reject;
+					return;
+				}
+				if (GetCommodityInfoEx(zg, json) is xdic ex)
+					foreach (var kv in ex) json[kv.Key] = kv.Value;
+				json[is_keycolumn] = is_billid != string.Empty ? is_billid : GetCorrelationData(Math.Max(1, dw_1.il_CurrentRow));
+				SetDataWindowCommodityInfo(dw_2, e.RowNumber, json, true, ls_drop);
+				SetDataWindowCommodityExInfo(dw_2, e.RowNumber, json);
+				if (e.Data.Trim() != json.GetString("code"))
+				{
+					dw_2.SetItem(e.RowNumber, "code", json.GetString("code"));
+					e.Action = ItemChangedAction.RejectAndAllowFocusChange;
+				}
+			}
+			ue_setMenu("m_save", "enabled", "true");
+		}
+
+		public virtual void dw_2_DataChanged(object sender, ItemChangedEventArgs e)
+		{
+			dw_2_ItemChanged(sender, e);
+		}
+
+		public virtual void dw_3_ItemChanged(object sender, ItemChangedEventArgs e)
+		{
+			ue_setMenu("m_save", "enabled", "true");
+		}
+
+		public virtual void dw_4_ItemChanged(object sender, ItemChangedEventArgs e)
+		{
+			ue_setMenu("m_save", "enabled", "true");
+		}
+
+		public virtual void DataWindowItemChanged(object sender, ItemChangedEventArgs e)
+		{
+		}
+
+		/// <summary>1 rejects the line (the commodity may not go on it).</summary>
+		public virtual int dw_2_CheckDataInput(object sender, ItemChangedEventArgs e, string as_data, ref string as_dropcolumn)
+		{
+			return 0;
+		}
+
+		public virtual int CheckCommodityInfo(n_dwobject dw_source, int ai_row, ref string as_data)
+		{
+			return 0;
+		}
+
+		/// <summary>The commodities whose code or barcode is as_data (read into dw_commodity_list); with ab_choose several are offered to pick from, a cancel gives {code: cancel}.</summary>
+		public virtual object GetCommodityList(string as_data, xdic request, bool ab_choose)
+		{
+			string ls_data = as_data.Trim().Replace("\\", "\\\\").Replace("'", "''");
+			List<xdic> list = zg.GetSQLJSon(string.Format("select * from commodity where (code='{0}' or main_barcode='{0}') {1}", ls_data, ItemFilter)) as List<xdic> ?? new List<xdic>();
+			if (dw_commodity_list.DataWindowObject == string.Empty) dw_commodity_list.DataWindowObject = GetCommodityListDataWindowObject();
+			dw_commodity_list.Reset();
+			if (dw_commodity_list.IsValid) dw_commodity_list.ImportJson(list);
+			if (list.Count <= 1 || !ab_choose) return list;
+			using (w_commodity_choose lw_choose = new w_commodity_choose())
+			{
+				lw_choose.dw_1.LibraryList = is_LibraryList;
+				lw_choose.dw_1.DataWindowObject = dw_commodity_list.DataWindowObject;
+				lw_choose.is_corpid = SYS.corpid;
+				lw_choose.Tag = list;
+				if (lw_choose.ShowDialog() != DialogResult.OK || !(lw_choose.Tag is xdic)) return new xdic(new object[] { "code", "cancel" });
+				return new List<xdic> { lw_choose.Tag as xdic };
+			}
+		}
+
+		public virtual object GetCommodityInfoEx(IForestConnection hc, object obj)
+		{
+			return null;
+		}
+
+		public virtual void AddOtherRequestJson(xdic js)
+		{
+		}
+
+		/// <summary>The request of a commodity lookup: the store, the day and what the sheet adds.</summary>
+		public override xdic NewRequestJson(string as_type = "", xdic js = null)
+		{
+			js = base.NewRequestJson(as_type, js ?? new xdic()) ?? new xdic();
+			js["organ"] = SYS.organ_code;
+			js["busdate"] = DateTime.Today;
+			AddOtherRequestJson(js);
+			return js;
+		}
+
+		public virtual void dw_2_DoubleClick(object sender, EventArgs e)
+		{
+		}
+
+		public virtual void dw_3_RowFocusChanged(object sender, RowFocusChangedEventArgs e)
+		{
+		}
+
+		public override bool DataWindowCheckBeforeChanged(n_dwobject dwo, int ai_row, string as_column, string as_data, ref string as_errmsg)
+		{
+			if (dw_1.il_CurrentRow < 1 || dw_1.IsItemNull(dw_1.il_CurrentRow, is_keycolumn) || dw_1.GetItemString(dw_1.il_CurrentRow, is_keycolumn) == string.Empty)
+			{
+				as_errmsg = "请先新增或选择一条记录!";
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>A value given to many rows at once; subclasses say which columns allow it.</summary>
+		public virtual bool BatchSetDataWindowData(int ai_row, string as_column, string as_data)
+		{
+			return false;
+		}
+
+		public virtual string GetButtonClickType(string as_name)
+		{
+			return as_name;
+		}
+
+		/// <summary>The commands of the panel buttons and text boxes (scanning a bill number, picking ...).</summary>
+		public virtual void PanelTxt_KeyDown(object sender, KeyEventArgs e)
+		{
+		}
+
+		public virtual void txt_DoubleClick(object sender, EventArgs e)
+		{
+		}
+
+		public virtual string GetButtonDataObject(string as_name)
+		{
+			return string.Empty;
+		}
+		#endregion
+
+		#region 保存
+		public override bool ue_CheckData(int ai_state)
+		{
+			return ue_CheckData(zg, GetCorrelationData(Math.Max(1, dw_1.il_CurrentRow)) as string, ai_state);
+		}
+
+		/// <summary>State 1 (before saving): the record has its key; other states pass.</summary>
+		public virtual bool ue_CheckData(IForestConnection hc, string as_billid, int ai_state)
+		{
+			if (ai_state != 1) return true;
+			for (int li_row = 1; li_row <= dw_1.RowCount; li_row++)
+			{
+				RowStatus lr_status = dw_1.GetRowStatus(li_row, DataBuffer.Primary);
+				if (lr_status == RowStatus.NotModified || lr_status == RowStatus.New) continue;
+				if (dw_1.IsItemNull(li_row, is_keycolumn) || dw_1.GetItemString(li_row, is_keycolumn).Trim() == string.Empty)
+				{
+					MsgBox.ShowError("编码不能为空!");
+					return false;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>Blank detail rows are dropped and the others carry the record's key before the SQL is built.</summary>
+		public override bool ue_save(ref IForestConnection zg1, bool ab_refresh)
+		{
+			if (!dw_1.AcceptText()) return false;
+			foreach (n_dwobject dw in dw_chi)
+				if (dw != dw_1 && dw.IsValid && !dw.IsShardData && dw.is_FindStr != string.Empty) dw.DeleteEmptyRow(dw.is_FindStr);
+			string ls_key = GetCorrelationData(Math.Max(1, dw_1.il_CurrentRow)) as string;
+			if (!string.IsNullOrEmpty(ls_key)) SetDetailKey(ls_key);
+			return base.ue_save(ref zg1, ab_refresh);
+		}
+
+		/// <summary>The SQL of the operator_log lines of as_info (one text or a list of texts): who did what at this workstation.</summary>
+		public virtual string GenerateOperatorLogSQL(object obj, object as_info)
+		{
+			StringBuilder lsb_sql = new StringBuilder();
+			foreach (string ls_info in as_info is IEnumerable<string> && !(as_info is string) ? (IEnumerable<string>)as_info : new[] { as_info as string ?? string.Empty })
+				lsb_sql.AppendFormat("insert into operator_log(corpid,oprtime,oprcode,oprname,workstation,oprinfo) values('{0}',now(),'{1}','{2}','{3}','{4}');",
+					SYS.corpid, op_code.Replace("'", "''"), op_name.Replace("'", "''"), base_function.GetLocalComputerName().Replace("'", "''"), ls_info.Replace("\\", "\\\\").Replace("'", "''"));
+			return lsb_sql.ToString();
+		}
+
+		public virtual bool ConnectToServer(ref IForestConnection zg1)
+		{
+			return ConnectToServer(ref zg1, string.Empty);
+		}
+
+		public virtual void RecordOperationLog(object obj)
+		{
+			zg.ExecuteSQLTransaction(GenerateOperatorLogSQL(null, obj as string));
+		}
+
+		/// <summary>What was written is now the stored state.</summary>
+		public override void ue_save_sucess(int ai_row, bool ab_refresh)
+		{
+			foreach (n_dwobject dw in dw_chi)
+				if (dw.IsValid) dw.ResetUpdateStatus();
+			dw_1.ResetUpdateStatus();
+			ue_setMenu("m_save", "enabled", "false");
+		}
+
+		/// <summary>Prints a bill through the server's print service.</summary>
+		public virtual bool ue_print(IForestConnection zg1, string as_billid, bool ab_preview, ref bool ab_contiue, object sPrint = null, string as_print_type = "", string as_cxfs = "")
+		{
+			if (!zg1.PrintBill(is_print_id == string.Empty ? ClassName : is_print_id, FathTable, string.Empty, SYS.corpid, as_billid))
+			{
+				MsgBox.ShowError("打印失败:" + zg1.ErrorMessage);
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>The print log of a bill: one bill_print line per print.</summary>
+		public virtual bool RecordPrintLog(ref IForestConnection zg1, string as_billid, string as_style = "", int ai_degree = 1)
+		{
+			string ls_sql = string.Format("insert into bill_print(busdate,type,style,id,organ,workstation,opname,degree,kd) values(now(),'{0}','{1}','{2}','{3}','{4}','{5}',{6},uuid())",
+				ClassName, as_style.Replace("'", "''"), as_billid.Replace("'", "''"), SYS.organ_code, base_function.GetLocalComputerName().Replace("'", "''"), op_name.Replace("'", "''"), ai_degree);
+			if (zg1.ExecuteSQLTransaction(ls_sql)) return true;
+			MsgBox.ShowError(zg1.ErrorMessage);
+			return false;
+		}
+
+		/// <summary>The head row of a bill as the data of a print template.</summary>
+		public virtual xdic FormatToFastReportJson(object obj1, int li_startrow, int li_endrow)
+		{
+			return dw_1.ExportJson(li_startrow, li_endrow, "dddw=yes&exportnull=yes").FirstOrDefault() ?? new xdic();
+		}
+
+		public virtual bool SaveBillStatus(HttpConnection hc, string as_billid)
+		{
+			return true;
+		}
+
+		public virtual bool ue_retrans()
+		{
+			return true;
+		}
+
+		#endregion
+
+		#region 商品
+		/// <summary>w_basic_window's two forms again, with the defaults (refresh, no dropped column) that the bill windows call them with.</summary>
+		public new virtual bool SetDataWindowCommodityInfo(n_dwobject dw_target, int ai_row, object obj, bool ab_refresh = true, string as_dropcolumn = "")
+		{
+			return base.SetDataWindowCommodityInfo(dw_target, ai_row, obj, ab_refresh, as_dropcolumn);
+		}
+
+		public new virtual bool SetDataWindowCommodityInfo(n_dwobject dw_target, int ai_row, n_dwobject dw_source, int ai_current_row, bool ab_refresh = true, string as_dropcolumn = "")
+		{
+			if (ai_current_row < 1 || ai_current_row > dw_source.RowCount) return false;
+			return SetDataWindowCommodityInfo(dw_target, ai_row, (object)dw_source.ExportJson(ai_current_row, ai_current_row)[0], ab_refresh, as_dropcolumn);
+		}
+
+		public virtual bool SetDataWindowCommodityExInfo(n_dwobject dwo, int li_row, xdic dic)
+		{
+			return true;
+		}
+
+		public virtual bool SetDataWindowCommodityExInfo(object obj)
+		{
+			return true;
+		}
+
+		/// <summary>Whether a commodity may go on this sheet: its nature must be one the config lists.</summary>
+		public virtual bool VerifyCommodityInfo(xdic rs, xdic cfg = null, string as_change = null)
+		{
+			string ls_nature = cfg?.GetString("nature") ?? string.Empty;
+			if (ls_nature == string.Empty || !rs.ContainsKey("nature")) return true;
+			if (("," + ls_nature + ",").Contains("," + rs.GetString("nature") + ",")) return true;
+			MsgBox.ShowError(rs.GetString("code") + "商品类型[" + rs.GetString("nature") + "]不能录入此单据!");
+			return false;
+		}
+		#endregion
+	}
+}

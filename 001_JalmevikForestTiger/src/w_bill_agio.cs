@@ -1,0 +1,6 @@
+namespace Jalmevik.Forest.Tiger
+{
+	class w_bill_agio : w_bill_adjust
+	{
+	}
+}

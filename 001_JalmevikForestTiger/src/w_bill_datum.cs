@@ -1,0 +1,6 @@
+namespace Jalmevik.Forest.Tiger
+{
+	public class w_bill_datum : w_basic_bill
+	{
+	}
+}

@@ -1,0 +1,78 @@
+// Stand-in for the maker's web API (/lion/?Action=UploadSystemConfig, SaveOperatorPur ...): takes signed JSON posts of a company and keeps them by action.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Web.Script.Serialization;
+
+namespace VendorApiStub
+{
+	public class VendorApiServer : IDisposable
+	{
+		readonly HttpListener __listener = new HttpListener();
+		readonly JavaScriptSerializer __json = new JavaScriptSerializer();
+		readonly Dictionary<string, List<Dictionary<string, object>>> __posts = new Dictionary<string, List<Dictionary<string, object>>>();
+
+		// prefix: http://127.0.0.1:port/
+		public VendorApiServer( string prefix )
+		{
+			__listener.Prefixes.Add( prefix );
+			__listener.Start();
+			new Thread( serve ) { IsBackground = true }.Start();
+		}
+
+		public void Dispose()
+		{
+			__listener.Close();
+		}
+
+		public List<Dictionary<string, object>> Posts( string action )
+		{
+			lock ( __posts )
+				return __posts.ContainsKey( action ) ? new List<Dictionary<string, object>>( __posts[ action ] ) : new List<Dictionary<string, object>>();
+		}
+
+		static void Main( string[] args )
+		{
+			string prefix = args.Length > 0 ? args[ 0 ] : "http://127.0.0.1:7300/";
+			using ( new VendorApiServer( prefix ) )
+			{
+				Console.WriteLine( "Vendor API stand-in on " + prefix );
+				Thread.Sleep( Timeout.Infinite );
+			}
+		}
+
+		private void serve()
+		{
+			while ( __listener.IsListening )
+			{
+				HttpListenerContext ctx;
+				try { ctx = __listener.GetContext(); }
+				catch ( Exception ) { return; }
+				string body = new StreamReader( ctx.Request.InputStream, Encoding.UTF8 ).ReadToEnd();
+				string action = ctx.Request.QueryString[ "Action" ] ?? string.Empty;
+				Dictionary<string, object> reply;
+				Dictionary<string, object> post = null;
+				try { post = __json.DeserializeObject( body ) as Dictionary<string, object>; }
+				catch ( Exception ) { }
+				if ( post == null || !post.ContainsKey( "sign" ) || !post.ContainsKey( "corpid" ) )
+					reply = new Dictionary<string, object> { { "ReturnCode", "FAIL" }, { "ErrorMessage", "签名或公司编号缺失" }, { "Message", "签名或公司编号缺失" } };
+				else
+				{
+					lock ( __posts )
+					{
+						if ( !__posts.ContainsKey( action ) ) __posts[ action ] = new List<Dictionary<string, object>>();
+						__posts[ action ].Add( post );
+					}
+					reply = new Dictionary<string, object> { { "ReturnCode", "OK" } };
+				}
+				byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( reply ) );
+				ctx.Response.ContentType = "application/json; charset=utf-8";
+				ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
+				ctx.Response.Close();
+			}
+		}
+	}
+}

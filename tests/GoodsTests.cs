@@ -1,0 +1,124 @@
+// Commodity master data, suppliers, ordering and receiving behind the licence check: a commodity from the barcode catalogue saved and read back, bills created, saved and verified.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Jalmevik;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>What Program sets up before the expiry check, the super user signed in; the catalogue entry the commodity test looks up.</summary>
+    public class GoodsFixture : IDisposable
+    {
+        public GoodsFixture()
+        {
+            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
+            NoName.ModuleFileName = "maxmis";
+            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            Program.zg.Open(string.Empty, "0001", string.Empty);
+            Program.is_Corpid = Program.zg.CorpID;
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<g.xdic>)[0];
+            Program.appconfig = Program.appconfig ?? new g.xdic();
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            Program.SYS.corpid = "100001";
+            Program.zg.ExecuteSQLTransaction(@"delete from commodity where code in ('T9101','T9102'); delete from comm_barcode where code in ('T9101','T9102');
+                insert into commodity(code,name,main_barcode,spec,unit,nature,price,costprice) values('T9101','目录矿泉水','6901234567892','550ml','瓶','单品',2,1.2);");
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class GoodsTests : IClassFixture<GoodsFixture>, IClassFixture<AppServerFixture>
+    {
+        readonly AppServerFixture server;
+        public GoodsTests(GoodsFixture fixture, AppServerFixture server)
+        {
+            this.server = server;
+        }
+
+        static T Open<T>(string as_module) where T : wpfc_w_sheet
+        {
+            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
+            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
+            w.Show();
+            return w;
+        }
+
+        static void Type(n_dwobject dw, int row, string column, string text)
+        {
+            dw.ScrollToRow(row);
+            dw.SetColumn(column);
+            dw.SetText(text);
+        }
+
+        [Fact]
+        public void CommodityTakesTheCatalogueDataIsSavedAndReadBack()
+        {
+            OptionCarry lo_options = Program.Options;
+            string ini = Path.Combine(Path.GetTempPath(), "goods.ini");
+            File.WriteAllText(ini, "[ServerInfo]\r\nCatalogHost=http://127.0.0.1:" + server.Port + "\r\n");
+            Program.Options = new OptionCarry(ini);
+            try
+            {
+                w_datum_commodity_single w = Open<w_datum_commodity_single>("APP_130101");
+                Assert.True(w.ue_addtive());
+                int row = w.dw_1.il_CurrentRow;
+                Type(w.dw_1, row, "main_barcode", "6901234567892");
+                List<g.xdic> cached = (List<g.xdic>)typeof(w_datum_commodity_single).GetField("CommodityList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w);
+                for (int i = 0; i < 100 && cached.Count == 0; i++) Thread.Sleep(50);
+                Type(w.dw_1, row, "code", "T9102");
+                Assert.Equal("目录矿泉水", w.dw_1.GetItemString(row, "name"));
+                Assert.Equal("550ml", w.dw_1.GetItemString(row, "spec"));
+                Type(w.dw_1, row, "name", "矿泉水550ml");
+                Assert.True(w.ue_save());
+                Assert.Equal("矿泉水550ml", Program.zg.GetString("select name from commodity where code='T9102'"));
+                Assert.Equal("T9102", Program.zg.GetString("select code from comm_barcode where barcode='6901234567892'"));
+
+                w_datum_commodity_single w2 = Open<w_datum_commodity_single>("APP_130101");
+                Assert.True(w2.ue_query(new g.xdic("code", "T9102"), null, true));
+                Assert.Equal("矿泉水550ml", w2.dw_1.GetItemString(w2.dw_1.il_CurrentRow, "name"));
+                Assert.Equal("6901234567892", w2.dw_2.GetItemString(1, "barcode"));
+            }
+            finally
+            {
+                Program.Options = lo_options;
+            }
+        }
+
+        [Fact]
+        public void CostAdjustmentIsSavedVerifiedIntoTheCommodityAndReopened()
+        {
+            Program.zg.ExecuteSQLTransaction(@"delete from commodity where code='T9103'; delete from provider_price where code='T9103';
+                insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider) values('T9103','测试酱油','6900000091029','瓶','单品',9.9,6,'T903');
+                insert into provider_price(code,provider,organ,costprice,id,state) values('T9103','T903','0001',6,'HT903','正常');");
+            w_bill_costadjust w = Open<w_bill_costadjust>("APP_140211");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Assert.StartsWith("01CT", ls_id);
+            w.dw_1.SetItem(1, "provider", "T903");
+            w.dw_1.SetItem(1, "contractid", "HT903");
+            Type(w.dw_2, 1, "code", "T9101");
+            Assert.True(w.dw_2.IsItemNull(1, "name"));
+            Type(w.dw_2, 1, "code", "T9103");
+            Assert.Equal("T9103", w.dw_2.GetItemString(1, "code"));
+            Assert.Equal(6m, w.dw_2.GetItemDecimal(1, "costprice"));
+            Type(w.dw_2, 1, "adjust_price", "1.5");
+            Assert.Equal(7.5m, w.dw_2.GetItemDecimal(1, "cost_new"));
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("7.5000", Program.zg.GetString("select costprice from commodity where code='T9103'"));
+
+            w_bill_costadjust w2 = Open<w_bill_costadjust>("APP_140211");
+            Assert.True(w2.ue_query(new g.xdic("id", ls_id), null, true));
+            Assert.True(w2.ib_verify);
+            Assert.Equal(7.5m, w2.dw_2.GetItemDecimal(1, "cost_new"));
+        }
+    }
+}

@@ -1,0 +1,226 @@
+// Sales, stock, receiving and transfer reports behind the licence check: each opened from its menu row and queried on rows the test puts in.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using g;
+using Jalmevik;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>What Program sets up before the expiry check, the super user signed in, and the sales, stock, ledger and bill rows of department T92D.</summary>
+    public class SalesStockReportFixture : IDisposable
+    {
+        const string Clean = @"delete from commodity where code like 'T92%'; delete from sys_depart where code='T92D'; delete from sell_data where depart='T92D';
+            delete from cur_stock where depart='T92D'; delete from account where depart='T92D'; delete from billdata_chi where id like 'T92%'; delete from billdata_fath where id like 'T92%';";
+
+        public SalesStockReportFixture()
+        {
+            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
+            NoName.ModuleFileName = "maxmis";
+            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            Program.zg.Open(string.Empty, "0001", string.Empty);
+            Program.is_Corpid = Program.zg.CorpID;
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
+            Program.appconfig = Program.appconfig ?? new xdic();
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            Program.SYS.corpid = "100001";
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into sys_depart(corpid,code,name,organ_code,nature) values('100001','T92D','测试柜组','0001','S2');
+                insert into commodity(code,name,sort,spec,unit,provider,price,costprice) values('T9201','测试牛奶','01','250ml','盒','T921',5,3),('T9202','测试面包','01','100g','个','T921',4,2),('T9203','测试饼干','02','200g','包','T921',8,5);
+                insert into sell_data(organ,depart,busdate,code,amount,sellmoney,costprice) values('0001','T92D','2001-03-01','T9201',2,10,3),('0001','T92D','2001-03-01','T9202',1,4,2),('0001','T92D','2001-03-02','T9201',4,20,3),('0001','T92D','2001-03-02','T9203',1,8,5);
+                insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','T92D','T9201',0,0),('0001','T92D','T9202',5,10),('0001','T92D','T9203',-2,-10);
+                insert into account(busdate,organ,depart,resume,billid,code,amount,sum_cost,sum_price) values('2001-03-01','0001','T92D','进货','T92YS01','T9201',10,30,50),('2001-03-02','0001','T92D','退货','T92TH01','T9201',-2,-6,-10),
+                  ('2001-03-02','0001','T92D','销售','T92XS01','T9201',4,12,20),('2001-04-10','0001','T92D','销售','T92XS02','T9202',1,2,4),('2001-04-11','0001','T92D','销售退货','T92XT01','T9202',-1,-2,-4),('2001-03-02','0001','T92D','内部调入','T92DB01','T9202',6,12,24),('2001-03-05','0001','T92D','进货','T92YS02','T9202',3,6,12);
+                insert into billdata_fath(id,bill_type,busdate,organ,export,import,operator,verifier) values('T92DB01','商品调拨单','2001-03-02','0001','000101','T92D','admin','admin'),('T92PS01','商品配送单','2001-03-02','0001','000101','T92D','admin','admin'),('T92DB02','商品调拨单','2001-03-02','0001','000101','T92D','admin',null);
+                insert into billdata_chi(id,nd,code,amount,sum_cost,sum_sell) values('T92DB01',1,'T9202',6,12,24),('T92PS01',1,'T9201',3,9,15),('T92DB02',1,'T9203',1,5,8);"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+    }
+
+    [Collection("Program")]
+    public class SalesStockReportTests : IClassFixture<SalesStockReportFixture>
+    {
+        static readonly DateTime Day1 = new DateTime(2001, 3, 1), Day2 = new DateTime(2001, 3, 2);
+
+        /// <summary>The report of a menu row, made by its class name as the main frame does, and shown.</summary>
+        static T Open<T>(string as_module) where T : w_basic_zgreport
+        {
+            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
+            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
+            w.Show();
+            return w;
+        }
+
+        /// <summary>ue_query through its query window: the conditions are typed into the dialog, which is then confirmed.</summary>
+        static bool QueryInDialog(w_basic_zgreport w, xdic conditions)
+        {
+            EventHandler fill = (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "查询条件" && f.Visible);
+                if (dialog == null) return;
+                foreach (var kv in conditions) w.dw_query.SetItem(1, kv.Key, kv.Value);
+                dialog.DialogResult = DialogResult.OK;
+            };
+            Application.Idle += fill;
+            try { return w.ue_query(); }
+            finally { Application.Idle -= fill; }
+        }
+
+        static RadioButton Radio(string as_text) => new RadioButton { Text = as_text, Tag = as_text, Checked = true };
+
+        static List<string> Column(n_dwobject dw, string as_column)
+        {
+            List<string> list = new List<string>();
+            for (int i = 1; i <= dw.RowCount; i++) list.Add(dw.GetItemString(i, as_column));
+            return list;
+        }
+
+        [Fact]
+        public void SalesByDayGiveOneRowPerDayAndDepartmentAndTheSummaryOnePerDepartment()
+        {
+            w_repo_sellday w = Open<w_repo_sellday>("APP_021401");
+            w.radio_CheckedChanged(Radio("部门"), EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", Day2, "depart", "T92D"), null, true));
+            Assert.Equal(2, w.dw_report.RowCount);
+            Assert.Equal(new[] { "T92D", "T92D" }, Column(w.dw_report, "nd"));
+            Assert.Equal("测试柜组", w.dw_report.GetItemString(1, "name"));
+            Assert.Equal(14m, w.dw_report.GetItemDecimal(1, "sellmoney"));
+            Assert.Equal(28m, w.dw_report.GetItemDecimal(2, "sellmoney"));
+            Assert.Equal(28m - 17m, w.dw_report.GetItemDecimal(2, "profit"));
+
+            w.radio_CheckedChanged(Radio("汇总"), EventArgs.Empty);
+            Assert.True(QueryInDialog(w, new xdic("startdate", Day1, "enddate", Day1, "depart", "T92D")));
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal(14m, w.dw_report.GetItemDecimal(1, "sellmoney"));
+        }
+
+        [Fact]
+        public void SalesByDayLabelsTheComparisonPeriodOfTheCompareType()
+        {
+            w_repo_sellday w = Open<w_repo_sellday>("APP_021401");
+            Assert.True(w.ue_query(new xdic("startdate", Day2, "enddate", Day2, "depart", "T92D", "comptype", "周同比"), null, true));
+            Assert.Equal("对比日期:2001-02-23 -- 2001-02-23", w.dw_report.Describe("t_db.text"));
+            Assert.True(w.ue_query(new xdic("startdate", Day2, "enddate", Day2, "depart", "T92D", "comptype", "年同比", "db_start", new DateTime(2000, 5, 1)), null, true));
+            Assert.Equal("对比日期:2000-05-01 -- 2000-03-02", w.dw_report.Describe("t_db.text"));
+        }
+
+        [Fact]
+        public void StoreSalesByMonthNetSalesReturnsInTheirMonth()
+        {
+            w_repo_shopsale w = Open<w_repo_shopsale>("APP_021431");
+            w.radio_CheckedChanged("月份汇总", EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", new DateTime(2001, 4, 30), "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "2001-03", "2001-04" }, Column(w.dw_report, "period"));
+            Assert.Equal(20m, w.dw_report.GetItemDecimal(1, "sum_price"));
+            Assert.Equal(0m, w.dw_report.GetItemDecimal(2, "amount"));
+        }
+
+        [Fact]
+        public void OutOfStockGoodsAreTheSoldOnesWithoutStockWhateverTheDates()
+        {
+            w_repo_sxsp w = Open<w_repo_sxsp>("APP_021501");
+            Assert.True(w.ue_query(new xdic("busdate1", new DateTime(2030, 1, 1), "organ", "0001", "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "T9201", "T9203" }, Column(w.dw_report, "code"));
+            Assert.Equal(6m, w.dw_report.GetItemDecimal(1, "sell_amount"));
+            Assert.Equal(-2m, w.dw_report.GetItemDecimal(2, "stock_amount"));
+        }
+
+        [Fact]
+        public void StandingGoodsSplitIntoInStockAndOutOfStockByTheChosenFilter()
+        {
+            w_repo_cbsp w = Open<w_repo_cbsp>("APP_021513");
+            Assert.True(w.ue_query(new xdic("organ", "0001", "depart", "T92D"), null, true));
+            Assert.Equal(3, w.dw_report.RowCount);
+            w.radio_CheckedChanged(Radio("缺货"), EventArgs.Empty);
+            Assert.Equal(new[] { "T9201", "T9203" }, Column(w.dw_report, "code"));
+            w.radio_CheckedChanged(Radio("正常"), EventArgs.Empty);
+            Assert.Equal(new[] { "T9202" }, Column(w.dw_report, "code"));
+        }
+
+        [Fact]
+        public void ReceivingListsReceiptsAndReturnsOfThePeriodThroughItsEndDay()
+        {
+            w_repo_acceptmx_zj w = Open<w_repo_acceptmx_zj>("APP_021502");
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", Day2, "organ", "0001", "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "T92YS01", "T92TH01" }, Column(w.dw_report, "billid"));
+            Assert.Equal("测试牛奶", w.dw_report.GetItemString(1, "name"));
+            Assert.Equal(-2m, w.dw_report.GetItemDecimal(2, "amount"));
+        }
+
+        [Fact]
+        public void TransferReportShowsVerifiedBillsOfTheChosenKind()
+        {
+            w_repo_movebill w = Open<w_repo_movebill>("APP_021503");
+            w.radio_CheckedChanged(Radio("全部"), EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("busdate1", Day1, "busdate2", Day2, "id", "T92"), null, true));
+            Assert.Equal(new[] { "T92DB01", "T92PS01" }, Column(w.dw_report, "id"));
+            w.radio_CheckedChanged(Radio("商品调拨单"), EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("busdate1", Day1, "busdate2", Day2, "id", "T92", "name", "面包"), null, true));
+            Assert.Equal(new[] { "T92DB01" }, Column(w.dw_report, "id"));
+            Assert.Equal(6m, w.dw_report.GetItemDecimal(1, "amount"));
+        }
+
+        [Fact]
+        public void StockBalanceListsEachBatchAndTheCategoryWindowSumsByCategory()
+        {
+            w_acc_stock w = Open<w_acc_stock>("APP_021548");
+            Assert.True(w.ue_query(new xdic("organ", "0001", "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "T9201", "T9202", "T9203" }, Column(w.dw_report, "code"));
+            w_acc_stock sort = Open<w_acc_stock>("APP_021564");
+            Assert.True(sort.ue_query(new xdic("depart", "T92D"), null, true));
+            Assert.Equal(new[] { "01", "02" }, Column(sort.dw_report, "sort"));
+            Assert.Equal(5m, sort.dw_report.GetItemDecimal(1, "amount"));
+            Assert.Equal(2m, sort.dw_report.GetItemDecimal(1, "nums"));
+            Assert.Equal(-10m, sort.dw_report.GetItemDecimal(2, "sum_cost"));
+        }
+
+        [Fact]
+        public void ReceivingByGoodsNetsReturnsAgainstReceipts()
+        {
+            w_repo_accept w = Open<w_repo_accept>("APP_021551");
+            w.radio_CheckedChanged("商品汇总", EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", new DateTime(2001, 3, 5), "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "T9201", "T9202" }, Column(w.dw_report, "code"));
+            Assert.Equal(8m, w.dw_report.GetItemDecimal(1, "amount"));
+            Assert.Equal(3m, w.dw_report.GetItemDecimal(2, "amount"));
+        }
+
+        [Fact]
+        public void TransferredGoodsGroupByDepartmentsAndNarrowToTheBillKind()
+        {
+            w_repo_movecomm w = Open<w_repo_movecomm>("APP_021527");
+            w.radio_CheckedChanged(Radio("部门"), EventArgs.Empty);
+            w.radio_CheckedChanged(Radio("全部"), EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("busdate1", Day1, "busdate2", Day2, "import", "T92D"), null, true));
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal(9m, w.dw_report.GetItemDecimal(1, "amount"));
+            Assert.Equal(21m, w.dw_report.GetItemDecimal(1, "sum_cost"));
+            w.radio_CheckedChanged(Radio("部门+商品"), EventArgs.Empty);
+            w.radio_CheckedChanged(Radio("商品配送单"), EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("busdate1", Day1, "busdate2", Day2, "import", "T92D"), null, true));
+            Assert.Equal(new[] { "T9201" }, Column(w.dw_report, "code"));
+        }
+
+        [Fact]
+        public void AllDocumentsFilterByKindOnTheClientAndSumPerKind()
+        {
+            w_repo_billall w = Open<w_repo_billall>("APP_021510");
+            w.radio_CheckedChanged(Radio("调拨单"), EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("busdate1", Day1, "busdate2", Day2, "id", "T92"), null, true));
+            Assert.Equal(new[] { "T92DB01", "T92PS01" }, Column(w.dw_report, "id"));
+            w.radio_CheckedChanged(Radio("退货单"), EventArgs.Empty);
+            Assert.Equal(0, w.dw_report.RowCount);
+            w.radio_CheckedChanged(Radio("所有票据"), EventArgs.Empty);
+            w.radio_CheckedChanged(Radio("汇总"), EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("busdate1", Day1, "busdate2", Day2, "id", "T92"), null, true));
+            Assert.Equal(new[] { "商品调拨单", "商品配送单" }, Column(w.dw_report, "bill_type"));
+            Assert.Equal(3m, w.dw_report.GetItemDecimal(2, "amount"));
+        }
+    }
+}

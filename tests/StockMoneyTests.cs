@@ -1,0 +1,323 @@
+// Inventory, promotions, members, settlement, vouchers and online payment: the jobs of their windows and services on data each test puts in.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using g;
+using Jalmevik;
+using Jalmevik.Forest;
+using Jalmevik.Forest.Tiger;
+using Jalmevik.OnlinePay;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("Program")]
+    public class StockMoneyTests : IClassFixture<BillFixture>
+    {
+        public StockMoneyTests()
+        {
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+        }
+
+        static SQLDbConnection Db()
+        {
+            SQLDbConnection db = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            db.Open(string.Empty, "0001", string.Empty);
+            return db;
+        }
+
+        static List<xdic> Rules(params string[] rows)
+        {
+            return rows.Select(r => r.Split('|')).Select(c => new xdic("billtype", "进货单", "code", c[0], "FDC", c[1], "source", c[2], "type", c[3], "type1", "", "type2", "")).ToList();
+        }
+
+        [Fact]
+        public void AReceivingBillBecomesABalancedVoucherNamedAfterStoreAndSupplier()
+        {
+            SQLDbConnection db = Db();
+            Assert.True(db.ExecuteSQLTransaction(@"delete from account where billid like 'VM%'; delete from kd_voucher_log where billid like 'VM%'; delete from system_config where code='cAcc_Id'; delete from provider where code='VMP';
+                insert into system_config(corpid,code,message) values('100001','cAcc_Id','001'); insert into provider(corpid,code,name) values('100001','VMP','绿野食品');
+                insert into account(corpid,busdate,organ,resume,billid,code,provider,tax,sum_cost) values('100001','2026-11-05','0001','进货','VM1','C1','VMP',13,80),('100001','2026-11-05','0001','进货','VM1','C2','VMP',13,33.456);"), db.ErrorMessage);
+            n_voucher_make make = n_voucher_make.CreateObject("进货单") as n_voucher_make;
+            make.zg = db; make.is_corpid = "100001"; make.OrganCode = "0001"; make.Operator = "admin";
+            make.GetAccountSub("0001", "2026-11");
+            xdic res = make.StartMakeVoucher(new xdic("organ", "0001", "billinfo", "'VM1'", "resume", "进货", "billtype", "进货单",
+                "rule", Rules("1405|D|含税进价|门店", "2202|C|含税进价|往来单位"))) as xdic;
+
+            List<xdic> lines = res["Data"] as List<xdic>;
+            Assert.Equal(new[] { "1405:113.46:0.00:总店", "2202:0.00:113.46:绿野食品" },
+                lines.OrderBy(r => r.GetString("ccode")).Select(r => r.GetString("ccode") + ":" + r.GetDecimal("md").ToString("0.00") + ":" + r.GetDecimal("mc").ToString("0.00") + ":" + r.GetString("Fobjname1")));
+            Assert.Equal(new DateTime(2026, 11, 30), res.GetDateTime("busdate"));
+            Assert.Equal("1", db.GetString("select ismake from kd_voucher_log where billid='VM1'"));
+        }
+
+        [Fact]
+        public void AVoucherRuleWithoutItsCreditSideIsRefusedAsUnbalanced()
+        {
+            SQLDbConnection db = Db();
+            Assert.True(db.ExecuteSQLTransaction(@"delete from account where billid like 'VM%'; delete from system_config where code='cAcc_Id';
+                insert into account(corpid,busdate,organ,resume,billid,code,provider,tax,sum_cost) values('100001','2026-11-05','0001','进货','VM2','C1','P001',13,50);"), db.ErrorMessage);
+            n_voucher_make make = n_voucher_make.CreateObject("进货单") as n_voucher_make;
+            make.zg = db; make.is_corpid = "100001"; make.OrganCode = "0001";
+            make.GetAccountSub("0001", "2026-11");
+            Exception e = Assert.Throws<Exception>(() => make.StartMakeVoucher(new xdic("organ", "0001", "billinfo", "'VM2'", "resume", "进货", "billtype", "进货单", "rule", Rules("1405|D|含税进价|"))));
+            Assert.Equal("借贷不平,请联系系统支持!", e.Message);
+        }
+    
+        static string Host()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return "http://127.0.0.1:" + port;
+        }
+
+        [Fact]
+        public void VoucherSendTransfersTheTickedUnsentVouchersAndMarksThemSent()
+        {
+            string host = Host();
+            string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "用友U8C", "LogID", "u8", "LogPass", "pw", "parm", host, "PartnerID", "01", "openID", "0101", "AgentID", "admin") }), "k3y");
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from system_config where code in ('AppSecrect','FinanaceType'); delete from sys_token where corpid='100001' and organ='0001';
+                delete from kd_voucher_fath where id like 'VS%'; delete from kd_voucher_chi where id like 'VS%'; delete from kd_voucher_log where billid like 'VS%'; delete from kd_voucher_set_fath where id='VSET';
+                insert into kd_voucher_set_fath(corpid,id,billtype,verifier) values('100001','VSET','进货单','admin');
+                insert into system_config(corpid,code,message) values('100001','AppSecrect','k3y');
+                insert into sys_token(corpid,organ,type,parm) values('100001','0001','SYSTEM','" + parm + @"');
+                insert into kd_voucher_fath(corpid,id,bill_type,type,busdate,organ,verifier,remark) values('100001','VS1','记帐凭证','进货单','2026-11-30','0001','admin','IN-1'),
+                  ('100001','VS2','记帐凭证','进货单','2026-11-30','0001','admin','IN-2'),('100001','VS3','记帐凭证','进货单','2026-11-30','0001','admin','进货');
+                insert into kd_voucher_chi(id,inid,ccode,cdigest,md,mc) values('VS1',1,'1405','进货一',100,0),('VS1',2,'2202','进货一',0,100),('VS2',1,'1405','进货二',60,0),('VS2',2,'2202','进货二',0,60),('VS3',1,'1405','进货',9,0),('VS3',2,'2202','进货',0,9);
+                insert into kd_voucher_log(bill_type,billid,issend) values('进货单','VS3',1);"), Program.zg.ErrorMessage);
+            File.WriteAllText(NoName.ApplicationPath + "\\Finanace.ini", "[Main]\r\nMisType=用友U8C\r\nServer=127.0.0.1\r\n");
+            using (AccountingStub.AccountingServer server = new AccountingStub.AccountingServer(host + "/", "u8", "pw", "-"))
+            using (w_voucher_send w = new w_voucher_send())
+            {
+                w.Show();
+                Assert.True(w.ue_query(new xdic("busdate1", new DateTime(2026, 11, 1), "busdate2", new DateTime(2026, 11, 30)), null, true));
+                Assert.Equal(3, w.dw_report.RowCount);
+                Assert.Equal(1m, w.dw_report.GetItemDecimal(3, "ifsend"));
+                for (int i = 1; i <= 3; i++) w.dw_report.SetItem(i, "ifchoosed", i == 2 ? 0 : 1);
+                w.RightMenuClicked(new Button { Text = "开始传输" }, EventArgs.Empty);
+
+                Assert.Equal("IN-1", Assert.Single(server.Vouchers)["explanation"]);
+                Assert.Equal(new[] { 1m, 0m, 1m }, Enumerable.Range(1, 3).Select(i => w.dw_report.GetItemDecimal(i, "ifsend")));
+                Assert.Equal("1", Program.zg.GetString("select issend from kd_voucher_log where billid='VS1'"));
+                Assert.Equal("0", Program.zg.GetString("select count(*) from kd_voucher_log where billid='VS2'"));
+            }
+            Program.zg.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001';");
+        }
+    
+        [Fact]
+        public void OnlinePayReportDownloadsTheProviderStatementIntoTheOrdersAndShowsIt()
+        {
+            string host = Host(), order = "OP" + DateTime.Now.Ticks, now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            using (new PayProviderStub.PayServer(host + "/", new Dictionary<string, string> { { "<ACCESS_KEY_1>", "<SECRET_KEY_1>" } }))
+            {
+                // the till's payment, which the statement of the day then lists
+                n_onlinepay pay = n_onlinepay.GetInterFace("", "n_onlinepay_dlb");
+                pay.sys_config = new xdic("AppID", "C100001", "store_id", "S0001", "agentid", "<AGENT_NUM_1>", "ApiHost", host);
+                pay.OnlinePay(new xdic("Func", "createandpay", "order_sn", order, "cur_pay", "12.50", "ScanPayNo", "134567890123456789", "busdate", now));
+                new WebClient().UploadString(host + "/buyer/pay?order=" + order, string.Empty);
+
+                SQLDbConnection.ServiceSettings["AppSecrect"] = "k3y";
+                SQLDbConnection.ServiceSettings["哆啦宝门店"] = xjson.to_string(new xdic("AgentID", "S0001", "AppID", "C100001", "agentid", "<AGENT_NUM_1>", "ApiHost", host));
+                string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "哆啦宝") }), "k3y");
+                Assert.True(Program.zg.ExecuteSQLTransaction("delete from sys_token where type='SYSTEM' and organ like '0001%'; delete from order_sn where order_sn like 'OP%'; insert into sys_token(corpid,organ,type,parm) values('100001','0001OP','SYSTEM','" + parm + "');"), Program.zg.ErrorMessage);
+                Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
+                EventHandler ok = (o, e) => { Form q = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Text == "查询条件"); if (q != null) q.DialogResult = DialogResult.OK; };
+                Application.Idle += ok;
+                try
+                {
+                    using (w_repo_onlinepay w = new w_repo_onlinepay())
+                    {
+                        w.Show();
+                        w.RightMenuClicked("下载对帐单", EventArgs.Empty);
+                        Assert.Equal("12.50:1", Program.zg.GetString("select concat(sum_paid,':',status) from order_sn where order_sn='" + order + "'"));
+                        int row = w.dw_report.FindRow("order_sn='" + order + "'", 1, w.dw_report.RowCount);
+                        Assert.True(row > 0);
+                        Assert.Equal(12.5m, w.dw_report.GetItemDecimal(row, "sum_paid"));
+                    }
+                }
+                finally
+                {
+                    Application.Idle -= ok;
+                    Program.zg.ExecuteSQLTransaction("delete from sys_token where organ='0001OP';");
+                }
+            }
+        }
+    
+        static void Type(n_dwobject dw, int row, string column, string text)
+        {
+            dw.ScrollToRow(row);
+            dw.SetColumn(column);
+            dw.SetText(text);
+        }
+
+        [Fact]
+        public void StoreWideDiscountIsSavedVerifiedIntoThePromotionListAndReopened()
+        {
+            using (w_bill_shopagio w = new w_bill_shopagio())
+            {
+                w.Show();
+                Assert.True(w.ue_addtive());
+                string ls_id = w.is_billid;
+                Assert.StartsWith("01QC", ls_id);
+                Assert.Equal(DateTime.Today.AddDays(7), w.dw_1.GetItemDateTime(1, "enddate"));
+                w.dw_1.SetItem(1, "agio", 90);
+                Type(w.dw_2, 1, "code", "6900000090011");
+                Assert.Equal("T9001", w.dw_2.GetItemString(1, "code"));
+                Assert.Equal(90m, w.dw_2.GetItemDecimal(1, "agio"));
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal(Program.zg.GetString("select round(price*0.9,2) from commodity where code='T9001'"), Program.zg.GetString("select price from pop_info where id='" + ls_id + "' and code='T9001'"));
+
+                using (w_bill_shopagio w2 = new w_bill_shopagio())
+                {
+                    w2.Show();
+                    Assert.True(w2.ue_query(new xdic("id", ls_id), null, true));
+                    Assert.True(w2.ib_verify);
+                    Assert.Equal(90m, w2.dw_1.GetItemDecimal(1, "agio"));
+                    Assert.Equal(1, w2.dw_2.RowCount);
+                }
+            }
+        }
+
+        [Fact]
+        public void APromotionWithoutADiscountRateIsNotVerified()
+        {
+            using (w_bill_shopagio w = new w_bill_shopagio())
+            {
+                w.Show();
+                Assert.True(w.ue_addtive());
+                Assert.True(w.ue_save());
+                Assert.False(w.ue_verify());
+                Assert.False(w.ib_verify);
+                Assert.Equal(string.Empty, Program.zg.GetString("select verifier from adjust_fath where id='" + w.is_billid + "'"));
+            }
+        }
+    
+        [Fact]
+        public void StockCountSetsTheShelfStockToTheCountedQuantityOnVerifyAndReopens()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from cur_stock where code='T9001' and depart='000101'; insert into cur_stock(corpid,organ,depart,code,amount) values('100001','0001','000101','T9001',10);"), Program.zg.ErrorMessage);
+            using (w_bill_check w = new w_bill_check())
+            {
+                w.Show();
+                Assert.True(w.ue_addtive());
+                string ls_id = w.is_billid;
+                Assert.StartsWith("01PD", ls_id);
+                w.dw_1.SetItem(1, "busdate", DateTime.Today);
+                w.dw_1.SetItem(1, "organ", "0001");
+                w.dw_1.SetItem(1, "import", "000101");
+                Type(w.dw_2, 1, "code", "6900000090011");
+                Assert.Equal("T9001", w.dw_2.GetItemString(1, "code"));
+                w.dw_2.SetItem(1, "amount", 7);
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("7.000", Program.zg.GetString("select sum(amount) from cur_stock where organ='0001' and depart='000101' and code='T9001'"));
+
+                using (w_bill_check w2 = new w_bill_check())
+                {
+                    w2.Show();
+                    Assert.True(w2.ue_query(new xdic("id", ls_id), null, true));
+                    Assert.True(w2.ib_verify);
+                    Assert.Equal(10m, w2.dw_2.GetItemDecimal(1, "stock_amou"));
+                    Assert.Equal(7m, w2.dw_2.GetItemDecimal(1, "amount"));
+                }
+            }
+        }
+    
+        [Fact]
+        public void CardClassPointsPerCategoryBecomeThePointsRuleOnVerify()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from vip_integral_sort where type='GOLD';"), Program.zg.ErrorMessage);
+            using (w_bill_integral_sort w = new w_bill_integral_sort())
+            {
+                w.Show();
+                Assert.True(w.ue_addtive());
+                string ls_id = w.is_billid;
+                Assert.False(w.ue_verify());
+                w.dw_1.SetItem(1, "type", "GOLD");
+                Type(w.dw_2, 1, "code", "01");
+                w.dw_2.SetItem(1, "integral", 2);
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("2.00:" + ls_id, Program.zg.GetString("select concat(integral,':',billid) from vip_integral_sort where type='GOLD' and sort='01'"));
+            }
+        }
+    
+        [Fact]
+        public void SettlementReportShowsOnlyTheUnpaidSettlementsOfTheSupplierWhenAsked()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from balance_fath where id like 'RB%'; delete from pay_record where id like 'RB%';
+                insert into balance_fath(id,corpid,bill_type,organ,provider,busdate,sum_pay,verifier) values('RB1','100001','厂商结算单','0001','T902',curdate(),70,'admin'),('RB2','100001','厂商结算单','0001','T902',curdate(),50,'admin');
+                insert into pay_record(id,corpid,bill_type,provider,balaid,busdate,sum_paid) values('RBP2','100001','付款记录单','T902','RB2',curdate(),50);"), Program.zg.ErrorMessage);
+            using (w_repo_balance r = new w_repo_balance())
+            {
+                r.Show();
+                Assert.True(r.ue_query(new xdic("provider", "T902", "paystatu", "未付款"), null, true));
+                Assert.Equal("RB1", string.Join(",", Enumerable.Range(1, r.dw_report.RowCount).Select(i => r.dw_report.GetItemString(i, "id")).Where(id => id.StartsWith("RB"))));
+                Assert.True(r.ue_query(new xdic("provider", "T902", "paystatu", "已付款"), null, true));
+                Assert.Equal("RB2", string.Join(",", Enumerable.Range(1, r.dw_report.RowCount).Select(i => r.dw_report.GetItemString(i, "id")).Where(id => id.StartsWith("RB"))));
+            }
+        }
+    
+        [Fact]
+        public void TransferBillMovesTheStockFromTheSendingToTheReceivingDepartmentOnVerify()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from sys_depart where code='000102'; delete from cur_stock where code='T9001' and depart in ('000101','000102');
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','000102','日化部','0001','0001','S2');"), Program.zg.ErrorMessage);
+            Program.appconfig["w_bill_move"] = new xdic();
+            using (w_bill_move w = new w_bill_move())
+            {
+                w.Show();
+                Assert.True(w.ue_addtive());
+                string ls_id = w.is_billid;
+                Assert.StartsWith("01DB", ls_id);
+                w.dw_1.SetItem(1, "export", "000101");
+                Assert.False(w.ue_verify());
+                w.dw_1.SetItem(1, "import", "000102");
+                Type(w.dw_2, 1, "code", "6900000090011");
+                Assert.Equal("T9001", w.dw_2.GetItemString(1, "code"));
+                w.dw_2.SetItem(1, "amount", 3);
+                w.dw_2.SetItem(1, "costprice", 6);
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("000101:-3.000,000102:3.000", Program.zg.GetString("select group_concat(concat(depart,':',amount) order by depart) from cur_stock where code='T9001' and depart in ('000101','000102')"));
+                Assert.Equal("18.00", Program.zg.GetString("select sum_cost from account where billid='" + ls_id + "' and amount>0"));
+
+                using (w_bill_move w2 = new w_bill_move())
+                {
+                    w2.Show();
+                    Assert.True(w2.ue_query(new xdic("id", ls_id), null, true));
+                    Assert.True(w2.ib_verify);
+                    Assert.Equal(3m, w2.dw_2.GetItemDecimal(1, "amount"));
+                }
+            }
+        }
+            [Fact]
+        public void SupplierSettlementTakesTheTickedBalanceOfItsBillsOnVerify()
+        {
+            using (w_bill_balance w = new w_bill_balance())
+            {
+                w.Show();
+                Assert.True(w.ue_addtive());
+                string ls_id = w.is_billid;
+                Assert.StartsWith("01JS", ls_id);
+                w.dw_1.SetItem(1, "provider", "T902");
+                w.dw_1.SetItem(1, "organ", "0001");
+                w.dw_2.SetItem(1, "voucher", "R" + ls_id);
+                w.dw_2.SetItem(1, "occur_sum", 100);
+                w.dw_2.SetItem(1, "sum_paid", 30);
+                Type(w.dw_2, 1, "resu", "1");
+                Assert.Equal(70m, w.dw_2.GetItemDecimal(1, "reced_sum"));
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("70.00", Program.zg.GetString("select sum_pay from balance_fath where id='" + ls_id + "'"));
+            }
+        }
+    }
+}

@@ -1,0 +1,236 @@
+// Operators, rights and system settings behind the licence check (issue 19).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Windows.Forms.DataVisualization.Charting;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("Program")]
+    public class SystemTests : IClassFixture<StartPathFixture>
+    {
+        readonly string user;
+        public SystemTests(StartPathFixture f) => user = f.Code;
+
+        static w_basic_operator_pur Rights(string as_operator)
+        {
+            var w = new w_basic_operator_pur { as_operator = as_operator, TopLevel = false, dicMain = new List<g.xdic> { new g.xdic("code", "BM", "name", "部门权限", "type", "部门") } };
+            new wpfc_w_sheet().Controls.Add(w);
+            w.LoadOperatorPurInfo();
+            return w;
+        }
+
+        static void Move(w_basic_operator_pur w, TreeView from, string as_button)
+        {
+            from.SelectedNode = from.Nodes[0].Nodes[0];
+            typeof(w_basic_operator_pur).GetMethod(as_button, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { null, EventArgs.Empty });
+        }
+
+        [Fact]
+        public void OperatorDepartRightsAreSavedAndReadBack()
+        {
+            w_basic_operator_pur w = Rights(user);
+            Assert.Empty(w.TreeLeft.Nodes);
+            Move(w, w.TreeRight, "butRemove_Click");
+            Assert.True(w.IbChanged);
+            Assert.True(Program.zg.ExecuteSQLTransaction(w.GenarateUpdateSQL()), Program.zg.ErrorMessage);
+            Assert.Equal("禁用", Program.zg.GetString($"select state from operator_pur where operator='{user}' and type='部门' and subapp_id='000101'"));
+
+            // Read back: the department stands on the left, under its store; giving it back clears the row.
+            w = Rights(user);
+            Assert.Equal("[0001]总店", w.TreeLeft.Nodes.Cast<TreeNode>().Single().Text);
+            Assert.Equal("[000101]食品部", w.TreeLeft.Nodes[0].Nodes[0].Text);
+            Move(w, w.TreeLeft, "butAdd_Click");
+            Assert.Empty(w.TreeLeft.Nodes);
+            Assert.True(Program.zg.ExecuteSQLTransaction(w.GenarateUpdateSQL()));
+            Assert.Equal(string.Empty, Program.zg.GetString($"select state from operator_pur where operator='{user}' and type='部门'"));
+        }
+    
+        [Fact]
+        public void DayGraphDrawsTheSalesOfEachHourAgainstTheOtherDay()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from sell_waste_day where posid='TG01'; delete from sell_waste_all where posid='TG01'; delete from commodity where code='TG1';
+                insert into commodity(code,name) values('TG1','图表测试品');
+                insert into sell_waste_day(selldate,posid,receid,receipt,type,depart,code,sum_sell) values
+                  ('2026-05-06 09:10:00','TG01','1','1','单品销售','000101','TG1',30),('2026-05-06 09:40:00','TG01','1','2','单品销售','000101','TG1',10),('2026-05-06 10:05:00','TG01','1','3','单品销售','000101','TG1',8);
+                insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,sum_sell) values('2026-05-05 09:30:00','TG01','1','9','单品销售','000101','TG1',25);"), Program.zg.ErrorMessage);
+            using (w_graph_line_day w = new w_graph_line_day())
+            {
+                w.Show();
+                Assert.True(w.ue_query(new g.xdic("startdate", "2026-05-06", "enddate", "2026-05-05")));
+                Chart chart = w.panel1.Controls.OfType<Chart>().Single();
+                // Hour 9 is drawn at 10 (9-10 o'clock): two tickets of 40 against one of 25 the day before.
+                Assert.Equal(new[] { 2.0, 1.0 }, chart.Series[0].Points.Select(p => p.YValues[0]).ToArray());
+                Assert.Equal(new[] { 1.0, 0.0 }, chart.Series[1].Points.Select(p => p.YValues[0]).ToArray());
+                w.radio_CheckedChanged("销售额", EventArgs.Empty);
+                Assert.Equal(new[] { 40.0, 8.0 }, chart.Series[0].Points.Select(p => p.YValues[0]).ToArray());
+                Assert.StartsWith("销售日期:2026-05-06,销售合计:48", chart.Series[0].Name);
+                chart.Size = new System.Drawing.Size(400, 300);
+                using (var bmp = new System.Drawing.Bitmap(400, 300))
+                {
+                    chart.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, 400, 300));
+                    Assert.Contains(Enumerable.Range(0, 300).Select(y => bmp.GetPixel(200, y).ToArgb()), c => c != System.Drawing.Color.White.ToArgb());
+                }
+            }
+            Program.zg.ExecuteSQLTransaction("delete from sell_waste_day where posid='TG01'; delete from sell_waste_all where posid='TG01'; delete from commodity where code='TG1';");
+        }
+    
+        [Fact]
+        public void OperatorPurSavesAWindowRightThatTheUsersMenuThenOpens()
+        {
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            using (w_operator_pur w = new w_operator_pur())
+            {
+                w.Show();
+                w.dw_1_RowFocusChanged(w.dw_1, new Sybase.DataWindow.RowFocusChangedEventArgs(w.dw_1.FindRow($"code='{user}'", 1, w.dw_1.RowCount)));
+                int li_row = w.purinfo.dw_pur.FindRow("subapp_id='APP_190101'", 1, w.purinfo.dw_pur.RowCount);
+                Assert.Equal("禁用", w.purinfo.dw_pur.GetItemString(li_row, "state"));
+                w.purinfo.dw_pur.SetItem(li_row, "state", "正常");
+                Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+            }
+            using (w_operator_pur w = new w_operator_pur())
+            {
+                w.Show();
+                w.purinfo.LoadOperatorPur(user, "0001");
+                Assert.Equal("正常", w.purinfo.dw_pur.GetItemString(w.purinfo.dw_pur.FindRow("subapp_id='APP_190101'", 1, w.purinfo.dw_pur.RowCount), "state"));
+            }
+            Assert.True(Program.MaxLogin("100001", user, "1234", ref ls_err), ls_err);
+            Program.GetWebAppMenu();
+            Assert.Equal("w_operator_pur", Program.mList.Single(row => row.GetString("id") == "APP_190101" && row.GetString("state") == "正常").GetString("window"));
+            Assert.Contains(Program.mList, row => row.GetString("id") == "APP_19" && row.GetString("state") == "正常");
+        }
+    
+        [Fact]
+        public void SmartPurUploadsTheCloudRightsToTheVendorApiOfTheSettings()
+        {
+            string ls_ini = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(ls_ini, "[ServerInfo]\r\nApiHost=http://127.0.0.1:7301\r\n");
+            Program.Options = new Jalmevik.OptionCarry(ls_ini);
+            Assert.True(Program.zg.ExecuteSQLTransaction($"insert into operator_pur(appname,type,corpid,organ,operator,subapp_id,sub_name,state) values('Pangolin','权限','100001','0001','{user}','P01','销售日报','正常');"));
+            using (var server = new VendorApiStub.VendorApiServer("http://127.0.0.1:7301/"))
+            using (w_smart_pur w = new w_smart_pur())
+            {
+                w.Show();
+                w.RightMenuClicked(new ToolStripMenuItem("上传到云端"), EventArgs.Empty);
+                var post = server.Posts("SaveOperatorPur").Single();
+                Assert.Equal("Pangolin", post["appname"]);
+                Assert.Contains((object[])post["operator_pur"], row => (string)((Dictionary<string, object>)row)["operator"] == user);
+            }
+            Program.Options = null;
+        }
+    
+        [Fact]
+        public void OperatorLogShowsWhatOneOperatorDidInTheDays()
+        {
+            Program.appconfig = Program.appconfig ?? new g.xdic();
+            Assert.True(Program.zg.ExecuteSQLTransaction($@"insert into operator_log(corpid,oprtime,oprcode,oprname,oprinfo) values
+                ('100001','2026-04-02 10:00:00','{user}','收银员甲','删除单据 01XS1'),('100001','2026-04-03 11:00:00','{user}','收银员甲','修改售价 T1'),
+                ('100001','2026-04-09 11:00:00','{user}','收银员甲','修改售价 T2'),('100001','2026-04-03 12:00:00','admin','管理员','修改售价 T3');"));
+            using (w_operator_log w = new w_operator_log())
+            {
+                w.Show();
+                Assert.True(w.ue_query(new g.xdic("startdate", new DateTime(2026, 4, 1), "enddate", new DateTime(2026, 4, 5), "operator", user), null, true));
+                Assert.Equal(new[] { "删除单据 01XS1", "修改售价 T1" }, w.dw_report.ExportJson(1, w.dw_report.RowCount).Select(r => r.GetString("oprinfo")));
+                Assert.True(w.ue_query(new g.xdic("startdate", new DateTime(2026, 4, 1), "enddate", new DateTime(2026, 4, 10), "operator", user, "oprinfo", "售价"), null, true));
+                Assert.Equal(2, w.dw_report.RowCount);
+            }
+            Program.zg.ExecuteSQL($"delete from operator_log where oprtime between '2026-04-01' and '2026-04-10'");
+        }
+    
+        [Fact]
+        public void UpdateAsksTheUpdateHostOfTheSettingsAndFindsNoNewerPackage()
+        {
+            string ls_ini = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(ls_ini, "[ServerInfo]\r\nUpdateHost=127.0.0.1\r\n");
+            Program.Options = new Jalmevik.OptionCarry(ls_ini);
+            var listener = AppServer.Program.Start(new g.xdic("Port", 7299, "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", "files"));
+            System.IO.TextWriter lw_out = Console.Out;
+            System.IO.StringWriter lw_log = new System.IO.StringWriter();
+            Console.SetOut(lw_log);
+            try
+            {
+                w_update w = new w_update();
+                w.DownloadData();
+                Assert.True(w.IsCompleted);
+            }
+            finally
+            {
+                Console.SetOut(lw_out);
+                listener.Close();
+                Program.Options = null;
+            }
+            Assert.Contains("应用程序已经是最新!", lw_log.ToString());
+        }
+    
+        [Fact]
+        public void ShareGraphDrawsAPieOfTheSortsThroughTheSalesProcedure()
+        {
+            const string clean = "delete from sell_waste_day where posid='TZ01'; delete from commodity where code in ('TZ1','TZ2'); delete from comm_sort where code in ('T7','T8');";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into comm_sort(code,name) values('T7','饮料类'),('T8','日用类');
+                insert into commodity(code,name,sort,costprice) values('TZ1','测试汽水','T701',2),('TZ2','测试牙刷','T801',1);
+                insert into sell_waste_day(selldate,posid,receipt,type,depart,code,amount,sum_sell) values
+                  ('2026-05-08 09:00:00','TZ01','1','单品销售','000101','TZ1',3,9),('2026-05-08 09:00:00','TZ01','1','单品销售','000101','TZ2',1,3),('2026-05-08 10:00:00','TZ01','2','单品销售','000101','TZ1',1,3);"), Program.zg.ErrorMessage);
+            using (w_graph_sell_zb w = new w_graph_sell_zb())
+            {
+                w.Show();
+                Assert.True(w.ue_query(new g.xdic("startdate", "2026-05-08", "enddate", "2026-05-08", "organ", "0001", "item", "大类")));
+                Series pie = w.panel1.Controls.OfType<Chart>().Single().Series[0];
+                Assert.Equal(SeriesChartType.Pie, pie.ChartType);
+                Assert.Equal(new[] { "饮料类", "日用类" }, pie.Points.Select(p => p.AxisLabel).ToArray());
+                Assert.Equal(new[] { 12.0, 3.0 }, pie.Points.Select(p => p.YValues[0]).ToArray());
+                Assert.Equal(2, w.mydt.Rows.Count);
+                Assert.Equal(4m, decimal.Parse((string)w.mydt.Rows[0]["sum_ml"]));
+            }
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+    
+        static w_maxmis_config Config()
+        {
+            w_maxmis_config w = new w_maxmis_config();
+            w.Show();
+            w.LoadDataWindowData(null);
+            return w;
+        }
+
+        [Fact]
+        public void SystemSettingIsUploadedSavedAndReadBack()
+        {
+            string ls_ini = System.IO.Path.GetTempFileName(), ls_err = string.Empty;
+            System.IO.File.WriteAllText(ls_ini, "[ServerInfo]\r\nVendorHost=http://127.0.0.1:7302\r\n");
+            Program.Options = new Jalmevik.OptionCarry(ls_ini);
+            Program.zg.ExecuteSQL("delete from system_config where code='DataSplit'");
+            using (var server = new VendorApiStub.VendorApiServer("http://127.0.0.1:7302/"))
+            {
+                Assert.True(Program.MaxLogin("100001", user, "1234", ref ls_err), ls_err);
+                using (w_maxmis_config w = Config())
+                {
+                    w.dw_report.SetItem(1, "message", "2026-01-01");
+                    Assert.False(w.ue_save());
+                }
+                Assert.Empty(server.Posts("UploadSystemConfig"));
+                Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+                using (w_maxmis_config w = Config())
+                {
+                    Assert.Equal("数据参数", w.dw_report.GetItemString(1, "title"));
+                    w.dw_report.SetItem(1, "message", "2026-01-01");
+                    w.dw_report.SetItem(1, "status", 1);
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                }
+                Assert.Equal("DataSplit", ((Dictionary<string, object>)((object[])server.Posts("UploadSystemConfig").Single()["data"])[0])["code"]);
+            }
+            using (w_maxmis_config w = Config())
+            {
+                Assert.Equal("2026-01-01", w.dw_report.GetItemString(1, "message"));
+                Assert.Equal(1m, w.dw_report.GetItemDecimal(1, "status"));
+            }
+            Assert.Equal("1", Program.zg.GetString("select count(*) from system_config where code='DataSplit'"));
+            Program.zg.ExecuteSQL("delete from system_config where code='DataSplit'");
+            Program.Options = null;
+        }
+    }
+}
