@@ -20,18 +20,11 @@ namespace Jalmevik.Forest.Tiger
 
 		public w_basic_choose()
 		{
-			Button lb_ok = new Button { Text = "确定", Dock = DockStyle.Right, DialogResult = DialogResult.OK };
-			Button lb_cancel = new Button { Text = "取消", Dock = DockStyle.Right, DialogResult = DialogResult.Cancel };
-			Panel lp_button = new Panel { Dock = DockStyle.Bottom, Height = 30 };
-			lp_button.Controls.Add(lb_ok);
-			lp_button.Controls.Add(lb_cancel);
 			Text = "选择";
 			FormBorderStyle = FormBorderStyle.Sizable;
 			Size = new Size(600, 450);
-			AcceptButton = lb_ok;
-			CancelButton = lb_cancel;
 			Controls.Add(dw_1);
-			Controls.Add(lp_button);
+			AddOkCancelButtons();
 		}
 
 		protected override void OnLoad(EventArgs e)

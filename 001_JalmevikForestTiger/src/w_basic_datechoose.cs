@@ -13,17 +13,10 @@ namespace Jalmevik.Forest.Tiger
 
 		public w_basic_datechoose()
 		{
-			Button lb_ok = new Button { Text = "确定", Dock = DockStyle.Right, DialogResult = DialogResult.OK };
-			Button lb_cancel = new Button { Text = "取消", Dock = DockStyle.Right, DialogResult = DialogResult.Cancel };
-			Panel lp_button = new Panel { Dock = DockStyle.Bottom, Height = 30 };
-			lp_button.Controls.Add(lb_ok);
-			lp_button.Controls.Add(lb_cancel);
 			Text = "选择日期";
 			Size = new Size(420, 300);
-			AcceptButton = lb_ok;
-			CancelButton = lb_cancel;
 			Controls.Add(days);
-			Controls.Add(lp_button);
+			AddOkCancelButtons();
 		}
 
 		/// <summary>The ChooseType of the Tag: "日期" offers 1..31, otherwise the weekdays; the days of its data are ticked.</summary>

@@ -18,6 +18,19 @@ namespace Jalmevik.Forest.Tiger
 
 		public List<n_dwobject> dwctrls = new List<n_dwobject>();
 
+		/// <summary>The 确定/取消 buttons along the bottom, added after the dialog's body.</summary>
+		protected void AddOkCancelButtons()
+		{
+			Button lb_ok = new Button { Text = "确定", Dock = DockStyle.Right, DialogResult = DialogResult.OK };
+			Button lb_cancel = new Button { Text = "取消", Dock = DockStyle.Right, DialogResult = DialogResult.Cancel };
+			Panel lp_button = new Panel { Dock = DockStyle.Bottom, Height = 30 };
+			lp_button.Controls.Add(lb_ok);
+			lp_button.Controls.Add(lb_cancel);
+			AcceptButton = lb_ok;
+			CancelButton = lb_cancel;
+			Controls.Add(lp_button);
+		}
+
 		/// <summary>Fills the drop-down children of the dialog's grids (as_reset "yes": again).</summary>
 		public virtual void DataWindowChildLoadInfo(IForestConnection zg1, object dwo = null, string as_column = "", string as_type = "", string as_redraw = "YES", string as_reset = "no")
 		{
