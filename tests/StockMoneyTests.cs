@@ -21,6 +21,7 @@ namespace Tests
         public StockMoneyTests()
         {
             Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Program.SetAppliationPath();
         }
 
         static SQLDbConnection Db()
