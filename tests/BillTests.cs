@@ -1,6 +1,8 @@
-// The bill and master-data bases behind the licence check: a price-change bill created, saved, verified and reopened; a supplier added and edited.
+// The bill and master-data bases behind the licence check: a price-change bill created, saved, verified and reopened; a new-commodity bill verified into commodities; suppliers, contracts and pack commodities added and edited; fees made.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
 using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
@@ -29,8 +31,18 @@ namespace Tests
         }
     }
 
-    public class BillTests : IClassFixture<BillFixture>
+    [Collection("Program")]
+    public class BillTests : IClassFixture<BillFixture>, IDisposable
     {
+        const string Clean = @"delete from commodity where name like 'T98%'; delete from comm_barcode where barcode like '698%'; delete from commodity_req_chi where name like 'T98%';
+            delete from commodity_req_fath where provider='T981'; delete from fee_chi where provider='T981'; delete from fee_fath where provider='T981'; delete from code_list where class='55' and code='0992';
+            delete from code_list where class='SX' and code='T98TG'; delete from sell_waste_all where code like 'T98%'; delete from commodity_chi where id like 'T98%';
+            delete from contract_organ where id in (select id from contract where provider='T981'); delete from contract where provider='T981';";
+
+        public BillTests() => Assert.True(Program.zg.ExecuteSQLTransaction(Clean), Program.zg.ErrorMessage);
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+
         /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
         static T Open<T>(string as_module) where T : wpfc_w_sheet
         {
@@ -103,6 +115,140 @@ namespace Tests
             Assert.True(w.ue_save());
             Assert.Equal("测试供应商二", Program.zg.GetString("select name from provider where code='T901'"));
             w.Close();
+        }
+
+        [Fact]
+        public void CommodityBillIsCreatedSavedAndVerifiedIntoCommodities()
+        {
+            w_bill_commodity w = Open<w_bill_commodity>("APP_130119");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Assert.StartsWith("01JD", ls_id);
+            w.dw_1.SetItem(1, "provider", "T981");
+            w.dw_2.SetItem(1, "main_barcode", "6980000000011");
+            w.dw_2.SetItem(1, "name", "T98测试酱油");
+            w.dw_2.SetItem(1, "costprice", 8m);
+            Type(w.dw_2, 1, "price", "10");
+            Assert.Equal(20m, Math.Round(w.dw_2.GetItemDecimal(1, "mlv")));
+            Assert.Equal(10m, w.dw_2.GetItemDecimal(1, "memprice"));
+            Type(w.dw_2, 1, "mlv", "50");
+            Assert.Equal(16m, w.dw_2.GetItemDecimal(1, "price"));
+            Type(w.dw_2, 1, "mlv", "100");
+            Assert.Equal(16m, w.dw_2.GetItemDecimal(1, "price"));
+            Assert.True(w.ue_save());
+            Assert.Equal("T98测试酱油", Program.zg.GetString("select name from commodity_req_chi where id='" + ls_id + "'"));
+
+            Assert.True(w.ue_verify());
+            Assert.True(w.ib_verify);
+            string ls_code = Program.zg.GetString("select code from commodity_req_chi where id='" + ls_id + "'");
+            Assert.Equal("新增", Program.zg.GetString("select state from commodity_req_chi where id='" + ls_id + "'"));
+            Assert.Equal("16.00|T981", Program.zg.GetString("select concat(price,'|',provider) from commodity where code='" + ls_code + "' and main_barcode='6980000000011'"));
+            Assert.Equal(ls_code, Program.zg.GetString("select code from comm_barcode where barcode='6980000000011'"));
+            Assert.False(w.ue_verify());
+            w.Close();
+        }
+    
+        [Fact]
+        public void NewCommodityFeesAreBilledOnceToTheirSupplier()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into commodity(code,name,provider,recdate) values('T9801','T98甲','T981',now()),('T9802','T98乙','T981',now());
+                insert into code_list(corpid,class,code,name,option1) values('100001','55','0992','新品建档费',50);"), Program.zg.ErrorMessage);
+            w_commodity_fee_make w = Open<w_commodity_fee_make>("APP_140120");
+            Assert.True(w.ue_query(new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today), null, true));
+            int li_row = w.dw_report.FindRow("provider='T981'", 1, w.dw_report.RowCount);
+            Assert.Equal(100m, w.dw_report.GetItemDecimal(li_row, "money"));
+            w.RightMenuClicked(new System.Windows.Forms.Button { Tag = "货款冲抵" }, EventArgs.Empty);
+            Assert.Equal("货款冲抵|0992|100.00", Program.zg.GetString("select concat(f.type,'|',c.feecode,'|',c.money) from fee_fath f,fee_chi c where f.id=c.id and f.provider='T981' and f.verifier<>''"));
+            Assert.Equal(0, w.ue_make_fee("现金收取"));
+            Assert.Equal("1", Program.zg.GetString("select count(*) from fee_fath where provider='T981'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void PaymentFeesOfTheCheckedTypesAreBilled()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into commodity(code,name,provider) values('T9801','T98甲','T981');
+                insert into code_list(corpid,class,code,name,option1) values('100001','SX','T98TG','团购',5);
+                insert into sell_waste_all(selldate,payment,code,sum_sell) values(now(),'团购','T9801',200),(now(),'代金券','T9801',80);"), Program.zg.ErrorMessage);
+            w_otherpay_fee_make w = Open<w_otherpay_fee_make>("APP_140121");
+            Assert.Equal("团购", w.is_payment);
+            w.dw_4.SetItem(1, "startdate", DateTime.Today);
+            w.dw_4.SetItem(1, "enddate", DateTime.Today);
+            Assert.True(w.ue_query());
+            Assert.Equal(10m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("provider='T981'", 1, w.dw_report.RowCount), "money"));
+            Assert.Equal(1, w.ue_make_fee("现金收取"));
+            Assert.Equal("现金收取|T98TG|10.00", Program.zg.GetString("select concat(f.type,'|',c.feecode,'|',c.money) from fee_fath f,fee_chi c where f.id=c.id and f.provider='T981'"));
+            w.Close();
+        }
+    
+        [Fact]
+        public void PackCommodityIsAddedWithItsComponentAndEdited()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into commodity(code,name,nature,provider,price,costprice) values('T9801','T98单瓶','单品','T981',2.5,2);"), Program.zg.ErrorMessage);
+            w_datum_commodity_piece w = Open<w_datum_commodity_piece>("APP_130103");
+            Assert.True(w.ue_addtive());
+            int li_row = w.dw_1.il_CurrentRow;
+            Type(w.dw_1, li_row, "code", "T9810");
+            Type(w.dw_1, li_row, "name", "T98整箱");
+            w.dw_3.InsertRow(0);
+            Type(w.dw_3, 1, "code", "T9801");
+            Assert.Equal("T981", w.dw_1.GetItemString(li_row, "provider"));
+            Type(w.dw_3, 1, "amount", "12");
+            Assert.Equal(30m, w.dw_1.GetItemDecimal(li_row, "price"));
+            Type(w.dw_1, li_row, "price", "28");
+            Assert.Equal(28m, w.dw_1.GetItemDecimal(li_row, "memprice"));
+            Assert.True(w.ue_save());
+            Assert.Equal("T98整箱|28.00", Program.zg.GetString("select concat(name,'|',price) from commodity where code='T9810'"));
+            Assert.Equal("12.000", Program.zg.GetString("select amount from commodity_chi where id='T9810' and code='T9801'"));
+
+            w.Close();
+
+            w = Open<w_datum_commodity_piece>("APP_130103");
+            Assert.True(w.ue_query(new g.xdic("code", "T9810"), null, true));
+            Assert.Equal(12m, w.dw_3.GetItemDecimal(1, "amount"));
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "T98整箱二");
+            Assert.True(w.ue_save());
+            Assert.Equal("T98整箱二", Program.zg.GetString("select name from commodity where code='T9810'"));
+            w.Close();
+        }
+    
+        [Fact]
+        public void ContractIsAddedForEveryStoreAndEdited()
+        {
+            w_datum_contract_jy w = Open<w_datum_contract_jy>("APP_140102");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Assert.StartsWith("HTJY", ls_id);
+            Assert.Equal(Program.zg.GetString("select count(*) from sys_organ where state='正常'"), w.dw_3.RowCount.ToString());
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T981");
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "enddate", new DateTime(2030, 12, 31));
+            Assert.True(w.ue_save());
+            Assert.Equal("T981|2030-12-31", Program.zg.GetString("select concat(provider,'|',enddate) from contract where id='" + ls_id + "'"));
+            Assert.Equal("2099-12-31", Program.zg.GetString("select enddate from contract_organ where id='" + ls_id + "' and organ='0001'"));
+            w.Close();
+
+            w = Open<w_datum_contract_jy>("APP_140102");
+            Assert.True(w.ue_query(new g.xdic("id", ls_id), null, true));
+            Assert.Equal("0001", w.dw_3.GetItemString(1, "organ"));
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "remark", "改签");
+            Assert.True(w.ue_save());
+            Assert.Equal("改签", Program.zg.GetString("select remark from contract where id='" + ls_id + "'"));
+            w.Close();
+        }
+    
+        [Fact]
+        public void EnterpriseHomeScreenOpensTheWindowOfATile()
+        {
+            Program.GetWebAppMenu();
+            w_main_chrome frame = new w_main_chrome();
+            w_enter_main1 home = new w_enter_main1();
+            home.Show();
+            home.MdiParent = frame;
+            Button tile = home.pnl_menu.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<Button>()).First(b => b.Text == "商品建档申请单");
+            Assert.Equal(new System.Drawing.Size(120, home.SW < 1920 ? 88 : 82), tile.Size);
+            typeof(Button).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(tile, new object[] { EventArgs.Empty });
+            Assert.Single(frame.browserContainer1.TabForms.OfType<w_bill_commodity>());
+            frame.Dispose();
         }
     }
 }

@@ -222,5 +222,69 @@ namespace Tests
             Assert.Equal(new[] { "商品调拨单", "商品配送单" }, Column(w.dw_report, "bill_type"));
             Assert.Equal(3m, w.dw_report.GetItemDecimal(2, "amount"));
         }
+
+
+        [Fact]
+        public void GoodsSummaryOfSalesAddsUpEachGoodsOverDaysAndDepartments()
+        {
+            w_repo_sellcomm w = Open<w_repo_sellcomm>("APP_021426");
+            w.radio_CheckedChanged(Radio("商品汇总"), EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", Day2, "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "T9201", "T9202", "T9203" }, Column(w.dw_report, "code"));
+            Assert.Equal(string.Empty, w.dw_report.GetItemString(1, "depart"));
+            Assert.Equal(30m, w.dw_report.GetItemDecimal(1, "sellmoney"));
+            Assert.Equal(12m, w.dw_report.GetItemDecimal(1, "profit"));
+        }
+
+        [Fact]
+        public void SupplierStockMovementSumsThePeriodPerSupplierAndType()
+        {
+            w_acc_provider_jxc w = Open<w_acc_provider_jxc>("APP_021546");
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", new DateTime(2001, 3, 5), "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "T921" }, Column(w.dw_report, "item"));
+            Assert.Equal(13m, w.dw_report.GetItemDecimal(1, "sum_gj"));
+            Assert.Equal(-6m, w.dw_report.GetItemDecimal(1, "sum_th1"));
+            Assert.Equal(20m, w.dw_report.GetItemDecimal(1, "sum_xs2"));
+            Assert.Equal(6m, w.dw_report.GetItemDecimal(1, "sum_dr"));
+        }
+
+        [Fact]
+        public void DepartmentSalesGroupOnTheDepartmentAndAverageOverTheDays()
+        {
+            w_repo_depart_sale w = Open<w_repo_depart_sale>("APP_021448");
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", new DateTime(2001, 4, 30), "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "T92D" }, Column(w.dw_report, "depart"));
+            Assert.Equal(4m, w.dw_report.GetItemDecimal(1, "amount"));
+            Assert.Equal(20m, w.dw_report.GetItemDecimal(1, "sum_price"));
+            Assert.Equal(2m, w.dw_report.GetItemDecimal(1, "nums"));
+            Assert.Equal(Math.Round(20m / 61, 3), w.dw_report.GetItemDecimal(1, "sum_day"));
+        }
+
+        [Fact]
+        public void GoodsMovementsListEachDayOrThePeriodAndRefuseMoreThanAMonth()
+        {
+            w_repo_commchi w = Open<w_repo_commchi>("APP_021516");
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", new DateTime(2001, 3, 5), "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "T9201", "T9201", "T9201", "T9202", "T9202" }, Column(w.dw_report, "code"));
+            Assert.Equal(new[] { 10m, -2m, 4m, 6m, 3m }, Enumerable.Range(1, 5).Select(i => w.dw_report.GetItemDecimal(i, "amount")));
+            w.radio_CheckedChanged("汇总", EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", new DateTime(2001, 3, 31), "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "T9201", "T9201", "T9201", "T9202", "T9202" }, Column(w.dw_report, "code"));
+            Assert.Null(w.dw_report.GetItemString(1, "busdate"));
+            Assert.False(w.ue_query(new xdic("startdate", Day1, "enddate", new DateTime(2001, 4, 30), "depart", "T92D"), null, true));
+        }
+
+        [Fact]
+        public void PurchaseSaleStockCarriesTheStockBeforeTheStartIntoTheEndStock()
+        {
+            w_acc_commjxc_jb w = Open<w_acc_commjxc_jb>("APP_021505");
+            Assert.True(w.ue_query(new xdic("startdate", Day2, "enddate", new DateTime(2001, 3, 5), "depart", "T92D"), null, true));
+            Assert.Equal(new[] { "T9201", "T9202" }, Column(w.dw_report, "code"));
+            Assert.Equal(10m, w.dw_report.GetItemDecimal(1, "amount_qc"));
+            Assert.Equal(4m, w.dw_report.GetItemDecimal(1, "amount_qm"));
+            Assert.Equal(12m, w.dw_report.GetItemDecimal(1, "cost_qm"));
+            Assert.Equal(3m, w.dw_report.GetItemDecimal(2, "amount_jh"));
+            Assert.Equal(9m, w.dw_report.GetItemDecimal(2, "amount_qm"));
+        }
     }
 }

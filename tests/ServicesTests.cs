@@ -1,10 +1,11 @@
-// Online payment, accounting vouchers and mail through the project's own service classes, against the stand-ins on 127.0.0.1.
+// Online payment, accounting vouchers, mail and the vendor-host windows through the project's own code, against the stand-ins on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Windows.Forms;
 using g;
 using Jalmevik;
 using Jalmevik.Forest;
@@ -77,6 +78,36 @@ namespace Tests
         }
 
         [Fact]
+        public void JdPaymentGoesThroughTheDuolabaoApiWithItsOwnAgentKeys()
+        {
+            string host = Host(), order = "J" + DateTime.Now.Ticks;
+            using (new PayProviderStub.PayServer(host + "/", new Dictionary<string, string> { { "YOUR_ACCESS_KEY", "YOUR_SECRET_KEY" } }))
+            {
+                n_onlinepay pay = n_onlinepay.GetInterFace("", "n_onlinepay_jd");
+                pay.sys_config = new xdic("AppID", "C100001", "store_id", "S0001", "ApiHost", host);
+                Assert.Equal("WAIT", (pay.OnlinePay(new xdic("Func", "createandpay", "order_sn", order, "cur_pay", "3.00", "ScanPayNo", "134567890123456780", "busdate", now)) as xdic)["retcode"]);
+                new WebClient().UploadString(host + "/buyer/pay?order=" + order, string.Empty);
+                Assert.Equal("OK", (pay.GetOnlinePayResult(new xdic("billid", order, "busdate", now)) as xdic)["retcode"]);
+            }
+        }
+
+        [Fact]
+        public void TheTillsTextRequestPaysAndQueriesThroughTheProvidersOwnCalls()
+        {
+            string host = Host(), order = "X" + DateTime.Now.Ticks % 10000000000;
+            using (new PayProviderStub.PayServer(host + "/", new Dictionary<string, string> { { "<ACCESS_KEY_1>", "<SECRET_KEY_1>" } }))
+            {
+                n_onlinepay pay = n_onlinepay.GetInterFace("", "n_onlinepay_dlb");
+                pay.sys_config = new xdic("AppID", "C100001", "store_id", "S0001", "agentid", "<AGENT_NUM_1>", "ApiHost", host);
+                string ls_out = pay.ExecFunction("Func:createandpay\norder_sn:" + order + "\ncur_pay:2.00\nScanPayNo:134567890123456781");
+                Assert.StartsWith("WAIT\n", ls_out);
+                Assert.Contains("PayMent:微信", ls_out);
+                new WebClient().UploadString(host + "/buyer/pay?order=" + order, string.Empty);
+                Assert.StartsWith("OK\n", pay.ExecFunction("Func:query\norder_sn:" + order));
+            }
+        }
+
+        [Fact]
         public void U8CloudGetsTheBalancedVoucherAndAnUnbalancedOneStopsTheBatch()
         {
             string host = Host();
@@ -102,6 +133,68 @@ namespace Tests
                 var details = Assert.Single(server.Vouchers)["details"] as object[];
                 Assert.Equal("73", (((details[1] as Dictionary<string, object>)["ass"] as object[])[0] as Dictionary<string, object>)["checktypecode"]);
             }
+            db.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';");
+        }
+
+        [Fact]
+        public void JingdouyunGetsTheVoucherEntriesWithDebitAndCreditSides()
+        {
+            string host = Host(), ini = Path.Combine(Path.GetTempPath(), "Finanace_jdy.ini");
+            File.WriteAllText(ini, "[Main]\r\nMisType=金蝶精斗云\r\nApiHost=" + host + "\r\n");
+            SQLDbConnection db = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            db.Open(string.Empty, "0001", string.Empty);
+            string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "用友U8C", "LogID", "u8", "LogPass", "pw") }), "k3y");
+            Assert.True(db.ExecuteSQLTransaction(@"delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';
+                insert into system_config(corpid,code,message) values('100001','AppSecrect','k3y');
+                insert into sys_token(corpid,organ,type,parm) values('100001','0001','SYSTEM','" + parm + @"');
+                insert into kd_voucher_chi(id,inid,ccode,cdigest,md,mc,Fclsname1,Fobjid1) values('TV4',1,'1405','进货',80,0,'',''),('TV4',2,'2202','进货',0,80,'供应商','P001');"), db.ErrorMessage);
+            Directory.CreateDirectory(NoName.ApplicationPath + "\\temp");
+            using (AccountingStub.AccountingServer server = new AccountingStub.AccountingServer(host + "/", "-", "-", string.Empty))
+            {
+                n_voucher_send mis = n_voucher_send.GetInstance("金蝶精斗云", ini);
+                mis.sqlca = db;
+                mis.config = new xdic("corpid", "100001", "organ", "0001");
+                mis.init();
+                List<xdic> list = new List<xdic> { new xdic("id", "TV4", "busdate", now) };
+                mis.SendVoucher(list);
+                Assert.False(list[0].ContainsKey("ReturnCode"));
+                object[] entries = Assert.Single(server.Vouchers)["entries"] as object[];
+                Assert.Equal(new object[] { 1, -1 }, entries.Select(e => (e as Dictionary<string, object>)["dc"]).ToArray());
+                Assert.Equal("bd_supplier", (((entries[1] as Dictionary<string, object>)["assist"] as object[])[0] as Dictionary<string, object>)["type"]);
+            }
+            db.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';");
+        }
+
+        [Fact]
+        public void KisCloudTakesTheVoucherAtTheGatewayOfTheAccountWithTheCachedLogin()
+        {
+            string host = Host(), ini = Path.Combine(Path.GetTempPath(), "Finanace_kis.ini"), cache = NoName.ApplicationPath + "\\temp\\jdkis.json";
+            File.WriteAllText(ini, "[Main]\r\nMisType=金蝶KIS\r\nApiHost=" + host + "\r\n");
+            Directory.CreateDirectory(NoName.ApplicationPath + "\\temp");
+            // the session of an earlier SMS login; cp puts it in the lower-case temp too, where MONO_IOMAP's File.Exists looks when both temp and Temp exist
+            string ls_session = Path.GetTempFileName();
+            File.WriteAllText(ls_session, xjson.to_string(new xdic("data", new xdic("access_token", "kt", "session_id", "S1", "session_secret", "X1", "expiredate", DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"), "session_id_expire_date", DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss")))));
+            File.Copy(ls_session, cache, true);
+            System.Diagnostics.Process.Start("cp", ls_session + " " + NoName.ApplicationPath + "/temp/jdkis.json").WaitForExit();
+            SQLDbConnection db = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            db.Open(string.Empty, "0001", string.Empty);
+            string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "金蝶KIS", "logid", "13800000000", "appid", "C1", "secretkey", "K1", "OpenID", "AIS1") }), "k3y");
+            Assert.True(db.ExecuteSQLTransaction(@"delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';
+                insert into system_config(corpid,code,message) values('100001','AppSecrect','k3y');
+                insert into sys_token(corpid,organ,type,parm) values('100001','0001','SYSTEM','" + parm + @"');
+                insert into kd_voucher_chi(id,inid,ccode,cdigest,md,mc) values('TV5',1,'1405','进货',30,0),('TV5',2,'2202','进货',0,30);"), db.ErrorMessage);
+            using (AccountingStub.AccountingServer server = new AccountingStub.AccountingServer(host + "/", "-", "-", "kt"))
+            {
+                n_voucher_send mis = n_voucher_send.GetInstance("金蝶KIS", ini);
+                mis.sqlca = db;
+                mis.config = new xdic("corpid", "100001", "organ", "0001");
+                mis.init();
+                mis.SendVoucher(new List<xdic> { new xdic("id", "TV5", "busdate", now) });
+                object[] entries = Assert.Single(server.Vouchers)["Entries"] as object[];
+                Assert.Equal(new object[] { 1, 0 }, entries.Select(e => (e as Dictionary<string, object>)["FDC"]).ToArray());
+            }
+            File.Delete(cache);
+            File.Delete(NoName.ApplicationPath + "/temp/jdkis.json");
             db.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';");
         }
 
@@ -142,6 +235,152 @@ namespace Tests
                 Assert.False(mail.Send());
                 Assert.Single(smtp.Messages);
             }
+        }
+    }
+    [Collection("Program")]
+    public class ServicesWindowTests : IClassFixture<StartPathFixture>
+    {
+        public ServicesWindowTests(StartPathFixture f) { }
+
+        // the [ServerInfo] host points at a vendor API stand-in on a free port; the company's signing secret is in the settings read
+        static VendorApiStub.VendorApiServer Vendor(string as_key)
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            string host = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            string ls_ini = Path.GetTempFileName();
+            File.WriteAllText(ls_ini, "[ServerInfo]\r\n" + as_key + "=" + host + "\r\n");
+            Program.Options = new OptionCarry(ls_ini);
+            Program.ApplicationConfig = null;
+            Program.GetSystemConfig("AppSecrect", "message");
+            Program.ApplicationConfig["appsecrect"] = new xdic("code", "AppSecrect", "message", "k3y");
+            Program.SYS.corpid = Program.zg.CorpID;
+            return new VendorApiStub.VendorApiServer(host + "/");
+        }
+
+        static void Done()
+        {
+            Program.ApplicationConfig = null;
+            Program.Options = null;
+        }
+
+        [Fact]
+        public void PayTokensAreRegisteredAtTheServiceHostAndReadBackForTheCompany()
+        {
+            try
+            {
+                using (VendorApiStub.VendorApiServer server = Vendor("ServiceHost"))
+                using (w_sys_token_set w = new w_sys_token_set())
+                {
+                    w.Show();
+                    w.dw_report.Reset();
+                    w.dw_report.ImportJson(new List<xdic> { new xdic("corpid", "100001", "organ", "0001", "type", "哆啦宝", "parm", "T9PARM") });
+                    Assert.True(w.ue_save());
+                    Assert.NotNull(Assert.Single(server.Posts("RegisterPay"))["sign"]);
+                    w.dw_report.Reset();
+                    w.QuickBox.Text = "100001";
+                    w.QuickBox_EditChanged(null, null);
+                    Assert.Equal(1, w.dw_report.RowCount);
+                    Assert.Equal("T9PARM", w.dw_report.GetItemString(1, "parm"));
+                }
+            }
+            finally { Done(); }
+        }
+
+        [Fact]
+        public void ServiceFeeNoticesOfTheTickedRowsAreTextedAndEachRowShowsItsAnswer()
+        {
+            try
+            {
+                using (VendorApiStub.VendorApiServer server = Vendor("SmsHost"))
+                using (w_ServiceFee_sms w = new w_ServiceFee_sms())
+                {
+                    w.Show();
+                    w.dw_report.Reset();
+                    w.dw_report.ImportJson(new List<xdic> { new xdic("ifchoosed", 1, "provider", "100001", "mobile", "13800000001", "content", "服务费通知"),
+                        new xdic("ifchoosed", 1, "provider", "100001", "mobile", "12345", "content", "服务费通知"), new xdic("ifchoosed", 0, "provider", "100002", "mobile", "13800000002") });
+                    w.RightMenuClicked(new Button { Text = "立即发送" }, EventArgs.Empty);
+                    Assert.Equal(2, (Assert.Single(server.Posts("SendSMS"))["list"] as object[]).Length);
+                    Assert.Equal("发送成功", w.dw_report.GetItemString(1, "sstate"));
+                    Assert.Equal("手机号错误", w.dw_report.GetItemString(2, "sstate"));
+                    Assert.Equal(new[] { 0m, 0m, 0m }, Enumerable.Range(1, 3).Select(i => w.dw_report.GetItemDecimal(i, "ifchoosed")));
+                }
+            }
+            finally { Done(); }
+        }
+            [Fact]
+        public void HelpPageOpensOnThePortalAndTheHelpFileComesFromTheSupportHost()
+        {
+            string ls_files = Path.Combine(Path.GetTempPath(), "T9help"), ls_ini = Path.GetTempFileName();
+            Directory.CreateDirectory(Path.Combine(ls_files, "HelpFiles"));
+            File.WriteAllText(Path.Combine(ls_files, "HelpFiles", "T9进货单.doc"), "进货单的帮助");
+            File.Delete(NoName.ApplicationPath + "\\HelpFiles\\T9进货单.doc");
+            Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
+            File.WriteAllText(ls_ini, "[ServerInfo]\r\nPortalHost=http://127.0.0.1:7320\r\nSupportHost=127.0.0.1\r\n");
+            Program.Options = new OptionCarry(ls_ini);
+            var listener = AppServer.Program.Start(new xdic("Port", 7299, "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", ls_files));
+            try
+            {
+                using (w_sys_help w = new w_sys_help { Tag = new xdic("WindowName", "w_bill_reced", "FormTitle", "进货单") })
+                {
+                    w.Show();
+                    Assert.Equal("http://127.0.0.1:7320/go/help?Appname=maxmis&WindowName=w_bill_reced&FormTitle=进货单", w.Browser.Text);
+                    Assert.Equal("T9进货单.doc", w.OpenWordFile(xjson.to_string(new xdic("fname", "T9进货单", "md5", "-"))));
+                }
+                using (w_basic_word doc = Application.OpenForms.OfType<w_basic_word>().Last())
+                    Assert.Equal("进货单的帮助", doc.rtb_doc.Text);
+            }
+            finally
+            {
+                listener.Close();
+                Program.Options = null;
+            }
+        }
+
+        [Fact]
+        public void BackupLogListsTheBackupsAndRemoteBackupIsRefusedOnTheServerItself()
+        {
+            string ls_ini = Path.GetTempFileName();
+            File.WriteAllText(ls_ini, "[0001]\r\nServer=127.0.0.1\r\n");
+            Program.Options = new OptionCarry(ls_ini);
+            Program.zg.ExecuteSQLTransaction("delete from unpointx.sys_backup where appname='T9BK'; insert into unpointx.sys_backup(corpid,appname,busdate,filename) values('100001','T9BK','2026-03-02 01:00:00','db100001_0302.gz');");
+            TextWriter lw_out = Console.Out;
+            StringWriter lw_log = new StringWriter();
+            try
+            {
+                using (w_backup_log w = new w_backup_log())
+                {
+                    w.Show();
+                    Assert.True(w.ue_query(new xdic("startdate", new DateTime(2026, 3, 1), "enddate", new DateTime(2026, 3, 3)), null, true));
+                    Assert.Equal("db100001_0302.gz", w.dw_report.GetItemString(w.dw_report.FindRow("appname='T9BK'", 1, w.dw_report.RowCount), "filename"));
+                    Console.SetOut(lw_log);
+                    w.RightMenuClicked(new ToolStripMenuItem("创建异机备份"), EventArgs.Empty);
+                }
+            }
+            finally
+            {
+                Console.SetOut(lw_out);
+                Program.Options = null;
+                Program.zg.ExecuteSQL("delete from unpointx.sys_backup where appname='T9BK'");
+            }
+            Assert.Contains("异机备份不能在服务器上执行!", lw_log.ToString());
+        }
+            [Fact]
+        public void ReadWindowShowsTheReportItsTitleNames()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from unpointx.sys_backup where appname='T9RD'; insert into unpointx.sys_backup(corpid,appname,busdate,filename) values('100001','T9RD',now(),'t9.gz');");
+            try
+            {
+                using (w_wpfread w = new w_wpfread { Text = "dw_backup_log" })
+                {
+                    w.Show();
+                    Assert.Equal("dw_backup_log", w.dw_report.DataWindowObject);
+                    Assert.True(w.ue_query(new xdic(), null, true));
+                    Assert.True(w.dw_report.FindRow("appname='T9RD'", 1, w.dw_report.RowCount) > 0);
+                }
+            }
+            finally { Program.zg.ExecuteSQL("delete from unpointx.sys_backup where appname='T9RD'"); }
         }
     }
 }

@@ -320,5 +320,96 @@ namespace Tests
                 Assert.Equal("70.00", Program.zg.GetString("select sum_pay from balance_fath where id='" + ls_id + "'"));
             }
         }
+    
+
+        [Fact]
+        public void ExpenseClaimTakesTheTickedLinesAsItsAmountOnVerifyAndReopens()
+        {
+            using (w_bill_fee w = new w_bill_fee())
+            {
+                w.Show();
+                Assert.True(w.ue_addtive());
+                string ls_id = w.is_billid;
+                Assert.StartsWith("01BX", ls_id);
+                w.dw_1.SetItem(1, "provider", "T9E1");
+                w.dw_2.SetItem(1, "voucher", "差旅费");
+                w.dw_2.SetItem(1, "occur_sum", 120);
+                w.dw_2.SetItem(1, "sum_paid", 20);
+                Type(w.dw_2, 1, "resu", "1");
+                Assert.Equal(100m, w.dw_2.GetItemDecimal(1, "reced_sum"));
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("100.00", Program.zg.GetString("select sell_cost from balance_fath where id='" + ls_id + "' and verifier<>''"));
+                using (w_bill_fee w2 = new w_bill_fee())
+                {
+                    w2.Show();
+                    Assert.True(w2.ue_query(new xdic("id", ls_id), null, true));
+                    Assert.True(w2.ib_verify);
+                    Assert.Equal("差旅费", w2.dw_2.GetItemString(1, "voucher"));
+                }
+            }
+        }
+
+        [Fact]
+        public void BankPaymentPaysItsSettlementBillsOnVerifyAndRefusesMoreThanIsOwed()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from balance_fath where id='T9PS1'; insert into balance_fath(id,corpid,bill_type,organ,provider,sum_bala,sum_pay,verifier) values('T9PS1','100001','厂商结算单','0001','T902',300,100,'admin');"), Program.zg.ErrorMessage);
+            foreach (decimal ld_pay in new[] { 250m, 200m })
+                using (w_bill_bankpay w = new w_bill_bankpay())
+                {
+                    w.Show();
+                    Assert.True(w.ue_addtive());
+                    Assert.StartsWith("01FQ", w.is_billid);
+                    w.dw_1.SetItem(1, "provider", "T902");
+                    w.dw_2.SetItem(1, "voucher", "T9PS1");
+                    w.dw_2.SetItem(1, "occur_sum", 300);
+                    w.dw_2.SetItem(1, "sum_paid", 100);
+                    w.dw_2.SetItem(1, "reced_sum", ld_pay);
+                    Type(w.dw_2, 1, "resu", "1");
+                    Assert.True(w.ue_save());
+                    Assert.Equal(ld_pay == 200m, w.ue_verify());
+                }
+            Assert.Equal("300.00", Program.zg.GetString("select sum_pay from balance_fath where id='T9PS1'"));
+            Program.zg.ExecuteSQLTransaction("delete from balance_fath where id='T9PS1';");
+        }
+
+        [Fact]
+        public void PayablesReportShowsWhatIsUnpaidPerSupplierInTheDays()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from account_prov where voucher like 'T9AP%';
+                insert into account_prov(corpid,voucher,bill_type,busdate,organ,provider,occur_sum,sum_paid) values
+                ('100001','T9AP1','商品验收单','2026-03-02','0001','T902',500,200),('100001','T9AP2','商品验收单','2026-03-03','0001','T902',80,0),
+                ('100001','T9AP3','商品验收单','2026-03-03','0001','T901',100,100),('100001','T9AP4','商品验收单','2026-04-09','0001','T902',70,0);"), Program.zg.ErrorMessage);
+            using (w_repo_provider_wfk w = new w_repo_provider_wfk())
+            {
+                w.Show();
+                Assert.True(w.ue_query(new xdic("startdate", new DateTime(2026, 3, 1), "enddate", new DateTime(2026, 3, 31)), null, true));
+                Assert.Equal(new[] { "T902:已有供应商:380.00" }, w.dw_report.ExportJson(1, w.dw_report.RowCount).Select(r => r.GetString("provider") + ":" + r.GetString("provider_name") + ":" + r.GetDecimal("sum_wfk").ToString("0.00")));
+            }
+            Program.zg.ExecuteSQLTransaction("delete from account_prov where voucher like 'T9AP%';");
+        }
+
+        [Fact]
+        public void VoucherRuleTakesTheAccountOfItsCodeAndIsVerifiedOnlyWithBothSides()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from kd_facct where code in ('T1405','T2202'); insert into kd_facct(corpid,code,name,value) values('100001','T1405','库存商品','D'),('100001','T2202','应付帐款','C');"), Program.zg.ErrorMessage);
+            using (w_voucher_set w = new w_voucher_set())
+            {
+                w.Show();
+                Assert.True(w.ue_addtive());
+                string ls_id = w.is_billid;
+                w.dw_1.SetItem(1, "billtype", "进货单");
+                w.DataWindowChildLoadInfo(null, w.dw_2);
+                Type(w.dw_2, 1, "code", "T1405");
+                Assert.Equal("库存商品:D:1", w.dw_2.GetItemString(1, "name") + ":" + w.dw_2.GetItemString(1, "fdc") + ":" + w.dw_2.GetItemDecimal(1, "no"));
+                Assert.True(w.ue_save());
+                Assert.False(w.ue_verify());
+                Type(w.dw_2, w.dw_2.InsertRow(0), "code", "T2202");
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("T1405D,T2202C", Program.zg.GetString("select group_concat(concat(code,fdc) order by no) from kd_voucher_set_chi where id='" + ls_id + "'"));
+            }
+            Program.zg.ExecuteSQLTransaction("delete from kd_facct where code in ('T1405','T2202'); delete from kd_voucher_set_chi where code in ('T1405','T2202');");
+        }
     }
 }

@@ -232,5 +232,54 @@ namespace Tests
             Program.zg.ExecuteSQL("delete from system_config where code='DataSplit'");
             Program.Options = null;
         }
+    
+
+        [Fact]
+        public void OperatorGroupIsSavedWithItsRightsAndReadBackAndTakesOnlyOpCodes()
+        {
+            Program.appconfig = Program.appconfig ?? new g.xdic();
+            Program.zg.ExecuteSQLTransaction("delete from personnel where code='OP9T01'; delete from operator_pur where operator='OP9T01';");
+            using (w_operator_group w = new w_operator_group())
+            {
+                w.Show();
+                int li_row = w.dw_1.InsertRow(0);
+                w.dw_1.ScrollToRow(li_row);
+                w.dw_1.SetColumn("code");
+                w.dw_1.SetText("9T01");
+                Assert.Equal(string.Empty, w.dw_1.GetItemString(li_row, "code") ?? string.Empty);
+                w.dw_1.SetText("OP9T01");
+                w.dw_1.SetItem(li_row, "name", "测试组");
+                w.purinfo.LoadOperatorPur("OP9T01", "0001");
+                w.purinfo.dw_pur.SetItem(w.purinfo.dw_pur.FindRow("subapp_id='APP_190101'", 1, w.purinfo.dw_pur.RowCount), "state", "正常");
+                Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+            }
+            using (w_operator_group w = new w_operator_group())
+            {
+                w.Show();
+                int li_row = w.dw_1.FindRow("code='OP9T01'", 1, w.dw_1.RowCount);
+                Assert.Equal("测试组:操作组", w.dw_1.GetItemString(li_row, "name") + ":" + Program.zg.GetString("select type from personnel where code='OP9T01'"));
+                w.dw_1_RowFocusChanged(w.dw_1, new Sybase.DataWindow.RowFocusChangedEventArgs(li_row));
+                Assert.Equal("正常", w.purinfo.dw_pur.GetItemString(w.purinfo.dw_pur.FindRow("subapp_id='APP_190101'", 1, w.purinfo.dw_pur.RowCount), "state"));
+            }
+            Program.zg.ExecuteSQLTransaction("delete from personnel where code='OP9T01'; delete from operator_pur where operator='OP9T01';");
+        }
+    
+
+        [Fact]
+        public void SalesComparisonGraphShowsEachWeekAgainstTheWeekBefore()
+        {
+            DateTime ld_week = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
+            const string clean = "delete from sell_waste_day where posid='TH01'; delete from sell_waste_all where posid='TH01';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + $@"insert into sell_waste_day(selldate,posid,receipt,type,depart,code,sum_sell) values('{ld_week:yyyy-MM-dd} 09:00:00','TH01','1','单品销售','000101','TH1',50);
+                insert into sell_waste_all(selldate,posid,receipt,type,depart,code,sum_sell) values('{ld_week.AddDays(-7):yyyy-MM-dd} 09:00:00','TH01','2','单品销售','000101','TH1',40);"), Program.zg.ErrorMessage);
+            using (w_graph_sell_hb w = new w_graph_sell_hb())
+            {
+                w.Show();
+                Assert.Equal(new[] { ld_week.AddDays(-7).ToString("yyyy-MM-dd"), ld_week.ToString("yyyy-MM-dd") }, w.dw_report.ExportJson(1, w.dw_report.RowCount).Select(r => r.GetString("period")));
+                Assert.Equal(25m, w.dw_report.GetItemDecimal(2, "hb"));
+                Assert.False(w.ue_query(new g.xdic("type", "周", "nums", 13)));
+            }
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
     }
 }

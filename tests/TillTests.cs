@@ -1,5 +1,7 @@
 // Till and cashier reports behind the licence check (issue 10): the cashier takings report from the day's sales log.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 using System.Threading;
 using System.Windows.Forms;
@@ -17,6 +19,9 @@ namespace Tests
         public TillTests()
         {
             Program.appconfig = Program.appconfig ?? new g.xdic();
+            Program.SYS.corpid = "100001";
+            string ls_err = string.Empty;
+            if (Program.UserInfo == null) Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
             // Two receipts of cashier TT1 (cash 30 less 5 change, WeChat 12) and one of TT2 by card; a return by TT1.
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into personnel(corpid,code,name,nature,organ,type) values('100001','TT1','收银员一','收银员','0001','职员'),('100001','TT2','收银员二','收银员','0001','职员')
@@ -114,6 +119,214 @@ namespace Tests
                 Assert.Equal(3m, w.dw_report.GetItemDecimal(1, "kds"));
                 Assert.Equal(11.33m, w.dw_report.GetItemDecimal(1, "kdj"));
             }
+        }
+            const string CleanPos = "delete from poslist where posid like 'TT9%'; delete from posetup where posid like 'TT9%'; delete from keymap where posid like 'TT9%';";
+
+        static T Shown<T>(T w) where T : Form
+        {
+            w.Show();
+            return w;
+        }
+
+        [Fact]
+        public void PosIsAddedEditedAndListedAndATakenNumberIsRefused()
+        {
+            Program.zg.ExecuteSQLTransaction(CleanPos);
+            try
+            {
+                using (w_pos_add w = Shown(new w_pos_add { CorpID = "100001" }))
+                {
+                    Assert.Equal("0001", w.dw_1.GetItemString(1, "serverid"));
+                    w.dw_1.SetItemString(1, "posid", "TT91");
+                    w.dw_1.SetItemString(1, "remark", "前台一号");
+                    Assert.True(w.ue_save());
+                    Assert.False(w.ue_save());
+                }
+                Program.zg.ExecuteSQL("update poslist set statu='禁用' where posid='TT91'");
+                using (w_pos_add w = Shown(new w_pos_add { CorpID = "100001", js = new g.xdic("posid", "TT91") }))
+                {
+                    Assert.Equal("前台一号", w.dw_1.GetItemString(1, "remark"));
+                    w.dw_1.SetItemString(1, "remark", "前台二号");
+                    Assert.True(w.ue_save());
+                }
+                Assert.Equal("前台二号 maxpos 禁用", Program.zg.GetString("select concat(remark,' ',type,' ',statu) from poslist where posid='TT91'"));
+                using (w_poslist_main w = Shown(new w_poslist_main()))
+                {
+                    ListViewItem li = ((ListView)w.Controls.Find("PosList", true)[0]).FindItemWithText("TT91");
+                    Assert.Equal("前台二号", li.SubItems[1].Text);
+                    Assert.Equal("0001", li.SubItems[8].Text);
+                }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CleanPos); }
+        }
+
+        [Fact]
+        public void PosSettingsAreSavedAndTheSharedOnesGoToEveryRegisterOfTheStore()
+        {
+            Program.zg.ExecuteSQLTransaction(CleanPos + "insert into poslist(corpid,posid,serverid) values('100001','TT91','TT9S'),('100001','TT92','TT9S'); insert into posetup values('TT91','OLD','1'),('TT92','KEEP','2');");
+            try
+            {
+                using (w_pos_config w = Shown(new w_pos_config { posid = "TT91" }))
+                {
+                    Assert.Equal("OLD", w.dw_1.GetItemString(1, "item"));
+                    w.dw_1.SetItemString(1, "item", "SERVER_NAME");
+                    w.dw_1.SetItemString(1, "value", "srv1");
+                    Assert.True(w.ue_save());
+                }
+                Assert.Equal("SERVER_NAME=srv1", Program.zg.GetString("select group_concat(item,'=',value) from posetup where posid='TT91'"));
+                List<g.xdic> lt_store = Program.zg.GetSQLJSon("select posid from poslist where serverid='TT9S'") as List<g.xdic>;
+                using (w_pos_config w = Shown(new w_pos_config { posid = "public", sourceid = "TT91", poslist = lt_store }))
+                {
+                    Assert.Equal("srv1", w.dw_1.GetItemString(1, "value"));
+                    Assert.True(w.ue_save());
+                }
+                Assert.Equal("KEEP=2,SERVER_NAME=srv1", Program.zg.GetString("select group_concat(item,'=',value order by item) from posetup where posid='TT92'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CleanPos); }
+        }
+
+        [Fact]
+        public void KeymapTableIsSavedWithTheKeysNameAndReadBack()
+        {
+            Program.zg.ExecuteSQLTransaction(CleanPos);
+            try
+            {
+                using (w_keymap_table w = Shown(new w_keymap_table { Tag = new g.xdic("posid", "TT91", "corpid", "100001") }))
+                {
+                    int li_row = w.dw_1.FindRow("code='F02'", 1, w.dw_1.RowCount);
+                    w.dw_1.ScrollToRow(li_row);
+                    w.dw_1.SetColumn("keycode");
+                    w.dw_1.SetText("113");
+                    Assert.Equal("F2", w.dw_1.GetItemString(li_row, "keytag"));
+                    ((Button)w.Controls.Find("cmbEnter", true)[0]).PerformClick();
+                }
+                Assert.Equal("113 F2", Program.zg.GetString("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='F02'"));
+                Assert.Equal("13 Enter", Program.zg.GetString("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='13'"));
+                using (w_keymap_table w = Shown(new w_keymap_table { Tag = new g.xdic("posid", "TT91", "corpid", "100001") }))
+                    Assert.Equal(113m, w.dw_1.GetItemDecimal(w.dw_1.FindRow("code='F02'", 1, w.dw_1.RowCount), "keycode"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CleanPos); }
+        }
+
+        [Fact]
+        public void KeyBoardGivesAPressedKeyToOneFunctionAndSavesIt()
+        {
+            Program.zg.ExecuteSQLTransaction(CleanPos);
+            try
+            {
+                using (w_keymap w = Shown(new w_keymap { CorpID = "100001", PosID = "TT91" }))
+                {
+                    KeyButton kb_pay = w.Buttons.First(kb => kb.Code == "F04");
+                    kb_pay.SetKey(Keys.F8);
+                    Assert.Same(kb_pay, w.ValidateKeyCode(w.Buttons.First(kb => kb.Code == "F05"), Keys.F8));
+                    Assert.Null(w.ValidateKeyCode(kb_pay, Keys.F8));
+                    Assert.True(w.ue_save());
+                }
+                Assert.Equal("119 F8", Program.zg.GetString("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='F04'"));
+                Assert.Equal("ue_pay", Program.zg.GetString("select program from keymap where posid='TT91' and code='F04'"));
+                Assert.Equal("8", Program.zg.GetString("select count(*) from keymap where posid='TT91'"));
+                using (w_keymap w = Shown(new w_keymap { CorpID = "100001", PosID = "TT91" }))
+                    Assert.Equal(Keys.F8, w.Buttons.First(kb => kb.Code == "F04").KeyCode);
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CleanPos); }
+        }
+            [Fact]
+        public void CounterTestReceiptIsPrintedOnItsCloudPrinterAndAnUnknownModelIsRefused()
+        {
+            string ls_ini = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(ls_ini, "[CloudPrinter]\r\nn_device_printer_xhyun=http://127.0.0.1:7318\r\n");
+            Jalmevik.OptionCarry lo_options = Program.Options;
+            Program.Options = new Jalmevik.OptionCarry(ls_ini);
+            try
+            {
+                using (var server = new CloudPrinterStub.CloudPrinterServer("http://127.0.0.1:7318/", "YOUR_APP_ID", "YOUR_APP_SECRET"))
+                using (w_bill_zgset w = Shown(new w_bill_zgset()))
+                {
+                    Assert.True(w.ue_addtive());
+                    w.dw_1.SetItemString(1, "type", "芯烨XP-320B");
+                    w.dw_1.SetItemString(1, "spfw", "TT-SN1");
+                    w.RightMenuClicked(new Button { Text = "测试打印" }, EventArgs.Empty);
+                    Assert.Contains("\"打印测试页3\"", server.Jobs("TT-SN1")[0]);
+                    w.dw_1.SetItemString(1, "type", "其他打印机");
+                    w.dw_1.SetItemString(1, "spfw", "TT-SN2");
+                    w.RightMenuClicked(new Button { Text = "测试打印" }, EventArgs.Empty);
+                    Assert.Null(server.Jobs("TT-SN2"));
+                }
+            }
+            finally { Program.Options = lo_options; }
+        }
+            const string CleanSell = "delete from sell_chi where id in (select id from sell_fath where client='TT9C01'); delete from sell_fath where client='TT9C01'; delete from sell_data where code like 'TT90%'; delete from commodity where code like 'TT90%'; delete from client_comm where client='TT9C01'; delete from batch_client where code='TT9C01';";
+
+        static void Type(n_dwobject dw, int row, string column, string text)
+        {
+            dw.ScrollToRow(row);
+            dw.SetColumn(column);
+            dw.SetText(text);
+        }
+
+        [Fact]
+        public void WholesaleBillTakesTheClientsPriceIsSavedVerifiedIntoTheSalesAndCancelled()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(CleanSell + @"insert into commodity(code,name,main_barcode,nature,price,costprice,batchprice,unit) values('TT9001','批发饮料','6900000099011','单品',10,6,8,'瓶'),('TT9002','批发饼干','6900000099028','单品',5,3,0,'包');
+                insert into batch_client(code,name) values('TT9C01','批发客户'); insert into client_comm(client,organ,code,price) values('TT9C01','0001','TT9001',7.5);"), Program.zg.ErrorMessage);
+            try
+            {
+                using (w_bill_clientsell w = Shown(new w_bill_clientsell()))
+                {
+                    Assert.True(w.ue_addtive());
+                    string ls_id = w.is_billid;
+                    Assert.StartsWith("01PW", ls_id);
+                    w.dw_1.SetItemString(1, "client", "TT9C01");
+                    Type(w.dw_2, 1, "code", "6900000099011");
+                    Assert.Equal("TT9001", w.dw_2.GetItemString(1, "code"));
+                    Assert.Equal(7.5m, w.dw_2.GetItemDecimal(1, "batch_price"));
+                    Type(w.dw_2, 1, "amount", "4");
+                    Assert.Equal(30m, w.dw_2.GetItemDecimal(1, "sum_sell"));
+                    // Without a client price the main wholesale price is taken, without that the retail price.
+                    w.dw_2.InsertRow(0);
+                    Type(w.dw_2, 2, "code", "TT9002");
+                    Assert.Equal(5m, w.dw_2.GetItemDecimal(2, "batch_price"));
+                    Type(w.dw_2, 2, "amount", "2");
+                    Assert.True(w.ue_save());
+                    Assert.Equal("40.00", Program.zg.GetString("select sum(sum_sell) from sell_chi where id='" + ls_id + "'"));
+
+                    Assert.True(w.ue_verify());
+                    Assert.True(w.ib_verify);
+                    Assert.Equal("4.000 30.00", Program.zg.GetString("select concat(amount,' ',sellmoney) from sell_data where organ='0001' and code='TT9001' and busdate=curdate()"));
+                    Assert.False(w.ue_verify());
+                    using (w_bill_clientsell w2 = Shown(new w_bill_clientsell()))
+                    {
+                        Assert.True(w2.ue_query(new g.xdic("id", ls_id), null, true));
+                        Assert.True(w2.ib_verify);
+                        Assert.Equal(2, w2.dw_2.RowCount);
+                        Assert.Equal(7.5m, w2.dw_2.GetItemDecimal(w2.dw_2.FindRow("code='TT9001'", 1, 2), "batch_price"));
+                    }
+                    Assert.True(w.ue_cancel());
+                    Assert.Equal("0.000", Program.zg.GetString("select amount from sell_data where code='TT9001' and busdate=curdate()"));
+                    Assert.Equal(string.Empty, Program.zg.GetString("select verifier from sell_fath where id='" + ls_id + "'"));
+                }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CleanSell); }
+        }
+            [Fact]
+        public void SupportAndServicePagesOpenOnTheHostsTheSettingsName()
+        {
+            string ls_ini = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(ls_ini, "[ServerInfo]\r\nPortalHost=http://127.0.0.1:7320\r\n[WebHost]\r\ndoc.service.example=http://127.0.0.1:7321\r\n");
+            Jalmevik.OptionCarry lo_options = Program.Options;
+            Program.Options = new Jalmevik.OptionCarry(ls_ini);
+            try
+            {
+                string ls_hash = Jalmevik.Helper.hash("1000010001");
+                using (w_support w = Shown(new w_support { Tag = new g.xdic("corpid", "100001", "code", "0001") }))
+                {
+                    Assert.Equal("http://127.0.0.1:7320/go/workorder?corpid=100001&organ=0001&op_code=" + Program.UserInfo.GetString("code") + "&hash=" + ls_hash, w.Browser.Text);
+                    Assert.NotNull(w.tbar1.Items["m_close"]);
+                }
+                using (w_shopex_pay w = Shown(new w_shopex_pay { Tag = new g.xdic("corpid", "100001", "organ", "0001") }))
+                    Assert.Equal("http://127.0.0.1:7321/v4/service/shopex.html?corpid=100001&organ=0001&appname=Maxmis&hash=" + ls_hash, w.Browser.Text);
+            }
+            finally { Program.Options = lo_options; }
         }
     }
 }

@@ -36,6 +36,7 @@ namespace Jalmevik.Forest.Tiger
         public static IForestConnection zg = null;
         public static string AppName = string.Empty;
         public static string CurrentDirectory = string.Empty;
+        public static string ApplicationPath => Jalmevik.NoName.ApplicationPath;
         public static Jalmevik.OptionCarry Options = null;
         public static string iniFile = string.Empty;
         public static PrintingSettings PrintingSettings = null;

@@ -406,8 +406,9 @@ namespace Jalmevik.Forest.Tiger
         }
 
         /// <summary>
-        /// The SELECT without the items named in as_drop (",a,b,"), grouped by the items left that are
-        /// no aggregate (or by as_groupby); the dropped columns are hidden.
+        /// The SELECT with the items named in as_drop (",a,b,") as nulls, grouped by the items kept that are
+        /// no aggregate (or by as_groupby); the dropped columns are hidden, and with a drop list the grid
+        /// retrieves with it (is_sql, is_groupfs).
         /// </summary>
         public string DynamicSQLGroup(string as_sql, string as_groupby, string as_drop = "")
         {
@@ -435,7 +436,9 @@ namespace Jalmevik.Forest.Tiger
             int li_group = TopLevel(ls_rest, " group by ");
             if (li_group >= 0) ls_rest = ls_rest.Substring(0, li_group);
             string ls_groupby = string.IsNullOrEmpty(as_groupby) ? string.Join(",", group) : as_groupby;
-            return ls_sql.Substring(0, li_select + 6) + " " + string.Join(",", kept) + ls_rest + (ls_groupby == string.Empty ? string.Empty : " group by " + ls_groupby);
+            string ls_return = ls_sql.Substring(0, li_select + 6) + " " + string.Join(",", items.Select(it => kept.Contains(it) ? it : "null as " + Alias(it))) + ls_rest + (ls_groupby == string.Empty ? string.Empty : " group by " + ls_groupby);
+            if (!string.IsNullOrEmpty(as_drop)) { is_groupfs = ls_groupby; is_sql = ls_return; }
+            return ls_return;
         }
 
         static int TopLevel(string as_sql, string as_word)

@@ -640,7 +640,7 @@ namespace Jalmevik.Forest.Tiger
                 header["X-GW-Router-Addr"] = gw_router_addr;
 
                 body = new xdic("Head", rows, "Entries", details_entry);
-                url = gateway + "/koas/APP007155/api/Voucher/Create?access_token=" + data.GetString("access_token");
+                url = gateway + "/koas/APP007155/api/Voucher/Create?access_token=" + access_token;
 
                 pc_text = n_httpobject.GetWebMethodResult(url, "POST", null, xjson.to_string(body), header, "application/json");
 

@@ -301,7 +301,7 @@ namespace Jalmevik.Forest.Tiger
             obj["shopname"] = OrganInfo.GetString("name");
             obj["AppSecrect"] = ls_appsecrect;
             ls_secrect = ls_appsecrect;
-            ls_url = "http://api.vendor.example/v4_1/SMSInterface/SendSMS";
+            ls_url = Jalmevik.ServerInfo.SmsHost + "/v4_1/SMSInterface/SendSMS";
             List<xdic> rows = dw_report.ExportJson(1, dw_report.RowCount, "ifchoosed=1");
             ll_cnt = rows.Count;
             // Batches use Skip/Take on a fixed snapshot, so rows unchecked during sending do not

@@ -11,6 +11,10 @@ namespace Jalmevik.Forest.Tiger
 {
     public class w_base_component : w_basic_window
     {
+        /// <summary>The store's own warehouse that stock requests go out of; empty until a sheet sets it.</summary>
+        public string store_organ = string.Empty;
+        /// <summary>The second panel of a sheet (the list beside a tree, the rights below a list).</summary>
+        public Panel panel2 = new Panel();
         #region 用户菜单关联
         /// <summary>
         /// Reorders the keys before building the SQL: date values first, then moredate, startdate,
@@ -88,6 +92,7 @@ namespace Jalmevik.Forest.Tiger
 
         public w_base_component()
         {
+            dw_1 = new n_dwobject { Name = "dw_1" };
          }
         /// <summary>
         /// Empty on purpose: double-click does nothing unless a subclass overrides it.

@@ -19,6 +19,27 @@ namespace Jalmevik.Forest.Tiger
 			is_MenuItems = "m_new,m_delete,m_save,m_verify,m_cancel,m_query,m_print,m_close";
 		}
 
+		/// <summary>The store servers' settings by corp id, from the ini section of each (MisType: the kind of store system; the program's own by default).</summary>
+		public xdic ShopExInfo
+		{
+			get
+			{
+				xdic ld_info = new xdic();
+				foreach (string ls_corpid in (Program.Options?.Sections ?? new List<string>()).Concat(new[] { SYS.corpid }))
+					ld_info[ls_corpid] = new xdic("MisType", Program.Options?.GetString(ls_corpid, "MisType", "jalmevik") ?? "jalmevik");
+				return ld_info;
+			}
+		}
+
+		/// <summary>The control a new bill puts the focus in (none: the head).</summary>
+		public Control DefaultControl = null;
+
+		/// <summary>The business day a new bill takes.</summary>
+		public virtual DateTime GetDefaultBusdate()
+		{
+			return DateTime.Today;
+		}
+
 		public override void ue_initializtion()
 		{
 			base.ue_initializtion();
@@ -62,7 +83,7 @@ namespace Jalmevik.Forest.Tiger
 			dw_1.SetItem(li_row, "id", ls_id);
 			foreach (string ls_col in new[] { "organ", "organ_code" })
 				if (dw_1.DataWindowColumnExists(ls_col) && dw_1.IsItemNull(li_row, ls_col)) dw_1.SetItem(li_row, ls_col, SYS.organ_code);
-			if (dw_1.DataWindowColumnExists("busdate")) dw_1.SetItem(li_row, "busdate", DateTime.Today);
+			if (dw_1.DataWindowColumnExists("busdate")) dw_1.SetItem(li_row, "busdate", GetDefaultBusdate());
 			if (dw_1.DataWindowColumnExists("bill_type") && is_bill_type != string.Empty) dw_1.SetItem(li_row, "bill_type", is_bill_type);
 			is_billid = ls_id;
 			if (!BillRetrieved.Contains(ls_id)) BillRetrieved.Add(ls_id);
@@ -76,6 +97,20 @@ namespace Jalmevik.Forest.Tiger
 		public override bool ue_verify()
 		{
 			return RunBillProc("V", is_verify_proc, "审核");
+		}
+
+		/// <summary>A bill is not verified before its business day.</summary>
+		public virtual bool ue_busdate_check()
+		{
+			int li_row = dw_1.il_CurrentRow;
+			if (li_row < 1 || !dw_1.DataWindowColumnExists("busdate") || dw_1.IsItemNull(li_row, "busdate") || dw_1.GetItemDateTime(li_row, "busdate").Date <= DateTime.Today) return true;
+			MsgBox.ShowError("业务日期晚于今天,单据不能审核!");
+			return false;
+		}
+
+		/// <summary>After a bill's procedure ran (as_type "verify" ...); sheets that keep more state refresh it here.</summary>
+		public virtual void ue_dataproc_end(string as_type)
+		{
 		}
 
 		/// <summary>Takes a verified bill back (state 4 check, cancel procedure).</summary>

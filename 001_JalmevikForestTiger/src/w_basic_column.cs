@@ -26,7 +26,7 @@ namespace Jalmevik.Forest.Tiger
     /// and dw_2 holds detail rows keyed by "code" and linked to the header through "id". dw_tree
     /// and dw_3 share dw_1's data, so their row numbers refer to the same records.
     /// </summary>
-    public class w_basic_column : w_base_component
+    public class w_basic_column : w_basic_zgdatum
     {
         public string is_bill_type = string.Empty;
         public w_basic_column()

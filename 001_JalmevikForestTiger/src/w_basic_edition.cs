@@ -6,6 +6,10 @@ namespace Jalmevik.Forest.Tiger
 	public class w_basic_edition : w_basic_choose
 	{
 		public string FormTitle = string.Empty;
+		public string iw_parent = string.Empty;
+		/// <summary>The option rows a caller hands over with the list (its drop-down codes).</summary>
+		public System.Collections.Generic.List<g.xdic> code_list = null;
+		public new Func<object, object, object> sFunc = null;
 
 		public string DataWindowObject
 		{

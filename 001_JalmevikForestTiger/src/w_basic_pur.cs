@@ -10,13 +10,14 @@ namespace Jalmevik.Forest.Tiger
 	public class w_basic_pur : w_base_component
 	{
 		public w_basic_purinfo purinfo = new w_basic_purinfo();
-		public Panel panel2 = new Panel { Dock = DockStyle.Left, Width = 420 };
 		public n_dwobject dw_3 = new n_dwobject { Name = "dw_3" };
 		public string branch_id => Program.branch_id;
 
 		public w_basic_pur()
 		{
 			dw_1 = new n_dwobject { Name = "dw_1", Dock = DockStyle.Fill };
+			panel2.Dock = DockStyle.Left;
+			panel2.Width = 420;
 			dw_1.RowFocusChanged += (s, e) => dw_1_RowFocusChanged(s, e);
 			dw_1.ItemChanged += (s, e) => dw_1_ItemChanged(s, e);
 			is_MenuItems = "m_new,m_delete,m_save,m_print,m_close";

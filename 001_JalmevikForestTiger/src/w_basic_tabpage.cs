@@ -1,5 +1,6 @@
 // The master-data sheet whose detail grids sit on the pages of a tab control, each read when its page is shown.
 using System;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Jalmevik.Forest.Tiger
@@ -22,7 +23,7 @@ namespace Jalmevik.Forest.Tiger
 		/// <summary>Puts a grid on a page of its own (c names the page; none makes one titled by the grid).</summary>
 		public virtual void SetDataWindowObject(string as_dwname, string as_dataobject, Control c = null)
 		{
-			n_dwobject dw = dwctrls.Find(row => row.Name == as_dwname) ?? (as_dwname == "dw_2" ? dw_2 : as_dwname == "dw_3" ? dw_3 : as_dwname == "dw_4" ? dw_4 : null);
+			n_dwobject dw = dwctrls.Find(row => row.Name == as_dwname) ?? (as_dwname == "dw_1" ? dw_1 : as_dwname == "dw_2" ? dw_2 : as_dwname == "dw_3" ? dw_3 : as_dwname == "dw_4" ? dw_4 : as_dwname == "dw_5" ? dw_5 : null);
 			if (dw == null) return;
 			if (as_dataobject != string.Empty) dw.DataWindowObject = as_dataobject;
 			if (c == null)
@@ -35,12 +36,36 @@ namespace Jalmevik.Forest.Tiger
 			c.Controls.Add(dw);
 		}
 
+		/// <summary>Every valid grid on a page is a detail of the record.</summary>
+		public override void SetDetailDataWindow()
+		{
+			base.SetDetailDataWindow();
+			foreach (TabPage lp_page in tabControl1.TabPages)
+				foreach (n_dwobject dw in lp_page.Controls.OfType<n_dwobject>())
+					if (dw != dw_1 && dw.IsValid && !dw_chi.Contains(dw)) dw_chi.Add(dw);
+		}
+
 		/// <summary>The caption of page as_index (1 is the first); missing pages are added.</summary>
 		public virtual void SetTabPageText(string as_index, string as_text)
 		{
 			int li_index = int.Parse(as_index) - 1;
 			while (tabControl1.TabPages.Count <= li_index) tabControl1.TabPages.Add(new TabPage());
 			tabControl1.TabPages[li_index].Text = as_text;
+		}
+
+		/// <summary>A record numbered like a bill (is_bill_code) takes its number from the server.</summary>
+		public override bool ue_addtive()
+		{
+			if (!base.ue_addtive()) return false;
+			if (is_bill_code == string.Empty) return true;
+			is_billid = zg.GetServerBillid(SYS.corpid, is_bill_code, is_bill_title);
+			if (is_billid == string.Empty)
+			{
+				MsgBox.ShowError("获取单据号失败:" + zg.ErrorMessage);
+				return false;
+			}
+			dw_1.SetItem(dw_1.il_CurrentRow, is_keycolumn, is_billid);
+			return true;
 		}
 
 		public virtual void tabControl1_SelectedIndexChanged(object sender, EventArgs e)

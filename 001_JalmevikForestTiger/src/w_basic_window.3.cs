@@ -515,7 +515,7 @@ namespace Jalmevik.Forest.Tiger
 
 			// The operator log SQL joins the same batch, so it commits or rolls back together with
 			// the data.
-			GenerateOperatorLogSQL(ls_syntax_all);
+			ls_syntax_all.Append(GenerateOperatorLogSQL(ls_syntax_all));
 
 			// Fewer than 10 characters means nothing to save. The connection is skipped, the
 			// window is refreshed and true is returned.
@@ -805,7 +805,7 @@ namespace Jalmevik.Forest.Tiger
 				ls_syntax_all.Append(dw.DataWindowGenerateCommitSQL(zg1.DBMS, DataBuffer.Primary, 1, dw.RowCount));
 			}
 
-			GenerateOperatorLogSQL(ls_syntax_all);
+			ls_syntax_all.Append(GenerateOperatorLogSQL(ls_syntax_all));
 
 			if (ls_syntax_all.Length < 10) goto gt_return;
 

@@ -22,19 +22,19 @@ namespace Jalmevik.Forest.Tiger
 		public Panel panel1 = new Panel();
 		public Label label1 = new Label();
 		public TextBox QuickBox = new TextBox();
-		public List<n_dwobject> dwctrls = new List<n_dwobject>();
 		public List<n_dwobject> dw_chi = new List<n_dwobject>();
 		public List<str_bill_print> bill_style = new List<str_bill_print>();
 		public n_dwobject dw_tree = new n_dwobject { Name = "dw_tree" };
 		public n_dwobject dw_4 = new n_dwobject { Name = "dw_4", Visible = false };
 		public n_dwobject dw_print = new n_dwobject { Name = "dw_print", Visible = false };
+		/// <summary>How often each bill was printed (id, degree).</summary>
+		public n_dwobject dw_printnum = new n_dwobject { Name = "dw_printnum", Visible = false };
+		public List<str_bill_print> xls_style => bill_style.FindAll(row => row.bill_type.ToUpper() == "XLS");
 		public n_dwobject dw_quick = new n_dwobject { Name = "dw_quick" };
 		public n_dwobject dw_commodity_list = new n_dwobject { Name = "dw_commodity_list", Visible = false };
 		public SplitContainer splitContainer1 = new SplitContainer { Dock = DockStyle.Fill, Visible = false };
 		public Panel panelTree = new Panel { Dock = DockStyle.Left, Width = 240, Visible = false };
 		public TextBox txtInput = new TextBox { Multiline = true, Dock = DockStyle.Fill, Visible = false };
-		public DevExpress.XtraSpreadsheet.SpreadsheetControl spc = null;
-		public List<System.Threading.Thread> ThList = new List<System.Threading.Thread>();
 		public List<xdic> MixQueryItem = new List<xdic>();
 		public List<string> BillRetrieved = new List<string>();
 		public Control GotFocusControl = null;
@@ -72,12 +72,17 @@ namespace Jalmevik.Forest.Tiger
 		public bool ib_verify = false;
 		public bool ShowOnly = false;
 		public bool IsSysEvent = false;
-		public bool IsAppEvent = false;
 		public bool iShowtips = true;
+		/// <summary>False stops a long import between two lines.</summary>
+		public bool iContinue = true;
+		/// <summary>The icons of a sheet's tree (folder, file).</summary>
+		public ImageList imageList1;
 		public bool RemeberLastResult = false;
 
 		public string ApplicationName => Jalmevik.NoName.ModuleFileName;
 		public xdic OrganInfo => Program.OrganInfo;
+		/// <summary>The store's name as the printed forms head it.</summary>
+		public string DisplayName => OrganInfo.GetString("name");
 		public xdic QueryInfo => Program.QueryInfo;
 		public xdic FilterInfo => Program.FilterInfo;
 		public xdicstring sys_config => Program.sys_config;
@@ -129,6 +134,9 @@ namespace Jalmevik.Forest.Tiger
 			dw_report.LibraryList = is_LibraryList;
 			dw_query.LibraryList = is_LibraryList;
 			dw_temp.LibraryList = is_LibraryList;
+			dw_excel.LibraryList = is_LibraryList;
+			dw_tree.LibraryList = is_LibraryList;
+			if (dw_1 != null) dw_1.LibraryList = is_LibraryList;
 		}
 
 		public virtual string GetCommodityListDataWindowObject()
@@ -164,6 +172,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			string ls_errmsg = string.Empty;
 			xdic lqs = qs as xdic ?? new xdic();
+			jquery = lqs;
 			if (!CheckQuery(ref ls_errmsg) || !CheckQuery(ref ls_errmsg, lqs))
 			{
 				if (ls_errmsg != string.Empty) MsgBox.ShowError(ls_errmsg);
@@ -171,7 +180,6 @@ namespace Jalmevik.Forest.Tiger
 			}
 			if (!ModifyQueryData(lqs)) return false;
 			SetOtherQueryCondition(lqs);
-			jquery = lqs;
 			return GetQueryResult(zg1 ?? zg, lqs, string.Empty);
 		}
 
@@ -275,6 +283,13 @@ namespace Jalmevik.Forest.Tiger
 				MsgBox.ShowError("查询失败:" + zg1.ErrorMessage);
 				return false;
 			}
+			// ModifyQueryResult merges into dw_temp holding the rows, unless the sheet keeps another object there
+			if (dw_temp.DataWindowObject == string.Empty || dw_temp.DataWindowObject == dw_main.DataWindowObject)
+			{
+				dw_temp.DataWindowObject = dw_main.DataWindowObject;
+				dw_temp.Reset();
+				if (!string.IsNullOrEmpty(ls_data)) dw_temp.ImportString(ls_data, FileSaveAsType.Text);
+			}
 			ls_data = ModifyQueryResult(zg1, ls_data);
 			dw_main.SetRedrawOff();
 			dw_main.Reset();
@@ -339,7 +354,7 @@ namespace Jalmevik.Forest.Tiger
 
 		#region 控件
 		/// <summary>A row of radio buttons; "***" in an item adds a text box after it.</summary>
-		public virtual GroupBox CreateHRedioBox(string as_items, string as_checked, int ai_space = 10, string as_name = "")
+		public override GroupBox CreateHRedioBox(string as_items, string as_checked, int ai_space = 10, string as_name = "")
 		{
 			return CreateBox(as_items, "," + as_checked + ",", ai_space, as_name, true, true);
 		}
@@ -418,7 +433,7 @@ namespace Jalmevik.Forest.Tiger
 			return lp_panel;
 		}
 
-		public virtual Panel CreateQuickMenuPanel(string as_items, bool ab_vertical, string as_name = "")
+		public override Panel CreateQuickMenuPanel(string as_items, bool ab_vertical, string as_name = "")
 		{
 			Panel lp_panel = CreateHButtonPanel(as_items, 3, 0);
 			lp_panel.Name = as_name;
@@ -427,7 +442,7 @@ namespace Jalmevik.Forest.Tiger
 
 		public virtual Button CreateButton(string as_text)
 		{
-			Button lb_item = new Button { Text = as_text, AutoSize = true };
+			Button lb_item = new Button { Text = as_text, Tag = as_text, AutoSize = true };
 			lb_item.Click += (s, e) => RightMenuClicked(s, e);
 			return lb_item;
 		}
@@ -442,8 +457,36 @@ namespace Jalmevik.Forest.Tiger
 			return lg_box;
 		}
 
+		/// <summary>A column of buttons whose clicks go to RightMenuClicked.</summary>
+		public virtual Panel CreateVButtonPanel(string as_items, int ai_space, int ai_y = 0)
+		{
+			Panel lp_panel = new Panel();
+			int li_y = ai_y;
+			foreach (string ls_item in as_items.Split(','))
+			{
+				Button lb_item = CreateButton(ls_item);
+				lb_item.Location = new Point(0, li_y);
+				lp_panel.Controls.Add(lb_item);
+				li_y += lb_item.Height + ai_space;
+				lp_panel.Width = Math.Max(lp_panel.Width, lb_item.PreferredSize.Width);
+			}
+			lp_panel.Height = li_y;
+			return lp_panel;
+		}
+
+		public virtual GroupBox CreateVButton(string as_items, int ai_space)
+		{
+			GroupBox lg_box = new GroupBox();
+			Panel lp_panel = CreateVButtonPanel(as_items, ai_space);
+			lp_panel.Location = new Point(3, 12);
+			lg_box.Controls.Add(lp_panel);
+			lg_box.Size = new Size(lp_panel.Width + 6, lp_panel.Height + 15);
+			return lg_box;
+		}
+
 		public virtual GroupBox CreateQuickGroupBox(string as_name)
 		{
+			dw_quick.LibraryList = is_LibraryList;
 			return new GroupBox { Name = as_name, Size = new Size(200, 36) };
 		}
 
@@ -462,19 +505,6 @@ namespace Jalmevik.Forest.Tiger
 			return new DateTimePicker { Format = DateTimePickerFormat.Short, Width = 110 };
 		}
 
-		/// <summary>Shows a menu of the items at the mouse; a click goes to RightMenuClicked with the grid that asked.</summary>
-		public virtual void CreateRightMenu(object sender, string as_items)
-		{
-			ContextMenuStrip lm_menu = new ContextMenuStrip();
-			foreach (string ls_item in as_items.Split(','))
-			{
-				ToolStripMenuItem lm_item = new ToolStripMenuItem(ls_item) { Tag = sender };
-				lm_item.Click += (s, e) => RightMenuClicked(s, e);
-				lm_menu.Items.Add(lm_item);
-			}
-			lm_menu.Show(Cursor.Position);
-		}
-
 		public virtual RadioButton GetGroupBoxRadioOptions(GroupBox gb)
 		{
 			return gb.Controls.OfType<RadioButton>().FirstOrDefault(r => r.Checked);
@@ -484,10 +514,6 @@ namespace Jalmevik.Forest.Tiger
 		public virtual string GetGroupBoxOptions(GroupBox gb)
 		{
 			return string.Join(",", gb.Controls.OfType<CheckBox>().Where(c => c.Checked).Select(c => c.Tag as string ?? c.Text));
-		}
-
-		public virtual void radio_CheckedChanged(object sender, EventArgs e)
-		{
 		}
 
 		public virtual void chk1_CheckedChanged(object sender, EventArgs e)
@@ -539,7 +565,7 @@ namespace Jalmevik.Forest.Tiger
 			DataWindowChildLoadInfo(null, dw_main ?? dw_report, string.Empty, as_type as string);
 		}
 
-		public virtual void DataWindowChildLoadInfo(IForestConnection zg1, object dwo = null, string as_column = "", string as_type = "", string as_redraw = "YES", string as_reset = "no")
+		public override void DataWindowChildLoadInfo(IForestConnection zg1, object dwo = null, string as_column = "", string as_type = "", string as_redraw = "YES", string as_reset = "no")
 		{
 			if (zg1 == null) zg1 = zg;
 			List<n_dwobject> list = dwo is IEnumerable<n_dwobject> ? ((IEnumerable<n_dwobject>)dwo).ToList()
@@ -615,17 +641,17 @@ namespace Jalmevik.Forest.Tiger
 			}
 		}
 
-		/// <summary>Appends the rows of a JSON file (or of the given data) to a grid.</summary>
-		public virtual void ImportJson(n_dwobject dwo, object obj1)
+		/// <summary>Appends the rows of a JSON file (or of the given data) to a grid; false when none came in.</summary>
+		public virtual bool ImportJson(n_dwobject dwo, object obj1)
 		{
-			if (dwo == null) return;
+			if (dwo == null) return false;
 			if (obj1 == null)
 				using (OpenFileDialog ld_file = new OpenFileDialog { Filter = "json|*.json" })
 				{
-					if (ld_file.ShowDialog() != DialogResult.OK) return;
+					if (ld_file.ShowDialog() != DialogResult.OK) return false;
 					obj1 = System.IO.File.ReadAllText(ld_file.FileName, Encoding.UTF8);
 				}
-			dwo.ImportJson(obj1);
+			return dwo.ImportJson(obj1) > 0;
 		}
 
 		/// <summary>A FastReport template listing the header and detail columns, one text per column.</summary>
@@ -754,6 +780,19 @@ namespace Jalmevik.Forest.Tiger
 		{
 			if (!ue_CloseQuery()) e.Cancel = true;
 			base.OnFormClosing(e);
+			if (e.Cancel || CustomControls.Count == 0) return;
+			xdic ld_kept = new xdic();
+			foreach (CheckBox lc_box in CustomControls.OfType<CheckBox>()) ld_kept[lc_box.Name] = new xdic("checked", lc_box.Checked ? "yes" : "no");
+			(appconfig[ClassName] as xdic)["CustomControls"] = ld_kept;
+		}
+
+		/// <summary>Controls whose state the sheet keeps in its options when it closes (a check box: checked yes/no).</summary>
+		public List<Control> CustomControls = new List<Control>();
+
+		/// <summary>The kept state (an xdic) of the CustomControls control as_name in the options config, or null.</summary>
+		public object GetControlConfig(xdic config, string as_name)
+		{
+			return ((config[ClassName] as xdic)?["CustomControls"] as xdic)?[as_name];
 		}
 
 		public virtual bool ue_option()
@@ -779,11 +818,6 @@ namespace Jalmevik.Forest.Tiger
 		public virtual object SetChooseInfo()
 		{
 			return null;
-		}
-
-		public virtual xdic GetExcelImportConfig(n_dwobject dwo = null)
-		{
-			return new xdic();
 		}
 
 		public virtual string GetQuickQueryString(IForestConnection zg1, string as_info, ref string as_barcode, ref bool ab_choose, ref string as_errmsg)
@@ -866,6 +900,62 @@ namespace Jalmevik.Forest.Tiger
 		#endregion
 
 		#region 命令
+		/// <summary>A bill in a spreadsheet: the template's {column} cells from the head, its row naming columns only the lines have once per line; without a template, the titles of the head and of the lines over their values.</summary>
+		public virtual bool FormatBillToExcel(DevExpress.XtraSpreadsheet.SpreadsheetControl sp, n_dwobject dw_fath, n_dwobject dw_chi, string as_billid, string as_file)
+		{
+			int li_fath = dw_fath.FindRow("id='" + as_billid + "'", 1, dw_fath.RowCount);
+			if (li_fath <= 0) return false;
+			if (sp == null) sp = spc = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
+			if (System.IO.File.Exists(as_file)) sp.LoadDocument(as_file);
+			else
+			{
+				sp.CreateNewDocument();
+				foreach (int li_top in new[] { 0, 3 })
+				{
+					n_dwobject dw = li_top == 0 ? dw_fath : dw_chi;
+					int li_col = 0;
+					foreach (var column in dw.dwColumn)
+					{
+						string ls_title = dw.Describe(column.ColumnName + "_t.text").Trim('?', '!', '"');
+						sp.Document.Worksheets[0][li_top, li_col].Value = ls_title == string.Empty ? column.ColumnName : ls_title;
+						sp.Document.Worksheets[0][li_top + 1, li_col++].Value = "{" + column.ColumnName + "}";
+					}
+				}
+			}
+			DevExpress.Spreadsheet.Worksheet ws = sp.Document.Worksheets[0];
+			foreach (int li_row in ws.Search("{", new DevExpress.Spreadsheet.SearchOptions()).Select(c => c.RowIndex).Distinct().OrderByDescending(r => r).ToList())
+			{
+				string[] ls_template = Enumerable.Range(0, 256).Select(c => ws[li_row, c].Value?.ToString()).ToArray();
+				bool lb_detail = dw_chi.dwColumn.Any(column => !dw_fath.DataWindowColumnExists(column.ColumnName) && ls_template.Any(t => t != null && t.Contains("{" + column.ColumnName + "}")));
+				if (lb_detail && dw_chi.RowCount > 1) ws.Rows.Insert(li_row + 1, dw_chi.RowCount - 1);
+				for (int i = 0; i < (lb_detail ? Math.Max(dw_chi.RowCount, 1) : 1); i++)
+					for (int c = 0; c < ls_template.Length; c++)
+						if (ls_template[c] != null && ls_template[c].Contains("{"))
+							ws[li_row + i, c].Value = !lb_detail ? FillBillText(ls_template[c], dw_fath, li_fath) : dw_chi.RowCount == 0 ? string.Empty : FillBillText(ls_template[c], dw_chi, i + 1);
+			}
+			return true;
+		}
+
+		/// <summary>Prints plain text on the named printer.</summary>
+		public virtual void WinPrint(string as_text, string as_printer)
+		{
+			System.Drawing.Printing.PrintDocument lp_doc = new System.Drawing.Printing.PrintDocument();
+			lp_doc.PrinterSettings.PrinterName = as_printer;
+			lp_doc.PrintPage += (s, pe) => pe.Graphics.DrawString(as_text, new Font("宋体", 10), Brushes.Black, pe.MarginBounds.Location);
+			lp_doc.Print();
+		}
+
+		private static string FillBillText(string as_text, n_dwobject dw, int ai_row)
+		{
+			foreach (var column in dw.dwColumn)
+			{
+				if (!as_text.Contains("{" + column.ColumnName + "}")) continue;
+				string ls_value = dw.DataWindowGetData(ai_row, column.ColumnName, DataBuffer.Primary, "no");
+				as_text = as_text.Replace("{" + column.ColumnName + "}", ls_value == "null" ? string.Empty : ls_value);
+			}
+			return as_text;
+		}
+
 		public virtual bool ue_import(n_dwobject dwo, string as_data = "", string as_column = "")
 		{
 			return ue_import();
@@ -897,29 +987,6 @@ namespace Jalmevik.Forest.Tiger
 			string ls_sql = dw_main.DynamicSQLGroup(as_sql, as_groupby);
 			System.Text.RegularExpressions.Match lm = System.Text.RegularExpressions.Regex.Match(ls_sql, @"^\s*select\s+(.*?)\s+from\s.*?(?:\bgroup\s+by\s+(.*?))?(?:\s+order\s+by.*)?$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
 			return new[] { lm.Groups[1].Value, lm.Groups[2].Value };
-		}
-
-		/// <summary>The rows of an Excel file (or of the given spreadsheet) under its first row's titles; config maps a title to a column name, titles lists the accepted titles.</summary>
-		public virtual List<xdic> ConvertExcelToJson(DevExpress.XtraSpreadsheet.SpreadsheetControl sp, string as_file, xdic config, string as_titles)
-		{
-			if (sp == null) sp = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
-			if (!string.IsNullOrEmpty(as_file)) sp.LoadDocument(as_file);
-			var sheet = sp.ActiveWorksheet;
-			List<string> keys = new List<string>();
-			for (int c = 0; sheet[0, c].Value.ToString() != string.Empty; c++)
-			{
-				string ls_title = sheet[0, c].Value.ToString().Trim();
-				keys.Add(as_titles != null && !("," + as_titles + ",").Contains("," + ls_title + ",") ? null : (config?[ls_title] as string ?? ls_title));
-			}
-			List<xdic> list = new List<xdic>();
-			for (int r = 1; keys.Count > 0 && Enumerable.Range(0, keys.Count).Any(c => sheet[r, c].Value.ToString() != string.Empty); r++)
-			{
-				xdic row = new xdic();
-				for (int c = 0; c < keys.Count; c++)
-					if (keys[c] != null) row[keys[c]] = sheet[r, c].Value.ToString();
-				list.Add(row);
-			}
-			return list;
 		}
 
 		/// <summary>Adds computed columns to a grid from rows of name/title/expression.</summary>
@@ -1048,8 +1115,24 @@ namespace Jalmevik.Forest.Tiger
 			return string.Empty;
 		}
 
-		public virtual void GenerateOperatorLogSQL(StringBuilder as_syntax)
+		/// <summary>The operator-log SQL that ue_save adds to its batch.</summary>
+		public virtual string GenerateOperatorLogSQL(StringBuilder as_syntax)
 		{
+			return string.Empty;
+		}
+
+		/// <summary>At a branch of a centre the centre's data is read-only unless the branch manages data.</summary>
+		public virtual bool GetReadOnly()
+		{
+			return CenterID != string.Empty && IsDataManage != "YES";
+		}
+
+		/// <summary>One operator_log line for this operator and workstation; obj is its text or a row with oprinfo.</summary>
+		public virtual void RecordOperationLog(object obj)
+		{
+			string[] ls_values = { SYS.corpid, op_code, op_name, base_function.GetLocalComputerName(), (obj as xdic ?? new xdic("oprinfo", obj)).GetString("oprinfo") };
+			zg.ExecuteSQLTransaction(string.Format("insert into operator_log(corpid,oprtime,oprcode,oprname,workstation,oprinfo) values('{0}',now(),'{1}','{2}','{3}','{4}')",
+				ls_values.Select(v => (v ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''")).ToArray()));
 		}
 
 		public virtual n_dwobject GetBatchDataWindowObject()
@@ -1088,7 +1171,7 @@ namespace Jalmevik.Forest.Tiger
 			return json;
 		}
 
-		public virtual void SetExtFunc(Form form, object obj1)
+		public virtual void SetExtFunc(object form, object obj1)
 		{
 		}
 		#endregion

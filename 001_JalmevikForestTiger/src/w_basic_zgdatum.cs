@@ -25,8 +25,8 @@ namespace Jalmevik.Forest.Tiger
 		public string is_print_id = string.Empty;
 		/// <summary>A condition the commodity lookups of the sheet add (" and commodity.nature in (...)").</summary>
 		public string ItemFilter = string.Empty;
-		/// <summary>The store's own warehouse that stock requests go out of; empty until a sheet sets it.</summary>
-		public string store_organ = string.Empty;
+		/// <summary>The rows of the detail that a printed bill shows (a DataWindow filter; empty: all).</summary>
+		public string PrintFilter = string.Empty;
 		public int ai_masklen = 4;
 		public bool IsAppCall = false;
 		public bool IsFormLoading = true;
@@ -113,8 +113,12 @@ namespace Jalmevik.Forest.Tiger
 			base.ue_initializtion();
 			foreach (n_dwobject dw in new[] { dw_1, dw_2, dw_3, dw_4, dw_5, dw_tree })
 				dw.LibraryList = is_LibraryList;
+			// A form keyed by another column names it on dw_1 (CorrelationKeyColumn).
+			if (dw_1.CorrelationKeyColumn != string.Empty) is_keycolumn = dw_1.CorrelationKeyColumn;
 			dw_1.is_FindStr = "isnull(" + is_keycolumn + ") or " + is_keycolumn + "=''";
 			dw_1.is_Primary = is_keycolumn;
+			// A sheet with a cancel procedure offers 取消审核 beside its 审核, as the bill sheets do.
+			if (is_cancel_proc != string.Empty && !("," + is_MenuItems + ",").Contains(",m_cancel,")) is_MenuItems += ",m_cancel";
 		}
 
 		/// <summary>After ue_initializtion has named the DataWindow objects: the detail list, the list sharing the form's rows, the events.</summary>
@@ -123,6 +127,8 @@ namespace Jalmevik.Forest.Tiger
 			if (c == this && IsFormLoading)
 			{
 				dw_main = dwctrls.Find(row => row.Name == is_main_dw) ?? dw_1;
+				// A form keyed on another column than the sheet's names it on dw_1 (is_KeyColumn).
+				if (dw_1.is_KeyColumn != string.Empty) is_keycolumn = dw_1.is_KeyColumn;
 				SetMainDataWindow();
 				SetDetailDataWindow();
 				ue_sharedata();
@@ -171,6 +177,34 @@ namespace Jalmevik.Forest.Tiger
 			dw_2.DoubleClick += (s, e) => dw_2_DoubleClick(s, e);
 			dw_3.RowFocusChanged += (s, e) => dw_3_RowFocusChanged(s, e);
 			dw_tree.RowFocusChanged += (s, e) => dw_tree_RowFocusChanged(s, e);
+			dw_tree.RowFocusChanging += (s, e) => dw_tree_RowFocusChanging(s, e);
+			dw_1.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter && dw_1.is_LastColumn != string.Empty && dw_1.is_CurrentColumn == dw_1.is_LastColumn) SetNextControl(dw_1); };
+		}
+
+		/// <summary>Enter on the form's last column (is_LastColumn) moves input on from here.</summary>
+		public virtual void SetNextControl(object obj)
+		{
+		}
+
+		/// <summary>Before the list leaves a row; e.Cancel keeps it.</summary>
+		public virtual void dw_tree_RowFocusChanging(object sender, RowFocusChangingEventArgs e)
+		{
+		}
+
+		/// <summary>Verifies (审核) or takes back (取消审核) the listed bills at once.</summary>
+		public virtual bool ue_batch_verify(string as_type)
+		{
+			return as_type == "审核" && ue_batch_verify();
+		}
+
+		/// <summary>Mails the rows of a batch as a table to the window's MailTo setting (none set: no mail).</summary>
+		public virtual void SendByEmail(List<xdic> rows)
+		{
+			string ls_mailto = GetWindowConfig("MailTo", "message", string.Empty);
+			if (ls_mailto == string.Empty || rows.Count == 0) return;
+			Mail lm_mail = new Mail { MailTo = ls_mailto, Subject = DateTime.Today.ToString("yyyy-MM-dd") + Text, IsBodyHtml = true };
+			lm_mail.Body = "<table border=1>" + string.Concat(rows.Select(row => "<tr>" + string.Concat(row.Values.Select(v => "<td>" + System.Net.WebUtility.HtmlEncode(Convert.ToString(v)) + "</td>")) + "</tr>")) + "</table>";
+			if (!lm_mail.Send()) MsgBox.ShowError("邮件发送失败:" + lm_mail.ErrMsg);
 		}
 
 		/// <summary>Read-only when the sheet says so (a verified bill, a store that does not manage the data).</summary>
@@ -179,12 +213,6 @@ namespace Jalmevik.Forest.Tiger
 			string ls_readonly = GetReadOnly() ? "yes" : "no";
 			foreach (n_dwobject dw in dw_chi)
 				if (dw.IsValid) dw.Modify("DataWindow.ReadOnly='" + ls_readonly + "'");
-		}
-
-		/// <summary>At a branch of a centre the centre's data is read-only unless the branch manages data.</summary>
-		public virtual bool GetReadOnly()
-		{
-			return CenterID != string.Empty && IsDataManage != "YES";
 		}
 
 		/// <summary>The toolbar items of the sheet; subclasses add their own commands.</summary>
@@ -362,7 +390,9 @@ namespace Jalmevik.Forest.Tiger
 		/// <summary>Reads every detail grid for the key of the current record (an empty key empties them).</summary>
 		public override void LoadDataWindowData(object obj1)
 		{
-			string ls_key = obj1 as string ?? string.Empty;
+			// A record given as its row (xdic) is keyed by dw_1's CorrelationKeyColumn.
+			string ls_key = obj1 as string ?? (obj1 as xdic)?.GetString(dw_1.CorrelationKeyColumn) ?? string.Empty;
+			if (BillRetrieved == null) BillRetrieved = new List<string>();
 			if (ls_key != string.Empty && !BillRetrieved.Contains(ls_key)) BillRetrieved.Add(ls_key);
 			foreach (n_dwobject dw in dw_chi)
 			{
@@ -371,7 +401,7 @@ namespace Jalmevik.Forest.Tiger
 				dw.Reset();
 				if (ls_key != string.Empty)
 				{
-					string ls_data = zg.GetSQLResult(base_function.gf_add_where(dw.is_sql, GetDetailQueryString(GetDetailRetrieveCondition(dw, ls_key))));
+					string ls_data = zg.GetSQLResult(base_function.gf_add_where(dw.is_sql, GetDetailRetrieveCondition(dw, obj1 is xdic ? obj1 : ls_key)));
 					if (!string.IsNullOrEmpty(ls_data)) dw.ImportString(ls_data, FileSaveAsType.Text);
 					dw.ResetUpdateStatus();
 				}
@@ -384,8 +414,10 @@ namespace Jalmevik.Forest.Tiger
 		{
 			string ls_column = GetDetailRetrieveColumn(dwDetail);
 			string ls_table = GetDataSourceTable(dwDetail.Name);
-			if (ls_column.IndexOf('.') < 0 && ls_table != string.Empty) ls_column = ls_table + "." + ls_column;
-			return string.Format("{0}='{1}'", ls_column, Convert.ToString(obj).Replace("\\", "\\\\").Replace("'", "''"));
+			// A source given as table.column names the column itself.
+			if (ls_table.IndexOf('.') > 0) ls_column = ls_table;
+			else if (ls_column.IndexOf('.') < 0 && ls_table != string.Empty) ls_column = ls_table + "." + ls_column;
+			return string.Format("{0}='{1}'", ls_column, Convert.ToString(obj is xdic ? ((xdic)obj).GetString(dw_1.CorrelationKeyColumn) : obj).Replace("\\", "\\\\").Replace("'", "''"));
 		}
 
 		/// <summary>The column (table-qualified or not) the detail grid is read by.</summary>
@@ -397,7 +429,7 @@ namespace Jalmevik.Forest.Tiger
 		/// <summary>The column of a detail grid that holds the record's key.</summary>
 		public override string GetDetailDataColumn(n_dwobject dwDetail)
 		{
-			return dwDetail.CorrelationKeyColumn != string.Empty ? dwDetail.CorrelationKeyColumn : is_keycolumn;
+			return dwDetail.CorrelationKeyColumn != string.Empty ? dwDetail.CorrelationKeyColumn : GetDwdetailUnionColname(dwDetail.Name);
 		}
 
 		public virtual string GetDataWindowDataColumn(n_dwobject dwDetail)
@@ -482,6 +514,8 @@ namespace Jalmevik.Forest.Tiger
 		public virtual void dw_2_ItemChanged(object sender, ItemChangedEventArgs e)
 		{
 			string ls_errmsg = string.Empty;
+			// The goods of a typed code are in dw_commodity_list before the checks read them.
+			if (e.ColumnName == "code" && e.Data.Trim() != string.Empty) GetCommodityList(e.Data, null, false);
 			if (!DataWindowCheckBeforeChanged(dw_2, e.RowNumber, e.ColumnName, e.Data, ref ls_errmsg))
 			{
 				if (ls_errmsg != string.Empty) MsgBox.ShowError(ls_errmsg);
@@ -556,6 +590,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			string ls_data = as_data.Trim().Replace("\\", "\\\\").Replace("'", "''");
 			List<xdic> list = zg.GetSQLJSon(string.Format("select * from commodity where (code='{0}' or main_barcode='{0}') {1}", ls_data, ItemFilter)) as List<xdic> ?? new List<xdic>();
+			dw_commodity_list.LibraryList = is_LibraryList;
 			if (dw_commodity_list.DataWindowObject == string.Empty) dw_commodity_list.DataWindowObject = GetCommodityListDataWindowObject();
 			dw_commodity_list.Reset();
 			if (dw_commodity_list.IsValid) dw_commodity_list.ImportJson(list);
@@ -632,7 +667,53 @@ namespace Jalmevik.Forest.Tiger
 		{
 			return string.Empty;
 		}
+
+		/// <summary>The head column a b_<column> button edits (else moreitem or moreorgan) and its value.</summary>
+		public virtual xdic GetButtonClickValue(string as_name)
+		{
+			string ls_item = new[] { as_name, "moreitem", "moreorgan" }.FirstOrDefault(dw_1.DataWindowColumnExists);
+			if (ls_item == null) return null;
+			return new xdic(new object[] { "item", ls_item, "data", dw_1.IsItemNull(dw_1.il_CurrentRow, ls_item) ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, ls_item) });
+		}
+
+		/// <summary>Ticks (ifchoosed) the rows of a chooser's list whose code is among the chosen codes; an xdic brings the list and the codes (Result).</summary>
+		public virtual void SetChooseWindowParm(IForestConnection zg1, object obj, string as_chosen, string as_type)
+		{
+			if (obj is xdic)
+			{
+				as_chosen = (obj as xdic).GetString("Result");
+				obj = (obj as xdic)["list"];
+			}
+			foreach (xdic row in (obj as System.Collections.IEnumerable ?? new object[0]).OfType<xdic>())
+				row["ifchoosed"] = ("," + as_chosen + ",").Contains("," + row.GetString("code") + ",") ? 1 : 0;
+		}
 		#endregion
+
+		/// <summary>Saves the current record and runs the verify procedure (corpid, id, operator) on it.</summary>
+		public override bool ue_verify()
+		{
+			if (is_verify_proc == string.Empty || dw_1.il_CurrentRow < 1 || !ue_save()) return false;
+			zg.GetProcResult(is_verify_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", GetCorrelationData(dw_1.il_CurrentRow), "operator", op_name }));
+			if (zg.IsCompleted != 1)
+			{
+				MsgBox.ShowError("审核失败:" + zg.ErrorMessage);
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>Takes the current record's verify back through the cancel procedure (corpid, id, operator).</summary>
+		public override bool ue_cancel()
+		{
+			if (is_cancel_proc == string.Empty || dw_1.il_CurrentRow < 1) return false;
+			zg.GetProcResult(is_cancel_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", GetCorrelationData(dw_1.il_CurrentRow), "operator", op_name }));
+			if (zg.IsCompleted != 1)
+			{
+				MsgBox.ShowError("取消审核失败:" + zg.ErrorMessage);
+				return false;
+			}
+			return true;
+		}
 
 		#region 保存
 		public override bool ue_CheckData(int ai_state)
@@ -683,7 +764,7 @@ namespace Jalmevik.Forest.Tiger
 			return ConnectToServer(ref zg1, string.Empty);
 		}
 
-		public virtual void RecordOperationLog(object obj)
+		public override void RecordOperationLog(object obj)
 		{
 			zg.ExecuteSQLTransaction(GenerateOperatorLogSQL(null, obj as string));
 		}

@@ -43,6 +43,7 @@ namespace Jalmevik.Forest.Tiger
             // Set again after base initialization, which may reset the find string.
             dw_1.is_FindStr = "isnull(id) or id=''";
             dw_1.DataWindowObject = "dw_bill_bank_card";
+            dw_1.is_KeyColumn = "id";
             dw_tree.DataWindowObject = "dw_bill_bank_card_list";
             dw_1.BringToFront();
         }

@@ -12,6 +12,7 @@ using System.Text;
 using System.IO;
 using System.Web;
 using System.ServiceProcess;
+using zghl = Jalmevik.NoName;
 
 
 namespace Jalmevik.Forest.Tiger

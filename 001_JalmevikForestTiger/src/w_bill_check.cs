@@ -336,6 +336,9 @@ namespace Jalmevik.Forest.Tiger
                         // or a barcode ending in the value.
                         ls_str = string.Format(" and (check_fath.id in (select id from check_chi where code='{0}' or code in(select id from commodity_chi where code='{0}') or barcode like '%{0}')) ", SqlQuote(ls_value));
                         break;
+                    default:
+                        ls_str = base.AddCondition(ls_item, ls_value);
+                        break;
                 }
             }
             return ls_str;

@@ -44,6 +44,7 @@ namespace Jalmevik.Forest.Tiger
             DSTable = "PAY_RECORD";
             FathTable = "PAY_RECORD";
             this.dw_1.DataWindowObject = "dw_bill_income_card";
+            this.dw_1.is_KeyColumn = "id";
             this.dw_tree.DataWindowObject = "dw_bill_income_list";
             // The card is brought in front of the list so a new or picked bill is shown for
             // editing.

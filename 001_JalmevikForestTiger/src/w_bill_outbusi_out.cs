@@ -50,6 +50,7 @@ namespace Jalmevik.Forest.Tiger
             DSTable = "PAY_RECORD";
             FathTable = "PAY_RECORD";
             this.dw_1.DataWindowObject = "dw_bill_income_card";
+            this.dw_1.is_KeyColumn = "id";
             this.dw_tree.DataWindowObject = "dw_pay_record_list";
             this.dw_1.BringToFront();
         }

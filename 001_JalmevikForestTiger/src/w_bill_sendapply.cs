@@ -234,7 +234,7 @@ namespace Jalmevik.Forest.Tiger
 
                                 if (base_function.IsNumber(ls_resultx))
                                 {
-                                    lrs_param = new global::global.xdic { { "amount",ls_resultx} };
+                                    lrs_param = new g.xdic { { "amount",ls_resultx} };
                                     // Invoke marshals to the UI thread. The first array element
                                     // becomes the sender (null), the second becomes the
                                     // ProgressEventArgs.

@@ -89,6 +89,7 @@ namespace Jalmevik.Forest.Tiger
             panelHButton.Location = new Point(100, panelTree.Height - 80);
             panelTree.Visible = false;
 
+            this.dw_4.LibraryList = this.is_LibraryList;
             this.dw_4.DataWindowObject = "dw_comm_sort_choose";
             this.dw_4.ScrollBars = Sybase.DataWindow.DataWindowScrollBars.Both;
             string s = GetWindowConfig("sortjb", "message", "") == string.Empty ? "一级" : GetWindowConfig("sortjb", "message", "");

@@ -3,6 +3,7 @@ namespace Jalmevik.Forest.Tiger {
 	using System.Collections.Generic;
 	using System.Text;
 	using System.Windows.Forms;
+	using XmlObject = g;
 
 
 	/// <summary>

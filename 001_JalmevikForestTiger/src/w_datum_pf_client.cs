@@ -77,6 +77,7 @@ namespace Jalmevik.Forest.Tiger
             // inserting another.
             this.dw_1.is_FindStr = "isnull(code) or code=''";
             this.SetDataWindowObject("dw_2", "dw_batch_child", null);
+            this.dw_2.CorrelationKeyColumn = "branch_id";
             this.SetTabPageText("2", "客户分支");
             this.SetDataWindowObject("dw_3", "dw_batch_organ", null);
             this.SetTabPageText("3", "机构批发客户");
@@ -314,7 +315,7 @@ namespace Jalmevik.Forest.Tiger
                     // A result of ten characters or fewer is taken as having no rows and nothing
                     // is imported.
                     if (ls_sql.Length > 10)
-                        this.dw_3.ImportString(ls_sql, Sybase.DataWindow.FileSaveAsType.Csv);
+                        this.dw_3.ImportString(ls_sql, Sybase.DataWindow.FileSaveAsType.Text);
                     break;
                 case "name":
                     i = 1;

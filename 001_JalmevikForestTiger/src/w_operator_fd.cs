@@ -36,8 +36,8 @@ namespace Jalmevik.Forest.Tiger
             this.imageList1 = new ImageList();
             // Image index 0 is the head-office folder and index 1 is a store; the tree nodes below
             // rely on this order.
-            this.imageList1.Images.Add(Image.FromFile(Jalmevik.NoName.ApplicationPath + @"\Res\Forder.png"));
-            this.imageList1.Images.Add(Image.FromFile(Jalmevik.NoName.ApplicationPath + @"\Res\files.png"));
+            this.imageList1.Images.Add(Image.FromFile(System.IO.Path.Combine(Jalmevik.NoName.ApplicationPath, "Res", "Forder.png")));
+            this.imageList1.Images.Add(Image.FromFile(System.IO.Path.Combine(Jalmevik.NoName.ApplicationPath, "Res", "files.png")));
             this.dw_1.DataWindowObject = "dw_operator_list_fd";
             this.dw_1.is_FindStr = "isnull(code) or code=''";
             this.is_MenuItems = "m_save,m_saveas,m_print,m_close";

@@ -29,8 +29,8 @@ namespace Jalmevik.Forest.Tiger
 		public w_organ_info ()
 		{
 			this.imageList1 = new System.Windows.Forms.ImageList() ;
-			this.imageList1.Images.Add(Image.FromFile(NoName.ApplicationPath + "\\Res\\Forder.png")) ;
-			this.imageList1.Images.Add(Image.FromFile(NoName.ApplicationPath + "\\Res\\files.png")) ;
+			this.imageList1.Images.Add(Image.FromFile(System.IO.Path.Combine(NoName.ApplicationPath, "Res", "Forder.png"))) ;
+			this.imageList1.Images.Add(Image.FromFile(System.IO.Path.Combine(NoName.ApplicationPath, "Res", "files.png"))) ;
 	 		this.imageList1.TransparentColor = Color.Transparent ;
             this.imageList1.Images.SetKeyName(0, "Forder.png") ;
             this.imageList1.Images.SetKeyName(1, "files.png") ;

@@ -6,6 +6,7 @@ using System.Drawing;
 using static Jalmevik.NoName;
 using System.IO;
 using g;
+using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {

@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using Sybase.DataWindow;
 using static Jalmevik.NoName;
 
 namespace Jalmevik.Forest.Tiger

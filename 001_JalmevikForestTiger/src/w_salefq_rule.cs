@@ -40,6 +40,7 @@ namespace Jalmevik.Forest.Tiger
 			// Substring throws.
 			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code,"message","").Substring(0,2);   //单据标题
 			this.dw_1.is_FindStr="isnull(id) or id=''";  		
+			this.is_keycolumn="id";
 			this.is_MenuItems+=",m_verify,m_stop,m_postpone,";
 			this.RemoveMenuItems+=",m_cancel,";
 			this.is_verify_proc="up_salefq_rule_verify";  //复审时执行的真实过程

@@ -27,6 +27,7 @@ namespace Jalmevik.Forest.Tiger
         public w_sendapply_process()
         {
             List<g.xdic> varlist = null;
+            dw_1 = new n_dwobject { Name = "dw_1" };
 
             varlist = new List<g.xdic>()
             {

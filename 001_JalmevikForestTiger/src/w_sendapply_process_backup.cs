@@ -25,6 +25,7 @@ namespace Jalmevik.Forest.Tiger
 		
 		public w_sendapply_process_backup()
 		{
+			this.dw_1 = new n_dwobject { Name = "dw_1" };
 			(this.appconfig[ClassName] as g.xdic)["ApplicationConfig"] = new List<g.xdic>
 			{
 				new g.xdic(new object[] { 

@@ -161,7 +161,7 @@ namespace Jalmevik.Forest.Tiger
 			// time.
 			list=dw_report.ExportJson(1,dw_report.RowCount,"","");
 
-			url="http://api.service.example/v4_1/lion/RegisterPay";
+			url=ServerInfo.ServiceHost+"/v4_1/lion/RegisterPay";
 
 			xdic m=new xdic();
 			m["corpid"]=SYS.corpid;
@@ -220,7 +220,7 @@ namespace Jalmevik.Forest.Tiger
 							item[one.Key]=one.Value;
 						}
 					}
-					url="http://api.service.example/v4_1/lion/ChangePayChannel";
+					url=ServerInfo.ServiceHost+"/v4_1/lion/ChangePayChannel";
 			
 					xdic m=new xdic();
 					m["corpid"]=SYS.corpid;
@@ -283,7 +283,7 @@ namespace Jalmevik.Forest.Tiger
 				QuickBox.Text = string.Empty;
 				AppSecrect=Program.GetSystemConfig("AppSecrect","message","");
 				
-				url="http://api.service.example/v4_1/lion/ReadServiceToken";
+				url=ServerInfo.ServiceHost+"/v4_1/lion/ReadServiceToken";
 				
 				m=new xdic();
 				m["corpid"]=SYS.corpid;

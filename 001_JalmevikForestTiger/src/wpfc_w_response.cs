@@ -16,8 +16,6 @@ namespace Jalmevik.Forest.Tiger
 			this.ShowInTaskbar = false;
 		}
 
-		public List<n_dwobject> dwctrls = new List<n_dwobject>();
-
 		/// <summary>The 确定/取消 buttons along the bottom, added after the dialog's body.</summary>
 		protected void AddOkCancelButtons()
 		{
@@ -29,16 +27,6 @@ namespace Jalmevik.Forest.Tiger
 			AcceptButton = lb_ok;
 			CancelButton = lb_cancel;
 			Controls.Add(lp_button);
-		}
-
-		/// <summary>Fills the drop-down children of the dialog's grids (as_reset "yes": again).</summary>
-		public virtual void DataWindowChildLoadInfo(IForestConnection zg1, object dwo = null, string as_column = "", string as_type = "", string as_redraw = "YES", string as_reset = "no")
-		{
-			foreach (n_dwobject dw in dwctrls)
-				foreach (var column in dw.dwColumn)
-					if ((as_column == string.Empty || column.ColumnName == as_column) && dw.Describe(column.ColumnName + ".dddw.name").Trim('?', '!') != string.Empty
-						&& (dw.GetChild(column.ColumnName).RowCount == 0 || as_reset == "yes"))
-						dw.DataWindowChildRemoteRetrieve(zg1 ?? zg, column.ColumnName);
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)

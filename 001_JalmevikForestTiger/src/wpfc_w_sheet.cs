@@ -37,6 +37,15 @@ namespace Jalmevik.Forest.Tiger
 			return lw_frame.OpenChildWindow(WindowName, ws, FormTitle, as_where, as_tag, ab_multiple, iw_parent ?? lw_frame);
 		}
 
+		/// <summary>Opens a window the caller made and filled as a sheet of the same frame.</summary>
+		public virtual bool OpenChildWindow(wpfc_w_sheet aw_sheet, string ws, string FormTitle, string as_where = "")
+		{
+			aw_sheet.MdiParent = this.MdiParent;
+			if (FormTitle != string.Empty) aw_sheet.Text = aw_sheet.FormTitle = FormTitle;
+			aw_sheet.Show();
+			return true;
+		}
+
 		/// <summary>Sets a toolbar button of the frame (m_save, m_delete ...): enabled, visible or text.</summary>
 		public void ue_setMenu(string as_menu, string as_property, string as_value)
 		{

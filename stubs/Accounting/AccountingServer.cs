@@ -1,4 +1,4 @@
-// Stands in for the accounting packages' web APIs (Yonyou U8 Cloud /u8cloud/api/gl/voucher/insert and uapbd/custdoc/insert|update, Kingdee 精斗云 /jdy/gl/voucher_save): checks the login, keeps vouchers and suppliers, refuses an unbalanced voucher.
+// Stands in for the accounting packages' web APIs (Yonyou U8 Cloud /u8cloud/api/gl/voucher/insert and uapbd/custdoc/insert|update, Kingdee 精斗云 /jdy/gl/voucher_save, Kingdee KIS cloud /koas/user/* and /koas/APP*/api/*): checks the login, keeps vouchers and suppliers, refuses an unbalanced voucher.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,17 +14,18 @@ namespace AccountingStub
 	{
 		readonly HttpListener __listener = new HttpListener();
 		readonly JavaScriptSerializer __json = new JavaScriptSerializer();
-		readonly string __user, __password, __token;
+		readonly string __user, __password, __token, __prefix;
 		// the vouchers posted, as received; suppliers by code
 		public readonly List<Dictionary<string, object>> Vouchers = new List<Dictionary<string, object>>();
 		public readonly Dictionary<string, object> Suppliers = new Dictionary<string, object>();
 
-		// prefix: http://127.0.0.1:port/; U8 Cloud answers usercode/password, 精斗云 the access_token
+		// prefix: http://127.0.0.1:port/; U8 Cloud answers usercode/password, 精斗云 and KIS the access_token
 		public AccountingServer( string prefix, string user, string password, string token )
 		{
 			__user = user;
 			__password = password;
 			__token = token;
+			__prefix = prefix.TrimEnd( '/' );
 			__listener.Prefixes.Add( prefix );
 			__listener.Start();
 			new Thread( serve ) { IsBackground = true }.Start();
@@ -56,7 +57,8 @@ namespace AccountingStub
 				Dictionary<string, object> body = __json.DeserializeObject( new StreamReader( rq.InputStream, Encoding.UTF8 ).ReadToEnd() ) as Dictionary<string, object>;
 				object answer;
 				lock ( Vouchers )
-					answer = handle( rq.Url.AbsolutePath, rq.Url.AbsolutePath.StartsWith( "/jdy/" ) ? rq.QueryString[ "access_token" ] == __token : rq.Headers[ "usercode" ] == __user && rq.Headers[ "password" ] == __password, body );
+					answer = rq.Url.AbsolutePath.StartsWith( "/koas/" ) ? kis( rq.Url.AbsolutePath, rq.QueryString[ "access_token" ] == __token, rq.Headers[ "KIS-AuthData" ], body )
+						: handle( rq.Url.AbsolutePath, rq.Url.AbsolutePath.StartsWith( "/jdy/" ) ? rq.QueryString[ "access_token" ] == __token : rq.Headers[ "usercode" ] == __user && rq.Headers[ "password" ] == __password, body );
 				byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( answer ) );
 				ctx.Response.ContentType = "application/json; charset=utf-8";
 				ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
@@ -92,6 +94,33 @@ namespace AccountingStub
 					return answer( null, null );
 			}
 			return answer( "-404", "接口不存在" );
+		}
+
+		static Dictionary<string, object> kv( params object[] a )
+		{
+			Dictionary<string, object> d = new Dictionary<string, object>();
+			for ( int i = 0; i < a.Length; i += 2 ) d[ ( string )a[ i ] ] = a[ i + 1 ];
+			return d;
+		}
+
+		// KIS: the account, its app and the service gateway (this host), one page of base data, and vouchers that need the gateway's auth data and balance
+		private object kis( string path, bool login, string auth, Dictionary<string, object> body )
+		{
+			if ( !login ) return kv( "errcode", 10001, "description", "access_token无效" );
+			if ( path == "/koas/user/account" )
+				return kv( "data", kv( "orglist", new object[] { kv( "prodinstlist", new object[] { kv( "pid", "P1", "accountlist", new object[] { kv( "acctnumber", "A1" ) } ) } ) } ) );
+			if ( path == "/koas/user/account_applist" )
+				return kv( "data", kv( "applist", new object[] { kv( "icrmid", "I1" ) } ) );
+			if ( path == "/koas/user/get_service_gateway" )
+				return kv( "data", kv( "gateway", __prefix, "gw_router_addr", "R1", "auth_data", "AUTH-" + body[ "acctnumber" ], "extend_data", kv( "refresh_auth_data_token", "RT", "refresh_auth_data_token_expire_in", 7200 ) ) );
+			if ( auth != "AUTH-A1" ) return kv( "Result", "401", "ErrMsg", "授权无效" );
+			if ( path.EndsWith( "/List" ) )
+				return kv( "data", kv( "list", Convert.ToInt32( body[ "CurrentPage" ] ) > 1 ? new object[ 0 ] : new object[] { kv( "FItemID", "1", "FItemClassID", "8", "FFullNumber", "P001" ) } ) );
+			if ( path != "/koas/APP007155/api/Voucher/Create" ) return kv( "Result", "404", "ErrMsg", "接口不存在" );
+			Dictionary<string, object> head = ( Dictionary<string, object> )body[ "Head" ];
+			if ( Convert.ToDecimal( head[ "FDebitTotal" ] ) != Convert.ToDecimal( head[ "FCreditTotal" ] ) ) return kv( "Result", "500", "ErrMsg", "借贷不平衡" );
+			Vouchers.Add( body );
+			return kv( "Result", "200" );
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stands in for the maker's application server: JSON over HTTP on 127.0.0.1, the client's requests run on MariaDB through SQLDbConnection.Serve, and the vendor's barcode catalogue (GetCommodityInfo) from the commodity table; it holds no licence.
+// Stands in for the maker's application server: JSON over HTTP on 127.0.0.1, the client's requests run on MariaDB through SQLDbConnection.Serve, the vendor's barcode catalogue (GetCommodityInfo) from the commodity table and the setup downloads from its Files folder; it holds no licence.
 using System;
 using System.IO;
 using System.Net;
@@ -68,6 +68,15 @@ namespace AppServer
         }
         static void Answer(HttpListenerContext ctx, xdic ax_settings)
         {
+            // the setup downloads (/download/...) are the files kept under Files
+            string ls_download = Path.Combine(SQLDbConnection.FileRoot, ctx.Request.Url.AbsolutePath.TrimStart('/'));
+            if (ctx.Request.Url.AbsolutePath.StartsWith("/download/") && File.Exists(ls_download))
+            {
+                byte[] lb_file = File.ReadAllBytes(ls_download);
+                ctx.Response.OutputStream.Write(lb_file, 0, lb_file.Length);
+                ctx.Response.Close();
+                return;
+            }
             SQLDbConnection engine = new SQLDbConnection
             {
                 ServerName = Convert.ToString(ax_settings["DbServer"]),

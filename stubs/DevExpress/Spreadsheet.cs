@@ -383,6 +383,7 @@ namespace DevExpress.XtraSpreadsheet
         public Worksheet ActiveWorksheet => Document.Worksheets[Document.Book.ActiveSheetIndex];
 
         public void LoadDocument(string path) => Document = new Workbook(path);
+        public void CreateNewDocument() => Document = new Workbook(null);
         public void SaveDocument(string path) => Document.SaveDocument(path);
     }
 }

@@ -5,9 +5,10 @@ namespace Sybase.DataWindow
 {
     public enum ItemChangedAction
     {
-        Accept = 0, AcceptText = 0, Accepted = 0, Apply = 0, SetData = 0, SetText = 0, NoAction = 0, NotValidated = 0,
+        Accept = 0, AcceptText = 0, Accepted = 0, SetData = 0, SetText = 0, NoAction = 0, NotValidated = 0,
         Reject = 1, RejectData = 1, RejectDataValue = 1, Suppress = 1,
-        RejectAndAllowFocusChange = 2, SkipItem = 2
+        // Apply keeps the values the handler set in place of the typed text, as its callers say.
+        RejectAndAllowFocusChange = 2, SkipItem = 2, Apply = 2
     }
 
     public enum DataWindowScrollBars
@@ -23,6 +24,9 @@ namespace Sybase.DataWindow
         Text = 0, TEXT = 0, Tab = 0, Csv, Sql, PSReport, Powerbuilder = PSReport, XmlWithBlob, Xml, XML = Xml,
         DataWindow, JSON, HtmlTable, HTML = HtmlTable
     }
+
+    /// <summary>The import formats, valued as the FileSaveAsType that ImportFile/ImportString read.</summary>
+    public enum ImportFileFormat { Text = FileSaveAsType.Text }
 
     public enum DataBuffer { Primary, Deleted, Filtered }
 

@@ -1,9 +1,11 @@
-// Stand-in for the maker's web API (/lion/?Action=UploadSystemConfig, SaveOperatorPur ...): takes signed JSON posts of a company and keeps them by action.
+// Stand-in for the maker's web API (/lion/?Action=UploadSystemConfig, SaveOperatorPur ..., /v4_1/lion/RegisterPay|ReadServiceToken|ChangePayChannel, /v4_1/SMSInterface/SendSMS): takes signed JSON posts of a company and keeps them by action.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web.Script.Serialization;
 
@@ -52,13 +54,13 @@ namespace VendorApiStub
 				try { ctx = __listener.GetContext(); }
 				catch ( Exception ) { return; }
 				string body = new StreamReader( ctx.Request.InputStream, Encoding.UTF8 ).ReadToEnd();
-				string action = ctx.Request.QueryString[ "Action" ] ?? string.Empty;
+				string action = ctx.Request.QueryString[ "Action" ] ?? ctx.Request.Url.Segments[ ctx.Request.Url.Segments.Length - 1 ];
 				Dictionary<string, object> reply;
 				Dictionary<string, object> post = null;
 				try { post = __json.DeserializeObject( body ) as Dictionary<string, object>; }
 				catch ( Exception ) { }
 				if ( post == null || !post.ContainsKey( "sign" ) || !post.ContainsKey( "corpid" ) )
-					reply = new Dictionary<string, object> { { "ReturnCode", "FAIL" }, { "ErrorMessage", "签名或公司编号缺失" }, { "Message", "签名或公司编号缺失" } };
+					reply = new Dictionary<string, object> { { "ReturnCode", "FAIL" }, { "ErrorMessage", "签名或公司编号缺失" }, { "Message", "签名或公司编号缺失" }, { "__error_message", "签名或公司编号缺失" } };
 				else
 				{
 					lock ( __posts )
@@ -67,6 +69,12 @@ namespace VendorApiStub
 						__posts[ action ].Add( post );
 					}
 					reply = new Dictionary<string, object> { { "ReturnCode", "OK" } };
+					// the tokens a company registered; each SMS is sent when its number is a mobile one
+					if ( action == "ReadServiceToken" )
+						reply[ "sys_token" ] = Posts( "RegisterPay" ).Where( p => Convert.ToString( p[ "corpid" ] ) == Convert.ToString( post[ "__corpid" ] ) ).SelectMany( p => ( object[] )p[ "data" ] ).ToArray();
+					else if ( action == "SendSMS" )
+						reply[ "list" ] = ( ( object[] )post[ "list" ] ).Select( o => ( Dictionary<string, object> )o ).Select( m => new Dictionary<string, object> { { "mobile", m[ "mobile" ] },
+							{ "statu", Regex.IsMatch( Convert.ToString( m[ "mobile" ] ), "^1[0-9]{10}$" ) ? 1 : 0 }, { "message", "手机号错误" } } ).ToArray();
 				}
 				byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( reply ) );
 				ctx.Response.ContentType = "application/json; charset=utf-8";

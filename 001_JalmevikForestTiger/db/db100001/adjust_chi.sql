@@ -16,6 +16,7 @@ CREATE TABLE adjust_chi (
   integral decimal(8,2) DEFAULT 0,
   mlv decimal(8,2) DEFAULT NULL,
   hymlv decimal(8,2) DEFAULT NULL,
+  rate decimal(8,2) DEFAULT NULL,
   stock_amou decimal(14,3) NOT NULL DEFAULT 0,
   stock_cost decimal(14,2) NOT NULL DEFAULT 0,
   spec_costprice decimal(14,4) NOT NULL DEFAULT 0,
@@ -23,3 +24,5 @@ CREATE TABLE adjust_chi (
   remark varchar(64) DEFAULT '',
   PRIMARY KEY (id, code)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE adjust_chi ADD COLUMN IF NOT EXISTS corpid varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS barcode varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS price decimal(12,2) DEFAULT NULL, ADD COLUMN IF NOT EXISTS amount decimal(14,3) DEFAULT NULL, ADD COLUMN IF NOT EXISTS type varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS state varchar(8) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS nd int NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS tick int NOT NULL DEFAULT 0;
+ALTER TABLE adjust_chi ADD COLUMN IF NOT EXISTS item_target varchar(255) NOT NULL DEFAULT '';

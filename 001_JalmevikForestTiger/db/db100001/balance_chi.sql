@@ -9,5 +9,10 @@ CREATE TABLE balance_chi (
   reced_sum decimal(14,2) NOT NULL DEFAULT 0,
   resu varchar(2) NOT NULL DEFAULT '0',
   remark varchar(64) NOT NULL DEFAULT '',
+  paydate date DEFAULT NULL,
+  bank varchar(64) NOT NULL DEFAULT '',
+  account varchar(64) NOT NULL DEFAULT '',
+  payee varchar(64) NOT NULL DEFAULT '',
   PRIMARY KEY (id, voucher)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE balance_chi ADD COLUMN IF NOT EXISTS state int NOT NULL DEFAULT 0;

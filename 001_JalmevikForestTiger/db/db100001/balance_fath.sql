@@ -16,6 +16,8 @@ CREATE TABLE balance_fath (
   sum_fee decimal(14,2) NOT NULL DEFAULT 0,
   sum_pay decimal(14,2) NOT NULL DEFAULT 0,
   sum_invoice decimal(14,2) NOT NULL DEFAULT 0,
+  sell_cost decimal(14,2) NOT NULL DEFAULT 0,
+  stock_cost decimal(14,2) NOT NULL DEFAULT 0,
   operator varchar(20) NOT NULL DEFAULT '',
   recdate datetime DEFAULT NULL,
   manager varchar(20) NOT NULL DEFAULT '',

@@ -11,6 +11,9 @@ CREATE TABLE billdata_chi (
   costprice decimal(14,4) NOT NULL DEFAULT 0,
   sum_cost decimal(14,2) NOT NULL DEFAULT 0,
   sum_sell decimal(14,2) NOT NULL DEFAULT 0,
+  acceptid varchar(20) NOT NULL DEFAULT '',
+  remark varchar(64) NOT NULL DEFAULT '',
   PRIMARY KEY (id, nd),
   KEY nd (nd)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE billdata_chi ADD COLUMN IF NOT EXISTS makedate date DEFAULT NULL, ADD COLUMN IF NOT EXISTS validate date DEFAULT NULL;

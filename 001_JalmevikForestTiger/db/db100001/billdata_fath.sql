@@ -27,3 +27,4 @@ CREATE TABLE billdata_fath (
   PRIMARY KEY (id),
   KEY busdate (busdate)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE billdata_fath ADD COLUMN IF NOT EXISTS billid varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS sourceid varchar(20) NOT NULL DEFAULT '';

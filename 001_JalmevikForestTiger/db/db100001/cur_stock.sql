@@ -22,3 +22,5 @@ CREATE TABLE cur_stock (
   PRIMARY KEY (nd),
   KEY code (organ, depart, code)
 ) DEFAULT CHARSET=utf8mb4;
+-- 销量 ABC 分类 (A/B/C, 畅销商品报表按它筛选)
+ALTER TABLE cur_stock ADD COLUMN IF NOT EXISTS amountabc varchar(4) NOT NULL DEFAULT '';

@@ -11,3 +11,4 @@ CREATE TABLE personnel (
   moreitem varchar(255) NOT NULL DEFAULT '',
   PRIMARY KEY (code)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE personnel ADD COLUMN IF NOT EXISTS pur_group varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS receive_group varchar(20) NOT NULL DEFAULT '';

@@ -8,3 +8,6 @@ CREATE TABLE pop_info (
   enddate date DEFAULT NULL,
   PRIMARY KEY (id, depart, code)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS bill_type varchar(32) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS organ varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '';
+-- 特价促销的特价与折扣 (销售报表显示特价信息)
+ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS spec_price decimal(12,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS agio decimal(6,2) NOT NULL DEFAULT 0;

@@ -11,3 +11,4 @@ CREATE TABLE sell_data (
   rate decimal(6,2) NOT NULL DEFAULT 0,
   PRIMARY KEY (organ, depart, busdate, code)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE sell_data ADD COLUMN IF NOT EXISTS style varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS modiprice varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS ordersite varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS ordertype varchar(20) NOT NULL DEFAULT '';

@@ -9,3 +9,5 @@ CREATE TABLE specicost_info (
   enddate date NOT NULL,
   PRIMARY KEY (organ, code, provider, startdate)
 ) DEFAULT CHARSET=utf8mb4;
+-- 柜组特供价 (报表按柜组取特供价)
+ALTER TABLE specicost_info ADD COLUMN IF NOT EXISTS depart varchar(20) NOT NULL DEFAULT '';

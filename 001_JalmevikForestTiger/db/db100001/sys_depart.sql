@@ -10,3 +10,5 @@ CREATE TABLE sys_depart (
   PRIMARY KEY (code)
 ) DEFAULT CHARSET=utf8mb4;
 INSERT INTO sys_depart (corpid, code, name, organ_code, organ, nature) VALUES ('100001', '000101', '食品部', '0001', '0001', 'S2');
+-- 参与考点的部门 (是/否)
+ALTER TABLE sys_depart ADD COLUMN IF NOT EXISTS grade varchar(8) NOT NULL DEFAULT '';

@@ -547,3 +547,40 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_18', 'APP_1802', 'APP_180206', '财务部门对照', 'WINDOW', 'w_kd_depart_set', 3, 6);
 INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
   ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021565', '商品资料树', 'WINDOW', 'w_repo_commodity_treeview', 3, 65);
+INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
+  ('100001', 'maxmis', 'APP_16', 'APP_1601', 'APP_160161', '盘点入帐', 'WINDOW', 'w_check_acc', 3, 61),
+  ('100001', 'maxmis', 'APP_16', 'APP_1601', 'APP_160162', '盘点损益报表', 'WINDOW', 'w_repo_check_pdss', 3, 62),
+  ('100001', 'maxmis', 'APP_16', 'APP_1602', 'APP_160261', '商品促销送券设置', 'WINDOW', 'w_bill_sortfq', 3, 61),
+  ('100001', 'maxmis', 'APP_16', 'APP_1602', 'APP_160262', '商品满省促销设置', 'WINDOW', 'w_bill_sortms', 3, 62),
+  ('100001', 'maxmis', 'APP_17', 'APP_1701', 'APP_170161', '会员积分设置', 'WINDOW', 'w_vip_integral_set', 3, 61),
+  ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180161', '现金费用付款', 'WINDOW', 'w_bill_cashfee_pay', 3, 61);
+INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
+  ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021581', '商品库存查询', 'WINDOW', 'w_repo_acc_stock', 3, 81),
+  ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021582', '商品库存查询(服装)', 'WINDOW', 'w_repo_acc_stock_costume', 3, 82),
+  ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021583', '负库存统计', 'WINDOW', 'w_repo_stock_fkc', 3, 83),
+  ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021584', '总部库存查询', 'WINDOW', 'w_repo_stockzb', 3, 84),
+  ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021585', '运交费库存进销存', 'WINDOW', 'w_acc_commjxc_yjf', 3, 85),
+  ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180181', '供应商结算单', 'WINDOW', 'w_bill_balance_prov', 3, 81),
+  ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180182', '经代销结算单打印', 'WINDOW', 'w_balance_print_zy', 3, 82),
+  ('100001', 'maxmis', 'APP_17', 'APP_1701', 'APP_170181', '会员卡加倍积分单', 'WINDOW', 'w_bill_integral_set', 3, 81),
+  ('100001', 'maxmis', 'APP_17', 'APP_1701', 'APP_170182', '商品积分设定', 'WINDOW', 'w_bill_integral_info', 3, 82),
+  ('100001', 'maxmis', 'APP_17', 'APP_1701', 'APP_170183', '商品加倍积分单', 'WINDOW', 'w_bill_integral_infoxx', 3, 83),
+  ('100001', 'maxmis', 'APP_17', 'APP_1701', 'APP_170184', '会员积分支付设置', 'WINDOW', 'w_bill_integral_pay', 3, 84),
+  ('100001', 'maxmis', 'APP_16', 'APP_1601', 'APP_160181', '库存修正单', 'WINDOW', 'w_bill_stockmodi', 3, 81),
+  ('100001', 'maxmis', 'APP_16', 'APP_1602', 'APP_160281', '商品叠加特价促销', 'WINDOW', 'w_bill_djagio', 3, 81),
+  ('100001', 'maxmis', 'APP_16', 'APP_1602', 'APP_160282', '商品叠加特价促销(商品)', 'WINDOW', 'w_bill_djcomm', 3, 82);
+INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
+  ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180191', '付款记录单', 'WINDOW', 'w_bill_pay_record', 3, 91);
+INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
+  ('100001', 'maxmis', 'APP_17', 'APP_1701', 'APP_170191', '商品积分兑换登记单', 'WINDOW', 'w_bill_jfdh', 3, 91),
+  ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100191', '卖场档口设置单', 'WINDOW', 'w_bill_zgset', 3, 91),
+  ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180192', '客户费用收取登记单', 'WINDOW', 'w_bill_client_fee', 3, 92),
+  ('100001', 'maxmis', 'APP_19', 'APP_1902', 'APP_190291', '服务状态查询', 'WINDOW', 'w_shopex_pay', 3, 91),
+  ('100001', 'maxmis', 'APP_02', 'APP_0214', 'APP_021491', '商品库存结算表', 'WINDOW', 'w_r_balance_invoice_two', 3, 91);
+INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
+  ('100001', 'maxmis', 'APP_19', 'APP_1902', 'APP_190293', '帮助目录', 'WINDOW', 'w_sys_dwhelp', 3, 93);
+INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
+  ('100001', 'maxmis', 'APP_02', 'APP_0214', 'APP_021460', '门店销售汇总', 'WINDOW', 'w_shop_acc_sale', 3, 60),
+  ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021586', '门店库存查询', 'WINDOW', 'w_shop_report_stock', 3, 86),
+  ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021587', '门店商品查询', 'WINDOW', 'w_shop_repo_commodity_grid', 3, 87),
+  ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021588', '商品在线库存', 'WINDOW', 'w_shop_commodity_online', 3, 88);

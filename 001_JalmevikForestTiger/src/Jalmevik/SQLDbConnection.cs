@@ -51,9 +51,9 @@ namespace Jalmevik
                             : Scalar("unpointx", "select message from system_config where corpid='SYSTEM' and code='CORPID'"),
                         "database", ls_db == string.Empty ? "unpointx" : ls_db, "dbms", "MariaDB");
                 case "json":
-                    return Rows(ls_db, Str(a, "sql"));
+                    return Rows(ls_db, Call(Str(a, "sql")));
                 case "text":
-                    return Text(ls_db, Str(a, "sql"));
+                    return Text(ls_db, Call(Str(a, "sql")));
                 case "string":
                     return Scalar(ls_db, Str(a, "sql"));
                 case "exec":
@@ -128,6 +128,26 @@ namespace Jalmevik
         }
         static object Cell(OdbcDataReader rd, int i)
         {
+            // Text is read as the connection's UTF-8 bytes: Mono's wide-character read cuts some strings short.
+            if (rd.GetFieldType(i) == typeof(string))
+            {
+                MemoryStream lms_text = new MemoryStream();
+                byte[] lb_buf = new byte[4096];
+                long ll_read;
+                try
+                {
+                    while ((ll_read = rd.GetBytes(i, lms_text.Length, lb_buf, 0, lb_buf.Length)) > 0)
+                    {
+                        lms_text.Write(lb_buf, 0, (int)ll_read);
+                        if (ll_read < lb_buf.Length) break;
+                    }
+                }
+                catch (InvalidCastException)
+                {
+                    return null; // a NULL, which the binary read does not take
+                }
+                return Encoding.UTF8.GetString(lms_text.ToArray());
+            }
             object lo_value = rd.GetValue(i);
             if (lo_value is DBNull)
                 return null;
@@ -231,10 +251,7 @@ namespace Jalmevik
                     ll_values.Add(lo_args is System.Collections.ICollection ? xjson.to_string(lo_args) : lo_args);
                 ls_sql = "call " + ls_sql + "(" + string.Join(",", ll_values.Select(v => "?")) + ")";
             }
-            // The server's own dialect: execute name 'a','b' is call name('a','b').
-            System.Text.RegularExpressions.Match lm_exec = System.Text.RegularExpressions.Regex.Match(ls_sql, @"^\s*exec(ute)?\s+(\w+)\s*(.*?)\s*;?\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
-            if (lm_exec.Success)
-                ls_sql = "call " + lm_exec.Groups[2].Value + "(" + lm_exec.Groups[3].Value + ")";
+            ls_sql = Call(ls_sql);
             switch (Str(a, "form"))
             {
                 case "json":
@@ -244,6 +261,12 @@ namespace Jalmevik
                 default:
                     return Exec(as_db, ls_sql);
             }
+        }
+        // The server's own dialect: execute name 'a','b' is call name('a','b').
+        static string Call(string as_sql)
+        {
+            System.Text.RegularExpressions.Match lm_exec = System.Text.RegularExpressions.Regex.Match(as_sql, @"^\s*exec(ute)?\s+(\w+)\s*(.*?)\s*;?\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+            return lm_exec.Success ? "call " + lm_exec.Groups[2].Value + "(" + lm_exec.Groups[3].Value + ")" : as_sql;
         }
         // The next number of a bill code from the counter table unpointx.sys_billid: title + yymmdd + 4 digits, or title + digits to the length asked.
         string NextBillid(xdic a)

@@ -1,19 +1,24 @@
 namespace Jalmevik
 {
     /// <summary>
-    /// Fixed hosts for the vendor services.
+    /// Hosts of the vendor services.
     /// </summary>
     public static class ServerInfo
     {
-        public static string ElephantHost => Setting("ElephantHost", "http://dc.vendor.example:3000");
-        public static string ApiHost => Setting("ApiHost", "http://api2.vendor.example:3000");
-        public static string VendorHost => Setting("VendorHost", "http://api.vendor.example:3000");
-        public static string UpdateHost => Setting("UpdateHost", "update.example");
-        public static string SupportHost => Setting("SupportHost", "support.vendor.example");
-        public static string PortalHost => Setting("PortalHost", "http://portal.vendor.example");
-        public static string DownloadHost => Setting("DownloadHost", "http://dl.example:3000");
-        public static string CatalogHost => Setting("CatalogHost", "http://api.commodity-catalog.example");
-        public static string MallHost => Setting("MallHost", "http://mall.example");
+        public static string ElephantHost => Setting("ElephantHost", Vendor);
+        public static string ApiHost => Setting("ApiHost", Vendor);
+        public static string VendorHost => Setting("VendorHost", Vendor);
+        public static string UpdateHost => Setting("UpdateHost", "127.0.0.1");
+        public static string SupportHost => Setting("SupportHost", "127.0.0.1");
+        public static string PortalHost => Setting("PortalHost", Server);
+        public static string DownloadHost => Setting("DownloadHost", Server);
+        public static string CatalogHost => Setting("CatalogHost", Server);
+        public static string MallHost => Setting("MallHost", Server);
+        public static string ServiceHost => Setting("ServiceHost", Vendor);
+        public static string SmsHost => Setting("SmsHost", Vendor);
+
+        // Unset hosts are the stand-ins here: the vendor API on 7300, the application server on 7295 (update and help files on 7299).
+        const string Vendor = "http://127.0.0.1:7300", Server = "http://127.0.0.1:7295";
 
         // [ServerInfo] of the program's ini points a host elsewhere.
         static string Setting(string as_key, string as_default)

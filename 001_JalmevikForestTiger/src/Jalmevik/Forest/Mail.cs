@@ -169,6 +169,7 @@ namespace Jalmevik.Forest
             catch (Exception ex)
             {
                 ErrMsg = ex.Message;
+                msg.Attachments.Dispose();
                 return false;
             }
             return true;

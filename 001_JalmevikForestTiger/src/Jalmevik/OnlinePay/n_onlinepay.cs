@@ -2617,7 +2617,7 @@ namespace Jalmevik.OnlinePay
             if (obj1 is string)
             {
 
-                ls_value = ls_value.Replace(",", "\n").Replace(" ", "");
+                ls_value = (obj1 as string).Replace(",", "\n").Replace(" ", "");
 
                 string[] pars = ls_value.Split('\n');
 
@@ -2682,6 +2682,7 @@ namespace Jalmevik.OnlinePay
                     }
                 ForestJson.SetItem(dic_pay, "payment", ls_payment);
             }
+            dic = this.OnlinePay(dic_pay) as xdic;
             ret = dic["retcode"] as string;
             ls_payment = ForestJson.GetItem(dic, "PayMent");
             dic.Remove("payment");

@@ -1,0 +1,19 @@
+-- 软件收费单明细: 客户 (provider) 的收费项目与金额
+CREATE TABLE fee_chi (
+  id varchar(20) NOT NULL,
+  provider varchar(20) NOT NULL,
+  feecode varchar(20) NOT NULL DEFAULT '',
+  corpid varchar(20) NOT NULL DEFAULT '',
+  feestart date DEFAULT NULL,
+  feeend date DEFAULT NULL,
+  money decimal(14,2) NOT NULL DEFAULT 0,
+  remark varchar(64) NOT NULL DEFAULT '',
+  PRIMARY KEY (id, provider, feecode)
+) DEFAULT CHARSET=utf8mb4;
+-- 现金费用收取确认单明细: 所收的费用单 code 与流水 acckd
+ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS code varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS acckd varchar(40) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS contractid varchar(20) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS organ varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS no varchar(8) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS unit varchar(8) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS counttarget varchar(20) NOT NULL DEFAULT '';
+-- 厂商费用登记单/货架陈列费: 明细行标识 kd、排序 tick、合同费用 contract_kd、标准 amount、费用 traffic_fee/sum_fee、货架 zgcode
+ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS tick int NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS contract_kd varchar(40) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS mark varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS amount decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS traffic_fee decimal(14,2) NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS sum_fee decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS zgcode varchar(20) NOT NULL DEFAULT '';

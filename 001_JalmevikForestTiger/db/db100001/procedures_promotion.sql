@@ -1,0 +1,123 @@
+-- 促销单据的审核过程: 明细按促销门店的部门写入促销商品 (pop_info, 收银与促销报表读取), 单头记审核人; 送券/满省与网上商城设置写入 salefq_info
+DROP PROCEDURE IF EXISTS up_pop_post;
+DROP PROCEDURE IF EXISTS up_djagio_verify;
+DROP PROCEDURE IF EXISTS up_djcomm_verify;
+DROP PROCEDURE IF EXISTS up_dlcx_verify;
+DROP PROCEDURE IF EXISTS up_dpcx_verify;
+DROP PROCEDURE IF EXISTS up_flcx_verify;
+DROP PROCEDURE IF EXISTS up_hgcx_verify;
+DROP PROCEDURE IF EXISTS up_hmcx_verify;
+DROP PROCEDURE IF EXISTS up_kbcx_verify;
+DROP PROCEDURE IF EXISTS up_zjcx_verify;
+DROP PROCEDURE IF EXISTS up_getfree_verify;
+DROP PROCEDURE IF EXISTS up_dminfo_verify;
+DROP PROCEDURE IF EXISTS up_sortfq_verify;
+DROP PROCEDURE IF EXISTS up_eshopcomm_verify;
+DELIMITER //
+-- 促销记帐: 未审核且日期有效的促销单, 每行按单头部门 (depart), 或 moreitem 所列门店/部门, 或单据门店的部门写入促销商品
+CREATE PROCEDURE up_pop_post(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20), IN as_bill_type varchar(32))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  IF EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND (startdate IS NULL OR enddate IS NULL OR enddate < startdate)) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '促销日期无效!';
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM adjust_chi WHERE id = as_id AND code <> '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有促销商品!';
+  END IF;
+  REPLACE INTO pop_info (id, depart, code, price, startdate, enddate, bill_type, organ, kd)
+    SELECT c.id, d.code, c.code, IFNULL(c.price_new, 0), f.startdate, f.enddate, as_bill_type, d.organ_code, UUID()
+    FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id
+      INNER JOIN sys_depart d ON d.state = '正常' AND IF(IFNULL(f.depart, '') <> '', d.code = f.depart,
+        IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) <> '', FIND_IN_SET(d.organ_code, TRIM(BOTH ',' FROM f.moreitem)) OR FIND_IN_SET(d.code, TRIM(BOTH ',' FROM f.moreitem)), d.organ_code = f.organ_code))
+    WHERE c.id = as_id AND c.code <> '';
+  IF ROW_COUNT() = 0 THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '促销门店没有部门!';
+  END IF;
+  UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+-- 商品叠加特价促销审核
+CREATE PROCEDURE up_djagio_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '商品叠加特价促销');
+END //
+-- 商品叠加特价促销(商品)审核
+CREATE PROCEDURE up_djcomm_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '商品叠加特价促销(商品)');
+END //
+-- 商品达量促销单审核
+CREATE PROCEDURE up_dlcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '商品达量促销单');
+END //
+-- 商品搭配促销审核
+CREATE PROCEDURE up_dpcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '商品搭配促销');
+END //
+-- 商品返利促销单审核
+CREATE PROCEDURE up_flcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '商品返利促销单');
+END //
+-- 商品换购促销单审核
+CREATE PROCEDURE up_hgcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '商品换购促销单');
+END //
+-- 会员特价购审核
+CREATE PROCEDURE up_hmcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '会员特价购');
+END //
+-- 商品捆绑促销单审核
+CREATE PROCEDURE up_kbcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '商品捆绑促销单');
+END //
+-- 消费中奖赠送促销审核
+CREATE PROCEDURE up_zjcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '消费中奖赠送促销');
+END //
+-- 商品买赠促销单审核
+CREATE PROCEDURE up_getfree_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '商品买赠促销单');
+END //
+-- 商品DM登记单审核
+CREATE PROCEDURE up_dminfo_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '商品DM登记单');
+END //
+-- 商品促销送券/满省设置审核: 明细 (商品或类别) 按单头部门与日期写入促销送券商品, 单头记审核人
+CREATE PROCEDURE up_sortfq_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM salefq_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM salefq_chi WHERE id = as_id AND code <> '') OR EXISTS (SELECT 1 FROM salefq_fath WHERE id = as_id AND (startdate IS NULL OR enddate IS NULL OR enddate < startdate)) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有明细或促销日期无效!';
+  END IF;
+  REPLACE INTO salefq_info (billid, code, bill_type, depart, startdate, enddate, price, memprice, nd)
+    SELECT f.id, c.code, f.bill_type, f.depart, f.startdate, f.enddate, c.price, c.costprice, IFNULL(c.nd, 0)
+    FROM salefq_chi c INNER JOIN salefq_fath f ON f.id = c.id WHERE c.id = as_id AND c.code <> '';
+  UPDATE salefq_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+-- 网上商城商品设置审核: 明细的商城售价、会员价写入 salefq_info (商城与下一张设置单读取), 单头记审核人
+CREATE PROCEDURE up_eshopcomm_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM adjust_chi WHERE id = as_id AND price_new > 0) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '商城售价无效!';
+  END IF;
+  REPLACE INTO salefq_info (billid, code, bill_type, depart, startdate, enddate, price, memprice, nd)
+    SELECT f.id, c.code, '网上商城商品设置', f.depart, IFNULL(f.startdate, CURDATE()), f.enddate, c.price_new, IFNULL(c.memp_new, 0), UNIX_TIMESTAMP()
+    FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id WHERE c.id = as_id AND c.price_new > 0;
+  UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+DELIMITER ;

@@ -1,0 +1,14 @@
+-- 满省/送券档次: 满 costprice 省(送) price
+CREATE TABLE salefq_chi (
+  id varchar(20) NOT NULL,
+  code varchar(20) NOT NULL,
+  corpid varchar(20) NOT NULL DEFAULT '',
+  costprice decimal(12,2) NOT NULL DEFAULT 0,
+  price decimal(12,2) NOT NULL DEFAULT 0,
+  state varchar(8) NOT NULL DEFAULT '',
+  remark varchar(64) NOT NULL DEFAULT '',
+  nd int NOT NULL DEFAULT 0,
+  kd varchar(40) NOT NULL DEFAULT '',
+  tick int NOT NULL DEFAULT 0,
+  PRIMARY KEY (id, code)
+) DEFAULT CHARSET=utf8mb4;

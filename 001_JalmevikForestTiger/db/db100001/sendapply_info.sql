@@ -1,0 +1,14 @@
+DROP TABLE IF EXISTS sendapply_info;
+-- 待处理的要货: 门店 (organ) 审核后的要货申请每个商品一行, state=1 为待处理 (要货处理按门店汇总)
+CREATE TABLE sendapply_info (
+  id varchar(20) NOT NULL DEFAULT '',
+  organ varchar(20) NOT NULL,
+  depart varchar(20) NOT NULL DEFAULT '',
+  code varchar(20) NOT NULL,
+  busdate date NOT NULL,
+  bill_type varchar(20) NOT NULL DEFAULT '',
+  amount decimal(14,3) NOT NULL DEFAULT 0,
+  state int NOT NULL DEFAULT 1,
+  searchkey varchar(64) NOT NULL DEFAULT '',
+  PRIMARY KEY (organ, code, busdate, id)
+) DEFAULT CHARSET=utf8mb4;

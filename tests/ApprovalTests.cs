@@ -1,0 +1,154 @@
+// Bill approval behind the licence check: bills put in by the test, opened in their windows from the menu rows, approved (and taken back) through the stored procedures, and the effect checked in the tables.
+using System;
+using System.Collections.Generic;
+using g;
+using Jalmevik;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>What Program sets up before the expiry check, the super user signed in, a department TAPD of store 0001 and commodity TAP01.</summary>
+    public class ApprovalFixture : IDisposable
+    {
+        public const string Clean = @"delete from billdata_chi where id like 'TAP%'; delete from billdata_fath where id like 'TAP%'; delete from adjust_chi where id like 'TAP%'; delete from adjust_fath where id like 'TAP%';
+            delete from fee_chi where id like 'TAP%'; delete from commodity_req_chi where id like 'TAP%'; delete from commodity_req_fath where id like 'TAP%'; update commodity set state='正常' where code like 'TAP%'; delete from fee_fath where id like 'TAP%'; delete from cur_stock where depart like 'TAP%'; delete from account where billid like 'TAP%'; delete from account_client where voucher like 'TAP%';
+            delete from pop_info where id like 'TAP%'; delete from client_comm where client like 'TAP%'; delete from batch_comm where billid like 'TAP%'; delete from sell_data where depart like 'TAP%';
+            delete from commodity where code like 'TAP%'; delete from sys_depart where code like 'TAP%'; delete from batch_client where code like 'TAP%';";
+
+        public ApprovalFixture()
+        {
+            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
+            NoName.ModuleFileName = "maxmis";
+            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            Program.zg.Open(string.Empty, "0001", string.Empty);
+            Program.is_Corpid = Program.zg.CorpID;
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
+            Program.appconfig = Program.appconfig ?? new xdic();
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            Program.SYS.corpid = "100001";
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TAPD','审核测试部','0001','0001','S2'),('100001','TAPE','审核测试二部','0001','0001','S2');
+                insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TAP01','审核测试饮料','6900000097011','单品','T981',10,9,6,'正常');
+                insert into batch_client(code,name) values('TAPC','审核测试客户');"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+    }
+
+    [Collection("Program")]
+    public class ApprovalTests : IClassFixture<ApprovalFixture>, IDisposable
+    {
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(ApprovalFixture.Clean.Substring(0, ApprovalFixture.Clean.IndexOf("delete from commodity ")));
+
+        /// <summary>The bill put in by as_sql, opened in the window of its menu row as the main frame makes it.</summary>
+        static T Open<T>(string as_module, string as_id, string as_sql) where T : w_basic_bill
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(as_sql), Program.zg.ErrorMessage);
+            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
+            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
+            w.Show();
+            Assert.True(w.ue_query(new xdic("id", as_id), null, true));
+            Assert.Equal(as_id, w.is_billid);
+            return w;
+        }
+
+        static string Get(string as_sql) => Program.zg.GetString(as_sql);
+
+        [Fact]
+        public void BatchSaleTakesStockOutChargesTheClientAndIsTakenBack()
+        {
+            w_bill_batchsale w = Open<w_bill_batchsale>("APP_130206", "TAPPF01", @"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,client,operator) values('TAPPF01','100001','批发出库单',curdate(),'0001','0001','TAPD','TAPC','admin');
+                insert into billdata_chi(id,code,amount,price,costprice) values('TAPPF01','TAP01',3,8,6);");
+            Assert.True(w.ue_verify());
+            Assert.True(w.ib_verify);
+            Assert.Equal("-3.000", Get("select sum(amount) from cur_stock where depart='TAPD' and code='TAP01'"));
+            Assert.Equal("-18.00", Get("select sum_cost from account where billid='TAPPF01' and resume='批发配送'"));
+            Assert.Equal("24.00", Get("select occur_sum from account_client where voucher='TAPPF01' and client='TAPC'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("0.000", Get("select sum(amount) from cur_stock where depart='TAPD' and code='TAP01'"));
+            Assert.Equal(string.Empty, Get("select 1 from account_client where voucher='TAPPF01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void PromotionLinesGoToThePromotionTableForTheStoreDepartments()
+        {
+            w_bill_dlcx w = Open<w_bill_dlcx>("APP_160207", "TAPDL01", @"insert into adjust_fath(id,corpid,organ_code,bill_type,moreitem,startdate,enddate,operator) values('TAPDL01','100001','0001','商品达量促销单','',curdate(),date_add(curdate(),interval 7 day),'admin');
+                insert into adjust_chi(id,code,price_new) values('TAPDL01','TAP01',8.5);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("8.50", Get("select price from pop_info where id='TAPDL01' and depart='TAPD' and code='TAP01' and bill_type='商品达量促销单' and organ='0001'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void PromotionEndingBeforeItStartsIsRefused()
+        {
+            w_bill_dlcx w = Open<w_bill_dlcx>("APP_160207", "TAPDL02", @"insert into adjust_fath(id,corpid,organ_code,bill_type,startdate,enddate,operator) values('TAPDL02','100001','0001','商品达量促销单',curdate(),date_add(curdate(),interval -1 day),'admin');
+                insert into adjust_chi(id,code,price_new) values('TAPDL02','TAP01',8.5);");
+            Assert.False(w.ue_verify());
+            Assert.False(w.ib_verify);
+            Assert.Equal(string.Empty, Get("select 1 from pop_info where id='TAPDL02'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ClientPriceBillSetsTheClientsPrice()
+        {
+            w_bill_clientprice w = Open<w_bill_clientprice>("APP_130202", "TAPKT01", @"insert into adjust_fath(id,corpid,organ_code,organ,provider,bill_type,operator) values('TAPKT01','100001','0001','0001','TAPC','客户调价单','admin');
+                insert into adjust_chi(id,code,price_old,price_new) values('TAPKT01','TAP01',10,7.5);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("7.50", Get("select price from client_comm where client='TAPC' and organ='0001' and code='TAP01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void DepartmentChangeMovesTheGoodsAndTheirStock()
+        {
+            w_bill_depart_modify w = Open<w_bill_depart_modify>("APP_130129", "TAPBM01", @"insert into sell_data(organ,depart,busdate,code) values('0001','TAPD',curdate(),'TAP01');
+                insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','TAPD','TAP01',4,24);
+                insert into adjust_fath(id,corpid,organ_code,organ,bill_type,operator) values('TAPBM01','100001','0001','0001','商品部门修正单','admin');
+                insert into adjust_chi(id,code,item_source,item_target) values('TAPBM01','TAP01','TAPD','TAPE');");
+            Assert.True(w.ue_verify());
+            Assert.Equal("TAPE", Get("select group_concat(distinct depart) from sell_data where code='TAP01'"));
+            Assert.Equal("4.000", Get("select sum(amount) from cur_stock where depart='TAPE' and code='TAP01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void BatchRateBillSetsTheMarkupOfEachStore()
+        {
+            w_bill_batchrate w = Open<w_bill_batchrate>("APP_140206", "TAPJD01", @"insert into adjust_fath(id,corpid,organ_code,bill_type,type,moreitem,operator) values('TAPJD01','100001','0001','批发配送加点设置','商品编号',',0001,','admin');
+                insert into adjust_chi(id,code,price_new) values('TAPJD01','TAP01',12);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("12.00", Get("select rate from batch_comm where bill_type='批发配送加点设置' and type='商品编号' and provider='0001' and code='TAP01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ClientFeeIsChargedToTheClientAccount()
+        {
+            w_bill_client_fee w = Open<w_bill_client_fee>("APP_180192", "TAPFY01", @"insert into fee_fath(id,corpid,organ_code,organ,bill_type,busdate,operator) values('TAPFY01','100001','0001','0001','客户费用收取登记单',curdate(),'admin');
+                insert into fee_chi(id,provider,feecode,money) values('TAPFY01','TAPC','01',30),('TAPFY01','TAPC','02',20);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("50.00", Get("select sum_fee from account_client where voucher='TAPFY01' and client='TAPC'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void GoodsStillInStockAreNotDeleted()
+        {
+            w_bill_commodity_delete w = Open<w_bill_commodity_delete>("APP_130122", "TAPSC01", @"insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','TAPD','TAP01',1,6);
+                insert into commodity_req_fath(id,corpid,bill_type,organ_code,operator) values('TAPSC01','100001','资料删除申请单','0001','admin');
+                insert into commodity_req_chi(id,code,name) values('TAPSC01','TAP01','审核测试饮料');");
+            Assert.False(w.ue_verify());
+            Assert.Equal("正常", Get("select state from commodity where code='TAP01'"));
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from cur_stock where depart='TAPD'"));
+            Assert.True(w.ue_verify());
+            Assert.Equal("删除", Get("select state from commodity where code='TAP01'"));
+            w.Close();
+        }
+    }
+}

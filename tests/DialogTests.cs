@@ -1,0 +1,257 @@
+// The shared dialogs through the windows that open them: send-apply bill and its chooser, stocktake with its costing dialog, cash-fee payment, filter, seller chooser, client price tree, drop-down cache file, send-apply processing.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using g;
+using Jalmevik;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>What Program sets up before the expiry check, the super user signed in, and the rows of department TD9D, goods TD901/TD902, clients, sellers and fees.</summary>
+    public class DialogFixture : IDisposable
+    {
+        const string Clean = @"delete from commodity where code like 'TD9%'; delete from billdata_chi where code like 'TD9%'; delete from billdata_fath where remark like 'TD9%';
+            delete from adjust_fath where id like 'TD9%'; delete from adjust_chi where id like 'TD9%'; delete from sell_waste_day where code like 'TD9%';
+            delete from check_balance where depart='TD9D'; delete from account where depart='TD9D'; delete from cur_stock where depart='TD9D'; delete from vip_integral_set where sort like 'TD9%';
+            delete from account_fee where acckd like 'TD9%'; delete from fee_chi where provider='TD9P'; delete from fee_fath where provider='TD9P';
+            delete from batch_client where code like 'TD9%'; delete from client_comm where client like 'TD9%';
+            delete from seller where code like 'TD9%'; delete from work_chi where code like 'TD9%'; delete from work_fath where remark='TD9考勤'; delete from sendapply_info where id like 'TD9%';";
+
+        public DialogFixture()
+        {
+            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
+            NoName.ModuleFileName = "maxmis";
+            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            Program.zg.Open(string.Empty, "0001", string.Empty);
+            Program.is_Corpid = Program.zg.CorpID;
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
+            Program.appconfig = Program.appconfig ?? new xdic();
+            Program.FilterInfo = Program.FilterInfo ?? new xdic();
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            Program.SYS.corpid = "100001";
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into commodity(code,name,main_barcode,nature,price,costprice) values('TD901','测试鲜奶','6900000097911','单品',6,4),('TD902','测试酸奶','6900000097928','单品',8,5);
+                insert into sell_waste_day(selldate,type,depart,code,amount) values(now(),'单品销售','000101','TD901',3),(now(),'退货','000101','TD901',-1);
+                insert into adjust_fath(id,corpid,organ_code,bill_type,busdate,verifier,remark) values('TD9KJ01','100001','0001','生鲜快捷补货商品设置',curdate(),'admin','TD9早班补货');
+                insert into adjust_chi(id,code,tick) values('TD9KJ01','TD902',1);
+                insert into check_balance(busdate,organ,depart,code,provider,stock_amou,check_amou,dif_amou) values('2001-05-01','0001','TD9D','TD901','TD9P',10,12,2),('2001-05-01','0001','TD9D','TD902','TD9P',5,4,-1);
+                insert into vip_integral_set(organ,sort,integral_line,integral) values('0001','TD9A',10,1),('0001','TD9B',20,2),('0002','TD9A',5,1);
+                insert into account_fee(acckd,id,provider,contractid,organ,feecode,money) values('TD9K1','TD9FY01','TD9P','TD9HT','0001','01',100),('TD9K2','TD9FY01','TD9P','TD9HT','0001','02',50),('TD9K3','TD9FY02','TD9Q','TD9HT','0001','01',70);
+                insert into batch_client(code,name) values('TD91','测试客户'),('TD92','另一客户'),('TD9101','测试客户分店');
+                insert into client_comm(client,code,price) values('TD91','TD901',5.5),('TD92','TD901',5.8),('TD92','TD902',7.5),('TD9101','TD902',7);
+                insert into seller(code,name,organ) values('TD911','测试营业员甲','0001'),('TD912','测试营业员乙','0001');
+                insert into sendapply_info(id,organ,code,busdate,amount,state) values('TD9SQ1','0001','TD901',curdate(),5,1),('TD9SQ1','0001','TD902',curdate(),3,1),('TD9SQ2','0001','TD902',curdate(),4,0),('TD9SQ3','0001','TD901',date_add(curdate(),interval -30 day),9,1);
+                insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','TD9D','TD901',9,36),('0001','TD9D','TD902',5,30);
+                insert into account(busdate,organ,depart,resume,billid,code,amount,sum_cost) values('2001-04-01','0001','TD9D','进货','TD9YS01','TD901',10,45),('2001-06-01','0001','TD9D','进货','TD9YS02','TD901',10,50);"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+    }
+
+    [Collection("Program")]
+    public class DialogTests : IClassFixture<DialogFixture>
+    {
+        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
+        static T Open<T>(string as_module) where T : Form
+        {
+            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
+            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
+            w.Show();
+            return w;
+        }
+
+        static void Type(n_dwobject dw, int row, string column, string text)
+        {
+            dw.ScrollToRow(row);
+            dw.SetColumn(column);
+            dw.SetText(text);
+        }
+
+        /// <summary>Runs an action while the shown forms of type D are handled by answer (which sets the DialogResult of the dialog it looks for).</summary>
+        static void WithDialog<D>(Action<D> answer, Action action) where D : Form
+        {
+            EventHandler handle = (s, e) =>
+            {
+                foreach (D dialog in Application.OpenForms.OfType<D>().Where(f => f.Visible).ToList()) answer(dialog);
+            };
+            Application.Idle += handle;
+            try { action(); }
+            finally { Application.Idle -= handle; }
+        }
+
+        [Fact]
+        public void SendApplyBillIsCreatedFilledFromTheQuickRestockChooserSavedVerifiedAndReopened()
+        {
+            w_bill_sendapply w = Open<w_bill_sendapply>("APP_150106");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Assert.StartsWith("01YH", ls_id);
+            Type(w.dw_2, 1, "code", "TD901");
+            Assert.Equal(2m, w.dw_2.GetItemDecimal(1, "min_stock"));
+            Type(w.dw_2, 1, "amount", "5");
+
+            WithDialog<w_data_choose>(d => { d.dw_1.ScrollToRow(d.dw_1.FindRow("id='TD9KJ01'", 1, d.dw_1.RowCount)); d.DialogResult = DialogResult.OK; },
+                () => w.RightMenuClicked(new Button { Text = "快捷补货" }, EventArgs.Empty));
+            Assert.Equal(2, w.dw_2.RowCount);
+            Assert.Equal("TD902", w.dw_2.GetItemString(2, "code"));
+            w.dw_2.SetItem(2, "amount", 4);
+            w.dw_1.SetItem(1, "remark", "TD9要货");
+            Assert.True(w.ue_save());
+            Assert.Equal("9.000", Program.zg.GetString("select sum(amount) from billdata_chi where id='" + ls_id + "'"));
+
+            Assert.True(w.ue_verify());
+            Assert.Equal("系统管理员", Program.zg.GetString("select verifier from billdata_fath where id='" + ls_id + "'"));
+            w_bill_sendapply w2 = Open<w_bill_sendapply>("APP_150106");
+            Assert.True(w2.ue_query(new xdic("id", ls_id), null, true));
+            Assert.True(w2.ib_verify);
+            Assert.Equal(2, w2.dw_2.RowCount);
+            w.Close();
+            w2.Close();
+        }
+
+        [Fact]
+        public void StocktakeIsRefreshedItsSurplusCostedByTheMethodChosenInTheProcessDialogAndPosted()
+        {
+            w_check_acc w = Open<w_check_acc>("APP_160161");
+            Assert.True(w.ue_query(new xdic("depart", "TD9D"), null, true));
+            Assert.Equal(1, w.dw_report.RowCount);
+            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => w.RightMenuClicked(new Button { Tag = "扎帐刷新" }, EventArgs.Empty));
+            Assert.Equal("9.000:3.000", Program.zg.GetString("select concat(stock_amou,':',dif_amou) from check_balance where depart='TD9D' and code='TD901'"));
+            w.dw_report.SetItem(w.dw_report.FindRow("depart='TD9D'", 1, w.dw_report.RowCount), "ifchoosed", 1);
+            WithDialog<w_check_process>(d => d.DialogResult = DialogResult.Cancel, () => w.RightMenuClicked(new Button { Tag = "盘盈成本处理" }, EventArgs.Empty));
+            Assert.Equal("0.00", Program.zg.GetString("select dif_cost from check_balance where depart='TD9D' and code='TD901'"));
+
+            WithDialog<w_check_process>(d => d.DialogResult = DialogResult.OK, () => w.RightMenuClicked(new Button { Tag = "盘盈成本处理" }, EventArgs.Empty));
+            Assert.Equal("4.5000", Program.zg.GetString("select costprice from check_balance where depart='TD9D' and code='TD901'"));
+            w.dw_report.SetItem(w.dw_report.FindRow("depart='TD9D'", 1, w.dw_report.RowCount), "ifchoosed", 1);
+            WithDialog<w_check_process>(d => { d.methods.Controls.OfType<RadioButton>().Single(r => (string)r.Tag == "2").Checked = true; d.DialogResult = DialogResult.OK; },
+                () => w.RightMenuClicked(new Button { Tag = "盘盈成本处理" }, EventArgs.Empty));
+            Assert.Equal("12.00", Program.zg.GetString("select dif_cost from check_balance where depart='TD9D' and code='TD901'"));
+            Assert.Equal("0.0000", Program.zg.GetString("select costprice from check_balance where depart='TD9D' and code='TD902'"));
+
+            int li_rows = w.dw_report.RowCount;
+            w.dw_report.SetItem(w.dw_report.FindRow("depart='TD9D'", 1, li_rows), "ifchoosed", 1);
+            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => w.RightMenuClicked(new Button { Tag = "盘点入帐" }, EventArgs.Empty));
+            Assert.Equal(li_rows - 1, w.dw_report.RowCount);
+            Assert.Equal("12.00", Program.zg.GetString("select sum_cost from account where depart='TD9D' and resume='盘盈' and code='TD901'"));
+            Assert.Equal("-6.00", Program.zg.GetString("select sum_cost from account where depart='TD9D' and resume='盘亏' and code='TD902'"));
+            Assert.Equal("16.000", Program.zg.GetString("select sum(amount) from cur_stock where depart='TD9D'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void SurplusReportReadsTheDropDownOfItsGroupingFromTheCacheFileAndSumsByTheGrouping()
+        {
+            string ls_dir = NoName.ApplicationPath + "\\temp\\100001_d_dddw_data";
+            System.IO.Directory.CreateDirectory(ls_dir);
+            System.IO.File.WriteAllText(ls_dir + "\\d_dddw_provider.txt", "TD9P\t测试盘点供应商\r\nTD9Q\t另一供应商\r\n");
+            w_repo_check_pdss w = Open<w_repo_check_pdss>("APP_160162");
+            w.ModifyChildStyle("供应商");
+            Assert.Equal(2, w.dw_report.GetChild("item").RowCount);
+            Assert.Equal("另一供应商", w.dw_report.GetChild("item").GetItemString(2, "name"));
+            w.radio_CheckedChanged("部门", EventArgs.Empty);
+            Assert.True(w.ue_query(new xdic("depart", "TD9D"), null, true));
+            Assert.Equal("TD9D", w.dw_report.GetItemString(1, "item"));
+            Assert.Equal(16m, w.dw_report.GetItemDecimal(1, "check_amou"));
+            w.Close();
+        }
+
+        /// <summary>The text box of a column's condition in the filter dialog.</summary>
+        static Control Condition(w_basic_filter d, string as_column)
+        {
+            int li_label = d.conditions.Controls.IndexOf(d.conditions.Controls.Cast<Control>().First(c => (c.Tag as DataWindowColumn)?.ColumnName == as_column));
+            return d.conditions.Controls[li_label + 2];
+        }
+
+        [Fact]
+        public void FilterDialogFiltersTheRulesAndShowsTheConditionsAgainUntilCancelled()
+        {
+            w_vip_integral_set w = Open<w_vip_integral_set>("APP_170161");
+            WithDialog<w_basic_filter>(d => { Condition(d, "sort").Text = "TD9A"; Condition(d, "integral_line").Text = "10"; d.DialogResult = DialogResult.OK; }, () => Assert.True(w.ue_filter()));
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal("0001", w.dw_report.GetItemString(1, "organ"));
+
+            string ls_shown = null;
+            WithDialog<w_basic_filter>(d => { ls_shown = Condition(d, "sort").Text; d.DialogResult = DialogResult.Cancel; }, () => Assert.False(w.ue_filter()));
+            Assert.Equal("TD9A", ls_shown);
+            Assert.Equal(string.Empty, Program.FilterInfo.GetString("w_vip_integral_set"));
+            w.Close();
+        }
+
+        [Fact]
+        public void CashFeePaymentTakesTheTickedFeesOfItsProviderAndVerifyingMarksThemPaid()
+        {
+            w_bill_cashfee_pay w = Open<w_bill_cashfee_pay>("APP_180161");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            w.dw_1.SetItem(1, "provider", "TD9P");
+            w.dw_1.SetItem(1, "contractid", "TD9HT");
+            WithDialog<w_bill_cashfee_pay_batch>(d =>
+            {
+                n_dwobject ldw_fees = (n_dwobject)d.Controls.Find("dw_2", true)[0];
+                for (int i = 1; i <= ldw_fees.RowCount; i++) ldw_fees.SetItem(i, "ifchoosed", 1);
+                ((Button)d.Controls.Find("cmbEnter", true)[0]).PerformClick();
+            }, () => w.RightMenuClicked("检索费用单", null));
+            Assert.Equal(2, w.dw_2.RowCount);
+            Assert.True(w.ue_save());
+            Assert.Equal("150.00", Program.zg.GetString("select sum(money) from fee_chi where id='" + ls_id + "'"));
+            Assert.True(w.ue_verify());
+            Assert.Equal(ls_id + "," + ls_id, Program.zg.GetString("select group_concat(payid order by acckd) from account_fee where provider='TD9P'"));
+            Assert.Equal(string.Empty, Program.zg.GetString("select payid from account_fee where acckd='TD9K3'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ClientPriceReportListsTheClientsImportedIntoItsTreeAndShowsThePricesOfTheChosenOne()
+        {
+            w_repo_clientprice w = Open<w_repo_clientprice>("APP_130212");
+            w.LoadDataWindowData(null);
+            Assert.Equal("所有客户", w.dw_tree.GetItemString(1, "code"));
+            Assert.True(w.dw_tree.FindRow("code='TD91'", 1, w.dw_tree.RowCount) > 0);
+            Assert.Equal(0, w.dw_tree.FindRow("code='TD9101'", 1, w.dw_tree.RowCount));
+            Assert.True(w.ue_query(new xdic("code", "TD901"), null, true));
+            w.dw_tree_RowFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(w.dw_tree.FindRow("code='TD92'", 1, w.dw_tree.RowCount)));
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal(5.8m, w.dw_report.GetItemDecimal(1, "client_price"));
+            w.Close();
+        }
+
+        [Fact]
+        public void AttendanceBillTakesTheSellerChosenAmongSeveralMatchesAndIsSavedAndVerified()
+        {
+            w_bill_work w = Open<w_bill_work>("APP_190210");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            WithDialog<w_basic_single_choose>(d => { ((n_dwobject)d.Controls.Find("dw_1", true)[0]).ScrollToRow(2); d.DialogResult = DialogResult.OK; },
+                () => Type(w.dw_2, 1, "code", "TD91"));
+            Assert.Equal("TD912", w.dw_2.GetItemString(1, "code"));
+            Type(w.dw_2, 1, "code", "TD99");
+            Assert.Equal("TD912", w.dw_2.GetItemString(1, "code"));
+            w.dw_2.SetItem(1, "days", 26);
+            w.dw_1.SetItem(1, "remark", "TD9考勤");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("26.0", Program.zg.GetString("select days from work_chi where id='" + ls_id + "' and code='TD912'"));
+            Assert.Equal("系统管理员", Program.zg.GetString("select verifier from work_fath where id='" + ls_id + "'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void SendApplyProcessingListsTheStoresWithPendingRequestsOfTheLastWeek()
+        {
+            w_sendapply_process w = Open<w_sendapply_process>("APP_150110");
+            w.LoadDataWindowData(null);
+            int li_row = w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount);
+            Assert.True(li_row > 0);
+            Assert.Equal(2m, w.dw_1.GetItemDecimal(li_row, "comnum"));
+            Assert.Equal(8m, w.dw_1.GetItemDecimal(li_row, "amount"));
+            Assert.Equal("[0001]" + Program.OrganInfo.GetString("name"), w.dw_1.GetItemString(li_row, "orgname"));
+            w.Close();
+        }
+    }
+}

@@ -1,0 +1,180 @@
+// Ordering, receiving, returns, transfers, losses, stocktakes and cost adjustments: each bill opened from its menu row, created, saved, verified and reopened.
+using System;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("Program")]
+    public class OrderStockTests : IClassFixture<BillFixture>, IDisposable
+    {
+        const string Clean = @"delete from commodity where code='T9301'; delete from sys_depart where code in ('T93D','T93E'); delete from cur_stock where depart in ('T93D','T93E');
+            delete from account where depart in ('T93D','T93E'); delete from provider where code in ('T93P','T93Q'); delete from provider_price where code='T9301';
+            delete from billdata_fath where id in (select id from billdata_chi where code='T9301'); delete from billdata_chi where code='T9301';
+            delete from check_fath where id in (select id from check_chi where code='T9301'); delete from check_chi where code='T9301';
+            delete from adjust_fath where id in (select id from adjust_chi where code='T9301'); delete from adjust_chi where code='T9301';";
+
+        public OrderStockTests()
+        {
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider) values('T9301','测试大米','6900000093018','袋','单品',50,40,'T93P');
+                insert into provider(code,name,jyfs) values('T93P','测试粮油','联营'),('T93Q','测试米业','经销');
+                insert into provider_price(code,provider,organ,costprice,id,state) values('T9301','T93Q','0001',40,'HT93Q','正常');
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T93D','粮油部','0001','0001','S2'),('100001','T93E','仓库','0001','0001','S2');
+                insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','T93D','T9301',10,400);"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+
+        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
+        static T Open<T>(string as_module) where T : wpfc_w_sheet
+        {
+            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
+            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
+            w.Show();
+            return w;
+        }
+
+        static void Type(n_dwobject dw, int row, string column, string text)
+        {
+            dw.ScrollToRow(row);
+            dw.SetColumn(column);
+            dw.SetText(text);
+        }
+
+        static string Stock(string as_depart) => Program.zg.GetString("select sum(amount) from cur_stock where depart='" + as_depart + "' and code='T9301'");
+
+        /// <summary>A new bill of the window, its head items set, with one line of the test rice; its number starts with the store and the prefix.</summary>
+        static string NewBill(w_basic_bill w, string as_prefix, decimal ad_amount, params string[] head)
+        {
+            Assert.True(w.ue_addtive());
+            Assert.StartsWith("01" + as_prefix, w.is_billid);
+            for (int i = 0; i < head.Length; i += 2) w.dw_1.SetItem(1, head[i], head[i + 1]);
+            Type(w.dw_2, 1, "code", "6900000093018");
+            Assert.Equal("T9301", w.dw_2.GetItemString(1, "code"));
+            w.dw_2.SetItem(1, "amount", ad_amount);
+            return w.is_billid;
+        }
+
+        static void Reopen<T>(string as_module, string as_id, decimal ad_amount) where T : w_basic_bill
+        {
+            T w = Open<T>(as_module);
+            Assert.True(w.ue_query(new g.xdic("id", as_id), null, true));
+            Assert.True(w.ib_verify);
+            Assert.Equal(1, w.dw_2.RowCount);
+            Assert.Equal(ad_amount, w.dw_2.GetItemDecimal(1, "amount"));
+            w.Close();
+        }
+
+        [Fact]
+        public void LossBillTakesTheLostGoodsOutOfTheDepartmentOnVerify()
+        {
+            w_bill_lose w = Open<w_bill_lose>("APP_160111");
+            string ls_id = NewBill(w, "BS", 3);
+            Assert.True(w.ue_save());
+            Assert.False(w.ue_verify());
+            w.dw_1.SetItem(1, "export", "T93D");
+            Assert.True(w.ue_verify());
+            Assert.Equal("7.000", Stock("T93D"));
+            Assert.Equal("-120.00", Program.zg.GetString("select sum_cost from account where billid='" + ls_id + "' and resume='报损'"));
+            w.Close();
+            Reopen<w_bill_lose>("APP_160111", ls_id, 3);
+        }
+
+        [Fact]
+        public void ReplenishmentBillIsVerifiedOnlyWithAQuantityAndLeavesTheStock()
+        {
+            w_bill_stockapply w = Open<w_bill_stockapply>("APP_150105");
+            string ls_id = NewBill(w, "BH", 0);
+            Assert.True(w.ue_save());
+            Assert.False(w.ue_verify());
+            w.dw_2.SetItem(1, "amount", 5);
+            Assert.True(w.ue_verify());
+            Assert.Equal("10.000", Stock("T93D"));
+            w.Close();
+            Reopen<w_bill_stockapply>("APP_150105", ls_id, 5);
+        }
+
+        [Fact]
+        public void PurchaseBillPutsTheBoughtGoodsIntoTheReceivingDepartmentAtTheirCost()
+        {
+            w_bill_itembuy w = Open<w_bill_itembuy>("APP_150207");
+            string ls_id = NewBill(w, "CH", 4, "provider", "T93Q", "contractid", "HT93Q", "import", "T93E");
+            Assert.Equal(40m, w.dw_2.GetItemDecimal(1, "costprice"));
+            Assert.True(w.ue_verify());
+            Assert.Equal("4.000", Stock("T93E"));
+            Assert.Equal("160.00", Program.zg.GetString("select sum_cost from account where billid='" + ls_id + "' and resume='进货'"));
+            w.Close();
+            Reopen<w_bill_itembuy>("APP_150207", ls_id, 4);
+        }
+
+        [Fact]
+        public void InternalReturnSendsTheWholesaleDepartmentsGoodsBackToTheIssuingOne()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("update sys_depart set nature='M3' where code='T93E'; insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','T93E','T9301',5,200);"), Program.zg.ErrorMessage);
+            w_bill_movereced w = Open<w_bill_movereced>("APP_160106");
+            string ls_id = NewBill(w, "NT", 2, "client", "T93D", "export", "T93D");
+            w.dw_2.SetItem(1, "costprice", 40);
+            Assert.False(w.ue_verify());
+            w.dw_1.SetItem(1, "client", "T93E");
+            Assert.True(w.ue_verify());
+            Assert.Equal("12.000:3.000", Stock("T93D") + ":" + Stock("T93E"));
+            Assert.Equal("-80.00", Program.zg.GetString("select sum_cost from account where billid='" + ls_id + "' and depart='T93E'"));
+            w.Close();
+            Reopen<w_bill_movereced>("APP_160106", ls_id, 2);
+        }
+
+        [Fact]
+        public void RelocationBillMovesTheStockBetweenTwoDepartments()
+        {
+            w_bill_stockmove w = Open<w_bill_stockmove>("APP_160105");
+            string ls_id = NewBill(w, "YK", 6);
+            w.dw_1.SetItem(1, "export", "T93D");
+            w.dw_1.SetItem(1, "import", "T93D");
+            Assert.False(w.ue_verify());
+            w.dw_1.SetItem(1, "import", "T93E");
+            Assert.True(w.ue_verify());
+            Assert.Equal("4.000:6.000", Stock("T93D") + ":" + Stock("T93E"));
+            w.Close();
+            Reopen<w_bill_stockmove>("APP_160105", ls_id, 6);
+        }
+
+        [Fact]
+        public void QuickCountSetsTheDepartmentStockToTheCountedQuantity()
+        {
+            w_bill_quickcheck w = Open<w_bill_quickcheck>("APP_160120");
+            string ls_id = NewBill(w, "KP", 9);
+            w.dw_1.SetItem(1, "organ", "0001");
+            w.dw_1.SetItem(1, "import", "T93D");
+            Assert.True(w.ue_verify());
+            Assert.Equal("9.000", Stock("T93D"));
+            Assert.Equal("10.000", Program.zg.GetString("select stock_amou from check_chi where id='" + ls_id + "'"));
+            w.Close();
+            Reopen<w_bill_quickcheck>("APP_160120", ls_id, 9);
+        }
+
+        [Fact]
+        public void CostPriceAdjustmentWritesTheNewCostIntoTheGoodsAndTheSuppliersPrice()
+        {
+            w_bill_adjustcost w = Open<w_bill_adjustcost>("APP_140208");
+            Assert.True(w.ue_addtive());
+            Assert.StartsWith("01JT", w.is_billid);
+            string ls_id = w.is_billid;
+            w.dw_1.SetItem(1, "provider", "T93Q");
+            Type(w.dw_2, 1, "code", "6900000093018");
+            Assert.Equal(40m, w.dw_2.GetItemDecimal(1, "costprice"));
+            Assert.True(w.ue_save());
+            Assert.False(w.ue_verify());
+            Type(w.dw_2, 1, "cost_new", "42.5");
+            Assert.True(w.ue_verify());
+            Assert.Equal("42.5000:42.5000", Program.zg.GetString("select concat(c.costprice,':',p.costprice) from commodity c, provider_price p where c.code='T9301' and p.code='T9301' and p.provider='T93Q'"));
+            w.Close();
+            w_bill_adjustcost w2 = Open<w_bill_adjustcost>("APP_140208");
+            Assert.True(w2.ue_query(new g.xdic("id", ls_id), null, true));
+            Assert.True(w2.ib_verify);
+            Assert.Equal(42.5m, w2.dw_2.GetItemDecimal(1, "cost_new"));
+            w2.Close();
+        }
+    }
+}

@@ -1,0 +1,164 @@
+// Stock by store, supplier balance printing, integral bills, move applications and branch rights behind the licence check, on rows the tests put in (key prefix T97).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using g;
+using Jalmevik;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>What Program sets up before the expiry check, the super user signed in, and the stock of department T97D.</summary>
+    public class StockAccountFixture : IDisposable
+    {
+        const string Clean = @"delete from commodity where code like 'T97%'; delete from sys_depart where code='T97D'; delete from cur_stock where depart='T97D'; delete from provider where code='T97P'; delete from vip_type where type like 'T97%'; delete from personnel where code='T97U'; delete from operator_pur_fd where operator='T97U';";
+
+        public StockAccountFixture()
+        {
+            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
+            NoName.ModuleFileName = "maxmis";
+            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            Program.zg.Open(string.Empty, "0001", string.Empty);
+            Program.is_Corpid = Program.zg.CorpID;
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
+            Program.appconfig = Program.appconfig ?? new xdic();
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            Program.SYS.corpid = "100001";
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T97D','测试库存部','0001','0001','S2');
+                insert into commodity(code,name,spec,unit,nature,price,costprice) values('T9701','测试大米','5kg','袋','单品',30,20),('T9702','测试食用油','5L','桶','单品',60,45);
+                insert into cur_stock(corpid,organ,depart,code,acceptid,amount,sum_cost) values('100001','0001','T97D','T9701','T97YS1',3,60),('100001','0001','T97D','T9701','T97YS2',2,40),('100001','0001','T97D','T9702','T97YS1',-1,-45);
+                insert into provider(code,name,corporation,bank,taxnum) values('T97P','测试粮油','测试粮油有限公司','工商银行','T97TAX');
+                insert into vip_type(type,name) values('T97K','测试金卡');
+                insert into personnel(corpid,code,name,organ,type) values('100001','T97U','测试店员','0002','用户');"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+    }
+
+    [Collection("Program")]
+    public class StockAccountTests : IClassFixture<StockAccountFixture>
+    {
+        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
+        static T Open<T>(string as_module) where T : wpfc_w_sheet
+        {
+            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
+            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
+            w.Show();
+            return w;
+        }
+
+        [Fact]
+        public void StockByStoreSumsTheBatchesOfEachGoodsAndFiltersNegativeStock()
+        {
+            w_repo_acc_stock w = Open<w_repo_acc_stock>("APP_021581");
+            Assert.True(w.ue_query(new xdic("organ", "0001", "depart", "T97D"), null, true));
+            Assert.Equal(2, w.dw_report.RowCount);
+            Assert.Equal("T9701", w.dw_report.GetItemString(1, "code"));
+            Assert.Equal(5m, w.dw_report.GetItemDecimal(1, "amount"));
+            Assert.Equal(150m, w.dw_report.GetItemDecimal(1, "sum_price"));
+            w.radio_CheckedChanged(new System.Windows.Forms.RadioButton { Text = "负库存", Checked = true }, EventArgs.Empty);
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal("T9702", w.dw_report.GetItemString(1, "code"));
+            w.Close();
+        }
+
+        [Fact]
+        public void SupplierBalancePrintsTheSupplierHeadAndOnlyLinesWithAReceivedSum()
+        {
+            w_bill_balance_prov w = Open<w_bill_balance_prov>("APP_180181");
+            int li_row = w.dw_1.InsertRow(0);
+            w.dw_1.ScrollToRow(li_row);
+            w.dw_1.SetItem(li_row, "provider", "T97P");
+            xdic head = new xdic("compute_10", 1234.5m, "bank", "票面银行");
+            w.SetFasetReportJson(head, "fath");
+            Assert.Equal("测试粮油有限公司", head.GetString("corporation"));
+            Assert.Equal("T97TAX", head.GetString("taxnum"));
+            Assert.Equal("票面银行", head.GetString("bank"));
+            Assert.Equal("壹仟贰佰叁拾肆元伍角整", head.GetString("jsjedx"));
+            List<xdic> lines = new List<xdic> { new xdic("code", "A", "reced_sum", 10m, "resu", 0), new xdic("code", "B", "reced_sum", 0m, "resu", 0), new xdic("code", "C", "reced_sum", 0m, "resu", 1) };
+            w.SetFasetReportJson(lines, "chi");
+            Assert.Equal(new[] { "A", "C" }, lines.Select(r => r.GetString("code")));
+            w.Close();
+        }
+
+        [Fact]
+        public void DoubleIntegralBillOfACardTypeIsSaved()
+        {
+            w_bill_integral_set w = Open<w_bill_integral_set>("APP_170181");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Assert.StartsWith("01JB", ls_id);
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "卡类");
+            w.ModifyChildStyle("卡类");
+            int li_row = w.dw_2.RowCount > 0 ? 1 : w.dw_2.InsertRow(0);
+            w.dw_2.ScrollToRow(li_row);
+            w.dw_2.SetColumn("code");
+            w.dw_2.SetText("T97K");
+            w.dw_2.SetItem(li_row, "integral", 2m);
+            Assert.True(w.ue_save());
+            Assert.Equal("2.00", Program.zg.GetString("select integral from adjust_chi where id='" + ls_id + "' and code='T97K'"));
+            Assert.Equal("卡类", Program.zg.GetString("select provider from adjust_fath where id='" + ls_id + "'"));
+            Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+            w.Close();
+        }
+
+        [Fact]
+        public void MoveApplicationIsCreatedSavedAndVerifiedIntoADistributionBill()
+        {
+            w_bill_moveapply w = Open<w_bill_moveapply>("APP_150107");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Assert.StartsWith("01SB", ls_id);
+            try
+            {
+                w.dw_1.SetItem(w.dw_1.il_CurrentRow, "export", "000101");
+                w.dw_2.ScrollToRow(1);
+                w.dw_2.SetColumn("code");
+                w.dw_2.SetText("T9701");
+                Assert.Equal("T9701", w.dw_2.GetItemString(1, "code"));
+                w.dw_2.SetItem(1, "organ", "0001");
+                w.dw_2.SetItem(1, "amount", 4m);
+                Assert.True(w.ue_save());
+                Assert.Equal("4.000", Program.zg.GetString("select amount from billapply_chi where id='" + ls_id + "' and code='T9701'"));
+
+                Assert.True(w.ue_verify());
+                string ls_ps = "01PS" + ls_id.Substring(4);
+                Assert.Equal("系统管理员", Program.zg.GetString("select verifier from billapply_fath where id='" + ls_id + "'"));
+                Assert.Equal("商品配送单", Program.zg.GetString("select bill_type from billdata_fath where id='" + ls_ps + "'"));
+                Assert.Equal("80.00", Program.zg.GetString("select sum_cost from billdata_chi where id='" + ls_ps + "' and code='T9701'"));
+            }
+            finally
+            {
+                Program.zg.ExecuteSQLTransaction(string.Format("delete from billapply_chi where id='{0}'; delete from billapply_fath where id='{0}'; delete from billdata_chi where id='01PS{1}'; delete from billdata_fath where id='01PS{1}';", ls_id, ls_id.Substring(4)));
+                w.Close();
+            }
+        }
+
+        [Fact]
+        public void BranchRightsOfAnOperatorAreSavedAndReadBack()
+        {
+            w_operator_fd_pur w = Open<w_operator_fd_pur>("APP_190106");
+            w.LoadDataWindowData(null);
+            int li_user = w.dw_1.FindRow("code='T97U'", 1, w.dw_1.RowCount);
+            Assert.True(li_user > 0);
+            w.dw_1.ScrollToRow(li_user);
+            w.dw_1_RowFocusChanged(w.dw_1, new Sybase.DataWindow.RowFocusChangedEventArgs(li_user));
+            int li_row = w.purinfo.dw_pur.FindRow("subapp_id='APP_021581'", 1, w.purinfo.dw_pur.RowCount);
+            Assert.Equal("禁用", w.purinfo.dw_pur.GetItemString(li_row, "state"));
+            w.purinfo.dw_pur.SetItem(li_row, "state", "正常");
+            w.purinfo.SyncCurrent();
+            Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+            Assert.Equal("正常", Program.zg.GetString("select state from operator_pur_fd where operator='T97U' and organ='0002' and subapp_id='APP_021581'"));
+            w.Close();
+
+            w_operator_fd_pur w2 = Open<w_operator_fd_pur>("APP_190106");
+            w2.purinfo.LoadOperatorPur("T97U", "0002", "operator_pur_fd");
+            Assert.Equal("正常", w2.purinfo.dw_pur.GetItemString(w2.purinfo.dw_pur.FindRow("subapp_id='APP_021581'", 1, w2.purinfo.dw_pur.RowCount), "state"));
+            w2.Close();
+        }
+    }
+}

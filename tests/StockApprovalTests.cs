@@ -1,0 +1,217 @@
+// Stock, price and finance bill approval behind the licence check: bills put in by the test, approved (and taken back) in their windows through the stored procedures, the effect checked in the tables.
+using System;
+using System.Collections.Generic;
+using g;
+using Jalmevik;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>What Program sets up before the expiry check, the super user signed in, departments TSAD/TSAE of store 0001, commodities TSA01/TSA02 and client TSAC.</summary>
+    public class StockApprovalFixture : IDisposable
+    {
+        public const string Clean = @"delete from billdata_chi where id like 'TSA%'; delete from billdata_fath where id like 'TSA%'; delete from check_chi where id like 'TSA%'; delete from check_fath where id like 'TSA%';
+            delete from adjust_chi where id like 'TSA%'; delete from adjust_fath where id like 'TSA%'; delete from costadjust_chi where id like 'TSA%'; delete from costadjust_fath where id like 'TSA%';
+            delete from fee_chi where id like 'TSA%'; delete from fee_fath where id like 'TSA%'; delete from balance_chi where id like 'TSA%'; delete from balance_fath where id like 'TSA%';
+            delete from pay_record where provider='TSAC'; delete from account_bank where code like 'TSA%'; delete from account_prov where voucher like 'TSA%'; delete from account_client where voucher like 'TSA%';
+            delete from freshprocess_from where id like 'TSA%'; delete from freshprocess_to where id like 'TSA%'; delete from freshprocess_fath where id like 'TSA%';
+            delete from frame_chi where id like 'TSA%'; delete from frame_fath where id like 'TSA%'; delete from framecomm_info where billid like 'TSA%'; delete from cur_stock where depart like 'TSA%'; delete from account where billid like 'TSA%'; update commodity set batchprice=0 where code='TSA01';";
+        const string Master = "delete from commodity where code like 'TSA%'; delete from sys_depart where code like 'TSA%';";
+
+        public StockApprovalFixture()
+        {
+            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
+            NoName.ModuleFileName = "maxmis";
+            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            Program.zg.Open(string.Empty, "0001", string.Empty);
+            Program.is_Corpid = Program.zg.CorpID;
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
+            Program.appconfig = Program.appconfig ?? new xdic();
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            Program.SYS.corpid = "100001";
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + Master + @"
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TSAD','库存审核测试部','0001','0001','S2'),('100001','TSAE','库存审核测试二部','0001','0001','S2');
+                insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TSA01','库存审核测试饼干','6900000098011','单品','TSAP',10,9,6,'正常'),('TSA02','库存审核测试饼干碎','6900000098028','单品','TSAP',4,4,2,'正常');"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean + Master);
+    }
+
+    [Collection("Program")]
+    public class StockApprovalTests : IClassFixture<StockApprovalFixture>, IDisposable
+    {
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(StockApprovalFixture.Clean);
+
+        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
+        static T Open<T>(string as_module) where T : System.Windows.Forms.Form
+        {
+            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
+            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
+            w.Show();
+            return w;
+        }
+
+        /// <summary>The bill put in by as_sql, opened in the window of its menu row.</summary>
+        static T Open<T>(string as_module, string as_id, string as_sql, string as_item = "id") where T : w_basic_bill
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(as_sql), Program.zg.ErrorMessage);
+            T w = Open<T>(as_module);
+            Assert.True(w.ue_query(new xdic(as_item, as_id), null, true));
+            Assert.Equal(as_id, w.is_billid);
+            return w;
+        }
+
+        static string Get(string as_sql) => Program.zg.GetString(as_sql);
+
+        const string Stock = "select sum(amount) from cur_stock where depart='{0}' and code='TSA01'";
+
+        [Fact]
+        public void SpillPutsGoodsIntoStockAndIsTakenBack()
+        {
+            w_bill_spill w = Open<w_bill_spill>("APP_160112", "TSABY01", @"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,operator) values('TSABY01','100001','商品报溢单',curdate(),'0001','0001','TSAD','admin');
+                insert into billdata_chi(id,code,amount,price,costprice) values('TSABY01','TSA01',4,10,6);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("4.000", Get(string.Format(Stock, "TSAD")));
+            Assert.Equal("24.00", Get("select sum_cost from account where billid='TSABY01' and resume='报溢'"));
+            Assert.True(w.ue_cancel());
+            Assert.False(w.ib_verify);
+            Assert.Equal("0.000", Get(string.Format(Stock, "TSAD")));
+            Assert.Equal(string.Empty, Get("select 1 from account where billid='TSABY01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void TransferMovesStockAndIsNotTakenBackOnceSettled()
+        {
+            w_bill_moveacc w = Open<w_bill_moveacc>("APP_160107", "TSADB01", @"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,import,operator) values('TSADB01','100001','商品调拨入库单',curdate(),'0001','0001','TSAD','TSAE','admin');
+                insert into billdata_chi(id,code,amount,price,costprice) values('TSADB01','TSA01',2,10,6);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("-2.000", Get(string.Format(Stock, "TSAD")));
+            Assert.Equal("2.000", Get(string.Format(Stock, "TSAE")));
+            Assert.True(Program.zg.ExecuteSQLTransaction("update billdata_fath set treasurer='admin' where id='TSADB01'"));
+            Assert.False(w.ue_cancel());
+            Assert.Equal("2.000", Get(string.Format(Stock, "TSAE")));
+            w.Close();
+        }
+
+        [Fact]
+        public void StocktakeTakenBackRestoresTheBookStock()
+        {
+            w_bill_check w = Open<w_bill_check>("APP_160118", "TSAPD01", @"insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','TSAD','TSA01',5,30);
+                insert into check_fath(id,corpid,bill_type,organ_code,organ,import,billid,busdate,operator) values('TSAPD01','100001','商品实盘单','0001','0001','TSAD','TSAPD01',curdate(),'admin');
+                insert into check_chi(id,code,amount) values('TSAPD01','TSA01',3);", "billid");
+            Assert.True(w.ue_verify());
+            Assert.Equal("3.000", Get(string.Format(Stock, "TSAD")));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("5.000", Get(string.Format(Stock, "TSAD")));
+            w.Close();
+        }
+
+        [Fact]
+        public void OrderNeedsAProviderAndIsNotTakenBackOnceReceived()
+        {
+            w_bill_provider_order w = Open<w_bill_provider_order>("APP_150101", "TSADH01", @"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,operator) values('TSADH01','100001','厂商订货申请单',curdate(),'0001','0001','TSAD','admin');
+                insert into billdata_chi(id,code,amount,price,costprice) values('TSADH01','TSA01',6,10,6);");
+            Assert.False(w.ue_verify());
+            Assert.True(Program.zg.ExecuteSQLTransaction("update billdata_fath set provider='TSAP' where id='TSADH01'"));
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TSAP");
+            Assert.True(w.ue_verify());
+            Assert.Equal(string.Empty, Get(string.Format(Stock, "TSAD")));
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,provider,sourceid,operator) values('TSAYS01','100001','商品验收单',curdate(),'0001','0001','TSAD','TSAP','TSADH01','admin')"));
+            Assert.False(w.ue_cancel());
+            Assert.True(w.ib_verify);
+            w.Close();
+        }
+
+        [Fact]
+        public void ProcessingTakesTheRawGoodsOutAndPutsTheProductsIn()
+        {
+            w_bill_freshprocess w = Open<w_bill_freshprocess>("APP_160117", "TSAJG01", @"insert into freshprocess_fath(id,corpid,bill_type,organ_code,organ,busdate,export,import,operator) values('TSAJG01','100001','商品加工转换单','0001','0001',curdate(),'TSAD','TSAE','admin');
+                insert into freshprocess_from(id,code,amount,costprice) values('TSAJG01','TSA01',2,6);
+                insert into freshprocess_to(id,nd,code,amount,costprice) values('TSAJG01',1,'TSA02',5,2.4);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("-2.000", Get(string.Format(Stock, "TSAD")));
+            Assert.Equal("12.00", Get("select sum_cost from cur_stock where depart='TSAE' and code='TSA02'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("0.000", Get(string.Format(Stock, "TSAD")));
+            w.Close();
+        }
+
+        [Fact]
+        public void DisplayBillSchedulesTheGoodsOnTheShelfUntilTakenBack()
+        {
+            w_bill_framecomm w = Open<w_bill_framecomm>("APP_190208", "TSAHW01", @"insert into frame_fath(id,corpid,bill_type,organ_code,organ,code,startdate,enddate,operator) values('TSAHW01','100001','商品货位陈列设置','0001','0001','TSAF',curdate(),date_add(curdate(),interval 30 day),'admin');
+                insert into frame_chi(id,code) values('TSAHW01','TSA01');");
+            Assert.True(w.ue_verify());
+            Assert.Equal("TSAF", Get("select frame from framecomm_info where billid='TSAHW01' and code='TSA01' and organ='0001'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal(string.Empty, Get("select 1 from framecomm_info where billid='TSAHW01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void BatchPriceBillSetsTheCommodityBatchPrice()
+        {
+            w_bill_adjust_batchprice w = Open<w_bill_adjust_batchprice>("APP_140205", "TSAPJ01", @"insert into adjust_fath(id,corpid,organ_code,organ,bill_type,operator) values('TSAPJ01','100001','0001','0001','主批发价调整单','admin');
+                insert into adjust_chi(id,code,price_old,price_new) values('TSAPJ01','TSA01',0,8.8);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("8.80", Get("select batchprice from commodity where code='TSA01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void NegativeStockCostBillChangesTheCostNotTheAmount()
+        {
+            w_bill_adjustacccost w = Open<w_bill_adjustacccost>("APP_140214", "TSACB01", @"insert into costadjust_fath(id,corpid,organ_code,export,provider,busdate,bill_type,operator) values('TSACB01','100001','0001','TSAD','TSAP',curdate(),'负库存成本调整单','admin');
+                insert into costadjust_chi(id,code,costprice,cost_new,amount) values('TSACB01','TSA01',6,7.5,4);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("0.000 6.00", Get("select concat(sum(amount),' ',sum(sum_cost)) from cur_stock where depart='TSAD' and code='TSA01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void PayableAdjustmentIsNotTakenBackOncePaid()
+        {
+            w_bill_feeadjust w = Open<w_bill_feeadjust>("APP_180117", "TSAZX01", @"insert into fee_fath(id,corpid,organ_code,organ,provider,bill_type,busdate,operator) values('TSAZX01','100001','0001','0001','TSAP','应付款专项调整单',curdate(),'admin');
+                insert into fee_chi(id,provider,feecode,code,money) values('TSAZX01','TSAP','01','TSAYS01',-40),('TSAZX01','TSAP','02','TSAYS02',-10);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("-50.00", Get("select occur_sum from account_prov where voucher='TSAZX01' and provider='TSAP'"));
+            Assert.True(Program.zg.ExecuteSQLTransaction("update account_prov set sum_paid=-50 where voucher='TSAZX01'"));
+            Assert.False(w.ue_cancel());
+            Assert.Equal("1", Get("select count(*) from account_prov where voucher='TSAZX01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ClientSettlementMarksTheSaleReceivedAndIsTakenBack()
+        {
+            w_bill_balance_batch w = Open<w_bill_balance_batch>("APP_180102", "TSAJS01", @"insert into account_client(corpid,voucher,bill_type,busdate,organ,client,occur_sum) values('100001','TSAPF01','批发出库单',curdate(),'0001','TSAC',80);
+                insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,busdate,operator) values('TSAJS01','100001','客户结算单','0001','0001','TSAC',curdate(),'admin');
+                insert into balance_chi(id,voucher,bill_type,occur_sum,reced_sum) values('TSAJS01','TSAPF01','批发出库单',80,80);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("80.00 1", Get("select concat(sum_paid,' ',resu) from account_client where voucher='TSAPF01'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("0.00 0", Get("select concat(sum_paid,' ',resu) from account_client where voucher='TSAPF01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void RepaymentAboveTheLoanIsRefusedAndIsBookedToTheAccount()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into pay_record(id,corpid,bill_type,organ_code,provider,busdate,bank_code,sum_paid,verifier) values('TSAJK01','100001','借款登记单','0001','TSAC',curdate(),'TSAK',100,'admin')"));
+            w_bill_loanrepay w = Open<w_bill_loanrepay>("APP_180113");
+            Assert.True(w.ue_addtive());
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TSAC");
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "bank_code", "TSAK");
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "sum_paid", 150m);
+            Assert.False(w.ue_verify());
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "sum_paid", 100m);
+            Assert.True(w.ue_verify());
+            Assert.Equal("100.00", Get("select sum_in from account_bank where code='TSAK' and bill_type='还款登记单'"));
+            w.Close();
+        }
+    }
+}

@@ -1,0 +1,214 @@
+// Supplier bills and dialogs behind the licence check: the order mailed to its supplier, the supplier chooser, the supplier/contract-fee/nature correction bills and the pay record.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using g;
+using Jalmevik;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>What Program sets up before the expiry check, the super user signed in, suppliers T95P1/T95P2, goods T9501, a verified order, a contract fee and a settlement.</summary>
+    public class SupplierFixture : IDisposable
+    {
+        public readonly List<string> Bills = new List<string>();
+        const string Clean = @"delete from provider where code like 'T95%'; delete from commodity where code='T9501'; delete from billdata_fath where id like 'T95%'; delete from billdata_chi where id like 'T95%';
+            delete from provider_send where id like 'T95%'; delete from contract where id like 'T95%'; delete from contract_fee where kd like 'T95%'; delete from balance_fath where id like 'T95%';";
+
+        public SupplierFixture()
+        {
+            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
+            NoName.ModuleFileName = "maxmis";
+            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            Program.zg.Open(string.Empty, "0001", string.Empty);
+            Program.is_Corpid = Program.zg.CorpID;
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
+            Program.appconfig = Program.appconfig ?? new xdic();
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            Program.SYS.corpid = "100001";
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into provider(code,corpid,name,jyfs,phone,email) values('T95P1','100001','测试食品厂','经销','0571-1111','orders@t95.example'),('T95P2','100001','测试饮料厂','代销','0571-2222','');
+                insert into commodity(code,name,main_barcode,nature,price,costprice,provider) values('T9501','测试果汁','6900000095011','经销',9,6,'T95P1');
+                insert into billdata_fath(id,corpid,bill_type,organ_code,organ,busdate,provider,operator,verifier) values('T95DH01','100001','商品订货单','0001','0001',curdate(),'T95P1','admin','admin');
+                insert into billdata_chi(id,code,amount,costprice,price) values('T95DH01','T9501',24,6,9);
+                insert into contract(id,corpid,provider) values('T95HT1','100001','T95P1');
+                insert into contract_fee(kd,id,code,item,amount,sum_pay,paystyle) values('T95KD1','T95HT1','F01','进场费',500,500,'现金');
+                insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,sum_bala) values('T95JS1','100001','厂商结算单','0001','0001','T95P1',1000);"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose()
+        {
+            string ls_ids = "'" + string.Join("','", Bills) + "'";
+            Program.zg.ExecuteSQLTransaction(Clean + string.Format("delete from adjust_fath where id in ({0}); delete from adjust_chi where id in ({0}); delete from contract_fee_chi where id in ({0}); delete from pay_record where id in ({0});", ls_ids));
+        }
+    }
+
+    [Collection("Program")]
+    public class SupplierTests : IClassFixture<SupplierFixture>
+    {
+        readonly SupplierFixture fixture;
+        public SupplierTests(SupplierFixture f) { fixture = f; }
+
+        static T Open<T>(string as_module) where T : Form
+        {
+            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
+            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
+            w.Show();
+            return w;
+        }
+
+        static void Type(n_dwobject dw, int row, string column, string text)
+        {
+            dw.ScrollToRow(row);
+            dw.SetColumn(column);
+            dw.SetText(text);
+        }
+
+        /// <summary>Runs an action while a dialog of type D, once it shows, is handled by answer.</summary>
+        static void WithDialog<D>(Action<D> answer, Action action) where D : Form
+        {
+            EventHandler handle = (s, e) =>
+            {
+                D dialog = Application.OpenForms.OfType<D>().FirstOrDefault(f => f.Visible);
+                if (dialog != null) answer(dialog);
+            };
+            Application.Idle += handle;
+            try { action(); }
+            finally { Application.Idle -= handle; }
+        }
+
+        string NewBill(w_basic_zgdatum w)
+        {
+            Assert.True(w.ue_addtive());
+            string ls_id = w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "id");
+            fixture.Bills.Add(ls_id);
+            return ls_id;
+        }
+
+        /// <summary>Order T95DH01 sent from its window to the SMTP stand-in (login bills/pw), the ini giving as_password; the messages it kept.</summary>
+        static List<SmtpStub.SmtpServer.Message> SendOrder(string as_password)
+        {
+            string ls_ini = NoName.ApplicationPath + "\\maxmis.ini";
+            Program.zg.ExecuteSQLTransaction("delete from provider_send where id like 'T95%'");
+            using (SmtpStub.SmtpServer smtp = new SmtpStub.SmtpServer(0, "bills", "pw"))
+                try
+                {
+                    File.WriteAllText(ls_ini, "[SendMail]\r\nMailFrom=bills@shop.example\r\nMailFromName=门店\r\nSMTP=127.0.0.1\r\nPassword=" + as_password + "\r\nSmtpPort=" + smtp.Port + "\r\n");
+                    Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
+                    w_bill_provider_order w = Open<w_bill_provider_order>("APP_150101");
+                    Assert.True(w.ue_query(new xdic("id", "T95DH01"), null, true));
+                    WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => w.RightMenuClicked("发送订单", EventArgs.Empty));
+                    w.Close();
+                    return smtp.Messages;
+                }
+                finally { File.Delete(ls_ini); }
+        }
+
+        [Fact]
+        public void VerifiedOrderIsMailedToItsSupplierWithTheBillAttached()
+        {
+            SmtpStub.SmtpServer.Message m = Assert.Single(SendOrder("pw"));
+            Assert.Equal(new[] { "orders@t95.example" }, m.To);
+            Assert.Contains("T95DH01.xls", m.Data);
+            DevExpress.XtraSpreadsheet.SpreadsheetControl sp = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
+            sp.LoadDocument(NoName.ApplicationPath + "\\Temp\\T95DH01.xls");
+            Assert.Empty(sp.Document.Worksheets[0].Search("{", new DevExpress.Spreadsheet.SearchOptions()));
+            Assert.Single(sp.Document.Worksheets[0].Search("T9501", new DevExpress.Spreadsheet.SearchOptions { MatchEntireCellContents = true }));
+            Assert.Equal("已发送", Program.zg.GetString("select state from provider_send where id='T95DH01'"));
+        }
+
+        [Fact]
+        public void OrderTheMailServerRefusesIsNotMarkedSent()
+        {
+            Assert.Empty(SendOrder("wrong"));
+            Assert.Equal(string.Empty, Program.zg.GetString("select state from provider_send where id='T95DH01'"));
+        }
+
+        [Fact]
+        public void SupplierChooserReturnsTheDoubleClickedSupplier()
+        {
+            w_provider_choose w = new w_provider_choose { dwobject = "dw_datum_provider_list" };
+            w.Tag = Program.zg.GetSQLJSon("select * from provider where code like 'T95P%' order by code");
+            WithDialog<w_provider_choose>(d =>
+            {
+                d.dw_1.ScrollToRow(2);
+                typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d.dw_1, new object[] { EventArgs.Empty });
+            }, () => Assert.Equal(DialogResult.OK, w.ShowDialog()));
+            Assert.Equal("T95P2", w.Tag);
+        }
+
+        [Fact]
+        public void SupplierCorrectionBillIsSavedVerifiedAndChangesTheSupplier()
+        {
+            w_bill_provider_modify w = Open<w_bill_provider_modify>("APP_140107");
+            string ls_id = NewBill(w);
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "type", "电话");
+            Type(w.dw_2, 1, "code", "测试饮料");
+            Assert.Equal("T95P2", w.dw_2.GetItemString(1, "code"));
+            Assert.Equal("0571-2222", w.dw_2.GetItemString(1, "item_source"));
+            w.dw_2.SetItem(1, "item_target", "0571-9999");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("0571-9999", Program.zg.GetString("select phone from provider where code='T95P2'"));
+            Assert.Equal(w.op_name, Program.zg.GetString("select verifier from adjust_fath where id='" + ls_id + "'"));
+            w_bill_provider_modify w2 = Open<w_bill_provider_modify>("APP_140107");
+            Assert.True(w2.ue_query(new xdic("id", ls_id), null, true));
+            Assert.True(w2.ib_verify);
+            Assert.Equal("0571-9999", w2.dw_2.GetItemString(1, "item_target"));
+            w.Close();
+            w2.Close();
+        }
+
+        [Fact]
+        public void ContractFeeCorrectionIsVerifiedIntoTheContractFee()
+        {
+            w_bill_contract_fee_modify w = Open<w_bill_contract_fee_modify>("APP_140106");
+            NewBill(w);
+            foreach (var kv in new xdic("billid", "T95HT1", "contract_kd", "T95KD1", "kd", "T95KD1", "code", "F01", "item", "进场费", "paystyle", "现金"))
+                w.dw_2.SetItem(1, kv.Key, kv.Value);
+            w.dw_2.SetItem(1, "amount", 800m);
+            w.dw_2.SetItem(1, "sum_pay", 800m);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("800.00", Program.zg.GetString("select sum_pay from contract_fee where kd='T95KD1'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void NatureChangeBillIsVerifiedIntoTheGoods()
+        {
+            w_bill_nature_modify w = Open<w_bill_nature_modify>("APP_130130");
+            NewBill(w);
+            foreach (var kv in new xdic("provider", "T95P1", "contractid", "T95HT1", "organ", "0001"))
+                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            foreach (var kv in new xdic("code", "T9501", "name", "测试果汁", "nature", "经销", "item_source", "经销", "item_target", "代销"))
+                w.dw_2.SetItem(1, kv.Key, kv.Value);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("代销", Program.zg.GetString("select nature from commodity where code='T9501'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void PayRecordIsVerifiedIntoItsSettlement()
+        {
+            w_bill_pay_record w = Open<w_bill_pay_record>("APP_180191");
+            string ls_id = NewBill(w);
+            Assert.StartsWith("01FK", ls_id);
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T95P1");
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "balaid", "T95JS1");
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "sum_paid", 300m);
+            Assert.True(w.ue_save());
+            Assert.Equal("300.00", Program.zg.GetString("select sum_paid from pay_record where id='" + ls_id + "'"));
+            Assert.True(w.ue_verify());
+            Assert.Equal("300.00", Program.zg.GetString("select sum_pay from balance_fath where id='T95JS1'"));
+            w.Close();
+        }
+    }
+}
