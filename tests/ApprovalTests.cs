@@ -1,10 +1,8 @@
 // Bill approval behind the licence check: bills put in by the test, opened in their windows from the menu rows, approved (and taken back) through the stored procedures, and the effect checked in the tables.
 using System;
-using System.Collections.Generic;
-using g;
-using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -18,17 +16,7 @@ namespace Tests
 
         public ApprovalFixture()
         {
-            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
-            NoName.ModuleFileName = "maxmis";
-            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            Program.zg.Open(string.Empty, "0001", string.Empty);
-            Program.is_Corpid = Program.zg.CorpID;
-            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
-            Program.appconfig = Program.appconfig ?? new xdic();
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
-            Program.SYS.corpid = "100001";
+            SignIn();
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TAPD','审核测试部','0001','0001','S2'),('100001','TAPE','审核测试二部','0001','0001','S2');
                 insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TAP01','审核测试饮料','6900000097011','单品','T981',10,9,6,'正常');
@@ -42,20 +30,6 @@ namespace Tests
     public class ApprovalTests : IClassFixture<ApprovalFixture>, IDisposable
     {
         public void Dispose() => Program.zg.ExecuteSQLTransaction(ApprovalFixture.Clean.Substring(0, ApprovalFixture.Clean.IndexOf("delete from commodity ")));
-
-        /// <summary>The bill put in by as_sql, opened in the window of its menu row as the main frame makes it.</summary>
-        static T Open<T>(string as_module, string as_id, string as_sql) where T : w_basic_bill
-        {
-            Assert.True(Program.zg.ExecuteSQLTransaction(as_sql), Program.zg.ErrorMessage);
-            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
-            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
-            w.Show();
-            Assert.True(w.ue_query(new xdic("id", as_id), null, true));
-            Assert.Equal(as_id, w.is_billid);
-            return w;
-        }
-
-        static string Get(string as_sql) => Program.zg.GetString(as_sql);
 
         [Fact]
         public void BatchSaleTakesStockOutChargesTheClientAndIsTakenBack()

@@ -1,11 +1,10 @@
 // The bill and master-data bases behind the licence check: a price-change bill created, saved, verified and reopened; a new-commodity bill verified into commodities; suppliers, contracts and pack commodities added and edited; fees made.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -14,17 +13,7 @@ namespace Tests
     {
         public BillFixture()
         {
-            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
-            NoName.ModuleFileName = "maxmis";
-            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            Program.zg.Open(string.Empty, "0001", string.Empty);
-            Program.is_Corpid = Program.zg.CorpID;
-            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<g.xdic>)[0];
-            Program.appconfig = Program.appconfig ?? new g.xdic();
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
-            Program.SYS.corpid = "100001";
+            SignIn();
             Program.zg.ExecuteSQLTransaction(@"delete from commodity where code='T9001'; delete from provider where code in ('T901','T902'); delete from provider_item where provider='T901';
                 insert into commodity(code,name,main_barcode,nature,price,costprice) values('T9001','测试饮料','6900000090011','单品',10,6);
                 insert into provider(code,name) values('T902','已有供应商');");
@@ -43,22 +32,6 @@ namespace Tests
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
 
-        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
-        static T Open<T>(string as_module) where T : wpfc_w_sheet
-        {
-            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
-            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
-            w.Show();
-            return w;
-        }
-
-        static void Type(n_dwobject dw, int row, string column, string text)
-        {
-            dw.ScrollToRow(row);
-            dw.SetColumn(column);
-            dw.SetText(text);
-        }
-
         [Fact]
         public void PriceChangeBillIsCreatedSavedVerifiedAndReopened()
         {
@@ -74,11 +47,11 @@ namespace Tests
             Type(w.dw_2, 1, "price_new", "12");
             Assert.Equal(50m, Math.Round(w.dw_2.GetItemDecimal(1, "mlv")));
             Assert.True(w.ue_save());
-            Assert.Equal("12.00", Program.zg.GetString("select price_new from adjust_chi where id='" + ls_id + "' and code='T9001'"));
+            Assert.Equal("12.00", Get("select price_new from adjust_chi where id='" + ls_id + "' and code='T9001'"));
 
             Assert.True(w.ue_verify());
             Assert.True(w.ib_verify);
-            Assert.Equal("12.00", Program.zg.GetString("select price from commodity where code='T9001'"));
+            Assert.Equal("12.00", Get("select price from commodity where code='T9001'"));
             Assert.False(w.ue_verify());
 
             w_bill_msadjust w2 = Open<w_bill_msadjust>("APP_090101");
@@ -106,14 +79,14 @@ namespace Tests
             w.dw_2.SetItem(li_row, "line_no", "1");
             w.dw_2.SetItem(li_row, "contact", "张三");
             Assert.True(w.ue_save());
-            Assert.Equal("测试供应商", Program.zg.GetString("select name from provider where code='T901'"));
-            Assert.Equal("张三", Program.zg.GetString("select contact from provider_item where provider='T901' and line_no='1'"));
+            Assert.Equal("测试供应商", Get("select name from provider where code='T901'"));
+            Assert.Equal("张三", Get("select contact from provider_item where provider='T901' and line_no='1'"));
 
             Assert.True(w.ue_query(new g.xdic("code", "T901"), null, true));
             Assert.Equal(1, w.dw_2.RowCount);
             Type(w.dw_1, 1, "name", "测试供应商二");
             Assert.True(w.ue_save());
-            Assert.Equal("测试供应商二", Program.zg.GetString("select name from provider where code='T901'"));
+            Assert.Equal("测试供应商二", Get("select name from provider where code='T901'"));
             w.Close();
         }
 
@@ -136,14 +109,14 @@ namespace Tests
             Type(w.dw_2, 1, "mlv", "100");
             Assert.Equal(16m, w.dw_2.GetItemDecimal(1, "price"));
             Assert.True(w.ue_save());
-            Assert.Equal("T98测试酱油", Program.zg.GetString("select name from commodity_req_chi where id='" + ls_id + "'"));
+            Assert.Equal("T98测试酱油", Get("select name from commodity_req_chi where id='" + ls_id + "'"));
 
             Assert.True(w.ue_verify());
             Assert.True(w.ib_verify);
-            string ls_code = Program.zg.GetString("select code from commodity_req_chi where id='" + ls_id + "'");
-            Assert.Equal("新增", Program.zg.GetString("select state from commodity_req_chi where id='" + ls_id + "'"));
-            Assert.Equal("16.00|T981", Program.zg.GetString("select concat(price,'|',provider) from commodity where code='" + ls_code + "' and main_barcode='6980000000011'"));
-            Assert.Equal(ls_code, Program.zg.GetString("select code from comm_barcode where barcode='6980000000011'"));
+            string ls_code = Get("select code from commodity_req_chi where id='" + ls_id + "'");
+            Assert.Equal("新增", Get("select state from commodity_req_chi where id='" + ls_id + "'"));
+            Assert.Equal("16.00|T981", Get("select concat(price,'|',provider) from commodity where code='" + ls_code + "' and main_barcode='6980000000011'"));
+            Assert.Equal(ls_code, Get("select code from comm_barcode where barcode='6980000000011'"));
             Assert.False(w.ue_verify());
             w.Close();
         }
@@ -158,9 +131,9 @@ namespace Tests
             int li_row = w.dw_report.FindRow("provider='T981'", 1, w.dw_report.RowCount);
             Assert.Equal(100m, w.dw_report.GetItemDecimal(li_row, "money"));
             w.RightMenuClicked(new System.Windows.Forms.Button { Tag = "货款冲抵" }, EventArgs.Empty);
-            Assert.Equal("货款冲抵|0992|100.00", Program.zg.GetString("select concat(f.type,'|',c.feecode,'|',c.money) from fee_fath f,fee_chi c where f.id=c.id and f.provider='T981' and f.verifier<>''"));
+            Assert.Equal("货款冲抵|0992|100.00", Get("select concat(f.type,'|',c.feecode,'|',c.money) from fee_fath f,fee_chi c where f.id=c.id and f.provider='T981' and f.verifier<>''"));
             Assert.Equal(0, w.ue_make_fee("现金收取"));
-            Assert.Equal("1", Program.zg.GetString("select count(*) from fee_fath where provider='T981'"));
+            Assert.Equal("1", Get("select count(*) from fee_fath where provider='T981'"));
             w.Close();
         }
 
@@ -177,7 +150,7 @@ namespace Tests
             Assert.True(w.ue_query());
             Assert.Equal(10m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("provider='T981'", 1, w.dw_report.RowCount), "money"));
             Assert.Equal(1, w.ue_make_fee("现金收取"));
-            Assert.Equal("现金收取|T98TG|10.00", Program.zg.GetString("select concat(f.type,'|',c.feecode,'|',c.money) from fee_fath f,fee_chi c where f.id=c.id and f.provider='T981'"));
+            Assert.Equal("现金收取|T98TG|10.00", Get("select concat(f.type,'|',c.feecode,'|',c.money) from fee_fath f,fee_chi c where f.id=c.id and f.provider='T981'"));
             w.Close();
         }
     
@@ -198,8 +171,8 @@ namespace Tests
             Type(w.dw_1, li_row, "price", "28");
             Assert.Equal(28m, w.dw_1.GetItemDecimal(li_row, "memprice"));
             Assert.True(w.ue_save());
-            Assert.Equal("T98整箱|28.00", Program.zg.GetString("select concat(name,'|',price) from commodity where code='T9810'"));
-            Assert.Equal("12.000", Program.zg.GetString("select amount from commodity_chi where id='T9810' and code='T9801'"));
+            Assert.Equal("T98整箱|28.00", Get("select concat(name,'|',price) from commodity where code='T9810'"));
+            Assert.Equal("12.000", Get("select amount from commodity_chi where id='T9810' and code='T9801'"));
 
             w.Close();
 
@@ -208,7 +181,7 @@ namespace Tests
             Assert.Equal(12m, w.dw_3.GetItemDecimal(1, "amount"));
             Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "T98整箱二");
             Assert.True(w.ue_save());
-            Assert.Equal("T98整箱二", Program.zg.GetString("select name from commodity where code='T9810'"));
+            Assert.Equal("T98整箱二", Get("select name from commodity where code='T9810'"));
             w.Close();
         }
     
@@ -219,12 +192,12 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             Assert.StartsWith("HTJY", ls_id);
-            Assert.Equal(Program.zg.GetString("select count(*) from sys_organ where state='正常'"), w.dw_3.RowCount.ToString());
+            Assert.Equal(Get("select count(*) from sys_organ where state='正常'"), w.dw_3.RowCount.ToString());
             w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T981");
             w.dw_1.SetItem(w.dw_1.il_CurrentRow, "enddate", new DateTime(2030, 12, 31));
             Assert.True(w.ue_save());
-            Assert.Equal("T981|2030-12-31", Program.zg.GetString("select concat(provider,'|',enddate) from contract where id='" + ls_id + "'"));
-            Assert.Equal("2099-12-31", Program.zg.GetString("select enddate from contract_organ where id='" + ls_id + "' and organ='0001'"));
+            Assert.Equal("T981|2030-12-31", Get("select concat(provider,'|',enddate) from contract where id='" + ls_id + "'"));
+            Assert.Equal("2099-12-31", Get("select enddate from contract_organ where id='" + ls_id + "' and organ='0001'"));
             w.Close();
 
             w = Open<w_datum_contract_jy>("APP_140102");
@@ -232,7 +205,7 @@ namespace Tests
             Assert.Equal("0001", w.dw_3.GetItemString(1, "organ"));
             Type(w.dw_1, w.dw_1.il_CurrentRow, "remark", "改签");
             Assert.True(w.ue_save());
-            Assert.Equal("改签", Program.zg.GetString("select remark from contract where id='" + ls_id + "'"));
+            Assert.Equal("改签", Get("select remark from contract where id='" + ls_id + "'"));
             w.Close();
         }
     

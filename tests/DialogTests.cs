@@ -1,12 +1,12 @@
 // The shared dialogs through the windows that open them: send-apply bill and its chooser, stocktake with its costing dialog, cash-fee payment, filter, seller chooser, client price tree, drop-down cache file, send-apply processing.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using g;
 using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -22,18 +22,8 @@ namespace Tests
 
         public DialogFixture()
         {
-            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
-            NoName.ModuleFileName = "maxmis";
-            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            Program.zg.Open(string.Empty, "0001", string.Empty);
-            Program.is_Corpid = Program.zg.CorpID;
-            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
-            Program.appconfig = Program.appconfig ?? new xdic();
+            SignIn();
             Program.FilterInfo = Program.FilterInfo ?? new xdic();
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
-            Program.SYS.corpid = "100001";
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into commodity(code,name,main_barcode,nature,price,costprice) values('TD901','测试鲜奶','6900000097911','单品',6,4),('TD902','测试酸奶','6900000097928','单品',8,5);
                 insert into sell_waste_day(selldate,type,depart,code,amount) values(now(),'单品销售','000101','TD901',3),(now(),'退货','000101','TD901',-1);
@@ -56,34 +46,6 @@ namespace Tests
     [Collection("Program")]
     public class DialogTests : IClassFixture<DialogFixture>
     {
-        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
-        static T Open<T>(string as_module) where T : Form
-        {
-            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
-            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
-            w.Show();
-            return w;
-        }
-
-        static void Type(n_dwobject dw, int row, string column, string text)
-        {
-            dw.ScrollToRow(row);
-            dw.SetColumn(column);
-            dw.SetText(text);
-        }
-
-        /// <summary>Runs an action while the shown forms of type D are handled by answer (which sets the DialogResult of the dialog it looks for).</summary>
-        static void WithDialog<D>(Action<D> answer, Action action) where D : Form
-        {
-            EventHandler handle = (s, e) =>
-            {
-                foreach (D dialog in Application.OpenForms.OfType<D>().Where(f => f.Visible).ToList()) answer(dialog);
-            };
-            Application.Idle += handle;
-            try { action(); }
-            finally { Application.Idle -= handle; }
-        }
-
         [Fact]
         public void SendApplyBillIsCreatedFilledFromTheQuickRestockChooserSavedVerifiedAndReopened()
         {
@@ -102,13 +64,11 @@ namespace Tests
             w.dw_2.SetItem(2, "amount", 4);
             w.dw_1.SetItem(1, "remark", "TD9要货");
             Assert.True(w.ue_save());
-            Assert.Equal("9.000", Program.zg.GetString("select sum(amount) from billdata_chi where id='" + ls_id + "'"));
+            Assert.Equal("9.000", Get("select sum(amount) from billdata_chi where id='" + ls_id + "'"));
 
             Assert.True(w.ue_verify());
-            Assert.Equal("系统管理员", Program.zg.GetString("select verifier from billdata_fath where id='" + ls_id + "'"));
-            w_bill_sendapply w2 = Open<w_bill_sendapply>("APP_150106");
-            Assert.True(w2.ue_query(new xdic("id", ls_id), null, true));
-            Assert.True(w2.ib_verify);
+            Assert.Equal("系统管理员", Get("select verifier from billdata_fath where id='" + ls_id + "'"));
+            w_bill_sendapply w2 = Reopened<w_bill_sendapply>("APP_150106", ls_id);
             Assert.Equal(2, w2.dw_2.RowCount);
             w.Close();
             w2.Close();
@@ -121,26 +81,26 @@ namespace Tests
             Assert.True(w.ue_query(new xdic("depart", "TD9D"), null, true));
             Assert.Equal(1, w.dw_report.RowCount);
             WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => w.RightMenuClicked(new Button { Tag = "扎帐刷新" }, EventArgs.Empty));
-            Assert.Equal("9.000:3.000", Program.zg.GetString("select concat(stock_amou,':',dif_amou) from check_balance where depart='TD9D' and code='TD901'"));
+            Assert.Equal("9.000:3.000", Get("select concat(stock_amou,':',dif_amou) from check_balance where depart='TD9D' and code='TD901'"));
             w.dw_report.SetItem(w.dw_report.FindRow("depart='TD9D'", 1, w.dw_report.RowCount), "ifchoosed", 1);
             WithDialog<w_check_process>(d => d.DialogResult = DialogResult.Cancel, () => w.RightMenuClicked(new Button { Tag = "盘盈成本处理" }, EventArgs.Empty));
-            Assert.Equal("0.00", Program.zg.GetString("select dif_cost from check_balance where depart='TD9D' and code='TD901'"));
+            Assert.Equal("0.00", Get("select dif_cost from check_balance where depart='TD9D' and code='TD901'"));
 
             WithDialog<w_check_process>(d => d.DialogResult = DialogResult.OK, () => w.RightMenuClicked(new Button { Tag = "盘盈成本处理" }, EventArgs.Empty));
-            Assert.Equal("4.5000", Program.zg.GetString("select costprice from check_balance where depart='TD9D' and code='TD901'"));
+            Assert.Equal("4.5000", Get("select costprice from check_balance where depart='TD9D' and code='TD901'"));
             w.dw_report.SetItem(w.dw_report.FindRow("depart='TD9D'", 1, w.dw_report.RowCount), "ifchoosed", 1);
             WithDialog<w_check_process>(d => { d.methods.Controls.OfType<RadioButton>().Single(r => (string)r.Tag == "2").Checked = true; d.DialogResult = DialogResult.OK; },
                 () => w.RightMenuClicked(new Button { Tag = "盘盈成本处理" }, EventArgs.Empty));
-            Assert.Equal("12.00", Program.zg.GetString("select dif_cost from check_balance where depart='TD9D' and code='TD901'"));
-            Assert.Equal("0.0000", Program.zg.GetString("select costprice from check_balance where depart='TD9D' and code='TD902'"));
+            Assert.Equal("12.00", Get("select dif_cost from check_balance where depart='TD9D' and code='TD901'"));
+            Assert.Equal("0.0000", Get("select costprice from check_balance where depart='TD9D' and code='TD902'"));
 
             int li_rows = w.dw_report.RowCount;
             w.dw_report.SetItem(w.dw_report.FindRow("depart='TD9D'", 1, li_rows), "ifchoosed", 1);
             WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => w.RightMenuClicked(new Button { Tag = "盘点入帐" }, EventArgs.Empty));
             Assert.Equal(li_rows - 1, w.dw_report.RowCount);
-            Assert.Equal("12.00", Program.zg.GetString("select sum_cost from account where depart='TD9D' and resume='盘盈' and code='TD901'"));
-            Assert.Equal("-6.00", Program.zg.GetString("select sum_cost from account where depart='TD9D' and resume='盘亏' and code='TD902'"));
-            Assert.Equal("16.000", Program.zg.GetString("select sum(amount) from cur_stock where depart='TD9D'"));
+            Assert.Equal("12.00", Get("select sum_cost from account where depart='TD9D' and resume='盘盈' and code='TD901'"));
+            Assert.Equal("-6.00", Get("select sum_cost from account where depart='TD9D' and resume='盘亏' and code='TD902'"));
+            Assert.Equal("16.000", Get("select sum(amount) from cur_stock where depart='TD9D'"));
             w.Close();
         }
 
@@ -199,10 +159,10 @@ namespace Tests
             }, () => w.RightMenuClicked("检索费用单", null));
             Assert.Equal(2, w.dw_2.RowCount);
             Assert.True(w.ue_save());
-            Assert.Equal("150.00", Program.zg.GetString("select sum(money) from fee_chi where id='" + ls_id + "'"));
+            Assert.Equal("150.00", Get("select sum(money) from fee_chi where id='" + ls_id + "'"));
             Assert.True(w.ue_verify());
-            Assert.Equal(ls_id + "," + ls_id, Program.zg.GetString("select group_concat(payid order by acckd) from account_fee where provider='TD9P'"));
-            Assert.Equal(string.Empty, Program.zg.GetString("select payid from account_fee where acckd='TD9K3'"));
+            Assert.Equal(ls_id + "," + ls_id, Get("select group_concat(payid order by acckd) from account_fee where provider='TD9P'"));
+            Assert.Equal(string.Empty, Get("select payid from account_fee where acckd='TD9K3'"));
             w.Close();
         }
 
@@ -236,8 +196,8 @@ namespace Tests
             w.dw_1.SetItem(1, "remark", "TD9考勤");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("26.0", Program.zg.GetString("select days from work_chi where id='" + ls_id + "' and code='TD912'"));
-            Assert.Equal("系统管理员", Program.zg.GetString("select verifier from work_fath where id='" + ls_id + "'"));
+            Assert.Equal("26.0", Get("select days from work_chi where id='" + ls_id + "' and code='TD912'"));
+            Assert.Equal("系统管理员", Get("select verifier from work_fath where id='" + ls_id + "'"));
             w.Close();
         }
 

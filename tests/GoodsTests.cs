@@ -1,12 +1,11 @@
 // Commodity, customer, promotion and member-card jobs behind the licence check: records saved and read back, bills and rules created, saved and verified, a card report.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Threading;
-using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -15,17 +14,7 @@ namespace Tests
     {
         public GoodsFixture()
         {
-            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
-            NoName.ModuleFileName = "maxmis";
-            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            Program.zg.Open(string.Empty, "0001", string.Empty);
-            Program.is_Corpid = Program.zg.CorpID;
-            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<g.xdic>)[0];
-            Program.appconfig = Program.appconfig ?? new g.xdic();
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
-            Program.SYS.corpid = "100001";
+            SignIn();
             Program.zg.ExecuteSQLTransaction(@"delete from commodity where code in ('T9101','T9102'); delete from comm_barcode where code in ('T9101','T9102');
                 insert into commodity(code,name,main_barcode,spec,unit,nature,price,costprice) values('T9101','目录矿泉水','6901234567892','550ml','瓶','单品',2,1.2);");
         }
@@ -43,29 +32,10 @@ namespace Tests
             this.server = server;
         }
 
-        static T Open<T>(string as_module) where T : wpfc_w_sheet
-        {
-            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
-            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
-            w.Show();
-            return w;
-        }
-
-        static void Type(n_dwobject dw, int row, string column, string text)
-        {
-            dw.ScrollToRow(row);
-            dw.SetColumn(column);
-            dw.SetText(text);
-        }
-
         [Fact]
         public void CommodityTakesTheCatalogueDataIsSavedAndReadBack()
         {
-            OptionCarry lo_options = Program.Options;
-            string ini = Path.Combine(Path.GetTempPath(), "goods.ini");
-            File.WriteAllText(ini, "[ServerInfo]\r\nCatalogHost=http://127.0.0.1:" + server.Port + "\r\n");
-            Program.Options = new OptionCarry(ini);
-            try
+            WithOptions("[ServerInfo]\r\nCatalogHost=http://127.0.0.1:" + server.Port + "\r\n", () =>
             {
                 w_datum_commodity_single w = Open<w_datum_commodity_single>("APP_130101");
                 Assert.True(w.ue_addtive());
@@ -78,18 +48,14 @@ namespace Tests
                 Assert.Equal("550ml", w.dw_1.GetItemString(row, "spec"));
                 Type(w.dw_1, row, "name", "矿泉水550ml");
                 Assert.True(w.ue_save());
-                Assert.Equal("矿泉水550ml", Program.zg.GetString("select name from commodity where code='T9102'"));
-                Assert.Equal("T9102", Program.zg.GetString("select code from comm_barcode where barcode='6901234567892'"));
+                Assert.Equal("矿泉水550ml", Get("select name from commodity where code='T9102'"));
+                Assert.Equal("T9102", Get("select code from comm_barcode where barcode='6901234567892'"));
 
                 w_datum_commodity_single w2 = Open<w_datum_commodity_single>("APP_130101");
                 Assert.True(w2.ue_query(new g.xdic("code", "T9102"), null, true));
                 Assert.Equal("矿泉水550ml", w2.dw_1.GetItemString(w2.dw_1.il_CurrentRow, "name"));
                 Assert.Equal("6901234567892", w2.dw_2.GetItemString(1, "barcode"));
-            }
-            finally
-            {
-                Program.Options = lo_options;
-            }
+            });
         }
 
         [Fact]
@@ -113,11 +79,9 @@ namespace Tests
             Assert.Equal(7.5m, w.dw_2.GetItemDecimal(1, "cost_new"));
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("7.5000", Program.zg.GetString("select costprice from commodity where code='T9103'"));
+            Assert.Equal("7.5000", Get("select costprice from commodity where code='T9103'"));
 
-            w_bill_costadjust w2 = Open<w_bill_costadjust>("APP_140211");
-            Assert.True(w2.ue_query(new g.xdic("id", ls_id), null, true));
-            Assert.True(w2.ib_verify);
+            w_bill_costadjust w2 = Reopened<w_bill_costadjust>("APP_140211", ls_id);
             Assert.Equal(7.5m, w2.dw_2.GetItemDecimal(1, "cost_new"));
         }
 
@@ -134,11 +98,9 @@ namespace Tests
             Type(w.dw_2, 1, "price_new", "1.5");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("1.50:" + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"), Program.zg.GetString("select concat(price,':',enddate) from pop_info where id='" + ls_id + "' and code='T9101'"));
+            Assert.Equal("1.50:" + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"), Get("select concat(price,':',enddate) from pop_info where id='" + ls_id + "' and code='T9101'"));
 
-            w_bill_commagio w2 = Open<w_bill_commagio>("APP_160203");
-            Assert.True(w2.ue_query(new g.xdic("id", ls_id), null, true));
-            Assert.True(w2.ib_verify);
+            w_bill_commagio w2 = Reopened<w_bill_commagio>("APP_160203", ls_id);
             Assert.Equal(1.5m, w2.dw_2.GetItemDecimal(1, "price_new"));
             Program.zg.ExecuteSQLTransaction("delete from pop_info where id='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
         }
@@ -156,13 +118,13 @@ namespace Tests
             Type(w.dw_1, row, "name", "测试批发客户");
             Assert.Equal("测试批发客户", w.dw_2.GetItemString(1, "name"));
             Assert.True(w.ue_save());
-            Assert.Equal("测试批发客户", Program.zg.GetString("select name from batch_client where code='" + ls_code + "01' and branch_id='" + ls_code + "'"));
-            Assert.Equal("正常", Program.zg.GetString("select state from batch_organ where client='" + ls_code + "' and organ='0001'"));
+            Assert.Equal("测试批发客户", Get("select name from batch_client where code='" + ls_code + "01' and branch_id='" + ls_code + "'"));
+            Assert.Equal("正常", Get("select state from batch_organ where client='" + ls_code + "' and organ='0001'"));
 
             Assert.True(w.ue_query(new g.xdic("code", ls_code), null, true));
             Type(w.dw_1, 1, "name", "测试批发客户二");
             Assert.True(w.ue_save());
-            Assert.Equal("测试批发客户二", Program.zg.GetString("select name from batch_client where code='" + ls_code + "'"));
+            Assert.Equal("测试批发客户二", Get("select name from batch_client where code='" + ls_code + "'"));
             Program.zg.ExecuteSQLTransaction("delete from batch_client where code like 'T95%'; delete from batch_organ where client like 'T95%';");
         }
 
@@ -178,8 +140,8 @@ namespace Tests
             Assert.False(w.ue_verify());
             Type(w.dw_2, 1, "price", "10");
             Assert.True(w.ue_verify());
-            Assert.Equal("100.0000:10.00", Program.zg.GetString("select concat(costprice,':',price) from adjust_chi where id='" + ls_id + "' and code='001'"));
-            Assert.Equal("系统管理员", Program.zg.GetString("select verifier from adjust_fath where id='" + ls_id + "'"));
+            Assert.Equal("100.0000:10.00", Get("select concat(costprice,':',price) from adjust_chi where id='" + ls_id + "' and code='001'"));
+            Assert.Equal("系统管理员", Get("select verifier from adjust_fath where id='" + ls_id + "'"));
             Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
         }
 
@@ -196,9 +158,9 @@ namespace Tests
             Type(w.dw_2, 1, "costprice", "100");
             Type(w.dw_2, 1, "price", "10");
             Assert.True(w.ue_save());
-            Assert.Equal("100.00:10.00", Program.zg.GetString("select concat(costprice,':',price) from salefq_chi where id='" + ls_id + "' and code='001'"));
+            Assert.Equal("100.00:10.00", Get("select concat(costprice,':',price) from salefq_chi where id='" + ls_id + "' and code='001'"));
             Assert.True(w.ue_verify());
-            Assert.Equal("系统管理员", Program.zg.GetString("select verifier from salefq_fath where id='" + ls_id + "'"));
+            Assert.Equal("系统管理员", Get("select verifier from salefq_fath where id='" + ls_id + "'"));
             Program.zg.ExecuteSQLTransaction("delete from salefq_chi where id='" + ls_id + "'; delete from salefq_fath where id='" + ls_id + "';");
         }
 

@@ -2,6 +2,7 @@
 using System;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -27,23 +28,7 @@ namespace Tests
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
 
-        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
-        static T Open<T>(string as_module) where T : wpfc_w_sheet
-        {
-            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
-            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
-            w.Show();
-            return w;
-        }
-
-        static void Type(n_dwobject dw, int row, string column, string text)
-        {
-            dw.ScrollToRow(row);
-            dw.SetColumn(column);
-            dw.SetText(text);
-        }
-
-        static string Stock(string as_depart) => Program.zg.GetString("select sum(amount) from cur_stock where depart='" + as_depart + "' and code='T9301'");
+        static string Stock(string as_depart) => Get("select sum(amount) from cur_stock where depart='" + as_depart + "' and code='T9301'");
 
         /// <summary>A new bill of the window, its head items set, with one line of the test rice; its number starts with the store and the prefix.</summary>
         static string NewBill(w_basic_bill w, string as_prefix, decimal ad_amount, params string[] head)
@@ -57,101 +42,98 @@ namespace Tests
             return w.is_billid;
         }
 
-        static void Reopen<T>(string as_module, string as_id, decimal ad_amount) where T : w_basic_bill
+        /// <summary>A new bill (NewBill) of the window of a menu row, taken through steps, closed, and reopened verified with its one line of ad_final.</summary>
+        static void Bill<T>(string as_module, string as_prefix, decimal ad_amount, decimal ad_final, Action<T, string> steps, params string[] head) where T : w_basic_bill
         {
             T w = Open<T>(as_module);
-            Assert.True(w.ue_query(new g.xdic("id", as_id), null, true));
-            Assert.True(w.ib_verify);
+            string ls_id = NewBill(w, as_prefix, ad_amount, head);
+            steps(w, ls_id);
+            w.Close();
+            w = Reopened<T>(as_module, ls_id);
             Assert.Equal(1, w.dw_2.RowCount);
-            Assert.Equal(ad_amount, w.dw_2.GetItemDecimal(1, "amount"));
+            Assert.Equal(ad_final, w.dw_2.GetItemDecimal(1, "amount"));
             w.Close();
         }
 
         [Fact]
         public void LossBillTakesTheLostGoodsOutOfTheDepartmentOnVerify()
         {
-            w_bill_lose w = Open<w_bill_lose>("APP_160111");
-            string ls_id = NewBill(w, "BS", 3);
-            Assert.True(w.ue_save());
-            Assert.False(w.ue_verify());
-            w.dw_1.SetItem(1, "export", "T93D");
-            Assert.True(w.ue_verify());
-            Assert.Equal("7.000", Stock("T93D"));
-            Assert.Equal("-120.00", Program.zg.GetString("select sum_cost from account where billid='" + ls_id + "' and resume='报损'"));
-            w.Close();
-            Reopen<w_bill_lose>("APP_160111", ls_id, 3);
+            Bill<w_bill_lose>("APP_160111", "BS", 3, 3, (w, ls_id) =>
+            {
+                Assert.True(w.ue_save());
+                Assert.False(w.ue_verify());
+                w.dw_1.SetItem(1, "export", "T93D");
+                Assert.True(w.ue_verify());
+                Assert.Equal("7.000", Stock("T93D"));
+                Assert.Equal("-120.00", Get("select sum_cost from account where billid='" + ls_id + "' and resume='报损'"));
+            });
         }
 
         [Fact]
         public void ReplenishmentBillIsVerifiedOnlyWithAQuantityAndLeavesTheStock()
         {
-            w_bill_stockapply w = Open<w_bill_stockapply>("APP_150105");
-            string ls_id = NewBill(w, "BH", 0);
-            Assert.True(w.ue_save());
-            Assert.False(w.ue_verify());
-            w.dw_2.SetItem(1, "amount", 5);
-            Assert.True(w.ue_verify());
-            Assert.Equal("10.000", Stock("T93D"));
-            w.Close();
-            Reopen<w_bill_stockapply>("APP_150105", ls_id, 5);
+            Bill<w_bill_stockapply>("APP_150105", "BH", 0, 5, (w, ls_id) =>
+            {
+                Assert.True(w.ue_save());
+                Assert.False(w.ue_verify());
+                w.dw_2.SetItem(1, "amount", 5);
+                Assert.True(w.ue_verify());
+                Assert.Equal("10.000", Stock("T93D"));
+            });
         }
 
         [Fact]
         public void PurchaseBillPutsTheBoughtGoodsIntoTheReceivingDepartmentAtTheirCost()
         {
-            w_bill_itembuy w = Open<w_bill_itembuy>("APP_150207");
-            string ls_id = NewBill(w, "CH", 4, "provider", "T93Q", "contractid", "HT93Q", "import", "T93E");
-            Assert.Equal(40m, w.dw_2.GetItemDecimal(1, "costprice"));
-            Assert.True(w.ue_verify());
-            Assert.Equal("4.000", Stock("T93E"));
-            Assert.Equal("160.00", Program.zg.GetString("select sum_cost from account where billid='" + ls_id + "' and resume='进货'"));
-            w.Close();
-            Reopen<w_bill_itembuy>("APP_150207", ls_id, 4);
+            Bill<w_bill_itembuy>("APP_150207", "CH", 4, 4, (w, ls_id) =>
+            {
+                Assert.Equal(40m, w.dw_2.GetItemDecimal(1, "costprice"));
+                Assert.True(w.ue_verify());
+                Assert.Equal("4.000", Stock("T93E"));
+                Assert.Equal("160.00", Get("select sum_cost from account where billid='" + ls_id + "' and resume='进货'"));
+            }, "provider", "T93Q", "contractid", "HT93Q", "import", "T93E");
         }
 
         [Fact]
         public void InternalReturnSendsTheWholesaleDepartmentsGoodsBackToTheIssuingOne()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("update sys_depart set nature='M3' where code='T93E'; insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','T93E','T9301',5,200);"), Program.zg.ErrorMessage);
-            w_bill_movereced w = Open<w_bill_movereced>("APP_160106");
-            string ls_id = NewBill(w, "NT", 2, "client", "T93D", "export", "T93D");
-            w.dw_2.SetItem(1, "costprice", 40);
-            Assert.False(w.ue_verify());
-            w.dw_1.SetItem(1, "client", "T93E");
-            Assert.True(w.ue_verify());
-            Assert.Equal("12.000:3.000", Stock("T93D") + ":" + Stock("T93E"));
-            Assert.Equal("-80.00", Program.zg.GetString("select sum_cost from account where billid='" + ls_id + "' and depart='T93E'"));
-            w.Close();
-            Reopen<w_bill_movereced>("APP_160106", ls_id, 2);
+            Bill<w_bill_movereced>("APP_160106", "NT", 2, 2, (w, ls_id) =>
+            {
+                w.dw_2.SetItem(1, "costprice", 40);
+                Assert.False(w.ue_verify());
+                w.dw_1.SetItem(1, "client", "T93E");
+                Assert.True(w.ue_verify());
+                Assert.Equal("12.000:3.000", Stock("T93D") + ":" + Stock("T93E"));
+                Assert.Equal("-80.00", Get("select sum_cost from account where billid='" + ls_id + "' and depart='T93E'"));
+            }, "client", "T93D", "export", "T93D");
         }
 
         [Fact]
         public void RelocationBillMovesTheStockBetweenTwoDepartments()
         {
-            w_bill_stockmove w = Open<w_bill_stockmove>("APP_160105");
-            string ls_id = NewBill(w, "YK", 6);
-            w.dw_1.SetItem(1, "export", "T93D");
-            w.dw_1.SetItem(1, "import", "T93D");
-            Assert.False(w.ue_verify());
-            w.dw_1.SetItem(1, "import", "T93E");
-            Assert.True(w.ue_verify());
-            Assert.Equal("4.000:6.000", Stock("T93D") + ":" + Stock("T93E"));
-            w.Close();
-            Reopen<w_bill_stockmove>("APP_160105", ls_id, 6);
+            Bill<w_bill_stockmove>("APP_160105", "YK", 6, 6, (w, ls_id) =>
+            {
+                w.dw_1.SetItem(1, "export", "T93D");
+                w.dw_1.SetItem(1, "import", "T93D");
+                Assert.False(w.ue_verify());
+                w.dw_1.SetItem(1, "import", "T93E");
+                Assert.True(w.ue_verify());
+                Assert.Equal("4.000:6.000", Stock("T93D") + ":" + Stock("T93E"));
+            });
         }
 
         [Fact]
         public void QuickCountSetsTheDepartmentStockToTheCountedQuantity()
         {
-            w_bill_quickcheck w = Open<w_bill_quickcheck>("APP_160120");
-            string ls_id = NewBill(w, "KP", 9);
-            w.dw_1.SetItem(1, "organ", "0001");
-            w.dw_1.SetItem(1, "import", "T93D");
-            Assert.True(w.ue_verify());
-            Assert.Equal("9.000", Stock("T93D"));
-            Assert.Equal("10.000", Program.zg.GetString("select stock_amou from check_chi where id='" + ls_id + "'"));
-            w.Close();
-            Reopen<w_bill_quickcheck>("APP_160120", ls_id, 9);
+            Bill<w_bill_quickcheck>("APP_160120", "KP", 9, 9, (w, ls_id) =>
+            {
+                w.dw_1.SetItem(1, "organ", "0001");
+                w.dw_1.SetItem(1, "import", "T93D");
+                Assert.True(w.ue_verify());
+                Assert.Equal("9.000", Stock("T93D"));
+                Assert.Equal("10.000", Get("select stock_amou from check_chi where id='" + ls_id + "'"));
+            });
         }
 
         [Fact]
@@ -168,11 +150,9 @@ namespace Tests
             Assert.False(w.ue_verify());
             Type(w.dw_2, 1, "cost_new", "42.5");
             Assert.True(w.ue_verify());
-            Assert.Equal("42.5000:42.5000", Program.zg.GetString("select concat(c.costprice,':',p.costprice) from commodity c, provider_price p where c.code='T9301' and p.code='T9301' and p.provider='T93Q'"));
+            Assert.Equal("42.5000:42.5000", Get("select concat(c.costprice,':',p.costprice) from commodity c, provider_price p where c.code='T9301' and p.code='T9301' and p.provider='T93Q'"));
             w.Close();
-            w_bill_adjustcost w2 = Open<w_bill_adjustcost>("APP_140208");
-            Assert.True(w2.ue_query(new g.xdic("id", ls_id), null, true));
-            Assert.True(w2.ib_verify);
+            w_bill_adjustcost w2 = Reopened<w_bill_adjustcost>("APP_140208", ls_id);
             Assert.Equal(42.5m, w2.dw_2.GetItemDecimal(1, "cost_new"));
             w2.Close();
         }

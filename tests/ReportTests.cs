@@ -1,8 +1,8 @@
 // The report flow behind the licence check: w_repo_sell opens, takes a date range and shows the sales bills MariaDB holds for it.
 using System;
-using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -13,8 +13,7 @@ namespace Tests
 
         public ReportTests()
         {
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            LogIn("admin", "8888");
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into commodity(code,name,spec,unit) values('RT1','测试牛奶','250ml','盒'),('RT2','测试面包','100g','个');
                 insert into billdata_fath(id,corpid,bill_type,busdate,organ,operator,verifier) values

@@ -7,6 +7,7 @@ using g;
 using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -18,17 +19,7 @@ namespace Tests
 
         public SalesStockReportFixture()
         {
-            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
-            NoName.ModuleFileName = "maxmis";
-            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            Program.zg.Open(string.Empty, "0001", string.Empty);
-            Program.is_Corpid = Program.zg.CorpID;
-            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
-            Program.appconfig = Program.appconfig ?? new xdic();
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
-            Program.SYS.corpid = "100001";
+            SignIn();
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into sys_depart(corpid,code,name,organ_code,nature) values('100001','T92D','测试柜组','0001','S2');
                 insert into commodity(code,name,sort,spec,unit,provider,price,costprice) values('T9201','测试牛奶','01','250ml','盒','T921',5,3),('T9202','测试面包','01','100g','个','T921',4,2),('T9203','测试饼干','02','200g','包','T921',8,5);
@@ -47,15 +38,6 @@ namespace Tests
     public class SalesStockReportTests : IClassFixture<SalesStockReportFixture>
     {
         static readonly DateTime Day1 = new DateTime(2001, 3, 1), Day2 = new DateTime(2001, 3, 2);
-
-        /// <summary>The report of a menu row, made by its class name as the main frame does, and shown.</summary>
-        static T Open<T>(string as_module) where T : w_basic_zgreport
-        {
-            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
-            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
-            w.Show();
-            return w;
-        }
 
         /// <summary>ue_query through its query window: the conditions are typed into the dialog, which is then confirmed.</summary>
         static bool QueryInDialog(w_basic_zgreport w, xdic conditions)

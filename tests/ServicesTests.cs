@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using g;
 using Jalmevik;
@@ -12,19 +11,12 @@ using Jalmevik.Forest;
 using Jalmevik.Forest.Tiger;
 using Jalmevik.OnlinePay;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
     public class ServicesTests
     {
-        static string Host()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return "http://127.0.0.1:" + port;
-        }
         static readonly string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
         [Fact]
@@ -111,8 +103,7 @@ namespace Tests
         public void U8CloudGetsTheBalancedVoucherAndAnUnbalancedOneStopsTheBatch()
         {
             string host = Host();
-            SQLDbConnection db = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            db.Open(string.Empty, "0001", string.Empty);
+            SQLDbConnection db = Db();
             string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "用友U8C", "LogID", "u8", "LogPass", "pw", "parm", host, "PartnerID", "01", "openID", "0101", "AgentID", "admin") }), "k3y");
             Assert.True(db.ExecuteSQLTransaction(@"delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';
                 insert into system_config(corpid,code,message) values('100001','AppSecrect','k3y');
@@ -141,8 +132,7 @@ namespace Tests
         {
             string host = Host(), ini = Path.Combine(Path.GetTempPath(), "Finanace_jdy.ini");
             File.WriteAllText(ini, "[Main]\r\nMisType=金蝶精斗云\r\nApiHost=" + host + "\r\n");
-            SQLDbConnection db = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            db.Open(string.Empty, "0001", string.Empty);
+            SQLDbConnection db = Db();
             string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "用友U8C", "LogID", "u8", "LogPass", "pw") }), "k3y");
             Assert.True(db.ExecuteSQLTransaction(@"delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';
                 insert into system_config(corpid,code,message) values('100001','AppSecrect','k3y');
@@ -176,8 +166,7 @@ namespace Tests
             File.WriteAllText(ls_session, xjson.to_string(new xdic("data", new xdic("access_token", "kt", "session_id", "S1", "session_secret", "X1", "expiredate", DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"), "session_id_expire_date", DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss")))));
             File.Copy(ls_session, cache, true);
             System.Diagnostics.Process.Start("cp", ls_session + " " + NoName.ApplicationPath + "/temp/jdkis.json").WaitForExit();
-            SQLDbConnection db = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            db.Open(string.Empty, "0001", string.Empty);
+            SQLDbConnection db = Db();
             string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "金蝶KIS", "logid", "13800000000", "appid", "C1", "secretkey", "K1", "OpenID", "AIS1") }), "k3y");
             Assert.True(db.ExecuteSQLTransaction(@"delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';
                 insert into system_config(corpid,code,message) values('100001','AppSecrect','k3y');
@@ -201,8 +190,7 @@ namespace Tests
         [Fact]
         public void T3VoucherLinesAreWrittenIntoThePackageDatabaseOfTheFinanceIni()
         {
-            SQLDbConnection db = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            db.Open(string.Empty, "0001", string.Empty);
+            SQLDbConnection db = Db();
             n_voucher_send_yy mis = n_voucher_send.GetInstance("用友T3", Path.Combine(Path.GetTempPath(), "Finanace.ini")) as n_voucher_send_yy;
             File.WriteAllText(mis.iniFile, "[Main]\r\nMisType=用友T3\r\nServer=127.0.0.1\r\nPort=3306\r\nDataBase=ufdata_t3\r\nLogID=maxmis\r\nLogPass=maxmis\r\n");
             // the package's own table, with the columns the sender writes
@@ -245,11 +233,7 @@ namespace Tests
         // the [ServerInfo] host points at a vendor API stand-in on a free port; the company's signing secret is in the settings read
         static VendorApiStub.VendorApiServer Vendor(string as_key)
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            string host = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            string ls_ini = Path.GetTempFileName();
+            string host = Host(), ls_ini = Path.GetTempFileName();
             File.WriteAllText(ls_ini, "[ServerInfo]\r\n" + as_key + "=" + host + "\r\n");
             Program.Options = new OptionCarry(ls_ini);
             Program.ApplicationConfig = null;

@@ -1,12 +1,11 @@
 // The start path behind the licence check: login rules, the menu rows of a user, and opening windows by class name from the main frame.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -17,13 +16,7 @@ namespace Tests
 
         public StartPathFixture()
         {
-            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
-            NoName.ModuleFileName = "maxmis";
-            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            Program.zg.Open(string.Empty, "0001", string.Empty);
-            Program.is_Corpid = Program.zg.CorpID;
-            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<g.xdic>)[0];
+            Connect();
             Program.zg.ExecuteSQLTransaction($@"insert into personnel(corpid,code,name,password,nature,organ,type,moreitem) values('100001','{Code}','收银员甲','1234','操作员','0001','用户','0001');
                 insert into operator_pur(appname,type,corpid,organ,operator,subapp_id,sub_name,state) values('maxmis','功能','100001','0001','{Code}','APP_010101','供应商资料','正常');");
         }
@@ -43,8 +36,7 @@ namespace Tests
         [Fact]
         public void SuperUserLogsInWithTheOperatorPassword()
         {
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            LogIn("admin", "8888");
             Assert.Equal("超级用户", Program.UserInfo["UserType"]);
         }
 
@@ -63,8 +55,7 @@ namespace Tests
         [Fact]
         public void MenuRowsOfAnOrdinaryUserEnableOnlyHisWindowAndItsParents()
         {
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", user, "1234", ref ls_err), ls_err);
+            LogIn(user, "1234");
             Program.GetWebAppMenu();
             string[] ll_open = Program.mList.Where(row => row.GetString("state") == "正常").Select(row => row.GetString("id")).ToArray();
             Assert.Equal(new[] { "APP_01", "APP_0101", "APP_010101" }, ll_open);
@@ -74,8 +65,7 @@ namespace Tests
         [Fact]
         public void FrameOpensSheetsAsTabsDialogsModallyAndWarnsForUnknownClasses()
         {
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            LogIn("admin", "8888");
             Program.SYS.corpid = "100001";
             w_main_chrome frame = new w_main_chrome();
             Assert.True(frame.OpenChildWindow("w_sys_app", "M", "主菜单", "", null, false, frame));

@@ -3,9 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using g;
-using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -16,17 +16,7 @@ namespace Tests
 
         public StockAccountFixture()
         {
-            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
-            NoName.ModuleFileName = "maxmis";
-            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            Program.zg.Open(string.Empty, "0001", string.Empty);
-            Program.is_Corpid = Program.zg.CorpID;
-            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
-            Program.appconfig = Program.appconfig ?? new xdic();
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
-            Program.SYS.corpid = "100001";
+            SignIn();
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T97D','测试库存部','0001','0001','S2');
                 insert into commodity(code,name,spec,unit,nature,price,costprice) values('T9701','测试大米','5kg','袋','单品',30,20),('T9702','测试食用油','5L','桶','单品',60,45);
@@ -42,15 +32,6 @@ namespace Tests
     [Collection("Program")]
     public class StockAccountTests : IClassFixture<StockAccountFixture>
     {
-        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
-        static T Open<T>(string as_module) where T : wpfc_w_sheet
-        {
-            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
-            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
-            w.Show();
-            return w;
-        }
-
         [Fact]
         public void StockByStoreSumsTheBatchesOfEachGoodsAndFiltersNegativeStock()
         {
@@ -100,8 +81,8 @@ namespace Tests
             w.dw_2.SetText("T97K");
             w.dw_2.SetItem(li_row, "integral", 2m);
             Assert.True(w.ue_save());
-            Assert.Equal("2.00", Program.zg.GetString("select integral from adjust_chi where id='" + ls_id + "' and code='T97K'"));
-            Assert.Equal("卡类", Program.zg.GetString("select provider from adjust_fath where id='" + ls_id + "'"));
+            Assert.Equal("2.00", Get("select integral from adjust_chi where id='" + ls_id + "' and code='T97K'"));
+            Assert.Equal("卡类", Get("select provider from adjust_fath where id='" + ls_id + "'"));
             Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
             w.Close();
         }
@@ -123,13 +104,13 @@ namespace Tests
                 w.dw_2.SetItem(1, "organ", "0001");
                 w.dw_2.SetItem(1, "amount", 4m);
                 Assert.True(w.ue_save());
-                Assert.Equal("4.000", Program.zg.GetString("select amount from billapply_chi where id='" + ls_id + "' and code='T9701'"));
+                Assert.Equal("4.000", Get("select amount from billapply_chi where id='" + ls_id + "' and code='T9701'"));
 
                 Assert.True(w.ue_verify());
                 string ls_ps = "01PS" + ls_id.Substring(4);
-                Assert.Equal("系统管理员", Program.zg.GetString("select verifier from billapply_fath where id='" + ls_id + "'"));
-                Assert.Equal("商品配送单", Program.zg.GetString("select bill_type from billdata_fath where id='" + ls_ps + "'"));
-                Assert.Equal("80.00", Program.zg.GetString("select sum_cost from billdata_chi where id='" + ls_ps + "' and code='T9701'"));
+                Assert.Equal("系统管理员", Get("select verifier from billapply_fath where id='" + ls_id + "'"));
+                Assert.Equal("商品配送单", Get("select bill_type from billdata_fath where id='" + ls_ps + "'"));
+                Assert.Equal("80.00", Get("select sum_cost from billdata_chi where id='" + ls_ps + "' and code='T9701'"));
             }
             finally
             {
@@ -152,7 +133,7 @@ namespace Tests
             w.purinfo.dw_pur.SetItem(li_row, "state", "正常");
             w.purinfo.SyncCurrent();
             Assert.True(w.ue_save(), Program.zg.ErrorMessage);
-            Assert.Equal("正常", Program.zg.GetString("select state from operator_pur_fd where operator='T97U' and organ='0002' and subapp_id='APP_021581'"));
+            Assert.Equal("正常", Get("select state from operator_pur_fd where operator='T97U' and organ='0002' and subapp_id='APP_021581'"));
             w.Close();
 
             w_operator_fd_pur w2 = Open<w_operator_fd_pur>("APP_190106");

@@ -1,10 +1,8 @@
 // Stock, price and finance bill approval behind the licence check: bills put in by the test, approved (and taken back) in their windows through the stored procedures, the effect checked in the tables.
 using System;
-using System.Collections.Generic;
-using g;
-using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -21,17 +19,7 @@ namespace Tests
 
         public StockApprovalFixture()
         {
-            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
-            NoName.ModuleFileName = "maxmis";
-            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            Program.zg.Open(string.Empty, "0001", string.Empty);
-            Program.is_Corpid = Program.zg.CorpID;
-            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
-            Program.appconfig = Program.appconfig ?? new xdic();
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
-            Program.SYS.corpid = "100001";
+            SignIn();
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + Master + @"
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TSAD','库存审核测试部','0001','0001','S2'),('100001','TSAE','库存审核测试二部','0001','0001','S2');
                 insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TSA01','库存审核测试饼干','6900000098011','单品','TSAP',10,9,6,'正常'),('TSA02','库存审核测试饼干碎','6900000098028','单品','TSAP',4,4,2,'正常');"), Program.zg.ErrorMessage);
@@ -44,27 +32,6 @@ namespace Tests
     public class StockApprovalTests : IClassFixture<StockApprovalFixture>, IDisposable
     {
         public void Dispose() => Program.zg.ExecuteSQLTransaction(StockApprovalFixture.Clean);
-
-        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
-        static T Open<T>(string as_module) where T : System.Windows.Forms.Form
-        {
-            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
-            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
-            w.Show();
-            return w;
-        }
-
-        /// <summary>The bill put in by as_sql, opened in the window of its menu row.</summary>
-        static T Open<T>(string as_module, string as_id, string as_sql, string as_item = "id") where T : w_basic_bill
-        {
-            Assert.True(Program.zg.ExecuteSQLTransaction(as_sql), Program.zg.ErrorMessage);
-            T w = Open<T>(as_module);
-            Assert.True(w.ue_query(new xdic(as_item, as_id), null, true));
-            Assert.Equal(as_id, w.is_billid);
-            return w;
-        }
-
-        static string Get(string as_sql) => Program.zg.GetString(as_sql);
 
         const string Stock = "select sum(amount) from cur_stock where depart='{0}' and code='TSA01'";
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using g;
 using Jalmevik;
@@ -12,6 +11,7 @@ using Jalmevik.Forest;
 using Jalmevik.Forest.Tiger;
 using Jalmevik.OnlinePay;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -22,13 +22,6 @@ namespace Tests
         {
             Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
             Program.SetAppliationPath();
-        }
-
-        static SQLDbConnection Db()
-        {
-            SQLDbConnection db = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            db.Open(string.Empty, "0001", string.Empty);
-            return db;
         }
 
         static List<xdic> Rules(params string[] rows)
@@ -69,15 +62,6 @@ namespace Tests
             Assert.Equal("借贷不平,请联系系统支持!", e.Message);
         }
     
-        static string Host()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return "http://127.0.0.1:" + port;
-        }
-
         [Fact]
         public void VoucherSendTransfersTheTickedUnsentVouchersAndMarksThemSent()
         {
@@ -105,8 +89,8 @@ namespace Tests
 
                 Assert.Equal("IN-1", Assert.Single(server.Vouchers)["explanation"]);
                 Assert.Equal(new[] { 1m, 0m, 1m }, Enumerable.Range(1, 3).Select(i => w.dw_report.GetItemDecimal(i, "ifsend")));
-                Assert.Equal("1", Program.zg.GetString("select issend from kd_voucher_log where billid='VS1'"));
-                Assert.Equal("0", Program.zg.GetString("select count(*) from kd_voucher_log where billid='VS2'"));
+                Assert.Equal("1", Get("select issend from kd_voucher_log where billid='VS1'"));
+                Assert.Equal("0", Get("select count(*) from kd_voucher_log where billid='VS2'"));
             }
             Program.zg.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001';");
         }
@@ -136,7 +120,7 @@ namespace Tests
                     {
                         w.Show();
                         w.RightMenuClicked("下载对帐单", EventArgs.Empty);
-                        Assert.Equal("12.50:1", Program.zg.GetString("select concat(sum_paid,':',status) from order_sn where order_sn='" + order + "'"));
+                        Assert.Equal("12.50:1", Get("select concat(sum_paid,':',status) from order_sn where order_sn='" + order + "'"));
                         int row = w.dw_report.FindRow("order_sn='" + order + "'", 1, w.dw_report.RowCount);
                         Assert.True(row > 0);
                         Assert.Equal(12.5m, w.dw_report.GetItemDecimal(row, "sum_paid"));
@@ -150,13 +134,6 @@ namespace Tests
             }
         }
     
-        static void Type(n_dwobject dw, int row, string column, string text)
-        {
-            dw.ScrollToRow(row);
-            dw.SetColumn(column);
-            dw.SetText(text);
-        }
-
         [Fact]
         public void StoreWideDiscountIsSavedVerifiedIntoThePromotionListAndReopened()
         {
@@ -173,7 +150,7 @@ namespace Tests
                 Assert.Equal(90m, w.dw_2.GetItemDecimal(1, "agio"));
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
-                Assert.Equal(Program.zg.GetString("select round(price*0.9,2) from commodity where code='T9001'"), Program.zg.GetString("select price from pop_info where id='" + ls_id + "' and code='T9001'"));
+                Assert.Equal(Get("select round(price*0.9,2) from commodity where code='T9001'"), Get("select price from pop_info where id='" + ls_id + "' and code='T9001'"));
 
                 using (w_bill_shopagio w2 = new w_bill_shopagio())
                 {
@@ -196,7 +173,7 @@ namespace Tests
                 Assert.True(w.ue_save());
                 Assert.False(w.ue_verify());
                 Assert.False(w.ib_verify);
-                Assert.Equal(string.Empty, Program.zg.GetString("select verifier from adjust_fath where id='" + w.is_billid + "'"));
+                Assert.Equal(string.Empty, Get("select verifier from adjust_fath where id='" + w.is_billid + "'"));
             }
         }
     
@@ -218,7 +195,7 @@ namespace Tests
                 w.dw_2.SetItem(1, "amount", 7);
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
-                Assert.Equal("7.000", Program.zg.GetString("select sum(amount) from cur_stock where organ='0001' and depart='000101' and code='T9001'"));
+                Assert.Equal("7.000", Get("select sum(amount) from cur_stock where organ='0001' and depart='000101' and code='T9001'"));
 
                 using (w_bill_check w2 = new w_bill_check())
                 {
@@ -246,7 +223,7 @@ namespace Tests
                 w.dw_2.SetItem(1, "integral", 2);
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
-                Assert.Equal("2.00:" + ls_id, Program.zg.GetString("select concat(integral,':',billid) from vip_integral_sort where type='GOLD' and sort='01'"));
+                Assert.Equal("2.00:" + ls_id, Get("select concat(integral,':',billid) from vip_integral_sort where type='GOLD' and sort='01'"));
             }
         }
     
@@ -287,8 +264,8 @@ namespace Tests
                 w.dw_2.SetItem(1, "costprice", 6);
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
-                Assert.Equal("000101:-3.000,000102:3.000", Program.zg.GetString("select group_concat(concat(depart,':',amount) order by depart) from cur_stock where code='T9001' and depart in ('000101','000102')"));
-                Assert.Equal("18.00", Program.zg.GetString("select sum_cost from account where billid='" + ls_id + "' and amount>0"));
+                Assert.Equal("000101:-3.000,000102:3.000", Get("select group_concat(concat(depart,':',amount) order by depart) from cur_stock where code='T9001' and depart in ('000101','000102')"));
+                Assert.Equal("18.00", Get("select sum_cost from account where billid='" + ls_id + "' and amount>0"));
 
                 using (w_bill_move w2 = new w_bill_move())
                 {
@@ -317,7 +294,7 @@ namespace Tests
                 Assert.Equal(70m, w.dw_2.GetItemDecimal(1, "reced_sum"));
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
-                Assert.Equal("70.00", Program.zg.GetString("select sum_pay from balance_fath where id='" + ls_id + "'"));
+                Assert.Equal("70.00", Get("select sum_pay from balance_fath where id='" + ls_id + "'"));
             }
         }
     
@@ -339,7 +316,7 @@ namespace Tests
                 Assert.Equal(100m, w.dw_2.GetItemDecimal(1, "reced_sum"));
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
-                Assert.Equal("100.00", Program.zg.GetString("select sell_cost from balance_fath where id='" + ls_id + "' and verifier<>''"));
+                Assert.Equal("100.00", Get("select sell_cost from balance_fath where id='" + ls_id + "' and verifier<>''"));
                 using (w_bill_fee w2 = new w_bill_fee())
                 {
                     w2.Show();
@@ -369,7 +346,7 @@ namespace Tests
                     Assert.True(w.ue_save());
                     Assert.Equal(ld_pay == 200m, w.ue_verify());
                 }
-            Assert.Equal("300.00", Program.zg.GetString("select sum_pay from balance_fath where id='T9PS1'"));
+            Assert.Equal("300.00", Get("select sum_pay from balance_fath where id='T9PS1'"));
             Program.zg.ExecuteSQLTransaction("delete from balance_fath where id='T9PS1';");
         }
 
@@ -407,7 +384,7 @@ namespace Tests
                 Type(w.dw_2, w.dw_2.InsertRow(0), "code", "T2202");
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
-                Assert.Equal("T1405D,T2202C", Program.zg.GetString("select group_concat(concat(code,fdc) order by no) from kd_voucher_set_chi where id='" + ls_id + "'"));
+                Assert.Equal("T1405D,T2202C", Get("select group_concat(concat(code,fdc) order by no) from kd_voucher_set_chi where id='" + ls_id + "'"));
             }
             Program.zg.ExecuteSQLTransaction("delete from kd_facct where code in ('T1405','T2202'); delete from kd_voucher_set_chi where code in ('T1405','T2202');");
         }

@@ -9,6 +9,7 @@ using g;
 using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -21,17 +22,7 @@ namespace Tests
 
         public SupplierFixture()
         {
-            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
-            NoName.ModuleFileName = "maxmis";
-            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            Program.zg.Open(string.Empty, "0001", string.Empty);
-            Program.is_Corpid = Program.zg.CorpID;
-            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
-            Program.appconfig = Program.appconfig ?? new xdic();
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
-            Program.SYS.corpid = "100001";
+            SignIn();
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into provider(code,corpid,name,jyfs,phone,email) values('T95P1','100001','测试食品厂','经销','0571-1111','orders@t95.example'),('T95P2','100001','测试饮料厂','代销','0571-2222','');
                 insert into commodity(code,name,main_barcode,nature,price,costprice,provider) values('T9501','测试果汁','6900000095011','经销',9,6,'T95P1');
@@ -54,34 +45,6 @@ namespace Tests
     {
         readonly SupplierFixture fixture;
         public SupplierTests(SupplierFixture f) { fixture = f; }
-
-        static T Open<T>(string as_module) where T : Form
-        {
-            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
-            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
-            w.Show();
-            return w;
-        }
-
-        static void Type(n_dwobject dw, int row, string column, string text)
-        {
-            dw.ScrollToRow(row);
-            dw.SetColumn(column);
-            dw.SetText(text);
-        }
-
-        /// <summary>Runs an action while a dialog of type D, once it shows, is handled by answer.</summary>
-        static void WithDialog<D>(Action<D> answer, Action action) where D : Form
-        {
-            EventHandler handle = (s, e) =>
-            {
-                D dialog = Application.OpenForms.OfType<D>().FirstOrDefault(f => f.Visible);
-                if (dialog != null) answer(dialog);
-            };
-            Application.Idle += handle;
-            try { action(); }
-            finally { Application.Idle -= handle; }
-        }
 
         string NewBill(w_basic_zgdatum w)
         {
@@ -120,14 +83,14 @@ namespace Tests
             sp.LoadDocument(NoName.ApplicationPath + "\\Temp\\T95DH01.xls");
             Assert.Empty(sp.Document.Worksheets[0].Search("{", new DevExpress.Spreadsheet.SearchOptions()));
             Assert.Single(sp.Document.Worksheets[0].Search("T9501", new DevExpress.Spreadsheet.SearchOptions { MatchEntireCellContents = true }));
-            Assert.Equal("已发送", Program.zg.GetString("select state from provider_send where id='T95DH01'"));
+            Assert.Equal("已发送", Get("select state from provider_send where id='T95DH01'"));
         }
 
         [Fact]
         public void OrderTheMailServerRefusesIsNotMarkedSent()
         {
             Assert.Empty(SendOrder("wrong"));
-            Assert.Equal(string.Empty, Program.zg.GetString("select state from provider_send where id='T95DH01'"));
+            Assert.Equal(string.Empty, Get("select state from provider_send where id='T95DH01'"));
         }
 
         [Fact]
@@ -155,11 +118,9 @@ namespace Tests
             w.dw_2.SetItem(1, "item_target", "0571-9999");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("0571-9999", Program.zg.GetString("select phone from provider where code='T95P2'"));
-            Assert.Equal(w.op_name, Program.zg.GetString("select verifier from adjust_fath where id='" + ls_id + "'"));
-            w_bill_provider_modify w2 = Open<w_bill_provider_modify>("APP_140107");
-            Assert.True(w2.ue_query(new xdic("id", ls_id), null, true));
-            Assert.True(w2.ib_verify);
+            Assert.Equal("0571-9999", Get("select phone from provider where code='T95P2'"));
+            Assert.Equal(w.op_name, Get("select verifier from adjust_fath where id='" + ls_id + "'"));
+            w_bill_provider_modify w2 = Reopened<w_bill_provider_modify>("APP_140107", ls_id);
             Assert.Equal("0571-9999", w2.dw_2.GetItemString(1, "item_target"));
             w.Close();
             w2.Close();
@@ -176,7 +137,7 @@ namespace Tests
             w.dw_2.SetItem(1, "sum_pay", 800m);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("800.00", Program.zg.GetString("select sum_pay from contract_fee where kd='T95KD1'"));
+            Assert.Equal("800.00", Get("select sum_pay from contract_fee where kd='T95KD1'"));
             w.Close();
         }
 
@@ -191,7 +152,7 @@ namespace Tests
                 w.dw_2.SetItem(1, kv.Key, kv.Value);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("代销", Program.zg.GetString("select nature from commodity where code='T9501'"));
+            Assert.Equal("代销", Get("select nature from commodity where code='T9501'"));
             w.Close();
         }
 
@@ -205,9 +166,9 @@ namespace Tests
             w.dw_1.SetItem(w.dw_1.il_CurrentRow, "balaid", "T95JS1");
             w.dw_1.SetItem(w.dw_1.il_CurrentRow, "sum_paid", 300m);
             Assert.True(w.ue_save());
-            Assert.Equal("300.00", Program.zg.GetString("select sum_paid from pay_record where id='" + ls_id + "'"));
+            Assert.Equal("300.00", Get("select sum_paid from pay_record where id='" + ls_id + "'"));
             Assert.True(w.ue_verify());
-            Assert.Equal("300.00", Program.zg.GetString("select sum_pay from balance_fath where id='T95JS1'"));
+            Assert.Equal("300.00", Get("select sum_pay from balance_fath where id='T95JS1'"));
             w.Close();
         }
     }

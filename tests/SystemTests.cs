@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -38,7 +39,7 @@ namespace Tests
             Move(w, w.TreeRight, "butRemove_Click");
             Assert.True(w.IbChanged);
             Assert.True(Program.zg.ExecuteSQLTransaction(w.GenarateUpdateSQL()), Program.zg.ErrorMessage);
-            Assert.Equal("禁用", Program.zg.GetString($"select state from operator_pur where operator='{user}' and type='部门' and subapp_id='000101'"));
+            Assert.Equal("禁用", Get($"select state from operator_pur where operator='{user}' and type='部门' and subapp_id='000101'"));
 
             // Read back: the department stands on the left, under its store; giving it back clears the row.
             w = Rights(user);
@@ -47,7 +48,7 @@ namespace Tests
             Move(w, w.TreeLeft, "butAdd_Click");
             Assert.Empty(w.TreeLeft.Nodes);
             Assert.True(Program.zg.ExecuteSQLTransaction(w.GenarateUpdateSQL()));
-            Assert.Equal(string.Empty, Program.zg.GetString($"select state from operator_pur where operator='{user}' and type='部门'"));
+            Assert.Equal(string.Empty, Get($"select state from operator_pur where operator='{user}' and type='部门'"));
         }
     
         [Fact]
@@ -82,8 +83,7 @@ namespace Tests
         [Fact]
         public void OperatorPurSavesAWindowRightThatTheUsersMenuThenOpens()
         {
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            LogIn("admin", "8888");
             using (w_operator_pur w = new w_operator_pur())
             {
                 w.Show();
@@ -99,7 +99,7 @@ namespace Tests
                 w.purinfo.LoadOperatorPur(user, "0001");
                 Assert.Equal("正常", w.purinfo.dw_pur.GetItemString(w.purinfo.dw_pur.FindRow("subapp_id='APP_190101'", 1, w.purinfo.dw_pur.RowCount), "state"));
             }
-            Assert.True(Program.MaxLogin("100001", user, "1234", ref ls_err), ls_err);
+            LogIn(user, "1234");
             Program.GetWebAppMenu();
             Assert.Equal("w_operator_pur", Program.mList.Single(row => row.GetString("id") == "APP_190101" && row.GetString("state") == "正常").GetString("window"));
             Assert.Contains(Program.mList, row => row.GetString("id") == "APP_19" && row.GetString("state") == "正常");
@@ -200,20 +200,20 @@ namespace Tests
         [Fact]
         public void SystemSettingIsUploadedSavedAndReadBack()
         {
-            string ls_ini = System.IO.Path.GetTempFileName(), ls_err = string.Empty;
+            string ls_ini = System.IO.Path.GetTempFileName();
             System.IO.File.WriteAllText(ls_ini, "[ServerInfo]\r\nVendorHost=http://127.0.0.1:7302\r\n");
             Program.Options = new Jalmevik.OptionCarry(ls_ini);
             Program.zg.ExecuteSQL("delete from system_config where code='DataSplit'");
             using (var server = new VendorApiStub.VendorApiServer("http://127.0.0.1:7302/"))
             {
-                Assert.True(Program.MaxLogin("100001", user, "1234", ref ls_err), ls_err);
+                LogIn(user, "1234");
                 using (w_maxmis_config w = Config())
                 {
                     w.dw_report.SetItem(1, "message", "2026-01-01");
                     Assert.False(w.ue_save());
                 }
                 Assert.Empty(server.Posts("UploadSystemConfig"));
-                Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+                LogIn("admin", "8888");
                 using (w_maxmis_config w = Config())
                 {
                     Assert.Equal("数据参数", w.dw_report.GetItemString(1, "title"));
@@ -228,7 +228,7 @@ namespace Tests
                 Assert.Equal("2026-01-01", w.dw_report.GetItemString(1, "message"));
                 Assert.Equal(1m, w.dw_report.GetItemDecimal(1, "status"));
             }
-            Assert.Equal("1", Program.zg.GetString("select count(*) from system_config where code='DataSplit'"));
+            Assert.Equal("1", Get("select count(*) from system_config where code='DataSplit'"));
             Program.zg.ExecuteSQL("delete from system_config where code='DataSplit'");
             Program.Options = null;
         }
@@ -257,7 +257,7 @@ namespace Tests
             {
                 w.Show();
                 int li_row = w.dw_1.FindRow("code='OP9T01'", 1, w.dw_1.RowCount);
-                Assert.Equal("测试组:操作组", w.dw_1.GetItemString(li_row, "name") + ":" + Program.zg.GetString("select type from personnel where code='OP9T01'"));
+                Assert.Equal("测试组:操作组", w.dw_1.GetItemString(li_row, "name") + ":" + Get("select type from personnel where code='OP9T01'"));
                 w.dw_1_RowFocusChanged(w.dw_1, new Sybase.DataWindow.RowFocusChangedEventArgs(li_row));
                 Assert.Equal("正常", w.purinfo.dw_pur.GetItemString(w.purinfo.dw_pur.FindRow("subapp_id='APP_190101'", 1, w.purinfo.dw_pur.RowCount), "state"));
             }

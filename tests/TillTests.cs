@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -20,8 +21,7 @@ namespace Tests
         {
             Program.appconfig = Program.appconfig ?? new g.xdic();
             Program.SYS.corpid = "100001";
-            string ls_err = string.Empty;
-            if (Program.UserInfo == null) Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
+            if (Program.UserInfo == null) LogIn("admin", "8888");
             // Two receipts of cashier TT1 (cash 30 less 5 change, WeChat 12) and one of TT2 by card; a return by TT1.
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into personnel(corpid,code,name,nature,organ,type) values('100001','TT1','收银员一','收银员','0001','职员'),('100001','TT2','收银员二','收银员','0001','职员')
@@ -149,7 +149,7 @@ namespace Tests
                     w.dw_1.SetItemString(1, "remark", "前台二号");
                     Assert.True(w.ue_save());
                 }
-                Assert.Equal("前台二号 maxpos 禁用", Program.zg.GetString("select concat(remark,' ',type,' ',statu) from poslist where posid='TT91'"));
+                Assert.Equal("前台二号 maxpos 禁用", Get("select concat(remark,' ',type,' ',statu) from poslist where posid='TT91'"));
                 using (w_poslist_main w = Shown(new w_poslist_main()))
                 {
                     ListViewItem li = ((ListView)w.Controls.Find("PosList", true)[0]).FindItemWithText("TT91");
@@ -173,14 +173,14 @@ namespace Tests
                     w.dw_1.SetItemString(1, "value", "srv1");
                     Assert.True(w.ue_save());
                 }
-                Assert.Equal("SERVER_NAME=srv1", Program.zg.GetString("select group_concat(item,'=',value) from posetup where posid='TT91'"));
+                Assert.Equal("SERVER_NAME=srv1", Get("select group_concat(item,'=',value) from posetup where posid='TT91'"));
                 List<g.xdic> lt_store = Program.zg.GetSQLJSon("select posid from poslist where serverid='TT9S'") as List<g.xdic>;
                 using (w_pos_config w = Shown(new w_pos_config { posid = "public", sourceid = "TT91", poslist = lt_store }))
                 {
                     Assert.Equal("srv1", w.dw_1.GetItemString(1, "value"));
                     Assert.True(w.ue_save());
                 }
-                Assert.Equal("KEEP=2,SERVER_NAME=srv1", Program.zg.GetString("select group_concat(item,'=',value order by item) from posetup where posid='TT92'"));
+                Assert.Equal("KEEP=2,SERVER_NAME=srv1", Get("select group_concat(item,'=',value order by item) from posetup where posid='TT92'"));
             }
             finally { Program.zg.ExecuteSQLTransaction(CleanPos); }
         }
@@ -200,8 +200,8 @@ namespace Tests
                     Assert.Equal("F2", w.dw_1.GetItemString(li_row, "keytag"));
                     ((Button)w.Controls.Find("cmbEnter", true)[0]).PerformClick();
                 }
-                Assert.Equal("113 F2", Program.zg.GetString("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='F02'"));
-                Assert.Equal("13 Enter", Program.zg.GetString("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='13'"));
+                Assert.Equal("113 F2", Get("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='F02'"));
+                Assert.Equal("13 Enter", Get("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='13'"));
                 using (w_keymap_table w = Shown(new w_keymap_table { Tag = new g.xdic("posid", "TT91", "corpid", "100001") }))
                     Assert.Equal(113m, w.dw_1.GetItemDecimal(w.dw_1.FindRow("code='F02'", 1, w.dw_1.RowCount), "keycode"));
             }
@@ -222,9 +222,9 @@ namespace Tests
                     Assert.Null(w.ValidateKeyCode(kb_pay, Keys.F8));
                     Assert.True(w.ue_save());
                 }
-                Assert.Equal("119 F8", Program.zg.GetString("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='F04'"));
-                Assert.Equal("ue_pay", Program.zg.GetString("select program from keymap where posid='TT91' and code='F04'"));
-                Assert.Equal("8", Program.zg.GetString("select count(*) from keymap where posid='TT91'"));
+                Assert.Equal("119 F8", Get("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='F04'"));
+                Assert.Equal("ue_pay", Get("select program from keymap where posid='TT91' and code='F04'"));
+                Assert.Equal("8", Get("select count(*) from keymap where posid='TT91'"));
                 using (w_keymap w = Shown(new w_keymap { CorpID = "100001", PosID = "TT91" }))
                     Assert.Equal(Keys.F8, w.Buttons.First(kb => kb.Code == "F04").KeyCode);
             }
@@ -233,11 +233,7 @@ namespace Tests
             [Fact]
         public void CounterTestReceiptIsPrintedOnItsCloudPrinterAndAnUnknownModelIsRefused()
         {
-            string ls_ini = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllText(ls_ini, "[CloudPrinter]\r\nn_device_printer_xhyun=http://127.0.0.1:7318\r\n");
-            Jalmevik.OptionCarry lo_options = Program.Options;
-            Program.Options = new Jalmevik.OptionCarry(ls_ini);
-            try
+            WithOptions("[CloudPrinter]\r\nn_device_printer_xhyun=http://127.0.0.1:7318\r\n", () =>
             {
                 using (var server = new CloudPrinterStub.CloudPrinterServer("http://127.0.0.1:7318/", "YOUR_APP_ID", "YOUR_APP_SECRET"))
                 using (w_bill_zgset w = Shown(new w_bill_zgset()))
@@ -252,17 +248,9 @@ namespace Tests
                     w.RightMenuClicked(new Button { Text = "测试打印" }, EventArgs.Empty);
                     Assert.Null(server.Jobs("TT-SN2"));
                 }
-            }
-            finally { Program.Options = lo_options; }
+            });
         }
             const string CleanSell = "delete from sell_chi where id in (select id from sell_fath where client='TT9C01'); delete from sell_fath where client='TT9C01'; delete from sell_data where code like 'TT90%'; delete from commodity where code like 'TT90%'; delete from client_comm where client='TT9C01'; delete from batch_client where code='TT9C01';";
-
-        static void Type(n_dwobject dw, int row, string column, string text)
-        {
-            dw.ScrollToRow(row);
-            dw.SetColumn(column);
-            dw.SetText(text);
-        }
 
         [Fact]
         public void WholesaleBillTakesTheClientsPriceIsSavedVerifiedIntoTheSalesAndCancelled()
@@ -288,11 +276,11 @@ namespace Tests
                     Assert.Equal(5m, w.dw_2.GetItemDecimal(2, "batch_price"));
                     Type(w.dw_2, 2, "amount", "2");
                     Assert.True(w.ue_save());
-                    Assert.Equal("40.00", Program.zg.GetString("select sum(sum_sell) from sell_chi where id='" + ls_id + "'"));
+                    Assert.Equal("40.00", Get("select sum(sum_sell) from sell_chi where id='" + ls_id + "'"));
 
                     Assert.True(w.ue_verify());
                     Assert.True(w.ib_verify);
-                    Assert.Equal("4.000 30.00", Program.zg.GetString("select concat(amount,' ',sellmoney) from sell_data where organ='0001' and code='TT9001' and busdate=curdate()"));
+                    Assert.Equal("4.000 30.00", Get("select concat(amount,' ',sellmoney) from sell_data where organ='0001' and code='TT9001' and busdate=curdate()"));
                     Assert.False(w.ue_verify());
                     using (w_bill_clientsell w2 = Shown(new w_bill_clientsell()))
                     {
@@ -302,8 +290,8 @@ namespace Tests
                         Assert.Equal(7.5m, w2.dw_2.GetItemDecimal(w2.dw_2.FindRow("code='TT9001'", 1, 2), "batch_price"));
                     }
                     Assert.True(w.ue_cancel());
-                    Assert.Equal("0.000", Program.zg.GetString("select amount from sell_data where code='TT9001' and busdate=curdate()"));
-                    Assert.Equal(string.Empty, Program.zg.GetString("select verifier from sell_fath where id='" + ls_id + "'"));
+                    Assert.Equal("0.000", Get("select amount from sell_data where code='TT9001' and busdate=curdate()"));
+                    Assert.Equal(string.Empty, Get("select verifier from sell_fath where id='" + ls_id + "'"));
                 }
             }
             finally { Program.zg.ExecuteSQLTransaction(CleanSell); }
@@ -311,11 +299,7 @@ namespace Tests
             [Fact]
         public void SupportAndServicePagesOpenOnTheHostsTheSettingsName()
         {
-            string ls_ini = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllText(ls_ini, "[ServerInfo]\r\nPortalHost=http://127.0.0.1:7320\r\n[WebHost]\r\ndoc.service.example=http://127.0.0.1:7321\r\n");
-            Jalmevik.OptionCarry lo_options = Program.Options;
-            Program.Options = new Jalmevik.OptionCarry(ls_ini);
-            try
+            WithOptions("[ServerInfo]\r\nPortalHost=http://127.0.0.1:7320\r\n[WebHost]\r\ndoc.service.example=http://127.0.0.1:7321\r\n", () =>
             {
                 string ls_hash = Jalmevik.Helper.hash("1000010001");
                 using (w_support w = Shown(new w_support { Tag = new g.xdic("corpid", "100001", "code", "0001") }))
@@ -325,8 +309,7 @@ namespace Tests
                 }
                 using (w_shopex_pay w = Shown(new w_shopex_pay { Tag = new g.xdic("corpid", "100001", "organ", "0001") }))
                     Assert.Equal("http://127.0.0.1:7321/v4/service/shopex.html?corpid=100001&organ=0001&appname=Maxmis&hash=" + ls_hash, w.Browser.Text);
-            }
-            finally { Program.Options = lo_options; }
+            });
         }
     }
 }

@@ -294,6 +294,7 @@ namespace Jalmevik.Forest.Tiger
 			dw_main.SetRedrawOff();
 			dw_main.Reset();
 			if (!string.IsNullOrEmpty(ls_data)) dw_main.ImportString(ls_data, FileSaveAsType.Text);
+			dw_main.ResetUpdateStatus();
 			GetOtherResult(zg1, qs as xdic);
 			bool lb_return = ue_retrieveend(zg1, as_curentid);
 			dw_main.SetRedrawOn();
@@ -313,6 +314,7 @@ namespace Jalmevik.Forest.Tiger
 			dw_main.SetRedrawOff();
 			dw_main.Reset();
 			dw_main.ImportJson(list);
+			dw_main.ResetUpdateStatus();
 			GetOtherResult(zg1, qs as xdic);
 			bool lb_return = ue_retrieveend(zg1, as_curentid);
 			dw_main.SetRedrawOn();

@@ -134,6 +134,8 @@ namespace Jalmevik.Forest.Tiger
 				ue_sharedata();
 				AddControlEvent();
 				CreateDataWindowStyleColumn();
+				// The head/detail drop-down lists are filled once, as a PowerBuilder child retrieves with its parent.
+				DataWindowChildLoadInfo(null, dw_chi, string.Empty, "local", "NO", "no");
 				if (dw_1.RowCount == 0 && dw_1.IsValid) dw_1.InsertRow(0);
 				SetControlStyle(null);
 				IsFormLoading = false;

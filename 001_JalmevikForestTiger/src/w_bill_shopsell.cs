@@ -173,7 +173,7 @@ namespace Jalmevik.Forest.Tiger
                             EscapeSql(op_name), EscapeSql(dic.GetString("busdate")), EscapeSql(dic.GetString("busdate")));
                         // Every procedure result is appended to the comma list of new bill ids,
                         // including results from retries.
-                        ls_provider_id = ls_provider_id + zg.GetProcResult(is_sql) + ",";
+                        ls_provider_id = ls_provider_id + zg.GetProcResult(is_sql).Trim() + ",";
                         li_1++;
                         is_sql = string.Format("select count(*) from shopsell_fath where busdate='{0}' and provider='{1}' and organ='{2}' and bill_type='联营成本对帐单'", EscapeSql(dic.GetString("busdate")), EscapeSql(dic.GetString("provider")), EscapeSql(dic.GetString("organ")));
 

@@ -7,3 +7,4 @@ CREATE TABLE comm_sort (
   state varchar(8) NOT NULL DEFAULT '正常',
   PRIMARY KEY (code)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE comm_sort ADD COLUMN IF NOT EXISTS price_point varchar(255) NOT NULL DEFAULT '';

@@ -1,0 +1,121 @@
+// Helpers the test classes share: Program set up as before the expiry check and signed in, menu windows and bills opened, cells typed, dialogs answered.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using g;
+using Jalmevik;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    public static class ProgramSetup
+    {
+        /// <summary>A connection to the database of store 0001.</summary>
+        public static SQLDbConnection Db()
+        {
+            SQLDbConnection db = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            db.Open(string.Empty, "0001", string.Empty);
+            return db;
+        }
+
+        /// <summary>What Program sets up before the expiry check: connection, store, OrganInfo.</summary>
+        public static void Connect()
+        {
+            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
+            NoName.ModuleFileName = "maxmis";
+            Program.zg = Db();
+            Program.is_Corpid = Program.zg.CorpID;
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
+        }
+
+        /// <summary>Connect, and the super user signed in.</summary>
+        public static void SignIn()
+        {
+            Connect();
+            Program.appconfig = Program.appconfig ?? new xdic();
+            LogIn("admin", "8888");
+            Program.SYS.corpid = "100001";
+        }
+
+        public static void LogIn(string as_user, string as_pwd)
+        {
+            string ls_err = string.Empty;
+            Assert.True(Program.MaxLogin("100001", as_user, as_pwd, ref ls_err), ls_err);
+        }
+
+        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
+        public static T Open<T>(string as_module) where T : Form
+        {
+            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
+            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
+            w.Show();
+            return w;
+        }
+
+        /// <summary>The bill put in by as_sql, opened in the window of its menu row.</summary>
+        public static T Open<T>(string as_module, string as_id, string as_sql, string as_item = "id") where T : w_basic_bill
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(as_sql), Program.zg.ErrorMessage);
+            T w = Open<T>(as_module);
+            Assert.True(w.ue_query(new xdic(as_item, as_id), null, true));
+            Assert.Equal(as_id, w.is_billid);
+            return w;
+        }
+
+        /// <summary>The verified bill as_id, opened again in the window of its menu row.</summary>
+        public static T Reopened<T>(string as_module, string as_id) where T : w_basic_bill
+        {
+            T w = Open<T>(as_module);
+            Assert.True(w.ue_query(new xdic("id", as_id), null, true));
+            Assert.True(w.ib_verify);
+            return w;
+        }
+
+        public static void Type(n_dwobject dw, int row, string column, string text)
+        {
+            dw.ScrollToRow(row);
+            dw.SetColumn(column);
+            dw.SetText(text);
+        }
+
+        /// <summary>Runs an action while the shown forms of type D are handled by answer (which sets the DialogResult of the dialog it looks for).</summary>
+        public static void WithDialog<D>(Action<D> answer, Action action) where D : Form
+        {
+            EventHandler handle = (s, e) =>
+            {
+                foreach (D dialog in Application.OpenForms.OfType<D>().Where(f => f.Visible).ToList()) answer(dialog);
+            };
+            Application.Idle += handle;
+            try { action(); }
+            finally { Application.Idle -= handle; }
+        }
+
+        /// <summary>Runs an action with Program.Options read from an ini of the text as_ini, and puts the former options back.</summary>
+        public static void WithOptions(string as_ini, Action action)
+        {
+            string ls_ini = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(ls_ini, as_ini);
+            OptionCarry lo_options = Program.Options;
+            Program.Options = new OptionCarry(ls_ini);
+            try { action(); }
+            finally { Program.Options = lo_options; }
+        }
+
+        public static string Get(string as_sql) => Program.zg.GetString(as_sql);
+
+        /// <summary>http://127.0.0.1 on a free port.</summary>
+        public static string Host()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return "http://127.0.0.1:" + port;
+        }
+    }
+}
