@@ -7,6 +7,7 @@ using g;
 using Jalmevik;
 using Jalmevik.Forest.Tiger;
 using Xunit;
+using static Tests.ProgramSetup;
 
 namespace Tests
 {
@@ -19,18 +20,8 @@ namespace Tests
 
         public GapsFixture()
         {
-            Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
-            NoName.ModuleFileName = "maxmis";
-            Program.zg = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
-            Program.zg.Open(string.Empty, "0001", string.Empty);
-            Program.is_Corpid = Program.zg.CorpID;
-            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
-            Program.appconfig = Program.appconfig ?? new xdic();
+            SignIn();
             Program.QueryInfo = Program.QueryInfo ?? new xdic();
-            string ls_err = string.Empty;
-            Assert.True(Program.MaxLogin("100001", "admin", "8888", ref ls_err), ls_err);
-            Program.SYS.corpid = "100001";
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into commodity(code,name,sort,spec,unit,provider,price,costprice,rate) values('T8801','测试酸奶','01','1L','盒','T88P',5,3,20);
                 insert into billdata_fath(id,bill_type,busdate,organ,organ_code,import,provider,operator,verifier) values('T88YS01','商品验收单','2001-05-01','0001','0001','000101','T88P','admin','admin');
@@ -46,14 +37,6 @@ namespace Tests
     [Collection("Program")]
     public class GapsTests : IClassFixture<GapsFixture>
     {
-        static T Open<T>(string as_module) where T : Form
-        {
-            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
-            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
-            w.Show();
-            return w;
-        }
-
         /// <summary>Runs the action while the first dialog it shows gets handled, then confirmed.</summary>
         static void WithDialog<T>(Func<T> ashow, Func<Form, bool> afill) where T : Form
         {

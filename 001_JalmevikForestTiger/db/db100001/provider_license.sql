@@ -8,3 +8,4 @@ CREATE TABLE provider_license (
   remark varchar(64) DEFAULT '',
   PRIMARY KEY (kd)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE provider_license ADD COLUMN IF NOT EXISTS startdate date NULL;

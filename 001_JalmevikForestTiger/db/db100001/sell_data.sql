@@ -12,3 +12,4 @@ CREATE TABLE sell_data (
   PRIMARY KEY (organ, depart, busdate, code)
 ) DEFAULT CHARSET=utf8mb4;
 ALTER TABLE sell_data ADD COLUMN IF NOT EXISTS style varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS modiprice varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS ordersite varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS ordertype varchar(20) NOT NULL DEFAULT '';
+ALTER TABLE sell_data ADD COLUMN IF NOT EXISTS coefficient decimal(12,4) DEFAULT 1, ADD COLUMN IF NOT EXISTS safeday int DEFAULT 0, ADD COLUMN IF NOT EXISTS max_stock decimal(12,4) DEFAULT 0, ADD COLUMN IF NOT EXISTS min_stock decimal(12,4) DEFAULT 0, ADD COLUMN IF NOT EXISTS accdate date NULL;

@@ -21,3 +21,4 @@ ALTER TABLE sell_waste_day ADD COLUMN IF NOT EXISTS discount decimal(14,2) NOT N
   ADD COLUMN IF NOT EXISTS client varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS price_statu varchar(16) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS corpid varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS region varchar(20) NOT NULL DEFAULT '';
 -- 按销售时间查流水 (实时销售强制走此索引)
 ALTER TABLE sell_waste_day ADD INDEX IF NOT EXISTS selldate (selldate);
+ALTER TABLE sell_waste_day ADD COLUMN IF NOT EXISTS busdate date AS (date(selldate)) VIRTUAL;

@@ -319,7 +319,6 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_1001', '收银设置', 'FRAME', '', 2, 1),
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100101', '收银机监控', 'WINDOW', 'w_poslist_main', 3, 1),
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100102', '收银参数', 'WINDOW', 'w_pos_config_custome', 3, 2),
-  ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100103', '收银键盘', 'WINDOW', 'w_keymap_table', 3, 3),
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100104', '收银商品设置', 'WINDOW', 'w_bill_commodity_pos', 3, 4),
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100105', '售卡设置', 'WINDOW', 'w_bill_salecards', 3, 5),
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100106', '收银员权限单', 'WINDOW', 'w_bill_receiver_pur', 3, 6),

@@ -1,0 +1,145 @@
+// Supplier fee and price bills, the licence report, the cashier hand-in bill, the till payments report and the scale PLU list, behind the licence check.
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using g;
+using Jalmevik;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+using static Tests.ProgramSetup;
+
+namespace Tests
+{
+    /// <summary>What Program sets up before the expiry check, the super user signed in, supplier T96P1 with a contract, licences and a fee item, goods T9601 and T9602 (on the scale), and the payments of cashier T96R.</summary>
+    public class ProviderTillFixture : IDisposable
+    {
+        const string Clean = @"delete from provider where code='T96P1'; delete from commodity where code='T9601'; delete from contract where id='T96HT1'; delete from provider_license where kd like 'T96%';
+            delete from code_list where class='55' and code='T96F'; delete from personnel where code='T96R'; delete from receiver where code='T96R'; delete from sell_waste_all where posid='T96';
+            delete from account_fee where provider='T96P1'; delete from fee_chi where id in (select id from fee_fath where provider='T96P1'); delete from fee_fath where provider='T96P1';
+            delete from adjust_chi where id in (select id from adjust_fath where provider='T96P1'); delete from adjust_fath where provider='T96P1'; delete from provider_price where provider='T96P1';
+            delete from casherror_chi where id in (select id from casherror_fath where receiver='T96R'); delete from casherror_fath where receiver='T96R'; delete from sh_tld where code like 'T96%'; delete from commodity where code='T9602';";
+
+        public ProviderTillFixture()
+        {
+            SignIn();
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into provider(code,corpid,name,jyfs) values('T96P1','100001','测试调料厂','经销');
+                insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider,keepday) values('T9601','测试酱油','6900000096011','瓶','单品',8,5,'T96P1',180),('T9602','测试散装米','','公斤','散货',6,4,'T96P1',90);
+                insert into sh_tld(code,plu) values('T9602','96001');
+                insert into contract(id,corpid,provider) values('T96HT1','100001','T96P1');
+                insert into provider_license(kd,provider,id_no,name,enddate) values('T96L1','T96P1','T96-001','营业执照','2020-01-01'),('T96L2','T96P1','T96-002','食品流通许可证','2099-01-01');
+                insert into code_list(corpid,class,code,name,unit,option1) values('100001','55','T96F','测试促销费','元',200);
+                insert into personnel(corpid,code,name,nature,organ,type) values('100001','T96R','收银员丙','收银员','0001','职员');
+                insert into receiver(code,name,organ) values('T96R','收银员丙','0001');
+                insert into sell_waste_all(selldate,posid,receid,receipt,type,payment,depart,sum_sell) values('2026-04-01 09:00:00','T96','T96R','0001','付款','现金','000101',100),
+                  ('2026-04-01 09:00:00','T96','T96R','0001','找钱','现金','000101',-10),('2026-04-01 10:00:00','T96','T96R','0002','付款','微支付','000101',50),('2026-04-02 10:00:00','T96','T96R','0003','付款','现金','000101',70);"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+    }
+
+    [Collection("Program")]
+    public class ProviderTillTests : IClassFixture<ProviderTillFixture>
+    {
+        static readonly DateTime Day = new DateTime(2026, 4, 1);
+
+        static string Sql(string as_sql) => Program.zg.GetString(as_sql);
+
+        [Fact]
+        public void SupplierFeeBillIsVerifiedIntoTheFeeLedgerAndReopened()
+        {
+            w_bill_fee_prov w = Open<w_bill_fee_prov>("APP_140115");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            foreach (var kv in new xdic("provider", "T96P1", "contractid", "T96HT1", "type", "临时费用"))
+                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            w.DataWindowChildLoadInfo(null, w.dw_2);
+            Type(w.dw_2, 1, "code", "T96F");
+            Assert.Equal("测试促销费", w.dw_2.GetItemString(1, "feecode"));
+            Assert.Equal(200m, w.dw_2.GetItemDecimal(1, "sum_paid"));
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("T96P1|测试促销费|200.00", Sql("select concat(provider,'|',feecode,'|',money) from account_fee where id='" + ls_id + "'"));
+            w_bill_fee_prov w2 = Open<w_bill_fee_prov>("APP_140115");
+            Assert.True(w2.ue_query(new xdic("id", ls_id), null, true));
+            Assert.True(w2.ib_verify);
+            Assert.Equal("T96F", w2.dw_2.GetItemString(1, "code"));
+            w.Close();
+            w2.Close();
+        }
+
+        [Fact]
+        public void SupplierPriceBillIsVerifiedIntoTheSuppliersCostPrice()
+        {
+            w_bill_provider_price w = Open<w_bill_provider_price>("APP_140110");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "contractid", "T96HT1");
+            Type(w.dw_2, 1, "code", "6900000096011");
+            Assert.Equal("T9601", w.dw_2.GetItemString(1, "code"));
+            w.dw_2.SetItem(1, "cost_new", 4.5m);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("4.5000|T96HT1", Sql("select concat(costprice,'|',id) from provider_price where code='T9601' and provider='T96P1' and organ=''"));
+            Assert.Equal(w.op_name, Sql("select verifier from adjust_fath where id='" + ls_id + "'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void LicenceReportListsTheSuppliersLicencesAndFiltersTheExpiredOnes()
+        {
+            w_repo_provider_license w = Open<w_repo_provider_license>("APP_140122");
+            Assert.True(w.ue_query(new xdic("provider", "T96P1"), null, true));
+            Assert.Equal(2, w.dw_report.RowCount);
+            w.radio_CheckedChanged(new RadioButton { Tag = "己过期", Checked = true }, EventArgs.Empty);
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal("T96-001", w.dw_report.GetItemString(1, "id_no"));
+            w.Close();
+        }
+
+        [Fact]
+        public void CashierHandInBillTakesTheDaysPaymentsOfTheCashierAndIsVerified()
+        {
+            w_bill_casherror w = Open<w_bill_casherror>("APP_100108");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Assert.StartsWith("01JC", ls_id);
+            foreach (var kv in new xdic("busdate", Day, "receiver", "T96R", "name", "收银员丙"))
+                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            w.RightMenuClicked("自动检索", EventArgs.Empty);
+            Assert.Equal(2, w.dw_2.RowCount);
+            Assert.Equal(90m, w.dw_2.GetItemDecimal(w.dw_2.FindRow("payment='现金'", 1, w.dw_2.RowCount), "sum_sell"));
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("140.00", Sql("select sum_act from casherror_fath where id='" + ls_id + "'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void TillPaymentsReportSumsEachPaymentMethodOfTheDays()
+        {
+            w_repo_receiver_yj w = Open<w_repo_receiver_yj>("APP_100215");
+            Assert.True(w.ue_query(new xdic("busdate1", Day, "busdate2", Day, "posid", "T96"), null, true));
+            Assert.Equal(2, w.dw_report.RowCount);
+            int li_cash = w.dw_report.FindRow("payment='现金'", 1, 2);
+            Assert.Equal(90m, w.dw_report.GetItemDecimal(li_cash, "sum_sell"));
+            Assert.Equal(1m, w.dw_report.GetItemDecimal(li_cash, "counts"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ScalePluListGetsTheNextFreePluAndIsWritten()
+        {
+            w_sh_plu w = Open<w_sh_plu>("APP_100109");
+            Assert.True(w.ue_query(new xdic(), null, true));
+            int li_max = int.Parse(w.dw_report.Describe("evaluate('max(plu for all)',1)"));
+            int li_row = w.dw_report.InsertRow(0);
+            Type(w.dw_report, li_row, "code", "T9601");
+            Assert.Equal(180m, w.dw_report.GetItemDecimal(li_row, "bzq"));
+            Assert.True(w.ue_save());
+            Assert.Equal((li_max + 1) + "|1", Sql("select concat(plu,'|',jjfs) from sh_tld where code='T9601'"));
+            w.Close();
+        }
+    }
+}
