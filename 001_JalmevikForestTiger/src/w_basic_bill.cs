@@ -119,6 +119,12 @@ namespace Jalmevik.Forest.Tiger
 			return RunBillProc("Q", is_cancel_proc, "取消审核");
 		}
 
+		/// <summary>Posts (复核) a verified bill through the bill's treasurer procedure (state 6 check).</summary>
+		public override bool ue_treasurer(string as_type)
+		{
+			return RunBillProc("T", is_treasurer_proc, "复核");
+		}
+
 		bool RunBillProc(string as_pur, string as_proc, string as_title)
 		{
 			string ls_err = string.Empty;
@@ -127,7 +133,7 @@ namespace Jalmevik.Forest.Tiger
 				MsgBox.ShowError("请先新增或选择单据!");
 				return false;
 			}
-			if (as_proc == string.Empty)
+			if (as_proc == string.Empty || as_proc == "none")
 			{
 				MsgBox.ShowError("此模块无" + as_title + "功能!");
 				return false;
@@ -143,7 +149,7 @@ namespace Jalmevik.Forest.Tiger
 				return false;
 			}
 			if (as_pur == "V" && !ue_save()) return false;
-			if (!ue_CheckData(as_pur == "V" ? 2 : 4)) return false;
+			if (!ue_CheckData(as_pur == "V" ? 2 : as_pur == "T" ? 6 : 4)) return false;
 			zg.GetProcResult(as_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", is_billid, "operator", op_name }));
 			if (zg.IsCompleted != 1)
 			{

@@ -999,6 +999,10 @@ namespace Jalmevik.Forest.Tiger
 			{
 				string ls_name = column.GetString("name");
 				if (ls_name == string.Empty || (!ab_reset && dwo.DataWindowObjectExists(ls_name))) continue;
+				// coltype column: a result column of its datatype that rows are imported into.
+				if (column.GetString("coltype") == "column")
+					dwo.Modify(string.Format("create table(column=(type={0} name={1} dbname=\"{1}\" )) create column(band=detail alignment=\"1\" border=\"0\" x=\"{2}\" y=\"8\" height=\"60\" width=\"240\" name={1} visible=\"1\" )", column.GetString("datatype"), ls_name, dwo.GetDataWindowWidth() + 10));
+				else
 				dwo.Modify(string.Format("create compute(band=detail alignment=\"1\" expression=\"{0}\" border=\"0\" x=\"{1}\" y=\"8\" height=\"60\" width=\"240\" name={2} visible=\"1\" )",
 					column.GetString("expression").Replace("\"", "~\""), dwo.GetDataWindowWidth() + 10, ls_name));
 				dwo.Modify(string.Format("create text(band=header alignment=\"2\" text=\"{0}\" border=\"0\" x=\"{1}\" y=\"8\" height=\"60\" width=\"240\" name={2}_t )", column.GetString("title"), dwo.GetDataWindowWidth() + 10, ls_name));

@@ -55,7 +55,7 @@ namespace Sybase.DataWindow
             try
             {
                 if (shape || grid.Columns.Count == 0) Columns();
-                grid.RowCount = Dw.B.P.Count;
+                grid.RowCount = grid.Columns.Count == 0 ? 0 : Dw.B.P.Count;
                 if (Dw.Current > 0 && Dw.Current <= grid.RowCount && grid.Columns.Count > 0)
                 {
                     var col = grid.Columns.Contains(Dw.CurrentColumn) && grid.Columns[Dw.CurrentColumn].Visible ? grid.Columns[Dw.CurrentColumn] : grid.Columns.GetFirstColumn(DataGridViewElementStates.Visible);
@@ -149,7 +149,7 @@ namespace Sybase.DataWindow
 
         public string DataWindowObject { get => Dw.Object; set => Dw.Load(value); }
         public string ReadOnly { get => Describe("DataWindow.ReadOnly"); set => Modify("DataWindow.ReadOnly='" + value + "'"); }
-        public DataWindowScrollBars ScrollBars { get => (DataWindowScrollBars)grid.ScrollBars; set => grid.ScrollBars = (ScrollBars)(int)value; }
+        public DataWindowScrollBars ScrollBars { get => (DataWindowScrollBars)grid.ScrollBars; set => grid.ScrollBars = (ScrollBars)Math.Min((int)value, 3); }
         public new DataWindowBorderStyle BorderStyle
         {
             get => base.BorderStyle == System.Windows.Forms.BorderStyle.None ? DataWindowBorderStyle.None : DataWindowBorderStyle.FixedSingle;

@@ -245,7 +245,12 @@ namespace Jalmevik
             if (ls_sql.IndexOfAny(new[] { ' ', '(' }) < 0)
             {
                 object lo_args = a.ContainsKey("args") ? a["args"] : null;
-                if (lo_args is xdic lx_args)
+                // Conditions whose every key names a parameter (as_ left off) go by name, the others unnamed null; else in order.
+                List<string> ll_names = lo_args is xdic ? Rows(as_db, "select parameter_name as n from information_schema.parameters where specific_schema=database() and specific_name=? order by ordinal_position", ls_sql).Select(r => r.GetString("n")).ToList() : null;
+                Func<string, string> lf_key = n => n.StartsWith("as_") && !((xdic)lo_args).ContainsKey(n) ? n.Substring(3) : n;
+                if (lo_args is xdic lx_named && ll_names.Count > 0 && lx_named.Keys.All(k => ll_names.Any(n => lf_key(n) == k)))
+                    ll_values.AddRange(ll_names.Select(n => lx_named.ContainsKey(lf_key(n)) ? lx_named[lf_key(n)] : null).Select(v => v is System.Collections.ICollection ? xjson.to_string(v) : v));
+                else if (lo_args is xdic lx_args)
                     ll_values.AddRange(lx_args.Values.Select(v => v is System.Collections.ICollection ? xjson.to_string(v) : v));
                 else if (lo_args != null)
                     ll_values.Add(lo_args is System.Collections.ICollection ? xjson.to_string(lo_args) : lo_args);

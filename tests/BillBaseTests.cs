@@ -1,0 +1,153 @@
+// The bill bases the order, receiving, single-record finance and ordering-report windows stand on: a bill of each made, saved, verified, taken back and reopened.
+using System;
+using g;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("Program")]
+    public class BillBaseTests : IClassFixture<BillFixture>, IDisposable
+    {
+        const string Clean = @"delete from commodity where code like 'TBB%'; delete from provider where code='TBBP'; delete from sys_depart where code='TBBD';
+            delete from billdata_fath where id in (select id from billdata_chi where code like 'TBB%'); delete from billdata_chi where code like 'TBB%';
+            delete from check_fath where id in (select id from check_chi where code like 'TBB%'); delete from check_chi where code like 'TBB%';
+            delete from cur_stock where depart='TBBD'; delete from account where depart='TBBD'; delete from sell_data where depart='TBBD';
+            delete from account_bank where code like 'TBB%'; delete from pay_record where bank_code like 'TBB%';";
+
+        public BillBaseTests()
+        {
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider,sort) values('TBB01','测试手机','6900000097011','台','单品',900,700,'TBBP','TBB'),('TBB02','测试联营布','6900000097028','米','联营单品',20,10,'TBBP','TBB');
+                insert into provider(code,name,jyfs) values('TBBP','测试通讯','经销');
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TBBD','通讯部','0001','0001','S2');"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+
+        /// <summary>The window of a menu row, made by its class name as the main frame does, and shown.</summary>
+        static T Open<T>(string as_module) where T : wpfc_w_sheet
+        {
+            string ls_window = Program.zg.GetString("select Application from sys_module where MODULE='" + as_module + "'");
+            T w = (T)Activator.CreateInstance(typeof(Program).Assembly.GetType("Jalmevik.Forest.Tiger." + ls_window));
+            w.Show();
+            return w;
+        }
+
+        static void Type(n_dwobject dw, int row, string column, string text)
+        {
+            dw.ScrollToRow(row);
+            dw.SetColumn(column);
+            dw.SetText(text);
+        }
+
+        static string Get(string as_sql) => Program.zg.GetString(as_sql);
+
+        /// <summary>A new bill of the menu row's window with its number prefix, supplier, receiving department and one line of the phone; saved and verified.</summary>
+        static string VerifiedBill<T>(string as_module, string as_prefix, decimal ad_amount) where T : w_basic_bill
+        {
+            T w = Open<T>(as_module);
+            Assert.True(w.ue_addtive());
+            Assert.StartsWith("01" + as_prefix, w.is_billid);
+            w.dw_1.SetItem(1, "provider", "TBBP");
+            w.dw_1.SetItem(1, "import", "TBBD");
+            Type(w.dw_2, 1, "code", "6900000097011");
+            Assert.Equal("TBB01", w.dw_2.GetItemString(1, "code"));
+            w.dw_2.SetItem(1, "amount", ad_amount);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            w.Close();
+            return w.is_billid;
+        }
+
+        static T Reopen<T>(string as_module, string as_id) where T : w_basic_bill
+        {
+            T w = Open<T>(as_module);
+            Assert.True(w.ue_query(new xdic("id", as_id), null, true));
+            Assert.Equal(as_id, w.is_billid);
+            return w;
+        }
+
+        [Fact]
+        public void OrderApplyBillIsAnOrderThatLeavesTheStockAndReopensVerified()
+        {
+            string ls_id = VerifiedBill<w_bill_orderapply>("APP_150102", "CD", 5);
+            Assert.Equal("商品订货单", Get("select bill_type from billdata_fath where id='" + ls_id + "'"));
+            Assert.Equal(string.Empty, Get("select sum(amount) from cur_stock where depart='TBBD'"));
+            w_bill_orderapply w = Reopen<w_bill_orderapply>("APP_150102", ls_id);
+            Assert.True(w.ib_verify);
+            Assert.Equal(5m, w.dw_2.GetItemDecimal(1, "amount"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ReceivingBillPutsTheGoodsIntoTheDepartmentAndIsTakenBack()
+        {
+            string ls_id = VerifiedBill<w_bill_receive>("APP_150204", "SH", 1);
+            Assert.Equal("通讯类验收单:1.000:700.00", Get("select concat(f.bill_type,':',s.amount,':',s.sum_cost) from billdata_fath f, cur_stock s where f.id='" + ls_id + "' and s.depart='TBBD'"));
+            w_bill_receive w = Reopen<w_bill_receive>("APP_150204", ls_id);
+            Assert.True(w.ib_verify);
+            Assert.True(w.ue_cancel());
+            Assert.Equal("0.000", Get("select sum(amount) from cur_stock where depart='TBBD'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void BankTransferIsTakenBackThroughItsRollbackProcedure()
+        {
+            w_bill_bank w = Open<w_bill_bank>("APP_180109");
+            Assert.Contains("m_cancel", w.is_MenuItems);
+            Assert.True(w.ue_addtive());
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "bank_code", "TBBK1");
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "balaid", "TBBK2");
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "sum_paid", 80m);
+            Assert.True(w.ue_verify());
+            Assert.Equal("2", Get("select count(*) from account_bank where code like 'TBB%'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("0:", Get("select concat(count(a.code),':',ifnull(max(p.verifier),'')) from pay_record p left join account_bank a on a.billid=p.id where p.bank_code='TBBK1'"));
+            Assert.False(w.ue_cancel());
+            w.Close();
+        }
+
+        [Fact]
+        public void OrderingSuggestionReportsTheSalesBeyondTheStock()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sell_data(organ,depart,busdate,code,amount) values('0001','TBBD',curdate(),'TBB01',5);
+                insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TBBD','TBB01',2,1400);"), Program.zg.ErrorMessage);
+            w_repo_dhjy w = Open<w_repo_dhjy>("APP_150120");
+            Assert.True(w.ue_query(new xdic(), null, true));
+            int li_row = w.dw_report.FindRow("code='TBB01'", 1, w.dw_report.RowCount);
+            Assert.True(li_row > 0);
+            Assert.Equal("TBBD 5 2 3", string.Format("{0} {1:0.##} {2:0.##} {3:0.##}", w.dw_report.GetItemString(li_row, "depart"), w.dw_report.GetItemDecimal(li_row, "amou_sell"), w.dw_report.GetItemDecimal(li_row, "amou_stock"), w.dw_report.GetItemDecimal(li_row, "amou_order")));
+            w.Close();
+        }
+
+        [Fact]
+        public void StocktakeOpenedByIdShowsThatBillNotTheFirst()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into check_fath(id,corpid,bill_type,organ_code,organ,import,billid,busdate,operator) values('TBBPD1','100001','商品实盘单','0001','0001','TBBD','TBBPD1',curdate(),'admin'),('TBBPD2','100001','商品实盘单','0001','0001','TBBD','TBBPD2',curdate(),'admin');
+                insert into check_chi(id,code,amount) values('TBBPD1','TBB01',1),('TBBPD2','TBB01',2);"), Program.zg.ErrorMessage);
+            w_bill_check w = Open<w_bill_check>("APP_160118");
+            Assert.True(w.ue_query(new xdic("id", "TBBPD2"), null, true));
+            Assert.Equal("TBBPD2", w.is_billid);
+            Assert.Equal(2m, w.dw_2.GetItemDecimal(1, "amount"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ConsignmentReturnTakesOnlyTheSuppliersGoodsFromItsFirstLine()
+        {
+            w_bill_reced_ly w = Open<w_bill_reced_ly>("APP_150210");
+            Assert.True(w.ue_addtive());
+            w.dw_1.SetItem(1, "provider", "T902");
+            w.dw_1.SetItem(1, "contractid", "T902");
+            Type(w.dw_2, 1, "code", "6900000097028");
+            Assert.True(w.dw_2.IsItemNull(1, "code"));
+            w.dw_1.SetItem(1, "provider", "TBBP");
+            Type(w.dw_2, 1, "code", "6900000097028");
+            Assert.Equal("TBB02", w.dw_2.GetItemString(1, "code"));
+            w.Close();
+        }
+    }
+}
