@@ -268,5 +268,23 @@ namespace Tests
             Assert.Equal(3m, w.dw_report.GetItemDecimal(2, "amount_jh"));
             Assert.Equal(9m, w.dw_report.GetItemDecimal(2, "amount_qm"));
         }
+
+        [Fact]
+        public void SalesByFrameNetTheSalesAndReturnsOfCommoditiesWithoutAFrameInOneRow()
+        {
+            w_repo_framesale w = Open<w_repo_framesale>("APP_021450");
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", new DateTime(2001, 4, 30), "depart", "T92D"), null, true));
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal(4m, w.dw_report.GetItemDecimal(1, "amount"));
+            Assert.Equal(20m, w.dw_report.GetItemDecimal(1, "sum_price"));
+        }
+
+        [Fact]
+        public void FramePlacementListsOnlyTheCommoditiesSoldInTheDates()
+        {
+            w_repo_framecomm_info w = Open<w_repo_framecomm_info>("APP_021416");
+            Assert.True(w.ue_query(new xdic("startdate", Day2, "enddate", Day2, "code", "T920"), null, true));
+            Assert.Equal(new[] { "T9201" }, Column(w.dw_report, "code"));
+        }
     }
 }

@@ -270,7 +270,8 @@ namespace Jalmevik.Forest.Tiger
 			ls_sql = GenerateSQlQuery(qs, ls_sql);
 			if (is_sql_where.Trim() != string.Empty) ls_sql = base_function.gf_add_where(ls_sql, is_sql_where);
 			ls_sql = AddOperatorPurCondition(ls_sql, op_code);
-			return AddProviderToQuery(ls_sql, GetProviderList(SYS.organ_code));
+			string ls_provider = GetProviderList(SYS.organ_code);
+			return ls_provider == string.Empty ? ls_sql : AddProviderToQuery(ls_sql, ls_provider);
 		}
 
 		/// <summary>Runs the query as text rows into the main grid.</summary>
@@ -986,9 +987,25 @@ namespace Jalmevik.Forest.Tiger
 		/// <summary>The SELECT list and GROUP BY list of a statement kept to the given columns (the rest become null or sums).</summary>
 		public virtual string[] DynamicSQLGroup(string as_sql, string as_groupby)
 		{
-			string ls_sql = dw_main.DynamicSQLGroup(as_sql, as_groupby);
-			System.Text.RegularExpressions.Match lm = System.Text.RegularExpressions.Regex.Match(ls_sql, @"^\s*select\s+(.*?)\s+from\s.*?(?:\bgroup\s+by\s+(.*?))?(?:\s+order\s+by.*)?$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
-			return new[] { lm.Groups[1].Value, lm.Groups[2].Value };
+			System.Text.RegularExpressions.RegexOptions lo_opt = System.Text.RegularExpressions.RegexOptions.IgnoreCase;
+			string ls_sql = System.Text.RegularExpressions.Regex.Replace(as_sql, @"^\s*select\s", string.Empty, lo_opt), ls_keep = "," + as_groupby.Trim(',') + ",";
+			List<string> items = new List<string>(), sel = new List<string>(), grp = new List<string>();
+			for (int i = 0, st = 0, depth = 0; i <= ls_sql.Length; i++)
+			{
+				bool lb_end = i == ls_sql.Length || (depth == 0 && System.Text.RegularExpressions.Regex.IsMatch(ls_sql.Substring(i, Math.Min(6, ls_sql.Length - i)), @"^\sfrom\s", lo_opt));
+				if (lb_end || (depth == 0 && ls_sql[i] == ',')) { items.Add(ls_sql.Substring(st, i - st).Trim()); st = i + 1; }
+				if (lb_end) break;
+				depth += ls_sql[i] == '(' ? 1 : ls_sql[i] == ')' ? -1 : 0;
+			}
+			foreach (string it in items)
+			{
+				string ls_alias = System.Text.RegularExpressions.Regex.Match(it, @"(\w+)\W*$").Groups[1].Value;
+				bool lb_keep = ls_keep.IndexOf("," + ls_alias + ",", StringComparison.OrdinalIgnoreCase) >= 0;
+				bool lb_agg = System.Text.RegularExpressions.Regex.IsMatch(it, @"\b(sum|count|max|min|avg)\s*\(", lo_opt);
+				sel.Add(lb_agg || lb_keep ? it : "null as " + ls_alias);
+				if (lb_keep && !lb_agg) grp.Add(System.Text.RegularExpressions.Regex.Replace(it, @"\s+as\s+\w+\s*$", string.Empty, lo_opt));
+			}
+			return new[] { string.Join(",", sel), string.Join(",", grp) };
 		}
 
 		/// <summary>Adds computed columns to a grid from rows of name/title/expression.</summary>

@@ -25,3 +25,4 @@ CREATE TABLE account (
   PRIMARY KEY (nd),
   KEY busdate (busdate, organ)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE account ADD COLUMN IF NOT EXISTS icdisc decimal(12,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '';
