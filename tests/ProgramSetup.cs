@@ -117,5 +117,20 @@ namespace Tests
             l.Stop();
             return "http://127.0.0.1:" + port;
         }
+
+        /// <summary>ue_query through its query window: the conditions are typed into the dialog, which is then confirmed.</summary>
+        public static bool QueryInDialog(w_basic_zgreport w, xdic conditions)
+        {
+            EventHandler fill = (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "查询条件" && f.Visible);
+                if (dialog == null) return;
+                foreach (var kv in conditions) w.dw_query.SetItem(1, kv.Key, kv.Value);
+                dialog.DialogResult = DialogResult.OK;
+            };
+            Application.Idle += fill;
+            try { return w.ue_query(); }
+            finally { Application.Idle -= fill; }
+        }
     }
 }

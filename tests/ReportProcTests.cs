@@ -31,21 +31,6 @@ namespace Tests
     [Collection("Program")]
     public class ReportProcTests : IClassFixture<ReportProcFixture>
     {
-        /// <summary>ue_query through the query dialog, the conditions typed in and confirmed.</summary>
-        static bool QueryInDialog(w_basic_zgreport w, xdic conditions)
-        {
-            EventHandler fill = (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "查询条件" && f.Visible);
-                if (dialog == null) return;
-                foreach (var kv in conditions) w.dw_query.SetItem(1, kv.Key, kv.Value);
-                dialog.DialogResult = DialogResult.OK;
-            };
-            Application.Idle += fill;
-            try { return w.ue_query(); }
-            finally { Application.Idle -= fill; }
-        }
-
         [Fact]
         public void SaleTrendGivesOneColumnPerMonthAndOneRowPerBrand()
         {

@@ -39,21 +39,6 @@ namespace Tests
     {
         static readonly DateTime Day1 = new DateTime(2001, 3, 1), Day2 = new DateTime(2001, 3, 2);
 
-        /// <summary>ue_query through its query window: the conditions are typed into the dialog, which is then confirmed.</summary>
-        static bool QueryInDialog(w_basic_zgreport w, xdic conditions)
-        {
-            EventHandler fill = (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "查询条件" && f.Visible);
-                if (dialog == null) return;
-                foreach (var kv in conditions) w.dw_query.SetItem(1, kv.Key, kv.Value);
-                dialog.DialogResult = DialogResult.OK;
-            };
-            Application.Idle += fill;
-            try { return w.ue_query(); }
-            finally { Application.Idle -= fill; }
-        }
-
         static RadioButton Radio(string as_text) => new RadioButton { Text = as_text, Tag = as_text, Checked = true };
 
         static List<string> Column(n_dwobject dw, string as_column)
