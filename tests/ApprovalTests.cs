@@ -11,7 +11,7 @@ namespace Tests
     {
         public const string Clean = @"delete from billdata_chi where id like 'TAP%'; delete from billdata_fath where id like 'TAP%'; delete from adjust_chi where id like 'TAP%'; delete from adjust_fath where id like 'TAP%';
             delete from fee_chi where id like 'TAP%'; delete from commodity_req_chi where id like 'TAP%'; delete from commodity_req_fath where id like 'TAP%'; update commodity set state='正常' where code like 'TAP%'; delete from fee_fath where id like 'TAP%'; delete from cur_stock where depart like 'TAP%'; delete from account where billid like 'TAP%'; delete from account_client where voucher like 'TAP%';
-            delete from pop_info where id like 'TAP%'; delete from client_comm where client like 'TAP%'; delete from batch_comm where billid like 'TAP%'; delete from sell_data where depart like 'TAP%';
+            delete from pop_info where id like 'TAP%'; delete from msadjust_chi where id like 'TAP%'; delete from msadjust_fath where id like 'TAP%'; delete from client_comm where client like 'TAP%'; delete from batch_comm where billid like 'TAP%'; delete from sell_data where depart like 'TAP%';
             delete from commodity where code like 'TAP%'; delete from sys_depart where code like 'TAP%'; delete from batch_client where code like 'TAP%';";
 
         public ApprovalFixture()
@@ -54,6 +54,16 @@ namespace Tests
                 insert into adjust_chi(id,code,price_new) values('TAPDL01','TAP01',8.5);");
             Assert.True(w.ue_verify());
             Assert.Equal("8.50", Get("select price from pop_info where id='TAPDL01' and depart='TAPD' and code='TAP01' and bill_type='商品达量促销单' and organ='0001'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void FreeOrderPromotionIsApprovedFromItsOwnTables()
+        {
+            w_bill_buysend w = Open<w_bill_buysend>("APP_160212", "TAPMF01", @"insert into msadjust_fath(id,corpid,organ_code,bill_type,moreitem,startdate,enddate,operator) values('TAPMF01','100001','0001','免单促销设置单','',curdate(),date_add(curdate(),interval 7 day),'admin');
+                insert into msadjust_chi(id,code) values('TAPMF01','TAP01');");
+            Assert.True(w.ue_verify());
+            Assert.Equal("免单促销设置单", Get("select bill_type from pop_info where id='TAPMF01' and depart='TAPD' and code='TAP01'"));
             w.Close();
         }
 

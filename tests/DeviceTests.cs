@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using CloudPrinterStub;
 using Elvatix;
 using g;
@@ -9,6 +10,7 @@ using Jalmevik;
 using Jalmevik.Forest;
 using Jalmevik.Forest.Maxpos.DeviceInterface;
 using Jalmevik.Forest.Tiger;
+using Jalmevik.Tiger.Forest;
 using Xunit;
 
 namespace Tests
@@ -31,15 +33,23 @@ namespace Tests
             return VipCard.EncodeVipNumber(as_code) + "00000000" + as_pass;
         }
 
-        [Fact]
-        public void ReceiverMakeWritesAndReadsCashierCardOnM1Reader()
+        // Each reader model make.ini can name: the cashier card is written and read back (the RF-EYE block in hex, padded to 32; XDL600 reads 20 characters at most).
+        [Theory]
+        [InlineData("NFC", "U010", "n_device_make_mw", "1001", "0000100100000000123456")]
+        [InlineData("NFC", "RF-EYE-U010-CY", "n_device_make_rf_eye_u010_cy", "1001", "0000100100000000123456")]
+        [InlineData("NFC", "RF-EYE-U010", "n_device_make_rf_eye_u010", "1001", "00001001000000001234560000000000")]
+        [InlineData("STR", "HCE302", "n_device_make_hce", "1001", "0000100100000000123456")]
+        [InlineData("STR", "HCE302H+", "n_device_make_hce302h", "1001", "0000100100000000123456")]
+        [InlineData("STR", "LK602", "n_device_make_lk602", "1001", "0000100100000000123456")]
+        [InlineData("STR", "XDL600", "n_device_make_xdl600", "7", "0000000700000000123")]
+        public void ReceiverMakeWritesAndReadsCashierCardOnEachReaderModel(string as_kind, string as_name, string as_class, string as_code, string as_card)
         {
-            n_device_make reader = Reader("NFC", "[NFC]\r\nDeviceName=U010\r\n");
-            Assert.IsType<n_device_make_mw>(reader);
-            Assert.Equal(VipDeviceStatus.Ok, reader.of_write(CashierText("1001", "123456")));
+            n_device_make reader = Reader(as_kind, "[" + as_kind + "]\r\nDeviceName=" + as_name + "\r\nPort=COM3\r\n");
+            Assert.Equal(as_class, reader.GetType().Name);
+            Assert.Equal(VipDeviceStatus.Ok, reader.of_write(CashierText(as_code, as_code == "7" ? "123" : "123456")));
             string ls_card = string.Empty;
             Assert.Equal(VipDeviceStatus.Ok, reader.of_read(ref ls_card));
-            Assert.Equal("0000100100000000123456", ls_card);
+            Assert.Equal(as_card, ls_card);
         }
 
         [Fact]
@@ -55,14 +65,26 @@ namespace Tests
         }
 
         [Fact]
-        public void ReceiverMakeWritesAndReadsCashierCardOnStripeWriter()
+        public void SynthesizerSpeaksTheText()
         {
-            n_device_make reader = Reader("STR", "[STR]\r\nDeviceName=HCE302H+\r\nPort=COM3\r\n");
-            Assert.IsType<n_device_make_hce302h>(reader);
-            Assert.Equal(VipDeviceStatus.Ok, reader.of_write(CashierText("1002", "888")));
-            string ls_card = string.Empty;
-            Assert.Equal(VipDeviceStatus.Ok, reader.of_read(ref ls_card));
-            Assert.Equal("0000100200000000888", ls_card);
+            string ls_wave = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("SPEECH_WAVE_FILE", ls_wave);
+            try { new n_speech_Synthesizer().Speak("欢迎光临"); }
+            finally { Environment.SetEnvironmentVariable("SPEECH_WAVE_FILE", null); }
+            byte[] wave = File.ReadAllBytes(ls_wave);
+            Assert.Equal("RIFF", Encoding.ASCII.GetString(wave, 0, 4));
+            Assert.True(wave.Length > 8000);
+        }
+
+        [Fact]
+        public void XunfeiEngineWritesTheSpokenTextAsItsWave()
+        {
+            string ls_wave = Path.GetTempFileName();
+            new n_speech_xf().TextToWav("收款十二元", ls_wave);
+            byte[] wave = File.ReadAllBytes(ls_wave);
+            Assert.Equal(16000, BitConverter.ToInt32(wave, 24));
+            Assert.Equal(wave.Length - 44, BitConverter.ToInt32(wave, 40));
+            Assert.True(wave.Length > 16000);
         }
 
         [Fact]

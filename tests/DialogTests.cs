@@ -170,7 +170,6 @@ namespace Tests
         public void ClientPriceReportListsTheClientsImportedIntoItsTreeAndShowsThePricesOfTheChosenOne()
         {
             w_repo_clientprice w = Open<w_repo_clientprice>("APP_130212");
-            w.LoadDataWindowData(null);
             Assert.Equal("所有客户", w.dw_tree.GetItemString(1, "code"));
             Assert.True(w.dw_tree.FindRow("code='TD91'", 1, w.dw_tree.RowCount) > 0);
             Assert.Equal(0, w.dw_tree.FindRow("code='TD9101'", 1, w.dw_tree.RowCount));
@@ -205,13 +204,36 @@ namespace Tests
         public void SendApplyProcessingListsTheStoresWithPendingRequestsOfTheLastWeek()
         {
             w_sendapply_process w = Open<w_sendapply_process>("APP_150110");
-            w.LoadDataWindowData(null);
             int li_row = w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount);
             Assert.True(li_row > 0);
             Assert.Equal(2m, w.dw_1.GetItemDecimal(li_row, "comnum"));
             Assert.Equal(8m, w.dw_1.GetItemDecimal(li_row, "amount"));
             Assert.Equal("[0001]" + Program.OrganInfo.GetString("name"), w.dw_1.GetItemString(li_row, "orgname"));
             w.Close();
+        }
+
+        [Fact]
+        public void PayRecordImportReadsTheSheetIntoItsGridAndHandsBackTheRowsConfirmed()
+        {
+            string ls_file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pay_record_import.xlsx");
+            var spc = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
+            string[,] cells = { { "供应商", "结算单", "银行帐号", "备注" }, { "TD9P", "TD9JS01", "6222001", "x" }, { "TD9Q", "TD9JS02", "6222002", "y" } };
+            for (int r = 0; r < 3; r++) for (int c = 0; c < 4; c++) spc.Document.Worksheets[0][r, c].Value = cells[r, c];
+            spc.SaveDocument(ls_file);
+            w_commodity_import w = new w_commodity_import("dw_pay_record_list") { Tag = ls_file };
+            bool lb_clicked = false;
+            EventHandler answer = (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name.Contains("MessageBox"));
+                if (box != null) box.DialogResult = DialogResult.Yes;
+                else if (w.Visible && !lb_clicked && (lb_clicked = true)) w.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<Button>()).First(b => b.Text == "导入").PerformClick();
+            };
+            Application.Idle += answer;
+            try { Assert.Equal(DialogResult.OK, w.ShowDialog()); }
+            finally { Application.Idle -= answer; }
+            var rows = (System.Collections.Generic.List<xdic>)w.Tag;
+            Assert.Equal("TD9Q:TD9JS02:6222002", rows[1].GetString("provider") + ":" + rows[1].GetString("balaid") + ":" + rows[1].GetString("pay_account"));
+            Assert.Equal(string.Empty, rows[0].GetString("remark"));
         }
     }
 }

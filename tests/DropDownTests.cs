@@ -23,7 +23,7 @@ namespace Tests
                         w.dw_2.SetColumn("code");
                         w.dw_2.SetText(ls_code);
                     }
-                    Assert.Equal("TDD1:月", w.dw_2.GetItemString(1, "code") + ":" + w.dw_2.GetItemString(1, "unit"));
+                    Assert.Equal("TDD1:测试电费:月", w.dw_2.GetItemString(1, "code") + ":" + w.dw_2.GetItemString(1, "feecode") + ":" + w.dw_2.GetItemString(1, "unit"));
                 }
             }
             finally { Program.zg.ExecuteSQLTransaction("delete from code_list where class='55' and code='TDD1';"); }

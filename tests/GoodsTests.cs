@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using Jalmevik.Forest.Tiger;
 using Xunit;
 using static Tests.ProgramSetup;
@@ -15,6 +16,7 @@ namespace Tests
         public GoodsFixture()
         {
             SignIn();
+            Program.OrganInfo["OrganDic"] = Program.zg.GetSQLJSon("select * from sys_organ order by code");
             Program.zg.ExecuteSQLTransaction(@"delete from commodity where code in ('T9101','T9102'); delete from comm_barcode where code in ('T9101','T9102');
                 insert into commodity(code,name,main_barcode,spec,unit,nature,price,costprice) values('T9101','目录矿泉水','6901234567892','550ml','瓶','单品',2,1.2);");
         }
@@ -56,6 +58,119 @@ namespace Tests
                 Assert.Equal("矿泉水550ml", w2.dw_1.GetItemString(w2.dw_1.il_CurrentRow, "name"));
                 Assert.Equal("6901234567892", w2.dw_2.GetItemString(1, "barcode"));
             });
+        }
+
+        [Fact]
+        public void CommodityBillFillsANewBarcodesLineFromTheCatalogue()
+        {
+            WithOptions("[ServerInfo]\r\nCatalogHost=http://127.0.0.1:" + server.Port + "\r\n", () =>
+            {
+                w_bill_commodity w = Open<w_bill_commodity>("APP_130119");
+                Assert.True(w.ue_addtive());
+                Type(w.dw_2, 1, "main_barcode", "6901234567892");
+                for (int i = 0; i < 100 && w.dw_2.IsItemNull(1, "name"); i++) { Application.DoEvents(); Thread.Sleep(50); }
+                Assert.Equal("目录矿泉水|550ml|瓶", w.dw_2.GetItemString(1, "name") + "|" + w.dw_2.GetItemString(1, "spec") + "|" + w.dw_2.GetItemString(1, "unit"));
+                w.Close();
+            });
+        }
+
+        [Fact]
+        public void FlavourBillGivesTheSortsCommoditiesItsOptionsAndIsTakenBack()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from commodity_acc where code like 'T9%' and bill_type='食品口味设置表'; update commodity set sort='T97' where code='T9101';");
+            w_bill_commodity_set w = Open<w_bill_commodity_set>("APP_130124", "TKW01", @"delete from adjust_chi where id='TKW01'; delete from adjust_fath where id='TKW01';
+                insert into adjust_fath(id,corpid,organ_code,bill_type,provider,operator) values('TKW01','100001','0001','食品口味设置表','类别','admin');
+                insert into adjust_chi(id,code,barcode,item_source,item_target) values('TKW01','0100','T97','辣度','微辣,中辣');");
+            Assert.True(w.ue_verify());
+            Assert.Equal("辣度:微辣,中辣:正常", Get("select concat(item,':',message,':',state) from commodity_acc where code='T9101' and no='0100' and bill_type='食品口味设置表'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("禁用", Get("select state from commodity_acc where code='T9101' and no='0100'"));
+            Program.zg.ExecuteSQLTransaction("delete from commodity_acc where code like 'T9%' and bill_type='食品口味设置表'; delete from adjust_chi where id='TKW01'; delete from adjust_fath where id='TKW01';");
+            w.Close();
+        }
+
+        [Fact]
+        public void ShopCommodityCardListsTheCommoditiesWithTheFirstsBarcodes()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from comm_barcode where code='T9101'; insert into comm_barcode(code,barcode) values('T9101','6901234567885');");
+            w_shop_datum_commodity w = Open<w_shop_datum_commodity>("APP_130117");
+            Assert.True(w.ue_query(new g.xdic("code", "T9101"), null, true));
+            Assert.Equal("目录矿泉水", w.dw_1.GetItemString(1, "name"));
+            Assert.Equal("6901234567885", w.dw_2.GetItemString(1, "barcode"));
+            Program.zg.ExecuteSQLTransaction("delete from comm_barcode where code='T9101';");
+            w.Close();
+        }
+
+        [Fact]
+        public void BulkPurchaseCodeGetsABillNumberAndIsSavedAndReadBack()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from zgcode where name='T测试综购码';");
+            w_datum_zgcode w = Open<w_datum_zgcode>("APP_130118");
+            Assert.True(w.ue_addtive());
+            int row = w.dw_1.il_CurrentRow;
+            Type(w.dw_1, row, "organ", "0001");
+            string ls_code = w.dw_1.GetItemString(row, "code");
+            Assert.False(string.IsNullOrEmpty(ls_code));
+            Type(w.dw_1, row, "name", "T测试综购码");
+            Type(w.dw_1, row, "sortlist", "01,02");
+            Assert.True(w.ue_save());
+            Assert.Equal("01,02:0001", Get("select concat(sortlist,':',organ) from zgcode where code='" + ls_code + "' and name='T测试综购码'"));
+            Assert.True(w.ue_query(new g.xdic("code", ls_code), null, true));
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(20); }
+            Assert.Equal("T测试综购码", w.dw_1.GetItemString(w.dw_1.FindRow("code='" + ls_code + "'", 1, w.dw_1.RowCount), "name"));
+            Program.zg.ExecuteSQLTransaction("delete from zgcode where name='T测试综购码';");
+            w.Close();
+        }
+
+        [Fact]
+        public void DepartmentBillPutsTheCommodityIntoTheDepartment()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from sell_data where depart='T97D'; delete from sys_depart where code='T97D'; insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T97D','测试部门','0001','0001','S2');");
+            w_bill_dataset w = Open<w_bill_dataset>("APP_130128");
+            Assert.True(w.ue_addtive());
+            w.dw_1.SetItem(1, "depart", "T97D");
+            Type(w.dw_2, 1, "code", "T9101");
+            Assert.Equal("目录矿泉水", w.dw_2.GetItemString(1, "name"));
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("0001", Get("select organ from sell_data where depart='T97D' and code='T9101'"));
+            Program.zg.ExecuteSQLTransaction("delete from sell_data where depart='T97D'; delete from sys_depart where code='T97D'; delete from adjust_chi where id='" + w.is_billid + "'; delete from adjust_fath where id='" + w.is_billid + "';");
+            w.Close();
+        }
+
+        [Fact]
+        public void WholesaleReturnPutsTheGoodsBackCreditsTheClientAndIsTakenBack()
+        {
+            const string clean = "delete from billdata_chi where id='TPT01'; delete from billdata_fath where id='TPT01'; delete from cur_stock where depart='T97D'; delete from account where billid='TPT01'; delete from account_client where voucher='TPT01'; delete from sys_depart where code='T97D'; delete from batch_client where code='T97C';";
+            w_bill_batchreced w = Open<w_bill_batchreced>("APP_130208", "TPT01", clean + @"insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T97D','测试部门','0001','0001','S2'); insert into batch_client(code,name) values('T97C','测试退货客户');
+                insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,client,operator) values('TPT01','100001','批发退货单',curdate(),'0001','0001','T97D','T97C','admin');
+                insert into billdata_chi(id,code,amount,price,costprice) values('TPT01','T9101',3,2,1.2);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("3.000", Get("select sum(amount) from cur_stock where depart='T97D' and code='T9101'"));
+            Assert.Equal("-6.00", Get("select occur_sum from account_client where voucher='TPT01' and client='T97C'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("0.000", Get("select sum(amount) from cur_stock where depart='T97D' and code='T9101'"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
+        public void ClientOrderIsCreatedSavedVerifiedAndReopened()
+        {
+            const string clean = "delete from sys_depart where code='T97D'; delete from batch_client where code='T97C';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T97D','测试部门','0001','0001','S2'); insert into batch_client(code,name) values('T97C','测试订货客户');");
+            w_bill_clientorder w = Open<w_bill_clientorder>("APP_130203");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            w.dw_1.SetItem(1, "provider", "T97C");
+            w.dw_1.SetItem(1, "import", "T97D");
+            Type(w.dw_2, 1, "code", "T9101");
+            Type(w.dw_2, 1, "amount", "5");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal(5m, Reopened<w_bill_clientorder>("APP_130203", ls_id).dw_2.GetItemDecimal(1, "amount"));
+            Program.zg.ExecuteSQLTransaction(clean + "delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "';");
+            w.Close();
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 // Ordering, receiving, returns, transfers, losses, stocktakes and cost adjustments: each bill opened from its menu row, created, saved, verified and reopened.
 using System;
+using System.Windows.Forms;
+using g;
 using Jalmevik.Forest.Tiger;
 using Xunit;
 using static Tests.ProgramSetup;
@@ -13,7 +15,8 @@ namespace Tests
             delete from account where depart in ('T93D','T93E'); delete from provider where code in ('T93P','T93Q'); delete from provider_price where code='T9301';
             delete from billdata_fath where id in (select id from billdata_chi where code='T9301'); delete from billdata_chi where code='T9301';
             delete from check_fath where id in (select id from check_chi where code='T9301'); delete from check_chi where code='T9301';
-            delete from adjust_fath where id in (select id from adjust_chi where code='T9301'); delete from adjust_chi where code='T9301';";
+            delete from adjust_fath where id in (select id from adjust_chi where code='T9301'); delete from adjust_chi where code='T9301';
+            delete from sell_data where code='T9301'; delete from sendapply_info where code='T9301'; delete from billdata_acc where code='T9301'; delete from account_prov where provider='T93Q';";
 
         public OrderStockTests()
         {
@@ -155,6 +158,96 @@ namespace Tests
             w_bill_adjustcost w2 = Reopened<w_bill_adjustcost>("APP_140208", ls_id);
             Assert.Equal(42.5m, w2.dw_2.GetItemDecimal(1, "cost_new"));
             w2.Close();
+        }
+
+        static string Order() => Get("select group_concat(concat(f.provider,':',f.import,':',c.amount)) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='T9301' and f.bill_type='商品订货单'");
+
+        static void Choose(Control box, string as_text)
+        {
+            foreach (Control c in box.Controls)
+                if (c.Text == as_text) { if (c is CheckBox cb) cb.Checked = true; else ((RadioButton)c).Checked = true; }
+        }
+
+        [Fact]
+        public void OrderProposalFillsTheGoodsBelowTheLowerLimitUpToTheUpperLimitAndOrdersThem()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,amount,min_stock,max_stock) values('0001','T93D',curdate(),'T9301',14,20,30);"), Program.zg.ErrorMessage);
+            w_repo_orderapply w = Open<w_repo_orderapply>("APP_150116");
+            Assert.True(w.ue_query(new xdic(), null, true));
+            Choose(w.panel1.Controls.Find("gbx1", true)[0], "库存小于下限");
+            Assert.Equal(0, w.dw_report.FindRow("amou_stock >= min_stock", 1, w.dw_report.RowCount));
+            Choose(w.GbFS, "库存上限补货");
+            w.RightMenuClicked("生成数量", null);
+            int li_row = w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount);
+            Assert.Equal(20m, w.dw_report.GetItemDecimal(li_row, "amou_order"));
+            w.RightMenuClicked("生成订单", null);
+            Assert.Equal(string.Empty, Order());
+            w.dw_report.SetItem(w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount), "contractid", "HT93P");
+            w.RightMenuClicked("生成订单", null);
+            Assert.Equal("T93P:T93D:20.000", Order());
+            w.Close();
+        }
+
+        [Fact]
+        public void StoreRequestsOfTheChosenStoreAreProcessedIntoAnOrderOfTheGoodsSupplier()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sendapply_info(id,organ,depart,code,busdate,bill_type,amount,state) values('T93A1','0001','T93D','T9301',curdate(),'商品要货申请单',4,1);"), Program.zg.ErrorMessage);
+            w_sendapply_process w = Open<w_sendapply_process>("APP_150110");
+            int li_row = w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount);
+            w.dw_1.SetItem(li_row, "ifchoosed", 1);
+            w.RightMenuClicked(new Button { Tag = "刷新数据" }, null);
+            li_row = w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount);
+            Assert.Equal("T93D T93P 4", string.Format("{0} {1} {2:0.##}", w.dw_report.GetItemString(li_row, "export"), w.dw_report.GetItemString(li_row, "provider"), w.dw_report.GetItemDecimal(li_row, "cur_amou")));
+            w.dw_report.SetFilter("code='T9301'");
+            w.dw_report.Filter();
+            w.RightMenuClicked(new Button { Tag = "生成票据" }, null);
+            Assert.Equal("T93P:T93D:4.000", Order());
+            w.RightMenuClicked(new Button { Tag = "刷新数据" }, null);
+            Assert.Equal(0, w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount));
+            w.Close();
+            Assert.Equal(string.Empty, Get("select searchkey from sendapply_info where id='T93A1'"));
+        }
+
+        [Fact]
+        public void StockLimitBillPutsTheNewLimitsIntoTheStoresSalesData()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,amount,min_stock,max_stock) values('0001','T93D',curdate(),'T9301',14,20,30);"), Program.zg.ErrorMessage);
+            Bill<w_bill_stock_set>("APP_150118", "KX", 0, 0, (w, ls_id) =>
+            {
+                Assert.Equal(20m, w.dw_2.GetItemDecimal(1, "price_new"));
+                w.dw_2.SetItem(1, "price_new", 5m);
+                w.dw_2.SetItem(1, "memp_new", 25m);
+                Assert.True(w.ue_verify());
+                Assert.Equal("5.0000:25.0000", Get("select concat(min_stock,':',max_stock) from sell_data where code='T9301'"));
+            });
+        }
+
+        [Fact]
+        public void FreshQuickReplenishmentBillPutsItsNewPricesIntoTheGoods()
+        {
+            w_bill_commodity_kjbh w = Open<w_bill_commodity_kjbh>("APP_150113");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_2, 1, "code", "6900000093018");
+            w.dw_2.SetItem(1, "price_new", 55m);
+            Assert.True(w.ue_verify());
+            Assert.Equal("55.00:40.0000", Get("select concat(price,':',costprice) from commodity where code='T9301'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void SupplierReturnIsRefusedBeyondWhatIsOwedToTheSupplierAndTakesTheGoodsOut()
+        {
+            w_bill_reced w = Open<w_bill_reced>("APP_150209");
+            Assert.True(w.ue_addtive());
+            foreach (string[] kv in new[] { new[] { "provider", "T93Q" }, new[] { "contractid", "HT93Q" }, new[] { "export", "T93D" } }) w.dw_1.SetItem(1, kv[0], kv[1]);
+            Type(w.dw_2, 1, "code", "6900000093018");
+            Assert.Equal("T9301", w.dw_2.GetItemString(1, "code"));
+            w.dw_2.SetItem(1, "amount", 2m);
+            Assert.False(w.ue_verify());
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into account_prov(corpid,voucher,bill_type,organ,provider,contractid,occur_sum) values('100001','T93V','商品验收单','0001','T93Q','HT93Q',500);"), Program.zg.ErrorMessage);
+            Assert.True(w.ue_verify());
+            Assert.Equal("8.000", Stock("T93D"));
+            w.Close();
         }
     }
 }

@@ -1,6 +1,7 @@
-// Supplier fee and price bills, the licence report, the cashier hand-in bill, the till payments report and the scale PLU list, behind the licence check.
+// Supplier fee, price, rebate, special-supply, label-print and fresh slot-price bills, the licence, special-price and store-supplier goods reports, the cashier hand-in bill, the till payments report and the scale PLU list, behind the licence check.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using g;
 using Jalmevik;
@@ -16,7 +17,7 @@ namespace Tests
         const string Clean = @"delete from provider where code='T96P1'; delete from commodity where code='T9601'; delete from contract where id='T96HT1'; delete from provider_license where kd like 'T96%';
             delete from code_list where class='55' and code='T96F'; delete from personnel where code='T96R'; delete from receiver where code='T96R'; delete from sell_waste_all where posid='T96';
             delete from account_fee where provider='T96P1'; delete from fee_chi where id in (select id from fee_fath where provider='T96P1'); delete from fee_fath where provider='T96P1';
-            delete from adjust_chi where id in (select id from adjust_fath where provider='T96P1'); delete from adjust_fath where provider='T96P1'; delete from provider_price where provider='T96P1';
+            delete from adjust_chi where id in (select id from adjust_fath where provider='T96P1'); delete from adjust_acc where id in (select id from adjust_fath where provider='T96P1'); delete from pop_info where code like 'T96%'; delete from specicost_info where code like 'T96%'; delete from sell_data where code like 'T96%'; delete from adjust_fath where provider='T96P1'; delete from provider_price where provider='T96P1';
             delete from casherror_chi where id in (select id from casherror_fath where receiver='T96R'); delete from casherror_fath where receiver='T96R'; delete from sh_tld where code like 'T96%'; delete from commodity where code='T9602';";
 
         public ProviderTillFixture()
@@ -26,6 +27,7 @@ namespace Tests
                 insert into provider(code,corpid,name,jyfs) values('T96P1','100001','测试调料厂','经销');
                 insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider,keepday) values('T9601','测试酱油','6900000096011','瓶','单品',8,5,'T96P1',180),('T9602','测试散装米','','公斤','散货',6,4,'T96P1',90);
                 insert into sh_tld(code,plu) values('T9602','96001');
+                update commodity set recdate=curdate() where code='T9601'; insert into sell_data(organ,busdate,code,provider,amount) values('0001','2026-04-01','T9602','T96P1',1);
                 insert into contract(id,corpid,provider) values('T96HT1','100001','T96P1');
                 insert into provider_license(kd,provider,id_no,name,enddate) values('T96L1','T96P1','T96-001','营业执照','2020-01-01'),('T96L2','T96P1','T96-002','食品流通许可证','2099-01-01');
                 insert into code_list(corpid,class,code,name,unit,option1) values('100001','55','T96F','测试促销费','元',200);
@@ -66,21 +68,100 @@ namespace Tests
             Assert.Equal("T96F", w2.dw_2.GetItemString(1, "code"));
             w.Close();
             w2.Close();
+            w_repo_provider_fee r = Open<w_repo_provider_fee>("APP_140127");
+            Assert.True(r.ue_query(new xdic("provider", "T96P1"), null, true));
+            Assert.Equal(200m, r.dw_report.GetItemDecimal(r.dw_report.FindRow("billid='" + ls_id + "'", 1, r.dw_report.RowCount), "money"));
+            r.Close();
+        }
+
+        // A bill of the test supplier and contract with one line of T9601, typed by its barcode, whose column is set; saved and verified.
+        static T SupplierBill<T>(string as_module, string as_column, decimal ad_value) where T : w_basic_bill
+        {
+            T w = Open<T>(as_module);
+            Assert.True(w.ue_addtive());
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "contractid", "T96HT1");
+            Type(w.dw_2, 1, "code", "6900000096011");
+            Assert.Equal("T9601", w.dw_2.GetItemString(1, "code"));
+            w.dw_2.SetItem(1, as_column, ad_value);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            return w;
+        }
+
+        [Fact]
+        public void RebateBillIsVerifiedIntoTheSuppliersRateAndReopened()
+        {
+            w_bill_commodity_rate w = SupplierBill<w_bill_commodity_rate>("APP_140217", "rate", 3.5m);
+            string ls_id = w.is_billid;
+            Assert.Equal("3.50|T96HT1", Sql("select concat(rate,'|',id) from provider_price where code='T9601' and provider='T96P1' and organ=''"));
+            w_bill_commodity_rate w2 = Reopened<w_bill_commodity_rate>("APP_140217", ls_id);
+            Assert.Equal(3.5m, w2.dw_2.GetItemDecimal(1, "rate"));
+            w.Close();
+            w2.Close();
+        }
+
+        [Fact]
+        public void FreshSlotPriceBillKeepsItsSlotsAndIsVerifiedIntoThePromotionPrices()
+        {
+            w_bill_freshxs w = Open<w_bill_freshxs>("APP_140218");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
+            Type(w.dw_2, 1, "code", "T9602");
+            w.dw_2.SetItem(1, "price_new", 5m);
+            Assert.True(w.ue_save());
+            Assert.Equal("4", Sql("select count(*) from adjust_acc where id='" + ls_id + "'"));
+            Assert.True(w.ue_verify());
+            Assert.Equal("5.00|生鲜分时段规则", Sql("select concat(price,'|',bill_type) from pop_info where id='" + ls_id + "' and code='T9602' limit 1"));
+            w.Close();
+        }
+
+        [Fact]
+        public void SpecialSupplyPriceBillIsVerifiedIntoTheSpecialPriceRecords()
+        {
+            w_bill_specicost w = Open<w_bill_specicost>("APP_140210");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
+            Type(w.dw_2, 1, "code", "T9601");
+            w.dw_2.SetItem(1, "cost_new", 4.2m);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            w.Close();
+            w_repo_specicost r = Open<w_repo_specicost>("APP_140220");
+            Assert.True(r.ue_query(new xdic("provider", "T96P1"), null, true));
+            Assert.Equal(1, r.dw_report.RowCount);
+            Assert.Equal(ls_id + "|4.2|36", r.dw_report.GetItemString(1, "billid") + "|" + (double)r.dw_report.GetItemDecimal(1, "spec_costprice") + "|" + r.dw_report.GetItemString(1, "kd").Length);
+            r.Close();
+        }
+
+        [Fact]
+        public void LabelPrintWindowAddsNoBillButVerifiesASavedPriceChange()
+        {
+            w_bill_printlabel w = Open<w_bill_printlabel>("APP_140201", "T96TJ1", @"insert into adjust_fath(id,corpid,bill_type,organ_code,provider,busdate) values('T96TJ1','100001','商品售价变更单','0001','T96P1',curdate());
+                insert into adjust_chi(id,code,price_old,price_new) values('T96TJ1','T9601',8,9.5);");
+            Assert.False(w.ue_addtive());
+            Assert.True(w.ue_verify());
+            Assert.Equal("9.50", Sql("select price from commodity where code='T9601'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void StoreSupplierGoodsReportCountsTheSuppliersGoodsSoldUnsoldAndNew()
+        {
+            w_repo_provider_comm w = Open<w_repo_provider_comm>("APP_140129");
+            Assert.True(QueryInDialog(w, new xdic("provider", "T96P1", "organ", "0001", "startdate", DateTime.Today, "enddate", DateTime.Today)));
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal("2|1|1|1", string.Join("|", new[] { "nums", "coms", "date_1", "nums1" }.Select(c => w.dw_report.GetItemDecimal(1, c))));
+            w.Close();
         }
 
         [Fact]
         public void SupplierPriceBillIsVerifiedIntoTheSuppliersCostPrice()
         {
-            w_bill_provider_price w = Open<w_bill_provider_price>("APP_140110");
-            Assert.True(w.ue_addtive());
+            w_bill_provider_price w = SupplierBill<w_bill_provider_price>("APP_140110", "cost_new", 4.5m);
             string ls_id = w.is_billid;
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "contractid", "T96HT1");
-            Type(w.dw_2, 1, "code", "6900000096011");
-            Assert.Equal("T9601", w.dw_2.GetItemString(1, "code"));
-            w.dw_2.SetItem(1, "cost_new", 4.5m);
-            Assert.True(w.ue_save());
-            Assert.True(w.ue_verify());
             Assert.Equal("4.5000|T96HT1", Sql("select concat(costprice,'|',id) from provider_price where code='T9601' and provider='T96P1' and organ=''"));
             Assert.Equal(w.op_name, Sql("select verifier from adjust_fath where id='" + ls_id + "'"));
             w.Close();

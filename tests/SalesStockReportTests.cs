@@ -1,7 +1,9 @@
 // Sales, stock, receiving and transfer reports behind the licence check: each opened from its menu row and queried on rows the test puts in.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using g;
 using Jalmevik;
@@ -15,13 +17,16 @@ namespace Tests
     public class SalesStockReportFixture : IDisposable
     {
         const string Clean = @"delete from commodity where code like 'T92%'; delete from sys_depart where code='T92D'; delete from sell_data where depart='T92D';
-            delete from cur_stock where depart='T92D'; delete from account where depart='T92D'; delete from billdata_chi where id like 'T92%'; delete from billdata_fath where id like 'T92%';";
+            delete from cur_stock where depart='T92D'; delete from account where depart='T92D'; delete from billdata_chi where id like 'T92%'; delete from billdata_fath where id like 'T92%';
+            delete from sell_waste_all where depart='T92D'; delete from sell_data where organ='T92O'; delete from commodity_abc where depart='T92D'; delete from plan_fath where id in (select id from plan_chi where code='T92D'); delete from plan_chi where code='T92D';";
 
         public SalesStockReportFixture()
         {
             SignIn();
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
-                insert into sys_depart(corpid,code,name,organ_code,nature) values('100001','T92D','测试柜组','0001','S2');
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T92D','测试柜组','0001','0001','S2');
+                insert into sell_waste_all(selldate,posid,receid,receipt,type,payment,depart,code,amount,sum_sell) values('2001-03-01 09:10','T92P','T92R','T920001','单品销售','','T92D','T9201',2,10),
+                  ('2001-03-01 10:30','T92P','T92R','T920002','单品销售','','T92D','T9202',1,4),('2001-03-01 10:31','T92P','T92R','T920002','现金','','T92D','',0,4),('2001-03-02 11:00','T92P','T92R','T920003','单品销售','','T92D','T9203',3,24);
                 insert into commodity(code,name,sort,spec,unit,provider,price,costprice) values('T9201','测试牛奶','01','250ml','盒','T921',5,3),('T9202','测试面包','01','100g','个','T921',4,2),('T9203','测试饼干','02','200g','包','T921',8,5);
                 insert into sell_data(organ,depart,busdate,code,amount,sellmoney,costprice) values('0001','T92D','2001-03-01','T9201',2,10,3),('0001','T92D','2001-03-01','T9202',1,4,2),('0001','T92D','2001-03-02','T9201',4,20,3),('0001','T92D','2001-03-02','T9203',1,8,5);
                 insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','T92D','T9201',0,0),('0001','T92D','T9202',5,10),('0001','T92D','T9203',-2,-10);
@@ -269,6 +274,112 @@ namespace Tests
         {
             w_repo_framecomm_info w = Open<w_repo_framecomm_info>("APP_021416");
             Assert.True(w.ue_query(new xdic("startdate", Day2, "enddate", Day2, "code", "T920"), null, true));
+            Assert.Equal(new[] { "T9201" }, Column(w.dw_report, "code"));
+        }
+
+        [Fact]
+        public void SalesPlanIsApprovedAndItsAchievementShownAndRecountedInThePlanReport()
+        {
+            w_bill_plansell w = Open<w_bill_plansell>("APP_021454");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_1, 1, "type", "部门");
+            w.dw_1.SetItem(1, "startdate", Day1);
+            Type(w.dw_2, 1, "code", "T92D");
+            Assert.Equal("测试柜组", w.dw_2.GetItemString(1, "name"));
+            Assert.True(Program.zg.ExecuteSQL("insert into account(busdate,organ,depart,resume,billid,code,amount,sum_cost,sum_price) values('2000-03-05','0001','T92D','销售','T92XS00','T9201',3,9,15)"));
+            w.RightMenuClicked(new ToolStripMenuItem("刷新同期销售"), EventArgs.Empty);
+            Assert.True(Program.zg.ExecuteSQL("delete from account where billid='T92XS00'"));
+            Assert.Equal(15m, w.dw_2.GetItemDecimal(1, "sum_price"));
+            Assert.Equal(3m, w.dw_2.GetItemDecimal(1, "amount"));
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            w.RightMenuClicked(new ToolStripMenuItem("刷新完成度"), EventArgs.Empty);
+            Assert.Equal(20m, w.dw_2.GetItemDecimal(1, "act_sell"));
+            Assert.True(w.ue_save());
+            Reopened<w_bill_plansell>("APP_021454", w.is_billid);
+
+            Assert.True(Program.zg.ExecuteSQL("update plan_chi set act_sell=0 where code='T92D'"));
+            w_repo_plansell r = Open<w_repo_plansell>("APP_021419");
+            Assert.True(QueryInDialog(r, new xdic("busdate1", Day2, "busdate2", Day2, "code", "T92D")));
+            Assert.Equal(new[] { w.is_billid }, Column(r.dw_report, "id"));
+            r.dw_report.SetItem(1, "ifchoosed", 1);
+            // The program writes the plan month into its SQL in the date format of its home PCs.
+            CultureInfo lc_old = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-CN");
+            try { r.RightMenuClicked(new Button { Tag = "重算达成金额" }, EventArgs.Empty); }
+            finally { Thread.CurrentThread.CurrentCulture = lc_old; }
+            Assert.Equal(20m, r.dw_report.GetItemDecimal(1, "act_sell"));
+            Assert.Equal(8m, r.dw_report.GetItemDecimal(1, "act_ml"));
+
+            Assert.True(Program.zg.ExecuteSQL("update plan_chi set state=1 where code='T92D'"));
+            Assert.False(w.ue_cancel());
+        }
+
+        [Fact]
+        public void SpendingLevelsCountTheTicketsInTheGradesOfTheQueryWindow()
+        {
+            w_repo_kdjgrade w = Open<w_repo_kdjgrade>("APP_021453");
+            w.radio_CheckedChanged("汇总", EventArgs.Empty);
+            Assert.True(QueryInDialog(w, new xdic("startdate", Day1, "enddate", Day2, "depart", "T92D", "grade", "5,10,20,30,40")));
+            Assert.Equal(new[] { "-99999-5", "10-20", "20-30" }, Column(w.dw_report, "grade"));
+            Assert.Equal(4m, w.dw_report.GetItemDecimal(1, "sum_sell"));
+            Assert.Equal(24m, w.dw_report.GetItemDecimal(3, "kdj"));
+            Assert.False(QueryInDialog(w, new xdic("startdate", Day1, "enddate", Day2, "depart", "T92D", "grade", "10,20")));
+        }
+
+        [Fact]
+        public void CategoryAnalysisAndOverallSalesTakeTheConditionsOfTheQueryWindow()
+        {
+            w_repo_departfx w = Open<w_repo_departfx>("APP_021415");
+            Assert.True(QueryInDialog(w, new xdic("startdate", Day1, "enddate", Day1, "depart", "T92D")));
+            Assert.Equal(new[] { "01" }, Column(w.dw_report, "sort"));
+            Assert.Equal(14m, w.dw_report.GetItemDecimal(1, "sum_price"));
+
+            Assert.True(Program.zg.ExecuteSQL("insert into sell_data(organ,depart,busdate,code,amount,sellmoney,costprice) values('T92O','T92X','2001-03-01','T9201',2,10,3),('T92O','T92X','2001-03-03','T9202',1,4,2)"));
+            w_repo_sellall all = Open<w_repo_sellall>("APP_021425");
+            Assert.True(QueryInDialog(all, new xdic("startdate", Day1, "enddate", Day2, "organ", "T92O")));
+            Assert.Equal(new[] { "T92O" }, Column(all.dw_report, "organ"));
+            Assert.Equal(4m, all.dw_report.GetItemDecimal(1, "profit"));
+        }
+
+        [Fact]
+        public void AbcTreeTotalsZeroWhenNoGoodsAreClassified()
+        {
+            w_repo_abc w = Open<w_repo_abc>("APP_021407");
+            Assert.True(w.ue_query(new xdic("depart", "T92D"), null, true));
+            int li_row = w.dw_tree.FindRow("code='%'", 1, w.dw_tree.RowCount);
+            Assert.Equal(0m, w.dw_tree.GetItemDecimal(li_row, "sum_price"));
+        }
+
+        [Fact]
+        public void OldSalesStatisticsOpensOnTheGoodsSummaryAndNetsReturns()
+        {
+            w_acc_sell_backup w = Open<w_acc_sell_backup>("APP_021443");
+            Assert.True(QueryInDialog(w, new xdic("busdate1", Day1, "busdate2", new DateTime(2001, 4, 30), "depart", "T92D")));
+            Assert.Equal(new[] { "T9201", "T9202" }, Column(w.dw_report, "code"));
+            Assert.Equal(20m, w.dw_report.GetItemDecimal(1, "sum_price"));
+            Assert.Equal(0m, w.dw_report.GetItemDecimal(2, "sum_price"));
+        }
+
+        [Fact]
+        public void StoreSideSalesSummaryGroupsByTheChosenModeForTheSignedInCompany()
+        {
+            w_shop_acc_sale w = Open<w_shop_acc_sale>("APP_021460");
+            w.radio_CheckedChanged("商品汇总", EventArgs.Empty);
+            Assert.True(QueryInDialog(w, new xdic("startdate", Day1, "enddate", new DateTime(2001, 4, 30), "depart", "T92D")));
+            Assert.Equal(new[] { "T9201", "T9202" }, Column(w.dw_report, "code"));
+            Assert.Equal(new[] { 20m, 0m }, new[] { w.dw_report.GetItemDecimal(1, "sum_price"), w.dw_report.GetItemDecimal(2, "sum_price") });
+            w.radio_CheckedChanged("明细", EventArgs.Empty);
+            Assert.True(QueryInDialog(w, new xdic("startdate", Day1, "enddate", new DateTime(2001, 4, 30), "depart", "T92D")));
+            Assert.Equal(new[] { "T9201", "T9202", "T9202" }, Column(w.dw_report, "code"));
+            Assert.Equal(new DateTime(2001, 4, 11), w.dw_report.GetItemDate(3, "busdate"));
+        }
+
+        [Fact]
+        public void GoodsRankingKeepsTheTopRowsOverAllStoresWhenNoStoreIsGiven()
+        {
+            w_repo_spphb w = Open<w_repo_spphb>("APP_021451");
+            Assert.True(QueryInDialog(w, new xdic("startdate", Day1, "enddate", new DateTime(2001, 4, 30), "depart", "T92D", "rows", 1, "sortfs", "销售数量")));
             Assert.Equal(new[] { "T9201" }, Column(w.dw_report, "code"));
         }
     }

@@ -293,6 +293,19 @@ namespace Tests
             }
             finally { Done(); }
         }
+        [Fact]
+        public void ServiceStatusPageIsAskedOfTheServiceHostWithTheStoresHash()
+        {
+            WithOptions("[ServerInfo]\r\nServiceHost=http://127.0.0.1:7321\r\n", () =>
+            {
+                using (w_shopex_pay w = new w_shopex_pay { Tag = new xdic("corpid", "100001", "organ", "0001") })
+                {
+                    w.Show();
+                    Assert.Equal("http://127.0.0.1:7321/v4/service/shopex.html?corpid=100001&organ=0001&appname=Maxmis&hash=" + Helper.hash("1000010001"), w.Browser.Text);
+                }
+            });
+        }
+
             [Fact]
         public void HelpPageOpensOnThePortalAndTheHelpFileComesFromTheSupportHost()
         {

@@ -123,7 +123,6 @@ namespace Tests
         public void BranchRightsOfAnOperatorAreSavedAndReadBack()
         {
             w_operator_fd_pur w = Open<w_operator_fd_pur>("APP_190106");
-            w.LoadDataWindowData(null);
             int li_user = w.dw_1.FindRow("code='T97U'", 1, w.dw_1.RowCount);
             Assert.True(li_user > 0);
             w.dw_1.ScrollToRow(li_user);

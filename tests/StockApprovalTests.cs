@@ -65,6 +65,36 @@ namespace Tests
         }
 
         [Fact]
+        public void TransferDifferenceIsCopiedFromTheTransferAndGoesBackFromTheReceivingDepartment()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,import,operator,verifier) values('TSADB02','100001','商品调拨单',curdate(),'0001','0001','TSAD','TSAE','admin','admin');
+                insert into billdata_chi(id,code,amount,price,costprice) values('TSADB02','TSA01',5,10,6);"));
+            w_bill_senderr w = Open<w_bill_senderr>("APP_160108");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "sourceid", "TSADB02");
+            Assert.Equal("TSAE", w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "import"));
+            Type(w.dw_2, 1, "amount", "2");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("调拨差异单", Get("select bill_type from billdata_fath where id='" + ls_id + "'"));
+            Assert.Equal("2.000", Get(string.Format(Stock, "TSAD")));
+            Assert.Equal("-12.00", Get("select sum_cost from account where billid='" + ls_id + "' and depart='TSAE' and resume='调拨差异'"));
+            Program.zg.ExecuteSQLTransaction("delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "'; delete from cur_stock where depart like 'TSA%'; delete from account where billid='" + ls_id + "';");
+            w.Close();
+        }
+
+        [Fact]
+        public void WholesaleDeliveryLineOfGoodsWithoutBatchPriceGetsTheSalePriceForTheClient()
+        {
+            w_bill_batchmove w = Open<w_bill_batchmove>("APP_160102");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_2, 1, "code", "TSA01");
+            Assert.Equal(10m, w.dw_2.GetItemDecimal(1, "client_price"));
+            w.Close();
+        }
+
+        [Fact]
         public void StocktakeTakenBackRestoresTheBookStock()
         {
             w_bill_check w = Open<w_bill_check>("APP_160118", "TSAPD01", @"insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','TSAD','TSA01',5,30);

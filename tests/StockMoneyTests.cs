@@ -94,7 +94,125 @@ namespace Tests
             }
             Program.zg.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001';");
         }
-    
+
+        [Fact]
+        public void KisFirstLoginTakesTheSmsCodeTypedAndReachesTheGatewayWithItsSession()
+        {
+            string host = Host(), ini = Path.Combine(Path.GetTempPath(), "Finanace_kis1.ini"), cache = NoName.ApplicationPath + "\\temp\\jdkis.json";
+            File.WriteAllText(ini, "[Main]\r\nMisType=金蝶KIS\r\nApiHost=" + host + "\r\n");
+            Directory.CreateDirectory(NoName.ApplicationPath + "/temp");
+            File.Delete(cache);
+            File.Delete(NoName.ApplicationPath + "/temp/jdkis.json");
+            string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "金蝶KIS", "logid", "13800000001", "appid", "C1", "secretkey", "K1") }), "k3y");
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001';
+                insert into system_config(corpid,code,message) values('100001','AppSecrect','k3y'); insert into sys_token(corpid,organ,type,parm) values('100001','0001','SYSTEM','" + parm + "');"), Program.zg.ErrorMessage);
+            n_voucher_send mis = n_voucher_send.GetInstance("金蝶KIS", ini);
+            mis.sqlca = Program.zg;
+            mis.config = new xdic("corpid", "100001", "organ", "0001");
+            bool wrong_refused = false;
+            using (AccountingStub.AccountingServer server = new AccountingStub.AccountingServer(host + "/", "-", "-", "kt"))
+                WithDialog<w_basic_auth>(d =>
+                {
+                    Button send = d.Controls.OfType<Button>().First(b => b.Text == "获取验证码"), login = d.Controls.OfType<Button>().First(b => b.Text == "登录");
+                    send.PerformClick();
+                    d.Controls.OfType<TextBox>().Single().Text = "000000";
+                    login.PerformClick();
+                    wrong_refused = d.DialogResult == DialogResult.None;
+                    d.Controls.OfType<TextBox>().Single().Text = server.SmsCodes["13800000001"];
+                    login.PerformClick();
+                }, mis.init);
+            Assert.True(wrong_refused);
+            n_voucher_send_jdkis kis = (n_voucher_send_jdkis)mis;
+            Assert.Equal("kt", kis.access_token);
+            Assert.Equal("AUTH-A1", kis.auth_data);
+            Assert.Contains("\"access_token\":\"kt\"", File.ReadAllText(cache));
+            File.Delete(cache);
+            Program.zg.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001';");
+        }
+
+        [Fact]
+        public void SettlementInvoiceReportSumsTheVerifiedSettlementsOfTheStoresListed()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from balance_fath where id like 'TBI%';
+                insert into balance_fath(id,corpid,organ,provider,busdate,sum_bala,sum_pay,sum_invoice,verifier) values('TBI1','100001','0001','TBIP','2026-10-03',100,60,50,'admin'),
+                  ('TBI2','100001','0001','TBIP','2026-10-09',40,40,40,'admin'),('TBI3','100001','0001','TBIP','2026-10-09',7,7,7,null),('TBI4','100001','0009','TBIP','2026-10-09',5,5,5,'admin');"), Program.zg.ErrorMessage);
+            Program.OrganInfo["OrganList"] = ",0001,";
+            using (w_r_balance_invoice_two w = Open<w_r_balance_invoice_two>("APP_021491"))
+            {
+                Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2026, 10, 1), "enddate", new DateTime(2026, 10, 31))));
+                int row = w.dw_report.FindRow("provider='TBIP'", 1, w.dw_report.RowCount);
+                Assert.Equal("0001:140.00:90.00", w.dw_report.GetItemString(row, "organ") + ":" + w.dw_report.GetItemDecimal(row, "sum_bala").ToString("0.00") + ":" + w.dw_report.GetItemDecimal(row, "sum_invoice").ToString("0.00"));
+                Assert.Equal(0, w.dw_report.FindRow("provider='TBIP' and organ='0009'", 1, w.dw_report.RowCount));
+            }
+            Program.OrganInfo.Remove("OrganList");
+            Program.zg.ExecuteSQLTransaction("delete from balance_fath where id like 'TBI%';");
+        }
+
+        [Fact]
+        public void ConsignmentSettlementReportListsTheVouchersOfVerifiedConsignmentSettlements()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from balance_fath where id like 'TBL%'; delete from balance_chi where id like 'TBL%'; delete from provider where code in ('TBLP','TBLJ');
+                insert into provider(corpid,code,name,jyfs) values('100001','TBLP','联营甲','联营'),('100001','TBLJ','经销乙','经销');
+                insert into balance_fath(id,corpid,bill_type,organ,provider,busdate,sum_fee,sum_pay,verifier) values('TBL1','100001','厂商结算单','0001','TBLP','2026-10-03',5,95,'admin'),
+                  ('TBL2','100001','厂商结算单','0001','TBLP','2026-10-03',0,9,null),('TBL3','100001','厂商结算单','0001','TBLJ','2026-10-03',0,8,'admin');
+                insert into balance_chi(id,voucher,bill_type,occur_sum,reced_sum) values('TBL1','TBLV1','商品验收单',100,100),('TBL2','TBLV2','商品验收单',9,9),('TBL3','TBLV3','商品验收单',8,8);"), Program.zg.ErrorMessage);
+            using (w_repo_blance_ly w = Open<w_repo_blance_ly>("APP_180141"))
+            {
+                Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2026, 10, 1), "enddate", new DateTime(2026, 10, 31), "provider", "TBL")));
+                Assert.Equal("dw_repo_blance_ly", w.dw_report.DataWindowObject);
+                Assert.Equal(1, w.dw_report.RowCount);
+                Assert.Equal("TBLV1:联营甲:95.00", w.dw_report.GetItemString(1, "voucher") + ":" + w.dw_report.GetItemString(1, "provider_name") + ":" + w.dw_report.GetItemDecimal(1, "sum_pay").ToString("0.00"));
+            }
+            Program.zg.ExecuteSQLTransaction("delete from balance_fath where id like 'TBL%'; delete from balance_chi where id like 'TBL%'; delete from provider where code in ('TBLP','TBLJ');");
+        }
+
+        [Fact]
+        public void VoucherBillIsVerifiedOnlyWhenItsLinesBalance()
+        {
+            using (w_bill_voucher w = Open<w_bill_voucher>("APP_180204"))
+            {
+                Assert.True(w.ue_addtive());
+                foreach (var line in new[] { new { row = 1, code = "1405", md = 50m, mc = 0m }, new { row = 2, code = "2202", md = 0m, mc = 40m } })
+                {
+                    if (w.dw_2.RowCount < line.row) w.dw_2.InsertRow(0);
+                    Type(w.dw_2, line.row, "cdigest", "进货");
+                    w.dw_2.SetItem(line.row, "inid", line.row);
+                    w.dw_2.SetItem(line.row, "ccode", line.code);
+                    w.dw_2.SetItem(line.row, "md", line.md);
+                    w.dw_2.SetItem(line.row, "mc", line.mc);
+                }
+                Assert.True(w.ue_save());
+                Assert.False(w.ue_verify());
+                w.dw_2.SetItem(w.dw_2.FindRow("ccode='2202'", 1, w.dw_2.RowCount), "mc", 50m);
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("系统管理员", Get("select verifier from kd_voucher_fath where id='" + w.is_billid + "'"));
+                Program.zg.ExecuteSQLTransaction("delete from kd_voucher_fath where id='" + w.is_billid + "'; delete from kd_voucher_chi where id='" + w.is_billid + "';");
+            }
+        }
+
+        [Fact]
+        public void InvoiceRecordAddsItsAmountToTheInvoicedSumOfItsSettlementUntilCancelled()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from balance_fath where id='TBV1'; insert into balance_fath(id,corpid,bill_type,organ,provider,busdate,sum_bala,sum_invoice,verifier) values('TBV1','100001','厂商结算单','0001','TBVP',curdate(),100,20,'admin');"), Program.zg.ErrorMessage);
+            using (w_bill_invoice w = Open<w_bill_invoice>("APP_180114"))
+            {
+                Assert.True(w.ue_addtive());
+                int li_row = w.dw_1.il_CurrentRow;
+                w.dw_1.SetItem(li_row, "provider", "TBVP");
+                w.dw_1.SetItem(li_row, "sum_paid", 30m);
+                Assert.True(w.ue_save());
+                Assert.False(w.ue_verify());
+                w.dw_1.SetItem(li_row, "balaid", "TBV1");
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("50.00", Get("select sum_invoice from balance_fath where id='TBV1'"));
+                Assert.True(w.ue_cancel());
+                Assert.Equal("20.00", Get("select sum_invoice from balance_fath where id='TBV1'"));
+                Program.zg.ExecuteSQLTransaction("delete from pay_record where id='" + w.dw_1.GetItemString(li_row, "id") + "'; delete from balance_fath where id='TBV1';");
+            }
+        }
+
         [Fact]
         public void OnlinePayReportDownloadsTheProviderStatementIntoTheOrdersAndShowsIt()
         {
@@ -367,7 +485,7 @@ namespace Tests
         }
 
         [Fact]
-        public void VoucherRuleTakesTheAccountOfItsCodeAndIsVerifiedOnlyWithBothSides()
+        public void VoucherRuleTakesTheAccountOfItsCodeIsVerifiedOnlyWithBothSidesAndPostedOnce()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("delete from kd_facct where code in ('T1405','T2202'); insert into kd_facct(corpid,code,name,value) values('100001','T1405','库存商品','D'),('100001','T2202','应付帐款','C');"), Program.zg.ErrorMessage);
             using (w_voucher_set w = new w_voucher_set())
@@ -385,6 +503,9 @@ namespace Tests
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
                 Assert.Equal("T1405D,T2202C", Get("select group_concat(concat(code,fdc) order by no) from kd_voucher_set_chi where id='" + ls_id + "'"));
+                Assert.True(w.ue_treasurer(""));
+                Assert.Equal("系统管理员", Get("select treasurer from kd_voucher_set_fath where id='" + ls_id + "'"));
+                Assert.False(w.ue_treasurer(""));
             }
             Program.zg.ExecuteSQLTransaction("delete from kd_facct where code in ('T1405','T2202'); delete from kd_voucher_set_chi where code in ('T1405','T2202');");
         }

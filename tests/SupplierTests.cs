@@ -1,4 +1,4 @@
-// Supplier bills and dialogs behind the licence check: the order mailed to its supplier, the supplier chooser, the supplier/contract-fee/nature correction bills and the pay record.
+// Supplier bills and dialogs behind the licence check: the order and the return bill mailed to their supplier, the tabbed supplier record, the supplier chooser, the supplier/contract-fee/nature correction bills and the pay record.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +27,8 @@ namespace Tests
                 insert into provider(code,corpid,name,jyfs,phone,email) values('T95P1','100001','测试食品厂','经销','0571-1111','orders@t95.example'),('T95P2','100001','测试饮料厂','代销','0571-2222','');
                 insert into commodity(code,name,main_barcode,nature,price,costprice,provider) values('T9501','测试果汁','6900000095011','经销',9,6,'T95P1');
                 insert into billdata_fath(id,corpid,bill_type,organ_code,organ,busdate,provider,operator,verifier) values('T95DH01','100001','商品订货单','0001','0001',curdate(),'T95P1','admin','admin');
-                insert into billdata_chi(id,code,amount,costprice,price) values('T95DH01','T9501',24,6,9);
+                insert into billdata_fath(id,corpid,bill_type,organ_code,organ,busdate,provider,operator,verifier) values('T95TH01','100001','商品退货单','0001','0001',curdate(),'T95P1','admin','admin');
+                insert into billdata_chi(id,code,amount,costprice,price) values('T95DH01','T9501',24,6,9),('T95TH01','T9501',5,6,9);
                 insert into contract(id,corpid,provider) values('T95HT1','100001','T95P1');
                 insert into contract_fee(kd,id,code,item,amount,sum_pay,paystyle) values('T95KD1','T95HT1','F01','进场费',500,500,'现金');
                 insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,sum_bala) values('T95JS1','100001','厂商结算单','0001','0001','T95P1',1000);"), Program.zg.ErrorMessage);
@@ -54,8 +55,8 @@ namespace Tests
             return ls_id;
         }
 
-        /// <summary>Order T95DH01 sent from its window to the SMTP stand-in (login bills/pw), the ini giving as_password; the messages it kept.</summary>
-        static List<SmtpStub.SmtpServer.Message> SendOrder(string as_password)
+        /// <summary>Bill as_id sent by the menu item as_menu of its window to the SMTP stand-in (login bills/pw), the ini giving as_password; the messages it kept.</summary>
+        static List<SmtpStub.SmtpServer.Message> Send<W>(string as_module, string as_id, string as_menu, string as_password) where W : w_basic_bill
         {
             string ls_ini = NoName.ApplicationPath + "\\maxmis.ini";
             Program.zg.ExecuteSQLTransaction("delete from provider_send where id like 'T95%'");
@@ -64,13 +65,24 @@ namespace Tests
                 {
                     File.WriteAllText(ls_ini, "[SendMail]\r\nMailFrom=bills@shop.example\r\nMailFromName=门店\r\nSMTP=127.0.0.1\r\nPassword=" + as_password + "\r\nSmtpPort=" + smtp.Port + "\r\n");
                     Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
-                    w_bill_provider_order w = Open<w_bill_provider_order>("APP_150101");
-                    Assert.True(w.ue_query(new xdic("id", "T95DH01"), null, true));
-                    WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => w.RightMenuClicked("发送订单", EventArgs.Empty));
+                    W w = Open<W>(as_module);
+                    Assert.True(w.ue_query(new xdic("id", as_id), null, true));
+                    WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => w.RightMenuClicked(as_menu, EventArgs.Empty));
                     w.Close();
                     return smtp.Messages;
                 }
                 finally { File.Delete(ls_ini); }
+        }
+
+        static List<SmtpStub.SmtpServer.Message> SendOrder(string as_password) => Send<w_bill_provider_order>("APP_150101", "T95DH01", "发送订单", as_password);
+
+        [Fact]
+        public void VerifiedReturnBillIsMailedToItsSupplier()
+        {
+            SmtpStub.SmtpServer.Message m = Assert.Single(Send<w_bill_reced>("APP_150209", "T95TH01", "发送邮件", "pw"));
+            Assert.Equal(new[] { "orders@t95.example" }, m.To);
+            Assert.Contains("T95TH01.xls", m.Data);
+            Assert.Equal("已发送", Get("select state from provider_send where id='T95TH01'"));
         }
 
         [Fact]
@@ -91,6 +103,22 @@ namespace Tests
         {
             Assert.Empty(SendOrder("wrong"));
             Assert.Equal(string.Empty, Get("select state from provider_send where id='T95DH01'"));
+        }
+
+        [Fact]
+        public void SupplierRecordOfTheTabbedWindowIsSavedAndReadBack()
+        {
+            w_datum_provider_tab w = Open<w_datum_provider_tab>("APP_140101");
+            Assert.True(w.ue_addtive());
+            foreach (var kv in new xdic("code", "T95P3", "name", "测试纸品厂", "phone", "0571-3333"))
+                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            Assert.True(w.ue_save());
+            w.Close();
+            Assert.Equal("测试纸品厂|0571-3333", Get("select concat(name,'|',phone) from provider where code='T95P3'"));
+            w = Open<w_datum_provider_tab>("APP_140101");
+            Assert.True(w.ue_query(new xdic("code", "T95P3"), null, true));
+            Assert.Equal("测试纸品厂", w.dw_1.GetItemString(w.dw_1.FindRow("code='T95P3'", 1, w.dw_1.RowCount), "name"));
+            w.Close();
         }
 
         [Fact]

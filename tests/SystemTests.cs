@@ -193,7 +193,6 @@ namespace Tests
         {
             w_maxmis_config w = new w_maxmis_config();
             w.Show();
-            w.LoadDataWindowData(null);
             return w;
         }
 
@@ -278,6 +277,96 @@ namespace Tests
                 Assert.Equal(new[] { ld_week.AddDays(-7).ToString("yyyy-MM-dd"), ld_week.ToString("yyyy-MM-dd") }, w.dw_report.ExportJson(1, w.dw_report.RowCount).Select(r => r.GetString("period")));
                 Assert.Equal(25m, w.dw_report.GetItemDecimal(2, "hb"));
                 Assert.False(w.ue_query(new g.xdic("type", "周", "nums", 13)));
+            }
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
+        public void CustomReportOfTheMenuIsBuiltFromItsStoredLayoutAndQueried()
+        {
+            string ls_syntax = "release 12.5;\r\ndatawindow(units=0)\r\ntable(column=(type=char(20) name=code dbname=\"commodity.code\" ) column=(type=char(64) name=name dbname=\"commodity.name\" ) retrieve=\"select commodity.code,commodity.name from commodity where commodity.code like 'TCR%'\" )\r\ntext(band=header name=code_t text=\"编码\" )\r\ncolumn(band=detail id=1 name=code )";
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from system_dws where id='APP_190403'; delete from commodity where code='TCR1'; insert into commodity(code,name) values('TCR1','自定义报表品'); insert into system_dws(corpid,id,name,syntax,bill_type) values('100001','APP_190403','自定义测试','" + ls_syntax.Replace("'", "''") + "','自定义报表');"), Program.zg.ErrorMessage);
+            using (w_basic_custrepo w = new w_basic_custrepo { Tag = new g.xdic("module", "APP_190403") })
+            {
+                w.Show();
+                Assert.True(w.ue_query(new g.xdic(), null, true));
+                Assert.Equal(1, w.dw_report.RowCount);
+                Assert.Equal("自定义报表品", w.dw_report.GetItemString(1, "name"));
+            }
+            Program.zg.ExecuteSQLTransaction("delete from system_dws where id='APP_190403'; delete from commodity where code='TCR1';");
+        }
+
+        [Fact]
+        public void SellerItemsBillWritesTheSellerOfItsItemsFromItsPeriodWhenVerified()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from frame_dtl where code='TFS1';");
+            using (w_bill_comm_seller w = Open<w_bill_comm_seller>("APP_190209"))
+            {
+                Assert.True(w.ue_addtive());
+                w.dw_1.SetItem(1, "organ", "0001");
+                w.dw_1.SetItem(1, "manager", "TFSM");
+                w.dw_1.SetItem(1, "startdate", new DateTime(2026, 12, 1));
+                w.dw_2.SetItem(w.dw_2.RowCount > 0 ? 1 : w.dw_2.InsertRow(0), "code", "TFS1");
+                w.dw_2.SetItem(1, "rate", 3m);
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("TFSM:3.00:2026-12-01", Get("select concat(manager,':',rate,':',startdate) from frame_dtl where organ='0001' and code='TFS1'"));
+                Program.zg.ExecuteSQLTransaction("delete from frame_fath where id='" + w.is_billid + "'; delete from frame_chi where id='" + w.is_billid + "';");
+            }
+            Program.zg.ExecuteSQLTransaction("delete from frame_dtl where code='TFS1';");
+        }
+
+        [Fact]
+        public void PriceZoneGraphPutsTheSalesOfTheAnalysedItemsOfASortIntoItsPriceBands()
+        {
+            const string clean = "delete from comm_sort where code='TPZ'; delete from commodity where code like 'TPZ%'; delete from commodity_shop where code like 'TPZ%'; delete from account where code like 'TPZ%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into comm_sort(code,name,price_point) values('TPZ','价格带测试','5,10,15,20,25');
+                insert into commodity(code,name,sort,price,state) values('TPZ1','带内品','TPZ01',8,'正常'),('TPZ2','高价品','TPZ01',30,'正常');
+                insert into commodity_shop(organ,code,sort_px) values('0001','TPZ1','Y'),('0001','TPZ2','Y');
+                insert into account(busdate,organ,resume,code,sum_price,sum_cost) values('2026-05-06','0001','销售','TPZ1',16,10),('2026-05-06','0001','销售','TPZ2',30,20),('2026-05-06','0001','进货','TPZ1',99,99);"), Program.zg.ErrorMessage);
+            using (w_graph_line_pricezone w = new w_graph_line_pricezone())
+            {
+                w.Show();
+                w.dw_tree.ScrollToRow(w.dw_tree.FindRow("code='TPZ'", 1, w.dw_tree.RowCount));
+                Assert.True(w.ue_query(new g.xdic("startdate", "2026-05-06", "enddate", "2026-05-06")));
+                Assert.EndsWith("品项数:2; 销售金额:46.00; 毛利:16.00", w.chart1.Titles["title2"].Text);
+                Assert.Equal(6, w.chart1.Series[0].Points.Count);
+            }
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
+        public void HelpAndSupportSheetsOpenThePortalPagesOfTheWindowAndTheStore()
+        {
+            using (w_sys_help w = new w_sys_help { Tag = new g.xdic("WindowName", "w_bill_balance", "FormTitle", "厂商结算单") })
+            {
+                w.Show();
+                Assert.Equal(Jalmevik.ServerInfo.PortalHost + "/go/help?Appname=maxmis&WindowName=w_bill_balance&FormTitle=厂商结算单", w.Browser.Text);
+            }
+            using (w_support w = new w_support { Tag = new g.xdic("corpid", "100001", "code", "0001") })
+            {
+                w.Show();
+                Assert.StartsWith(Jalmevik.ServerInfo.PortalHost + "/go/workorder?corpid=100001&organ=0001&op_code=", w.Browser.Text);
+            }
+        }
+
+        [Fact]
+        public void CustomReportSavedByTheLayoutEditorJoinsTheMenuAndOpensFromIt()
+        {
+            const string clean = "delete from system_dws where id like 'APP_04040%'; delete from sys_module where module like 'APP_04040%'; delete from commodity where code='TCR2';";
+            string ls_syntax = "release 12.5;\r\ndatawindow(units=0)\r\ntable(column=(type=char(20) name=code dbname=\"commodity.code\" ) retrieve=\"select commodity.code from commodity where commodity.code like 'TCR2%'\" )\r\ntext(band=header name=t_title text=\"测试自定义报表\" )\r\ncolumn(band=detail id=1 name=code )";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name) values('TCR2','编辑器报表品');"), Program.zg.ErrorMessage);
+            using (w_report_item w = new w_report_item { Tag = new g.xdic("name", "测试自定义报表", "module", "", "query_window", "dw_datum_commodity_query", "Syntax", ls_syntax) })
+            {
+                w.Show();
+                typeof(w_report_item).GetMethod("ButSave_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { null, EventArgs.Empty });
+            }
+            Assert.Equal("w_basic_crepo:dw_datum_commodity_query:测试自定义报表", Get("select concat(Application,':',Options,':',NAME) from sys_module where module='APP_0404010'"));
+            using (w_basic_crepo w = new w_basic_crepo { Tag = new g.xdic("module", "APP_0404010") })
+            {
+                w.Show();
+                Assert.True(w.ue_query(new g.xdic(), null, true));
+                Assert.Equal("TCR2", w.dw_report.GetItemString(1, "code"));
             }
             Program.zg.ExecuteSQLTransaction(clean);
         }

@@ -83,6 +83,22 @@ namespace Tests
         }
     
         [Fact]
+        public void PaymentsReportSpreadsEachCashiersTakingsOverThePaymentColumns()
+        {
+            using (w_repo_receiver_new w = Open<w_repo_receiver_new>("APP_100213"))
+            {
+                Assert.True(w.ue_query(new g.xdic("organ", "0001", "startdate", Day, "enddate", Day), null, true));
+                int li_row = w.dw_report.FindRow("code='TT1'", 1, w.dw_report.RowCount);
+                Assert.Equal("收银员一", w.dw_report.GetItemString(li_row, "name"));
+                Assert.Equal(25m, w.dw_report.GetItemDecimal(li_row, "现金"));
+                Assert.Equal(12m, w.dw_report.GetItemDecimal(li_row, "微支付"));
+                Assert.Equal(37m, w.dw_report.GetItemDecimal(li_row, "合计"));
+                Assert.Equal(2m, w.dw_report.GetItemDecimal(li_row, "来客数"));
+                Assert.Equal(40m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("code='TT2'", 1, w.dw_report.RowCount), "信用卡"));
+            }
+        }
+
+        [Fact]
         public void CashierLogListsTheReceiptLinesOfOneCashierAndArchiveReadsPostedDays()
         {
             using (w_sell_waste_day w = new w_sell_waste_day())
@@ -250,6 +266,79 @@ namespace Tests
                 }
             });
         }
+        [Fact]
+        public void CashierRightsBillGivesEachCashierItsTillFunctionsWhenApproved()
+        {
+            string ls_id = string.Empty;
+            try
+            {
+                using (w_bill_receiver_pur w = Open<w_bill_receiver_pur>("APP_100106"))
+                {
+                    Assert.True(w.ue_addtive());
+                    ls_id = w.is_billid;
+                    w.dw_2.ImportJson(new g.xdic("corpid", "100001", "id", ls_id, "code", "TT1", "name", "收银员一", "provider_list", "F04,F05", "kd", Guid.NewGuid().ToString(), "tick", 100));
+                    Assert.True(w.ue_save());
+                    Assert.True(w.ue_verify());
+                }
+                Assert.Equal("F04,F05", Get("select pur_grade from receiver_pur where code='TT1'"));
+                using (w_bill_receiver_pur w = Reopened<w_bill_receiver_pur>("APP_100106", ls_id))
+                    Assert.Equal("F04,F05", w.dw_2.GetItemString(1, "provider_list"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from receiver_pur where code='TT1'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }
+        }
+
+        [Fact]
+        public void CashierDateBillMovesThePulledSalesToItsDayAndBackWhenTakenBack()
+        {
+            string ls_id = string.Empty;
+            Assert.True(Program.zg.ExecuteSQL("insert into sell_waste_day(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell,kd) values('2026-05-05 23:50:00','TT01','TT1','0009','单品销售','000101','',1,8,'TT-KD-9')"));
+            try
+            {
+                using (w_bill_selldate w = Open<w_bill_selldate>("APP_100223"))
+                {
+                    Assert.True(w.ue_addtive());
+                    ls_id = w.is_billid;
+                    w.dw_1.SetItemString(1, "organ", "0001");
+                    w.dw_1.SetItemDateTime(1, "startdate", new DateTime(2026, 5, 5));
+                    w.dw_1.SetItemDateTime(1, "enddate", new DateTime(2026, 5, 5, 23, 59, 59));
+                    w.dw_1.SetItemDateTime(1, "busdate", Day);
+                    w.dw_1_ButtonClicked(w.dw_1, null);
+                    Assert.Equal(1, w.dw_2.FindRow("acckd='TT-KD-9'", 1, w.dw_2.RowCount));
+                    Assert.True(w.ue_save());
+                    Assert.True(w.ue_verify());
+                    Assert.Equal("2026-05-06 23:50:00", Get("select date_format(selldate,'%Y-%m-%d %H:%i:%s') from sell_waste_day where kd='TT-KD-9'"));
+                    Assert.True(w.ue_cancel());
+                }
+                Assert.Equal("2026-05-05", Get("select date_format(selldate,'%Y-%m-%d') from sell_waste_day where kd='TT-KD-9'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from shopsell_chi where id='" + ls_id + "'; delete from shopsell_fath where id='" + ls_id + "';"); }
+        }
+
+        [Fact]
+        public void CounterIsApprovedShowsItsMiniProgramCodeAndIsTakenBack()
+        {
+            string ls_host = Host(), ls_id = "TT9ZG01";
+            WithOptions("[ServerInfo]\r\nIotHost=" + ls_host + "\r\n", () =>
+            {
+                try
+                {
+                    using (new VendorApiStub.VendorApiServer(ls_host + "/"))
+                    using (w_bill_zgset w = Open<w_bill_zgset>("APP_100111", ls_id, "insert into adjust_fath(id,corpid,organ_code,bill_type,provider,type,spfw,operator) values('TT9ZG01','100001','0001','卖场档口设置','供应商','芯烨XP-320B','TT-SN1','admin'); insert into adjust_chi(id,code,corpid,state) values('TT9ZG01','P001','100001','供应商');"))
+                    {
+                        Assert.True(w.ue_verify());
+                        Assert.Equal("系统管理员", Get("select verifier from adjust_fath where id='TT9ZG01'"));
+                        // The picture is kept in the program's temp folder; the next run fetches it again.
+                        byte[] png = System.IO.File.ReadAllBytes(w.dw_4.GetItemString(1, "localfile"));
+                        System.IO.File.Delete(w.dw_4.GetItemString(1, "localfile"));
+                        Assert.Equal(0x89504E47u, (uint)(png[0] << 24 | png[1] << 16 | png[2] << 8 | png[3]));
+                        Assert.True(w.ue_cancel());
+                        Assert.Equal(string.Empty, Get("select verifier from adjust_fath where id='TT9ZG01'"));
+                    }
+                }
+                finally { Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='TT9ZG01'; delete from adjust_fath where id='TT9ZG01';"); }
+            });
+        }
+
             const string CleanSell = "delete from sell_chi where id in (select id from sell_fath where client='TT9C01'); delete from sell_fath where client='TT9C01'; delete from sell_data where code like 'TT90%'; delete from commodity where code like 'TT90%'; delete from client_comm where client='TT9C01'; delete from batch_client where code='TT9C01';";
 
         [Fact]
@@ -299,7 +388,7 @@ namespace Tests
             [Fact]
         public void SupportAndServicePagesOpenOnTheHostsTheSettingsName()
         {
-            WithOptions("[ServerInfo]\r\nPortalHost=http://127.0.0.1:7320\r\n[WebHost]\r\ndoc.service.example=http://127.0.0.1:7321\r\n", () =>
+            WithOptions("[ServerInfo]\r\nPortalHost=http://127.0.0.1:7320\r\nServiceHost=http://127.0.0.1:7321\r\n", () =>
             {
                 string ls_hash = Jalmevik.Helper.hash("1000010001");
                 using (w_support w = Shown(new w_support { Tag = new g.xdic("corpid", "100001", "code", "0001") }))

@@ -104,5 +104,33 @@ namespace Tests
             Assert.Equal("0", Program.zg.GetString("select count(*) from adjust_fath where id='T86TJ02' and ifnull(treasurer,'')<>''"));
             w.Close();
         }
+
+        [Fact]
+        public void RollbackWindowCancelsTheTickedPostedBillsForTheSuperUser()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,bill_type,busdate,organ,organ_code,import,provider,client,operator,verifier,ver_date,treasurer,tre_date) values('T86YS04','商品验收单','2001-05-01','0001','0001','000101','T86P','','admin','admin',now(),'admin',now());
+                insert into account_prov(corpid,voucher,bill_type,busdate,organ,provider,occur_sum) values('100001','T86YS04','商品验收单','2001-05-01','0001','T86P',7);"), Program.zg.ErrorMessage);
+            w_bill_treasurer w = Open<w_bill_treasurer>("APP_180123");
+            Assert.IsType<w_bill_treasurer_rollback>(w);
+            Assert.True(w.ue_query(new xdic("provider", "T86P"), null, true));
+            int li_row = w.dw_report.FindRow("id='T86YS04'", 1, w.dw_report.RowCount);
+            w.dw_report.SetItem(li_row, "ifchoosed", 1);
+            Assert.True(w.ue_cancel());
+            Assert.Equal(string.Empty, w.dw_report.GetItemString(li_row, "treasurer"));
+            Assert.Equal("0", Program.zg.GetString("select count(*) from account_prov where voucher='T86YS04'"));
+        }
+
+        [Fact]
+        public void BatchPostingListsTheBillsOfTheSuppliersNamedAndPostsTheTickedOnes()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,bill_type,busdate,organ,organ_code,import,provider,operator,verifier,ver_date) values('T86TH05','商品退货单','2001-05-01','0001','0001','000101','T86Q','admin','admin',now());
+                insert into billdata_chi(id,nd,code,amount,sum_cost,sum_sell) values('T86TH05',1,'T8601',1,4,6);"), Program.zg.ErrorMessage);
+            w_bill_treasurer w = Open<w_bill_treasurer>("APP_180124");
+            Assert.True(w.ue_query(new xdic("provider", "T86Q,T86Z"), null, true));
+            Assert.Equal(1, w.dw_report.RowCount);
+            w.dw_report.SetItem(1, "ifchoosed", 1);
+            Assert.True(w.ue_verify());
+            Assert.Equal(-4m, Sum("select occur_sum from account_prov where voucher='T86TH05' and provider='T86Q'"));
+        }
     }
 }

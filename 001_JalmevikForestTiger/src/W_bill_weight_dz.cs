@@ -288,7 +288,7 @@ namespace Jalmevik.Forest.Tiger
                 datavalue = Program.ApplicationPath + @"\temp\" + SYS.corpid + "_" + rowData.GetString("id") + ".png";
                 if (!File.Exists(datavalue))
                 {
-                    string url = "https://iot.shop-vendor.example/bite/api/wxaqrcode";
+                    string url = Jalmevik.ServerInfo.IotHost + "/bite/api/wxaqrcode";
                     // The request body is the counter's header row as JSON, extended with magic,
                     // organ and site_id (a copy of id).
                     string result = n_httpobject.GetWebMethodResult(url, "POST", null, xjson.to_string(rowData));

@@ -100,7 +100,7 @@ namespace Jalmevik.Forest.Tiger
             // Clears any date range so only the count date picked in the tree filters the data.
             qs["startdate"] = null;
             qs["enddate"] = null;
-            if(!dw_tree.IsItemNull(dw_tree.il_CurrentRow, "busdate")) qs["busdate"] = dw_tree.GetItemDateTime(dw_tree.il_CurrentRow, "busdate");
+            if(dw_tree.il_CurrentRow > 0 && !dw_tree.IsItemNull(dw_tree.il_CurrentRow, "busdate")) qs["busdate"] = dw_tree.GetItemDateTime(dw_tree.il_CurrentRow, "busdate");
    
         }
         public override void dw_tree_DoubleClick(object sender, EventArgs e)

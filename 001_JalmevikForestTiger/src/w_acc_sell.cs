@@ -614,9 +614,8 @@ namespace Jalmevik.Forest.Tiger
                 #region 商品排行
                 if (is_type == "商品排行")
                 {
-                    // This throws when the query has no organ value; an empty value becomes "%"
-                    // and matches every store.
-                    ls_organ = SqlText(jquery["organ"].ToString());
+                    // No store, or an empty one, becomes "%" and matches every store.
+                    ls_organ = SqlText(Convert.ToString(jquery["organ"]));
                     ls_organ += "%";
                     ls_sql = string.Format("select code,busdate as busdatejh from comm_lastcost where organ like '{0}'", ls_organ);
                     ld_stockdata = zg.GetSQLJSon(ls_sql) as List<g.xdic>;

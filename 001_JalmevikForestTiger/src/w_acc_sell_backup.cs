@@ -44,6 +44,9 @@ namespace Jalmevik.Forest.Tiger
 			
 			this.dw_report.LibraryList = is_LibraryList;
 			this.dw_report.DataWindowObject = "dw_repo_acc_sale";
+			// The modes of the report, goods summary first as on the store side (w_shop_acc_sale).
+			panel1.Controls.Add(CreateHRedioBox("商品汇总,明细,汇总,类别汇总,部门汇总,供应商汇总,门店汇总,门店每日,商场每日", "商品汇总", 10, "查询方式"));
+			radio_CheckedChanged("商品汇总", null);
 		}
 		
 		public override void radio_CheckedChanged(object sender, EventArgs e)
@@ -408,11 +411,11 @@ namespace Jalmevik.Forest.Tiger
 				}
 			}// end foreach
 
-			// Every appended entry ends with a comma plus the CR/LF that AppendLine adds, so
-			// cutting 3 characters drops the last ", \r\n" tail. If none of the group columns is
+			// Every appended entry ends with a comma plus the line end that AppendLine adds (CR/LF,
+			// LF under Mono), and cutting both drops the last tail. If none of the group columns is
 			// chosen, lsb_groupby is empty and this length goes negative, which throws.
-			lsb_col.Length = lsb_col.Length - 3;
-			lsb_groupby.Length = lsb_groupby.Length - 3;
+			lsb_col.Length = lsb_col.Length - 1 - Environment.NewLine.Length;
+			lsb_groupby.Length = lsb_groupby.Length - 1 - Environment.NewLine.Length;
 			// Only sales and sales-return rows are counted, so returns reduce the totals as long
 			// as they are stored with negative amounts.
 			ls_sql = "select " + lsb_col.ToString() + "\r\n" +

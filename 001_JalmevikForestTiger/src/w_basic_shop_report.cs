@@ -31,6 +31,12 @@ namespace Jalmevik.Forest.Tiger
             return true;
         }
 
+        /// <summary>The supermarket queried defaults to the one signed in to.</summary>
+        public override void InitQuery(g.xdic qs)
+        {
+            if (qs["corpid"] == null) qs["corpid"] = SYS.corpid;
+        }
+
         /// <summary>
         /// 查询之前检查需要输入的条件是否输入
         /// </summary>

@@ -118,7 +118,7 @@ namespace Jalmevik.Forest.Tiger
 			ue_initializtion();
 			SetDataObject(this);
 			SetOperatorMenu();
-			if (jquery != null) ue_query(jquery, null, true);
+			if (jquery != null) ue_query(jquery, null, true); else if (!(this is w_basic_zgdatum)) LoadDataWindowData(null);
 		}
 
 		/// <summary>Puts the report grid and the condition panel on the sheet; subclasses add their option boxes to panel1.</summary>
@@ -173,6 +173,8 @@ namespace Jalmevik.Forest.Tiger
 			string ls_errmsg = string.Empty;
 			xdic lqs = qs as xdic ?? new xdic();
 			jquery = lqs;
+			// A string is a where fragment for this query alone (as in ShowDetailInfo).
+			if (qs is string) lqs = new xdic("where", qs);
 			if (!CheckQuery(ref ls_errmsg) || !CheckQuery(ref ls_errmsg, lqs))
 			{
 				if (ls_errmsg != string.Empty) MsgBox.ShowError(ls_errmsg);
@@ -201,6 +203,7 @@ namespace Jalmevik.Forest.Tiger
 				if (kv.Value != null && dw_query.DataWindowColumnExists(kv.Key)) dw_query.SetItem(1, kv.Key, kv.Value);
 
 			if (!ShowQueryDialog(this, dw_query)) return null;
+			foreach (var kv in dw_query.ExportJson(1, 1)[0]) qs[kv.Key] = kv.Value;
 			return GetQueryData(qs, as_query_window);
 		}
 
@@ -265,6 +268,7 @@ namespace Jalmevik.Forest.Tiger
 		/// <summary>The main grid's SQL with the conditions, the sheet's own where text, the operator rights and the providers.</summary>
 		public virtual string GetQuerySQL(xdic qs)
 		{
+			if (is_sql_where.TrimStart().StartsWith("execute", StringComparison.OrdinalIgnoreCase)) return is_sql_where;
 			string ls_sql = GetQuerySyntax(dw_main);
 			if (ls_sql.TrimStart().StartsWith("execute", StringComparison.OrdinalIgnoreCase)) return GenerateProcedureString(qs ?? new xdic(), ls_sql);
 			ls_sql = GenerateSQlQuery(qs, ls_sql);
@@ -284,10 +288,10 @@ namespace Jalmevik.Forest.Tiger
 				MsgBox.ShowError("查询失败:" + zg1.ErrorMessage);
 				return false;
 			}
-			// ModifyQueryResult merges into dw_temp holding the rows, unless the sheet keeps another object there
-			if (dw_temp.DataWindowObject == string.Empty || dw_temp.DataWindowObject == dw_main.DataWindowObject)
+			// ModifyQueryResult merges into dw_temp holding the rows, unless the sheet keeps another object there (a grid made from dw_temp's syntax keeps the same select)
+			if (dw_temp.DataWindowObject == string.Empty || dw_temp.DataWindowObject == dw_main.DataWindowObject || dw_main.DataWindowObject == string.Empty && dw_temp.Describe("DataWindow.Table.Select") == dw_main.Describe("DataWindow.Table.Select"))
 			{
-				dw_temp.DataWindowObject = dw_main.DataWindowObject;
+				if (dw_main.DataWindowObject != string.Empty) dw_temp.DataWindowObject = dw_main.DataWindowObject;
 				dw_temp.Reset();
 				if (!string.IsNullOrEmpty(ls_data)) dw_temp.ImportString(ls_data, FileSaveAsType.Text);
 			}
@@ -407,7 +411,7 @@ namespace Jalmevik.Forest.Tiger
 				{
 					TextBox lt_value = new TextBox { Width = 40, Location = new Point(li_x + li_width, li_y - 3) };
 					lt_value.Tag = lb_item.Name;
-					if (ab_radio) lb_item.Tag = lt_value;
+					lb_item.Tag = lt_value;
 					if (ab_radio) lt_value.TextChanged += (s, e) => RadioTextBox_TextChanged(s, e);
 					else lt_value.TextChanged += (s, e) => GroupTextBox_TextChanged(s, e);
 					lg_box.Controls.Add(lt_value);

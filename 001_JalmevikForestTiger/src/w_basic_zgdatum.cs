@@ -355,6 +355,7 @@ namespace Jalmevik.Forest.Tiger
 		public override bool ue_retrieveend(IForestConnection zgpipe, string as_currentid = "", string as_redraw = "YES")
 		{
 			int li_row = 1;
+			if (dw_chi.Any(dw => dw.Name == as_currentid)) return true; // a detail grid's end of retrieve (w_basic_column) keeps the record
 			if (as_currentid != string.Empty) li_row = Math.Max(1, dw_1.FindRow(is_keycolumn + "='" + as_currentid.Replace("'", "~'") + "'", 1, dw_1.RowCount));
 			foreach (n_dwobject dw in dw_chi)
 				if (dw != dw_1) dw.Reset();
@@ -379,9 +380,12 @@ namespace Jalmevik.Forest.Tiger
 			dw_1.il_CurrentRow = e.RowNumber;
 			dw_1.ScrollToRow(e.RowNumber);
 			IsAppEvent = false;
-			LoadDataWindowData(GetCorrelationData(e.RowNumber));
+			if (!ib_loading) // a LoadDataWindowData that queries again (w_datum_zgcode) is not re-entered
+				try { ib_loading = true; LoadDataWindowData(GetCorrelationData(e.RowNumber)); }
+				finally { ib_loading = false; }
 			SetControlStyle(null);
 		}
+		bool ib_loading;
 
 		public override object GetCorrelationData(int ai_row)
 		{
@@ -516,9 +520,11 @@ namespace Jalmevik.Forest.Tiger
 		public virtual void dw_2_ItemChanged(object sender, ItemChangedEventArgs e)
 		{
 			string ls_errmsg = string.Empty;
-			// The goods of a typed code are in dw_commodity_list before the checks read them.
-			if (e.ColumnName == "code" && e.Data.Trim() != string.Empty) GetCommodityList(e.Data, null, false);
-			if (!DataWindowCheckBeforeChanged(dw_2, e.RowNumber, e.ColumnName, e.Data, ref ls_errmsg))
+			// The goods of a typed code or barcode are in dw_commodity_list before the checks read them;
+			// the checks get the goods code of a barcode that names one goods.
+			string ls_data = e.Data;
+			if (e.ColumnName == "code" && e.Data.Trim() != string.Empty && GetCommodityList(e.Data, null, false) is List<xdic> ll_goods && ll_goods.Count == 1) ls_data = ll_goods[0].GetString("code");
+			if (!DataWindowCheckBeforeChanged(dw_2, e.RowNumber, e.ColumnName, ls_data, ref ls_errmsg))
 			{
 				if (ls_errmsg != string.Empty) MsgBox.ShowError(ls_errmsg);
 				e.Action = ItemChangedAction.Reject;

@@ -455,7 +455,7 @@ where balance_fath.provider=provider.code
             // exception, including a null response or a missing InvoiceInfo entry, is swallowed.
             Thread t = new Thread(new ParameterizedThreadStart(obj1 =>
             {
-                ls_url = "http://mall.invoice-service.example/api/GetProviderInvoiceInfo.aspx";
+                ls_url = ServerInfo.MallHost + "/api/GetProviderInvoiceInfo.aspx";
                 try
                 {
                     string AppSecrect = Program.GetSystemConfig("AppSecrect", "message", "");

@@ -28,6 +28,7 @@ namespace Jalmevik.Forest.Tiger
 			// shorter than two throws here.
 			this.is_bill_title = SYS.organ_code.Substring(2)+ Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
 			//数据源
+			this.is_verify_proc = "up_msadjust_verify";
 			this.DSTable = "adjust_fath";
 			this.FathTable = "adjust_fath";
 			this.DetailTable = "adjust_chi";

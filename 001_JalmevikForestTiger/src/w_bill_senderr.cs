@@ -150,9 +150,9 @@ namespace Jalmevik.Forest.Tiger
                         e.Action = ItemChangedAction.Reject;
                         break;
                     }
-                    // This finds detail rows whose code is empty, matching is_FindStr; any such
+                    // This finds detail rows whose code is filled in (not is_FindStr); any such
                     // row blocks the change.
-                    cnt = dw_2.FindRow(dw_2.is_FindStr, 1, dw_2.RowCount);
+                    cnt = dw_2.FindRow("not " + dw_2.is_FindStr, 1, dw_2.RowCount);
                     if (cnt > 0)
                     {
                         MessageBox.Show("已录入子表信息,不允许修改调拨单号!");
@@ -195,7 +195,7 @@ namespace Jalmevik.Forest.Tiger
                     dw_1.SetRedrawOff();
                     // Signing, verification, treasurer, date and organ fields are left out of the
                     // copy, so this bill keeps its own values.
-                    dw_1.UpdateFromJson(x, "id", "", "operator,verifier,treasurer,tre_date,ver_date,organ_code");
+                    dw_1.UpdateFromJson(x, "id", "", "operator,verifier,treasurer,tre_date,ver_date,organ_code,bill_type");
                     // Blank detail rows are removed first so the import does not leave them among
                     // the copied lines.
                     dw_2.DeleteEmptyRow("");

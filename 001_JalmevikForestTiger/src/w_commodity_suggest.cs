@@ -60,7 +60,7 @@ namespace Jalmevik.Forest.Tiger
             {
                 zg1 = new HttpConnection();
 
-                ServerNameStr = "server.example";
+                ServerNameStr = ServerInfo.SupportHost;
                 if (!zg1.Connect(ServerNameStr, 7299))
                 {
                     MsgBox.ShowError("服务器连接失败:" + zg1.ErrorMessage);

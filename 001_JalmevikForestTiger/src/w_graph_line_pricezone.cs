@@ -125,7 +125,7 @@ namespace Jalmevik.Forest.Tiger
             ls_result = zg.GetSQLResult(ls_sql);
             dw_tree.Reset();
             // A very short result is taken to mean no rows, and nothing is imported.
-            if (ls_result.Length > 5) dw_tree.ImportString(ls_result, FileSaveAsType.Xml);
+            if (ls_result.Length > 5) dw_tree.ImportString(ls_result, FileSaveAsType.Text);
             dw_tree.ResetUpdateStatus();
 
             // Without any category/price point setup the report has nothing to band, so it stops

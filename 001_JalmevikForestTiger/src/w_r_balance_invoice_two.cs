@@ -130,9 +130,9 @@ namespace Jalmevik.Forest.Tiger
 
             base.ModifyDefaultQueryData(qs);
 
-            foreach (xdic org in (Program.OrganInfo["OrganList"] as List<xdic>))
+            foreach (string org in Program.OrganInfo.GetString("OrganList").Split(','))
             {
-                organ = ForestJson.GetItem(org, "code");
+                organ = org;
 
                 if (organ == string.Empty)
                 {

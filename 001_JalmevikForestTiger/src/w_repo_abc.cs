@@ -170,9 +170,8 @@ namespace Jalmevik.Forest.Tiger
 
                 ls_value = dw_tree.GetExpression(ls_sql);
 
-                // double.Parse uses the current culture and throws if the expression returns an
-                // error text instead of a number.
-                ld_value = double.Parse(ls_value);
+                // A sum over no rows is empty and counts as 0, as the DataWindow number conversion gives.
+                double.TryParse(ls_value, out ld_value);
 
                 dw_tree.SetItemDouble(ll_i, as_item, ld_value);
                     

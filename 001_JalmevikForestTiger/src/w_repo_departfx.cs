@@ -33,8 +33,8 @@ namespace Jalmevik.Forest.Tiger
 
         public override g.xdic GetQueryData(g.xdic qs, string QueryWindow = "")
         {
-            // The base query data is not used here. The type is fixed to category stock analysis.
-            if (qs == null) qs = new g.xdic();
+            // The conditions of the query window, with the type fixed to category stock analysis.
+            qs = base.GetQueryData(qs, QueryWindow);
 
             qs["type"] = "类别库存分析";
 

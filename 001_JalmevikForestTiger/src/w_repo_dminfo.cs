@@ -94,7 +94,7 @@ namespace Jalmevik.Forest.Tiger
         public override g.xdic GetQueryData(g.xdic qs, string QueryWindow = "")
         {
             string dmno = string.Empty;
-            dmno = dw_tree.IsItemNull(dw_tree.il_CurrentRow, "billid") ? string.Empty : dw_tree.GetItemString(dw_tree.il_CurrentRow, "billid");
+            dmno = dw_tree.il_CurrentRow < 1 || dw_tree.IsItemNull(dw_tree.il_CurrentRow, "billid") ? string.Empty : dw_tree.GetItemString(dw_tree.il_CurrentRow, "billid");
             // When a bill is selected in the tree, the query is narrowed to that bill and the date
             // range is dropped.
             if (dmno != string.Empty)

@@ -84,7 +84,7 @@ namespace Jalmevik.Forest.Tiger
 		public override g.xdic GetQueryData(g.xdic qs, string QueryWindow="")
 		{
 			
-            if (qs == null) qs = new g.xdic();
+            qs = base.GetQueryData(qs, QueryWindow);
 			qs["type"]=is_type;
             return qs;
 		}

@@ -10,10 +10,10 @@ namespace Jalmevik.Forest.Tiger
     internal class w_repo_movebill : w_basic_zgreport
     {
         /// <summary>
-        /// Used as a LIKE pattern on bill_type; "%" matches every kind. Empty until a radio button
-        /// event sets it.
+        /// Used as a LIKE pattern on bill_type; "%" matches every kind, as the default "全部" button
+        /// does until a radio button event sets another.
         /// </summary>
-        public string isBilltype = string.Empty;
+        public string isBilltype = "%";
 
         public w_repo_movebill()
         {

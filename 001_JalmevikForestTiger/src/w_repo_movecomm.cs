@@ -13,7 +13,7 @@ namespace Jalmevik.Forest.Tiger
 	{
 		public string as_type = "明细";
 		
-		public string isBilltype = string.Empty;	
+		public string isBilltype = "%";	
 		
 		/// <summary>
 		/// Length of the sort-code prefix used as the major category, for example 2 takes "01" from
@@ -206,8 +206,8 @@ namespace Jalmevik.Forest.Tiger
 			string rsql = String.Empty;
 			rsql = base.AddOperatorPurCondition(as_sql, as_operator);
 			
-			// isBilltype starts empty and only gets a value from the bill-range radio; an empty
-			// pattern matches only an empty bill_type.
+			// isBilltype starts as "%" (the default "全部" button) and the bill-range radio
+			// changes it.
 			rsql = base_function.gf_add_where(rsql, " and bill_type like '"+isBilltype+"'");
 			return rsql;
 		}		

@@ -23,7 +23,7 @@ namespace Jalmevik.Forest.Tiger
 			QuickBox.Visible = false;
 			label1.Visible = false;
 			//===========
-			System.Windows.Forms.GroupBox gbx1 = CreateVCheckBox("库存小于**天销售量,库存小于下限,仅补有销售商品", "", 5, "", 0, 16);
+			System.Windows.Forms.GroupBox gbx1 = CreateVCheckBox("库存小于***天销售量,库存小于下限,仅补有销售商品", "", 5, "", 0, 16);
 			gbx1.Parent = panel1;
 			gbx1.Left = 20;
 			gbx1.Top = 5;
@@ -39,12 +39,12 @@ namespace Jalmevik.Forest.Tiger
 				// This presets every checkbox whose text starts with "库存小于" and has a Tag, so the
 				// lower-limit option gets 7 written into its Tag's TextBox too, if it carries one.
 				// The cast assumes the Tag is a TextBox.
-				if ((c as System.Windows.Forms.CheckBox).Text.StartsWith("库存小于")) //设默认值为7
+				if ((c as System.Windows.Forms.CheckBox).Tag is System.Windows.Forms.TextBox) //设默认值为7
 				{
 					((c as System.Windows.Forms.CheckBox).Tag as System.Windows.Forms.TextBox).Text = "7";
 				}
 			}
-			System.Windows.Forms.GroupBox gbx2 = CreateVRedioBox("**天销量补货,库存上限补货,手工录入,自定义公式", "", 3, "", 0, 16);
+			System.Windows.Forms.GroupBox gbx2 = CreateVRedioBox("***天销量补货,库存上限补货,手工录入,自定义公式", "", 3, "", 0, 16);
 			gbx2.Parent = panel1;
 			gbx2.Left = gbx1.Right + 10;
 			gbx2.Top = gbx1.Top;

@@ -212,7 +212,7 @@ namespace Jalmevik.Forest.Tiger
             string ss1 = string.Empty, ss2 = string.Empty;
 
             // The query object is copied so setting cxfs does not change the caller's conditions.
-            xdic p1 = ForestJson.Clone(obj1 as xdic);
+            xdic p1 = ForestJson.Clone(jquery);
             p1["cxfs"] = "付款明细";
 
 

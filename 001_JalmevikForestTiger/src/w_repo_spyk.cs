@@ -196,7 +196,7 @@ namespace Jalmevik.Forest.Tiger
             qs["startdate"] = null ;
             qs["enddate"] = null;
 
-            if (!dw_tree.IsItemNull(dw_tree.il_CurrentRow, "busdate"))
+            if (dw_tree.il_CurrentRow > 0 && !dw_tree.IsItemNull(dw_tree.il_CurrentRow, "busdate"))
                 qs["busdate"] = dw_tree.GetItemDateTime(dw_tree.il_CurrentRow, "busdate");
 
             qs["as_type"] = as_type;

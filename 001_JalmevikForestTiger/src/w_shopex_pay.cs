@@ -38,12 +38,12 @@ namespace Jalmevik.Forest.Tiger
 			// provider; all other modules send appname=Maxmis.
 			if(ModuleFileName.ToLower()=="shopex")
 			{
-				page="http://doc2.service.example:3000/v4/service/shopex.html?corpid="+corpid+"&organ="+organ+"&provider="+op_code+"&hash="+hash;	
+				page=ServerInfo.ServiceHost+"/v4/service/shopex.html?corpid="+corpid+"&organ="+organ+"&provider="+op_code+"&hash="+hash;	
 			}
 			else
 			{
 				m["hash"]=hash;
-				page="http://doc.service.example/v4/service/shopex.html?corpid="+corpid+"&organ="+organ+"&appname=Maxmis&hash="+hash;	
+				page=ServerInfo.ServiceHost+"/v4/service/shopex.html?corpid="+corpid+"&organ="+organ+"&appname=Maxmis&hash="+hash;	
 			}
 			OpenUrl(page);
 			// DisplayEnd becomes true only once the browser reports that a frame has finished

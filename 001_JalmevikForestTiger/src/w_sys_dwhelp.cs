@@ -87,7 +87,7 @@ namespace Jalmevik.Forest.Tiger
                 Thread thrdx = new Thread(new ThreadStart(() =>
                 {
                     Jalmevik.HttpConnection http = new HttpConnection();
-                    if (http.Connect("support.vendor.example", 7299))
+                    if (http.Connect(ServerInfo.SupportHost, 7299))
                     {
                         http.GetFile("HelpFiles", ls_file, ls_localfile);
                     }
@@ -135,7 +135,7 @@ namespace Jalmevik.Forest.Tiger
                 ls_window = ForestJson.GetItem(d, "WindowName").Replace("'", "#").Replace("\"", "#");
                 try
                 {
-                    if (http.Connect("support.vendor.example", 7299))
+                    if (http.Connect(ServerInfo.SupportHost, 7299))
                     {
                         sql = string.Format("select * from sys_help");
                         ls_ret = http.GetSQLResult(sql);

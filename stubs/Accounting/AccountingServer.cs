@@ -1,4 +1,4 @@
-// Stands in for the accounting packages' web APIs (Yonyou U8 Cloud /u8cloud/api/gl/voucher/insert and uapbd/custdoc/insert|update, Kingdee 精斗云 /jdy/gl/voucher_save, Kingdee KIS cloud /koas/user/* and /koas/APP*/api/*): checks the login, keeps vouchers and suppliers, refuses an unbalanced voucher.
+// Stands in for the accounting packages' web APIs (Yonyou U8 Cloud /u8cloud/api/gl/voucher/insert and uapbd/custdoc/insert|update, Kingdee 精斗云 /jdy/gl/voucher_save, Kingdee KIS cloud /koas/user/* with the SMS-code login and /koas/APP*/api/*): checks the login, keeps vouchers and suppliers, refuses an unbalanced voucher.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +18,8 @@ namespace AccountingStub
 		// the vouchers posted, as received; suppliers by code
 		public readonly List<Dictionary<string, object>> Vouchers = new List<Dictionary<string, object>>();
 		public readonly Dictionary<string, object> Suppliers = new Dictionary<string, object>();
+		// KIS: the SMS login code last sent to each mobile
+		public readonly Dictionary<string, string> SmsCodes = new Dictionary<string, string>();
 
 		// prefix: http://127.0.0.1:port/; U8 Cloud answers usercode/password, 精斗云 and KIS the access_token
 		public AccountingServer( string prefix, string user, string password, string token )
@@ -106,6 +108,15 @@ namespace AccountingStub
 		// KIS: the account, its app and the service gateway (this host), one page of base data, and vouchers that need the gateway's auth data and balance
 		private object kis( string path, bool login, string auth, Dictionary<string, object> body )
 		{
+			if ( path == "/koas/user/sms_login_vcode" )
+			{
+				SmsCodes[ Convert.ToString( body[ "mobile" ] ) ] = new Random().Next( 100000, 999999 ).ToString();
+				return kv( "errcode", 0, "description", "success" );
+			}
+			if ( path == "/koas/user/sms_login" )
+				return SmsCodes.TryGetValue( Convert.ToString( body[ "mobile" ] ), out string sent ) && sent.Equals( body[ "vcode" ] )
+					? kv( "errcode", 0, "data", kv( "access_token", __token, "access_token_expire_in", 7200, "session_id", "S1", "session_secret", "X1", "session_id_expire_in", 7200 ) )
+					: kv( "errcode", 10002, "description", "验证码错误" );
 			if ( !login ) return kv( "errcode", 10001, "description", "access_token无效" );
 			if ( path == "/koas/user/account" )
 				return kv( "data", kv( "orglist", new object[] { kv( "prodinstlist", new object[] { kv( "pid", "P1", "accountlist", new object[] { kv( "acctnumber", "A1" ) } ) } ) } ) );

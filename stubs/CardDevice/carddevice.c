@@ -223,9 +223,10 @@ short rf_read_hex(long icdev, unsigned char addr, char *data)
     return 0;
 }
 
+/* A-F/a-f are 10-15, any other character the low four bits of its distance from '0' (a padding space is 0). */
 static int nibble(char c)
 {
-    return c >= '0' && c <= '9' ? c - '0' : c >= 'A' && c <= 'F' ? c - 'A' + 10 : c >= 'a' && c <= 'f' ? c - 'a' + 10 : -1;
+    return c >= 'A' && c <= 'F' ? c - 'A' + 10 : c >= 'a' && c <= 'f' ? c - 'a' + 10 : (c - '0') & 15;
 }
 
 short rf_write_hex(long icdev, int addr, const char *data)
@@ -233,9 +234,7 @@ short rf_write_hex(long icdev, int addr, const char *data)
     unsigned char block[16];
     for (int i = 0; i < 16; i++)
     {
-        int hi = nibble(data[2 * i]), lo = hi < 0 ? -1 : nibble(data[2 * i + 1]);
-        if (lo < 0) return 1;
-        block[i] = hi << 4 | lo;
+        block[i] = nibble(data[2 * i]) << 4 | nibble(data[2 * i + 1]);
     }
     return rf_write(icdev, (unsigned char)addr, block);
 }

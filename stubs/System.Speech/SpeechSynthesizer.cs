@@ -1,4 +1,4 @@
-// Stands in for System.Speech's SpeechSynthesizer (not in Mono): the text is spoken by espeak-ng.
+// Stands in for System.Speech's SpeechSynthesizer (not in Mono): the text is spoken by espeak-ng, into the wave file SPEECH_WAVE_FILE names when it is set.
 using System.Diagnostics;
 using System.Text;
 
@@ -14,7 +14,8 @@ namespace System.Speech.Synthesis
         /// <summary>Speaks the text and returns when it has been spoken.</summary>
         public void Speak(string textToSpeak)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("espeak-ng", "-v cmn -s " + (175 + Rate * 15) + " -a " + Volume * 2)
+            ProcessStartInfo psi = new ProcessStartInfo("espeak-ng", "-v cmn -s " + (175 + Rate * 15) + " -a " + Volume * 2
+                + (Environment.GetEnvironmentVariable("SPEECH_WAVE_FILE") is string ls_wave ? " -w \"" + ls_wave + "\"" : string.Empty))
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,

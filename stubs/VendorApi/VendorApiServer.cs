@@ -1,4 +1,4 @@
-// Stand-in for the maker's web API (/lion/?Action=UploadSystemConfig, SaveOperatorPur ..., /v4_1/lion/RegisterPay|ReadServiceToken|ChangePayChannel, /v4_1/SMSInterface/SendSMS): takes signed JSON posts of a company and keeps them by action.
+// Stand-in for the maker's web API (/lion/?Action=UploadSystemConfig, SaveOperatorPur ..., /v4_1/lion/RegisterPay|ReadServiceToken|ChangePayChannel, /v4_1/SMSInterface/SendSMS, /bite/api/wxaqrcode): takes signed JSON posts of a company and keeps them by action.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web.Script.Serialization;
+using QRCoder;
 
 namespace VendorApiStub
 {
@@ -59,7 +60,10 @@ namespace VendorApiStub
 				Dictionary<string, object> post = null;
 				try { post = __json.DeserializeObject( body ) as Dictionary<string, object>; }
 				catch ( Exception ) { }
-				if ( post == null || !post.ContainsKey( "sign" ) || !post.ContainsKey( "corpid" ) )
+				// a counter's mini-program code: a PNG of its store and counter id
+				if ( action == "wxaqrcode" && post != null && post.ContainsKey( "magic" ) && post.ContainsKey( "site_id" ) )
+					reply = new Dictionary<string, object> { { "buffer", Convert.ToBase64String( new PngByteQRCode( new QRCodeGenerator().CreateQrCode( "scene=" + post[ "organ" ] + "_" + post[ "site_id" ], QRCodeGenerator.ECCLevel.M ) ).GetGraphic( 8 ) ) } };
+				else if ( post == null || !post.ContainsKey( "sign" ) || !post.ContainsKey( "corpid" ) )
 					reply = new Dictionary<string, object> { { "ReturnCode", "FAIL" }, { "ErrorMessage", "签名或公司编号缺失" }, { "Message", "签名或公司编号缺失" }, { "__error_message", "签名或公司编号缺失" } };
 				else
 				{

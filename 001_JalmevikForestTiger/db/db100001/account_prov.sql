@@ -16,3 +16,4 @@ CREATE TABLE account_prov (
   remark varchar(255) NOT NULL DEFAULT '',
   PRIMARY KEY (voucher, provider)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE account_prov ADD COLUMN IF NOT EXISTS state int NOT NULL DEFAULT 1;

@@ -19,3 +19,4 @@ CREATE TABLE billapply_fath (
   remark varchar(255) NOT NULL DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE billapply_fath ADD COLUMN IF NOT EXISTS moreorgan varchar(255) NOT NULL DEFAULT '';

@@ -21,3 +21,5 @@ ALTER TABLE commodity ADD COLUMN IF NOT EXISTS incometax decimal(6,2) NOT NULL D
 ALTER TABLE commodity ADD COLUMN IF NOT EXISTS batchprice decimal(12,2) NOT NULL DEFAULT 0;
 -- 最小配送量与商品样式 (销售周转、滞销报表)
 ALTER TABLE commodity ADD COLUMN IF NOT EXISTS minsend decimal(12,3) NOT NULL DEFAULT 1, ADD COLUMN IF NOT EXISTS style int NOT NULL DEFAULT 0;
+-- 销项税率 (空时销售报表取帐表税率)
+ALTER TABLE commodity ADD COLUMN IF NOT EXISTS saletax decimal(6,2) NULL;

@@ -13,6 +13,8 @@ CREATE TABLE kd_voucher_set_fath (
   recdate datetime DEFAULT NULL,
   verifier varchar(20) DEFAULT NULL,
   ver_date datetime DEFAULT NULL,
+  treasurer varchar(20) DEFAULT NULL,
+  tre_date datetime DEFAULT NULL,
   remark varchar(255) NOT NULL DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=utf8mb4;

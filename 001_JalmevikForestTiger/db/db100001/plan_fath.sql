@@ -15,3 +15,5 @@ CREATE TABLE plan_fath (
   remark varchar(255) NOT NULL DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=utf8mb4;
+-- 刷新同期销售的对比口径: 年同比 (空时) 或 月同比
+ALTER TABLE plan_fath ADD COLUMN IF NOT EXISTS item varchar(20) NOT NULL DEFAULT '';

@@ -1,4 +1,4 @@
--- 商品资料与价格类单据的审核/取消审核过程: 商品状态、配料表、商品部门、门店商品属性、售价、客户价格、批发加点
+-- 商品资料与价格类单据的审核/取消审核过程: 商品状态、配料表、商品部门、门店商品属性、售价、客户价格、批发加点、口味小料
 DROP PROCEDURE IF EXISTS up_commodity_delete_verify;
 DROP PROCEDURE IF EXISTS up_commodity_acc_verify;
 DROP PROCEDURE IF EXISTS up_commodity_acc_rollback;
@@ -9,6 +9,8 @@ DROP PROCEDURE IF EXISTS up_commodity_pos_verify;
 DROP PROCEDURE IF EXISTS up_commodity_pos_rollback;
 DROP PROCEDURE IF EXISTS up_clientprice_verify;
 DROP PROCEDURE IF EXISTS up_batchrate_verify;
+DROP PROCEDURE IF EXISTS up_commodity_set_verify;
+DROP PROCEDURE IF EXISTS up_commodity_set_rollback;
 DELIMITER //
 -- 资料删除申请单审核: 明细商品置为删除 (还有库存的不能删除), 单头记审核人
 CREATE PROCEDURE up_commodity_delete_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
@@ -154,5 +156,32 @@ BEGIN
       INNER JOIN sys_organ o ON IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) = '', o.code = f.organ_code, FIND_IN_SET(o.code, TRIM(BOTH ',' FROM f.moreitem)))
     WHERE c.id = as_id AND c.code <> '';
   UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+-- 食品口味设置表审核: 单头类型 (provider: 商品/供应商/类别) 选中的商品 (明细 barcode 为商品、供应商或类别) 得到明细第 code 项口味小料 (item_target) 写入配料表, 单头记审核人
+CREATE PROCEDURE up_commodity_set_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '' AND provider IN ('商品', '供应商', '类别')) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在、已审核或没有设置类型!';
+  END IF;
+  REPLACE INTO commodity_acc (code, no, bill_type, item, message, state)
+    SELECT m.code, c.code, '食品口味设置表', IFNULL(c.item_source, ''), c.item_target, '正常'
+    FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id INNER JOIN commodity m
+      ON (f.provider = '商品' AND m.code = c.barcode) OR (f.provider = '供应商' AND m.provider = c.barcode) OR (f.provider = '类别' AND m.sort LIKE CONCAT(c.barcode, '%'))
+    WHERE c.id = as_id AND c.code <> '' AND c.barcode <> '' AND c.item_target <> '';
+  IF ROW_COUNT() = 0 THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有有效的口味明细!';
+  END IF;
+  UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+-- 食品口味设置表取消审核: 本单写入的口味项目停用, 清除审核人
+CREATE PROCEDURE up_commodity_set_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') <> '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或未审核!';
+  END IF;
+  UPDATE commodity_acc INNER JOIN adjust_chi c ON c.code = commodity_acc.no AND c.item_target = commodity_acc.message INNER JOIN adjust_fath f ON f.id = c.id INNER JOIN commodity m ON m.code = commodity_acc.code
+    AND ((f.provider = '商品' AND m.code = c.barcode) OR (f.provider = '供应商' AND m.provider = c.barcode) OR (f.provider = '类别' AND m.sort LIKE CONCAT(c.barcode, '%')))
+    SET commodity_acc.state = '禁用' WHERE f.id = as_id AND commodity_acc.bill_type = '食品口味设置表';
+  UPDATE adjust_fath SET verifier = '', ver_date = NULL WHERE id = as_id;
 END //
 DELIMITER ;

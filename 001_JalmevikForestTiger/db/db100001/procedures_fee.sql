@@ -1,4 +1,4 @@
--- 客户费用、软件款、销售调整、合同修正、积分兑换规则单据的审核/取消审核过程
+-- 客户费用、软件款、销售调整、合同修正、积分兑换规则、商品返利、生鲜分时段、特供价单据的审核/取消审核过程与门店供应商商品报表
 DROP PROCEDURE IF EXISTS up_fee_client_post;
 DROP PROCEDURE IF EXISTS up_service_fee_verify;
 DROP PROCEDURE IF EXISTS up_service_fee_rollback;
@@ -7,6 +7,10 @@ DROP PROCEDURE IF EXISTS up_software_fee_rollback;
 DROP PROCEDURE IF EXISTS up_sell_pre_verify;
 DROP PROCEDURE IF EXISTS up_contract_modify_verify;
 DROP PROCEDURE IF EXISTS up_integral_pay_verify;
+DROP PROCEDURE IF EXISTS up_commodity_rate_verify;
+DROP PROCEDURE IF EXISTS up_freshxs_verify;
+DROP PROCEDURE IF EXISTS up_repo_provider_comm;
+DROP PROCEDURE IF EXISTS up_specicost_verify;
 DELIMITER //
 -- 费用单记入客户往来: 每个客户 (明细 provider) 的金额合计按 ai_paid 记为费用 (0) 或已收款 (1), 单头记审核人
 CREATE PROCEDURE up_fee_client_post(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20), IN ai_paid int, IN as_resume varchar(20))
@@ -96,6 +100,48 @@ BEGIN
     FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id INNER JOIN commodity m ON m.code = c.code
       INNER JOIN sys_organ o ON IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) = '', o.code = f.organ_code, FIND_IN_SET(o.code, TRIM(BOTH ',' FROM f.moreitem)))
     WHERE c.id = as_id;
+  UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+-- 商品返利调整单 (bill_273) 审核: 明细的返利率 rate 记为单头供应商 (全公司 organ='') 的商品扣率, 合同号记入 id
+CREATE PROCEDURE up_commodity_rate_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '' AND provider <> '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在、已审核或没有供应商!';
+  END IF;
+  INSERT INTO provider_price (code, provider, organ, rate, id, state)
+    SELECT c.code, f.provider, '', IFNULL(c.rate, 0), IFNULL(f.contractid, ''), '正常'
+    FROM adjust_fath f INNER JOIN adjust_chi c ON c.id = f.id WHERE f.id = as_id AND c.code <> ''
+  ON DUPLICATE KEY UPDATE rate = VALUES(rate), id = VALUES(id), state = '正常';
+  UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+-- 生鲜分时段规则 (bill_255) 审核: 商品的时段价 price_new 按门店与日期记入促销价格 (时段在 adjust_acc)
+CREATE PROCEDURE up_freshxs_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_pop_post(as_corpid, as_id, as_operator, '生鲜分时段规则');
+END //
+-- 门店供应商商品报表: 每个供应商与门店的商品数、有/无销售的商品数、期间内新建的商品数 (与报表双击明细同一口径)
+CREATE PROCEDURE up_repo_provider_comm(IN as_provider varchar(20), IN as_organ varchar(20), IN as_startdate date, IN as_enddate date)
+BEGIN
+  SELECT p.code AS provider, p.name, o.code AS organ, o.name AS organ_name, COUNT(*) AS nums,
+    SUM(EXISTS (SELECT 1 FROM sell_data s WHERE s.code = c.code AND s.organ = o.code)) AS coms,
+    SUM(NOT EXISTS (SELECT 1 FROM sell_data s WHERE s.code = c.code AND s.organ = o.code)) AS date_1,
+    SUM(IFNULL(c.recdate >= as_startdate AND c.recdate < DATE_ADD(as_enddate, INTERVAL 1 DAY), 0)) AS nums1
+  FROM provider p INNER JOIN commodity c ON c.provider = p.code OR EXISTS (SELECT 1 FROM provider_price pp WHERE pp.provider = p.code AND pp.code = c.code AND pp.organ = '')
+    INNER JOIN sys_organ o ON IFNULL(as_organ, '') IN ('', o.code)
+  WHERE IFNULL(as_provider, '') IN ('', p.code)
+  GROUP BY p.code, p.name, o.code, o.name ORDER BY p.code, o.code;
+END //
+-- 特供价通知单 (bill_045) 审核: 明细的新供价 cost_new 按门店与日期记入特供价 (每行一个 kd)
+CREATE PROCEDURE up_specicost_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '' AND enddate >= startdate) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在、已审核或特供日期无效!';
+  END IF;
+  REPLACE INTO specicost_info (id, billid, kd, organ, code, provider, spec_costprice, startdate, enddate)
+    SELECT as_id, as_id, UUID(), o.code, c.code, IF(IFNULL(c.provider, '') = '', IFNULL(f.provider, ''), c.provider), c.cost_new, f.startdate, f.enddate
+    FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id
+      INNER JOIN sys_organ o ON IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) = '', o.code = f.organ_code, FIND_IN_SET(o.code, TRIM(BOTH ',' FROM f.moreitem)))
+    WHERE c.id = as_id AND c.code <> '' AND c.cost_new > 0;
   UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 DELIMITER ;

@@ -1,5 +1,9 @@
 -- 费用、往来、结算、合同、银行帐户流水 (account_bank) 单据的审核/取消审核过程
 DROP PROCEDURE IF EXISTS up_cashfee_verify;
+DROP PROCEDURE IF EXISTS up_r_balance_invoice_two;
+DROP PROCEDURE IF EXISTS up_repo_blance_ly;
+DROP PROCEDURE IF EXISTS up_voucher_verify;
+DROP PROCEDURE IF EXISTS up_commseller_verify;
 DROP PROCEDURE IF EXISTS up_cashfee_rollback;
 DROP PROCEDURE IF EXISTS up_fee_item_rollback;
 DROP PROCEDURE IF EXISTS up_cashfee_pay_rollback;
@@ -289,5 +293,50 @@ BEGIN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '合同已有业务发生,不能取消审核!';
   END IF;
   UPDATE contract SET verifier = '', ver_date = NULL WHERE id = as_id;
+END //
+-- 结算与发票 (超市端): 期间内已审核结算单按供应商、门店合计结算、实付与发票金额; 门店列表以 # 分隔 (报表把逗号换成 #)
+CREATE PROCEDURE up_r_balance_invoice_two(IN as_corpid varchar(20), IN as_startdate date, IN as_enddate date, IN as_moreorgan varchar(2000))
+BEGIN
+  SELECT f.provider, (SELECT p.name FROM provider p WHERE p.code = f.provider LIMIT 1) AS provider_name, f.organ,
+    SUM(f.sum_bala) AS sum_bala, SUM(f.sum_pay) AS sum_pay, SUM(f.sum_invoice) AS sum_invoice
+  FROM balance_fath f
+  WHERE f.corpid = as_corpid AND IFNULL(f.verifier, '') <> '' AND f.busdate >= as_startdate AND f.busdate <= as_enddate
+    AND (REPLACE(IFNULL(as_moreorgan, ''), '#', '') = '' OR INSTR(as_moreorgan, CONCAT('#', f.organ, '#')) > 0)
+  GROUP BY f.provider, f.organ;
+END //
+-- 联营结算单报表: 期间内已审核的联营供应商结算单及其结算的票据
+CREATE PROCEDURE up_repo_blance_ly(IN as_startdate date, IN as_enddate date, IN as_organ varchar(20), IN as_id varchar(20), IN as_provider varchar(20), IN as_contractid varchar(32))
+BEGIN
+  SELECT f.id, f.organ, f.provider, p.name AS provider_name, f.contractid, f.busdate, c.voucher, c.bill_type, c.occur_sum, c.reced_sum, f.sum_fee, f.sum_pay
+  FROM balance_fath f INNER JOIN balance_chi c ON c.id = f.id INNER JOIN provider p ON p.code = f.provider AND p.jyfs = '联营'
+  WHERE f.bill_type = '厂商结算单' AND IFNULL(f.verifier, '') <> '' AND f.busdate >= IFNULL(as_startdate, '2000-01-01') AND f.busdate <= IFNULL(as_enddate, '2099-12-31')
+    AND f.organ LIKE CONCAT(IFNULL(as_organ, ''), '%') AND f.id LIKE CONCAT(IFNULL(as_id, ''), '%')
+    AND f.provider LIKE CONCAT(IFNULL(as_provider, ''), '%') AND f.contractid LIKE CONCAT(IFNULL(as_contractid, ''), '%')
+  ORDER BY f.id, c.voucher;
+END //
+-- 记帐凭证审核: 须有分录且借贷平衡
+CREATE PROCEDURE up_voucher_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM kd_voucher_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM kd_voucher_chi WHERE id = as_id AND md + mc <> 0) OR (SELECT SUM(md) - SUM(mc) FROM kd_voucher_chi WHERE id = as_id) <> 0 THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '凭证没有分录或借贷不平衡!';
+  END IF;
+  UPDATE kd_voucher_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+-- 营业员商品设置审核: 明细商品在门店的营业员 (manager, 没有时单头的) 与提成比例自单头期间起记入营业员商品
+CREATE PROCEDURE up_commseller_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM frame_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  IF EXISTS (SELECT 1 FROM frame_chi c INNER JOIN frame_fath f ON f.id = c.id WHERE c.id = as_id AND c.code <> '' AND c.manager = '' AND f.manager = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '请输入营业员!';
+  END IF;
+  INSERT INTO frame_dtl (organ, code, manager, rate, startdate, enddate)
+    SELECT IF(c.organ <> '', c.organ, IF(f.organ = '', f.organ_code, f.organ)), c.code, IF(c.manager <> '', c.manager, f.manager), IF(c.rate <> 0, c.rate, f.rate), IFNULL(f.startdate, CURDATE()), f.enddate
+    FROM frame_chi c INNER JOIN frame_fath f ON f.id = c.id WHERE c.id = as_id AND c.code <> '';
+  UPDATE frame_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 DELIMITER ;

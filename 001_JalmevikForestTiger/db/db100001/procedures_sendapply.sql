@@ -1,4 +1,4 @@
--- 要货处理: 要货申请单复核进待处理要货 (sendapply_info), 补齐待处理要货, 要货申请单按供应商转商品订货单
+-- 要货处理: 要货申请单复核进待处理要货 (sendapply_info), 补齐待处理要货, 要货申请单按供应商转商品订货单; 要货处理查询; 库存上下限、生鲜快速补货、验收入库管理、库存供应商调整单审核; 联营成本对帐单补齐明细
 DROP PROCEDURE IF EXISTS up_sendapply_treasurer;
 DROP PROCEDURE IF EXISTS up_set_sendapply_info;
 DROP PROCEDURE IF EXISTS up_sendapply_toorder;
@@ -61,5 +61,87 @@ BEGIN
   END IF;
   UPDATE sendapply_info SET state = 0 WHERE FIND_IN_SET(id, as_billid);
   SELECT ls_ids;
+END //
+DELIMITER ;
+-- 要货处理查询: 所选门店 (# 分隔) 近7天待处理要货 (已生成单据的除外), 未被别的处理锁定的行记本次处理号 (as_uuid); 订货处理时发货方为要货单的调出部门 (没有时为要货部门)
+DROP PROCEDURE IF EXISTS up_sendapply_process;
+DELIMITER //
+CREATE PROCEDURE up_sendapply_process(IN as_organ text, IN as_type varchar(20), IN as_operator varchar(20), IN as_option varchar(64), IN as_version varchar(20), IN as_uuid varchar(64))
+BEGIN
+  UPDATE sendapply_info SET searchkey = as_uuid WHERE FIND_IN_SET(organ, REPLACE(as_organ, '#', ',')) AND state = 1 AND busdate >= DATE_ADD(CURDATE(), INTERVAL -7 DAY) AND searchkey IN ('', as_uuid);
+  SELECT 1 AS ifchoosed, t.id, t.export, t.import, t.store_organ, t.provider, t.sortid, t.code, t.name, t.amount, t.stock_amou, t.stock_amou AS vali_amou,
+      IF(as_type = '订货处理', t.amount, 0) AS order_amou, IF(as_type = '配送处理', t.amount, 0) AS send_amou, t.amount AS cur_amou, t.depart, t.barcode, t.costprice, t.price, t.memprice, t.conversion
+  FROM (SELECT s.id, IF(IFNULL(f.export, '') <> '', f.export, s.depart) AS export, s.depart AS import, IFNULL(o.store_organ, '') AS store_organ, m.provider, m.sort AS sortid, s.code, m.name,
+      SUM(s.amount * s.state) AS amount, s.depart, IFNULL(m.main_barcode, '') AS barcode, m.costprice, m.price, m.memprice, m.conversion,
+      IFNULL((SELECT SUM(k.amount) FROM cur_stock k WHERE k.depart = IF(IFNULL(f.export, '') <> '', f.export, s.depart) AND k.code = s.code), 0) AS stock_amou
+    FROM sendapply_info s JOIN commodity m ON m.code = s.code LEFT JOIN billdata_fath f ON f.id = s.id LEFT JOIN sys_organ o ON o.code = s.organ
+    WHERE s.searchkey = as_uuid AND s.state = 1 AND NOT EXISTS (SELECT 1 FROM billdata_acc a WHERE a.id = s.id AND a.code = s.code) GROUP BY s.id, s.depart, s.code HAVING SUM(s.amount * s.state) > 0) t
+  ORDER BY t.export, t.import, t.code;
+END //
+DELIMITER ;
+-- 库存上下限设置单 (bill_049)、常备库存设置单 (bill_070) 审核: 明细的新下限 price_new、新上限 memp_new (常备: state 是/否) 写入单头所列门店 (moreitem) 该商品的销售数据行
+DROP PROCEDURE IF EXISTS up_stock_set_verify;
+DELIMITER //
+CREATE PROCEDURE up_stock_set_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  UPDATE sell_data s JOIN adjust_chi c ON c.code = s.code JOIN adjust_fath f ON f.id = c.id
+    SET s.min_stock = c.price_new, s.max_stock = c.memp_new, s.mast_stock = CASE c.state WHEN '是' THEN 1 WHEN '否' THEN 0 ELSE s.mast_stock END
+    WHERE f.id = as_id AND CONCAT(',', f.moreitem, ',') LIKE CONCAT('%,', s.organ, ',%');
+  UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+DELIMITER ;
+-- 生鲜快速补货商品单 (bill_178, 变价单) 审核: 明细的新售价、新会员价、新进价 (大于0的) 写入商品资料
+DROP PROCEDURE IF EXISTS up_commodity_kjbh_verify;
+DELIMITER //
+CREATE PROCEDURE up_commodity_kjbh_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  UPDATE commodity INNER JOIN adjust_chi c ON c.code = commodity.code
+    SET commodity.price = IF(c.price_new > 0, c.price_new, commodity.price), commodity.memprice = IF(c.memp_new > 0, c.memp_new, commodity.memprice),
+      commodity.costprice = IF(c.cost_new > 0, c.cost_new, commodity.costprice)
+    WHERE c.id = as_id;
+  UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+DELIMITER ;
+-- 商品验收入库管理单 (bill_064) 审核: 入库部门加库存, 记进货流水
+DROP PROCEDURE IF EXISTS up_datachange_verify;
+DELIMITER //
+CREATE PROCEDURE up_datachange_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), 1, '进货');
+  UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+DELIMITER ;
+-- 库存供应商调整单 (bill_117) 审核: 部门 (export, 没有时 import) 中明细商品的库存改记单头供应商与合同
+DROP PROCEDURE IF EXISTS up_bill_stock_adjustprov;
+DELIMITER //
+CREATE PROCEDURE up_bill_stock_adjustprov(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '' AND IFNULL(provider, '') <> '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在、已审核或没有供应商!';
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM billdata_chi WHERE id = as_id) THEN SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有商品!'; END IF;
+  UPDATE cur_stock k JOIN billdata_fath f ON f.id = as_id AND k.depart = IF(IFNULL(f.export, '') <> '', f.export, f.import)
+    SET k.provider = f.provider, k.contractid = IFNULL(f.contractid, '')
+    WHERE k.code IN (SELECT code FROM billdata_chi WHERE id = as_id);
+  UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+DELIMITER ;
+-- 联营成本对帐单生成后补齐明细: 单据 (as_id, 为空时全部未审核的) 明细的部门取单头, 售价、售价金额由销售金额得出
+DROP PROCEDURE IF EXISTS up_set_billinfo;
+DELIMITER //
+CREATE PROCEDURE up_set_billinfo(IN as_id varchar(20))
+BEGIN
+  UPDATE shopsell_chi c JOIN shopsell_fath f ON f.id = c.id
+    SET c.depart = IF(c.depart = '', f.depart, c.depart), c.sum_price = c.sum_source, c.price = IF(c.amount <> 0, ROUND(c.sum_source / c.amount, 2), c.price)
+    WHERE f.bill_type = '联营成本对帐单' AND IFNULL(f.verifier, '') = '' AND (as_id IS NULL OR f.id = as_id);
 END //
 DELIMITER ;

@@ -556,3 +556,19 @@ BEGIN
   UPDATE adjust_fath SET verifier = IF(IFNULL(verifier, '') = '', as_operator, verifier), ver_date = IFNULL(ver_date, NOW()) WHERE id = as_id;
 END //
 DELIMITER ;
+DROP PROCEDURE IF EXISTS up_repo_stock_high;
+DELIMITER //
+-- 高库存: 门店各商品的现库存 (部门、供应商、类别、商品按前缀或 % 过滤) 超过分店商品的库存上限 (sell_data.max_stock > 0) 的; 按金额或数量从高到低, ai_top > 0 时只取前 ai_top 个
+CREATE PROCEDURE up_repo_stock_high(IN as_corpid varchar(20), IN as_organ varchar(20), IN as_depart varchar(20), IN as_provider varchar(20), IN as_sort varchar(20), IN as_code varchar(20),
+  IN as_item1 varchar(20), IN as_item2 varchar(20), IN as_item3 varchar(20), IN as_where varchar(255), IN as_operator varchar(20), IN as_order varchar(8), IN ai_top int,
+  IN ad_date1 date, IN ad_date2 date, IN ad_date3 date, IN ad_date4 date)
+BEGIN
+  DECLARE li_top int DEFAULT IF(ai_top > 0, ai_top, 2147483647);
+  SELECT c.code, c.name, c.spec, c.unit, SUM(k.amount) AS amount, SUM(k.sum_cost) AS sum_cost, ROUND(SUM(k.amount) * c.price, 2) AS sum_price, m.max_stock
+  FROM cur_stock k INNER JOIN commodity c ON c.code = k.code
+    INNER JOIN (SELECT code, MAX(max_stock) AS max_stock FROM sell_data WHERE organ = as_organ AND max_stock > 0 GROUP BY code) m ON m.code = k.code
+  WHERE k.organ = as_organ AND k.depart LIKE CONCAT(as_depart, '%') AND c.provider LIKE CONCAT(as_provider, '%') AND c.sort LIKE CONCAT(as_sort, '%') AND c.code LIKE CONCAT(as_code, '%')
+  GROUP BY c.code, m.max_stock HAVING SUM(k.amount) > m.max_stock
+  ORDER BY IF(as_order = '金额', SUM(k.sum_cost), SUM(k.amount)) DESC LIMIT li_top;
+END //
+DELIMITER ;

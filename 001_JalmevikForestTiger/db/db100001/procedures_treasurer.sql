@@ -62,6 +62,7 @@ DROP PROCEDURE IF EXISTS up_vippre_treasurer;
 DROP PROCEDURE IF EXISTS up_zjcx_treasurer;
 DROP PROCEDURE IF EXISTS up_sortfq_treasurer;
 DROP PROCEDURE IF EXISTS up_work_treasurer;
+DROP PROCEDURE IF EXISTS up_voucher_set_treasurer;
 DELIMITER //
 -- 记帐: 已审核、未记帐的单据单头记复核人与复核时间
 CREATE PROCEDURE up_billdata_treasurer(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
@@ -232,4 +233,5 @@ CREATE PROCEDURE up_vippre_treasurer(IN as_corpid varchar(20), IN as_id varchar(
 CREATE PROCEDURE up_zjcx_treasurer(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20)) BEGIN CALL up_bill_treasurer('adjust_fath', as_id, as_operator); END //
 CREATE PROCEDURE up_sortfq_treasurer(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20)) BEGIN CALL up_bill_treasurer('salefq_fath', as_id, as_operator); END //
 CREATE PROCEDURE up_work_treasurer(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20)) BEGIN CALL up_bill_treasurer('work_fath', as_id, as_operator); END //
+CREATE PROCEDURE up_voucher_set_treasurer(IN as_corpid varchar(20), IN as_id varchar(40), IN as_operator varchar(20)) BEGIN CALL up_bill_treasurer('kd_voucher_set_fath', as_id, as_operator); END //
 DELIMITER ;

@@ -11,3 +11,5 @@ CREATE TABLE specicost_info (
 ) DEFAULT CHARSET=utf8mb4;
 -- 柜组特供价 (报表按柜组取特供价)
 ALTER TABLE specicost_info ADD COLUMN IF NOT EXISTS depart varchar(20) NOT NULL DEFAULT '';
+-- 特供价通知单的行键与单号 (报表终止、延期按 kd 改结束日期)
+ALTER TABLE specicost_info ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS billid varchar(20) NOT NULL DEFAULT '';

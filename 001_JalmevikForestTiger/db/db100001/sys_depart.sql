@@ -12,3 +12,5 @@ CREATE TABLE sys_depart (
 INSERT INTO sys_depart (corpid, code, name, organ_code, organ, nature) VALUES ('100001', '000101', '食品部', '0001', '0001', 'S2');
 -- 参与考点的部门 (是/否)
 ALTER TABLE sys_depart ADD COLUMN IF NOT EXISTS grade varchar(8) NOT NULL DEFAULT '';
+-- 门店 (部门所属门店, 同 organ_code)
+ALTER TABLE sys_depart ADD COLUMN IF NOT EXISTS branch_id varchar(20) AS (organ_code) VIRTUAL;

@@ -100,7 +100,6 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_14', 'APP_1401', 'APP_140111', '供应商显示隐藏设置单', 'WINDOW', 'w_bill_provider_sh', 3, 11),
   ('100001', 'maxmis', 'APP_14', 'APP_1401', 'APP_140112', '供应商结算方式调整单', 'WINDOW', 'w_bill_adjustacctype', 3, 12),
   ('100001', 'maxmis', 'APP_14', 'APP_1401', 'APP_140113', '供应商证照图片', 'WINDOW', 'w_bill_provider_picture', 3, 13),
-  ('100001', 'maxmis', 'APP_14', 'APP_1401', 'APP_140114', '供应商费用登记单', 'WINDOW', 'w_bill_provider_fee', 3, 14),
   ('100001', 'maxmis', 'APP_14', 'APP_1401', 'APP_140115', '供应商费用单', 'WINDOW', 'w_bill_fee_prov', 3, 15),
   ('100001', 'maxmis', 'APP_14', 'APP_1401', 'APP_140116', '供应商费用单(二)', 'WINDOW', 'w_bill_fee_prov1', 3, 16),
   ('100001', 'maxmis', 'APP_14', 'APP_1401', 'APP_140117', '多门店费用单', 'WINDOW', 'w_bill_fee_moreorgan', 3, 17),
@@ -381,7 +380,6 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_19', 'APP_1902', 'APP_190208', '陈列商品单', 'WINDOW', 'w_bill_framecomm', 3, 8),
   ('100001', 'maxmis', 'APP_19', 'APP_1902', 'APP_190209', '营业员商品单', 'WINDOW', 'w_bill_comm_seller', 3, 9),
   ('100001', 'maxmis', 'APP_19', 'APP_1902', 'APP_190210', '考勤单', 'WINDOW', 'w_bill_work', 3, 10),
-  ('100001', 'maxmis', 'APP_19', 'APP_1902', 'APP_190211', '系统参数', 'WINDOW', 'w_system_config', 3, 11),
   ('100001', 'maxmis', 'APP_19', 'APP_1902', 'APP_190212', '数据参数', 'WINDOW', 'w_maxmis_config', 3, 12),
   ('100001', 'maxmis', 'APP_19', 'APP_1902', 'APP_190213', '备份日志', 'WINDOW', 'w_backup_log', 3, 13),
   ('100001', 'maxmis', 'APP_19', 'APP_1902', 'APP_190214', '程序升级', 'WINDOW', 'w_update', 3, 14),
@@ -504,7 +502,6 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180105', '厂商结算单记帐', 'WINDOW', 'w_bill_balance_treasurer_prov', 3, 5),
   ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180106', '联营成本对帐单', 'WINDOW', 'w_bill_shopsell', 3, 6),
   ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180107', '厂商付款确认登记单', 'WINDOW', 'w_bill_bankpay', 3, 7),
-  ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180108', '付款导入', 'WINDOW', 'w_commodity_import', 3, 8),
   ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180109', '帐户变更单', 'WINDOW', 'w_bill_bank', 3, 9),
   ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180110', '收入登记单', 'WINDOW', 'w_bill_income', 3, 10),
   ('100001', 'maxmis', 'APP_18', 'APP_1801', 'APP_180111', '营业外支出登记单', 'WINDOW', 'w_bill_outbusi_out', 3, 11),
@@ -583,3 +580,8 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021586', '门店库存查询', 'WINDOW', 'w_shop_report_stock', 3, 86),
   ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021587', '门店商品查询', 'WINDOW', 'w_shop_repo_commodity_grid', 3, 87),
   ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_021588', '商品在线库存', 'WINDOW', 'w_shop_commodity_online', 3, 88);
+-- sys_app: 程序写自定义报表菜单 (w_report_item) 与读其查询窗口 (w_basic_crepo) 所用的菜单表名
+CREATE OR REPLACE VIEW sys_app AS SELECT * FROM sys_module;
+INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
+  ('100001', 'maxmis', 'APP_04', '', 'APP_04', '自定义报表', 'APP', '', 1, 4),
+  ('100001', 'maxmis', 'APP_04', 'APP_0404', 'APP_0404', '自定义报表', 'FRAME', '', 2, 1);

@@ -12,3 +12,4 @@ CREATE TABLE sys_organ (
   PRIMARY KEY (code)
 ) DEFAULT CHARSET=utf8mb4;
 INSERT INTO sys_organ (corpid, code, name, branch_id, nature) VALUES ('100001', '0001', '总店', '0001', '1');
+ALTER TABLE sys_organ ADD COLUMN IF NOT EXISTS store_organ varchar(20) NOT NULL DEFAULT '';

@@ -267,11 +267,11 @@ namespace Jalmevik
                     return Exec(as_db, ls_sql);
             }
         }
-        // The server's own dialect: execute name 'a','b' is call name('a','b').
+        // The server's own dialect: execute name 'a','b' is call name('a','b'); a parameter the client left as @as_x=:x (no condition given) is null.
         static string Call(string as_sql)
         {
             System.Text.RegularExpressions.Match lm_exec = System.Text.RegularExpressions.Regex.Match(as_sql, @"^\s*exec(ute)?\s+(\w+)\s*(.*?)\s*;?\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
-            return lm_exec.Success ? "call " + lm_exec.Groups[2].Value + "(" + lm_exec.Groups[3].Value + ")" : as_sql;
+            return lm_exec.Success ? "call " + lm_exec.Groups[2].Value + "(" + System.Text.RegularExpressions.Regex.Replace(lm_exec.Groups[3].Value, @"@\w+\s*=\s*:\w+", "null,").TrimEnd(',') + ")" : as_sql;
         }
         // The next number of a bill code from the counter table unpointx.sys_billid: title + yymmdd + 4 digits, or title + digits to the length asked.
         string NextBillid(xdic a)

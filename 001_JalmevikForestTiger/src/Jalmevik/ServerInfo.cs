@@ -16,6 +16,7 @@ namespace Jalmevik
         public static string MallHost => Setting("MallHost", Server);
         public static string ServiceHost => Setting("ServiceHost", Vendor);
         public static string SmsHost => Setting("SmsHost", Vendor);
+        public static string IotHost => Setting("IotHost", Vendor);
 
         // Unset hosts are the stand-ins here: the vendor API on 7300, the application server on 7295 (update and help files on 7299).
         const string Vendor = "http://127.0.0.1:7300", Server = "http://127.0.0.1:7295";

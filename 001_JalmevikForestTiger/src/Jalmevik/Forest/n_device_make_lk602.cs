@@ -49,19 +49,17 @@ namespace Jalmevik.Forest
             {
                 ls_ReadStr = sb.ToString();
                 li_pos = ls_ReadStr.IndexOf(";");
-                // Text up to and including the first ";" is dropped only when ";" is not the first
-                // character.
-                if (li_pos > 0)
+                // Text up to and including the first ";" is dropped.
+                if (li_pos >= 0)
                 {
                     ls_ReadStr = ls_ReadStr.Substring(li_pos + 1);
                 }
 
                 li_pos = ls_ReadStr.IndexOf("?");
-                // Cuts at one character before "?", so the character just before the terminator is
-                // dropped too; for "12345?" this leaves "1234".
-                if (li_pos > 1)
+                // Cuts at "?"; for "12345?" this leaves "12345".
+                if (li_pos > 0)
                 {
-                    ls_ReadStr = ls_ReadStr.Substring(0, li_pos - 1);
+                    ls_ReadStr = ls_ReadStr.Substring(0, li_pos);
                 }
 
                 as_data = ls_ReadStr;

@@ -147,19 +147,18 @@ namespace Jalmevik.Forest
             if (rc == 0)
             {
                 card_id = b2.ToString();
-                // When ';' is found after index 0, it and everything before it are dropped.
+                // When ';' is found, it and everything before it are dropped.
                 pos = card_id.IndexOf(";");
-                if (pos > 0)
+                if (pos >= 0)
                 {
                     card_id = card_id.Substring(pos + 1);
                 }
 
-                // When '?' sits at index 2 or later, the text is cut so that both the '?' and the
-                // character before it go. For example, "12345?" has '?' at 5 and becomes "1234".
+                // The text is cut at '?'. For example, "12345?" becomes "12345".
                 pos = card_id.IndexOf("?");
-                if (pos > 1)
+                if (pos > 0)
                 {
-                    card_id = card_id.Substring(0, pos - 1);
+                    card_id = card_id.Substring(0, pos);
                 }
 
                 as_data = card_id;

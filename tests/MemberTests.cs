@@ -1,0 +1,185 @@
+// Member and promotion settings behind the licence check: bills put in by the test and approved in their windows (points rules, rebate and pick-up goods), and the DM and token lists showing the test's rows.
+using System;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+using static Tests.ProgramSetup;
+
+namespace Tests
+{
+    /// <summary>What Program sets up before the expiry check, the super user signed in, department TMBD of store 0001, commodity TMB01 and card type TMBV.</summary>
+    public class MemberFixture : IDisposable
+    {
+        public const string Clean = @"delete from adjust_chi where id like 'TMB%'; delete from adjust_fath where id like 'TMB%'; delete from pop_info where id like 'TMB%'; delete from salefq_info where billid like 'TMB%'; delete from salefq_chi where id like 'TMB%'; delete from salefq_fath where id like 'TMB%'; delete from vip_integral_sort where billid like 'TMB%';
+            delete from account where billid like 'TMB%'; delete from sell_chi where id like 'TMB%'; delete from sell_fath where id like 'TMB%'; delete from sell_data where depart like 'TMB%'; delete from sys_token where type='TMBX'; delete from campus_list where card_face like 'TMB%'; delete from vip_integral_set where sort like 'TMB%'; delete from commodity where code like 'TMB%'; delete from sys_depart where code like 'TMB%'; delete from vip_type where type like 'TMB%';";
+
+        public MemberFixture()
+        {
+            SignIn();
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TMBD','会员测试部','0001','0001','S2');
+                insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TMB01','会员测试牛奶','6900000096011','单品','TMBP',10,9,6,'正常');
+                insert into vip_type(type,name) values('TMBV','会员测试金卡');"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+    }
+
+    [Collection("Program")]
+    public class MemberTests : IClassFixture<MemberFixture>
+    {
+        const string Head = "insert into adjust_fath(id,corpid,organ_code,bill_type,provider,type,moreitem,startdate,enddate,operator) values('{0}','100001','0001','{1}','{2}','{3}','',curdate(),date_add(curdate(),interval 7 day),'admin');";
+
+        [Fact]
+        public void DoublePointsOfACardTypeGoToThePointsRulesAndNeedAMultiple()
+        {
+            w_bill_integral_set w = Open<w_bill_integral_set>("APP_170181", "TMBJB01", string.Format(Head, "TMBJB01", "会员卡加倍积分单", "卡类", "") + "insert into adjust_chi(id,code,integral) values('TMBJB01','TMBV',0);");
+            Assert.False(w.ue_verify());
+            Assert.True(Program.zg.ExecuteSQLTransaction("update adjust_chi set integral=2 where id='TMBJB01'"));
+            Assert.True(w.ue_query(new g.xdic("id", "TMBJB01"), null, true));
+            Assert.True(w.ue_verify());
+            Assert.Equal("2.00", Get("select integral from vip_integral_sort where type='TMBV' and sort='' and billid='TMBJB01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void DoublePointsOfAnItemGoToThePointsRulesOfTheCardType()
+        {
+            w_bill_integral_infoxx w = Open<w_bill_integral_infoxx>("APP_170183", "TMBBJ01", string.Format(Head, "TMBBJ01", "商品加倍积分单", "商品", "TMBV") + "insert into adjust_chi(id,code,integral) values('TMBBJ01','TMB01',3);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("3.00", Get("select integral from vip_integral_sort where type='TMBV' and sort='TMB01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void MemberSpecialPriceGoesToThePromotionGoods()
+        {
+            w_bill_hycx w = Open<w_bill_hycx>("APP_170101", "TMBHT01", string.Format(Head, "TMBHT01", "商品会员特价", "", "TMBV") + "insert into adjust_chi(id,code,price_old,price_new) values('TMBHT01','TMB01',10,8);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("8.00 商品会员特价", Get("select concat(price,' ',bill_type) from pop_info where id='TMBHT01' and code='TMB01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void CardClassDiscountShowsInTheMemberDiscountList()
+        {
+            w_bill_vipagio b = Open<w_bill_vipagio>("APP_170104", "TMBKL01", string.Format(Head, "TMBKL01", "会员卡类折扣促销", "", "TMBV") + "insert into adjust_chi(id,code,price_old,price_new) values('TMBKL01','TMB01',10,9);");
+            Assert.True(b.ue_verify());
+            b.Close();
+            w_repo_vipagio w = Open<w_repo_vipagio>("APP_170112");
+            Assert.True(QueryInDialog(w, new g.xdic()));
+            Assert.True(w.dw_main.FindRow("billid='TMBKL01'", 1, w.dw_main.RowCount) > 0);
+            w.Close();
+        }
+
+        [Fact]
+        public void CouponIssuingGoodsAreInForceForTheDepartmentOnceApproved()
+        {
+            w_bill_sortfq w = Open<w_bill_sortfq>("APP_160261", "TMBCQ01", @"insert into salefq_fath(id,bill_type,type,organ_code,depart,startdate,enddate) values('TMBCQ01','商品促销送券设置','送券','0001','TMBD',curdate(),date_add(curdate(),interval 7 day));
+                insert into salefq_chi(id,code,price) values('TMBCQ01','TMB01',50);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("TMBD 50.00", Get("select concat(depart,' ',price) from salefq_info where billid='TMBCQ01' and code='TMB01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void RebatePaymentDiscountGoesToThePromotionGoodsOfTheStore()
+        {
+            w_bill_vippre w = Open<w_bill_vippre>("APP_170106", "TMBFZ01", string.Format(Head, "TMBFZ01", "会员返利支付设置", "商品", "TMBV") + "insert into adjust_chi(id,code,agio) values('TMBFZ01','TMB01',80);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("会员返利支付设置 80.00", Get("select concat(bill_type,' ',agio) from pop_info where id='TMBFZ01' and depart='TMBD' and code='TMB01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void PickUpGoodsGoToThePromotionGoodsOfTheStore()
+        {
+            w_bill_thk w = Open<w_bill_thk>("APP_170108", "TMBTH01", string.Format(Head, "TMBTH01", "会员提货设置", "", "") + "insert into adjust_chi(id,code,amount) values('TMBTH01','TMB01',3);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("会员提货设置", Get("select bill_type from pop_info where id='TMBTH01' and depart='TMBD' and code='TMB01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void DmReportShowsTheSalesOfTheDmGoods()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(string.Format(Head, "TMBDM01", "商品DM登记单", "", "") + @"insert into adjust_chi(id,code,name,price_old,price_new) values('TMBDM01','TMB01','会员测试牛奶',10,8);
+                insert into account(corpid,busdate,organ,depart,resume,billid,code,amount,sum_price) values('100001',curdate(),'0001','TMBD','销售','TMBXS01','TMB01',3,24);"));
+            w_repo_dminfo w = Open<w_repo_dminfo>("APP_160227");
+            Assert.True(QueryInDialog(w, new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today)));
+            int li_row = w.dw_main.FindRow("billid='TMBDM01'", 1, w.dw_main.RowCount);
+            Assert.True(li_row > 0);
+            Assert.Equal(24m, w.dw_main.GetItemDecimal(li_row, "sum_price"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ApprovedRedemptionIsSoldAndListedInTheRedemptionReport()
+        {
+            w_bill_jfdh b = Open<w_bill_jfdh>("APP_170191", "TMBDH03", @"insert into sell_fath(id,bill_type,organ,export,busdate,vipno) values('TMBDH03','商品积分兑换登记单','0001','TMBD',curdate(),'TMBCARD');
+                insert into sell_chi(id,code,amount,integral) values('TMBDH03','TMB01',1,100);");
+            Assert.True(b.ue_verify());
+            Assert.Equal("1.000", Get("select amount from sell_data where depart='TMBD' and code='TMB01'"));
+            b.Close();
+            w_repo_jfdh w = Open<w_repo_jfdh>("APP_170115");
+            Assert.True(QueryInDialog(w, new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today)));
+            Assert.True(w.dw_main.FindRow("id='TMBDH03'", 1, w.dw_main.RowCount) > 0);
+            Program.zg.ExecuteSQLTransaction("delete from sell_chi where id='TMBDH03'; delete from sell_fath where id='TMBDH03';");
+            w.Close();
+        }
+
+        [Fact]
+        public void PointsRedemptionReportSumsTheApprovedRedemptionsOfTheStore()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sell_fath(id,bill_type,organ,busdate,verifier) values('TMBDH01','积分兑换','0001',curdate(),'admin'),('TMBDH02','积分兑换','0001',curdate(),'');
+                insert into sell_chi(id,code,amount,integral) values('TMBDH01','TMB01',2,300),('TMBDH02','TMB01',1,150);"));
+            w_repo_jfbg_qgl w = Open<w_repo_jfbg_qgl>("APP_170116");
+            Assert.True(QueryInDialog(w, new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "code", "TMB01")));
+            Assert.Equal(1, w.dw_main.RowCount);
+            Assert.Equal(300m, w.dw_main.GetItemDecimal(1, "integral"));
+            w.Close();
+        }
+
+        [Fact]
+        public void PointsRuleOfAStoreCategoryIsSavedAndReadBack()
+        {
+            w_vip_integral_set w = Open<w_vip_integral_set>("APP_170161");
+            int li_row = w.dw_report.InsertRow(0);
+            w.dw_report.SetItem(li_row, "organ", "0001");
+            w.dw_report.SetItem(li_row, "sort", "TMBS");
+            w.dw_report.SetItem(li_row, "integral_line", 10m);
+            w.dw_report.SetItem(li_row, "integral", 2m);
+            Assert.True(w.ue_save());
+            Assert.Equal("10.00 2.00", Get("select concat(integral_line,' ',integral) from vip_integral_set where organ='0001' and sort='TMBS'"));
+            w.Close();
+            w = Open<w_vip_integral_set>("APP_170161");
+            li_row = w.dw_report.FindRow("sort='TMBS'", 1, w.dw_report.RowCount);
+            Assert.True(li_row > 0);
+            Assert.Equal(10m, w.dw_report.GetItemDecimal(li_row, "integral_line"));
+            w.Close();
+        }
+
+        [Fact]
+        public void CampusCardHoldersAreSavedAndThoseNoLongerListedAreDisabled()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into campus_list(corpid,card_face,name) values('100001','TMBC02','会员测试旧生')"));
+            campus_list w = Open<campus_list>("APP_170111");
+            w.dw_report.Reset();
+            int li_row = w.dw_report.InsertRow(0);
+            w.dw_report.SetItem(li_row, "card_face", "TMBC01");
+            w.dw_report.SetItem(li_row, "name", "会员测试学生");
+            Assert.True(w.ue_save());
+            Assert.Equal("正常 禁用", Get("select group_concat(state order by card_face separator ' ') from campus_list where card_face like 'TMBC%'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void TokenListShowsTheTokensOfTheStore()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sys_token(corpid,organ,type,parm) values('100001','0001','TMBX','')"));
+            w_sys_token_set w = Open<w_sys_token_set>("APP_170202");
+            Assert.True(QueryInDialog(w, new g.xdic("organ", "0001")));
+            Assert.True(w.dw_main.FindRow("type='TMBX'", 1, w.dw_main.RowCount) > 0);
+            w.Close();
+        }
+    }
+}
