@@ -295,5 +295,124 @@ namespace Tests
             Assert.Equal(50m, w.dw_report.GetItemDecimal(1, "sum_alipay"));
             Program.zg.ExecuteSQLTransaction("delete from account_vip where cardid like 'T96%';");
         }
+
+        [Fact]
+        public void PermissionBillPutsTheNewPriceRightIntoTheStoresCommodityAndIsReopened()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from sell_data where depart='T97D'; insert into sell_data(organ,depart,busdate,code,modiprice) values('0001','T97D',curdate(),'T9101','0');");
+            w_bill_permission w = Open<w_bill_permission>("APP_130127");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_1, 1, "type", "调价权限");
+            Type(w.dw_2, 1, "code", "T9101");
+            Type(w.dw_2, 1, "item_target", "1");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("1", Get("select modiprice from sell_data where depart='T97D' and code='T9101'"));
+            Assert.Equal("1", Reopened<w_bill_permission>("APP_130127", ls_id).dw_2.GetItemString(1, "item_target"));
+            Program.zg.ExecuteSQLTransaction("delete from sell_data where depart='T97D'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
+        public void EshopPriceBillGivesTheShopItsPriceAndIsReopened()
+        {
+            w_bill_eshopcomm w = Open<w_bill_eshopcomm>("APP_130133");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_2, 1, "code", "T9101");
+            w.dw_2.SetItem(1, "price_new", 2.5m);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("2.50", Get("select price from salefq_info where billid='" + ls_id + "' and code='T9101' and bill_type='网上商城商品设置'"));
+            Assert.Equal(2.5m, Reopened<w_bill_eshopcomm>("APP_130133", ls_id).dw_2.GetItemDecimal(1, "price_new"));
+            Program.zg.ExecuteSQLTransaction("delete from salefq_info where billid='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
+        public void IngredientBillGivesTheCommodityItsIngredientsAndIsReopened()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from commodity_acc where code='T9101'; delete from code_list where class='CA' and code='T91'; insert into code_list(class,code,name,state) values('CA','T91','T配料','正常');");
+            w_bill_commodity_acc w = Open<w_bill_commodity_acc>("APP_130123");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_1, 1, "provider", "T9101");
+            int row = w.dw_2.FindRow("code='T91'", 1, w.dw_2.RowCount);
+            Type(w.dw_2, row, "item_target", "水,盐");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("T配料:水,盐:正常", Get("select concat(item,':',message,':',state) from commodity_acc where code='T9101' and no='T91' and bill_type='商品资料配料表'"));
+            Assert.Equal("水,盐", Reopened<w_bill_commodity_acc>("APP_130123", ls_id).dw_2.GetItemString(1, "item_target"));
+            Program.zg.ExecuteSQLTransaction("delete from commodity_acc where code='T9101'; delete from code_list where class='CA' and code='T91'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
+        public void SoftwareSaleChargesTheClientAndItsPaymentIsCredited()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from account_client where client='T97C';");
+            w_bill_softsale w = Open<w_bill_softsale>("APP_130209");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            w.dw_1.SetItem(1, "client", "T97C");
+            Type(w.dw_2, 1, "code", "T9101");
+            Type(w.dw_2, 1, "amount", "2");
+            Type(w.dw_2, 1, "price", "300");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("600.00", Get("select occur_sum from account_client where voucher='" + ls_id + "' and client='T97C'"));
+            Assert.Equal(300m, Reopened<w_bill_softsale>("APP_130209", ls_id).dw_2.GetItemDecimal(1, "price"));
+
+            w_bill_software_fee f = Open<w_bill_software_fee>("APP_130210");
+            Assert.True(f.ue_addtive());
+            string ls_fee = f.is_billid;
+            Type(f.dw_2, 1, "provider", "T97C");
+            Type(f.dw_2, 1, "money", "600");
+            Assert.True(f.ue_save());
+            Assert.True(f.ue_verify());
+            Assert.Equal("600.00", Get("select sum_paid from account_client where voucher='" + ls_fee + "' and client='T97C'"));
+            Assert.Equal(600m, Reopened<w_bill_software_fee>("APP_130210", ls_fee).dw_2.GetItemDecimal(1, "money"));
+            Program.zg.ExecuteSQLTransaction("delete from account_client where client='T97C'; delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "'; delete from fee_chi where id='" + ls_fee + "'; delete from fee_fath where id='" + ls_fee + "';");
+        }
+
+        [Fact]
+        public void ClientAcceptanceIsTurnedIntoAWholesaleSaleAndReopened()
+        {
+            w_bill_clientaccept w = Open<w_bill_clientaccept>("APP_130205");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            w.dw_1.SetItem(1, "provider", "T97C01");
+            w.dw_1.SetItem(1, "client", "T97C");
+            Type(w.dw_2, 1, "code", "T9101");
+            Type(w.dw_2, 1, "amount", "4");
+            Type(w.dw_2, 1, "price", "2.5");
+            Assert.True(w.ue_save());
+            Assert.False(w.ue_verify());
+            WithDialog<w_bill_proc_choose>(d => d.DialogResult = DialogResult.OK, () => w.RightMenuClicked(new Button { Tag = "转销售单" }, EventArgs.Empty));
+            string ls_sale = Get("select id from sell_fath where remark='验收单:" + ls_id + "'");
+            Assert.Equal("T97C:4.000:10.00", Get("select concat(f.client,':',c.amount,':',c.sum_sell) from sell_fath f join sell_chi c on c.id=f.id where f.id='" + ls_sale + "' and c.code='T9101'"));
+            Assert.Equal(4m, Reopened<w_bill_clientaccept>("APP_130205", ls_id).dw_2.GetItemDecimal(1, "amount"));
+            Program.zg.ExecuteSQLTransaction("delete from sell_chi where id='" + ls_sale + "'; delete from sell_fath where id='" + ls_sale + "'; delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
+        public void SerialNumberSaleTakesOneUnitPerSerialOutChargesTheClientAndIsReopened()
+        {
+            const string clean = "delete from cur_stock where depart='T97D'; delete from account where depart='T97D'; delete from account_client where client='T97C'; delete from sys_depart where code='T97D';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T97D','测试部门','0001','0001','S2');");
+            w_bill_sale w = Open<w_bill_sale>("APP_130207");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            w.dw_1.SetItem(1, "provider", "T97C01");
+            w.dw_1.SetItem(1, "client", "T97C");
+            w.dw_1.SetItem(1, "export", "T97D");
+            Type(w.dw_2, 1, "code", "T9101");
+            Type(w.dw_2, 1, "barcode", "SN91010001");
+            Assert.Equal("1|0", w.dw_2.GetItemDecimal(1, "amount").ToString("0") + "|" + w.dw_2.Describe("amount.tabsequence"));
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("-1.000", Get("select sum(amount) from cur_stock where depart='T97D' and code='T9101'"));
+            Assert.Equal("2.00", Get("select occur_sum from account_client where voucher='" + ls_id + "' and client='T97C'"));
+            Assert.Equal("SN91010001", Reopened<w_bill_sale>("APP_130207", ls_id).dw_2.GetItemString(1, "barcode"));
+            Program.zg.ExecuteSQLTransaction(clean + "delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "';");
+        }
     }
 }

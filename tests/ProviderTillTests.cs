@@ -1,4 +1,4 @@
-// Supplier fee, price, rebate, special-supply, label-print and fresh slot-price bills, the licence, special-price and store-supplier goods reports, the cashier hand-in bill, the till payments report and the scale PLU list, behind the licence check.
+// Supplier fee (one supplier, many suppliers, many stores), shelf fee, supplier picture, price, rebate, special-supply, label-print and fresh slot-price bills, the licence, special-price and store-supplier goods reports, the cashier hand-in bill, the till payments report and the scale PLU list, behind the licence check.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,9 +14,9 @@ namespace Tests
     /// <summary>What Program sets up before the expiry check, the super user signed in, supplier T96P1 with a contract, licences and a fee item, goods T9601 and T9602 (on the scale), and the payments of cashier T96R.</summary>
     public class ProviderTillFixture : IDisposable
     {
-        const string Clean = @"delete from provider where code='T96P1'; delete from commodity where code='T9601'; delete from contract where id='T96HT1'; delete from provider_license where kd like 'T96%';
+        const string Clean = @"delete from provider where code='T96P1'; delete from commodity where code='T9601'; delete from contract where id='T96HT1'; delete from provider_license where kd like 'T96%'; delete from provider_pics where provider='T96P1';
             delete from code_list where class='55' and code='T96F'; delete from personnel where code='T96R'; delete from receiver where code='T96R'; delete from sell_waste_all where posid='T96';
-            delete from account_fee where provider='T96P1'; delete from fee_chi where id in (select id from fee_fath where provider='T96P1'); delete from fee_fath where provider='T96P1';
+            delete from account_fee where provider='T96P1'; delete from fee_fath where id in (select id from fee_chi where provider='T96P1'); delete from fee_chi where provider='T96P1' or id in (select id from fee_fath where provider='T96P1'); delete from fee_fath where provider='T96P1';
             delete from adjust_chi where id in (select id from adjust_fath where provider='T96P1'); delete from adjust_acc where id in (select id from adjust_fath where provider='T96P1'); delete from pop_info where code like 'T96%'; delete from specicost_info where code like 'T96%'; delete from sell_data where code like 'T96%'; delete from adjust_fath where provider='T96P1'; delete from provider_price where provider='T96P1';
             delete from casherror_chi where id in (select id from casherror_fath where receiver='T96R'); delete from casherror_fath where receiver='T96R'; delete from sh_tld where code like 'T96%'; delete from commodity where code='T9602';";
 
@@ -221,6 +221,86 @@ namespace Tests
             Assert.True(w.ue_save());
             Assert.Equal((li_max + 1) + "|1", Sql("select concat(plu,'|',jjfs) from sh_tld where code='T9601'"));
             w.Close();
+        }
+
+        [Fact]
+        public void FeeForManySuppliersBillIsVerifiedIntoTheFeeLedgerUnderItsFeeItem()
+        {
+            w_bill_fee_item w = Open<w_bill_fee_item>("APP_140118");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            foreach (var kv in new xdic("feecode", "T96F", "feestart", Day, "feeend", Day))
+                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            w.DataWindowChildLoadInfo(null, w.dw_2);
+            Type(w.dw_2, 1, "provider", "T96P1");
+            Assert.Equal("T96HT1", w.dw_2.GetItemString(1, "contractid"));
+            w.dw_2.SetItem(1, "sum_paid", 150m);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("T96P1|T96HT1|测试促销费|150.00", Sql("select concat(provider,'|',contractid,'|',feecode,'|',money) from account_fee where id='" + ls_id + "'"));
+            w_bill_fee_item w2 = Reopened<w_bill_fee_item>("APP_140118", ls_id);
+            Assert.Equal("T96P1", w2.dw_2.GetItemString(1, "provider"));
+            w.Close();
+            w2.Close();
+        }
+
+        [Fact]
+        public void MultiStoreFeeBillIsVerifiedIntoTheFeeLedgerOfEachLinesStore()
+        {
+            w_bill_fee_moreorgan w = Open<w_bill_fee_moreorgan>("APP_140117");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            foreach (var kv in new xdic("provider", "T96P1", "contractid", "T96HT1", "type", "临时费用"))
+                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            w.DataWindowChildLoadInfo(null, w.dw_2);
+            Type(w.dw_2, 1, "code", "T96F");
+            w.dw_2.SetItem(1, "organ", "0002");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("0002|测试促销费|200.00", Sql("select concat(organ,'|',feecode,'|',money) from account_fee where id='" + ls_id + "'"));
+            Assert.Equal("0002", Reopened<w_bill_fee_moreorgan>("APP_140117", ls_id).dw_2.GetItemString(1, "organ"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ShelfFeeBillIsVerifiedIntoTheSpecialPriceOfItsPeriod()
+        {
+            w_bill_framefee w = Open<w_bill_framefee>("APP_140119");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
+            Type(w.dw_2, 1, "code", "T9601");
+            w.dw_2.SetItem(1, "price_new", 7.5m);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("7.50|" + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"), Sql("select concat(price,'|',enddate) from pop_info where id='" + ls_id + "' and code='T9601'"));
+            Assert.Equal("T9601", Reopened<w_bill_framefee>("APP_140119", ls_id).dw_2.GetItemString(1, "code"));
+            w.Close();
+        }
+            [Fact]
+        public void SupplierPictureChosenIsUploadedRecordedAndShownAgain()
+        {
+            string ls_file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "T96营业执照.jpg");
+            System.IO.File.WriteAllBytes(ls_file, new byte[] { 0xFF, 0xD8, 0x96, 0x01 });
+            string ls_md5 = xapi.md5_file(ls_file);
+            object lo_providers = Program.zg.GetSQLJSon("select * from provider where code='T96P1' and state='正常'");
+            w_main_chrome frame = new w_main_chrome();
+            Form lw_host = new Form { IsMdiContainer = true };
+            lw_host.Show();
+            // As w_basic_column's 供应商证照及合同管理 opens it (w_datum_provider, a w_basic_zgdatum, does not reach that menu), in a shown MDI form.
+            Assert.True(frame.OpenChildWindow("w_bill_provider_picture", "M", "供应商证照及合同管理", "T96P1", lo_providers, false, lw_host));
+            w_bill_provider_picture w = frame.browserContainer1.TabForms.OfType<w_bill_provider_picture>().Single();
+            // What the window keeps of a file chosen in its file dialog, then its save to the server.
+            w.pList.Add(new xdic("provider", "T96P1", "kd", ls_md5, "LocalFile", ls_file, "IsNewFile", "YES", "IsModified", "YES", "name", "T96营业执照.jpg", "path", ls_md5 + ".jpg"));
+            w.RightMenuClicked(new ToolStripMenuItem("保存证照到服务器"), EventArgs.Empty);
+            Assert.Equal("T96营业执照.jpg|供应商证照|正常|" + w.op_name, Sql("select concat(name,'|',type,'|',state,'|',operator) from provider_pics where provider='T96P1' and kd='" + ls_md5 + "'"));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(SQLDbConnection.FileRoot, "picture", ls_md5 + ".jpg")));
+            w.Close();
+            Assert.True(frame.OpenChildWindow("w_bill_provider_picture", "M", "供应商证照及合同管理", "T96P1", lo_providers, false, lw_host));
+            w_bill_provider_picture w2 = frame.browserContainer1.TabForms.OfType<w_bill_provider_picture>().Single();
+            Assert.Equal(ls_md5, w2.dw_report.GetItemString(1, "kd"));
+            lw_host.Dispose();
+            frame.Dispose();
         }
     }
 }

@@ -118,7 +118,7 @@ namespace Jalmevik.Forest.Tiger
 			ue_initializtion();
 			SetDataObject(this);
 			SetOperatorMenu();
-			if (jquery != null) ue_query(jquery, null, true); else if (!(this is w_basic_zgdatum)) LoadDataWindowData(null);
+			if (jquery != null) ue_query(jquery, null, true); else LoadDataWindowData(null);
 		}
 
 		/// <summary>Puts the report grid and the condition panel on the sheet; subclasses add their option boxes to panel1.</summary>

@@ -386,6 +386,11 @@ namespace Jalmevik.Forest.Tiger
 			SetControlStyle(null);
 		}
 		bool ib_loading;
+		protected override void OnLoad(EventArgs e)
+		{
+			ib_loading = jquery == null; // the initial load (a query in w_datum_zgcode) is not loaded again by the row change it makes
+			try { base.OnLoad(e); } finally { ib_loading = false; }
+		}
 
 		public override object GetCorrelationData(int ai_row)
 		{

@@ -653,6 +653,8 @@ order by billdata_fath.busdate desc limit 3", SqlText(as_code));
             base.ue_initializtion();
             dw_1.DataWindowObject = "dw_bill_buysend_fath";
             dw_2.DataWindowObject = "dw_bill_adjust_chi";
+            dw_2.is_UpdateTable = DetailTable; // 共用明细定义写 adjust_chi, 本单明细在 msadjust_chi
+            dw_2.is_sql = dw_2.is_sql.Replace("adjust_chi", DetailTable);
             dw_3.DataWindowObject = "dw_bill_msadjust_fath_foot";
             dw_tree.DataWindowObject = "dw_bill_msadjust_fath_tree";
 

@@ -7,3 +7,4 @@ CREATE TABLE comm_lastcost (
   costprice decimal(14,4) NOT NULL DEFAULT 0,
   PRIMARY KEY (organ, code)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE comm_lastcost ADD COLUMN IF NOT EXISTS nd int NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS billid varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS provider varchar(20) NOT NULL DEFAULT '';

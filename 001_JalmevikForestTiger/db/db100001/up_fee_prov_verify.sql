@@ -28,6 +28,8 @@ BEGIN
 END //
 CREATE PROCEDURE up_fee_item_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
+  UPDATE fee_chi INNER JOIN fee_fath ON fee_fath.id = fee_chi.id LEFT JOIN code_list ON code_list.class = '55' AND code_list.code = fee_fath.feecode
+    SET fee_chi.code = fee_fath.feecode, fee_chi.feecode = IFNULL(code_list.name, fee_fath.feecode) WHERE fee_chi.id = as_id AND IFNULL(fee_chi.feecode, '') = '';
   CALL up_fee_prov_verify(as_corpid, as_id, as_operator);
 END //
 DELIMITER ;

@@ -87,9 +87,10 @@ namespace Jalmevik
                         throw new Exception("商品不存在:" + Str(lx_args, "code"));
                     return xjson.to_string(ll_rows[0]);
                 case "getfile":
-                    return Convert.ToBase64String(File.ReadAllBytes(Path.Combine(FileRoot, Str(a, "kind"), Str(a, "name"))));
+                    return Convert.ToBase64String(File.ReadAllBytes(Path.Combine(FileRoot, Str(a, "kind"), Path.GetFileName(Str(a, "name").Replace('\\', '/')))));
                 case "upload":
-                    string ls_file = Path.Combine(FileRoot, Str(a, "kind"), Str(a, "name"));
+                    string ls_path = Str(a.ContainsKey("meta") ? a["meta"] as xdic : null, "path");
+                    string ls_file = Path.Combine(FileRoot, Str(a, "kind"), ls_path != string.Empty ? ls_path : Str(a, "name"));
                     Directory.CreateDirectory(Path.GetDirectoryName(ls_file));
                     File.WriteAllBytes(ls_file, Convert.FromBase64String(Str(a, "content")));
                     return true;
