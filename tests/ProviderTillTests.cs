@@ -74,13 +74,13 @@ namespace Tests
             r.Close();
         }
 
-        // A bill of the test supplier and contract with one line of T9601, typed by its barcode, whose column is set; saved and verified.
-        static T SupplierBill<T>(string as_module, string as_column, decimal ad_value) where T : w_basic_bill
+        // A bill of the test supplier (and contract, if given) with one line of T9601, typed by its barcode, whose column is set; saved and verified.
+        static T SupplierBill<T>(string as_module, string as_column, decimal ad_value, string as_contract = "T96HT1") where T : w_basic_bill
         {
             T w = Open<T>(as_module);
             Assert.True(w.ue_addtive());
             w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "contractid", "T96HT1");
+            if (as_contract != null) w.dw_1.SetItem(w.dw_1.il_CurrentRow, "contractid", as_contract);
             Type(w.dw_2, 1, "code", "6900000096011");
             Assert.Equal("T9601", w.dw_2.GetItemString(1, "code"));
             w.dw_2.SetItem(1, as_column, ad_value);
@@ -120,14 +120,8 @@ namespace Tests
         [Fact]
         public void SpecialSupplyPriceBillIsVerifiedIntoTheSpecialPriceRecords()
         {
-            w_bill_specicost w = Open<w_bill_specicost>("APP_140210");
-            Assert.True(w.ue_addtive());
+            w_bill_specicost w = SupplierBill<w_bill_specicost>("APP_140210", "cost_new", 4.2m, null);
             string ls_id = w.is_billid;
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
-            Type(w.dw_2, 1, "code", "T9601");
-            w.dw_2.SetItem(1, "cost_new", 4.2m);
-            Assert.True(w.ue_save());
-            Assert.True(w.ue_verify());
             w.Close();
             w_repo_specicost r = Open<w_repo_specicost>("APP_140220");
             Assert.True(r.ue_query(new xdic("provider", "T96P1"), null, true));
