@@ -104,8 +104,9 @@ namespace Tests
         [Fact]
         public void BulkPurchaseCodeGetsABillNumberAndIsSavedAndReadBack()
         {
-            Program.zg.ExecuteSQLTransaction("delete from zgcode where name='T测试综购码';");
+            Program.zg.ExecuteSQLTransaction("delete from zgcode where name='T测试综购码'; delete from comm_sort where code='TZG'; insert into comm_sort(code,name) values('TZG','综购类');");
             w_datum_zgcode w = Open<w_datum_zgcode>("APP_130118");
+            int li_sorts = w.dw_4.RowCount + w.dw_4.FilteredCount;
             Assert.True(w.ue_addtive());
             int row = w.dw_1.il_CurrentRow;
             Type(w.dw_1, row, "organ", "0001");
@@ -118,7 +119,9 @@ namespace Tests
             Assert.True(w.ue_query(new g.xdic("code", ls_code), null, true));
             for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(20); }
             Assert.Equal("T测试综购码", w.dw_1.GetItemString(w.dw_1.FindRow("code='" + ls_code + "'", 1, w.dw_1.RowCount), "name"));
-            Program.zg.ExecuteSQLTransaction("delete from zgcode where name='T测试综购码';");
+            Assert.True(li_sorts > 0);
+            Assert.Equal(li_sorts, w.dw_4.RowCount + w.dw_4.FilteredCount); // querying again does not list the categories twice
+            Program.zg.ExecuteSQLTransaction("delete from zgcode where name='T测试综购码'; delete from comm_sort where code='TZG';");
             w.Close();
         }
 

@@ -31,6 +31,7 @@ namespace Tests
             Program.is_Corpid = Program.zg.CorpID;
             Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
             Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];
+            Program.SetAppliationPath(); // the program's folders (temp ...), as Program makes them after sign-in
         }
 
         /// <summary>Connect, and the super user signed in.</summary>

@@ -21,7 +21,6 @@ namespace Tests
         public StockMoneyTests()
         {
             Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
-            Program.SetAppliationPath();
         }
 
         static List<xdic> Rules(params string[] rows)

@@ -357,7 +357,7 @@ namespace Jalmevik.Forest.Tiger
 			int li_row = 1;
 			if (dw_chi.Any(dw => dw.Name == as_currentid)) return true; // a detail grid's end of retrieve (w_basic_column) keeps the record
 			if (as_currentid != string.Empty) li_row = Math.Max(1, dw_1.FindRow(is_keycolumn + "='" + as_currentid.Replace("'", "~'") + "'", 1, dw_1.RowCount));
-			foreach (n_dwobject dw in dw_chi)
+			foreach (n_dwobject dw in dw_chi.Union(new[] { dw_4 })) // dw_4 too: a sheet that fills it itself on load (w_datum_zgcode) appends to it again after each query
 				if (dw != dw_1) dw.Reset();
 			dw_1.ResetUpdateStatus();
 			if (dw_1.RowCount == 0) return true;
