@@ -160,15 +160,7 @@ END //
 -- 调拨差异单审核: 差异数量从调入部门退回调出部门 (记调拨差异流水), 单头记审核人
 CREATE PROCEDURE up_senderr_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
-  END IF;
-  IF EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND (export = '' OR import = '' OR export = import)) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '调出部门与调入部门无效!';
-  END IF;
-  CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), -1, '调拨差异');
-  CALL up_billdata_post(as_corpid, as_id, (SELECT export FROM billdata_fath WHERE id = as_id), 1, '调拨差异');
-  UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+  CALL up_billdata_move(as_corpid, as_id, as_operator, 'import', '调拨差异', '调拨差异', '调出部门与调入部门无效!');
 END //
 -- 免单促销设置单 (单据在 msadjust_fath/chi, 由 up_agio_verify 转来) 审核: 明细按促销门店的部门写入促销商品, 单头记审核人
 CREATE PROCEDURE up_buysend_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))

@@ -2,6 +2,7 @@
 DROP PROCEDURE IF EXISTS up_billdata_unpost;
 DROP PROCEDURE IF EXISTS up_billdata_cancel;
 DROP PROCEDURE IF EXISTS up_billdata_order;
+DROP PROCEDURE IF EXISTS up_billdata_move;
 DROP PROCEDURE IF EXISTS up_accept_verify;
 DROP PROCEDURE IF EXISTS up_accept_rollback;
 DROP PROCEDURE IF EXISTS up_accept_ly_verify;
@@ -177,18 +178,23 @@ CREATE PROCEDURE up_stockmodi_rollback(IN as_corpid varchar(20), IN as_id varcha
 BEGIN
   CALL up_billdata_cancel(as_corpid, as_id);
 END //
--- 商品调拨入库单审核: 调出部门减库存、调入部门加库存, 记调拨出库/入库流水
-CREATE PROCEDURE up_moveacc_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+-- 两部门间移库单据的审核: 未审核且两部门有效 (否则报 as_err), 从 as_from 部门 (export 或 import) 出 (记 as_out 流水)、入另一部门 (记 as_in 流水), 单头记审核人
+CREATE PROCEDURE up_billdata_move(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20), IN as_from varchar(10), IN as_out varchar(20), IN as_in varchar(20), IN as_err varchar(64))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
   END IF;
   IF EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND (export = '' OR import = '' OR export = import)) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '调出部门与调入部门无效!';
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = as_err;
   END IF;
-  CALL up_billdata_post(as_corpid, as_id, (SELECT export FROM billdata_fath WHERE id = as_id), -1, '调拨出库');
-  CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), 1, '调拨入库');
+  CALL up_billdata_post(as_corpid, as_id, (SELECT IF(as_from = 'export', export, import) FROM billdata_fath WHERE id = as_id), -1, as_out);
+  CALL up_billdata_post(as_corpid, as_id, (SELECT IF(as_from = 'export', import, export) FROM billdata_fath WHERE id = as_id), 1, as_in);
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+-- 商品调拨入库单审核: 调出部门减库存、调入部门加库存, 记调拨出库/入库流水
+CREATE PROCEDURE up_moveacc_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  CALL up_billdata_move(as_corpid, as_id, as_operator, 'export', '调拨出库', '调拨入库', '调出部门与调入部门无效!');
 END //
 CREATE PROCEDURE up_moveacc_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
@@ -197,15 +203,7 @@ END //
 -- 商品批发配送单审核: 配送部门 (export) 减库存、收货部门 (import) 加库存, 记批发配送流水
 CREATE PROCEDURE up_batchmove_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
-  END IF;
-  IF EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND (export = '' OR import = '' OR export = import)) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '配送部门与收货部门无效!';
-  END IF;
-  CALL up_billdata_post(as_corpid, as_id, (SELECT export FROM billdata_fath WHERE id = as_id), -1, '批发配送');
-  CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), 1, '配送入库');
-  UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+  CALL up_billdata_move(as_corpid, as_id, as_operator, 'export', '批发配送', '配送入库', '配送部门与收货部门无效!');
 END //
 CREATE PROCEDURE up_batchmove_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
@@ -378,15 +376,7 @@ END //
 -- 商品分货单审核: 分货部门 (export) 减库存、收货部门 (import) 加库存, 记分货流水
 CREATE PROCEDURE up_fhd_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
-  END IF;
-  IF EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND (export = '' OR import = '' OR export = import)) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '分货部门与收货部门无效!';
-  END IF;
-  CALL up_billdata_post(as_corpid, as_id, (SELECT export FROM billdata_fath WHERE id = as_id), -1, '分货出库');
-  CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), 1, '分货入库');
-  UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+  CALL up_billdata_move(as_corpid, as_id, as_operator, 'export', '分货出库', '分货入库', '分货部门与收货部门无效!');
 END //
 CREATE PROCEDURE up_fhd_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
