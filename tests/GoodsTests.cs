@@ -118,7 +118,8 @@ namespace Tests
             Assert.Equal("01,02:0001", Get("select concat(sortlist,':',organ) from zgcode where code='" + ls_code + "' and name='T测试综购码'"));
             Assert.True(w.ue_query(new g.xdic("code", ls_code), null, true));
             for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(20); }
-            Assert.Equal("T测试综购码", w.dw_1.GetItemString(w.dw_1.FindRow("code='" + ls_code + "'", 1, w.dw_1.RowCount), "name"));
+            Assert.Equal(1, w.dw_1.RowCount); // the query lists the asked record only
+            Assert.Equal("T测试综购码", w.dw_1.GetItemString(1, "name"));
             Assert.True(li_sorts > 0);
             Assert.Equal(li_sorts, w.dw_4.RowCount + w.dw_4.FilteredCount); // querying again does not list the categories twice
             Program.zg.ExecuteSQLTransaction("delete from zgcode where name='T测试综购码'; delete from comm_sort where code='TZG';");

@@ -100,15 +100,18 @@ namespace Tests
         }
 
         [Fact]
-        public void DmReportShowsTheSalesOfTheDmGoods()
+        public void DmReportShowsTheSalesOfTheDmGoodsOfTheChosenBill()
         {
-            Assert.True(Program.zg.ExecuteSQLTransaction(string.Format(Head, "TMBDM01", "商品DM登记单", "", "") + @"insert into adjust_chi(id,code,name,price_old,price_new) values('TMBDM01','TMB01','会员测试牛奶',10,8);
+            Assert.True(Program.zg.ExecuteSQLTransaction(string.Format(Head, "TMBDM01", "商品DM登记单", "", "") + string.Format(Head, "TMBDM02", "商品DM登记单", "", "") + @"insert into adjust_chi(id,code,name,price_old,price_new) values('TMBDM01','TMB01','会员测试牛奶',10,8),('TMBDM02','TMB01','会员测试牛奶',10,9);
                 insert into account(corpid,busdate,organ,depart,resume,billid,code,amount,sum_price) values('100001',curdate(),'0001','TMBD','销售','TMBXS01','TMB01',3,24);"));
             w_repo_dminfo w = Open<w_repo_dminfo>("APP_160227");
+            // the bill chosen in the list narrows the report to it
+            w.dw_tree.il_CurrentRow = w.dw_tree.FindRow("billid='TMBDM01'", 1, w.dw_tree.RowCount);
             Assert.True(QueryInDialog(w, new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today)));
             int li_row = w.dw_main.FindRow("billid='TMBDM01'", 1, w.dw_main.RowCount);
             Assert.True(li_row > 0);
             Assert.Equal(24m, w.dw_main.GetItemDecimal(li_row, "sum_price"));
+            Assert.Equal(0, w.dw_main.FindRow("billid='TMBDM02'", 1, w.dw_main.RowCount));
             w.Close();
         }
 

@@ -57,12 +57,12 @@ namespace Jalmevik.Forest.Tiger
 		}
 
 		/// <summary>The current bill: its id and whether it is verified.</summary>
-		public override void LoadDataWindowData(object obj1)
+		public override void RetrieveDetail(object obj1)
 		{
 			is_billid = obj1 as string ?? string.Empty;
 			int li_row = dw_1.il_CurrentRow;
 			ib_verify = li_row > 0 && dw_1.DataWindowColumnExists("verifier") && !dw_1.IsItemNull(li_row, "verifier") && dw_1.GetItemString(li_row, "verifier") != string.Empty;
-			base.LoadDataWindowData(obj1);
+			base.RetrieveDetail(obj1);
 			ue_setMenu("m_verify", "enabled", ib_verify ? "false" : "true");
 			ue_setMenu("m_cancel", "enabled", ib_verify ? "true" : "false");
 		}
@@ -164,7 +164,7 @@ namespace Jalmevik.Forest.Tiger
 					if (dw_1.DataWindowColumnExists(kv.Key)) dw_1.SetItem(li_row, kv.Key, kv.Value);
 				dw_1.SetRowStatus(li_row, DataBuffer.Primary, RowStatus.NotModified);
 			}
-			LoadDataWindowData(is_billid);
+			RetrieveDetail(is_billid);
 			return true;
 		}
 		#endregion

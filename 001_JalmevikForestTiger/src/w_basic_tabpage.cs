@@ -70,7 +70,7 @@ namespace Jalmevik.Forest.Tiger
 
 		public virtual void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			if (!IsFormLoading && dw_1.il_CurrentRow > 0) LoadDataWindowData(GetCorrelationData(dw_1.il_CurrentRow));
+			if (!IsFormLoading && dw_1.il_CurrentRow > 0) RetrieveDetail(GetCorrelationData(dw_1.il_CurrentRow));
 		}
 
 		public virtual string GetTabRetrieveCondition(string dwname, string as_uncolumn = "", string as_fathcol = "")

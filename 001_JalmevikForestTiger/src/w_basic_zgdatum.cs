@@ -357,7 +357,7 @@ namespace Jalmevik.Forest.Tiger
 			int li_row = 1;
 			if (dw_chi.Any(dw => dw.Name == as_currentid)) return true; // a detail grid's end of retrieve (w_basic_column) keeps the record
 			if (as_currentid != string.Empty) li_row = Math.Max(1, dw_1.FindRow(is_keycolumn + "='" + as_currentid.Replace("'", "~'") + "'", 1, dw_1.RowCount));
-			foreach (n_dwobject dw in dw_chi.Union(new[] { dw_4 })) // dw_4 too: a sheet that fills it itself on load (w_datum_zgcode) appends to it again after each query
+			foreach (n_dwobject dw in dw_chi)
 				if (dw != dw_1) dw.Reset();
 			dw_1.ResetUpdateStatus();
 			if (dw_1.RowCount == 0) return true;
@@ -380,16 +380,8 @@ namespace Jalmevik.Forest.Tiger
 			dw_1.il_CurrentRow = e.RowNumber;
 			dw_1.ScrollToRow(e.RowNumber);
 			IsAppEvent = false;
-			if (!ib_loading) // a LoadDataWindowData that queries again (w_datum_zgcode) is not re-entered
-				try { ib_loading = true; LoadDataWindowData(GetCorrelationData(e.RowNumber)); }
-				finally { ib_loading = false; }
+			RetrieveDetail(GetCorrelationData(e.RowNumber));
 			SetControlStyle(null);
-		}
-		bool ib_loading;
-		protected override void OnLoad(EventArgs e)
-		{
-			ib_loading = jquery == null; // the initial load (a query in w_datum_zgcode) is not loaded again by the row change it makes
-			try { base.OnLoad(e); } finally { ib_loading = false; }
 		}
 
 		public override object GetCorrelationData(int ai_row)
@@ -398,8 +390,8 @@ namespace Jalmevik.Forest.Tiger
 			return dw_1.GetItemString(ai_row, is_keycolumn);
 		}
 
-		/// <summary>Reads every detail grid for the key of the current record (an empty key empties them).</summary>
-		public override void LoadDataWindowData(object obj1)
+		/// <summary>Reads every detail grid for the key of the current record (an empty key empties them); the sheet's own load on open is LoadDataWindowData.</summary>
+		public virtual void RetrieveDetail(object obj1)
 		{
 			// A record given as its row (xdic) is keyed by dw_1's CorrelationKeyColumn.
 			string ls_key = obj1 as string ?? (obj1 as xdic)?.GetString(dw_1.CorrelationKeyColumn) ?? string.Empty;

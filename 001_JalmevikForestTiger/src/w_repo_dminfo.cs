@@ -161,6 +161,9 @@ namespace Jalmevik.Forest.Tiger
                 case "enddate":
                     condition = string.Format(" and account.busdate<='{0}' ", EscapeSqlValue(ls_value));
                     break;
+                case "dmno":
+                    condition = string.Format(" and adjust_fath.id='{0}' ", EscapeSqlValue(ls_value));
+                    break;
                 default:
                     condition = base.AddCondition(ls_item, ls_value);
                     break;
