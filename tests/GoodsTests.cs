@@ -1,6 +1,7 @@
 // Commodity, customer, promotion and member-card jobs behind the licence check: records saved and read back, bills and rules created, saved and verified, a card report.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -417,6 +418,178 @@ namespace Tests
             Assert.Equal("2.00", Get("select occur_sum from account_client where voucher='" + ls_id + "' and client='T97C'"));
             Assert.Equal("SN91010001", Reopened<w_bill_sale>("APP_130207", ls_id).dw_2.GetItemString(1, "barcode"));
             Program.zg.ExecuteSQLTransaction(clean + "delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
+        public void CommodityRequestBillIsVerifiedIntoTheCommodityAndReopened()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from commodity where code='TG4A1'; insert into commodity(code,name,main_barcode,unit,nature,price) values('TG4A1','甲品','TG4B11','个','单品',2);");
+            w_bill_commodity w = Open<w_bill_commodity>("APP_130119");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_2, 1, "main_barcode", "TG4B11");
+            Type(w.dw_2, 1, "name", "甲品改");
+            Type(w.dw_2, 1, "price", "5");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("甲品改:5.00", Get("select concat(name,':',price) from commodity where code='TG4A1'"));
+            Assert.Equal("TG4A1", Reopened<w_bill_commodity>("APP_130119", ls_id).dw_2.GetItemString(1, "code"));
+            Program.zg.ExecuteSQLTransaction("delete from commodity where code='TG4A1'; delete from commodity_req_chi where id='" + ls_id + "'; delete from commodity_req_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
+        public void BulkPurchaseCodesShowTheCategoriesAndCommoditiesOfTheCurrentOne()
+        {
+            const string clean = "delete from zgcode where code like 'TG4Z%'; delete from zgcode_comm where zgcode like 'TG4Z%'; delete from comm_sort where code like 'TG4S%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into zgcode(code,name,organ,sortlist) values('TG4Z1','综一','0001','TG4S1'),('TG4Z2','综二','0001','TG4S2,TG4S3');
+                insert into comm_sort(code,name) values('TG4S1','类一'),('TG4S2','类二'),('TG4S3','类三');
+                insert into zgcode_comm(organ,code,zgcode) values('0001','TG4A1','TG4Z1'),('0001','TG4A2','TG4Z2'),('0001','TG4A3','TG4Z2');");
+            w_datum_zgcode w = Open<w_datum_zgcode>("APP_130118");
+            for (int i = 0; i < 50 && w.dw_report.RowCount + w.dw_report.FilteredCount < 3; i++) { Application.DoEvents(); Thread.Sleep(20); }
+            Assert.True(w.ue_query(" and zgcode.code like 'TG4Z%' "));
+            Assert.Equal(2, w.dw_1.RowCount);
+            foreach (int row in new[] { 2, 1 })
+            {
+                w.dw_tree_RowFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(row));
+                string ls_zgcode = w.dw_1.GetItemString(row, "code");
+                Assert.Equal(ls_zgcode == "TG4Z1" ? "TG4S1" : "TG4S2,TG4S3", string.Join(",", Enumerable.Range(1, w.dw_4.RowCount).Select(r => w.dw_4.GetItemString(r, "code"))));
+                Assert.Equal(ls_zgcode == "TG4Z1" ? "TG4A1" : "TG4A2,TG4A3", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "code"))));
+            }
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
+        public void CommodityCardShowsTheBarcodesAndPartsOfTheCurrentCommodity()
+        {
+            const string clean = "delete from commodity where code like 'TG4A%'; delete from comm_barcode where code like 'TG4A%'; delete from commodity_chi where id like 'TG4A%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price) values('TG4A1','甲品','TG4B11','个','单品',2),('TG4A2','甲品六连包','TG4B21','包','组装商品',12);
+                insert into comm_barcode(code,barcode) values('TG4A1','TG4B11'),('TG4A1','TG4B12'),('TG4A2','TG4B21'); insert into commodity_chi(id,code,amount) values('TG4A2','TG4A1',6);");
+            w_datum_commodity_card w = Open<w_datum_commodity_card>("APP_130110");
+            Assert.True(w.ue_query(" and commodity.code like 'TG4A%' "));
+            Assert.Equal(2, w.dw_1.RowCount);
+            foreach (int row in new[] { 2, 1 })
+            {
+                w.dw_tree_RowFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(row));
+                bool lb_part = w.dw_1.GetItemString(row, "code") == "TG4A1";
+                Assert.Equal(lb_part ? "TG4B11,TG4B12" : "TG4B21", string.Join(",", Enumerable.Range(1, w.dw_2.RowCount).Select(r => w.dw_2.GetItemString(r, "barcode"))));
+                Assert.Equal(1, w.dw_4.RowCount);
+                Assert.Equal(lb_part ? "甲品六连包" : "甲品", w.dw_4.GetItemString(1, "name")); // the pack a single item is part of, the items of a pack
+            }
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
+        public void CommodityPictureChosenIsUploadedRecordedAndShownAgain()
+        {
+            string ls_file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "TG4甲品.jpg");
+            System.IO.File.WriteAllBytes(ls_file, new byte[] { 0xFF, 0xD8, 0x44, 0x01 });
+            string ls_md5 = g.xapi.md5_file(ls_file);
+            Program.zg.ExecuteSQLTransaction("delete from commodity where code='TG4A1'; delete from commodity_image where code='TG4A1'; insert into commodity(code,name,main_barcode,unit,nature,price) values('TG4A1','甲品','TG4B11','个','单品',2);");
+            object lo_commodities = Program.zg.GetSQLJSon("select * from commodity where code='TG4A1'");
+            w_main_chrome frame = new w_main_chrome();
+            Form lw_host = new Form { IsMdiContainer = true };
+            lw_host.Show();
+            foreach (bool lb_again in new[] { false, true })
+            {
+                // As the scale bill's 商品图片设置 opens it: the commodities in its Tag.
+                Assert.True(frame.OpenChildWindow("w_bill_commodity_picture", "M", "商品图片设置", "TG4A1", lo_commodities, false, lw_host));
+                w_bill_commodity_picture w = frame.browserContainer1.TabForms.OfType<w_bill_commodity_picture>().Single();
+                for (int i = 0; i < 100 && (w.dw_report.RowCount == 0 || w.dw_report.ModifiedCount > 0 || lb_again && w.dw_report.IsItemNull(1, "localfile")); i++) Thread.Sleep(20); // its loader thread fills the grid itself
+                Assert.Equal("TG4A1", w.dw_report.GetItemString(1, "code"));
+                if (lb_again) Assert.EndsWith(ls_md5 + ".jpg", w.dw_report.GetItemString(1, "localfile"));
+                else
+                {
+                    w.dw_report.SetItemString(1, "localfile", ls_file); // what 添加商品图片 keeps of the file chosen in its dialog
+                    Assert.True(w.ue_save());
+                    Assert.Equal(ls_md5 + ".jpg:正常", Get("select concat(path,':',state) from commodity_image where code='TG4A1' and kd='TG4A1" + ls_md5 + "'"));
+                }
+                w.Close();
+            }
+            lw_host.Dispose();
+            frame.Dispose();
+            Program.zg.ExecuteSQLTransaction("delete from commodity where code='TG4A1'; delete from commodity_image where code='TG4A1';");
+        }
+
+        [Fact]
+        public void CustomerSalesReportListsTheSalesOfTheClientAskedFor()
+        {
+            const string clean = "delete from sell_chi where id like 'TG4X%'; delete from sell_fath where id like 'TG4X%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into sell_fath(id,bill_type,organ,client,busdate) values('TG4X1','批发销售单','0001','TG4C1',curdate()),('TG4X2','批发销售单','0001','TG4C2',curdate());
+                insert into sell_chi(id,code,amount,price,sum_sell) values('TG4X1','T9101',2,2,4),('TG4X2','T9101',3,2,6);");
+            w_acc_clientsell w = Open<w_acc_clientsell>("APP_130213");
+            Assert.True(w.ue_query(new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "client", "TG4C1"), null, true));
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal("TG4X1:4.00", w.dw_report.GetItemString(1, "id") + ":" + w.dw_report.GetItemDecimal(1, "sum_sell").ToString("0.00"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
+        public void ApparelRecordShowsTheSizesColoursAndItemsOfTheCurrentStyleAndSavesASize()
+        {
+            const string clean = "delete from commodity where code like 'TG4A%'; delete from commodity_size where code like 'TG4A%'; delete from commodity_chi where id like 'TG4A%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,unit,nature,price) values('TG4A1','甲衣','件','服装主码',20),('TG4A2','乙衣','件','服装主码',30),('TG4A1SR','甲衣S红','件','服装商品明细',20);
+                insert into commodity_size(id,code,size,color) values('TG4A1','TG4A1','S',''),('TG4A1','TG4A1','M',''),('TG4A1','TG4A1','','R'),('TG4A2','TG4A2','L','');
+                insert into commodity_chi(id,code,amount) values('TG4A1','TG4A1SR',1);");
+            w_datum_commodity_costume w = Open<w_datum_commodity_costume>("APP_130113");
+            Assert.True(w.ue_query(" and commodity.code in ('TG4A1','TG4A2') "));
+            Assert.Equal(2, w.dw_1.RowCount);
+            foreach (int row in new[] { 1, 2 })
+            {
+                w.dw_tree_RowFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(row));
+                bool lb_first = w.dw_1.GetItemString(row, "code") == "TG4A1";
+                Assert.Equal(lb_first ? "S,M|R|TG4A1SR" : "L||", string.Join(",", Enumerable.Range(1, w.dw_3.RowCount).Select(r => w.dw_3.GetItemString(r, "size")))
+                    + "|" + string.Join(",", Enumerable.Range(1, w.dw_4.RowCount).Select(r => w.dw_4.GetItemString(r, "color"))) + "|" + string.Join(",", Enumerable.Range(1, w.dw_5.RowCount).Select(r => w.dw_5.GetItemString(r, "code"))));
+            }
+            string ls_style = w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "code");
+            int li_row = w.dw_3.InsertRow(0);
+            foreach (string ls_col in new[] { "id", "code" }) w.dw_3.SetItem(li_row, ls_col, ls_style);
+            w.dw_3.SetItem(li_row, "size", "XL");
+            Assert.True(w.ue_save());
+            Assert.Equal("L,XL", Get("select group_concat(size order by nd) from commodity_size where code='" + ls_style + "'"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
+        public void ManufacturedProductShowsItsRecipeAndTakesARawMaterialByBarcode()
+        {
+            const string clean = "delete from commodity where code like 'TG4A%'; delete from commodity_form where id like 'TG4A%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price) values('TG4A1','面粉','TG4B11','kg','单品',5),('TG4A2','馒头','TG4B21','个','产成品',1),('TG4A3','酵母','TG4B3100','包','单品',3);
+                insert into commodity_form(id,code,amount) values('TG4A2','TG4A1',0.1);");
+            w_datum_commodity_form w = Open<w_datum_commodity_form>("APP_130109");
+            Assert.True(w.ue_query(" and commodity.code in ('TG4A1','TG4A2') "));
+            foreach (int row in new[] { 1, 2 })
+            {
+                w.dw_tree_RowFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(row));
+                Assert.Equal(w.dw_1.GetItemString(row, "code") == "TG4A2" ? "面粉" : string.Empty, string.Join(",", Enumerable.Range(1, w.dw_4.RowCount).Select(r => w.dw_4.GetItemString(r, "name"))));
+            }
+            Type(w.dw_4, w.dw_4.InsertRow(0), "main_barcode", "TG4B3100");
+            Assert.True(w.ue_save());
+            Assert.Equal("TG4A1:0.1000,TG4A3:1.0000", Get("select group_concat(concat(code,':',amount) order by code) from commodity_form where id='" + w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "code") + "'"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
+        public void FinishedProductShowsItsPartsAndSavesATypedPart()
+        {
+            const string clean = "delete from commodity where code like 'TG4A%'; delete from commodity_form where id like 'TG4A%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,unit,nature,price) values('TG4A1','面粉','kg','单品',5),('TG4A2','馒头','个','产成品',1),('TG4A3','酵母','包','单品',3);
+                insert into commodity_form(id,code,amount) values('TG4A2','TG4A1',0.1);");
+            w_datum_commodity_product w = Open<w_datum_commodity_product>("APP_130107");
+            Assert.True(w.ue_query(" and commodity.code in ('TG4A1','TG4A2') "));
+            w.dw_tree_RowFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(w.dw_1.FindRow("code='TG4A2'", 1, w.dw_1.RowCount)));
+            Assert.Equal("面粉", w.dw_3.GetItemString(1, "name"));
+            int li_row = w.dw_3.InsertRow(0);
+            Type(w.dw_3, li_row, "code", "TG4A3");
+            Type(w.dw_3, li_row, "amount", "2");
+            Assert.True(w.ue_save());
+            Assert.Equal("TG4A1:0.1000,TG4A3:2.0000", Get("select group_concat(concat(code,':',amount) order by code) from commodity_form where id='TG4A2'"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
         }
     }
 }

@@ -1,5 +1,7 @@
-// Member and promotion settings behind the licence check: bills put in by the test and approved in their windows (points rules, rebate and pick-up goods), and the DM and token lists showing the test's rows.
+// Member and promotion settings behind the licence check: bills put in by the test and approved in their windows (points rules, rebate and pick-up goods, promotions listed by their type with their own lines, stopped), and the DM, promotion, sales and token lists showing the test's rows.
 using System;
+using System.Linq;
+using System.Windows.Forms;
 using Jalmevik.Forest.Tiger;
 using Xunit;
 using static Tests.ProgramSetup;
@@ -10,11 +12,13 @@ namespace Tests
     public class MemberFixture : IDisposable
     {
         public const string Clean = @"delete from adjust_chi where id like 'TMB%'; delete from adjust_fath where id like 'TMB%'; delete from pop_info where id like 'TMB%'; delete from salefq_info where billid like 'TMB%'; delete from salefq_chi where id like 'TMB%'; delete from salefq_fath where id like 'TMB%'; delete from vip_integral_sort where billid like 'TMB%';
-            delete from account where billid like 'TMB%'; delete from sell_chi where id like 'TMB%'; delete from sell_fath where id like 'TMB%'; delete from sell_data where depart like 'TMB%'; delete from sys_token where type='TMBX'; delete from campus_list where card_face like 'TMB%'; delete from vip_integral_set where sort like 'TMB%'; delete from commodity where code like 'TMB%'; delete from sys_depart where code like 'TMB%'; delete from vip_type where type like 'TMB%';";
+            delete from account where billid like 'TMB%'; delete from sell_chi where id like 'TMB%'; delete from sell_fath where id like 'TMB%'; delete from sell_data where depart like 'TMB%'; delete from sys_token where type='TMBX'; delete from campus_list where card_face like 'TMB%'; delete from vip_integral_set where sort like 'TMB%'; delete from commodity where code like 'TMB%'; delete from sys_depart where code like 'TMB%'; delete from vip_type where type like 'TMB%';
+            delete from adjust_chi where id in (select id from adjust_fath where billid like 'TP4%'); delete from adjust_fath where billid like 'TP4%'; delete from adjust_chi where id like 'TP4%'; delete from adjust_fath where id like 'TP4%'; delete from pop_info where id like 'TP4%'; delete from sell_data where code like 'TP4%'; delete from salefq_info where billid like 'TP4%'; delete from sell_waste_disc where receipt like 'TP4%'; delete from salefq_fath where id like 'TP4%';";
 
         public MemberFixture()
         {
             SignIn();
+            Program.OrganInfo["OrganDic"] = Program.zg.GetSQLJSon("select * from sys_organ order by code"); // as Program keeps the stores, for the notice bills of a stop
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TMBD','会员测试部','0001','0001','S2');
                 insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TMB01','会员测试牛奶','6900000096011','单品','TMBP',10,9,6,'正常');
@@ -113,6 +117,143 @@ namespace Tests
             Assert.Equal(24m, w.dw_main.GetItemDecimal(li_row, "sum_price"));
             Assert.Equal(0, w.dw_main.FindRow("billid='TMBDM02'", 1, w.dw_main.RowCount));
             w.Close();
+        }
+
+        [Fact]
+        public void SecondDiscountQueryListsOnlyItsBillsOfTheDaysEachWithItsOwnLines()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into adjust_fath(id,corpid,organ_code,bill_type,busdate,startdate,enddate) values('TP4EC01','100001','0001','商品二次打折','2003-03-03',curdate(),curdate()),('TP4EC02','100001','0001','商品二次打折','2003-03-04',curdate(),curdate()),('TP4EC03','100001','0001','商品二次打折','2003-03-05',curdate(),curdate()),('TP4TJ01','100001','0001','商品特价促销单','2003-03-03',curdate(),curdate());
+                insert into adjust_chi(id,code,price_new) values('TP4EC01','TP4C1',8),('TP4EC02','TMB01',7);"));
+            w_bill_agioec w = Open<w_bill_agioec>("APP_160204");
+            Assert.True(QueryBills(w, new g.xdic("startdate", new DateTime(2003, 3, 3), "enddate", new DateTime(2003, 3, 4))));
+            Assert.Equal(2, w.dw_1.RowCount);
+            foreach (string ls_id in new[] { "TP4EC01", "TP4EC02" })
+            {
+                w.dw_tree_RowNumberFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(w.dw_1.FindRow("id='" + ls_id + "'", 1, 2)));
+                Assert.Equal(ls_id, w.is_billid);
+                Assert.Equal(ls_id == "TP4EC01" ? "TP4C1" : "TMB01", w.dw_2.GetItemString(1, "code"));
+            }
+            Assert.True(w.ue_verify());
+            Assert.Equal("7.00 商品二次打折", Get("select concat(price,' ',bill_type) from pop_info where id='TP4EC02' and code='TMB01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void RebateBillTakesTheGoodsOfATypedBarcodeIntoThePromotionGoods()
+        {
+            w_bill_flcx w = Open<w_bill_flcx>("APP_160214");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_2, 1, "code", "6900000096011");
+            Assert.Equal("TMB01", w.dw_2.GetItemString(1, "code"));
+            w.dw_2.SetItem(1, "price_new", 9m);
+            Assert.True(w.ue_verify());
+            Assert.Equal("9.00", Get("select price from pop_info where id='" + ls_id + "' and depart='TMBD' and code='TMB01'"));
+            Program.zg.ExecuteSQLTransaction("delete from pop_info where id='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+            w.Close();
+        }
+
+        [Fact]
+        public void PromotionListOpensWithTheRunningPromotionsOfTheStore()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into pop_info(id,depart,code,price,startdate,enddate,bill_type,organ) values('TP4PI01','TMBD','TMB01',8,curdate(),curdate(),'商品特价促销单','0001'),('TP4PI02','TMBD','TMB01',7,date_add(curdate(),interval -9 day),date_add(curdate(),interval -1 day),'商品特价促销单','0001')"));
+            w_repo_pop_info w = Open<w_repo_pop_info>("APP_160225");
+            Assert.True(w.dw_main.FindRow("billid='TP4PI01'", 1, w.dw_main.RowCount) > 0);
+            Assert.Equal(0, w.dw_main.FindRow("billid='TP4PI02'", 1, w.dw_main.RowCount));
+            w.Close();
+        }
+
+        [Fact]
+        public void SpecialPriceFoundByItsBillNumberIsStoppedYesterdayWithANoticeBill()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into adjust_fath(id,corpid,organ_code,bill_type,startdate,enddate,verifier) values('TP4TX01','100001','0001','商品特价促销单',curdate(),curdate(),'admin');
+                insert into adjust_chi(id,code,price_new) values('TP4TX01','TMB01',8);
+                insert into pop_info(id,depart,code,price,startdate,enddate,bill_type,organ,kd) values('TP4TX01','TMBD','TMB01',8,date_add(curdate(),interval -3 day),curdate(),'商品特价促销单','0001','TP4K1'),('TP4TX02','TMBD','TMB01',7,curdate(),curdate(),'商品特价促销单','0001','TP4K2');"));
+            w_repo_tjxx w = Open<w_repo_tjxx>("APP_160223");
+            Assert.True(QueryInDialog(w, new g.xdic("billid", "TP4TX01")));
+            Assert.Equal(1, w.dw_main.RowCount);
+            w.dw_main.SelectRow(1, true);
+            WithDialog<Form>(f => { if (f.Text == "提示") f.DialogResult = DialogResult.Yes; }, () => Assert.True(w.ue_stop()));
+            Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), Get("select enddate from pop_info where id='TP4TX01'"));
+            Assert.Equal("特价终止延期单 TMB01", Get("select concat(f.bill_type,' ',c.code) from adjust_fath f inner join adjust_chi c on c.id=f.id where f.billid='TP4TX01'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void DiscountedSalesReportSumsTheSalesOfTheApprovedPromotionInItsPeriod()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into adjust_fath(id,corpid,organ_code,bill_type,busdate,startdate,enddate,verifier) values('TP4AS01','100001','0001','商品特价促销单',curdate(),curdate(),curdate(),'admin');
+                insert into adjust_chi(id,code,name,price_old,price_new) values('TP4AS01','TP4C1','促销测试品',10,8);
+                insert into sell_data(organ,depart,busdate,code,amount,sellmoney) values('0001','TMBD',curdate(),'TP4C1',2,16),('0001','TMBD',date_add(curdate(),interval -1 day),'TP4C1',5,40);"));
+            w_repo_agio_sell w = Open<w_repo_agio_sell>("APP_160229");
+            Assert.True(QueryInDialog(w, new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today)));
+            int li_row = w.dw_main.FindRow("id='TP4AS01'", 1, w.dw_main.RowCount);
+            Assert.Equal(16m, w.dw_main.GetItemDecimal(li_row, "sellmoney"));
+            w.Close();
+        }
+
+        [Fact]
+        public void OnlineShopReportListsTheGoodsOfTheChosenSettingBill()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into salefq_info(billid,code,bill_type,depart,startdate,enddate,price) values('TP4ES01','TMB01','网上商城商品设置','TMBD',curdate(),curdate(),9),('TP4ES11','TMB01','网上商城商品设置','TMBD',curdate(),curdate(),8)"));
+            w_repo_eshopcomm w = Open<w_repo_eshopcomm>("APP_160231");
+            Assert.True(QueryInDialog(w, new g.xdic("billid", "TP4ES01")));
+            Assert.Equal(1, w.dw_main.RowCount);
+            Assert.Equal("TMB01", w.dw_main.GetItemString(1, "code"));
+            w.Close();
+        }
+
+        [Fact]
+        public void SpendAndSaveStatisticsShowTheReceiptsOfTheLastWeek()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_waste_disc(selldate,posid,receid,receipt,type,payment,depart,code,amount,sum_sell,discount) values(curdate(),'01','admin','TP4R01','销售','现金','TMBD','TMB01',1,100,10),(date_add(curdate(),interval -9 day),'01','admin','TP4R02','销售','现金','TMBD','TMB01',1,100,10)"));
+            w_sell_waste_disc w = Open<w_sell_waste_disc>("APP_160230");
+            Assert.True(QueryInDialog(w, new g.xdic()));
+            Assert.Equal(10m, w.dw_main.GetItemDecimal(w.dw_main.FindRow("receipt='TP4R01'", 1, w.dw_main.RowCount), "discount"));
+            Assert.Equal(0, w.dw_main.FindRow("receipt='TP4R02'", 1, w.dw_main.RowCount));
+            w.Close();
+        }
+
+        [Fact]
+        public void StackedSpecialPriceOfAnItemPutsTheItemOfTheHeadIntoThePromotionGoods()
+        {
+            w_bill_djcomm w = Open<w_bill_djcomm>("APP_160282");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "6900000096011");
+            Assert.Equal("TMB01", w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "provider"));
+            Type(w.dw_2, 1, "amount", "2");
+            Assert.Equal("001", w.dw_2.GetItemString(1, "code"));
+            w.dw_2.SetItem(1, "price_new", 8.5m);
+            Assert.True(w.ue_verify());
+            Assert.Equal("8.50", Get("select price from pop_info where id='" + ls_id + "' and depart='TMBD' and code='TMB01'"));
+            Program.zg.ExecuteSQLTransaction("delete from pop_info where id='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+            w.Close();
+        }
+
+        [Fact]
+        public void StoppedSpendAndSaveBillEndsItsGoodsYesterday()
+        {
+            w_bill_sortms w = Open<w_bill_sortms>("APP_160262", "TP4MX01", @"insert into salefq_fath(id,bill_type,type,organ_code,depart,startdate,enddate,verifier) values('TP4MX01','商品满省促销设置','满省','0001','TMBD',date_add(curdate(),interval -3 day),date_add(curdate(),interval 7 day),'admin');
+                insert into salefq_info(billid,code,bill_type,depart,startdate,enddate) values('TP4MX01','TMB01','商品满省促销设置','TMBD',date_add(curdate(),interval -3 day),date_add(curdate(),interval 7 day));");
+            WithDialog<Form>(f => { if (f.Text == "询问") f.DialogResult = DialogResult.Yes; }, () => Assert.True(w.ue_stop()));
+            Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), Get("select enddate from salefq_info where billid='TP4MX01'"));
+            w.Close();
+        }
+
+        /// <summary>The toolbar query of a bill sheet through its query window, the conditions typed in.</summary>
+        static bool QueryBills(w_basic_bill w, g.xdic conditions)
+        {
+            EventHandler fill = (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "查询条件" && f.Visible);
+                if (dialog == null) return;
+                foreach (var kv in conditions) w.dw_query.SetItem(1, kv.Key, kv.Value);
+                dialog.DialogResult = DialogResult.OK;
+            };
+            Application.Idle += fill;
+            try { return w.ue_query(); }
+            finally { Application.Idle -= fill; }
         }
 
         [Fact]

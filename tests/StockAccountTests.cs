@@ -1,4 +1,4 @@
-// Stock by store, supplier balance printing, integral bills, move applications and branch rights behind the licence check, on rows the tests put in (key prefix T97).
+// Stock by store, supplier balance printing, integral bills, move applications, branch rights, bank and client accounts and fee settings behind the licence check, on rows the tests put in (key prefixes T97, TS4).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +12,8 @@ namespace Tests
     /// <summary>What Program sets up before the expiry check, the super user signed in, and the stock of department T97D.</summary>
     public class StockAccountFixture : IDisposable
     {
-        const string Clean = @"delete from commodity where code like 'T97%'; delete from sys_depart where code='T97D'; delete from cur_stock where depart='T97D'; delete from provider where code='T97P'; delete from vip_type where type like 'T97%'; delete from personnel where code='T97U'; delete from operator_pur_fd where operator='T97U';";
+        const string Clean = @"delete from commodity where code like 'T97%'; delete from sys_depart where code='T97D'; delete from cur_stock where depart='T97D'; delete from provider where code='T97P'; delete from vip_type where type like 'T97%'; delete from personnel where code='T97U'; delete from operator_pur_fd where operator='T97U';
+            delete from pay_record where provider='TS4P'; delete from account_bank where code='TS4B'; delete from sys_finance where code='TS4B'; delete from account_client where client='TS4K'; delete from code_list where code like 'TS4%'; delete from sell_waste_all where posid='TS4';";
 
         public StockAccountFixture()
         {
@@ -23,7 +24,12 @@ namespace Tests
                 insert into cur_stock(corpid,organ,depart,code,acceptid,amount,sum_cost) values('100001','0001','T97D','T9701','T97YS1',3,60),('100001','0001','T97D','T9701','T97YS2',2,40),('100001','0001','T97D','T9702','T97YS1',-1,-45);
                 insert into provider(code,name,corporation,bank,taxnum) values('T97P','测试粮油','测试粮油有限公司','工商银行','T97TAX');
                 insert into vip_type(type,name) values('T97K','测试金卡');
-                insert into personnel(corpid,code,name,organ,type) values('100001','T97U','测试店员','0002','用户');"), Program.zg.ErrorMessage);
+                insert into personnel(corpid,code,name,organ,type) values('100001','T97U','测试店员','0002','用户');
+                insert into sys_finance(corpid,organ,code,name) values('100001','0001','TS4B','测试帐户');
+                insert into account_bank(corpid,organ,code,busdate,bill_type,billid,resume,sum_in,sum_out) values('100001','0001','TS4B','2001-05-02','收入登记单','TS4SR1','收入',100,0),('100001','0001','TS4B','2001-06-02','收入登记单','TS4SR2','收入',7,0);
+                insert into account_client(corpid,voucher,bill_type,busdate,organ,client,occur_sum) values('100001','TS4PF1','批发出库单','2001-05-02','0001','TS4K',80),('100001','TS4PF2','批发出库单','2001-06-02','0001','TS4K',9);
+                insert into code_list(corpid,class,code,name,option1,state) values('100001','SX','TS4S','测试支付',0.6,'正常');
+                insert into sell_waste_all(selldate,posid,receipt,payment,depart,code,sum_sell) values('2001-05-02 09:00','TS4','1','TS4现','000101','T9701',10),('2001-05-02 09:00','TS4','1','TS4现','000101','T9702',5),('2001-05-02 10:00','TS4','2','TS4现','000101','T9701',20),('2001-05-03 10:00','TS4','3','TS4卡','000101','T9701',8);"), Program.zg.ErrorMessage);
         }
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
@@ -140,5 +146,82 @@ namespace Tests
             Assert.Equal("正常", w2.purinfo.dw_pur.GetItemString(w2.purinfo.dw_pur.FindRow("subapp_id='APP_021581'", 1, w2.purinfo.dw_pur.RowCount), "state"));
             w2.Close();
         }
+
+        /// <summary>The rows of the report of menu row as_module queried with aq, as "col1:col2..|..".</summary>
+        internal static string Rows(string as_module, xdic aq, string as_cols)
+        {
+            w_basic_zgreport w = Open<w_basic_zgreport>(as_module);
+            Assert.True(w.ue_query(aq, null, true), Program.zg.ErrorMessage);
+            string ls_rows = string.Join("|", Enumerable.Range(1, w.dw_report.RowCount).Select(r => string.Join(":", as_cols.Split(',').Select(c => w.dw_report.GetItemString(r, c)))));
+            w.Close();
+            return ls_rows;
+        }
+
+        internal static xdic May(string as_key, string as_value) => new xdic("startdate", new DateTime(2001, 5, 1), "enddate", new DateTime(2001, 5, 31), as_key, as_value);
+
+        [Fact]
+        public void IncomeIsBookedIntoItsBankAccountAndTakenBack()
+        {
+            w_bill_income w = Open<w_bill_income>("APP_180110");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "id");
+            foreach (var kv in new xdic("provider", "TS4P", "bank_code", "TS4B", "sum_paid", 40m)) w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("40.00", Get("select sum_in from account_bank where billid='" + ls_id + "' and code='TS4B'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("0", Get("select count(*) from account_bank where billid='" + ls_id + "'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void LoanIsPaidOutOfItsBankAccountOnlyToABorrower()
+        {
+            w_bill_loan w = Open<w_bill_loan>("APP_180112");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "id");
+            foreach (var kv in new xdic("bank_code", "TS4B", "sum_paid", 25m)) w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            Assert.True(w.ue_save());
+            Assert.False(w.ue_verify());
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TS4P");
+            Assert.True(w.ue_verify());
+            Assert.Equal("25.00", Get("select sum_out from account_bank where billid='" + ls_id + "' and code='TS4B'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void BankLedgerShowsTheRowsOfTheAccountInTheDays() =>
+            Assert.Equal("TS4SR1:100.00", Rows("APP_180136", May("code", "TS4B"), "billid,sum_in"));
+
+        [Fact]
+        public void ClientBalanceShowsTheAccountOfTheClientInTheDays() =>
+            Assert.Equal("TS4PF1:80.00", Rows("APP_180131", May("client", "TS4K"), "billid,occur_sum"));
+
+        [Fact]
+        public void PaymentMethodFeeRateIsSavedAndReadBack()
+        {
+            w_payment_feeset w = Open<w_payment_feeset>("APP_180126");
+            Assert.True(w.ue_query());
+            w.dw_report.SetItem(w.dw_report.FindRow("code='TS4S'", 1, w.dw_report.RowCount), "option1", 0.8m);
+            Assert.True(w.ue_save());
+            Assert.Equal("0.8000", Get("select option1 from code_list where class='SX' and code='TS4S'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void FeeItemIsAddedToTheCatalogueOfItsCompany()
+        {
+            w_feeitem_set w = Open<w_feeitem_set>("APP_180127");
+            Assert.True(w.ue_query());
+            int li_row = w.dw_report.InsertRow(0);
+            foreach (var kv in new xdic("class", "55", "code", "TS4F", "name", "测试进场费", "option1", 12m)) w.dw_report.SetItem(li_row, kv.Key, kv.Value);
+            Assert.True(w.ue_save());
+            Assert.Equal("测试进场费:12.0000:100001", Get("select concat(name,':',option1,':',corpid) from code_list where class='55' and code='TS4F'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void PaymentsByDateCountTheTicketsAndSumTheSalesOfEachPayment() =>
+            Assert.Equal("TS4现:2:35.00|TS4卡:1:8.00", Rows("APP_180135", May("organ", "0001"), "payment,tick,sum_sell"));
     }
 }

@@ -1,5 +1,7 @@
 // Stock, price and finance bill approval behind the licence check: bills put in by the test, approved (and taken back) in their windows through the stored procedures, the effect checked in the tables.
 using System;
+using System.Windows.Forms;
+using g;
 using Jalmevik.Forest.Tiger;
 using Xunit;
 using static Tests.ProgramSetup;
@@ -31,7 +33,9 @@ namespace Tests
     [Collection("Program")]
     public class StockApprovalTests : IClassFixture<StockApprovalFixture>, IDisposable
     {
-        public void Dispose() => Program.zg.ExecuteSQLTransaction(StockApprovalFixture.Clean);
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(StockApprovalFixture.Clean + Mine);
+
+        const string Mine = "delete from billdata_chi where id in (select id from billdata_fath where id like 'TK4%' or sourceid like 'TK4%'); delete from billdata_fath where id like 'TK4%' or sourceid like 'TK4%'; delete from bill_treasurer where id like 'TK4%'; delete from check_stock_cur where depart='TSAD'; delete from sell_data where depart='TSAD';";
 
         const string Stock = "select sum(amount) from cur_stock where depart='{0}' and code='TSA01'";
 
@@ -82,6 +86,51 @@ namespace Tests
             Assert.Equal("-12.00", Get("select sum_cost from account where billid='" + ls_id + "' and depart='TSAE' and resume='调拨差异'"));
             Program.zg.ExecuteSQLTransaction("delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "'; delete from cur_stock where depart like 'TSA%'; delete from account where billid='" + ls_id + "';");
             w.Close();
+        }
+
+        [Fact]
+        public void TransferReviewPostsTheMarkedBillAndMakesAReverseDifferenceBillWithTheReceivedAmounts()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,import,operator,verifier) values('TK4FH1','100001','商品调拨单',curdate(),'0001','0001','TSAD','TSAE','admin','admin'),('TK4FH2','100001','商品调拨单',curdate(),'0001','0001','TSAD','TSAE','admin','admin');
+                insert into billdata_chi(id,code,amount,price) values('TK4FH1','TSA01',3,10),('TK4FH2','TSA02',4,4);"));
+            w_bill_move_tre w = Open<w_bill_move_tre>("APP_160110");
+            Assert.True(w.ue_query(" and billdata_fath.id like 'TK4FH%' ", null, true));
+            Assert.Equal("TK4FH1 TSA01", w.is_billid + " " + w.dw_2.GetItemString(1, "code"));
+            w.dw_1.SetItem(1, "manager", "YES");
+            w.dw_2.SetItem(1, "rec_amou", 2m);
+            Assert.True(w.ue_treasurer(""));
+            Assert.Equal("1 0", Get("select concat(sum(id='TK4FH1' and treasurer<>''),' ',sum(id='TK4FH2' and ifnull(treasurer,'')<>'')) from billdata_fath where id like 'TK4FH%'"));
+            Assert.Equal("调拨差异单 TSAE>TSAD TSA01 3.000/2.000", Get("select concat(f.bill_type,' ',f.export,'>',f.import,' ',c.code,' ',c.amount,'/',c.sent_amou) from billdata_fath f join billdata_chi c on c.id=f.id where f.sourceid='TK4FH1'"));
+            Assert.Equal(1, w.dw_1.RowCount);
+            w.Close();
+        }
+
+        [Fact]
+        public void StocktakeConfirmationComesOnlyFromTheLogisticsSoftwareAndIsConfirmedWithoutMovingStock()
+        {
+            w_bill_check_qrd w = Open<w_bill_check_qrd>("APP_160122", "TK4QR1", @"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,operator) values('TK4QR1','100001','商品盘点确认单',curdate(),'0001','0001','TSAD','admin');
+                insert into billdata_chi(id,code,amount,price) values('TK4QR1','TSA01',7,10);");
+            Assert.False(w.ue_addtive());
+            Assert.True(w.ue_verify());
+            Assert.NotEqual(string.Empty, Get("select verifier from billdata_fath where id='TK4QR1'"));
+            Assert.Equal(string.Empty, Get(string.Format(Stock, "TSAD")));
+            w.Close();
+        }
+
+        [Fact]
+        public void StocktakeFreezeKeepsTheBookStockOfTheChosenDepartmentAndDatesTheNextCountSheet()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,costprice) values('0001','TSAD',curdate(),'TSA01',6); insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','TSAD','TSA01',5,30);"));
+            w_check_save w = Open<w_check_save>("APP_160123");
+            Assert.True(w.ue_query(new xdic("depart", "TSAD"), null, true));
+            Assert.Equal(1, w.dw_report.RowCount);
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => ((Button)w.panel1.Controls.Find("butDo", true)[0]).PerformClick());
+            Assert.Equal("5.000 -5.000 30.00", Get("select concat(stock_amou,' ',dif_amou,' ',stock_sum) from check_stock_cur where depart='TSAD' and code='TSA01' and busdate=curdate()"));
+            w.Close();
+            w_bill_check c = Open<w_bill_check>("APP_160118");
+            Assert.True(c.ue_addtive());
+            Assert.Equal(DateTime.Today, c.dw_1.GetItemDateTime(c.dw_1.il_CurrentRow, "busdate"));
+            c.Close();
         }
 
         [Fact]

@@ -95,6 +95,42 @@ namespace Tests
         }
 
         [Fact]
+        public void VoucherMakeWindowMakesAVoucherPerBillThatTheVoucherSheetShowsAndSaves()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from kd_voucher_set_chi where id='TV4S'; delete from billdata_fath where id like 'TV4%'; delete from account where billid like 'TV4%'; delete from kd_voucher_log where billid like 'TV4%';
+                replace into kd_voucher_set_fath(corpid,id,billtype,verifier) values('100001','TV4S','进货单','admin');
+                insert into kd_voucher_set_chi(corpid,id,no,code,fdc,source,type) values('100001','TV4S',1,'1405','D','含税进价','门店'),('100001','TV4S',2,'2202','C','含税进价','往来单位');
+                insert into billdata_fath(id,corpid,bill_type,busdate,organ,provider,verifier) values('TV4B1','100001','商品验收单','2026-11-05','0001','T902','admin'),('TV4B2','100001','商品验收单','2026-11-06','0001','T902','admin');
+                insert into account(corpid,busdate,organ,resume,billid,code,provider,tax,sum_cost) values('100001','2026-11-05','0001','进货','TV4B1','T9001','T902',13,80),('100001','2026-11-06','0001','进货','TV4B2','T9001','T902',13,30);"), Program.zg.ErrorMessage);
+            w_main_chrome frame = new w_main_chrome();
+            Form lw_host = new Form { IsMdiContainer = true };
+            lw_host.Show();
+            w_voucher_make w = Open<w_voucher_make>("APP_180201");
+            w.MdiParent = frame;
+            w.dw_tree_RowFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(w.dw_tree.FindRow("billtype='进货单'", 1, w.dw_tree.RowCount)));
+            Assert.True(w.ue_query(new xdic("busdate1", new DateTime(2026, 11, 1), "busdate2", new DateTime(2026, 11, 30)), null, false));
+            w.chk1_CheckedChanged(new CheckBox(), EventArgs.Empty); // one voucher per bill
+            w.RightMenuClicked(new Button { Tag = "全选" }, EventArgs.Empty);
+            w.RightMenuClicked(new Button { Tag = "开始生成凭证" }, EventArgs.Empty);
+            // the frame isn't shown under test, so the voucher sheet it got is shown in a host
+            w_bill_voucher v = frame.browserContainer1.TabForms.OfType<w_bill_voucher>().Single();
+            v.MdiParent = lw_host;
+            v.Show();
+            Func<string> lines = () => string.Join(",", v.dw_2.ExportJson(1, v.dw_2.RowCount).OrderBy(r => r.GetString("ccode")).Select(r => r.GetString("ccode") + ":" + r.GetDecimal("md").ToString("0") + ":" + r.GetDecimal("mc").ToString("0")));
+            Assert.Equal("1405:80:0,2202:0:80", lines());
+            v.dw_tree_RowFocusChanged(v.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(2));
+            Assert.Equal("1405:30:0,2202:0:30", lines());
+            Assert.True(v.ue_save());
+            string ids = "'" + v.dw_1.GetItemString(1, "id") + "','" + v.dw_1.GetItemString(2, "id") + "'";
+            Assert.Equal("80.00:11,30.00:11", Get("select group_concat(md,':',iperiod order by id) from kd_voucher_chi where ccode='1405' and id in (" + ids + ")"));
+            Assert.True(w.ue_query(w.jquery, null, false));
+            Assert.Equal(v.op_name, w.dw_report.GetItemString(2, "maker"));
+            Program.zg.ExecuteSQLTransaction("delete from kd_voucher_fath where id in (" + ids + "); delete from kd_voucher_chi where id in (" + ids + "); delete from kd_voucher_set_fath where id='TV4S'; delete from kd_voucher_set_chi where id='TV4S'; delete from billdata_fath where id like 'TV4%'; delete from account where billid like 'TV4%'; delete from kd_voucher_log where billid like 'TV4%';");
+            lw_host.Dispose();
+            frame.Dispose();
+        }
+
+        [Fact]
         public void KisFirstLoginTakesTheSmsCodeTypedAndReachesTheGatewayWithItsSession()
         {
             string host = Host(), ini = Path.Combine(Path.GetTempPath(), "Finanace_kis1.ini"), cache = NoName.ApplicationPath + "\\temp\\jdkis.json";

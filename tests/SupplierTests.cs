@@ -1,4 +1,4 @@
-// Supplier bills and dialogs behind the licence check: the order and the return bill mailed to their supplier, the tabbed supplier record, the supplier chooser, the supplier/contract-fee/nature correction bills and the pay record.
+// Supplier bills and dialogs behind the licence check: the order and the return bill mailed to their supplier, the tabbed supplier record, the supplier chooser, the supplier/contract-fee/nature correction bills, the pay record, fee and consignment bills and the supplier account reports.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +18,9 @@ namespace Tests
     {
         public readonly List<string> Bills = new List<string>();
         const string Clean = @"delete from provider where code like 'T95%'; delete from commodity where code='T9501'; delete from billdata_fath where id like 'T95%'; delete from billdata_chi where id like 'T95%';
-            delete from provider_send where id like 'T95%'; delete from contract where id like 'T95%'; delete from contract_fee where kd like 'T95%'; delete from balance_fath where id like 'T95%';";
+            delete from provider_send where id like 'T95%'; delete from contract where id like 'T95%'; delete from contract_fee where kd like 'T95%'; delete from balance_fath where id like 'T95%';
+            delete from provider where code like 'TS4%'; delete from account_prov where provider like 'TS4%'; delete from pay_record where provider like 'TS4%'; delete from balance_fath where id like 'TS4%'; delete from balance_chi where id like 'TS4%';
+            delete from shopsell_fath where id like 'TS4%'; delete from shopsell_chi where id like 'TS4%'; delete from account where provider like 'TS4%'; delete from fee_fath where provider like 'TS4%'; delete from fee_chi where provider like 'TS4%'; delete from account_fee where provider like 'TS4%'; delete from account_client where client like 'TS4%';";
 
         public SupplierFixture()
         {
@@ -31,7 +33,15 @@ namespace Tests
                 insert into billdata_chi(id,code,amount,costprice,price) values('T95DH01','T9501',24,6,9),('T95TH01','T9501',5,6,9);
                 insert into contract(id,corpid,provider) values('T95HT1','100001','T95P1');
                 insert into contract_fee(kd,id,code,item,amount,sum_pay,paystyle) values('T95KD1','T95HT1','F01','进场费',500,500,'现金');
-                insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,sum_bala) values('T95JS1','100001','厂商结算单','0001','0001','T95P1',1000);"), Program.zg.ErrorMessage);
+                insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,sum_bala) values('T95JS1','100001','厂商结算单','0001','0001','T95P1',1000);
+                insert into provider(code,corpid,name,jyfs) values('TS4P1','100001','测试专柜','联营');
+                insert into account_prov(corpid,voucher,bill_type,busdate,organ,provider,resume,occur_sum,sum_fee,sum_paid) values('100001','TS4YS1','商品验收单','2001-05-02','0001','TS4P1','验收',100,10,30),('100001','TS4YS2','商品验收单','2001-06-02','0001','TS4P1','验收',5,0,0);
+                insert into pay_record(id,corpid,bill_type,organ_code,organ,provider,balaid,busdate,sum_paid,operator) values('TS4FK1','100001','付款记录单','0001','0001','TS4P1','TS4JS1','2001-05-02',30,'admin');
+                insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,busdate,operator,verifier) values('TS4BX1','100001','费用报销单','0001','0001','TS4P1','2001-05-02','admin','admin'),('TS4BX2','100001','费用报销单','0001','0001','TS4P1','2001-05-02','admin','');
+                insert into balance_chi(id,voucher,bill_type,reced_sum) values('TS4BX1','水电','水电费',60),('TS4BX2','电话','电话费',8);
+                insert into shopsell_fath(id,corpid,bill_type,organ_code,organ,provider,busdate,operator,verifier) values('TS4DZ1','100001','联营成本对帐单','0001','0001','TS4P1','2001-05-02','admin','admin');
+                insert into shopsell_chi(id,code,amount,sum_source,rate,sum_cost) values('TS4DZ1','T9501',2,20,20,16);
+                insert into account(corpid,busdate,organ,depart,billid,code,provider,jyfs,amount,sum_cost,sum_price) values('100001','2001-05-02','0001','000101','TS4XS1','T9501','TS4P1','联营',2,16,20),('100001','2001-05-02','0001','000101','TS4XS2','T9501','TS4P1','联营',1,9,10);"), Program.zg.ErrorMessage);
         }
 
         public void Dispose()
@@ -199,5 +209,71 @@ namespace Tests
             Assert.Equal("300.00", Get("select sum_pay from balance_fath where id='T95JS1'"));
             w.Close();
         }
+
+        [Fact]
+        public void ClientExpenseIsChargedAgainstTheClientAccountAndTakenBack()
+        {
+            w_bill_customer_fee w = Open<w_bill_customer_fee>("APP_180119");
+            string ls_id = NewBill(w);
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TS4K");
+            foreach (var kv in new xdic("provider", "TS4K", "code", "F01", "feecode", "促销费", "money", 30m)) w.dw_2.SetItem(1, kv.Key, kv.Value);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("TS4K:-30.00", Get("select concat(client,':',sum_fee) from account_client where voucher='" + ls_id + "'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("0", Get("select count(*) from account_client where voucher='" + ls_id + "'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void CashFeeIsBookedAsAnUncollectedFeeOfTheSupplier()
+        {
+            w_bill_cashfee w = Open<w_bill_cashfee>("APP_180118");
+            string ls_id = NewBill(w);
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TS4P1");
+            foreach (var kv in new xdic("provider", "TS4P1", "feecode", "F01", "money", 50m)) w.dw_2.SetItem(1, kv.Key, kv.Value);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("F01:50.00:", Get("select concat(feecode,':',money,':',ifnull(payid,'')) from account_fee where id='" + ls_id + "'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ConsignmentStatementBecomesAPayableOfTheCounterAndIsTakenBack()
+        {
+            w_bill_shopsell w = Open<w_bill_shopsell>("APP_180106", "TS4DZ2", @"insert into shopsell_fath(id,corpid,bill_type,organ_code,organ,provider,busdate,operator) values('TS4DZ2','100001','联营成本对帐单','0001','0001','TS4P1','2001-06-02','admin');
+                insert into shopsell_chi(id,code,amount,sum_source,rate,sum_cost) values('TS4DZ2','T9501',3,30,20,24);");
+            Assert.True(w.ue_verify());
+            Assert.Equal("24.00", Get("select occur_sum from account_prov where voucher='TS4DZ2' and provider='TS4P1'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("0", Get("select count(*) from account_prov where voucher='TS4DZ2'"));
+            w.Close();
+        }
+
+        static string Rows(string as_module, string as_cols) => StockAccountTests.Rows(as_module, StockAccountTests.May("provider", "TS4P1"), as_cols);
+
+        [Fact]
+        public void SupplierLedgerShowsTheAccountOfTheSupplier() => Assert.Equal("TS4YS1:100.00|TS4YS2:5.00", Rows("APP_180129", "billid,occur_sum"));
+
+        [Fact]
+        public void SupplierBalanceShowsTheAccountOfTheSupplierInTheDays() => Assert.Equal("TS4YS1:100.00:30.00", Rows("APP_180130", "billid,occur_sum,sum_paid"));
+
+        [Fact]
+        public void PayablesWriteOffShowsWhatIsStillUnpaidPerBill() => Assert.Equal("TS4YS1:60.00", Rows("APP_180134", "billid,sum_wfk"));
+
+        [Fact]
+        public void SupplierPaymentsReportListsThePaymentsOfTheSupplier() => Assert.Equal("TS4FK1:TS4JS1:30.00", Rows("APP_180132", "id,balaid,sum_paid"));
+
+        [Fact]
+        public void StoreExpenseReportShowsTheLinesOfVerifiedExpenseClaims() => Assert.Equal("TS4BX1:水电费:60.00", Rows("APP_180137", "id,depart,sum_paid"));
+
+        [Fact]
+        public void ConsignmentStatementReportListsTheLinesOfTheStatements() => Assert.Equal("TS4DZ1:T9501:测试果汁:16.00", Rows("APP_180138", "id,code,name,sum_cost"));
+
+        [Fact]
+        public void ConsignmentSalesAreSummedPerGoodsOfTheCounter() => Assert.Equal("T9501:3.000:30.00:25.00", Rows("APP_180139", "code,amount,sum_price,sum_cost"));
+
+        [Fact]
+        public void ConsignmentCheckSetsTheDaysSalesCostAgainstItsStatements() => Assert.Equal("2001-05-02:25.00:16.00", Rows("APP_180140", "busdate,sum_cost,sum_bill").Replace(" 00:00:00", ""));
     }
 }

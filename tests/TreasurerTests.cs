@@ -1,5 +1,7 @@
-// Posting (记帐) of approved bills in the posting window and its undo, on rows of prefix T86: supplier payables, client receivables and the refusals.
+// Posting (记帐) of approved bills in the posting window and its undo, on rows of prefix T86: supplier payables, client receivables, settlement posting and the refusals.
 using System;
+using System.Linq;
+using System.Windows.Forms;
 using g;
 using Jalmevik.Forest.Tiger;
 using Xunit;
@@ -10,7 +12,7 @@ namespace Tests
     /// <summary>The super user signed in, approved receiving, return and client sale bills of provider T86P, one already posted, one not approved.</summary>
     public class TreasurerFixture : IDisposable
     {
-        const string Clean = "delete from billdata_chi where id like 'T86%'; delete from billdata_fath where id like 'T86%'; delete from account_prov where voucher like 'T86%'; delete from account_client where voucher like 'T86%'; delete from adjust_fath where id like 'T86%';";
+        const string Clean = "delete from billdata_chi where id like 'T86%'; delete from billdata_fath where id like 'T86%'; delete from account_prov where voucher like 'T86%'; delete from account_client where voucher like 'T86%'; delete from adjust_fath where id like 'T86%'; delete from balance_fath where id like 'TS4%'; delete from balance_chi where id like 'TS4%';";
 
         public TreasurerFixture()
         {
@@ -24,7 +26,9 @@ namespace Tests
                 ('T86YS02','商品验收单','2001-05-01','0001','0001','000101','T86P','','admin',null,null,null,null),
                 ('T86YS03','商品验收单','2001-05-01','0001','0001','000101','T86P','','admin','admin',now(),'admin',now());
                 insert into billdata_chi(id,nd,code,amount,sum_cost,sum_sell) values('T86YS01',1,'T8601',4,12,20),('T86TH01',1,'T8601',1,5,6),('T86XS01',1,'T8601',3,9,30),('T86YS02',1,'T8601',1,3,5),('T86YS03',1,'T8601',2,6,10);
-                insert into account_prov(corpid,voucher,bill_type,busdate,organ,provider,occur_sum) values('100001','T86YS03','商品验收单','2001-05-01','0001','T86P',6);"), Program.zg.ErrorMessage);
+                insert into account_prov(corpid,voucher,bill_type,busdate,organ,provider,occur_sum) values('100001','T86YS03','商品验收单','2001-05-01','0001','T86P',6);
+                insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,busdate,operator,verifier,ver_date,sum_bala) values('TS4JS1','100001','厂商结算单','0001','0001','T86P','2001-05-01','admin','admin',now(),100);
+                insert into balance_chi(id,voucher,occur_sum,reced_sum,resu) values('TS4JS1','T86YS01',100,100,'1');"), Program.zg.ErrorMessage);
         }
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
@@ -131,6 +135,23 @@ namespace Tests
             w.dw_report.SetItem(1, "ifchoosed", 1);
             Assert.True(w.ue_verify());
             Assert.Equal(-4m, Sum("select occur_sum from account_prov where voucher='T86TH05' and provider='T86Q'"));
+        }
+
+        [Fact]
+        public void SettlementPostingWindowPostsAnApprovedSettlementAndTheSuperUserTakesItBack()
+        {
+            w_bill_balance_treasurer w = Open<w_bill_balance_treasurer>("APP_180104");
+            Assert.True(w.ue_query(new xdic("id", "TS4JS1"), null, true));
+            Assert.False(w.ib_verify);
+            Assert.Equal("T86YS01", w.dw_2.GetItemString(1, "voucher"));
+            Assert.True(w.ue_verify());
+            Assert.Equal("系统管理员", Program.zg.GetString("select treasurer from balance_fath where id='TS4JS1'"));
+            EventHandler yes = (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().Name.Contains("MessageBox")).ToList()) box.DialogResult = DialogResult.Yes; };
+            Application.Idle += yes;
+            try { Assert.True(w.ue_cancel()); }
+            finally { Application.Idle -= yes; }
+            Assert.Equal("-|admin", Program.zg.GetString("select concat(ifnull(treasurer,'-'),'|',verifier) from balance_fath where id='TS4JS1'"));
+            w.Close();
         }
     }
 }

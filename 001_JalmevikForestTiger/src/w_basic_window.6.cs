@@ -118,7 +118,7 @@ namespace Jalmevik.Forest.Tiger
 			ue_initializtion();
 			SetDataObject(this);
 			SetOperatorMenu();
-			if (jquery != null) ue_query(jquery, null, true); else LoadDataWindowData(null);
+			if (jquery != null) ue_query(jquery, null, true); else LoadDataWindowData(Tag); // what the opener handed over (OpenChildWindow's as_tag)
 		}
 
 		/// <summary>Puts the report grid and the condition panel on the sheet; subclasses add their option boxes to panel1.</summary>
@@ -341,8 +341,10 @@ namespace Jalmevik.Forest.Tiger
 			switch (ls_item.ToLower())
 			{
 				case "startdate":
+				case "busdate1":
 					return string.Format(" and {0}busdate>='{1}' ", ls_table, ls_esc);
 				case "enddate":
+				case "busdate2":
 					return string.Format(" and {0}busdate<date_add('{1}',interval 1 day) ", ls_table, ls_esc);
 				case "organ":
 				case "depart":

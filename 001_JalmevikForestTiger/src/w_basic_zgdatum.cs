@@ -404,7 +404,8 @@ namespace Jalmevik.Forest.Tiger
 				dw.Reset();
 				if (ls_key != string.Empty)
 				{
-					string ls_data = zg.GetSQLResult(base_function.gf_add_where(dw.is_sql, GetDetailRetrieveCondition(dw, obj1 is xdic ? obj1 : ls_key)));
+					string ls_where = GetDetailRetrieveCondition(dw, obj1 is xdic ? obj1 : ls_key); // a whole select replaces the grid's SQL, as in w_basic_column
+					string ls_data = zg.GetSQLResult(ls_where.TrimStart().StartsWith("select", StringComparison.OrdinalIgnoreCase) ? ls_where : base_function.gf_add_where(dw.is_sql, ls_where));
 					if (!string.IsNullOrEmpty(ls_data)) dw.ImportString(ls_data, FileSaveAsType.Text);
 					dw.ResetUpdateStatus();
 				}

@@ -104,12 +104,12 @@ namespace Jalmevik.Forest.Tiger
 			{
 				case "code":
 					base.dw_2_ItemChanged(sender, e);
-					if( e.Action== ItemChangedAction.NoAction) return;
+					if( e.Action== ItemChangedAction.Reject) return;
 					// A null start date becomes 1901 and a null end date 1900, so with either
 					// missing the end is before the start and the cost lookup is skipped.
 					ldt_StartDate= dw_1.IsItemNull(dw_1.il_CurrentRow, "startdate") ? new DateTime(1901, 1, 1): dw_1.GetItemDateTime(dw_1.il_CurrentRow,"startdate");
 					ldt_EndDate= dw_1.IsItemNull(dw_1.il_CurrentRow, "enddate") ? new DateTime(1900, 1, 1) : dw_1.GetItemDateTime(dw_1.il_CurrentRow, "enddate");
-					e.Action = ItemChangedAction.Accepted;
+					e.Action = ItemChangedAction.RejectAndAllowFocusChange;
 					dw_2.SetItemString(e.RowNumber, "corpid", SYS.corpid);
 					dw_2.SetItemString(e.RowNumber, "id", ls_ID);
 					// Commits the edited code so the GetItemString below reads the new value, not

@@ -373,7 +373,7 @@ namespace Jalmevik.Forest.Tiger
                         Console.WriteLine("e");
                         List<xdic> list = obj as List<xdic>;
                         ls_result = "'" + string.Join("','", list.Select((row) => SqlText(row.GetString("id")))) + "'";
-                        ls_sql = "select id from billdata_fath where id in (" + ls_result + ") and not exists(select 1 from billdata_chi where billdata_chi.id=billdata_fath.id and billdata_chi.corpid=billdata_fath.id)";
+                        ls_sql = "select id from billdata_fath where id in (" + ls_result + ") and not exists(select 1 from billdata_chi where billdata_chi.id=billdata_fath.id and billdata_chi.corpid=billdata_fath.corpid)";
                         list = zg1.GetSQLJSon(ls_sql) as List<xdic>;
                         if (list == null || !(list.Count > 0)) return;
                         ls_result = "'" + string.Join("','", list.Select((row) => SqlText(row.GetString("id")))) + "'";

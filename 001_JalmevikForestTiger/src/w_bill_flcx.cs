@@ -120,7 +120,7 @@ namespace Jalmevik.Forest.Tiger
                     // lookup below is skipped.
                     ldt_start = dw_1.IsItemNull(dw_1.il_CurrentRow, "startdate") ? new DateTime(1901, 1, 1) : dw_1.GetItemDateTime(dw_1.il_CurrentRow, "startdate");
                     ldt_end = dw_1.IsItemNull(dw_1.il_CurrentRow, "enddate") ? new DateTime(1900, 1, 1) : dw_1.GetItemDateTime(dw_1.il_CurrentRow, "enddate");
-                    e.Action = ItemChangedAction.AcceptText;
+                    e.Action = ItemChangedAction.RejectAndAllowFocusChange;
                     dw_2.SetItemString(e.RowNumber, "corpid", SYS.corpid);
                     dw_2.SetItemString(e.RowNumber, "id", ls_id);
                     dw_2.AcceptText();

@@ -37,7 +37,16 @@ namespace Jalmevik.Forest.Tiger
             dw_2.is_LastColumn = "remark";
             dw_2.is_FirstColumn = "cdigest";
             dw_2.is_FindStr = "(isnull(cdigest) or cdigest='')";
+            dw_2.is_Primary = "cdigest";
         }//ue_initializtion
+        public override void RetrieveDetail(object obj1)
+        {
+            // The vouchers handed over in Tag keep all their lines in dw_2 until they are saved together; the current one's lines show.
+            bool lb_handed = Tag is List<g.xdic> && dw_2.RowCount + dw_2.FilteredCount > 0;
+            dw_2.SetFilter(lb_handed ? string.Format("id='{0}'", obj1) : string.Empty);
+            dw_2.Filter();
+            if (lb_handed) is_billid = obj1 as string; else base.RetrieveDetail(obj1);
+        }
         public override void LoadDataWindowData(object obj1)
         {
             string ls_cmdb;
@@ -92,7 +101,7 @@ namespace Jalmevik.Forest.Tiger
             }//foreach
             // Redraw stays off for the whole import and is turned back on only after the last
             // item, so the grids repaint once.
-            dw_1.ScrollToRow(1);
+            dw_tree_RowNumberFocusChanged(dw_tree, new RowFocusChangedEventArgs(1));
             dw_2.SetRedrawOn(); dw_1.SetRedrawOn();
             ue_refresh();
         }//LoadDataWindowData

@@ -214,7 +214,9 @@ namespace Jalmevik.Forest.Tiger {
 		public override void SetMainDataWindow() {
 			string ls_desc = string.Empty;
 			
+			List<n_dwobject> ll_chi = new List<n_dwobject>(dw_chi); // the details named in SetFormLayout / ue_initializtion stay
 			base.SetMainDataWindow();
+			dw_chi.AddRange(ll_chi.Where(dw => !dw_chi.Contains(dw)));
 			ls_desc = Program.GetSystemConfig(is_bill_code, "message","");
 			// The configured mask is used only when its length is 3 or 4. Otherwise the existing
 			// ai_masklen stays.

@@ -361,6 +361,13 @@ namespace Jalmevik.Forest.Tiger
             this.dw_report.SetRedrawOn();
         }
 
+        /// <summary>The record made current shows its categories and commodities (its dw_1 row focus, which the list does not raise).</summary>
+        public override void RetrieveDetail(object obj)
+        {
+            base.RetrieveDetail(obj);
+            this.dw_1_RowFocusChanged(this.dw_1, new RowFocusChangedEventArgs(this.dw_1.il_CurrentRow));
+        }
+
         /// <summary>
         /// 重载后台数据接口
         /// </summary>

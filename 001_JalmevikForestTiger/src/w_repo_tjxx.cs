@@ -241,7 +241,7 @@ namespace Jalmevik.Forest.Tiger
 
                                     ls_sql = string.Format(@"insert into adjust_fath(corpid,id,billid,provider,contractid,vip_type,type,busdate,agio,startdate,enddate,starttime,endtime,organ,depart,spfw,amount,sum_cost,sum_price,spec_price,manager,operator,verifier,treasurer,head_tre,recdate,ver_date,tre_date,hea_date,moreitem,remark,organ_code,bill_type)
 										select corpid,'{1}' as id,'{0}' as billid,bill_type as provider,contractid,vip_type,'终止' as type,busdate,agio,startdate,'{2}' as enddate,starttime,endtime,organ,depart,spfw,amount,sum_cost,sum_price,spec_price,manager,'{3}' as operator,'{3}' as verifier,'' as treasurer,head_tre,now() as recdate,now() as ver_date,tre_date,hea_date,'{4}' as moreitem,remark,organ_code,'特价终止延期单' as bill_type from adjust_fath
-											where id='{0}';", of_sql_escape(ls_billid), of_sql_escape(ls_id_new), ld_enddate, of_sql_escape(op_name), of_sql_escape(ls_moreitem));
+											where id='{0}';", of_sql_escape(ls_billid), of_sql_escape(ls_id_new), ld_enddate.ToString("yyyy-MM-dd"), of_sql_escape(op_name), of_sql_escape(ls_moreitem));
                                     lsb_sql.AppendLine(ls_sql);
 
                                 }
@@ -435,7 +435,7 @@ namespace Jalmevik.Forest.Tiger
 
                             ls_sql_begin = string.Format(@"insert into adjust_fath(corpid,id,billid,provider,contractid,vip_type,type,busdate,agio,startdate,enddate,starttime,endtime,organ,depart,spfw,amount,sum_cost,sum_price,spec_price,manager,operator,verifier,treasurer,head_tre,recdate,ver_date,tre_date,hea_date,moreitem,remark,organ_code,bill_type)
 										select corpid,'{1}' as id,'{0}' as billid,bill_type as provider,contractid,vip_type,'延期' as type,busdate,agio,startdate,'{2}' as enddate,starttime,endtime,organ,depart,spfw,amount,sum_cost,sum_price,spec_price,manager,'{3}' as operator,'{3}' as verifier,'' as treasurer,head_tre,now() as recdate,now() as ver_date,tre_date,hea_date,'{4}' as moreitem,remark,organ_code,'特价终止延期单' as bill_type from adjust_fath
-											where id='{0}';", of_sql_escape(ls_billid), of_sql_escape(ls_id_new), ld_enddate, of_sql_escape(op_name), of_sql_escape(ls_organ));
+											where id='{0}';", of_sql_escape(ls_billid), of_sql_escape(ls_id_new), ld_enddate.ToString("yyyy-MM-dd"), of_sql_escape(op_name), of_sql_escape(ls_organ));
                             lsb_sql_begin.AppendLine(ls_sql_begin);
 
                         }

@@ -135,6 +135,7 @@ ORDER BY KD_VOUCHER_SET_FATH.ID,
             dwo = "dw_make_billlist";
             is_query_window = "dw_bill_treasurer_query";
             bill_type = ls_type;
+            is_bill_type = string.Empty;
             switch(bill_type) {
                 case "进货单":
                     // is_where narrows the query SQL through AddOperatorPurCondition. DSTable
@@ -217,8 +218,7 @@ ORDER BY KD_VOUCHER_SET_FATH.ID,
             dw_report.ResetUpdateStatus();
             filts = is_Filter;
             // The transfer filter (is_bill_type) is added to the generated/not-generated filter.
-            // It is set only for the two internal transfer types and is not cleared when another
-            // type is chosen.
+            // It is set only for the two internal transfer types.
             if (is_bill_type != string.Empty) filts += (filts == string.Empty ? "" : " and ") + is_bill_type;
             dw_report.SetFilter(filts);
             dw_report.Filter();

@@ -16,3 +16,4 @@ CREATE TABLE check_stock_cur (
   stock_sum decimal(14,2) NOT NULL DEFAULT 0,
   PRIMARY KEY (busdate, depart, code)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE check_stock_cur ADD COLUMN IF NOT EXISTS costprice decimal(14,4) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS price decimal(12,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '';

@@ -10,3 +10,5 @@ CREATE TABLE code_list (
 ) DEFAULT CHARSET=utf8mb4;
 -- 费用项目与付款方式费率: option1 为金额或费率, unit 单位, option3_c 收取方式, option4_c 费用类别
 ALTER TABLE code_list ADD COLUMN IF NOT EXISTS option1 decimal(12,4) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS unit varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS option3_c varchar(80) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS option4_c varchar(80) NOT NULL DEFAULT '';
+-- 付款方式设置 (w_payment_feeset) 保存的说明
+ALTER TABLE code_list ADD COLUMN IF NOT EXISTS notes varchar(255) NOT NULL DEFAULT '';

@@ -23,3 +23,7 @@ ALTER TABLE commodity ADD COLUMN IF NOT EXISTS batchprice decimal(12,2) NOT NULL
 ALTER TABLE commodity ADD COLUMN IF NOT EXISTS minsend decimal(12,3) NOT NULL DEFAULT 1, ADD COLUMN IF NOT EXISTS style int NOT NULL DEFAULT 0;
 -- 销项税率 (空时销售报表取帐表税率)
 ALTER TABLE commodity ADD COLUMN IF NOT EXISTS saletax decimal(6,2) NULL;
+-- 助记码 (商品卡片的整件/组成明细读)
+ALTER TABLE commodity ADD COLUMN IF NOT EXISTS spell varchar(20) NOT NULL DEFAULT '';
+-- 修改时间 (特价终止时记下商品的变动)
+ALTER TABLE commodity ADD COLUMN IF NOT EXISTS moditime datetime DEFAULT NULL;

@@ -5,3 +5,4 @@ CREATE TABLE commodity_chi (
   amount decimal(12,3) NOT NULL DEFAULT 1,
   PRIMARY KEY (id, code)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE commodity_chi ADD COLUMN IF NOT EXISTS corpid varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS remark varchar(255) NOT NULL DEFAULT '';

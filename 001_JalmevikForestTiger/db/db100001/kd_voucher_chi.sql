@@ -20,3 +20,4 @@ CREATE TABLE kd_voucher_chi (
   Fobjname3 varchar(80) NOT NULL DEFAULT '',
   PRIMARY KEY (id, inid)
 ) DEFAULT CHARSET=utf8mb4;
+ALTER TABLE kd_voucher_chi ADD COLUMN IF NOT EXISTS iperiod int DEFAULT NULL, ADD COLUMN IF NOT EXISTS csign varchar(8) DEFAULT NULL, ADD COLUMN IF NOT EXISTS isignseq int DEFAULT NULL, ADD COLUMN IF NOT EXISTS ino_id int DEFAULT NULL, ADD COLUMN IF NOT EXISTS dbill_date datetime DEFAULT NULL, ADD COLUMN IF NOT EXISTS cbill varchar(20) DEFAULT NULL, ADD COLUMN IF NOT EXISTS cexch_name varchar(80) DEFAULT NULL, ADD COLUMN IF NOT EXISTS csup_id varchar(20) DEFAULT NULL, ADD COLUMN IF NOT EXISTS iyear int DEFAULT NULL, ADD COLUMN IF NOT EXISTS iYPeriod int DEFAULT NULL; -- the gl_accvouch columns the make fills and the T3/U8+ senders pass on

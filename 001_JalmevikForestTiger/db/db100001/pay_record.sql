@@ -22,3 +22,4 @@ CREATE TABLE pay_record (
 ) DEFAULT CHARSET=utf8mb4;
 ALTER TABLE pay_record ADD COLUMN IF NOT EXISTS contractid varchar(32) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS treasurer varchar(20) DEFAULT NULL;
 ALTER TABLE pay_record ADD COLUMN IF NOT EXISTS bank varchar(64) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS account varchar(64) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS code varchar(20) NOT NULL DEFAULT '';
+ALTER TABLE pay_record ADD COLUMN IF NOT EXISTS sum_pay decimal(14,2) AS (sum_paid) VIRTUAL, ADD COLUMN IF NOT EXISTS taxrate decimal(6,2) DEFAULT NULL; -- the amount and rate the voucher kinds 付款单/税票记录单 read

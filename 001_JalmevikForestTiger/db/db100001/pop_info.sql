@@ -11,3 +11,7 @@ CREATE TABLE pop_info (
 ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS bill_type varchar(32) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS organ varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '';
 -- 特价促销的特价与折扣 (销售报表显示特价信息)
 ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS spec_price decimal(12,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS agio decimal(6,2) NOT NULL DEFAULT 0;
+-- 促销的单据号 (特价查询按单号查询与延期)
+ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS billid varchar(20) AS (id) VIRTUAL;
+-- 手工终止等说明与公司 (特价终止记入操作日志)
+ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS remark varchar(64) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS corpid varchar(20) NOT NULL DEFAULT '';

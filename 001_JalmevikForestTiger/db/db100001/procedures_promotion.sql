@@ -49,10 +49,21 @@ CREATE PROCEDURE up_djagio_verify(IN as_corpid varchar(20), IN as_id varchar(20)
 BEGIN
   CALL up_pop_post(as_corpid, as_id, as_operator, '商品叠加特价促销');
 END //
--- 商品叠加特价促销(商品)审核
+-- 商品叠加特价促销(商品)审核: 单头 provider 是叠加特价的商品 (w_bill_djcomm 从商品选入), 明细是它的数量档次; 商品按最低档的价格写入促销商品
 CREATE PROCEDURE up_djcomm_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
-  CALL up_pop_post(as_corpid, as_id, as_operator, '商品叠加特价促销(商品)');
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM adjust_chi WHERE id = as_id AND price_new > 0) OR EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND (IFNULL(provider, '') = '' OR startdate IS NULL OR enddate IS NULL OR enddate < startdate)) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '叠加特价的商品、档次价格或促销日期无效!';
+  END IF;
+  REPLACE INTO pop_info (id, depart, code, price, startdate, enddate, bill_type, organ, kd)
+    SELECT f.id, d.code, f.provider, (SELECT c.price_new FROM adjust_chi c WHERE c.id = f.id AND c.price_new > 0 ORDER BY c.amount LIMIT 1), f.startdate, f.enddate, '商品叠加特价促销(商品)', d.organ_code, UUID()
+    FROM adjust_fath f INNER JOIN sys_depart d ON d.state = '正常' AND IF(IFNULL(f.depart, '') <> '', d.code = f.depart,
+        IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) <> '', FIND_IN_SET(d.organ_code, TRIM(BOTH ',' FROM f.moreitem)) OR FIND_IN_SET(d.code, TRIM(BOTH ',' FROM f.moreitem)), d.organ_code = f.organ_code))
+    WHERE f.id = as_id;
+  UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 -- 商品达量促销单审核
 CREATE PROCEDURE up_dlcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
@@ -101,7 +112,12 @@ BEGIN
 END //
 -- 商品促销送券/满省设置审核: 明细 (商品或类别) 按单头部门与日期写入促销送券商品, 单头记审核人
 CREATE PROCEDURE up_sortfq_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
-BEGIN
+proc: BEGIN
+  -- 终止或延期 (w_bill_salefq) 后再次记帐: 审核过的单据的促销送券商品取单头的新日期
+  IF EXISTS (SELECT 1 FROM salefq_fath WHERE id = as_id AND IFNULL(verifier, '') <> '') THEN
+    UPDATE salefq_info INNER JOIN salefq_fath ON salefq_fath.id = salefq_info.billid SET salefq_info.startdate = salefq_fath.startdate, salefq_info.enddate = salefq_fath.enddate WHERE salefq_info.billid = as_id;
+    LEAVE proc;
+  END IF;
   IF NOT EXISTS (SELECT 1 FROM salefq_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
   END IF;

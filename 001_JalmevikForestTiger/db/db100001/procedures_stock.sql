@@ -24,6 +24,7 @@ DROP PROCEDURE IF EXISTS up_batchmove_rollback;
 DROP PROCEDURE IF EXISTS up_moveout_rollback;
 DROP PROCEDURE IF EXISTS up_movereced_rollback;
 DROP PROCEDURE IF EXISTS up_check_rollback;
+DROP PROCEDURE IF EXISTS up_check_qrd_verify;
 DROP PROCEDURE IF EXISTS up_order_verify;
 DROP PROCEDURE IF EXISTS up_order_rollback;
 DROP PROCEDURE IF EXISTS up_adjust_batchprice_verify;
@@ -229,6 +230,17 @@ BEGIN
     FROM check_chi INNER JOIN check_fath ON check_fath.id = check_chi.id
     WHERE check_chi.id = as_id AND check_chi.amount <> check_chi.stock_amou;
   UPDATE check_fath SET verifier = '', ver_date = NULL WHERE id = as_id;
+END //
+-- 商品盘点确认单 (物流软件传入) 审核: 须有商品行, 确认不动库存 (库存由商品实盘单审核改为实盘数), 单头记审核人
+CREATE PROCEDURE up_check_qrd_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM billdata_chi WHERE id = as_id) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有商品!';
+  END IF;
+  UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 -- 厂商订货申请单审核 (订货不动库存, 验收时引用)
 CREATE PROCEDURE up_order_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
