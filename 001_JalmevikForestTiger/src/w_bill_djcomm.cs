@@ -138,7 +138,7 @@ namespace Jalmevik.Forest.Tiger
 
                     // SetText keeps the values written above rather than the raw text that was
                     // typed.
-                    e.Action = ItemChangedAction.RejectAndAllowFocusChange;
+                    e.Action = ItemChangedAction.SetText;
                     return;
             }
             base.dw_1_ItemChanged(sender, e);

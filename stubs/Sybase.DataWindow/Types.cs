@@ -5,10 +5,10 @@ namespace Sybase.DataWindow
 {
     public enum ItemChangedAction
     {
-        Accept = 0, AcceptText = 0, Accepted = 0, SetData = 0, SetText = 0, NoAction = 0, NotValidated = 0,
+        Accept = 0, AcceptText = 0, Accepted = 0, SetData = 0, NoAction = 0, NotValidated = 0,
         Reject = 1, RejectData = 1, RejectDataValue = 1, Suppress = 1,
-        // Apply keeps the values the handler set in place of the typed text, as its callers say.
-        RejectAndAllowFocusChange = 2, SkipItem = 2, Apply = 2
+        // Apply and SetText keep the values the handler set in place of the typed text, as their callers say.
+        RejectAndAllowFocusChange = 2, SkipItem = 2, Apply = 2, SetText = 2
     }
 
     public enum DataWindowScrollBars
