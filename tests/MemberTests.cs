@@ -154,6 +154,23 @@ namespace Tests
         }
 
         [Fact]
+        public void CardPriceBillTakesTheGoodsWithItsSellingPriceAndIsVerifiedIntoThePromotionGoods()
+        {
+            w_bill_skjg w = Open<w_bill_skjg>("APP_160218");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "type", "商品");
+            if (w.dw_2.RowCount == 0) w.dw_2.InsertRow(0);
+            Type(w.dw_2, 1, "code", "TMB01");
+            Assert.Equal(10m, w.dw_2.GetItemDecimal(1, "price_old"));
+            w.dw_2.SetItem(1, "price_new", 8.5m);
+            Assert.True(w.ue_verify());
+            Assert.Equal("8.50", Get("select price from pop_info where id='" + ls_id + "' and bill_type='商品刷卡价格' and code='TMB01'"));
+            Program.zg.ExecuteSQLTransaction("delete from pop_info where id='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+            w.Close();
+        }
+
+        [Fact]
         public void PromotionListOpensWithTheRunningPromotionsOfTheStore()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into pop_info(id,depart,code,price,startdate,enddate,bill_type,organ) values('TP4PI01','TMBD','TMB01',8,curdate(),curdate(),'商品特价促销单','0001'),('TP4PI02','TMBD','TMB01',7,date_add(curdate(),interval -9 day),date_add(curdate(),interval -1 day),'商品特价促销单','0001')"));
