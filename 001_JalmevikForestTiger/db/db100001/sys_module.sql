@@ -319,7 +319,6 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100104', '收银商品设置', 'WINDOW', 'w_bill_commodity_pos', 3, 4),
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100105', '售卡设置', 'WINDOW', 'w_bill_salecards', 3, 5),
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100106', '收银员权限单', 'WINDOW', 'w_bill_receiver_pur', 3, 6),
-  ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100107', '收银员授权卡', 'WINDOW', 'w_receiver_make', 3, 7),
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100108', '收银长短款单', 'WINDOW', 'w_bill_casherror', 3, 8),
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100109', '电子秤PLU', 'WINDOW', 'w_sh_plu', 3, 9),
   ('100001', 'maxmis', 'APP_10', 'APP_1001', 'APP_100110', '电子秤设置', 'WINDOW', 'w_sh_scale', 3, 10),
