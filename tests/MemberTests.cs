@@ -95,6 +95,19 @@ namespace Tests
         }
 
         [Fact]
+        public void RedemptionRuleGivesTheGoodsItsPointsInTheStoreForTheBillsDays()
+        {
+            try
+            {
+                w_bill_integral_comm w = Open<w_bill_integral_comm>("APP_170110", "TT5DH01", string.Format(Head, "TT5DH01", "商品积分兑换规则设定", "", "") + "insert into adjust_chi(id,code,integral) values('TT5DH01','TMB01',50);");
+                Assert.True(w.ue_verify());
+                Assert.Equal("50.00 TT5DH01", Get("select concat(spec_price,' ',billid) from integral_info where organ='0001' and code='TMB01' and startdate=curdate()"));
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from integral_info where billid='TT5DH01'; delete from adjust_chi where id='TT5DH01'; delete from adjust_fath where id='TT5DH01';"); }
+        }
+
+        [Fact]
         public void PickUpGoodsGoToThePromotionGoodsOfTheStore()
         {
             w_bill_thk w = Open<w_bill_thk>("APP_170108", "TMBTH01", string.Format(Head, "TMBTH01", "会员提货设置", "", "") + "insert into adjust_chi(id,code,amount) values('TMBTH01','TMB01',3);");

@@ -160,6 +160,68 @@ namespace Tests
             w2.Close();
         }
 
+        [Fact]
+        public void DistributionBillsOfAQueryShowTheirOwnLinesAndMoveTheStockOnVerifyUntilTakenBack()
+        {
+            w_bill_fhd w = Open<w_bill_fhd>("APP_150108");
+            string[] ids = new string[2];
+            for (int i = 0; i < 2; i++)
+            {
+                ids[i] = NewBill(w, "FD", i + 1, "export", "T93D", "import", "T93E");
+                Assert.True(w.ue_save());
+            }
+            w.Close();
+            w = Open<w_bill_fhd>("APP_150108");
+            Assert.True(w.ue_query("billdata_fath.id in ('" + string.Join("','", ids) + "')", null, true));
+            Assert.Equal(2, w.dw_1.RowCount);
+            for (int li_row = 2; li_row >= 1; li_row--)
+            {
+                w.dw_tree_RowNumberFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(li_row), true);
+                Assert.Equal(Array.IndexOf(ids, w.is_billid) + 1m, w.dw_2.GetItemDecimal(1, "amount"));
+            }
+            decimal ld_amount = w.dw_2.GetItemDecimal(1, "amount");
+            Assert.True(w.ue_verify());
+            Assert.Equal(string.Format("{0:0.000}:{1:0.000}", 10 - ld_amount, ld_amount), Stock("T93D") + ":" + Stock("T93E"));
+            Assert.True(w.ue_cancel());
+            Assert.False(w.ib_verify);
+            Assert.Equal("10.000:0.000", Stock("T93D") + ":" + Stock("T93E"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ReplenishmentProposalReadsOnlyTheSalesOfTheChosenDays()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,amount) values('0001','T93D',curdate(),'T9301',14),('0001','T93D',date_add(curdate(),interval -60 day),'T9301',100);"), Program.zg.ErrorMessage);
+            w_stock_set w = Open<w_stock_set>("APP_150114");
+            Assert.True(w.ue_query(new xdic("busdate1", DateTime.Today.AddDays(-7), "busdate2", DateTime.Today), null, true));
+            Assert.Equal(14m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount), "amou_sell"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ReturnBillSheetListsOnlyReturnBills()
+        {
+            const string ls_clean = "delete from billdata_fath where id in ('TO5R1','TO5R2');";
+            Assert.True(Program.zg.ExecuteSQLTransaction(ls_clean + "insert into billdata_fath(id,corpid,bill_type,organ,organ_code,busdate) values('TO5R1','100001','商品退货单','0001','0001',curdate()),('TO5R2','100001','商品订货单','0001','0001',curdate());"), Program.zg.ErrorMessage);
+            w_bill_reced w = Open<w_bill_reced>("APP_150209");
+            Assert.True(w.ue_query(new xdic("startdate", DateTime.Today, "enddate", DateTime.Today), null, true));
+            Assert.Equal("1:0", string.Format("{0}:{1}", Math.Sign(w.dw_1.FindRow("id='TO5R1'", 1, w.dw_1.RowCount)), w.dw_1.FindRow("id='TO5R2'", 1, w.dw_1.RowCount)));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction(ls_clean);
+        }
+
+        [Fact]
+        public void ExpiryDateBillPutsTheNewDateOnTheDepartmentsStock()
+        {
+            Bill<w_bill_stockdate>("APP_150213", "XQ", 1, 1, (w, ls_id) =>
+            {
+                Assert.False(w.ue_verify());
+                w.dw_2.SetItem(1, "validate", new DateTime(2027, 6, 30));
+                Assert.True(w.ue_verify());
+                Assert.Equal("2027-06-30", Get("select validate from cur_stock where depart='T93D' and code='T9301'"));
+            }, "export", "T93D");
+        }
+
         static string Order() => Get("select group_concat(concat(f.provider,':',f.import,':',c.amount)) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='T9301' and f.bill_type='商品订货单'");
 
         static void Choose(Control box, string as_text)
@@ -231,6 +293,8 @@ namespace Tests
             w.dw_2.SetItem(1, "price_new", 55m);
             Assert.True(w.ue_verify());
             Assert.Equal("55.00:40.0000", Get("select concat(price,':',costprice) from commodity where code='T9301'"));
+            Assert.True(w.ue_cancel());
+            Assert.Equal("50.00", Get("select price from commodity where code='T9301'"));
             w.Close();
         }
 

@@ -18,13 +18,15 @@ namespace Tests
             delete from code_list where class='55' and code='T96F'; delete from personnel where code='T96R'; delete from receiver where code='T96R'; delete from sell_waste_all where posid='T96';
             delete from account_fee where provider='T96P1'; delete from fee_fath where id in (select id from fee_chi where provider='T96P1'); delete from fee_chi where provider='T96P1' or id in (select id from fee_fath where provider='T96P1'); delete from fee_fath where provider='T96P1';
             delete from adjust_chi where id in (select id from adjust_fath where provider='T96P1'); delete from adjust_acc where id in (select id from adjust_fath where provider='T96P1'); delete from pop_info where code like 'T96%'; delete from specicost_info where code like 'T96%'; delete from sell_data where code like 'T96%'; delete from adjust_fath where provider='T96P1'; delete from provider_price where provider='T96P1';
-            delete from casherror_chi where id in (select id from casherror_fath where receiver='T96R'); delete from casherror_fath where receiver='T96R'; delete from sh_tld where code like 'T96%'; delete from commodity where code='T9602';";
+            delete from casherror_chi where id in (select id from casherror_fath where receiver='T96R'); delete from casherror_fath where receiver='T96R'; delete from sh_tld where code like 'T96%'; delete from commodity where code='T9602';
+            delete from adjust_chi where id in (select id from adjust_fath where provider='TU5P2'); delete from adjust_fath where provider='TU5P2'; delete from provider where code='TU5P2'; delete from commodity where code='TU501';";
 
         public ProviderTillFixture()
         {
             SignIn();
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into provider(code,corpid,name,jyfs) values('T96P1','100001','测试调料厂','经销');
+                insert into provider(code,corpid,name,jyfs) values('TU5P2','100001','测试专柜乙','联营'); insert into commodity(code,name,unit,nature,price,provider,rate) values('TU501','测试围巾','条','联营单品',50,'TU5P2',20);
                 insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider,keepday) values('T9601','测试酱油','6900000096011','瓶','单品',8,5,'T96P1',180),('T9602','测试散装米','','公斤','散货',6,4,'T96P1',90);
                 insert into sh_tld(code,plu) values('T9602','96001');
                 update commodity set recdate=curdate() where code='T9601'; insert into sell_data(organ,busdate,code,provider,amount) values('0001','2026-04-01','T9602','T96P1',1);
@@ -295,6 +297,23 @@ namespace Tests
             Assert.Equal(ls_md5, w2.dw_report.GetItemString(1, "kd"));
             lw_host.Dispose();
             frame.Dispose();
+        }
+
+        [Fact]
+        public void ConsignmentRateBillIsListedAndVerifiedIntoTheGoodsRate()
+        {
+            w_bill_adjustrate w = Open<w_bill_adjustrate>("APP_140209");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TU5P2");
+            Type(w.dw_2, 1, "code", "TU501");
+            w.dw_2.SetItem(1, "cost_new", 18m);
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_query(new xdic("id", ls_id), null, true));
+            Assert.Equal(1, w.dw_1.RowCount);
+            Assert.True(w.ue_verify());
+            Assert.Equal("18.00", Sql("select rate from commodity where code='TU501'"));
+            w.Close();
         }
     }
 }

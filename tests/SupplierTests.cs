@@ -20,7 +20,8 @@ namespace Tests
         const string Clean = @"delete from provider where code like 'T95%'; delete from commodity where code='T9501'; delete from billdata_fath where id like 'T95%'; delete from billdata_chi where id like 'T95%';
             delete from provider_send where id like 'T95%'; delete from contract where id like 'T95%'; delete from contract_fee where kd like 'T95%'; delete from balance_fath where id like 'T95%';
             delete from provider where code like 'TS4%'; delete from account_prov where provider like 'TS4%'; delete from pay_record where provider like 'TS4%'; delete from balance_fath where id like 'TS4%'; delete from balance_chi where id like 'TS4%';
-            delete from shopsell_fath where id like 'TS4%'; delete from shopsell_chi where id like 'TS4%'; delete from account where provider like 'TS4%'; delete from fee_fath where provider like 'TS4%'; delete from fee_chi where provider like 'TS4%'; delete from account_fee where provider like 'TS4%'; delete from account_client where client like 'TS4%';";
+            delete from shopsell_fath where id like 'TS4%'; delete from shopsell_chi where id like 'TS4%'; delete from account where provider like 'TS4%'; delete from fee_fath where provider like 'TS4%'; delete from fee_chi where provider like 'TS4%'; delete from account_fee where provider like 'TS4%'; delete from account_client where client like 'TS4%';
+            delete from provider where code like 'TU5%'; delete from contract where id like 'TU5%'; delete from contract_fee where id like 'TU5%'; delete from contract_organ where id like 'TU5%'; delete from provider_license where kd like 'TU5%'; delete from costadjust_fath where id like 'TU5%'; delete from costadjust_chi where id like 'TU5%';";
 
         public SupplierFixture()
         {
@@ -275,5 +276,38 @@ namespace Tests
 
         [Fact]
         public void ConsignmentCheckSetsTheDaysSalesCostAgainstItsStatements() => Assert.Equal("2001-05-02:25.00:16.00", Rows("APP_180140", "busdate,sum_cost,sum_bill").Replace(" 00:00:00", ""));
+
+        [Fact]
+        public void ContractMadeCurrentShowsItsOwnFeesStoresAndLicences()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into provider(code,corpid,name,jyfs) values('TU5P1','100001','测试纸巾厂','经销'),('TU5P2','100001','测试牙膏厂','经销');
+                insert into contract(id,corpid,provider) values('TU5HT1','100001','TU5P1'),('TU5HT2','100001','TU5P2'); insert into contract_organ(id,organ) values('TU5HT2','0001');
+                insert into contract_fee(kd,id,no,organ,code,item,amount) values('TU5K1','TU5HT1','1','0001','F1','条码费',10),('TU5K2','TU5HT2','1','0001','F2','堆头费',20);
+                insert into provider_license(kd,provider,id_no,name,enddate) values('TU5L2','TU5P2','TU5-2','营业执照','2099-01-01');"), Program.zg.ErrorMessage);
+            w_datum_contract_jy w = Open<w_datum_contract_jy>("APP_140102");
+            Assert.True(w.ue_query(new xdic("id", "TU5HT2"), null, true));
+            Assert.Equal(1, w.dw_1.RowCount);
+            Assert.True(w.ue_query(" and contract.id like 'TU5%'", null, true));
+            n_dwobject dw_8 = w.dwctrls.Find(d => d.Name == "dw_8");
+            string Shown(string as_id)
+            {
+                w.dw_tree_RowNumberFocusChanged(w.dw_1, new Sybase.DataWindow.RowFocusChangedEventArgs(w.dw_1.FindRow("id='" + as_id + "'", 1, w.dw_1.RowCount)));
+                return w.dw_4.GetItemString(1, "item") + "|" + w.dw_3.RowCount + "|" + dw_8.RowCount;
+            }
+            Assert.Equal("条码费|0|0", Shown("TU5HT1"));
+            Assert.Equal("堆头费|1|1", Shown("TU5HT2"));
+            w.Close();
+        }
+
+        [Fact]
+        public void CostAdjustmentReportShowsTheLinesOfTheSupplierInTheDays()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into costadjust_fath(id,corpid,busdate,provider,export) values('TU5CT1','100001','2026-03-02','TU5P1','000101'),('TU5CT2','100001','2025-03-02','TU5P1','000101'),('TU5CT3','100001','2026-03-02','TU5P2','000101');
+                insert into costadjust_chi(id,code,amount,costprice,cost_new) values('TU5CT1','T9501',10,6,5.5),('TU5CT2','T9501',1,6,5),('TU5CT3','T9501',1,6,5);"), Program.zg.ErrorMessage);
+            w_repo_costadjust r = Open<w_repo_costadjust>("APP_140221");
+            Assert.True(r.ue_query(new xdic("provider", "TU5P1", "busdate1", new DateTime(2026, 3, 1), "busdate2", new DateTime(2026, 3, 31)), null, true));
+            Assert.Equal("TU5CT1|-5.00", string.Join(",", Enumerable.Range(1, r.dw_report.RowCount).Select(i => r.dw_report.GetItemString(i, "billid") + "|" + r.dw_report.GetItemDecimal(i, "sum_cost").ToString("0.00"))));
+            r.Close();
+        }
     }
 }

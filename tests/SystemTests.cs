@@ -370,5 +370,59 @@ namespace Tests
             }
             Program.zg.ExecuteSQLTransaction(clean);
         }
+
+        [Fact]
+        public void DisplayPositionBillMovesTheItemFromItsShelfPlaceToTheNewOneWhenVerified()
+        {
+            const string clean = "delete from commodity where code='TY5C1'; delete from frame_comm where code='TY5C1';";
+            SignIn();
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,nature) values('TY5C1','陈列位测试品','单品'); insert into frame_comm(organ,code,frame) values('0001','TY5C1','TY5OLD');"));
+            w_bill_frame_set w = Open<w_bill_frame_set>("APP_190206");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_2, w.dw_2.RowCount > 0 ? 1 : w.dw_2.InsertRow(0), "code", "TY5C1");
+            Assert.Equal("TY5OLD", w.dw_2.GetItemString(1, "item_source"));
+            w.dw_2.SetItem(1, "item_target", "TY5NEW");
+            Assert.True(w.ue_verify(), Program.zg.ErrorMessage);
+            Assert.Equal("TY5NEW", Get("select frame from frame_comm where organ='0001' and code='TY5C1'"));
+            string ls_id = w.is_billid;
+            w.Close();
+            Reopened<w_bill_frame_set>("APP_190206", ls_id).Close();
+            Program.zg.ExecuteSQLTransaction(clean + $"delete from frame_fath where id='{ls_id}'; delete from frame_chi where id='{ls_id}';");
+        }
+
+        [Fact]
+        public void StoreInfoSavesANewDepartmentOfTheShownStoreAndReadsItBack()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from sys_depart where code='TY5DP';");
+            SignIn();
+            w_organ_info w = Open<w_organ_info>("APP_190201");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_2, w.dw_2.il_CurrentRow, "code", "TY5DP");
+            Type(w.dw_2, w.dw_2.il_CurrentRow, "name", "陈列测试部");
+            Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+            w.Close();
+            Assert.Equal("0001 0001 陈列测试部", Get("select concat(organ,' ',organ_code,' ',name) from sys_depart where code='TY5DP'"));
+            Assert.Equal("000101", Get("select code from sys_depart where code='000101'"));
+            w = Open<w_organ_info>("APP_190201");
+            Assert.True(w.dw_2.FindRow("code='TY5DP'", 1, w.dw_2.RowCount) > 0);
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from sys_depart where code='TY5DP';");
+        }
+
+        [Fact]
+        public void RunStateDialogHandsBackTheEditedTimesThatTheSettingsWindowStores()
+        {
+            const string clean = "delete from ms_updown where type in ('eShopSendTime','SendPriceTag') and depart='0001';";
+            SignIn();
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into ms_updown(type,depart,tbname,moditime) values('eShopSendTime','0001','TY5','2026-01-01 08:00:00');"));
+            using (w_maxmis_config w = Config())
+                WithDialog<Jalmevik.Forest.Tiger.base_component.w_basic_setting>(d =>
+                {
+                    d.dw_1.SetItem(1, "moditime", new DateTime(2026, 2, 3, 4, 5, 6));
+                    typeof(Jalmevik.Forest.Tiger.base_component.w_basic_setting).GetMethod("cmbEnter_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d, new object[] { null, EventArgs.Empty });
+                }, () => w.RightMenuClicked(new ToolStripMenuItem("系统运行状态查看"), EventArgs.Empty));
+            Assert.Equal("TY5 2026-02-03 04:05:06", Get("select concat(tbname,' ',moditime) from ms_updown where type='eShopSendTime' and depart='0001'"));
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
     }
 }

@@ -120,6 +120,84 @@ namespace Tests
         }
     
         [Fact]
+        public void TillReportCountsTheReceiptsOfEachTillAndReturnsReportListsOnlyItsReturns()
+        {
+            g.xdic qs = new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "posid", "TT01");
+            using (w_sell_waste_posid w = Open<w_sell_waste_posid>("APP_100205"))
+            {
+                Assert.True(w.ue_query(qs, null, true));
+                Assert.Equal(1, w.dw_report.RowCount);
+                Assert.Equal(4m, w.dw_report.GetItemDecimal(1, "counts"));
+                Assert.Equal(-6m, w.dw_report.GetItemDecimal(1, "sum_sell"));
+            }
+            using (w_sell_waste_reced w = Open<w_sell_waste_reced>("APP_100206"))
+            {
+                Assert.True(w.ue_query(qs, null, true));
+                Assert.Equal(1, w.dw_report.RowCount);
+                Assert.Equal("0004", w.dw_report.GetItemString(1, "receipt"));
+            }
+        }
+
+        [Fact]
+        public void ItemSalesPerCashierNetEachItemsReturns()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sell_waste_day(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values
+                ('2026-05-06 09:10:00','TT01','TT1','0001','单品销售','000101','TT5C1',2,20),('2026-05-06 12:00:00','TT01','TT1','0004','退货','000101','TT5C1',-1,-10),('2026-05-06 11:00:00','TT01','TT2','0003','单品销售','000101','TT5C1',1,12);"));
+            using (w_repo_sell_waste_xgm w = Open<w_repo_sell_waste_xgm>("APP_100210"))
+            {
+                Assert.True(w.ue_query(new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "posid", "TT01"), null, true));
+                int li_row = w.dw_report.FindRow("receid='TT1' and code='TT5C1'", 1, w.dw_report.RowCount);
+                Assert.Equal(1m, w.dw_report.GetItemDecimal(li_row, "amount"));
+                Assert.Equal(10m, w.dw_report.GetItemDecimal(li_row, "sum_sell"));
+                Assert.Equal(12m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("receid='TT2' and code='TT5C1'", 1, w.dw_report.RowCount), "sum_sell"));
+            }
+        }
+
+        [Fact]
+        public void PosItemBillIsSavedWithItsGoodsApprovedAndTakenBack()
+        {
+            string ls_id = string.Empty;
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from commodity where code='TT5C1'; insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TT5C1','收银测试一','6900000555011','单品','',10,9,6,'正常')"));
+            try
+            {
+                using (w_bill_commodity_pos w = Open<w_bill_commodity_pos>("APP_100104"))
+                {
+                    Assert.True(w.ue_addtive());
+                    ls_id = w.is_billid;
+                    Type(w.dw_2, 1, "code", "6900000555011");
+                    Assert.Equal("收银测试一", w.dw_2.GetItemString(1, "name"));
+                    Assert.True(w.ue_save());
+                    Assert.True(w.ue_verify());
+                }
+                Assert.Equal("TT5C1", Get("select code from adjust_chi where id='" + ls_id + "'"));
+                using (w_bill_commodity_pos w = Reopened<w_bill_commodity_pos>("APP_100104", ls_id))
+                    Assert.True(w.ue_cancel());
+                Assert.Equal(string.Empty, Get("select verifier from adjust_fath where id='" + ls_id + "'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from commodity where code='TT5C1'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }
+        }
+
+        [Fact]
+        public void PostingADayOfADepartmentPutsItsSalesIntoTheSalesDataAndArchivesItsLog()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from commodity where code='TT5C1'; insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TT5C1','收银测试一','6900000555011','单品','TT5P',10,9,6,'正常');
+                insert into sell_waste_day(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values('2026-05-06 09:10:00','TT01','TT1','0001','单品销售','000101','TT5C1',3,30),('2026-05-06 12:00:00','TT01','TT1','0004','退货','000101','TT5C1',-1,-10);"));
+            try
+            {
+                using (w_sell_acc w = Open<w_sell_acc>("APP_100226"))
+                {
+                    Assert.True(w.ue_query(new g.xdic("startdate", Day, "enddate", Day), null, true));
+                    w.dw_report.SetItem(w.dw_report.FindRow("depart='000101' and type='depart'", 1, w.dw_report.RowCount), "ifchoosed", 1);
+                    w.RightMenuClicked(new Button { Tag = "汇总登帐" }, EventArgs.Empty);
+                }
+                Assert.Equal("2.000 20.00 TT5P", Get("select concat(amount,' ',sellmoney,' ',provider) from sell_data where organ='0001' and depart='000101' and busdate='2026-05-06' and code='TT5C1'"));
+                Assert.Equal("0", Get("select count(*) from sell_waste_day where posid='TT01' and selldate<'2026-05-07'"));
+                Assert.Equal("7", Get("select count(*) from sell_waste_all where posid='TT01'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from sell_data where code='TT5C1'; delete from commodity where code='TT5C1';"); }
+        }
+
+        [Fact]
         public void SalesMonitorAddsUpTheItemLinesPerStoreWithTicketsAndAverage()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sell_waste_day(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values

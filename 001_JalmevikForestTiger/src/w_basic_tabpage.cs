@@ -24,16 +24,17 @@ namespace Jalmevik.Forest.Tiger
 		public virtual void SetDataWindowObject(string as_dwname, string as_dataobject, Control c = null)
 		{
 			n_dwobject dw = dwctrls.Find(row => row.Name == as_dwname) ?? (as_dwname == "dw_1" ? dw_1 : as_dwname == "dw_2" ? dw_2 : as_dwname == "dw_3" ? dw_3 : as_dwname == "dw_4" ? dw_4 : as_dwname == "dw_5" ? dw_5 : null);
-			if (dw == null) return;
+			if (dw == null) dwctrls.Add(dw = new n_dwobject { Name = as_dwname, LibraryList = is_LibraryList }); // a grid past dw_5 is made for the page
 			if (as_dataobject != string.Empty) dw.DataWindowObject = as_dataobject;
-			if (c == null)
-			{
-				c = new TabPage(as_dwname);
-				tabControl1.TabPages.Add(c as TabPage);
-			}
+			if (dw.Parent is TabPage lp_old && lp_old.Controls.Count == 1) tabControl1.TabPages.Remove(lp_old); // the page it leaves empty goes
+			TabPage lp_page = new TabPage(as_dwname);
+			tabControl1.TabPages.Add(lp_page);
+			if (c != null) lp_page.Controls.Add(c); // c: the page's own option control, above the grid
+			if (c != null) c.Dock = DockStyle.Top;
 			dw.Dock = DockStyle.Fill;
 			dw.Visible = true;
-			c.Controls.Add(dw);
+			lp_page.Controls.Add(dw);
+			dw.BringToFront();
 		}
 
 		/// <summary>Every valid grid on a page is a detail of the record.</summary>

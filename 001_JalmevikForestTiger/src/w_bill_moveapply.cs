@@ -479,7 +479,7 @@ namespace Jalmevik.Forest.Tiger
             }
 
 
-            ue_refresh();
+            ue_query(new xdic("id", is_billid), null, true);
             return ls_result;
 
         }

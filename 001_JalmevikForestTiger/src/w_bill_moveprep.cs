@@ -32,6 +32,7 @@ namespace Jalmevik.Forest.Tiger {
             this.is_verify_proc = "up_lose_verify";
             this.is_cancel_proc = "up_lose_rollback";
             this.is_query_window = "dw_basic_bill_query";
+            this.is_sql_where = "billdata_fath.bill_type='" + is_bill_type + "'";
             this.dw_1.DataWindowObject = "dw_bill_lose_fath";
             this.dw_2.DataWindowObject = "dw_bill_lose_chi";
             this.dw_3.DataWindowObject = "dw_bill_lose_fath_foot";

@@ -13,6 +13,7 @@ namespace Jalmevik.Forest.Tiger
 			DSTable = FathTable = "billdata_fath";
 			DetailTable = "billdata_chi";
 			is_query_window = "dw_bill_order_query";
+			is_sql_where = "billdata_fath.bill_type='" + is_bill_type + "'";
 			base.ue_initializtion();
 			dw_1.DataWindowObject = "dw_bill_order_fath";
 			dw_2.DataWindowObject = "dw_bill_order_chi";

@@ -77,6 +77,7 @@ namespace Jalmevik.Forest.Tiger
             FathTable = "billdata_fath";
             DetailTable = "billdata_chi";
             is_query_window = "dw_bill_order_query";
+            is_sql_where = "billdata_fath.bill_type in ('" + is_bill_type + "','商品订货单')"; // 发送订单 sends the listed 商品订货单
 
             base.ue_initializtion();
             dw_1.DataWindowObject = "dw_bill_order_fath";

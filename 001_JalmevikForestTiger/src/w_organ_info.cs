@@ -164,6 +164,7 @@ namespace Jalmevik.Forest.Tiger
 			base.ue_initializtion();
 			this.dw_1.DataWindowObject = "dw_organ_info";
 			this.dw_2.DataWindowObject = "dw_depart_set";
+			this.dw_2.CorrelationKeyColumn = "organ"; // the departments belong to the store shown: saving stamps its code on organ, not on code
 			this.dw_2.RightMenu = "复制,选择,-,升序,降序,-,查找,导出,打印,Excel导出";
 			this.dw_2.RightMoreMenu = "SQL高级检索,-,继承商品部门资料,同步门店进价,同步门店售价";
 		}

@@ -17,6 +17,12 @@ namespace Jalmevik.Forest.Tiger
 			dw_report.DataWindowObject = "dw_repo_fzdh";
 		}
 
+		/// <summary>The dates narrow the sales the goods are read with (commodity has no busdate).</summary>
+		public override string AddCondition(string ls_item, string ls_value)
+		{
+			return base.AddCondition(ls_item, ls_value).Replace(DSTable + ".busdate", "sell_data.busdate");
+		}
+
 		/// <summary>A window whose where text is a procedure call (execute up_repo_fzdh ...) reads its rows from it.</summary>
 		public override string GetQuerySQL(g.xdic qs)
 		{

@@ -28,6 +28,12 @@ namespace Jalmevik.Forest.Tiger
 			this.dw_report.DataWindowObject = "dw_repo_fzdh";
 		}
 
+		/// <summary>The dates narrow the sales the goods are read with (commodity has no busdate).</summary>
+		public override string AddCondition(string ls_item, string ls_value)
+		{
+			return base.AddCondition(ls_item, ls_value).Replace(DSTable + ".busdate", "sell_data.busdate");
+		}
+
 		public override bool ue_refresh()
 		{
 			if (!base.ue_refresh()) return false;

@@ -260,7 +260,7 @@ namespace Jalmevik.Forest.Tiger
                         new xdic("code","SendPriceTag","name","电子价签传送")
                     };
                     ls_data = ForestJson.to_result(lst, "ALL", "\t");
-                    ls_file = NoName.ApplicationPath + @"\Temp\" + SYS.corpid + "_d_dddw_data\\d_dddw_updown_type.txt";
+                    ls_file = NoName.ApplicationPath + @"\temp\" + SYS.corpid + "_d_dddw_data\\d_dddw_updown_type.txt";
                     System.IO.File.WriteAllText(ls_file, ls_data, System.Text.Encoding.Default);
                     sql = string.Format("select * from ms_updown where type in ('eShopSendTime','SendPriceTag') and depart='{0}'",
                                                (SYS.organ_code ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''"));

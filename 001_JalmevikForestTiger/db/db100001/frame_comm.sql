@@ -4,5 +4,6 @@ CREATE TABLE frame_comm (
   organ varchar(20) NOT NULL DEFAULT '',
   code varchar(20) NOT NULL,
   frame varchar(20) NOT NULL DEFAULT '',
+  moditime datetime DEFAULT NULL,
   PRIMARY KEY (organ, code)
 ) DEFAULT CHARSET=utf8mb4;

@@ -145,3 +145,30 @@ BEGIN
     WHERE f.bill_type = '联营成本对帐单' AND IFNULL(f.verifier, '') = '' AND (as_id IS NULL OR f.id = as_id);
 END //
 DELIMITER ;
+DROP PROCEDURE IF EXISTS up_stock_set_rollback;
+DROP PROCEDURE IF EXISTS up_commodity_kjbh_rollback;
+DELIMITER //
+-- 库存上下限/常备属性设置单取消审核: 门店销售资料的上下限回到单据记下的原值
+CREATE PROCEDURE up_stock_set_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') <> '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或未审核!';
+  END IF;
+  UPDATE sell_data s JOIN adjust_chi c ON c.code = s.code JOIN adjust_fath f ON f.id = c.id
+    SET s.min_stock = IFNULL(c.min_stock_old, s.min_stock), s.max_stock = IFNULL(c.max_stock_old, s.max_stock)
+    WHERE f.id = as_id AND CONCAT(',', f.moreitem, ',') LIKE CONCAT('%,', s.organ, ',%');
+  UPDATE adjust_fath SET verifier = '', ver_date = NULL WHERE id = as_id;
+END //
+-- 生鲜快捷补货商品设置取消审核: 商品的售价、会员价、进价回到单据记下的原值
+CREATE PROCEDURE up_commodity_kjbh_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') <> '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或未审核!';
+  END IF;
+  UPDATE commodity INNER JOIN adjust_chi c ON c.code = commodity.code
+    SET commodity.price = IF(c.price_new > 0, c.price_old, commodity.price), commodity.memprice = IF(c.memp_new > 0, c.memp_old, commodity.memprice),
+      commodity.costprice = IF(c.cost_new > 0, IFNULL(c.cost_old, commodity.costprice), commodity.costprice)
+    WHERE c.id = as_id;
+  UPDATE adjust_fath SET verifier = '', ver_date = NULL WHERE id = as_id;
+END //
+DELIMITER ;

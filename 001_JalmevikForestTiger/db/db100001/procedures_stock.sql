@@ -286,7 +286,7 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
   END IF;
-  UPDATE commodity INNER JOIN adjust_chi c ON c.code = commodity.code SET commodity.rate = IFNULL(c.rate, commodity.rate) WHERE c.id = as_id;
+  UPDATE commodity INNER JOIN adjust_chi c ON c.code = commodity.code SET commodity.rate = IFNULL(c.cost_new, commodity.rate) WHERE c.id = as_id;
   UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 -- 供应商结算方式调整单审核: 明细供应商 (provider) 的结算方式改为 item_target
@@ -527,9 +527,9 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM frame_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
   END IF;
-  REPLACE INTO frame_comm (organ, code, frame)
-    SELECT IF(c.organ <> '', c.organ, IF(f.organ = '', f.organ_code, f.organ)), c.code, c.frame
-    FROM frame_chi c INNER JOIN frame_fath f ON f.id = c.id WHERE c.id = as_id AND c.code <> '' AND c.frame <> '';
+  REPLACE INTO frame_comm (organ, code, frame, moditime)
+    SELECT IF(c.organ <> '', c.organ, IF(f.organ = '', f.organ_code, f.organ)), c.code, IF(c.item_target <> '', c.item_target, c.frame), NOW()
+    FROM frame_chi c INNER JOIN frame_fath f ON f.id = c.id WHERE c.id = as_id AND c.code <> '' AND IF(c.item_target <> '', c.item_target, c.frame) <> '';
   UPDATE frame_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 -- 供应商显示隐藏审核: 单头门店 (organ) 与操作员 (depart) 对明细供应商的权限状态 (item_target 为 正常/禁用) 写入操作员权限

@@ -1,0 +1,32 @@
+-- 销售登帐 (w_sell_acc / w_sell_verify): 某日某店 (部门清单 ',D1,D2,' 或 '%') 的收银流水先登退货 (up_sell_reced) 再登销售 (up_sell_acc): 商品行按部门记入销售数据, 流水移入已登帐流水 sell_waste_all
+DROP PROCEDURE IF EXISTS up_sell_reced;
+DROP PROCEDURE IF EXISTS up_sell_acc;
+DELIMITER //
+CREATE PROCEDURE up_sell_reced(IN as_corpid varchar(20), IN ad_busdate date, IN as_organ varchar(20), IN as_departs varchar(2000))
+BEGIN
+  CALL up_sell_post(ad_busdate, as_organ, as_departs, '退货');
+END //
+CREATE PROCEDURE up_sell_acc(IN as_corpid varchar(20), IN ad_busdate date, IN as_organ varchar(20), IN as_departs varchar(2000))
+BEGIN
+  CALL up_sell_post(ad_busdate, as_organ, as_departs, '');
+END //
+DROP PROCEDURE IF EXISTS up_sell_post //
+-- as_type '退货': only the return lines; '': every other line of the day (goods lines 单品销售/更正 go to the sales data)
+CREATE PROCEDURE up_sell_post(IN ad_busdate date, IN as_organ varchar(20), IN as_departs varchar(2000), IN as_type varchar(20))
+BEGIN
+  DROP TEMPORARY TABLE IF EXISTS tmp_sell_post;
+  CREATE TEMPORARY TABLE tmp_sell_post AS
+    SELECT s.* FROM sell_waste_day s INNER JOIN sys_depart d ON d.code = s.depart
+    WHERE s.selldate >= ad_busdate AND s.selldate < DATE_ADD(ad_busdate, INTERVAL 1 DAY) AND d.organ = as_organ
+      AND (as_departs = '%' OR as_departs LIKE CONCAT('%,', s.depart, ',%')) AND IF(as_type = '', s.type <> '退货', s.type = as_type);
+  INSERT INTO sell_data (organ, depart, busdate, code, provider, amount, sellmoney, costprice)
+    SELECT as_organ, t.depart, ad_busdate, t.code, MAX(c.provider), SUM(t.amount), SUM(t.sum_sell), MAX(c.costprice)
+    FROM tmp_sell_post t INNER JOIN commodity c ON c.code = t.code
+    WHERE t.type IN ('单品销售', '退货', '更正') GROUP BY t.depart, t.code
+    ON DUPLICATE KEY UPDATE amount = sell_data.amount + VALUES(amount), sellmoney = sell_data.sellmoney + VALUES(sellmoney), costprice = VALUES(costprice);
+  INSERT INTO sell_waste_all (selldate, selltime, posid, receid, receipt, type, payment, depart, code, amount, sum_sell, kd, seller, selltype, barcode, cardid, card_face, region)
+    SELECT selldate, selltime, posid, receid, receipt, type, payment, depart, code, amount, sum_sell, kd, seller, selltype, barcode, cardid, card_face, region FROM tmp_sell_post;
+  DELETE s FROM sell_waste_day s INNER JOIN tmp_sell_post t ON t.nd = s.nd;
+  DROP TEMPORARY TABLE tmp_sell_post;
+END //
+DELIMITER ;
