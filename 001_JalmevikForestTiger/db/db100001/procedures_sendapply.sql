@@ -113,11 +113,7 @@ DROP PROCEDURE IF EXISTS up_datachange_verify;
 DELIMITER //
 CREATE PROCEDURE up_datachange_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
-  END IF;
-  CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), 1, '进货');
-  UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+  CALL up_accept_verify(as_corpid, as_id, as_operator);
 END //
 DELIMITER ;
 -- 库存供应商调整单 (bill_117) 审核: 部门 (export, 没有时 import) 中明细商品的库存改记单头供应商与合同
