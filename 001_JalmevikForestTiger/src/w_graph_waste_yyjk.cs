@@ -240,8 +240,8 @@ namespace Jalmevik.Forest.Tiger
             ls_hztype = qs.GetString("item");
 
             // Each branch unions the archived table sell_waste_all with the current-day table
-            // sell_waste_day. The same item can appear in both halves, so the chart may show it
-            // twice, once per table. An item value other than the four cases leaves sql empty.
+            // sell_waste_day; the item's rows of both are added up below. An item value other than
+            // the four cases leaves sql empty.
             switch (ls_hztype)
             {
                 case "收银机":
@@ -321,6 +321,7 @@ namespace Jalmevik.Forest.Tiger
                     break;
             }
             //Sql 拼接完成
+            if (sql != string.Empty) sql = "select item,sum(sum_sell) as sum_sell from (" + sql + ") sell group by item";
             List<xdic> dic = zg.GetSQLJSon(sql) as List<xdic>;
             // An empty result leaves the previous chart data and titles in place rather than
             // clearing them.

@@ -12,9 +12,9 @@ namespace Jalmevik.Forest.Tiger
         {
             // Base initialization runs first, so these settings override whatever it set.
             base.ue_initializtion();
-            this.DSTable = "commodity";
+            this.DSTable = "cur_stock";
             is_query_window = "dw_datum_commodity_query";
-            dw_report.DataWindowObject = "dw_repo_commodity_grid";
+            dw_report.DataWindowObject = "dw_repo_acc_stock_onway";
         }
     }
 }
