@@ -102,6 +102,20 @@ namespace Tests
         }
 
         [Fact]
+        public void StockAnalysisListsTheGoodsOfTheChosenStatisticWithTheirSalesAndDaysOfStock()
+        {
+            w_repo_stockfx w = Open<w_repo_stockfx>("APP_021537");
+            Assert.True(QueryInDialog(w, new xdic("startdate", March1, "enddate", March31, "organ", "0001", "provider", "T35P")));
+            Assert.Equal(new[] { "T35001", "T35003" }, Column(w.dw_report, "code"));
+            Assert.Equal(10m, w.dw_report.GetItemDecimal(1, "amount"));
+            Assert.Equal(6m, w.dw_report.GetItemDecimal(1, "sell_amount"));
+            Assert.Equal(Math.Round(10m / (6m / 31), 2), w.dw_report.GetItemDecimal(1, "kxts"));
+            w.radio_CheckedChanged(Radio("滞销商品统计"), EventArgs.Empty);
+            Assert.True(QueryInDialog(w, new xdic("startdate", March1, "enddate", March31, "organ", "0001", "provider", "T35P")));
+            Assert.Equal(new[] { "T35002" }, Column(w.dw_report, "code"));
+        }
+
+        [Fact]
         public void NegativeStockAndStockOutsNetTheBillRowsOfEachGoods()
         {
             w_repo_stock_fkc w = Open<w_repo_stock_fkc>("APP_021583");

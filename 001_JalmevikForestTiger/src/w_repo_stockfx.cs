@@ -37,8 +37,14 @@ namespace Jalmevik.Forest.Tiger
             this.dw_report.LibraryList = is_LibraryList;
             // The report object is set before the base initialization, while the other forms set
             // it after.
-            this.dw_report.DataWindowObject = "dw_bill_treasurer";
+            this.dw_report.DataWindowObject = "dw_repo_stockfx";
             base.ue_initializtion();
+        }
+
+        public override bool ModifyQueryData(g.xdic obj = null)
+        {
+            if (obj != null) obj["type"] = ls_Filter1;
+            return base.ModifyQueryData(obj);
         }
 
         public override bool ue_refresh()
@@ -77,6 +83,10 @@ namespace Jalmevik.Forest.Tiger
                         dw_report.DataWindowObject = "dw_repo_acc_stock";
                         dw_report.Modify("datawindow.Readonly='yes'");
                     }
+                    break;
+                default:
+                    // The statistics type (滞销商品统计 ...) goes with the next query as type.
+                    ls_Filter1 = ls_radio_name;
                     break;
             }
             DataWindowChildLoadInfo("local");

@@ -4,6 +4,7 @@ DROP PROCEDURE IF EXISTS up_repo_spbdx;
 DROP PROCEDURE IF EXISTS up_repo_sdsell_sortzb;
 DROP PROCEDURE IF EXISTS up_repo_shopml;
 DROP PROCEDURE IF EXISTS up_repo_shopml_comm;
+DROP PROCEDURE IF EXISTS up_repo_stockfx;
 DELIMITER //
 -- 库存周转天数: 各门店部门商品在期间 (默认前三个月到昨天) 的销售, 现库存按期间日均销量可销的天数 (sale_days), 库存已无时的断档日期 (期间最后销售日)
 CREATE PROCEDURE up_repo_zzts(IN as_startdate date, IN as_enddate date, IN as_organ varchar(20), IN as_depart varchar(20), IN as_provider varchar(20), IN as_code varchar(20))
@@ -80,5 +81,24 @@ END //
 CREATE PROCEDURE up_repo_shopml_comm(IN as_startdate date, IN as_enddate date, IN as_organ varchar(20), IN as_depart varchar(20), IN as_provider varchar(20), IN as_code varchar(20), IN as_sort varchar(20))
 BEGIN
   CALL up_repo_shopml('商品', as_startdate, as_enddate, as_organ, as_depart, as_provider, as_code, as_sort);
+END //
+-- 库存综合分析: 各商品的现库存与期间销售、可销天数; as_type 滞销商品统计 (库存大于0的 C 类商品), 断档商品分析 (期间有销售而已无库存的), 畅销商品库存 (A 类商品, 空同此),
+-- 必备商品库存分析 (常备商品), 销售库存分析 (有库存或期间有销售的全部商品)
+CREATE PROCEDURE up_repo_stockfx(IN as_type varchar(20), IN as_startdate date, IN as_enddate date, IN as_organ varchar(20), IN as_provider varchar(20))
+BEGIN
+  DECLARE ld_end date DEFAULT IFNULL(as_enddate, CURDATE());
+  DECLARE ld_start date DEFAULT IFNULL(as_startdate, DATE_SUB(ld_end, INTERVAL 29 DAY));
+  SELECT t.code, c.name, c.spec, c.unit, c.provider, SUM(t.amount) AS amount, SUM(t.sum_cost) AS sum_cost, SUM(t.sell_amount) AS sell_amount, SUM(t.sellmoney) AS sellmoney,
+    ROUND(SUM(t.amount) / NULLIF(SUM(t.sell_amount) / (DATEDIFF(ld_end, ld_start) + 1), 0), 2) AS kxts
+  FROM (SELECT organ, code, amount, sum_cost, 0 AS sell_amount, 0 AS sellmoney FROM cur_stock
+      UNION ALL SELECT organ, code, 0, 0, amount, sellmoney FROM sell_data WHERE busdate BETWEEN ld_start AND ld_end) t
+    JOIN commodity c ON c.code = t.code
+  WHERE t.organ LIKE CONCAT(IFNULL(as_organ, ''), '%') AND c.provider LIKE CONCAT(IFNULL(as_provider, ''), '%')
+    AND (IFNULL(as_type, '') NOT IN ('', '滞销商品统计', '畅销商品库存')
+      OR EXISTS (SELECT 1 FROM commodity_abc a WHERE a.code = t.code AND a.organ = t.organ AND a.amountabc = IF(as_type = '滞销商品统计', 'C', 'A')))
+    AND (IFNULL(as_type, '') <> '必备商品库存分析' OR EXISTS (SELECT 1 FROM sell_data m WHERE m.code = t.code AND m.organ = t.organ AND m.mast_stock = 1))
+  GROUP BY t.code
+  HAVING (IFNULL(as_type, '') <> '滞销商品统计' OR SUM(t.amount) > 0) AND (IFNULL(as_type, '') <> '断档商品分析' OR SUM(t.sell_amount) <> 0 AND SUM(t.amount) <= 0)
+  ORDER BY t.code;
 END //
 DELIMITER ;
