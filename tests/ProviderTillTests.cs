@@ -29,7 +29,7 @@ namespace Tests
                 insert into provider(code,corpid,name,jyfs) values('TU5P2','100001','测试专柜乙','联营'); insert into commodity(code,name,unit,nature,price,provider,rate) values('TU501','测试围巾','条','联营单品',50,'TU5P2',20);
                 insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider,keepday) values('T9601','测试酱油','6900000096011','瓶','单品',8,5,'T96P1',180),('T9602','测试散装米','','公斤','散货',6,4,'T96P1',90);
                 insert into sh_tld(code,plu) values('T9602','96001');
-                update commodity set recdate=curdate() where code='T9601'; insert into sell_data(organ,busdate,code,provider,amount) values('0001','2026-04-01','T9602','T96P1',1);
+                update commodity set recdate=curdate() where code='T9601'; insert into sell_data(organ,busdate,code,provider,amount) values('0001',curdate(),'T9602','T96P1',1);
                 insert into contract(id,corpid,provider) values('T96HT1','100001','T96P1');
                 insert into provider_license(kd,provider,id_no,name,enddate) values('T96L1','T96P1','T96-001','营业执照','2020-01-01'),('T96L2','T96P1','T96-002','食品流通许可证','2099-01-01');
                 insert into code_list(corpid,class,code,name,unit,option1) values('100001','55','T96F','测试促销费','元',200);
@@ -150,6 +150,8 @@ namespace Tests
             Assert.True(QueryInDialog(w, new xdic("provider", "T96P1", "organ", "0001", "startdate", DateTime.Today, "enddate", DateTime.Today)));
             Assert.Equal(1, w.dw_report.RowCount);
             Assert.Equal("2|1|1|1", string.Join("|", new[] { "nums", "coms", "date_1", "nums1" }.Select(c => w.dw_report.GetItemDecimal(1, c))));
+            Assert.True(QueryInDialog(w, new xdic("provider", "T96P1", "organ", "0001", "startdate", DateTime.Today.AddDays(-1), "enddate", DateTime.Today.AddDays(-1))));
+            Assert.Equal("2|0|2|0", string.Join("|", new[] { "nums", "coms", "date_1", "nums1" }.Select(c => w.dw_report.GetItemDecimal(1, c))));
             w.Close();
         }
 

@@ -69,6 +69,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TakingsReportKeepsTheReceiptsOfAPostedDay()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sell_waste_all(selldate,posid,receid,receipt,type,payment,depart,sum_sell) select selldate,posid,receid,receipt,type,payment,depart,sum_sell from sell_waste_day where posid='TT01' and receipt='0003';
+                delete from sell_waste_day where posid='TT01' and receipt='0003';"), Program.zg.ErrorMessage);
+            using (w_repo_receiver w = Refreshed())
+            {
+                Assert.True(w.ue_query(new g.xdic("organ", "0001", "startdate", Day, "enddate", Day), null, true));
+                Assert.Equal(40m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("code='TT2'", 1, w.dw_report.RowCount), "sum_xyk"));
+            }
+        }
+
+        [Fact]
         public void ByDateModeAddsTheCashiersUpPerDay()
         {
             using (w_repo_receiver w = Refreshed())

@@ -123,8 +123,8 @@ END //
 CREATE PROCEDURE up_repo_provider_comm(IN as_provider varchar(20), IN as_organ varchar(20), IN as_startdate date, IN as_enddate date)
 BEGIN
   SELECT p.code AS provider, p.name, o.code AS organ, o.name AS organ_name, COUNT(*) AS nums,
-    SUM(EXISTS (SELECT 1 FROM sell_data s WHERE s.code = c.code AND s.organ = o.code)) AS coms,
-    SUM(NOT EXISTS (SELECT 1 FROM sell_data s WHERE s.code = c.code AND s.organ = o.code)) AS date_1,
+    SUM(EXISTS (SELECT 1 FROM sell_data s WHERE s.code = c.code AND s.organ = o.code AND s.busdate BETWEEN IFNULL(as_startdate, '2000-01-01') AND IFNULL(as_enddate, '2099-12-31'))) AS coms,
+    SUM(NOT EXISTS (SELECT 1 FROM sell_data s WHERE s.code = c.code AND s.organ = o.code AND s.busdate BETWEEN IFNULL(as_startdate, '2000-01-01') AND IFNULL(as_enddate, '2099-12-31'))) AS date_1,
     SUM(IFNULL(c.recdate >= as_startdate AND c.recdate < DATE_ADD(as_enddate, INTERVAL 1 DAY), 0)) AS nums1
   FROM provider p INNER JOIN commodity c ON c.provider = p.code OR EXISTS (SELECT 1 FROM provider_price pp WHERE pp.provider = p.code AND pp.code = c.code AND pp.organ = '')
     INNER JOIN sys_organ o ON IFNULL(as_organ, '') IN ('', o.code)

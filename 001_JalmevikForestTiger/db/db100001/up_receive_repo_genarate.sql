@@ -1,4 +1,4 @@
--- 重新生成收银员对帐表: 日期段内某店 (前缀) 的付款、找钱、退货流水按日、店、收银员汇总
+-- 重新生成收银员对帐表: 日期段内某店 (前缀) 的付款、找钱、退货流水 (未登帐的与已登帐的) 按日、店、收银员汇总
 DELIMITER //
 CREATE PROCEDURE up_receive_repo_genarate(IN as_corpid varchar(20), IN as_organ varchar(20), IN ad_start datetime, IN ad_end datetime)
 BEGIN
@@ -13,7 +13,9 @@ BEGIN
       COUNT(DISTINCT CASE WHEN s.type = '付款' THEN CONCAT(s.posid, '-', s.receipt) END),
       SUM(CASE WHEN s.type = '退货' THEN s.sum_sell ELSE 0 END),
       SUM(CASE WHEN s.type IN ('付款', '找钱') THEN s.sum_sell ELSE 0 END)
-    FROM sell_waste_day s JOIN sys_depart d ON d.code = s.depart LEFT JOIN personnel p ON p.code = s.receid
+    FROM (SELECT selldate, posid, receid, receipt, type, payment, depart, sum_sell FROM sell_waste_day
+      UNION ALL SELECT selldate, posid, receid, receipt, type, payment, depart, sum_sell FROM sell_waste_all) s
+      JOIN sys_depart d ON d.code = s.depart LEFT JOIN personnel p ON p.code = s.receid
     WHERE s.selldate >= DATE(ad_start) AND s.selldate < DATE_ADD(DATE(ad_end), INTERVAL 1 DAY) AND d.organ LIKE CONCAT(as_organ, '%')
     GROUP BY DATE(s.selldate), d.organ, s.receid;
 END //

@@ -5,7 +5,7 @@ CREATE PROCEDURE up_repo_fzdh(IN as_startdate date, IN as_enddate date, IN as_or
   IN as_load varchar(20), IN as_type varchar(20), IN as_source varchar(20), IN as_cache varchar(8))
 BEGIN
   SELECT t.*, GREATEST(t.amou_sell - t.amou_stock, 0) AS amou_order, GREATEST(t.amou_sell - t.amou_stock, 0) / t.conversion AS pack_amount, '' AS contractid
-  FROM (SELECT s.organ, s.depart, c.code, c.main_barcode AS barcode, c.name, c.unit, c.nature, c.provider, IF(c.conversion > 0, c.conversion, 1) AS conversion, 1 AS minsend, 1 AS coefficient, c.costprice, c.price,
+  FROM (SELECT s.organ, s.depart, c.code, c.main_barcode AS barcode, c.name, c.unit, c.nature, c.provider, IF(c.conversion > 0, c.conversion, 1) AS conversion, c.minsend, MAX(s.coefficient) AS coefficient, c.costprice, c.price,
       IFNULL((SELECT SUM(k.amount) FROM cur_stock k WHERE k.code = c.code AND k.depart = s.depart), 0) AS amou_stock, SUM(s.amount) AS amou_sell
     FROM sell_data s INNER JOIN commodity c ON c.code = s.code
     WHERE s.busdate BETWEEN as_startdate AND as_enddate AND s.organ LIKE CONCAT(as_organ, '%') AND s.depart LIKE CONCAT(as_depart, '%')
