@@ -131,6 +131,23 @@ namespace Tests
         }
 
         [Fact]
+        public void CategoryConditionNarrowsTheLedgerAndTheGoodsList()
+        {
+            w_repo_commchi w = Open<w_repo_commchi>("APP_021516");
+            Assert.True(QueryInDialog(w, new xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "depart", "T35D", "sort", "T3")));
+            Assert.Equal(6, w.dw_report.RowCount);
+            Assert.True(QueryInDialog(w, new xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "depart", "T35D", "sort", "T4")));
+            Assert.Equal(0, w.dw_report.RowCount);
+
+            w_repo_commodity_grid g = Open<w_repo_commodity_grid>("APP_021518");
+            Assert.True(QueryInDialog(g, new xdic("code", "T35002", "sort", "T351")));
+            Assert.Equal(new[] { "T35002" }, Column(g.dw_report, "code"));
+            Assert.Equal(4m, g.dw_report.GetItemDecimal(1, "price"));
+            Assert.True(QueryInDialog(g, new xdic("code", "T35002", "sort", "T352")));
+            Assert.Equal(0, g.dw_report.RowCount);
+        }
+
+        [Fact]
         public void TimeOfDaySalesTakeOnlyTheTillLinesOfTheHoursAndGroupByTheChosenLevel()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values

@@ -42,6 +42,8 @@ namespace Tests
                 Assert.Equal(20m, w.dw_report.GetItemDecimal(1, "s2001_03"));
                 Assert.Equal(5m, w.dw_report.GetItemDecimal(1, "s2001_04"));
                 Assert.Equal(25m, w.dw_report.GetItemDecimal(1, "sum_price"));
+                Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2001, 3, 1), "enddate", new DateTime(2001, 4, 30), "depart", "T87D", "sort", "02")));
+                Assert.Equal(0, w.dw_report.RowCount);
             }
         }
 

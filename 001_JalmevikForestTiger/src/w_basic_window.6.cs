@@ -333,7 +333,7 @@ namespace Jalmevik.Forest.Tiger
 			return true;
 		}
 
-		/// <summary>A condition of one query item: dates by the table's busdate, other items as columns of the table.</summary>
+		/// <summary>A condition of one query item: dates by the table's busdate, other items as columns of the table, sort by the goods' category.</summary>
 		public virtual string AddCondition(string ls_item, string ls_value)
 		{
 			string ls_table = DSTable == string.Empty ? string.Empty : DSTable + ".";
@@ -351,6 +351,10 @@ namespace Jalmevik.Forest.Tiger
 				case "provider":
 				case "code":
 					return string.Format(" and {0}{1}='{2}' ", ls_table, ls_item, ls_esc);
+				case "sort": // the category of the goods: of the goods list itself, or of the goods of the sales, stock and ledger lines
+					if (DSTable == "commodity") return string.Format(" and commodity.sort like '{0}%' ", ls_esc);
+					if (DSTable == "account" || DSTable == "cur_stock" || DSTable == "sell_data") return string.Format(" and {0}code in (select code from commodity where sort like '{1}%') ", ls_table, ls_esc);
+					break;
 			}
 			return string.Empty;
 		}

@@ -5,16 +5,16 @@ DROP PROCEDURE IF EXISTS up_repo_kdjgrade;
 DROP PROCEDURE IF EXISTS up_plansell_verify;
 DROP PROCEDURE IF EXISTS up_plansell_rollback;
 DELIMITER //
-CREATE PROCEDURE up_r_make_sale_trend(IN as_startdate date, IN as_enddate date, IN as_organ varchar(20), IN as_depart varchar(20), IN as_provider varchar(20), IN as_code varchar(20))
+CREATE PROCEDURE up_r_make_sale_trend(IN as_startdate date, IN as_enddate date, IN as_organ varchar(20), IN as_depart varchar(20), IN as_provider varchar(20), IN as_code varchar(20), IN as_sort varchar(20))
 BEGIN
   SELECT DATE_FORMAT(a.busdate, '%Y-%m') AS month, m.mark, '销售金额' AS item, SUM(a.sum_price) AS sum_sell
   FROM account a JOIN commodity m ON m.code = a.code
   WHERE a.resume IN ('销售', '销售退货') AND a.busdate >= IFNULL(as_startdate, '2000-01-01') AND a.busdate <= IFNULL(as_enddate, '2099-12-31')
     AND a.organ LIKE CONCAT(IFNULL(as_organ, ''), '%') AND a.depart LIKE CONCAT(IFNULL(as_depart, ''), '%')
-    AND a.provider LIKE CONCAT(IFNULL(as_provider, ''), '%') AND a.code LIKE CONCAT(IFNULL(as_code, ''), '%')
+    AND a.provider LIKE CONCAT(IFNULL(as_provider, ''), '%') AND a.code LIKE CONCAT(IFNULL(as_code, ''), '%') AND m.sort LIKE CONCAT(IFNULL(as_sort, ''), '%')
   GROUP BY 1, 2 ORDER BY 1, 2;
 END //
-CREATE PROCEDURE up_repo_account_shop(IN as_startdate date, IN as_enddate date, IN as_organ varchar(20), IN as_depart varchar(20), IN as_provider varchar(20), IN as_code varchar(20))
+CREATE PROCEDURE up_repo_account_shop(IN as_startdate date, IN as_enddate date, IN as_organ varchar(20), IN as_depart varchar(20), IN as_provider varchar(20), IN as_code varchar(20), IN as_sort varchar(20))
 BEGIN
   SELECT r.busdate, r.organ, r.hour, r.posid, r.receid, FLOOR(r.total / 50) * 50 AS startnum, FLOOR(r.total / 50) * 50 + 50 AS endnum,
     COUNT(*) AS nums, SUM(r.amount) AS amount, SUM(r.total) AS sum_sell
@@ -23,7 +23,7 @@ BEGIN
     FROM sell_waste_all w JOIN sys_depart d ON d.code = w.depart JOIN commodity m ON m.code = w.code
     WHERE w.type IN ('单品销售', '退货', '更正', '赠送') AND w.selldate >= IFNULL(as_startdate, '2000-01-01') AND w.selldate < DATE_ADD(IFNULL(as_enddate, '2099-12-31'), INTERVAL 1 DAY)
       AND d.organ LIKE CONCAT(IFNULL(as_organ, ''), '%') AND w.depart LIKE CONCAT(IFNULL(as_depart, ''), '%')
-      AND m.provider LIKE CONCAT(IFNULL(as_provider, ''), '%') AND w.code LIKE CONCAT(IFNULL(as_code, ''), '%')
+      AND m.provider LIKE CONCAT(IFNULL(as_provider, ''), '%') AND w.code LIKE CONCAT(IFNULL(as_code, ''), '%') AND m.sort LIKE CONCAT(IFNULL(as_sort, ''), '%')
     GROUP BY w.posid, w.receipt) r
   GROUP BY 1, 2, 3, 4, 5, 6, 7 ORDER BY 1, 2, 3, 4, 5, 6;
 END //
