@@ -128,6 +128,10 @@ namespace Tests
             Assert.Equal(new[] { "T35003" }, Column(d.dw_report, "code"));
             Assert.Equal("T35P", d.dw_report.GetItemString(1, "provider"));
             Assert.Equal(new DateTime(2001, 3, 10), d.dw_report.GetItemDate(1, "date_dd"));
+
+            w_repo_sxsp x = Open<w_repo_sxsp>("APP_021501");
+            Assert.True(QueryInDialog(x, new xdic("organ", "0001", "depart", "T35D", "provider", "T35P")));
+            Assert.Equal(new[] { "T35003" }, Column(x.dw_report, "code"));
         }
 
         [Fact]

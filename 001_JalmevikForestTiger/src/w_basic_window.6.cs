@@ -333,7 +333,7 @@ namespace Jalmevik.Forest.Tiger
 			return true;
 		}
 
-		/// <summary>A condition of one query item: dates by the table's busdate, other items as columns of the table, sort by the goods' category.</summary>
+		/// <summary>A condition of one query item: dates by the table's busdate, other items as columns of the table; the goods' code, category, name and barcode through the goods.</summary>
 		public virtual string AddCondition(string ls_item, string ls_value)
 		{
 			string ls_table = DSTable == string.Empty ? string.Empty : DSTable + ".";
@@ -346,14 +346,20 @@ namespace Jalmevik.Forest.Tiger
 				case "enddate":
 				case "busdate2":
 					return string.Format(" and {0}busdate<date_add('{1}',interval 1 day) ", ls_table, ls_esc);
+				case "code":
+					if (DSTable == "billdata_fath") return string.Format(" and billdata_fath.id in (select id from billdata_chi where code='{0}') ", ls_esc);
+					goto case "organ";
 				case "organ":
 				case "depart":
 				case "provider":
-				case "code":
 					return string.Format(" and {0}{1}='{2}' ", ls_table, ls_item, ls_esc);
-				case "sort": // the category of the goods: of the goods list itself, or of the goods of the sales, stock and ledger lines
-					if (DSTable == "commodity") return string.Format(" and commodity.sort like '{0}%' ", ls_esc);
-					if (DSTable == "account" || DSTable == "cur_stock" || DSTable == "sell_data") return string.Format(" and {0}code in (select code from commodity where sort like '{1}%') ", ls_table, ls_esc);
+				case "sort": // the category, name or barcode of the goods: of the goods list itself, or of the goods of the sales, stock, ledger and bill lines
+				case "name":
+				case "main_barcode":
+					string ls_goods = string.Format(ls_item == "name" ? "name like '%{1}%'" : "{0} like '{1}%'", ls_item, ls_esc);
+					if (DSTable == "commodity") return " and commodity." + ls_goods + " ";
+					if (DSTable == "account" || DSTable == "cur_stock" || DSTable == "sell_data") return string.Format(" and {0}code in (select code from commodity where {1}) ", ls_table, ls_goods);
+					if (DSTable == "billdata_fath") return string.Format(" and billdata_fath.id in (select id from billdata_chi where code in (select code from commodity where {0})) ", ls_goods);
 					break;
 			}
 			return string.Empty;
