@@ -228,6 +228,20 @@ namespace Tests
         }
 
         [Fact]
+        public void RestockSuggestionTakesTheStoreAndDepartmentWithTheGoodsMinimumSendAndTheGoodsOnTheWay()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"update commodity set minsend=6 where code='T35001';
+                insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,import,operator) values('T35DB3','100001','商品调拨单','2002-06-03','0001','0001','T35E','T35D','admin');
+                insert into billdata_chi(id,nd,code,amount,sum_cost,sum_sell) values('T35DB3',1,'T35001',3,9,15);"), Program.zg.ErrorMessage);
+            w_stock_set w = Open<w_stock_set>("APP_150114");
+            Assert.True(QueryInDialog(w, new xdic("busdate1", March1, "busdate2", March31, "organ", "0001", "depart", "T35D")));
+            Assert.Equal(new[] { "T35001", "T35003" }, Column(w.dw_report, "code"));
+            Assert.Equal(6m, w.dw_report.GetItemDecimal(1, "minsend"));
+            Assert.Equal(3m, w.dw_report.GetItemDecimal(1, "amou_onway"));
+            Assert.Equal(6m, w.dw_report.GetItemDecimal(1, "amou_stock"));
+        }
+
+        [Fact]
         public void GoodsOnTheWayAreTheLinesOfUnapprovedTransfers()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,import,operator) values('T35DB2','100001','商品调拨单','2002-06-03','0001','0001','T35D','T35E','admin');
