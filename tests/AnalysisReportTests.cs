@@ -149,6 +149,11 @@ namespace Tests
             Assert.Equal(4m, g.dw_report.GetItemDecimal(1, "price"));
             Assert.True(QueryInDialog(g, new xdic("code", "T35002", "sort", "T352")));
             Assert.Equal(0, g.dw_report.RowCount);
+
+            w_repo_commodity_grid_xgyy x = Open<w_repo_commodity_grid_xgyy>("APP_021563");
+            Assert.True(QueryInDialog(x, new xdic("code", "T35004")));
+            Assert.Equal("联营", x.dw_report.GetItemString(1, "nature"));
+            Assert.Equal(1m, x.dw_report.GetItemDecimal(1, "stock_amou"));
         }
 
         [Fact]
@@ -199,6 +204,12 @@ namespace Tests
             Assert.True(QueryInDialog(m, new xdic("startdate", March1, "enddate", March31, "depart", "T35D")));
             Assert.Equal(new[] { "T35D" }, Column(m.dw_report, "provider"));
             Assert.Equal(38m, m.dw_report.GetItemDecimal(1, "sum_price"));
+
+            w_repo_shopml_jb j = Open<w_repo_shopml_jb>("APP_021529");
+            j.radio_CheckedChanged(Radio("类别"), EventArgs.Empty);
+            Assert.True(QueryInDialog(j, new xdic("startdate", March1, "enddate", March31, "depart", "T35D")));
+            Assert.Equal(new[] { "T3" }, Column(j.dw_report, "organ"));
+            Assert.Equal(15m, j.dw_report.GetItemDecimal(1, "profit"));
         }
 
         [Fact]
