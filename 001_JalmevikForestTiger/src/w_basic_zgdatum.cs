@@ -522,7 +522,8 @@ namespace Jalmevik.Forest.Tiger
 			// the checks get the goods code of a barcode that names one goods.
 			string ls_data = e.Data;
 			if (e.ColumnName == "code" && e.Data.Trim() != string.Empty && GetCommodityList(e.Data, null, false) is List<xdic> ll_goods && ll_goods.Count == 1) ls_data = ll_goods[0].GetString("code");
-			if (!DataWindowCheckBeforeChanged(dw_2, e.RowNumber, e.ColumnName, ls_data, ref ls_errmsg))
+			// The goods checks are made on the goods code (as the bills that call them for their code column do).
+			if (e.ColumnName == "code" && !DataWindowCheckBeforeChanged(dw_2, e.RowNumber, e.ColumnName, ls_data, ref ls_errmsg))
 			{
 				if (ls_errmsg != string.Empty) MsgBox.ShowError(ls_errmsg);
 				e.Action = ItemChangedAction.Reject;
