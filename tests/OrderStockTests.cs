@@ -25,7 +25,7 @@ namespace Tests
                 insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider) values('T9301','测试大米','6900000093018','袋','单品',50,40,'T93P');
                 insert into provider(code,name,jyfs) values('T93P','测试粮油','联营'),('T93Q','测试米业','经销');
                 insert into provider_price(code,provider,organ,costprice,id,state) values('T9301','T93Q','0001',40,'HT93Q','正常');
-                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T93D','粮油部','0001','0001','S2'),('100001','T93E','仓库','0001','0001','S2');
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','T93D','粮油部','0001','0001','S2','是'),('100001','T93E','仓库','0001','0001','S2','是');
                 insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','T93D','T9301',10,400);"), Program.zg.ErrorMessage);
         }
 
