@@ -181,11 +181,13 @@ namespace Tests
             w.Close();
         }
 
-        [Fact]
-        public void SupplierSettlementTakesATypedSupplierWithItsContractAndSettlesTwoVouchers()
+        [Theory]
+        [InlineData("APP_180101")]
+        [InlineData("APP_180181")]
+        public void SupplierSettlementTakesATypedSupplierWithItsContractAndSettlesTwoVouchers(string as_module)
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into account_prov(corpid,voucher,bill_type,busdate,organ,provider,contractid,occur_sum) values('100001','TDDV1','商品验收单',curdate(),'0001','TDDP','TDDHT',300),('100001','TDDV2','商品验收单',curdate(),'0001','TDDP','TDDHT',200);"), Program.zg.ErrorMessage);
-            w_bill_balance w = Open<w_bill_balance>("APP_180101");
+            w_bill_balance w = Open<w_bill_balance>(as_module);
             Assert.True(w.ue_addtive());
             Assert.Equal(new[] { "无效的客户编号！" }, TypeHead(w, "provider", "TDDX"));
             Assert.Empty(TypeHead(w, "provider", "TDDP"));
