@@ -271,6 +271,56 @@ namespace Tests
             w.Close();
         }
 
+        [Theory]
+        [InlineData("APP_160219", "满省", "price", "10", "10.00 满省  0.000")]
+        [InlineData("APP_160220", "满送", "gift", "TMB02", "10.00 满送 TMB02 1.000")]
+        [InlineData("APP_160221", "送券", "price", "20", "20.00 送券  0.000")]
+        public void PromotionOfTwoGoodsIsPostedForTheTillThenStoppedAndExtended(string as_module, string as_type, string as_column, string as_value, string as_posted)
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TMB02','会员测试面包','6900000096028','单品','TMBP',5,5,3,'正常');"), Program.zg.ErrorMessage);
+            w_bill_salefq w = Open<w_bill_salefq>(as_module);
+            try
+            {
+                Assert.True(w.ue_addtive());
+                Type(w.dw_1, 1, "depart", "TMBD");
+                for (int li_row = 1; li_row <= 2; li_row++)
+                {
+                    if (w.dw_2.RowCount < li_row) w.dw_2.InsertRow(0);
+                    Type(w.dw_2, li_row, "code", li_row == 1 ? "6900000096011" : "TMB02");
+                    Type(w.dw_2, li_row, "costprice", "100");
+                    Type(w.dw_2, li_row, as_column, as_value);
+                    if (as_type == "满送") Type(w.dw_2, li_row, "amount", "1");
+                }
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                string ls_id = w.is_billid;
+                Assert.Equal(as_posted, Get("select concat(price,' ',type,' ',gift,' ',amount) from salefq_info where billid='" + ls_id + "' and code='TMB01' and depart='TMBD' and memprice=100"));
+                Assert.Equal("2", Get("select count(*) from salefq_info where billid='" + ls_id + "' and enddate=date_add(curdate(),interval 7 day)"));
+                WithDialog<w_postpone>(d => { d.Controls.OfType<DateTimePicker>().First().Value = DateTime.Today.AddDays(30); d.DialogResult = DialogResult.OK; }, () => Assert.True(w.ue_postpone()));
+                Assert.Equal("2", Get("select count(*) from salefq_info where billid='" + ls_id + "' and enddate=date_add(curdate(),interval 30 day)"));
+                WithDialog<Form>(f => { if (f.Text == "询问") f.DialogResult = DialogResult.Yes; }, () => Assert.True(w.ue_stop()));
+                Assert.Equal("2", Get("select count(*) from salefq_info where billid='" + ls_id + "' and enddate=date_add(curdate(),interval -1 day)"));
+            }
+            finally
+            {
+                w.Close();
+                Program.zg.ExecuteSQLTransaction("delete from salefq_info where billid='" + w.is_billid + "'; delete from salefq_chi where id='" + w.is_billid + "'; delete from salefq_fath where id='" + w.is_billid + "'; delete from adjust_chi where id in (select id from adjust_fath where billid='" + w.is_billid + "'); delete from adjust_fath where billid='" + w.is_billid + "'; delete from commodity where code='TMB02';");
+            }
+        }
+
+        [Theory]
+        [InlineData("APP_160219", "商品满省促销", "满省", "100,100,''")]
+        [InlineData("APP_160220", "商品满送促销", "满送", "100,0,''")]
+        [InlineData("APP_160221", "促销送券设置单", "送券", "0,20,''")]
+        public void PromotionWhoseLineGivesNothingOrSavesItsWholeThresholdIsNotApproved(string as_module, string as_bill_type, string as_type, string as_line)
+        {
+            w_bill_salefq w = Open<w_bill_salefq>(as_module, "TMBMS01", "insert into salefq_fath(id,bill_type,type,organ_code,depart,startdate,enddate) values('TMBMS01','" + as_bill_type + "','" + as_type + "','0001','TMBD',curdate(),curdate()); insert into salefq_chi(id,code,costprice,price,gift) values('TMBMS01','TMB01'," + as_line + ");");
+            Assert.False(w.ue_verify());
+            Assert.Equal("0", Get("select count(*) from salefq_info where billid='TMBMS01'"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from salefq_chi where id='TMBMS01'; delete from salefq_fath where id='TMBMS01';");
+        }
+
         /// <summary>The toolbar query of a bill sheet through its query window, the conditions typed in.</summary>
         static bool QueryBills(w_basic_bill w, g.xdic conditions)
         {

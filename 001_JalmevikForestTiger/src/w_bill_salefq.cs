@@ -15,6 +15,66 @@ namespace Jalmevik.Forest.Tiger
         public string is_Filter = string.Empty;
 
         /// <summary>
+        /// The promotion tables and approve procedure of the bills on this base; the sibling
+        /// setting bills name their own in ue_initializtion.
+        /// </summary>
+        public w_bill_salefq()
+        {
+            is_verify_proc = "up_salefq_verify";
+            DSTable = "salefq_fath";
+            FathTable = "salefq_fath";
+            DetailTable = "salefq_chi";
+            is_query_window = "dw_basic_bill_query";
+        }
+
+        public override void ue_initializtion()
+        {
+            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            base.ue_initializtion();
+            dw_1.DataWindowObject = "dw_bill_salefq_fath";
+            dw_2.DataWindowObject = "dw_bill_salefq_chi";
+            dw_3.DataWindowObject = "dw_bill_salefq_fath_foot";
+            dw_tree.DataWindowObject = "dw_bill_salefq_fath_tree";
+            dw_1.ShareData(dw_tree);
+            dw_1.ShareData(dw_3);
+            dw_1.InsertRow(0);
+
+            // The lines show what the bill's type gives: 满 an amount, 省 (满省), 送/收 a voucher
+            // (送券/收券) or a gift and its quantity (满送).
+            if (is_Filter.Contains("满送"))
+            {
+                dw_2.Modify("price.visible=0");
+                dw_2.Modify("price_t.visible=0");
+            }
+            else
+            {
+                dw_2.Modify("gift.visible=0");
+                dw_2.Modify("amount.visible=0");
+                if (is_Filter.Contains("送券")) dw_2.Modify("price_t.text='送(收)券金额'");
+            }
+        }
+
+        /// <summary>
+        /// A new promotion: the stores of the operator, a week from today, and the first type this
+        /// window lists (满省, 满送, 送券).
+        /// </summary>
+        public override bool ue_addtive()
+        {
+            string ls_organ = string.Empty;
+            if (!base.ue_addtive())
+                return false;
+            int li_row = dw_1.il_CurrentRow;
+            ls_organ = UserInfo.GetString("organ");
+            if (OrganInfo.GetString("centerid") != string.Empty && ls_organ == string.Empty) ls_organ = OrganInfo.GetString("OrganList");
+            if (ls_organ != string.Empty) ls_organ = ("," + ls_organ + ",").Replace(",,", ",");
+            dw_1.SetItemString(li_row, "moreitem", ls_organ);
+            dw_1.SetItemString(li_row, "type", System.Text.RegularExpressions.Regex.Match(is_Filter, "type='([^']*)'").Groups[1].Value);
+            dw_1.SetItemDateTime(li_row, "startdate", DateTime.Today);
+            dw_1.SetItemDateTime(li_row, "enddate", DateTime.Today.AddDays(7));
+            return true;
+        }
+
+        /// <summary>
         /// Doubles single quotes so a value can sit inside a quoted SQL literal; null becomes an
         /// empty literal rather than the text "null".
         /// </summary>

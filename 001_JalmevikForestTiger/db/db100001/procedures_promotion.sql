@@ -12,6 +12,7 @@ DROP PROCEDURE IF EXISTS up_zjcx_verify;
 DROP PROCEDURE IF EXISTS up_getfree_verify;
 DROP PROCEDURE IF EXISTS up_dminfo_verify;
 DROP PROCEDURE IF EXISTS up_sortfq_verify;
+DROP PROCEDURE IF EXISTS up_salefq_verify;
 DROP PROCEDURE IF EXISTS up_eshopcomm_verify;
 DROP PROCEDURE IF EXISTS up_vippre_verify;
 DROP PROCEDURE IF EXISTS up_thk_verify;
@@ -126,6 +127,28 @@ proc: BEGIN
   END IF;
   REPLACE INTO salefq_info (billid, code, bill_type, depart, startdate, enddate, price, memprice, nd)
     SELECT f.id, c.code, f.bill_type, f.depart, f.startdate, f.enddate, c.price, c.costprice, IFNULL(c.nd, 0)
+    FROM salefq_chi c INNER JOIN salefq_fath f ON f.id = c.id WHERE c.id = as_id AND c.code <> '';
+  UPDATE salefq_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
+END //
+-- 商品满省/满送促销单与促销送券设置单审核: 明细商品按单头部门与日期写入促销送券商品 (满的金额、省/送/收的金额、满送的赠品与数量), 单头记审核人; 终止或延期后再次记帐时只取新日期
+CREATE PROCEDURE up_salefq_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
+proc: BEGIN
+  IF EXISTS (SELECT 1 FROM salefq_fath WHERE id = as_id AND IFNULL(verifier, '') <> '') THEN
+    UPDATE salefq_info INNER JOIN salefq_fath ON salefq_fath.id = salefq_info.billid SET salefq_info.startdate = salefq_fath.startdate, salefq_info.enddate = salefq_fath.enddate WHERE salefq_info.billid = as_id;
+    LEAVE proc;
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM salefq_fath WHERE id = as_id) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在!';
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM salefq_chi WHERE id = as_id AND code <> '') OR EXISTS (SELECT 1 FROM salefq_fath WHERE id = as_id AND (startdate IS NULL OR enddate IS NULL OR enddate < startdate)) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有明细或促销日期无效!';
+  END IF;
+  IF EXISTS (SELECT 1 FROM salefq_chi c INNER JOIN salefq_fath f ON f.id = c.id WHERE c.id = as_id AND c.code <> '' AND (c.costprice <= 0
+      OR (f.type = '满送' AND (c.gift = '' OR c.amount <= 0)) OR (f.type <> '满送' AND c.price <= 0) OR (f.type = '满省' AND c.price >= c.costprice))) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '促销商品的满额、省(送)额或赠品无效!';
+  END IF;
+  REPLACE INTO salefq_info (billid, code, bill_type, depart, startdate, enddate, price, memprice, nd, type, gift, amount)
+    SELECT f.id, c.code, f.bill_type, f.depart, f.startdate, f.enddate, c.price, c.costprice, IFNULL(c.nd, 0), f.type, c.gift, c.amount
     FROM salefq_chi c INNER JOIN salefq_fath f ON f.id = c.id WHERE c.id = as_id AND c.code <> '';
   UPDATE salefq_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //

@@ -12,3 +12,5 @@ CREATE TABLE salefq_chi (
   tick int NOT NULL DEFAULT 0,
   PRIMARY KEY (id, code)
 ) DEFAULT CHARSET=utf8mb4;
+-- 满送促销的赠品与赠送数量
+ALTER TABLE salefq_chi ADD COLUMN IF NOT EXISTS gift varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS amount decimal(12,3) NOT NULL DEFAULT 0;
