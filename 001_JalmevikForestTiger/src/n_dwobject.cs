@@ -461,26 +461,35 @@ namespace Jalmevik.Forest.Tiger
             return Create(as_syntax ?? Describe("DataWindow.Syntax"));
         }
 
-        /// <summary>The right-click menu: RightMenu, RightMoreMenu and RightExtMenu items less those in OutOfRightMenu; 复制/升序/降序 are done here, every item raises RightMenuClick.</summary>
+        /// <summary>The right-click menu: RightMenu, RightMoreMenu and RightExtMenu items less those in OutOfRightMenu; 复制/升序/降序 are done here, every item (its Tag the grid) raises RightMenuClick, which the window hands to RightMenuClicked.</summary>
         void ShowRightMenu()
         {
             if (OutOfRightMenu == "%") return;
+            var menu = RightMenuStrip();
+            if (menu.Items.Count > 0) menu.Show(Cursor.Position);
+        }
+
+        /// <summary>The items of the right-click menu (those of a submenu "更多操作->a&amp;b" among them).</summary>
+        public ContextMenuStrip RightMenuStrip()
+        {
             string ls_items = string.Join(",", new[] { RightMenu, RightMoreMenu, RightExtMenu }.Where(s => !string.IsNullOrEmpty(s))).Replace('&', ',');
             var menu = new ContextMenuStrip();
             foreach (string ls_item in ls_items.Split(','))
             {
                 string ls_text = ls_item.Trim();
+                if (ls_text.Contains("->")) ls_text = ls_text.Substring(ls_text.IndexOf("->") + 2);
                 if (ls_text == string.Empty || ("," + OutOfRightMenu + ",").Contains("," + ls_text + ",")) continue;
                 if (ls_text == "-") { if (menu.Items.Count > 0 && !(menu.Items[menu.Items.Count - 1] is ToolStripSeparator)) menu.Items.Add(new ToolStripSeparator()); continue; }
-                menu.Items.Add(ls_text, null, (s, e) =>
+                ToolStripItem lm_item = menu.Items.Add(ls_text, null, (s, e) =>
                 {
                     string ls_col = is_CurrentColumn;
                     if (ls_text == "复制" && il_CurrentRow > 0 && DataWindowColumnExists(ls_col)) Clipboard.SetText(GetItemString(il_CurrentRow, ls_col) ?? string.Empty);
                     if ((ls_text == "升序" || ls_text == "降序") && DataWindowColumnExists(ls_col)) { SetSort(ls_col + (ls_text == "升序" ? " A" : " D")); Sort(); }
                     RightMenuClick?.Invoke(s, e);
                 });
+                lm_item.Tag = this;
             }
-            if (menu.Items.Count > 0) menu.Show(Cursor.Position);
+            return menu;
         }
     }
 }

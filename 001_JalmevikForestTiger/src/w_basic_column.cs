@@ -1852,7 +1852,6 @@ namespace Jalmevik.Forest.Tiger
         }
         public override bool ue_sort()
         {
-            if (!base.ue_sort()) return false;
             if (GotFocusControl == null) return false;
             if (!(GotFocusControl is n_dwobject)) return false;
             n_dwobject ls_dw = GotFocusControl as n_dwobject;

@@ -154,9 +154,17 @@ namespace Jalmevik.Forest.Tiger
 				{
 					if (!dwctrls.Contains(iv_c as n_dwobject)) dwctrls.Add(iv_c as n_dwobject);
 					iv_c.GotFocus += (s, e) => GotFocusControl = s as Control;
+					(iv_c as n_dwobject).RightMenuClick -= dw_RightMenuClick;
+					(iv_c as n_dwobject).RightMenuClick += dw_RightMenuClick;
 				}
 				else SetDataObject(iv_c);
 			}
+		}
+
+		/// <summary>An item of a grid's right-click menu goes to the window's RightMenuClicked.</summary>
+		private void dw_RightMenuClick(object sender, EventArgs e)
+		{
+			RightMenuClicked(sender, e);
 		}
 
 		#region 查询
@@ -970,17 +978,115 @@ namespace Jalmevik.Forest.Tiger
 			return ue_import();
 		}
 
-		/// <summary>Saves a grid's rows as an Excel file chosen by the operator.</summary>
+		/// <summary>Saves a grid's rows as an Excel file chosen by the operator: an HTML table (.xls), or a workbook (.xlsx, what Excel导出 offers first).</summary>
 		public virtual bool ue_savexls(n_dwobject dwo, object obj1, string as_file)
 		{
 			if (as_file == string.Empty)
-				using (SaveFileDialog ld_file = new SaveFileDialog { FileName = FormTitle + ".xls", Filter = "Excel(HTML)|*.xls" })
+				using (SaveFileDialog ld_file = new SaveFileDialog { FileName = FormTitle + (obj1 as string == "Excel导出" ? ".xlsx" : ".xls"), Filter = "Excel(HTML)|*.xls|Excel工作簿|*.xlsx", FilterIndex = obj1 as string == "Excel导出" ? 2 : 1 })
 				{
 					if (ld_file.ShowDialog() != DialogResult.OK) return false;
 					as_file = ld_file.FileName;
 				}
-			return dwo.SaveAs(as_file, FileSaveAsType.HtmlTable) == 1;
+			return dwo.SaveAs(as_file, as_file.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase) ? FileSaveAsType.Xlsx : FileSaveAsType.HtmlTable) == 1;
 		}
+
+		#region 导出、排序、过滤、预览、打印 (the main grid)
+		public override bool ue_savexls()
+		{
+			if (dw_main == null || !dw_main.IsValid) return false;
+			return ue_savexls(dw_main, null, string.Empty);
+		}
+
+		/// <summary>The main grid sorted by the columns chosen in w_basic_sort.</summary>
+		public override bool ue_sort()
+		{
+			if (dw_main == null || !dw_main.IsValid) return false;
+			w_basic_sort lw_sort = new w_basic_sort { Tag = dw_main.dwColumn };
+			if (lw_sort.ShowDialog() != DialogResult.OK || (lw_sort.Tag as string ?? string.Empty) == string.Empty) return false;
+			dw_main.SetSort((string)lw_sort.Tag);
+			dw_main.Sort();
+			return true;
+		}
+
+		/// <summary>The main grid's rows kept to the conditions of w_basic_filter, which the window shows again next time; no condition shows all rows.</summary>
+		public override bool ue_filter()
+		{
+			if (dw_main == null || !dw_main.IsValid) return false;
+			w_basic_filter lw_filter = new w_basic_filter { datainfo = FilterInfo?.GetString(WindowName) ?? string.Empty, Tag = dw_main.dwColumn };
+			if (lw_filter.ShowDialog() != DialogResult.OK) return false;
+			if (FilterInfo != null) FilterInfo[WindowName] = lw_filter.datainfo;
+			try
+			{
+				dw_main.SetFilter(lw_filter.Tag as string ?? string.Empty);
+				dw_main.Filter();
+			}
+			catch (Exception ex)
+			{
+				MsgBox.Show("语法错误:" + ex.Message);
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>The pages of the main grid in the preview dialog, whose 打印 prints them.</summary>
+		public override bool ue_printview()
+		{
+			string ls_file = SavePrintFile();
+			if (ls_file == string.Empty) return false;
+			w_basic_print lw_preview = new w_basic_print { PrintingSettings = PrintingSettings, system_dws = system_dws, Tag = ls_file };
+			lw_preview.dw_preview.DataWindowObject = ls_file;
+			lw_preview.dw_preview.Modify("DataWindow.Print.Preview='yes'");
+			lw_preview.ShowDialog();
+			System.IO.File.Delete(ls_file);
+			return true;
+		}
+
+		/// <summary>Prints the main grid's rows on the printer of the print settings.</summary>
+		public override bool ue_print()
+		{
+			string ls_file = SavePrintFile();
+			if (ls_file == string.Empty) return false;
+			try
+			{
+				dw_print.DataWindowObject = ls_file;
+				if (!string.IsNullOrEmpty(PrintingSettings?.PrinterName)) dw_print.Modify(string.Format("DataWindow.Printer='{0}'", PrintingSettings.PrinterName));
+				dw_print.Print();
+			}
+			catch (Exception ex)
+			{
+				MsgBox.ShowError("打印失败:" + ex.Message);
+				return false;
+			}
+			finally
+			{
+				System.IO.File.Delete(ls_file);
+			}
+			return true;
+		}
+
+		/// <summary>The main grid's shown rows saved as a report file (on a bill sheet the current bill, saved first); empty when there is nothing to print or the operator may not print.</summary>
+		protected string SavePrintFile()
+		{
+			string ls_msg = string.Empty;
+			if (!uf_pur("P", ref ls_msg))
+			{
+				if (ls_msg != string.Empty) MsgBox.ShowWarning(ls_msg);
+				return string.Empty;
+			}
+			if (dw_main == null || !dw_main.IsValid) return string.Empty;
+			if (is_billid != string.Empty && !ue_save()) return string.Empty;
+			string ls_path = System.IO.Path.Combine(Jalmevik.NoName.ApplicationPath, "RepoPrint");
+			System.IO.Directory.CreateDirectory(ls_path);
+			string ls_file = System.IO.Path.Combine(ls_path, DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".psr");
+			dw_main.SaveAs(ls_file, FileSaveAsType.PSReport);
+			if (is_billid == string.Empty || !dw_main.DataWindowColumnExists(is_keycolumn)) return ls_file;
+			dw_temp.DataWindowObject = ls_file;
+			dw_temp.SetFilter(is_keycolumn + "='" + is_billid.Replace("'", "~'") + "'");
+			dw_temp.Filter();
+			dw_temp.SaveAs(ls_file, FileSaveAsType.PSReport);
+			return ls_file;
+		}
+		#endregion
 
 		public virtual bool uf_pur(string PurCode)
 		{

@@ -135,6 +135,8 @@ namespace Jalmevik.Forest.Tiger
 				case "取消审核": ue_cancel( ); break;
 				case "查询": ue_query( ); break;
 				case "打印(已停用)": ue_print( ); break;
+				case "导出":
+				case "Excel导出": ue_savexls( ln_object ?? dw_main , ls_text , string.Empty ); break;
 				case "价签打印": PrintLabel( ); break;
 				case "全部审核": ue_batch_verify( ); break;
 				case "全部取消": ue_batch_cancel( ); break;

@@ -348,8 +348,6 @@ namespace Jalmevik.Forest.Tiger
         public override bool ue_filter()
         {
             string ls_open = string.Empty;
-            if (!base.ue_filter())
-                return false;
             if (this.dw_report.LibraryList == string.Empty || this.dw_report.DataWindowObject == string.Empty) return false;
             ls_open = FilterInfo.GetString(WindowName);
 

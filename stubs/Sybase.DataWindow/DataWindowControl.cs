@@ -1,4 +1,4 @@
-// Stands in for Sybase.DataWindow.DataWindowControl: a plain editable grid of the definition's visible columns.
+// Stands in for Sybase.DataWindow.DataWindowControl: a plain editable grid of the definition's visible columns; in print preview (DataWindow.Print.Preview=yes) the printed pages.
 using System;
 using System.Drawing;
 using System.Drawing.Printing;
@@ -15,6 +15,7 @@ namespace Sybase.DataWindow
             Dock = DockStyle.Fill, VirtualMode = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false,
             AllowUserToResizeRows = false, RowHeadersWidth = 24, BackgroundColor = SystemColors.Window, BorderStyle = System.Windows.Forms.BorderStyle.None
         };
+        readonly PrintPreviewControl preview = new PrintPreviewControl { Dock = DockStyle.Fill, Visible = false, UseAntiAlias = true };
         bool filling;
         int lastEdit;
         BandType band = BandType.Detail;
@@ -28,6 +29,7 @@ namespace Sybase.DataWindow
         public DataWindowControl()
         {
             Controls.Add(grid);
+            Controls.Add(preview);
             Dw.Changed += Fill;
             grid.CellValueNeeded += (s, e) => e.Value = CellText(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name);
             grid.CellValuePushed += (s, e) => ApplyEdit(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name, Convert.ToString(e.Value));
@@ -54,7 +56,11 @@ namespace Sybase.DataWindow
             filling = true;
             try
             {
+                bool pages = Describe("DataWindow.Print.Preview").StartsWith("y", StringComparison.OrdinalIgnoreCase);
+                preview.Visible = pages;
+                grid.Visible = !pages;
                 if (shape || grid.Columns.Count == 0) Columns();
+                if (pages) preview.Document = Document();
                 grid.RowCount = grid.Columns.Count == 0 ? 0 : Dw.B.P.Count;
                 if (Dw.Current > 0 && Dw.Current <= grid.RowCount && grid.Columns.Count > 0)
                 {
@@ -239,22 +245,29 @@ namespace Sybase.DataWindow
         /// <summary>Prints the visible columns' header texts and rows as plain text lines.</summary>
         public int Print()
         {
+            using (var doc = Document()) doc.Print();
+            return 1;
+        }
+
+        /// <summary>The pages: the visible columns' header texts and rows as plain text lines, on the printer DataWindow.Printer names (the default one when none).</summary>
+        PrintDocument Document()
+        {
             var cols = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).ToList();
             var lines = new[] { string.Join("\t", cols.Select(c => c.HeaderText)) }
                 .Concat(Enumerable.Range(1, RowCount).Select(r => string.Join("\t", cols.Select(c => CellText(r, c.Name))))).ToList();
             int next = 0;
-            using (var doc = new PrintDocument())
+            var doc = new PrintDocument { DocumentName = Dw.Object };
+            string printer = Describe("DataWindow.Printer");
+            if (printer != "?" && printer != string.Empty) doc.PrinterSettings.PrinterName = printer;
+            doc.BeginPrint += (s, e) => next = 0;
+            doc.PrintPage += (s, e) =>
             {
-                doc.PrintPage += (s, e) =>
-                {
-                    float y = e.MarginBounds.Top;
-                    for (; next < lines.Count && y < e.MarginBounds.Bottom; next++, y += Font.Height)
-                        e.Graphics.DrawString(lines[next], Font, Brushes.Black, e.MarginBounds.Left, y);
-                    e.HasMorePages = next < lines.Count;
-                };
-                doc.Print();
-            }
-            return 1;
+                float y = e.MarginBounds.Top;
+                for (; next < lines.Count && y < e.MarginBounds.Bottom; next++, y += Font.Height)
+                    e.Graphics.DrawString(lines[next], Font, Brushes.Black, e.MarginBounds.Left, y);
+                e.HasMorePages = next < lines.Count;
+            };
+            return doc;
         }
 
         internal static Dw Of(IDataWindowBase x) => (x as DataWindowControl)?.Dw ?? (x as DataStore)?.Dw ?? (x as DataWindowChild)?.Dw;

@@ -141,10 +141,48 @@ namespace Sybase.DataWindow
                 text = string.Join(",", Def.Cols.Select(c => c.Name)) + "\r\n" + DataText(',');
             else if (type == FileSaveAsType.Text)
                 text = string.Join("\t", Def.Cols.Select(c => c.Name)) + "\r\n" + DataText('\t');
+            else if (type == FileSaveAsType.HtmlTable)
+                text = "<html><head><meta charset=\"utf-8\"></head><body><table border=\"1\">\r\n" + string.Join("\r\n", Table().Select((r, i) =>
+                    "<tr>" + string.Concat(r.Select(v => (i == 0 ? "<th>" : "<td>") + System.Net.WebUtility.HtmlEncode(v) + (i == 0 ? "</th>" : "</td>"))) + "</tr>")) + "\r\n</table></body></html>\r\n";
+            else if (type == FileSaveAsType.Xlsx)
+            {
+                var book = new NPOI.XSSF.UserModel.XSSFWorkbook();
+                var sheet = book.CreateSheet("Sheet1");
+                var rows = Table();
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    var xr = sheet.CreateRow(i);
+                    for (int j = 0; j < rows[i].Count; j++)
+                    {
+                        var cell = xr.CreateCell(j);
+                        object v = i == 0 ? null : Value(i, Shown()[j].Name);
+                        if (v is decimal || v is double || v is int || v is long) cell.SetCellValue(System.Convert.ToDouble(v));
+                        else cell.SetCellValue(rows[i][j]);
+                    }
+                }
+                using (var fs = File.Create(file)) book.Write(fs);
+                return 1;
+            }
             else
                 text = Def.Syntax() + "data(text=" + DwDef.Quote(DataText('\t')) + ")\r\n";
             File.WriteAllText(file, text, Encoding.UTF8);
             return 1;
+        }
+
+        /// <summary>The visible columns of the detail band, in x order (all columns when the definition places none).</summary>
+        public List<DwCol> Shown()
+        {
+            var objs = Def.Objs.Where(o => o.Kind == "column" && !o.Get("visible", "1").StartsWith("0")).OrderBy(o => int.TryParse(o.Get("x"), out int x) ? x : 0).Select(o => Def.Col(o.Name)).Where(c => c != null).ToList();
+            return Def.Objs.Any(o => o.Kind == "column") ? objs : Def.Cols.ToList();
+        }
+
+        /// <summary>The rows as shown: the columns' header texts, then each row's display texts.</summary>
+        List<List<string>> Table()
+        {
+            var cols = Shown();
+            var rows = new List<List<string>> { cols.Select(c => Def.Obj(c.Name + "_t")?.Get("text") ?? c.Name).ToList() };
+            for (int r = 1; r <= B.P.Count; r++) rows.Add(cols.Select(c => LookupDisplay(r, c.Name)).ToList());
+            return rows;
         }
 
         public DataWindowChild GetChild(string col)

@@ -22,7 +22,7 @@ namespace Sybase.DataWindow
     public enum FileSaveAsType
     {
         Text = 0, TEXT = 0, Tab = 0, Csv, Sql, PSReport, Powerbuilder = PSReport, XmlWithBlob, Xml, XML = Xml,
-        DataWindow, JSON, HtmlTable, HTML = HtmlTable
+        DataWindow, JSON, HtmlTable, HTML = HtmlTable, Xlsx
     }
 
     /// <summary>The import formats, valued as the FileSaveAsType that ImportFile/ImportString read.</summary>
