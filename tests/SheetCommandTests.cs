@@ -1,0 +1,153 @@
+// The toolbar's 导出, 排序, 过滤, 预览 and 打印 on a sheet's main grid, on a report and on a bill, and the grid's right-click items reaching the window (printing needs a CUPS printer as the default).
+using System;
+using System.Diagnostics;
+using System.Drawing.Printing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using g;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+using static Tests.ProgramSetup;
+
+namespace Tests
+{
+    [Collection("Program")]
+    public class SheetCommandTests : IClassFixture<MemberFixture>, IDisposable
+    {
+        const string Clean = "delete from billdata_chi where id like 'TSC%'; delete from billdata_fath where id like 'TSC%'; delete from salefq_chi where id like 'TSC%'; delete from salefq_fath where id like 'TSC%';";
+        readonly string is_dir = Path.Combine(Path.GetTempPath(), "TSC" + Guid.NewGuid().ToString("N").Substring(0, 6));
+
+        public SheetCommandTests()
+        {
+            Directory.CreateDirectory(is_dir);
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into billdata_fath(id,corpid,bill_type,busdate,organ,operator,verifier) values('TSC01','100001','销售单',curdate(),'0001','admin','admin'),('TSC02','100001','销售单',curdate(),'0001','admin','admin');
+                insert into billdata_chi(id,nd,code,amount,sum_cost,sum_sell) values('TSC01',1,'TMB01',2,5,7),('TSC02',1,'TMB01',1,3,40);
+                insert into salefq_fath(id,corpid,bill_type,type,organ_code,depart,startdate,enddate) values('TSC11','100001','商品满省促销','满省','0001','TMBD',curdate(),curdate()),('TSC12','100001','商品满省促销','满省','0001','TMBD',curdate(),curdate());
+                insert into salefq_chi(id,code,costprice,price) values('TSC11','TMB01',100,10),('TSC12','TMB01',200,30);"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose()
+        {
+            Program.zg.ExecuteSQLTransaction(Clean);
+            Directory.Delete(is_dir, true);
+        }
+
+        /// <summary>The sales report of today's bills TSC01 and TSC02, opened from its menu row under its menu title.</summary>
+        w_repo_sell Report()
+        {
+            w_repo_sell w = Open<w_repo_sell>("APP_020101");
+            w.FormTitle = Path.Combine(is_dir, "销售报表");
+            Assert.True(w.ue_query(new xdic("busdate1", DateTime.Today, "busdate2", DateTime.Today, "id", "TSC"), null, true));
+            Assert.Equal(2, w.dw_report.RowCount);
+            return w;
+        }
+
+        /// <summary>Answers the file dialog of an export: the name the sheet offers, in the test's folder, saved.</summary>
+        void SaveAs(Action action)
+        {
+            WithDialog<Form>(f =>
+            {
+                if (f is wpfc_w_master) return;
+                ComboBox lc_name = All(f).OfType<ComboBox>().First(c => c.Text.Contains(".xls"));
+                lc_name.Text = Path.Combine(is_dir, Path.GetFileName(lc_name.Text));
+                All(f).OfType<Button>().First(b => b.Text.Replace("&", string.Empty) == "Save").PerformClick();
+            }, action);
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+        /// <summary>The lines of CUPS's jobs, done or not.</summary>
+        static int PrintJobs()
+        {
+            Process p = Process.Start(new ProcessStartInfo("lpstat", "-W all -o") { RedirectStandardOutput = true, UseShellExecute = false });
+            string ls_out = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return ls_out.Split('\n').Count(l => l.Trim() != string.Empty);
+        }
+
+        /// <summary>The pages the preview dialog shows.</summary>
+        static int PreviewPages(w_basic_print d)
+        {
+            PrintPreviewControl lc_pages = d.dw_preview.Controls.OfType<PrintPreviewControl>().Single(c => c.Visible);
+            PreviewPrintController lc_preview = new PreviewPrintController();
+            lc_pages.Document.PrintController = lc_preview;
+            lc_pages.Document.Print();
+            return lc_preview.GetPreviewPageInfo().Length;
+        }
+
+        [Fact]
+        public void ReportIsExportedSortedFilteredPreviewedAndPrinted()
+        {
+            w_repo_sell w = Report();
+            SaveAs(() => Assert.True(w.ue_savexls()));
+            string ls_html = File.ReadAllText(w.FormTitle + ".xls");
+            Assert.Contains("<td>TSC01</td>", ls_html);
+            Assert.Contains("<td>TSC02</td>", ls_html);
+
+            WithDialog<w_basic_sort>(d =>
+            {
+                d.columns.Controls.OfType<ComboBox>().First(c => ((DataWindowColumn)c.Tag).ColumnName == "sum_sell").SelectedItem = "降序";
+                d.DialogResult = DialogResult.OK;
+            }, () => Assert.True(w.ue_sort()));
+            Assert.Equal("TSC02", w.dw_report.GetItemString(1, "id"));
+
+            WithDialog<w_basic_filter>(d => { d.conditions.Controls[d.conditions.Controls.IndexOf(d.conditions.Controls.Cast<Control>().First(c => (c.Tag as DataWindowColumn)?.ColumnName == "id")) + 2].Text = "TSC01"; d.DialogResult = DialogResult.OK; }, () => Assert.True(w.ue_filter()));
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal("TSC01", w.dw_report.GetItemString(1, "id"));
+
+            int li_pages = 0;
+            WithDialog<w_basic_print>(d => { li_pages = PreviewPages(d); d.DialogResult = DialogResult.Cancel; }, () => Assert.True(w.ue_printview()));
+            Assert.Equal(1, li_pages);
+
+            int li_jobs = PrintJobs();
+            Assert.True(w.ue_print());
+            Assert.Equal(li_jobs + 1, PrintJobs());
+            w.Close();
+        }
+
+        [Fact]
+        public void BillListIsExportedSortedFilteredAndItsCurrentBillPreviewedAndPrinted()
+        {
+            w_bill_dropsale w = Open<w_bill_dropsale>("APP_160219");
+            Assert.True(w.ue_query(" and salefq_fath.id like 'TSC1%' ", null, true));
+            Assert.Equal(2, w.dw_1.RowCount);
+            w.FormTitle = Path.Combine(is_dir, "商品满省促销");
+            SaveAs(() => Assert.True(w.ue_savexls()));
+            Assert.Contains("<td>TSC12</td>", File.ReadAllText(w.FormTitle + ".xls"));
+
+            WithDialog<w_basic_sort>(d =>
+            {
+                d.columns.Controls.OfType<ComboBox>().First(c => ((DataWindowColumn)c.Tag).ColumnName == "id").SelectedItem = "升序";
+                d.DialogResult = DialogResult.OK;
+            }, () => Assert.True(w.ue_sort()));
+            Assert.Equal("TSC11", w.dw_1.GetItemString(1, "id"));
+
+            int li_pages = 0;
+            WithDialog<w_basic_print>(d => { li_pages = PreviewPages(d); Assert.Equal(1, d.dw_preview.RowCount); d.DialogResult = DialogResult.Cancel; }, () => Assert.True(w.ue_printview()));
+            Assert.Equal(1, li_pages);
+            int li_jobs = PrintJobs();
+            Assert.True(w.ue_print());
+            Assert.Equal(li_jobs + 1, PrintJobs());
+
+            WithDialog<w_basic_filter>(d => { d.conditions.Controls[d.conditions.Controls.IndexOf(d.conditions.Controls.Cast<Control>().First(c => (c.Tag as DataWindowColumn)?.ColumnName == "id")) + 2].Text = "TSC12"; d.DialogResult = DialogResult.OK; }, () => Assert.True(w.ue_filter()));
+            Assert.Equal(1, w.dw_1.RowCount);
+            Assert.Equal("TSC12", w.dw_1.GetItemString(1, "id"));
+            w.Close();
+        }
+
+        [Fact]
+        public void GridRightClickExcelExportReachesTheWindowAndWritesAWorkbook()
+        {
+            w_repo_sell w = Report();
+            ToolStripItem lm_item = w.dw_report.RightMenuStrip().Items.Cast<ToolStripItem>().First(i => i.Text == "Excel导出");
+            SaveAs(() => lm_item.PerformClick());
+            var lsp_book = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
+            lsp_book.LoadDocument(w.FormTitle + ".xlsx");
+            var ws = lsp_book.Document.Worksheets[0];
+            Assert.Equal(new[] { "TSC01", "TSC02" }, Enumerable.Range(1, 2).Select(r => Enumerable.Range(0, 20).Select(c => Convert.ToString(ws[r, c].Value)).First(v => v.StartsWith("TSC"))));
+            w.Close();
+        }
+    }
+}
