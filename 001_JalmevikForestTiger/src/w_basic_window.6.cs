@@ -1080,10 +1080,10 @@ namespace Jalmevik.Forest.Tiger
 			string ls_file = System.IO.Path.Combine(ls_path, DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".psr");
 			dw_main.SaveAs(ls_file, FileSaveAsType.PSReport);
 			if (is_billid == string.Empty || !dw_main.DataWindowColumnExists(is_keycolumn)) return ls_file;
-			dw_temp.DataWindowObject = ls_file;
-			dw_temp.SetFilter(is_keycolumn + "='" + is_billid.Replace("'", "~'") + "'");
-			dw_temp.Filter();
-			dw_temp.SaveAs(ls_file, FileSaveAsType.PSReport);
+			dw_print.DataWindowObject = ls_file;
+			dw_print.SetFilter(is_keycolumn + "='" + is_billid.Replace("'", "~'") + "'");
+			dw_print.Filter();
+			dw_print.SaveAs(ls_file, FileSaveAsType.PSReport);
 			return ls_file;
 		}
 		#endregion
