@@ -84,7 +84,7 @@ namespace Tests
             w_bill_clientprice w = Open<w_bill_clientprice>("APP_130202", "TAPKT01", @"insert into adjust_fath(id,corpid,organ_code,organ,provider,bill_type,operator) values('TAPKT01','100001','0001','0001','TAPC','客户调价单','admin');
                 insert into adjust_chi(id,code,price_old,price_new) values('TAPKT01','TAP01',10,7.5);");
             Assert.True(w.ue_verify());
-            Assert.Equal("7.50", Get("select price from client_comm where client='TAPC' and organ='0001' and code='TAP01'"));
+            Assert.Equal("7.50", Get("select price from client_comm where client='TAPC' and organ='' and code='TAP01'"));
             w.Close();
         }
 

@@ -59,7 +59,7 @@ namespace Tests
         {
             w_bill_hycx w = Open<w_bill_hycx>("APP_170101", "TMBHT01", string.Format(Head, "TMBHT01", "商品会员特价", "", "TMBV") + "insert into adjust_chi(id,code,price_old,price_new) values('TMBHT01','TMB01',10,8);");
             Assert.True(w.ue_verify());
-            Assert.Equal("8.00 商品会员特价", Get("select concat(price,' ',bill_type) from pop_info where id='TMBHT01' and code='TMB01'"));
+            Assert.Equal("0.00 8.00 商品会员特价", Get("select concat(price,' ',memprice,' ',bill_type) from pop_info where id='TMBHT01' and code='TMB01'"));
             w.Close();
         }
 

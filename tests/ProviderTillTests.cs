@@ -16,7 +16,7 @@ namespace Tests
     {
         const string Clean = @"delete from provider where code='T96P1'; delete from commodity where code='T9601'; delete from contract where id='T96HT1'; delete from provider_license where kd like 'T96%'; delete from provider_pics where provider='T96P1';
             delete from code_list where class='55' and code='T96F'; delete from personnel where code='T96R'; delete from receiver where code='T96R'; delete from sell_waste_all where posid='T96';
-            delete from account_fee where provider='T96P1'; delete from fee_fath where id in (select id from fee_chi where provider='T96P1'); delete from fee_chi where provider='T96P1' or id in (select id from fee_fath where provider='T96P1'); delete from fee_fath where provider='T96P1';
+            delete from account_fee where provider='T96P1'; delete from account_prov where provider='T96P1'; delete from frame_fee where provider='T96P1'; delete from fee_fath where id in (select id from fee_chi where provider='T96P1'); delete from fee_chi where provider='T96P1' or id in (select id from fee_fath where provider='T96P1'); delete from fee_fath where provider='T96P1';
             delete from adjust_chi where id in (select id from adjust_fath where provider='T96P1'); delete from adjust_acc where id in (select id from adjust_fath where provider='T96P1'); delete from pop_info where code like 'T96%'; delete from specicost_info where code like 'T96%'; delete from sell_data where code like 'T96%'; delete from adjust_fath where provider='T96P1'; delete from provider_price where provider='T96P1';
             delete from casherror_chi where id in (select id from casherror_fath where receiver='T96R'); delete from casherror_fath where receiver='T96R'; delete from sh_tld where code like 'T96%'; delete from commodity where code='T9602';
             delete from adjust_chi where id in (select id from adjust_fath where provider='TU5P2'); delete from adjust_fath where provider='TU5P2'; delete from provider where code='TU5P2'; delete from commodity where code='TU501';";
@@ -259,7 +259,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ShelfFeeBillIsVerifiedIntoTheSpecialPriceOfItsPeriod()
+        public void ShelfFeeBillIsVerifiedIntoTheShelfFeeOfItsPeriod()
         {
             w_bill_framefee w = Open<w_bill_framefee>("APP_140119");
             Assert.True(w.ue_addtive());
@@ -269,7 +269,7 @@ namespace Tests
             w.dw_2.SetItem(1, "price_new", 7.5m);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("7.50|" + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"), Sql("select concat(price,'|',enddate) from pop_info where id='" + ls_id + "' and code='T9601'"));
+            Assert.Equal("7.50|" + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"), Sql("select concat(sum_fee,'|',enddate) from frame_fee where remark='" + ls_id + "' and code='T9601'"));
             Assert.Equal("T9601", Reopened<w_bill_framefee>("APP_140119", ls_id).dw_2.GetItemString(1, "code"));
             w.Close();
         }

@@ -447,7 +447,7 @@ namespace Tests
                 Assert.Equal(70m, w.dw_2.GetItemDecimal(1, "reced_sum"));
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
-                Assert.Equal("70.00", Get("select sum_pay from balance_fath where id='" + ls_id + "'"));
+                Assert.Equal("70.00 0.00", Get("select concat(sum_bala,' ',sum_pay) from balance_fath where id='" + ls_id + "'"));
             }
         }
     

@@ -17,3 +17,5 @@ CREATE TABLE check_stock_cur (
   PRIMARY KEY (busdate, depart, code)
 ) DEFAULT CHARSET=utf8mb4;
 ALTER TABLE check_stock_cur ADD COLUMN IF NOT EXISTS costprice decimal(14,4) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS price decimal(12,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '';
+-- 商品取消盘点时的标记 (盘点复核 w_repo_check_commodity 按 kd 标记)
+ALTER TABLE check_stock_cur ADD COLUMN IF NOT EXISTS state int NOT NULL DEFAULT 0;

@@ -15,3 +15,5 @@ ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS spec_price decimal(12,2) NOT NULL 
 ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS billid varchar(20) AS (id) VIRTUAL;
 -- 手工终止等说明与公司 (特价终止记入操作日志)
 ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS remark varchar(64) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS corpid varchar(20) NOT NULL DEFAULT '';
+-- 会员价 (商品会员特价等) 与按量促销的最低购买数量
+ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS memprice decimal(12,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS minamou_buy decimal(12,3) NOT NULL DEFAULT 0;

@@ -125,7 +125,7 @@ BEGIN
     WHERE c.id = as_id;
   UPDATE adjust_fath SET verifier = '', ver_date = NULL WHERE id = as_id;
 END //
--- 客户调价单审核: 新价格写入单头客户 (provider, 没有时 moreitem 所列客户) 在单头门店的商品价格, 单头记审核人
+-- 客户调价单审核: 新价格写入单头客户 (provider, 没有时 moreitem 所列客户) 的客户价 (client_comm.organ 为空), 单头记审核人
 CREATE PROCEDURE up_clientprice_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
@@ -135,7 +135,7 @@ BEGIN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '客户价格无效!';
   END IF;
   REPLACE INTO client_comm (client, organ, code, corpid, price, remark)
-    SELECT IF(IFNULL(f.provider, '') <> '', f.provider, b.code), IF(IFNULL(f.organ, '') = '', f.organ_code, f.organ), c.code, as_corpid, c.price_new, as_id
+    SELECT IF(IFNULL(f.provider, '') <> '', f.provider, b.code), '', c.code, as_corpid, c.price_new, as_id
     FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id
       LEFT JOIN batch_client b ON IFNULL(f.provider, '') = '' AND FIND_IN_SET(b.code, TRIM(BOTH ',' FROM f.moreitem))
     WHERE c.id = as_id AND c.price_new > 0 AND (IFNULL(f.provider, '') <> '' OR b.code IS NOT NULL);

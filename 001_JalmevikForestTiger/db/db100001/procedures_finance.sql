@@ -206,16 +206,17 @@ BEGIN
   UPDATE balance_fath INNER JOIN pay_record ON pay_record.balaid = balance_fath.id SET balance_fath.sum_invoice = balance_fath.sum_invoice - pay_record.sum_paid WHERE pay_record.id = as_id;
   UPDATE pay_record SET verifier = NULL, ver_date = NULL WHERE id = as_id;
 END //
--- 付款记录单取消审核: 所付金额从结算单的实付中退回
+-- 付款记录单取消审核: 所付金额从结算单的实付中退回, 删除供应商往来的付款
 CREATE PROCEDURE up_pay_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM pay_record WHERE id = as_id AND IFNULL(verifier, '') <> '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或未审核!';
   END IF;
   UPDATE balance_fath INNER JOIN pay_record ON pay_record.balaid = balance_fath.id SET balance_fath.sum_pay = balance_fath.sum_pay - pay_record.sum_paid WHERE pay_record.id = as_id;
+  DELETE FROM account_prov WHERE voucher = as_id;
   UPDATE pay_record SET verifier = NULL, ver_date = NULL WHERE id = as_id;
 END //
--- 厂商结算单取消审核: 已财务审核或已有付款/开票的不能取消, 清除审核人
+-- 厂商结算单取消审核: 已财务审核或已有付款/开票的不能取消, 结算的往来票据退回未结算, 清除审核人
 CREATE PROCEDURE up_balance_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM balance_fath WHERE id = as_id AND IFNULL(verifier, '') <> '') THEN
@@ -224,6 +225,8 @@ BEGIN
   IF EXISTS (SELECT 1 FROM balance_fath WHERE id = as_id AND IFNULL(treasurer, '') <> '') OR EXISTS (SELECT 1 FROM pay_record WHERE balaid = as_id AND IFNULL(verifier, '') <> '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '结算单已经付款或财务审核,不能取消审核!';
   END IF;
+  UPDATE account_prov a INNER JOIN balance_chi c ON c.voucher = a.voucher INNER JOIN balance_fath f ON f.id = c.id AND f.provider = a.provider
+    SET a.resu = 0 WHERE c.id = as_id AND c.reced_sum <> 0;
   UPDATE balance_fath SET verifier = NULL, ver_date = NULL WHERE id = as_id;
 END //
 -- 结算单财务审核: 已审核的结算单记财务审核人

@@ -24,6 +24,7 @@ DROP PROCEDURE IF EXISTS up_batchmove_rollback;
 DROP PROCEDURE IF EXISTS up_moveout_rollback;
 DROP PROCEDURE IF EXISTS up_movereced_rollback;
 DROP PROCEDURE IF EXISTS up_check_rollback;
+DROP PROCEDURE IF EXISTS up_ly_costprice;
 DROP PROCEDURE IF EXISTS up_check_qrd_verify;
 DROP PROCEDURE IF EXISTS up_order_verify;
 DROP PROCEDURE IF EXISTS up_order_rollback;
@@ -63,8 +64,8 @@ DELIMITER //
 -- 冲回记帐: 本单的每行流水反向记入库存, 删除本单流水 (取消审核恰好退回审核所记)
 CREATE PROCEDURE up_billdata_unpost(IN as_corpid varchar(20), IN as_id varchar(20))
 BEGIN
-  INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, provider, busdate, amount, sum_cost)
-    SELECT as_corpid, organ, depart, code, acceptid, provider, busdate, -amount, -sum_cost FROM account WHERE billid = as_id;
+  INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, provider, busdate, amount, sum_cost, sum_price)
+    SELECT as_corpid, organ, depart, code, acceptid, provider, busdate, -amount, -sum_cost, -sum_price FROM account WHERE billid = as_id;
   DELETE FROM account WHERE billid = as_id;
 END //
 -- 库存单据取消审核: 已审核、未结算 (无处理人, 未记入供应商往来) 的单冲回记帐, 清除审核人
@@ -79,7 +80,7 @@ BEGIN
   CALL up_billdata_unpost(as_corpid, as_id);
   UPDATE billdata_fath SET verifier = '', ver_date = NULL WHERE id = as_id;
 END //
--- 不动库存的申请/通知单审核: 须有供应商、收货部门与数量, 单头记审核人
+-- 不动库存的申请/通知单审核: 须有供应商、收货部门与数量, 明细按进价与售价记金额, 单头记审核人
 CREATE PROCEDURE up_billdata_order(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
@@ -91,6 +92,7 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_chi WHERE id = as_id AND amount > 0) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有商品数量!';
   END IF;
+  UPDATE billdata_chi SET sum_cost = ROUND(amount * costprice, 2), sum_sell = IF(sum_sell = 0, ROUND(amount * price, 2), sum_sell) WHERE id = as_id;
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 -- 商品验收单 (及供应商调整单) 审核: 收货部门 (import) 加库存, 记进货流水
@@ -107,7 +109,15 @@ CREATE PROCEDURE up_accept_rollback(IN as_corpid varchar(20), IN as_id varchar(2
 BEGIN
   CALL up_billdata_cancel(as_corpid, as_id);
 END //
--- 联营商品验收单审核: 须有供应商, 收货部门加库存, 记联营进货流水
+-- 联营进价: 单据中进价为 0 的行, 进价 = 售价 x (1 - 扣率%), 扣率取供应商在单据门店 (没有时全公司) 的供应商进价扣率, 没有时商品资料扣率
+CREATE PROCEDURE up_ly_costprice(IN as_id varchar(20))
+BEGIN
+  UPDATE billdata_chi c INNER JOIN billdata_fath f ON f.id = c.id INNER JOIN commodity m ON m.code = c.code
+    SET c.costprice = ROUND(c.price * (100 - IFNULL((SELECT p.rate FROM provider_price p WHERE p.code = c.code AND p.provider = f.provider AND p.organ IN (f.organ_code, '') AND p.state = '正常' AND p.rate > 0
+      ORDER BY p.organ DESC LIMIT 1), m.rate)) / 100, 4)
+    WHERE c.id = as_id AND c.costprice = 0;
+END //
+-- 联营商品验收单审核: 须有供应商, 未填进价的行按售价和供应商扣率定进价 (up_ly_costprice), 收货部门加库存, 记联营进货流水
 CREATE PROCEDURE up_accept_ly_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
@@ -116,6 +126,7 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND provider <> '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '请输入供应商!';
   END IF;
+  CALL up_ly_costprice(as_id);
   CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), 1, '联营进货');
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
@@ -219,16 +230,21 @@ CREATE PROCEDURE up_movereced_rollback(IN as_corpid varchar(20), IN as_id varcha
 BEGIN
   CALL up_billdata_cancel(as_corpid, as_id);
 END //
--- 商品实盘单取消审核: 库存退回审核时的帐面数 (冲回盘盈盘亏), 清除审核人
+-- 商品实盘单取消审核: 直接调整库存的, 冲回盘盈盘亏; 计入扎帐盘点的, 实盘数退出扎帐行 (已盘点入帐的不能取消); 清除审核人
 CREATE PROCEDURE up_check_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM check_fath WHERE id = as_id AND IFNULL(verifier, '') <> '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或未审核!';
   END IF;
-  INSERT INTO cur_stock (corpid, organ, depart, code, busdate, amount)
-    SELECT as_corpid, check_fath.organ, check_fath.import, check_chi.code, check_fath.busdate, check_chi.stock_amou - check_chi.amount
-    FROM check_chi INNER JOIN check_fath ON check_fath.id = check_chi.id
-    WHERE check_chi.id = as_id AND check_chi.amount <> check_chi.stock_amou;
+  IF EXISTS (SELECT 1 FROM account WHERE billid = as_id) THEN
+    CALL up_billdata_unpost(as_corpid, as_id);
+  ELSEIF EXISTS (SELECT 1 FROM check_fath f INNER JOIN check_stock_cur s ON s.busdate = f.busdate AND s.depart = f.import WHERE f.id = as_id) THEN
+    UPDATE check_stock_cur s INNER JOIN check_fath f ON f.busdate = s.busdate AND f.import = s.depart INNER JOIN check_chi c ON c.id = f.id AND c.code = s.code
+      SET s.check_amou = s.check_amou - c.amount, s.degree = IF(s.degree < 0, s.degree + 1, s.degree - 1) WHERE f.id = as_id;
+    CALL up_set_checkinfo((SELECT busdate FROM check_fath WHERE id = as_id), (SELECT import FROM check_fath WHERE id = as_id), '%');
+  ELSEIF EXISTS (SELECT 1 FROM check_fath f INNER JOIN check_balance b ON b.busdate = f.busdate AND b.depart = f.import AND b.state = 1 WHERE f.id = as_id) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '盘点已入帐,不能取消审核!';
+  END IF;
   UPDATE check_fath SET verifier = '', ver_date = NULL WHERE id = as_id;
 END //
 -- 商品盘点确认单 (物流软件传入) 审核: 须有商品行, 确认不动库存 (库存由商品实盘单审核改为实盘数), 单头记审核人

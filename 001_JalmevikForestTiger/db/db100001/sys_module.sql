@@ -171,8 +171,8 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_15', 'APP_1501', 'APP_150126', '调拨申请报表', 'WINDOW', 'w_repo_sendapply_move', 3, 26),
   ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_1502', '验收退货', 'FRAME', '', 2, 2),
   ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150201', '联营商品验收单', 'WINDOW', 'w_bill_accept_ly', 3, 1),
-  ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150202', '到货预告单', 'WINDOW', 'w_bill_accept_pre', 3, 2),
-  ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150203', '商品验收入库单', 'WINDOW', 'w_bill_datachange', 3, 3),
+  ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150202', '商品验收入库通知单', 'WINDOW', 'w_bill_accept_pre', 3, 2),
+  ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150203', '商品验收入库管理', 'WINDOW', 'w_bill_datachange', 3, 3),
   ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150204', '通讯类验收单', 'WINDOW', 'w_bill_receive', 3, 4),
   ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150205', '赠品入库单', 'WINDOW', 'w_bill_presend_acc', 3, 5),
   ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150206', '赠品出库单', 'WINDOW', 'w_bill_presend_use', 3, 6),
@@ -182,7 +182,8 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150210', '联营退货单', 'WINDOW', 'w_bill_reced_ly', 3, 10),
   ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150211', '退货申请单', 'WINDOW', 'w_bill_recedapply', 3, 11),
   ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150212', '库存供应商调整单', 'WINDOW', 'w_bill_stock_adjustprov', 3, 12),
-  ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150213', '库存有效期变更单', 'WINDOW', 'w_bill_stockdate', 3, 13);
+  ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150213', '库存有效期变更单', 'WINDOW', 'w_bill_stockdate', 3, 13),
+  ('100001', 'maxmis', 'APP_15', 'APP_1502', 'APP_150214', '商品验收单', 'WINDOW', 'w_bill_accept', 3, 14);
 INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
   ('100001', 'maxmis', 'APP_02', 'APP_0214', 'APP_0214', '销售分析报表', 'FRAME', '', 2, 14),
   ('100001', 'maxmis', 'APP_02', 'APP_0215', 'APP_0215', '库存进销存报表', 'FRAME', '', 2, 15),

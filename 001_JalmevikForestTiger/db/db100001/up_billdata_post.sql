@@ -1,4 +1,4 @@
--- 记帐: 单据各行按 ai_sign 增减部门 as_depart 的库存 (按进价记成本), 记 as_resume 流水
+-- 记帐: 单据各行按 ai_sign 增减部门 as_depart 的库存 (按进价记成本, 按售价记售价金额), 记 as_resume 流水
 DELIMITER //
 CREATE PROCEDURE up_billdata_post(IN as_corpid varchar(20), IN as_id varchar(20), IN as_depart varchar(20), IN ai_sign int, IN as_resume varchar(20))
 BEGIN
@@ -8,12 +8,12 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_chi WHERE id = as_id AND amount > 0) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有商品数量!';
   END IF;
-  UPDATE billdata_chi SET sum_cost = ROUND(amount * costprice, 2) WHERE id = as_id;
-  INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, provider, busdate, amount, sum_cost)
-    SELECT as_corpid, IFNULL(d.organ, ''), as_depart, c.code, c.acceptid, c.provider, f.busdate, ai_sign * c.amount, ai_sign * c.sum_cost
+  UPDATE billdata_chi SET sum_cost = ROUND(amount * costprice, 2), sum_sell = IF(sum_sell = 0, ROUND(amount * price, 2), sum_sell) WHERE id = as_id;
+  INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, provider, busdate, amount, sum_cost, sum_price)
+    SELECT as_corpid, IFNULL(d.organ, ''), as_depart, c.code, c.acceptid, c.provider, f.busdate, ai_sign * c.amount, ai_sign * c.sum_cost, ai_sign * c.sum_sell
     FROM billdata_chi c INNER JOIN billdata_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = as_depart WHERE c.id = as_id;
-  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, acceptid, code, provider, amount, sum_cost)
-    SELECT as_corpid, f.busdate, IFNULL(d.organ, ''), as_depart, as_resume, as_id, c.acceptid, c.code, IF(f.provider = '', c.provider, f.provider), ai_sign * c.amount, ai_sign * c.sum_cost
+  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, acceptid, code, provider, amount, sum_cost, sum_price)
+    SELECT as_corpid, f.busdate, IFNULL(d.organ, ''), as_depart, as_resume, as_id, c.acceptid, c.code, IF(f.provider = '', c.provider, f.provider), ai_sign * c.amount, ai_sign * c.sum_cost, ai_sign * c.sum_sell
     FROM billdata_chi c INNER JOIN billdata_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = as_depart WHERE c.id = as_id;
 END //
 DELIMITER ;

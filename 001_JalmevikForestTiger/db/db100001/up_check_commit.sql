@@ -1,4 +1,4 @@
--- 盘点入帐: 一次盘点 (日期、部门) 的盘亏按库存平均成本 (无库存时商品资料进价) 计成本, 盘盈盘亏记进销存流水并调整库存, 结存记已入帐
+-- 盘点入帐: 一次盘点 (日期、部门) 的盘亏按库存平均成本 (无库存时商品资料进价) 计成本, 盘盈盘亏记进销存流水并调整库存, 结存记已入帐, 盘点行移入盘点库存历史
 DELIMITER //
 CREATE PROCEDURE up_check_commit(IN as_corpid varchar(20), IN as_busdate date, IN as_depart varchar(20), IN as_operator varchar(20))
 BEGIN
@@ -16,6 +16,9 @@ BEGIN
     SELECT as_corpid, organ, depart, code, busdate, dif_amou, dif_cost
     FROM check_balance WHERE busdate = as_busdate AND depart = as_depart AND state = 0 AND dif_amou <> 0;
   UPDATE check_balance SET state = 1 WHERE busdate = as_busdate AND depart = as_depart;
+  REPLACE INTO check_stock_all (corpid, busdate, organ, depart, code, provider, degree, stock_amou, check_amou, acc_amou, dif_amou, stock_price, stock_sum)
+    SELECT s.corpid, s.busdate, IFNULL(d.organ, s.organ), s.depart, s.code, s.provider, s.degree, s.stock_amou, s.check_amou, s.acc_amou, s.dif_amou, s.stock_price, s.stock_sum
+    FROM check_stock_cur s LEFT JOIN sys_depart d ON d.code = s.depart WHERE s.busdate = as_busdate AND s.depart = as_depart;
   DELETE FROM check_stock_cur WHERE busdate = as_busdate AND depart = as_depart;
 END //
 DELIMITER ;

@@ -4,7 +4,7 @@ CREATE PROCEDURE up_check_refresh(IN as_corpid varchar(20), IN as_busdate date, 
 BEGIN
   UPDATE check_balance b INNER JOIN commodity c ON c.code = b.code
     SET b.stock_amou = IFNULL((SELECT SUM(s.amount) FROM cur_stock s WHERE s.depart = b.depart AND s.code = b.code), 0),
-        b.dif_amou = b.check_amou - b.stock_amou
+        b.dif_amou = b.check_amou - IFNULL((SELECT SUM(s.amount) FROM cur_stock s WHERE s.depart = b.depart AND s.code = b.code), 0)
     WHERE b.busdate = as_busdate AND b.depart = as_depart AND b.state = 0 AND c.sort LIKE as_sort;
 END //
 DELIMITER ;

@@ -1,4 +1,4 @@
--- 商品调拨单审核: 调出部门减库存、调入部门加库存 (按进价记成本), 记内部调出/调入流水, 单头记审核人
+-- 商品调拨单审核: 调出部门减库存、调入部门加库存 (按进价记成本, 按售价记售价金额), 记内部调出/调入流水, 单头记审核人
 DELIMITER //
 CREATE PROCEDURE up_move_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
@@ -8,18 +8,18 @@ BEGIN
   IF EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND (export = '' OR import = '' OR export = import)) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '调出部门与调入部门无效!';
   END IF;
-  UPDATE billdata_chi SET sum_cost = ROUND(amount * costprice, 2) WHERE id = as_id;
-  INSERT INTO cur_stock (corpid, organ, depart, code, busdate, amount, sum_cost)
-    SELECT as_corpid, IFNULL(d.organ, ''), f.export, c.code, f.busdate, -c.amount, -c.sum_cost
+  UPDATE billdata_chi SET sum_cost = ROUND(amount * costprice, 2), sum_sell = IF(sum_sell = 0, ROUND(amount * price, 2), sum_sell) WHERE id = as_id;
+  INSERT INTO cur_stock (corpid, organ, depart, code, busdate, amount, sum_cost, sum_price)
+    SELECT as_corpid, IFNULL(d.organ, ''), f.export, c.code, f.busdate, -c.amount, -c.sum_cost, -c.sum_sell
     FROM billdata_chi c INNER JOIN billdata_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = f.export WHERE c.id = as_id
     UNION ALL
-    SELECT as_corpid, IFNULL(d.organ, ''), f.import, c.code, f.busdate, c.amount, c.sum_cost
+    SELECT as_corpid, IFNULL(d.organ, ''), f.import, c.code, f.busdate, c.amount, c.sum_cost, c.sum_sell
     FROM billdata_chi c INNER JOIN billdata_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = f.import WHERE c.id = as_id;
-  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, code, amount, sum_cost)
-    SELECT as_corpid, f.busdate, IFNULL(d.organ, ''), f.export, '内部调出', as_id, c.code, -c.amount, -c.sum_cost
+  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, code, amount, sum_cost, sum_price)
+    SELECT as_corpid, f.busdate, IFNULL(d.organ, ''), f.export, '内部调出', as_id, c.code, -c.amount, -c.sum_cost, -c.sum_sell
     FROM billdata_chi c INNER JOIN billdata_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = f.export WHERE c.id = as_id
     UNION ALL
-    SELECT as_corpid, f.busdate, IFNULL(d.organ, ''), f.import, '内部调入', as_id, c.code, c.amount, c.sum_cost
+    SELECT as_corpid, f.busdate, IFNULL(d.organ, ''), f.import, '内部调入', as_id, c.code, c.amount, c.sum_cost, c.sum_sell
     FROM billdata_chi c INNER JOIN billdata_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = f.import WHERE c.id = as_id;
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //

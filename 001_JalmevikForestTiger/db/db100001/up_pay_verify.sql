@@ -1,4 +1,4 @@
--- 付款记录单审核: 所付金额记入结算单的实付, 单头记审核人
+-- 付款记录单审核: 所付金额记入结算单的实付与供应商往来的已付 (付所选结算单的记已结算, 否则为预付待结算), 单头记审核人
 DELIMITER //
 CREATE PROCEDURE up_pay_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
@@ -8,6 +8,10 @@ BEGIN
   UPDATE balance_fath INNER JOIN pay_record ON pay_record.balaid = balance_fath.id
     SET balance_fath.sum_pay = balance_fath.sum_pay + pay_record.sum_paid
     WHERE pay_record.id = as_id;
+  INSERT INTO account_prov (corpid, voucher, bill_type, busdate, organ, provider, contractid, resume, sum_paid, resu, remark)
+    SELECT as_corpid, p.id, p.bill_type, IFNULL(p.busdate, CURDATE()), IF(p.organ = '', p.organ_code, p.organ), IF(p.provider = '', IFNULL(b.provider, ''), p.provider),
+      IF(p.contractid = '', IFNULL(b.contractid, ''), p.contractid), '付款', p.sum_paid, IF(p.balaid = '', 0, 1), p.remark
+    FROM pay_record p LEFT JOIN balance_fath b ON b.id = p.balaid WHERE p.id = as_id;
   UPDATE pay_record SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 DELIMITER ;

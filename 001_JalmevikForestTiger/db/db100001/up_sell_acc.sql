@@ -1,18 +1,18 @@
--- 销售登帐 (w_sell_acc / w_sell_verify): 某日某店 (部门清单 ',D1,D2,' 或 '%') 的收银流水先登退货 (up_sell_reced) 再登销售 (up_sell_acc): 商品行按部门记入销售数据, 流水移入已登帐流水 sell_waste_all
+-- 销售登帐 (w_sell_acc / w_sell_verify): 某日某店 (部门清单 ',D1,D2,' 或 '%') 的收银流水先登退货 (up_sell_reced) 再登销售 (up_sell_acc): 商品行按部门记入销售数据、进销存流水 (销售/销售退货, 按进价记成本) 并减库存, 流水移入已登帐流水 sell_waste_all
 DROP PROCEDURE IF EXISTS up_sell_reced;
 DROP PROCEDURE IF EXISTS up_sell_acc;
 DELIMITER //
 CREATE PROCEDURE up_sell_reced(IN as_corpid varchar(20), IN ad_busdate date, IN as_organ varchar(20), IN as_departs varchar(2000))
 BEGIN
-  CALL up_sell_post(ad_busdate, as_organ, as_departs, '退货');
+  CALL up_sell_post(as_corpid, ad_busdate, as_organ, as_departs, '退货');
 END //
 CREATE PROCEDURE up_sell_acc(IN as_corpid varchar(20), IN ad_busdate date, IN as_organ varchar(20), IN as_departs varchar(2000))
 BEGIN
-  CALL up_sell_post(ad_busdate, as_organ, as_departs, '');
+  CALL up_sell_post(as_corpid, ad_busdate, as_organ, as_departs, '');
 END //
 DROP PROCEDURE IF EXISTS up_sell_post //
 -- as_type '退货': only the return lines; '': every other line of the day (goods lines 单品销售/更正 go to the sales data)
-CREATE PROCEDURE up_sell_post(IN ad_busdate date, IN as_organ varchar(20), IN as_departs varchar(2000), IN as_type varchar(20))
+CREATE PROCEDURE up_sell_post(IN as_corpid varchar(20), IN ad_busdate date, IN as_organ varchar(20), IN as_departs varchar(2000), IN as_type varchar(20))
 BEGIN
   DROP TEMPORARY TABLE IF EXISTS tmp_sell_post;
   CREATE TEMPORARY TABLE tmp_sell_post AS
@@ -24,6 +24,15 @@ BEGIN
     FROM tmp_sell_post t INNER JOIN commodity c ON c.code = t.code
     WHERE t.type IN ('单品销售', '退货', '更正') GROUP BY t.depart, t.code
     ON DUPLICATE KEY UPDATE amount = sell_data.amount + VALUES(amount), sellmoney = sell_data.sellmoney + VALUES(sellmoney), costprice = VALUES(costprice);
+  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, code, provider, jyfs, price_statu, amount, sum_cost, sum_price)
+    SELECT as_corpid, ad_busdate, as_organ, t.depart, IF(t.type = '退货', '销售退货', '销售'), CONCAT('XS', DATE_FORMAT(ad_busdate, '%Y%m%d')), t.code, MAX(c.provider), IFNULL(MAX(p.jyfs), ''),
+      t.price_statu, SUM(t.amount), ROUND(SUM(t.amount) * MAX(c.costprice), 2), SUM(t.sum_sell)
+    FROM tmp_sell_post t INNER JOIN commodity c ON c.code = t.code LEFT JOIN provider p ON p.code = c.provider
+    WHERE t.type IN ('单品销售', '退货', '更正') GROUP BY t.depart, t.code, IF(t.type = '退货', '销售退货', '销售'), t.price_statu;
+  INSERT INTO cur_stock (corpid, organ, depart, code, provider, busdate, amount, sum_cost)
+    SELECT as_corpid, as_organ, t.depart, t.code, MAX(c.provider), ad_busdate, -SUM(t.amount), -ROUND(SUM(t.amount) * MAX(c.costprice), 2)
+    FROM tmp_sell_post t INNER JOIN commodity c ON c.code = t.code
+    WHERE t.type IN ('单品销售', '退货', '更正') GROUP BY t.depart, t.code;
   INSERT INTO sell_waste_all (selldate, selltime, posid, receid, receipt, type, payment, depart, code, amount, sum_sell, kd, seller, selltype, barcode, cardid, card_face, region)
     SELECT selldate, selltime, posid, receid, receipt, type, payment, depart, code, amount, sum_sell, kd, seller, selltype, barcode, cardid, card_face, region FROM tmp_sell_post;
   DELETE s FROM sell_waste_day s INNER JOIN tmp_sell_post t ON t.nd = s.nd;

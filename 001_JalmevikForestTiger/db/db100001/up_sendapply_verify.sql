@@ -1,4 +1,4 @@
--- 门店要货申请单审核: 有明细的未审核单据记审核人 (要货申请不动库存, 由要货处理生成配送单)
+-- 门店要货申请单审核: 有明细的未审核单据按进价与售价记明细金额, 记审核人 (要货申请不动库存, 由要货处理生成配送单)
 DELIMITER //
 CREATE PROCEDURE up_sendapply_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
@@ -8,6 +8,7 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_chi WHERE id = as_id AND amount > 0) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '没有要货数量,不能审核!';
   END IF;
+  UPDATE billdata_chi SET sum_cost = ROUND(amount * costprice, 2), sum_sell = IF(sum_sell = 0, ROUND(amount * price, 2), sum_sell) WHERE id = as_id;
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 DELIMITER ;
