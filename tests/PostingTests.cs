@@ -20,7 +20,7 @@ namespace Tests
             delete from adjust_chi where code like 'TP%'; delete from adjust_fath where provider like 'TP%' or depart like 'TP%' or remark='TP'; delete from pop_info where code like 'TP%'; delete from client_comm where code like 'TP%';
             delete from account_prov where provider like 'TP%'; delete from account_fee where provider like 'TP%'; delete from fee_chi where provider like 'TP%'; delete from fee_fath where provider like 'TP%';
             delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%';";
-        const string Master = "delete from commodity where code like 'TP%'; delete from sys_depart where code like 'TP%'; delete from provider where code like 'TP%'; delete from provider_price where code like 'TP%'; delete from batch_client where code='TPC'; delete from sys_frame where code like 'TP%'; delete from contract where provider like 'TP%';";
+        const string Master = "delete from commodity where code like 'TP%'; delete from sys_depart where code like 'TP%'; delete from provider where code like 'TP%'; delete from provider_price where code like 'TP%'; delete from batch_client where code='TPC'; delete from sys_frame where code like 'TP%'; delete from contract where provider like 'TP%'; delete from code_list where class='55' and code='TPF';";
 
         public PostingFixture()
         {
@@ -31,6 +31,7 @@ namespace Tests
                 insert into contract(id,provider,begindate,enddate,verifier) values('TPHT','TPP','2000-01-01','2099-12-31','admin');
                 insert into batch_client(code,name) values('TPC','登帐测试客户');
                 insert into sys_frame(code,name,organ) values('TPF1','登帐测试堆头','0001');
+                insert into code_list(corpid,class,code,name,unit,option1) values('100001','55','TPF','登帐测试陈列费','元',20);
                 insert into commodity(code,name,main_barcode,unit,nature,provider,price,memprice,costprice,rate,state) values('TP01','登帐测试牛奶','6900000029011','盒','单品','TPP',10,9,6,0,'正常'),
                   ('TP02','登帐测试面包','6900000029028','个','单品','TPP',5,5,3,0,'正常'),('TP03','登帐测试围巾','6900000029035','条','联营单品','TPL',50,50,0,20,'正常');
                 insert into provider_price(code,provider,organ,costprice,rate,id,state) values('TP03','TPL','0001',0,25,'TPHTL','正常');"), Program.zg.ErrorMessage);
@@ -104,6 +105,208 @@ namespace Tests
             foreach (string ls_module in new[] { "APP_021455", "APP_021456" })
                 using (w_basic_zgreport r = Open<w_basic_zgreport>(ls_module))
                     Assert.True(r.ue_query(new xdic(), null, true));
+        }
+
+        /// <summary>A new bill of the menu row's window, its head codes typed, with lines (code typed, then the given items typed).</summary>
+        static T NewBill<T>(string as_module, string[] head, params string[][] lines) where T : w_basic_zgdatum
+        {
+            T w = Open<T>(as_module);
+            Assert.True(w.ue_addtive());
+            for (int i = 0; i < head.Length; i += 2) Type(w.dw_1, w.dw_1.il_CurrentRow, head[i], head[i + 1]);
+            for (int li_line = 0; li_line < lines.Length; li_line++)
+            {
+                if (w.dw_2.RowCount < li_line + 1) w.dw_2.InsertRow(0);
+                for (int i = 0; i < lines[li_line].Length; i += 2) Type(w.dw_2, li_line + 1, lines[li_line][i], lines[li_line][i + 1]);
+            }
+            return w;
+        }
+
+        [Fact]
+        public void ReceiptsArePostedByTheTreasurerSettledPaidAndChargedFeesInTheSupplierAccount()
+        {
+            w_bill_accept w = NewBill<w_bill_accept>("APP_150214", new[] { "provider", "TPP", "contractid", "TPHT", "import", "TPD" },
+                new[] { "code", "6900000029011", "amount", "10" }, new[] { "code", "6900000029028", "amount", "4" });
+            string ls_accept = w.is_billid;
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            w.Close();
+            Assert.Equal("商品验收单 60.00/100.00 12.00/20.00", Get("select concat(max(f.bill_type),' ',group_concat(concat(c.sum_cost,'/',c.sum_sell) order by c.code separator ' ')) from billdata_fath f join billdata_chi c on c.id=f.id where f.id='" + ls_accept + "'"));
+            Assert.Equal("120.00", Get("select sum(sum_price) from account where billid='" + ls_accept + "' and resume='进货'"));
+
+            w_bill_treasurer t = Open<w_bill_treasurer>("APP_180120");
+            Assert.True(t.ue_query(new xdic("provider", "TPP"), null, true));
+            t.dw_report.SetItem(t.dw_report.FindRow("id='" + ls_accept + "'", 1, t.dw_report.RowCount), "ifchoosed", 1);
+            Assert.True(t.ue_verify());
+            t.Close();
+            Assert.Equal("72.00", Get("select occur_sum from account_prov where voucher='" + ls_accept + "'"));
+
+            w_bill_fee_prov f = NewBill<w_bill_fee_prov>("APP_140115", new[] { "provider", "TPP", "contractid", "TPHT" }, new[] { "code", "TPF" });
+            string ls_fee = f.is_billid;
+            Assert.True(f.ue_save());
+            Assert.True(f.ue_verify());
+            f.Close();
+            Assert.Equal("20.00", Get("select sum_fee from account_prov where voucher='" + ls_fee + "' and provider='TPP'"));
+
+            w_bill_balance b = NewBill<w_bill_balance>("APP_180101", new string[0]);
+            string ls_bala = b.is_billid;
+            foreach (var kv in new xdic("provider", "TPP", "contractid", "TPHT", "organ", "0001")) b.dw_1.SetItem(b.dw_1.il_CurrentRow, kv.Key, kv.Value); // the head's drop-downs have no children yet
+            Assert.True(b.ue_costom());
+            Assert.Equal(new[] { ls_accept, ls_fee }.OrderBy(x => x), Column(b.dw_2, "voucher").OrderBy(x => x));
+            Assert.True(b.ue_verify());
+            b.Close();
+            Assert.Equal("52.00 0.00", Get("select concat(sum_bala,' ',sum_pay) from balance_fath where id='" + ls_bala + "'"));
+
+            w_bill_pay_record p = NewBill<w_bill_pay_record>("APP_180191", new[] { "provider", "TPP", "balaid", ls_bala, "sum_paid", "52" });
+            string ls_pay = p.dw_1.GetItemString(p.dw_1.il_CurrentRow, "id");
+            Assert.True(p.ue_save());
+            Assert.True(p.ue_verify());
+            p.Close();
+            Assert.Equal("52.00 1", Get("select concat(sum_paid,' ',resu) from account_prov where voucher='" + ls_pay + "'"));
+
+            w_repo_balance_tz tz = Open<w_repo_balance_tz>("APP_180129");
+            Assert.True(tz.ue_query(new xdic("provider", "TPP"), null, true));
+            Assert.Equal(new[] { ls_accept, ls_fee, ls_pay }.OrderBy(x => x), Column(tz.dw_report, "billid").OrderBy(x => x));
+            tz.Close();
+            w_repo_provider_wfk wfk = Open<w_repo_provider_wfk>("APP_180133");
+            Assert.True(wfk.ue_query(new xdic("provider", "TPP"), null, true));
+            Assert.Equal(0, wfk.dw_report.FindRow("provider='TPP'", 1, wfk.dw_report.RowCount));
+            wfk.Close();
+        }
+
+        [Fact]
+        public void RequestAndReceivingLinesCarryTheirAmountsAndOutgoingTransfersCountOnceInTheStock()
+        {
+            w_bill_sendapply a = NewBill<w_bill_sendapply>("APP_150106", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", "6" }, new[] { "code", "TP02", "amount", "2" });
+            string ls_apply = a.is_billid;
+            Assert.True(a.ue_save());
+            Assert.True(a.ue_verify());
+            a.Close();
+            w_repo_sendapply r = Open<w_repo_sendapply>("APP_150124");
+            Assert.True(r.ue_query(new xdic("startdate", Today, "enddate", Today), null, true));
+            Assert.Equal(new[] { 36m, 6m }, r.dw_report.ExportJson(1, r.dw_report.RowCount).Where(x => x.GetString("id") == ls_apply).OrderBy(x => x.GetString("code")).Select(x => x.GetDecimal("sum_cost")));
+            r.Close();
+
+            w_bill_accept w = NewBill<w_bill_accept>("APP_150214", new[] { "provider", "TPP", "contractid", "TPHT", "import", "TPD" }, new[] { "code", "6900000029011", "amount", "10" });
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            w.Close();
+            w_bill_move m = NewBill<w_bill_move>("APP_160101", new string[0], new[] { "code", "6900000029011", "amount", "3" });
+            foreach (var kv in new xdic("export", "TPD", "import", "TPE")) m.dw_1.SetItem(m.dw_1.il_CurrentRow, kv.Key, kv.Value); // typed, they are copied into exdepart/imdepart, which the head's definition lacks
+            Assert.True(m.ue_save());
+            Assert.True(m.ue_verify());
+            m.Close();
+
+            w_acc_commjxc_jb jb = Open<w_acc_commjxc_jb>("APP_021505");
+            Assert.True(jb.ue_query(new xdic("startdate", Today, "enddate", Today, "depart", "TPD"), null, true));
+            Assert.Equal("10.000 7.000", $"{jb.dw_report.GetItemDecimal(1, "amount_jh"):0.000} {jb.dw_report.GetItemDecimal(1, "amount_qm"):0.000}");
+            jb.Close();
+            Assert.Equal("7.000", Stock("TPD", "TP01"));
+            w_acc_commjxc c = Open<w_acc_commjxc>("APP_021544");
+            Assert.True(c.ue_query(new xdic("startdate", Today, "enddate", Today, "depart", "TPD"), null, true));
+            Assert.Equal(100m, c.dw_report.GetItemDecimal(c.dw_report.FindRow("code='TP01'", 1, c.dw_report.RowCount), "sum_gj2"));
+            c.Close();
+        }
+
+        [Fact]
+        public void StocktakeSetsTheStockToTheCountStraightAwayOrThroughTheFreezeAndItsPosting()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',50,300); insert into sell_data(organ,depart,busdate,code,costprice) values('0001','TPD',curdate(),'TP01',6);"), Program.zg.ErrorMessage);
+            w_bill_check c = NewBill<w_bill_check>("APP_160118", new[] { "import", "TPD", "busdate", Today.ToString("yyyy-MM-dd") }, new[] { "code", "TP01", "amount", "48" });
+            string ls_check = c.is_billid;
+            Assert.True(c.ue_save());
+            Assert.True(c.ue_verify());
+            c.Close();
+            Assert.Equal("48.000", Stock("TPD", "TP01"));
+            Assert.Equal("-12.00", Get("select sum_cost from account where billid='" + ls_check + "' and resume='盘亏'"));
+            w_repo_pdykhz p = Open<w_repo_pdykhz>("APP_021558");
+            Assert.True(p.ue_query(new xdic("startdate", Today, "enddate", Today, "depart", "TPD"), null, true));
+            int li_row = p.dw_report.FindRow("id='" + ls_check + "'", 1, p.dw_report.RowCount);
+            Assert.Equal("50.000 -2.000", $"{p.dw_report.GetItemDecimal(li_row, "book_amount"):0.000} {p.dw_report.GetItemDecimal(li_row, "diff_amount"):0.000}");
+            p.Close();
+
+            w_bill_randcheck r = NewBill<w_bill_randcheck>("APP_160121", new[] { "import", "TPD", "busdate", Today.ToString("yyyy-MM-dd") }, new[] { "code", "TP01", "amount", "45" });
+            Assert.True(r.ue_save());
+            Assert.True(r.ue_verify());
+            r.Close();
+            Assert.Equal("45.000", Stock("TPD", "TP01"));
+
+            w_check_save f = Open<w_check_save>("APP_160123");
+            Assert.True(f.ue_query(new xdic("depart", "TPD"), null, true));
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => ((Button)f.panel1.Controls.Find("butDo", true)[0]).PerformClick());
+            f.Close();
+            c = NewBill<w_bill_check>("APP_160118", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", "40" });
+            Assert.True(c.ue_save());
+            Assert.True(c.ue_verify());
+            c.Close();
+            Assert.Equal("45.000", Stock("TPD", "TP01"));
+            w_check_acc a = Open<w_check_acc>("APP_160161");
+            Assert.True(a.ue_query(new xdic("depart", "TPD"), null, true));
+            li_row = a.dw_report.FindRow("depart='TPD'", 1, a.dw_report.RowCount);
+            Assert.Equal(-5m, a.dw_report.GetItemDecimal(li_row, "dif_amou"));
+            a.dw_report.SetItem(li_row, "ifchoosed", 1);
+            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => a.RightMenuClicked(new Button { Tag = "盘点入帐" }, EventArgs.Empty));
+            a.Close();
+            Assert.Equal("40.000", Stock("TPD", "TP01"));
+            Assert.Equal("45.000 40.000", Get("select concat(stock_amou,' ',check_amou) from check_stock_all where depart='TPD' and code='TP01'"));
+        }
+
+        /// <summary>The bill of the menu row's window, saved and verified.</summary>
+        static string Verified<T>(T w) where T : w_basic_zgdatum
+        {
+            string ls_id = w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "id");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            w.Close();
+            return ls_id;
+        }
+
+        [Fact]
+        public void PriceBillsReachTheGoodsAndPromotionsTheirListsWithTheirMemberPriceAndQuantity()
+        {
+            Verified(NewBill<w_bill_msadjust>("APP_090101", new string[0], new[] { "code", "TP01", "price_new", "11", "memp_new", "9.5" }));
+            Assert.Equal("11.00 9.50", Get("select concat(price,' ',memprice) from commodity where code='TP01'"));
+
+            string ls_agio = Verified(NewBill<w_bill_commagio>("APP_160203", new[] { "depart", "TPD" }, new[] { "code", "TP01", "price_new", "8" }));
+            w_repo_pop_info l = Open<w_repo_pop_info>("APP_160225");
+            Assert.True(l.dw_main.FindRow("billid='" + ls_agio + "' and depart='TPD'", 1, l.dw_main.RowCount) > 0);
+            l.Close();
+            string ls_member = Verified(NewBill<w_bill_hycx>("APP_170101", new[] { "depart", "TPD" }, new[] { "code", "TP02", "memp_new", "4" }));
+            Assert.Equal("0.00 4.00", Get("select concat(price,' ',memprice) from pop_info where id='" + ls_member + "' and code='TP02'"));
+            string ls_quantity = Verified(NewBill<w_bill_alcx>("APP_160206", new[] { "depart", "TPD" }, new[] { "code", "TP01", "price_new", "8.5", "minamou_buy", "3" }));
+            Assert.Equal("8.50 3.000", Get("select concat(price,' ',minamou_buy) from pop_info where id='" + ls_quantity + "' and code='TP01'"));
+
+            Verified(NewBill<w_bill_clientprice>("APP_130202", new[] { "provider", "TPC" }, new[] { "code", "TP01", "price_new", "9" }));
+            w_repo_clientprice c = Open<w_repo_clientprice>("APP_130212");
+            Assert.True(c.ue_query(new xdic(), null, true));
+            int li_row = c.dw_report.FindRow("client='TPC' and code='TP01'", 1, c.dw_report.RowCount);
+            Assert.Equal(9m, c.dw_report.GetItemDecimal(li_row, "client_price"));
+            c.Close();
+        }
+
+        [Fact]
+        public void ConsignmentReceiptsCarryTheCostOfTheSuppliersRateAndShelfFeesAreStoredForTheSupplier()
+        {
+            string ls_ly = Verified(NewBill<w_bill_accept_ly>("APP_150201", new[] { "provider", "TPL", "import", "TPD" }, new[] { "code", "6900000029035", "amount", "2" }));
+            Assert.Equal("37.5000 75.00", Get("select concat(costprice,' ',sum_cost) from billdata_chi where id='" + ls_ly + "'"));
+            Assert.Equal("75.00", Get("select sum_cost from account where billid='" + ls_ly + "'"));
+
+            string ls_fee = Verified(NewBill<w_bill_framefee>("APP_140119", new[] { "provider", "TPP" }, new[] { "code", "TPF1", "price_old", "300" }));
+            Assert.Equal("300.00", Get("select sum_fee from account_prov where voucher='" + ls_fee + "' and provider='TPP'"));
+            w_repo_frame_fee r = Open<w_repo_frame_fee>("APP_140128");
+            Assert.True(r.ue_query(new xdic(), null, true));
+            int li_row = r.dw_report.FindRow("code='TPF1'", 1, r.dw_report.RowCount);
+            Assert.Equal("TPP 300.00", r.dw_report.GetItemString(li_row, "provider") + " " + r.dw_report.GetItemDecimal(li_row, "price").ToString("0.00"));
+            r.Close();
+        }
+
+        [Fact]
+        public void ExpiryDateChangeReachesEveryBatchOfTheGoodsWhenNoBatchIsChosen()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,acceptid,amount,sum_cost) values('100001','0001','TPD','TP01','TPYS1',5,30),('100001','0001','TPD','TP01','TPYS2',3,18);"), Program.zg.ErrorMessage);
+            w_bill_stockdate w = NewBill<w_bill_stockdate>("APP_150213", new string[0], new[] { "code", "TP01", "amount", "8", "validate", "2030-06-30" });
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "export", "TPD"); // the department's drop-down child does not list it yet
+            Verified(w);
+            Assert.Equal("2030-06-30,2030-06-30", Get("select group_concat(validate order by acceptid) from cur_stock where depart='TPD' and code='TP01'"));
         }
     }
 }

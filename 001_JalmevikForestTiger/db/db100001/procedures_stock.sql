@@ -410,7 +410,7 @@ CREATE PROCEDURE up_fhd_rollback(IN as_corpid varchar(20), IN as_id varchar(20),
 BEGIN
   CALL up_billdata_cancel(as_corpid, as_id);
 END //
--- 库存效期修改单审核: 部门 (export) 中明细商品与验收批次的库存改用新的生产日期与有效期
+-- 库存效期修改单审核: 部门 (export) 中明细商品与验收批次 (未选批次时该商品的各批次) 的库存改用新的生产日期与有效期
 CREATE PROCEDURE up_stockdate_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
@@ -419,7 +419,7 @@ BEGIN
   IF EXISTS (SELECT 1 FROM billdata_chi WHERE id = as_id AND validate IS NULL) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '请输入有效期!';
   END IF;
-  UPDATE cur_stock INNER JOIN billdata_chi c ON c.code = cur_stock.code AND c.acceptid = cur_stock.acceptid INNER JOIN billdata_fath f ON f.id = c.id AND f.export = cur_stock.depart
+  UPDATE cur_stock INNER JOIN billdata_chi c ON c.code = cur_stock.code AND (c.acceptid = '' OR c.acceptid = cur_stock.acceptid) INNER JOIN billdata_fath f ON f.id = c.id AND f.export = cur_stock.depart
     SET cur_stock.makedate = IFNULL(c.makedate, cur_stock.makedate), cur_stock.validate = c.validate WHERE c.id = as_id;
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
