@@ -14,7 +14,7 @@ namespace Tests
     public class PostingFixture : IDisposable
     {
         public const string Clean = @"delete from sell_waste_day where posid='TP'; delete from sell_waste_all where posid='TP'; delete from sell_data where depart like 'TP%';
-            delete from cur_stock where depart like 'TP%'; delete from account where depart like 'TP%'; delete from commodity_abc where depart like 'TP%';
+            delete from cur_stock where depart like 'TP%'; delete from account where depart like 'TP%'; delete from commodity_abc where depart like 'TP%'; delete from commodity_data where depart like 'TP%';
             delete from billdata_chi where id in (select id from billdata_fath where import like 'TP%' or export like 'TP%' or provider like 'TP%'); delete from billdata_fath where import like 'TP%' or export like 'TP%' or provider like 'TP%';
             delete from check_chi where code like 'TP%'; delete from check_fath where import like 'TP%'; delete from check_stock_cur where depart like 'TP%'; delete from check_stock_all where depart like 'TP%'; delete from check_balance where depart like 'TP%';
             delete from adjust_chi where code like 'TP%'; delete from adjust_fath where provider like 'TP%' or depart like 'TP%' or remark='TP'; delete from pop_info where code like 'TP%'; delete from client_comm where code like 'TP%';
@@ -74,6 +74,7 @@ namespace Tests
                 w.RightMenuClicked(new Button { Tag = "汇总登帐" }, EventArgs.Empty);
             }
             Assert.Equal("0", Get("select count(*) from sell_waste_day where posid='TP'"));
+            Assert.Equal("4.000", Get("select amount from commodity_data where depart='TPD' and code='TP01'"));
         }
 
         [Fact]
@@ -307,6 +308,20 @@ namespace Tests
             w.dw_1.SetItem(w.dw_1.il_CurrentRow, "export", "TPD"); // the department's drop-down child does not list it yet
             Verified(w);
             Assert.Equal("2030-06-30,2030-06-30", Get("select group_concat(validate order by acceptid) from cur_stock where depart='TPD' and code='TP01'"));
+        }
+
+        [Fact]
+        public void StockCorrectionIsMadeForTheGoodsALossBillTakesBeyondTheStockOnce()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',2,12);"), Program.zg.ErrorMessage);
+            w_bill_lose w = NewBill<w_bill_lose>("APP_160111", new string[0], new[] { "code", "TP01", "amount", "5" }, new[] { "code", "TP02", "amount", "1" });
+            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "export", "TPD"); // the department's drop-down child does not list it yet
+            Assert.True(w.ue_save());
+            w.MdiParent = new Form { IsMdiContainer = true };
+            for (int i = 0; i < 2; i++)
+                WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.OK; }, () => w.RightMenuClicked(new Button { Tag = "库存修正" }, EventArgs.Empty));
+            Assert.Equal("库存修正单 TPD TP01:-3.000,TP02:-1.000", Get("select concat(f.bill_type,' ',f.export,' ',group_concat(concat(c.code,':',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.sourceid='" + w.is_billid + "' group by f.sourceid"));
+            w.Close();
         }
     }
 }
