@@ -19,7 +19,7 @@ namespace Tests
             delete from check_chi where code like 'TP%'; delete from check_fath where import like 'TP%'; delete from check_stock_cur where depart like 'TP%'; delete from check_stock_all where depart like 'TP%'; delete from check_balance where depart like 'TP%';
             delete from adjust_chi where code like 'TP%'; delete from adjust_fath where provider like 'TP%' or depart like 'TP%' or remark='TP'; delete from pop_info where code like 'TP%'; delete from client_comm where code like 'TP%';
             delete from account_prov where provider like 'TP%'; delete from account_fee where provider like 'TP%'; delete from fee_chi where provider like 'TP%'; delete from fee_fath where provider like 'TP%';
-            delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%';";
+            delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%'; delete from frame_chi where id='TPHW1'; delete from frame_fath where id='TPHW1'; delete from check_chi where id in (select id from check_fath where sourceid='TPHW1'); delete from check_fath where sourceid='TPHW1';";
         const string Master = "delete from commodity where code like 'TP%'; delete from sys_depart where code like 'TP%'; delete from provider where code like 'TP%'; delete from provider_price where code like 'TP%'; delete from batch_client where code='TPC'; delete from sys_frame where code like 'TP%'; delete from contract where provider like 'TP%'; delete from code_list where class='55' and code='TPF';";
 
         public PostingFixture()
@@ -322,6 +322,22 @@ namespace Tests
                 WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.OK; }, () => w.RightMenuClicked(new Button { Tag = "库存修正" }, EventArgs.Empty));
             Assert.Equal("库存修正单 TPD TP01:-3.000,TP02:-1.000", Get("select concat(f.bill_type,' ',f.export,' ',group_concat(concat(c.code,':',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.sourceid='" + w.is_billid + "' group by f.sourceid"));
             w.Close();
+        }
+
+        [Fact]
+        public void ShelfMapIsTurnedIntoACountSheetOfItsGoodsForTheChosenDay()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into frame_fath(id,corpid,bill_type,organ_code,organ,depart,operator,verifier) values('TPHW1','100001','商品货位图设置','0001','0001','TPD','admin','admin');
+                insert into frame_chi(id,code) values('TPHW1','TP01'),('TPHW1','TP02');"), Program.zg.ErrorMessage);
+            w_bill_comframe w = Open<w_bill_comframe>("APP_190207");
+            Assert.True(w.ue_query(new xdic("id", "TPHW1"), null, true));
+            w.dw_tree.SetItem(w.dw_tree.FindRow("id='TPHW1'", 1, w.dw_tree.RowCount), "choosed", 1);
+            Button lb_check = new Button { Text = "转实盘单", Parent = new Panel() };
+            w.RightMenuClicked(lb_check, EventArgs.Empty);
+            Type(w.dw_4, 1, "busdate", Today.ToString("yyyy-MM-dd"));
+            w.RightMenuClicked(lb_check, EventArgs.Empty);
+            w.Close();
+            Assert.Equal("商品实盘单 TPD " + Today.ToString("yyyy-MM-dd") + " TP01,TP02", Get("select concat(f.bill_type,' ',f.import,' ',f.busdate,' ',group_concat(c.code order by c.code)) from check_fath f join check_chi c on c.id=f.id where f.sourceid='TPHW1' group by f.sourceid"));
         }
     }
 }
