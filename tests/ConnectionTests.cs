@@ -1,9 +1,12 @@
 // The connection classes against MariaDB (scripts/db.sh): straight over ODBC, and over HTTP through the application-server stand-in.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Jalmevik;
 using Jalmevik.Forest;
 using Xunit;
@@ -86,6 +89,34 @@ namespace Tests
             Assert.True(DateTime.Parse(zg.GetServiceProperty("sys_config", "OutOfDate")) < DateTime.Today.AddDays(-3));
             Assert.NotEqual("OK", (g.xjson.to_object(zg.GetServiceProperty("Heartbeat", "{}")) as g.xdic)["ReturnCode"]);
             Assert.NotEqual("OK", (g.xjson.to_object(zg.SendHeartbeat(new g.xdic())) as g.xdic)["ReturnCode"]);
+        }
+
+        [Fact]
+        public void ServerGoesOnAnsweringWhenAClientDropsItsConnectionMidAnswer()
+        {
+            // the stand-in as the start command runs it, in a process of its own (on appserver.json's port)
+            using (Process server = Process.Start(new ProcessStartInfo("mono", "AppServer.exe") { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory }))
+            {
+                try
+                {
+                    HttpConnection zg = new HttpConnection { ServerName = "127.0.0.1", ServerPort = "7295" };
+                    for (int i = 0; i < 30 && !zg.Connect(); i++) Thread.Sleep(1000);
+                    byte[] body = Encoding.UTF8.GetBytes("{\"database\":\"unpointx\",\"sql\":\"select repeat('x',4000000) from seq_1_to_10\"}");
+                    byte[] head = Encoding.ASCII.GetBytes("POST /forest/text HTTP/1.1\r\nHost: 127.0.0.1\r\nContent-Length: " + body.Length + "\r\n\r\n");
+                    for (int i = 0; i < 3; i++)
+                        using (TcpClient client = new TcpClient("127.0.0.1", 7295) { LingerState = new LingerOption(true, 0) })
+                        {
+                            NetworkStream ls = client.GetStream();
+                            ls.Write(head, 0, head.Length);
+                            ls.Write(body, 0, body.Length);
+                            ls.ReadByte(); // the long answer has begun; the client goes away with a reset
+                        }
+                    Thread.Sleep(1000);
+                    Assert.True(zg.Connect(), zg.ErrorMessage);
+                    Assert.False(server.HasExited);
+                }
+                finally { if (!server.HasExited) server.Kill(); }
+            }
         }
 
         [Fact]

@@ -32,7 +32,12 @@ namespace AppServer
                     while (listener.IsListening)
                     {
                         HttpListenerContext ctx = listener.GetContext();
-                        ThreadPool.QueueUserWorkItem(o => Answer(ctx, ax_settings));
+                        ThreadPool.QueueUserWorkItem(o =>
+                        {
+                            try { Answer(ctx, ax_settings); }
+                            catch (IOException) { } // the client went away before its answer was written
+                            catch (HttpListenerException) { }
+                        });
                     }
                 }
                 catch (HttpListenerException) { }
