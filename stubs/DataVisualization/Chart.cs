@@ -128,7 +128,10 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		public NamedCollection<Series> Series { get; } = new NamedCollection<Series>();
 		public NamedCollection<Legend> Legends { get; } = new NamedCollection<Legend>();
 		public NamedCollection<Title> Titles { get; } = new NamedCollection<Title>();
-		public object DataSource { get; set; }
+		// A data source set and not yet bound is bound when the chart draws, as the real chart does.
+		object __source;
+		bool __bound;
+		public object DataSource { get => __source; set { __source = value; __bound = false; } }
 		public Color BorderlineColor { get; set; }
 
 		public Chart()
@@ -144,6 +147,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		{
 			IList rows = DataSource is IListSource ls ? ls.GetList() : DataSource as IList;
 			if (rows == null) return;
+			__bound = true;
 			PropertyDescriptorCollection props = rows is ITypedList tl ? tl.GetItemProperties(null) : null;
 			Func<object, string, object> value = (row, member) => props != null ? props[member]?.GetValue(row) : TypeDescriptor.GetProperties(row)[member]?.GetValue(row);
 			string xmember = Series.Select(s => s.XValueMember).FirstOrDefault(m => !string.IsNullOrEmpty(m));
@@ -163,6 +167,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
+			if (!__bound && DataSource != null) DataBind();
 			Graphics gr = e.Graphics;
 			Rectangle area = ClientRectangle;
 			area.Inflate(-10, -10);
