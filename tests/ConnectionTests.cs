@@ -55,7 +55,7 @@ namespace Tests
             HttpConnection hc = zg.Clone() as HttpConnection;
             List<g.xdic> rows = hc.GetSQLJSon("select code,name from SYS_ORGAN where branch_id=(select message from system_config where code='MS')") as List<g.xdic>;
             Assert.Equal("总店", rows[0]["name"]);
-            Assert.Equal("0001\t总店\r\n", hc.GetSQLResult("select code,name from sys_organ"));
+            Assert.Equal("0001\t总店\r\n", hc.GetSQLResult("select code,name from sys_organ where code='0001'"));
             Assert.Equal("0001", (((g.xdic)hc.GetSystemProperty("100001", "system_config"))["MS"] as g.xdic)["message"]);
         }
 

@@ -263,7 +263,7 @@ namespace Tests
                 SQLDbConnection.ServiceSettings["AppSecrect"] = "k3y";
                 SQLDbConnection.ServiceSettings["哆啦宝门店"] = xjson.to_string(new xdic("AgentID", "S0001", "AppID", "C100001", "agentid", "<AGENT_NUM_1>", "ApiHost", host));
                 string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "哆啦宝") }), "k3y");
-                Assert.True(Program.zg.ExecuteSQLTransaction("delete from sys_token where type='SYSTEM' and organ like '0001%'; delete from order_sn where order_sn like 'OP%'; insert into sys_token(corpid,organ,type,parm) values('100001','0001OP','SYSTEM','" + parm + "');"), Program.zg.ErrorMessage);
+                Assert.True(Program.zg.ExecuteSQLTransaction("delete from sys_token where type='SYSTEM' and organ like '0001%'; delete from order_sn where order_sn like 'OP%'; insert into sys_token(corpid,organ,type,parm) values('100001','0001OP','SYSTEM','" + parm + "'),('100001','0002OP','SYSTEM','" + parm + "');"), Program.zg.ErrorMessage);
                 Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
                 EventHandler ok = (o, e) => { Form q = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Text == "查询条件"); if (q != null) q.DialogResult = DialogResult.OK; };
                 Application.Idle += ok;
@@ -282,7 +282,7 @@ namespace Tests
                 finally
                 {
                     Application.Idle -= ok;
-                    Program.zg.ExecuteSQLTransaction("delete from sys_token where organ='0001OP';");
+                    Program.zg.ExecuteSQLTransaction("delete from sys_token where organ in ('0001OP','0002OP');");
                 }
             }
         }

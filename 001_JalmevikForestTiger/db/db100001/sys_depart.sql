@@ -10,6 +10,7 @@ CREATE TABLE sys_depart (
   PRIMARY KEY (code)
 ) DEFAULT CHARSET=utf8mb4;
 INSERT INTO sys_depart (corpid, code, name, organ_code, organ, nature) VALUES ('100001', '000101', '食品部', '0001', '0001', 'S2');
+INSERT INTO sys_depart (corpid, code, name, organ_code, organ, nature) VALUES ('100001', '000201', '食品部', '0002', '0002', 'S2');
 -- 参与考点的部门 (是/否)
 ALTER TABLE sys_depart ADD COLUMN IF NOT EXISTS grade varchar(8) NOT NULL DEFAULT '';
 -- 门店 (部门所属门店, 同 organ_code)
