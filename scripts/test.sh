@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Installs what is missing (Debian packages), builds everything and runs the tests.
+# Installs what is missing (Debian packages), readies the machine (scripts/machine.sh: zh-CN locale, default PDF
+# printer), builds everything and runs the tests in the users' zh-CN culture.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 need=()
@@ -10,6 +11,8 @@ if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi
+bash scripts/machine.sh
+export LANG=zh_CN.UTF-8 # the users' culture (scripts/machine.sh makes the locale)
 [ -x scripts/db.sh ] && scripts/db.sh
 export MONO_IOMAP=all
 bash stubs/CardDevice/build.sh

@@ -94,17 +94,18 @@ namespace Tests
         [Fact]
         public void ServerGoesOnAnsweringWhenAClientDropsItsConnectionMidAnswer()
         {
-            // the stand-in as the start command runs it, in a process of its own (on appserver.json's port)
+            // the stand-in as the start command runs it, in a process of its own (appserver.json's port, the start command's [Main] Port)
+            string ls_port = ProgramSetup.StartSettings().GetString("Main", "Port");
             using (Process server = Process.Start(new ProcessStartInfo("mono", "AppServer.exe") { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory }))
             {
                 try
                 {
-                    HttpConnection zg = new HttpConnection { ServerName = "127.0.0.1", ServerPort = "7295" };
+                    HttpConnection zg = new HttpConnection { ServerName = "127.0.0.1", ServerPort = ls_port };
                     for (int i = 0; i < 30 && !zg.Connect(); i++) Thread.Sleep(1000);
                     byte[] body = Encoding.UTF8.GetBytes("{\"database\":\"unpointx\",\"sql\":\"select repeat('x',4000000) from seq_1_to_10\"}");
                     byte[] head = Encoding.ASCII.GetBytes("POST /forest/text HTTP/1.1\r\nHost: 127.0.0.1\r\nContent-Length: " + body.Length + "\r\n\r\n");
                     for (int i = 0; i < 3; i++)
-                        using (TcpClient client = new TcpClient("127.0.0.1", 7295) { LingerState = new LingerOption(true, 0) })
+                        using (TcpClient client = new TcpClient("127.0.0.1", int.Parse(ls_port)) { LingerState = new LingerOption(true, 0) })
                         {
                             NetworkStream ls = client.GetStream();
                             ls.Write(head, 0, head.Length);

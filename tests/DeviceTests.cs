@@ -90,10 +90,7 @@ namespace Tests
         [Fact]
         public void XinyeCloudPrinterIsAddedAndPrintsTestPage()
         {
-            string ls_ini = Path.GetTempFileName();
-            File.WriteAllText(ls_ini, "[CloudPrinter]\r\nn_device_printer_xhyun=http://127.0.0.1:7298\r\n");
-            Program.Options = new OptionCarry(ls_ini);
-            using (var server = new CloudPrinterServer("http://127.0.0.1:7298/", "YOUR_APP_ID", "YOUR_APP_SECRET"))
+            using (var server = new CloudPrinterServer(ProgramSetup.StartSettings().GetString("CloudPrinter", "n_device_printer_xhyun") + "/", "YOUR_APP_ID", "YOUR_APP_SECRET"))
             {
                 n_device_printer mprint = new n_device_printer_xhyun("XP320B01");
                 Assert.Equal("OK", mprint.AddPrinter(new List<xdic> { new xdic("sn", "XP320B01") }).GetString("ReturnCode"));
@@ -101,7 +98,6 @@ namespace Tests
                 mprint.uf_print_text(string.Empty, string.Empty, "", "打印测试页1\r\n打印测试页2");
                 Assert.Contains("TEXT 10,60,\"TSS24.BF2\",0,1,1,\"打印测试页2\"", server.Jobs("XP320B01")[0]);
             }
-            Program.Options = null;
         }
     }
 }

@@ -22,11 +22,15 @@ namespace Tests
             return db;
         }
 
-        /// <summary>What Program sets up before the expiry check: connection, store, OrganInfo.</summary>
+        /// <summary>The start command's settings (scripts/settings/maxmis.ini, beside maxmis.exe here too) as Program reads them: they point the client at the stand-ins.</summary>
+        public static OptionCarry StartSettings() => Program.Options = new OptionCarry(NoName.ApplicationPath + "\\maxmis.ini");
+
+        /// <summary>What Program sets up before the expiry check: its settings, connection, store, OrganInfo.</summary>
         public static void Connect()
         {
             Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
             NoName.ModuleFileName = "maxmis";
+            StartSettings();
             Program.zg = Db();
             Program.is_Corpid = Program.zg.CorpID;
             Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";

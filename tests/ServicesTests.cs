@@ -230,23 +230,19 @@ namespace Tests
     {
         public ServicesWindowTests(StartPathFixture f) { }
 
-        // the [ServerInfo] host points at a vendor API stand-in on a free port; the company's signing secret is in the settings read
+        // the vendor API stand-in where the start command's [ServerInfo] host points; the company's signing secret is in the settings read
         static VendorApiStub.VendorApiServer Vendor(string as_key)
         {
-            string host = Host(), ls_ini = Path.GetTempFileName();
-            File.WriteAllText(ls_ini, "[ServerInfo]\r\n" + as_key + "=" + host + "\r\n");
-            Program.Options = new OptionCarry(ls_ini);
             Program.ApplicationConfig = null;
             Program.GetSystemConfig("AppSecrect", "message");
             Program.ApplicationConfig["appsecrect"] = new xdic("code", "AppSecrect", "message", "k3y");
             Program.SYS.corpid = Program.zg.CorpID;
-            return new VendorApiStub.VendorApiServer(host + "/");
+            return new VendorApiStub.VendorApiServer(StartSettings().GetString("ServerInfo", as_key) + "/");
         }
 
         static void Done()
         {
             Program.ApplicationConfig = null;
-            Program.Options = null;
         }
 
         [Fact]
@@ -296,43 +292,34 @@ namespace Tests
         [Fact]
         public void ServiceStatusPageIsAskedOfTheServiceHostWithTheStoresHash()
         {
-            WithOptions("[ServerInfo]\r\nServiceHost=http://127.0.0.1:7321\r\n", () =>
+            using (w_shopex_pay w = new w_shopex_pay { Tag = new xdic("corpid", "100001", "organ", "0001") })
             {
-                using (w_shopex_pay w = new w_shopex_pay { Tag = new xdic("corpid", "100001", "organ", "0001") })
-                {
-                    w.Show();
-                    Assert.Equal("http://127.0.0.1:7321/v4/service/shopex.html?corpid=100001&organ=0001&appname=Maxmis&hash=" + Helper.hash("1000010001"), w.Browser.Text);
-                }
-            });
+                w.Show();
+                Assert.Equal(ServerInfo.ServiceHost + "/v4/service/shopex.html?corpid=100001&organ=0001&appname=Maxmis&hash=" + Helper.hash("1000010001"), w.Browser.Text);
+            }
         }
 
             [Fact]
         public void HelpPageOpensOnThePortalAndTheHelpFileComesFromTheSupportHost()
         {
-            string ls_files = Path.Combine(Path.GetTempPath(), "T9help"), ls_ini = Path.GetTempFileName();
+            string ls_files = Path.Combine(Path.GetTempPath(), "T9help");
             Directory.CreateDirectory(Path.Combine(ls_files, "HelpFiles"));
             File.WriteAllText(Path.Combine(ls_files, "HelpFiles", "T9进货单.doc"), "进货单的帮助");
             File.Delete(NoName.ApplicationPath + "\\HelpFiles\\T9进货单.doc");
             Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
-            File.WriteAllText(ls_ini, "[ServerInfo]\r\nPortalHost=http://127.0.0.1:7320\r\nSupportHost=127.0.0.1\r\n");
-            Program.Options = new OptionCarry(ls_ini);
-            var listener = AppServer.Program.Start(new xdic("Port", 7299, "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", ls_files));
+            var listener = AppServer.Program.Start(new xdic("Port", ServerInfo.SupportHost.Split(':')[1], "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", ls_files));
             try
             {
                 using (w_sys_help w = new w_sys_help { Tag = new xdic("WindowName", "w_bill_reced", "FormTitle", "进货单") })
                 {
                     w.Show();
-                    Assert.Equal("http://127.0.0.1:7320/go/help?Appname=maxmis&WindowName=w_bill_reced&FormTitle=进货单", w.Browser.Text);
+                    Assert.Equal(ServerInfo.PortalHost + "/go/help?Appname=maxmis&WindowName=w_bill_reced&FormTitle=进货单", w.Browser.Text);
                     Assert.Equal("T9进货单.doc", w.OpenWordFile(xjson.to_string(new xdic("fname", "T9进货单", "md5", "-"))));
                 }
                 using (w_basic_word doc = Application.OpenForms.OfType<w_basic_word>().Last())
                     Assert.Equal("进货单的帮助", doc.rtb_doc.Text);
             }
-            finally
-            {
-                listener.Close();
-                Program.Options = null;
-            }
+            finally { listener.Close(); }
         }
 
         [Fact]
@@ -358,7 +345,7 @@ namespace Tests
             finally
             {
                 Console.SetOut(lw_out);
-                Program.Options = null;
+                StartSettings();
                 Program.zg.ExecuteSQL("delete from unpointx.sys_backup where appname='T9BK'");
             }
             Assert.Contains("异机备份不能在服务器上执行!", lw_log.ToString());

@@ -69,7 +69,7 @@ namespace Tests
         /// <summary>Bill as_id sent by the menu item as_menu of its window to the SMTP stand-in (login bills/pw), the ini giving as_password; the messages it kept.</summary>
         static List<SmtpStub.SmtpServer.Message> Send<W>(string as_module, string as_id, string as_menu, string as_password) where W : w_basic_bill
         {
-            string ls_ini = NoName.ApplicationPath + "\\maxmis.ini";
+            string ls_ini = NoName.ApplicationPath + "\\maxmis.ini", ls_start = File.ReadAllText(ls_ini);
             Program.zg.ExecuteSQLTransaction("delete from provider_send where id like 'T95%'");
             using (SmtpStub.SmtpServer smtp = new SmtpStub.SmtpServer(0, "bills", "pw"))
                 try
@@ -82,7 +82,7 @@ namespace Tests
                     w.Close();
                     return smtp.Messages;
                 }
-                finally { File.Delete(ls_ini); }
+                finally { File.WriteAllText(ls_ini, ls_start); }
         }
 
         static List<SmtpStub.SmtpServer.Message> SendOrder(string as_password) => Send<w_bill_provider_order>("APP_150101", "T95DH01", "发送订单", as_password);

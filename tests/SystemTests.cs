@@ -127,11 +127,8 @@ namespace Tests
         [Fact]
         public void SmartPurUploadsTheCloudRightsToTheVendorApiOfTheSettings()
         {
-            string ls_ini = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllText(ls_ini, "[ServerInfo]\r\nApiHost=http://127.0.0.1:7301\r\n");
-            Program.Options = new Jalmevik.OptionCarry(ls_ini);
             Assert.True(Program.zg.ExecuteSQLTransaction($"insert into operator_pur(appname,type,corpid,organ,operator,subapp_id,sub_name,state) values('Pangolin','权限','100001','0001','{user}','P01','销售日报','正常');"));
-            using (var server = new VendorApiStub.VendorApiServer("http://127.0.0.1:7301/"))
+            using (var server = new VendorApiStub.VendorApiServer(Jalmevik.ServerInfo.ApiHost + "/"))
             using (w_smart_pur w = new w_smart_pur())
             {
                 w.Show();
@@ -140,7 +137,6 @@ namespace Tests
                 Assert.Equal("Pangolin", post["appname"]);
                 Assert.Contains((object[])post["operator_pur"], row => (string)((Dictionary<string, object>)row)["operator"] == user);
             }
-            Program.Options = null;
         }
     
         [Fact]
@@ -164,10 +160,7 @@ namespace Tests
         [Fact]
         public void UpdateAsksTheUpdateHostOfTheSettingsAndFindsNoNewerPackage()
         {
-            string ls_ini = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllText(ls_ini, "[ServerInfo]\r\nUpdateHost=127.0.0.1\r\n");
-            Program.Options = new Jalmevik.OptionCarry(ls_ini);
-            var listener = AppServer.Program.Start(new g.xdic("Port", 7299, "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", "files"));
+            var listener = AppServer.Program.Start(new g.xdic("Port", Jalmevik.ServerInfo.UpdateHost.Split(':')[1], "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", "files"));
             System.IO.TextWriter lw_out = Console.Out;
             System.IO.StringWriter lw_log = new System.IO.StringWriter();
             Console.SetOut(lw_log);
@@ -181,7 +174,6 @@ namespace Tests
             {
                 Console.SetOut(lw_out);
                 listener.Close();
-                Program.Options = null;
             }
             Assert.Contains("应用程序已经是最新!", lw_log.ToString());
         }
@@ -218,11 +210,8 @@ namespace Tests
         [Fact]
         public void SystemSettingIsUploadedSavedAndReadBack()
         {
-            string ls_ini = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllText(ls_ini, "[ServerInfo]\r\nVendorHost=http://127.0.0.1:7302\r\n");
-            Program.Options = new Jalmevik.OptionCarry(ls_ini);
             Program.zg.ExecuteSQL("delete from system_config where code='DataSplit'");
-            using (var server = new VendorApiStub.VendorApiServer("http://127.0.0.1:7302/"))
+            using (var server = new VendorApiStub.VendorApiServer(Jalmevik.ServerInfo.VendorHost + "/"))
             {
                 LogIn(user, "1234");
                 using (w_maxmis_config w = Config())
@@ -248,7 +237,6 @@ namespace Tests
             }
             Assert.Equal("1", Get("select count(*) from system_config where code='DataSplit'"));
             Program.zg.ExecuteSQL("delete from system_config where code='DataSplit'");
-            Program.Options = null;
         }
     
 
@@ -357,16 +345,25 @@ namespace Tests
         [Fact]
         public void HelpAndSupportSheetsOpenThePortalPagesOfTheWindowAndTheStore()
         {
-            using (w_sys_help w = new w_sys_help { Tag = new g.xdic("WindowName", "w_bill_balance", "FormTitle", "厂商结算单") })
+            var listener = AppServer.Program.Start(new g.xdic("Port", StartSettings().GetString("Main", "Port"), "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", "files"));
+            System.Net.WebClient lwc_page = new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 };
+            try
             {
-                w.Show();
-                Assert.Equal(Jalmevik.ServerInfo.PortalHost + "/go/help?Appname=maxmis&WindowName=w_bill_balance&FormTitle=厂商结算单", w.Browser.Text);
+                using (w_sys_help w = new w_sys_help { Tag = new g.xdic("WindowName", "w_bill_balance", "FormTitle", "厂商结算单") })
+                {
+                    w.Show();
+                    Assert.Equal(Jalmevik.ServerInfo.PortalHost + "/go/help?Appname=maxmis&WindowName=w_bill_balance&FormTitle=厂商结算单", w.Browser.Text);
+                    Assert.Contains("FormTitle=厂商结算单", lwc_page.DownloadString(w.Browser.Text));
+                }
+                // from its menu row: the page of the signed-in store
+                using (w_support w = Open<w_support>("APP_190215"))
+                {
+                    Assert.StartsWith(Jalmevik.ServerInfo.PortalHost + "/go/workorder?corpid=100001&organ=0001&op_code=", w.Browser.Text);
+                    Assert.Contains("organ=0001", lwc_page.DownloadString(w.Browser.Text));
+                }
+                Assert.Throws<System.Net.WebException>(() => lwc_page.DownloadString(Jalmevik.ServerInfo.PortalHost + "/go/workorder?corpid=&organ=&hash=" + Jalmevik.Helper.hash(string.Empty)));
             }
-            using (w_support w = new w_support { Tag = new g.xdic("corpid", "100001", "code", "0001") })
-            {
-                w.Show();
-                Assert.StartsWith(Jalmevik.ServerInfo.PortalHost + "/go/workorder?corpid=100001&organ=0001&op_code=", w.Browser.Text);
-            }
+            finally { listener.Close(); }
         }
 
         [Fact]

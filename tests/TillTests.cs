@@ -327,22 +327,19 @@ namespace Tests
             [Fact]
         public void CounterTestReceiptIsPrintedOnItsCloudPrinterAndAnUnknownModelIsRefused()
         {
-            WithOptions("[CloudPrinter]\r\nn_device_printer_xhyun=http://127.0.0.1:7318\r\n", () =>
+            using (var server = new CloudPrinterStub.CloudPrinterServer(StartSettings().GetString("CloudPrinter", "n_device_printer_xhyun") + "/", "YOUR_APP_ID", "YOUR_APP_SECRET"))
+            using (w_bill_zgset w = Shown(new w_bill_zgset()))
             {
-                using (var server = new CloudPrinterStub.CloudPrinterServer("http://127.0.0.1:7318/", "YOUR_APP_ID", "YOUR_APP_SECRET"))
-                using (w_bill_zgset w = Shown(new w_bill_zgset()))
-                {
-                    Assert.True(w.ue_addtive());
-                    w.dw_1.SetItemString(1, "type", "芯烨XP-320B");
-                    w.dw_1.SetItemString(1, "spfw", "TT-SN1");
-                    w.RightMenuClicked(new Button { Text = "测试打印" }, EventArgs.Empty);
-                    Assert.Contains("\"打印测试页3\"", server.Jobs("TT-SN1")[0]);
-                    w.dw_1.SetItemString(1, "type", "其他打印机");
-                    w.dw_1.SetItemString(1, "spfw", "TT-SN2");
-                    w.RightMenuClicked(new Button { Text = "测试打印" }, EventArgs.Empty);
-                    Assert.Null(server.Jobs("TT-SN2"));
-                }
-            });
+                Assert.True(w.ue_addtive());
+                w.dw_1.SetItemString(1, "type", "芯烨XP-320B");
+                w.dw_1.SetItemString(1, "spfw", "TT-SN1");
+                w.RightMenuClicked(new Button { Text = "测试打印" }, EventArgs.Empty);
+                Assert.Contains("\"打印测试页3\"", server.Jobs("TT-SN1")[0]);
+                w.dw_1.SetItemString(1, "type", "其他打印机");
+                w.dw_1.SetItemString(1, "spfw", "TT-SN2");
+                w.RightMenuClicked(new Button { Text = "测试打印" }, EventArgs.Empty);
+                Assert.Null(server.Jobs("TT-SN2"));
+            }
         }
         [Fact]
         public void CashierRightsBillGivesEachCashierItsTillFunctionsWhenApproved()
@@ -395,26 +392,23 @@ namespace Tests
         [Fact]
         public void CounterIsApprovedShowsItsMiniProgramCodeAndIsTakenBack()
         {
-            string ls_host = Host(), ls_id = "TT9ZG01";
-            WithOptions("[ServerInfo]\r\nIotHost=" + ls_host + "\r\n", () =>
+            string ls_host = StartSettings().GetString("ServerInfo", "IotHost"), ls_id = "TT9ZG01";
+            try
             {
-                try
+                using (new VendorApiStub.VendorApiServer(ls_host + "/"))
+                using (w_bill_zgset w = Open<w_bill_zgset>("APP_100111", ls_id, "insert into adjust_fath(id,corpid,organ_code,bill_type,provider,type,spfw,operator) values('TT9ZG01','100001','0001','卖场档口设置','供应商','芯烨XP-320B','TT-SN1','admin'); insert into adjust_chi(id,code,corpid,state) values('TT9ZG01','P001','100001','供应商');"))
                 {
-                    using (new VendorApiStub.VendorApiServer(ls_host + "/"))
-                    using (w_bill_zgset w = Open<w_bill_zgset>("APP_100111", ls_id, "insert into adjust_fath(id,corpid,organ_code,bill_type,provider,type,spfw,operator) values('TT9ZG01','100001','0001','卖场档口设置','供应商','芯烨XP-320B','TT-SN1','admin'); insert into adjust_chi(id,code,corpid,state) values('TT9ZG01','P001','100001','供应商');"))
-                    {
-                        Assert.True(w.ue_verify());
-                        Assert.Equal("系统管理员", Get("select verifier from adjust_fath where id='TT9ZG01'"));
-                        // The picture is kept in the program's temp folder; the next run fetches it again.
-                        byte[] png = System.IO.File.ReadAllBytes(w.dw_4.GetItemString(1, "localfile"));
-                        System.IO.File.Delete(w.dw_4.GetItemString(1, "localfile"));
-                        Assert.Equal(0x89504E47u, (uint)(png[0] << 24 | png[1] << 16 | png[2] << 8 | png[3]));
-                        Assert.True(w.ue_cancel());
-                        Assert.Equal(string.Empty, Get("select verifier from adjust_fath where id='TT9ZG01'"));
-                    }
+                    Assert.True(w.ue_verify());
+                    Assert.Equal("系统管理员", Get("select verifier from adjust_fath where id='TT9ZG01'"));
+                    // The picture is kept in the program's temp folder; the next run fetches it again.
+                    byte[] png = System.IO.File.ReadAllBytes(w.dw_4.GetItemString(1, "localfile"));
+                    System.IO.File.Delete(w.dw_4.GetItemString(1, "localfile"));
+                    Assert.Equal(0x89504E47u, (uint)(png[0] << 24 | png[1] << 16 | png[2] << 8 | png[3]));
+                    Assert.True(w.ue_cancel());
+                    Assert.Equal(string.Empty, Get("select verifier from adjust_fath where id='TT9ZG01'"));
                 }
-                finally { Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='TT9ZG01'; delete from adjust_fath where id='TT9ZG01';"); }
-            });
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='TT9ZG01'; delete from adjust_fath where id='TT9ZG01';"); }
         }
 
             const string CleanSell = "delete from sell_chi where id in (select id from sell_fath where client='TT9C01'); delete from sell_fath where client='TT9C01'; delete from sell_data where code like 'TT90%'; delete from commodity where code like 'TT90%'; delete from client_comm where client='TT9C01'; delete from batch_client where code='TT9C01';";
@@ -466,17 +460,14 @@ namespace Tests
             [Fact]
         public void SupportAndServicePagesOpenOnTheHostsTheSettingsName()
         {
-            WithOptions("[ServerInfo]\r\nPortalHost=http://127.0.0.1:7320\r\nServiceHost=http://127.0.0.1:7321\r\n", () =>
+            string ls_hash = Jalmevik.Helper.hash("1000010001");
+            using (w_support w = Shown(new w_support { Tag = new g.xdic("corpid", "100001", "code", "0001") }))
             {
-                string ls_hash = Jalmevik.Helper.hash("1000010001");
-                using (w_support w = Shown(new w_support { Tag = new g.xdic("corpid", "100001", "code", "0001") }))
-                {
-                    Assert.Equal("http://127.0.0.1:7320/go/workorder?corpid=100001&organ=0001&op_code=" + Program.UserInfo.GetString("code") + "&hash=" + ls_hash, w.Browser.Text);
-                    Assert.NotNull(w.tbar1.Items["m_close"]);
-                }
-                using (w_shopex_pay w = Shown(new w_shopex_pay { Tag = new g.xdic("corpid", "100001", "organ", "0001") }))
-                    Assert.Equal("http://127.0.0.1:7321/v4/service/shopex.html?corpid=100001&organ=0001&appname=Maxmis&hash=" + ls_hash, w.Browser.Text);
-            });
+                Assert.Equal(Jalmevik.ServerInfo.PortalHost + "/go/workorder?corpid=100001&organ=0001&op_code=" + Program.UserInfo.GetString("code") + "&hash=" + ls_hash, w.Browser.Text);
+                Assert.NotNull(w.tbar1.Items["m_close"]);
+            }
+            using (w_shopex_pay w = Shown(new w_shopex_pay { Tag = new g.xdic("corpid", "100001", "organ", "0001") }))
+                Assert.Equal(Jalmevik.ServerInfo.ServiceHost + "/v4/service/shopex.html?corpid=100001&organ=0001&appname=Maxmis&hash=" + ls_hash, w.Browser.Text);
         }
     }
 }

@@ -22,7 +22,8 @@ namespace Jalmevik.Forest.Tiger
             this.is_MenuItems += ",m_close,";
             this.CreateToolStrip(this.is_MenuItems, this.RemoveMenuItems, this.tbar1);
 
-            dic = this.Tag as xdic;
+            // the signed-in store's row (corpid, code, name): the menu hands over its own row
+            this.Tag = dic = Program.OrganInfo;
 
             this.Text = "在线技术支持";
             this.WindowState = FormWindowState.Maximized;

@@ -1,4 +1,4 @@
-// Stands in for the maker's application server: JSON over HTTP on 127.0.0.1, the client's requests run on MariaDB through SQLDbConnection.Serve, the vendor's barcode catalogue (GetCommodityInfo) from the commodity table and the setup downloads from its Files folder; it holds no licence.
+// Stands in for the maker's application server: JSON over HTTP on 127.0.0.1, the client's requests run on MariaDB through SQLDbConnection.Serve, the vendor's barcode catalogue (GetCommodityInfo) from the commodity table, the vendor portal's pages (/go/...) and the setup downloads from its Files folder; it holds no licence.
 using System;
 using System.IO;
 using System.Net;
@@ -71,6 +71,11 @@ namespace AppServer
                 return xjson.to_string(new xdic("ReturnCode", "FAIL", "Errmsg", "商品库中没有此条码"));
             return xjson.to_string(new xdic("ReturnCode", "OK", "CommodityList", ll_found.ToArray(), "CommodityInfo", ll_found.ToArray()));
         }
+        // A store's portal page names its company and store with their hash.
+        static bool Portal(System.Collections.Specialized.NameValueCollection ax_query)
+        {
+            return ax_query["hash"] == null || ax_query["corpid"] != string.Empty && ax_query["hash"] == Helper.hash(ax_query["corpid"] + ax_query["organ"]);
+        }
         static void Answer(HttpListenerContext ctx, xdic ax_settings)
         {
             // the setup downloads (/download/...) are the files kept under Files
@@ -90,7 +95,7 @@ namespace AppServer
                 LogPass = Convert.ToString(ax_settings["LogPass"])
             };
             string ls_path = ctx.Request.Url.AbsolutePath;
-            string ls_reply;
+            string ls_reply, ls_type = "application/json; charset=utf-8";
             try
             {
                 if (ls_path.StartsWith("/forest/"))
@@ -108,6 +113,13 @@ namespace AppServer
                 }
                 else if (ls_path.EndsWith("/GetCommodityInfo") || ls_path.EndsWith("/GetCommodityInfo.aspx"))
                     ls_reply = Catalogue(engine, ctx.Request);
+                else if (ls_path.StartsWith("/go/") && Portal(ctx.Request.QueryString))
+                {
+                    // the vendor portal's pages (help, work order, Alipay authorisation) in their plainest form: what was asked
+                    ls_type = "text/html; charset=utf-8";
+                    ls_reply = "<html><head><meta charset=\"utf-8\"><title>" + ls_path.Substring(4) + "</title></head><body>"
+                        + Uri.UnescapeDataString(ctx.Request.Url.Query.TrimStart('?')).Replace("&", "&amp;").Replace("<", "&lt;") + "</body></html>";
+                }
                 else
                 {
                     ctx.Response.StatusCode = 404;
@@ -119,7 +131,7 @@ namespace AppServer
                 ls_reply = xjson.to_string(new xdic("error", e.Message));
             }
             byte[] lb_reply = Encoding.UTF8.GetBytes(ls_reply);
-            ctx.Response.ContentType = "application/json; charset=utf-8";
+            ctx.Response.ContentType = ls_type;
             ctx.Response.OutputStream.Write(lb_reply, 0, lb_reply.Length);
             ctx.Response.Close();
         }

@@ -64,15 +64,15 @@ namespace Jalmevik
             DBMS = Convert.ToString(lx_reply["dbms"]);
             return true;
         }
-        // as_server is host or host:port.
+        // as_server is host or host:port; ai_port is the port of a host that names none.
         public bool Connect(string as_server, int ai_port = 0)
         {
             string[] ls_parts = as_server.Split(':');
             ServerName = ls_parts[0];
-            if (ai_port > 0)
-                ServerPort = ai_port.ToString();
-            else if (ls_parts.Length > 1)
+            if (ls_parts.Length > 1)
                 ServerPort = ls_parts[1];
+            else if (ai_port > 0)
+                ServerPort = ai_port.ToString();
             return Connect();
         }
         public void Open()
