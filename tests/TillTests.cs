@@ -461,7 +461,7 @@ namespace Tests
         public void SupportAndServicePagesOpenOnTheHostsTheSettingsName()
         {
             string ls_hash = Jalmevik.Helper.hash("1000010001");
-            using (w_support w = Shown(new w_support { Tag = new g.xdic("corpid", "100001", "code", "0001") }))
+            using (w_support w = Shown(new w_support()))
             {
                 Assert.Equal(Jalmevik.ServerInfo.PortalHost + "/go/workorder?corpid=100001&organ=0001&op_code=" + Program.UserInfo.GetString("code") + "&hash=" + ls_hash, w.Browser.Text);
                 Assert.NotNull(w.tbar1.Items["m_close"]);
