@@ -86,19 +86,18 @@ namespace Jalmevik.Forest.Tiger
                         if (r == DialogResult.OK)
                         {
                             // The chooser returns selected codes as a comma list. Wrapping it in
-                            // commas stops "12" from matching inside "123". Any match sits at
-                            // position 1 or later, so "> 0" is enough.
+                            // commas stops "12" from matching inside "123".
                             ls_data = "," + (w.Tag as string) + ",";
                             List<g.xdic> data = provs.FindAll(
                                 delegate(g.xdic row) {
-                                    return ls_data.IndexOf("," + row.GetString("code") + ",") > 0;
+                                    return ls_data.IndexOf("," + row.GetString("code") + ",") >= 0;
                                 });
+                            // A cashier already on the bill is not imported again.
+                            data.RemoveAll(o => this.dw_2.FindRow(string.Format("code='{0}'", o.GetString("code")), 1, this.dw_2.RowCount) > 0);
                             foreach (g.xdic o in data)
                             {
                                 find = string.Format("code='{0}'",o.GetString("code"));
                                 idx = this.dw_2.FindRow(find, 1, this.dw_2.RowCount);
-                                // A cashier already on the bill is skipped, but it stays in data
-                                // and is still imported below without the bill fields.
                                 if (idx > 0)
                                 {
                                     continue;
@@ -141,7 +140,7 @@ namespace Jalmevik.Forest.Tiger
                             ls_data = "," + (w.Tag as string) + ",";
                             var data = provs.FindAll(
                                 delegate(g.xdic row) {
-                                return ls_data.IndexOf("," + row.GetString("code") + ",") > 0;
+                                return ls_data.IndexOf("," + row.GetString("code") + ",") >= 0;
                             });
                             // Stored without surrounding commas, for example "A,B". It is
                             // re-wrapped when the chooser opens again.
