@@ -26,6 +26,7 @@ namespace Tests
         static void DoubleClick(n_dwobject dw, int row, string column)
         {
             DataGridView grid = dw.Controls.OfType<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.OfType<Control>())).OfType<DataGridView>().First();
+            grid.Columns[column].DisplayIndex = 0; // a column beyond the screen's edge is brought to the front
             Rectangle cell = grid.GetCellDisplayRectangle(grid.Columns[column].Index, row - 1, false);
             Point at = new Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2);
             Cursor.Position = grid.PointToScreen(at);
@@ -38,7 +39,7 @@ namespace Tests
             }
         }
 
-        static void Invoke(Control c, string as_method, EventArgs e) => c.GetType().GetMethod(as_method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new[] { e.GetType() == typeof(EventArgs) ? typeof(EventArgs) : e.GetType() }, null).Invoke(c, new object[] { e });
+        static void Invoke(Control c, string as_method, EventArgs e) => c.GetType().GetMethod(as_method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new[] { e is MouseEventArgs ? typeof(MouseEventArgs) : typeof(EventArgs) }, null).Invoke(c, new object[] { e });
 
         [Fact]
         public void CashierRightsBillTakesTheCashiersChosenFirstAndOnlyOnce()
@@ -47,14 +48,17 @@ namespace Tests
             w_bill_receiver_pur w = Open<w_bill_receiver_pur>("APP_100106");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            void Choose(string as_codes) => WithDialog<w_basic_choose>(d =>
+            void Choose(string as_codes, int row, string column) => WithDialog<w_basic_choose>(d =>
             {
                 for (int i = 1; i <= d.dw_1.RowCount; i++) d.dw_1.SetItem(i, "ifchoosed", ("," + as_codes + ",").Contains("," + d.dw_1.GetItemString(i, "code") + ",") ? 1 : 0);
                 d.DialogResult = DialogResult.OK;
-            }, () => DoubleClick(w.dw_2, w.dw_2.FindRow("isnull(code) or code=''", 1, w.dw_2.RowCount), "code"));
-            Choose("TW11");
-            Choose("TW11,TW12");
+            }, () => DoubleClick(w.dw_2, row, column));
+            Choose("TW11", 1, "code");
+            Choose("TW11,TW12", 1, "code");
             Assert.Equal("TW11,TW12", string.Join(",", Enumerable.Range(1, w.dw_2.RowCount).Select(i => w.dw_2.GetItemString(i, "code")).Where(c => !string.IsNullOrEmpty(c))));
+            // the first function of the list alone
+            Choose("13", w.dw_2.FindRow("code='TW11'", 1, w.dw_2.RowCount), "provider_list");
+            Assert.Equal("13", w.dw_2.GetItemString(w.dw_2.FindRow("code='TW11'", 1, w.dw_2.RowCount), "provider_list"));
             Assert.True(w.ue_save(), Program.zg.ErrorMessage);
             Assert.Equal("2", Get("select count(*) from adjust_chi where id='" + ls_id + "'"));
             w.Close();

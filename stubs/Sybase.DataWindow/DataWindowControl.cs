@@ -69,7 +69,9 @@ namespace Sybase.DataWindow
         /// <summary>One grid column per visible column, computed field or button of the detail band, in x order, headed by its "_t" text.</summary>
         void Columns()
         {
-            grid.CurrentCell = null; // Mono's grid otherwise leaves the current cell of a row it has already dropped
+            // An open edit would write its old text over the values that changed the shape; Mono's grid would leave the current cell of a row it has already dropped.
+            grid.CancelEdit();
+            grid.CurrentCell = null;
             grid.Columns.Clear();
             var def = Dw.Def;
             var objs = def.Objs.Where(o => (o.Kind == "column" || o.Kind == "compute" || o.Kind == "button")
