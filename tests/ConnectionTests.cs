@@ -69,6 +69,15 @@ namespace Tests
             zg.ExecuteSQL($"delete from comm_barcode where code='{code}'");
         }
 
+        [Theory, MemberData(nameof(Kinds))]
+        public void SummedCountsStayIntegersAndDecimalsKeepTheirPlaces(string kind)
+        {
+            IForestConnection zg = Conn(kind);
+            Assert.True(zg.Connect(), zg.ErrorMessage);
+            g.xdic row = (zg.GetSQLJSon("select sum(n) as n,sum(m) as m from (select count(*) as n,cast(1.5 as decimal(12,2)) as m union all select 2,2.5) t") as List<g.xdic>)[0];
+            Assert.Equal("3|4.00", row.GetString("n") + "|" + row.GetString("m"));
+        }
+
         [Fact]
         public void ServerBillidsFollowEachOther()
         {

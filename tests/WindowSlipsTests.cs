@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using g;
 using Jalmevik;
+using Jalmevik.Forest;
 using Jalmevik.Forest.Tiger;
 using Xunit;
 using static Tests.ProgramSetup;
@@ -13,10 +14,13 @@ using static Tests.ProgramSetup;
 namespace Tests
 {
     [Collection("Program")]
-    public class WindowSlipsTests : IClassFixture<StartPathFixture>
+    public class WindowSlipsTests : IClassFixture<StartPathFixture>, IClassFixture<AppServerFixture>
     {
-        public WindowSlipsTests()
+        readonly AppServerFixture server;
+
+        public WindowSlipsTests(AppServerFixture f)
         {
+            server = f;
             Program.appconfig = Program.appconfig ?? new xdic();
             Program.SYS.corpid = "100001";
             if (Program.UserInfo == null) LogIn("admin", "8888");
@@ -63,6 +67,69 @@ namespace Tests
             Assert.Equal("2", Get("select count(*) from adjust_chi where id='" + ls_id + "'"));
             w.Close();
             Program.zg.ExecuteSQLTransaction("delete from receiver where code like 'TW1%'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
+        public void MonthGraphOpensOverTheApplicationServerWithTheReceiptsOfEachDay()
+        {
+            DateTime ld_day = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            const string clean = "delete from sell_waste_all where posid='TW2'; delete from commodity where code='TW21';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + $@"insert into commodity(code,name) values('TW21','图表测试品');
+                insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,sum_sell) values
+                ('{ld_day:yyyy-MM-dd} 09:00:00','TW2','1','1','单品销售','000101','TW21',30),('{ld_day:yyyy-MM-dd} 10:00:00','TW2','1','2','单品销售','000101','TW21',10);"), Program.zg.ErrorMessage);
+            IForestConnection lo_zg = Program.zg;
+            HttpConnection hc = new HttpConnection { ServerName = "127.0.0.1", ServerPort = server.Port.ToString() };
+            Assert.True(hc.Connect(), hc.ErrorMessage);
+            hc.Database = "db100001";
+            Program.zg = hc;
+            try
+            {
+                w_graph_line_month w = Open<w_graph_line_month>("APP_190303");
+                Assert.Equal(2.0, w.chart1.Series[0].Points[0].YValues[0]);
+                w.Close();
+            }
+            finally
+            {
+                Program.zg = lo_zg;
+                Program.zg.ExecuteSQLTransaction(clean);
+            }
+        }
+
+        /// <summary>The conditions the query window shows when 查询 opens it (the dialog is then cancelled).</summary>
+        static xdic QueryWindowShown(w_basic_zgreport w)
+        {
+            xdic shown = null;
+            WithDialog<Form>(d =>
+            {
+                if (d.Text != "查询条件") return;
+                shown = w.dw_query.ExportJson(1, 1)[0];
+                d.DialogResult = DialogResult.Cancel;
+            }, () => Assert.False(w.ue_query()));
+            return shown;
+        }
+
+        [Fact]
+        public void ReportsOpenTheirQueryWindowWithTheirOwnDefaultsAndKeepToItsConditions()
+        {
+            // 毛利环比: the two weeks it opens with
+            w_graph_sellml_hb hb = Open<w_graph_sellml_hb>("APP_190310");
+            xdic shown = QueryWindowShown(hb);
+            Assert.Equal("周|2", shown.GetString("type") + "|" + shown.GetString("nums"));
+            hb.Close();
+            // 时段同比: the time now, whatever the length of the hour or the date
+            w_graph_waste_sdrtb sd = Open<w_graph_waste_sdrtb>("APP_190314");
+            shown = QueryWindowShown(sd);
+            Assert.True(Math.Abs((DateTime.Parse(shown.GetString("endtime")).TimeOfDay - DateTime.Now.TimeOfDay).TotalMinutes) < 2, shown.GetString("endtime"));
+            sd.Close();
+            // 商品变动明细: the goods typed into its query window
+            const string clean = "delete from account where billid like 'TW3%'; delete from commodity where code like 'TW3%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name) values('TW31','变动甲'),('TW32','变动乙');
+                insert into account(busdate,organ,depart,resume,billid,code,amount) values('2026-03-02','0001','000101','进货','TW3YS1','TW31',5),('2026-03-02','0001','000101','进货','TW3YS2','TW32',7);"), Program.zg.ErrorMessage);
+            w_repo_commmx mx = Open<w_repo_commmx>("APP_021555");
+            Assert.True(QueryInDialog(mx, new xdic("startdate", new DateTime(2026, 3, 1), "enddate", new DateTime(2026, 3, 31), "code", "TW31")));
+            Assert.Equal("TW3YS1", string.Join(",", Enumerable.Range(1, mx.dw_report.RowCount).Select(i => mx.dw_report.GetItemString(i, "billid"))));
+            mx.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
         }
     }
 }

@@ -63,8 +63,8 @@ namespace Jalmevik.Forest.Tiger
 
             g.xdic ld_query = new g.xdic();
             DateTime today = DateTime.Now;
-            string d1 = String.Format("{0:d}", today);
-            string d2 = String.Format("{0:d}", today);
+            string d1 = String.Format("{0:yyyy-MM-dd}", today);
+            string d2 = String.Format("{0:yyyy-MM-dd}", today);
             ForestJson.SetItem(ld_query, "startdate", d1);
             ForestJson.SetItem(ld_query, "enddate", d2);
             ForestJson.SetItem(ld_query, "type", ls_type);

@@ -145,6 +145,7 @@ namespace Jalmevik.Forest.Tiger
         {
             bool bret = false;
             IsSysEvent = true;
+            jquery = qs as xdic; // the query window opens with the last conditions, as in the base
             try
             {
                 IsAppEvent = true;

@@ -247,9 +247,7 @@ namespace Jalmevik.Forest.Tiger
 
             if (this.dw_query.DataWindowObjectExists ( "endtime" ) && this.dw_query.GetProperty("endtime.visible") == "1") //当前时间
             {
-                // Takes characters 11–15 of the general date/time text, which is HH:mm only when
-                // the culture's short date is ten characters long.
-                qs["endtime"] = DateTime.Now.ToString("g").Substring(11, 5);
+                qs["endtime"] = DateTime.Now.ToString("HH:mm");
             }
         }
         #region GetQueryData(g.xdic qs,  string QueryWindow = "" )--可以针对提交到服务端前，修改检索条件！

@@ -158,6 +158,9 @@ namespace Jalmevik
                 return Encoding.UTF8.GetString(lb_value);
             if (lo_value is TimeSpan)
                 return lo_value.ToString();
+            // A decimal without places (MariaDB's sum or count of integers) is an integer, as the server gives it; the JSON reply would make it 4.0.
+            if (lo_value is decimal ld_value && (decimal.GetBits(ld_value)[3] & 0xFF0000) == 0 && ld_value >= long.MinValue && ld_value <= long.MaxValue)
+                return (long)ld_value;
             return lo_value;
         }
         List<xdic> Rows(string as_db, string as_sql, params object[] values)
