@@ -131,5 +131,21 @@ namespace Tests
             mx.Close();
             Program.zg.ExecuteSQLTransaction(clean);
         }
+
+        [Fact]
+        public void BatchPriceBillShowsAndKeepsTheGoodsOldWholesalePrice()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from commodity where code='TW41'; insert into commodity(code,name,nature,price,batchprice) values('TW41','批发测试品','单品',10,6);"), Program.zg.ErrorMessage);
+            w_bill_adjust_batchprice w = Open<w_bill_adjust_batchprice>("APP_140205");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_2, 1, "code", "TW41");
+            Assert.Equal("6.00|10.00", w.dw_2.GetItemDecimal(1, "bprice_old").ToString("0.00") + "|" + w.dw_2.GetItemDecimal(1, "price").ToString("0.00"));
+            Type(w.dw_2, 1, "price_new", "7");
+            Assert.True(w.ue_verify());
+            Assert.Equal("6.00|7.00", Get("select concat(c.bprice_old,'|',m.batchprice) from adjust_chi c join commodity m on m.code=c.code where c.id='" + ls_id + "'"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from commodity where code='TW41'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+        }
     }
 }

@@ -549,6 +549,9 @@ namespace Jalmevik.Forest.Tiger
 				}
 				if (GetCommodityInfoEx(zg, json) is xdic ex)
 					foreach (var kv in ex) json[kv.Key] = kv.Value;
+				// The sheet's own line values ('price_new':null, 'bprice_old':'batchprice': another of the goods' values).
+				if (xjson.to_object("{" + GetWindowOptionEx("CommodityUpdateOpt").Trim(',') + "}") is xdic lx_option)
+					foreach (var kv in lx_option) json[kv.Key] = kv.Value == null ? null : json[Convert.ToString(kv.Value)];
 				json[is_keycolumn] = is_billid != string.Empty ? is_billid : GetCorrelationData(Math.Max(1, dw_1.il_CurrentRow));
 				SetDataWindowCommodityInfo(dw_2, e.RowNumber, json, true, ls_drop);
 				SetDataWindowCommodityExInfo(dw_2, e.RowNumber, json);

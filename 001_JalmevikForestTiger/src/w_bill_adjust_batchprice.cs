@@ -61,7 +61,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_sql = "";
             
             ls_sql = "'bprice_old':'batchprice'";
-            return "";
+            return ls_sql;
         }
         //***增加的检索按钮事件***
         public override void dw_1_ButtonClicked(object sender, ButtonClickedEventArgs e)
