@@ -147,5 +147,52 @@ namespace Tests
             w.Close();
             Program.zg.ExecuteSQLTransaction("delete from commodity where code='TW41'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
         }
+
+        [Fact]
+        public void ContractsOfEachKindAreVerifiedAndTakenBackByTheirId()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from provider where code like 'TW5%'; insert into provider(code,corpid,name,jyfs) values('TW5J','100001','经销测试','经销'),('TW5L','100001','联营测试','联营'),('TW5Z','100001','租赁测试','租赁');"), Program.zg.ErrorMessage);
+            foreach (string[] kind in new[] { new[] { "APP_140102", "TW5J" }, new[] { "APP_140103", "TW5L" }, new[] { "APP_140104", "TW5Z" } })
+            {
+                w_datum_contract w = Open<w_datum_contract>(kind[0]);
+                Assert.True(w.ue_addtive());
+                string ls_id = w.is_billid;
+                int li_row = w.dw_1.il_CurrentRow;
+                Type(w.dw_1, li_row, "provider", kind[1]);
+                Type(w.dw_1, li_row, "startdate", "2026-01-01");
+                Type(w.dw_1, li_row, "enddate", "2026-12-31");
+                Assert.True(w.ue_verify(), kind[0]);
+                Assert.Equal(kind[1] + "|1", Get("select concat(provider,'|',verifier<>'') from contract where id='" + ls_id + "'"));
+                Assert.True(w.ue_cancel(), kind[0]);
+                Assert.Equal(string.Empty, Get("select ifnull(verifier,'') from contract where id='" + ls_id + "'"));
+                w.Close();
+                Program.zg.ExecuteSQLTransaction("delete from contract where id='" + ls_id + "'; delete from contract_organ where id='" + ls_id + "';");
+            }
+            Program.zg.ExecuteSQL("delete from provider where code like 'TW5%'");
+        }
+
+        [Fact]
+        public void NewGoodsFeeIsSetFromItsButton()
+        {
+            Program.zg.ExecuteSQL("delete from code_list where class='55' and name='新品建档费'");
+            w_commodity_fee_make w = Open<w_commodity_fee_make>("APP_140120");
+            WithDialog<Jalmevik.Forest.Maxpos.w_invoice>(d =>
+            {
+                d.Tag = "30";
+                d.DialogResult = DialogResult.OK;
+            }, () => Press(w, "设置新品费用"));
+            Assert.Equal("30.0000", Get("select option1 from code_list where class='55' and name='新品建档费'"));
+            w.Close();
+            Program.zg.ExecuteSQL("delete from code_list where class='55' and name='新品建档费'");
+        }
+
+        /// <summary>A click on the window's button of that text.</summary>
+        static void Press(Control w, string as_text)
+        {
+            Button button = w.Controls.OfType<Control>().SelectMany(Descendants).OfType<Button>().First(b => b.Text == as_text);
+            button.PerformClick();
+        }
+
+        static IEnumerable<Control> Descendants(Control c) => new[] { c }.Concat(c.Controls.OfType<Control>().SelectMany(Descendants));
     }
 }

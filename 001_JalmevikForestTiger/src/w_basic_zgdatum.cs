@@ -702,7 +702,7 @@ namespace Jalmevik.Forest.Tiger
 		public override bool ue_verify()
 		{
 			if (is_verify_proc == string.Empty || dw_1.il_CurrentRow < 1 || !ue_save()) return false;
-			zg.GetProcResult(is_verify_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", GetCorrelationData(dw_1.il_CurrentRow), "operator", op_name }));
+			zg.GetProcResult(is_verify_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", dw_1.GetItemString(dw_1.il_CurrentRow, is_keycolumn), "operator", op_name })); // the key, which GetCorrelationData may give with its row
 			if (zg.IsCompleted != 1)
 			{
 				MsgBox.ShowError("审核失败:" + zg.ErrorMessage);
@@ -715,7 +715,7 @@ namespace Jalmevik.Forest.Tiger
 		public override bool ue_cancel()
 		{
 			if (is_cancel_proc == string.Empty || dw_1.il_CurrentRow < 1) return false;
-			zg.GetProcResult(is_cancel_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", GetCorrelationData(dw_1.il_CurrentRow), "operator", op_name }));
+			zg.GetProcResult(is_cancel_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", dw_1.GetItemString(dw_1.il_CurrentRow, is_keycolumn), "operator", op_name }));
 			if (zg.IsCompleted != 1)
 			{
 				MsgBox.ShowError("取消审核失败:" + zg.ErrorMessage);

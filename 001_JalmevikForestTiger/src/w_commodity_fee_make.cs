@@ -109,7 +109,7 @@ namespace Jalmevik.Forest.Tiger {
 				string_builder.AppendLine(sql);
 				// Only rows whose option1 is still negative are updated, so once the fee is set in
 				// the database, later entries change as_rate in memory only.
-				sql = string.Format("update code_list set option1={1} where class=='55' and name='新品建档费' and option1<0 and corpid='{0}'; ",SYS.corpid,as_rate);
+				sql = string.Format("update code_list set option1={1} where class='55' and name='新品建档费' and option1<0 and corpid='{0}'; ",SYS.corpid,as_rate);
 				string_builder.AppendLine(sql);
 
 				if(!zg.ExecuteSQLTransaction(string_builder.ToString())) { 

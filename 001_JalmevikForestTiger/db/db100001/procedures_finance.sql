@@ -278,7 +278,7 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM contract WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '合同不存在或已审核!';
   END IF;
-  IF EXISTS (SELECT 1 FROM contract WHERE id = as_id AND (provider = '' OR begindate IS NULL OR enddate IS NULL OR enddate < begindate)) THEN
+  IF EXISTS (SELECT 1 FROM contract WHERE id = as_id AND (provider = '' OR startdate IS NULL OR enddate IS NULL OR enddate < startdate)) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '请输入供应商与有效的合同期间!';
   END IF;
   UPDATE contract SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
