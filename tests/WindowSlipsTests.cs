@@ -189,10 +189,59 @@ namespace Tests
         /// <summary>A click on the window's button of that text.</summary>
         static void Press(Control w, string as_text)
         {
-            Button button = w.Controls.OfType<Control>().SelectMany(Descendants).OfType<Button>().First(b => b.Text == as_text);
-            button.PerformClick();
+            Invoke(w.Controls.OfType<Control>().SelectMany(Descendants).OfType<Button>().First(b => b.Text == as_text), "OnClick", EventArgs.Empty);
         }
 
         static IEnumerable<Control> Descendants(Control c) => new[] { c }.Concat(c.Controls.OfType<Control>().SelectMany(Descendants));
+
+        [Fact]
+        public void StoreRequestsAreProcessedIntoPrefixedOrdersAndDeliveriesWhichOpenInTheirSheets()
+        {
+            const string clean = @"delete from sendapply_info where id like 'TW7%'; delete from commodity where code like 'TW7%';
+                delete from billdata_chi where id in (select id from billdata_fath where remark like '%要货自动生成' and provider like 'TW7%' or id in (select id from billdata_chi where code like 'TW7%'));
+                delete from billdata_fath where remark like '%要货自动生成' and id not in (select id from billdata_chi); delete from billdata_acc where code like 'TW7%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,provider,sort,costprice,price) values('TW71','要货甲','TW7P1','01',2,3),('TW72','要货乙','TW7P2','01',4,5);
+                insert into sendapply_info(id,organ,depart,code,busdate,bill_type,amount,state) values('TW7A1','0001','000101','TW71',curdate(),'商品要货申请单',3,1),('TW7A1','0001','000101','TW72',curdate(),'商品要货申请单',5,1);"), Program.zg.ErrorMessage);
+            w_main_chrome frame = new w_main_chrome();
+            Form lw_host = new Form { IsMdiContainer = true }; // shows the sheets the frame opens, as other tests do
+            lw_host.Show();
+            w_sendapply_process w = Open<w_sendapply_process>("APP_150110");
+            w.MdiParent = frame;
+            List<string> Bills(string as_type) => Program.zg.GetSQLResult("select distinct f.id from billdata_fath f join billdata_chi c on c.id=f.id where c.code like 'TW7%' and f.bill_type='" + as_type + "' order by f.id").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            void Make()
+            {
+                Type(w.dw_1, w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount), "ifchoosed", "1");
+                Press(w, "刷新数据");
+                w.dw_report.SetFilter("code like 'TW7%'");
+                w.dw_report.Filter();
+                Assert.Equal(2, w.dw_report.RowCount);
+                Press(w, "生成票据");
+            }
+            // 订货处理: an order of each supplier with its own line, the orders listed in the order sheet
+            Make();
+            List<string> orders = Bills("商品订货单");
+            Assert.Equal(2, orders.Count);
+            Assert.All(orders, id => Assert.StartsWith("01CD", id));
+            Assert.Equal("TW71:3.000,TW72:5.000", Get("select group_concat(concat(code,':',amount) order by code) from billdata_chi where id in ('" + string.Join("','", orders) + "')"));
+            w_bill_order order = frame.browserContainer1.TabForms.OfType<w_bill_order>().Single();
+            order.MdiParent = lw_host;
+            order.Show();
+            Assert.Equal(orders, Enumerable.Range(1, order.dw_1.RowCount).Select(i => order.dw_1.GetItemString(i, "id")).OrderBy(id => id));
+            // 配送处理: the requests again, into a delivery of the sending department, listed in the delivery sheet
+            Program.zg.ExecuteSQL("delete from billdata_acc where code like 'TW7%'");
+            w.panel1.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<RadioButton>()).First(r => r.Text == "配送处理").Checked = true;
+            Make();
+            List<string> sends = Bills("商品配送单");
+            Assert.Single(sends);
+            Assert.StartsWith("01PS", sends[0]);
+            w_bill_send send = frame.browserContainer1.TabForms.OfType<w_bill_send>().Single();
+            send.MdiParent = lw_host;
+            send.Show();
+            Assert.Equal(sends[0], send.dw_1.GetItemString(1, "id"));
+            Assert.Equal(2, send.dw_2.RowCount);
+            frame.Dispose();
+            lw_host.Dispose();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
     }
 }

@@ -50,6 +50,15 @@ namespace Jalmevik.Forest.Tiger
 			dw_2.CorrelationKeyColumn = "id";
 		}
 
+		/// <summary>The bills an opener hands over (their heads, as 要货处理 makes them) are listed.</summary>
+		public override void LoadDataWindowData(object obj1)
+		{
+			if (obj1 is List<xdic> ll_bills && ll_bills.Count > 0)
+				ue_query(string.Format(" and {0}.id in ('{1}') ", FathTable, string.Join("','", ll_bills.Select(r => r.GetString("id").Replace("'", "''")))), null, true);
+			else
+				base.LoadDataWindowData(obj1);
+		}
+
 		/// <summary>A verified bill is read-only.</summary>
 		public override bool GetReadOnly()
 		{

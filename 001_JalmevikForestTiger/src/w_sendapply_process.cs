@@ -262,7 +262,6 @@ namespace Jalmevik.Forest.Tiger
             dw_report.SetRedrawOn();
             as_dsobject = dw_report.DataWindowObject;
 
-            varAction = "";
             switch (varAction)
             {
                 case "配送处理":
@@ -497,7 +496,7 @@ namespace Jalmevik.Forest.Tiger
                                 return;
 
                             }
-                            ls_statu = zg.GetServerBillid(SYS.corpid, ls_bill_type_text);
+                            ls_statu = zg.GetServerBillid(SYS.corpid, ls_bill_type_text, SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_bill_type_text, "message", "").Substring(0, 2));
                             if (ls_statu == string.Empty)
                             {
                                 MsgBox.ShowError("票据号获取失败!");
@@ -553,6 +552,7 @@ namespace Jalmevik.Forest.Tiger
 
 
 
+                            rows.Clear();
                             var maxgroup = filterrows.GroupBy(row => new Tuple<string>(row.GetString("code")));
                             foreach (var group in maxgroup)
                             {
