@@ -192,7 +192,7 @@ namespace Tests
         public void ReplenishmentProposalReadsOnlyTheSalesOfTheChosenDays()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,amount) values('0001','T93D',curdate(),'T9301',14),('0001','T93D',date_add(curdate(),interval -60 day),'T9301',100);"), Program.zg.ErrorMessage);
-            w_stock_set w = Open<w_stock_set>("APP_150114");
+            w_repo_orderapply w = Open<w_repo_orderapply>("APP_150116");
             Assert.True(w.ue_query(new xdic("busdate1", DateTime.Today.AddDays(-7), "busdate2", DateTime.Today), null, true));
             Assert.Equal(14m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount), "amou_sell"));
             w.Close();

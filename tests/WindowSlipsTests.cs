@@ -243,5 +243,25 @@ namespace Tests
             lw_host.Dispose();
             Program.zg.ExecuteSQLTransaction(clean);
         }
+
+        [Fact]
+        public void ReplenishmentWindowsKeepToTheDepartmentAndSuggestTheDaysOfSales()
+        {
+            const string clean = "delete from commodity where code='TW81'; delete from sell_data where code='TW81';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,nature,conversion) values('TW81','补货测试品','单品',1);
+                insert into sell_data(organ,depart,busdate,code,amount) values('0001','TW8D',curdate(),'TW81',14),('0001','TW8E',curdate(),'TW81',3);"), Program.zg.ErrorMessage);
+            w_stock_quick_set quick = Open<w_stock_quick_set>("APP_150115");
+            Assert.True(QueryInDialog(quick, new xdic("busdate1", DateTime.Today, "busdate2", DateTime.Today, "depart", "TW8D")));
+            Assert.Equal("TW8D", string.Join(",", Enumerable.Range(1, quick.dw_report.RowCount).Where(i => quick.dw_report.GetItemString(i, "code") == "TW81").Select(i => quick.dw_report.GetItemString(i, "depart"))));
+            quick.Close();
+            // 订货建议: seven days of the day's sales of the department
+            w_repo_orderapply w = Open<w_repo_orderapply>("APP_150116");
+            Assert.True(QueryInDialog(w, new xdic("busdate1", DateTime.Today, "busdate2", DateTime.Today, "depart", "TW8D")));
+            w.GbFS.Controls.OfType<RadioButton>().First(r => r.Text == "天销量补货").Checked = true;
+            Press(w, "生成数量");
+            Assert.Equal(98m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("code='TW81'", 1, w.dw_report.RowCount), "amou_order"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
     }
 }

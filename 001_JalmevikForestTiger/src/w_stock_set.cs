@@ -28,10 +28,11 @@ namespace Jalmevik.Forest.Tiger
 			this.dw_report.DataWindowObject = "dw_repo_fzdh";
 		}
 
-		/// <summary>The dates narrow the sales the goods are read with (commodity has no busdate).</summary>
+		/// <summary>The dates, store and department narrow the sales the goods are read with (commodity has none of them).</summary>
 		public override string AddCondition(string ls_item, string ls_value)
 		{
-			return base.AddCondition(ls_item, ls_value).Replace(DSTable + ".busdate", "sell_data.busdate");
+			string ls_condition = base.AddCondition(ls_item, ls_value);
+			return ls_item == "organ" || ls_item == "depart" ? ls_condition.Replace(DSTable + ".", "sell_data.") : ls_condition.Replace(DSTable + ".busdate", "sell_data.busdate");
 		}
 
 		public override bool ue_refresh()

@@ -156,7 +156,6 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_15', 'APP_1501', 'APP_150111', '要货处理(旧)', 'WINDOW', 'w_sendapply_process_backup', 3, 11),
   ('100001', 'maxmis', 'APP_15', 'APP_1501', 'APP_150112', '快速配送商品设置单', 'WINDOW', 'w_bill_commodity_mov', 3, 12),
   ('100001', 'maxmis', 'APP_15', 'APP_1501', 'APP_150113', '生鲜快速补货商品单', 'WINDOW', 'w_bill_commodity_kjbh', 3, 13),
-  ('100001', 'maxmis', 'APP_15', 'APP_1501', 'APP_150114', '补货建议', 'WINDOW', 'w_stock_set', 3, 14),
   ('100001', 'maxmis', 'APP_15', 'APP_1501', 'APP_150115', '快速补货建议', 'WINDOW', 'w_stock_quick_set', 3, 15),
   ('100001', 'maxmis', 'APP_15', 'APP_1501', 'APP_150116', '订货建议', 'WINDOW', 'w_repo_orderapply', 3, 16),
   ('100001', 'maxmis', 'APP_15', 'APP_1501', 'APP_150117', '库存上下限报表', 'WINDOW', 'w_repo_stock_set', 3, 17),
