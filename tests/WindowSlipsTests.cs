@@ -263,5 +263,41 @@ namespace Tests
             w.Close();
             Program.zg.ExecuteSQLTransaction(clean);
         }
+
+        [Fact]
+        public void GoodsReportsReadTheSalesOfTheDaysOfTheirQueryWindow()
+        {
+            const string clean = "delete from commodity where code='TW91'; delete from sell_data where code='TW91';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,style) values('TW91','试销测试品',1);
+                insert into sell_data(organ,depart,busdate,code,amount,sellmoney) values('0001','000101','2026-03-01','TW91',2,10),('0001','000101','2026-03-05','TW91',5,25);"), Program.zg.ErrorMessage);
+            xdic days = new xdic("busdate1", new DateTime(2026, 3, 1), "busdate2", new DateTime(2026, 3, 2));
+            // 新品试销分析
+            w_repo_commodity_sxsp sx = Open<w_repo_commodity_sxsp>("APP_021414");
+            Assert.True(QueryInDialog(sx, days));
+            Assert.Equal(2m, sx.dw_report.GetItemDecimal(sx.dw_report.FindRow("code='TW91'", 1, sx.dw_report.RowCount), "amount"));
+            sx.Close();
+            // 常备商品
+            w_repo_cbsp cb = Open<w_repo_cbsp>("APP_021513");
+            Assert.True(QueryInDialog(cb, days));
+            Assert.Equal(2m, cb.dw_report.GetItemDecimal(cb.dw_report.FindRow("code='TW91'", 1, cb.dw_report.RowCount), "sell_amount"));
+            cb.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
+        public void HourlySalesComparisonCountsTheTicketsOfEachHour()
+        {
+            const string clean = "delete from commodity where code='TWA1'; delete from sell_waste_all where posid='TWA';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name) values('TWA1','时段测试品');
+                insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values('2026-03-03 09:10:00','TWA','1','1','单品销售','000101','TWA1',1,5),
+                  ('2026-03-03 09:40:00','TWA','1','2','单品销售','000101','TWA1',2,10),('2026-03-03 10:05:00','TWA','1','3','单品销售','000101','TWA1',1,5);"), Program.zg.ErrorMessage);
+            w_repo_sddb w = Open<w_repo_sddb>("APP_021423");
+            Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2026, 3, 3), "enddate", new DateTime(2026, 3, 3))));
+            w.panel1.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<RadioButton>()).First(r => r.Text == "客单数").Checked = true;
+            Assert.Equal(1, w.dw_report.RowCount);
+            Assert.Equal("2|1", w.dw_report.GetItemDecimal(1, "h09").ToString("0") + "|" + w.dw_report.GetItemDecimal(1, "h10").ToString("0"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
     }
 }

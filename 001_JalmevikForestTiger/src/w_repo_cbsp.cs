@@ -15,7 +15,7 @@ namespace Jalmevik.Forest.Tiger {
 
     	public override void ue_initializtion() {
 			base.ue_initializtion();
-    		DSTable = "cur_stock";
+    		DSTable = "sell_data";
 			is_query_window = "dw_repo_cbsp_query";
 			dw_report.DataWindowObject = "dw_repo_cbsp";
 		}

@@ -38,7 +38,7 @@ namespace Jalmevik.Forest.Tiger
 
          public override void ue_initializtion()
          {
-             this.DSTable = "commodity";
+             this.DSTable = "sell_data";
              this.is_query_window = "dw_acc_sellmx_query";
              // DSTable and the query window are set before base initialisation, unlike the other
              // screen.
