@@ -189,7 +189,9 @@ namespace Tests
         /// <summary>A click on the window's button of that text.</summary>
         static void Press(Control w, string as_text)
         {
-            Invoke(w.Controls.OfType<Control>().SelectMany(Descendants).OfType<Button>().First(b => b.Text == as_text), "OnClick", EventArgs.Empty);
+            Button button = w.Controls.OfType<Control>().SelectMany(Descendants).OfType<Button>().FirstOrDefault(b => b.Text == as_text);
+            Assert.True(button != null, w.GetType().Name + " has no button " + as_text);
+            Invoke(button, "OnClick", EventArgs.Empty);
         }
 
         static IEnumerable<Control> Descendants(Control c) => new[] { c }.Concat(c.Controls.OfType<Control>().SelectMany(Descendants));
@@ -298,6 +300,47 @@ namespace Tests
             Assert.Equal("2|1", w.dw_report.GetItemDecimal(1, "h09").ToString("0") + "|" + w.dw_report.GetItemDecimal(1, "h10").ToString("0"));
             w.Close();
             Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
+        public void QuickMenuButtonsRunTheirCommands()
+        {
+            const string clean = "delete from sell_waste_day where posid='TWB'; delete from receive_repo where code='TWB1';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into sell_waste_day(selldate,posid,receid,receipt,type,payment,depart,sum_sell) values('2026-03-03 09:00:00','TWB','TWB1','1','付款','现金','000101',20);"), Program.zg.ErrorMessage);
+            System.IO.TextWriter lw_out = Console.Out;
+            System.IO.StringWriter lw_log = new System.IO.StringWriter();
+            Console.SetOut(lw_log);
+            try
+            {
+                WithOptions("[0001]\r\nServer=127.0.0.1\r\n", () =>
+                {
+                    w_backup_log backup = Open<w_backup_log>("APP_190213");
+                    Press(backup, "创建异机备份");
+                    backup.Close();
+                });
+                Assert.Contains("异机备份不能在服务器上执行!", lw_log.ToString());
+                // 收银员对帐表 and 收银员缴款表 make the statement of the days queried again (the end day as the culture writes it)
+                foreach (string ls_module in new[] { "APP_100211", "APP_100213" })
+                {
+                    Program.zg.ExecuteSQL("delete from receive_repo where code='TWB1'");
+                    w_basic_zgreport w = Open<w_basic_zgreport>(ls_module);
+                    w.ue_query(new xdic("organ", "0001", "startdate", new DateTime(2026, 3, 3), "enddate", new DateTime(2026, 3, 3)), null, true);
+                    Press(w, "刷新收银员对帐表");
+                    Assert.Equal("20.00", Get("select sum_cash from receive_repo where code='TWB1' and busdate='2026-03-03'"));
+                    w.Close();
+                }
+                // 付款记录单 opens its account list
+                bool lb_shown = false;
+                w_bill_pay_record pay = Open<w_bill_pay_record>("APP_180191");
+                WithDialog<w_basic_edition>(d => { lb_shown = true; d.DialogResult = DialogResult.Cancel; }, () => Press(pay, "付款帐户管理"));
+                Assert.True(lb_shown);
+                pay.Close();
+            }
+            finally
+            {
+                Console.SetOut(lw_out);
+                Program.zg.ExecuteSQLTransaction(clean);
+            }
         }
     }
 }

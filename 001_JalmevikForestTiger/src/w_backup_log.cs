@@ -55,6 +55,10 @@ namespace Jalmevik.Forest.Tiger
                 ToolStripMenuItem myItem = (sender as ToolStripMenuItem);
                 s_menu_text = myItem.Text;
             }
+            else if (sender is Button)
+            {
+                s_menu_text = (sender as Button).Text; // a quick-menu button
+            }
 
             switch (s_menu_text)
             {

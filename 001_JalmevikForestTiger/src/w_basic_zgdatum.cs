@@ -57,9 +57,12 @@ namespace Jalmevik.Forest.Tiger
 		}
 
 		#region 界面
-		/// <summary>The sheet is laid out by CreateComponent (no report grid, no condition panel); subclasses add their panels.</summary>
+		/// <summary>The sheet is laid out by CreateComponent (no report grid); the top panel shows once a sheet puts its own panel (quick-menu buttons) in it.</summary>
 		public override void SetFormLayout()
 		{
+			panel1.Visible = false;
+			panel1.ControlAdded += (s, e) => panel1.Visible = true;
+			Controls.Add(panel1);
 		}
 
 		protected override void SetOperatorMenu()

@@ -408,6 +408,10 @@ namespace Jalmevik.Forest.Tiger
             {
                 ls_title = (sender as ToolStripMenuItem).Text;
             }
+            else if (sender is Button)
+            {
+                ls_title = (sender as Button).Text; // a quick-menu button
+            }
             else if (sender is string)
             {
                 ls_title = sender as string;

@@ -99,6 +99,10 @@ namespace Jalmevik.Forest.Tiger
             {
                 str = (sender as ToolStripMenuItem).Text;
             }
+            else if (sender is Button)
+            {
+                str = (sender as Button).Text; // a quick-menu button
+            }
             switch (str)
             {
                 case "添加新证照":

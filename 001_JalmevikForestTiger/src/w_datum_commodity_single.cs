@@ -1320,6 +1320,9 @@ namespace Jalmevik.Forest.Tiger {
 			if(sender is ToolStripMenuItem) {
 				ls_menu = (sender as ToolStripMenuItem).Text;
 			}
+			else if(sender is Button) {
+				ls_menu = (sender as Button).Text; // a quick-menu button
+			}
 			switch(ls_menu) {
 				case "添加商品图片":
 					ls_code = dw_1.IsItemNull(li_row,"code") ? string.Empty : dw_1.GetItemString(li_row,"code");

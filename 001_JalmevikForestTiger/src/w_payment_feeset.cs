@@ -109,6 +109,10 @@ namespace Jalmevik.Forest.Tiger
                 // Cases match the item's displayed text, the same caption as the quick menu panel.
                 menuKey = (sender as ToolStripMenuItem).Text;
             }
+            else if (sender is Button)
+            {
+                menuKey = (sender as Button).Text; // a quick-menu button
+            }
 
 			switch (menuKey)
 			{

@@ -645,6 +645,9 @@ namespace Jalmevik.Forest.Tiger {
 				ToolStripMenuItem ts = sender as ToolStripMenuItem;
 				ls_cxfs = ts.Text;
 			}
+			else if (sender is Button) {
+				ls_cxfs = (sender as Button).Text; // a quick-menu button
+			}
 
 			switch (ls_cxfs) {
 				case "刷新收银员对帐表":

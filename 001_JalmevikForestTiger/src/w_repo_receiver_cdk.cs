@@ -470,6 +470,10 @@ namespace Jalmevik.Forest.Tiger
 				ls_name = toolstripItem.Text;
 
 			}
+			else if (sender is Button)
+			{
+				ls_name = (sender as Button).Text; // a quick-menu button
+			}
 
 			switch ( ls_name )
 			{

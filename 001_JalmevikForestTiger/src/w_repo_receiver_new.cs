@@ -599,6 +599,10 @@ namespace Jalmevik.Forest.Tiger
                 var mi = (sender as ToolStripMenuItem);
                 ss1 = mi.Text;
             }
+            else if (sender is Button)
+            {
+                ss1 = (sender as Button).Text; // a quick-menu button
+            }
 
             switch (ss1)
             {

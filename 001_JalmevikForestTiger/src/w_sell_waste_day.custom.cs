@@ -454,6 +454,10 @@ namespace Jalmevik.Forest.Tiger
                 ToolStripMenuItem item = sender as ToolStripMenuItem;
                 str = item.Text;
             }
+            else if (sender is Button)
+            {
+                str = (sender as Button).Text; // a quick-menu button
+            }
             switch (str)
             {
                 case "推送电子收银条":
