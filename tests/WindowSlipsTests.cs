@@ -342,5 +342,32 @@ namespace Tests
                 Program.zg.ExecuteSQLTransaction(clean);
             }
         }
+
+        [Fact]
+        public void PaymentWithoutSettlementIsVerifiedOnlyWhenItsOptionAllowsIt()
+        {
+            const string option = "delete from window_config where `window`='w_bill_pay_record' and code='PrePay';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(option + "delete from provider where code='TWCP'; insert into provider(code,corpid,name,jyfs) values('TWCP','100001','预付测试','经销');"), Program.zg.ErrorMessage);
+            w_bill_pay_record w = Open<w_bill_pay_record>("APP_180191");
+            Assert.True(w.ue_addtive());
+            int li_row = w.dw_1.il_CurrentRow;
+            string ls_id = w.dw_1.GetItemString(li_row, "id");
+            Type(w.dw_1, li_row, "provider", "TWCP");
+            Type(w.dw_1, li_row, "sum_paid", "50");
+            try
+            {
+                Assert.False(w.ue_verify());
+                Assert.True(Program.zg.ExecuteSQLTransaction("insert into window_config(corpid,`window`,code,title,message) values('100001','w_bill_pay_record','PrePay','允许无结算单付款','YES');"), Program.zg.ErrorMessage);
+                Program.appconfig.Remove("window_config"); // the options as read again
+                Assert.True(w.ue_verify());
+                Assert.Equal("TWCP|50.00", Get("select concat(provider,'|',sum_paid) from pay_record where id='" + ls_id + "' and verifier<>''"));
+            }
+            finally
+            {
+                w.Close();
+                Program.zg.ExecuteSQLTransaction(option + "delete from provider where code='TWCP'; delete from pay_record where id='" + ls_id + "';");
+                Program.appconfig.Remove("window_config");
+            }
+        }
     }
 }

@@ -296,6 +296,13 @@ namespace Jalmevik.Forest.Tiger
             string ls_sum = string.Empty;
             string ls_pro = string.Empty;
 
+            // A payment names the settlement it pays unless 允许无结算单付款 (PrePay) is set.
+            if (!this.ib_verify && this.GetWindowConfig("PrePay", "message", "NO") != "YES" && (this.dw_1.IsItemNull(dw_1.il_CurrentRow, "balaid") || this.dw_1.GetItemString(dw_1.il_CurrentRow, "balaid") == string.Empty))
+            {
+                MsgBox.ShowError("不允许无结算单付款!");
+                return false;
+            }
+
             //已供应商应付款余额小于保底金额，确认是否付款
             ls_sql = "select message from window_config where `window`='w_bill_pay_record' and code='ContractBD'";
             ls_message = this.zg.GetString(ls_sql);
