@@ -369,5 +369,24 @@ namespace Tests
                 Program.appconfig.Remove("window_config");
             }
         }
+
+        [Fact]
+        public void DataParameterNotTakenByTheVendorHostIsNotSaved()
+        {
+            Program.zg.ExecuteSQL("delete from system_config where code='DataSplit'");
+            System.IO.TextWriter lw_out = Console.Out;
+            System.IO.StringWriter lw_log = new System.IO.StringWriter();
+            WithOptions("[ServerInfo]\r\nVendorHost=" + Host() + "\r\n", () =>
+            {
+                w_maxmis_config w = Open<w_maxmis_config>("APP_190212");
+                Type(w.dw_report, 1, "message", "2026-01-01");
+                Console.SetOut(lw_log);
+                try { Assert.False(w.ue_save()); }
+                finally { Console.SetOut(lw_out); }
+                w.Close();
+            });
+            Assert.Contains("保存失败:", lw_log.ToString());
+            Assert.Equal("0", Get("select count(*) from system_config where code='DataSplit'"));
+        }
     }
 }

@@ -125,7 +125,16 @@ namespace Jalmevik.Forest.Tiger
             ForestJson.GenerateSign(dic, string.Empty);
             ls_url = Jalmevik.ServerInfo.VendorHost + "/lion/?Action=UploadSystemConfig";
             ls_jsonstring = xjson.to_string(dic);
-            ls_result = n_httpobject.GetWebMethodResult(ls_url, "POST", null, ls_jsonstring);
+            try
+            {
+                ls_result = n_httpobject.GetWebMethodResult(ls_url, "POST", null, ls_jsonstring);
+            }
+            catch (System.Net.WebException ex)
+            {
+                // An upload that does not reach the vendor host fails as a refused one does.
+                MsgBox.ShowError("保存失败:" + ex.Message);
+                return false;
+            }
             dic = xjson.to_object(ls_result) as xdic;
             if (dic.GetString("ReturnCode") != "OK")
             {
