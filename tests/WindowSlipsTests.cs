@@ -111,11 +111,15 @@ namespace Tests
         [Fact]
         public void ReportsOpenTheirQueryWindowWithTheirOwnDefaultsAndKeepToItsConditions()
         {
-            // 毛利环比: the two weeks it opens with
-            w_graph_sellml_hb hb = Open<w_graph_sellml_hb>("APP_190310");
-            xdic shown = QueryWindowShown(hb);
-            Assert.Equal("周|2", shown.GetString("type") + "|" + shown.GetString("nums"));
-            hb.Close();
+            // 毛利环比, 星期销售图, 营业监控, 会员销售占比: the conditions each graph opens with
+            xdic shown = null;
+            foreach (string[] graph in new[] { new[] { "APP_190310", "type", "周" }, new[] { "APP_190313", "nums", "2" }, new[] { "APP_190315", "item", "收银机" }, new[] { "APP_190308", "item", "日" } })
+            {
+                w_basic_zgreport lw_graph = Open<w_basic_zgreport>(graph[0]);
+                shown = QueryWindowShown(lw_graph);
+                Assert.Equal(graph[2], shown.GetString(graph[1]));
+                lw_graph.Close();
+            }
             // 时段同比: the time now, whatever the length of the hour or the date
             w_graph_waste_sdrtb sd = Open<w_graph_waste_sdrtb>("APP_190314");
             shown = QueryWindowShown(sd);

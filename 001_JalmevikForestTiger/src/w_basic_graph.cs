@@ -55,6 +55,7 @@ namespace Jalmevik.Forest.Tiger
         {
             bool lb_return = false;
             IsSysEvent = true;
+            jquery = qs as g.xdic; // the query window opens with the last conditions, as in the base
             if (iShowtips) u_infobox.setinfo("正在连接服务器查询数据，请稍候......");
 
             try

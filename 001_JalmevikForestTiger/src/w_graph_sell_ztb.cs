@@ -225,6 +225,7 @@ namespace Jalmevik.Forest.Tiger
         {
             bool lb_return = false;
             this.IsSysEvent = true;
+            jquery = qs as g.xdic; // the query window opens with the last conditions, as in the base
             try
             {
                 this.IsAppEvent = true;

@@ -185,6 +185,7 @@ namespace Jalmevik.Forest.Tiger
         {
             bool lb_return = false;
             IsSysEvent = true;
+            jquery = qs as g.xdic; // the query window opens with the last conditions, as in the base
             try
             {
                 IsAppEvent = true;
