@@ -70,13 +70,15 @@ namespace Tests
         }
 
         [Fact]
-        public void MonthGraphOpensOverTheApplicationServerWithTheReceiptsOfEachDay()
+        public void SalesGraphsOpenOverTheApplicationServerWithTheirCountsOfReceipts()
         {
             DateTime ld_day = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
-            const string clean = "delete from sell_waste_all where posid='TW2'; delete from commodity where code='TW21';";
+            const string clean = "delete from sell_waste_all where posid='TW2'; delete from sell_waste_day where posid='TW2'; delete from commodity where code='TW21';";
             Assert.True(Program.zg.ExecuteSQLTransaction(clean + $@"insert into commodity(code,name) values('TW21','图表测试品');
                 insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,sum_sell) values
-                ('{ld_day:yyyy-MM-dd} 09:00:00','TW2','1','1','单品销售','000101','TW21',30),('{ld_day:yyyy-MM-dd} 10:00:00','TW2','1','2','单品销售','000101','TW21',10);"), Program.zg.ErrorMessage);
+                ('{ld_day:yyyy-MM-dd} 09:00:00','TW2','1','1','单品销售','000101','TW21',30),('{ld_day:yyyy-MM-dd} 10:00:00','TW2','1','2','单品销售','000101','TW21',10),
+                ('{DateTime.Today:yyyy-MM-dd} 09:00:00','TW2','1','3','单品销售','000101','TW21',10);
+                insert into sell_waste_day(selldate,posid,receid,receipt,type,depart,code,sum_sell) values('{DateTime.Today:yyyy-MM-dd} 09:30:00','TW2','1','4','单品销售','000101','TW21',10);"), Program.zg.ErrorMessage);
             IForestConnection lo_zg = Program.zg;
             HttpConnection hc = new HttpConnection { ServerName = "127.0.0.1", ServerPort = server.Port.ToString() };
             Assert.True(hc.Connect(), hc.ErrorMessage);
@@ -84,9 +86,17 @@ namespace Tests
             Program.zg = hc;
             try
             {
+                // 月销售图: the receipts of the first of the month
                 w_graph_line_month w = Open<w_graph_line_month>("APP_190303");
                 Assert.Equal(2.0, w.chart1.Series[0].Points[0].YValues[0]);
                 w.Close();
+                // 日时段对比图 and 周销售图 draw today's receipts
+                foreach (string ls_module in new[] { "APP_190301", "APP_190302" })
+                {
+                    Form lw_graph = Open<Form>(ls_module);
+                    Assert.NotEmpty(lw_graph.Controls.OfType<Control>().SelectMany(Descendants).OfType<System.Windows.Forms.DataVisualization.Charting.Chart>().Single().Series[0].Points);
+                    lw_graph.Close();
+                }
             }
             finally
             {
