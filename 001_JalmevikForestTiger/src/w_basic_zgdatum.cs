@@ -57,9 +57,12 @@ namespace Jalmevik.Forest.Tiger
 		}
 
 		#region 界面
-		/// <summary>The sheet is laid out by CreateComponent (no report grid, no condition panel); subclasses add their panels.</summary>
+		/// <summary>The sheet is laid out by CreateComponent (no report grid); the top panel shows once a sheet puts its own panel (quick-menu buttons) in it.</summary>
 		public override void SetFormLayout()
 		{
+			panel1.Visible = false;
+			panel1.ControlAdded += (s, e) => panel1.Visible = true;
+			Controls.Add(panel1);
 		}
 
 		protected override void SetOperatorMenu()
@@ -550,6 +553,9 @@ namespace Jalmevik.Forest.Tiger
 				}
 				if (GetCommodityInfoEx(zg, json) is xdic ex)
 					foreach (var kv in ex) json[kv.Key] = kv.Value;
+				// The sheet's own line values ('price_new':null, 'bprice_old':'batchprice': another of the goods' values).
+				if (xjson.to_object("{" + GetWindowOptionEx("CommodityUpdateOpt").Trim(',') + "}") is xdic lx_option)
+					foreach (var kv in lx_option) json[kv.Key] = kv.Value == null ? null : json[Convert.ToString(kv.Value)];
 				json[is_keycolumn] = is_billid != string.Empty ? is_billid : GetCorrelationData(Math.Max(1, dw_1.il_CurrentRow));
 				SetDataWindowCommodityInfo(dw_2, e.RowNumber, json, true, ls_drop);
 				SetDataWindowCommodityExInfo(dw_2, e.RowNumber, json);
@@ -700,7 +706,7 @@ namespace Jalmevik.Forest.Tiger
 		public override bool ue_verify()
 		{
 			if (is_verify_proc == string.Empty || dw_1.il_CurrentRow < 1 || !ue_save()) return false;
-			zg.GetProcResult(is_verify_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", GetCorrelationData(dw_1.il_CurrentRow), "operator", op_name }));
+			zg.GetProcResult(is_verify_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", dw_1.GetItemString(dw_1.il_CurrentRow, is_keycolumn), "operator", op_name })); // the key, which GetCorrelationData may give with its row
 			if (zg.IsCompleted != 1)
 			{
 				MsgBox.ShowError("审核失败:" + zg.ErrorMessage);
@@ -713,7 +719,7 @@ namespace Jalmevik.Forest.Tiger
 		public override bool ue_cancel()
 		{
 			if (is_cancel_proc == string.Empty || dw_1.il_CurrentRow < 1) return false;
-			zg.GetProcResult(is_cancel_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", GetCorrelationData(dw_1.il_CurrentRow), "operator", op_name }));
+			zg.GetProcResult(is_cancel_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", dw_1.GetItemString(dw_1.il_CurrentRow, is_keycolumn), "operator", op_name }));
 			if (zg.IsCompleted != 1)
 			{
 				MsgBox.ShowError("取消审核失败:" + zg.ErrorMessage);
