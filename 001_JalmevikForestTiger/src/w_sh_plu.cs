@@ -353,6 +353,7 @@ namespace Jalmevik.Forest.Tiger
 					
 					w_basic_batch lw_win = new w_basic_batch();
 					lw_win.zg = zg;
+					lw_win.is_LibraryList = is_LibraryList;
 					lw_win.AutoRetreive = true;
 					lw_win.is_corpid = SYS.corpid ;
 					lw_win.as_organ = SYS.organ_code ;
