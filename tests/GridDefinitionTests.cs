@@ -118,6 +118,29 @@ namespace Tests
             w.Close();
         }
 
+        [Fact]
+        public void ReceiptDetailOpensInTheObjectItsReportNames()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from sell_waste_day where code='T2606'; delete from sell_waste_all where code='T2606';
+                insert into sell_waste_day(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values(now(),'T26P','T26C','T26R1','单品销售','000101','T2606',2,12);
+                insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values(now(),'T26P','admin','T26R1','单品销售','000101','T2606',2,12);"), Program.zg.ErrorMessage);
+            w_sell_waste_day w = Open<w_sell_waste_day>("APP_100201");
+            Assert.True(w.ue_query(new xdic("startdate", DateTime.Today, "enddate", DateTime.Today.AddDays(1), "receid", "T26C"), null, true));
+            Assert.Equal(1, w.dw_report.RowCount);
+            w.dw_report.ScrollToRow(1);
+            string ls_object = null;
+            int li_found = 0;
+            WithDialog<w_basic_showdetail>(d =>
+            {
+                ls_object = d.dw_1.DataWindowObject;
+                li_found = d.dw_1.FindRow("code='T2606' and receipt='T26R1'", 1, d.dw_1.RowCount);
+                d.DialogResult = DialogResult.Cancel;
+            }, () => w.RightMenuClicked(new ToolStripMenuItem("小票详情"), EventArgs.Empty));
+            Assert.Equal("dw_sell_waste_detail", ls_object);
+            Assert.True(li_found > 0);
+            w.Close();
+        }
+
         static IEnumerable<Button> AllButtons(Control c) => c.Controls.Cast<Control>().SelectMany(x => (x is Button ? new[] { (Button)x } : new Button[0]).Concat(AllButtons(x)));
     }
 }

@@ -30,6 +30,13 @@ namespace Jalmevik.Forest.Tiger
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
+			// An opener that hands over an xdic names the object and the rows in it.
+			xdic ld_args = Tag as xdic;
+			if (ld_args != null && ld_args.ContainsKey("dwobject"))
+			{
+				dwobject = ld_args.GetString("dwobject");
+				Tag = ld_args["list"];
+			}
 			if (is_LibraryList != string.Empty) dw_1.LibraryList = is_LibraryList;
 			if (dwobject != string.Empty) dw_1.DataWindowObject = dwobject;
 			string ls_tag = Tag as string;

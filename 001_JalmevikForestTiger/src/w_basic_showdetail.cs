@@ -40,6 +40,15 @@ namespace Jalmevik.Forest.Tiger
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
+			// An opener that hands over an xdic names the object, its library and the rows in it (ShowCommodityInfo).
+			g.xdic ld_args = Tag as g.xdic;
+			if (ld_args != null && ld_args.ContainsKey("dwobject"))
+			{
+				if (ld_args.GetString("is_LibraryList") != string.Empty) is_LibraryList = ld_args.GetString("is_LibraryList");
+				dwobject = ld_args.GetString("dwobject");
+				Tag = ld_args["Result"];
+				if (Tag is string) { as_data = (string)Tag; Tag = null; }
+			}
 			if (is_LibraryList != string.Empty) dw_1.LibraryList = is_LibraryList;
 			if (dwobject != string.Empty) dw_1.DataWindowObject = dwobject;
 			if (as_dateinfo != string.Empty)

@@ -280,6 +280,7 @@ namespace Jalmevik.Forest.Tiger
                     break;
                 case "财务服务器设置":
                     w_finanace_setting wset = new w_finanace_setting();
+                    wset.is_LibraryList = is_LibraryList;
                     // The ini path goes to the dialog through Tag, and the dialog returns its
                     // edited key/value pairs through the same Tag.
                     wset.Tag = ls_iniFile;

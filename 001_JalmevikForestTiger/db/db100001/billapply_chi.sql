@@ -22,3 +22,5 @@ CREATE TABLE billapply_chi (
   PRIMARY KEY (id, nd),
   KEY nd (nd)
 ) DEFAULT CHARSET=utf8mb4;
+-- 配送申请单明细的批发价、批发金额与起算的客户价
+ALTER TABLE billapply_chi ADD COLUMN IF NOT EXISTS client_price decimal(12,4) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS batch_price decimal(12,4) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS sum_sell decimal(14,2) NOT NULL DEFAULT 0;
