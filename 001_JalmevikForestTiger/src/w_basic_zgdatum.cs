@@ -499,7 +499,7 @@ namespace Jalmevik.Forest.Tiger
 			SetDetailKey(e.Data);
 		}
 
-		/// <summary>Stamps the record's key (and corpid) on every detail row.</summary>
+		/// <summary>Stamps the record's key (and corpid) on the detail rows added and filled in; untouched blank rows and stored rows are left as they are.</summary>
 		public virtual void SetDetailKey(string as_key)
 		{
 			foreach (n_dwobject dw in dw_chi)
@@ -508,6 +508,7 @@ namespace Jalmevik.Forest.Tiger
 				string ls_column = GetDetailDataColumn(dw);
 				for (int i = 1; i <= dw.RowCount; i++)
 				{
+					if (dw.GetRowStatus(i, DataBuffer.Primary) != RowStatus.NewModified) continue;
 					if (dw.DataWindowColumnExists(ls_column) && dw.GetItemString(i, ls_column) != as_key) dw.SetItem(i, ls_column, as_key);
 					if (dw.DataWindowColumnExists("corpid") && dw.IsItemNull(i, "corpid")) dw.SetItem(i, "corpid", SYS.corpid);
 				}

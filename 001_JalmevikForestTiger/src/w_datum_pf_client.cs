@@ -274,9 +274,9 @@ namespace Jalmevik.Forest.Tiger
                     // 同时修改下面分支机构的id = 客户编号，以及门店资料
                     zgConn = null;
                     this.ConnectToServer(ref zgConn);
-                    // The new code's prefix is the first ai_masklen characters typed; Substring
-                    // throws if the typed value is shorter than the mask length.
-                    ll_id = zgConn.GetServerBillid(SYS.corpid, this.is_bill_code, e.Data.Substring(0, this.ai_masklen), 4);
+                    // The new code's prefix is the first ai_masklen characters typed (the whole
+                    // value when it is shorter).
+                    ll_id = zgConn.GetServerBillid(SYS.corpid, this.is_bill_code, g.xapi.left(e.Data, this.ai_masklen), 4);
                     if (ll_id == string.Empty)
                         return;
                     ((Sybase.DataWindow.DataWindowControl)this.dw_1).SetItemString(e.RowNumber, "code", ll_id);
@@ -387,6 +387,7 @@ namespace Jalmevik.Forest.Tiger
             }
             this.dw_1.ScrollToRow(i);
             this.dw_1.il_CurrentRow = i;
+            this.RetrieveDetail(string.Empty); // the new customer starts with empty details, as one chosen in the list gets its own
             ll_row = i;
             // The operator name is cut to at most ten characters.
             this.dw_1.SetItemString(ll_row, "operator", op_name.Substring(0,op_name.Length>10?10:op_name.Length));
