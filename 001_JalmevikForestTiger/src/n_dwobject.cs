@@ -305,9 +305,10 @@ namespace Jalmevik.Forest.Tiger
 
         static string[] Split(string as_list) => (as_list ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToArray();
 
-        /// <summary>Deletes the rows that meet as_condition, by default those whose is_Primary (or first) column is empty.</summary>
+        /// <summary>Deletes the rows that meet as_condition, by default the grid's empty row (is_FindStr), else those whose is_Primary (or first) column is empty.</summary>
         public int DeleteEmptyRow(string as_condition = "")
         {
+            if (string.IsNullOrEmpty(as_condition)) as_condition = is_FindStr;
             if (string.IsNullOrEmpty(as_condition))
             {
                 string ls_col = is_Primary != string.Empty ? is_Primary : Dw.Def.Cols.FirstOrDefault()?.Name;

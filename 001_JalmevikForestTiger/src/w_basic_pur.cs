@@ -1,4 +1,4 @@
-// The operator-rights sheet: the operators (dw_1) beside the rights of the chosen one (purinfo); saving writes the operators and every loaded operator's rights.
+// The operator-rights sheet: the operators (dw_1) beside the rights of the chosen one (purinfo); saving writes the operators, the sheet's other lists and every loaded operator's rights.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -54,9 +54,20 @@ namespace Jalmevik.Forest.Tiger
 			if (dw_1.RowCount > 0) dw_1_RowFocusChanged(dw_1, new Sybase.DataWindow.RowFocusChangedEventArgs(1));
 		}
 
+		/// <summary>新增: a new row in the list, at its code.</summary>
+		public override bool ue_addtive()
+		{
+			if (!base.ue_addtive()) return false;
+			int ll_row = dw_1.InsertRow(0);
+			dw_1.ScrollToRow(ll_row);
+			dw_1.SetColumn("code");
+			return true;
+		}
+
 		public override void dw_1_RowFocusChanged(object sender, Sybase.DataWindow.RowFocusChangedEventArgs e)
 		{
-			if (e.RowNumber <= 0 || e.RowNumber > dw_1.RowCount || !dw_1.DataWindowColumnExists("code")) return;
+			// A row without a code yet (新增) has no rights to show.
+			if (e.RowNumber <= 0 || e.RowNumber > dw_1.RowCount || !dw_1.DataWindowColumnExists("code") || string.IsNullOrEmpty(dw_1.GetItemString(e.RowNumber, "code"))) return;
 			purinfo.LoadOperatorPur(dw_1.GetItemString(e.RowNumber, "code"), SYS.organ_code);
 		}
 
@@ -70,7 +81,16 @@ namespace Jalmevik.Forest.Tiger
 			StringBuilder lsb_sql = new StringBuilder();
 			dw_1.AcceptText();
 			purinfo.SyncCurrent();
-			lsb_sql.Append(dw_1.DataWindowGenerateCommitSQL());
+			List<n_dwobject> ldw_lists = new List<n_dwobject> { dw_1 };
+			ldw_lists.AddRange(dw_chi.FindAll(dw => dw != dw_1 && dw.IsValid)); // the sheet's other lists (the operators of 操作员组)
+			foreach (n_dwobject dw in ldw_lists)
+			{
+				dw.AcceptText();
+				// A new row without a corpid takes the signed-in company's, as the main grid's save does.
+				for (int li_row = 1; dw.DataWindowColumnExists("corpid") && li_row <= dw.RowCount; li_row++)
+					if (dw.GetRowStatus(li_row, Sybase.DataWindow.DataBuffer.Primary) == Sybase.DataWindow.RowStatus.NewModified && string.IsNullOrEmpty(dw.GetItemString(li_row, "corpid"))) dw.SetItem(li_row, "corpid", SYS.corpid);
+				lsb_sql.Append(dw.DataWindowGenerateCommitSQL());
+			}
 			foreach (xdic item in purinfo.list)
 			{
 				lsb_sql.AppendFormat("delete from operator_pur where appname='{0}' and type='权限' and organ='{1}' and operator='{2}';",
@@ -84,7 +104,7 @@ namespace Jalmevik.Forest.Tiger
 				MsgBox.ShowError("数据保存失败:" + zg.ErrorMessage);
 				return false;
 			}
-			dw_1.ResetUpdateStatus();
+			ldw_lists.ForEach(dw => dw.ResetUpdateStatus());
 			purinfo.dw_pur.ResetUpdateStatus();
 			ue_setMenu("m_save", "enabled", "false");
 			return true;

@@ -1103,8 +1103,12 @@ namespace Jalmevik.Forest.Tiger
 			return true;
 		}
 
+		/// <summary>After a committed save: what was written is now the stored state, so a next save writes only what changes after it.</summary>
 		public virtual void ue_save_sucess(int ai_row, bool ab_refresh)
 		{
+			if (dw_main != null && dw_main.IsValid) dw_main.ResetUpdateStatus();
+			foreach (n_dwobject dw in dw_chi)
+				if (dw.IsValid) dw.ResetUpdateStatus();
 		}
 
 		public virtual bool CheckDataWindowDeleteStatus(string as_name)

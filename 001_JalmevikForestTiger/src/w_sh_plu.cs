@@ -190,13 +190,14 @@ namespace Jalmevik.Forest.Tiger
 				{
 					try
 					{
-						ln_plu = int.Parse(this.dw_report.Describe("evaluate('max(plu for all)',1)")); 
+						// A grid with no PLU yet has no numeric maximum: the first PLU is 1.
+						string ls_max = this.dw_report.Describe("evaluate('max(plu for all)',1)");
+						ln_plu = base_function.IsNumber(ls_max) ? int.Parse(ls_max) : 0;
 						ln_plu = ln_plu + 1;
 						
 						// maxplu stops a generated number from falling back to a value handed out
 						// earlier in this session. For example, if the grid maximum is 40 and
-						// maxplu is 45, the row gets 46 and maxplu becomes 46. Any exception here,
-						// such as a non-numeric maximum, leaves the plu column unchanged.
+						// maxplu is 45, the row gets 46 and maxplu becomes 46.
 						if(ln_plu <= this.maxplu)
 						{
 							ln_plu = this.maxplu + 1;

@@ -93,6 +93,7 @@ namespace Sybase.DataWindow
         {
             var o = Dw.Def.Obj(col);
             if (o?.Kind == "button") return null;
+            if (o?.Get("edit.password", "no").StartsWith("y", StringComparison.OrdinalIgnoreCase) == true) return new string('*', DwExpr.Str(Dw.Value(row, col)).Length); // a password edit shows stars
             try { return o != null && (o.Get("dddw.name") != null || o.Get("values") != null) ? Dw.LookupDisplay(row, col) : DwExpr.Str(Dw.Value(row, col)); }
             catch (ArgumentException) { return string.Empty; }
         }
