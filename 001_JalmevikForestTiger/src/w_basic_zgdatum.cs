@@ -57,9 +57,10 @@ namespace Jalmevik.Forest.Tiger
 		}
 
 		#region 界面
-		/// <summary>The sheet is laid out by CreateComponent (no report grid, no condition panel); subclasses add their panels.</summary>
+		/// <summary>The sheet is laid out by CreateComponent (no report grid); the condition panel (panel1) goes on top, where subclasses add their buttons.</summary>
 		public override void SetFormLayout()
 		{
+			Controls.Add(panel1);
 		}
 
 		protected override void SetOperatorMenu()

@@ -413,6 +413,10 @@ namespace Jalmevik.Forest.Tiger
                 ToolStripMenuItem ll_item = sender as ToolStripMenuItem;
                 ls_item = ll_item.Text;
             }
+            else if (sender is Button)
+            {
+                ls_item = (sender as Button).Text;
+            }
             switch (ls_item)
             {
                 case "检索未付款结算单":
