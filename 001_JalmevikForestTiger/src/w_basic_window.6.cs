@@ -699,13 +699,53 @@ namespace Jalmevik.Forest.Tiger
 			return row == null || row.GetString(as_item) == string.Empty ? as_default : row.GetString(as_item);
 		}
 
-		/// <summary>The setting items with the values of the saved settings of the same code.</summary>
+		/// <summary>The setting items in the 选项 dialog, each with the value of its saved setting (configs), its own or its default: a check box, a list (value "text\tvalue/...") or a text box named by its code; 确定 gives them back with the chosen values in message, 取消 gives null.</summary>
 		public virtual List<xdic> SetWindowConfig(List<xdic> items, List<xdic> configs)
 		{
-			foreach (xdic item in items)
+			using (Form lw_option = new Form { Text = "选项", FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterScreen, MaximizeBox = false, MinimizeBox = false, ShowInTaskbar = false, Width = 460 })
 			{
-				xdic config = configs.Find(r => r.GetString("code") == item.GetString("code"));
-				if (config != null && config != item) item["message"] = config["message"];
+				ToolTip lt_tips = new ToolTip();
+				List<Control> ll_boxes = new List<Control>();
+				int li_y = 10;
+				foreach (xdic item in items)
+				{
+					xdic config = configs?.Find(r => r.GetString("code") == item.GetString("code"));
+					string[][] ls_pairs = item.GetString("value").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Split('\t')).Where(v => v.Length == 2).ToArray();
+					string ls_value = config != null ? config.GetString("message") : item.ContainsKey("message") ? item.GetString("message") : item.GetString("default");
+					ls_value = ls_pairs.FirstOrDefault(v => v[0] == ls_value && !ls_pairs.Any(w => w[1] == ls_value))?[1] ?? ls_value; // a default may name the shown text
+					Control lc_box;
+					if (item.GetString("type") == "checkbox") lc_box = new CheckBox { Text = item.GetString("text") == string.Empty ? item.GetString("title") : item.GetString("text"), Checked = ls_pairs.Length > 0 ? ls_value == ls_pairs[0][1] : ls_value == "YES", AutoSize = true };
+					else if (item.GetString("type") == "listbox")
+					{
+						ComboBox lc_list = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 260 };
+						lc_list.Items.AddRange(ls_pairs.Select(v => (object)v[0]).ToArray());
+						lc_list.SelectedIndex = Array.FindIndex(ls_pairs, v => v[1] == ls_value);
+						lc_box = lc_list;
+					}
+					else lc_box = new TextBox { Text = ls_value, Width = 260 };
+					lc_box.Name = item.GetString("code");
+					lc_box.Location = new Point(150, li_y);
+					lt_tips.SetToolTip(lc_box, item.GetString("tips"));
+					lw_option.Controls.Add(new Label { Text = item.GetString("title"), Location = new Point(10, li_y + 3), AutoSize = true });
+					lw_option.Controls.Add(lc_box);
+					ll_boxes.Add(lc_box);
+					li_y += 30;
+				}
+				Button lb_ok = new Button { Text = "确定", DialogResult = DialogResult.OK, Location = new Point(250, li_y + 10) };
+				Button lb_cancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, Location = new Point(340, li_y + 10) };
+				lw_option.Controls.Add(lb_ok);
+				lw_option.Controls.Add(lb_cancel);
+				lw_option.AcceptButton = lb_ok;
+				lw_option.CancelButton = lb_cancel;
+				lw_option.ClientSize = new Size(440, li_y + 50);
+				if (lw_option.ShowDialog() != DialogResult.OK) return null;
+				for (int i = 0; i < items.Count; i++)
+				{
+					string[][] ls_pairs = items[i].GetString("value").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Split('\t')).Where(v => v.Length == 2).ToArray();
+					if (ll_boxes[i] is CheckBox lc_check) items[i]["message"] = ls_pairs.Length > 1 ? ls_pairs[lc_check.Checked ? 0 : 1][1] : lc_check.Checked ? "YES" : "NO";
+					else if (ll_boxes[i] is ComboBox lc_list) items[i]["message"] = lc_list.SelectedIndex < 0 ? string.Empty : ls_pairs[lc_list.SelectedIndex][1];
+					else items[i]["message"] = ll_boxes[i].Text;
+				}
 			}
 			return items;
 		}
@@ -804,8 +844,31 @@ namespace Jalmevik.Forest.Tiger
 			return ((config[ClassName] as xdic)?["CustomControls"] as xdic)?[as_name];
 		}
 
+		/// <summary>工具->选项: the sheet's options (ApplicationConfig) are set in the 选项 dialog and kept for the window in window_config (窗口参数), where GetWindowConfig reads them.</summary>
 		public virtual bool ue_option()
 		{
+			List<xdic> ll_items = (appconfig?[ClassName] as xdic)?["ApplicationConfig"] as List<xdic>;
+			if (ll_items == null || ll_items.Count == 0)
+			{
+				MsgBox.ShowError("当前窗口无自定义选项!");
+				return false;
+			}
+			List<xdic> ll_configs = zg.GetSQLJSon(string.Format("select * from window_config where `window`='{0}'", ClassName)) as List<xdic> ?? new List<xdic>();
+			List<xdic> list = SetWindowConfig(ll_items.ConvertAll(r => new xdic("code", r["code"], "title", r["title"], "type", r["type"], "text", r["text"], "value", r["value"], "default", r["default"], "tips", r["tips"])), ll_configs);
+			if (list == null || !VerifyConfigInfo(list)) return false;
+			foreach (xdic row in list)
+			{
+				row["corpid"] = SYS.corpid;
+				row["operator"] = "SYSTEM";
+				row["window"] = ClassName;
+				row["state"] = "正常";
+			}
+			if (!zg.ExecuteSQLTransaction(ForestJson.to_sql(list, "window_config", "replace", "corpid,operator,window,code,message,title,type,state")))
+			{
+				MsgBox.ShowError("选项保存失败:" + zg.ErrorMessage);
+				return false;
+			}
+			appconfig["window_config"] = null; // the sheets read the options again
 			return true;
 		}
 

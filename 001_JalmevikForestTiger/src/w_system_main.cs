@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Jalmevik.Forest.Tiger
@@ -59,6 +61,7 @@ namespace Jalmevik.Forest.Tiger
 			AddTool("m_print", "打印", s => s.ue_print());
 			AddTool("m_refresh", "刷新", s => s.ue_refresh());
 			AddTool("m_close", "关闭", s => s.ue_close());
+			AddTool("m_option", "选项", s => (s as w_basic_window)?.ue_option() ?? false); // 工具->选项: the sheet's 窗口参数
 
 			statusStrip = new StatusStrip();
 			statusStrip.Items.Add(new ToolStripStatusLabel("[" + Program.OrganInfo?.GetString("code") + "]" + Program.OrganInfo?.GetString("name")));
@@ -112,15 +115,25 @@ namespace Jalmevik.Forest.Tiger
 			sheet.ue_showMenu();
 		}
 
-		/// <summary>Shows the buttons named in the sheet's is_MenuItems, with the states it set (ue_setMenu).</summary>
+		/// <summary>Shows the buttons named in the sheet's is_MenuItems (and 选项), with the states it set (ue_setMenu), then the sheet's own commands (CreateMenuList), whose click is the sheet's RightMenuClicked.</summary>
 		public void ShowMenu(wpfc_w_sheet sheet)
 		{
 			string ls_items = "," + sheet.is_MenuItems + ",";
+			foreach (ToolStripItem item in toolStrip.Items.OfType<ToolStripMenuItem>().ToList())
+				toolStrip.Items.Remove(item); // the commands of the sheet shown before
 			foreach (ToolStripItem item in toolStrip.Items)
 			{
-				item.Visible = ls_items.IndexOf("," + item.Name + ",") >= 0;
+				item.Visible = ls_items.IndexOf("," + item.Name + ",") >= 0 || item.Name == "m_option" && sheet is w_basic_window;
 				item.Enabled = true;
 				item.Text = item.Tag as string;
+			}
+			foreach (g.xdic ls_menu in (sheet as w_basic_window)?.CreateMenuList(string.Empty) ?? new List<g.xdic>())
+			{
+				string ls_name = ls_menu.GetString("name");
+				if (ls_items.IndexOf("," + ls_name + ",") >= 0 || toolStrip.Items[ls_name] != null) continue;
+				ToolStripMenuItem lm_item = new ToolStripMenuItem(ls_menu.GetString("title")) { Name = ls_name };
+				lm_item.Click += (s, e) => sheet.RightMenuClicked(s, e);
+				toolStrip.Items.Add(lm_item);
 			}
 			foreach (var state in sheet.MenuState)
 			{
