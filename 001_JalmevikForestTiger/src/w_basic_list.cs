@@ -1,7 +1,24 @@
-// The base of the list windows: a report sheet whose grid can be edited and saved.
+// The base of the list windows: a report sheet whose grid can be edited and saved, beside its list (dw_tree: stores, categories ...).
+using System.Windows.Forms;
+
 namespace Jalmevik.Forest.Tiger
 {
 	public class w_basic_list : w_basic_zgreport
 	{
+		public w_basic_list()
+		{
+			dw_tree.RowFocusChanged += (s, e) => dw_tree_RowFocusChanged(s, e);
+		}
+
+		/// <summary>The list on the left of the split sheet; the condition panel and the grid on the right.</summary>
+		public override void SetFormLayout()
+		{
+			splitContainer1.Visible = true;
+			dw_tree.Dock = DockStyle.Fill;
+			splitContainer1.Panel1.Controls.Add(dw_tree);
+			splitContainer1.Panel2.Controls.Add(dw_report);
+			splitContainer1.Panel2.Controls.Add(panel1);
+			Controls.Add(splitContainer1);
+		}
 	}
 }

@@ -14,3 +14,5 @@ CREATE TABLE sell_data (
 ALTER TABLE sell_data ADD COLUMN IF NOT EXISTS style varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS modiprice varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS ordersite varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS ordertype varchar(20) NOT NULL DEFAULT '';
 ALTER TABLE sell_data ADD COLUMN IF NOT EXISTS coefficient decimal(12,4) DEFAULT 1, ADD COLUMN IF NOT EXISTS safeday int DEFAULT 0, ADD COLUMN IF NOT EXISTS max_stock decimal(12,4) DEFAULT 0, ADD COLUMN IF NOT EXISTS min_stock decimal(12,4) DEFAULT 0, ADD COLUMN IF NOT EXISTS accdate date NULL;
 ALTER TABLE sell_data ADD COLUMN IF NOT EXISTS mast_stock int DEFAULT 0;
+-- 商品在门店的经营状态 (正常 ...), 系列设置 counts the goods 正常 in both
+ALTER TABLE sell_data ADD COLUMN IF NOT EXISTS state varchar(8) NOT NULL DEFAULT '正常';
