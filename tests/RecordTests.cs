@@ -1,0 +1,328 @@
+// Record windows behind the licence check (issue 28): records made one after the other in one sheet, 新增 on the list sheets, operators, accounts, fee codes, window options and the commands the sheets add.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using g;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+using static Tests.ProgramSetup;
+
+namespace Tests
+{
+    public class RecordFixture
+    {
+        public RecordFixture()
+        {
+            SignIn();
+            Program.OrganInfo["OrganDic"] = Program.zg.GetSQLJSon("select * from sys_organ order by code");
+        }
+    }
+
+    [Collection("Program")]
+    public class RecordTests : IClassFixture<RecordFixture>
+    {
+        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+        /// <summary>Runs the action with the program's message boxes (a failed save ...) closed, so that the command returns its result.</summary>
+        static void NoBox(Action action) => WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.Close(); }, action);
+
+        [Fact]
+        public void TwoGoodsAreMadeOneAfterTheOtherInOneSheetAndTheSecondGoesOnABill()
+        {
+            const string clean = "delete from commodity where code like 'TR0%'; delete from comm_barcode where code like 'TR0%';";
+            Program.zg.ExecuteSQLTransaction(clean);
+            w_datum_commodity_single w = Open<w_datum_commodity_single>("APP_130101");
+            foreach (string[] goods in new[] { new[] { "TR01", "6920000098019" }, new[] { "TR02", "6920000098026" } })
+            {
+                Assert.True(w.ue_addtive());
+                int row = w.dw_1.il_CurrentRow;
+                Assert.Equal(0, w.dw_2.RowCount + w.dw_3.RowCount + w.dw_4.RowCount); // the new record starts with empty details
+                Type(w.dw_1, row, "main_barcode", goods[1]);
+                Type(w.dw_1, row, "code", goods[0]);
+                Type(w.dw_1, row, "name", "测试商品" + goods[0]);
+                Type(w.dw_1, row, "unit", "个");
+                bool lb_saved = false;
+                NoBox(() => lb_saved = w.ue_save());
+                Assert.True(lb_saved, Program.zg.ErrorMessage);
+            }
+            // Each keeps its own barcode, and 经营方式 not typed is 单品.
+            Assert.Equal("TR01:6920000098019:单品|TR02:6920000098026:单品", Get("select group_concat(concat(c.code,':',b.barcode,':',c.nature) order by c.code separator '|') from commodity c join comm_barcode b on b.code=c.code where c.code like 'TR0%'"));
+            w.Close();
+
+            w_bill_dataset lw_bill = Open<w_bill_dataset>("APP_130128");
+            Assert.True(lw_bill.ue_addtive());
+            Type(lw_bill.dw_2, 1, "code", "TR02");
+            Assert.Equal("测试商品TR02", lw_bill.dw_2.GetItemString(1, "name"));
+            lw_bill.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
+        public void TwoCustomersAreMadeOneAfterTheOtherAndAShortCodeGetsItsGeneratedCode()
+        {
+            const string clean = "delete from batch_client where code like 'TR%'; delete from batch_organ where client like 'TR%';";
+            Program.zg.ExecuteSQLTransaction(clean);
+            w_datum_pf_client w = Open<w_datum_pf_client>("APP_130201");
+            List<string> ll_codes = new List<string>();
+            foreach (string ls_typed in new[] { "TR1", "TR2" })
+            {
+                Assert.True(w.ue_addtive());
+                int row = w.dw_1.il_CurrentRow;
+                Type(w.dw_1, row, "code", ls_typed); // shorter than the code mask (4)
+                string ls_code = w.dw_1.GetItemString(row, "code");
+                Assert.StartsWith(ls_typed, ls_code);
+                Assert.True(ls_code.Length > ls_typed.Length, ls_code);
+                Type(w.dw_1, row, "name", "测试客户" + ls_typed);
+                bool lb_saved = false;
+                NoBox(() => lb_saved = w.ue_save());
+                Assert.True(lb_saved, Program.zg.ErrorMessage);
+                ll_codes.Add(ls_code);
+            }
+            foreach (string ls_code in ll_codes)
+            {
+                Assert.Equal("1", Get("select count(*) from batch_client where code='" + ls_code + "01' and branch_id='" + ls_code + "'"));
+                Assert.Equal("1", Get("select count(*) from batch_organ where client='" + ls_code + "' and organ='0001'"));
+            }
+            w.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
+        public void StorageLevelsAddedWithNewAreKeptAndASecondSaveWritesOnlyTheNewOne()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from sys_frame where code like 'TR%';");
+            w_sys_frame_set w = Open<w_sys_frame_set>("APP_190205");
+            foreach (string ls_code in new[] { "TR", "TR01" })
+            {
+                Assert.True(w.ue_addtive());
+                int row = w.dw_report.il_CurrentRow;
+                Type(w.dw_report, row, "code", ls_code);
+                Type(w.dw_report, row, "name", "货位" + ls_code);
+                bool lb_saved = false;
+                NoBox(() => lb_saved = w.ue_save());
+                Assert.True(lb_saved, Program.zg.ErrorMessage);
+            }
+            Assert.Equal("100001:TR:货位TR|100001:TR01:货位TR01", Get("select group_concat(concat(corpid,':',code,':',name) order by code separator '|') from sys_frame where code like 'TR%'"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from sys_frame where code like 'TR%';");
+        }
+
+        [Fact]
+        public void ScalesAndPlusAreAddedWithNewAndSaved()
+        {
+            const string clean = "delete from sh_scale where code=98; delete from sh_tld where code='TRP1'; delete from commodity where code='TRP1';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price,keepday) values('TRP1','测试称重苹果','TRP1B','kg','生鲜成品',8,3);");
+            w_sh_scale ws = Open<w_sh_scale>("APP_100110");
+            Assert.True(ws.ue_addtive());
+            int row = ws.dw_report.il_CurrentRow;
+            foreach (var kv in new xdic("code", "98", "name", "测试秤", "ip", "127.0.0.1", "port", "5001")) Type(ws.dw_report, row, kv.Key, (string)kv.Value);
+            bool lb_saved = false;
+            NoBox(() => lb_saved = ws.ue_save());
+            Assert.True(lb_saved, Program.zg.ErrorMessage);
+            Assert.Equal("100001:测试秤:127.0.0.1:5001", Get("select concat(corpid,':',name,':',ip,':',port) from sh_scale where code=98"));
+            ws.Close();
+
+            w_sh_plu wp = Open<w_sh_plu>("APP_100109");
+            Assert.True(wp.ue_addtive());
+            row = wp.dw_report.il_CurrentRow;
+            Type(wp.dw_report, row, "code", "TRP1");
+            Assert.True(wp.dw_report.GetItemDecimal(row, "plu") > 0);
+            NoBox(() => lb_saved = wp.ue_save());
+            Assert.True(lb_saved, Program.zg.ErrorMessage);
+            Assert.Equal(wp.dw_report.GetItemDecimal(row, "plu").ToString("0") + ":3", Get("select concat(plu,':',bzq) from sh_tld where code='TRP1'"));
+            wp.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
+        public void PayTokenAddedWithNewIsRegisteredAtTheServiceHost()
+        {
+            string ls_host = Host();
+            WithOptions("[ServerInfo]\r\nServiceHost=" + ls_host + "\r\n", () =>
+            {
+                Program.ApplicationConfig = null;
+                Program.GetSystemConfig("AppSecrect", "message");
+                Program.ApplicationConfig["appsecrect"] = new xdic("code", "AppSecrect", "message", "k3y");
+                try
+                {
+                    using (VendorApiStub.VendorApiServer server = new VendorApiStub.VendorApiServer(ls_host + "/"))
+                    {
+                        w_sys_token_set w = Open<w_sys_token_set>("APP_170202");
+                        Assert.True(w.ue_addtive());
+                        int row = w.dw_report.il_CurrentRow;
+                        foreach (var kv in new xdic("organ", "0001", "type", "TRTK", "parm", "TRPARM")) Type(w.dw_report, row, kv.Key, (string)kv.Value);
+                        Assert.True(w.ue_save());
+                        Assert.Contains("TRPARM", xjson.to_string(Assert.Single(server.Posts("RegisterPay"))["data"]));
+                        w.Close();
+                    }
+                }
+                finally { Program.ApplicationConfig = null; }
+            });
+        }
+
+        [Fact]
+        public void OperatorMadeInTheGroupWindowSignsInWithHisPasswordAndSeesTheMenuRowsOfHisRights()
+        {
+            const string clean = "delete from personnel where code in ('OPTR01','TR01'); delete from operator_pur where operator in ('OPTR01','TR01');";
+            Program.zg.ExecuteSQLTransaction(clean);
+            try
+            {
+                w_operator_group w = Open<w_operator_group>("APP_190107");
+                Assert.True(w.ue_addtive());
+                int row = w.dw_1.il_CurrentRow;
+                Type(w.dw_1, row, "code", "OPTR01");
+                Type(w.dw_1, row, "name", "测试收银组");
+                w.dw_3.Focus();
+                w.RightMenuClicked(new ToolStripMenuItem("新建") { Tag = w.dw_3 }, EventArgs.Empty); // the operator list's right menu
+                row = w.dw_3.FindRow("isnull(code)", 1, w.dw_3.RowCount);
+                foreach (var kv in new xdic("code", "TR01", "name", "测试员", "password", "5678")) Type(w.dw_3, row, kv.Key, (string)kv.Value);
+                bool lb_saved = false;
+                NoBox(() => lb_saved = w.ue_save());
+                Assert.True(lb_saved, Program.zg.ErrorMessage);
+                Assert.Equal("100001:操作组|100001:用户:正常", Get("select group_concat(concat_ws(':',corpid,type,if(code='TR01',state,null)) order by code separator '|') from personnel where code in ('OPTR01','TR01')"));
+                w.Close();
+
+                w_operator_pur p = Open<w_operator_pur>("APP_190101");
+                p.dw_1.ScrollToRow(p.dw_1.FindRow("code='TR01'", 1, p.dw_1.RowCount));
+                int li_right = p.purinfo.dw_pur.FindRow("subapp_id='APP_130201'", 1, p.purinfo.dw_pur.RowCount);
+                Type(p.purinfo.dw_pur, li_right, "state", "正常");
+                NoBox(() => lb_saved = p.ue_save());
+                Assert.True(lb_saved, Program.zg.ErrorMessage);
+                p.Close();
+
+                string ls_err = string.Empty;
+                Assert.False(Program.MaxLogin("100001", "TR01", "8888", ref ls_err));
+                LogIn("TR01", "5678");
+                Program.GetWebAppMenu();
+                Assert.Equal("正常", Program.mList.Single(r => r.GetString("id") == "APP_130201").GetString("state"));
+                Assert.Equal("禁用", Program.mList.Single(r => r.GetString("id") == "APP_130101").GetString("state"));
+            }
+            finally
+            {
+                LogIn("admin", "8888");
+                Program.zg.ExecuteSQLTransaction(clean);
+            }
+        }
+
+        [Fact]
+        public void BankAccountIsMadeThroughThePayRecordsAccountButton()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from sys_finance where code='TRBK';");
+            w_bill_pay_record w = Open<w_bill_pay_record>("APP_180191");
+            Button lb_accounts = All(w).OfType<Button>().Single(b => b.Text == "付款帐户管理");
+            Assert.True(lb_accounts.Visible);
+            bool lb_new = false, lb_card = false;
+            WithDialog<w_basic_editcard>(card =>
+            {
+                if (lb_card) return;
+                lb_card = true;
+                foreach (var kv in new xdic("type", "银行帐户", "code", "TRBK", "name", "测试基本户", "bank", "测试银行", "account", "6222000011112222")) Type(card.dw_1, 1, kv.Key, (string)kv.Value);
+                card.DialogResult = DialogResult.OK;
+            }, () => WithDialog<w_basic_edition>(list =>
+            {
+                if (lb_new) return;
+                lb_new = true;
+                All(list).OfType<Button>().Single(b => b.Text == "新增").PerformClick();
+                list.DialogResult = DialogResult.OK;
+            }, () => lb_accounts.PerformClick()));
+            Assert.Equal("100001:银行帐户:测试基本户:6222000011112222", Get("select concat(corpid,':',type,':',name,':',account) from sys_finance where code='TRBK'"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from sys_finance where code='TRBK';");
+        }
+
+        [Fact]
+        public void FeeCodesAreMadeWithNewUnderTheClassChosen()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from code_list where code like 'TRF%';");
+            w_feeitem_set w = Open<w_feeitem_set>("APP_180127");
+            w.IsDataManage = "YES"; // a data manager of the head office (the setting is issue 31's)
+            foreach (string[] fee in new[] { new[] { "供应商费用", "TRF1" }, new[] { "经营费用", "TRF2" } })
+            {
+                All(w).OfType<RadioButton>().Single(b => b.Text == fee[0]).Checked = true;
+                Assert.True(w.ue_addtive());
+                int row = w.dw_report.il_CurrentRow;
+                Type(w.dw_report, row, "code", fee[1]);
+                Type(w.dw_report, row, "name", "测试" + fee[0]);
+                bool lb_saved = false;
+                NoBox(() => lb_saved = w.ue_save());
+                Assert.True(lb_saved, Program.zg.ErrorMessage);
+            }
+            Assert.Equal("55:TRF1:100001|56:TRF2:100001", Get("select group_concat(concat(class,':',code,':',corpid) order by code separator '|') from code_list where code like 'TRF%'"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from code_list where code like 'TRF%';");
+        }
+
+        [Fact]
+        public void CommodityPictureSheetOpensFromTheCountersCommandOnTheToolbar()
+        {
+            const string clean = "delete from commodity where code='TRZ1'; delete from adjust_chi where id='TRZG01'; delete from adjust_fath where id='TRZG01';";
+            string ls_host = Host();
+            WithOptions("[Main]\r\nMainWindow=w_sys_app\r\n[ServerInfo]\r\nIotHost=" + ls_host + "\r\n", () =>
+            {
+                Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price,provider) values('TRZ1','测试档口商品','TRZ1B','个','单品',2,'TRP');
+                    insert into adjust_fath(id,corpid,organ_code,bill_type,provider,operator) values('TRZG01','100001','0001','卖场档口设置','供应商','admin'); insert into adjust_chi(id,code,corpid,state) values('TRZG01','TRP','100001','供应商');");
+                using (new VendorApiStub.VendorApiServer(ls_host + "/"))
+                using (w_main_chrome frame = new w_main_chrome())
+                {
+                    frame.Show();
+                    Assert.True(frame.OpenChildWindow("w_bill_zgset", "M", "专柜设置", string.Empty, null, false, frame));
+                    w_bill_zgset w = frame.browserContainer1.TabForms.OfType<w_bill_zgset>().Single();
+                    Assert.True(w.ue_query(new xdic("id", "TRZG01"), null, true));
+                    w.ue_showMenu(); // the sheet puts its buttons and commands on the frame's toolbar
+                    frame.toolStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "设置商品图片").PerformClick();
+                    w_bill_commodity_picture lw_picture = frame.browserContainer1.TabForms.OfType<w_bill_commodity_picture>().Single();
+                    for (int i = 0; i < 100 && lw_picture.dw_report.RowCount == 0; i++) { Application.DoEvents(); Thread.Sleep(20); }
+                    Assert.Equal("TRZ1", lw_picture.dw_report.GetItemString(1, "code"));
+                }
+                Program.zg.ExecuteSQLTransaction(clean);
+            });
+        }
+
+        [Fact]
+        public void WindowOptionsSetInTheOptionsDialogAreReadByTheWindow()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from window_config where `window`='w_fox_pur';");
+            w_fox_pur w = Open<w_fox_pur>("APP_190112");
+            Assert.False(w.ue_save()); // 当前未启用APP权限控制
+            bool lb_shown = false;
+            foreach (bool lb_on in new[] { true, false })
+            {
+                bool lb_set = false;
+                WithDialog<Form>(d =>
+                {
+                    if (d.Text != "选项" || lb_set) return;
+                    lb_set = true;
+                    CheckBox lc_box = (CheckBox)d.Controls.Find("FoxOperatorPur", true).Single();
+                    lb_shown = lc_box.Checked;
+                    lc_box.Checked = lb_on;
+                    d.DialogResult = DialogResult.OK;
+                }, () => Assert.True(w.ue_option()));
+                Assert.Equal(!lb_on, lb_shown); // the dialog shows the option as it was saved
+                Assert.Equal(lb_on, w.ue_save());
+            }
+            Assert.Equal("NO", Get("select group_concat(message) from window_config where `window`='w_fox_pur' and code='FoxOperatorPur'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void SeriesSheetShowsItsStoresAndRefreshCountsTheGoodsOfEachCategory()
+        {
+            const string clean = "delete from comm_sort where code like 'TR%'; delete from commodity where code like 'TRC%'; delete from sell_data where code like 'TRC%'; delete from percent_sort_set where sort like 'TR%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into comm_sort(code,name) values('TR','测试大类'),('TR01','测试小类');
+                insert into commodity(code,name,main_barcode,unit,nature,price,sort,state) values('TRC1','测试甲','TRC1B','个','单品',2,'TR01','正常'),('TRC2','测试乙','TRC2B','个','单品',2,'TR01','正常');
+                insert into sell_data(organ,code,busdate,state) values('0001','TRC1',curdate(),'正常'),('0001','TRC2',curdate(),'正常');");
+            w_organ_sort_comms w = Open<w_organ_sort_comms>("APP_190204");
+            Assert.Same(w, w.dw_tree.FindForm());
+            Assert.Equal("0001", w.dw_tree.GetItemString(1, "code"));
+            Button lb_refresh = All(w).OfType<Button>().Single(b => b.Text == "刷新数据");
+            Assert.True(lb_refresh.Visible);
+            lb_refresh.PerformClick();
+            Assert.Equal(2m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("sort='TR01'", 1, w.dw_report.RowCount), "nums"));
+            Assert.Equal("2.00", Get("select nums from percent_sort_set where organ='0001' and sort='TR01' and bill_type='门店类别品项数'"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+    }
+}
