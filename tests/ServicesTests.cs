@@ -124,7 +124,7 @@ namespace Tests
                 var details = Assert.Single(server.Vouchers)["details"] as object[];
                 Assert.Equal("73", (((details[1] as Dictionary<string, object>)["ass"] as object[])[0] as Dictionary<string, object>)["checktypecode"]);
             }
-            db.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';");
+            db.ExecuteSQLTransaction("delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';");
         }
 
         [Fact]
@@ -152,7 +152,7 @@ namespace Tests
                 Assert.Equal(new object[] { 1, -1 }, entries.Select(e => (e as Dictionary<string, object>)["dc"]).ToArray());
                 Assert.Equal("bd_supplier", (((entries[1] as Dictionary<string, object>)["assist"] as object[])[0] as Dictionary<string, object>)["type"]);
             }
-            db.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';");
+            db.ExecuteSQLTransaction("delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';");
         }
 
         [Fact]
@@ -184,7 +184,7 @@ namespace Tests
             }
             File.Delete(cache);
             File.Delete(NoName.ApplicationPath + "/temp/jdkis.json");
-            db.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';");
+            db.ExecuteSQLTransaction("delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';");
         }
 
         [Fact]

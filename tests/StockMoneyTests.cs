@@ -91,7 +91,7 @@ namespace Tests
                 Assert.Equal("1", Get("select issend from kd_voucher_log where billid='VS1'"));
                 Assert.Equal("0", Get("select count(*) from kd_voucher_log where billid='VS2'"));
             }
-            Program.zg.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001';");
+            Program.zg.ExecuteSQLTransaction("delete from sys_token where corpid='100001' and organ='0001';");
         }
 
         [Fact]
@@ -162,7 +162,7 @@ namespace Tests
             Assert.Equal("AUTH-A1", kis.auth_data);
             Assert.Contains("\"access_token\":\"kt\"", File.ReadAllText(cache));
             File.Delete(cache);
-            Program.zg.ExecuteSQLTransaction("delete from system_config where code='AppSecrect'; delete from sys_token where corpid='100001' and organ='0001';");
+            Program.zg.ExecuteSQLTransaction("delete from sys_token where corpid='100001' and organ='0001';");
         }
 
         [Fact]

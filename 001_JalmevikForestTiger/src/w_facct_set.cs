@@ -26,7 +26,7 @@ namespace Jalmevik.Forest.Tiger
             // 信息
             label1.Text = "警告:请不要轻易修改会计科目!";  label1.Top = 15;
             // The import buttons appear only when data management is allowed.
-            if (IsDataManage == "YES")
+            if (!GetReadOnly())
             {
            Panel ls_panel = CreateHButtonPanel("导入通用会计科目,从财务软件导入", 5, 0);
             panel1.Controls.Add(ls_panel); ls_panel.Left = label1.Right + 20; ls_panel.Text = ""; ls_panel.Top = 10;
@@ -51,7 +51,7 @@ namespace Jalmevik.Forest.Tiger
                     MessageBox.Show(ls_pur, "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
-            if (IsDataManage != "YES") return false;
+            if (GetReadOnly()) return false;
             lb_ret = base.ue_addtive();
             // The grid is made editable again after the base add, since new rows must accept a
             // code.
@@ -62,7 +62,7 @@ namespace Jalmevik.Forest.Tiger
         }//ue_addtive
         public override bool ue_showMenu()
         {
-            if (IsDataManage != "YES")
+            if (GetReadOnly())
                 RemoveMenu("m_new,m_addtive,m_save,m_delete");
             return base.ue_showMenu();
         }
@@ -167,7 +167,7 @@ namespace Jalmevik.Forest.Tiger
                     using (HttpConnection hc = new HttpConnection())
                     {
                         u_infobox.setinfo("正在读取通用配置...");
-                        hc.Connect("config.example", 7299);
+                        hc.Connect(ServerInfo.ConfigHost, 7299);
                         ls_cmdb = @"select * from unpointx.KD_FACCT";
                         jparams = hc.GetSQLJSon(ls_cmdb) as List<g.xdic>;
                         foreach (g.xdic jitem in jparams)

@@ -54,7 +54,7 @@ namespace Jalmevik.Forest.Tiger
 
 			// This runs after the permission check so a missing permission shows its message
 			// first, while lacking data management rights stops silently.
-			if (IsDataManage != "YES")
+			if (GetReadOnly())
 				return false;
             lb_ret = base.ue_addtive() ;
 			// Editing must be reopened after the base add, since the grid is otherwise read-only.
@@ -76,7 +76,7 @@ namespace Jalmevik.Forest.Tiger
 		/// <returns></returns>
 		public override bool ue_showMenu()
 		{
-            if (IsDataManage != "YES") RemoveMenu("m_new,m_addtive,m_save,m_delete");
+            if (GetReadOnly()) RemoveMenu("m_new,m_addtive,m_save,m_delete");
 			return base.ue_showMenu ();
 		}
 		/// <summary>

@@ -31,3 +31,4 @@ INSERT INTO system_config (corpid, code, message, title) VALUES ('100001', 'bill
 INSERT IGNORE INTO system_config (corpid, code, message, title) VALUES ('100001', 'bill_009', 'GY', '商品供应商调整单号前缀'), ('100001', 'bill_043', 'ML', '产品目录调整单号前缀'), ('100001', 'bill_058', 'HF', '货架费用登记单号前缀'), ('100001', 'bill_144', 'ZT', '主供应商调整单号前缀'), ('100001', 'bill_156', 'FI', '费用多厂商登记单号前缀'), ('100001', 'bill_160', 'YV', '应付供应商费用登记单号前缀'), ('100001', 'bill_174', 'AC', 'ACCTYPE调整单号前缀'), ('100001', 'bill_175', 'FM', '多门店费用登记单号前缀'), ('100001', 'bill_324', 'GS', '供应商显示隐藏单号前缀');
 INSERT IGNORE INTO system_config (corpid, code, message, title) VALUES ('100001', 'bill_007', 'SH', '商品验收单单号前缀');
 INSERT IGNORE INTO system_config (corpid, code, message, title) VALUES ('100001', 'bill_034', 'TY', '特价终止延期单单号前缀'), ('100001', 'bill_253', 'JX', '销售计划设置单号前缀');
+INSERT INTO system_config (corpid, code, message, title) VALUES ('100001', 'AppSecrect', 'k3y', '接口签名密钥');
