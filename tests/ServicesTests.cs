@@ -269,7 +269,11 @@ namespace Tests
                     Assert.Equal("T9PARM", w.dw_report.GetItemString(1, "parm"));
                 }
             }
-            finally { Done(); }
+            finally
+            {
+                Done();
+                Program.zg.ExecuteSQL("delete from sys_token where corpid='100001' and organ='0001'");
+            }
         }
 
         [Fact]

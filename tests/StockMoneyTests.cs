@@ -262,8 +262,22 @@ namespace Tests
 
                 SQLDbConnection.ServiceSettings["AppSecrect"] = "k3y";
                 SQLDbConnection.ServiceSettings["哆啦宝门店"] = xjson.to_string(new xdic("AgentID", "S0001", "AppID", "C100001", "agentid", "<AGENT_NUM_1>", "ApiHost", host));
-                string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "哆啦宝") }), "k3y");
-                Assert.True(Program.zg.ExecuteSQLTransaction("delete from sys_token where type='SYSTEM' and organ like '0001%'; delete from order_sn where order_sn like 'OP%'; insert into sys_token(corpid,organ,type,parm) values('100001','0001OP','SYSTEM','" + parm + "');"), Program.zg.ErrorMessage);
+                Assert.True(Program.zg.ExecuteSQLTransaction("delete from sys_token where type='SYSTEM' and organ like '0001%'; delete from order_sn where order_sn like 'OP%';"), Program.zg.ErrorMessage);
+                // the store's token: its interface typed in 支付通道令牌 and registered at the service host, which keeps it for the store
+                string service = Host();
+                using (new VendorApiStub.VendorApiServer(service + "/"))
+                    WithOptions("[ServerInfo]\r\nServiceHost=" + service + "\r\n", () =>
+                    {
+                        using (w_sys_token_set t = Open<w_sys_token_set>("APP_170202"))
+                        {
+                            int li_rows = t.dw_report.RowCount;
+                            Assert.True(t.ue_addtive());
+                            int li_row = t.dw_report.RowCount > li_rows ? t.dw_report.il_CurrentRow : t.dw_report.InsertRow(0); // 新增 adds no row yet (the record-window issue)
+                            Type(t.dw_report, li_row, "organ", "0001OP");
+                            Type(t.dw_report, li_row, "type", "哆啦宝");
+                            Assert.True(t.ue_save());
+                        }
+                    });
                 Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
                 EventHandler ok = (o, e) => { Form q = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Text == "查询条件"); if (q != null) q.DialogResult = DialogResult.OK; };
                 Application.Idle += ok;

@@ -1,6 +1,8 @@
-// Stand-in for the maker's web API (/lion/?Action=UploadSystemConfig, SaveOperatorPur ..., /v4_1/lion/RegisterPay|ReadServiceToken|ChangePayChannel, /v4_1/SMSInterface/SendSMS, /bite/api/wxaqrcode): takes signed JSON posts of a company and keeps them by action.
+// Stand-in for the maker's web API (/lion/?Action=UploadSystemConfig, SaveOperatorPur ..., /v4_1/lion/RegisterPay|ReadServiceToken|ChangePayChannel, /v4_1/SMSInterface/SendSMS, /bite/api/wxaqrcode): takes signed JSON posts of a company and keeps them by action;
+// the interfaces registered by RegisterPay become each store's token (sys_token type SYSTEM) in the company's database.
 using System;
 using System.Collections.Generic;
+using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -47,6 +49,28 @@ namespace VendorApiStub
 			}
 		}
 
+		// The companies' databases: MariaDB on 127.0.0.1, as the application-server stand-in's appserver.json.
+		public static string Db = "Driver={MariaDB Unicode};Server=127.0.0.1;Port=3306;User=maxmis;Password=maxmis;CHARSET=utf8mb4;Database=db";
+
+		// Each store's rows (one interface each, its organ or the post's) as the JSON array of its token, encrypted with the company's AppSecrect.
+		private void Register( Dictionary<string, object> post )
+		{
+			using ( OdbcConnection cn = new OdbcConnection( Db + post[ "corpid" ] ) )
+			{
+				cn.Open();
+				string secret = Convert.ToString( new OdbcCommand( "select message from system_config where code='AppSecrect'", cn ).ExecuteScalar() );
+				foreach ( var store in ( ( object[] )post[ "data" ] ).Cast<Dictionary<string, object>>().GroupBy( r => Convert.ToString( r.ContainsKey( "organ" ) && Convert.ToString( r[ "organ" ] ) != "" ? r[ "organ" ] : post[ "organ" ] ) ) )
+				{
+					object[] entries = store.Select( r => r.Where( kv => kv.Key.ToLower() != "corpid" && kv.Key.ToLower() != "organ" ).ToDictionary( kv => kv.Key, kv => kv.Value ) ).ToArray();
+					OdbcCommand cmd = new OdbcCommand( "replace into sys_token(corpid,organ,type,parm) values(?,?,'SYSTEM',?)", cn );
+					cmd.Parameters.AddWithValue( "?", Convert.ToString( post[ "corpid" ] ) );
+					cmd.Parameters.AddWithValue( "?", store.Key );
+					cmd.Parameters.AddWithValue( "?", Jalmevik.xsec.v3encrypt( __json.Serialize( entries ), secret ) );
+					cmd.ExecuteNonQuery();
+				}
+			}
+		}
+
 		private void serve()
 		{
 			while ( __listener.IsListening )
@@ -74,7 +98,12 @@ namespace VendorApiStub
 					}
 					reply = new Dictionary<string, object> { { "ReturnCode", "OK" } };
 					// the tokens a company registered; each SMS is sent when its number is a mobile one
-					if ( action == "ReadServiceToken" )
+					if ( action == "RegisterPay" )
+					{
+						try { Register( post ); }
+						catch ( Exception e ) { reply = new Dictionary<string, object> { { "ReturnCode", "FAIL" }, { "__error_message", e.Message } }; }
+					}
+					else if ( action == "ReadServiceToken" )
 						reply[ "sys_token" ] = Posts( "RegisterPay" ).Where( p => Convert.ToString( p[ "corpid" ] ) == Convert.ToString( post[ "__corpid" ] ) ).SelectMany( p => ( object[] )p[ "data" ] ).ToArray();
 					else if ( action == "SendSMS" )
 						reply[ "list" ] = ( ( object[] )post[ "list" ] ).Select( o => ( Dictionary<string, object> )o ).Select( m => new Dictionary<string, object> { { "mobile", m[ "mobile" ] },
