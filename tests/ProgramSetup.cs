@@ -109,6 +109,15 @@ namespace Tests
 
         public static string Get(string as_sql) => Program.zg.GetString(as_sql);
 
+        /// <summary>A click on the window's own button of that text (also in a sheet whose frame isn't shown).</summary>
+        public static void Press(Control w, string as_text)
+        {
+            Func<Control, IEnumerable<Control>> all = null;
+            all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
+            Button b = all(w).OfType<Button>().First(x => x.Text == as_text);
+            typeof(Button).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(b, new object[] { EventArgs.Empty });
+        }
+
         /// <summary>http://127.0.0.1 on a free port.</summary>
         public static string Host()
         {

@@ -78,7 +78,7 @@ namespace Tests
                     Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
                     W w = Open<W>(as_module);
                     Assert.True(w.ue_query(new xdic("id", as_id), null, true));
-                    WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => w.RightMenuClicked(as_menu, EventArgs.Empty));
+                    WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => Press(w, as_menu));
                     w.Close();
                     return smtp.Messages;
                 }
@@ -107,6 +107,45 @@ namespace Tests
             Assert.Empty(sp.Document.Worksheets[0].Search("{", new DevExpress.Spreadsheet.SearchOptions()));
             Assert.Single(sp.Document.Worksheets[0].Search("T9501", new DevExpress.Spreadsheet.SearchOptions { MatchEntireCellContents = true }));
             Assert.Equal("已发送", Get("select state from provider_send where id='T95DH01'"));
+        }
+
+        [Fact]
+        public void OrderIsMailedFromItsWindowOnceTheSupplierRecordHasAnEmail()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into commodity(code,name,main_barcode,nature,price,costprice,provider) values('T9504','测试酸奶','6900000095042','经销',5,3,'T95P4')"), Program.zg.ErrorMessage);
+            try
+            {
+                w_datum_provider p = Open<w_datum_provider>("APP_010101");
+                Assert.True(p.ue_addtive());
+                foreach (var kv in new xdic("code", "T95P4", "name", "测试乳品厂", "jyfs", "经销")) Type(p.dw_1, p.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+                Assert.True(p.ue_save());
+                w_bill_provider_order w = Open<w_bill_provider_order>("APP_150101");
+                Assert.True(w.ue_addtive());
+                string ls_id = w.is_billid;
+                w.dw_1.SetItem(1, "provider", "T95P4");
+                w.dw_1.SetItem(1, "import", "000101");
+                Type(w.dw_2, 1, "code", "6900000095042");
+                Type(w.dw_2, 1, "amount", "12");
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                w.Close();
+                // the supplier has no email yet: nothing is sent, and the window says so
+                TextWriter lw_out = Console.Out;
+                StringWriter lw_log = new StringWriter();
+                Console.SetOut(lw_log);
+                try { Assert.Empty(Send<w_bill_provider_order>("APP_150101", ls_id, "发送订单", "pw")); }
+                finally { Console.SetOut(lw_out); }
+                Assert.Contains("未发送任何订单!", lw_log.ToString());
+
+                Type(p.dw_1, p.dw_1.il_CurrentRow, "email", "dairy@t95.example");
+                Assert.True(p.ue_save());
+                p.Close();
+                SmtpStub.SmtpServer.Message m = Assert.Single(Send<w_bill_provider_order>("APP_150101", ls_id, "发送订单", "pw"));
+                Assert.Equal(new[] { "dairy@t95.example" }, m.To);
+                Assert.Contains(ls_id + ".xls", m.Data);
+                Assert.Equal("厂商订货申请单:已发送", Get("select concat(bill_type,':',state) from provider_send where id='" + ls_id + "'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from commodity where code='T9504'; delete from billdata_chi where code='T9504'; delete from billdata_fath where provider='T95P4'; delete from provider_send where provider='T95P4';"); }
         }
 
         [Fact]

@@ -27,15 +27,6 @@ namespace Tests
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
 
-        /// <summary>A click on the window's own button of that text (also in a sheet whose frame isn't shown).</summary>
-        static void Press(Control w, string as_text)
-        {
-            Func<Control, IEnumerable<Control>> all = null;
-            all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
-            Button b = all(w).OfType<Button>().First(x => x.Text == as_text);
-            typeof(Button).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(b, new object[] { EventArgs.Empty });
-        }
-
         [Fact]
         public void CommonAccountsAreImportedOnceFromTheConfigHostByAStoreManagingItsData()
         {

@@ -52,7 +52,7 @@ namespace Jalmevik.Forest.Tiger
 
             // Adds an Excel-loading button panel to the detail pane, placed just below the pane's
             // top edge.
-            var Panel4 = CreateHButtonPanel("加载Excel", 3);
+            var Panel4 = CreateHButtonPanel("加载Excel,发送订单", 3);
             this.splitContainer1.Panel2.Controls.Add(Panel4);
             Panel4.BringToFront();
             Panel4.Location = new Point(10, 28);
@@ -77,7 +77,7 @@ namespace Jalmevik.Forest.Tiger
             FathTable = "billdata_fath";
             DetailTable = "billdata_chi";
             is_query_window = "dw_bill_order_query";
-            is_sql_where = "billdata_fath.bill_type in ('" + is_bill_type + "','商品订货单')"; // 发送订单 sends the listed 商品订货单
+            is_sql_where = "billdata_fath.bill_type in ('" + is_bill_type + "','商品订货单')";
 
             base.ue_initializtion();
             dw_1.DataWindowObject = "dw_bill_order_fath";
@@ -111,6 +111,7 @@ namespace Jalmevik.Forest.Tiger
             var lo_ls = DialogResult.Cancel;
             var ls_ids = new List<string>();
             var ls_remark = "";
+            var li_sent = 0;
 
             if (is_billid == string.Empty) return;
             if (sender is string)
@@ -148,7 +149,7 @@ namespace Jalmevik.Forest.Tiger
 
                     // The correlated subquery takes the newest provider_send state per bill,
                     // ordered by moditime. A bill that was never sent gets a null state.
-                    ls_sql = "select\r\n\t0 as ifchoosed,\r\n\tbilldata_fath.corpid,\r\n\tbilldata_fath.organ_code,\r\n\tbilldata_fath.id,\r\n\tbilldata_fath.busdate,\r\n\tbilldata_fath.provider,\r\n\tbilldata_fath.import,\r\n\tsum(billdata_chi.amount) as amount,\r\n\tsum(billdata_chi.amount * billdata_chi.costprice) as sum_cost,\r\n\tsum(billdata_chi.amount * billdata_chi.price) as sum_price,\r\n\tprovider.email,\r\n\t(select state from provider_send where provider_send.corpid=billdata_fath.corpid and provider_send.bill_type=billdata_fath.bill_type and provider_send.id=billdata_fath.id order by moditime desc limit 1) as state,\r\n\tbilldata_fath.remark\r\nfrom billdata_fath,billdata_chi,provider\r\nwhere \r\n\tbilldata_fath.bill_type='商品订货单'\r\n\tand billdata_chi.id=billdata_fath.id\r\n\tand billdata_fath.provider=provider.code\r\ngroup by \r\n\tbilldata_fath.corpid,\r\n\tbilldata_fath.organ_code,\r\n\tbilldata_fath.id,\r\n\tbilldata_fath.busdate,\r\n\tbilldata_fath.provider,\r\n\tbilldata_fath.import,\r\n\tprovider.email,\r\n\tbilldata_fath.remark";
+                    ls_sql = "select\r\n\t0 as ifchoosed,\r\n\tbilldata_fath.corpid,\r\n\tbilldata_fath.organ_code,\r\n\tbilldata_fath.id,\r\n\tbilldata_fath.busdate,\r\n\tbilldata_fath.provider,\r\n\tbilldata_fath.import,\r\n\tsum(billdata_chi.amount) as amount,\r\n\tsum(billdata_chi.amount * billdata_chi.costprice) as sum_cost,\r\n\tsum(billdata_chi.amount * billdata_chi.price) as sum_price,\r\n\tprovider.email,\r\n\t(select state from provider_send where provider_send.corpid=billdata_fath.corpid and provider_send.bill_type=billdata_fath.bill_type and provider_send.id=billdata_fath.id order by moditime desc limit 1) as state,\r\n\tbilldata_fath.remark\r\nfrom billdata_fath,billdata_chi,provider\r\nwhere \r\n\tbilldata_fath.bill_type in ('" + is_bill_type + "','商品订货单')\r\n\tand billdata_chi.id=billdata_fath.id\r\n\tand billdata_fath.provider=provider.code\r\ngroup by \r\n\tbilldata_fath.corpid,\r\n\tbilldata_fath.organ_code,\r\n\tbilldata_fath.id,\r\n\tbilldata_fath.busdate,\r\n\tbilldata_fath.provider,\r\n\tbilldata_fath.import,\r\n\tprovider.email,\r\n\tbilldata_fath.remark";
 
                     // Only bills that have a verifier are offered for sending. Unverified or
                     // unsaved rows are skipped.
@@ -270,6 +271,7 @@ namespace Jalmevik.Forest.Tiger
                                         ls_item += "''";
                                         ls_sql = string.Format("insert into provider_send(corpid,organ,provider,bill_type,id,senddate,recdate,FACETYPE,operator,workstation,state,remark,kd)\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\tselect corpid,organ_code,provider,bill_type,id,now(),now(),'SYSTEM','{1}','{2}','已发送','',uuid() from billdata_fath where id in ({0});", ls_item, gf_sql_escape(op_name), gf_sql_escape(WorkStation));
                                         zg.ExecuteSQLTransaction(ls_sql);
+                                        li_sent++;
                                     }
                                     else
                                     {
@@ -302,7 +304,8 @@ namespace Jalmevik.Forest.Tiger
                     }
 
                     u_infobox.setinfo("");
-                    MsgBox.Show("订单已发送成功!");
+                    // Chosen bills of a supplier without an email are not sent.
+                    MsgBox.Show(li_sent > 0 ? "订单已发送成功!" : "未发送任何订单!");
 
                     return;
             }

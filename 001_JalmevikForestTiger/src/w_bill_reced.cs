@@ -42,9 +42,9 @@ namespace Jalmevik.Forest.Tiger
         {
             base.SetFormLayout();
 
-            // Adds the 库存修正 and 重置票据 buttons to the lower panel. It is placed at a fixed position
+            // Adds the 库存修正, 重置票据 and 发送邮件 buttons to the lower panel. It is placed at a fixed position
             // after the base layout, and BringToFront keeps it above the base controls.
-            Panel l_btnpan = this.CreateHButtonPanel("库存修正,重置票据", 3, 65);
+            Panel l_btnpan = this.CreateHButtonPanel("库存修正,重置票据,发送邮件", 3, 65);
             this.splitContainer1.Panel2.Controls.Add(l_btnpan);
             l_btnpan.BringToFront();
             l_btnpan.Height = 30;
@@ -78,6 +78,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_bill_filename = string.Empty;
             string ls_depend_state = string.Empty;
             int li_row = 1;
+            int li_sent = 0;
 
             // The same handler serves string commands, menu items and buttons. For a button the
             // command is its Tag, not its caption.
@@ -235,6 +236,7 @@ namespace Jalmevik.Forest.Tiger
                                         ls_send_idlist += "''";
                                         ls_sql = string.Format("insert into provider_send(corpid,organ,provider,bill_type,id,senddate,recdate,FACETYPE,operator,workstation,state,remark,kd)\r\nselect corpid,organ_code,provider,bill_type,id,now(),now(),'SYSTEM','{1}','{2}','已发送','',uuid() from billdata_fath where id in ({0});", ls_send_idlist, uf_sqlstr(op_name), uf_sqlstr(WorkStation));
                                         zg.ExecuteSQLTransaction(ls_sql);
+                                        li_sent++;
                                     }
                                     else
                                     {
@@ -262,7 +264,8 @@ namespace Jalmevik.Forest.Tiger
                         cnt++;
                     }
                     u_infobox.setinfo("");
-                    MsgBox.Show("单据已发送成功!");
+                    // Chosen bills of a supplier without an email are not sent.
+                    MsgBox.Show(li_sent > 0 ? "单据已发送成功!" : "未发送任何单据!");
                     return;
             }
             base.RightMenuClicked(sender, e);
