@@ -1,5 +1,8 @@
-// The report flow behind the licence check: w_repo_sell opens, takes a date range and shows the sales bills MariaDB holds for it.
+// The report flow behind the licence check: w_repo_sell opens, takes a date range and shows the sales bills MariaDB holds for it; a custom report designed in 报表格式设计 joins the menu and shows its rows.
 using System;
+using System.Linq;
+using System.Windows.Forms;
+using g;
 using Jalmevik.Forest.Tiger;
 using Xunit;
 using static Tests.ProgramSetup;
@@ -61,6 +64,62 @@ namespace Tests
                 Assert.Equal(3m, w.dw_report.GetItemDecimal(ll_row, "amount"));
                 Assert.Equal(10.5m, w.dw_report.GetItemDecimal(ll_row, "sum_sell"));
                 Assert.Equal("0", w.dw_report.Describe("id.visible"));
+            }
+        }
+
+        [Fact]
+        public void ReportDesignedFromItsMenuRowJoinsTheMenuBesideTheDesignerAndShowsItsColumnsAndRows()
+        {
+            Program.SYS.corpid = "100001";
+            Program.GetWebAppMenu();
+            w_main_chrome frame = new w_main_chrome();
+            Form lw_host = new Form { IsMdiContainer = true };
+            lw_host.Show();
+            try
+            {
+                Assert.True(frame.OpenChildWindow("w_sys_app", "M", "主菜单", "", null, false, frame));
+                w_sys_app menu = frame.browserContainer1.TabForms.OfType<w_sys_app>().Single();
+                Func<string, TreeNode> row = name => menu.tv_menu.Nodes.Cast<TreeNode>().SelectMany(a => a.Nodes.Cast<TreeNode>()).SelectMany(f => f.Nodes.Cast<TreeNode>()).First(n => n.Text == name);
+                // a menu row opened as the menu sheet hands it on; the frame isn't shown under test, so the sheet is shown in a host
+                Func<string, w_basic_crepo> open = name =>
+                {
+                    menu.ue_refresh();
+                    Assert.True(menu.OpenMenu(row(name)));
+                    w_basic_crepo w = frame.browserContainer1.TabForms.OfType<w_basic_crepo>().Last();
+                    w.MdiParent = lw_host;
+                    w.Show();
+                    return w;
+                };
+                w_report_item d = (w_report_item)open("报表格式设计");
+                WithDialog<w_basic_quick>(q => { q.Controls.OfType<TextBox>().First().Text = "测试商品报表"; q.DialogResult = DialogResult.OK; }, () => Press(d, "1.新建报表"));
+                foreach (string ls_field in new[] { "code|商品编码|char(20)", "name|商品名称|char(64)" })
+                {
+                    string[] c = ls_field.Split('|');
+                    int li_row = d.dw_1.InsertRow(0);
+                    foreach (var kv in new xdic("name", c[0], "title", c[1], "coltype", "column", "datatype", c[2], "width", "300", "ifchoosed", "1")) Type(d.dw_1, li_row, kv.Key, (string)kv.Value);
+                }
+                Press(d, "2.绘制报表");
+                WithDialog<w_basic_text>(t => { t.txtSQL.Text = "select code,name from commodity"; Press(t, "(&Y)查询"); }, () => Press(d, "3.设置数据源"));
+                WithDialog<w_choose_query>(q => q.DialogResult = DialogResult.OK, () => Press(d, "4.选择查询窗口"));
+                Press(d, "5.保存自定义报表");
+                d.Close();
+
+                Program.GetWebAppMenu();
+                menu.ue_refresh();
+                Assert.Same(row("报表格式设计").Parent, row("测试商品报表").Parent);
+                Assert.Equal("自定义报表", row("测试商品报表").Parent.Text);
+                w_basic_crepo r = open("测试商品报表");
+                Assert.True(r.dw_report.DataWindowColumnExists("code"));
+                Assert.Equal("商品名称", r.dw_report.Describe("name_t.text"));
+                Assert.True(r.ue_query(new xdic(), null, true));
+                Assert.Equal(Get("select count(*) from commodity"), r.dw_report.RowCount.ToString());
+                Assert.Equal("测试面包", r.dw_report.GetItemString(r.dw_report.FindRow("code='RT2'", 1, r.dw_report.RowCount), "name"));
+            }
+            finally
+            {
+                lw_host.Dispose();
+                frame.Dispose();
+                Program.zg.ExecuteSQLTransaction("delete from sys_module where application='w_basic_crepo' and subapp_id='APP_0404'; delete from system_dws where name='测试商品报表';");
             }
         }
     }

@@ -30,10 +30,11 @@ namespace Jalmevik.Forest.Tiger
             sys_config[ClassName + ".RemoveDataWindowColntol"] = "dw_1";//报表控件生成dataswindow必须过滤
             base.OnLoad(e);
 
-            // Tag holds the saved report when editing. Without it the form opens empty for a new
-            // report.
+            // Tag holds the report to change when 修改自定义报表 opens the form (its syntax, module and
+            // query window); opened from its menu row it holds only that row, and the form opens
+            // empty for a new report.
             dic = this.Tag as xdic;
-            if (dic == null) return;
+            if (dic == null || !dic.ContainsKey("syntax")) return;
 
             this.Text = "修改自定义报表(" + dic.GetString("name") + ")";
             is_module_id = dic.GetString("module");

@@ -400,7 +400,7 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_19', 'APP_1903', 'APP_190315', '营业监控', 'WINDOW', 'w_graph_waste_yyjk', 3, 15),
   ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_1904', '自定义报表', 'FRAME', '', 2, 4),
   ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_190401', '自定义销售报表', 'WINDOW', 'w_report_custom', 3, 1),
-  ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_190402', '报表格式设计', 'WINDOW', 'w_report_item', 3, 2),
+  ('100001', 'maxmis', 'APP_04', 'APP_0404', 'APP_190402', '报表格式设计', 'WINDOW', 'w_report_item', 3, 2),
   ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_190403', '自定义报表', 'WINDOW', 'w_basic_custrepo', 3, 3),
   ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_190404', '资料模板', 'WINDOW', 'w_datum_demo', 3, 4),
   ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_190405', '单据模板', 'WINDOW', 'w_bill_demo', 3, 5),
