@@ -25,7 +25,7 @@ namespace Tests
                 insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider) values('T9301','测试大米','6900000093018','袋','单品',50,40,'T93P');
                 insert into provider(code,name,jyfs) values('T93P','测试粮油','联营'),('T93Q','测试米业','经销');
                 insert into provider_price(code,provider,organ,costprice,id,state) values('T9301','T93Q','0001',40,'HT93Q','正常');
-                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T93D','粮油部','0001','0001','S2'),('100001','T93E','仓库','0001','0001','S2');
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','T93D','粮油部','0001','0001','S2','是'),('100001','T93E','仓库','0001','0001','S2','是');
                 insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','T93D','T9301',10,400);"), Program.zg.ErrorMessage);
         }
 
@@ -192,7 +192,7 @@ namespace Tests
         public void ReplenishmentProposalReadsOnlyTheSalesOfTheChosenDays()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,amount) values('0001','T93D',curdate(),'T9301',14),('0001','T93D',date_add(curdate(),interval -60 day),'T9301',100);"), Program.zg.ErrorMessage);
-            w_stock_set w = Open<w_stock_set>("APP_150114");
+            w_repo_orderapply w = Open<w_repo_orderapply>("APP_150116");
             Assert.True(w.ue_query(new xdic("busdate1", DateTime.Today.AddDays(-7), "busdate2", DateTime.Today), null, true));
             Assert.Equal(14m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount), "amou_sell"));
             w.Close();

@@ -22,11 +22,15 @@ namespace Tests
             return db;
         }
 
-        /// <summary>What Program sets up before the expiry check: connection, store, OrganInfo.</summary>
+        /// <summary>The start command's settings (scripts/settings/maxmis.ini, beside maxmis.exe here too) as Program reads them: they point the client at the stand-ins.</summary>
+        public static OptionCarry StartSettings() => Program.Options = new OptionCarry(NoName.ApplicationPath + "\\maxmis.ini");
+
+        /// <summary>What Program sets up before the expiry check: its settings, connection, store, OrganInfo.</summary>
         public static void Connect()
         {
             Environment.SetEnvironmentVariable("MAXMIS_NOUI", "1");
             NoName.ModuleFileName = "maxmis";
+            StartSettings();
             Program.zg = Db();
             Program.is_Corpid = Program.zg.CorpID;
             Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
@@ -108,6 +112,15 @@ namespace Tests
         }
 
         public static string Get(string as_sql) => Program.zg.GetString(as_sql);
+
+        /// <summary>A click on the window's own button of that text (also in a sheet whose frame isn't shown).</summary>
+        public static void Press(Control w, string as_text)
+        {
+            Func<Control, IEnumerable<Control>> all = null;
+            all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
+            Button b = all(w).OfType<Button>().First(x => x.Text == as_text);
+            typeof(Button).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(b, new object[] { EventArgs.Empty });
+        }
 
         /// <summary>http://127.0.0.1 on a free port.</summary>
         public static string Host()

@@ -57,9 +57,12 @@ namespace Jalmevik.Forest.Tiger
 		}
 
 		#region 界面
-		/// <summary>The sheet is laid out by CreateComponent (no report grid, no condition panel); subclasses add their panels.</summary>
+		/// <summary>The sheet is laid out by CreateComponent (no report grid); the top panel shows once a sheet puts its own panel (quick-menu buttons) in it.</summary>
 		public override void SetFormLayout()
 		{
+			panel1.Visible = false;
+			panel1.ControlAdded += (s, e) => panel1.Visible = true;
+			Controls.Add(panel1);
 		}
 
 		protected override void SetOperatorMenu()
@@ -499,7 +502,7 @@ namespace Jalmevik.Forest.Tiger
 			SetDetailKey(e.Data);
 		}
 
-		/// <summary>Stamps the record's key (and corpid) on every detail row.</summary>
+		/// <summary>Stamps the record's key (and corpid) on the detail rows added and filled in; untouched blank rows and stored rows are left as they are.</summary>
 		public virtual void SetDetailKey(string as_key)
 		{
 			foreach (n_dwobject dw in dw_chi)
@@ -508,6 +511,7 @@ namespace Jalmevik.Forest.Tiger
 				string ls_column = GetDetailDataColumn(dw);
 				for (int i = 1; i <= dw.RowCount; i++)
 				{
+					if (dw.GetRowStatus(i, DataBuffer.Primary) != RowStatus.NewModified) continue;
 					if (dw.DataWindowColumnExists(ls_column) && dw.GetItemString(i, ls_column) != as_key) dw.SetItem(i, ls_column, as_key);
 					if (dw.DataWindowColumnExists("corpid") && dw.IsItemNull(i, "corpid")) dw.SetItem(i, "corpid", SYS.corpid);
 				}
@@ -522,7 +526,8 @@ namespace Jalmevik.Forest.Tiger
 			// the checks get the goods code of a barcode that names one goods.
 			string ls_data = e.Data;
 			if (e.ColumnName == "code" && e.Data.Trim() != string.Empty && GetCommodityList(e.Data, null, false) is List<xdic> ll_goods && ll_goods.Count == 1) ls_data = ll_goods[0].GetString("code");
-			if (!DataWindowCheckBeforeChanged(dw_2, e.RowNumber, e.ColumnName, ls_data, ref ls_errmsg))
+			// The goods checks are made on the goods code (as the bills that call them for their code column do).
+			if (e.ColumnName == "code" && !DataWindowCheckBeforeChanged(dw_2, e.RowNumber, e.ColumnName, ls_data, ref ls_errmsg))
 			{
 				if (ls_errmsg != string.Empty) MsgBox.ShowError(ls_errmsg);
 				e.Action = ItemChangedAction.Reject;
@@ -549,6 +554,9 @@ namespace Jalmevik.Forest.Tiger
 				}
 				if (GetCommodityInfoEx(zg, json) is xdic ex)
 					foreach (var kv in ex) json[kv.Key] = kv.Value;
+				// The sheet's own line values ('price_new':null, 'bprice_old':'batchprice': another of the goods' values).
+				if (xjson.to_object("{" + GetWindowOptionEx("CommodityUpdateOpt").Trim(',') + "}") is xdic lx_option)
+					foreach (var kv in lx_option) json[kv.Key] = kv.Value == null ? null : json[Convert.ToString(kv.Value)];
 				json[is_keycolumn] = is_billid != string.Empty ? is_billid : GetCorrelationData(Math.Max(1, dw_1.il_CurrentRow));
 				SetDataWindowCommodityInfo(dw_2, e.RowNumber, json, true, ls_drop);
 				SetDataWindowCommodityExInfo(dw_2, e.RowNumber, json);
@@ -699,7 +707,7 @@ namespace Jalmevik.Forest.Tiger
 		public override bool ue_verify()
 		{
 			if (is_verify_proc == string.Empty || dw_1.il_CurrentRow < 1 || !ue_save()) return false;
-			zg.GetProcResult(is_verify_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", GetCorrelationData(dw_1.il_CurrentRow), "operator", op_name }));
+			zg.GetProcResult(is_verify_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", dw_1.GetItemString(dw_1.il_CurrentRow, is_keycolumn), "operator", op_name })); // the key, which GetCorrelationData may give with its row
 			if (zg.IsCompleted != 1)
 			{
 				MsgBox.ShowError("审核失败:" + zg.ErrorMessage);
@@ -712,7 +720,7 @@ namespace Jalmevik.Forest.Tiger
 		public override bool ue_cancel()
 		{
 			if (is_cancel_proc == string.Empty || dw_1.il_CurrentRow < 1) return false;
-			zg.GetProcResult(is_cancel_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", GetCorrelationData(dw_1.il_CurrentRow), "operator", op_name }));
+			zg.GetProcResult(is_cancel_proc, new xdic(new object[] { "corpid", SYS.corpid, "id", dw_1.GetItemString(dw_1.il_CurrentRow, is_keycolumn), "operator", op_name }));
 			if (zg.IsCompleted != 1)
 			{
 				MsgBox.ShowError("取消审核失败:" + zg.ErrorMessage);

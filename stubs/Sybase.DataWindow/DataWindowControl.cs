@@ -1,4 +1,4 @@
-// Stands in for Sybase.DataWindow.DataWindowControl: a plain editable grid of the definition's visible columns.
+// Stands in for Sybase.DataWindow.DataWindowControl: a plain editable grid of the definition's visible columns; in print preview (DataWindow.Print.Preview=yes) the printed pages.
 using System;
 using System.Drawing;
 using System.Drawing.Printing;
@@ -15,6 +15,7 @@ namespace Sybase.DataWindow
             Dock = DockStyle.Fill, VirtualMode = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false,
             AllowUserToResizeRows = false, RowHeadersWidth = 24, BackgroundColor = SystemColors.Window, BorderStyle = System.Windows.Forms.BorderStyle.None
         };
+        readonly PrintPreviewControl preview = new PrintPreviewControl { Dock = DockStyle.Fill, Visible = false, UseAntiAlias = true };
         bool filling;
         int lastEdit;
         BandType band = BandType.Detail;
@@ -28,6 +29,7 @@ namespace Sybase.DataWindow
         public DataWindowControl()
         {
             Controls.Add(grid);
+            Controls.Add(preview);
             Dw.Changed += Fill;
             grid.CellValueNeeded += (s, e) => e.Value = CellText(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name);
             grid.CellValuePushed += (s, e) => ApplyEdit(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name, Convert.ToString(e.Value));
@@ -54,7 +56,11 @@ namespace Sybase.DataWindow
             filling = true;
             try
             {
+                bool pages = Describe("DataWindow.Print.Preview").StartsWith("y", StringComparison.OrdinalIgnoreCase);
+                preview.Visible = pages;
+                grid.Visible = !pages;
                 if (shape || grid.Columns.Count == 0) Columns();
+                if (pages) preview.Document = Document();
                 grid.RowCount = grid.Columns.Count == 0 ? 0 : Dw.B.P.Count;
                 if (Dw.Current > 0 && Dw.Current <= grid.RowCount && grid.Columns.Count > 0)
                 {
@@ -69,6 +75,9 @@ namespace Sybase.DataWindow
         /// <summary>One grid column per visible column, computed field or button of the detail band, in x order, headed by its "_t" text.</summary>
         void Columns()
         {
+            // An open edit would write its old text over the values that changed the shape; Mono's grid would leave the current cell of a row it has already dropped.
+            grid.CancelEdit();
+            grid.CurrentCell = null;
             grid.Columns.Clear();
             var def = Dw.Def;
             var objs = def.Objs.Where(o => (o.Kind == "column" || o.Kind == "compute" || o.Kind == "button")
@@ -93,6 +102,7 @@ namespace Sybase.DataWindow
         {
             var o = Dw.Def.Obj(col);
             if (o?.Kind == "button") return null;
+            if (o?.Get("edit.password", "no").StartsWith("y", StringComparison.OrdinalIgnoreCase) == true) return new string('*', DwExpr.Str(Dw.Value(row, col)).Length); // a password edit shows stars
             try { return o != null && (o.Get("dddw.name") != null || o.Get("values") != null) ? Dw.LookupDisplay(row, col) : DwExpr.Str(Dw.Value(row, col)); }
             catch (ArgumentException) { return string.Empty; }
         }
@@ -239,22 +249,29 @@ namespace Sybase.DataWindow
         /// <summary>Prints the visible columns' header texts and rows as plain text lines.</summary>
         public int Print()
         {
+            using (var doc = Document()) doc.Print();
+            return 1;
+        }
+
+        /// <summary>The pages: the visible columns' header texts and rows as plain text lines, on the printer DataWindow.Printer names (the default one when none).</summary>
+        PrintDocument Document()
+        {
             var cols = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).ToList();
             var lines = new[] { string.Join("\t", cols.Select(c => c.HeaderText)) }
                 .Concat(Enumerable.Range(1, RowCount).Select(r => string.Join("\t", cols.Select(c => CellText(r, c.Name))))).ToList();
             int next = 0;
-            using (var doc = new PrintDocument())
+            var doc = new PrintDocument { DocumentName = Dw.Object };
+            string printer = Describe("DataWindow.Printer");
+            if (printer != "?" && printer != string.Empty) doc.PrinterSettings.PrinterName = printer;
+            doc.BeginPrint += (s, e) => next = 0;
+            doc.PrintPage += (s, e) =>
             {
-                doc.PrintPage += (s, e) =>
-                {
-                    float y = e.MarginBounds.Top;
-                    for (; next < lines.Count && y < e.MarginBounds.Bottom; next++, y += Font.Height)
-                        e.Graphics.DrawString(lines[next], Font, Brushes.Black, e.MarginBounds.Left, y);
-                    e.HasMorePages = next < lines.Count;
-                };
-                doc.Print();
-            }
-            return 1;
+                float y = e.MarginBounds.Top;
+                for (; next < lines.Count && y < e.MarginBounds.Bottom; next++, y += Font.Height)
+                    e.Graphics.DrawString(lines[next], Font, Brushes.Black, e.MarginBounds.Left, y);
+                e.HasMorePages = next < lines.Count;
+            };
+            return doc;
         }
 
         internal static Dw Of(IDataWindowBase x) => (x as DataWindowControl)?.Dw ?? (x as DataStore)?.Dw ?? (x as DataWindowChild)?.Dw;

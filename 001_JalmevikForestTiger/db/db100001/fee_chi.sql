@@ -19,3 +19,5 @@ ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS sum_fee decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS zgcode varchar(20) NOT NULL DEFAULT '';
 -- 堆头/专架陈列费: 陈列的起止日期
 ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS startdate date DEFAULT NULL, ADD COLUMN IF NOT EXISTS enddate date DEFAULT NULL, MODIFY provider varchar(20) NOT NULL DEFAULT '';
+-- 软件服务费明细的已收金额 (分佣结算时为年度佣金)
+ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS sum_paid decimal(14,2) NOT NULL DEFAULT 0;
