@@ -19,8 +19,8 @@ namespace Tests
             delete from check_chi where code like 'TP%'; delete from check_fath where import like 'TP%'; delete from check_stock_cur where depart like 'TP%'; delete from check_stock_all where depart like 'TP%'; delete from check_balance where depart like 'TP%';
             delete from adjust_chi where code like 'TP%'; delete from adjust_fath where provider like 'TP%' or depart like 'TP%' or remark='TP'; delete from pop_info where code like 'TP%'; delete from client_comm where code like 'TP%';
             delete from account_prov where provider like 'TP%'; delete from account_fee where provider like 'TP%'; delete from fee_chi where provider like 'TP%'; delete from fee_fath where provider like 'TP%';
-            delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%'; delete from frame_chi where id='TPHW1'; delete from frame_fath where id='TPHW1'; delete from check_chi where id in (select id from check_fath where sourceid='TPHW1'); delete from check_fath where sourceid='TPHW1';";
-        const string Master = "delete from commodity where code like 'TP%'; delete from sys_depart where code like 'TP%'; delete from provider where code like 'TP%'; delete from provider_price where code like 'TP%'; delete from batch_client where code='TPC'; delete from sys_frame where code like 'TP%'; delete from contract where provider like 'TP%'; delete from code_list where class='55' and code='TPF';";
+            delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%'; delete from sell_chi where code like 'TP%'; delete from sell_fath where export like 'TP%'; delete from integral_info where code like 'TP%'; delete from shopsell_chi where code like 'TP%'; delete from shopsell_fath where provider like 'TP%'; delete from frame_chi where id='TPHW1'; delete from frame_fath where id='TPHW1'; delete from check_chi where id in (select id from check_fath where sourceid='TPHW1'); delete from check_fath where sourceid='TPHW1';";
+        const string Master = "delete from commodity where code like 'TP%'; delete from sys_depart where code like 'TP%'; delete from provider where code like 'TP%'; delete from provider_price where code like 'TP%'; delete from batch_client where code like 'TPC%'; delete from sys_frame where code like 'TP%'; delete from contract where provider like 'TP%'; delete from code_list where class='55' and code='TPF';";
 
         public PostingFixture()
         {
@@ -29,7 +29,7 @@ namespace Tests
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TPD','登帐测试部','0001','0001','S2'),('100001','TPE','登帐测试仓','0001','0001','S2');
                 insert into provider(code,name,jyfs) values('TPP','登帐测试食品','经销'),('TPL','登帐测试联营','联营');
                 insert into contract(id,provider,begindate,enddate,verifier) values('TPHT','TPP','2000-01-01','2099-12-31','admin');
-                insert into batch_client(code,name) values('TPC','登帐测试客户');
+                insert into batch_client(code,name) values('TPC','登帐测试客户'),('TPC001','登帐测试批发客户');
                 insert into sys_frame(code,name,organ) values('TPF1','登帐测试堆头','0001');
                 insert into code_list(corpid,class,code,name,unit,option1) values('100001','55','TPF','登帐测试陈列费','元',20);
                 insert into commodity(code,name,main_barcode,unit,nature,provider,price,memprice,costprice,rate,state) values('TP01','登帐测试牛奶','6900000029011','盒','单品','TPP',10,9,6,0,'正常'),
@@ -83,8 +83,8 @@ namespace Tests
             PostTwoDaysOfTill();
             w_acc_sale w = Open<w_acc_sale>("APP_021444");
             Assert.True(w.ue_query(new xdic("startdate", Yesterday, "enddate", Today, "depart", "TPD"), null, true));
-            List<xdic> rows = w.dw_report.ExportJson(1, w.dw_report.RowCount).Where(r => r.GetString("code") == "TP01").ToList();
-            Assert.Equal("4.000 40.00 24.00", $"{rows.Sum(r => r.GetDecimal("amount")):0.000} {rows.Sum(r => r.GetDecimal("sum_price")):0.00} {rows.Sum(r => r.GetDecimal("sum_cost")):0.00}");
+            xdic row = w.dw_report.ExportJson(1, w.dw_report.RowCount).Single(r => r.GetString("code") == "TP01"); // 商品汇总, as the window opens: one row a goods
+            Assert.Equal("4.000 40.00 24.00", $"{row.GetDecimal("amount"):0.000} {row.GetDecimal("sum_price"):0.00} {row.GetDecimal("sum_cost"):0.00}");
             Assert.Contains("TP02", Column(w.dw_report, "code"));
             w.Close();
             Assert.Equal("16.000", Stock("TPD", "TP01"));
@@ -259,6 +259,40 @@ namespace Tests
             Assert.True(w.ue_verify());
             w.Close();
             return ls_id;
+        }
+
+        [Fact]
+        public void SalesBillsPostTheirLinesIntoTheAccountAndTakeTheGoodsOutOfStockUntilCancelled()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',20,120),('100001','0001','TPD','TP02',10,30); insert into integral_info(organ,code,spec_price,startdate,enddate) values('0001','TP02',100,curdate(),curdate());"), Program.zg.ErrorMessage);
+            string ls_sell = Verified(NewBill<w_bill_sell>("APP_100221", new[] { "export", "TPD" }, new[] { "code", "TP01", "amount", "2" }, new[] { "code", "TP02", "amount", "-1" }));
+            string ls_client = Verified(NewBill<w_bill_clientsell>("APP_130204", new[] { "client", "TPC001", "export", "TPD" }, new[] { "code", "TP01", "amount", "3" }));
+            string ls_points = Verified(NewBill<w_bill_jfdh>("APP_170191", new[] { "export", "TPD" }, new[] { "code", "TP02", "amount", "1" }));
+            Assert.Equal("销售 TP01 2.000 20.00,销售退货 TP02 -1.000 -5.00", Get("select group_concat(concat(resume,' ',code,' ',amount,' ',sum_price) order by code) from account where billid='" + ls_sell + "'"));
+            Assert.Equal("销售 TPC001 3.000 18.00", Get("select concat(resume,' ',client,' ',amount,' ',sum_cost) from account where billid='" + ls_client + "'"));
+            Assert.Equal("积分兑换 -1.000", Get("select concat(resume,' ',amount) from account where billid='" + ls_points + "'"));
+            Assert.Equal("15.000 10.000", Stock("TPD", "TP01") + " " + Stock("TPD", "TP02"));
+            using (w_acc_sale w = Open<w_acc_sale>("APP_021444"))
+            {
+                Assert.True(w.ue_query(new xdic("startdate", Today, "enddate", Today, "depart", "TPD"), null, true));
+                Assert.Equal(5m, w.dw_report.ExportJson(1, w.dw_report.RowCount).Where(r => r.GetString("code") == "TP01").Sum(r => r.GetDecimal("amount")));
+            }
+            w_bill_sell s = Reopened<w_bill_sell>("APP_100221", ls_sell);
+            Assert.True(s.ue_cancel());
+            s.Close();
+            Assert.Equal("17.000 9.000 0", Stock("TPD", "TP01") + " " + Stock("TPD", "TP02") + " " + Get("select count(*) from account where billid='" + ls_sell + "'"));
+        }
+
+        [Fact]
+        public void SalesAdjustmentMovesTheGoodsPostedSalesOfThePeriodToTheNewSupplier()
+        {
+            PostTwoDaysOfTill();
+            w_bill_adjustsell w = NewBill<w_bill_adjustsell>("APP_100224", new[] { "shop", "TP01", "startdate", Yesterday.ToString("yyyy-MM-dd"), "enddate", Today.ToString("yyyy-MM-dd"), "provider", "TPL", "contractid", "TPHTL" });
+            w.dw_1_ButtonClicked(w.dw_1, null); // 提取销售
+            Assert.Equal(3, w.dw_2.RowCount);
+            Verified(w);
+            Assert.Equal("TPL TPHTL 联营 3", Get("select concat(provider,' ',contractid,' ',jyfs,' ',count(*)) from account where code='TP01' and depart='TPD' group by provider,contractid,jyfs"));
+            Assert.Equal("TPL", Get("select group_concat(distinct provider) from sell_data where depart='TPD' and code='TP01'"));
         }
 
         [Fact]

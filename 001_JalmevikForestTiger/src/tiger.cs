@@ -439,6 +439,7 @@ namespace Jalmevik.Forest.Tiger {
 		}
 		public override void ue_initializtion() {
 			base.ue_initializtion();
+			radio_CheckedChanged(is_type, null);
 			string sTemp=string .Empty,sTemp1 = string.Empty, Displayname = string.Empty;
 			// The outer test already requires the same corpid, so the inner check is always true
 			// when it is reached.

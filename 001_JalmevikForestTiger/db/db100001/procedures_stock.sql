@@ -61,11 +61,12 @@ DROP PROCEDURE IF EXISTS up_frame_set_verify;
 DROP PROCEDURE IF EXISTS up_provider_sh_verify;
 DROP PROCEDURE IF EXISTS up_dropdisc_verify;
 DELIMITER //
--- 冲回记帐: 本单的每行流水反向记入库存, 删除本单流水 (取消审核恰好退回审核所记)
+-- 冲回记帐: 本单的每行流水反向记入库存 (销售/销售退货流水记为正数, 其库存是减少的), 删除本单流水 (取消审核恰好退回审核所记)
 CREATE PROCEDURE up_billdata_unpost(IN as_corpid varchar(20), IN as_id varchar(20))
 BEGIN
   INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, provider, busdate, amount, sum_cost, sum_price)
-    SELECT as_corpid, organ, depart, code, acceptid, provider, busdate, -amount, -sum_cost, -sum_price FROM account WHERE billid = as_id;
+    SELECT as_corpid, organ, depart, code, acceptid, provider, busdate, IF(resume IN ('销售', '销售退货'), 1, -1) * amount, IF(resume IN ('销售', '销售退货'), 1, -1) * sum_cost, IF(resume IN ('销售', '销售退货'), 1, -1) * sum_price
+    FROM account WHERE billid = as_id;
   DELETE FROM account WHERE billid = as_id;
 END //
 -- 库存单据取消审核: 已审核、未结算 (无处理人, 未记入供应商往来) 的单冲回记帐, 清除审核人
@@ -479,16 +480,16 @@ BEGIN
   END IF;
   UPDATE costadjust_fath SET verifier = NULL, ver_date = NULL WHERE id = as_id;
 END //
--- 商品销售调整单审核: 明细的调整数量与金额按单头部门、业务日期补记入销售数据
+-- 商品销售调整单审核: 明细所列的销售流水 (acckd 为其流水标识 kd) 改记单头的新供应商与合同 (经营方式随新供应商), 其日销售数据的供应商一并改记; 单头记审核人
 CREATE PROCEDURE up_adjustsell_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM shopsell_fath WHERE id = as_id AND IFNULL(verifier, '') = '' AND depart <> '') THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在、已审核或没有部门!';
+  IF NOT EXISTS (SELECT 1 FROM shopsell_fath WHERE id = as_id AND IFNULL(verifier, '') = '' AND provider <> '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在、已审核或没有新供应商!';
   END IF;
-  INSERT INTO sell_data (organ, depart, busdate, code, provider, amount, sellmoney, costprice)
-    SELECT IF(f.organ = '', f.organ_code, f.organ), f.depart, IFNULL(f.busdate, CURDATE()), c.code, MAX(IF(f.provider = '', m.provider, f.provider)), SUM(c.amount), SUM(c.sum_source), MAX(m.costprice)
-    FROM shopsell_chi c INNER JOIN shopsell_fath f ON f.id = c.id INNER JOIN commodity m ON m.code = c.code WHERE c.id = as_id GROUP BY c.code
-    ON DUPLICATE KEY UPDATE amount = sell_data.amount + VALUES(amount), sellmoney = sell_data.sellmoney + VALUES(sellmoney);
+  UPDATE account a INNER JOIN shopsell_chi c ON c.acckd = a.kd INNER JOIN shopsell_fath f ON f.id = c.id LEFT JOIN provider p ON p.code = f.provider
+    SET a.provider = f.provider, a.contractid = f.contractid, a.jyfs = IFNULL(NULLIF(p.jyfs, ''), a.jyfs) WHERE c.id = as_id AND c.acckd <> '';
+  UPDATE sell_data s INNER JOIN account a ON a.organ = s.organ AND a.depart = s.depart AND a.busdate = s.busdate AND a.code = s.code INNER JOIN shopsell_chi c ON c.acckd = a.kd INNER JOIN shopsell_fath f ON f.id = c.id
+    SET s.provider = f.provider WHERE c.id = as_id AND c.acckd <> '';
   UPDATE shopsell_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 -- 联营成本对帐单审核: 对帐的成本合计记入供应商往来的应付
