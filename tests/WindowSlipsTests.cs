@@ -215,8 +215,8 @@ namespace Tests
         {
             const string clean = @"delete from sendapply_info where id like 'TW7%'; delete from commodity where code like 'TW7%';
                 delete from billdata_chi where id in (select id from billdata_fath where remark like '%要货自动生成' and provider like 'TW7%' or id in (select id from billdata_chi where code like 'TW7%'));
-                delete from billdata_fath where remark like '%要货自动生成' and id not in (select id from billdata_chi); delete from billdata_acc where code like 'TW7%';";
-            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,provider,sort,costprice,price) values('TW71','要货甲','TW7P1','01',2,3),('TW72','要货乙','TW7P2','01',4,5);
+                delete from billdata_fath where remark like '%要货自动生成' and id not in (select id from billdata_chi); delete from billdata_acc where code like 'TW7%'; delete from cur_stock where code like 'TW7%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,provider,sort,costprice,price) values('TW71','要货甲','TW7P1','01',2,3),('TW72','要货乙','TW7P2','01',4,5); insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','000101','TW71',7,14);
                 insert into sendapply_info(id,organ,depart,code,busdate,bill_type,amount,state) values('TW7A1','0001','000101','TW71',curdate(),'商品要货申请单',3,1),('TW7A1','0001','000101','TW72',curdate(),'商品要货申请单',5,1);"), Program.zg.ErrorMessage);
             w_main_chrome frame = new w_main_chrome();
             Form lw_host = new Form { IsMdiContainer = true }; // shows the sheets the frame opens, as other tests do
@@ -250,6 +250,7 @@ namespace Tests
             List<string> sends = Bills("商品配送单");
             Assert.Single(sends);
             Assert.StartsWith("01PS", sends[0]);
+            Assert.Equal("7.000", Get("select stock_amou from billdata_chi where id='" + sends[0] + "' and code='TW71'")); // the sending department's stock
             w_bill_send send = frame.browserContainer1.TabForms.OfType<w_bill_send>().Single();
             send.MdiParent = lw_host;
             send.Show();

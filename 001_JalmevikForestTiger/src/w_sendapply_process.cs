@@ -591,7 +591,7 @@ namespace Jalmevik.Forest.Tiger
                             sql1.AppendLine(sql_command);
 
 
-                            sql_command = $"update billdata_chi inner join (select code,sum(amount) as amount,sum(sum_cost) as sum_cost from cur_stock where cur_stock.depart='{ls_statu}' group by code) as a1 on a1.code=billdata_chi.code\r\n" +
+                            sql_command = $"update billdata_chi inner join (select code,sum(amount) as amount,sum(sum_cost) as sum_cost from cur_stock where cur_stock.depart='{(is_proctype == "订货处理" ? ls_import : ls_export)}' group by code) as a1 on a1.code=billdata_chi.code\r\n" +
                                             "\t\t\t\t\t\t\t\tset billdata_chi.stock_amou=a1.amount,billdata_chi.stock_cost=a1.sum_cost\r\n" +
                                             "\t\t\t\t\t\t\t\twhere billdata_chi.id='" + ls_statu + "';";
                             sql1.AppendLine(sql_command);
