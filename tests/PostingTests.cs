@@ -19,14 +19,14 @@ namespace Tests
             delete from check_chi where code like 'TP%'; delete from check_fath where import like 'TP%'; delete from check_stock_cur where depart like 'TP%'; delete from check_stock_all where depart like 'TP%'; delete from check_balance where depart like 'TP%';
             delete from adjust_chi where code like 'TP%'; delete from adjust_fath where provider like 'TP%' or depart like 'TP%' or remark='TP'; delete from pop_info where code like 'TP%'; delete from client_comm where code like 'TP%';
             delete from account_prov where provider like 'TP%'; delete from account_fee where provider like 'TP%'; delete from fee_chi where provider like 'TP%'; delete from fee_fath where provider like 'TP%';
-            delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%'; delete from sell_chi where code like 'TP%'; delete from sell_fath where export like 'TP%'; delete from integral_info where code like 'TP%'; delete from shopsell_chi where code like 'TP%'; delete from shopsell_fath where provider like 'TP%'; delete from frame_chi where id='TPHW1'; delete from frame_fath where id='TPHW1'; delete from check_chi where id in (select id from check_fath where sourceid='TPHW1'); delete from check_fath where sourceid='TPHW1';";
+            delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%'; delete from sell_chi where code like 'TP%'; delete from sell_fath where export like 'TP%'; delete from integral_info where code like 'TP%'; delete from shopsell_chi where code like 'TP%'; delete from shopsell_fath where provider like 'TP%'; delete from costadjust_chi where code like 'TP%'; delete from costadjust_fath where provider like 'TP%'; delete from frame_chi where id='TPHW1'; delete from frame_fath where id='TPHW1'; delete from check_chi where id in (select id from check_fath where sourceid='TPHW1'); delete from check_fath where sourceid='TPHW1';";
         const string Master = "delete from commodity where code like 'TP%'; delete from sys_depart where code like 'TP%'; delete from provider where code like 'TP%'; delete from provider_price where code like 'TP%'; delete from batch_client where code like 'TPC%'; delete from sys_frame where code like 'TP%'; delete from contract where provider like 'TP%'; delete from code_list where class='55' and code='TPF';";
 
         public PostingFixture()
         {
             SignIn();
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + Master + @"
-                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TPD','登帐测试部','0001','0001','S2'),('100001','TPE','登帐测试仓','0001','0001','S2');
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','TPD','登帐测试部','0001','0001','S2','是'),('100001','TPE','登帐测试仓','0001','0001','S2','是');
                 insert into provider(code,name,jyfs) values('TPP','登帐测试食品','经销'),('TPL','登帐测试联营','联营');
                 insert into contract(id,provider,begindate,enddate,verifier) values('TPHT','TPP','2000-01-01','2099-12-31','admin');
                 insert into batch_client(code,name) values('TPC','登帐测试客户'),('TPC001','登帐测试批发客户');
@@ -318,12 +318,50 @@ namespace Tests
             c.Close();
         }
 
+        /// <summary>The rows of 商品验收报表 for department TPD today.</summary>
+        static List<xdic> ReceivingReport()
+        {
+            using (w_repo_accept r = Open<w_repo_accept>("APP_021551"))
+            {
+                Assert.True(r.ue_query(new xdic("startdate", Today, "enddate", Today, "depart", "TPD"), null, true));
+                return r.dw_report.ExportJson(1, r.dw_report.RowCount);
+            }
+        }
+
+        [Fact]
+        public void CostAdjustmentsRevalueTheStockAndTransferInBillsShowAsInternalTransfersInTheStockReports()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',10,60); insert into provider_price(code,provider,organ,costprice,id,state) values('TP01','TPP','0001',6,'TPHT','正常');"), Program.zg.ErrorMessage);
+            w_bill_costadjust a = NewBill<w_bill_costadjust>("APP_140211", new[] { "export", "TPD", "provider", "TPP", "contractid", "TPHT" }, new[] { "code", "TP01", "adjust_price", "1", "amount", "10" });
+            string ls_adjust = a.is_billid;
+            Verified(a);
+            Assert.Equal("10.000 70.00", Get("select concat(sum(amount),' ',sum(sum_cost)) from cur_stock where depart='TPD' and code='TP01'"));
+            Assert.Equal(10m, ReceivingReport().Single(r => r.GetString("code") == "TP01").GetDecimal("sum_cost"));
+            w_bill_costadjust c = Reopened<w_bill_costadjust>("APP_140211", ls_adjust);
+            Assert.True(c.ue_cancel());
+            c.Close();
+            Assert.Equal("60.00 6.0000", Get("select sum(sum_cost) from cur_stock where depart='TPD' and code='TP01'") + " " + Get("select costprice from commodity where code='TP01'"));
+
+            w_bill_moveacc m = NewBill<w_bill_moveacc>("APP_160107", new string[0], new[] { "code", "TP01", "amount", "4" });
+            foreach (var kv in new xdic("export", "TPD", "import", "TPE")) m.dw_1.SetItem(m.dw_1.il_CurrentRow, kv.Key, kv.Value); // typed, they are copied into exdepart/imdepart, which the head's definition lacks
+            Verified(m);
+            decimal Moved(string as_depart, string as_column)
+            {
+                using (w_acc_commjxc j = Open<w_acc_commjxc>("APP_021544"))
+                {
+                    Assert.True(j.ue_query(new xdic("startdate", Today, "enddate", Today, "depart", as_depart), null, true));
+                    return j.dw_report.GetItemDecimal(j.dw_report.FindRow("code='TP01'", 1, j.dw_report.RowCount), as_column);
+                }
+            }
+            Assert.Equal("4 -4", $"{Moved("TPE", "sum_dr"):0} {Moved("TPD", "sum_dc"):0}"); // 内部调入 / 内部调出
+        }
+
         [Fact]
         public void ConsignmentReceiptsCarryTheCostOfTheSuppliersRateAndShelfFeesAreStoredForTheSupplier()
         {
             string ls_ly = Verified(NewBill<w_bill_accept_ly>("APP_150201", new[] { "provider", "TPL", "import", "TPD" }, new[] { "code", "6900000029035", "amount", "2" }));
             Assert.Equal("37.5000 75.00", Get("select concat(costprice,' ',sum_cost) from billdata_chi where id='" + ls_ly + "'"));
-            Assert.Equal("75.00", Get("select sum_cost from account where billid='" + ls_ly + "'"));
+            Assert.Equal(75m, ReceivingReport().Single(r => r.GetString("code") == "TP03").GetDecimal("sum_cost")); // a receipt (进货) of the receiving report
 
             string ls_fee = Verified(NewBill<w_bill_framefee>("APP_140119", new[] { "provider", "TPP" }, new[] { "code", "TPF1", "price_old", "300" }));
             Assert.Equal("300.00", Get("select sum_fee from account_prov where voucher='" + ls_fee + "' and provider='TPP'"));

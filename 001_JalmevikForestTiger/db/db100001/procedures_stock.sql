@@ -33,6 +33,7 @@ DROP PROCEDURE IF EXISTS up_adjustprov_verify;
 DROP PROCEDURE IF EXISTS up_adjustrate_verify;
 DROP PROCEDURE IF EXISTS up_adjustacctype_verify;
 DROP PROCEDURE IF EXISTS up_adjustacccost_verify;
+DROP PROCEDURE IF EXISTS up_costadjust_post;
 DROP PROCEDURE IF EXISTS up_billdata_apply;
 DROP PROCEDURE IF EXISTS up_loseapply_fd_verify;
 DROP PROCEDURE IF EXISTS up_spillapply_fd_verify;
@@ -118,7 +119,7 @@ BEGIN
       ORDER BY p.organ DESC LIMIT 1), m.rate)) / 100, 4)
     WHERE c.id = as_id AND c.costprice = 0;
 END //
--- 联营商品验收单审核: 须有供应商, 未填进价的行按售价和供应商扣率定进价 (up_ly_costprice), 收货部门加库存, 记联营进货流水
+-- 联营商品验收单审核: 须有供应商, 未填进价的行按售价和供应商扣率定进价 (up_ly_costprice), 收货部门加库存, 记进货流水
 CREATE PROCEDURE up_accept_ly_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
@@ -128,7 +129,7 @@ BEGIN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '请输入供应商!';
   END IF;
   CALL up_ly_costprice(as_id);
-  CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), 1, '联营进货');
+  CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), 1, '进货');
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 CREATE PROCEDURE up_accept_ly_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
@@ -204,19 +205,19 @@ BEGIN
   CALL up_billdata_post(as_corpid, as_id, (SELECT IF(as_from = 'export', import, export) FROM billdata_fath WHERE id = as_id), 1, as_in);
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
--- 商品调拨入库单审核: 调出部门减库存、调入部门加库存, 记调拨出库/入库流水
+-- 商品调拨入库单审核: 调出部门减库存、调入部门加库存, 记内部调出/调入流水
 CREATE PROCEDURE up_moveacc_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
-  CALL up_billdata_move(as_corpid, as_id, as_operator, 'export', '调拨出库', '调拨入库', '调出部门与调入部门无效!');
+  CALL up_billdata_move(as_corpid, as_id, as_operator, 'export', '内部调出', '内部调入', '调出部门与调入部门无效!');
 END //
 CREATE PROCEDURE up_moveacc_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   CALL up_billdata_cancel(as_corpid, as_id);
 END //
--- 商品批发配送单审核: 配送部门 (export) 减库存、收货部门 (import) 加库存, 记批发配送流水
+-- 商品批发配送单审核: 配送部门 (export) 减库存、收货部门 (import) 加库存, 记批发配送 (收货部门记内部调入) 流水
 CREATE PROCEDURE up_batchmove_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
-  CALL up_billdata_move(as_corpid, as_id, as_operator, 'export', '批发配送', '配送入库', '配送部门与收货部门无效!');
+  CALL up_billdata_move(as_corpid, as_id, as_operator, 'export', '批发配送', '内部调入', '配送部门与收货部门无效!');
 END //
 CREATE PROCEDURE up_batchmove_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
@@ -315,18 +316,23 @@ BEGIN
   UPDATE provider INNER JOIN adjust_chi c ON c.provider = provider.code SET provider.disc_type = c.item_target WHERE c.id = as_id AND c.item_target <> '';
   UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
--- 负库存成本调整单审核: 部门 (export) 库存成本按 数量 x (新进价 - 原进价) 调整 (数量不变), 记成本调整流水
+-- 成本调整记帐 (成本调整单与负库存成本调整单共用): 部门 (export) 库存成本按 数量 x (新进价 - 原进价) 调整 (数量不变), 记进货成本调整流水 (各进销存报表的成本调整栏)
+CREATE PROCEDURE up_costadjust_post(IN as_corpid varchar(20), IN as_id varchar(20))
+BEGIN
+  INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, busdate, amount, sum_cost)
+    SELECT as_corpid, IFNULL(d.organ, ''), f.export, c.code, c.acceptid, f.busdate, 0, ROUND(c.amount * (c.cost_new - c.costprice), 2)
+    FROM costadjust_chi c INNER JOIN costadjust_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = f.export WHERE c.id = as_id;
+  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, acceptid, code, provider, amount, sum_cost)
+    SELECT as_corpid, f.busdate, IFNULL(d.organ, ''), f.export, '进货成本调整', as_id, c.acceptid, c.code, f.provider, 0, ROUND(c.amount * (c.cost_new - c.costprice), 2)
+    FROM costadjust_chi c INNER JOIN costadjust_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = f.export WHERE c.id = as_id;
+END //
+-- 负库存成本调整单审核: 部门 (export) 库存成本按 数量 x (新进价 - 原进价) 调整 (up_costadjust_post)
 CREATE PROCEDURE up_adjustacccost_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM costadjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '' AND export <> '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在、已审核或没有部门!';
   END IF;
-  INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, busdate, amount, sum_cost)
-    SELECT as_corpid, IFNULL(d.organ, ''), f.export, c.code, c.acceptid, f.busdate, 0, ROUND(c.amount * (c.cost_new - c.costprice), 2)
-    FROM costadjust_chi c INNER JOIN costadjust_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = f.export WHERE c.id = as_id;
-  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, acceptid, code, provider, amount, sum_cost)
-    SELECT as_corpid, f.busdate, IFNULL(d.organ, ''), f.export, '成本调整', as_id, c.acceptid, c.code, f.provider, 0, ROUND(c.amount * (c.cost_new - c.costprice), 2)
-    FROM costadjust_chi c INNER JOIN costadjust_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = f.export WHERE c.id = as_id;
+  CALL up_costadjust_post(as_corpid, as_id);
   UPDATE costadjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 -- 门店申请单 (报损、报溢、库存修正、退货、成本调整申请) 审核: 须有商品数量 (退货申请须有供应商), 不动库存, 单头记审核人 (审批时按申请处理)
@@ -402,10 +408,10 @@ CREATE PROCEDURE up_presend_use_rollback(IN as_corpid varchar(20), IN as_id varc
 BEGIN
   CALL up_billdata_cancel(as_corpid, as_id);
 END //
--- 商品分货单审核: 分货部门 (export) 减库存、收货部门 (import) 加库存, 记分货流水
+-- 商品分货单审核: 分货部门 (export) 减库存、收货部门 (import) 加库存, 记内部调出/调入流水
 CREATE PROCEDURE up_fhd_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
-  CALL up_billdata_move(as_corpid, as_id, as_operator, 'export', '分货出库', '分货入库', '分货部门与收货部门无效!');
+  CALL up_billdata_move(as_corpid, as_id, as_operator, 'export', '内部调出', '内部调入', '分货部门与收货部门无效!');
 END //
 CREATE PROCEDURE up_fhd_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN

@@ -6,8 +6,8 @@ BEGIN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
   END IF;
   IF EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND export = import) THEN SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '移出部门与移入部门相同!'; END IF;
-  CALL up_billdata_post(as_corpid, as_id, (SELECT export FROM billdata_fath WHERE id = as_id), -1, '移库出');
-  CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), 1, '移库入');
+  CALL up_billdata_post(as_corpid, as_id, (SELECT export FROM billdata_fath WHERE id = as_id), -1, '内部调出');
+  CALL up_billdata_post(as_corpid, as_id, (SELECT import FROM billdata_fath WHERE id = as_id), 1, '内部调入');
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 DELIMITER ;
