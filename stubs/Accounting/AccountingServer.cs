@@ -55,17 +55,27 @@ namespace AccountingStub
 				HttpListenerContext ctx;
 				try { ctx = __listener.GetContext(); }
 				catch ( Exception ) { return; }
-				HttpListenerRequest rq = ctx.Request;
-				Dictionary<string, object> body = __json.DeserializeObject( new StreamReader( rq.InputStream, Encoding.UTF8 ).ReadToEnd() ) as Dictionary<string, object>;
-				object answer;
-				lock ( Vouchers )
-					answer = rq.Url.AbsolutePath.StartsWith( "/koas/" ) ? kis( rq.Url.AbsolutePath, rq.QueryString[ "access_token" ] == __token, rq.Headers[ "KIS-AuthData" ], body )
-						: handle( rq.Url.AbsolutePath, rq.Url.AbsolutePath.StartsWith( "/jdy/" ) ? rq.QueryString[ "access_token" ] == __token : rq.Headers[ "usercode" ] == __user && rq.Headers[ "password" ] == __password, body );
-				byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( answer ) );
-				ctx.Response.ContentType = "application/json; charset=utf-8";
-				ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
-				ctx.Response.Close();
+				ThreadPool.QueueUserWorkItem( o =>
+				{
+					try { respond( ctx ); }
+					catch ( IOException ) { } // the client went away before its answer was written
+					catch ( HttpListenerException ) { }
+				} );
 			}
+		}
+
+		private void respond( HttpListenerContext ctx )
+		{
+			HttpListenerRequest rq = ctx.Request;
+			Dictionary<string, object> body = __json.DeserializeObject( new StreamReader( rq.InputStream, Encoding.UTF8 ).ReadToEnd() ) as Dictionary<string, object>;
+			object answer;
+			lock ( Vouchers )
+				answer = rq.Url.AbsolutePath.StartsWith( "/koas/" ) ? kis( rq.Url.AbsolutePath, rq.QueryString[ "access_token" ] == __token, rq.Headers[ "KIS-AuthData" ], body )
+					: handle( rq.Url.AbsolutePath, rq.Url.AbsolutePath.StartsWith( "/jdy/" ) ? rq.QueryString[ "access_token" ] == __token : rq.Headers[ "usercode" ] == __user && rq.Headers[ "password" ] == __password, body );
+			byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( answer ) );
+			ctx.Response.ContentType = "application/json; charset=utf-8";
+			ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
+			ctx.Response.Close();
 		}
 
 		static object answer( string code, string msg ) => code == null ? new Dictionary<string, object> { { "status", "success" } }

@@ -56,16 +56,25 @@ namespace CloudPrinterStub
 				HttpListenerContext ctx;
 				try { ctx = __listener.GetContext(); }
 				catch ( Exception ) { return; }
-
-				string body = new StreamReader( ctx.Request.InputStream, Encoding.UTF8 ).ReadToEnd();
-				object answer;
-				lock ( __printers )
-					answer = handle( ctx.Request.Url.AbsolutePath, __json.DeserializeObject( body ) as Dictionary<string, object> ?? new Dictionary<string, object>() );
-				byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( answer ) );
-				ctx.Response.ContentType = "application/json; charset=utf-8";
-				ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
-				ctx.Response.Close();
+				ThreadPool.QueueUserWorkItem( o =>
+				{
+					try { respond( ctx ); }
+					catch ( IOException ) { } // the client went away before its answer was written
+					catch ( HttpListenerException ) { }
+				} );
 			}
+		}
+
+		private void respond( HttpListenerContext ctx )
+		{
+			string body = new StreamReader( ctx.Request.InputStream, Encoding.UTF8 ).ReadToEnd();
+			object answer;
+			lock ( __printers )
+				answer = handle( ctx.Request.Url.AbsolutePath, __json.DeserializeObject( body ) as Dictionary<string, object> ?? new Dictionary<string, object>() );
+			byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( answer ) );
+			ctx.Response.ContentType = "application/json; charset=utf-8";
+			ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
+			ctx.Response.Close();
 		}
 
 		static Dictionary<string, object> reply( int code, string msg )

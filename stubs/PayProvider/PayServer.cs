@@ -53,19 +53,29 @@ namespace PayProviderStub
 				HttpListenerContext ctx;
 				try { ctx = __listener.GetContext(); }
 				catch ( Exception ) { return; }
-				HttpListenerRequest rq = ctx.Request;
-				string body = new StreamReader( rq.InputStream, Encoding.UTF8 ).ReadToEnd();
-				string path = Uri.UnescapeDataString( rq.Url.AbsolutePath );
-				object answer;
-				lock ( __orders )
-					answer = path.StartsWith( "/haipay/" ) ? haipay( path.Substring( 8 ), HttpUtility.ParseQueryString( body ) )
-						: path == "/buyer/pay" ? pay( rq.QueryString[ "order" ] )
-						: agent( path, body, rq.Headers );
-				byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( answer ) );
-				ctx.Response.ContentType = "application/json; charset=utf-8";
-				ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
-				ctx.Response.Close();
+				ThreadPool.QueueUserWorkItem( o =>
+				{
+					try { respond( ctx ); }
+					catch ( IOException ) { } // the client went away before its answer was written
+					catch ( HttpListenerException ) { }
+				} );
 			}
+		}
+
+		private void respond( HttpListenerContext ctx )
+		{
+			HttpListenerRequest rq = ctx.Request;
+			string body = new StreamReader( rq.InputStream, Encoding.UTF8 ).ReadToEnd();
+			string path = Uri.UnescapeDataString( rq.Url.AbsolutePath );
+			object answer;
+			lock ( __orders )
+				answer = path.StartsWith( "/haipay/" ) ? haipay( path.Substring( 8 ), HttpUtility.ParseQueryString( body ) )
+					: path == "/buyer/pay" ? pay( rq.QueryString[ "order" ] )
+					: agent( path, body, rq.Headers );
+			byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( answer ) );
+			ctx.Response.ContentType = "application/json; charset=utf-8";
+			ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
+			ctx.Response.Close();
 		}
 
 		private object pay( string order )

@@ -54,11 +54,14 @@ namespace SmtpStub
 				TcpClient client;
 				try { client = __listener.AcceptTcpClient(); }
 				catch ( Exception ) { return; }
-				using ( client )
-				using ( StreamReader r = new StreamReader( client.GetStream(), Encoding.ASCII ) )
-				using ( StreamWriter w = new StreamWriter( client.GetStream(), Encoding.ASCII ) { NewLine = "\r\n", AutoFlush = true } )
-					try { session( r, w ); }
-					catch ( IOException ) { }
+				ThreadPool.QueueUserWorkItem( o =>
+				{
+					using ( client )
+					using ( StreamReader r = new StreamReader( client.GetStream(), Encoding.ASCII ) )
+					using ( StreamWriter w = new StreamWriter( client.GetStream(), Encoding.ASCII ) { NewLine = "\r\n", AutoFlush = true } )
+						try { session( r, w ); }
+						catch ( IOException ) { } // the client went away
+				} );
 			}
 		}
 
@@ -91,7 +94,7 @@ namespace SmtpStub
 				{
 					w.WriteLine( "354 End data with <CR><LF>.<CR><LF>" );
 					StringBuilder data = new StringBuilder();
-					for ( string d; ( d = r.ReadLine() ) != "."; ) data.AppendLine( d.StartsWith( ".." ) ? d.Substring( 1 ) : d );
+					for ( string d; ( d = r.ReadLine() ?? throw new IOException( "the client went away" ) ) != "."; ) data.AppendLine( d.StartsWith( ".." ) ? d.Substring( 1 ) : d );
 					m.Data = data.ToString();
 					lock ( Messages ) Messages.Add( m );
 					w.WriteLine( "250 OK queued" );
@@ -104,7 +107,7 @@ namespace SmtpStub
 		static string ask( StreamReader r, StreamWriter w, string prompt )
 		{
 			w.WriteLine( "334 " + prompt );
-			return r.ReadLine();
+			return r.ReadLine() ?? throw new IOException( "the client went away" );
 		}
 
 		static string address( string line ) => line.Substring( line.IndexOf( '<' ) + 1 ).TrimEnd( '>', ' ' );

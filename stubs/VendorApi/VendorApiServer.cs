@@ -54,37 +54,47 @@ namespace VendorApiStub
 				HttpListenerContext ctx;
 				try { ctx = __listener.GetContext(); }
 				catch ( Exception ) { return; }
-				string body = new StreamReader( ctx.Request.InputStream, Encoding.UTF8 ).ReadToEnd();
-				string action = ctx.Request.QueryString[ "Action" ] ?? ctx.Request.Url.Segments[ ctx.Request.Url.Segments.Length - 1 ];
-				Dictionary<string, object> reply;
-				Dictionary<string, object> post = null;
-				try { post = __json.DeserializeObject( body ) as Dictionary<string, object>; }
-				catch ( Exception ) { }
-				// a counter's mini-program code: a PNG of its store and counter id
-				if ( action == "wxaqrcode" && post != null && post.ContainsKey( "magic" ) && post.ContainsKey( "site_id" ) )
-					reply = new Dictionary<string, object> { { "buffer", Convert.ToBase64String( new PngByteQRCode( new QRCodeGenerator().CreateQrCode( "scene=" + post[ "organ" ] + "_" + post[ "site_id" ], QRCodeGenerator.ECCLevel.M ) ).GetGraphic( 8 ) ) } };
-				else if ( post == null || !post.ContainsKey( "sign" ) || !post.ContainsKey( "corpid" ) )
-					reply = new Dictionary<string, object> { { "ReturnCode", "FAIL" }, { "ErrorMessage", "签名或公司编号缺失" }, { "Message", "签名或公司编号缺失" }, { "__error_message", "签名或公司编号缺失" } };
-				else
+				ThreadPool.QueueUserWorkItem( o =>
 				{
-					lock ( __posts )
-					{
-						if ( !__posts.ContainsKey( action ) ) __posts[ action ] = new List<Dictionary<string, object>>();
-						__posts[ action ].Add( post );
-					}
-					reply = new Dictionary<string, object> { { "ReturnCode", "OK" } };
-					// the tokens a company registered; each SMS is sent when its number is a mobile one
-					if ( action == "ReadServiceToken" )
-						reply[ "sys_token" ] = Posts( "RegisterPay" ).Where( p => Convert.ToString( p[ "corpid" ] ) == Convert.ToString( post[ "__corpid" ] ) ).SelectMany( p => ( object[] )p[ "data" ] ).ToArray();
-					else if ( action == "SendSMS" )
-						reply[ "list" ] = ( ( object[] )post[ "list" ] ).Select( o => ( Dictionary<string, object> )o ).Select( m => new Dictionary<string, object> { { "mobile", m[ "mobile" ] },
-							{ "statu", Regex.IsMatch( Convert.ToString( m[ "mobile" ] ), "^1[0-9]{10}$" ) ? 1 : 0 }, { "message", "手机号错误" } } ).ToArray();
-				}
-				byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( reply ) );
-				ctx.Response.ContentType = "application/json; charset=utf-8";
-				ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
-				ctx.Response.Close();
+					try { respond( ctx ); }
+					catch ( IOException ) { } // the client went away before its answer was written
+					catch ( HttpListenerException ) { }
+				} );
 			}
+		}
+
+		private void respond( HttpListenerContext ctx )
+		{
+			string body = new StreamReader( ctx.Request.InputStream, Encoding.UTF8 ).ReadToEnd();
+			string action = ctx.Request.QueryString[ "Action" ] ?? ctx.Request.Url.Segments[ ctx.Request.Url.Segments.Length - 1 ];
+			Dictionary<string, object> reply;
+			Dictionary<string, object> post = null;
+			try { post = __json.DeserializeObject( body ) as Dictionary<string, object>; }
+			catch ( Exception ) { }
+			// a counter's mini-program code: a PNG of its store and counter id
+			if ( action == "wxaqrcode" && post != null && post.ContainsKey( "magic" ) && post.ContainsKey( "site_id" ) )
+				reply = new Dictionary<string, object> { { "buffer", Convert.ToBase64String( new PngByteQRCode( new QRCodeGenerator().CreateQrCode( "scene=" + post[ "organ" ] + "_" + post[ "site_id" ], QRCodeGenerator.ECCLevel.M ) ).GetGraphic( 8 ) ) } };
+			else if ( post == null || !post.ContainsKey( "sign" ) || !post.ContainsKey( "corpid" ) )
+				reply = new Dictionary<string, object> { { "ReturnCode", "FAIL" }, { "ErrorMessage", "签名或公司编号缺失" }, { "Message", "签名或公司编号缺失" }, { "__error_message", "签名或公司编号缺失" } };
+			else
+			{
+				lock ( __posts )
+				{
+					if ( !__posts.ContainsKey( action ) ) __posts[ action ] = new List<Dictionary<string, object>>();
+					__posts[ action ].Add( post );
+				}
+				reply = new Dictionary<string, object> { { "ReturnCode", "OK" } };
+				// the tokens a company registered; each SMS is sent when its number is a mobile one
+				if ( action == "ReadServiceToken" )
+					reply[ "sys_token" ] = Posts( "RegisterPay" ).Where( p => Convert.ToString( p[ "corpid" ] ) == Convert.ToString( post[ "__corpid" ] ) ).SelectMany( p => ( object[] )p[ "data" ] ).ToArray();
+				else if ( action == "SendSMS" )
+					reply[ "list" ] = ( ( object[] )post[ "list" ] ).Select( o => ( Dictionary<string, object> )o ).Select( m => new Dictionary<string, object> { { "mobile", m[ "mobile" ] },
+						{ "statu", Regex.IsMatch( Convert.ToString( m[ "mobile" ] ), "^1[0-9]{10}$" ) ? 1 : 0 }, { "message", "手机号错误" } } ).ToArray();
+			}
+			byte[] bytes = Encoding.UTF8.GetBytes( __json.Serialize( reply ) );
+			ctx.Response.ContentType = "application/json; charset=utf-8";
+			ctx.Response.OutputStream.Write( bytes, 0, bytes.Length );
+			ctx.Response.Close();
 		}
 	}
 }
