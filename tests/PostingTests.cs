@@ -18,7 +18,7 @@ namespace Tests
             delete from billdata_chi where id in (select id from billdata_fath where import like 'TP%' or export like 'TP%' or provider like 'TP%'); delete from billdata_fath where import like 'TP%' or export like 'TP%' or provider like 'TP%';
             delete from check_chi where code like 'TP%'; delete from check_fath where import like 'TP%'; delete from check_stock_cur where depart like 'TP%'; delete from check_stock_all where depart like 'TP%'; delete from check_balance where depart like 'TP%';
             delete from adjust_chi where code like 'TP%'; delete from adjust_fath where provider like 'TP%' or depart like 'TP%' or remark='TP'; delete from pop_info where code like 'TP%'; delete from client_comm where code like 'TP%';
-            delete from account_prov where provider like 'TP%'; delete from account_fee where provider like 'TP%'; delete from fee_chi where provider like 'TP%'; delete from fee_fath where provider like 'TP%';
+            delete from account_prov where provider like 'TP%'; delete from account_fee where provider like 'TP%'; delete from fee_chi where provider like 'TP%' or zgcode like 'TP%'; delete from fee_fath where provider like 'TP%';
             delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%'; delete from frame_chi where id='TPHW1'; delete from frame_fath where id='TPHW1'; delete from check_chi where id in (select id from check_fath where sourceid='TPHW1'); delete from check_fath where sourceid='TPHW1';";
         const string Master = "delete from commodity where code like 'TP%'; delete from sys_depart where code like 'TP%'; delete from provider where code like 'TP%'; delete from provider_price where code like 'TP%'; delete from batch_client where code='TPC'; delete from sys_frame where code like 'TP%'; delete from contract where provider like 'TP%'; delete from code_list where class='55' and code='TPF';";
 
@@ -291,12 +291,34 @@ namespace Tests
             Assert.Equal("37.5000 75.00", Get("select concat(costprice,' ',sum_cost) from billdata_chi where id='" + ls_ly + "'"));
             Assert.Equal("75.00", Get("select sum_cost from account where billid='" + ls_ly + "'"));
 
-            string ls_fee = Verified(NewBill<w_bill_framefee>("APP_140119", new[] { "provider", "TPP" }, new[] { "code", "TPF1", "price_old", "300" }));
-            Assert.Equal("300.00", Get("select sum_fee from account_prov where voucher='" + ls_fee + "' and provider='TPP'"));
+            // the shelf-fee bill's lines are goods, their price the fee
+            string ls_fee = Verified(NewBill<w_bill_framefee>("APP_140119", new[] { "provider", "TPP" }, new[] { "code", "TP01" }));
+            Assert.Equal("10.00", Get("select sum_fee from account_prov where voucher='" + ls_fee + "' and provider='TPP'"));
+        }
+
+        [Fact]
+        public void ShelfOfTheShelfFeeReportIsChargedToTheSupplierItIsGivenToUntilItsDisplayIsEnded()
+        {
             w_repo_frame_fee r = Open<w_repo_frame_fee>("APP_140128");
             Assert.True(r.ue_query(new xdic(), null, true));
+            r.dw_report.ScrollToRow(r.dw_report.FindRow("code='TPF1'", 1, r.dw_report.RowCount));
+            // 分配给供应商: the supplier, its monthly price and the period typed into the record editor
+            WithDialog<w_frame_fee_set>(d =>
+            {
+                Type(d.dw_1, 1, "provider", "TPP");
+                Type(d.dw_1, 1, "price", "300");
+                Type(d.dw_1, 1, "enddate", DateTime.Today.AddDays(1 - DateTime.Today.Day).AddMonths(2).ToString("yyyy-MM-dd")); // two months from the 1st
+                d.DialogResult = DialogResult.OK;
+            }, () => r.RightMenuClicked(new ToolStripMenuItem("分配给供应商"), EventArgs.Empty));
+            Assert.Equal("厂商费用登记单 600.00 TPF1", Get("select concat(f.bill_type,' ',c.sum_fee,' ',c.zgcode) from fee_fath f join fee_chi c on c.id=f.id where f.provider='TPP' and f.contractid='TPHT'"));
+            Assert.Equal("600.00 TPF1", Get("select concat(occur_sum,' ',zgcode) from account_prov where provider='TPP' and resume='堆头/专架陈列费'"));
+            Assert.True(r.ue_query(new xdic(), null, true));
             int li_row = r.dw_report.FindRow("code='TPF1'", 1, r.dw_report.RowCount);
-            Assert.Equal("TPP 300.00", r.dw_report.GetItemString(li_row, "provider") + " " + r.dw_report.GetItemDecimal(li_row, "price").ToString("0.00"));
+            Assert.Equal("TPP 600.00", r.dw_report.GetItemString(li_row, "provider") + " " + r.dw_report.GetItemDecimal(li_row, "price").ToString("0.00"));
+            // 终止陈列: the display ends yesterday
+            r.dw_report.ScrollToRow(li_row);
+            WithDialog<w_frame_fee_set>(d => d.DialogResult = DialogResult.OK, () => r.RightMenuClicked(new ToolStripMenuItem("终止陈列"), EventArgs.Empty));
+            Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), Get("select enddate from frame_fee where code='TPF1' and provider='TPP'"));
             r.Close();
         }
 

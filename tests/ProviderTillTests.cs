@@ -265,7 +265,11 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
-            Type(w.dw_2, 1, "code", "T9601");
+            // a typed code is looked up as on the other bills: an unknown one is refused, a barcode gives its goods, name and price
+            Type(w.dw_2, 1, "code", "T96XX");
+            Assert.True(w.dw_2.IsItemNull(1, "code"));
+            Type(w.dw_2, 1, "code", "6900000096011");
+            Assert.Equal("T9601 测试酱油 8.00", w.dw_2.GetItemString(1, "code") + " " + w.dw_2.GetItemString(1, "name") + " " + w.dw_2.GetItemDecimal(1, "price_old").ToString("0.00"));
             w.dw_2.SetItem(1, "price_new", 7.5m);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());

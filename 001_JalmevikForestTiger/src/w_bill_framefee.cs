@@ -76,9 +76,9 @@ namespace Jalmevik.Forest.Tiger
             switch (e.ColumnName)
             {
                 case "code":
-                    // Unlike the other screens, the code is accepted here without being checked
-                    // against the item master.
-                    e.Action = ItemChangedAction.AcceptText;
+                    // The goods are looked up, checked and copied into the line as on the other screens.
+                    base.dw_2_ItemChanged(sender, e);
+                    if (e.Action == ItemChangedAction.Reject) return;
                     dw_2.SetItemString(e.RowNumber, "corpid", SYS.corpid);
                     dw_2.SetItemString(e.RowNumber, "id", ls_id);
                     dw_2.AcceptText();

@@ -17,3 +17,8 @@ CREATE TABLE account_prov (
   PRIMARY KEY (voucher, provider)
 ) DEFAULT CHARSET=utf8mb4;
 ALTER TABLE account_prov ADD COLUMN IF NOT EXISTS state int NOT NULL DEFAULT 1;
+-- 堆头专架费用报表 分配给供应商 记的应付: 记帐日期、结算方式、付款日期、扣率、成本与售价金额、预付、结算日期、货架 zgcode、结算类型、状态、机构、行标识
+ALTER TABLE account_prov ADD COLUMN IF NOT EXISTS accountdate date DEFAULT NULL, ADD COLUMN IF NOT EXISTS balance varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS paydate date DEFAULT NULL,
+  ADD COLUMN IF NOT EXISTS rate decimal(6,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS sum_cost decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS sum_price decimal(14,2) NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS reced_sum decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS baladate date DEFAULT NULL, ADD COLUMN IF NOT EXISTS zgcode varchar(20) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS acctype varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS status int NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS organ_code varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '';

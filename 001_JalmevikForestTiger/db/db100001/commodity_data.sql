@@ -15,3 +15,5 @@ CREATE TABLE commodity_data (
   date_xs date DEFAULT NULL,
   PRIMARY KEY (organ, depart, code, startdate)
 ) DEFAULT CHARSET=utf8mb4;
+-- 库存周转天数 保存到商品: 公司与 date_dd
+ALTER TABLE commodity_data ADD COLUMN IF NOT EXISTS corpid varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS date_dd date DEFAULT NULL;

@@ -19,3 +19,5 @@ ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS sum_fee decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS zgcode varchar(20) NOT NULL DEFAULT '';
 -- 软件服务费明细的已收金额 (分佣结算时为年度佣金)
 ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS sum_paid decimal(14,2) NOT NULL DEFAULT 0;
+-- 堆头专架费用报表 分配给供应商 写的陈列费行: 陈列起止 startdate/enddate (行上不写供应商)
+ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS startdate date DEFAULT NULL, ADD COLUMN IF NOT EXISTS enddate date DEFAULT NULL, MODIFY provider varchar(20) NOT NULL DEFAULT '';
