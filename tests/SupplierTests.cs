@@ -212,6 +212,55 @@ namespace Tests
         }
 
         [Fact]
+        public void PayRecordTakesAnAccountOfItsListAndWithItsInvoiceOptionPaysOnlyAnInvoicedSettlement()
+        {
+            const string option = "delete from window_config where `window`='w_bill_pay_record' and code='InvoicePay'; delete from sys_finance where code='T95B';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(option + @"insert into sys_finance(corpid,organ,type,code,name,bank,account) values('100001','0001','银行帐户','T95B','测试付款帐户','测试银行','T95-6222');
+                insert into window_config(corpid,`window`,code,title,message) values('100001','w_bill_pay_record','InvoicePay','有发票才能付款','YES');
+                insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,sum_bala,verifier) values('T95JS3','100001','厂商结算单','0001','0001','T95P1',200,'admin');"), Program.zg.ErrorMessage);
+            Program.appconfig.Remove("window_config"); // the options as read again
+            w_bill_pay_record w = Open<w_bill_pay_record>("APP_180191");
+            try
+            {
+                string ls_id = NewBill(w);
+                int li_row = w.dw_1.il_CurrentRow;
+                Type(w.dw_1, li_row, "provider", "T95P1");
+                Type(w.dw_1, li_row, "balaid", "T95JS3");
+                Type(w.dw_1, li_row, "bank_code", "T95X");
+                Assert.Equal(string.Empty, w.dw_1.IsItemNull(li_row, "bank_code") ? string.Empty : w.dw_1.GetItemString(li_row, "bank_code"));
+                Type(w.dw_1, li_row, "bank_code", "T95B");
+                Type(w.dw_1, li_row, "sum_paid", "50");
+                Assert.True(w.ue_save());
+                Assert.False(w.ue_verify()); // no invoice of the settlement yet
+                Program.zg.ExecuteSQL("update balance_fath set sum_invoice=200 where id='T95JS3'");
+                Assert.True(w.ue_verify());
+                Assert.Equal("T95B|50.00|50.00", Get("select concat_ws('|',p.bank_code,p.sum_paid,b.sum_pay) from pay_record p join balance_fath b on b.id=p.balaid where p.id='" + ls_id + "' and p.verifier<>''"));
+            }
+            finally
+            {
+                w.Close();
+                Program.zg.ExecuteSQLTransaction(option);
+                Program.appconfig.Remove("window_config");
+            }
+        }
+
+        [Fact]
+        public void PaymentsStartedFromTheSupplierSettlementPayWhatIsStillOwed()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,contractid,sum_bala,sum_fee,sum_pay,verifier) values('T95JS2','100001','厂商结算单','0001','0001','T95P1','T95HT1',300,20,30,'admin');"), Program.zg.ErrorMessage);
+            w_bill_balance_prov w = Open<w_bill_balance_prov>("APP_180181");
+            Assert.True(w.ue_query(new xdic("id", "T95JS2"), null, true));
+            WithDialog<w_basic_multiple_choose>(d =>
+            {
+                d.dw_1.SetItem(d.dw_1.FindRow("id='T95JS2'", 1, d.dw_1.RowCount), "ifchoosed", 1);
+                d.DialogResult = DialogResult.OK;
+            }, () => w.RightMenuClicked(new Button { Text = "开始付款" }, EventArgs.Empty));
+            Assert.Equal("付款记录单 T95P1 250.00 250.00", Get("select concat_ws(' ',bill_type,provider,sum_paid,sum_pay) from pay_record where balaid='T95JS2'"));
+            w.Close();
+            Program.zg.ExecuteSQL("delete from pay_record where balaid='T95JS2'");
+        }
+
+        [Fact]
         public void ClientExpenseIsChargedAgainstTheClientAccountAndTakenBack()
         {
             w_bill_customer_fee w = Open<w_bill_customer_fee>("APP_180119");

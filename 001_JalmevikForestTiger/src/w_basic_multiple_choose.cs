@@ -19,6 +19,12 @@ namespace Jalmevik.Forest.Tiger
 		protected override void OnLoad(System.EventArgs e)
 		{
 			if (Tag is IEnumerable<xdic> && !(Tag is List<xdic>)) Tag = (Tag as IEnumerable<xdic>).ToList();
+			// Its openers name the object as dataobject beside the rows (list).
+			if (Tag is xdic ld_args && ld_args.ContainsKey("dataobject"))
+			{
+				dataobject = ld_args.GetString("dataobject");
+				Tag = ld_args["list"];
+			}
 			base.OnLoad(e);
 		}
 

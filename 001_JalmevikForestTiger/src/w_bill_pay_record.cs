@@ -246,6 +246,21 @@ namespace Jalmevik.Forest.Tiger
             }
         }
         /// <summary>
+        /// 付款帐户取其下拉列表中的帐户 (同借款、收入等单据)
+        /// </summary>
+        public override void dw_1_ItemChanged(object sender, Sybase.DataWindow.ItemChangedEventArgs e)
+        {
+            base.dw_1_ItemChanged(sender, e);
+            if (e.ColumnName != "bank_code" || e.Action == ItemChangedAction.Reject)
+                return;
+            DataWindowChild li_child = this.dw_1.GetChild(e.ColumnName);
+            if (li_child.FindRow("code='" + e.Data + "'", 1, li_child.RowCount) <= 0)
+            {
+                MsgBox.ShowError("无效的付款帐户!");
+                e.Action = ItemChangedAction.Reject;
+            }
+        }
+        /// <summary>
         /// dw_tree 行焦点切换时触发
         /// </summary>
         public override void dw_tree_RowFocusChanged(object sender, RowFocusChangedEventArgs e)
@@ -300,6 +315,13 @@ namespace Jalmevik.Forest.Tiger
             if (!this.ib_verify && this.GetWindowConfig("PrePay", "message", "NO") != "YES" && (this.dw_1.IsItemNull(dw_1.il_CurrentRow, "balaid") || this.dw_1.GetItemString(dw_1.il_CurrentRow, "balaid") == string.Empty))
             {
                 MsgBox.ShowError("不允许无结算单付款!");
+                return false;
+            }
+            // With 有发票才能付款 (InvoicePay) the settlement paid has its invoice (税票记录单) recorded.
+            string ls_balaid = this.dw_1.IsItemNull(dw_1.il_CurrentRow, "balaid") ? string.Empty : this.dw_1.GetItemString(dw_1.il_CurrentRow, "balaid");
+            if (!this.ib_verify && this.GetWindowConfig("InvoicePay", "message", "NO") == "YES" && this.zg.GetString(string.Format("select 1 from balance_fath where id='{0}' and sum_invoice>0", SqlEscape(ls_balaid))) == string.Empty)
+            {
+                MsgBox.ShowError("有发票才能付款!");
                 return false;
             }
 
