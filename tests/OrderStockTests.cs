@@ -271,6 +271,30 @@ namespace Tests
         }
 
         [Fact]
+        public void OldRequestProcessingMakesTheDeliveryAndTheOrderOfTheChosenStoresRequests()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sendapply_info(id,organ,depart,code,busdate,bill_type,amount,state) values('T93A2','0001','T93D','T9301',curdate(),'商品要货申请单',4,1);"), Program.zg.ErrorMessage);
+            w_sendapply_process_backup w = Open<w_sendapply_process_backup>("APP_150111");
+            Action<string> press = ls_button => WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => w.RightMenuClicked(new Button { Tag = ls_button }, null));
+            Action refresh = () =>
+            {
+                w.dw_1.SetItem(w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount), "ifchoosed", 1);
+                press("刷新数据");
+                w.dw_report.SetFilter("code='T9301'");
+                w.dw_report.Filter();
+                Assert.Equal(1, w.dw_report.RowCount);
+            };
+            refresh();
+            press("生成批发配送单");
+            Assert.Equal("商品配送单:T93D:T93D:4.000:40.0000", Get("select concat_ws(':',f.bill_type,f.export,f.import,c.amount,c.costprice) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='T9301' and f.remark='门店要货自动分货生成'"));
+            refresh();
+            press("生成票据");
+            Assert.Equal("T93P:T93D:4.000", Order());
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from billapply_fath where id in (select id from billapply_chi where code='T9301'); delete from billapply_chi where code='T9301';");
+        }
+
+        [Fact]
         public void StockLimitBillPutsTheNewLimitsIntoTheStoresSalesData()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,amount,min_stock,max_stock) values('0001','T93D',curdate(),'T9301',14,20,30);"), Program.zg.ErrorMessage);

@@ -20,3 +20,5 @@ CREATE TABLE billapply_fath (
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=utf8mb4;
 ALTER TABLE billapply_fath ADD COLUMN IF NOT EXISTS moreorgan varchar(255) NOT NULL DEFAULT '';
+-- 要货处理(旧) 生成的商品分货单: 所分的订货单 billid, 结算方式 acctype, 经营方式 jyfs, 记帐标记 acc
+ALTER TABLE billapply_fath ADD COLUMN IF NOT EXISTS billid varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS acctype varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS jyfs varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS acc int NOT NULL DEFAULT 0;

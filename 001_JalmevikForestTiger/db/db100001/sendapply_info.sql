@@ -12,3 +12,5 @@ CREATE TABLE sendapply_info (
   searchkey varchar(64) NOT NULL DEFAULT '',
   PRIMARY KEY (organ, code, busdate, id)
 ) DEFAULT CHARSET=utf8mb4;
+-- 要货处理(旧): 作废行的发货门店 store_organ、摘要 resume、记录时间 recdate, 已分货 statu=1
+ALTER TABLE sendapply_info ADD COLUMN IF NOT EXISTS store_organ varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS resume varchar(64) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS recdate datetime DEFAULT NULL, ADD COLUMN IF NOT EXISTS statu int NOT NULL DEFAULT 0;
