@@ -36,6 +36,32 @@ namespace Tests
         }
 
         [Fact]
+        public void GoodsPartsAreTakenFromTheMaterialLibraryOfTheMaterialHost()
+        {
+            const string clean = "delete from commodity where code in ('T9103','T9104'); delete from commodity_chi where id='T9104'; delete from unpointx.commodity_material where mbarcode='6901234567915';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('T9103','礼盒单瓶','6901234567908','瓶','单品',5,3),('T9104','礼盒','6901234567915','盒','单品',28,17);
+                insert into unpointx.commodity_material(mbarcode,cbarcode,amount) values('6901234567915','6901234567908',6);"), Program.zg.ErrorMessage);
+            Program.sys_config["SetCommodityChi"] = "YES";
+            try
+            {
+                WithOptions("[ServerInfo]\r\nMaterialHost=127.0.0.1:" + server.Port + "\r\n", () =>
+                {
+                    w_datum_commodity_piece w = Open<w_datum_commodity_piece>("APP_130103");
+                    Assert.True(w.ue_query(new g.xdic("code", "T9104"), null, true));
+                    typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w.label1, new object[] { EventArgs.Empty }); // a double-click on the label
+                    int li_row = w.dw_3.FindRow("id='T9104'", 1, w.dw_3.RowCount);
+                    Assert.Equal("T9103 6", w.dw_3.GetItemString(li_row, "code") + " " + w.dw_3.GetItemDecimal(li_row, "amount").ToString("0.##"));
+                    w.Close();
+                });
+            }
+            finally
+            {
+                Program.sys_config["SetCommodityChi"] = string.Empty;
+                Program.zg.ExecuteSQLTransaction(clean);
+            }
+        }
+
+        [Fact]
         public void CommodityTakesTheCatalogueDataIsSavedAndReadBack()
         {
             WithOptions("[ServerInfo]\r\nCatalogHost=http://127.0.0.1:" + server.Port + "\r\n", () =>

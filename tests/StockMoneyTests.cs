@@ -95,6 +95,35 @@ namespace Tests
         }
 
         [Fact]
+        public void RecommendedSettingImportsTheVerifiedTemplatesOfTheTemplateHost()
+        {
+            const string clean = "delete from unpointx.kd_voucher_set_fath where id='T9T单'; delete from unpointx.kd_voucher_set_chi where id='T9T单';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into unpointx.kd_voucher_set_fath(id,billtype,verifier) values('T9T单','T9T单','SYSTEM');
+                insert into unpointx.kd_voucher_set_chi(id,no,code,fdc,source,type) values('T9T单',1,'1405','D','含税进价','门店'),('T9T单',2,'2202','C','含税进价','往来单位');"), Program.zg.ErrorMessage);
+            string ls_port = Host().Split(':')[2];
+            HttpListener listener = AppServer.Program.Start(new xdic("Port", ls_port, "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", "files"));
+            try
+            {
+                WithOptions("[ServerInfo]\r\nTemplateHost=127.0.0.1:" + ls_port + "\r\n", () =>
+                {
+                    w_voucher_set w = Open<w_voucher_set>("APP_180203");
+                    WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () => w.RightMenuClicked(new Button { Tag = "推荐设置" }, EventArgs.Empty));
+                    int li_row = w.dw_1.FindRow("billtype='T9T单'", 1, w.dw_1.RowCount);
+                    string ls_id = w.dw_1.GetItemString(li_row, "id");
+                    Assert.StartsWith("01", ls_id);
+                    Assert.True(w.dw_2.FindRow("id='" + ls_id + "' and code='1405' and fdc='D'", 1, w.dw_2.RowCount) > 0);
+                    Assert.True(w.dw_2.FindRow("id='" + ls_id + "' and code='2202' and fdc='C'", 1, w.dw_2.RowCount) > 0);
+                    w.Close();
+                });
+            }
+            finally
+            {
+                listener.Close();
+                Program.zg.ExecuteSQLTransaction(clean);
+            }
+        }
+
+        [Fact]
         public void VoucherMakeWindowMakesAVoucherPerBillThatTheVoucherSheetShowsAndSaves()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from kd_voucher_set_chi where id='TV4S'; delete from billdata_fath where id like 'TV4%'; delete from account where billid like 'TV4%'; delete from kd_voucher_log where billid like 'TV4%';

@@ -511,7 +511,7 @@ namespace Jalmevik.Forest.Tiger
             if (sys_config["SetCommodityChi"] != "YES") return;
             //
             HttpConnection conn = new HttpConnection();
-            bool lb_connect = conn.Connect("materials.example", 7299);
+            bool lb_connect = conn.Connect(ServerInfo.MaterialHost, 7299);
             if (!lb_connect)
             {
                 MsgBox.Show("服务器暂时不可用！");

@@ -234,7 +234,7 @@ namespace Jalmevik.Forest.Tiger
                     if (MessageBox.Show("系统将用推荐设置设置会计分录,是否继续?", "询问", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes) return;
                     MsgBox.Show("注意:推荐配置会计科目也要使用通用模板!");
                     HttpConnection http = new HttpConnection();
-                    if (!http.Connect("templates.example", 7299))
+                    if (!http.Connect(ServerInfo.TemplateHost, 7299))
                     {
                         MsgBox.ShowError("模板服务器暂时无法连接,请稍后再试!");
                         return;

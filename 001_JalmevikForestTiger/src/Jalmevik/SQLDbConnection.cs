@@ -96,6 +96,13 @@ namespace Jalmevik
                     return true;
                 case "updatepackage":
                     return string.Empty;
+                case "invoke": // the material library (GetCommodityChi): the parts of each asked barcode, as goods of the asking company
+                    if (Str(a, "method") != "GetCommodityChi")
+                        throw new NotSupportedException("应用服务器不提供此服务:" + Str(a, "method"));
+                    List<xdic> ll_parts = new List<xdic>();
+                    foreach (xdic lx_ask in a["args"] as List<xdic> ?? new List<xdic>())
+                        ll_parts.AddRange(Rows("db" + Str(lx_ask, "corpid"), "select ? as mcode,commodity.code as ccode,m.amount from unpointx.commodity_material m join commodity on commodity.main_barcode=m.cbarcode where m.mbarcode=?", Str(lx_ask, "mcode"), Str(lx_ask, "mbarcode")));
+                    return xjson.to_string(ll_parts);
                 default:
                     throw new NotSupportedException("应用服务器不提供此服务:" + as_action);
             }

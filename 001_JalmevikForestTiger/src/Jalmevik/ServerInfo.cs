@@ -10,6 +10,8 @@ namespace Jalmevik
         public static string VendorHost => Setting("VendorHost", Vendor);
         public static string UpdateHost => Setting("UpdateHost", "127.0.0.1");
         public static string SupportHost => Setting("SupportHost", "127.0.0.1");
+        public static string TemplateHost => Setting("TemplateHost", "127.0.0.1");
+        public static string MaterialHost => Setting("MaterialHost", "127.0.0.1");
         public static string PortalHost => Setting("PortalHost", Server);
         public static string DownloadHost => Setting("DownloadHost", Server);
         public static string CatalogHost => Setting("CatalogHost", Server);
@@ -18,7 +20,7 @@ namespace Jalmevik
         public static string SmsHost => Setting("SmsHost", Vendor);
         public static string IotHost => Setting("IotHost", Vendor);
 
-        // Unset hosts are the stand-ins here: the vendor API on 7300, the application server on 7295 (update and help files on 7299).
+        // Unset hosts are the stand-ins here: the vendor API on 7300, the application server on 7295 (update and help files, voucher templates and the material library on 7299).
         const string Vendor = "http://127.0.0.1:7300", Server = "http://127.0.0.1:7295";
 
         // [ServerInfo] of the program's ini points a host elsewhere.
