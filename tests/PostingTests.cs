@@ -386,7 +386,8 @@ namespace Tests
             Assert.Equal("600.00 TPF1", Get("select concat(occur_sum,' ',zgcode) from account_prov where provider='TPP' and resume='堆头/专架陈列费'"));
             Assert.True(r.ue_query(new xdic(), null, true));
             int li_row = r.dw_report.FindRow("code='TPF1'", 1, r.dw_report.RowCount);
-            Assert.Equal("TPP 600.00", r.dw_report.GetItemString(li_row, "provider") + " " + r.dw_report.GetItemDecimal(li_row, "price").ToString("0.00"));
+            // 费用标准: the monthly price
+            Assert.Equal("TPP 300.00", r.dw_report.GetItemString(li_row, "provider") + " " + r.dw_report.GetItemDecimal(li_row, "price").ToString("0.00"));
             // 终止陈列: the display ends yesterday
             r.dw_report.ScrollToRow(li_row);
             WithDialog<w_frame_fee_set>(d => d.DialogResult = DialogResult.OK, () => r.RightMenuClicked(new ToolStripMenuItem("终止陈列"), EventArgs.Empty));

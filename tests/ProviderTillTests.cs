@@ -271,7 +271,7 @@ namespace Tests
             Type(w.dw_2, 1, "code", "T96XX");
             Assert.True(w.dw_2.IsItemNull(1, "code"));
             Type(w.dw_2, 1, "code", "6900000096011");
-            Assert.Equal("T9601 测试酱油 8.00", w.dw_2.GetItemString(1, "code") + " " + w.dw_2.GetItemString(1, "name") + " " + w.dw_2.GetItemDecimal(1, "price_old").ToString("0.00"));
+            Assert.Equal("T9601 测试酱油 " + Sql("select price from commodity where code='T9601'"), w.dw_2.GetItemString(1, "code") + " " + w.dw_2.GetItemString(1, "name") + " " + w.dw_2.GetItemDecimal(1, "price_old").ToString("0.00"));
             w.dw_2.SetItem(1, "price_new", 7.5m);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());

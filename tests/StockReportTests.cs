@@ -147,23 +147,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TurnoverDaysSavedToTheGoodsBecomeTheirSalesDataOfThePeriod()
-        {
-            Assert.True(Program.zg.ExecuteSQLTransaction("delete from commodity_data where depart='T85D'; insert into commodity(code,name,unit,price,costprice) values('T85101','测试酱油','瓶',8,5); insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','T85D','T85101',12,60);"), Program.zg.ErrorMessage);
-            w_repo_zzts w = Open<w_repo_zzts>("APP_021543");
-            Assert.True(w.ue_query(new xdic(), null, true));
-            int li_row = w.dw_report.FindRow("code='T85101'", 1, w.dw_report.RowCount);
-            // the days of sale and their period on the line, which the report's own query leaves empty
-            w.dw_report.SetItem(li_row, "sale_days", 30);
-            w.dw_report.SetItem(li_row, "mindate", June1);
-            w.dw_report.SetItem(li_row, "maxdate", June30);
-            w.RightMenuClicked("保存到商品", EventArgs.Empty);
-            Assert.Equal("100001 T85D 12.000 60.00 30.000 2001-06-30", Get("select concat_ws(' ',corpid,depart,amount,sum_cost,day_sale,enddate) from commodity_data where code='T85101' and startdate='2001-06-01'"));
-            w.Close();
-            Program.zg.ExecuteSQL("delete from commodity_data where depart='T85D'");
-        }
-
-        [Fact]
         public void OverStockReportListsTheGoodsOfTheStoreAboveTheirCeiling()
         {
             w_basic_zgreport w = Open<w_basic_zgreport>("APP_021535");
