@@ -13,7 +13,7 @@ namespace Tests
             delete from billdata_fath where id in (select id from billdata_chi where code like 'TBB%'); delete from billdata_chi where code like 'TBB%';
             delete from check_fath where id in (select id from check_chi where code like 'TBB%'); delete from check_chi where code like 'TBB%';
             delete from cur_stock where depart='TBBD'; delete from account where depart='TBBD'; delete from sell_data where depart='TBBD';
-            delete from account_bank where code like 'TBB%'; delete from pay_record where bank_code like 'TBB%';";
+            delete from account_bank where code like 'TBB%'; delete from pay_record where bank_code like 'TBB%'; delete from sys_finance where code like 'TBB%';";
 
         public BillBaseTests()
         {
@@ -50,11 +50,11 @@ namespace Tests
             T w = Open<T>(as_module);
             Assert.True(w.ue_addtive());
             Assert.StartsWith("01" + as_prefix, w.is_billid);
-            w.dw_1.SetItem(1, "provider", "TBBP");
-            w.dw_1.SetItem(1, "import", "TBBD");
+            Type(w.dw_1, 1, "provider", "TBBP");
+            Type(w.dw_1, 1, "import", "TBBD");
             Type(w.dw_2, 1, "code", "6900000097011");
             Assert.Equal("TBB01", w.dw_2.GetItemString(1, "code"));
-            w.dw_2.SetItem(1, "amount", ad_amount);
+            Type(w.dw_2, 1, "amount", ad_amount.ToString());
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             w.Close();
@@ -96,12 +96,13 @@ namespace Tests
         [Fact]
         public void BankTransferIsTakenBackThroughItsRollbackProcedure()
         {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sys_finance(corpid,organ,code,name) values('100001','0001','TBBK1','测试转出帐户'),('100001','0001','TBBK2','测试转入帐户');"), Program.zg.ErrorMessage);
             w_bill_bank w = Open<w_bill_bank>("APP_180109");
             Assert.Contains("m_cancel", w.is_MenuItems);
             Assert.True(w.ue_addtive());
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "bank_code", "TBBK1");
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "balaid", "TBBK2");
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "sum_paid", 80m);
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "bank_code", "TBBK1");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "balaid", "TBBK2");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "sum_paid", "80");
             Assert.True(w.ue_verify());
             Assert.Equal("2", Get("select count(*) from account_bank where code like 'TBB%'"));
             Assert.True(w.ue_cancel());

@@ -26,9 +26,9 @@ namespace Tests
         const string Clean = @"delete from commodity where name like 'T98%'; delete from comm_barcode where barcode like '698%'; delete from commodity_req_chi where name like 'T98%';
             delete from commodity_req_fath where provider='T981'; delete from fee_chi where provider='T981'; delete from fee_fath where provider='T981'; delete from code_list where class='55' and code='0992';
             delete from code_list where class='SX' and code='T98TG'; delete from sell_waste_all where code like 'T98%'; delete from commodity_chi where id like 'T98%';
-            delete from contract_organ where id in (select id from contract where provider='T981'); delete from contract where provider='T981';";
+            delete from contract_organ where id in (select id from contract where provider='T981'); delete from contract where provider='T981'; delete from provider where code='T981';";
 
-        public BillTests() => Assert.True(Program.zg.ExecuteSQLTransaction(Clean), Program.zg.ErrorMessage);
+        public BillTests() => Assert.True(Program.zg.ExecuteSQLTransaction(Clean + "insert into provider(code,name) values('T981','测试酱油厂');"), Program.zg.ErrorMessage);
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
 
@@ -76,8 +76,8 @@ namespace Tests
             Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "测试供应商");
             Type(w.dw_1, w.dw_1.il_CurrentRow, "jyfs", "经销");
             int li_row = w.dw_2.InsertRow(0);
-            w.dw_2.SetItem(li_row, "line_no", "1");
-            w.dw_2.SetItem(li_row, "contact", "张三");
+            Type(w.dw_2, li_row, "line_no", "1");
+            Type(w.dw_2, li_row, "contact", "张三");
             Assert.True(w.ue_save());
             Assert.Equal("测试供应商", Get("select name from provider where code='T901'"));
             Assert.Equal("张三", Get("select contact from provider_item where provider='T901' and line_no='1'"));
@@ -97,10 +97,10 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             Assert.StartsWith("01JD", ls_id);
-            w.dw_1.SetItem(1, "provider", "T981");
-            w.dw_2.SetItem(1, "main_barcode", "6980000000011");
-            w.dw_2.SetItem(1, "name", "T98测试酱油");
-            w.dw_2.SetItem(1, "costprice", 8m);
+            Type(w.dw_1, 1, "provider", "T981");
+            Type(w.dw_2, 1, "main_barcode", "6980000000011");
+            Type(w.dw_2, 1, "name", "T98测试酱油");
+            Type(w.dw_2, 1, "costprice", "8");
             Type(w.dw_2, 1, "price", "10");
             Assert.Equal(20m, Math.Round(w.dw_2.GetItemDecimal(1, "mlv")));
             Assert.Equal(10m, w.dw_2.GetItemDecimal(1, "memprice"));
@@ -145,8 +145,8 @@ namespace Tests
                 insert into sell_waste_all(selldate,payment,code,sum_sell) values(now(),'团购','T9801',200),(now(),'代金券','T9801',80);"), Program.zg.ErrorMessage);
             w_otherpay_fee_make w = Open<w_otherpay_fee_make>("APP_140121");
             Assert.Equal("团购", w.is_payment);
-            w.dw_4.SetItem(1, "startdate", DateTime.Today);
-            w.dw_4.SetItem(1, "enddate", DateTime.Today);
+            Type(w.dw_4, 1, "startdate", DateTime.Today.ToString("yyyy-MM-dd"));
+            Type(w.dw_4, 1, "enddate", DateTime.Today.ToString("yyyy-MM-dd"));
             Assert.True(w.ue_query());
             Assert.Equal(10m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("provider='T981'", 1, w.dw_report.RowCount), "money"));
             Assert.Equal(1, w.ue_make_fee("现金收取"));
@@ -193,8 +193,8 @@ namespace Tests
             string ls_id = w.is_billid;
             Assert.StartsWith("HTJY", ls_id);
             Assert.Equal(Get("select count(*) from sys_organ where state='正常'"), w.dw_3.RowCount.ToString());
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T981");
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "enddate", new DateTime(2030, 12, 31));
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T981");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "enddate", "2030-12-31");
             Assert.True(w.ue_save());
             Assert.Equal("T981|2030-12-31", Get("select concat(provider,'|',enddate) from contract where id='" + ls_id + "'"));
             Assert.Equal("2099-12-31", Get("select enddate from contract_organ where id='" + ls_id + "' and organ='0001'"));

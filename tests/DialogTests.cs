@@ -61,8 +61,8 @@ namespace Tests
                 () => w.RightMenuClicked(new Button { Text = "快捷补货" }, EventArgs.Empty));
             Assert.Equal(2, w.dw_2.RowCount);
             Assert.Equal("TD902", w.dw_2.GetItemString(2, "code"));
-            w.dw_2.SetItem(2, "amount", 4);
-            w.dw_1.SetItem(1, "remark", "TD9要货");
+            Type(w.dw_2, 2, "amount", "4");
+            Type(w.dw_1, 1, "remark", "TD9要货");
             Assert.True(w.ue_save());
             Assert.Equal("9.000", Get("select sum(amount) from billdata_chi where id='" + ls_id + "'"));
 
@@ -82,20 +82,20 @@ namespace Tests
             Assert.Equal(1, w.dw_report.RowCount);
             WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => w.RightMenuClicked(new Button { Tag = "扎帐刷新" }, EventArgs.Empty));
             Assert.Equal("9.000:3.000", Get("select concat(stock_amou,':',dif_amou) from check_balance where depart='TD9D' and code='TD901'"));
-            w.dw_report.SetItem(w.dw_report.FindRow("depart='TD9D'", 1, w.dw_report.RowCount), "ifchoosed", 1);
+            Type(w.dw_report, w.dw_report.FindRow("depart='TD9D'", 1, w.dw_report.RowCount), "ifchoosed", "1");
             WithDialog<w_check_process>(d => d.DialogResult = DialogResult.Cancel, () => w.RightMenuClicked(new Button { Tag = "盘盈成本处理" }, EventArgs.Empty));
             Assert.Equal("0.00", Get("select dif_cost from check_balance where depart='TD9D' and code='TD901'"));
 
             WithDialog<w_check_process>(d => d.DialogResult = DialogResult.OK, () => w.RightMenuClicked(new Button { Tag = "盘盈成本处理" }, EventArgs.Empty));
             Assert.Equal("4.5000", Get("select costprice from check_balance where depart='TD9D' and code='TD901'"));
-            w.dw_report.SetItem(w.dw_report.FindRow("depart='TD9D'", 1, w.dw_report.RowCount), "ifchoosed", 1);
+            Type(w.dw_report, w.dw_report.FindRow("depart='TD9D'", 1, w.dw_report.RowCount), "ifchoosed", "1");
             WithDialog<w_check_process>(d => { d.methods.Controls.OfType<RadioButton>().Single(r => (string)r.Tag == "2").Checked = true; d.DialogResult = DialogResult.OK; },
                 () => w.RightMenuClicked(new Button { Tag = "盘盈成本处理" }, EventArgs.Empty));
             Assert.Equal("12.00", Get("select dif_cost from check_balance where depart='TD9D' and code='TD901'"));
             Assert.Equal("0.0000", Get("select costprice from check_balance where depart='TD9D' and code='TD902'"));
 
             int li_rows = w.dw_report.RowCount;
-            w.dw_report.SetItem(w.dw_report.FindRow("depart='TD9D'", 1, li_rows), "ifchoosed", 1);
+            Type(w.dw_report, w.dw_report.FindRow("depart='TD9D'", 1, li_rows), "ifchoosed", "1");
             WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => w.RightMenuClicked(new Button { Tag = "盘点入帐" }, EventArgs.Empty));
             Assert.Equal(li_rows - 1, w.dw_report.RowCount);
             Assert.Equal("12.00", Get("select sum_cost from account where depart='TD9D' and resume='盘盈' and code='TD901'"));
@@ -149,12 +149,12 @@ namespace Tests
             w_bill_cashfee_pay w = Open<w_bill_cashfee_pay>("APP_180161");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            w.dw_1.SetItem(1, "provider", "TD9P");
-            w.dw_1.SetItem(1, "contractid", "TD9HT");
+            Type(w.dw_1, 1, "provider", "TD9P");
+            Type(w.dw_1, 1, "contractid", "TD9HT");
             WithDialog<w_bill_cashfee_pay_batch>(d =>
             {
                 n_dwobject ldw_fees = (n_dwobject)d.Controls.Find("dw_2", true)[0];
-                for (int i = 1; i <= ldw_fees.RowCount; i++) ldw_fees.SetItem(i, "ifchoosed", 1);
+                for (int i = 1; i <= ldw_fees.RowCount; i++) Type(ldw_fees, i, "ifchoosed", "1");
                 ((Button)d.Controls.Find("cmbEnter", true)[0]).PerformClick();
             }, () => w.RightMenuClicked("检索费用单", null));
             Assert.Equal(2, w.dw_2.RowCount);
@@ -191,8 +191,8 @@ namespace Tests
             Assert.Equal("TD912", w.dw_2.GetItemString(1, "code"));
             Type(w.dw_2, 1, "code", "TD99");
             Assert.Equal("TD912", w.dw_2.GetItemString(1, "code"));
-            w.dw_2.SetItem(1, "days", 26);
-            w.dw_1.SetItem(1, "remark", "TD9考勤");
+            Type(w.dw_2, 1, "days", "26");
+            Type(w.dw_1, 1, "remark", "TD9考勤");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("26.0", Get("select days from work_chi where id='" + ls_id + "' and code='TD912'"));

@@ -159,7 +159,7 @@ namespace Tests
             Program.zg.ExecuteSQLTransaction("delete from sell_data where depart='T97D'; delete from sys_depart where code='T97D'; insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T97D','测试部门','0001','0001','S2');");
             w_bill_dataset w = Open<w_bill_dataset>("APP_130128");
             Assert.True(w.ue_addtive());
-            w.dw_1.SetItem(1, "depart", "T97D");
+            Type(w.dw_1, 1, "depart", "T97D");
             Type(w.dw_2, 1, "code", "T9101");
             Assert.Equal("目录矿泉水", w.dw_2.GetItemString(1, "name"));
             Assert.True(w.ue_save());
@@ -194,7 +194,7 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             w.dw_1.SetItem(1, "provider", "T97C");
-            w.dw_1.SetItem(1, "import", "T97D");
+            Type(w.dw_1, 1, "import", "T97D");
             Type(w.dw_2, 1, "code", "T9101");
             Type(w.dw_2, 1, "amount", "5");
             Assert.True(w.ue_save());
@@ -207,15 +207,16 @@ namespace Tests
         [Fact]
         public void CostAdjustmentIsSavedVerifiedIntoTheCommodityAndReopened()
         {
-            Program.zg.ExecuteSQLTransaction(@"delete from commodity where code='T9103'; delete from provider_price where code='T9103';
+            Program.zg.ExecuteSQLTransaction(@"delete from commodity where code='T9103'; delete from provider_price where code='T9103'; delete from provider where code='T903'; delete from contract where id='HT903';
+                insert into provider(code,name) values('T903','测试调价供应商'); insert into contract(id,corpid,provider,opstyle,state) values('HT903','100001','T903','经销','正常');
                 insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider) values('T9103','测试酱油','6900000091029','瓶','单品',9.9,6,'T903');
                 insert into provider_price(code,provider,organ,costprice,id,state) values('T9103','T903','0001',6,'HT903','正常');");
             w_bill_costadjust w = Open<w_bill_costadjust>("APP_140211");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             Assert.StartsWith("01CT", ls_id);
-            w.dw_1.SetItem(1, "provider", "T903");
-            w.dw_1.SetItem(1, "contractid", "HT903");
+            Type(w.dw_1, 1, "provider", "T903");
+            Type(w.dw_1, 1, "contractid", "HT903");
             Type(w.dw_2, 1, "code", "T9101");
             Assert.True(w.dw_2.IsItemNull(1, "name"));
             Type(w.dw_2, 1, "code", "T9103");
@@ -351,7 +352,7 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             Type(w.dw_2, 1, "code", "T9101");
-            w.dw_2.SetItem(1, "price_new", 2.5m);
+            Type(w.dw_2, 1, "price_new", "2.5");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("2.50", Get("select price from salefq_info where billid='" + ls_id + "' and code='T9101' and bill_type='网上商城商品设置'"));
@@ -572,7 +573,7 @@ namespace Tests
             string ls_style = w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "code");
             int li_row = w.dw_3.InsertRow(0);
             foreach (string ls_col in new[] { "id", "code" }) w.dw_3.SetItem(li_row, ls_col, ls_style);
-            w.dw_3.SetItem(li_row, "size", "XL");
+            Type(w.dw_3, li_row, "size", "XL");
             Assert.True(w.ue_save());
             Assert.Equal("L,XL", Get("select group_concat(size order by nd) from commodity_size where code='" + ls_style + "'"));
             Program.zg.ExecuteSQLTransaction(clean);

@@ -159,7 +159,7 @@ namespace Tests
             string ls_id = w.is_billid;
             Type(w.dw_2, 1, "code", "6900000096011");
             Assert.Equal("TMB01", w.dw_2.GetItemString(1, "code"));
-            w.dw_2.SetItem(1, "price_new", 9m);
+            Type(w.dw_2, 1, "price_new", "9");
             Assert.True(w.ue_verify());
             Assert.Equal("9.00", Get("select price from pop_info where id='" + ls_id + "' and depart='TMBD' and code='TMB01'"));
             Program.zg.ExecuteSQLTransaction("delete from pop_info where id='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
@@ -176,7 +176,7 @@ namespace Tests
             if (w.dw_2.RowCount == 0) w.dw_2.InsertRow(0);
             Type(w.dw_2, 1, "code", "TMB01");
             Assert.Equal(10m, w.dw_2.GetItemDecimal(1, "price_old"));
-            w.dw_2.SetItem(1, "price_new", 8.5m);
+            Type(w.dw_2, 1, "price_new", "8.5");
             Assert.True(w.ue_verify());
             Assert.Equal("8.50", Get("select price from pop_info where id='" + ls_id + "' and bill_type='商品刷卡价格' and code='TMB01'"));
             Program.zg.ExecuteSQLTransaction("delete from pop_info where id='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
@@ -254,7 +254,7 @@ namespace Tests
             Assert.Equal("TMB01", w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "provider"));
             Type(w.dw_2, 1, "amount", "2");
             Assert.Equal("001", w.dw_2.GetItemString(1, "code"));
-            w.dw_2.SetItem(1, "price_new", 8.5m);
+            Type(w.dw_2, 1, "price_new", "8.5");
             Assert.True(w.ue_verify());
             Assert.Equal("8.50", Get("select price from pop_info where id='" + ls_id + "' and depart='TMBD' and code='TMB01'"));
             Program.zg.ExecuteSQLTransaction("delete from pop_info where id='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
@@ -328,7 +328,7 @@ namespace Tests
             {
                 Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "查询条件" && f.Visible);
                 if (dialog == null) return;
-                foreach (var kv in conditions) w.dw_query.SetItem(1, kv.Key, kv.Value);
+                foreach (var kv in conditions) Type(w.dw_query, 1, kv.Key, kv.Value is DateTime ld_day ? ld_day.ToString("yyyy-MM-dd") : kv.Value.ToString());
                 dialog.DialogResult = DialogResult.OK;
             };
             Application.Idle += fill;
@@ -368,10 +368,10 @@ namespace Tests
         {
             w_vip_integral_set w = Open<w_vip_integral_set>("APP_170161");
             int li_row = w.dw_report.InsertRow(0);
-            w.dw_report.SetItem(li_row, "organ", "0001");
-            w.dw_report.SetItem(li_row, "sort", "TMBS");
-            w.dw_report.SetItem(li_row, "integral_line", 10m);
-            w.dw_report.SetItem(li_row, "integral", 2m);
+            Type(w.dw_report, li_row, "organ", "0001");
+            Type(w.dw_report, li_row, "sort", "TMBS");
+            Type(w.dw_report, li_row, "integral_line", "10");
+            Type(w.dw_report, li_row, "integral", "2");
             Assert.True(w.ue_save());
             Assert.Equal("10.00 2.00", Get("select concat(integral_line,' ',integral) from vip_integral_set where organ='0001' and sort='TMBS'"));
             w.Close();
@@ -389,8 +389,8 @@ namespace Tests
             campus_list w = Open<campus_list>("APP_170111");
             w.dw_report.Reset();
             int li_row = w.dw_report.InsertRow(0);
-            w.dw_report.SetItem(li_row, "card_face", "TMBC01");
-            w.dw_report.SetItem(li_row, "name", "会员测试学生");
+            Type(w.dw_report, li_row, "card_face", "TMBC01");
+            Type(w.dw_report, li_row, "name", "会员测试学生");
             Assert.True(w.ue_save());
             Assert.Equal("正常 禁用", Get("select group_concat(state order by card_face separator ' ') from campus_list where card_face like 'TMBC%'"));
             w.Close();

@@ -59,7 +59,7 @@ namespace Tests
             w_bill_balance_prov w = Open<w_bill_balance_prov>("APP_180181");
             int li_row = w.dw_1.InsertRow(0);
             w.dw_1.ScrollToRow(li_row);
-            w.dw_1.SetItem(li_row, "provider", "T97P");
+            Type(w.dw_1, li_row, "provider", "T97P");
             xdic head = new xdic("compute_10", 1234.5m, "bank", "票面银行");
             w.SetFasetReportJson(head, "fath");
             Assert.Equal("测试粮油有限公司", head.GetString("corporation"));
@@ -79,13 +79,13 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             Assert.StartsWith("01JB", ls_id);
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "卡类");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "卡类");
             w.ModifyChildStyle("卡类");
             int li_row = w.dw_2.RowCount > 0 ? 1 : w.dw_2.InsertRow(0);
             w.dw_2.ScrollToRow(li_row);
             w.dw_2.SetColumn("code");
             w.dw_2.SetText("T97K");
-            w.dw_2.SetItem(li_row, "integral", 2m);
+            Type(w.dw_2, li_row, "integral", "2");
             Assert.True(w.ue_save());
             Assert.Equal("2.00", Get("select integral from adjust_chi where id='" + ls_id + "' and code='T97K'"));
             Assert.Equal("卡类", Get("select provider from adjust_fath where id='" + ls_id + "'"));
@@ -102,13 +102,13 @@ namespace Tests
             Assert.StartsWith("01SB", ls_id);
             try
             {
-                w.dw_1.SetItem(w.dw_1.il_CurrentRow, "export", "000101");
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "export", "000101");
                 w.dw_2.ScrollToRow(1);
                 w.dw_2.SetColumn("code");
                 w.dw_2.SetText("T9701");
                 Assert.Equal("T9701", w.dw_2.GetItemString(1, "code"));
-                w.dw_2.SetItem(1, "organ", "0001");
-                w.dw_2.SetItem(1, "amount", 4m);
+                Type(w.dw_2, 1, "organ", "0001");
+                Type(w.dw_2, 1, "amount", "4");
                 Assert.True(w.ue_save());
                 Assert.Equal("4.000", Get("select amount from billapply_chi where id='" + ls_id + "' and code='T9701'"));
 
@@ -165,7 +165,7 @@ namespace Tests
             w_bill_income w = Open<w_bill_income>("APP_180110");
             Assert.True(w.ue_addtive());
             string ls_id = w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "id");
-            foreach (var kv in new xdic("provider", "TS4P", "bank_code", "TS4B", "sum_paid", 40m)) w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            foreach (var kv in new xdic("provider", "TS4P", "bank_code", "TS4B", "sum_paid", "40")) Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("40.00", Get("select sum_in from account_bank where billid='" + ls_id + "' and code='TS4B'"));
@@ -180,7 +180,7 @@ namespace Tests
             w_bill_loan w = Open<w_bill_loan>("APP_180112");
             Assert.True(w.ue_addtive());
             string ls_id = w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "id");
-            foreach (var kv in new xdic("bank_code", "TS4B", "sum_paid", 25m)) w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            foreach (var kv in new xdic("bank_code", "TS4B", "sum_paid", "25")) Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             Assert.True(w.ue_save());
             Assert.False(w.ue_verify());
             w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TS4P");
@@ -202,7 +202,7 @@ namespace Tests
         {
             w_payment_feeset w = Open<w_payment_feeset>("APP_180126");
             Assert.True(w.ue_query());
-            w.dw_report.SetItem(w.dw_report.FindRow("code='TS4S'", 1, w.dw_report.RowCount), "option1", 0.8m);
+            Type(w.dw_report, w.dw_report.FindRow("code='TS4S'", 1, w.dw_report.RowCount), "option1", "0.8");
             Assert.True(w.ue_save());
             Assert.Equal("0.8000", Get("select option1 from code_list where class='SX' and code='TS4S'"));
             w.Close();
@@ -214,7 +214,8 @@ namespace Tests
             w_feeitem_set w = Open<w_feeitem_set>("APP_180127");
             Assert.True(w.ue_query());
             int li_row = w.dw_report.InsertRow(0);
-            foreach (var kv in new xdic("class", "55", "code", "TS4F", "name", "测试进场费", "option1", 12m)) w.dw_report.SetItem(li_row, kv.Key, kv.Value);
+            w.dw_report.SetItem(li_row, "class", "55");
+            foreach (var kv in new xdic("code", "TS4F", "name", "测试进场费", "option1", "12")) Type(w.dw_report, li_row, kv.Key, (string)kv.Value);
             Assert.True(w.ue_save());
             Assert.Equal("测试进场费:12.0000:100001", Get("select concat(name,':',option1,':',corpid) from code_list where class='55' and code='TS4F'"));
             w.Close();

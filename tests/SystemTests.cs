@@ -109,7 +109,7 @@ namespace Tests
                 w.dw_1_RowFocusChanged(w.dw_1, new Sybase.DataWindow.RowFocusChangedEventArgs(w.dw_1.FindRow($"code='{user}'", 1, w.dw_1.RowCount)));
                 int li_row = w.purinfo.dw_pur.FindRow("subapp_id='APP_190101'", 1, w.purinfo.dw_pur.RowCount);
                 Assert.Equal("禁用", w.purinfo.dw_pur.GetItemString(li_row, "state"));
-                w.purinfo.dw_pur.SetItem(li_row, "state", "正常");
+                Type(w.purinfo.dw_pur, li_row, "state", "正常");
                 Assert.True(w.ue_save(), Program.zg.ErrorMessage);
             }
             using (w_operator_pur w = new w_operator_pur())
@@ -216,7 +216,7 @@ namespace Tests
                 LogIn(user, "1234");
                 using (w_maxmis_config w = Config())
                 {
-                    w.dw_report.SetItem(1, "message", "2026-01-01");
+                    Type(w.dw_report, 1, "message", "2026-01-01");
                     Assert.False(w.ue_save());
                 }
                 Assert.Empty(server.Posts("UploadSystemConfig"));
@@ -224,8 +224,8 @@ namespace Tests
                 using (w_maxmis_config w = Config())
                 {
                     Assert.Equal("数据参数", w.dw_report.GetItemString(1, "title"));
-                    w.dw_report.SetItem(1, "message", "2026-01-01");
-                    w.dw_report.SetItem(1, "status", 1);
+                    Type(w.dw_report, 1, "message", "2026-01-01");
+                    Type(w.dw_report, 1, "status", "1");
                     Assert.True(w.ue_save(), Program.zg.ErrorMessage);
                 }
                 Assert.Equal("DataSplit", ((Dictionary<string, object>)((object[])server.Posts("UploadSystemConfig").Single()["data"])[0])["code"]);
@@ -254,9 +254,9 @@ namespace Tests
                 w.dw_1.SetText("9T01");
                 Assert.Equal(string.Empty, w.dw_1.GetItemString(li_row, "code") ?? string.Empty);
                 w.dw_1.SetText("OP9T01");
-                w.dw_1.SetItem(li_row, "name", "测试组");
+                Type(w.dw_1, li_row, "name", "测试组");
                 w.purinfo.LoadOperatorPur("OP9T01", "0001");
-                w.purinfo.dw_pur.SetItem(w.purinfo.dw_pur.FindRow("subapp_id='APP_190101'", 1, w.purinfo.dw_pur.RowCount), "state", "正常");
+                Type(w.purinfo.dw_pur, w.purinfo.dw_pur.FindRow("subapp_id='APP_190101'", 1, w.purinfo.dw_pur.RowCount), "state", "正常");
                 Assert.True(w.ue_save(), Program.zg.ErrorMessage);
             }
             using (w_operator_group w = new w_operator_group())
@@ -397,7 +397,7 @@ namespace Tests
             Assert.True(w.ue_addtive());
             Type(w.dw_2, w.dw_2.RowCount > 0 ? 1 : w.dw_2.InsertRow(0), "code", "TY5C1");
             Assert.Equal("TY5OLD", w.dw_2.GetItemString(1, "item_source"));
-            w.dw_2.SetItem(1, "item_target", "TY5NEW");
+            Type(w.dw_2, 1, "item_target", "TY5NEW");
             Assert.True(w.ue_verify(), Program.zg.ErrorMessage);
             Assert.Equal("TY5NEW", Get("select frame from frame_comm where organ='0001' and code='TY5C1'"));
             string ls_id = w.is_billid;
@@ -434,7 +434,7 @@ namespace Tests
             using (w_maxmis_config w = Config())
                 WithDialog<Jalmevik.Forest.Tiger.base_component.w_basic_setting>(d =>
                 {
-                    d.dw_1.SetItem(1, "moditime", new DateTime(2026, 2, 3, 4, 5, 6));
+                    Type(d.dw_1, 1, "moditime", "2026-02-03 04:05:06");
                     typeof(Jalmevik.Forest.Tiger.base_component.w_basic_setting).GetMethod("cmbEnter_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d, new object[] { null, EventArgs.Empty });
                 }, () => w.RightMenuClicked(new ToolStripMenuItem("系统运行状态查看"), EventArgs.Empty));
             Assert.Equal("TY5 2026-02-03 04:05:06", Get("select concat(tbname,' ',moditime) from ms_updown where type='eShopSendTime' and depart='0001'"));
