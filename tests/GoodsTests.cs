@@ -188,12 +188,12 @@ namespace Tests
         [Fact]
         public void ClientOrderIsCreatedSavedVerifiedAndReopened()
         {
-            const string clean = "delete from sys_depart where code='T97D'; delete from batch_client where code='T97C';";
-            Program.zg.ExecuteSQLTransaction(clean + "insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T97D','测试部门','0001','0001','S2'); insert into batch_client(code,name) values('T97C','测试订货客户');");
+            const string clean = "delete from sys_depart where code='T97D'; delete from batch_client where code like 'T97C%';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T97D','测试部门','0001','0001','S2'); insert into batch_client(code,name) values('T97C','测试订货客户'),('T97C01','测试订货客户分店');");
             w_bill_clientorder w = Open<w_bill_clientorder>("APP_130203");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            w.dw_1.SetItem(1, "provider", "T97C");
+            Type(w.dw_1, 1, "provider", "T97C01");
             Type(w.dw_1, 1, "import", "T97D");
             Type(w.dw_2, 1, "code", "T9101");
             Type(w.dw_2, 1, "amount", "5");
@@ -380,11 +380,11 @@ namespace Tests
         [Fact]
         public void SoftwareSaleChargesTheClientAndItsPaymentIsCredited()
         {
-            Program.zg.ExecuteSQLTransaction("delete from account_client where client='T97C';");
+            Program.zg.ExecuteSQLTransaction("delete from account_client where client='T97C'; delete from unpointx.sys_customers where corpid='T97C'; insert into unpointx.sys_customers(corpid,name) values('T97C','测试软件客户');");
             w_bill_softsale w = Open<w_bill_softsale>("APP_130209");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            w.dw_1.SetItem(1, "client", "T97C");
+            Type(w.dw_1, 1, "client", "T97C");
             Type(w.dw_2, 1, "code", "T9101");
             Type(w.dw_2, 1, "amount", "2");
             Type(w.dw_2, 1, "price", "300");
@@ -402,17 +402,18 @@ namespace Tests
             Assert.True(f.ue_verify());
             Assert.Equal("600.00", Get("select sum_paid from account_client where voucher='" + ls_fee + "' and client='T97C'"));
             Assert.Equal(600m, Reopened<w_bill_software_fee>("APP_130210", ls_fee).dw_2.GetItemDecimal(1, "money"));
-            Program.zg.ExecuteSQLTransaction("delete from account_client where client='T97C'; delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "'; delete from fee_chi where id='" + ls_fee + "'; delete from fee_fath where id='" + ls_fee + "';");
+            Program.zg.ExecuteSQLTransaction("delete from account_client where client='T97C'; delete from unpointx.sys_customers where corpid='T97C'; delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "'; delete from fee_chi where id='" + ls_fee + "'; delete from fee_fath where id='" + ls_fee + "';");
         }
 
         [Fact]
         public void ClientAcceptanceIsTurnedIntoAWholesaleSaleAndReopened()
         {
+            Program.zg.ExecuteSQLTransaction("delete from batch_client where code like 'T97C%'; insert into batch_client(code,name) values('T97C','测试客户'),('T97C01','测试客户分店');");
             w_bill_clientaccept w = Open<w_bill_clientaccept>("APP_130205");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            w.dw_1.SetItem(1, "provider", "T97C01");
-            w.dw_1.SetItem(1, "client", "T97C");
+            Type(w.dw_1, 1, "provider", "T97C01");
+            Type(w.dw_1, 1, "client", "T97C");
             Type(w.dw_2, 1, "code", "T9101");
             Type(w.dw_2, 1, "amount", "4");
             Type(w.dw_2, 1, "price", "2.5");
@@ -422,20 +423,20 @@ namespace Tests
             string ls_sale = Get("select id from sell_fath where remark='验收单:" + ls_id + "'");
             Assert.Equal("T97C:4.000:10.00", Get("select concat(f.client,':',c.amount,':',c.sum_sell) from sell_fath f join sell_chi c on c.id=f.id where f.id='" + ls_sale + "' and c.code='T9101'"));
             Assert.Equal(4m, Reopened<w_bill_clientaccept>("APP_130205", ls_id).dw_2.GetItemDecimal(1, "amount"));
-            Program.zg.ExecuteSQLTransaction("delete from sell_chi where id='" + ls_sale + "'; delete from sell_fath where id='" + ls_sale + "'; delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "';");
+            Program.zg.ExecuteSQLTransaction("delete from batch_client where code like 'T97C%'; delete from sell_chi where id='" + ls_sale + "'; delete from sell_fath where id='" + ls_sale + "'; delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "';");
         }
 
         [Fact]
         public void SerialNumberSaleTakesOneUnitPerSerialOutChargesTheClientAndIsReopened()
         {
-            const string clean = "delete from cur_stock where depart='T97D'; delete from account where depart='T97D'; delete from account_client where client='T97C'; delete from sys_depart where code='T97D';";
-            Program.zg.ExecuteSQLTransaction(clean + "insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T97D','测试部门','0001','0001','S2');");
+            const string clean = "delete from cur_stock where depart='T97D'; delete from account where depart='T97D'; delete from account_client where client='T97C'; delete from sys_depart where code='T97D'; delete from batch_client where code like 'T97C%';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','T97D','测试部门','0001','0001','S2','是'); insert into batch_client(code,name) values('T97C','测试客户'),('T97C01','测试客户分店');");
             w_bill_sale w = Open<w_bill_sale>("APP_130207");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            w.dw_1.SetItem(1, "provider", "T97C01");
-            w.dw_1.SetItem(1, "client", "T97C");
-            w.dw_1.SetItem(1, "export", "T97D");
+            Type(w.dw_1, 1, "provider", "T97C01");
+            Type(w.dw_1, 1, "client", "T97C");
+            Type(w.dw_1, 1, "export", "T97D");
             Type(w.dw_2, 1, "code", "T9101");
             Type(w.dw_2, 1, "barcode", "SN91010001");
             Assert.Equal("1|0", w.dw_2.GetItemDecimal(1, "amount").ToString("0") + "|" + w.dw_2.Describe("amount.tabsequence"));
