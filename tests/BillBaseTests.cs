@@ -139,16 +139,19 @@ namespace Tests
         [Fact]
         public void ConsignmentReturnTakesOnlyTheSuppliersGoodsFromItsFirstLine()
         {
+            const string clean = "delete from provider where code='TBBQ'; delete from contract where id in ('TBBQHT','TBBPHT');";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into provider(code,name,jyfs) values('TBBQ','测试联营商','联营'); insert into contract(id,corpid,provider,opstyle) values('TBBQHT','100001','TBBQ','联营'),('TBBPHT','100001','TBBP','联营');"), Program.zg.ErrorMessage);
             w_bill_reced_ly w = Open<w_bill_reced_ly>("APP_150210");
             Assert.True(w.ue_addtive());
-            w.dw_1.SetItem(1, "provider", "T902");
-            w.dw_1.SetItem(1, "contractid", "T902");
+            Type(w.dw_1, 1, "provider", "TBBQ");
+            Type(w.dw_1, 1, "contractid", "TBBQHT");
             Type(w.dw_2, 1, "code", "6900000097028");
             Assert.True(w.dw_2.IsItemNull(1, "code"));
-            w.dw_1.SetItem(1, "provider", "TBBP");
+            Type(w.dw_1, 1, "provider", "TBBP");
             Type(w.dw_2, 1, "code", "6900000097028");
             Assert.Equal("TBB02", w.dw_2.GetItemString(1, "code"));
             w.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Tests
     public class StockAccountFixture : IDisposable
     {
         const string Clean = @"delete from commodity where code like 'T97%'; delete from sys_depart where code='T97D'; delete from cur_stock where depart='T97D'; delete from provider where code='T97P'; delete from vip_type where type like 'T97%'; delete from personnel where code='T97U'; delete from operator_pur_fd where operator='T97U';
-            delete from pay_record where provider='TS4P'; delete from account_bank where code='TS4B'; delete from sys_finance where code='TS4B'; delete from account_client where client='TS4K'; delete from code_list where code like 'TS4%'; delete from sell_waste_all where posid='TS4';";
+            delete from pay_record where provider in ('TS4P','T97U'); delete from account_bank where code='TS4B'; delete from sys_finance where code='TS4B'; delete from account_client where client='TS4K'; delete from code_list where code like 'TS4%'; delete from sell_waste_all where posid='TS4';";
 
         public StockAccountFixture()
         {
@@ -183,7 +183,7 @@ namespace Tests
             foreach (var kv in new xdic("bank_code", "TS4B", "sum_paid", "25")) Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             Assert.True(w.ue_save());
             Assert.False(w.ue_verify());
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TS4P");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T97U");
             Assert.True(w.ue_verify());
             Assert.Equal("25.00", Get("select sum_out from account_bank where billid='" + ls_id + "' and code='TS4B'"));
             w.Close();

@@ -306,21 +306,21 @@ namespace Tests
         [Fact]
         public void SellerItemsBillWritesTheSellerOfItsItemsFromItsPeriodWhenVerified()
         {
-            Program.zg.ExecuteSQLTransaction("delete from frame_dtl where code='TFS1';");
+            Program.zg.ExecuteSQLTransaction("delete from frame_dtl where code='TFS1'; delete from commodity where code='TFS1'; insert into commodity(code,name) values('TFS1','提成测试品');");
             using (w_bill_comm_seller w = Open<w_bill_comm_seller>("APP_190209"))
             {
                 Assert.True(w.ue_addtive());
-                w.dw_1.SetItem(1, "organ", "0001");
-                w.dw_1.SetItem(1, "manager", "TFSM");
-                w.dw_1.SetItem(1, "startdate", new DateTime(2026, 12, 1));
-                w.dw_2.SetItem(w.dw_2.RowCount > 0 ? 1 : w.dw_2.InsertRow(0), "code", "TFS1");
-                w.dw_2.SetItem(1, "rate", 3m);
+                Type(w.dw_1, 1, "organ", "0001");
+                Type(w.dw_1, 1, "manager", "TFSM");
+                Type(w.dw_1, 1, "startdate", "2026-12-01");
+                Type(w.dw_2, w.dw_2.RowCount > 0 ? 1 : w.dw_2.InsertRow(0), "code", "TFS1");
+                Type(w.dw_2, 1, "rate", "3");
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
                 Assert.Equal("TFSM:3.00:2026-12-01", Get("select concat(manager,':',rate,':',startdate) from frame_dtl where organ='0001' and code='TFS1'"));
                 Program.zg.ExecuteSQLTransaction("delete from frame_fath where id='" + w.is_billid + "'; delete from frame_chi where id='" + w.is_billid + "';");
             }
-            Program.zg.ExecuteSQLTransaction("delete from frame_dtl where code='TFS1';");
+            Program.zg.ExecuteSQLTransaction("delete from frame_dtl where code='TFS1'; delete from commodity where code='TFS1';");
         }
 
         [Fact]
