@@ -83,7 +83,7 @@ namespace Tests
                 Assert.True(w.ue_query(new xdic("busdate1", new DateTime(2026, 11, 1), "busdate2", new DateTime(2026, 11, 30)), null, true));
                 Assert.Equal(3, w.dw_report.RowCount);
                 Assert.Equal(1m, w.dw_report.GetItemDecimal(3, "ifsend"));
-                for (int i = 1; i <= 3; i++) w.dw_report.SetItem(i, "ifchoosed", i == 2 ? 0 : 1);
+                for (int i = 1; i <= 3; i++) Type(w.dw_report, i, "ifchoosed", i == 2 ? "0" : "1");
                 w.RightMenuClicked(new Button { Text = "开始传输" }, EventArgs.Empty);
 
                 Assert.Equal("IN-1", Assert.Single(server.Vouchers)["explanation"]);
@@ -233,6 +233,7 @@ namespace Tests
         [Fact]
         public void VoucherBillIsVerifiedOnlyWhenItsLinesBalance()
         {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from kd_facct where code in ('1405','2202'); insert into kd_facct(corpid,code,name,value) values('100001','1405','库存商品','D'),('100001','2202','应付帐款','C');"), Program.zg.ErrorMessage);
             using (w_bill_voucher w = Open<w_bill_voucher>("APP_180204"))
             {
                 Assert.True(w.ue_addtive());
@@ -241,17 +242,17 @@ namespace Tests
                     if (w.dw_2.RowCount < line.row) w.dw_2.InsertRow(0);
                     Type(w.dw_2, line.row, "cdigest", "进货");
                     w.dw_2.SetItem(line.row, "inid", line.row);
-                    w.dw_2.SetItem(line.row, "ccode", line.code);
-                    w.dw_2.SetItem(line.row, "md", line.md);
-                    w.dw_2.SetItem(line.row, "mc", line.mc);
+                    Type(w.dw_2, line.row, "ccode", line.code);
+                    Type(w.dw_2, line.row, "md", line.md.ToString());
+                    Type(w.dw_2, line.row, "mc", line.mc.ToString());
                 }
                 Assert.True(w.ue_save());
                 Assert.False(w.ue_verify());
-                w.dw_2.SetItem(w.dw_2.FindRow("ccode='2202'", 1, w.dw_2.RowCount), "mc", 50m);
+                Type(w.dw_2, w.dw_2.FindRow("ccode='2202'", 1, w.dw_2.RowCount), "mc", "50");
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
                 Assert.Equal("系统管理员", Get("select verifier from kd_voucher_fath where id='" + w.is_billid + "'"));
-                Program.zg.ExecuteSQLTransaction("delete from kd_voucher_fath where id='" + w.is_billid + "'; delete from kd_voucher_chi where id='" + w.is_billid + "';");
+                Program.zg.ExecuteSQLTransaction("delete from kd_voucher_fath where id='" + w.is_billid + "'; delete from kd_voucher_chi where id='" + w.is_billid + "'; delete from kd_facct where code in ('1405','2202');");
             }
         }
 
@@ -263,11 +264,11 @@ namespace Tests
             {
                 Assert.True(w.ue_addtive());
                 int li_row = w.dw_1.il_CurrentRow;
-                w.dw_1.SetItem(li_row, "provider", "TBVP");
-                w.dw_1.SetItem(li_row, "sum_paid", 30m);
+                Type(w.dw_1, li_row, "provider", "TBVP");
+                Type(w.dw_1, li_row, "sum_paid", "30");
                 Assert.True(w.ue_save());
                 Assert.False(w.ue_verify());
-                w.dw_1.SetItem(li_row, "balaid", "TBV1");
+                Type(w.dw_1, li_row, "balaid", "TBV1");
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
                 Assert.Equal("50.00", Get("select sum_invoice from balance_fath where id='TBV1'"));
@@ -339,7 +340,7 @@ namespace Tests
                 string ls_id = w.is_billid;
                 Assert.StartsWith("01QC", ls_id);
                 Assert.Equal(DateTime.Today.AddDays(7), w.dw_1.GetItemDateTime(1, "enddate"));
-                w.dw_1.SetItem(1, "agio", 90);
+                Type(w.dw_1, 1, "agio", "90");
                 Type(w.dw_2, 1, "code", "6900000090011");
                 Assert.Equal("T9001", w.dw_2.GetItemString(1, "code"));
                 Assert.Equal(90m, w.dw_2.GetItemDecimal(1, "agio"));
@@ -382,12 +383,12 @@ namespace Tests
                 Assert.True(w.ue_addtive());
                 string ls_id = w.is_billid;
                 Assert.StartsWith("01PD", ls_id);
-                w.dw_1.SetItem(1, "busdate", DateTime.Today);
-                w.dw_1.SetItem(1, "organ", "0001");
-                w.dw_1.SetItem(1, "import", "000101");
+                Type(w.dw_1, 1, "busdate", DateTime.Today.ToString("yyyy-MM-dd"));
+                Type(w.dw_1, 1, "organ", "0001");
+                Type(w.dw_1, 1, "import", "000101");
                 Type(w.dw_2, 1, "code", "6900000090011");
                 Assert.Equal("T9001", w.dw_2.GetItemString(1, "code"));
-                w.dw_2.SetItem(1, "amount", 7);
+                Type(w.dw_2, 1, "amount", "7");
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
                 Assert.Equal("7.000", Get("select sum(amount) from cur_stock where organ='0001' and depart='000101' and code='T9001'"));
@@ -413,9 +414,9 @@ namespace Tests
                 Assert.True(w.ue_addtive());
                 string ls_id = w.is_billid;
                 Assert.False(w.ue_verify());
-                w.dw_1.SetItem(1, "type", "GOLD");
+                Type(w.dw_1, 1, "type", "GOLD");
                 Type(w.dw_2, 1, "code", "01");
-                w.dw_2.SetItem(1, "integral", 2);
+                Type(w.dw_2, 1, "integral", "2");
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
                 Assert.Equal("2.00:" + ls_id, Get("select concat(integral,':',billid) from vip_integral_sort where type='GOLD' and sort='01'"));
@@ -450,13 +451,13 @@ namespace Tests
                 Assert.True(w.ue_addtive());
                 string ls_id = w.is_billid;
                 Assert.StartsWith("01DB", ls_id);
-                w.dw_1.SetItem(1, "export", "000101");
+                Type(w.dw_1, 1, "export", "000101");
                 Assert.False(w.ue_verify());
-                w.dw_1.SetItem(1, "import", "000102");
+                Type(w.dw_1, 1, "import", "000102");
                 Type(w.dw_2, 1, "code", "6900000090011");
                 Assert.Equal("T9001", w.dw_2.GetItemString(1, "code"));
-                w.dw_2.SetItem(1, "amount", 3);
-                w.dw_2.SetItem(1, "costprice", 6);
+                Type(w.dw_2, 1, "amount", "3");
+                Type(w.dw_2, 1, "costprice", "6");
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
                 Assert.Equal("000101:-3.000,000102:3.000", Get("select group_concat(concat(depart,':',amount) order by depart) from cur_stock where code='T9001' and depart in ('000101','000102')"));
@@ -480,8 +481,8 @@ namespace Tests
                 Assert.True(w.ue_addtive());
                 string ls_id = w.is_billid;
                 Assert.StartsWith("01JS", ls_id);
-                w.dw_1.SetItem(1, "provider", "T902");
-                w.dw_1.SetItem(1, "organ", "0001");
+                Type(w.dw_1, 1, "provider", "T902");
+                Type(w.dw_1, 1, "organ", "0001");
                 w.dw_2.SetItem(1, "voucher", "R" + ls_id);
                 w.dw_2.SetItem(1, "occur_sum", 100);
                 w.dw_2.SetItem(1, "sum_paid", 30);
@@ -497,15 +498,16 @@ namespace Tests
         [Fact]
         public void ExpenseClaimTakesTheTickedLinesAsItsAmountOnVerifyAndReopens()
         {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from personnel where code='T9E1'; insert into personnel(corpid,code,name,organ,type) values('100001','T9E1','报销员甲','0001','职员');"), Program.zg.ErrorMessage);
             using (w_bill_fee w = new w_bill_fee())
             {
                 w.Show();
                 Assert.True(w.ue_addtive());
                 string ls_id = w.is_billid;
                 Assert.StartsWith("01BX", ls_id);
-                w.dw_1.SetItem(1, "provider", "T9E1");
-                w.dw_2.SetItem(1, "voucher", "差旅费");
-                w.dw_2.SetItem(1, "occur_sum", 120);
+                Type(w.dw_1, 1, "provider", "T9E1");
+                Type(w.dw_2, 1, "voucher", "差旅费");
+                Type(w.dw_2, 1, "occur_sum", "120");
                 w.dw_2.SetItem(1, "sum_paid", 20);
                 Type(w.dw_2, 1, "resu", "1");
                 Assert.Equal(100m, w.dw_2.GetItemDecimal(1, "reced_sum"));
@@ -520,6 +522,7 @@ namespace Tests
                     Assert.Equal("差旅费", w2.dw_2.GetItemString(1, "voucher"));
                 }
             }
+            Program.zg.ExecuteSQLTransaction("delete from personnel where code='T9E1';");
         }
 
         [Fact]
@@ -532,11 +535,11 @@ namespace Tests
                     w.Show();
                     Assert.True(w.ue_addtive());
                     Assert.StartsWith("01FQ", w.is_billid);
-                    w.dw_1.SetItem(1, "provider", "T902");
+                    Type(w.dw_1, 1, "provider", "T902");
                     w.dw_2.SetItem(1, "voucher", "T9PS1");
                     w.dw_2.SetItem(1, "occur_sum", 300);
                     w.dw_2.SetItem(1, "sum_paid", 100);
-                    w.dw_2.SetItem(1, "reced_sum", ld_pay);
+                    Type(w.dw_2, 1, "reced_sum", ld_pay.ToString());
                     Type(w.dw_2, 1, "resu", "1");
                     Assert.True(w.ue_save());
                     Assert.Equal(ld_pay == 200m, w.ue_verify());
@@ -570,7 +573,7 @@ namespace Tests
                 w.Show();
                 Assert.True(w.ue_addtive());
                 string ls_id = w.is_billid;
-                w.dw_1.SetItem(1, "billtype", "进货单");
+                Type(w.dw_1, 1, "billtype", "进货单");
                 w.DataWindowChildLoadInfo(null, w.dw_2);
                 Type(w.dw_2, 1, "code", "T1405");
                 Assert.Equal("库存商品:D:1", w.dw_2.GetItemString(1, "name") + ":" + w.dw_2.GetItemString(1, "fdc") + ":" + w.dw_2.GetItemDecimal(1, "no"));
