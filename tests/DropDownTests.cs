@@ -208,7 +208,7 @@ namespace Tests
             Assert.True(w.ue_addtive());
             Assert.Empty(TypeHead(w, "import", "TDDA"));
             Assert.Equal("TDDA:0001", Head(w, "import") + ":" + Head(w, "organ"));
-            if (w.dw_1.IsItemNull(w.dw_1.il_CurrentRow, "busdate")) w.dw_1.SetItem(w.dw_1.il_CurrentRow, "busdate", DateTime.Today);
+            if (w.dw_1.IsItemNull(w.dw_1.il_CurrentRow, "busdate")) Type(w.dw_1, w.dw_1.il_CurrentRow, "busdate", DateTime.Today.ToString("yyyy-MM-dd"));
             TypeLines(w, 48, 40);
             Assert.True(w.ue_verify());
             Assert.Equal("48.000:40.000", Get(string.Format(Stock, "TDDA")));

@@ -70,7 +70,7 @@ namespace Tests
             {
                 Assert.True(w.ue_query(new xdic("startdate", Yesterday, "enddate", Today), null, true));
                 for (int i = 1; i <= w.dw_report.RowCount; i++)
-                    if (w.dw_report.GetItemString(i, "depart") == "TPD" && w.dw_report.GetItemString(i, "type") == "depart") w.dw_report.SetItem(i, "ifchoosed", 1);
+                    if (w.dw_report.GetItemString(i, "depart") == "TPD" && w.dw_report.GetItemString(i, "type") == "depart") Type(w.dw_report, i, "ifchoosed", "1");
                 w.RightMenuClicked(new Button { Tag = "汇总登帐" }, EventArgs.Empty);
             }
             Assert.Equal("0", Get("select count(*) from sell_waste_day where posid='TP'"));
@@ -136,7 +136,7 @@ namespace Tests
 
             w_bill_treasurer t = Open<w_bill_treasurer>("APP_180120");
             Assert.True(t.ue_query(new xdic("provider", "TPP"), null, true));
-            t.dw_report.SetItem(t.dw_report.FindRow("id='" + ls_accept + "'", 1, t.dw_report.RowCount), "ifchoosed", 1);
+            Type(t.dw_report, t.dw_report.FindRow("id='" + ls_accept + "'", 1, t.dw_report.RowCount), "ifchoosed", "1");
             Assert.True(t.ue_verify());
             t.Close();
             Assert.Equal("72.00", Get("select occur_sum from account_prov where voucher='" + ls_accept + "'"));
@@ -150,7 +150,7 @@ namespace Tests
 
             w_bill_balance b = NewBill<w_bill_balance>("APP_180101", new string[0]);
             string ls_bala = b.is_billid;
-            foreach (var kv in new xdic("provider", "TPP", "contractid", "TPHT", "organ", "0001")) b.dw_1.SetItem(b.dw_1.il_CurrentRow, kv.Key, kv.Value); // the head's drop-downs have no children yet
+            foreach (var kv in new xdic("provider", "TPP", "contractid", "TPHT", "organ", "0001")) Type(b.dw_1, b.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             Assert.True(b.ue_costom());
             Assert.Equal(new[] { ls_accept, ls_fee }.OrderBy(x => x), Column(b.dw_2, "voucher").OrderBy(x => x));
             Assert.True(b.ue_verify());
@@ -192,7 +192,7 @@ namespace Tests
             Assert.True(w.ue_verify());
             w.Close();
             w_bill_move m = NewBill<w_bill_move>("APP_160101", new string[0], new[] { "code", "6900000029011", "amount", "3" });
-            foreach (var kv in new xdic("export", "TPD", "import", "TPE")) m.dw_1.SetItem(m.dw_1.il_CurrentRow, kv.Key, kv.Value); // typed, they are copied into exdepart/imdepart, which the head's definition lacks
+            foreach (var kv in new xdic("export", "TPD", "import", "TPE")) Type(m.dw_1, m.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             Assert.True(m.ue_save());
             Assert.True(m.ue_verify());
             m.Close();
@@ -244,7 +244,7 @@ namespace Tests
             Assert.True(a.ue_query(new xdic("depart", "TPD"), null, true));
             li_row = a.dw_report.FindRow("depart='TPD'", 1, a.dw_report.RowCount);
             Assert.Equal(-5m, a.dw_report.GetItemDecimal(li_row, "dif_amou"));
-            a.dw_report.SetItem(li_row, "ifchoosed", 1);
+            Type(a.dw_report, li_row, "ifchoosed", "1");
             WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => a.RightMenuClicked(new Button { Tag = "盘点入帐" }, EventArgs.Empty));
             a.Close();
             Assert.Equal("40.000", Stock("TPD", "TP01"));
@@ -343,7 +343,7 @@ namespace Tests
             Assert.Equal("60.00 6.0000", Get("select sum(sum_cost) from cur_stock where depart='TPD' and code='TP01'") + " " + Get("select costprice from commodity where code='TP01'"));
 
             w_bill_moveacc m = NewBill<w_bill_moveacc>("APP_160107", new string[0], new[] { "code", "TP01", "amount", "4" });
-            foreach (var kv in new xdic("export", "TPD", "import", "TPE")) m.dw_1.SetItem(m.dw_1.il_CurrentRow, kv.Key, kv.Value); // typed, they are copied into exdepart/imdepart, which the head's definition lacks
+            foreach (var kv in new xdic("export", "TPD", "import", "TPE")) Type(m.dw_1, m.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             Verified(m);
             decimal Moved(string as_depart, string as_column)
             {
@@ -400,7 +400,7 @@ namespace Tests
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,acceptid,amount,sum_cost) values('100001','0001','TPD','TP01','TPYS1',5,30),('100001','0001','TPD','TP01','TPYS2',3,18);"), Program.zg.ErrorMessage);
             w_bill_stockdate w = NewBill<w_bill_stockdate>("APP_150213", new string[0], new[] { "code", "TP01", "amount", "8", "validate", "2030-06-30" });
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "export", "TPD"); // the department's drop-down child does not list it yet
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "export", "TPD");
             Verified(w);
             Assert.Equal("2030-06-30,2030-06-30", Get("select group_concat(validate order by acceptid) from cur_stock where depart='TPD' and code='TP01'"));
         }
@@ -410,7 +410,7 @@ namespace Tests
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',2,12);"), Program.zg.ErrorMessage);
             w_bill_lose w = NewBill<w_bill_lose>("APP_160111", new string[0], new[] { "code", "TP01", "amount", "5" }, new[] { "code", "TP02", "amount", "1" });
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "export", "TPD"); // the department's drop-down child does not list it yet
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "export", "TPD");
             Assert.True(w.ue_save());
             w.MdiParent = new Form { IsMdiContainer = true };
             for (int i = 0; i < 2; i++)
@@ -426,7 +426,7 @@ namespace Tests
                 insert into frame_chi(id,code) values('TPHW1','TP01'),('TPHW1','TP02');"), Program.zg.ErrorMessage);
             w_bill_comframe w = Open<w_bill_comframe>("APP_190207");
             Assert.True(w.ue_query(new xdic("id", "TPHW1"), null, true));
-            w.dw_tree.SetItem(w.dw_tree.FindRow("id='TPHW1'", 1, w.dw_tree.RowCount), "choosed", 1);
+            Type(w.dw_tree, w.dw_tree.FindRow("id='TPHW1'", 1, w.dw_tree.RowCount), "choosed", "1");
             Button lb_check = new Button { Text = "转实盘单", Parent = new Panel() };
             w.RightMenuClicked(lb_check, EventArgs.Empty);
             Type(w.dw_4, 1, "busdate", Today.ToString("yyyy-MM-dd"));

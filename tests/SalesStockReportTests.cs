@@ -283,7 +283,7 @@ namespace Tests
             w_bill_plansell w = Open<w_bill_plansell>("APP_021454");
             Assert.True(w.ue_addtive());
             Type(w.dw_1, 1, "type", "部门");
-            w.dw_1.SetItem(1, "startdate", Day1);
+            Type(w.dw_1, 1, "startdate", Day1.ToString("yyyy-MM-dd"));
             Type(w.dw_2, 1, "code", "T92D");
             Assert.Equal("测试柜组", w.dw_2.GetItemString(1, "name"));
             Assert.True(Program.zg.ExecuteSQL("insert into account(busdate,organ,depart,resume,billid,code,amount,sum_cost,sum_price) values('2000-03-05','0001','T92D','销售','T92XS00','T9201',3,9,15)"));
@@ -302,7 +302,7 @@ namespace Tests
             w_repo_plansell r = Open<w_repo_plansell>("APP_021419");
             Assert.True(QueryInDialog(r, new xdic("busdate1", Day2, "busdate2", Day2, "code", "T92D")));
             Assert.Equal(new[] { w.is_billid }, Column(r.dw_report, "id"));
-            r.dw_report.SetItem(1, "ifchoosed", 1);
+            Type(r.dw_report, 1, "ifchoosed", "1");
             // The program writes the plan month into its SQL in the date format of its home PCs.
             CultureInfo lc_old = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-CN");

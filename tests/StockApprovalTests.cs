@@ -17,7 +17,7 @@ namespace Tests
             delete from pay_record where provider='TSAC'; delete from account_bank where code like 'TSA%'; delete from account_prov where voucher like 'TSA%'; delete from account_client where voucher like 'TSA%';
             delete from freshprocess_from where id like 'TSA%'; delete from freshprocess_to where id like 'TSA%'; delete from freshprocess_fath where id like 'TSA%';
             delete from frame_chi where id like 'TSA%'; delete from frame_fath where id like 'TSA%'; delete from framecomm_info where billid like 'TSA%'; delete from cur_stock where depart like 'TSA%'; delete from account where billid like 'TSA%'; update commodity set batchprice=0 where code='TSA01';";
-        const string Master = "delete from commodity where code like 'TSA%'; delete from sys_depart where code like 'TSA%';";
+        const string Master = "delete from commodity where code like 'TSA%'; delete from sys_depart where code like 'TSA%'; delete from provider where code='TSAC'; delete from sys_finance where code='TSAK';";
 
         public StockApprovalFixture()
         {
@@ -96,8 +96,8 @@ namespace Tests
             w_bill_move_tre w = Open<w_bill_move_tre>("APP_160110");
             Assert.True(w.ue_query(" and billdata_fath.id like 'TK4FH%' ", null, true));
             Assert.Equal("TK4FH1 TSA01", w.is_billid + " " + w.dw_2.GetItemString(1, "code"));
-            w.dw_1.SetItem(1, "manager", "YES");
-            w.dw_2.SetItem(1, "rec_amou", 2m);
+            Type(w.dw_1, 1, "manager", "YES");
+            Type(w.dw_2, 1, "rec_amou", "2");
             Assert.True(w.ue_treasurer(""));
             Assert.Equal("1 0", Get("select concat(sum(id='TK4FH1' and treasurer<>''),' ',sum(id='TK4FH2' and ifnull(treasurer,'')<>'')) from billdata_fath where id like 'TK4FH%'"));
             Assert.Equal("调拨差异单 TSAE>TSAD TSA01 3.000/2.000", Get("select concat(f.bill_type,' ',f.export,'>',f.import,' ',c.code,' ',c.amount,'/',c.sent_amou) from billdata_fath f join billdata_chi c on c.id=f.id where f.sourceid='TK4FH1'"));
@@ -163,7 +163,7 @@ namespace Tests
                 insert into billdata_chi(id,code,amount,price,costprice) values('TSADH01','TSA01',6,10,6);");
             Assert.False(w.ue_verify());
             Assert.True(Program.zg.ExecuteSQLTransaction("update billdata_fath set provider='TSAP' where id='TSADH01'"));
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TSAP");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TSAP");
             Assert.True(w.ue_verify());
             Assert.Equal(string.Empty, Get(string.Format(Stock, "TSAD")));
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,provider,sourceid,operator) values('TSAYS01','100001','商品验收单',curdate(),'0001','0001','TSAD','TSAP','TSADH01','admin')"));
@@ -247,14 +247,14 @@ namespace Tests
         [Fact]
         public void RepaymentAboveTheLoanIsRefusedAndIsBookedToTheAccount()
         {
-            Assert.True(Program.zg.ExecuteSQLTransaction("insert into pay_record(id,corpid,bill_type,organ_code,provider,busdate,bank_code,sum_paid,verifier) values('TSAJK01','100001','借款登记单','0001','TSAC',curdate(),'TSAK',100,'admin')"));
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into provider(code,name) values('TSAC','库存审核测试借款人'); insert into sys_finance(corpid,organ,type,code,name) values('100001','0001','现金帐户','TSAK','库存审核测试现金'); insert into pay_record(id,corpid,bill_type,organ_code,provider,busdate,bank_code,sum_paid,verifier) values('TSAJK01','100001','借款登记单','0001','TSAC',curdate(),'TSAK',100,'admin')"));
             w_bill_loanrepay w = Open<w_bill_loanrepay>("APP_180113");
             Assert.True(w.ue_addtive());
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TSAC");
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "bank_code", "TSAK");
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "sum_paid", 150m);
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TSAC");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "bank_code", "TSAK");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "sum_paid", "150");
             Assert.False(w.ue_verify());
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "sum_paid", 100m);
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "sum_paid", "100");
             Assert.True(w.ue_verify());
             Assert.Equal("100.00", Get("select sum_in from account_bank where code='TSAK' and bill_type='还款登记单'"));
             w.Close();

@@ -199,7 +199,7 @@ namespace Tests
                 using (w_sell_acc w = Open<w_sell_acc>("APP_100226"))
                 {
                     Assert.True(w.ue_query(new g.xdic("startdate", Day, "enddate", Day), null, true));
-                    w.dw_report.SetItem(w.dw_report.FindRow("depart='000101' and type='depart'", 1, w.dw_report.RowCount), "ifchoosed", 1);
+                    Type(w.dw_report, w.dw_report.FindRow("depart='000101' and type='depart'", 1, w.dw_report.RowCount), "ifchoosed", "1");
                     w.RightMenuClicked(new Button { Tag = "汇总登帐" }, EventArgs.Empty);
                 }
                 Assert.Equal("2.000 20.00 TT5P", Get("select concat(amount,' ',sellmoney,' ',provider) from sell_data where organ='0001' and depart='000101' and busdate='2026-05-06' and code='TT5C1'"));
@@ -243,8 +243,8 @@ namespace Tests
                 using (w_pos_add w = Shown(new w_pos_add { CorpID = "100001" }))
                 {
                     Assert.Equal("0001", w.dw_1.GetItemString(1, "serverid"));
-                    w.dw_1.SetItemString(1, "posid", "TT91");
-                    w.dw_1.SetItemString(1, "remark", "前台一号");
+                    Type(w.dw_1, 1, "posid", "TT91");
+                    Type(w.dw_1, 1, "remark", "前台一号");
                     Assert.True(w.ue_save());
                     Assert.False(w.ue_save());
                 }
@@ -252,7 +252,7 @@ namespace Tests
                 using (w_pos_add w = Shown(new w_pos_add { CorpID = "100001", js = new g.xdic("posid", "TT91") }))
                 {
                     Assert.Equal("前台一号", w.dw_1.GetItemString(1, "remark"));
-                    w.dw_1.SetItemString(1, "remark", "前台二号");
+                    Type(w.dw_1, 1, "remark", "前台二号");
                     Assert.True(w.ue_save());
                 }
                 Assert.Equal("前台二号 maxpos 禁用", Get("select concat(remark,' ',type,' ',statu) from poslist where posid='TT91'"));
@@ -275,8 +275,8 @@ namespace Tests
                 using (w_pos_config w = Shown(new w_pos_config { posid = "TT91" }))
                 {
                     Assert.Equal("OLD", w.dw_1.GetItemString(1, "item"));
-                    w.dw_1.SetItemString(1, "item", "SERVER_NAME");
-                    w.dw_1.SetItemString(1, "value", "srv1");
+                    Type(w.dw_1, 1, "item", "SERVER_NAME");
+                    Type(w.dw_1, 1, "value", "srv1");
                     Assert.True(w.ue_save());
                 }
                 Assert.Equal("SERVER_NAME=srv1", Get("select group_concat(item,'=',value) from posetup where posid='TT91'"));
@@ -343,12 +343,12 @@ namespace Tests
             using (w_bill_zgset w = Shown(new w_bill_zgset()))
             {
                 Assert.True(w.ue_addtive());
-                w.dw_1.SetItemString(1, "type", "芯烨XP-320B");
-                w.dw_1.SetItemString(1, "spfw", "TT-SN1");
+                Type(w.dw_1, 1, "type", "芯烨XP-320B");
+                Type(w.dw_1, 1, "spfw", "TT-SN1");
                 w.RightMenuClicked(new Button { Text = "测试打印" }, EventArgs.Empty);
                 Assert.Contains("\"打印测试页3\"", server.Jobs("TT-SN1")[0]);
-                w.dw_1.SetItemString(1, "type", "其他打印机");
-                w.dw_1.SetItemString(1, "spfw", "TT-SN2");
+                Type(w.dw_1, 1, "type", "其他打印机");
+                Type(w.dw_1, 1, "spfw", "TT-SN2");
                 w.RightMenuClicked(new Button { Text = "测试打印" }, EventArgs.Empty);
                 Assert.Null(server.Jobs("TT-SN2"));
             }
@@ -385,10 +385,10 @@ namespace Tests
                 {
                     Assert.True(w.ue_addtive());
                     ls_id = w.is_billid;
-                    w.dw_1.SetItemString(1, "organ", "0001");
-                    w.dw_1.SetItemDateTime(1, "startdate", new DateTime(2026, 5, 5));
-                    w.dw_1.SetItemDateTime(1, "enddate", new DateTime(2026, 5, 5, 23, 59, 59));
-                    w.dw_1.SetItemDateTime(1, "busdate", Day);
+                    Type(w.dw_1, 1, "organ", "0001");
+                    Type(w.dw_1, 1, "startdate", "2026-05-05");
+                    Type(w.dw_1, 1, "enddate", "2026-05-05 23:59:59");
+                    Type(w.dw_1, 1, "busdate", Day.ToString("yyyy-MM-dd"));
                     w.dw_1_ButtonClicked(w.dw_1, null);
                     Assert.Equal(1, w.dw_2.FindRow("acckd='TT-KD-9'", 1, w.dw_2.RowCount));
                     Assert.True(w.ue_save());
@@ -437,7 +437,7 @@ namespace Tests
                     Assert.True(w.ue_addtive());
                     string ls_id = w.is_billid;
                     Assert.StartsWith("01PW", ls_id);
-                    w.dw_1.SetItemString(1, "client", "TT9C01");
+                    Type(w.dw_1, 1, "client", "TT9C01");
                     Type(w.dw_2, 1, "code", "6900000099011");
                     Assert.Equal("TT9001", w.dw_2.GetItemString(1, "code"));
                     Assert.Equal(7.5m, w.dw_2.GetItemDecimal(1, "batch_price"));

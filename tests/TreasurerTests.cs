@@ -53,8 +53,8 @@ namespace Tests
         public void PostingReceivingAndReturnBillsWritesTheirSupplierPayables()
         {
             w_bill_treasurer w = Listed("T86YS01", out int ll_row);
-            w.dw_report.SetItem(ll_row, "ifchoosed", 1);
-            w.dw_report.SetItem(w.dw_report.FindRow("id='T86TH01'", 1, w.dw_report.RowCount), "ifchoosed", 1);
+            Type(w.dw_report, ll_row, "ifchoosed", "1");
+            Type(w.dw_report, w.dw_report.FindRow("id='T86TH01'", 1, w.dw_report.RowCount), "ifchoosed", "1");
             Assert.True(w.ue_verify());
             Assert.Equal("系统管理员", w.dw_report.GetItemString(ll_row, "treasurer"));
             Assert.Equal("系统管理员", Program.zg.GetString("select treasurer from billdata_fath where id='T86TH01'"));
@@ -66,7 +66,7 @@ namespace Tests
         public void PostingAClientSaleWritesItsReceivableAndUndoingRemovesIt()
         {
             w_bill_treasurer w = Listed("T86XS01", out int ll_row);
-            w.dw_report.SetItem(ll_row, "ifchoosed", 1);
+            Type(w.dw_report, ll_row, "ifchoosed", "1");
             Assert.True(w.ue_verify());
             Assert.Equal(30m, Sum("select occur_sum from account_client where voucher='T86XS01' and client='T86K'"));
             w.dw_report.SelectRow(ll_row, true);
@@ -118,7 +118,7 @@ namespace Tests
             Assert.IsType<w_bill_treasurer_rollback>(w);
             Assert.True(w.ue_query(new xdic("provider", "T86P"), null, true));
             int li_row = w.dw_report.FindRow("id='T86YS04'", 1, w.dw_report.RowCount);
-            w.dw_report.SetItem(li_row, "ifchoosed", 1);
+            Type(w.dw_report, li_row, "ifchoosed", "1");
             Assert.True(w.ue_cancel());
             Assert.Equal(string.Empty, w.dw_report.GetItemString(li_row, "treasurer"));
             Assert.Equal("0", Program.zg.GetString("select count(*) from account_prov where voucher='T86YS04'"));
@@ -132,7 +132,7 @@ namespace Tests
             w_bill_treasurer w = Open<w_bill_treasurer>("APP_180124");
             Assert.True(w.ue_query(new xdic("provider", "T86Q,T86Z"), null, true));
             Assert.Equal(1, w.dw_report.RowCount);
-            w.dw_report.SetItem(1, "ifchoosed", 1);
+            Type(w.dw_report, 1, "ifchoosed", "1");
             Assert.True(w.ue_verify());
             Assert.Equal(-4m, Sum("select occur_sum from account_prov where voucher='T86TH05' and provider='T86Q'"));
         }

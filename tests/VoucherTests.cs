@@ -91,8 +91,8 @@ namespace Tests
             using (w_bill_receive r = Open<w_bill_receive>("APP_150204"))
             {
                 Assert.True(r.ue_addtive());
-                r.dw_1.SetItem(1, "provider", "T31P");
-                r.dw_1.SetItem(1, "import", "T31D");
+                Type(r.dw_1, 1, "provider", "T31P");
+                Type(r.dw_1, 1, "import", "T31D");
                 Type(r.dw_2, 1, "code", "6900000031011");
                 Type(r.dw_2, 1, "amount", "2");
                 Assert.True(r.ue_save());

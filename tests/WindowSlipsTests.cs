@@ -54,7 +54,7 @@ namespace Tests
             string ls_id = w.is_billid;
             void Choose(string as_codes, int row, string column) => WithDialog<w_basic_choose>(d =>
             {
-                for (int i = 1; i <= d.dw_1.RowCount; i++) d.dw_1.SetItem(i, "ifchoosed", ("," + as_codes + ",").Contains("," + d.dw_1.GetItemString(i, "code") + ",") ? 1 : 0);
+                for (int i = 1; i <= d.dw_1.RowCount; i++) Type(d.dw_1, i, "ifchoosed", ("," + as_codes + ",").Contains("," + d.dw_1.GetItemString(i, "code") + ",") ? "1" : "0");
                 d.DialogResult = DialogResult.OK;
             }, () => DoubleClick(w.dw_2, row, column));
             Choose("TW11", 1, "code");

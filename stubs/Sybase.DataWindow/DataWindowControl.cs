@@ -241,7 +241,10 @@ namespace Sybase.DataWindow
         {
             row = Math.Min(Math.Max(row, 1), RowCount);
             if (row > 0 && grid.Columns.Count > 0 && grid.RowCount >= row)
+            {
                 grid.CurrentCell = grid.Rows[row - 1].Cells[grid.CurrentCell?.ColumnIndex ?? grid.Columns.GetFirstColumn(DataGridViewElementStates.Visible)?.Index ?? 0];
+                if (Dw.Current != row) Focus(row, grid.Columns[grid.CurrentCell.ColumnIndex].Name); // the grid's cell was on the row already (as after a retrieve): no CurrentCellChanged
+            }
             else Dw.Current = row;
             return 1;
         }
