@@ -122,8 +122,8 @@ namespace Tests
                 w_bill_provider_order w = Open<w_bill_provider_order>("APP_150101");
                 Assert.True(w.ue_addtive());
                 string ls_id = w.is_billid;
-                w.dw_1.SetItem(1, "provider", "T95P4");
-                w.dw_1.SetItem(1, "import", "000101");
+                Type(w.dw_1, 1, "provider", "T95P4");
+                Type(w.dw_1, 1, "import", "000101");
                 Type(w.dw_2, 1, "code", "6900000095042");
                 Type(w.dw_2, 1, "amount", "12");
                 Assert.True(w.ue_save());
@@ -161,7 +161,7 @@ namespace Tests
             w_datum_provider_tab w = Open<w_datum_provider_tab>("APP_140101");
             Assert.True(w.ue_addtive());
             foreach (var kv in new xdic("code", "T95P3", "name", "测试纸品厂", "phone", "0571-3333"))
-                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+                Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             Assert.True(w.ue_save());
             w.Close();
             Assert.Equal("测试纸品厂|0571-3333", Get("select concat(name,'|',phone) from provider where code='T95P3'"));
@@ -193,7 +193,7 @@ namespace Tests
             Type(w.dw_2, 1, "code", "测试饮料");
             Assert.Equal("T95P2", w.dw_2.GetItemString(1, "code"));
             Assert.Equal("0571-2222", w.dw_2.GetItemString(1, "item_source"));
-            w.dw_2.SetItem(1, "item_target", "0571-9999");
+            Type(w.dw_2, 1, "item_target", "0571-9999");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("0571-9999", Get("select phone from provider where code='T95P2'"));
@@ -209,10 +209,14 @@ namespace Tests
         {
             w_bill_contract_fee_modify w = Open<w_bill_contract_fee_modify>("APP_140106");
             NewBill(w);
-            foreach (var kv in new xdic("billid", "T95HT1", "contract_kd", "T95KD1", "kd", "T95KD1", "code", "F01", "item", "进场费", "paystyle", "现金"))
-                w.dw_2.SetItem(1, kv.Key, kv.Value);
-            w.dw_2.SetItem(1, "amount", 800m);
-            w.dw_2.SetItem(1, "sum_pay", 800m);
+            WithDialog<w_basic_batch>(d =>
+            {
+                Type(d.dw_preview, d.dw_preview.FindRow("contract_kd='T95KD1'", 1, d.dw_preview.RowCount), "ifchoosed", "1");
+                d.DialogResult = DialogResult.OK;
+            }, () => Type(w.dw_2, 1, "billid", "T95HT1"));
+            Assert.Equal("F01 进场费", w.dw_2.GetItemString(1, "code") + " " + w.dw_2.GetItemString(1, "item"));
+            foreach (var kv in new xdic("paystyle", "现金", "amount", "800", "sum_pay", "800"))
+                Type(w.dw_2, 1, kv.Key, (string)kv.Value);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("800.00", Get("select sum_pay from contract_fee where kd='T95KD1'"));
@@ -225,9 +229,9 @@ namespace Tests
             w_bill_nature_modify w = Open<w_bill_nature_modify>("APP_130130");
             NewBill(w);
             foreach (var kv in new xdic("provider", "T95P1", "contractid", "T95HT1", "organ", "0001"))
-                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
-            foreach (var kv in new xdic("code", "T9501", "name", "测试果汁", "nature", "经销", "item_source", "经销", "item_target", "代销"))
-                w.dw_2.SetItem(1, kv.Key, kv.Value);
+                Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+            foreach (var kv in new xdic("code", "T9501", "item_target", "代销"))
+                Type(w.dw_2, 1, kv.Key, (string)kv.Value);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("代销", Get("select nature from commodity where code='T9501'"));
@@ -240,9 +244,9 @@ namespace Tests
             w_bill_pay_record w = Open<w_bill_pay_record>("APP_180191");
             string ls_id = NewBill(w);
             Assert.StartsWith("01FK", ls_id);
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T95P1");
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "balaid", "T95JS1");
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "sum_paid", 300m);
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T95P1");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "balaid", "T95JS1");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "sum_paid", "300");
             Assert.True(w.ue_save());
             Assert.Equal("300.00", Get("select sum_paid from pay_record where id='" + ls_id + "'"));
             Assert.True(w.ue_verify());
@@ -304,8 +308,8 @@ namespace Tests
         {
             w_bill_customer_fee w = Open<w_bill_customer_fee>("APP_180119");
             string ls_id = NewBill(w);
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TS4K");
-            foreach (var kv in new xdic("provider", "TS4K", "code", "F01", "feecode", "促销费", "money", 30m)) w.dw_2.SetItem(1, kv.Key, kv.Value);
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TS4K");
+            foreach (var kv in new xdic("provider", "TS4K", "code", "F01", "money", "30")) Type(w.dw_2, 1, kv.Key, (string)kv.Value);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("TS4K:-30.00", Get("select concat(client,':',sum_fee) from account_client where voucher='" + ls_id + "'"));
@@ -319,11 +323,11 @@ namespace Tests
         {
             w_bill_cashfee w = Open<w_bill_cashfee>("APP_180118");
             string ls_id = NewBill(w);
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "TS4P1");
-            foreach (var kv in new xdic("provider", "TS4P1", "feecode", "F01", "money", 50m)) w.dw_2.SetItem(1, kv.Key, kv.Value);
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TS4P1");
+            foreach (var kv in new xdic("feecode", "进场费", "money", "50")) Type(w.dw_2, 1, kv.Key, (string)kv.Value);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("F01:50.00:", Get("select concat(feecode,':',money,':',ifnull(payid,'')) from account_fee where id='" + ls_id + "'"));
+            Assert.Equal("进场费:50.00:", Get("select concat(feecode,':',money,':',ifnull(payid,'')) from account_fee where id='" + ls_id + "'"));
             w.Close();
         }
 
