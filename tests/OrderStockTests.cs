@@ -16,7 +16,7 @@ namespace Tests
             delete from billdata_fath where id in (select id from billdata_chi where code='T9301'); delete from billdata_chi where code='T9301';
             delete from check_fath where id in (select id from check_chi where code='T9301'); delete from check_chi where code='T9301';
             delete from adjust_fath where id in (select id from adjust_chi where code='T9301'); delete from adjust_chi where code='T9301';
-            delete from sell_data where code='T9301'; delete from sendapply_info where code='T9301'; delete from billdata_acc where code='T9301'; delete from account_prov where provider='T93Q';";
+            delete from sell_data where code='T9301'; delete from sendapply_info where code='T9301'; delete from billdata_acc where code='T9301'; delete from account_prov where provider='T93Q'; delete from contract where id='HT93Q';";
 
         public OrderStockTests()
         {
@@ -24,7 +24,7 @@ namespace Tests
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider) values('T9301','测试大米','6900000093018','袋','单品',50,40,'T93P');
                 insert into provider(code,name,jyfs) values('T93P','测试粮油','联营'),('T93Q','测试米业','经销');
-                insert into provider_price(code,provider,organ,costprice,id,state) values('T9301','T93Q','0001',40,'HT93Q','正常');
+                insert into provider_price(code,provider,organ,costprice,id,state) values('T9301','T93Q','0001',40,'HT93Q','正常'); insert into contract(id,corpid,provider) values('HT93Q','100001','T93Q');
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','T93D','粮油部','0001','0001','S2','是'),('100001','T93E','仓库','0001','0001','S2','是');
                 insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','T93D','T9301',10,400);"), Program.zg.ErrorMessage);
         }
@@ -38,10 +38,10 @@ namespace Tests
         {
             Assert.True(w.ue_addtive());
             Assert.StartsWith("01" + as_prefix, w.is_billid);
-            for (int i = 0; i < head.Length; i += 2) w.dw_1.SetItem(1, head[i], head[i + 1]);
+            for (int i = 0; i < head.Length; i += 2) Type(w.dw_1, w.dw_1.il_CurrentRow, head[i], head[i + 1]);
             Type(w.dw_2, 1, "code", "6900000093018");
             Assert.Equal("T9301", w.dw_2.GetItemString(1, "code"));
-            w.dw_2.SetItem(1, "amount", ad_amount);
+            Type(w.dw_2, 1, "amount", ad_amount.ToString());
             return w.is_billid;
         }
 
@@ -65,7 +65,7 @@ namespace Tests
             {
                 Assert.True(w.ue_save());
                 Assert.False(w.ue_verify());
-                w.dw_1.SetItem(1, "export", "T93D");
+                Type(w.dw_1, 1, "export", "T93D");
                 Assert.True(w.ue_verify());
                 Assert.Equal("7.000", Stock("T93D"));
                 Assert.Equal("-120.00", Get("select sum_cost from account where billid='" + ls_id + "' and resume='报损'"));
@@ -79,7 +79,7 @@ namespace Tests
             {
                 Assert.True(w.ue_save());
                 Assert.False(w.ue_verify());
-                w.dw_2.SetItem(1, "amount", 5);
+                Type(w.dw_2, 1, "amount", "5");
                 Assert.True(w.ue_verify());
                 Assert.Equal("10.000", Stock("T93D"));
             });
@@ -103,13 +103,13 @@ namespace Tests
             Assert.True(Program.zg.ExecuteSQLTransaction("update sys_depart set nature='M3' where code='T93E'; insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','T93E','T9301',5,200);"), Program.zg.ErrorMessage);
             Bill<w_bill_movereced>("APP_160106", "NT", 2, 2, (w, ls_id) =>
             {
-                w.dw_2.SetItem(1, "costprice", 40);
+                Type(w.dw_2, 1, "costprice", "40");
                 Assert.False(w.ue_verify());
-                w.dw_1.SetItem(1, "client", "T93E");
+                Type(w.dw_1, 1, "client", "T93E");
                 Assert.True(w.ue_verify());
                 Assert.Equal("12.000:3.000", Stock("T93D") + ":" + Stock("T93E"));
                 Assert.Equal("-80.00", Get("select sum_cost from account where billid='" + ls_id + "' and depart='T93E'"));
-            }, "client", "T93D", "export", "T93D");
+            }, "export", "T93D");
         }
 
         [Fact]
@@ -117,10 +117,10 @@ namespace Tests
         {
             Bill<w_bill_stockmove>("APP_160105", "YK", 6, 6, (w, ls_id) =>
             {
-                w.dw_1.SetItem(1, "export", "T93D");
-                w.dw_1.SetItem(1, "import", "T93D");
+                Type(w.dw_1, 1, "export", "T93D");
+                Type(w.dw_1, 1, "import", "T93D");
                 Assert.False(w.ue_verify());
-                w.dw_1.SetItem(1, "import", "T93E");
+                Type(w.dw_1, 1, "import", "T93E");
                 Assert.True(w.ue_verify());
                 Assert.Equal("4.000:6.000", Stock("T93D") + ":" + Stock("T93E"));
             });
@@ -131,8 +131,8 @@ namespace Tests
         {
             Bill<w_bill_quickcheck>("APP_160120", "KP", 9, 9, (w, ls_id) =>
             {
-                w.dw_1.SetItem(1, "organ", "0001");
-                w.dw_1.SetItem(1, "import", "T93D");
+                Type(w.dw_1, 1, "organ", "0001");
+                Type(w.dw_1, 1, "import", "T93D");
                 Assert.True(w.ue_verify());
                 Assert.Equal("9.000", Stock("T93D"));
                 Assert.Equal("10.000", Get("select stock_amou from check_chi where id='" + ls_id + "'"));
@@ -146,7 +146,7 @@ namespace Tests
             Assert.True(w.ue_addtive());
             Assert.StartsWith("01JT", w.is_billid);
             string ls_id = w.is_billid;
-            w.dw_1.SetItem(1, "provider", "T93Q");
+            Type(w.dw_1, 1, "provider", "T93Q");
             Type(w.dw_2, 1, "code", "6900000093018");
             Assert.Equal(40m, w.dw_2.GetItemDecimal(1, "costprice"));
             Assert.True(w.ue_save());
@@ -216,7 +216,7 @@ namespace Tests
             Bill<w_bill_stockdate>("APP_150213", "XQ", 1, 1, (w, ls_id) =>
             {
                 Assert.False(w.ue_verify());
-                w.dw_2.SetItem(1, "validate", new DateTime(2027, 6, 30));
+                Type(w.dw_2, 1, "validate", "2027-06-30");
                 Assert.True(w.ue_verify());
                 Assert.Equal("2027-06-30", Get("select validate from cur_stock where depart='T93D' and code='T9301'"));
             }, "export", "T93D");
@@ -244,7 +244,7 @@ namespace Tests
             Assert.Equal(20m, w.dw_report.GetItemDecimal(li_row, "amou_order"));
             w.RightMenuClicked("生成订单", null);
             Assert.Equal(string.Empty, Order());
-            w.dw_report.SetItem(w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount), "contractid", "HT93P");
+            Type(w.dw_report, w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount), "contractid", "HT93P");
             w.RightMenuClicked("生成订单", null);
             Assert.Equal("T93P:T93D:20.000", Order());
             w.Close();
@@ -301,8 +301,8 @@ namespace Tests
             Bill<w_bill_stock_set>("APP_150118", "KX", 0, 0, (w, ls_id) =>
             {
                 Assert.Equal(20m, w.dw_2.GetItemDecimal(1, "price_new"));
-                w.dw_2.SetItem(1, "price_new", 5m);
-                w.dw_2.SetItem(1, "memp_new", 25m);
+                Type(w.dw_2, 1, "price_new", "5");
+                Type(w.dw_2, 1, "memp_new", "25");
                 Assert.True(w.ue_verify());
                 Assert.Equal("5.0000:25.0000", Get("select concat(min_stock,':',max_stock) from sell_data where code='T9301'"));
             });
@@ -314,7 +314,7 @@ namespace Tests
             w_bill_commodity_kjbh w = Open<w_bill_commodity_kjbh>("APP_150113");
             Assert.True(w.ue_addtive());
             Type(w.dw_2, 1, "code", "6900000093018");
-            w.dw_2.SetItem(1, "price_new", 55m);
+            Type(w.dw_2, 1, "price_new", "55");
             Assert.True(w.ue_verify());
             Assert.Equal("55.00:40.0000", Get("select concat(price,':',costprice) from commodity where code='T9301'"));
             Assert.True(w.ue_cancel());
@@ -327,10 +327,10 @@ namespace Tests
         {
             w_bill_reced w = Open<w_bill_reced>("APP_150209");
             Assert.True(w.ue_addtive());
-            foreach (string[] kv in new[] { new[] { "provider", "T93Q" }, new[] { "contractid", "HT93Q" }, new[] { "export", "T93D" } }) w.dw_1.SetItem(1, kv[0], kv[1]);
+            foreach (string[] kv in new[] { new[] { "provider", "T93Q" }, new[] { "contractid", "HT93Q" }, new[] { "export", "T93D" } }) Type(w.dw_1, 1, kv[0], kv[1]);
             Type(w.dw_2, 1, "code", "6900000093018");
             Assert.Equal("T9301", w.dw_2.GetItemString(1, "code"));
-            w.dw_2.SetItem(1, "amount", 2m);
+            Type(w.dw_2, 1, "amount", "2");
             Assert.False(w.ue_verify());
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into account_prov(corpid,voucher,bill_type,organ,provider,contractid,occur_sum) values('100001','T93V','商品验收单','0001','T93Q','HT93Q',500);"), Program.zg.ErrorMessage);
             Assert.True(w.ue_verify());
