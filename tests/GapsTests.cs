@@ -87,10 +87,10 @@ namespace Tests
             w_bill_shopsell w = Open<w_bill_shopsell>("APP_180106");
             Func<Form, bool> fill = f =>
             {
-                w.dw_query.SetItem(1, "organ", "0001");
-                w.dw_query.SetItem(1, "provider", "T88P");
-                w.dw_query.SetItem(1, "startdate", DateTime.Today.AddDays(-1));
-                w.dw_query.SetItem(1, "enddate", DateTime.Today);
+                Type(w.dw_query, 1, "organ", "0001");
+                Type(w.dw_query, 1, "provider", "T88P");
+                Type(w.dw_query, 1, "startdate", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"));
+                Type(w.dw_query, 1, "enddate", DateTime.Today.ToString("yyyy-MM-dd"));
                 return true;
             };
             WithDialog(() => { Assert.True(w.ue_addtive()); return w; }, fill);

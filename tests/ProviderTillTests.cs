@@ -56,7 +56,7 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             foreach (var kv in new xdic("provider", "T96P1", "contractid", "T96HT1", "type", "临时费用"))
-                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+                Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             w.DataWindowChildLoadInfo(null, w.dw_2);
             Type(w.dw_2, 1, "code", "T96F");
             Assert.Equal("测试促销费", w.dw_2.GetItemString(1, "feecode"));
@@ -81,11 +81,11 @@ namespace Tests
         {
             T w = Open<T>(as_module);
             Assert.True(w.ue_addtive());
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
-            if (as_contract != null) w.dw_1.SetItem(w.dw_1.il_CurrentRow, "contractid", as_contract);
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T96P1");
+            if (as_contract != null) Type(w.dw_1, w.dw_1.il_CurrentRow, "contractid", as_contract);
             Type(w.dw_2, 1, "code", "6900000096011");
             Assert.Equal("T9601", w.dw_2.GetItemString(1, "code"));
-            w.dw_2.SetItem(1, as_column, ad_value);
+            Type(w.dw_2, 1, as_column, ad_value.ToString());
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             return w;
@@ -109,9 +109,9 @@ namespace Tests
             w_bill_freshxs w = Open<w_bill_freshxs>("APP_140218");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T96P1");
             Type(w.dw_2, 1, "code", "T9602");
-            w.dw_2.SetItem(1, "price_new", 5m);
+            Type(w.dw_2, 1, "price_new", "5");
             Assert.True(w.ue_save());
             Assert.Equal("4", Sql("select count(*) from adjust_acc where id='" + ls_id + "'"));
             Assert.True(w.ue_verify());
@@ -184,8 +184,8 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             Assert.StartsWith("01JC", ls_id);
-            foreach (var kv in new xdic("busdate", Day, "receiver", "T96R", "name", "收银员丙"))
-                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            foreach (var kv in new xdic("busdate", "2026-04-01", "receiver", "T96R", "name", "收银员丙"))
+                Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             w.RightMenuClicked("自动检索", EventArgs.Empty);
             Assert.Equal(2, w.dw_2.RowCount);
             Assert.Equal(90m, w.dw_2.GetItemDecimal(w.dw_2.FindRow("payment='现金'", 1, w.dw_2.RowCount), "sum_sell"));
@@ -227,12 +227,12 @@ namespace Tests
             w_bill_fee_item w = Open<w_bill_fee_item>("APP_140118");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            foreach (var kv in new xdic("feecode", "T96F", "feestart", Day, "feeend", Day))
-                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+            foreach (var kv in new xdic("feecode", "T96F", "feestart", "2026-04-01", "feeend", "2026-04-01"))
+                Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             w.DataWindowChildLoadInfo(null, w.dw_2);
             Type(w.dw_2, 1, "provider", "T96P1");
             Assert.Equal("T96HT1", w.dw_2.GetItemString(1, "contractid"));
-            w.dw_2.SetItem(1, "sum_paid", 150m);
+            Type(w.dw_2, 1, "sum_paid", "150");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("T96P1|T96HT1|测试促销费|150.00", Sql("select concat(provider,'|',contractid,'|',feecode,'|',money) from account_fee where id='" + ls_id + "'"));
@@ -249,10 +249,10 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             foreach (var kv in new xdic("provider", "T96P1", "contractid", "T96HT1", "type", "临时费用"))
-                w.dw_1.SetItem(w.dw_1.il_CurrentRow, kv.Key, kv.Value);
+                Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             w.DataWindowChildLoadInfo(null, w.dw_2);
             Type(w.dw_2, 1, "code", "T96F");
-            w.dw_2.SetItem(1, "organ", "0002");
+            Type(w.dw_2, 1, "organ", "0002");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("0002|测试促销费|200.00", Sql("select concat(organ,'|',feecode,'|',money) from account_fee where id='" + ls_id + "'"));
@@ -266,13 +266,13 @@ namespace Tests
             w_bill_framefee w = Open<w_bill_framefee>("APP_140119");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            w.dw_1.SetItem(w.dw_1.il_CurrentRow, "provider", "T96P1");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T96P1");
             // a typed code is looked up as on the other bills: an unknown one is refused, a barcode gives its goods, name and price
             Type(w.dw_2, 1, "code", "T96XX");
             Assert.True(w.dw_2.IsItemNull(1, "code"));
             Type(w.dw_2, 1, "code", "6900000096011");
             Assert.Equal("T9601 测试酱油 " + Sql("select price from commodity where code='T9601'"), w.dw_2.GetItemString(1, "code") + " " + w.dw_2.GetItemString(1, "name") + " " + w.dw_2.GetItemDecimal(1, "price_old").ToString("0.00"));
-            w.dw_2.SetItem(1, "price_new", 7.5m);
+            Type(w.dw_2, 1, "price_new", "7.5");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("7.50|" + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"), Sql("select concat(sum_fee,'|',enddate) from frame_fee where remark='" + ls_id + "' and code='T9601'"));
@@ -313,7 +313,7 @@ namespace Tests
             string ls_id = w.is_billid;
             Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TU5P2");
             Type(w.dw_2, 1, "code", "TU501");
-            w.dw_2.SetItem(1, "cost_new", 18m);
+            Type(w.dw_2, 1, "cost_new", "18");
             Assert.True(w.ue_save());
             Assert.True(w.ue_query(new xdic("id", ls_id), null, true));
             Assert.Equal(1, w.dw_1.RowCount);
