@@ -139,7 +139,7 @@ namespace Tests
             {
                 Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "查询条件" && f.Visible);
                 if (dialog == null) return;
-                foreach (var kv in conditions) w.dw_query.SetItem(1, kv.Key, kv.Value);
+                foreach (var kv in conditions) Type(w.dw_query, 1, kv.Key, kv.Value is DateTime ld_date ? ld_date.ToString("yyyy-MM-dd") : Convert.ToString(kv.Value));
                 dialog.DialogResult = DialogResult.OK;
             };
             Application.Idle += fill;
