@@ -285,5 +285,16 @@ namespace Tests
             Assert.Equal(500m, w.dw_report.GetItemDecimal(1, "price"));
             Assert.Equal(new DateTime(2002, 8, 31), w.dw_report.GetItemDate(1, "enddate"));
         }
+
+        [Fact]
+        public void FrameFeeReportsAddShelfButtonOpensTheShelfWindow()
+        {
+            w_main_chrome frame = new w_main_chrome();
+            w_repo_frame_fee w = Open<w_repo_frame_fee>("APP_140128");
+            w.MdiParent = frame;
+            Press(w, "添加货位");
+            Assert.Single(frame.browserContainer1.TabForms.OfType<w_sys_frame_set>());
+            frame.Dispose();
+        }
     }
 }

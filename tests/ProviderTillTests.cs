@@ -278,6 +278,11 @@ namespace Tests
             Assert.Equal("7.50|" + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"), Sql("select concat(sum_fee,'|',enddate) from frame_fee where remark='" + ls_id + "' and code='T9601'"));
             Assert.Equal("T9601", Reopened<w_bill_framefee>("APP_140119", ls_id).dw_2.GetItemString(1, "code"));
             w.Close();
+            // 堆头专架费用报表 lists the goods of the approved bill for its supplier
+            w_repo_frame_fee r = Open<w_repo_frame_fee>("APP_140128");
+            Assert.True(QueryInDialog(r, new xdic("provider", "T96P1")));
+            Assert.Equal("T9601 测试酱油 7.50 " + ls_id, r.dw_report.GetItemString(1, "code") + " " + r.dw_report.GetItemString(1, "name") + " " + r.dw_report.GetItemDecimal(1, "price").ToString("0.00") + " " + r.dw_report.GetItemString(1, "remark"));
+            r.Close();
         }
             [Fact]
         public void SupplierPictureChosenIsUploadedRecordedAndShownAgain()

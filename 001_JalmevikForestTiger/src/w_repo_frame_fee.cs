@@ -95,11 +95,20 @@ namespace Jalmevik.Forest.Tiger
                  ToolStripMenuItem menu1 = sender as ToolStripMenuItem;
                  ls_name = menu1.Text;
              }
+             else if (sender is Button)
+             {
+                 ls_name = (sender as Button).Text; // a quick-menu button
+             }
 
-             // Dispatch is by the menu item's visible text, not its name key; any other sender
-             // leaves ls_name empty and falls through to the base handler.
+             // Dispatch is by the menu item's or button's visible text, not its name key; any other
+             // sender leaves ls_name empty and falls through to the base handler.
              switch (ls_name)
              {
+                 case "添加货位":
+                     // the 货位 are kept in their own window (货位级别), where a new one is added
+                     OpenChildWindow("w_sys_frame_set", "M", "货位级别");
+                     break;
+
                  case "分配给供应商":
                      rr = dw_report.il_CurrentRow;
                      if (rr <= 0) return;
