@@ -150,6 +150,8 @@ namespace Tests
                 Assert.False(list[0].ContainsKey("ReturnCode"));
                 object[] entries = Assert.Single(server.Vouchers)["entries"] as object[];
                 Assert.Equal(new object[] { 1, -1 }, entries.Select(e => (e as Dictionary<string, object>)["dc"]).ToArray());
+                // the credit line's amount is its credit column (mc), so the stand-in takes the voucher as balanced
+                Assert.Equal(new[] { 0m, 80m }, entries.Select(e => Convert.ToDecimal((e as Dictionary<string, object>)["creditamount"])).ToArray());
                 Assert.Equal("bd_supplier", (((entries[1] as Dictionary<string, object>)["assist"] as object[])[0] as Dictionary<string, object>)["type"]);
             }
             db.ExecuteSQLTransaction("delete from sys_token where corpid='100001' and organ='0001'; delete from kd_voucher_chi where id like 'TV%';");

@@ -75,7 +75,6 @@ namespace Tests
                   ('100001','VS2','记帐凭证','进货单','2026-11-30','0001','admin','IN-2'),('100001','VS3','记帐凭证','进货单','2026-11-30','0001','admin','进货');
                 insert into kd_voucher_chi(id,inid,ccode,cdigest,md,mc) values('VS1',1,'1405','进货一',100,0),('VS1',2,'2202','进货一',0,100),('VS2',1,'1405','进货二',60,0),('VS2',2,'2202','进货二',0,60),('VS3',1,'1405','进货',9,0),('VS3',2,'2202','进货',0,9);
                 insert into kd_voucher_log(bill_type,billid,issend) values('进货单','VS3',1);"), Program.zg.ErrorMessage);
-            File.WriteAllText(NoName.ApplicationPath + "\\Finanace.ini", "[Main]\r\nMisType=用友U8C\r\nServer=127.0.0.1\r\n");
             using (AccountingStub.AccountingServer server = new AccountingStub.AccountingServer(host + "/", "u8", "pw", "-"))
             using (w_voucher_send w = new w_voucher_send())
             {

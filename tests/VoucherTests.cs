@@ -129,11 +129,9 @@ namespace Tests
 
             string parm = xsec.v3encrypt(xjson.to_string(new object[] { new xdic("type", "用友U8C", "LogID", "u8", "LogPass", "pw", "parm", host, "PartnerID", "01", "openID", "0101", "AgentID", "admin") }), "k3y");
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sys_token(corpid,organ,type,parm) values('100001','0001','SYSTEM','" + parm + "')"), Program.zg.ErrorMessage);
-            string ls_ini = NoName.ApplicationPath + "\\Finanace.ini", ls_start = File.Exists(ls_ini) ? File.ReadAllText(ls_ini) : null;
-            File.WriteAllText(ls_ini, "[Main]\r\nMisType=用友U8C\r\nServer=127.0.0.1\r\n");
+            // the start command's Finanace.ini names 用友U8C: it sends to the parm of the store's token entry
             using (AccountingStub.AccountingServer server = new AccountingStub.AccountingServer(host + "/", "u8", "pw", "-"))
             using (w_voucher_send w = Open<w_voucher_send>("APP_180202"))
-            try
             {
                 Assert.True(w.ue_query(new xdic("busdate1", ld_first, "busdate2", ld_first.AddMonths(1).AddDays(-1)), null, true));
                 Assert.Equal(2, w.dw_report.RowCount);
@@ -143,7 +141,6 @@ namespace Tests
                 Assert.Equal(new[] { "1400.00:1400.00", "900.00:900.00" }, server.Vouchers.Select(r => sum(r, "debitamount").ToString("0.00") + ":" + sum(r, "creditamount").ToString("0.00")));
                 Assert.Equal(new[] { 1m, 1m }, Enumerable.Range(1, 2).Select(i => w.dw_report.GetItemDecimal(i, "ifsend")));
             }
-            finally { if (ls_start != null) File.WriteAllText(ls_ini, ls_start); }
         }
     }
 }

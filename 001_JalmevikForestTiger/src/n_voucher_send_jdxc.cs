@@ -152,7 +152,7 @@ namespace Jalmevik.Forest.Tiger
 					row["dc"] = (row.GetDecimal("md") != decimal.Zero)?1:-1;
 					row["explanation"] = row["cdigest"];
 					row["debitamount"] = row["md"];
-					row["creditamount"] = row["md"];
+					row["creditamount"] = row["mc"];
 					row["account_number"] = row["ccode"];
 				}
 				 

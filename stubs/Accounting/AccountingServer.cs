@@ -93,8 +93,7 @@ namespace AccountingStub
 					object[] lines = ( object[] )( v.ContainsKey( "details" ) ? v[ "details" ] : v[ "entries" ] );
 					if ( lines.Length == 0 ) return answer( "-3", "凭证没有分录" );
 					decimal debit = lines.Sum( l => Convert.ToDecimal( ( ( Dictionary<string, object> )l )[ "debitamount" ] ?? 0 ) );
-					decimal credit = path.StartsWith( "/jdy/" ) ? lines.Sum( l => ( ( Dictionary<string, object> )l )[ "dc" ].Equals( -1 ) ? Convert.ToDecimal( ( ( Dictionary<string, object> )l )[ "mc" ] ?? 0 ) : 0 )
-						: lines.Sum( l => Convert.ToDecimal( ( ( Dictionary<string, object> )l )[ "creditamount" ] ?? 0 ) );
+					decimal credit = lines.Sum( l => Convert.ToDecimal( ( ( Dictionary<string, object> )l )[ "creditamount" ] ?? 0 ) );
 					if ( debit != credit ) return answer( "-4", "借贷不平衡" );
 					Vouchers.Add( v );
 					return answer( null, null );
