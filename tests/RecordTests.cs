@@ -60,6 +60,34 @@ namespace Tests
         }
 
         [Fact]
+        public void StoredGoodsChangedByTypingIsSavedWithTheToolbarsSaveTwice()
+        {
+            const string clean = "delete from commodity where code='TR09'; delete from comm_barcode where code='TR09';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,nature,unit,price,costprice) values('TR09','测试毛巾','6920000098095','单品','条',8,5); insert into comm_barcode(corpid,code,barcode) values('100001','TR09','6920000098095');"), Program.zg.ErrorMessage);
+            w_main_chrome frame = new w_main_chrome();
+            WithOptions("[Main]\r\nMainWindow=w_sys_app\r\n", () => frame.Show());
+            try
+            {
+                Assert.True(frame.browserContainer1.TabForms.OfType<w_sys_app>().Single().OpenChildWindow("w_datum_commodity_single", "M", "商品资料"));
+                w_datum_commodity_single w = frame.browserContainer1.TabForms.OfType<w_datum_commodity_single>().Single();
+                ToolStripItem save = frame.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip)).Items["m_save"];
+                Assert.True(w.ue_query(new xdic("code", "TR09"), null, true));
+                foreach (string ls_name in new[] { "测试浴巾", "测试方巾" }) // the second after the first is saved
+                {
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "name", ls_name);
+                    Assert.True(save.Enabled, ls_name);
+                    NoBox(() => save.PerformClick());
+                    Assert.Equal(ls_name, Get("select name from commodity where code='TR09'"));
+                }
+            }
+            finally
+            {
+                frame.Dispose();
+                Program.zg.ExecuteSQLTransaction(clean);
+            }
+        }
+
+        [Fact]
         public void TwoCustomersAreMadeOneAfterTheOtherAndAShortCodeGetsItsGeneratedCode()
         {
             const string clean = "delete from batch_client where code like 'TR%'; delete from batch_organ where client like 'TR%';";

@@ -1,5 +1,6 @@
 // Stock, price and finance bill approval behind the licence check: bills put in by the test, approved (and taken back) in their windows through the stored procedures, the effect checked in the tables.
 using System;
+using System.IO;
 using System.Windows.Forms;
 using g;
 using Jalmevik.Forest.Tiger;
@@ -154,6 +155,28 @@ namespace Tests
             Assert.True(w.ue_cancel());
             Assert.Equal("5.000", Get(string.Format(Stock, "TSAD")));
             w.Close();
+        }
+
+        [Fact]
+        public void StocktakeRefusesAnUnknownGoodsCodeAndKeepsTheCountedGoods()
+        {
+            w_bill_check w = Open<w_bill_check>("APP_160118");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "TSAD");
+            TextWriter lw_out = Console.Out;
+            StringWriter lw_log = new StringWriter();
+            Console.SetOut(lw_log);
+            try { Type(w.dw_2, 1, "code", "G5XX"); } // no such goods
+            finally { Console.SetOut(lw_out); }
+            Assert.Contains("无效的商品编号", lw_log.ToString());
+            Assert.True(w.dw_2.IsItemNull(1, "code") || w.dw_2.GetItemString(1, "code") == string.Empty);
+            Type(w.dw_2, 1, "code", "TSA01");
+            Type(w.dw_2, 1, "amount", "4");
+            Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+            Assert.Equal("TSA01:4.000", Get("select group_concat(concat(code,':',amount)) from check_chi where id='" + ls_id + "'"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from check_chi where id='" + ls_id + "'; delete from check_fath where id='" + ls_id + "';");
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using g;
 using Jalmevik;
@@ -75,7 +76,6 @@ namespace Tests
                 try
                 {
                     File.WriteAllText(ls_ini, "[SendMail]\r\nMailFrom=bills@shop.example\r\nMailFromName=门店\r\nSMTP=127.0.0.1\r\nPassword=" + as_password + "\r\nSmtpPort=" + smtp.Port + "\r\n");
-                    Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
                     W w = Open<W>(as_module);
                     Assert.True(w.ue_query(new xdic("id", as_id), null, true));
                     WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => Press(w, as_menu));
@@ -103,10 +103,47 @@ namespace Tests
             Assert.Equal(new[] { "orders@t95.example" }, m.To);
             Assert.Contains("T95DH01.xls", m.Data);
             DevExpress.XtraSpreadsheet.SpreadsheetControl sp = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
-            sp.LoadDocument(NoName.ApplicationPath + "\\Temp\\T95DH01.xls");
+            sp.LoadDocument(NoName.ApplicationPath + "\\temp\\T95DH01.xls");
             Assert.Empty(sp.Document.Worksheets[0].Search("{", new DevExpress.Spreadsheet.SearchOptions()));
             Assert.Single(sp.Document.Worksheets[0].Search("T9501", new DevExpress.Spreadsheet.SearchOptions { MatchEntireCellContents = true }));
             Assert.Equal("已发送", Get("select state from provider_send where id='T95DH01'"));
+        }
+
+        [Fact]
+        public void TwoVerifiedOrdersMailedAtOnceEachCarryTheirOwnLines()
+        {
+            const string clean = "delete from commodity where code in ('T9506','T9507','T9508');";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"
+                insert into provider(code,corpid,name,jyfs,email) values('T95P6','100001','测试粮油厂','经销','grain@t95.example'),('T95P7','100001','测试调料厂','经销','spice@t95.example');
+                insert into commodity(code,name,main_barcode,nature,price,costprice) values('T9506','测试大米','6900000095066','经销',50,40),('T9507','测试酱油','6900000095073','经销',12,8),('T9508','测试食醋','6900000095080','经销',9,6);
+                insert into billdata_fath(id,corpid,bill_type,organ_code,organ,busdate,provider,operator,verifier) values('T95DH61','100001','商品订货单','0001','0001','2001-03-05','T95P6','admin','admin'),('T95DH62','100001','商品订货单','0001','0001','2001-03-05','T95P7','admin','admin'),('T95DH63','100001','商品订货单','0001','0001','2001-03-05','T95P6','admin','');
+                insert into billdata_chi(id,code,amount,costprice,price) values('T95DH61','T9506',3,40,50),('T95DH62','T9507',7,8,12),('T95DH63','T9508',2,6,9);"), Program.zg.ErrorMessage);
+            string ls_ini = NoName.ApplicationPath + "\\maxmis.ini", ls_start = File.ReadAllText(ls_ini);
+            using (SmtpStub.SmtpServer smtp = new SmtpStub.SmtpServer(0, "bills", "pw"))
+                try
+                {
+                    File.WriteAllText(ls_ini, "[SendMail]\r\nMailFrom=bills@shop.example\r\nMailFromName=门店\r\nSMTP=127.0.0.1\r\nPassword=pw\r\nSmtpPort=" + smtp.Port + "\r\n");
+                    w_bill_provider_order w = Open<w_bill_provider_order>("APP_150101");
+                    Assert.True(w.ue_query(new xdic("startdate", "2001-03-05", "enddate", "2001-03-05"), null, true));
+                    w.dw_tree.ScrollToRow(w.dw_1.FindRow("id='T95DH63'", 1, w.dw_1.RowCount)); // the third, unverified bill chosen in the list
+                    Assert.Equal("T9508", w.dw_2.GetItemString(1, "code"));
+                    WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => Press(w, "发送订单"));
+                    w.Close();
+                    foreach (string[] order in new[] { new[] { "grain@t95.example", "T95DH61", "T9506" }, new[] { "spice@t95.example", "T95DH62", "T9507" } })
+                    {
+                        string ls_data = smtp.Messages.Single(m => m.To.Contains(order[0])).Data;
+                        string ls_file = Path.Combine(Path.GetTempPath(), order[1] + ".xls");
+                        File.WriteAllBytes(ls_file, Convert.FromBase64String(Regex.Match(ls_data, "name=\"?" + order[1] + "\\.xls[\\s\\S]*?\\r?\\n\\r?\\n([A-Za-z0-9+/=\\r\\n]+)").Groups[1].Value));
+                        DevExpress.XtraSpreadsheet.SpreadsheetControl sp = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
+                        sp.LoadDocument(ls_file);
+                        Assert.Equal(new[] { order[2] }, new[] { "T9506", "T9507", "T9508" }.Where(c => sp.Document.Worksheets[0].Search(c, new DevExpress.Spreadsheet.SearchOptions { MatchEntireCellContents = true }).Any()));
+                    }
+                }
+                finally
+                {
+                    File.WriteAllText(ls_ini, ls_start);
+                    Program.zg.ExecuteSQLTransaction(clean);
+                }
         }
 
         [Fact]

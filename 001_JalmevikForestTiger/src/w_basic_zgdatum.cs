@@ -172,7 +172,7 @@ namespace Jalmevik.Forest.Tiger
 
 		public virtual void AddControlEvent()
 		{
-			dw_1.ItemChanged += (s, e) => dw_1_ItemChanged(s, e);
+			dw_1.ItemChanged += (s, e) => { dw_1_ItemChanged(s, e); if (e.Action == ItemChangedAction.Accept) ue_setMenu("m_save", "enabled", "true"); }; // an accepted change enables 保存, as in the detail grids (also where a sheet's handler skips its base)
 			dw_2.ItemChanged += (s, e) => dw_2_ItemChanged(s, e);
 			dw_3.ItemChanged += (s, e) => dw_3_ItemChanged(s, e);
 			dw_4.ItemChanged += (s, e) => dw_4_ItemChanged(s, e);
@@ -382,9 +382,16 @@ namespace Jalmevik.Forest.Tiger
 			IsAppEvent = true;
 			dw_1.il_CurrentRow = e.RowNumber;
 			dw_1.ScrollToRow(e.RowNumber);
-			IsAppEvent = false;
 			RetrieveDetail(GetCorrelationData(e.RowNumber));
 			SetControlStyle(null);
+			IsAppEvent = false;
+		}
+
+		/// <summary>The form's own row change (a click, ScrollToRow) makes that record current and reads its details, as the list's does.</summary>
+		public override void dw_1_RowFocusChanged(object sender, RowFocusChangedEventArgs e)
+		{
+			if (IsAppEvent || e.RowNumber < 1) return;
+			dw_tree_RowNumberFocusChanged(sender, e, true);
 		}
 
 		public override object GetCorrelationData(int ai_row)
@@ -599,7 +606,7 @@ namespace Jalmevik.Forest.Tiger
 			return 0;
 		}
 
-		/// <summary>The commodities whose code or barcode is as_data (read into dw_commodity_list); with ab_choose several are offered to pick from, a cancel gives {code: cancel}.</summary>
+		/// <summary>The commodities whose code or barcode is as_data (read into dw_commodity_list), null when there is none; with ab_choose several are offered to pick from, a cancel gives {code: cancel}.</summary>
 		public virtual object GetCommodityList(string as_data, xdic request, bool ab_choose)
 		{
 			string ls_data = as_data.Trim().Replace("\\", "\\\\").Replace("'", "''");
@@ -608,6 +615,7 @@ namespace Jalmevik.Forest.Tiger
 			if (dw_commodity_list.DataWindowObject == string.Empty) dw_commodity_list.DataWindowObject = GetCommodityListDataWindowObject();
 			dw_commodity_list.Reset();
 			if (dw_commodity_list.IsValid) dw_commodity_list.ImportJson(list);
+			if (list.Count == 0) return null; // nothing found: the callers refuse the code
 			if (list.Count <= 1 || !ab_choose) return list;
 			using (w_commodity_choose lw_choose = new w_commodity_choose())
 			{

@@ -232,7 +232,7 @@ namespace Jalmevik.Forest.Tiger
                                 u_infobox.setinfo("正在向" + ls_saveoganname + "发送邮件...");
 
                                 // Each bill is rendered into the shared spreadsheet control and
-                                // saved to its own file under Temp, named after the bill id. The
+                                // saved to its own file under temp, named after the bill id. The
                                 // attachment list is semicolon-separated.
                                 foreach (var ls_saveoganid in ls_ids)
                                 {
@@ -240,8 +240,8 @@ namespace Jalmevik.Forest.Tiger
                                     if (ll_row <= 0) continue;
                                     try
                                     {
-                                        // The bill row is focused first, which suggests the detail
-                                        // rows FormatBillToExcel reads come from the focused bill.
+                                        // The bill row is focused first, so that the detail rows
+                                        // FormatBillToExcel reads are that bill's own.
                                         dw_1.ScrollToRow(ll_row);
                                         BeChanged = FormatBillToExcel(spc, dw_1, dw_2, ls_saveoganid, ls_fileName);
                                     }
@@ -251,7 +251,7 @@ namespace Jalmevik.Forest.Tiger
                                         u_infobox.setinfo("");
                                         return;
                                     }
-                                    var ls_sendpath = Jalmevik.NoName.ApplicationPath + "\\Temp\\" + ls_saveoganid + ".xls";
+                                    var ls_sendpath = Jalmevik.NoName.ApplicationPath + "\\temp\\" + ls_saveoganid + ".xls";
                                     spc.Document.SaveDocument(ls_sendpath);
                                     ls_var = ls_var + ls_sendpath + ";";
                                     ls_item = ls_item + "'" + gf_sql_escape(ls_saveoganid) + "',";
