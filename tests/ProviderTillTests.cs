@@ -76,6 +76,30 @@ namespace Tests
             r.Close();
         }
 
+        // A fee bill of the test supplier and contract with the fee item typed as its line, saved in the window of its menu row; its id.
+        static string FeeBill<T>(string as_module) where T : w_bill_fee_prov
+        {
+            T w = Open<T>(as_module);
+            Assert.True(w.ue_addtive());
+            foreach (var kv in new xdic("provider", "T96P1", "contractid", "T96HT1", "type", "临时费用"))
+                Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+            w.DataWindowChildLoadInfo(null, w.dw_2);
+            Type(w.dw_2, 1, "code", "T96F");
+            Assert.True(w.ue_save());
+            string ls_id = w.is_billid;
+            w.Close();
+            return ls_id;
+        }
+
+        [Fact]
+        public void SecondSupplierFeeBillTakesTheNextIdOfTheSharedPrefixAndIsSaved()
+        {
+            string ls_first = FeeBill<w_bill_fee_prov>("APP_140115");
+            string ls_second = FeeBill<w_bill_fee_prov1>("APP_140116");
+            Assert.Equal(ls_first.Substring(0, 10) + (int.Parse(ls_first.Substring(10)) + 1).ToString("0000"), ls_second);
+            Assert.Equal("T96P1|应付供应商费用登记单", Sql("select concat(provider,'|',bill_type) from fee_fath where id='" + ls_second + "'"));
+        }
+
         // A bill of the test supplier (and contract, if given) with one line of T9601, typed by its barcode, whose column is set; saved and verified.
         static T SupplierBill<T>(string as_module, string as_column, decimal ad_value, string as_contract = "T96HT1") where T : w_basic_bill
         {

@@ -112,15 +112,20 @@ namespace Tests
                 Assert.True(w.ue_save());
                 Assert.Equal("4.000", Get("select amount from billapply_chi where id='" + ls_id + "' and code='T9701'"));
 
+                // a 配送单 numbered in its own window first: the approval's 配送单 takes the next number of the same count
+                w_bill_send s = Open<w_bill_send>("APP_160103");
+                Assert.True(s.ue_addtive());
+                string ls_numbered = s.is_billid;
+                s.Close();
                 Assert.True(w.ue_verify());
-                string ls_ps = "01PS" + ls_id.Substring(4);
+                string ls_ps = ls_numbered.Substring(0, 10) + (int.Parse(ls_numbered.Substring(10)) + 1).ToString("0000");
                 Assert.Equal("系统管理员", Get("select verifier from billapply_fath where id='" + ls_id + "'"));
                 Assert.Equal("商品配送单", Get("select bill_type from billdata_fath where id='" + ls_ps + "'"));
                 Assert.Equal("80.00", Get("select sum_cost from billdata_chi where id='" + ls_ps + "' and code='T9701'"));
             }
             finally
             {
-                Program.zg.ExecuteSQLTransaction(string.Format("delete from billapply_chi where id='{0}'; delete from billapply_fath where id='{0}'; delete from billdata_chi where id='01PS{1}'; delete from billdata_fath where id='01PS{1}';", ls_id, ls_id.Substring(4)));
+                Program.zg.ExecuteSQLTransaction(string.Format("delete from billapply_chi where id='{0}'; delete from billapply_fath where id='{0}'; delete from billdata_chi where id in (select id from billdata_fath where sourceid='{0}'); delete from billdata_fath where sourceid='{0}';", ls_id));
                 w.Close();
             }
         }

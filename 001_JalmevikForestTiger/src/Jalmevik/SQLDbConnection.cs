@@ -284,7 +284,7 @@ namespace Jalmevik
             System.Text.RegularExpressions.Match lm_exec = System.Text.RegularExpressions.Regex.Match(as_sql, @"^\s*exec(ute)?\s+(\w+)\s*(.*?)\s*;?\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
             return lm_exec.Success ? "call " + lm_exec.Groups[2].Value + "(" + System.Text.RegularExpressions.Regex.Replace(lm_exec.Groups[3].Value, @"@\w+\s*=\s*:\w+", "null,").TrimEnd(',') + ")" : as_sql;
         }
-        // The next number of a bill code from the counter table unpointx.sys_billid: title + yymmdd + 4 digits, or title + digits to the length asked.
+        // The next number of a bill's prefix from the counter table unpointx.sys_billid (one count per company and prefix, whichever bill code asks): title + yymmdd + 4 digits, or title + digits to the length asked.
         string NextBillid(xdic a)
         {
             string ls_title = Str(a, "title");
