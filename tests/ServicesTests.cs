@@ -310,7 +310,6 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(ls_files, "HelpFiles"));
             File.WriteAllText(Path.Combine(ls_files, "HelpFiles", "T9进货单.doc"), "进货单的帮助");
             File.Delete(NoName.ApplicationPath + "\\HelpFiles\\T9进货单.doc");
-            Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
             var listener = AppServer.Program.Start(new xdic("Port", ServerInfo.SupportHost.Split(':')[1], "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", ls_files));
             try
             {

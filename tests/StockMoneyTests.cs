@@ -307,7 +307,6 @@ namespace Tests
                             Assert.True(t.ue_save());
                         }
                     });
-                Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
                 EventHandler ok = (o, e) => { Form q = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Text == "查询条件"); if (q != null) q.DialogResult = DialogResult.OK; };
                 Application.Idle += ok;
                 try

@@ -75,7 +75,6 @@ namespace Tests
                 try
                 {
                     File.WriteAllText(ls_ini, "[SendMail]\r\nMailFrom=bills@shop.example\r\nMailFromName=门店\r\nSMTP=127.0.0.1\r\nPassword=" + as_password + "\r\nSmtpPort=" + smtp.Port + "\r\n");
-                    Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
                     W w = Open<W>(as_module);
                     Assert.True(w.ue_query(new xdic("id", as_id), null, true));
                     WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => Press(w, as_menu));
@@ -103,7 +102,7 @@ namespace Tests
             Assert.Equal(new[] { "orders@t95.example" }, m.To);
             Assert.Contains("T95DH01.xls", m.Data);
             DevExpress.XtraSpreadsheet.SpreadsheetControl sp = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
-            sp.LoadDocument(NoName.ApplicationPath + "\\Temp\\T95DH01.xls");
+            sp.LoadDocument(NoName.ApplicationPath + "\\temp\\T95DH01.xls");
             Assert.Empty(sp.Document.Worksheets[0].Search("{", new DevExpress.Spreadsheet.SearchOptions()));
             Assert.Single(sp.Document.Worksheets[0].Search("T9501", new DevExpress.Spreadsheet.SearchOptions { MatchEntireCellContents = true }));
             Assert.Equal("已发送", Get("select state from provider_send where id='T95DH01'"));

@@ -117,7 +117,7 @@ namespace Jalmevik.Forest.Tiger
             Options = new Jalmevik.OptionCarry(iniFile);
             if (args.Length == 2 && args[0].IndexOf(".cc") > 0)
             {
-                ls_file = Jalmevik.NoName.ApplicationPath + @"\Temp\Maxmis.ini";
+                ls_file = Jalmevik.NoName.ApplicationPath + @"\temp\Maxmis.ini";
                 if (!File.Exists(ls_file))
                     File.Copy(iniFile, ls_file, true);
                 iniFile = ls_file;

@@ -100,7 +100,7 @@ namespace Jalmevik.Forest.Tiger
                     if (!File.Exists(ls_program))
                     { 
                         ls_url = ServerInfo.DownloadHost + "/download/SetupFiles/Backup.zip";
-                        ls_target = NoName.ApplicationPath + @"\Temp\Backup.zip";
+                        ls_target = NoName.ApplicationPath + @"\temp\Backup.zip";
                         if (File.Exists(ls_target)) File.Delete(ls_target);
                         w_splash w_box = new w_splash();
                         w_box.sInfo = "正在下载安装文件,请稍候······";

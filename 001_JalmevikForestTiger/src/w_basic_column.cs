@@ -854,7 +854,7 @@ namespace Jalmevik.Forest.Tiger
                         // unique by a tick count.
                         if (l_print != null && l_print.syntax != string.Empty && l_print.syntax.Length > 100 && l_print.syntax.StartsWith("<?xml version"))
                         {
-                            ls_print_file = Jalmevik.NoName.ApplicationPath + @"\Temp\" + DateTime.Now.Ticks.ToString() + ".frx";
+                            ls_print_file = Jalmevik.NoName.ApplicationPath + @"\temp\" + DateTime.Now.Ticks.ToString() + ".frx";
                             File.WriteAllText(ls_print_file, l_print.syntax, Encoding.Default);
                         }
                         object ret1 = CreateFastReportFromJson(li_frxdata, ls_print_file, false, false);

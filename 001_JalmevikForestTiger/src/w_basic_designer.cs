@@ -155,7 +155,7 @@ namespace Jalmevik.Forest.Tiger
 
                             // Ticks make the name unique, so the same layout name never overwrites
                             // an earlier template.
-                            tFile = Jalmevik.NoName.ApplicationPath + "\\Temp\\" + PRINT_STYLE_NAME + "_aaaa" + System.DateTime.Now.Ticks.ToString() + ".frx";
+                            tFile = Jalmevik.NoName.ApplicationPath + "\\temp\\" + PRINT_STYLE_NAME + "_aaaa" + System.DateTime.Now.Ticks.ToString() + ".frx";
                         }
 
                         // The template is built from the current configs every time, and later

@@ -874,7 +874,7 @@ where balance_fath.provider=provider.code
                         // uniquely named temp .frx and used instead of the file on disk.
                         if (lstr_print != null && lstr_print.syntax != string.Empty && lstr_print.syntax.Length > 100 && lstr_print.syntax.StartsWith("<?xml version"))
                         {
-                            ls_file = Jalmevik.NoName.ApplicationPath + "\\Temp\\" + DateTime.Now.Ticks.ToString() + ".frx";
+                            ls_file = Jalmevik.NoName.ApplicationPath + "\\temp\\" + DateTime.Now.Ticks.ToString() + ".frx";
                             File.WriteAllText(ls_file, lstr_print.syntax, Encoding.Default);
                         }
                         object report = CreateFastReportFromJson(report_json, ls_file, false, false);

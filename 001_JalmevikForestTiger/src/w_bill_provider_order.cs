@@ -251,7 +251,7 @@ namespace Jalmevik.Forest.Tiger
                                         u_infobox.setinfo("");
                                         return;
                                     }
-                                    var ls_sendpath = Jalmevik.NoName.ApplicationPath + "\\Temp\\" + ls_saveoganid + ".xls";
+                                    var ls_sendpath = Jalmevik.NoName.ApplicationPath + "\\temp\\" + ls_saveoganid + ".xls";
                                     spc.Document.SaveDocument(ls_sendpath);
                                     ls_var = ls_var + ls_sendpath + ";";
                                     ls_item = ls_item + "'" + gf_sql_escape(ls_saveoganid) + "',";

@@ -217,7 +217,7 @@ namespace Jalmevik.Forest.Tiger
                                         return;
                                     } 
                                     
-                                    string ls_filename = Jalmevik.NoName.ApplicationPath + "\\Temp\\" + id + ".xls";
+                                    string ls_filename = Jalmevik.NoName.ApplicationPath + "\\temp\\" + id + ".xls";
                                     this.spc.Document.SaveDocument(ls_filename);
                                     // Attachments are passed as one semicolon-separated path list.
                                     ls_attach += ls_filename + ";";

@@ -32,9 +32,9 @@ namespace Jalmevik.Forest.Tiger
                     }
                     catch (Exception ex)
                     {
-                        // On an import failure the raw text is written to Temp so the bad payload
+                        // On an import failure the raw text is written to temp so the bad payload
                         // can be inspected.
-                        File.WriteAllText(Jalmevik.NoName.ApplicationPath + "\\Temp\\w_repo_commodity_treeview.txt", result, Encoding.Default);
+                        File.WriteAllText(Jalmevik.NoName.ApplicationPath + "\\temp\\w_repo_commodity_treeview.txt", result, Encoding.Default);
                         MsgBox.Show(ex.Message);
                     }
                 }

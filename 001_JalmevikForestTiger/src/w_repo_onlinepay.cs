@@ -303,9 +303,9 @@ select option1_c from code_list where class='wt' and option1_c like '{0}' group 
                     // A buffer of 10 characters or fewer means no provider produced any SQL.
                     if (psql.Length > 10)
                     {
-                        // The batch is written to Temp\dzd.txt before it runs, and each download
+                        // The batch is written to temp\dzd.txt before it runs, and each download
                         // overwrites the previous file.
-                        File.WriteAllText(NoName.ApplicationPath + @"\Temp\dzd.txt", psql.ToString());
+                        File.WriteAllText(NoName.ApplicationPath + @"\temp\dzd.txt", psql.ToString());
                         // Every provider and every day runs as one transaction, so one bad
                         // statement discards the whole download.
                         if (!zg.ExecuteSQLTransaction(psql.ToString()))
@@ -472,7 +472,7 @@ select option1_c from code_list where class='wt' and option1_c like '{0}' group 
 
             if (ls_sql.Length > 10)
             {
-                File.WriteAllText(Jalmevik.NoName.ApplicationPath + @"\Temp\dzd.txt", ls_sql);
+                File.WriteAllText(Jalmevik.NoName.ApplicationPath + @"\temp\dzd.txt", ls_sql);
                 if (!zg.ExecuteSQLTransaction(ls_sql))
                 {
                     MsgBox.ShowError("对帐单下载失败：" + zg.ErrorMessage);

@@ -79,7 +79,7 @@ namespace Jalmevik.Forest.Tiger
             if (File.Exists(ls_localfile))
                 ls_md5 = g.xapi.md5_file(ls_localfile);
             //将本地文件存放在temp文件夹中,避免出现文件被删除的情况
-            ls_tempfile = NoName.ApplicationPath + @"\Temp\" + System.DateTime.Now.Ticks.ToString() + ".doc";
+            ls_tempfile = NoName.ApplicationPath + @"\temp\" + System.DateTime.Now.Ticks.ToString() + ".doc";
             if (File.Exists(ls_localfile))
                 File.Copy(ls_localfile, ls_tempfile, true);
             if (!File.Exists(ls_localfile) || ls_id != ls_md5)
