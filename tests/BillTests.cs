@@ -66,6 +66,21 @@ namespace Tests
         }
 
         [Fact]
+        public void TimedPriceChangeBillIsNumberedAsItsOwnKindAndSaved()
+        {
+            w_bill_xsbj w = Open<w_bill_xsbj>("APP_140202");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Assert.StartsWith("01BD", ls_id);
+            Type(w.dw_2, 1, "code", "6900000090011");
+            Type(w.dw_2, 1, "price_new", "11");
+            Assert.True(w.ue_save());
+            Assert.Equal("11.00", Get("select price_new from adjust_chi where id='" + ls_id + "' and code='T9001'"));
+            Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+            w.Close();
+        }
+
+        [Fact]
         public void SupplierIsAddedAndEditedAndAnExistingCodeIsRefused()
         {
             w_datum_provider w = Open<w_datum_provider>("APP_010101");

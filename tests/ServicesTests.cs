@@ -294,12 +294,15 @@ namespace Tests
             finally { Done(); }
         }
         [Fact]
-        public void ServiceStatusPageIsAskedOfTheServiceHostWithTheStoresHash()
+        public void ServiceStatusPageOpensFromItsMenuRowForTheSignedInStore()
         {
-            using (w_shopex_pay w = new w_shopex_pay { Tag = new xdic("corpid", "100001", "organ", "0001") })
+            using (new VendorApiStub.VendorApiServer(ServerInfo.ServiceHost + "/"))
+            using (w_shopex_pay w = Open<w_shopex_pay>("APP_190291"))
             {
-                w.Show();
                 Assert.Equal(ServerInfo.ServiceHost + "/v4/service/shopex.html?corpid=100001&organ=0001&appname=Maxmis&hash=" + Helper.hash("1000010001"), w.Browser.Text);
+                string ls_page = new WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString(w.Browser.Text);
+                Assert.Contains("<title>服务状态查询</title>", ls_page);
+                Assert.Contains("corpid=100001&amp;organ=0001", ls_page);
             }
         }
 

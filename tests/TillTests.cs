@@ -69,6 +69,20 @@ namespace Tests
         }
 
         [Fact]
+        public void TakingsReportShowsTheDaysFiguresOnceItsQueryHasRebuiltThem()
+        {
+            using (w_repo_receiver w = Open<w_repo_receiver>("APP_100211"))
+            {
+                g.xdic q = new g.xdic("organ", "0001", "startdate", Day, "enddate", Day);
+                Assert.True(QueryInDialog(w, q));
+                // the query rebuilds the cashier table in the background; the next query shows it
+                for (int i = 0; i < 100 && Get("select count(*) from receive_repo where code='TT1'") == "0"; i++) Thread.Sleep(100);
+                Assert.True(QueryInDialog(w, q));
+                Assert.Equal(37m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("code='TT1'", 1, w.dw_report.RowCount), "sum_all"));
+            }
+        }
+
+        [Fact]
         public void TakingsReportKeepsTheReceiptsOfAPostedDay()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sell_waste_all(selldate,posid,receid,receipt,type,payment,depart,sum_sell) select selldate,posid,receid,receipt,type,payment,depart,sum_sell from sell_waste_day where posid='TT01' and receipt='0003';
@@ -478,7 +492,7 @@ namespace Tests
                 Assert.Equal(Jalmevik.ServerInfo.PortalHost + "/go/workorder?corpid=100001&organ=0001&op_code=" + Program.UserInfo.GetString("code") + "&hash=" + ls_hash, w.Browser.Text);
                 Assert.NotNull(w.tbar1.Items["m_close"]);
             }
-            using (w_shopex_pay w = Shown(new w_shopex_pay { Tag = new g.xdic("corpid", "100001", "organ", "0001") }))
+            using (w_shopex_pay w = Shown(new w_shopex_pay()))
                 Assert.Equal(Jalmevik.ServerInfo.ServiceHost + "/v4/service/shopex.html?corpid=100001&organ=0001&appname=Maxmis&hash=" + ls_hash, w.Browser.Text);
         }
     }

@@ -9,8 +9,9 @@ namespace Jalmevik.Forest.Tiger
     {
         public override void ue_initializtion()
         {
-            // Table names and procedures are set before base initialisation, which runs with these
-            // values in place.
+            // The base (商品售价变更单) initialises first, as the other bills do; this bill's own code,
+            // type, prefix, tables and procedures then take the place of the base's.
+            base.ue_initializtion();
             is_bill_code = "bill_341";
             is_bill_type = "商品限时变价单";
             is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
@@ -21,7 +22,6 @@ namespace Jalmevik.Forest.Tiger
             DetailTable = "adjust_chi";
 
             is_query_window = "dw_basic_bill_query";
-            base.ue_initializtion();
 
             dw_1.DataWindowObject = "dw_bill_msadjust_fath";
             dw_2.DataWindowObject = "dw_bill_msadjust_chi";

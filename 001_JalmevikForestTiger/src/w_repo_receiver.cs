@@ -634,6 +634,7 @@ namespace Jalmevik.Forest.Tiger {
 				} catch (Exception err) { g.xerr.save_exception(err); }
 			});
 			t.IsBackground = true;
+			t.Start();
 			return li_ret;
 		}
 

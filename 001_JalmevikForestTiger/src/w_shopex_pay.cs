@@ -24,12 +24,12 @@ namespace Jalmevik.Forest.Tiger
 			string page= string.Empty;
 			xdic m=null;
 			base.OnLoad(e);
-			// Tag must hold an xdic with corpid and organ before the form loads.
-			m=this.Tag as xdic;
+			// the signed-in store's row (corpid, code), as 在线支持 takes it: the menu hands over only its window name
+			this.Tag=m=Program.OrganInfo;
 			this.Text="服务状态查询";
 			
 			string corpid=m.GetString("corpid");
-			string organ=m.GetString("organ");
+			string organ=m.GetString("code");
 			// The hash of corpid followed by organ is passed with the page request.
 			string hash=Helper.hash(corpid+organ);
 			

@@ -1,4 +1,4 @@
-// Stand-in for the maker's web API (/lion/?Action=UploadSystemConfig, SaveOperatorPur ..., /v4_1/lion/RegisterPay|ReadServiceToken|ChangePayChannel, /v4_1/SMSInterface/SendSMS, /bite/api/wxaqrcode): takes signed JSON posts of a company and keeps them by action;
+// Stand-in for the maker's web API (/lion/?Action=UploadSystemConfig, SaveOperatorPur ..., /v4_1/lion/RegisterPay|ReadServiceToken|ChangePayChannel, /v4_1/SMSInterface/SendSMS, /bite/api/wxaqrcode, the service-status page /v4/service/shopex.html): takes signed JSON posts of a company and keeps them by action;
 // the interfaces registered by RegisterPay become each store's token (sys_token type SYSTEM) in the company's database.
 using System;
 using System.Collections.Generic;
@@ -95,6 +95,15 @@ namespace VendorApiStub
 			Dictionary<string, object> post = null;
 			try { post = __json.DeserializeObject( body ) as Dictionary<string, object>; }
 			catch ( Exception ) { }
+			// the service-status page (w_shopex_pay) in its plainest form, what was asked, for a store named by its company and hash
+			if ( action == "shopex.html" && !string.IsNullOrEmpty( ctx.Request.QueryString[ "corpid" ] ) && ctx.Request.QueryString[ "hash" ] == Jalmevik.Helper.hash( ctx.Request.QueryString[ "corpid" ] + ctx.Request.QueryString[ "organ" ] ) )
+			{
+				byte[] page = Encoding.UTF8.GetBytes( "<html><head><meta charset=\"utf-8\"><title>服务状态查询</title></head><body>" + Uri.UnescapeDataString( ctx.Request.Url.Query.TrimStart( '?' ) ).Replace( "&", "&amp;" ).Replace( "<", "&lt;" ) + "</body></html>" );
+				ctx.Response.ContentType = "text/html; charset=utf-8";
+				ctx.Response.OutputStream.Write( page, 0, page.Length );
+				ctx.Response.Close();
+				return;
+			}
 			// a counter's mini-program code: a PNG of its store and counter id
 			if ( action == "wxaqrcode" && post != null && post.ContainsKey( "magic" ) && post.ContainsKey( "site_id" ) )
 				reply = new Dictionary<string, object> { { "buffer", Convert.ToBase64String( new PngByteQRCode( new QRCodeGenerator().CreateQrCode( "scene=" + post[ "organ" ] + "_" + post[ "site_id" ], QRCodeGenerator.ECCLevel.M ) ).GetGraphic( 8 ) ) } };
