@@ -296,12 +296,15 @@ namespace Tests
             finally { Done(); }
         }
         [Fact]
-        public void ServiceStatusPageIsAskedOfTheServiceHostWithTheStoresHash()
+        public void ServiceStatusPageOpensFromItsMenuRowForTheSignedInStore()
         {
-            using (w_shopex_pay w = new w_shopex_pay { Tag = new xdic("corpid", "100001", "organ", "0001") })
+            using (new VendorApiStub.VendorApiServer(ServerInfo.ServiceHost + "/"))
+            using (w_shopex_pay w = Open<w_shopex_pay>("APP_190291"))
             {
-                w.Show();
                 Assert.Equal(ServerInfo.ServiceHost + "/v4/service/shopex.html?corpid=100001&organ=0001&appname=Maxmis&hash=" + Helper.hash("1000010001"), w.Browser.Text);
+                string ls_page = new WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString(w.Browser.Text);
+                Assert.Contains("<title>服务状态查询</title>", ls_page);
+                Assert.Contains("corpid=100001&amp;organ=0001", ls_page);
             }
         }
 
@@ -312,7 +315,6 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(ls_files, "HelpFiles"));
             File.WriteAllText(Path.Combine(ls_files, "HelpFiles", "T9进货单.doc"), "进货单的帮助");
             File.Delete(NoName.ApplicationPath + "\\HelpFiles\\T9进货单.doc");
-            Directory.CreateDirectory(NoName.ApplicationPath + "\\Temp");
             var listener = AppServer.Program.Start(new xdic("Port", ServerInfo.SupportHost.Split(':')[1], "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", ls_files));
             try
             {
