@@ -108,6 +108,39 @@ namespace Tests
                     Assert.True(r.ue_query(new xdic(), null, true));
         }
 
+        /// <summary>A double-click on a node of a shown tree: pressed twice where the node is drawn.</summary>
+        static void DoubleClick(TreeView tree, TreeNode node)
+        {
+            System.Drawing.Point at = new System.Drawing.Point(node.Bounds.X + node.Bounds.Width / 2, node.Bounds.Y + node.Bounds.Height / 2);
+            foreach (int clicks in new[] { 1, 2 })
+            {
+                MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, clicks, at.X, at.Y, 0);
+                foreach (string ls_method in new[] { "OnMouseDown", "OnMouseUp" })
+                    typeof(Control).GetMethod(ls_method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(tree, new object[] { e });
+                Application.DoEvents();
+            }
+        }
+
+        [Fact]
+        public void SalesVerifyPostsTheDayDoubleClickedIntoItsChosenTree()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction($@"insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',20,120);
+                insert into sell_waste_day(selldate,posid,receid,receipt,type,payment,depart,code,amount,sum_sell) values
+                ('{Yesterday:yyyy-MM-dd} 09:00:00','TP','TP1','1','单品销售','','TPD','TP01',3,30),('{Yesterday:yyyy-MM-dd} 09:00:00','TP','TP1','1','付款','现金','TPD','',0,30),
+                ('{Today:yyyy-MM-dd} 09:00:00','TP','TP1','2','单品销售','','TPD','TP01',2,20);"), Program.zg.ErrorMessage);
+            using (w_sell_verify w = Open<w_sell_verify>("APP_100227"))
+            {
+                DoubleClick(w.TreeSource, w.TreeSource.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == Yesterday.ToString("yyyy-MM-dd")));
+                TreeNode ln_day = w.TreeTarget.Nodes[0].Nodes.Cast<TreeNode>().Single();
+                Assert.Equal(Yesterday.ToString("yyyy-MM-dd") + ":0001", ln_day.Nodes[0].Tag);
+                Assert.DoesNotContain(Yesterday.ToString("yyyy-MM-dd"), w.TreeSource.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Press(w, "汇总登帐");
+            }
+            Assert.Equal("3.000 30.00", Get($"select concat(amount,' ',sellmoney) from sell_data where depart='TPD' and code='TP01' and busdate='{Yesterday:yyyy-MM-dd}'"));
+            Assert.Equal("17.000", Stock("TPD", "TP01"));
+            Assert.Equal("1", Get("select count(*) from sell_waste_day where posid='TP'"));
+        }
+
         /// <summary>A new bill of the menu row's window, its head codes typed, with lines (code typed, then the given items typed).</summary>
         static T NewBill<T>(string as_module, string[] head, params string[][] lines) where T : w_basic_zgdatum
         {

@@ -549,6 +549,31 @@ namespace Tests
         }
 
         [Fact]
+        public void BankPaymentPicksTheTickedSettlementsOfItsSupplierAndPaysThemOnVerify()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from balance_fath where id like 'T9PS%'; insert into balance_fath(id,corpid,bill_type,organ,provider,busdate,sum_bala,sum_pay,verifier) values
+                ('T9PS2','100001','厂商结算单','0001','T902','2026-03-02',300,100,'admin'),('T9PS3','100001','厂商结算单','0001','T902','2026-03-05',80,0,'admin'),('T9PS4','100001','厂商结算单','0001','T901','2026-03-05',50,0,'admin');"), Program.zg.ErrorMessage);
+            List<string> listed = null;
+            using (w_bill_bankpay w = Open<w_bill_bankpay>("APP_180107"))
+            {
+                Assert.True(w.ue_addtive());
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T902");
+                WithDialog<w_basic_batch>(d =>
+                {
+                    listed = Enumerable.Range(1, d.dw_preview.RowCount).Select(i => d.dw_preview.GetItemString(i, "id")).ToList();
+                    Type(d.dw_preview, d.dw_preview.FindRow("id='T9PS3'", 1, d.dw_preview.RowCount), "ifchoosed", "0");
+                    d.DialogResult = DialogResult.OK;
+                }, () => Press(w, "检索数据"));
+                Assert.Equal(new[] { "T9PS3", "T9PS2" }, listed);
+                Assert.Equal("T9PS2 200.00", w.dw_2.GetItemString(1, "voucher") + " " + w.dw_2.GetItemDecimal(1, "reced_sum").ToString("0.00"));
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+            }
+            Assert.Equal("300.00 0.00", Get("select group_concat(sum_pay order by id separator ' ') from balance_fath where id in ('T9PS2','T9PS3')"));
+            Program.zg.ExecuteSQLTransaction("delete from balance_fath where id like 'T9PS%';");
+        }
+
+        [Fact]
         public void PayablesReportShowsWhatIsUnpaidPerSupplierInTheDays()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from account_prov where voucher like 'T9AP%';

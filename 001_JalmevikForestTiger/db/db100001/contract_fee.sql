@@ -18,5 +18,11 @@ CREATE TABLE contract_fee (
   paystyle varchar(20) NOT NULL DEFAULT '',
   startdate date DEFAULT NULL,
   enddate date DEFAULT NULL,
+  state varchar(20) NOT NULL DEFAULT '',
+  paydate date DEFAULT NULL,
+  fee_type varchar(20) NOT NULL DEFAULT '',
+  israte int NOT NULL DEFAULT 0,
+  mark varchar(20) NOT NULL DEFAULT '',
+  remark varchar(255) NOT NULL DEFAULT '',
   PRIMARY KEY (id, no, kd)
 ) DEFAULT CHARSET=utf8mb4;
