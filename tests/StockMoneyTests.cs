@@ -561,11 +561,12 @@ namespace Tests
                 WithDialog<w_basic_batch>(d =>
                 {
                     listed = Enumerable.Range(1, d.dw_preview.RowCount).Select(i => d.dw_preview.GetItemString(i, "id")).ToList();
-                    Type(d.dw_preview, d.dw_preview.FindRow("id='T9PS3'", 1, d.dw_preview.RowCount), "ifchoosed", "0");
+                    for (int i = 1; i <= d.dw_preview.RowCount; i++)
+                        if (d.dw_preview.GetItemString(i, "id") != "T9PS2") Type(d.dw_preview, i, "ifchoosed", "0");
                     d.DialogResult = DialogResult.OK;
                 }, () => Press(w, "检索数据"));
-                Assert.Equal(new[] { "T9PS3", "T9PS2" }, listed);
-                Assert.Equal("T9PS2 200.00", w.dw_2.GetItemString(1, "voucher") + " " + w.dw_2.GetItemDecimal(1, "reced_sum").ToString("0.00"));
+                Assert.Equal(new[] { "T9PS3", "T9PS2" }, listed.Where(id => id.StartsWith("T9PS")));
+                Assert.Equal("T9PS2 200.00", string.Join(",", Enumerable.Range(1, w.dw_2.RowCount).Select(i => w.dw_2.GetItemString(i, "voucher") + " " + w.dw_2.GetItemDecimal(i, "reced_sum").ToString("0.00"))));
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
             }
