@@ -12,14 +12,15 @@ namespace Tests
         const string Clean = @"delete from commodity where code like 'TBB%'; delete from provider where code='TBBP'; delete from sys_depart where code='TBBD';
             delete from billdata_fath where id in (select id from billdata_chi where code like 'TBB%'); delete from billdata_chi where code like 'TBB%';
             delete from check_fath where id in (select id from check_chi where code like 'TBB%'); delete from check_chi where code like 'TBB%';
-            delete from cur_stock where depart='TBBD'; delete from account where depart='TBBD'; delete from sell_data where depart='TBBD';
+            delete from cur_stock where depart='TBBD' or code like 'TBB%'; delete from account where depart='TBBD' or code like 'TBB%'; delete from sell_data where depart='TBBD';
             delete from account_bank where code like 'TBB%'; delete from pay_record where bank_code like 'TBB%'; delete from sys_finance where code like 'TBB%';";
 
         public BillBaseTests()
         {
             Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
-                insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider,sort) values('TBB01','测试手机','6900000097011','台','单品',900,700,'TBBP','TBB'),('TBB02','测试联营布','6900000097028','米','联营单品',20,10,'TBBP','TBB');
+                insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider,sort) values('TBB01','测试手机','6900000097011','台','单品',900,700,'TBBP','TBB'),('TBB02','测试联营布','6900000097028','米','联营单品',20,10,'TBBP','TBB'),
+                  ('TBB03','测试耳机','6900000097035','副','单品',90,60,'TBBP','TBB'),('TBB04','测试充电器','6900000097042','个','单品',50,30,'TBBP','TBB');
                 insert into provider(code,name,jyfs) values('TBBP','测试通讯','经销');
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TBBD','通讯部','0001','0001','S2');"), Program.zg.ErrorMessage);
         }
@@ -91,6 +92,34 @@ namespace Tests
             Assert.True(w.ue_cancel());
             Assert.Equal("0.000", Get("select sum(amount) from cur_stock where depart='TBBD'"));
             w.Close();
+        }
+
+        [Fact]
+        public void BillTakesLinesTypedOneAfterTheOtherWithEnterOnTheLastColumnAndPostsThemAll()
+        {
+            foreach (w_basic_bill w in new w_basic_bill[] { Open<w_bill_provider_order>("APP_150101"), Open<w_bill_move>("APP_160101") })
+            {
+                Assert.True(w.ue_addtive());
+                Type(w.dw_1, 1, w is w_bill_move ? "export" : "provider", w is w_bill_move ? "000101" : "TBBP");
+                Type(w.dw_1, 1, "import", "TBBD");
+                w.dw_2.ScrollToRow(1);
+                foreach (string ls_code in new[] { "6900000097011", "TBB03", "TBB04" })
+                {
+                    w.dw_2.SetColumn("code");
+                    w.dw_2.SetText(ls_code);
+                    w.dw_2.SetColumn("amount");
+                    w.dw_2.SetText(w.dw_2.RowCount.ToString());
+                    w.dw_2.SetColumn("remark");
+                    ProgramSetup.PressEnter(w.dw_2, "第" + w.dw_2.RowCount + "行");
+                    Assert.Equal(w.dw_2.RowCount + ":code", w.dw_2.il_CurrentRow + ":" + w.dw_2.is_CurrentColumn);
+                }
+                Assert.Equal(4, w.dw_2.RowCount);
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("系统管理员 TBB01 1.000 第1行,TBB03 2.000 第2行,TBB04 3.000 第3行", Get("select concat(max(f.verifier),' ',group_concat(concat(c.code,' ',c.amount,' ',c.remark) order by c.remark)) from billdata_fath f join billdata_chi c on c.id=f.id where f.id='" + w.is_billid + "'"));
+                w.Close();
+            }
+            Assert.Equal("000101 TBB01 -1.000,000101 TBB03 -2.000,000101 TBB04 -3.000,TBBD TBB01 1.000,TBBD TBB03 2.000,TBBD TBB04 3.000", Get("select group_concat(concat(depart,' ',code,' ',amount) order by depart,code) from cur_stock where code like 'TBB%'"));
         }
 
         [Fact]

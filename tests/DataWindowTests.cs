@@ -101,6 +101,34 @@ namespace Tests
         }
 
         [Fact]
+        public void EnterOnTheLastColumnAddsNoSecondEmptyLineButGoesToTheEmptyOne()
+        {
+            var dw = SortSet();
+            dw.is_LastColumn = "state";
+            dw.is_FirstColumn = "code";
+            dw.is_FindStr = "isnull(name) or name=''";
+            using (var f = new System.Windows.Forms.Form())
+            {
+                dw.Dock = System.Windows.Forms.DockStyle.Fill;
+                f.Controls.Add(dw);
+                f.Show();
+                dw.ScrollToRow(2);
+                dw.SetColumn("name");
+                dw.SetText(string.Empty);
+                dw.ScrollToRow(3);
+                dw.SetColumn("state");
+                ProgramSetup.PressEnter(dw);
+                Assert.Equal("3 2:code", dw.RowCount + " " + dw.il_CurrentRow + ":" + dw.is_CurrentColumn);
+                dw.SetColumn("name");
+                dw.SetText("饮料");
+                dw.ScrollToRow(3);
+                dw.SetColumn("state");
+                ProgramSetup.PressEnter(dw);
+                Assert.Equal("4 4:code", dw.RowCount + " " + dw.il_CurrentRow + ":" + dw.is_CurrentColumn);
+            }
+        }
+
+        [Fact]
         public void DropDownChildLoadsItsObjectAndGivesDisplayText()
         {
             var dw = new n_dwobject { LibraryList = "app_keeper.dll" };

@@ -88,6 +88,16 @@ namespace Tests
             dw.SetText(text);
         }
 
+        /// <summary>Enter pressed in the current cell of a shown grid, as the message loop hands a key to the focused control (the cell's open edit, else the grid); as_text is first typed into the cell's edit.</summary>
+        public static void PressEnter(n_dwobject dw, string as_text = null)
+        {
+            DataGridView grid = dw.Controls.OfType<DataGridView>().Single();
+            if (as_text != null && grid.BeginEdit(true)) grid.EditingControl.Text = as_text;
+            Control c = grid.IsCurrentCellInEditMode ? grid.EditingControl : grid;
+            Message m = Message.Create(c.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero); // WM_KEYDOWN
+            if (c.PreProcessControlMessage(ref m) != PreProcessControlState.MessageProcessed) c.WindowTarget.OnMessage(ref m);
+        }
+
         /// <summary>Runs an action while the shown forms of type D are handled by answer (which sets the DialogResult of the dialog it looks for).</summary>
         public static void WithDialog<D>(Action<D> answer, Action action) where D : Form
         {

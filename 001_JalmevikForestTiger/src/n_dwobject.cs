@@ -69,6 +69,28 @@ namespace Jalmevik.Forest.Tiger
             };
         }
 
+        /// <summary>
+        /// Enter, after the window's own KeyDown: the typed text is taken (a window whose ItemChanged moved the input
+        /// itself clears ib_EnterKey); on the last column (is_LastColumn) of the last row the input goes on to the
+        /// empty line (is_FindStr), a new one when there is none, at is_FirstColumn. Elsewhere the grid moves down.
+        /// </summary>
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (e.KeyCode != Keys.Enter) { base.OnKeyDown(e); return; }
+            ib_EnterKey = true;
+            base.OnKeyDown(e);
+            if (e.Handled) return;
+            bool lb_accepted = AcceptText();
+            if (!ib_EnterKey) { e.Handled = true; return; }
+            if (!lb_accepted || is_LastColumn == string.Empty || is_FindStr == string.Empty || il_CurrentRow != RowCount
+                || !string.Equals(is_CurrentColumn, is_LastColumn, StringComparison.OrdinalIgnoreCase)) return;
+            int ll_row = FindRow(is_FindStr, 1, RowCount);
+            if (ll_row <= 0) ll_row = InsertRow(0);
+            ScrollToRow(ll_row);
+            if (is_FirstColumn != string.Empty) SetColumn(is_FirstColumn);
+            e.Handled = true;
+        }
+
         public int il_CurrentRow { get => Dw.Current; set => Dw.Current = value; }
         public string is_CurrentColumn { get => Dw.CurrentColumn; set => Dw.CurrentColumn = value; }
         public bool IsValid => !IsDisposed && Dw.Def.Cols.Count > 0;

@@ -46,8 +46,20 @@ namespace Sybase.DataWindow
             grid.MouseUp += (s, e) => OnMouseUp(e);
             grid.MouseMove += (s, e) => OnMouseMove(e);
             grid.MouseWheel += (s, e) => OnMouseWheel(e);
-            grid.KeyDown += (s, e) => OnKeyDown(e);
+            grid.KeyDown += (s, e) => { if (e.KeyCode != Keys.Enter) OnKeyDown(e); }; // Enter comes through ProcessCmdKey
             grid.GotFocus += (s, e) => OnGotFocus(e);
+        }
+
+        /// <summary>Enter raises KeyDown, in an open edit too (whose text a handler takes with AcceptText), as the DataWindow's own edit does; a handled Enter stays from the grid, else the grid ends the edit and moves down.</summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData == Keys.Enter)
+            {
+                var e = new KeyEventArgs(keyData);
+                OnKeyDown(e);
+                if (e.Handled) return true;
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
         }
 
         void Fill(bool shape)
