@@ -301,6 +301,7 @@ namespace Tests
             string ls_id = w.dw_1.GetItemString(row, "id");
             Assert.StartsWith("01GZ", ls_id);
             Type(w.dw_1, row, "type", "满省");
+            Type(w.dw_1, row, "remark", "T96券规则");
             w.dw_2.InsertRow(0);
             Type(w.dw_2, 1, "costprice", "100");
             Type(w.dw_2, 1, "price", "10");
@@ -308,6 +309,9 @@ namespace Tests
             Assert.Equal("100.00:10.00", Get("select concat(costprice,':',price) from salefq_chi where id='" + ls_id + "' and code='001'"));
             Assert.True(w.ue_verify());
             Assert.Equal("系统管理员", Get("select verifier from salefq_fath where id='" + ls_id + "'"));
+            Assert.True(QueryInDialog(w, new g.xdic("remark", "T96券规则")));
+            Assert.Equal(1, w.dw_1.RowCount);
+            Assert.Equal(ls_id, w.dw_1.GetItemString(1, "id"));
             Program.zg.ExecuteSQLTransaction("delete from salefq_chi where id='" + ls_id + "'; delete from salefq_fath where id='" + ls_id + "';");
         }
 

@@ -10,17 +10,17 @@ using static Tests.ProgramSetup;
 
 namespace Tests
 {
-    /// <summary>What Program sets up before the expiry check, the super user signed in, departments TPD/TPE of store 0001, goods TP01/TP02 of supplier TPP and the consignment goods TP03 of TPL.</summary>
+    /// <summary>What Program sets up before the expiry check, the super user signed in, departments TPD/TPE of store 0001, goods TP01/TP02 (category TPS1 of 大类 TPS) of supplier TPP and the consignment goods TP03 of TPL.</summary>
     public class PostingFixture : IDisposable
     {
         public const string Clean = @"delete from sell_waste_day where posid='TP'; delete from sell_waste_all where posid='TP'; delete from sell_data where depart like 'TP%';
             delete from cur_stock where depart like 'TP%'; delete from account where depart like 'TP%'; delete from commodity_abc where depart like 'TP%'; delete from commodity_data where depart like 'TP%';
             delete from billdata_chi where id in (select id from billdata_fath where import like 'TP%' or export like 'TP%' or provider like 'TP%'); delete from billdata_fath where import like 'TP%' or export like 'TP%' or provider like 'TP%';
-            delete from check_chi where code like 'TP%'; delete from check_fath where import like 'TP%'; delete from check_stock_cur where depart like 'TP%'; delete from check_stock_all where depart like 'TP%'; delete from check_balance where depart like 'TP%';
+            delete from check_chi where code like 'TP%'; delete from check_fath where import like 'TP%'; delete from check_stock_cur where depart like 'TP%'; delete from check_stock_all where depart like 'TP%'; delete from check_balance where depart like 'TP%'; delete from depart_check where depart like 'TP%';
             delete from adjust_chi where code like 'TP%'; delete from adjust_fath where provider like 'TP%' or depart like 'TP%' or remark='TP'; delete from pop_info where code like 'TP%'; delete from client_comm where code like 'TP%';
             delete from account_prov where provider like 'TP%'; delete from account_fee where provider like 'TP%'; delete from fee_chi where provider like 'TP%' or zgcode like 'TP%'; delete from fee_fath where provider like 'TP%';
             delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%'; delete from sell_chi where code like 'TP%'; delete from sell_fath where export like 'TP%'; delete from integral_info where code like 'TP%'; delete from shopsell_chi where code like 'TP%'; delete from shopsell_fath where provider like 'TP%'; delete from costadjust_chi where code like 'TP%'; delete from costadjust_fath where provider like 'TP%'; delete from frame_chi where id='TPHW1'; delete from frame_fath where id='TPHW1'; delete from check_chi where id in (select id from check_fath where sourceid='TPHW1'); delete from check_fath where sourceid='TPHW1';";
-        const string Master = "delete from commodity where code like 'TP%'; delete from sys_depart where code like 'TP%'; delete from provider where code like 'TP%'; delete from provider_price where code like 'TP%'; delete from batch_client where code like 'TPC%'; delete from sys_frame where code like 'TP%'; delete from contract where provider like 'TP%'; delete from code_list where class='55' and code='TPF';";
+        const string Master = "delete from commodity where code like 'TP%'; delete from sys_depart where code like 'TP%'; delete from provider where code like 'TP%'; delete from provider_price where code like 'TP%'; delete from batch_client where code like 'TPC%'; delete from sys_frame where code like 'TP%'; delete from contract where provider like 'TP%'; delete from code_list where class='55' and code='TPF'; delete from comm_sort where code like 'TPS%';";
 
         public PostingFixture()
         {
@@ -32,8 +32,9 @@ namespace Tests
                 insert into batch_client(code,name) values('TPC','登帐测试客户'),('TPC001','登帐测试批发客户');
                 insert into sys_frame(code,name,organ) values('TPF1','登帐测试堆头','0001');
                 insert into code_list(corpid,class,code,name,unit,option1) values('100001','55','TPF','登帐测试陈列费','元',20);
-                insert into commodity(code,name,main_barcode,unit,nature,provider,price,memprice,costprice,rate,state) values('TP01','登帐测试牛奶','6900000029011','盒','单品','TPP',10,9,6,0,'正常'),
-                  ('TP02','登帐测试面包','6900000029028','个','单品','TPP',5,5,3,0,'正常'),('TP03','登帐测试围巾','6900000029035','条','联营单品','TPL',50,50,0,20,'正常');
+                insert into comm_sort(code,name,grade) values('TPS','登帐测试大类',1),('TPS1','登帐测试中类',2);
+                insert into commodity(code,name,main_barcode,sort,unit,nature,provider,price,memprice,costprice,rate,state) values('TP01','登帐测试牛奶','6900000029011','TPS1','盒','单品','TPP',10,9,6,0,'正常'),
+                  ('TP02','登帐测试面包','6900000029028','TPS1','个','单品','TPP',5,5,3,0,'正常'),('TP03','登帐测试围巾','6900000029035','','条','联营单品','TPL',50,50,0,20,'正常');
                 insert into provider_price(code,provider,organ,costprice,rate,id,state) values('TP03','TPL','0001',0,25,'TPHTL','正常');"), Program.zg.ErrorMessage);
         }
 
@@ -106,6 +107,30 @@ namespace Tests
             foreach (string ls_module in new[] { "APP_021455", "APP_021456" })
                 using (w_basic_zgreport r = Open<w_basic_zgreport>(ls_module))
                     Assert.True(r.ue_query(new xdic(), null, true));
+        }
+
+        [Fact]
+        public void PostedSalesKeepTheirCategoryPriceChangesAndStoreGoodsForTheReports()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction($"insert into sell_waste_day(selldate,posid,receid,receipt,type,payment,depart,code,amount,sum_sell,discount) values('{Yesterday:yyyy-MM-dd} 09:30:00','TP','TP1','4','付款','现金','TPD','',0,18,2);"), Program.zg.ErrorMessage);
+            PostTwoDaysOfTill();
+            using (w_graph_sell_sorttb g = Open<w_graph_sell_sorttb>("APP_190311")) // 类别销售占比, by 大类 as it opens
+            {
+                Assert.True(QueryInDialog(g, new xdic("startdate", Yesterday, "enddate", Today, "organ", "0001")));
+                Assert.Equal("45.00", g.mydt.Select("sort='[TPS]登帐测试大类'").Single()["sum_sell"]);
+            }
+            using (w_sell_waste_changeprice c = Open<w_sell_waste_changeprice>("APP_100204")) // 改价记录
+            {
+                c.radio_CheckedChanged(new RadioButton { Text = "营业后", Checked = true }, EventArgs.Empty);
+                Assert.True(QueryInDialog(c, new xdic("startdate", Yesterday, "enddate", Today, "receid", "TP1")));
+                Assert.Equal(new[] { "4" }, Column(c.dw_report, "receipt"));
+            }
+            using (w_basic_zgreport p = Open<w_basic_zgreport>("APP_140123")) // 供应商品种数报表
+            {
+                Assert.True(QueryInDialog(p, new xdic("organ", "0001", "provider", "TPP")));
+                Assert.Equal(1, p.dw_report.RowCount);
+                Assert.Equal("0001 2 9.00", $"{p.dw_report.GetItemString(1, "organ")} {p.dw_report.GetItemDecimal(1, "pzs")} {p.dw_report.GetItemDecimal(1, "sum_cost"):0.00}");
+            }
         }
 
         /// <summary>A new bill of the menu row's window, its head codes typed, with lines (code typed, then the given items typed).</summary>
@@ -232,7 +257,7 @@ namespace Tests
             Assert.Equal("45.000", Stock("TPD", "TP01"));
 
             w_check_save f = Open<w_check_save>("APP_160123");
-            Assert.True(f.ue_query(new xdic("depart", "TPD"), null, true));
+            Assert.True(QueryInDialog(f, new xdic("organ", "0001", "depart", "TPD")));
             WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => ((Button)f.panel1.Controls.Find("butDo", true)[0]).PerformClick());
             f.Close();
             c = NewBill<w_bill_check>("APP_160118", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", "40" });
@@ -249,6 +274,12 @@ namespace Tests
             a.Close();
             Assert.Equal("40.000", Stock("TPD", "TP01"));
             Assert.Equal("45.000 40.000", Get("select concat(stock_amou,' ',check_amou) from check_stock_all where depart='TPD' and code='TP01'"));
+            foreach (string ls_module in new[] { "APP_021533", "APP_021515" }) // 盘点差异, 盘点明细: the count of the date listed, at the cost the account holds
+                using (w_repo_spyk d = Open<w_repo_spyk>(ls_module))
+                {
+                    Assert.True(QueryInDialog(d, new xdic("depart", "TPD")));
+                    Assert.Equal(Get("select concat(amount,' ',sum_cost) from account where billid=concat('PD',date_format(curdate(),'%Y%m%d')) and depart='TPD' and code='TP01'"), $"{d.dw_report.GetItemDecimal(1, "dif_amou"):0.000} {d.dw_report.GetItemDecimal(1, "dif_cost"):0.00}");
+                }
         }
 
         /// <summary>The bill of the menu row's window, saved and verified.</summary>
@@ -262,6 +293,33 @@ namespace Tests
         }
 
         [Fact]
+        public void DrawAndStockCorrectionReportsListTheirOwnBills()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',20,120);"), Program.zg.ErrorMessage);
+            string ls_draw = Verified(NewBill<w_bill_draw>("APP_160116", new[] { "export", "TPD" }, new[] { "code", "TP01", "amount", "2" }));
+            string ls_modi = Verified(NewBill<w_bill_stockmodi>("APP_160181", new[] { "export", "TPD" }, new[] { "code", "TP01", "amount", "3" }));
+            foreach (string ls_module in new[] { "APP_021511", "APP_021522" }) // 内部领用, 领用明细
+                using (w_repo_billdraw w = Open<w_repo_billdraw>(ls_module))
+                {
+                    Assert.True(QueryInDialog(w, new xdic("startdate", Today, "enddate", Today)));
+                    xdic row = w.dw_report.ExportJson(1, w.dw_report.RowCount).Single(r => r.GetString("billid") == ls_draw || r.GetString("billid") == ls_modi);
+                    Assert.Equal(ls_draw + " 2.000 12.00", $"{row.GetString("billid")} {row.GetDecimal("bill_amou"):0.000} {row.GetDecimal("bill_cost"):0.00}");
+                }
+            using (w_basic_zgreport w = Open<w_basic_zgreport>("APP_021523")) // 领用汇总
+            {
+                Assert.True(QueryInDialog(w, new xdic("startdate", Today, "enddate", Today, "depart", "TPD")));
+                Assert.Equal(new[] { ls_draw }, Column(w.dw_report, "billid"));
+                Assert.Equal(-12m, w.dw_report.GetItemDecimal(1, "sum_cost"));
+            }
+            using (w_repo_stockmodi w = Open<w_repo_stockmodi>("APP_021538")) // 库存修正
+            {
+                Assert.True(QueryInDialog(w, new xdic("busdate1", Today, "busdate2", Today, "depart", "TPD")));
+                Assert.Equal(new[] { ls_modi }, Column(w.dw_report, "id"));
+                Assert.Equal("3.000 18.00", $"{w.dw_report.GetItemDecimal(1, "amount"):0.000} {w.dw_report.GetItemDecimal(1, "sum_cost"):0.00}");
+            }
+        }
+
+        [Fact]
         public void SalesBillsPostTheirLinesIntoTheAccountAndTakeTheGoodsOutOfStockUntilCancelled()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',20,120),('100001','0001','TPD','TP02',10,30); insert into integral_info(organ,code,spec_price,startdate,enddate) values('0001','TP02',100,curdate(),curdate());"), Program.zg.ErrorMessage);
@@ -272,6 +330,11 @@ namespace Tests
             Assert.Equal("销售 TPC001 3.000 18.00", Get("select concat(resume,' ',client,' ',amount,' ',sum_cost) from account where billid='" + ls_client + "'"));
             Assert.Equal("积分兑换 -1.000", Get("select concat(resume,' ',amount) from account where billid='" + ls_points + "'"));
             Assert.Equal("15.000 10.000", Stock("TPD", "TP01") + " " + Stock("TPD", "TP02"));
+            using (w_ServiceFee_sms n = Open<w_ServiceFee_sms>("APP_130211")) // 服务费短信通知: the clients of the account lines of the dates and department typed
+            {
+                Assert.True(QueryInDialog(n, new xdic("startdate", Today, "enddate", Today, "depart", "TPD")));
+                Assert.Equal(new[] { "TPC001" }, Column(n.dw_report, "provider"));
+            }
             using (w_acc_sale w = Open<w_acc_sale>("APP_021444"))
             {
                 Assert.True(w.ue_query(new xdic("startdate", Today, "enddate", Today, "depart", "TPD"), null, true));

@@ -133,7 +133,7 @@ namespace Tests
         }
 
         /// <summary>ue_query through its query window: the conditions are typed into the dialog, which is then confirmed.</summary>
-        public static bool QueryInDialog(w_basic_zgreport w, xdic conditions)
+        public static bool QueryInDialog(w_basic_window w, xdic conditions)
         {
             EventHandler fill = (s, e) =>
             {

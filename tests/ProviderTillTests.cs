@@ -199,7 +199,7 @@ namespace Tests
         public void TillPaymentsReportSumsEachPaymentMethodOfTheDays()
         {
             w_repo_receiver_yj w = Open<w_repo_receiver_yj>("APP_100215");
-            Assert.True(w.ue_query(new xdic("busdate1", Day, "busdate2", Day, "posid", "T96"), null, true));
+            Assert.True(QueryInDialog(w, new xdic("startdate", Day, "enddate", Day, "posid", "T96")));
             Assert.Equal(2, w.dw_report.RowCount);
             int li_cash = w.dw_report.FindRow("payment='现金'", 1, 2);
             Assert.Equal(90m, w.dw_report.GetItemDecimal(li_cash, "sum_sell"));

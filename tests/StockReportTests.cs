@@ -12,7 +12,7 @@ namespace Tests
     /// <summary>What Program sets up before the expiry check, the super user signed in, and the stocktakes, bills, ledger, stock and branch goods of department T85D.</summary>
     public class StockReportFixture : IDisposable
     {
-        const string Clean = @"delete from commodity where code like 'T85%'; delete from sys_depart where code='T85D'; delete from check_stock_all where depart='T85D'; delete from depart_check where depart='T85D';
+        const string Clean = @"delete from commodity where code like 'T85%'; delete from sys_depart where code='T85D'; delete from check_stock_all where depart='T85D'; delete from check_balance where depart='T85D'; delete from depart_check where depart='T85D';
             delete from billdata_chi where id like 'T85%'; delete from billdata_fath where id like 'T85%'; delete from account where depart='T85D'; delete from cur_stock where depart='T85D'; delete from sell_data where depart='T85D'; delete from check_chi where id like 'T85%'; delete from check_fath where id like 'T85%';";
 
         public StockReportFixture()
@@ -21,7 +21,8 @@ namespace Tests
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T85D','测试盘点部','0001','0001','S2');
                 insert into commodity(code,name,sort,spec,unit,provider,price,costprice) values('T8501','测试可乐','01','330ml','罐','T85P',3,2),('T8502','测试薯片','01','70g','袋','T85P',6,4);
-                insert into check_stock_all(corpid,busdate,organ,depart,code,stock_amou,check_amou,dif_amou,stock_price) values('100001','2001-06-30','0001','T85D','T8501',10,12,2,2),('100001','2001-06-30','0001','T85D','T8502',5,3,-2,4),('100001','2001-05-31','0001','T85D','T8501',9,9,0,2);
+                insert into check_stock_all(corpid,busdate,organ,depart,code,stock_amou,check_amou,dif_amou,stock_price) values('100001','2001-06-30','0001','T85D','T8501',10,12,2,30),('100001','2001-06-30','0001','T85D','T8502',5,3,-2,30),('100001','2001-05-31','0001','T85D','T8501',9,9,0,27);
+                insert into check_balance(corpid,busdate,organ,depart,code,stock_amou,check_amou,dif_amou,costprice,dif_cost,state) values('100001','2001-06-30','0001','T85D','T8501',10,12,2,2,4,1),('100001','2001-06-30','0001','T85D','T8502',5,3,-2,4,-8,1);
                 insert into depart_check(busdate,organ,depart,code,stock_amount,check_amount) values('2001-06-30','0001','T85D','T8501',10,12),('2001-05-31','0001','T85D','T8501',9,9);
                 insert into billdata_fath(id,bill_type,busdate,organ,import,export,operator,verifier) values('T85BS01','商品报损单','2001-06-10','0001','','T85D','admin','admin'),('T85BY01','商品报溢单','2001-06-11','0001','T85D','','admin','admin'),('T85BS02','商品报损单','2001-06-12','0001','','T85D','admin',null),('T85DB01','商品调拨单','2001-06-12','0001','T85D','000101','admin','admin');
                 insert into billdata_chi(id,nd,code,amount,price,sum_cost,sum_sell) values('T85BS01',1,'T8501',1,3,2,3),('T85BY01',1,'T8502',2,6,8,12),('T85BS02',1,'T8501',5,3,10,15),('T85DB01',1,'T8501',7,3,14,21);

@@ -138,6 +138,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ApprovalAndPostingListTakesTheApprovalDatesTypedInItsQueryWindow()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into billdata_fath(id,bill_type,busdate,organ,organ_code,import,provider,operator,verifier,ver_date) values('T86YS05','商品验收单','2001-05-01','0001','0001','000101','T86P','admin','admin','2001-05-02');"), Program.zg.ErrorMessage);
+            w_bill_treasurer w = Open<w_bill_treasurer>("APP_180121");
+            string ls_today = DateTime.Today.ToString("yyyy-MM-dd");
+            Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2001, 5, 1), "enddate", new DateTime(2001, 5, 31), "provider", "T86P", "ver_date1", ls_today, "ver_date2", ls_today)));
+            Assert.True(w.dw_report.FindRow("id='T86YS01'", 1, w.dw_report.RowCount) > 0);
+            Assert.Equal(0, w.dw_report.FindRow("id='T86YS05'", 1, w.dw_report.RowCount));
+            w.Close();
+        }
+
+        [Fact]
         public void SettlementPostingWindowPostsAnApprovedSettlementAndTheSuperUserTakesItBack()
         {
             w_bill_balance_treasurer w = Open<w_bill_balance_treasurer>("APP_180104");

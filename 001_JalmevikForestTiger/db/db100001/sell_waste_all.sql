@@ -21,3 +21,5 @@ ALTER TABLE sell_waste_all ADD COLUMN IF NOT EXISTS busdate date AS (date(sellda
   ADD COLUMN IF NOT EXISTS barcode varchar(32) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS cardid varchar(32) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS card_face varchar(32) NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS sum_cost decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS region varchar(20) NOT NULL DEFAULT '';
 ALTER TABLE sell_waste_all ADD INDEX IF NOT EXISTS selldate (selldate);
+-- 折扣金额与折扣率 (改价记录营业后查询, 登帐时从当日流水带过来)
+ALTER TABLE sell_waste_all ADD COLUMN IF NOT EXISTS discount decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS agio decimal(6,2) NOT NULL DEFAULT 100;

@@ -1,4 +1,4 @@
--- 盘点入帐: 一次盘点 (日期、部门) 的盘亏按库存平均成本 (无库存时商品资料进价) 计成本, 盘盈盘亏记进销存流水并调整库存, 结存记已入帐, 盘点行移入盘点库存历史
+-- 盘点入帐: 一次盘点 (日期、部门) 的盘亏按库存平均成本 (无库存时商品资料进价) 计成本, 盘盈盘亏记进销存流水并调整库存, 结存记已入帐, 盘点行移入盘点库存历史并记入部门盘点 (盘点差异按其日期列出)
 DELIMITER //
 CREATE PROCEDURE up_check_commit(IN as_corpid varchar(20), IN as_busdate date, IN as_depart varchar(20), IN as_operator varchar(20))
 BEGIN
@@ -18,6 +18,9 @@ BEGIN
   UPDATE check_balance SET state = 1 WHERE busdate = as_busdate AND depart = as_depart;
   REPLACE INTO check_stock_all (corpid, busdate, organ, depart, code, provider, degree, stock_amou, check_amou, acc_amou, dif_amou, stock_price, stock_sum)
     SELECT s.corpid, s.busdate, IFNULL(d.organ, s.organ), s.depart, s.code, s.provider, s.degree, s.stock_amou, s.check_amou, s.acc_amou, s.dif_amou, s.stock_price, s.stock_sum
+    FROM check_stock_cur s LEFT JOIN sys_depart d ON d.code = s.depart WHERE s.busdate = as_busdate AND s.depart = as_depart;
+  REPLACE INTO depart_check (busdate, organ, depart, code, stock_amount, check_amount, costprice, price)
+    SELECT s.busdate, IFNULL(d.organ, s.organ), s.depart, s.code, s.stock_amou, s.check_amou, s.costprice, s.price
     FROM check_stock_cur s LEFT JOIN sys_depart d ON d.code = s.depart WHERE s.busdate = as_busdate AND s.depart = as_depart;
   DELETE FROM check_stock_cur WHERE busdate = as_busdate AND depart = as_depart;
 END //

@@ -20,13 +20,13 @@ BEGIN
     WHERE s.selldate >= ad_busdate AND s.selldate < DATE_ADD(ad_busdate, INTERVAL 1 DAY) AND d.organ = as_organ
       AND (as_departs = '%' OR as_departs LIKE CONCAT('%,', s.depart, ',%')) AND IF(as_type = '', s.type <> '退货', s.type = as_type);
   CALL up_sell_book(as_corpid, ad_busdate, as_organ, CONCAT('XS', DATE_FORMAT(ad_busdate, '%Y%m%d')), '', '');
-  INSERT INTO sell_waste_all (selldate, selltime, posid, receid, receipt, type, payment, depart, code, amount, sum_sell, kd, seller, selltype, barcode, cardid, card_face, region)
-    SELECT selldate, selltime, posid, receid, receipt, type, payment, depart, code, amount, sum_sell, kd, seller, selltype, barcode, cardid, card_face, region FROM tmp_sell_post;
+  INSERT INTO sell_waste_all (selldate, selltime, posid, receid, receipt, type, payment, depart, code, amount, sum_sell, kd, seller, selltype, barcode, cardid, card_face, region, discount, agio)
+    SELECT selldate, selltime, posid, receid, receipt, type, payment, depart, code, amount, sum_sell, kd, seller, selltype, barcode, cardid, card_face, region, discount, agio FROM tmp_sell_post;
   DELETE s FROM sell_waste_day s INNER JOIN tmp_sell_post t ON t.nd = s.nd;
   DROP TEMPORARY TABLE tmp_sell_post;
 END //
 DROP PROCEDURE IF EXISTS up_sell_book //
--- 销售记帐 (登帐与销售单审核共用): 临时表 tmp_sell_post 的商品行 (单品销售/退货/更正) 按部门记入销售数据、进销存流水 (单号 as_billid, 客户 as_client; 摘要 as_resume, 为空时退货记销售退货、其余记销售, 不为空时如其他出库记为负数; 按进价记成本, 每行一个流水标识 kd) 并减库存
+-- 销售记帐 (登帐与销售单审核共用): 临时表 tmp_sell_post 的商品行 (单品销售/退货/更正) 按部门记入销售数据、进销存流水 (单号 as_billid, 商品类别, 客户 as_client; 摘要 as_resume, 为空时退货记销售退货、其余记销售, 不为空时如其他出库记为负数; 按进价记成本, 每行一个流水标识 kd) 并减库存
 CREATE PROCEDURE up_sell_book(IN as_corpid varchar(20), IN ad_busdate date, IN as_organ varchar(20), IN as_billid varchar(20), IN as_client varchar(20), IN as_resume varchar(20))
 BEGIN
   INSERT INTO sell_data (organ, depart, busdate, code, provider, amount, sellmoney, costprice)
@@ -34,8 +34,8 @@ BEGIN
     FROM tmp_sell_post t INNER JOIN commodity c ON c.code = t.code
     WHERE t.type IN ('单品销售', '退货', '更正') GROUP BY t.depart, t.code
     ON DUPLICATE KEY UPDATE amount = sell_data.amount + VALUES(amount), sellmoney = sell_data.sellmoney + VALUES(sellmoney), costprice = VALUES(costprice);
-  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, code, provider, client, jyfs, price_statu, amount, sum_cost, sum_price, kd)
-    SELECT as_corpid, ad_busdate, as_organ, t.depart, IF(as_resume <> '', as_resume, IF(t.type = '退货', '销售退货', '销售')), as_billid, t.code, MAX(c.provider), as_client, IFNULL(MAX(p.jyfs), ''),
+  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, code, sort, provider, client, jyfs, price_statu, amount, sum_cost, sum_price, kd)
+    SELECT as_corpid, ad_busdate, as_organ, t.depart, IF(as_resume <> '', as_resume, IF(t.type = '退货', '销售退货', '销售')), as_billid, t.code, MAX(c.sort), MAX(c.provider), as_client, IFNULL(MAX(p.jyfs), ''),
       t.price_statu, IF(as_resume = '', 1, -1) * SUM(t.amount), IF(as_resume = '', 1, -1) * ROUND(SUM(t.amount) * MAX(c.costprice), 2), IF(as_resume = '', 1, -1) * SUM(t.sum_sell), UUID()
     FROM tmp_sell_post t INNER JOIN commodity c ON c.code = t.code LEFT JOIN provider p ON p.code = c.provider
     WHERE t.type IN ('单品销售', '退货', '更正') GROUP BY t.depart, t.code, IF(t.type = '退货', '销售退货', '销售'), t.price_statu;
