@@ -13,3 +13,5 @@ CREATE TABLE specicost_info (
 ALTER TABLE specicost_info ADD COLUMN IF NOT EXISTS depart varchar(20) NOT NULL DEFAULT '';
 -- 特供价通知单的行键与单号 (报表终止、延期按 kd 改结束日期)
 ALTER TABLE specicost_info ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS billid varchar(20) NOT NULL DEFAULT '';
+-- 供应商合同 (客户验收单按供应商与合同取特供价)
+ALTER TABLE specicost_info ADD COLUMN IF NOT EXISTS contractid varchar(20) NOT NULL DEFAULT '';
