@@ -335,7 +335,7 @@ BEGIN
   CALL up_costadjust_post(as_corpid, as_id);
   UPDATE costadjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
--- 门店申请单 (报损、报溢、库存修正、退货、成本调整申请) 审核: 须有商品数量 (退货申请须有供应商), 不动库存, 单头记审核人 (审批时按申请处理)
+-- 门店申请单 (报损、报溢、库存修正、退货、成本调整申请) 审核: 须有商品数量 (退货申请须有供应商), 不动库存, 明细按进价与售价记金额, 单头记审核人 (审批时按申请处理)
 CREATE PROCEDURE up_billdata_apply(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
@@ -347,6 +347,7 @@ BEGIN
   IF EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND bill_type = '商品退货申请单' AND provider = '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '请输入供应商!';
   END IF;
+  UPDATE billdata_chi SET sum_cost = ROUND(amount * costprice, 2), sum_sell = IF(sum_sell = 0, ROUND(amount * price, 2), sum_sell) WHERE id = as_id;
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 CREATE PROCEDURE up_loseapply_fd_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
