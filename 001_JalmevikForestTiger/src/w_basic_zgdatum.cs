@@ -178,6 +178,7 @@ namespace Jalmevik.Forest.Tiger
 			dw_4.ItemChanged += (s, e) => dw_4_ItemChanged(s, e);
 			dw_1.ButtonClicked += (s, e) => dw_1_ButtonClicked(s, e);
 			dw_1.RowFocusChanged += (s, e) => dw_1_RowFocusChanged(s, e);
+			dw_1.ItemFocusChanged += (s, e) => dw_1_ItemFocusChanged(s, e);
 			dw_2.ItemFocusChanged += (s, e) => dw_2_ItemFocusChanged(s, e);
 			dw_2.DoubleClick += (s, e) => dw_2_DoubleClick(s, e);
 			dw_3.RowFocusChanged += (s, e) => dw_3_RowFocusChanged(s, e);
