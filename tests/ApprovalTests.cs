@@ -91,14 +91,21 @@ namespace Tests
         [Fact]
         public void DepartmentChangeMovesTheGoodsAndTheirStock()
         {
-            w_bill_depart_modify w = Open<w_bill_depart_modify>("APP_130129", "TAPBM01", @"insert into sell_data(organ,depart,busdate,code) values('0001','TAPD',curdate(),'TAP01');
-                insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','TAPD','TAP01',4,24);
-                insert into adjust_fath(id,corpid,organ_code,organ,bill_type,operator) values('TAPBM01','100001','0001','0001','商品部门修正单','admin');
-                insert into adjust_chi(id,code,item_source,item_target) values('TAPBM01','TAP01','TAPD','TAPE');");
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','TAPM','审核干货部','0001','0001','M1','是'),('100001','TAPN','审核散货部','0001','0001','M1','是');
+                insert into sell_data(organ,depart,busdate,code) values('0001','TAPM',curdate(),'TAP01');
+                insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','TAPM','TAP01',4,24);"), Program.zg.ErrorMessage);
+            w_bill_depart_modify w = Open<w_bill_depart_modify>("APP_130129");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_1, 1, "organ", "0001");
+            Type(w.dw_2, 1, "code", "TAP01");
+            Assert.Equal("TAPM", w.dw_2.GetItemString(1, "item_source"));
+            Type(w.dw_2, 1, "item_target", "TAPN");
             Assert.True(w.ue_verify());
-            Assert.Equal("TAPE", Get("select group_concat(distinct depart) from sell_data where code='TAP01'"));
-            Assert.Equal("4.000", Get("select sum(amount) from cur_stock where depart='TAPE' and code='TAP01'"));
+            Assert.Equal("TAPN", Get("select group_concat(distinct depart) from sell_data where code='TAP01'"));
+            Assert.Equal("4.000", Get("select sum(amount) from cur_stock where depart='TAPN' and code='TAP01'"));
             w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
         }
 
         [Fact]

@@ -378,52 +378,50 @@ namespace Tests
         }
 
         [Fact]
-        public void SoftwareSaleChargesTheClientAndItsPaymentIsCredited()
+        public void SoftwareSaleChargesASoftwareCustomerOfTheServerAndItsPaymentIsCredited()
         {
-            Program.zg.ExecuteSQLTransaction("delete from account_client where client='T97C'; delete from unpointx.sys_customers where corpid='T97C'; insert into unpointx.sys_customers(corpid,name) values('T97C','测试软件客户');");
             w_bill_softsale w = Open<w_bill_softsale>("APP_130209");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            Type(w.dw_1, 1, "client", "T97C");
+            Type(w.dw_1, 1, "client", "100001");
             Type(w.dw_2, 1, "code", "T9101");
             Type(w.dw_2, 1, "amount", "2");
             Type(w.dw_2, 1, "price", "300");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("600.00", Get("select occur_sum from account_client where voucher='" + ls_id + "' and client='T97C'"));
+            Assert.Equal("600.00", Get("select occur_sum from account_client where voucher='" + ls_id + "' and client='100001'"));
             Assert.Equal(300m, Reopened<w_bill_softsale>("APP_130209", ls_id).dw_2.GetItemDecimal(1, "price"));
 
             w_bill_software_fee f = Open<w_bill_software_fee>("APP_130210");
             Assert.True(f.ue_addtive());
             string ls_fee = f.is_billid;
-            Type(f.dw_2, 1, "provider", "T97C");
+            Type(f.dw_2, 1, "provider", "100001");
             Type(f.dw_2, 1, "money", "600");
             Assert.True(f.ue_save());
             Assert.True(f.ue_verify());
-            Assert.Equal("600.00", Get("select sum_paid from account_client where voucher='" + ls_fee + "' and client='T97C'"));
+            Assert.Equal("600.00", Get("select sum_paid from account_client where voucher='" + ls_fee + "' and client='100001'"));
             Assert.Equal(600m, Reopened<w_bill_software_fee>("APP_130210", ls_fee).dw_2.GetItemDecimal(1, "money"));
-            Program.zg.ExecuteSQLTransaction("delete from account_client where client='T97C'; delete from unpointx.sys_customers where corpid='T97C'; delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "'; delete from fee_chi where id='" + ls_fee + "'; delete from fee_fath where id='" + ls_fee + "';");
+            Program.zg.ExecuteSQLTransaction("delete from account_client where voucher in ('" + ls_id + "','" + ls_fee + "'); delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "'; delete from fee_chi where id='" + ls_fee + "'; delete from fee_fath where id='" + ls_fee + "';");
         }
 
         [Fact]
-        public void ClientAcceptanceIsTurnedIntoAWholesaleSaleAndReopened()
+        public void ClientAcceptanceTakesTheWholesaleBillByItsNumberIsTurnedIntoASaleAndReopened()
         {
-            Program.zg.ExecuteSQLTransaction("delete from batch_client where code like 'T97C%'; insert into batch_client(code,name) values('T97C','测试客户'),('T97C01','测试客户分店');");
+            Program.zg.ExecuteSQLTransaction(@"delete from batch_client where code like 'T97C%'; insert into batch_client(code,name) values('T97C','测试客户'),('T97C01','测试客户分店');
+                insert into billdata_fath(id,corpid,bill_type,busdate,recdate,organ,organ_code,export,provider,client,operator,verifier) values('T97PF01','100001','批发出库单',curdate(),now(),'0001','0001','000101','T97C01','T97C','admin','admin');
+                insert into billdata_chi(id,code,amount,price,costprice,batch_price) values('T97PF01','T9101',4,2,1.2,2.5);");
             w_bill_clientaccept w = Open<w_bill_clientaccept>("APP_130205");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            Type(w.dw_1, 1, "provider", "T97C01");
-            Type(w.dw_1, 1, "client", "T97C");
-            Type(w.dw_2, 1, "code", "T9101");
-            Type(w.dw_2, 1, "amount", "4");
-            Type(w.dw_2, 1, "price", "2.5");
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () => Type(w.dw_1, 1, "billid", "T97PF01"));
+            Assert.Equal("T97C01 T9101 4 2.5", $"{w.dw_1.GetItemString(1, "provider")} {w.dw_2.GetItemString(1, "code")} {w.dw_2.GetItemDecimal(1, "amount"):0} {w.dw_2.GetItemDecimal(1, "price"):0.0}");
             Assert.True(w.ue_save());
             Assert.False(w.ue_verify());
             WithDialog<w_bill_proc_choose>(d => d.DialogResult = DialogResult.OK, () => w.RightMenuClicked(new Button { Tag = "转销售单" }, EventArgs.Empty));
             string ls_sale = Get("select id from sell_fath where remark='验收单:" + ls_id + "'");
-            Assert.Equal("T97C:4.000:10.00", Get("select concat(f.client,':',c.amount,':',c.sum_sell) from sell_fath f join sell_chi c on c.id=f.id where f.id='" + ls_sale + "' and c.code='T9101'"));
+            Assert.Equal("T97C01:4.000:10.00", Get("select concat(f.client,':',c.amount,':',c.sum_sell) from sell_fath f join sell_chi c on c.id=f.id where f.id='" + ls_sale + "' and c.code='T9101'"));
             Assert.Equal(4m, Reopened<w_bill_clientaccept>("APP_130205", ls_id).dw_2.GetItemDecimal(1, "amount"));
-            Program.zg.ExecuteSQLTransaction("delete from batch_client where code like 'T97C%'; delete from sell_chi where id='" + ls_sale + "'; delete from sell_fath where id='" + ls_sale + "'; delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "';");
+            Program.zg.ExecuteSQLTransaction("delete from batch_client where code like 'T97C%'; delete from sell_chi where id='" + ls_sale + "'; delete from sell_fath where id='" + ls_sale + "'; delete from billdata_chi where id in ('T97PF01','" + ls_id + "'); delete from billdata_fath where id in ('T97PF01','" + ls_id + "');");
         }
 
         [Fact]

@@ -11,8 +11,8 @@ namespace Tests
     [Collection("Program")]
     public class OrderStockTests : IClassFixture<BillFixture>, IDisposable
     {
-        const string Clean = @"delete from commodity where code='T9301'; delete from sys_depart where code in ('T93D','T93E'); delete from cur_stock where depart in ('T93D','T93E');
-            delete from account where depart in ('T93D','T93E'); delete from provider where code in ('T93P','T93Q'); delete from provider_price where code='T9301';
+        const string Clean = @"delete from commodity where code='T9301'; delete from sys_depart where code in ('T93D','T93E','T93F'); delete from cur_stock where depart in ('T93D','T93E','T93F');
+            delete from account where depart in ('T93D','T93E','T93F'); delete from provider where code in ('T93P','T93Q'); delete from provider_price where code='T9301';
             delete from billdata_fath where id in (select id from billdata_chi where code='T9301'); delete from billdata_chi where code='T9301';
             delete from check_fath where id in (select id from check_chi where code='T9301'); delete from check_chi where code='T9301';
             delete from adjust_fath where id in (select id from adjust_chi where code='T9301'); delete from adjust_chi where code='T9301';
@@ -158,6 +158,52 @@ namespace Tests
             w_bill_adjustcost w2 = Reopened<w_bill_adjustcost>("APP_140208", ls_id);
             Assert.Equal(42.5m, w2.dw_2.GetItemDecimal(1, "cost_new"));
             w2.Close();
+        }
+
+        [Fact]
+        public void PriceAdjustmentBillWritesTheNewCostSellingAndMemberPriceIntoTheGoods()
+        {
+            w_bill_adjustcomm w = Open<w_bill_adjustcomm>("APP_140204");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_2, 1, "code", "6900000093018");
+            Type(w.dw_2, 1, "cost_new", "42");
+            Type(w.dw_2, 1, "price_new", "55");
+            Type(w.dw_2, 1, "memp_new", "52");
+            Assert.True(w.ue_verify());
+            Assert.Equal("42.0000 55.00 52.00", Get("select concat(costprice,' ',price,' ',memprice) from commodity where code='T9301'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ReturnApplicationLinesTypedOneAfterTheOtherKeepTheirMoneyOnVerify()
+        {
+            w_bill_recedapply w = Open<w_bill_recedapply>("APP_150211");
+            string ls_id = NewBill(w, "TQ", 6, "provider", "T93Q");
+            Type(w.dw_2, 1, "costprice", "20");
+            w.dw_2.SetColumn("amount");
+            PressEnter(w.dw_2);
+            Type(w.dw_2, 2, "code", "T9301");
+            Type(w.dw_2, 2, "amount", "2");
+            Type(w.dw_2, 2, "costprice", "50");
+            Assert.True(w.ue_verify());
+            Assert.Equal("6.000 120.00,2.000 100.00", Get("select group_concat(concat(amount,' ',sum_cost) order by amount desc) from billdata_chi where id='" + ls_id + "'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void TransferInTakesADepartmentOfTheOtherStoreAndMovesItsStock()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','T93F','分店粮油部','0002','0002','S2','是'); insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0002','T93F','T9301',8,320);"), Program.zg.ErrorMessage);
+            w_bill_moveacc w = Open<w_bill_moveacc>("APP_160107");
+            Assert.True(w.ue_addtive());
+            ClickCell(w.dw_1, 1, "export");
+            Type(w.dw_1, 1, "export", "T93F");
+            Type(w.dw_1, 1, "import", "T93D");
+            Type(w.dw_2, 1, "code", "T9301");
+            Type(w.dw_2, 1, "amount", "3");
+            Assert.True(w.ue_verify());
+            Assert.Equal("5.000:13.000", Stock("T93F") + ":" + Stock("T93D"));
+            w.Close();
         }
 
         [Fact]

@@ -88,6 +88,13 @@ namespace Tests
             dw.SetText(text);
         }
 
+        /// <summary>A click on a cell of a shown grid: the cell becomes the grid's current one, and the window's ItemFocusChanged runs.</summary>
+        public static void ClickCell(n_dwobject dw, int row, string column)
+        {
+            DataGridView grid = dw.Controls.OfType<DataGridView>().Single();
+            grid.CurrentCell = grid.Rows[row - 1].Cells[column];
+        }
+
         /// <summary>Enter pressed in the current cell of a shown grid, as the message loop hands a key to the focused control (the cell's open edit, else the grid); as_text is first typed into the cell's edit.</summary>
         public static void PressEnter(n_dwobject dw, string as_text = null)
         {
