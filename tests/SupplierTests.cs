@@ -17,7 +17,8 @@ namespace Tests
     public class SupplierFixture : IDisposable
     {
         public readonly List<string> Bills = new List<string>();
-        const string Clean = @"delete from provider where code like 'T95%'; delete from commodity where code='T9501'; delete from billdata_fath where id like 'T95%'; delete from billdata_chi where id like 'T95%';
+        const string Clean = @"delete from contract_fee where id in (select id from contract where provider='T95P1'); delete from contract_organ where id in (select id from contract where provider='T95P1'); delete from contract where provider='T95P1'; delete from code_list where class='55' and code like 'T95F%';
+            delete from provider where code like 'T95%'; delete from commodity where code='T9501'; delete from billdata_fath where id like 'T95%'; delete from billdata_chi where id like 'T95%';
             delete from provider_send where id like 'T95%'; delete from contract where id like 'T95%'; delete from contract_fee where kd like 'T95%'; delete from balance_fath where id like 'T95%';
             delete from provider where code like 'TS4%'; delete from account_prov where provider like 'TS4%'; delete from pay_record where provider like 'TS4%'; delete from balance_fath where id like 'TS4%'; delete from balance_chi where id like 'TS4%';
             delete from shopsell_fath where id like 'TS4%'; delete from shopsell_chi where id like 'TS4%'; delete from account where provider like 'TS4%'; delete from fee_fath where provider like 'TS4%'; delete from fee_chi where provider like 'TS4%'; delete from account_fee where provider like 'TS4%'; delete from account_client where client like 'TS4%';
@@ -34,6 +35,7 @@ namespace Tests
                 insert into billdata_chi(id,code,amount,costprice,price) values('T95DH01','T9501',24,6,9),('T95TH01','T9501',5,6,9);
                 insert into contract(id,corpid,provider) values('T95HT1','100001','T95P1');
                 insert into contract_fee(kd,id,code,item,amount,sum_pay,paystyle) values('T95KD1','T95HT1','F01','进场费',500,500,'现金');
+                insert into code_list(corpid,class,code,name,unit,option1,state) values('100001','55','T95F1','条码费','元',10,'正常'),('100001','55','T95F2','堆头费','元',20,'正常');
                 insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,sum_bala) values('T95JS1','100001','厂商结算单','0001','0001','T95P1',1000);
                 insert into provider(code,corpid,name,jyfs) values('TS4P1','100001','测试专柜','联营');
                 insert into account_prov(corpid,voucher,bill_type,busdate,organ,provider,resume,occur_sum,sum_fee,sum_paid) values('100001','TS4YS1','商品验收单','2001-05-02','0001','TS4P1','验收',100,10,30),('100001','TS4YS2','商品验收单','2001-06-02','0001','TS4P1','验收',5,0,0);
@@ -220,6 +222,37 @@ namespace Tests
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal("800.00", Get("select sum_pay from contract_fee where kd='T95KD1'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void ContractFeeCorrectionChangesOnlyThePickedLineOfTheFeesTypedInTheContract()
+        {
+            w_datum_contract lw_contract = Open<w_datum_contract>("APP_140102");
+            Assert.True(lw_contract.ue_addtive());
+            string ls_contract = lw_contract.is_billid;
+            foreach (var kv in new xdic("provider", "T95P1", "startdate", "2026-01-01", "enddate", "2026-12-31"))
+                Type(lw_contract.dw_1, lw_contract.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+            lw_contract.tabControl1.SelectedTab = (TabPage)lw_contract.dw_4.Parent; // 合同费用
+            Assert.True(lw_contract.ue_save()); // the saved contract's fee page gets its empty line
+            Type(lw_contract.dw_4, 1, "code", "T95F1");
+            lw_contract.dw_4.SetColumn("enddate");
+            PressEnter(lw_contract.dw_4); // the next line
+            Type(lw_contract.dw_4, 2, "code", "T95F2");
+            Assert.True(lw_contract.ue_save());
+            lw_contract.Close();
+            w_bill_contract_fee_modify w = Open<w_bill_contract_fee_modify>("APP_140106");
+            NewBill(w);
+            WithDialog<w_basic_batch>(d =>
+            {
+                Type(d.dw_preview, d.dw_preview.FindRow("billid='" + ls_contract + "' and code='T95F2'", 1, d.dw_preview.RowCount), "ifchoosed", "1");
+                d.DialogResult = DialogResult.OK;
+            }, () => Type(w.dw_2, 1, "billid", ls_contract));
+            Type(w.dw_2, 1, "amount", "150");
+            Type(w.dw_2, 1, "sum_pay", "150");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("T95F1:10.00:0.00|T95F2:150.00:150.00", Get("select group_concat(concat(code,':',amount,':',sum_pay) order by no separator '|') from contract_fee where id='" + ls_contract + "'"));
             w.Close();
         }
 

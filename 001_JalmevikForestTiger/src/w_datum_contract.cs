@@ -81,6 +81,7 @@ namespace  Jalmevik.Forest.Tiger
         {
             base.OnLoad(e);
             dw_4.is_FindStr = "isnull(code)";//查询门店合同费用时只是显示合同费用项目，不需要显示合同全部的项目
+            dw_4.is_FirstColumn = "code"; dw_4.is_LastColumn = "enddate"; //结束日期上回车到下一行费用
             dw_tree.RightMenu = "复制,选择,-,升序,降序,-,查找,导出,删除,打印,Excel导出";
             dw_tree.RightMoreMenu = "SQL高级检索&-&设置供应商属性";
             dw_1.RightMoreMenu ="SQL高级检索&-&自动调整门店主供应商";
@@ -486,6 +487,8 @@ namespace  Jalmevik.Forest.Tiger
             }
             ContractId = dw_4.IsItemNull(e.RowNumber, "id") ? string.Empty : dw_4.GetItemString(e.RowNumber, "id");
             if (ContractId == string.Empty) dw_4.SetItemString(e.RowNumber, "id", is_billid);
+            //每个合同费用行有自己的kd (合同费用更正单按kd回写)
+            if (dw_4.IsItemNull(e.RowNumber, "kd") || dw_4.GetItemString(e.RowNumber, "kd") == string.Empty) dw_4.SetItemString(e.RowNumber, "kd", Guid.NewGuid().ToString().ToLower());
             switch (e.ColumnName)
             {
                 case "code":
