@@ -24,7 +24,7 @@ namespace Tests
     public class BillTests : IClassFixture<BillFixture>, IDisposable
     {
         const string Clean = @"delete from commodity where name like 'T98%'; delete from comm_barcode where barcode like '698%'; delete from commodity_req_chi where name like 'T98%';
-            delete from commodity_req_fath where provider='T981'; delete from fee_chi where provider='T981'; delete from fee_fath where provider='T981'; delete from code_list where class='55' and code='0992';
+            delete from commodity_req_fath where provider='T981'; delete from fee_chi where provider='T981'; delete from fee_fath where provider='T981'; delete from account_fee where provider='T981'; delete from account_prov where provider='T981'; delete from code_list where class='55' and code='0992';
             delete from code_list where class='SX' and code='T98TG'; delete from sell_waste_all where code like 'T98%'; delete from commodity_chi where id like 'T98%';
             delete from contract_organ where id in (select id from contract where provider='T981'); delete from contract where provider='T981'; delete from provider where code='T981';";
 
@@ -124,8 +124,16 @@ namespace Tests
         [Fact]
         public void NewCommodityFeesAreBilledOnceToTheirSupplier()
         {
-            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into commodity(code,name,provider,recdate) values('T9801','T98甲','T981',now()),('T9802','T98乙','T981',now());
-                insert into code_list(corpid,class,code,name,option1) values('100001','55','0992','新品建档费',50);"), Program.zg.ErrorMessage);
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into code_list(corpid,class,code,name,option1) values('100001','55','0992','新品建档费',50);"), Program.zg.ErrorMessage);
+            w_datum_commodity_single lw_goods = Open<w_datum_commodity_single>("APP_130101"); // the goods made today in 商品资料
+            foreach (string[] goods in new[] { new[] { "T9801", "6980000000023", "T98甲" }, new[] { "T9802", "6980000000030", "T98乙" } })
+            {
+                Assert.True(lw_goods.ue_addtive());
+                foreach (var kv in new g.xdic("main_barcode", goods[1], "code", goods[0], "name", goods[2], "unit", "个", "provider", "T981"))
+                    Type(lw_goods.dw_1, lw_goods.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+                Assert.True(lw_goods.ue_save(), Program.zg.ErrorMessage);
+            }
+            lw_goods.Close();
             w_commodity_fee_make w = Open<w_commodity_fee_make>("APP_140120");
             Assert.True(w.ue_query(new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today), null, true));
             int li_row = w.dw_report.FindRow("provider='T981'", 1, w.dw_report.RowCount);
@@ -135,6 +143,10 @@ namespace Tests
             Assert.Equal(0, w.ue_make_fee("现金收取"));
             Assert.Equal("1", Get("select count(*) from fee_fath where provider='T981'"));
             w.Close();
+            // The bill is in the supplier's account: 厂商往来台帐 and 厂商未付款报表 show it.
+            g.xdic lx_today = new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "provider", "T981");
+            Assert.Equal("厂商费用登记单:100.00", StockAccountTests.Rows("APP_180129", lx_today, "bill_type,sum_fee"));
+            Assert.Equal("T981:-100.00", StockAccountTests.Rows("APP_180133", lx_today, "provider,sum_wfk"));
         }
 
         [Fact]

@@ -56,7 +56,7 @@ namespace Jalmevik.Forest.Tiger
 			base.RightMenuClicked(sender, e);
 		}
 
-		/// <summary>Bills the report's rows (the selected ones, or all) as as_type (货款冲抵/现金收取), verified at once; the number of bills made.</summary>
+		/// <summary>Bills the report's rows (the selected ones, or all) as as_type (货款冲抵/现金收取), approved at once as a 厂商费用登记单 is (up_fee_prov_verify; 现金收取 as a 现金费用登记单, kept out of the supplier's account); the number of bills made.</summary>
 		public virtual int ue_make_fee(string as_type)
 		{
 			List<xdic> list = dw_report.ExportJson(1, dw_report.RowCount, "isSelected()");
@@ -71,6 +71,7 @@ namespace Jalmevik.Forest.Tiger
 			string ls_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").PadRight(2).Substring(0, 2).Trim();
 			StringBuilder lsb_sql = new StringBuilder();
 			int li_count = 0;
+			List<string> ll_ids = new List<string>();
 			foreach (var bill in list.GroupBy(row => row.GetString("provider") + (ib_merge ? string.Empty : "\t" + row.GetString("feecode"))))
 			{
 				string ls_id = zg.GetServerBillid(SYS.corpid, is_bill_code, ls_title);
@@ -80,17 +81,23 @@ namespace Jalmevik.Forest.Tiger
 					return 0;
 				}
 				xdic first = bill.First();
-				lsb_sql.AppendFormat("insert into fee_fath(id,corpid,organ_code,organ,provider,type,feecode,feestart,feeend,busdate,operator,recdate,verifier,ver_date,remark) values('{0}','{1}','{2}','{2}','{3}','{4}','{5}','{6}','{7}',curdate(),'{8}',now(),'{8}',now(),'{9}');",
-					ls_id, Sql(SYS.corpid), Sql(SYS.organ_code), Sql(first.GetString("provider")), Sql(as_type), ib_merge ? string.Empty : Sql(first.GetString("feecode")), Day(first["feestart"]), Day(first["feeend"]), Sql(op_name), Sql(this.Text));
+				lsb_sql.AppendFormat("insert into fee_fath(id,corpid,organ_code,organ,provider,type,feecode,feestart,feeend,busdate,operator,recdate,bill_type,remark) values('{0}','{1}','{2}','{2}','{3}','{4}','{5}','{6}','{7}',curdate(),'{8}',now(),'{10}','{9}');",
+					ls_id, Sql(SYS.corpid), Sql(SYS.organ_code), Sql(first.GetString("provider")), Sql(as_type), ib_merge ? string.Empty : Sql(first.GetString("feecode")), Day(first["feestart"]), Day(first["feeend"]), Sql(op_name), Sql(this.Text), as_type == "现金收取" ? "现金费用登记单" : "厂商费用登记单");
 				foreach (xdic row in bill)
 					lsb_sql.AppendFormat("insert into fee_chi(id,provider,feecode,corpid,feestart,feeend,money,remark) values('{0}','{1}','{2}','{3}','{4}','{5}',{6},'{7}');",
 						ls_id, Sql(row.GetString("provider")), Sql(row.GetString("feecode")), Sql(SYS.corpid), Day(row["feestart"]), Day(row["feeend"]), row.GetDecimal("money"), Sql(as_type));
 				li_count++;
+				ll_ids.Add(ls_id);
 			}
 			if (!zg.ExecuteSQLTransaction(lsb_sql.ToString()))
 			{
 				MsgBox.ShowError("生成费用单失败:" + zg.ErrorMessage);
 				return 0;
+			}
+			foreach (string ls_id in ll_ids)
+			{
+				zg.GetProcResult("up_fee_prov_verify", new xdic(new object[] { "corpid", SYS.corpid, "id", ls_id, "operator", op_name }));
+				if (zg.IsCompleted != 1) MsgBox.ShowError("审核失败:" + zg.ErrorMessage);
 			}
 			if (jquery != null) ue_query(jquery, null, true);
 			return li_count;

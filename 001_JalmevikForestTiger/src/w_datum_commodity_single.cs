@@ -246,6 +246,7 @@ namespace Jalmevik.Forest.Tiger {
 			
 			dw_1.ScrollToRow(li_row);
 			dw_1.SetRowStatus(li_row,Sybase.DataWindow.DataBuffer.Primary,Sybase.DataWindow.RowStatus.New);
+			if(dw_1.DataWindowColumnExists("recdate")) dw_1.SetItem(li_row,"recdate",DateTime.Now);	// 建档日期, as the base's new record has it
 			RetrieveDetail(string.Empty);	// the new record starts with empty details, as one chosen in the list gets its own
 			dw_1.ReadOnly = "NO";
 			foreach(n_dwobject o_dw in dwctrls) {
