@@ -276,6 +276,7 @@ namespace Tests
             lw_contract.dw_4.SetColumn("enddate");
             PressEnter(lw_contract.dw_4); // the next line
             Type(lw_contract.dw_4, 2, "code", "T95F2");
+            Assert.Equal("true", lw_contract.MenuState["m_save.enabled"]); // the typed fee lines can be saved with 保存
             Assert.True(lw_contract.ue_save());
             lw_contract.Close();
             w_bill_contract_fee_modify w = Open<w_bill_contract_fee_modify>("APP_140106");

@@ -172,10 +172,11 @@ namespace Jalmevik.Forest.Tiger
 
 		public virtual void AddControlEvent()
 		{
-			dw_1.ItemChanged += (s, e) => { dw_1_ItemChanged(s, e); if (e.Action == ItemChangedAction.Accept) ue_setMenu("m_save", "enabled", "true"); }; // an accepted change enables 保存, as in the detail grids (also where a sheet's handler skips its base)
-			dw_2.ItemChanged += (s, e) => dw_2_ItemChanged(s, e);
-			dw_3.ItemChanged += (s, e) => dw_3_ItemChanged(s, e);
-			dw_4.ItemChanged += (s, e) => dw_4_ItemChanged(s, e);
+			void Changed(ItemChangedEventArgs e) { if (e.Action == ItemChangedAction.Accept) ue_setMenu("m_save", "enabled", "true"); } // an accepted change enables 保存 (also where a sheet's handler skips its base)
+			dw_1.ItemChanged += (s, e) => { dw_1_ItemChanged(s, e); Changed(e); };
+			dw_2.ItemChanged += (s, e) => { dw_2_ItemChanged(s, e); Changed(e); };
+			dw_3.ItemChanged += (s, e) => { dw_3_ItemChanged(s, e); Changed(e); };
+			dw_4.ItemChanged += (s, e) => { dw_4_ItemChanged(s, e); Changed(e); };
 			dw_1.ButtonClicked += (s, e) => dw_1_ButtonClicked(s, e);
 			dw_1.RowFocusChanged += (s, e) => dw_1_RowFocusChanged(s, e);
 			dw_1.ItemFocusChanged += (s, e) => dw_1_ItemFocusChanged(s, e);
