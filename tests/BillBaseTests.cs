@@ -137,6 +137,11 @@ namespace Tests
             Assert.True(w.ue_cancel());
             Assert.Equal("0:", Get("select concat(count(a.code),':',ifnull(max(p.verifier),'')) from pay_record p left join account_bank a on a.billid=p.id where p.bank_code='TBBK1'"));
             Assert.False(w.ue_cancel());
+            Assert.True(ProgramSetup.QueryInDialog(w, new xdic("busdate1", DateTime.Today, "busdate2", "今天"))); // text the date field refuses
+            string ls_id = Get("select id from pay_record where bank_code='TBBK1'");
+            Assert.True(w.dw_1.FindRow("id='" + ls_id + "'", 1, w.dw_1.RowCount) > 0);
+            Assert.True(ProgramSetup.QueryInDialog(w, new xdic("busdate1", DateTime.Today.AddDays(-2), "busdate2", DateTime.Today.AddDays(-1))));
+            Assert.Equal(0, w.dw_1.FindRow("id='" + ls_id + "'", 1, w.dw_1.RowCount));
             w.Close();
         }
 

@@ -389,6 +389,7 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             Type(w.dw_1, 1, "client", "T97C");
+            Type(w.dw_1, 1, "export", "000101");
             Type(w.dw_2, 1, "code", "T9101");
             Type(w.dw_2, 1, "amount", "2");
             Type(w.dw_2, 1, "price", "300");
@@ -396,6 +397,10 @@ namespace Tests
             Assert.True(w.ue_verify());
             Assert.Equal("600.00", Get("select occur_sum from account_client where voucher='" + ls_id + "' and client='T97C'"));
             Assert.Equal(300m, Reopened<w_bill_softsale>("APP_130209", ls_id).dw_2.GetItemDecimal(1, "price"));
+            Assert.True(QueryInDialog(w, new g.xdic("depart", "000101"))); // the 销售部门 typed in the query window
+            Assert.True(w.dw_1.FindRow("id='" + ls_id + "'", 1, w.dw_1.RowCount) > 0);
+            Assert.True(QueryInDialog(w, new g.xdic("depart", "000102")));
+            Assert.Equal(0, w.dw_1.FindRow("id='" + ls_id + "'", 1, w.dw_1.RowCount));
 
             w_bill_software_fee f = Open<w_bill_software_fee>("APP_130210");
             Assert.True(f.ue_addtive());
@@ -406,7 +411,12 @@ namespace Tests
             Assert.True(f.ue_verify());
             Assert.Equal("600.00", Get("select sum_paid from account_client where voucher='" + ls_fee + "' and client='T97C'"));
             Assert.Equal(600m, Reopened<w_bill_software_fee>("APP_130210", ls_fee).dw_2.GetItemDecimal(1, "money"));
-            Program.zg.ExecuteSQLTransaction("delete from account_client where client='T97C'; delete from unpointx.sys_customers where corpid='T97C'; delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "'; delete from fee_chi where id='" + ls_fee + "'; delete from fee_fath where id='" + ls_fee + "';");
+            Assert.True(QueryInDialog(f, new g.xdic("type", "已收取"))); // 收取状态: a receipt of the template server holds the bill
+            Assert.Equal(0, f.dw_1.FindRow("id='" + ls_fee + "'", 1, f.dw_1.RowCount));
+            Assert.True(Program.zg.ExecuteSQL("insert into unpointx.rec_detail(billid,orderid) values('" + ls_fee + "','T97O1')"), Program.zg.ErrorMessage);
+            Assert.True(QueryInDialog(f, new g.xdic("type", "已收取")));
+            Assert.True(f.dw_1.FindRow("id='" + ls_fee + "'", 1, f.dw_1.RowCount) > 0);
+            Program.zg.ExecuteSQLTransaction("delete from unpointx.rec_detail where billid='" + ls_fee + "'; delete from account_client where client='T97C'; delete from unpointx.sys_customers where corpid='T97C'; delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "'; delete from fee_chi where id='" + ls_fee + "'; delete from fee_fath where id='" + ls_fee + "';");
         }
 
         [Fact]

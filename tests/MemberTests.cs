@@ -403,6 +403,8 @@ namespace Tests
             w_sys_token_set w = Open<w_sys_token_set>("APP_170202");
             Assert.True(QueryInDialog(w, new g.xdic("organ", "0001")));
             Assert.True(w.dw_main.FindRow("type='TMBX'", 1, w.dw_main.RowCount) > 0);
+            Assert.True(QueryInDialog(w, new g.xdic("depart", "000101"))); // a store's token is of no department
+            Assert.Equal(0, w.dw_main.RowCount);
             w.Close();
         }
     }

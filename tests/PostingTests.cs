@@ -368,6 +368,13 @@ namespace Tests
                 Assert.True(QueryInDialog(n, new xdic("startdate", Today, "enddate", Today, "depart", "TPD")));
                 Assert.Equal(new[] { "TPC001" }, Column(n.dw_report, "provider"));
             }
+            using (w_bill_sell q = Open<w_bill_sell>("APP_100221")) // 小票调整单's query window: a goods code keeps the bills whose lines hold it
+            {
+                Assert.True(QueryInDialog(q, new xdic("code", "TP02")));
+                Assert.True(q.dw_1.FindRow("id='" + ls_sell + "'", 1, q.dw_1.RowCount) > 0);
+                Assert.True(QueryInDialog(q, new xdic("code", "TP03")));
+                Assert.Equal(0, q.dw_1.FindRow("id='" + ls_sell + "'", 1, q.dw_1.RowCount));
+            }
             using (w_acc_sale w = Open<w_acc_sale>("APP_021444"))
             {
                 Assert.True(w.ue_query(new xdic("startdate", Today, "enddate", Today, "depart", "TPD"), null, true));

@@ -18,7 +18,7 @@ namespace Tests
     {
         const string Clean = @"delete from commodity where code like 'T92%'; delete from sys_depart where code='T92D'; delete from sell_data where depart='T92D';
             delete from cur_stock where depart='T92D'; delete from account where depart='T92D'; delete from billdata_chi where id like 'T92%'; delete from billdata_fath where id like 'T92%';
-            delete from sell_waste_all where depart='T92D'; delete from sell_data where organ='T92O'; delete from commodity_abc where depart='T92D'; delete from plan_fath where id in (select id from plan_chi where code='T92D'); delete from plan_chi where code='T92D';";
+            delete from sell_waste_all where depart='T92D'; delete from sell_data where organ like 'T92%'; delete from commodity_abc where depart='T92D'; delete from plan_fath where id in (select id from plan_chi where code='T92D'); delete from plan_chi where code='T92D'; delete from commodity_data where depart like 'T92%';";
 
         public SalesStockReportFixture()
         {
@@ -267,6 +267,25 @@ namespace Tests
             Assert.Equal(1, w.dw_report.RowCount);
             Assert.Equal(4m, w.dw_report.GetItemDecimal(1, "amount"));
             Assert.Equal(20m, w.dw_report.GetItemDecimal(1, "sum_price"));
+            w.radio_CheckedChanged(Radio("明细"), EventArgs.Empty);
+            Assert.True(QueryInDialog(w, new xdic("startdate", Day1, "enddate", new DateTime(2001, 4, 30), "code", "T9202")));
+            Assert.Equal(new[] { "T9202" }, Column(w.dw_report, "code"));
+        }
+
+        [Fact]
+        public void StockLimitsListTheGoodsOfTheStoreOrDepartmentTyped()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sell_data(organ,depart,busdate,code,amount,sellmoney,costprice) values('T92Q','T92Y','2001-03-01','T9202',1,4,2);
+                insert into commodity_data(organ,depart,code,startdate,enddate,amount) values('T92Q','T92Y','T9202','2001-03-01','2001-03-31',1);"), Program.zg.ErrorMessage);
+            using (w_repo_stock_set w = Open<w_repo_stock_set>("APP_150117")) // 库存上下限报表
+            {
+                Assert.True(QueryInDialog(w, new xdic("busdate1", Day1, "busdate2", new DateTime(2001, 3, 31), "organ", "T92Q")));
+                Assert.Equal(1, w.dw_report.RowCount);
+                Assert.True(QueryInDialog(w, new xdic("busdate1", Day1, "busdate2", new DateTime(2001, 3, 31), "depart", "T92Y")));
+                Assert.Equal(1, w.dw_report.RowCount);
+                Assert.True(QueryInDialog(w, new xdic("busdate1", Day1, "busdate2", new DateTime(2001, 3, 31), "organ", "0001", "depart", "T92Y")));
+                Assert.Equal(0, w.dw_report.RowCount);
+            }
         }
 
         [Fact]

@@ -212,12 +212,16 @@ namespace Tests
         [Fact]
         public void DisplayBillSchedulesTheGoodsOnTheShelfUntilTakenBack()
         {
-            w_bill_framecomm w = Open<w_bill_framecomm>("APP_190208", "TSAHW01", @"insert into frame_fath(id,corpid,bill_type,organ_code,organ,code,startdate,enddate,operator) values('TSAHW01','100001','商品货位陈列设置','0001','0001','TSAF',curdate(),date_add(curdate(),interval 30 day),'admin');
+            w_bill_framecomm w = Open<w_bill_framecomm>("APP_190208", "TSAHW01", @"insert into frame_fath(id,corpid,bill_type,organ_code,organ,code,busdate,startdate,enddate,operator) values('TSAHW01','100001','商品货位陈列设置','0001','0001','TSAF',curdate(),curdate(),date_add(curdate(),interval 30 day),'admin');
                 insert into frame_chi(id,code) values('TSAHW01','TSA01');");
             Assert.True(w.ue_verify());
             Assert.Equal("TSAF", Get("select frame from framecomm_info where billid='TSAHW01' and code='TSA01' and organ='0001'"));
             Assert.True(w.ue_cancel());
             Assert.Equal(string.Empty, Get("select 1 from framecomm_info where billid='TSAHW01'"));
+            Assert.True(QueryInDialog(w, new xdic("provider", "TSAP"))); // the bills of the supplier's goods
+            Assert.True(w.dw_1.FindRow("id='TSAHW01'", 1, w.dw_1.RowCount) > 0);
+            Assert.True(QueryInDialog(w, new xdic("provider", "TSAQ")));
+            Assert.Equal(0, w.dw_1.FindRow("id='TSAHW01'", 1, w.dw_1.RowCount));
             w.Close();
         }
 

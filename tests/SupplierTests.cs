@@ -398,6 +398,32 @@ namespace Tests
         public void StoreExpenseReportShowsTheLinesOfVerifiedExpenseClaims() => Assert.Equal("TS4BX1:水电费:60.00", Rows("APP_180137", "id,depart,sum_paid"));
 
         [Fact]
+        public void SupplierListsTakeTheSupplierAndBillNumbersTypedInTheirQueryWindows()
+        {
+            fixture.Bills.AddRange(new[] { "TS4SH1", "TS4SH2" });
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into shopsell_fath(id,corpid,bill_type,organ_code,organ,provider,busdate,billid,operator,verifier) values('TS4DZ3','100001','联营成本对帐单','0001','0001','TS4P1','2001-05-03','TS4JS3','admin','admin');
+                insert into shopsell_chi(id,code,amount,sum_source,rate,sum_cost) values('TS4DZ3','T9501',1,10,20,8);
+                insert into adjust_fath(id,corpid,bill_type,organ_code,organ,busdate,operator) values('TS4SH1','100001','供应商显示隐藏','0001','0001',curdate(),'admin'),('TS4SH2','100001','供应商显示隐藏','0001','0001',curdate(),'admin');
+                insert into adjust_chi(id,code,provider) values('TS4SH1','T95P1','T95P1'),('TS4SH2','T95P2','T95P2');"), Program.zg.ErrorMessage);
+            using (w_repo_shopsell w = Open<w_repo_shopsell>("APP_180138")) // 联营成本对帐报表
+            {
+                Assert.True(QueryInDialog(w, StockAccountTests.May("billid", "TS4JS3")));
+                Assert.Equal("TS4DZ3", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "id"))));
+            }
+            using (w_datum_provider_tab w = Open<w_datum_provider_tab>("APP_140101")) // 供应商资料(分页)
+            {
+                Assert.True(QueryInDialog(w, new xdic("provider", "T95P2")));
+                Assert.Equal("T95P2", string.Join(",", Enumerable.Range(1, w.dw_1.RowCount).Select(r => w.dw_1.GetItemString(r, "code"))));
+            }
+            using (w_bill_provider_sh w = Open<w_bill_provider_sh>("APP_140111")) // 供应商显示隐藏设置单: the supplier of its lines
+            {
+                Assert.True(QueryInDialog(w, new xdic("code", "T95P2")));
+                Assert.True(w.dw_1.FindRow("id='TS4SH2'", 1, w.dw_1.RowCount) > 0);
+                Assert.Equal(0, w.dw_1.FindRow("id='TS4SH1'", 1, w.dw_1.RowCount));
+            }
+        }
+
+        [Fact]
         public void ConsignmentStatementReportListsTheLinesOfTheStatements() => Assert.Equal("TS4DZ1:T9501:测试果汁:16.00", Rows("APP_180138", "id,code,name,sum_cost"));
 
         [Fact]

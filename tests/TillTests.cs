@@ -14,7 +14,7 @@ namespace Tests
     [Collection("Program")]
     public class TillTests : IClassFixture<StartPathFixture>, IDisposable
     {
-        const string Clean = "delete from sell_waste_day where posid='TT01'; delete from sell_waste_all where posid='TT01'; delete from receive_repo where code like 'TT%';";
+        const string Clean = "delete from sell_waste_day where posid='TT01'; delete from sell_waste_all where posid='TT01'; delete from receive_repo where code like 'TT%'; delete from commodity where code='TT5P1';";
         static readonly DateTime Day = new DateTime(2026, 5, 6);
 
         public TillTests()
@@ -176,6 +176,27 @@ namespace Tests
                 Assert.Equal(1m, w.dw_report.GetItemDecimal(li_row, "amount"));
                 Assert.Equal(10m, w.dw_report.GetItemDecimal(li_row, "sum_sell"));
                 Assert.Equal(12m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("receid='TT2' and code='TT5C1'", 1, w.dw_report.RowCount), "sum_sell"));
+                Assert.True(Program.zg.ExecuteSQL("update sell_waste_day set selltime=selldate where posid='TT01'"));
+                Assert.True(QueryInDialog(w, new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "payment", "信用卡"))); // the receipts paid by card
+                Assert.Equal("TT2", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "receid")).Distinct()));
+            }
+        }
+
+        [Fact]
+        public void PostedReceiptReportsTakeThePaymentAndSupplierTypedInTheirQueryWindows()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into commodity(code,name,nature,provider,price,state) values('TT5P1','收银测试二','单品','TT5P',8,'正常');
+                insert into sell_waste_all(selldate,selltime,posid,receid,receipt,type,payment,depart,code,amount,sum_sell) select selldate,selldate,posid,receid,receipt,type,payment,depart,code,amount,sum_sell from sell_waste_day where posid='TT01';
+                insert into sell_waste_all(selldate,selltime,posid,receid,receipt,type,depart,code,amount,sum_sell) values('2026-05-06 09:10:00','2026-05-06 09:10:00','TT01','TT1','0001','单品销售','000101','TT5P1',1,8),('2026-05-06 11:00:00','2026-05-06 11:00:00','TT01','TT2','0003','单品销售','000101','TT5C1',2,40);"), Program.zg.ErrorMessage);
+            using (w_sell_waste_all_zj w = Open<w_sell_waste_all_zj>("APP_100207")) // 营业外小票: the receipts paid by card
+            {
+                Assert.True(QueryInDialog(w, new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "posid", "TT01", "payment", "信用卡")));
+                Assert.Equal("0003", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "receipt")).Distinct()));
+            }
+            using (w_repo_vipcard_mx w = Open<w_repo_vipcard_mx>("APP_170118")) // 提货卡消费报表: the lines of the supplier's goods
+            {
+                Assert.True(QueryInDialog(w, new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "provider", "TT5P")));
+                Assert.Equal("TT5P1", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "code"))));
             }
         }
 

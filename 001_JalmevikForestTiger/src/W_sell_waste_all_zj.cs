@@ -50,7 +50,7 @@ namespace Jalmevik.Forest.Tiger
             string ks = string.Empty;
             string ks2;
             string ls_condition=string.Empty;
-            string tableName = string.Empty;
+            string tableName = "sell_waste_all";
             // Sentinels meaning "no limit"; the amount subquery is added only when a bound moves
             // past them.
             double ld_1 = -999999;

@@ -341,7 +341,7 @@ namespace Jalmevik.Forest.Tiger
 			return true;
 		}
 
-		/// <summary>A condition of one query item: dates by the table's busdate, other items as columns of the table; the goods' code, category, name and barcode through the goods.</summary>
+		/// <summary>A condition of one query item: dates by the table's busdate, other items as columns of the table; the goods' code, category, name and barcode through the goods (of a bill head: through its lines).</summary>
 		public virtual string AddCondition(string ls_item, string ls_value)
 		{
 			string ls_table = DSTable == string.Empty ? string.Empty : DSTable + ".";
@@ -355,7 +355,7 @@ namespace Jalmevik.Forest.Tiger
 				case "busdate2":
 					return string.Format(" and {0}busdate<date_add('{1}',interval 1 day) ", ls_table, ls_esc);
 				case "code":
-					if (DSTable == "billdata_fath") return string.Format(" and billdata_fath.id in (select id from billdata_chi where code='{0}') ", ls_esc);
+					if (DSTable == "billdata_fath" || DSTable == "sell_fath" || DSTable == "adjust_fath") return string.Format(" and {0}.id in (select id from {1} where code='{2}') ", DSTable, DSTable.Replace("_fath", "_chi"), ls_esc);
 					goto case "organ";
 				case "organ":
 				case "depart":
@@ -367,7 +367,7 @@ namespace Jalmevik.Forest.Tiger
 					string ls_goods = string.Format(ls_item == "name" ? "name like '%{1}%'" : "{0} like '{1}%'", ls_item, ls_esc);
 					if (DSTable == "commodity") return " and commodity." + ls_goods + " ";
 					if (DSTable == "account" || DSTable == "cur_stock" || DSTable == "sell_data") return string.Format(" and {0}code in (select code from commodity where {1}) ", ls_table, ls_goods);
-					if (DSTable == "billdata_fath") return string.Format(" and billdata_fath.id in (select id from billdata_chi where code in (select code from commodity where {0})) ", ls_goods);
+					if (DSTable == "billdata_fath" || DSTable == "sell_fath") return string.Format(" and {0}.id in (select id from {1} where code in (select code from commodity where {2})) ", DSTable, DSTable.Replace("_fath", "_chi"), ls_goods);
 					break;
 			}
 			return string.Empty;

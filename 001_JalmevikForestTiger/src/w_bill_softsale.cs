@@ -212,6 +212,10 @@ namespace Jalmevik.Forest.Tiger
 					// The client search is matched against the provider column as a prefix.
 					ls_sql = String.Format(" and fee_fath.provider like '{0}%' ", ls_value.Replace("'", "''"));
 					break;
+				case "depart":
+					// The query window's 部门 is the bill's 销售部门 (export), as for the other bills of this query window.
+					ls_sql = String.Format(" and billdata_fath.export like '{0}%' ", ls_value.Replace("\\", "\\\\").Replace("'", "''"));
+					break;
 				default:
 					ls_sql = base.AddCondition(ls_item, ls_value);
 					break;

@@ -46,6 +46,7 @@ namespace Jalmevik.Forest.Tiger
 		public override void  ue_initializtion()
 		{
 			this.is_query_window = "dw_acc_framecomm_query";
+			this.DSTable = "account";
 			base.ue_initializtion();
 			this.dw_report.LibraryList = is_LibraryList;
 			this.dw_report.DataWindowObject = "dw_repo_framesale";

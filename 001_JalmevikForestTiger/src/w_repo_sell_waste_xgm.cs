@@ -8,7 +8,7 @@ namespace Jalmevik.Forest.Tiger {
 	internal class w_repo_sell_waste_xgm : w_basic_zgreport {
 		public string is_type = String.Empty;
 		
-		string ls_tbname = String.Empty;
+		string ls_tbname = "sell_waste_day";
 
 		public w_repo_sell_waste_xgm() {
 		}
@@ -59,8 +59,8 @@ namespace Jalmevik.Forest.Tiger {
 					// the alias sell_waste_day is kept so every filter built below works against
 					// either table.
 					dw_report.is_sql = dw_report.is_sql.Replace("from sell_waste_all sell_waste_day","from sell_waste_day");
-					// ls_tbname feeds the s1 subqueries built in AddCondition, so a radio choice
-					// must be made before querying or those subqueries get an empty table name.
+					// ls_tbname feeds the s1 subqueries built in AddCondition; it starts as the
+					// table of the radio checked at open.
 					ls_tbname = "sell_waste_day";
 					break;
 				case "营业后(已登帐)":

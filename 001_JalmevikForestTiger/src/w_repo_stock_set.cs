@@ -262,6 +262,11 @@ namespace Jalmevik.Forest.Tiger
                     // throws on text that is not a date.
                     ls_ret = string.Format(" and {0}.enddate<'{1}' ", ls_table, DateTime.Parse(ls_value).AddDays(1).ToString("yyyy-MM-dd HH:mm:ss"));
                     break;
+                case "organ":
+                case "depart":
+                    // The store and department of the row are those of its goods line (sell_data), as the store tree filters them.
+                    ls_ret = string.Format(" and sell_data.{0} like '{1}%' ", ls_item.ToLower(), SqlText(ls_value));
+                    break;
                 default:
                     ls_ret = base.AddCondition(ls_item, ls_value);
                     break;

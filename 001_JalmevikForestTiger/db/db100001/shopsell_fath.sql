@@ -20,3 +20,5 @@ CREATE TABLE shopsell_fath (
   remark varchar(255) NOT NULL DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=utf8mb4;
+-- 关联单号 billid (联营成本对帐报表按它查询)
+ALTER TABLE shopsell_fath ADD COLUMN IF NOT EXISTS billid varchar(20) NOT NULL DEFAULT '';
