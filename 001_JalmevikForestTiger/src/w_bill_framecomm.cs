@@ -131,7 +131,7 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 						sqlwhere = string.Format(" and exists(select 1 from sys_depart where sys_depart.organ=frame_fath.organ \r\n\t\t\t\t\t\t\t\tand (frame_fath.depart='卖场' or (frame_fath.depart like '{0}%' and sys_depart.code =frame_fath.depart)) ) " , sqlvalue);
 						break;
 					case "provider":
-						sqlwhere = string.Format(" and exists(select 1 from commodity,frame_chi where commodity.provider like '{0}%' and frame_chi.code=commodity.code and frame_chi.id=check_fath.id) " , sqlvalue , tabname);
+						sqlwhere = string.Format(" and exists(select 1 from commodity,frame_chi where commodity.provider like '{0}%' and frame_chi.code=commodity.code and frame_chi.id=frame_fath.id) " , sqlvalue , tabname);
 						break;
 					case "frame":
 						sqlwhere = string.Format(" and (frame_fath.code like '{0}%' or frame_fath.name like '{0}%') " , sqlvalue);
