@@ -120,6 +120,20 @@ namespace Tests
                 w.Close();
             }
             Assert.Equal("000101 TBB01 -1.000,000101 TBB03 -2.000,000101 TBB04 -3.000,TBBD TBB01 1.000,TBBD TBB03 2.000,TBBD TBB04 3.000", Get("select group_concat(concat(depart,' ',code,' ',amount) order by depart,code) from cur_stock where code like 'TBB%'"));
+            w_bill_sendapply a = Open<w_bill_sendapply>("APP_150106"); // no is_LastColumn: its lines end on the amount (LastColumn)
+            Assert.True(a.ue_addtive());
+            Type(a.dw_1, 1, "import", "TBBD");
+            foreach (string ls_code in new[] { "TBB01", "TBB03" })
+            {
+                Type(a.dw_2, a.dw_2.RowCount, "code", ls_code);
+                a.dw_2.SetColumn("amount");
+                ProgramSetup.PressEnter(a.dw_2, a.dw_2.RowCount.ToString());
+            }
+            Assert.Equal(3, a.dw_2.RowCount);
+            Assert.True(a.ue_save());
+            Assert.True(a.ue_verify());
+            Assert.Equal("系统管理员 TBB01 1.000,TBB03 2.000", Get("select concat(max(f.verifier),' ',group_concat(concat(c.code,' ',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.id='" + a.is_billid + "'"));
+            a.Close();
         }
 
         [Fact]

@@ -103,8 +103,7 @@ namespace Tests
         [Fact]
         public void EnterOnTheLastColumnAddsNoSecondEmptyLineButGoesToTheEmptyOne()
         {
-            var dw = SortSet();
-            dw.is_LastColumn = "state";
+            var dw = SortSet(); // no is_LastColumn: the DataWindow's own, its last column in the tab order (state)
             dw.is_FirstColumn = "code";
             dw.is_FindStr = "isnull(name) or name=''";
             using (var f = new System.Windows.Forms.Form())
@@ -125,6 +124,12 @@ namespace Tests
                 dw.SetColumn("state");
                 ProgramSetup.PressEnter(dw);
                 Assert.Equal("4 4:code", dw.RowCount + " " + dw.il_CurrentRow + ":" + dw.is_CurrentColumn);
+                dw.SetColumn("name");
+                dw.SetText("文具");
+                dw.ReadOnly = "yes"; // a read-only grid takes no new line
+                dw.SetColumn("state");
+                ProgramSetup.PressEnter(dw);
+                Assert.Equal(4, dw.RowCount);
             }
         }
 

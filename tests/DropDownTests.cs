@@ -65,7 +65,7 @@ namespace Tests
         {
             Type(w.dw_2, 1, "code", "6900000027011");
             Type(w.dw_2, 1, "amount", ad_first.ToString());
-            if (w.dw_2.RowCount < 2) w.dw_2.InsertRow(0);
+            NextLine(w.dw_2);
             Type(w.dw_2, 2, "code", "6900000027028");
             Type(w.dw_2, 2, "amount", ad_second.ToString());
             Assert.Equal("TDD01:TDD02", w.dw_2.GetItemString(1, "code") + ":" + w.dw_2.GetItemString(2, "code"));

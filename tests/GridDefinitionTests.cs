@@ -57,7 +57,7 @@ namespace Tests
             Type(w.dw_2, 1, "code", "6900000090011");
             Assert.Equal("T9001", w.dw_2.GetItemString(1, "code"));
             Type(w.dw_2, 1, "amount", "3");
-            w.dw_2.InsertRow(0);
+            NextLine(w.dw_2);
             Type(w.dw_2, 2, "code", "T2602");
             Type(w.dw_2, 2, "amount", "5");
             Assert.True(w.ue_save());

@@ -285,7 +285,7 @@ namespace Tests
                 Type(w.dw_1, 1, "depart", "TMBD");
                 for (int li_row = 1; li_row <= 2; li_row++)
                 {
-                    if (w.dw_2.RowCount < li_row) w.dw_2.InsertRow(0);
+                    if (li_row > 1) NextLine(w.dw_2);
                     Type(w.dw_2, li_row, "code", li_row == 1 ? "6900000096011" : "TMB02");
                     Type(w.dw_2, li_row, "costprice", "100");
                     Type(w.dw_2, li_row, as_column, as_value);

@@ -149,7 +149,7 @@ namespace Tests
             for (int i = 0; i < head.Length; i += 2) Type(w.dw_1, w.dw_1.il_CurrentRow, head[i], head[i + 1]);
             for (int li_line = 0; li_line < lines.Length; li_line++)
             {
-                if (w.dw_2.RowCount < li_line + 1) w.dw_2.InsertRow(0);
+                if (li_line > 0) NextLine(w.dw_2);
                 for (int i = 0; i < lines[li_line].Length; i += 2) Type(w.dw_2, li_line + 1, lines[li_line][i], lines[li_line][i + 1]);
             }
             return w;

@@ -98,6 +98,14 @@ namespace Tests
             if (c.PreProcessControlMessage(ref m) != PreProcessControlState.MessageProcessed) c.WindowTarget.OnMessage(ref m);
         }
 
+        /// <summary>The next line as a user adds it: Enter on the last column (EnterLastColumn) of the grid's last line.</summary>
+        public static void NextLine(n_dwobject dw)
+        {
+            dw.ScrollToRow(dw.RowCount);
+            dw.SetColumn(dw.EnterLastColumn);
+            PressEnter(dw);
+        }
+
         /// <summary>Runs an action while the shown forms of type D are handled by answer (which sets the DialogResult of the dialog it looks for).</summary>
         public static void WithDialog<D>(Action<D> answer, Action action) where D : Form
         {

@@ -603,7 +603,8 @@ namespace Tests
                 Assert.Equal("库存商品:D:1", w.dw_2.GetItemString(1, "name") + ":" + w.dw_2.GetItemString(1, "fdc") + ":" + w.dw_2.GetItemDecimal(1, "no"));
                 Assert.True(w.ue_save());
                 Assert.False(w.ue_verify());
-                Type(w.dw_2, w.dw_2.InsertRow(0), "code", "T2202");
+                NextLine(w.dw_2);
+                Type(w.dw_2, 2, "code", "T2202");
                 Assert.True(w.ue_save());
                 Assert.True(w.ue_verify());
                 Assert.Equal("T1405D,T2202C", Get("select group_concat(concat(code,fdc) order by no) from kd_voucher_set_chi where id='" + ls_id + "'"));

@@ -458,7 +458,7 @@ namespace Tests
                     Type(w.dw_2, 1, "amount", "4");
                     Assert.Equal(30m, w.dw_2.GetItemDecimal(1, "sum_sell"));
                     // Without a client price the main wholesale price is taken, without that the retail price.
-                    w.dw_2.InsertRow(0);
+                    NextLine(w.dw_2);
                     Type(w.dw_2, 2, "code", "TT9002");
                     Assert.Equal(5m, w.dw_2.GetItemDecimal(2, "batch_price"));
                     Type(w.dw_2, 2, "amount", "2");

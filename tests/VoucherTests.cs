@@ -64,7 +64,7 @@ namespace Tests
             for (int i = 1; i <= lines.Length; i++)
             {
                 string[] c = lines[i - 1].Split('|');
-                if (w.dw_2.RowCount < i) w.dw_2.InsertRow(0);
+                if (i > 1) NextLine(w.dw_2);
                 Type(w.dw_2, i, "code", c[0]);
                 Type(w.dw_2, i, "fdc", c[1]);
                 Type(w.dw_2, i, "source", c[2]);

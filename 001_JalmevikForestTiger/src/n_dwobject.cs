@@ -71,8 +71,9 @@ namespace Jalmevik.Forest.Tiger
 
         /// <summary>
         /// Enter, after the window's own KeyDown: the typed text is taken (a window whose ItemChanged moved the input
-        /// itself clears ib_EnterKey); on the last column (is_LastColumn) of the last row the input goes on to the
-        /// empty line (is_FindStr), a new one when there is none, at is_FirstColumn. Elsewhere the grid moves down.
+        /// itself clears ib_EnterKey); on the last column (EnterLastColumn) of the last row of a grid that is not
+        /// read-only the input goes on to the empty line (is_FindStr), a new one when there is none, at is_FirstColumn.
+        /// Elsewhere the grid moves down.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
@@ -82,14 +83,20 @@ namespace Jalmevik.Forest.Tiger
             if (e.Handled) return;
             bool lb_accepted = AcceptText();
             if (!ib_EnterKey) { e.Handled = true; return; }
-            if (!lb_accepted || is_LastColumn == string.Empty || is_FindStr == string.Empty || il_CurrentRow != RowCount
-                || !string.Equals(is_CurrentColumn, is_LastColumn, StringComparison.OrdinalIgnoreCase)) return;
+            if (!lb_accepted || EnterLastColumn == string.Empty || is_FindStr == string.Empty || il_CurrentRow != RowCount || ReadOnly.StartsWith("y", StringComparison.OrdinalIgnoreCase)
+                || !string.Equals(is_CurrentColumn, EnterLastColumn, StringComparison.OrdinalIgnoreCase)) return;
             int ll_row = FindRow(is_FindStr, 1, RowCount);
             if (ll_row <= 0) ll_row = InsertRow(0);
             ScrollToRow(ll_row);
             if (is_FirstColumn != string.Empty) SetColumn(is_FirstColumn);
             e.Handled = true;
         }
+
+        /// <summary>The column whose Enter ends a line: is_LastColumn, else LastColumn, else the DataWindow's own, its last editable column in the tab order.</summary>
+        public string EnterLastColumn => is_LastColumn != string.Empty ? is_LastColumn : LastColumn != string.Empty ? LastColumn
+            : Dw.Def.Objs.Where(o => o.Kind == "column" && o.Get("band", "detail").StartsWith("detail", StringComparison.OrdinalIgnoreCase) && !o.Get("visible", "1").StartsWith("0")
+                && !o.Get("protect", "0").StartsWith("1") && o.Get("tabsequence", "0") != "0" && o.Get("tabsequence") != "32766")
+            .OrderBy(o => int.TryParse(o.Get("tabsequence"), out int li_tab) ? li_tab : 0).ThenBy(o => int.TryParse(o.Get("x"), out int li_x) ? li_x : 0).LastOrDefault()?.Name ?? string.Empty;
 
         public int il_CurrentRow { get => Dw.Current; set => Dw.Current = value; }
         public string is_CurrentColumn { get => Dw.CurrentColumn; set => Dw.CurrentColumn = value; }

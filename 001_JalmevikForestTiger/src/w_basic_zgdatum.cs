@@ -183,10 +183,10 @@ namespace Jalmevik.Forest.Tiger
 			dw_3.RowFocusChanged += (s, e) => dw_3_RowFocusChanged(s, e);
 			dw_tree.RowFocusChanged += (s, e) => dw_tree_RowFocusChanged(s, e);
 			dw_tree.RowFocusChanging += (s, e) => dw_tree_RowFocusChanging(s, e);
-			dw_1.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter && dw_1.is_LastColumn != string.Empty && dw_1.is_CurrentColumn == dw_1.is_LastColumn) { SetNextControl(dw_1); e.Handled = true; } };
+			dw_1.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter && dw_1.EnterLastColumn != string.Empty && dw_1.is_CurrentColumn == dw_1.EnterLastColumn) { SetNextControl(dw_1); e.Handled = true; } }; // the head's last column (also the DataWindow's own) moves on, never to a new head
 		}
 
-		/// <summary>Enter on the form's last column (is_LastColumn) moves input on from here.</summary>
+		/// <summary>Enter on the form's last column (EnterLastColumn: is_LastColumn, else the DataWindow's own) moves input on from here.</summary>
 		public virtual void SetNextControl(object obj)
 		{
 		}
