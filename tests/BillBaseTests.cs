@@ -1,5 +1,7 @@
 // The bill bases the order, receiving, single-record finance and ordering-report windows stand on: a bill of each made, saved, verified, taken back and reopened.
 using System;
+using System.Linq;
+using System.Windows.Forms;
 using g;
 using Jalmevik.Forest.Tiger;
 using Xunit;
@@ -134,6 +136,32 @@ namespace Tests
             Assert.True(a.ue_verify());
             Assert.Equal("系统管理员 TBB01 1.000,TBB03 2.000", Get("select concat(max(f.verifier),' ',group_concat(concat(c.code,' ',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.id='" + a.is_billid + "'"));
             a.Close();
+        }
+
+        [Fact]
+        public void SecondNewBillInTheSheetIsApprovedWithTheToolbarsApproveAfterTheFirst()
+        {
+            w_main_chrome frame = new w_main_chrome();
+            ProgramSetup.WithOptions("[Main]\r\nMainWindow=w_sys_app\r\n", () => frame.Show());
+            try
+            {
+                Assert.True(frame.browserContainer1.TabForms.OfType<w_sys_app>().Single().OpenChildWindow("w_bill_provider_order", "M", "供应商订货单"));
+                w_bill_provider_order w = frame.browserContainer1.TabForms.OfType<w_bill_provider_order>().Single();
+                ToolStripItemCollection bar = frame.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip)).Items;
+                foreach (string ls_code in new[] { "TBB01", "TBB03" }) // the second after the first is approved
+                {
+                    bar["m_new"].PerformClick();
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "TBBD");
+                    Type(w.dw_2, 1, "code", ls_code);
+                    Type(w.dw_2, 1, "amount", "2");
+                    bar["m_save"].PerformClick();
+                    Assert.True(bar["m_verify"].Enabled, ls_code);
+                    bar["m_verify"].PerformClick();
+                    Assert.Equal("系统管理员", Get("select f.verifier from billdata_fath f join billdata_chi c on c.id=f.id where c.code='" + ls_code + "'"));
+                }
+            }
+            finally { frame.Dispose(); }
         }
 
         [Fact]

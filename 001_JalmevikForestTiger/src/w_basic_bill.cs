@@ -95,6 +95,8 @@ namespace Jalmevik.Forest.Tiger
 			if (dw_1.DataWindowColumnExists("busdate")) dw_1.SetItem(li_row, "busdate", GetDefaultBusdate());
 			if (dw_1.DataWindowColumnExists("bill_type") && is_bill_type != string.Empty) dw_1.SetItem(li_row, "bill_type", is_bill_type);
 			is_billid = ls_id;
+			ue_setMenu("m_verify", "enabled", "true"); // the new bill is not verified, as RetrieveDetail shows a bill
+			ue_setMenu("m_cancel", "enabled", "false");
 			if (!BillRetrieved.Contains(ls_id)) BillRetrieved.Add(ls_id);
 			if (dw_2.IsValid) dw_2.InsertRow(0);
 			return true;
