@@ -1,5 +1,7 @@
 // The bill bases the order, receiving, single-record finance and ordering-report windows stand on: a bill of each made, saved, verified, taken back and reopened.
 using System;
+using System.Linq;
+using System.Windows.Forms;
 using g;
 using Jalmevik.Forest.Tiger;
 using Xunit;
@@ -120,6 +122,46 @@ namespace Tests
                 w.Close();
             }
             Assert.Equal("000101 TBB01 -1.000,000101 TBB03 -2.000,000101 TBB04 -3.000,TBBD TBB01 1.000,TBBD TBB03 2.000,TBBD TBB04 3.000", Get("select group_concat(concat(depart,' ',code,' ',amount) order by depart,code) from cur_stock where code like 'TBB%'"));
+            w_bill_sendapply a = Open<w_bill_sendapply>("APP_150106"); // no is_LastColumn: its lines end on the amount (LastColumn)
+            Assert.True(a.ue_addtive());
+            Type(a.dw_1, 1, "import", "TBBD");
+            foreach (string ls_code in new[] { "TBB01", "TBB03" })
+            {
+                Type(a.dw_2, a.dw_2.RowCount, "code", ls_code);
+                a.dw_2.SetColumn("amount");
+                ProgramSetup.PressEnter(a.dw_2, a.dw_2.RowCount.ToString());
+            }
+            Assert.Equal(3, a.dw_2.RowCount);
+            Assert.True(a.ue_save());
+            Assert.True(a.ue_verify());
+            Assert.Equal("系统管理员 TBB01 1.000,TBB03 2.000", Get("select concat(max(f.verifier),' ',group_concat(concat(c.code,' ',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.id='" + a.is_billid + "'"));
+            a.Close();
+        }
+
+        [Fact]
+        public void SecondNewBillInTheSheetIsApprovedWithTheToolbarsApproveAfterTheFirst()
+        {
+            w_main_chrome frame = new w_main_chrome();
+            ProgramSetup.WithOptions("[Main]\r\nMainWindow=w_sys_app\r\n", () => frame.Show());
+            try
+            {
+                Assert.True(frame.browserContainer1.TabForms.OfType<w_sys_app>().Single().OpenChildWindow("w_bill_provider_order", "M", "供应商订货单"));
+                w_bill_provider_order w = frame.browserContainer1.TabForms.OfType<w_bill_provider_order>().Single();
+                ToolStripItemCollection bar = frame.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip)).Items;
+                foreach (string ls_code in new[] { "TBB01", "TBB03" }) // the second after the first is approved
+                {
+                    bar["m_new"].PerformClick();
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "TBBD");
+                    Type(w.dw_2, 1, "code", ls_code);
+                    Type(w.dw_2, 1, "amount", "2");
+                    bar["m_save"].PerformClick();
+                    Assert.True(bar["m_verify"].Enabled, ls_code);
+                    bar["m_verify"].PerformClick();
+                    Assert.Equal("系统管理员", Get("select f.verifier from billdata_fath f join billdata_chi c on c.id=f.id where c.code='" + ls_code + "'"));
+                }
+            }
+            finally { frame.Dispose(); }
         }
 
         [Fact]
