@@ -49,7 +49,7 @@ namespace Jalmevik.Forest.Tiger
             dw_2.DataWindowObject = "dw_bill_stockapply_chi";
             dw_3.DataWindowObject = "dw_bill_stockapply_fath_foot";
             dw_tree.DataWindowObject = "dw_bill_stockapply_fath_tree";
-            dw_2.is_LastColumn = "amount";
+            dw_2.LastColumn = "amount";
             // This option decides how each goods line is marked as transfer or purchase. It is
             // read once when the form starts up.
             is_psfs = GetWindowConfig("", "stockapply_psfs", "message", "");            // 要货方式取值
