@@ -76,6 +76,7 @@ namespace Tests
             Type(w.dw_2, 1, "price_new", "11");
             Assert.True(w.ue_save());
             Assert.Equal("11.00", Get("select price_new from adjust_chi where id='" + ls_id + "' and code='T9001'"));
+            Assert.Equal("商品限时变价单", Get("select bill_type from adjust_fath where id='" + ls_id + "'"));
             Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
             w.Close();
         }
