@@ -111,27 +111,29 @@ namespace Tests
             Assert.Equal("已发送", Get("select state from provider_send where id='T95DH01'"));
         }
 
-        [Fact]
-        public void TwoVerifiedOrdersMailedAtOnceEachCarryTheirOwnLines()
+        [Theory]
+        [InlineData("APP_150101", "商品订货单", "T95DH6", "发送订单")]
+        [InlineData("APP_150209", "商品退货单", "T95TH6", "发送邮件")]
+        public void TwoVerifiedBillsMailedAtOnceEachCarryTheirOwnLines(string as_module, string as_type, string as_id, string as_menu)
         {
-            const string clean = "delete from commodity where code in ('T9506','T9507','T9508');";
+            const string clean = "delete from commodity where code in ('T9506','T9507','T9508'); delete from provider where code in ('T95P6','T95P7');";
             Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"
                 insert into provider(code,corpid,name,jyfs,email) values('T95P6','100001','测试粮油厂','经销','grain@t95.example'),('T95P7','100001','测试调料厂','经销','spice@t95.example');
                 insert into commodity(code,name,main_barcode,nature,price,costprice) values('T9506','测试大米','6900000095066','经销',50,40),('T9507','测试酱油','6900000095073','经销',12,8),('T9508','测试食醋','6900000095080','经销',9,6);
-                insert into billdata_fath(id,corpid,bill_type,organ_code,organ,busdate,provider,operator,verifier) values('T95DH61','100001','商品订货单','0001','0001','2001-03-05','T95P6','admin','admin'),('T95DH62','100001','商品订货单','0001','0001','2001-03-05','T95P7','admin','admin'),('T95DH63','100001','商品订货单','0001','0001','2001-03-05','T95P6','admin','');
-                insert into billdata_chi(id,code,amount,costprice,price) values('T95DH61','T9506',3,40,50),('T95DH62','T9507',7,8,12),('T95DH63','T9508',2,6,9);"), Program.zg.ErrorMessage);
+                insert into billdata_fath(id,corpid,bill_type,organ_code,organ,busdate,provider,operator,verifier) values('" + as_id + @"1','100001','" + as_type + @"','0001','0001','2001-03-05','T95P6','admin','admin'),('" + as_id + @"2','100001','" + as_type + @"','0001','0001','2001-03-05','T95P7','admin','admin'),('" + as_id + @"3','100001','" + as_type + @"','0001','0001','2001-03-05','T95P6','admin','');
+                insert into billdata_chi(id,code,amount,costprice,price) values('" + as_id + @"1','T9506',3,40,50),('" + as_id + @"2','T9507',7,8,12),('" + as_id + @"3','T9508',2,6,9);"), Program.zg.ErrorMessage);
             string ls_ini = NoName.ApplicationPath + "\\maxmis.ini", ls_start = File.ReadAllText(ls_ini);
             using (SmtpStub.SmtpServer smtp = new SmtpStub.SmtpServer(0, "bills", "pw"))
                 try
                 {
                     File.WriteAllText(ls_ini, "[SendMail]\r\nMailFrom=bills@shop.example\r\nMailFromName=门店\r\nSMTP=127.0.0.1\r\nPassword=pw\r\nSmtpPort=" + smtp.Port + "\r\n");
-                    w_bill_provider_order w = Open<w_bill_provider_order>("APP_150101");
+                    w_basic_bill w = Open<w_basic_bill>(as_module);
                     Assert.True(w.ue_query(new xdic("startdate", "2001-03-05", "enddate", "2001-03-05"), null, true));
-                    w.dw_tree.ScrollToRow(w.dw_1.FindRow("id='T95DH63'", 1, w.dw_1.RowCount)); // the third, unverified bill chosen in the list
+                    w.dw_tree.ScrollToRow(w.dw_1.FindRow("id='" + as_id + "3'", 1, w.dw_1.RowCount)); // the third, unverified bill chosen in the list
                     Assert.Equal("T9508", w.dw_2.GetItemString(1, "code"));
-                    WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => Press(w, "发送订单"));
+                    WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => Press(w, as_menu));
                     w.Close();
-                    foreach (string[] order in new[] { new[] { "grain@t95.example", "T95DH61", "T9506" }, new[] { "spice@t95.example", "T95DH62", "T9507" } })
+                    foreach (string[] order in new[] { new[] { "grain@t95.example", as_id + "1", "T9506" }, new[] { "spice@t95.example", as_id + "2", "T9507" } })
                     {
                         string ls_data = smtp.Messages.Single(m => m.To.Contains(order[0])).Data;
                         string ls_file = Path.Combine(Path.GetTempPath(), order[1] + ".xls");

@@ -995,6 +995,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			int li_fath = dw_fath.FindRow("id='" + as_billid + "'", 1, dw_fath.RowCount);
 			if (li_fath <= 0) return false;
+			dw_fath.ScrollToRow(li_fath); // the bill made current, so that the lines (dw_chi) are its own
 			if (sp == null) sp = spc = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
 			if (System.IO.File.Exists(as_file)) sp.LoadDocument(as_file);
 			else
