@@ -289,6 +289,24 @@ namespace Tests
         }
 
         [Fact]
+        public void StockLimitsShowEachGoodsOnceWithItsFiguresUnderTheirColumnsAndSaveTheLimitTyped()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into commodity_data(organ,depart,code,startdate,enddate,amount,sum_cost,sum_price) values('0001','T92D','T9201','2001-03-01','2001-03-30',6,18,30),('0001','T92D','T9202','2001-03-01','2001-03-30',1,2,4);"), Program.zg.ErrorMessage);
+            using (w_repo_stock_set w = Open<w_repo_stock_set>("APP_150117")) // 库存上下限报表
+            {
+                Assert.True(QueryInDialog(w, new xdic("busdate1", Day1, "busdate2", new DateTime(2001, 3, 31), "depart", "T92D")));
+                Assert.Equal(new[] { "T9201", "T9202" }, Column(w.dw_report, "code").OrderBy(c => c)); // T9201 sold on both days
+                int li_row = w.dw_report.FindRow("code='T9201'", 1, w.dw_report.RowCount);
+                Assert.Equal("0001 T92D 测试牛奶 250ml 0.20 30.00 12.00", string.Join(" ", new[] { "organ", "depart", "name", "spec" }.Select(c => w.dw_report.GetItemString(li_row, c)))
+                    + string.Format(" {0:0.00} {1:0.00} {2:0.00}", w.dw_report.GetItemDecimal(li_row, "amou_ave"), w.dw_report.GetItemDecimal(li_row, "sum_price"), w.dw_report.GetItemDecimal(li_row, "sum_profit")));
+                Type(w.dw_report, li_row, "max_stock", "20");
+                Assert.True(w.ue_save());
+            }
+            Assert.Equal("20.0000,20.0000", Get("select group_concat(max_stock) from sell_data where depart='T92D' and code='T9201'"));
+            Program.zg.ExecuteSQL("update sell_data set max_stock=0 where depart='T92D'");
+        }
+
+        [Fact]
         public void FramePlacementListsOnlyTheCommoditiesSoldInTheDates()
         {
             w_repo_framecomm_info w = Open<w_repo_framecomm_info>("APP_021416");
