@@ -17,7 +17,7 @@ namespace Tests
             delete from pay_record where provider='TSAC'; delete from account_bank where code like 'TSA%'; delete from account_prov where voucher like 'TSA%'; delete from account_client where voucher like 'TSA%';
             delete from freshprocess_from where id like 'TSA%'; delete from freshprocess_to where id like 'TSA%'; delete from freshprocess_fath where id like 'TSA%';
             delete from frame_chi where id like 'TSA%'; delete from frame_fath where id like 'TSA%'; delete from framecomm_info where billid like 'TSA%'; delete from cur_stock where depart like 'TSA%'; delete from account where billid like 'TSA%'; update commodity set batchprice=0 where code='TSA01';";
-        const string Master = "delete from commodity where code like 'TSA%'; delete from sys_depart where code like 'TSA%'; delete from provider where code='TSAC'; delete from sys_finance where code='TSAK';";
+        const string Master = "delete from commodity where code like 'TSA%'; delete from sys_depart where code like 'TSA%'; delete from provider where code='TSAC'; delete from personnel where code='TSAC'; delete from sys_finance where code='TSAK';";
 
         public StockApprovalFixture()
         {
@@ -245,14 +245,19 @@ namespace Tests
         }
 
         [Fact]
-        public void RepaymentAboveTheLoanIsRefusedAndIsBookedToTheAccount()
+        public void RepaymentOfALoanToAStaffMemberAboveTheLoanIsRefusedAndIsBookedToTheAccount()
         {
-            Assert.True(Program.zg.ExecuteSQLTransaction("insert into provider(code,name) values('TSAC','库存审核测试借款人'); insert into sys_finance(corpid,organ,type,code,name) values('100001','0001','现金帐户','TSAK','库存审核测试现金'); insert into pay_record(id,corpid,bill_type,organ_code,provider,busdate,bank_code,sum_paid,verifier) values('TSAJK01','100001','借款登记单','0001','TSAC',curdate(),'TSAK',100,'admin')"));
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into personnel(corpid,code,name,organ,type) values('100001','TSAC','库存审核测试借款人','0001','职员'); insert into sys_finance(corpid,organ,type,code,name) values('100001','0001','现金帐户','TSAK','库存审核测试现金');"));
+            w_bill_loan l = Open<w_bill_loan>("APP_180112");
+            Assert.True(l.ue_addtive());
+            foreach (var kv in new xdic("provider", "TSAC", "bank_code", "TSAK", "sum_paid", "100")) Type(l.dw_1, l.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+            Assert.True(l.ue_save());
+            Assert.True(l.ue_verify());
+            l.Close();
             w_bill_loanrepay w = Open<w_bill_loanrepay>("APP_180113");
             Assert.True(w.ue_addtive());
-            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TSAC");
-            Type(w.dw_1, w.dw_1.il_CurrentRow, "bank_code", "TSAK");
-            Type(w.dw_1, w.dw_1.il_CurrentRow, "sum_paid", "150");
+            foreach (var kv in new xdic("provider", "TSAC", "bank_code", "TSAK", "sum_paid", "150")) Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+            Assert.Equal("TSAC", w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "provider"));
             Assert.False(w.ue_verify());
             Type(w.dw_1, w.dw_1.il_CurrentRow, "sum_paid", "100");
             Assert.True(w.ue_verify());

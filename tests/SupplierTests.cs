@@ -17,7 +17,7 @@ namespace Tests
     public class SupplierFixture : IDisposable
     {
         public readonly List<string> Bills = new List<string>();
-        const string Clean = @"delete from provider where code like 'T95%'; delete from commodity where code='T9501'; delete from billdata_fath where id like 'T95%'; delete from billdata_chi where id like 'T95%';
+        const string Clean = @"delete from provider where code like 'T95%'; delete from commodity where code='T9501'; delete from account_bank where billid in (select id from pay_record where provider like 'T95%'); delete from pay_record where provider like 'T95%'; delete from account_prov where provider like 'T95%'; delete from sys_finance where code='T95A'; delete from billdata_fath where id like 'T95%'; delete from billdata_chi where id like 'T95%';
             delete from provider_send where id like 'T95%'; delete from contract where id like 'T95%'; delete from contract_fee where kd like 'T95%'; delete from balance_fath where id like 'T95%';
             delete from provider where code like 'TS4%'; delete from account_prov where provider like 'TS4%'; delete from pay_record where provider like 'TS4%'; delete from balance_fath where id like 'TS4%'; delete from balance_chi where id like 'TS4%';
             delete from shopsell_fath where id like 'TS4%'; delete from shopsell_chi where id like 'TS4%'; delete from account where provider like 'TS4%'; delete from fee_fath where provider like 'TS4%'; delete from fee_chi where provider like 'TS4%'; delete from account_fee where provider like 'TS4%'; delete from account_client where client like 'TS4%';
@@ -37,7 +37,7 @@ namespace Tests
                 insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,sum_bala) values('T95JS1','100001','厂商结算单','0001','0001','T95P1',1000);
                 insert into provider(code,corpid,name,jyfs) values('TS4P1','100001','测试专柜','联营');
                 insert into account_prov(corpid,voucher,bill_type,busdate,organ,provider,resume,occur_sum,sum_fee,sum_paid) values('100001','TS4YS1','商品验收单','2001-05-02','0001','TS4P1','验收',100,10,30),('100001','TS4YS2','商品验收单','2001-06-02','0001','TS4P1','验收',5,0,0);
-                insert into pay_record(id,corpid,bill_type,organ_code,organ,provider,balaid,busdate,sum_paid,operator) values('TS4FK1','100001','付款记录单','0001','0001','TS4P1','TS4JS1','2001-05-02',30,'admin');
+                insert into pay_record(id,corpid,bill_type,organ_code,organ,provider,balaid,busdate,sum_paid,operator,verifier) values('TS4FK1','100001','付款记录单','0001','0001','TS4P1','TS4JS1','2001-05-02',30,'admin','admin');
                 insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,busdate,operator,verifier) values('TS4BX1','100001','费用报销单','0001','0001','TS4P1','2001-05-02','admin','admin'),('TS4BX2','100001','费用报销单','0001','0001','TS4P1','2001-05-02','admin','');
                 insert into balance_chi(id,voucher,bill_type,reced_sum) values('TS4BX1','水电','水电费',60),('TS4BX2','电话','电话费',8);
                 insert into shopsell_fath(id,corpid,bill_type,organ_code,organ,provider,busdate,operator,verifier) values('TS4DZ1','100001','联营成本对帐单','0001','0001','TS4P1','2001-05-02','admin','admin');
@@ -301,6 +301,38 @@ namespace Tests
             Assert.Equal("付款记录单 T95P1 250.00 250.00", Get("select concat_ws(' ',bill_type,provider,sum_paid,sum_pay) from pay_record where balaid='T95JS2'"));
             w.Close();
             Program.zg.ExecuteSQL("delete from pay_record where balaid='T95JS2'");
+        }
+
+        [Fact]
+        public void PaymentsShowInTheSupplierPaymentReportWithTheirStoreAndComeOutOfThePayingAccountButARefusedOneDoesNot()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sys_finance(corpid,organ,type,code,name,bank,account) values('100001','0001','银行帐户','T95A','测试付款帐户乙','测试银行','T95-6201');
+                insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,sum_bala,operator,verifier) values('T95JS4','100001','厂商结算单','0001','0001','T95P2',400,'admin','admin'),('T95JS5','100001','厂商结算单','0001','0001','T95P2',150,'admin','admin');"), Program.zg.ErrorMessage);
+            w_bill_balance_prov w = Open<w_bill_balance_prov>("APP_180181");
+            Assert.True(w.ue_query(new xdic("id", "T95JS4"), null, true));
+            WithDialog<w_basic_multiple_choose>(d =>
+            {
+                Type(d.dw_1, d.dw_1.FindRow("id='T95JS4'", 1, d.dw_1.RowCount), "ifchoosed", "1");
+                d.DialogResult = DialogResult.OK;
+            }, () => Press(w, "开始付款"));
+            string ls_started = Get("select id from pay_record where balaid='T95JS4'");
+            w_bill_pay_record p = Open<w_bill_pay_record>("APP_180191");
+            Assert.True(p.ue_query(new xdic("id", ls_started), null, true));
+            Assert.True(p.ue_verify());
+            string ls_typed = NewBill(p);
+            foreach (var kv in new xdic("provider", "T95P2", "balaid", "T95JS5", "bank_code", "T95A", "sum_paid", "100")) Type(p.dw_1, p.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+            Assert.True(p.ue_save());
+            Assert.True(p.ue_verify());
+            NewBill(p);
+            foreach (var kv in new xdic("provider", "T95P2", "sum_paid", "300")) Type(p.dw_1, p.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+            Assert.True(p.ue_save());
+            Assert.False(p.ue_verify()); // no settlement named
+            p.Close();
+            w.Close();
+            string ls_rows = StockAccountTests.Rows("APP_180132", new xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "provider", "T95P2"), "id,organ,sum_paid");
+            Assert.Equal(string.Join("|", new[] { ls_started + ":0001:400.00", ls_typed + ":0001:100.00" }.OrderBy(r => r, StringComparer.Ordinal)), ls_rows);
+            foreach (string ls_id in new[] { ls_started, ls_typed })
+                Assert.Equal(Get("select sum_paid from pay_record where id='" + ls_id + "'"), Get("select a.sum_out from account_bank a inner join pay_record p on p.id=a.billid and p.bank_code=a.code where a.billid='" + ls_id + "'"));
         }
 
         [Fact]

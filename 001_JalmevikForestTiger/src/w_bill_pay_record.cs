@@ -69,6 +69,17 @@ namespace Jalmevik.Forest.Tiger
         }
 
         /// <summary>
+        /// Opened by 供应商结算单's 开始付款 with the where of the payments it made (is_sql_where): they are shown at once.
+        /// </summary>
+        public override void LoadDataWindowData(object obj1)
+        {
+            if (this.is_sql_where != string.Empty)
+                this.ue_query(new xdic(), null, true);
+            else
+                base.LoadDataWindowData(obj1);
+        }
+
+        /// <summary>
         /// 删除右锵菜单栏菜单、快捷键中选项
         /// </summary>
         /// <returns></returns>

@@ -206,7 +206,7 @@ BEGIN
   UPDATE balance_fath INNER JOIN pay_record ON pay_record.balaid = balance_fath.id SET balance_fath.sum_invoice = balance_fath.sum_invoice - pay_record.sum_paid WHERE pay_record.id = as_id;
   UPDATE pay_record SET verifier = NULL, ver_date = NULL WHERE id = as_id;
 END //
--- 付款记录单取消审核: 所付金额从结算单的实付中退回, 删除供应商往来的付款
+-- 付款记录单取消审核: 所付金额从结算单的实付中退回, 删除供应商往来的付款与付款帐户的支出
 CREATE PROCEDURE up_pay_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM pay_record WHERE id = as_id AND IFNULL(verifier, '') <> '') THEN
@@ -214,6 +214,7 @@ BEGIN
   END IF;
   UPDATE balance_fath INNER JOIN pay_record ON pay_record.balaid = balance_fath.id SET balance_fath.sum_pay = balance_fath.sum_pay - pay_record.sum_paid WHERE pay_record.id = as_id;
   DELETE FROM account_prov WHERE voucher = as_id;
+  DELETE FROM account_bank WHERE billid = as_id;
   UPDATE pay_record SET verifier = NULL, ver_date = NULL WHERE id = as_id;
 END //
 -- 厂商结算单取消审核: 已财务审核或已有付款/开票的不能取消, 结算的往来票据退回未结算, 清除审核人
