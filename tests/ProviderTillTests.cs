@@ -243,7 +243,7 @@ namespace Tests
         }
 
         [Fact]
-        public void MultiStoreFeeBillIsVerifiedIntoTheFeeLedgerOfEachLinesStore()
+        public void MultiStoreFeeBillTakesOneFeeForTwoStoresAndBooksEachShareUnderItsStore()
         {
             w_bill_fee_moreorgan w = Open<w_bill_fee_moreorgan>("APP_140117");
             Assert.True(w.ue_addtive());
@@ -251,12 +251,19 @@ namespace Tests
             foreach (var kv in new xdic("provider", "T96P1", "contractid", "T96HT1", "type", "临时费用"))
                 Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             w.DataWindowChildLoadInfo(null, w.dw_2);
-            Type(w.dw_2, 1, "code", "T96F");
-            Type(w.dw_2, 1, "organ", "0002");
+            foreach (string ls_organ in new[] { "0002", "0001" })
+            {
+                Type(w.dw_2, w.dw_2.il_CurrentRow, "code", "T96F");
+                Type(w.dw_2, w.dw_2.il_CurrentRow, "organ", ls_organ);
+                w.dw_2.SetColumn("remark");
+                PressEnter(w.dw_2, "门店" + ls_organ);
+            }
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("0002|测试促销费|200.00", Sql("select concat(organ,'|',feecode,'|',money) from account_fee where id='" + ls_id + "'"));
-            Assert.Equal("0002", Reopened<w_bill_fee_moreorgan>("APP_140117", ls_id).dw_2.GetItemString(1, "organ"));
+            Assert.Equal("0001|测试促销费|200.00,0002|测试促销费|200.00", Sql("select group_concat(concat(organ,'|',feecode,'|',money) order by organ) from account_fee where id='" + ls_id + "'"));
+            Assert.Equal("0001|200.00,0002|200.00", Sql("select group_concat(concat(organ,'|',sum_fee) order by organ) from account_prov where voucher='" + ls_id + "'"));
+            n_dwobject ldw_lines = Reopened<w_bill_fee_moreorgan>("APP_140117", ls_id).dw_2;
+            Assert.Equal("0001,0002", string.Join(",", Enumerable.Range(1, ldw_lines.RowCount).Select(r => ldw_lines.GetItemString(r, "organ")).OrderBy(o => o)));
             w.Close();
         }
 

@@ -214,12 +214,16 @@ namespace Sybase.DataWindow
         public int Sort() => Dw.Sort();
         public int Reset() { Dw.Reset(); return 1; }
         public int ResetUpdateStatus() { Dw.ResetUpdateStatus(); return 1; }
-        /// <summary>Ends the edit of the current item; false when ItemChanged rejected the value.</summary>
+        /// <summary>Ends the edit of the current item; false when ItemChanged rejected the value. Called again from the ItemChanged of the edit being ended (as bill windows do), it takes nothing more, as the DataWindow's own edit does.</summary>
         public bool AcceptText()
         {
+            if (accepting) return true;
             lastEdit = 1;
-            return (!grid.IsCurrentCellInEditMode || grid.EndEdit()) && lastEdit == 1;
+            accepting = true;
+            try { return (!grid.IsCurrentCellInEditMode || grid.EndEdit()) && lastEdit == 1; }
+            finally { accepting = false; }
         }
+        bool accepting;
         public int SetText(string text) => ApplyEdit(Dw.Current, Dw.CurrentColumn, text);
         public int ShareData(IDataWindowBase target) { Dw.ShareData(Of(target)); return 1; }
         public int RowsMove(int start, int end, DataBuffer from, IDataWindowBase target, int before, DataBuffer to) => Dw.RowsMove(start, end, from, Of(target), before, to);

@@ -17,6 +17,14 @@ ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS code varchar(20) NOT NULL DEFAULT '
 ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS kd varchar(40) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS tick int NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS contract_kd varchar(40) NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS mark varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS amount decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS traffic_fee decimal(14,2) NOT NULL DEFAULT 0,
   ADD COLUMN IF NOT EXISTS sum_fee decimal(14,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS zgcode varchar(20) NOT NULL DEFAULT '';
+-- 行键为明细行标识 kd (同一费用可有多行: 多门店各店同一费用、应付款专项调整单、现金费用的同一项目); 不写 kd 的单据 (专项调整、现金费用收取、合同费用生成等) 每行由触发器给一个
+ALTER TABLE fee_chi DROP PRIMARY KEY, ADD PRIMARY KEY (id, kd);
+DELIMITER //
+CREATE TRIGGER fee_chi_kd_insert BEFORE INSERT ON fee_chi FOR EACH ROW
+BEGIN
+  IF NEW.kd = '' THEN SET NEW.kd = UUID(); END IF;
+END //
+DELIMITER ;
 -- 堆头/专架陈列费: 陈列的起止日期
 ALTER TABLE fee_chi ADD COLUMN IF NOT EXISTS startdate date DEFAULT NULL, ADD COLUMN IF NOT EXISTS enddate date DEFAULT NULL, MODIFY provider varchar(20) NOT NULL DEFAULT '';
 -- 软件服务费明细的已收金额 (分佣结算时为年度佣金)

@@ -226,7 +226,7 @@ BEGIN
   IF EXISTS (SELECT 1 FROM balance_fath WHERE id = as_id AND IFNULL(treasurer, '') <> '') OR EXISTS (SELECT 1 FROM pay_record WHERE balaid = as_id AND IFNULL(verifier, '') <> '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '结算单已经付款或财务审核,不能取消审核!';
   END IF;
-  UPDATE account_prov a INNER JOIN balance_chi c ON c.voucher = a.voucher INNER JOIN balance_fath f ON f.id = c.id AND f.provider = a.provider
+  UPDATE account_prov a INNER JOIN balance_chi c ON c.voucher = a.voucher INNER JOIN balance_fath f ON f.id = c.id AND f.provider = a.provider AND (f.organ = '' OR a.organ = f.organ)
     SET a.resu = 0 WHERE c.id = as_id AND c.reced_sum <> 0;
   UPDATE balance_fath SET verifier = NULL, ver_date = NULL WHERE id = as_id;
 END //

@@ -8,7 +8,7 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM balance_chi WHERE id = as_id AND reced_sum <> 0) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '没有本次结算的票据!';
   END IF;
-  UPDATE account_prov a INNER JOIN balance_chi c ON c.voucher = a.voucher INNER JOIN balance_fath f ON f.id = c.id AND f.provider = a.provider
+  UPDATE account_prov a INNER JOIN balance_chi c ON c.voucher = a.voucher INNER JOIN balance_fath f ON f.id = c.id AND f.provider = a.provider AND (f.organ = '' OR a.organ = f.organ)
     SET a.resu = 1 WHERE c.id = as_id AND c.reced_sum <> 0;
   UPDATE balance_fath SET sum_bala = (SELECT SUM(reced_sum) FROM balance_chi WHERE balance_chi.id = as_id),
       verifier = as_operator, ver_date = NOW()

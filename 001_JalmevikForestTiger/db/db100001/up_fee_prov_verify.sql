@@ -1,4 +1,4 @@
--- 厂商费用登记单 (bill_155/160/175) 与费用多厂商登记单 (bill_156) 审核: 每个费用明细记一行供应商费用流水 account_fee, 各供应商的费用合计记入供应商往来的费用 (现金费用登记单现金收取, 不记往来); 已付款或已结算的不能取消审核
+-- 厂商费用登记单 (bill_155/160/175) 与费用多厂商登记单 (bill_156) 审核: 每个费用明细记一行供应商费用流水 account_fee, 各供应商各门店的费用合计记入供应商往来的费用 (现金费用登记单现金收取, 不记往来); 已付款或已结算的不能取消审核
 DROP PROCEDURE IF EXISTS up_fee_prov_verify;
 DROP PROCEDURE IF EXISTS up_fee_prov_rollback;
 DROP PROCEDURE IF EXISTS up_fee_item_verify;
@@ -17,8 +17,8 @@ BEGIN
       IF(fee_chi.organ = '', fee_fath.organ, fee_chi.organ), fee_chi.feecode, fee_chi.money
     FROM fee_fath INNER JOIN fee_chi ON fee_chi.id = fee_fath.id WHERE fee_fath.id = as_id AND fee_chi.money <> 0;
   INSERT INTO account_prov (corpid, voucher, bill_type, busdate, organ, provider, contractid, resume, sum_fee, remark)
-    SELECT as_corpid, as_id, f.bill_type, MAX(a.busdate), MAX(a.organ), a.provider, MAX(a.contractid), '费用', SUM(a.money), f.remark
-    FROM account_fee a INNER JOIN fee_fath f ON f.id = a.id WHERE a.id = as_id AND f.bill_type <> '现金费用登记单' GROUP BY a.provider;
+    SELECT as_corpid, as_id, f.bill_type, MAX(a.busdate), a.organ, a.provider, MAX(a.contractid), '费用', SUM(a.money), f.remark
+    FROM account_fee a INNER JOIN fee_fath f ON f.id = a.id WHERE a.id = as_id AND f.bill_type <> '现金费用登记单' GROUP BY a.provider, a.organ;
   UPDATE fee_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 CREATE PROCEDURE up_fee_prov_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
