@@ -424,7 +424,8 @@ namespace Tests
                     Type(w.dw_1, 1, "startdate", "2026-05-05");
                     Type(w.dw_1, 1, "enddate", "2026-05-05 23:59:59");
                     Type(w.dw_1, 1, "busdate", Day.ToString("yyyy-MM-dd"));
-                    w.dw_1_ButtonClicked(w.dw_1, null);
+                    DataGridView grid = w.dw_1.Controls.OfType<DataGridView>().Single();
+                    typeof(DataGridView).GetMethod("OnCellContentClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.Columns["b_getsell"].Index, 0) }); // 提取销售
                     Assert.Equal(1, w.dw_2.FindRow("acckd='TT-KD-9'", 1, w.dw_2.RowCount));
                     Assert.True(w.ue_save());
                     Assert.True(w.ue_verify());
