@@ -350,6 +350,32 @@ namespace Tests
         }
 
         [Fact]
+        public void KeymapChooserGivesTheFreeKeyDoubleClicked()
+        {
+            Program.zg.ExecuteSQLTransaction(CleanPos);
+            try
+            {
+                decimal ldc_code = 0;
+                string ls_tag = string.Empty;
+                using (w_keymap_table w = Shown(new w_keymap_table { Tag = new g.xdic("posid", "TT91", "corpid", "100001") }))
+                {
+                    int li_row = w.dw_1.FindRow("code='F02'", 1, w.dw_1.RowCount);
+                    WithDialog<w_keymap_choose>(d =>
+                    {
+                        ldc_code = d.dw_1.GetItemDecimal(d.dw_1.RowCount, "asc_code");
+                        ls_tag = d.dw_1.GetItemString(d.dw_1.RowCount, "key_tag");
+                        WindowSlipsTests.DoubleClick(d.dw_1, d.dw_1.RowCount, "key_tag");
+                    }, () => WindowSlipsTests.DoubleClick(w.dw_1, li_row, "keycode"));
+                    Assert.True(ldc_code > 0, ls_tag);
+                    Assert.Equal(ldc_code + " " + ls_tag, w.dw_1.GetItemDecimal(li_row, "keycode") + " " + w.dw_1.GetItemString(li_row, "keytag"));
+                    ((Button)w.Controls.Find("cmbEnter", true)[0]).PerformClick();
+                }
+                Assert.Equal(ldc_code + " " + ls_tag, Get("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='F02'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CleanPos); }
+        }
+
+        [Fact]
         public void KeyBoardGivesAPressedKeyToOneFunctionAndSavesIt()
         {
             Program.zg.ExecuteSQLTransaction(CleanPos);

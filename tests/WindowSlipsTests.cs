@@ -27,7 +27,7 @@ namespace Tests
         }
 
         /// <summary>A double-click on a cell of a shown grid: the mouse is put on the cell first.</summary>
-        static void DoubleClick(n_dwobject dw, int row, string column)
+        internal static void DoubleClick(n_dwobject dw, int row, string column)
         {
             DataGridView grid = dw.Controls.OfType<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.OfType<Control>())).OfType<DataGridView>().First();
             grid.Columns[column].DisplayIndex = 0; // a column beyond the screen's edge is brought to the front
