@@ -246,6 +246,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AccountTypeBillGivesTheSupplierTheNewMethodTyped()
+        {
+            w_bill_adjustacctype w = Open<w_bill_adjustacctype>("APP_140112");
+            string ls_id = NewBill(w);
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "organ", "0001");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "type", "结算方式");
+            Type(w.dw_2, 1, "provider", "T95P2");
+            // the column a user sees titled 新结算方式
+            string ls_column = w.dw_2.Controls.OfType<DataGridView>().Single().Columns.Cast<DataGridViewColumn>().Single(c => c.HeaderText == "新结算方式").Name;
+            Type(w.dw_2, 1, ls_column, "月结");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("月结", Get("select disc_type from provider where code='T95P2'"));
+            w.Close();
+        }
+
+        [Fact]
         public void ContractFeeCorrectionIsVerifiedIntoTheContractFee()
         {
             w_bill_contract_fee_modify w = Open<w_bill_contract_fee_modify>("APP_140106");
