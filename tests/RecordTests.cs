@@ -118,6 +118,28 @@ namespace Tests
         }
 
         [Fact]
+        public void CustomerWhoseCodeIsRetypedIsSavedWithTheRowsOfItsLastCodeOnly()
+        {
+            const string clean = "delete from batch_client where code like 'TR%'; delete from batch_organ where client like 'TR%';";
+            Program.zg.ExecuteSQLTransaction(clean);
+            w_datum_pf_client w = Open<w_datum_pf_client>("APP_130201");
+            Assert.True(w.ue_addtive());
+            int row = w.dw_1.il_CurrentRow;
+            Type(w.dw_1, row, "code", "TR1X");
+            Type(w.dw_1, row, "code", "TR1");
+            string ls_code = w.dw_1.GetItemString(row, "code");
+            Type(w.dw_1, row, "name", "测试客户");
+            bool lb_saved = false;
+            NoBox(() => lb_saved = w.ue_save());
+            Assert.True(lb_saved, Program.zg.ErrorMessage);
+            Assert.Equal(ls_code + "01", Get("select group_concat(code) from batch_client where branch_id like 'TR%'"));
+            Assert.Equal(Get("select count(*) from sys_organ"), Get("select count(*) from batch_organ where client='" + ls_code + "'"));
+            Assert.Equal(Get("select count(*) from sys_organ"), Get("select count(*) from batch_organ where client like 'TR%'"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
         public void StorageLevelsAddedWithNewAreKeptAndASecondSaveWritesOnlyTheNewOne()
         {
             Program.zg.ExecuteSQLTransaction("delete from sys_frame where code like 'TR%';");

@@ -262,6 +262,7 @@ namespace Jalmevik.Forest.Tiger
             double ldb_temp = 0;
             IForestConnection zgConn;
             string ll_id;
+            string ls_stampcode;
 
             switch (e.ColumnName)
             {
@@ -269,6 +270,9 @@ namespace Jalmevik.Forest.Tiger
                     base.dw_1_ItemChanged(sender, e);
                     if (this.is_bill_code == string.Empty)  // 不生成单号
                         return;
+                    // The base stamped the typed text on the rows that a code typed before made
+                    // (SetDetailKey); the new code's rows replace them.
+                    ls_stampcode = e.Data;
 
                     // 自动产生单号  
                     // 同时修改下面分支机构的id = 客户编号，以及门店资料
@@ -286,13 +290,13 @@ namespace Jalmevik.Forest.Tiger
 
                     this.dw_1.Modify("datawindow.Readonly='no'");
                     dw_2.SetRedrawOff();
-                    // Every branch row with an empty code is removed first, so only one blank
-                    // branch row is ever refilled.
-                    i = dw_2.FindRow("isnull(code) or code=''", 1, dw_2.RowCount);
+                    // Every branch row with an empty code, or of a code typed before, is removed
+                    // first, so only one branch row is ever refilled.
+                    i = dw_2.FindRow("isnull(code) or code='' or branch_id='" + ls_stampcode + "'", 1, dw_2.RowCount);
                     while (i > 0)
                     {
                         dw_2.DeleteRow(i);
-                        i = dw_2.FindRow("isnull(code) or code=''", 1, dw_2.RowCount);
+                        i = dw_2.FindRow("isnull(code) or code='' or branch_id='" + ls_stampcode + "'", 1, dw_2.RowCount);
                     }
 
                     // After the loop i is always zero or less, so a new branch row is always
@@ -312,6 +316,12 @@ namespace Jalmevik.Forest.Tiger
                     //客户门店价
                     ls_org = string.Format("select '{0}' as corpid,'{1}','{1}',code,null,null,0,0,'正常' from sys_organ order by code", EscapeSql(SYS.corpid), EscapeSql(ll_id));
                     ls_sql = zg.GetSQLResult(ls_org);
+                    i = dw_3.FindRow("client='" + ls_stampcode + "'", 1, dw_3.RowCount);
+                    while (i > 0)
+                    {
+                        dw_3.DeleteRow(i);
+                        i = dw_3.FindRow("client='" + ls_stampcode + "'", 1, dw_3.RowCount);
+                    }
                     // A result of ten characters or fewer is taken as having no rows and nothing
                     // is imported.
                     if (ls_sql.Length > 10)
