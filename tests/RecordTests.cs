@@ -60,6 +60,28 @@ namespace Tests
         }
 
         [Fact]
+        public void GoodsMadeInTheAllGoodsRecordAreSingleGoodsAndGoOnAPriceChange()
+        {
+            const string clean = "delete from commodity where code='TR05'; delete from comm_barcode where code='TR05';";
+            Program.zg.ExecuteSQLTransaction(clean);
+            w_datum_commodity_all w = Open<w_datum_commodity_all>("APP_130102");
+            Assert.True(w.ue_addtive());
+            int row = w.dw_1.il_CurrentRow;
+            foreach (var kv in new xdic("main_barcode", "6920000098057", "code", "TR05", "name", "测试商品TR05", "unit", "个")) Type(w.dw_1, row, kv.Key, (string)kv.Value);
+            bool lb_saved = false;
+            NoBox(() => lb_saved = w.ue_save());
+            Assert.True(lb_saved, Program.zg.ErrorMessage);
+            w.Close();
+            Assert.Equal("单品", Get("select nature from commodity where code='TR05'"));
+            w_bill_msadjust b = Open<w_bill_msadjust>("APP_090101");
+            Assert.True(b.ue_addtive());
+            NoBox(() => Type(b.dw_2, 1, "code", "TR05"));
+            Assert.Equal("测试商品TR05", b.dw_2.GetItemString(1, "name"));
+            b.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
         public void StoredGoodsChangedByTypingIsSavedWithTheToolbarsSaveTwice()
         {
             const string clean = "delete from commodity where code='TR09'; delete from comm_barcode where code='TR09';";
