@@ -553,13 +553,14 @@ namespace Tests
         }
 
         [Fact]
-        public void CustomerSalesReportListsTheSalesOfTheClientAskedFor()
+        public void CustomerSalesReportListsTheApprovedSalesOfTheClientAskedFor()
         {
             const string clean = "delete from sell_chi where id like 'TG4X%'; delete from sell_fath where id like 'TG4X%';";
-            Program.zg.ExecuteSQLTransaction(clean + @"insert into sell_fath(id,bill_type,organ,client,busdate) values('TG4X1','批发销售单','0001','TG4C1',curdate()),('TG4X2','批发销售单','0001','TG4C2',curdate());
-                insert into sell_chi(id,code,amount,price,sum_sell) values('TG4X1','T9101',2,2,4),('TG4X2','T9101',3,2,6);");
+            // TG4X3 is unapproved, as 客户验收单's 转销售单 makes it
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into sell_fath(id,bill_type,organ,client,busdate,verifier) values('TG4X1','批发销售单','0001','TG4C1',curdate(),'admin'),('TG4X2','批发销售单','0001','TG4C2',curdate(),'admin'),('TG4X3','批发销售单','0001','TG4C1',curdate(),'');
+                insert into sell_chi(id,code,amount,price,sum_sell) values('TG4X1','T9101',2,2,4),('TG4X2','T9101',3,2,6),('TG4X3','T9101',5,2,10);");
             w_acc_clientsell w = Open<w_acc_clientsell>("APP_130213");
-            Assert.True(w.ue_query(new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "client", "TG4C1"), null, true));
+            Assert.True(QueryInDialog(w, new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "client", "TG4C1")));
             Assert.Equal(1, w.dw_report.RowCount);
             Assert.Equal("TG4X1:4.00", w.dw_report.GetItemString(1, "id") + ":" + w.dw_report.GetItemDecimal(1, "sum_sell").ToString("0.00"));
             Program.zg.ExecuteSQLTransaction(clean);
