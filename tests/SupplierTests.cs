@@ -297,6 +297,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ContractTermReportShowsATypedContractOncePerStoreWithItsStartDate()
+        {
+            w_datum_contract lw_contract = Open<w_datum_contract>("APP_140102");
+            Assert.True(lw_contract.ue_addtive());
+            string ls_contract = lw_contract.is_billid;
+            foreach (var kv in new xdic("provider", "T95P1", "startdate", "2026-01-01", "enddate", "2026-12-31"))
+                Type(lw_contract.dw_1, lw_contract.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+            Assert.True(lw_contract.ue_save());
+            lw_contract.Close();
+            w_repo_fylq w = Open<w_repo_fylq>("APP_140125");
+            Assert.True(QueryInDialog(w, new xdic("provider", "T95P1")));
+            Assert.Equal("0001:2026-01-01|0002:2026-01-01", string.Join("|", Enumerable.Range(1, w.dw_report.RowCount).Where(i => w.dw_report.GetItemString(i, "id") == ls_contract)
+                .Select(i => w.dw_report.GetItemString(i, "organ") + ":" + w.dw_report.GetItemDate(i, "startdate").ToString("yyyy-MM-dd"))));
+            w.Close();
+        }
+
+        [Fact]
         public void NatureChangeBillIsVerifiedIntoTheGoods()
         {
             w_bill_nature_modify w = Open<w_bill_nature_modify>("APP_130130");
