@@ -289,6 +289,23 @@ namespace Tests
         }
 
         [Fact]
+        public void SalesComparisonGraphOfOneStoreOrDepartmentShowsItsOwnSales()
+        {
+            string ls_today = DateTime.Today.ToString("yyyy-MM-dd");
+            const string clean = "delete from sell_waste_day where posid='TH02';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + $@"insert into sell_waste_day(selldate,posid,receipt,type,depart,code,sum_sell) values('{ls_today} 09:00:00','TH02','1','单品销售','000101','TH1',59),('{ls_today} 10:00:00','TH02','2','单品销售','000201','TH1',9);"), Program.zg.ErrorMessage);
+            using (w_graph_sell_hb w = Open<w_graph_sell_hb>("APP_190309"))
+            {
+                Assert.True(QueryInDialog(w, new g.xdic("type", "日", "nums", "2", "organ", "0002")));
+                Assert.Equal(9m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("period='" + ls_today + "'", 1, w.dw_report.RowCount), "sum_sell"));
+                Assert.Equal("门店： [0002]分店", w.dw_report.Describe("t_organ.text"));
+                Assert.True(QueryInDialog(w, new g.xdic("organ", "", "depart", "000101")));
+                Assert.Equal(59m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("period='" + ls_today + "'", 1, w.dw_report.RowCount), "sum_sell"));
+            }
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
         public void CustomReportOfTheMenuIsBuiltFromItsStoredLayoutAndQueried()
         {
             string ls_syntax = "release 12.5;\r\ndatawindow(units=0)\r\ntable(column=(type=char(20) name=code dbname=\"commodity.code\" ) column=(type=char(64) name=name dbname=\"commodity.name\" ) retrieve=\"select commodity.code,commodity.name from commodity where commodity.code like 'TCR%'\" )\r\ntext(band=header name=code_t text=\"编码\" )\r\ncolumn(band=detail id=1 name=code )";

@@ -93,6 +93,14 @@ namespace Jalmevik.Forest.Tiger
             return true;
         }
 
+        public override bool ModifyQueryData(xdic obj = null)
+        {
+            // 门店 and 部门 not given (as in the opening query) take every store and department.
+            foreach (string ls_key in new[] { "organ", "depart" })
+                if (obj[ls_key] == null) obj[ls_key] = string.Empty;
+            return base.ModifyQueryData(obj);
+        }
+
         /// <summary>
         /// 报表布局调整完成后触发,针对不同业态调整布局时使用(避免出错,建议不要使用太复杂的表达式,可以放入波浪线页里的代码中)
         /// </summary>
