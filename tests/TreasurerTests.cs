@@ -150,6 +150,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ApprovalAndPostingListKeepsTheBillWhoseNumberIsTyped()
+        {
+            w_bill_treasurer w = Open<w_bill_treasurer>("APP_180121");
+            Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2001, 5, 1), "enddate", new DateTime(2001, 5, 31), "provider", "T86P", "id", "T86TH01")));
+            Assert.Equal(new[] { "T86TH01" }, Enumerable.Range(1, w.dw_report.RowCount).Select(i => w.dw_report.GetItemString(i, "id")));
+            w.Close();
+        }
+
+        [Fact]
         public void SettlementPostingWindowPostsAnApprovedSettlementAndTheSuperUserTakesItBack()
         {
             w_bill_balance_treasurer w = Open<w_bill_balance_treasurer>("APP_180104");

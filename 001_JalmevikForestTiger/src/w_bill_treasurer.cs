@@ -564,6 +564,14 @@ namespace Jalmevik.Forest.Tiger
                     str = string.Format(" and billdata_fath.jyfs like '{0}%' ", value);
                     break;
 
+                case "id":
+                    str = string.Format(" and billdata_fath.id like '{0}%' ", value);
+                    break;
+
+                case "remark":
+                    str = string.Format(" and billdata_fath.remark like '%{0}%' ", value);
+                    break;
+
                 default:
                     str = base.AddCondition(ls_item, ls_value);
                     break;

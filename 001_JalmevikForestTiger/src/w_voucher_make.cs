@@ -271,6 +271,19 @@ ORDER BY KD_VOUCHER_SET_FATH.ID,
             dw_report.SetRedrawOn();
             return res;
         }
+        public override string AddCondition(string ls_item, string ls_value) {
+            string ls_table = DSTable == string.Empty ? string.Empty : DSTable + ".";
+            string ls_esc = ls_value.Replace("\\", "\\\\").Replace("'", "''");
+            switch (ls_item.ToLower()) {
+                case "id":
+                    // The sales lists (of account) are one row a store and day: the lines of that bill.
+                    return string.Format(" and {0}{1} like '{2}%' ", ls_table, DSTable == "account" ? "billid" : "id", ls_esc);
+                case "remark":
+                    if (DSTable != "account") return string.Format(" and {0}remark like '%{1}%' ", ls_table, ls_esc);
+                    break;
+            }
+            return base.AddCondition(ls_item, ls_value);
+        }
         public override string AddOperatorPurCondition(string as_sql, string as_operator) {
             as_sql = base.AddOperatorPurCondition(as_sql, as_operator);
             if (is_where != string.Empty) as_sql = base_function.gf_add_where(as_sql, is_where);
