@@ -295,24 +295,37 @@ namespace Tests
         public void ShelfFeeBillIsVerifiedIntoTheShelfFeeOfItsPeriod()
         {
             w_bill_framefee w = Open<w_bill_framefee>("APP_140119");
-            Assert.True(w.ue_addtive());
-            string ls_id = w.is_billid;
-            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T96P1");
-            // a typed code is looked up as on the other bills: an unknown one is refused, a barcode gives its goods, name and price
-            Type(w.dw_2, 1, "code", "T96XX");
-            Assert.True(w.dw_2.IsItemNull(1, "code"));
-            Type(w.dw_2, 1, "code", "6900000096011");
-            Assert.Equal("T9601 测试酱油 " + Sql("select price from commodity where code='T9601'"), w.dw_2.GetItemString(1, "code") + " " + w.dw_2.GetItemString(1, "name") + " " + w.dw_2.GetItemDecimal(1, "price_old").ToString("0.00"));
-            Type(w.dw_2, 1, "price_new", "7.5");
-            Assert.True(w.ue_save());
-            Assert.True(w.ue_verify());
-            Assert.Equal("7.50|" + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"), Sql("select concat(sum_fee,'|',enddate) from frame_fee where remark='" + ls_id + "' and code='T9601'"));
-            Assert.Equal("T9601", Reopened<w_bill_framefee>("APP_140119", ls_id).dw_2.GetItemString(1, "code"));
+            List<string> ls_ids = new List<string>();
+            // two bills in the same sheet, the fee typed in 金额; the second one of the same goods keeps the first's row
+            foreach (string[] ls_lines in new[] { new[] { "6900000096011", "200", "T9602", "150" }, new[] { "T9601", "80" } })
+            {
+                Assert.True(w.ue_addtive());
+                ls_ids.Add(w.is_billid);
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T96P1");
+                // a typed code is looked up as on the other bills: an unknown one is refused, a barcode gives its goods, name and price
+                Type(w.dw_2, 1, "code", "T96XX");
+                Assert.True(w.dw_2.IsItemNull(1, "code"));
+                for (int i = 0; i < ls_lines.Length; i += 2)
+                {
+                    if (i > 0) NextLine(w.dw_2);
+                    Type(w.dw_2, w.dw_2.RowCount, "code", ls_lines[i]);
+                    Assert.Equal("1", w.dw_2.Describe("amount.visible"));
+                    Type(w.dw_2, w.dw_2.RowCount, "amount", ls_lines[i + 1]);
+                }
+                Assert.Equal("T9601 测试酱油 " + Sql("select price from commodity where code='T9601'"), w.dw_2.GetItemString(1, "code") + " " + w.dw_2.GetItemString(1, "name") + " " + w.dw_2.GetItemDecimal(1, "price_old").ToString("0.00"));
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+            }
+            Assert.Equal(string.Format("{0}|T9601|200.00,{0}|T9602|150.00,{1}|T9601|80.00|", ls_ids[0], ls_ids[1]) + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"),
+                Sql("select concat(group_concat(concat(remark,'|',code,'|',sum_fee) order by remark,code),'|',max(enddate)) from frame_fee where provider='T96P1'"));
+            Assert.Equal("350.00,80.00", Sql("select group_concat(sum_fee order by voucher) from account_prov where voucher in ('" + string.Join("','", ls_ids) + "')"));
+            Assert.Equal("T9601", Reopened<w_bill_framefee>("APP_140119", ls_ids[0]).dw_2.GetItemString(1, "code"));
             w.Close();
-            // 堆头专架费用报表 lists the goods of the approved bill for its supplier
+            // 堆头专架费用报表 lists the goods of the approved bills for its supplier
             w_repo_frame_fee r = Open<w_repo_frame_fee>("APP_140128");
             Assert.True(QueryInDialog(r, new xdic("provider", "T96P1")));
-            Assert.Equal("T9601 测试酱油 7.50 " + ls_id, r.dw_report.GetItemString(1, "code") + " " + r.dw_report.GetItemString(1, "name") + " " + r.dw_report.GetItemDecimal(1, "price").ToString("0.00") + " " + r.dw_report.GetItemString(1, "remark"));
+            int li_row = r.dw_report.FindRow("remark='" + ls_ids[1] + "'", 1, r.dw_report.RowCount);
+            Assert.Equal("T9601 测试酱油 80.00 " + ls_ids[1], r.dw_report.GetItemString(li_row, "code") + " " + r.dw_report.GetItemString(li_row, "name") + " " + r.dw_report.GetItemDecimal(li_row, "price").ToString("0.00") + " " + r.dw_report.GetItemString(li_row, "remark"));
             r.Close();
         }
             [Fact]

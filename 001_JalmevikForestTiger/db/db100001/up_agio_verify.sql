@@ -1,4 +1,4 @@
--- 货架费用登记单 (堆头专架费用) 审核: 各货位的费用 (新售价, 没有时原售价) 按单头门店、供应商与期间记入堆头/专架陈列费, 合计记入供应商往来的费用;
+-- 货架费用登记单 (堆头专架费用) 审核: 各货位的费用 (金额 amount) 按单头门店、供应商与期间记入堆头/专架陈列费 (每张单据各自的行), 合计记入供应商往来的费用;
 -- 商品促销单审核 (自主打折、近效期、会员特价、按量促销等): 明细按促销部门 (单头部门, 或 moreitem 所列门店/部门, 或单据门店的部门) 写入促销商品, 新售价为所有顾客的促销价, 新会员价为会员价 (商品会员特价只对会员: 未录新会员价时新售价即会员价), 最低购买为按量条件; 单头记审核人
 DELIMITER //
 CREATE PROCEDURE up_agio_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
@@ -11,13 +11,13 @@ proc: BEGIN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
   END IF;
   IF EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND bill_type = '货架费用登记单') THEN
-    IF NOT EXISTS (SELECT 1 FROM adjust_chi WHERE id = as_id AND code <> '' AND IF(IFNULL(price_new, 0) > 0, price_new, IFNULL(price_old, 0)) > 0) THEN
+    IF NOT EXISTS (SELECT 1 FROM adjust_chi WHERE id = as_id AND code <> '' AND IFNULL(amount, 0) > 0) THEN
       SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '请输入货位与费用!';
     END IF;
     REPLACE INTO frame_fee (corpid, organ, code, provider, traffic_fee, sum_fee, recdate, startdate, enddate, operator, remark)
-      SELECT as_corpid, IF(f.organ_code <> '', f.organ_code, f.organ), c.code, IFNULL(f.provider, ''), IF(IFNULL(c.price_new, 0) > 0, c.price_new, c.price_old),
-        IF(IFNULL(c.price_new, 0) > 0, c.price_new, c.price_old), NOW(), f.startdate, f.enddate, as_operator, as_id
-      FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id WHERE c.id = as_id AND c.code <> '' AND IF(IFNULL(c.price_new, 0) > 0, c.price_new, IFNULL(c.price_old, 0)) > 0;
+      SELECT as_corpid, IF(f.organ_code <> '', f.organ_code, f.organ), c.code, IFNULL(f.provider, ''), c.amount,
+        c.amount, NOW(), f.startdate, f.enddate, as_operator, as_id
+      FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id WHERE c.id = as_id AND c.code <> '' AND IFNULL(c.amount, 0) > 0;
     INSERT INTO account_prov (corpid, voucher, bill_type, busdate, organ, provider, contractid, resume, sum_fee, remark)
       SELECT as_corpid, as_id, f.bill_type, IFNULL(f.busdate, CURDATE()), IF(f.organ_code <> '', f.organ_code, f.organ), f.provider, f.contractid, '堆头专架费用', SUM(fee.sum_fee), f.remark
       FROM adjust_fath f INNER JOIN frame_fee fee ON fee.remark = f.id WHERE f.id = as_id AND IFNULL(f.provider, '') <> '' GROUP BY f.id;
