@@ -383,5 +383,21 @@ namespace Tests
             Assert.Equal("8.000", Stock("T93D"));
             w.Close();
         }
+
+        [Fact]
+        public void GoodsReceivedByTheTelecomReceivingBillAreReturnedToTheSupplier()
+        {
+            w_bill_receive r = Open<w_bill_receive>("APP_150204");
+            NewBill(r, "SH", 3, "provider", "T93Q", "contractid", "HT93Q", "import", "T93D");
+            Assert.True(r.ue_save());
+            Assert.True(r.ue_verify());
+            r.Close();
+            Assert.Equal("13.000", Stock("T93D"));
+            w_bill_reced w = Open<w_bill_reced>("APP_150209");
+            NewBill(w, string.Empty, 2, "provider", "T93Q", "contractid", "HT93Q", "export", "T93D");
+            Assert.True(w.ue_verify());
+            Assert.Equal("11.000", Stock("T93D"));
+            w.Close();
+        }
     }
 }
