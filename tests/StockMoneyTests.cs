@@ -543,13 +543,16 @@ namespace Tests
                     Assert.Equal(ld_pay == 200m, w.ue_verify());
                 }
             Assert.Equal("300.00", Get("select sum_pay from balance_fath where id='T9PS1'"));
-            Program.zg.ExecuteSQLTransaction("delete from balance_fath where id='T9PS1';");
+            Program.zg.ExecuteSQLTransaction("delete from balance_fath where id='T9PS1'; delete from account_prov where provider='T902' and bill_type='厂商付款确认登记单';");
         }
 
         [Fact]
-        public void BankPaymentPicksTheTickedSettlementsOfItsSupplierAndPaysThemOnVerify()
+        public void BankPaymentPicksTheTickedSettlementsOfItsSupplierAndPaysThemAndTheSupplierOnVerify()
         {
-            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from balance_fath where id like 'T9PS%'; insert into balance_fath(id,corpid,bill_type,organ,provider,busdate,sum_bala,sum_pay,verifier) values
+            // the supplier is owed 280 (300 less 100 paid, and 80) in 厂商未付款报表
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from account_prov where provider='T902' and (voucher like 'T9PR%' or bill_type='厂商付款确认登记单');
+                insert into account_prov(corpid,voucher,bill_type,busdate,organ,provider,occur_sum,sum_paid) values('100001','T9PR2','商品验收单',curdate(),'0001','T902',300,100),('100001','T9PR3','商品验收单',curdate(),'0001','T902',80,0);
+                delete from balance_fath where id like 'T9PS%'; insert into balance_fath(id,corpid,bill_type,organ,provider,busdate,sum_bala,sum_pay,verifier) values
                 ('T9PS2','100001','厂商结算单','0001','T902','2026-03-02',300,100,'admin'),('T9PS3','100001','厂商结算单','0001','T902','2026-03-05',80,0,'admin'),('T9PS4','100001','厂商结算单','0001','T901','2026-03-05',50,0,'admin');"), Program.zg.ErrorMessage);
             List<string> listed = null;
             using (w_bill_bankpay w = Open<w_bill_bankpay>("APP_180107"))
@@ -569,7 +572,10 @@ namespace Tests
                 Assert.True(w.ue_verify());
             }
             Assert.Equal("300.00 0.00", Get("select group_concat(sum_pay order by id separator ' ') from balance_fath where id in ('T9PS2','T9PS3')"));
-            Program.zg.ExecuteSQLTransaction("delete from balance_fath where id like 'T9PS%';");
+            xdic lx_today = new xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "provider", "T902");
+            Assert.Equal("T902:80.00", StockAccountTests.Rows("APP_180133", lx_today, "provider,sum_wfk"));
+            Assert.Contains("厂商付款确认登记单:200.00", StockAccountTests.Rows("APP_180129", lx_today, "bill_type,sum_paid").Split('|'));
+            Program.zg.ExecuteSQLTransaction("delete from balance_fath where id like 'T9PS%'; delete from account_prov where provider='T902' and (voucher like 'T9PR%' or bill_type='厂商付款确认登记单');");
         }
 
         [Fact]
