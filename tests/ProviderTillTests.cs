@@ -146,13 +146,27 @@ namespace Tests
         [Fact]
         public void SpecialSupplyPriceBillIsVerifiedIntoTheSpecialPriceRecords()
         {
-            w_bill_specicost w = SupplierBill<w_bill_specicost>("APP_140210", "cost_new", 4.2m, null);
+            w_bill_specicost w = Open<w_bill_specicost>("APP_140210");
+            Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T96P1");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "contractid", "T96HT1");
+            // the first line with its 特供价 typed, the second with its 新供价 only
+            Type(w.dw_2, 1, "code", "6900000096011");
+            Type(w.dw_2, 1, "spec_costprice", "1.8");
+            NextLine(w.dw_2);
+            Type(w.dw_2, 2, "code", "T9602");
+            Assert.Equal("新供价", w.dw_2.Describe("cost_new_t.text"));
+            Type(w.dw_2, 2, "cost_new", "3.6");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
             w.Close();
+            Assert.Equal("T9601|T96HT1|1.8000,T9602|T96HT1|3.6000", Sql("select group_concat(concat(code,'|',contractid,'|',spec_costprice) order by code) from specicost_info where billid='" + ls_id + "'"));
             w_repo_specicost r = Open<w_repo_specicost>("APP_140220");
             Assert.True(r.ue_query(new xdic("provider", "T96P1"), null, true));
-            Assert.Equal(1, r.dw_report.RowCount);
-            Assert.Equal(ls_id + "|4.2|36", r.dw_report.GetItemString(1, "billid") + "|" + (double)r.dw_report.GetItemDecimal(1, "spec_costprice") + "|" + r.dw_report.GetItemString(1, "kd").Length);
+            Assert.Equal(2, r.dw_report.RowCount);
+            int li_row = r.dw_report.FindRow("code='T9601'", 1, 2);
+            Assert.Equal(ls_id + "|1.8|36", r.dw_report.GetItemString(li_row, "billid") + "|" + (double)r.dw_report.GetItemDecimal(li_row, "spec_costprice") + "|" + r.dw_report.GetItemString(li_row, "kd").Length);
             r.Close();
         }
 

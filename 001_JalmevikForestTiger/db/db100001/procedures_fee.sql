@@ -131,17 +131,17 @@ BEGIN
   WHERE IFNULL(as_provider, '') IN ('', p.code)
   GROUP BY p.code, p.name, o.code, o.name ORDER BY p.code, o.code;
 END //
--- 特供价通知单 (bill_045) 审核: 明细的新供价 cost_new 按门店与日期记入特供价 (每行一个 kd), 连同供应商与合同
+-- 特供价通知单 (bill_045) 审核: 明细的特供价 spec_costprice (未录时新供价 cost_new) 按门店与日期记入特供价 (每行一个 kd), 连同供应商与合同 (明细没有合同时为单头的合同)
 CREATE PROCEDURE up_specicost_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '' AND enddate >= startdate) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在、已审核或特供日期无效!';
   END IF;
   REPLACE INTO specicost_info (id, billid, kd, organ, code, provider, contractid, spec_costprice, startdate, enddate)
-    SELECT as_id, as_id, UUID(), o.code, c.code, IF(IFNULL(c.provider, '') = '', IFNULL(f.provider, ''), c.provider), IF(IFNULL(c.provider, '') = '', IFNULL(f.contractid, ''), IFNULL(c.contractid, '')), c.cost_new, f.startdate, f.enddate
+    SELECT as_id, as_id, UUID(), o.code, c.code, IF(IFNULL(c.provider, '') = '', IFNULL(f.provider, ''), c.provider), IF(IFNULL(c.contractid, '') = '', IFNULL(f.contractid, ''), c.contractid), IF(IFNULL(c.spec_costprice, 0) > 0, c.spec_costprice, c.cost_new), f.startdate, f.enddate
     FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id
       INNER JOIN sys_organ o ON IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) = '', o.code = f.organ_code, FIND_IN_SET(o.code, TRIM(BOTH ',' FROM f.moreitem)))
-    WHERE c.id = as_id AND c.code <> '' AND c.cost_new > 0;
+    WHERE c.id = as_id AND c.code <> '' AND IF(IFNULL(c.spec_costprice, 0) > 0, c.spec_costprice, IFNULL(c.cost_new, 0)) > 0;
   UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 DELIMITER ;
