@@ -466,8 +466,8 @@ namespace Tests
             Assert.Equal("37.5000 75.00", Get("select concat(costprice,' ',sum_cost) from billdata_chi where id='" + ls_ly + "'"));
             Assert.Equal(75m, ReceivingReport().Single(r => r.GetString("code") == "TP03").GetDecimal("sum_cost")); // a receipt (进货) of the receiving report
 
-            // the shelf-fee bill's lines are goods, their price the fee
-            string ls_fee = Verified(NewBill<w_bill_framefee>("APP_140119", new[] { "provider", "TPP" }, new[] { "code", "TP01" }));
+            // the shelf-fee bill's lines are goods, the fee typed in 金额
+            string ls_fee = Verified(NewBill<w_bill_framefee>("APP_140119", new[] { "provider", "TPP" }, new[] { "code", "TP01", "amount", "10" }));
             Assert.Equal("10.00", Get("select sum_fee from account_prov where voucher='" + ls_fee + "' and provider='TPP'"));
         }
 
