@@ -388,15 +388,17 @@ namespace Tests
         public void GoodsReceivedByTheTelecomReceivingBillAreReturnedToTheSupplier()
         {
             w_bill_receive r = Open<w_bill_receive>("APP_150204");
-            NewBill(r, "SH", 3, "provider", "T93Q", "contractid", "HT93Q", "import", "T93D");
+            Assert.True(r.ue_addtive());
+            foreach (string[] kv in new[] { new[] { "provider", "T93Q" }, new[] { "contractid", "HT93Q" }, new[] { "import", "T93D" } }) Type(r.dw_1, 1, kv[0], kv[1]);
+            Type(r.dw_2, 1, "code", "6900000093018"); // one serialised unit a line: its amount is 1
             Assert.True(r.ue_save());
             Assert.True(r.ue_verify());
             r.Close();
-            Assert.Equal("13.000", Stock("T93D"));
-            w_bill_reced w = Open<w_bill_reced>("APP_150209");
-            NewBill(w, string.Empty, 2, "provider", "T93Q", "contractid", "HT93Q", "export", "T93D");
-            Assert.True(w.ue_verify());
             Assert.Equal("11.000", Stock("T93D"));
+            w_bill_reced w = Open<w_bill_reced>("APP_150209");
+            NewBill(w, string.Empty, 1, "provider", "T93Q", "contractid", "HT93Q", "export", "T93D");
+            Assert.True(w.ue_verify());
+            Assert.Equal("10.000", Stock("T93D"));
             w.Close();
         }
     }
