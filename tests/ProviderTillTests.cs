@@ -146,13 +146,27 @@ namespace Tests
         [Fact]
         public void SpecialSupplyPriceBillIsVerifiedIntoTheSpecialPriceRecords()
         {
-            w_bill_specicost w = SupplierBill<w_bill_specicost>("APP_140210", "cost_new", 4.2m, null);
+            w_bill_specicost w = Open<w_bill_specicost>("APP_140210");
+            Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T96P1");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "contractid", "T96HT1");
+            // the first line with its 特供价 typed, the second with its 新供价 only
+            Type(w.dw_2, 1, "code", "6900000096011");
+            Type(w.dw_2, 1, "spec_costprice", "1.8");
+            NextLine(w.dw_2);
+            Type(w.dw_2, 2, "code", "T9602");
+            Assert.Equal("新供价", w.dw_2.Describe("cost_new_t.text"));
+            Type(w.dw_2, 2, "cost_new", "3.6");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
             w.Close();
+            Assert.Equal("T9601|T96HT1|1.8000,T9602|T96HT1|3.6000", Sql("select group_concat(concat(code,'|',contractid,'|',spec_costprice) order by code) from specicost_info where billid='" + ls_id + "'"));
             w_repo_specicost r = Open<w_repo_specicost>("APP_140220");
             Assert.True(r.ue_query(new xdic("provider", "T96P1"), null, true));
-            Assert.Equal(1, r.dw_report.RowCount);
-            Assert.Equal(ls_id + "|4.2|36", r.dw_report.GetItemString(1, "billid") + "|" + (double)r.dw_report.GetItemDecimal(1, "spec_costprice") + "|" + r.dw_report.GetItemString(1, "kd").Length);
+            Assert.Equal(2, r.dw_report.RowCount);
+            int li_row = r.dw_report.FindRow("code='T9601'", 1, 2);
+            Assert.Equal(ls_id + "|1.8|36", r.dw_report.GetItemString(li_row, "billid") + "|" + (double)r.dw_report.GetItemDecimal(li_row, "spec_costprice") + "|" + r.dw_report.GetItemString(li_row, "kd").Length);
             r.Close();
         }
 
@@ -295,24 +309,37 @@ namespace Tests
         public void ShelfFeeBillIsVerifiedIntoTheShelfFeeOfItsPeriod()
         {
             w_bill_framefee w = Open<w_bill_framefee>("APP_140119");
-            Assert.True(w.ue_addtive());
-            string ls_id = w.is_billid;
-            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T96P1");
-            // a typed code is looked up as on the other bills: an unknown one is refused, a barcode gives its goods, name and price
-            Type(w.dw_2, 1, "code", "T96XX");
-            Assert.True(w.dw_2.IsItemNull(1, "code"));
-            Type(w.dw_2, 1, "code", "6900000096011");
-            Assert.Equal("T9601 测试酱油 " + Sql("select price from commodity where code='T9601'"), w.dw_2.GetItemString(1, "code") + " " + w.dw_2.GetItemString(1, "name") + " " + w.dw_2.GetItemDecimal(1, "price_old").ToString("0.00"));
-            Type(w.dw_2, 1, "price_new", "7.5");
-            Assert.True(w.ue_save());
-            Assert.True(w.ue_verify());
-            Assert.Equal("7.50|" + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"), Sql("select concat(sum_fee,'|',enddate) from frame_fee where remark='" + ls_id + "' and code='T9601'"));
-            Assert.Equal("T9601", Reopened<w_bill_framefee>("APP_140119", ls_id).dw_2.GetItemString(1, "code"));
+            List<string> ls_ids = new List<string>();
+            // two bills in the same sheet, the fee typed in 金额; the second one of the same goods keeps the first's row
+            foreach (string[] ls_lines in new[] { new[] { "6900000096011", "200", "T9602", "150" }, new[] { "T9601", "80" } })
+            {
+                Assert.True(w.ue_addtive());
+                ls_ids.Add(w.is_billid);
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T96P1");
+                // a typed code is looked up as on the other bills: an unknown one is refused, a barcode gives its goods, name and price
+                Type(w.dw_2, 1, "code", "T96XX");
+                Assert.True(w.dw_2.IsItemNull(1, "code"));
+                for (int i = 0; i < ls_lines.Length; i += 2)
+                {
+                    if (i > 0) NextLine(w.dw_2);
+                    Type(w.dw_2, w.dw_2.RowCount, "code", ls_lines[i]);
+                    Assert.Equal("1", w.dw_2.Describe("amount.visible"));
+                    Type(w.dw_2, w.dw_2.RowCount, "amount", ls_lines[i + 1]);
+                }
+                Assert.Equal("T9601 测试酱油 " + Sql("select price from commodity where code='T9601'"), w.dw_2.GetItemString(1, "code") + " " + w.dw_2.GetItemString(1, "name") + " " + w.dw_2.GetItemDecimal(1, "price_old").ToString("0.00"));
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+            }
+            Assert.Equal(string.Format("{0}|T9601|200.00,{0}|T9602|150.00,{1}|T9601|80.00|", ls_ids[0], ls_ids[1]) + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"),
+                Sql("select concat(group_concat(concat(remark,'|',code,'|',sum_fee) order by remark,code),'|',max(enddate)) from frame_fee where provider='T96P1'"));
+            Assert.Equal("350.00,80.00", Sql("select group_concat(sum_fee order by voucher) from account_prov where voucher in ('" + string.Join("','", ls_ids) + "')"));
+            Assert.Equal("T9601", Reopened<w_bill_framefee>("APP_140119", ls_ids[0]).dw_2.GetItemString(1, "code"));
             w.Close();
-            // 堆头专架费用报表 lists the goods of the approved bill for its supplier
+            // 堆头专架费用报表 lists the goods of the approved bills for its supplier
             w_repo_frame_fee r = Open<w_repo_frame_fee>("APP_140128");
             Assert.True(QueryInDialog(r, new xdic("provider", "T96P1")));
-            Assert.Equal("T9601 测试酱油 7.50 " + ls_id, r.dw_report.GetItemString(1, "code") + " " + r.dw_report.GetItemString(1, "name") + " " + r.dw_report.GetItemDecimal(1, "price").ToString("0.00") + " " + r.dw_report.GetItemString(1, "remark"));
+            int li_row = r.dw_report.FindRow("remark='" + ls_ids[1] + "'", 1, r.dw_report.RowCount);
+            Assert.Equal("T9601 测试酱油 80.00 " + ls_ids[1], r.dw_report.GetItemString(li_row, "code") + " " + r.dw_report.GetItemString(li_row, "name") + " " + r.dw_report.GetItemDecimal(li_row, "price").ToString("0.00") + " " + r.dw_report.GetItemString(li_row, "remark"));
             r.Close();
         }
             [Fact]
