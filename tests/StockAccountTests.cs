@@ -207,10 +207,14 @@ namespace Tests
         {
             w_payment_feeset w = Open<w_payment_feeset>("APP_180126");
             Assert.True(w.ue_query());
+            Assert.True(w.dw_report.FindRow("name='银联云闪付'", 1, w.dw_report.RowCount) > 0);
+            Assert.Equal(0, w.dw_report.FindRow("name='现金'", 1, w.dw_report.RowCount));
+            Type(w.dw_report, w.dw_report.FindRow("name='支付宝'", 1, w.dw_report.RowCount), "option1", "0.6");
             Type(w.dw_report, w.dw_report.FindRow("code='TS4S'", 1, w.dw_report.RowCount), "option1", "0.8");
             Assert.True(w.ue_save());
-            Assert.Equal("0.8000", Get("select option1 from code_list where class='SX' and code='TS4S'"));
+            Assert.Equal("0.6000 0.8000", Get("select group_concat(option1 order by code) from code_list where class='SX' and name in ('支付宝','测试支付')").Replace(",", " "));
             w.Close();
+            Program.zg.ExecuteSQL("update code_list set option1=0 where class='SX' and name='支付宝'");
         }
 
         [Fact]
