@@ -19,7 +19,7 @@ namespace Tests
             SignIn();
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','TAPD','审核测试部','0001','0001','S2'),('100001','TAPE','审核测试二部','0001','0001','S2');
-                insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TAP01','审核测试饮料','6900000097011','单品','T981',10,9,6,'正常');
+                insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TAP01','审核测试饮料','6900000097011','单品','T981',10,9,6,'正常'),('TAP02','审核测试饼干','6900000097028','单品','T981',5,5,3,'正常');
                 insert into batch_client(code,name) values('TAPC','审核测试客户');"), Program.zg.ErrorMessage);
         }
 
@@ -55,6 +55,26 @@ namespace Tests
             Assert.True(w.ue_verify());
             Assert.Equal("8.50", Get("select price from pop_info where id='TAPDL01' and depart='TAPD' and code='TAP01' and bill_type='商品达量促销单' and organ='0001'"));
             w.Close();
+        }
+
+        [Fact]
+        public void QuantityPromotionPostsTheMinimumQuantityOfEachLine()
+        {
+            w_bill_dlcx w = Open<w_bill_dlcx>("APP_160207");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_2, 1, "code", "TAP01");
+            Type(w.dw_2, 1, "price_new", "8.5");
+            Type(w.dw_2, 1, "minamou_buy", "3");
+            NextLine(w.dw_2);
+            Type(w.dw_2, 2, "code", "TAP02");
+            Type(w.dw_2, 2, "price_new", "4");
+            Type(w.dw_2, 2, "minamou_buy", "2");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            w.Close();
+            try { Assert.Equal("TAP01 8.50 3.000,TAP02 4.00 2.000", Get("select group_concat(concat(code,' ',price,' ',minamou_buy) order by code) from pop_info where id='" + ls_id + "' and depart='TAPD'")); }
+            finally { Program.zg.ExecuteSQLTransaction("delete from pop_info where id='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }
         }
 
         [Fact]

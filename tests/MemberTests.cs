@@ -76,6 +76,39 @@ namespace Tests
         }
 
         [Fact]
+        public void CardClassPromotionsPostTheirCardClassAndARebateRateAloneIsApproved()
+        {
+            w_bill_vipagio b = Open<w_bill_vipagio>("APP_170104");
+            Assert.True(b.ue_addtive());
+            string ls_discount = b.is_billid;
+            Type(b.dw_1, b.dw_1.il_CurrentRow, "provider", "商品折扣");
+            Type(b.dw_1, b.dw_1.il_CurrentRow, "vip_type", "TMBV");
+            NextLine(b.dw_2); // the type chosen reads the bill's lines afresh: Enter in the grid gives the first
+            Type(b.dw_2, 1, "code", "TMB01");
+            Type(b.dw_2, 1, "price_new", "9");
+            Assert.True(b.ue_save());
+            Assert.True(b.ue_verify());
+            b.Close();
+            w_bill_hyklfl w = Open<w_bill_hyklfl>("APP_170105");
+            Assert.True(w.ue_addtive());
+            string ls_rebate = w.is_billid;
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "商品折扣");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "vip_type", "TMBV");
+            NextLine(w.dw_2);
+            Type(w.dw_2, 1, "code", "TMB01");
+            Type(w.dw_2, 1, "agio", "5");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            w.Close();
+            try
+            {
+                Assert.Equal("9.00 TMBV", Get("select concat(price,' ',vip_type) from pop_info where id='" + ls_discount + "' and depart='TMBD' and code='TMB01'"));
+                Assert.Equal("会员卡类返利 5.00 TMBV", Get("select concat(bill_type,' ',agio,' ',vip_type) from pop_info where id='" + ls_rebate + "' and depart='TMBD' and code='TMB01'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(string.Format("delete from pop_info where id in ('{0}','{1}'); delete from adjust_chi where id in ('{0}','{1}'); delete from adjust_fath where id in ('{0}','{1}');", ls_discount, ls_rebate)); }
+        }
+
+        [Fact]
         public void CouponIssuingGoodsAreInForceForTheDepartmentOnceApproved()
         {
             w_bill_sortfq w = Open<w_bill_sortfq>("APP_160261", "TMBCQ01", @"insert into salefq_fath(id,bill_type,type,organ_code,depart,startdate,enddate) values('TMBCQ01','商品促销送券设置','送券','0001','TMBD',curdate(),date_add(curdate(),interval 7 day));

@@ -17,3 +17,5 @@ ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS billid varchar(20) AS (id) VIRTUAL
 ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS remark varchar(64) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS corpid varchar(20) NOT NULL DEFAULT '';
 -- 会员价 (商品会员特价等) 与按量促销的最低购买数量
 ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS memprice decimal(12,2) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS minamou_buy decimal(12,3) NOT NULL DEFAULT 0;
+-- 会员卡类促销 (会员卡类折扣促销、会员卡类返利) 的卡类别: 单头卡类别, 空为所有顾客
+ALTER TABLE pop_info ADD COLUMN IF NOT EXISTS vip_type varchar(255) NOT NULL DEFAULT '';

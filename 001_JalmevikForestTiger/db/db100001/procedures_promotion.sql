@@ -66,10 +66,11 @@ BEGIN
     WHERE f.id = as_id;
   UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
--- 商品达量促销单审核
+-- 商品达量促销单审核: 促销商品带最低购买数量
 CREATE PROCEDURE up_dlcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   CALL up_pop_post(as_corpid, as_id, as_operator, '商品达量促销单');
+  UPDATE pop_info INNER JOIN adjust_chi ON adjust_chi.id = pop_info.id AND adjust_chi.code = pop_info.code SET pop_info.minamou_buy = IFNULL(adjust_chi.minamou_buy, 0) WHERE pop_info.id = as_id;
 END //
 -- 商品搭配促销审核
 CREATE PROCEDURE up_dpcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
