@@ -518,8 +518,23 @@ namespace Tests
             w.MdiParent = new Form { IsMdiContainer = true };
             for (int i = 0; i < 2; i++)
                 WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.OK; }, () => w.RightMenuClicked(new Button { Tag = "库存修正" }, EventArgs.Empty));
-            Assert.Equal("库存修正单 TPD TP01:-3.000,TP02:-1.000", Get("select concat(f.bill_type,' ',f.export,' ',group_concat(concat(c.code,':',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.sourceid='" + w.is_billid + "' group by f.sourceid"));
+            Assert.Equal("库存修正单 TPD TP01:3.000,TP02:1.000", Get("select concat(f.bill_type,' ',f.export,' ',group_concat(concat(c.code,':',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.sourceid='" + w.is_billid + "' group by f.sourceid"));
+            using (w_bill_stockmodi m = Open<w_bill_stockmodi>("APP_160181"))
+            {
+                Assert.True(m.ue_query(new xdic("id", Get("select id from billdata_fath where sourceid='" + w.is_billid + "'")), null, true));
+                Assert.True(m.ue_verify());
+            }
+            Assert.Equal("5.000 1.000", Stock("TPD", "TP01") + " " + Stock("TPD", "TP02"));
             w.Close();
+        }
+
+        [Fact]
+        public void StockCorrectionAddsTheChangeTypedToTheStock()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',10,60),('100001','0001','TPD','TP02',10,30);"), Program.zg.ErrorMessage);
+            w_bill_stockmodi w = NewBill<w_bill_stockmodi>("APP_160181", new[] { "export", "TPD" }, new[] { "code", "TP01", "amount", "1" }, new[] { "code", "TP02", "amount", "-2" });
+            Verified(w);
+            Assert.Equal("11.000 8.000", Stock("TPD", "TP01") + " " + Stock("TPD", "TP02"));
         }
 
         [Fact]

@@ -179,13 +179,13 @@ CREATE PROCEDURE up_spill_rollback(IN as_corpid varchar(20), IN as_id varchar(20
 BEGIN
   CALL up_billdata_cancel(as_corpid, as_id);
 END //
--- 库存修正单审核: 修正部门 (export) 按修正数量减库存, 记库存修正流水
+-- 库存修正单审核: 修正部门 (export) 按修正数量 (正数加、负数减) 改库存, 记库存修正流水
 CREATE PROCEDURE up_stockmodi_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
   END IF;
-  CALL up_billdata_post(as_corpid, as_id, (SELECT export FROM billdata_fath WHERE id = as_id), -1, '库存修正');
+  CALL up_billdata_post(as_corpid, as_id, (SELECT export FROM billdata_fath WHERE id = as_id), 1, '库存修正');
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 CREATE PROCEDURE up_stockmodi_rollback(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
