@@ -538,6 +538,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ASecondCountOfTheDepartmentOnTheSameDayIsPostedToo()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',45,270); insert into sell_data(organ,depart,busdate,code,costprice) values('0001','TPD',curdate(),'TP01',6);"), Program.zg.ErrorMessage);
+            foreach (string ls_count in new[] { "40", "38" })
+            {
+                using (w_check_save f = Open<w_check_save>("APP_160123"))
+                {
+                    Assert.True(QueryInDialog(f, new xdic("organ", "0001", "depart", "TPD")));
+                    WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => ((Button)f.panel1.Controls.Find("butDo", true)[0]).PerformClick());
+                }
+                Verified(NewBill<w_bill_check>("APP_160118", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", ls_count }));
+                using (w_check_acc a = Open<w_check_acc>("APP_160161"))
+                {
+                    Assert.True(a.ue_query(new xdic("depart", "TPD"), null, true));
+                    int li_row = a.dw_report.FindRow("depart='TPD'", 1, a.dw_report.RowCount);
+                    Assert.True(li_row > 0);
+                    Type(a.dw_report, li_row, "ifchoosed", "1");
+                    WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => a.RightMenuClicked(new Button { Tag = "盘点入帐" }, EventArgs.Empty));
+                }
+                Assert.Equal(ls_count + ".000", Stock("TPD", "TP01"));
+            }
+        }
+
+        [Fact]
         public void ShelfMapIsTurnedIntoACountSheetOfItsGoodsForTheChosenDay()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into frame_fath(id,corpid,bill_type,organ_code,organ,depart,operator,verifier) values('TPHW1','100001','商品货位图设置','0001','0001','TPD','admin','admin');

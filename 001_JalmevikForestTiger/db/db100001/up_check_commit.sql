@@ -7,8 +7,8 @@ BEGIN
   END IF;
   UPDATE check_balance b INNER JOIN commodity c ON c.code = b.code
     SET b.costprice = IFNULL((SELECT SUM(s.sum_cost) / SUM(s.amount) FROM cur_stock s WHERE s.code = b.code AND s.depart = b.depart HAVING SUM(s.amount) > 0), c.costprice)
-    WHERE b.busdate = as_busdate AND b.depart = as_depart AND b.dif_amou < 0;
-  UPDATE check_balance SET dif_cost = ROUND(dif_amou * costprice, 2) WHERE busdate = as_busdate AND depart = as_depart AND dif_amou < 0;
+    WHERE b.busdate = as_busdate AND b.depart = as_depart AND b.state = 0 AND b.dif_amou < 0;
+  UPDATE check_balance SET dif_cost = ROUND(dif_amou * costprice, 2) WHERE busdate = as_busdate AND depart = as_depart AND state = 0 AND dif_amou < 0;
   INSERT INTO account (corpid, busdate, organ, depart, resume, billid, code, provider, amount, sum_cost)
     SELECT as_corpid, busdate, organ, depart, IF(dif_amou > 0, '盘盈', '盘亏'), CONCAT('PD', DATE_FORMAT(busdate, '%Y%m%d')), code, provider, dif_amou, dif_cost
     FROM check_balance WHERE busdate = as_busdate AND depart = as_depart AND state = 0 AND dif_amou <> 0;

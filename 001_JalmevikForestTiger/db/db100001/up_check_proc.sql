@@ -7,7 +7,7 @@ BEGIN
         WHEN '1' THEN (SELECT a.sum_cost / a.amount FROM account a WHERE a.code = b.code AND a.depart = b.depart AND a.resume = '进货' AND a.amount <> 0 AND a.busdate <= b.busdate ORDER BY a.busdate DESC, a.nd DESC LIMIT 1)
         WHEN '3' THEN (SELECT SUM(s.sum_cost) / SUM(s.amount) FROM cur_stock s WHERE s.code = b.code AND s.depart = b.depart HAVING SUM(s.amount) <> 0)
         END, c.costprice)
-    WHERE b.busdate = as_busdate AND b.depart = as_depart AND b.dif_amou > 0;
-  UPDATE check_balance SET dif_cost = ROUND(dif_amou * costprice, 2) WHERE busdate = as_busdate AND depart = as_depart;
+    WHERE b.busdate = as_busdate AND b.depart = as_depart AND b.state = 0 AND b.dif_amou > 0;
+  UPDATE check_balance SET dif_cost = ROUND(dif_amou * costprice, 2) WHERE busdate = as_busdate AND depart = as_depart AND state = 0;
 END //
 DELIMITER ;

@@ -9,7 +9,7 @@ CREATE PROCEDURE up_set_checkinfo(IN as_busdate date, IN as_depart varchar(20), 
 BEGIN
   UPDATE check_stock_cur SET dif_amou = check_amou - stock_amou WHERE busdate = as_busdate AND depart LIKE as_depart AND code LIKE as_code;
   DELETE FROM check_balance WHERE busdate = as_busdate AND depart LIKE as_depart AND code LIKE as_code AND state = 0;
-  INSERT IGNORE INTO check_balance (corpid, busdate, organ, depart, code, provider, stock_amou, check_amou, dif_amou, costprice, dif_cost)
+  INSERT INTO check_balance (corpid, busdate, organ, depart, code, provider, stock_amou, check_amou, dif_amou, costprice, dif_cost)
     SELECT s.corpid, s.busdate, IFNULL(d.organ, s.organ), s.depart, s.code, s.provider, s.stock_amou, s.check_amou, s.dif_amou, s.costprice, ROUND(s.dif_amou * s.costprice, 2)
     FROM check_stock_cur s LEFT JOIN sys_depart d ON d.code = s.depart WHERE s.busdate = as_busdate AND s.depart LIKE as_depart AND s.code LIKE as_code;
 END //
