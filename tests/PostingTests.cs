@@ -518,8 +518,47 @@ namespace Tests
             w.MdiParent = new Form { IsMdiContainer = true };
             for (int i = 0; i < 2; i++)
                 WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.OK; }, () => w.RightMenuClicked(new Button { Tag = "库存修正" }, EventArgs.Empty));
-            Assert.Equal("库存修正单 TPD TP01:-3.000,TP02:-1.000", Get("select concat(f.bill_type,' ',f.export,' ',group_concat(concat(c.code,':',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.sourceid='" + w.is_billid + "' group by f.sourceid"));
+            Assert.Equal("库存修正单 TPD TP01:3.000,TP02:1.000", Get("select concat(f.bill_type,' ',f.export,' ',group_concat(concat(c.code,':',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.sourceid='" + w.is_billid + "' group by f.sourceid"));
+            using (w_bill_stockmodi m = Open<w_bill_stockmodi>("APP_160181"))
+            {
+                Assert.True(m.ue_query(new xdic("id", Get("select id from billdata_fath where sourceid='" + w.is_billid + "'")), null, true));
+                Assert.True(m.ue_verify());
+            }
+            Assert.Equal("5.000 1.000", Stock("TPD", "TP01") + " " + Stock("TPD", "TP02"));
             w.Close();
+        }
+
+        [Fact]
+        public void StockCorrectionAddsTheChangeTypedToTheStock()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',10,60),('100001','0001','TPD','TP02',10,30);"), Program.zg.ErrorMessage);
+            w_bill_stockmodi w = NewBill<w_bill_stockmodi>("APP_160181", new[] { "export", "TPD" }, new[] { "code", "TP01", "amount", "1" }, new[] { "code", "TP02", "amount", "-2" });
+            Verified(w);
+            Assert.Equal("11.000 8.000", Stock("TPD", "TP01") + " " + Stock("TPD", "TP02"));
+        }
+
+        [Fact]
+        public void ASecondCountOfTheDepartmentOnTheSameDayIsPostedToo()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',45,270); insert into sell_data(organ,depart,busdate,code,costprice) values('0001','TPD',curdate(),'TP01',6);"), Program.zg.ErrorMessage);
+            foreach (string ls_count in new[] { "40", "38" })
+            {
+                using (w_check_save f = Open<w_check_save>("APP_160123"))
+                {
+                    Assert.True(QueryInDialog(f, new xdic("organ", "0001", "depart", "TPD")));
+                    WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => ((Button)f.panel1.Controls.Find("butDo", true)[0]).PerformClick());
+                }
+                Verified(NewBill<w_bill_check>("APP_160118", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", ls_count }));
+                using (w_check_acc a = Open<w_check_acc>("APP_160161"))
+                {
+                    Assert.True(a.ue_query(new xdic("depart", "TPD"), null, true));
+                    int li_row = a.dw_report.FindRow("depart='TPD'", 1, a.dw_report.RowCount);
+                    Assert.True(li_row > 0);
+                    Type(a.dw_report, li_row, "ifchoosed", "1");
+                    WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => a.RightMenuClicked(new Button { Tag = "盘点入帐" }, EventArgs.Empty));
+                }
+                Assert.Equal(ls_count + ".000", Stock("TPD", "TP01"));
+            }
         }
 
         [Fact]
