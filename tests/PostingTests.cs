@@ -19,7 +19,7 @@ namespace Tests
             delete from check_chi where code like 'TP%'; delete from check_fath where import like 'TP%'; delete from check_stock_cur where depart like 'TP%'; delete from check_stock_all where depart like 'TP%'; delete from check_balance where depart like 'TP%'; delete from depart_check where depart like 'TP%';
             delete from adjust_chi where code like 'TP%'; delete from adjust_fath where provider like 'TP%' or depart like 'TP%' or remark='TP'; delete from pop_info where code like 'TP%'; delete from client_comm where code like 'TP%';
             delete from account_prov where provider like 'TP%'; delete from account_fee where provider like 'TP%'; delete from fee_chi where provider like 'TP%' or zgcode like 'TP%'; delete from fee_fath where provider like 'TP%';
-            delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%'; delete from sell_chi where code like 'TP%'; delete from sell_fath where export like 'TP%'; delete from integral_info where code like 'TP%'; delete from shopsell_chi where code like 'TP%'; delete from shopsell_fath where provider like 'TP%'; delete from costadjust_chi where code like 'TP%'; delete from costadjust_fath where provider like 'TP%'; delete from frame_chi where id='TPHW1'; delete from frame_fath where id='TPHW1'; delete from check_chi where id in (select id from check_fath where sourceid='TPHW1'); delete from check_fath where sourceid='TPHW1';";
+            delete from pay_record where provider like 'TP%'; delete from balance_chi where id in (select id from balance_fath where provider like 'TP%'); delete from balance_fath where provider like 'TP%'; delete from frame_fee where code like 'TP%'; delete from sell_chi where code like 'TP%'; delete from sell_fath where export like 'TP%'; delete from integral_info where code like 'TP%'; delete from shopsell_chi where code like 'TP%'; delete from shopsell_fath where provider like 'TP%'; delete from costadjust_chi where code like 'TP%'; delete from costadjust_fath where provider like 'TP%'; delete from sendapply_info where depart like 'TP%'; delete from frame_chi where id='TPHW1'; delete from frame_fath where id='TPHW1'; delete from check_chi where id in (select id from check_fath where sourceid='TPHW1'); delete from check_fath where sourceid='TPHW1';";
         const string Master = "delete from commodity where code like 'TP%'; delete from sys_depart where code like 'TP%'; delete from provider where code like 'TP%'; delete from provider_price where code like 'TP%'; delete from batch_client where code like 'TPC%'; delete from sys_frame where code like 'TP%'; delete from contract where provider like 'TP%'; delete from code_list where class='55' and code='TPF'; delete from comm_sort where code like 'TPS%';";
 
         public PostingFixture()
@@ -241,6 +241,7 @@ namespace Tests
             Assert.True(a.ue_verify());
             a.Close();
             w_repo_sendapply r = Open<w_repo_sendapply>("APP_150124");
+            Choose(r, "明细");
             Assert.True(r.ue_query(new xdic("startdate", Today, "enddate", Today), null, true));
             Assert.Equal(new[] { 36m, 6m }, r.dw_report.ExportJson(1, r.dw_report.RowCount).Where(x => x.GetString("id") == ls_apply).OrderBy(x => x.GetString("code")).Select(x => x.GetDecimal("sum_cost")));
             r.Close();
@@ -264,6 +265,50 @@ namespace Tests
             Assert.True(c.ue_query(new xdic("startdate", Today, "enddate", Today, "depart", "TPD"), null, true));
             Assert.Equal(100m, c.dw_report.GetItemDecimal(c.dw_report.FindRow("code='TP01'", 1, c.dw_report.RowCount), "sum_gj2"));
             c.Close();
+        }
+
+        static void Choose(w_basic_window w, string as_text) => w.panel1.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<RadioButton>()).First(b => b.Text == as_text).Checked = true;
+
+        [Fact]
+        public void RequestReportTotalsEachGoodsInItsSummaryAndEachBillInItsBillSummary()
+        {
+            w_bill_sendapply a = NewBill<w_bill_sendapply>("APP_150106", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", "6" }, new[] { "code", "TP02", "amount", "2" });
+            string ls_first = a.is_billid;
+            Assert.True(a.ue_save());
+            Assert.True(a.ue_verify());
+            Assert.True(a.ue_addtive());
+            Type(a.dw_1, a.dw_1.il_CurrentRow, "import", "TPD");
+            Type(a.dw_2, 1, "code", "TP01");
+            Type(a.dw_2, 1, "amount", "4");
+            string ls_second = a.is_billid;
+            Assert.True(a.ue_save());
+            Assert.True(a.ue_verify());
+            a.Close();
+
+            w_repo_sendapply r = Open<w_repo_sendapply>("APP_150124");
+            Choose(r, "汇总");
+            Assert.True(QueryInDialog(r, new xdic("startdate", Today, "enddate", Today)));
+            List<xdic> rows = r.dw_report.ExportJson(1, r.dw_report.RowCount).Where(x => x.GetString("code").StartsWith("TP")).ToList();
+            Assert.Equal(new[] { "TP01 10.000 60.00", "TP02 2.000 6.00" }, rows.Select(x => $"{x.GetString("code")} {x.GetDecimal("amount"):0.000} {x.GetDecimal("sum_cost"):0.00}"));
+            Choose(r, "票据汇总");
+            Assert.True(QueryInDialog(r, new xdic("startdate", Today, "enddate", Today)));
+            rows = r.dw_report.ExportJson(1, r.dw_report.RowCount).Where(x => x.GetString("id") == ls_first || x.GetString("id") == ls_second).ToList();
+            Assert.Equal(new[] { ls_first + " 8.000 42.00", ls_second + " 4.000 24.00" }, rows.Select(x => $"{x.GetString("id")} {x.GetDecimal("amount"):0.000} {x.GetDecimal("sum_cost"):0.00}"));
+            r.Close();
+        }
+
+        [Fact]
+        public void RequestDataShowTheAmountsThatTheReviewedRequestsAsk()
+        {
+            w_bill_sendapply a = NewBill<w_bill_sendapply>("APP_150106", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", "12" }, new[] { "code", "TP02", "amount", "6" });
+            Assert.True(a.ue_save());
+            Assert.True(a.ue_verify());
+            Assert.True(a.ue_treasurer(string.Empty));
+            a.Close();
+            w_repo_sendapply_data r = Open<w_repo_sendapply_data>("APP_150125");
+            Assert.True(QueryInDialog(r, new xdic("organ", "0001", "provider", "TPP")));
+            Assert.Equal(new[] { "TPD TP01 12.000", "TPD TP02 6.000" }, r.dw_report.ExportJson(1, r.dw_report.RowCount).Select(x => $"{x.GetString("depart")} {x.GetString("code")} {x.GetDecimal("amount"):0.000}"));
+            r.Close();
         }
 
         [Fact]
