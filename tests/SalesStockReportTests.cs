@@ -32,8 +32,8 @@ namespace Tests
                 insert into cur_stock(organ,depart,code,amount,sum_cost) values('0001','T92D','T9201',0,0),('0001','T92D','T9202',5,10),('0001','T92D','T9203',-2,-10);
                 insert into account(busdate,organ,depart,resume,billid,code,amount,sum_cost,sum_price) values('2001-03-01','0001','T92D','进货','T92YS01','T9201',10,30,50),('2001-03-02','0001','T92D','退货','T92TH01','T9201',-2,-6,-10),
                   ('2001-03-02','0001','T92D','销售','T92XS01','T9201',4,12,20),('2001-04-10','0001','T92D','销售','T92XS02','T9202',1,2,4),('2001-04-11','0001','T92D','销售退货','T92XT01','T9202',-1,-2,-4),('2001-03-02','0001','T92D','内部调入','T92DB01','T9202',6,12,24),('2001-03-05','0001','T92D','进货','T92YS02','T9202',3,6,12);
-                insert into billdata_fath(id,bill_type,busdate,organ,export,import,operator,verifier) values('T92DB01','商品调拨单','2001-03-02','0001','000101','T92D','admin','admin'),('T92PS01','商品配送单','2001-03-02','0001','000101','T92D','admin','admin'),('T92DB02','商品调拨单','2001-03-02','0001','000101','T92D','admin',null);
-                insert into billdata_chi(id,nd,code,amount,sum_cost,sum_sell) values('T92DB01',1,'T9202',6,12,24),('T92PS01',1,'T9201',3,9,15),('T92DB02',1,'T9203',1,5,8);"), Program.zg.ErrorMessage);
+                insert into billdata_fath(id,bill_type,busdate,organ,export,import,operator,verifier) values('T92DB01','商品调拨单','2001-03-02','0001','000101','T92D','admin','admin'),('T92PS01','商品配送单','2001-03-02','0001','000101','T92D','admin','admin'),('T92DB02','商品调拨单','2001-03-02','0001','000101','T92D','admin',null),('T92BY01','商品报溢单','2001-02-20','0001','','T92D','admin','admin');
+                insert into billdata_chi(id,nd,code,amount,sum_cost,sum_sell) values('T92DB01',1,'T9202',6,12,24),('T92PS01',1,'T9201',3,9,15),('T92DB02',1,'T9203',1,5,8),('T92BY01',1,'T9201',5,15,25);"), Program.zg.ErrorMessage);
         }
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
@@ -42,7 +42,7 @@ namespace Tests
     [Collection("Program")]
     public class SalesStockReportTests : IClassFixture<SalesStockReportFixture>
     {
-        static readonly DateTime Day1 = new DateTime(2001, 3, 1), Day2 = new DateTime(2001, 3, 2);
+        static readonly DateTime Day1 = new DateTime(2001, 3, 1), Day2 = new DateTime(2001, 3, 2), Feb20 = new DateTime(2001, 2, 20);
 
         static RadioButton Radio(string as_text) => new RadioButton { Text = as_text, Tag = as_text, Checked = true };
 
@@ -129,8 +129,7 @@ namespace Tests
         public void TransferReportShowsVerifiedBillsOfTheChosenKind()
         {
             w_repo_movebill w = Open<w_repo_movebill>("APP_021503");
-            w.radio_CheckedChanged(Radio("全部"), EventArgs.Empty);
-            Assert.True(w.ue_query(new xdic("busdate1", Day1, "busdate2", Day2, "id", "T92"), null, true));
+            Assert.True(QueryInDialog(w, new xdic("busdate1", Feb20, "busdate2", Day2, "id", "T92")));
             Assert.Equal(new[] { "T92DB01", "T92PS01" }, Column(w.dw_report, "id"));
             w.radio_CheckedChanged(Radio("商品调拨单"), EventArgs.Empty);
             Assert.True(w.ue_query(new xdic("busdate1", Day1, "busdate2", Day2, "id", "T92", "name", "面包"), null, true));
@@ -168,8 +167,7 @@ namespace Tests
         {
             w_repo_movecomm w = Open<w_repo_movecomm>("APP_021527");
             w.radio_CheckedChanged(Radio("部门"), EventArgs.Empty);
-            w.radio_CheckedChanged(Radio("全部"), EventArgs.Empty);
-            Assert.True(w.ue_query(new xdic("busdate1", Day1, "busdate2", Day2, "import", "T92D"), null, true));
+            Assert.True(QueryInDialog(w, new xdic("busdate1", Feb20, "busdate2", Day2, "import", "T92D")));
             Assert.Equal(1, w.dw_report.RowCount);
             Assert.Equal(9m, w.dw_report.GetItemDecimal(1, "amount"));
             Assert.Equal(21m, w.dw_report.GetItemDecimal(1, "sum_cost"));

@@ -10,8 +10,8 @@ namespace Jalmevik.Forest.Tiger
     internal class w_repo_movebill : w_basic_zgreport
     {
         /// <summary>
-        /// Used as a LIKE pattern on bill_type; "%" matches every kind, as the default "全部" button
-        /// does until a radio button event sets another.
+        /// Used as a LIKE pattern on bill_type; "%" matches every move kind the report reads, as the
+        /// default "全部" button does until a radio button event sets another.
         /// </summary>
         public string isBilltype = "%";
 

@@ -96,7 +96,7 @@ namespace Jalmevik.Forest.Tiger
 					break;
 				
 				// The bill-range buttons only set the bill_type LIKE pattern; "%" matches every
-				// type.
+				// move kind that the report reads.
 				case "全部":
 					isBilltype = "%";
 					break;
