@@ -26,7 +26,7 @@ namespace Tests
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','T35D','分析测试部','0001','0001','S2'),('100001','T35E','分析测试二部','0001','0001','S2');
                 insert into provider(code,corpid,name) values('T35P','100001','分析测试供应商');
-                insert into comm_sort(code,name,grade) values('T3','分析大类',1),('T351','分析中类',2);
+                insert into comm_sort(code,name,grade) values('T3','分析大类',1),('T351','分析中类',2),('T35101','分析小类',3);
                 insert into commodity(code,name,sort,spec,unit,nature,provider,price,costprice,mark,state) values('T35001','分析牛奶','T351','250ml','盒','单品','T35P',5,3,'T35M','正常'),
                   ('T35002','分析面包','T351','100g','个','单品','T35P',4,2,'T35M','正常'),('T35003','分析饼干','T351','200g','包','单品','T35P',8,5,'T35M','正常'),('T35004','分析毛巾','T351','条','条','联营','T35P',10,6,'T35M','正常');"), Program.zg.ErrorMessage);
             using (w_bill_spill w = Open<w_bill_spill>("APP_160112", "T35BY1", @"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,operator) values('T35BY1','100001','商品报溢单',curdate(),'0001','0001','T35D','admin');
@@ -182,11 +182,30 @@ namespace Tests
             Assert.Equal(2m, k.dw_report.GetItemDecimal(row("客单价", "0-50"), "cover"));
             Assert.Equal(0, row("类别", "T351"));
             Assert.Equal(22m, k.dw_report.GetItemDecimal(row("类别", "T3"), "sum_sell"));
+            k.panel1.Controls.OfType<GroupBox>().SelectMany(b => b.Controls.OfType<RadioButton>()).Single(b => b.Text == "中类").Checked = true;
+            Assert.True(QueryInDialog(k, new xdic("startdate", Day, "enddate", Day, "organ", "0001")));
+            Assert.Equal(22m, k.dw_report.GetItemDecimal(row("类别", "T351"), "sum_sell"));
 
             w_graph_waste_yyjk y = Open<w_graph_waste_yyjk>("APP_190315");
             Assert.True(y.ue_query(new xdic("startdate", "2002-06-03", "enddate", "2002-06-03", "organ", "0001", "item", "收银机")));
             Series s = y.Controls.OfType<Chart>().Single().Series[0];
             Assert.Equal(new[] { "T35P1", "T35P2" }, s.Points.Select(p => p.AxisLabel).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void AllDayCategorySalesTakeTheTypedHoursUnlessItsAllDayBoxIsTicked()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values
+                ('2002-06-05 09:10','T35P1','T35R','4','单品销售','T35D','T35001',2,10),('2002-06-05 10:30','T35P1','T35R','5','单品销售','T35D','T35002',1,4);"), Program.zg.ErrorMessage);
+            DateTime ld_day = new DateTime(2002, 6, 5);
+            w_repo_qsdxs w = Open<w_repo_qsdxs>("APP_021457");
+            CheckBox box = w.panel1.Controls.OfType<GroupBox>().SelectMany(b => b.Controls.OfType<CheckBox>()).Single(b => b.Text == "显示全天时段销售");
+            Assert.False(box.Checked);
+            Assert.True(QueryInDialog(w, new xdic("startdate", ld_day, "enddate", ld_day, "depart", "T35D", "starttime", "10:00", "endtime", "11:00")));
+            Assert.Equal(new[] { "T3 4.00" }, Enumerable.Range(1, w.dw_report.RowCount).Select(i => $"{w.dw_report.GetItemString(i, "sort")} {w.dw_report.GetItemDecimal(i, "sum_price"):0.00}"));
+            box.Checked = true;
+            Assert.True(QueryInDialog(w, new xdic("startdate", ld_day, "enddate", ld_day, "depart", "T35D", "starttime", "10:00", "endtime", "11:00")));
+            Assert.Equal(14m, w.dw_report.GetItemDecimal(1, "sum_price"));
         }
 
         [Fact]

@@ -278,7 +278,7 @@ namespace Jalmevik.Forest.Tiger
   public class w_repo_qsdxs : w_basic_zgreport
   {
     public string is_type = "大类";
-    public string is_alltime = "Yes";
+    public string is_alltime = "No";
     public string is_starttime = "00:00";
     public string is_endtime = "23:59";
     public w_repo_qsdxs()
