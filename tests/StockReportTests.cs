@@ -85,11 +85,11 @@ namespace Tests
         }
 
         [Fact]
-        public void TransferReportOpenedFromTheMenuShowsEveryKindOfVerifiedBill()
+        public void TransferReportOpenedFromTheMenuShowsTheVerifiedMoveBillsOnly()
         {
             w_basic_zgreport w = Open<w_basic_zgreport>("APP_021503");
             Assert.True(w.ue_query(new xdic("busdate1", June1, "busdate2", June30, "id", "T85"), null, true));
-            Assert.Equal(new[] { "T85BS01", "T85BY01", "T85DB01" }, Column(w.dw_report, "id"));
+            Assert.Equal(new[] { "T85DB01" }, Column(w.dw_report, "id"));
             w.Close();
         }
 
