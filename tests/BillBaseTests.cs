@@ -11,7 +11,7 @@ namespace Tests
     [Collection("Program")]
     public class BillBaseTests : IClassFixture<BillFixture>, IDisposable
     {
-        const string Clean = @"delete from commodity where code like 'TBB%'; delete from provider where code='TBBP'; delete from sys_depart where code='TBBD';
+        const string Clean = @"delete from commodity where code like 'TBB%'; delete from provider where code='TBBP'; delete from contract where provider='TBBP'; delete from sys_depart where code='TBBD';
             delete from billdata_fath where id in (select id from billdata_chi where code like 'TBB%'); delete from billdata_chi where code like 'TBB%';
             delete from check_fath where id in (select id from check_chi where code like 'TBB%'); delete from check_chi where code like 'TBB%';
             delete from cur_stock where depart='TBBD' or code like 'TBB%'; delete from account where depart='TBBD' or code like 'TBB%'; delete from sell_data where depart='TBBD';
@@ -136,6 +136,43 @@ namespace Tests
             Assert.True(a.ue_verify());
             Assert.Equal("系统管理员 TBB01 1.000,TBB03 2.000", Get("select concat(max(f.verifier),' ',group_concat(concat(c.code,' ',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.id='" + a.is_billid + "'"));
             a.Close();
+        }
+
+        [Fact]
+        public void EnterOnTheHeadsLastColumnGoesOnToTheLinesFirstColumn()
+        {
+            w_bill_itembuy w = Open<w_bill_itembuy>("APP_150207");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_1, 1, "provider", "TBBP");
+            w.dw_1.SetColumn(w.dw_1.EnterLastColumn);
+            ProgramSetup.PressEnter(w.dw_1, "头");
+            Assert.True(w.dw_2.ContainsFocus || w.ActiveControl == w.dw_2);
+            Assert.Equal("1:code", w.dw_2.il_CurrentRow + ":" + w.dw_2.is_CurrentColumn);
+            Assert.Equal(1, w.dw_1.RowCount);
+            w.Close();
+        }
+
+        [Fact]
+        public void LinesEndOnATitledColumnAUserTypesAndTheNextLineStartsAtTheGoodsCode()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into contract(id,provider,begindate,enddate,verifier) values('TBBHT','TBBP','2000-01-01','2099-12-31','admin')"), Program.zg.ErrorMessage);
+            foreach (w_basic_bill w in new w_basic_bill[] { Open<w_bill_itembuy>("APP_150207"), Open<w_bill_accept>("APP_150214"), Open<w_bill_orderapply>("APP_150102"), Open<w_bill_commodity_pos>("APP_100104") })
+            {
+                Assert.True(w.ue_addtive());
+                foreach (var kv in new xdic("provider", "TBBP", "contractid", "TBBHT", "import", "000101"))
+                    if (w.dw_1.DataWindowColumnExists(kv.Key)) Type(w.dw_1, 1, kv.Key, (string)kv.Value);
+                foreach (string ls_code in new[] { "TBB01", "TBB03" })
+                {
+                    Type(w.dw_2, w.dw_2.RowCount, "code", ls_code);
+                    string ls_last = w.dw_2.EnterLastColumn;
+                    Assert.DoesNotContain(w.dw_2.Describe(ls_last + "_t.text"), new[] { string.Empty, "!", "?", ls_last, "企业" });
+                    w.dw_2.SetColumn(ls_last);
+                    ProgramSetup.PressEnter(w.dw_2);
+                    Assert.Equal(w.dw_2.RowCount + ":code", w.dw_2.il_CurrentRow + ":" + w.dw_2.is_CurrentColumn);
+                }
+                Assert.Equal("TBB01,TBB03,", string.Join(",", Enumerable.Range(1, w.dw_2.RowCount).Select(r => w.dw_2.GetItemString(r, "code"))));
+                w.Close();
+            }
         }
 
         [Fact]

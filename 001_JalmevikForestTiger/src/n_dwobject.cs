@@ -72,7 +72,7 @@ namespace Jalmevik.Forest.Tiger
         /// <summary>
         /// Enter, after the window's own KeyDown: the typed text is taken (a window whose ItemChanged moved the input
         /// itself clears ib_EnterKey); on the last column (EnterLastColumn) of the last row of a grid that is not
-        /// read-only the input goes on to the empty line (is_FindStr), a new one when there is none, at is_FirstColumn.
+        /// read-only the input goes on to the empty line (is_FindStr), a new one when there is none, at EnterFirstColumn.
         /// Elsewhere the grid moves down.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
@@ -88,15 +88,30 @@ namespace Jalmevik.Forest.Tiger
             int ll_row = FindRow(is_FindStr, 1, RowCount);
             if (ll_row <= 0) ll_row = InsertRow(0);
             ScrollToRow(ll_row);
-            if (is_FirstColumn != string.Empty) SetColumn(is_FirstColumn);
+            if (EnterFirstColumn != string.Empty) SetColumn(EnterFirstColumn);
             e.Handled = true;
         }
 
-        /// <summary>The column whose Enter ends a line: is_LastColumn, else LastColumn, else the DataWindow's own, its last editable column in the tab order.</summary>
-        public string EnterLastColumn => is_LastColumn != string.Empty ? is_LastColumn : LastColumn != string.Empty ? LastColumn
-            : Dw.Def.Objs.Where(o => o.Kind == "column" && o.Get("band", "detail").StartsWith("detail", StringComparison.OrdinalIgnoreCase) && !o.Get("visible", "1").StartsWith("0")
-                && !o.Get("protect", "0").StartsWith("1") && o.Get("tabsequence", "0") != "0" && o.Get("tabsequence") != "32766")
-            .OrderBy(o => int.TryParse(o.Get("tabsequence"), out int li_tab) ? li_tab : 0).ThenBy(o => int.TryParse(o.Get("x"), out int li_x) ? li_x : 0).LastOrDefault()?.Name ?? string.Empty;
+        /// <summary>The column whose Enter ends a line: is_LastColumn, else LastColumn, else the DataWindow's own, its last entry column.</summary>
+        public string EnterLastColumn => is_LastColumn != string.Empty ? is_LastColumn : LastColumn != string.Empty ? LastColumn : EntryColumns.LastOrDefault() ?? string.Empty;
+
+        /// <summary>The column a line starts at: is_FirstColumn, else the DataWindow's first entry column.</summary>
+        public string EnterFirstColumn => is_FirstColumn != string.Empty ? is_FirstColumn : EntryColumns.FirstOrDefault() ?? string.Empty;
+
+        /// <summary>The DataWindow's entry columns in the tab order: editable, saved and titled (a placeholder such as "0 as tax" is neither) and not stamped
+        /// from the head (is_FathColumns, corpid); all the editable ones where none is.</summary>
+        List<string> EntryColumns
+        {
+            get
+            {
+                List<string> ls_cols = Dw.Def.Objs.Where(o => o.Kind == "column" && o.Get("band", "detail").StartsWith("detail", StringComparison.OrdinalIgnoreCase) && !o.Get("visible", "1").StartsWith("0")
+                        && !o.Get("protect", "0").StartsWith("1") && o.Get("tabsequence", "0") != "0" && o.Get("tabsequence") != "32766")
+                    .OrderBy(o => int.TryParse(o.Get("tabsequence"), out int li_tab) ? li_tab : 0).ThenBy(o => int.TryParse(o.Get("x"), out int li_x) ? li_x : 0).Select(o => o.Name).ToList();
+                bool Titled(string as_col) { string ls_title = Dw.Def.Obj(as_col + "_t")?.Get("text") ?? string.Empty; return ls_title != string.Empty && !string.Equals(ls_title, as_col, StringComparison.OrdinalIgnoreCase); }
+                List<string> ls_entry = ls_cols.Where(c => Titled(c) && Dw.Def.Col(c)?.Update == true && ("," + is_FathColumns + ",corpid,").IndexOf("," + c + ",", StringComparison.OrdinalIgnoreCase) < 0).ToList();
+                return ls_entry.Count > 0 ? ls_entry : ls_cols;
+            }
+        }
 
         public int il_CurrentRow { get => Dw.Current; set => Dw.Current = value; }
         public string is_CurrentColumn { get => Dw.CurrentColumn; set => Dw.CurrentColumn = value; }

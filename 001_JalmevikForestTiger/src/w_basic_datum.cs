@@ -135,46 +135,6 @@ namespace Jalmevik.Forest.Tiger
             }
         }
 
-        public override void SetNextControl(object obj)
-        {
-            // The sender can come as a list, an array or a single object. All three are turned
-            // into an array whose first element is the control that finished input.
-            object[] args = null;
-
-            if (obj is List<object>)
-            {
-                args = ((List<object>)obj).ToArray();
-            }
-            else if (obj is object[])
-            {
-                args = (object[])obj;
-            }
-            else if (obj != null)
-            {
-                args = new object[] { obj };
-            }
-
-            if (args == null)
-                return;
-
-            n_dwobject ll_sender = args[0] as n_dwobject;
-
-            if (ll_sender == null)
-                return;
-
-            // Leaving the header moves input straight to the first column of the detail grid.
-            if (ll_sender.Name == "dw_1")
-            {
-                if (dw_2.IsValid)
-                {
-                    dw_2.Focus();
-
-                    ActiveControl = dw_2;
-                    dw_2.SetColumn(dw_2.is_FirstColumn);
-                }
-            }
-        }
-
         public override bool ue_addtive() //新增
         {
             int ll_row = 0;

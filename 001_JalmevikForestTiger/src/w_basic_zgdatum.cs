@@ -188,9 +188,45 @@ namespace Jalmevik.Forest.Tiger
 			dw_1.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter && dw_1.EnterLastColumn != string.Empty && dw_1.is_CurrentColumn == dw_1.EnterLastColumn) { SetNextControl(dw_1); e.Handled = true; } }; // the head's last column (also the DataWindow's own) moves on, never to a new head
 		}
 
-		/// <summary>Enter on the form's last column (EnterLastColumn: is_LastColumn, else the DataWindow's own) moves input on from here.</summary>
+		/// <summary>Enter on the form's last column (EnterLastColumn: is_LastColumn, else the DataWindow's own) moves input on: the head's to the lines' first column.</summary>
 		public virtual void SetNextControl(object obj)
 		{
+			// The sender can come as a list, an array or a single object. All three are turned
+			// into an array whose first element is the control that finished input.
+			object[] args = null;
+
+			if (obj is List<object>)
+			{
+				args = ((List<object>)obj).ToArray();
+			}
+			else if (obj is object[])
+			{
+				args = (object[])obj;
+			}
+			else if (obj != null)
+			{
+				args = new object[] { obj };
+			}
+
+			if (args == null)
+				return;
+
+			n_dwobject ll_sender = args[0] as n_dwobject;
+
+			if (ll_sender == null)
+				return;
+
+			// Leaving the header moves input straight to the first column of the detail grid.
+			if (ll_sender.Name == "dw_1")
+			{
+				if (dw_2.IsValid)
+				{
+					dw_2.Focus();
+
+					ActiveControl = dw_2;
+					dw_2.SetColumn(dw_2.EnterFirstColumn);
+				}
+			}
 		}
 
 		/// <summary>Before the list leaves a row; e.Cancel keeps it.</summary>
