@@ -176,6 +176,29 @@ namespace Tests
         }
 
         [Fact]
+        public void ApprovedAndReopenedBillsListTheirLinesGoodsNames()
+        {
+            w_bill_orderapply w = Open<w_bill_orderapply>("APP_150102");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_1, 1, "provider", "TBBP");
+            Type(w.dw_1, 1, "import", "TBBD");
+            Type(w.dw_2, 1, "code", "TBB01");
+            Type(w.dw_2, 1, "amount", "2");
+            ProgramSetup.NextLine(w.dw_2);
+            Type(w.dw_2, 2, "code", "6900000097035");
+            Type(w.dw_2, 2, "amount", "1");
+            Assert.True(w.ue_verify());
+            Assert.Equal("TBB01 测试手机,TBB03 测试耳机", string.Join(",", Enumerable.Range(1, w.dw_2.RowCount).Select(r => w.dw_2.GetItemString(r, "code") + " " + w.dw_2.GetItemString(r, "name"))));
+            w.Close();
+            string ls_receive = VerifiedBill<w_bill_receive>("APP_150204", "SH", 1);
+            foreach (w_basic_bill r in new w_basic_bill[] { Reopen<w_bill_orderapply>("APP_150102", w.is_billid), Reopen<w_bill_receive>("APP_150204", ls_receive) })
+            {
+                Assert.Equal("TBB01 测试手机", r.dw_2.GetItemString(1, "code") + " " + r.dw_2.GetItemString(1, "name"));
+                r.Close();
+            }
+        }
+
+        [Fact]
         public void SecondNewBillInTheSheetIsApprovedWithTheToolbarsApproveAfterTheFirst()
         {
             w_main_chrome frame = new w_main_chrome();
