@@ -150,11 +150,17 @@ namespace Tests
         }
 
         [Fact]
-        public void ApprovalAndPostingListKeepsTheBillWhoseNumberIsTyped()
+        public void ApprovalAndPostingListsKeepTheBillsWhoseNumberOrVerifierIsTyped()
         {
             w_bill_treasurer w = Open<w_bill_treasurer>("APP_180121");
             Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2001, 5, 1), "enddate", new DateTime(2001, 5, 31), "provider", "T86P", "id", "T86TH01")));
             Assert.Equal(new[] { "T86TH01" }, Enumerable.Range(1, w.dw_report.RowCount).Select(i => w.dw_report.GetItemString(i, "id")));
+            w.Close();
+            w = Open<w_bill_treasurer>("APP_180120"); // 票据记帐's query window offers 制单人 and 审核人 too
+            Assert.True(QueryInDialog(w, new xdic("busdate1", new DateTime(2001, 5, 1), "busdate2", new DateTime(2001, 5, 31), "provider", "T86P", "verifier", "admin")));
+            Assert.NotEqual(0, w.dw_report.RowCount);
+            Assert.True(QueryInDialog(w, new xdic("verifier", "T86X")));
+            Assert.Equal(0, w.dw_report.RowCount);
             w.Close();
         }
 

@@ -68,9 +68,9 @@ namespace Tests
         }
 
         [Fact]
-        public void VoucherMakingKeepsTheBillWhoseNumberOrRemarkIsTyped()
+        public void VoucherMakingKeepsTheBillWhoseNumberRemarkOrVerifierIsTyped()
         {
-            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,busdate,organ,provider,verifier,remark) values('T31B1','100001','商品验收单','2001-03-01','0001','T31P','admin','月底补货'),('T31B2','100001','商品验收单','2001-03-02','0001','T31P','admin','');
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,busdate,organ,provider,verifier,remark) values('T31B1','100001','商品验收单','2001-03-01','0001','T31P','admin','月底补货'),('T31B2','100001','商品验收单','2001-03-02','0001','T31P','T31V','');
                 insert into account(corpid,busdate,organ,depart,resume,billid,code,provider,amount,sum_cost) values('100001','2001-03-01','0001','T31D','进货','T31B1','T3101','T31P',1,5),('100001','2001-03-02','0001','T31D','进货','T31B2','T3101','T31P',1,5);"), Program.zg.ErrorMessage);
             using (w_voucher_make w = Open<w_voucher_make>("APP_180201"))
             {
@@ -78,6 +78,8 @@ namespace Tests
                 Assert.Equal(new[] { "T31B2" }, Enumerable.Range(1, w.dw_report.RowCount).Select(i => w.dw_report.GetItemString(i, "id")));
                 Assert.True(QueryInDialog(w, new xdic("busdate1", new DateTime(2001, 3, 1), "busdate2", new DateTime(2001, 3, 31), "id", "", "remark", "补货")));
                 Assert.Equal(new[] { "T31B1" }, Enumerable.Range(1, w.dw_report.RowCount).Select(i => w.dw_report.GetItemString(i, "id")));
+                Assert.True(QueryInDialog(w, new xdic("busdate1", new DateTime(2001, 3, 1), "busdate2", new DateTime(2001, 3, 31), "remark", "", "verifier", "T31V")));
+                Assert.Equal(new[] { "T31B2" }, Enumerable.Range(1, w.dw_report.RowCount).Select(i => w.dw_report.GetItemString(i, "id")));
             }
         }
 

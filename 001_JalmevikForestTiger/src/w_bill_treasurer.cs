@@ -572,6 +572,11 @@ namespace Jalmevik.Forest.Tiger
                     str = string.Format(" and billdata_fath.remark like '%{0}%' ", value);
                     break;
 
+                case "operator":
+                case "verifier":
+                    str = string.Format(" and billdata_fath.{1}='{0}' ", value, ls_item);
+                    break;
+
                 default:
                     str = base.AddCondition(ls_item, ls_value);
                     break;

@@ -279,7 +279,9 @@ ORDER BY KD_VOUCHER_SET_FATH.ID,
                     // The sales lists (of account) are one row a store and day: the lines of that bill.
                     return string.Format(" and {0}{1} like '{2}%' ", ls_table, DSTable == "account" ? "billid" : "id", ls_esc);
                 case "remark":
-                    if (DSTable != "account") return string.Format(" and {0}remark like '%{1}%' ", ls_table, ls_esc);
+                case "operator":
+                case "verifier":
+                    if (DSTable != "account") return string.Format(ls_item == "remark" ? " and {0}remark like '%{2}%' " : " and {0}{1}='{2}' ", ls_table, ls_item.ToLower(), ls_esc);
                     break;
             }
             return base.AddCondition(ls_item, ls_value);
