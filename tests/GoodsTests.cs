@@ -253,6 +253,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ApprovedPromotionBillRefusesTypedPrices()
+        {
+            w_bill_commagio w = Open<w_bill_commagio>("APP_160203");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_2, 1, "code", "T9101");
+            Type(w.dw_2, 1, "price_new", "1.5");
+            Assert.True(w.ue_verify());
+            ClickCell(w.dw_2, 1, "price_new");
+            PressEnter(w.dw_2, "1"); // the cell of an approved bill opens no edit
+            w.ue_save();
+            Assert.Equal("1.50", Get("select price_new from adjust_chi where id='" + ls_id + "' and code='T9101'"));
+            Program.zg.ExecuteSQLTransaction("delete from pop_info where id='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
         public void WholesaleCustomerGetsACodeWithItsFirstBranchAndIsEdited()
         {
             Program.zg.ExecuteSQLTransaction("delete from batch_client where code like 'T95%'; delete from batch_organ where client like 'T95%';");

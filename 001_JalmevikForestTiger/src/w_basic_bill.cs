@@ -176,6 +176,7 @@ namespace Jalmevik.Forest.Tiger
 				dw_1.SetRowStatus(li_row, DataBuffer.Primary, RowStatus.NotModified);
 			}
 			RetrieveDetail(is_billid);
+			SetControlStyle(null); // a verified bill is read-only, one taken back is open again, as a bill chosen in the list
 			return true;
 		}
 		#endregion
