@@ -309,7 +309,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CouponRuleIsCreatedSavedAndVerified()
+        public void CouponRuleTakesTwoLevelsIsSavedAndVerified()
         {
             w_salefq_rule w = Open<w_salefq_rule>("APP_160222");
             Assert.True(w.ue_addtive());
@@ -318,11 +318,13 @@ namespace Tests
             Assert.StartsWith("01GZ", ls_id);
             Type(w.dw_1, row, "type", "满省");
             Type(w.dw_1, row, "remark", "T96券规则");
-            w.dw_2.InsertRow(0);
             Type(w.dw_2, 1, "costprice", "100");
-            Type(w.dw_2, 1, "price", "10");
+            ClickCell(w.dw_2, 1, "price");
+            PressEnter(w.dw_2, "10"); // typed into 省, the level's last column: the next level's line
+            Type(w.dw_2, 2, "costprice", "200");
+            Type(w.dw_2, 2, "price", "30");
             Assert.True(w.ue_save());
-            Assert.Equal("100.00:10.00", Get("select concat(costprice,':',price) from salefq_chi where id='" + ls_id + "' and code='001'"));
+            Assert.Equal("001:100.00:10.00,002:200.00:30.00", Get("select group_concat(concat(code,':',costprice,':',price) order by code) from salefq_chi where id='" + ls_id + "'"));
             Assert.True(w.ue_verify());
             Assert.Equal("系统管理员", Get("select verifier from salefq_fath where id='" + ls_id + "'"));
             Assert.True(QueryInDialog(w, new g.xdic("remark", "T96券规则")));

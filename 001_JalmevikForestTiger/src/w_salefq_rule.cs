@@ -73,6 +73,9 @@ namespace Jalmevik.Forest.Tiger
 			this.DetailTable="SALEFQ_CHI"; //明细表表名
 			this.dw_1.DataWindowObject="dw_bill_salefq_rule"; //设置主记录窗口对象
 			this.dw_2.DataWindowObject="dw_salefq_rule_chi";  //设置从记录窗口对象
+			this.dw_2.is_FindStr="isnull(code) or code=''";  //空档 (串读)
+			this.dw_2.is_FirstColumn="costprice";
+			this.dw_2.is_LastColumn="price";
 			this.dw_tree.DataWindowObject="dw_bill_salefq_rule_tree";  //设置树形窗口对象
 			this.dw_1.BringToFront();
 			this.dw_2.Visible=true;
@@ -118,6 +121,7 @@ namespace Jalmevik.Forest.Tiger
 			if(dw_1.DataWindowColumnExists("busdate")) dw_1.SetItemDateTime(this.dw_1.il_CurrentRow,"busdate",DateTime.Today);	
 			this.dw_1.SetColumn("provider");
 			this.dw_1.SetItemString(this.dw_1.il_CurrentRow,"organ",SYS.organ_code);
+			if(this.dw_2.RowCount==0) this.dw_2.InsertRow(0);  //第一档的空行
 			this.ue_refresh();			
 			this.dw_1.Focus();
 			this.dw_1.Focus();
