@@ -269,6 +269,25 @@ namespace Tests
         }
 
         [Fact]
+        public void LotteryPromotionTakesTwoPrizeLevelsAndIsApproved()
+        {
+            w_bill_zjcx w = Open<w_bill_zjcx>("APP_160216");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            ClickCell(w.dw_2, 1, "code");
+            PressEnter(w.dw_2, "T9101"); // the prize level's number is the window's: the cell opens no edit
+            Type(w.dw_2, 1, "costprice", "100");
+            Type(w.dw_2, 1, "price", "10");
+            NextLine(w.dw_2);
+            Type(w.dw_2, 2, "costprice", "200");
+            Type(w.dw_2, 2, "price", "30");
+            Assert.True(w.ue_verify());
+            Assert.Equal("001:100.0000:10.00,002:200.0000:30.00", Get("select group_concat(concat(code,':',costprice,':',price) order by code) from adjust_chi where id='" + ls_id + "'"));
+            Assert.Equal("系统管理员", Get("select verifier from adjust_fath where id='" + ls_id + "'"));
+            Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
         public void WholesaleCustomerGetsACodeWithItsFirstBranchAndIsEdited()
         {
             Program.zg.ExecuteSQLTransaction("delete from batch_client where code like 'T95%'; delete from batch_organ where client like 'T95%';");

@@ -76,6 +76,8 @@ namespace Jalmevik.Forest.Tiger
 			ls_type = this.GetWindowConfig("","DefaultType");
 			if(ls_type != string.Empty)
 				this.dw_1.SetItemString(dw_1.il_CurrentRow,"type",ls_type);
+			// The detail takes the layout of the new bill's type, as when the type is chosen.
+			this.ModifyChildStyle(this.dw_1.IsItemNull(dw_1.il_CurrentRow,"type") ? string.Empty : this.dw_1.GetItemString(dw_1.il_CurrentRow,"type"));
 			return true;
 		}
 		public override void dw_2_ItemChanged(object sender,Sybase.DataWindow.ItemChangedEventArgs e) {

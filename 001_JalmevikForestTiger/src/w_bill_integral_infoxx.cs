@@ -175,6 +175,7 @@ namespace Jalmevik.Forest.Tiger
             is_treasurer_proc = "up_integral_pay_treasurer";
             dw_1.DataWindowObject = "dw_bill_integral_pay_fath";
             dw_2.DataWindowObject = "dw_bill_integral_pay_chi";
+            dw_2.Modify("code.tabsequence=0"); // 明细是支付档次, 档次号由窗口编排 (001, 002 ...)
             dw_3.DataWindowObject = "dw_bill_integral_set_fath_foot";
             dw_tree.DataWindowObject = "dw_bill_integral_set_fath_tree";
             dw_1.ShareData(dw_tree);

@@ -37,6 +37,7 @@ namespace Jalmevik.Forest.Tiger {
             this.is_MenuItems += ",m_stop,m_postpone,";
             this.dw_1.DataWindowObject = "dw_bill_zjcx_fath";
             this.dw_2.DataWindowObject = "dw_bill_zjcx_chi";
+            this.dw_2.Modify("code.tabsequence=0"); // 明细是中奖级别, 级别号由窗口编排 (001, 002 ...)
             this.dw_3.DataWindowObject = "dw_bill_zjcx_foot";
             this.dw_tree.DataWindowObject = "dw_bill_zjcx_tree";			
 			

@@ -86,7 +86,8 @@ BEGIN
   END IF;
   UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
--- 商品积分兑换规则设定 (及会员积分支付设置) 审核: 商品行的兑换积分 (integral, 没有时取新售价) 按门店与日期写入积分兑换规则, 单头记审核人
+-- 商品积分兑换规则设定 (及会员积分支付设置) 审核: 商品行的兑换积分 (integral, 没有时取新售价) 按门店与日期写入积分兑换规则;
+-- 档次行 (会员积分支付设置与返利兑换的 001, 002 ..., 由窗口编排) 不是商品, 是单据自己的规则; 单据须有明细, 单头记审核人
 CREATE PROCEDURE up_integral_pay_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
@@ -94,6 +95,9 @@ BEGIN
   END IF;
   IF EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND (startdate IS NULL OR enddate IS NULL OR enddate < startdate)) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '兑换日期无效!';
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM adjust_chi WHERE id = as_id AND code <> '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有明细!';
   END IF;
   REPLACE INTO integral_info (organ, code, billid, spec_price, startdate, enddate)
     SELECT o.code, c.code, as_id, IF(c.integral > 0, c.integral, IFNULL(c.price_new, 0)), f.startdate, f.enddate

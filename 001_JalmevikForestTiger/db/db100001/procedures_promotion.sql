@@ -96,10 +96,19 @@ CREATE PROCEDURE up_kbcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), 
 BEGIN
   CALL up_pop_post(as_corpid, as_id, as_operator, '商品捆绑促销单');
 END //
--- 消费中奖赠送促销审核
+-- 消费中奖赠送促销审核: 明细是中奖级别 (窗口编排的 001, 002 ...), 不是商品: 单据须有级别且促销日期有效, 单头记审核人
 CREATE PROCEDURE up_zjcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
-  CALL up_pop_post(as_corpid, as_id, as_operator, '消费中奖赠送促销');
+  IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
+  END IF;
+  IF EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND (startdate IS NULL OR enddate IS NULL OR enddate < startdate)) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '促销日期无效!';
+  END IF;
+  IF NOT EXISTS (SELECT 1 FROM adjust_chi WHERE id = as_id AND code <> '') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有中奖级别!';
+  END IF;
+  UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 -- 商品买赠促销单审核
 CREATE PROCEDURE up_getfree_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
