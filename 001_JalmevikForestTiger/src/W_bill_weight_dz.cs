@@ -145,11 +145,10 @@ namespace Jalmevik.Forest.Tiger
             switch (e.ColumnName)
             {
                 case "provider":
-                    // The new provider value must be committed before the tree handler runs, so
-                    // that the detail layout follows the new link kind.
+                    // The new provider value is committed, and the detail layout follows the new
+                    // link kind; the lines (a new bill's empty one) stay as they are.
                     if (!dw_1.AcceptText()) return;
-                    RowFocusChangedEventArgs nArgs = new RowFocusChangedEventArgs(e.RowNumber);
-                    dw_tree_RowFocusChanged(sender, nArgs);
+                    ModifyChildStyle(e.Data);
                     break;
             }
         }
@@ -341,12 +340,13 @@ namespace Jalmevik.Forest.Tiger
                 cr = dw_2.GetChild("code");
                 cr.Reset();
                 // Drop-down rows come from a locally cached text export per corp. If that file is
-                // missing, the list stays empty after the Reset above.
+                // missing, the list is read from the server.
                 ls_datawindow = Program.ApplicationPath + @"\temp\" + SYS.corpid + "_d_dddw_data\\" + ls_dddw_name + ".txt";
                 if (File.Exists(ls_datawindow))
                 {
                     cr.ImportFile(ls_datawindow, FileSaveAsType.Text);
                 }
+                else DataWindowChildLoadInfo(zg, dw_2, "code");
             }
             else
             {
