@@ -253,6 +253,41 @@ namespace Tests
         }
 
         [Fact]
+        public void ApprovedPromotionBillRefusesTypedPrices()
+        {
+            w_bill_commagio w = Open<w_bill_commagio>("APP_160203");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_2, 1, "code", "T9101");
+            Type(w.dw_2, 1, "price_new", "1.5");
+            Assert.True(w.ue_verify());
+            ClickCell(w.dw_2, 1, "price_new");
+            PressEnter(w.dw_2, "1"); // the cell of an approved bill opens no edit
+            w.ue_save();
+            Assert.Equal("1.50", Get("select price_new from adjust_chi where id='" + ls_id + "' and code='T9101'"));
+            Program.zg.ExecuteSQLTransaction("delete from pop_info where id='" + ls_id + "'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
+        public void LotteryPromotionTakesTwoPrizeLevelsAndIsApproved()
+        {
+            w_bill_zjcx w = Open<w_bill_zjcx>("APP_160216");
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            ClickCell(w.dw_2, 1, "code");
+            PressEnter(w.dw_2, "T9101"); // the prize level's number is the window's: the cell opens no edit
+            Type(w.dw_2, 1, "costprice", "100");
+            Type(w.dw_2, 1, "price", "10");
+            NextLine(w.dw_2);
+            Type(w.dw_2, 2, "costprice", "200");
+            Type(w.dw_2, 2, "price", "30");
+            Assert.True(w.ue_verify());
+            Assert.Equal("001:100.0000:10.00,002:200.0000:30.00", Get("select group_concat(concat(code,':',costprice,':',price) order by code) from adjust_chi where id='" + ls_id + "'"));
+            Assert.Equal("系统管理员", Get("select verifier from adjust_fath where id='" + ls_id + "'"));
+            Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+        }
+
+        [Fact]
         public void WholesaleCustomerGetsACodeWithItsFirstBranchAndIsEdited()
         {
             Program.zg.ExecuteSQLTransaction("delete from batch_client where code like 'T95%'; delete from batch_organ where client like 'T95%';");
@@ -293,7 +328,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CouponRuleIsCreatedSavedAndVerified()
+        public void CouponRuleTakesTwoLevelsIsSavedAndVerified()
         {
             w_salefq_rule w = Open<w_salefq_rule>("APP_160222");
             Assert.True(w.ue_addtive());
@@ -302,11 +337,13 @@ namespace Tests
             Assert.StartsWith("01GZ", ls_id);
             Type(w.dw_1, row, "type", "满省");
             Type(w.dw_1, row, "remark", "T96券规则");
-            w.dw_2.InsertRow(0);
             Type(w.dw_2, 1, "costprice", "100");
-            Type(w.dw_2, 1, "price", "10");
+            ClickCell(w.dw_2, 1, "price");
+            PressEnter(w.dw_2, "10"); // typed into 省, the level's last column: the next level's line
+            Type(w.dw_2, 2, "costprice", "200");
+            Type(w.dw_2, 2, "price", "30");
             Assert.True(w.ue_save());
-            Assert.Equal("100.00:10.00", Get("select concat(costprice,':',price) from salefq_chi where id='" + ls_id + "' and code='001'"));
+            Assert.Equal("001:100.00:10.00,002:200.00:30.00", Get("select group_concat(concat(code,':',costprice,':',price) order by code) from salefq_chi where id='" + ls_id + "'"));
             Assert.True(w.ue_verify());
             Assert.Equal("系统管理员", Get("select verifier from salefq_fath where id='" + ls_id + "'"));
             Assert.True(QueryInDialog(w, new g.xdic("remark", "T96券规则")));
