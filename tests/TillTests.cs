@@ -440,22 +440,22 @@ namespace Tests
         public void CounterTakesLinesOfTheDiscountKindChosen()
         {
             string ls_id = string.Empty;
-            Assert.True(Program.zg.ExecuteSQLTransaction("delete from provider where code like 'TT9Q%'; insert into provider(code,name,state) values('TT9Q1','专柜供应商一','正常'),('TT9Q2','专柜供应商二','正常');"), Program.zg.ErrorMessage);
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from commodity where code like 'TT9Q%'; insert into commodity(code,name,nature,price,state) values('TT9Q1','专柜商品一','单品',5,'正常'),('TT9Q2','专柜商品二','单品',6,'正常');"), Program.zg.ErrorMessage);
             try
             {
                 using (w_bill_zgset w = Open<w_bill_zgset>("APP_100111"))
                 {
                     Assert.True(w.ue_addtive());
                     ls_id = w.is_billid;
-                    Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "供应商");
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "商品");
                     Type(w.dw_2, 1, "code", "TT9Q1");
                     NextLine(w.dw_2);
                     Type(w.dw_2, 2, "code", "TT9Q2");
                     Assert.True(w.ue_save());
                 }
-                Assert.Equal("TT9Q1:供应商,TT9Q2:供应商", Get("select group_concat(concat(code,':',state) order by code) from adjust_chi where id='" + ls_id + "'"));
+                Assert.Equal("TT9Q1:商品,TT9Q2:商品", Get("select group_concat(concat(code,':',state) order by code) from adjust_chi where id='" + ls_id + "'"));
             }
-            finally { Program.zg.ExecuteSQLTransaction("delete from provider where code like 'TT9Q%'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }
+            finally { Program.zg.ExecuteSQLTransaction("delete from commodity where code like 'TT9Q%'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }
         }
 
         [Fact]
