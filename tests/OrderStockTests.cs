@@ -1,5 +1,6 @@
 // Ordering, receiving, returns, transfers, losses, stocktakes and cost adjustments: each bill opened from its menu row, created, saved, verified and reopened.
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using g;
 using Jalmevik.Forest.Tiger;
@@ -314,6 +315,60 @@ namespace Tests
             Assert.Equal(0, w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount));
             w.Close();
             Assert.Equal(string.Empty, Get("select searchkey from sendapply_info where id='T93A1'"));
+        }
+
+        /// <summary>A right-click on the grid and a click on its item of that text, as a user picks it.</summary>
+        static void RightClick(n_dwobject dw, string as_item) => dw.RightMenuStrip().Items.Cast<ToolStripItem>().First(i => i.Text == as_item).PerformClick();
+
+        /// <summary>A 要货申请单 of the rice for T93D typed, saved and approved in the window of its menu row, then 复核ed through its lines' right-click menu.</summary>
+        static string Request(decimal ad_amount)
+        {
+            w_bill_sendapply w = Open<w_bill_sendapply>("APP_150106");
+            string ls_id = NewBill(w, "YH", ad_amount, "import", "T93D");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal(string.Empty, Get("select id from sendapply_info where id='" + ls_id + "'"));
+            RightClick(w.dw_2, "复核");
+            w.Close();
+            return ls_id;
+        }
+
+        [Fact]
+        public void StoreRequestCheckedThroughItsLinesRightMenuIsListedInRequestProcessing()
+        {
+            string ls_id = Request(4);
+            w_sendapply_process w = Open<w_sendapply_process>("APP_150110");
+            Type(w.dw_1, w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount), "ifchoosed", "1");
+            Press(w, "刷新数据");
+            int li_row = w.dw_report.FindRow("id='" + ls_id + "'", 1, w.dw_report.RowCount);
+            Assert.Equal("T9301 T93D 4", string.Format("{0} {1} {2:0.##}", w.dw_report.GetItemString(li_row, "code"), w.dw_report.GetItemString(li_row, "import"), w.dw_report.GetItemDecimal(li_row, "cur_amou")));
+            w.Close();
+        }
+
+        [Fact]
+        public void StoreRequestIsCheckedOnApprovalWithTheWindowsAutoCheckOption()
+        {
+            w_bill_sendapply w = Open<w_bill_sendapply>("APP_150106");
+            try
+            {
+                bool lb_set = false;
+                WithDialog<Form>(d =>
+                {
+                    if (d.Text != "选项" || lb_set) return;
+                    lb_set = true;
+                    ((CheckBox)d.Controls.Find("AutoTre", true).Single()).Checked = true;
+                    d.DialogResult = DialogResult.OK;
+                }, () => Assert.True(w.ue_option()));
+                string ls_id = NewBill(w, "YH", 3, "import", "T93D");
+                Assert.True(w.ue_verify());
+                Assert.Equal("T93D:3.000", Get("select concat(depart,':',amount) from sendapply_info where id='" + ls_id + "'"));
+            }
+            finally
+            {
+                w.Close();
+                Program.zg.ExecuteSQLTransaction("delete from window_config where `window`='w_bill_sendapply';");
+                Program.appconfig["window_config"] = null;
+            }
         }
 
         [Fact]

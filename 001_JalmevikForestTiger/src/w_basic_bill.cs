@@ -59,6 +59,13 @@ namespace Jalmevik.Forest.Tiger
 				base.LoadDataWindowData(obj1);
 		}
 
+		/// <summary>A bill with a 复核 procedure offers 复核 on the right-click menu of its lines (a window that sets its own menu keeps it).</summary>
+		public override void SetDataObject(Control c)
+		{
+			if (c == this && is_treasurer_proc != string.Empty && is_treasurer_proc != "none" && dw_2.RightMenu == string.Empty) dw_2.RightMenu = "复核";
+			base.SetDataObject(c);
+		}
+
 		/// <summary>A verified bill is read-only.</summary>
 		public override bool GetReadOnly()
 		{
@@ -104,10 +111,12 @@ namespace Jalmevik.Forest.Tiger
 		#endregion
 
 		#region 审核
-		/// <summary>Saves, checks (state 2) and runs the verify procedure (corpid, id, operator); the head then shows the verifier.</summary>
+		/// <summary>Saves, checks (state 2) and runs the verify procedure (corpid, id, operator); the head then shows the verifier. With the window's option 单据自动复核 (AutoTre) the bill is then 复核ed.</summary>
 		public override bool ue_verify()
 		{
-			return RunBillProc("V", is_verify_proc, "审核");
+			if (!RunBillProc("V", is_verify_proc, "审核")) return false;
+			if (is_treasurer_proc != string.Empty && is_treasurer_proc != "none" && GetWindowConfig("AutoTre", "message", "NO") == "YES") ue_treasurer("");
+			return true;
 		}
 
 		/// <summary>A bill is not verified before its business day.</summary>
