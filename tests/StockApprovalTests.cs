@@ -1,6 +1,7 @@
 // Stock, price and finance bill approval behind the licence check: bills put in by the test, approved (and taken back) in their windows through the stored procedures, the effect checked in the tables.
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using g;
 using Jalmevik.Forest.Tiger;
@@ -36,7 +37,7 @@ namespace Tests
     {
         public void Dispose() => Program.zg.ExecuteSQLTransaction(StockApprovalFixture.Clean + Mine);
 
-        const string Mine = "delete from billdata_chi where id in (select id from billdata_fath where id like 'TK4%' or sourceid like 'TK4%'); delete from billdata_fath where id like 'TK4%' or sourceid like 'TK4%'; delete from bill_treasurer where id like 'TK4%'; delete from check_stock_cur where depart='TSAD'; delete from sell_data where depart='TSAD';";
+        const string Mine = "delete from billdata_chi where id in (select id from billdata_fath where id like 'TK4%' or id like 'U2%' or export='TSAD'); delete from billdata_fath where id like 'TK4%' or id like 'U2%' or export='TSAD'; delete from account where depart like 'TSA%'; delete from bill_treasurer where id like 'TK4%' or id like 'U2%'; delete from check_stock_cur where depart='TSAD'; delete from sell_data where depart='TSAD';";
 
         const string Stock = "select sum(amount) from cur_stock where depart='{0}' and code='TSA01'";
 
@@ -90,20 +91,43 @@ namespace Tests
         }
 
         [Fact]
-        public void TransferReviewPostsTheMarkedBillAndMakesAReverseDifferenceBillWithTheReceivedAmounts()
+        public void TransferReceivedShortIsReviewedIntoADifferenceBillThatTakesTheShortfallBackAndOnlyOnce()
         {
-            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,import,operator,verifier) values('TK4FH1','100001','商品调拨单',curdate(),'0001','0001','TSAD','TSAE','admin','admin'),('TK4FH2','100001','商品调拨单',curdate(),'0001','0001','TSAD','TSAE','admin','admin');
-                insert into billdata_chi(id,code,amount,price) values('TK4FH1','TSA01',3,10),('TK4FH2','TSA02',4,4);"));
+            w_bill_move m = Open<w_bill_move>("APP_160101");
+            Assert.True(m.ue_addtive());
+            Type(m.dw_1, m.dw_1.il_CurrentRow, "export", "TSAD");
+            Type(m.dw_1, m.dw_1.il_CurrentRow, "import", "TSAE");
+            Type(m.dw_2, 1, "code", "TSA01");
+            Type(m.dw_2, 1, "amount", "5");
+            NextLine(m.dw_2);
+            Type(m.dw_2, 2, "code", "TSA02");
+            Type(m.dw_2, 2, "amount", "4");
+            string ls_move = m.is_billid;
+            Assert.True(m.ue_save());
+            Assert.True(m.ue_verify());
+            m.Close();
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,import,operator,verifier) values('U2DB1','100001','商品调拨单',curdate(),'0001','0001','TSAD','TSAE','admin','admin');
+                insert into billdata_chi(id,code,amount,price) values('U2DB1','TSA02',1,4);"));
             w_bill_move_tre w = Open<w_bill_move_tre>("APP_160110");
-            Assert.True(w.ue_query(" and billdata_fath.id like 'TK4FH%' ", null, true));
-            Assert.Equal("TK4FH1 TSA01", w.is_billid + " " + w.dw_2.GetItemString(1, "code"));
-            Type(w.dw_1, 1, "manager", "YES");
-            Type(w.dw_2, 1, "rec_amou", "2");
-            Assert.True(w.ue_treasurer(""));
-            Assert.Equal("1 0", Get("select concat(sum(id='TK4FH1' and treasurer<>''),' ',sum(id='TK4FH2' and ifnull(treasurer,'')<>'')) from billdata_fath where id like 'TK4FH%'"));
-            Assert.Equal("调拨差异单 TSAE>TSAD TSA01 3.000/2.000", Get("select concat(f.bill_type,' ',f.export,'>',f.import,' ',c.code,' ',c.amount,'/',c.sent_amou) from billdata_fath f join billdata_chi c on c.id=f.id where f.sourceid='TK4FH1'"));
-            Assert.Equal(1, w.dw_1.RowCount);
+            Assert.True(w.ue_query(" and billdata_fath.id in ('" + ls_move + "','U2DB1') ", null, true));
+            int li_row = w.dw_tree.FindRow("id='" + ls_move + "'", 1, w.dw_tree.RowCount);
+            ClickCell(w.dw_tree, li_row, "bill_type");
+            Type(w.dw_tree, li_row, "manager", "YES"); // marked in the list's 负责人; U2DB1 is not
+            Type(w.dw_2, w.dw_2.FindRow("code='TSA01'", 1, w.dw_2.RowCount), "rec_amou", "4");
+            w.dw_2.RightMenuStrip().Items.Cast<ToolStripItem>().First(i => i.Text == "复核").PerformClick();
+            Assert.Equal("U2DB1", Get("select group_concat(id) from billdata_fath where id in ('U2DB1','" + ls_move + "') and ifnull(treasurer,'')=''"));
+            string ls_diff = Get("select id from billdata_fath where sourceid='" + ls_move + "'");
+            Assert.Equal("调拨差异单 TSAD>TSAE TSA01:1.000/4.000 TSA02:0.000/4.000", Get("select concat(f.bill_type,' ',f.export,'>',f.import,' ',group_concat(concat(c.code,':',c.amount,'/',c.sent_amou) order by c.code separator ' ')) from billdata_fath f join billdata_chi c on c.id=f.id where f.id='" + ls_diff + "'"));
             w.Close();
+            w_bill_senderr e = Open<w_bill_senderr>("APP_160108");
+            Assert.True(e.ue_query(new xdic("id", ls_diff), null, true));
+            Assert.True(e.ue_verify());
+            Assert.Equal("-4.000 4.000", Get("select concat(sum(if(depart='TSAD',amount,0)),' ',sum(if(depart='TSAE',amount,0))) from cur_stock where code='TSA01'"));
+            Assert.Equal("-4.000 4.000", Get("select concat(sum(if(depart='TSAD',amount,0)),' ',sum(if(depart='TSAE',amount,0))) from cur_stock where code='TSA02'"));
+            Assert.True(e.ue_addtive());
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => Type(e.dw_1, e.dw_1.il_CurrentRow, "sourceid", ls_move)); // 调拨单/配送单已处理差异!
+            Assert.NotEqual(ls_move, e.dw_1.GetItemString(e.dw_1.il_CurrentRow, "sourceid"));
+            e.Close();
         }
 
         [Fact]

@@ -181,10 +181,8 @@ namespace Jalmevik.Forest.Tiger
                         export = bill.GetString("export");
                         import = bill.GetString("import");
                         bill["remark"] = ls_billid + "调拨差异";
-                        // Export and import are swapped so the discrepancy bill moves stock in the
-                        // opposite direction to the source bill.
-                        bill["export"] = import;
-                        bill["import"] = export;
+                        // Export and import stay those of the source bill, as in a difference bill
+                        // typed in w_bill_senderr: its approval takes the shortfall back from import.
                         bill["operator"] = op_name;
                         bill["rec_date"] = DateTime.Now;
                         bill["verifier"] = null;
@@ -196,10 +194,11 @@ namespace Jalmevik.Forest.Tiger
 
                         foreach (xdic product in detail)
                         {
-                            // The discrepancy quantity sent is the received quantity of the source
-                            // line. Each line is re-keyed to the new bill id with a fresh
-                            // lowercase GUID.
+                            // The line's amount is the shortfall (sent less received), the received
+                            // quantity is kept in sent_amou. Each line is re-keyed to the new bill id
+                            // with a fresh lowercase GUID.
                             product["sent_amou"] = product.GetDecimal("rec_amou");
+                            product["amount"] = product.GetDecimal("amount") - product.GetDecimal("rec_amou");
                             product["id"] = reverse;
                             product["kd"] = base_function.GenerateGUID().ToLower();
                         }
