@@ -83,7 +83,7 @@ namespace Tests
             Type(w.dw_2, 1, "amount", "2");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
-            Assert.Equal("调拨差异单", Get("select bill_type from billdata_fath where id='" + ls_id + "'"));
+            Assert.Equal("调拨差异单 TSADB02", Get("select concat(bill_type,' ',sourceid) from billdata_fath where id='" + ls_id + "'"));
             Assert.Equal("2.000", Get(string.Format(Stock, "TSAD")));
             Assert.Equal("-12.00", Get("select sum_cost from account where billid='" + ls_id + "' and depart='TSAE' and resume='调拨差异'"));
             Program.zg.ExecuteSQLTransaction("delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "'; delete from cur_stock where depart like 'TSA%'; delete from account where billid='" + ls_id + "';");
