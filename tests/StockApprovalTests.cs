@@ -131,6 +131,30 @@ namespace Tests
         }
 
         [Fact]
+        public void FailedTransferMarkedInTheListIsSentAgainWithTheToolbarsResendOrTakenBackWithReview()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,import,operator,verifier) values('U2DB2','100001','商品调拨单',curdate(),'0001','0001','TSAD','TSAE','admin','admin'),('U2DB3','100001','商品调拨单',curdate(),'0001','0001','TSAD','TSAE','admin','admin');
+                insert into billdata_chi(id,code,amount,price) values('U2DB2','TSA01',2,10),('U2DB3','TSA02',1,4); insert into bill_treasurer(id,bill_type,state,treasurer) values('U2DB2','商品调拨单',-1,'U2'),('U2DB3','商品调拨单',-1,'U2');"));
+            w_main_chrome frame = new w_main_chrome();
+            WithOptions("[Main]\r\nMainWindow=w_sys_app\r\n", () => frame.Show());
+            try
+            {
+                Assert.True(frame.browserContainer1.TabForms.OfType<w_sys_app>().Single().OpenChildWindow("w_bill_moveerr", "M", "调拨失败重发"));
+                w_bill_moveerr w = frame.browserContainer1.TabForms.OfType<w_bill_moveerr>().Single();
+                Assert.True(w.ue_query(" and billdata_fath.id like 'U2DB%' ", null, true));
+                Type(w.dw_tree, w.dw_tree.FindRow("id='U2DB2'", 1, w.dw_tree.RowCount), "manager", "YES");
+                frame.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip)).Items["m_retrans"].PerformClick(); // 重传
+                Assert.Equal("U2DB2 0  1,U2DB3 -1 U2 0", Get("select group_concat(concat(t.id,' ',t.state,' ',t.treasurer,' ',t.moditime is not null and f.moditime is not null) order by t.id) from bill_treasurer t join billdata_fath f on f.id=t.id where t.id like 'U2DB%'"));
+                Assert.Equal("1 U2DB3", w.dw_tree.RowCount + " " + w.dw_tree.GetItemString(1, "id"));
+                ClickCell(w.dw_tree, 1, "bill_type");
+                Type(w.dw_tree, 1, "manager", "YES");
+                w.dw_2.RightMenuStrip().Items.Cast<ToolStripItem>().First(i => i.Text == "复核").PerformClick(); // the receiving side failed: the transfer is taken back
+                Assert.Equal(string.Empty, Get("select ifnull(verifier,'') from billdata_fath where id='U2DB3'"));
+            }
+            finally { frame.Dispose(); }
+        }
+
+        [Fact]
         public void StocktakeConfirmationComesOnlyFromTheLogisticsSoftwareAndIsConfirmedWithoutMovingStock()
         {
             w_bill_check_qrd w = Open<w_bill_check_qrd>("APP_160122", "TK4QR1", @"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,operator) values('TK4QR1','100001','商品盘点确认单',curdate(),'0001','0001','TSAD','admin');

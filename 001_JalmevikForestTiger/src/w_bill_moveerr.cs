@@ -14,6 +14,7 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_moveerr
 		
 		public w_bill_moveerr()
 		{
+			is_MenuItems += ",m_retrans,";
 
 		}
 		protected override void OnLoad(EventArgs e)

@@ -48,6 +48,7 @@ namespace Jalmevik.Forest.Tiger
 			AddTool("m_cancel", "取消审核", s => s.ue_cancel());
 			AddTool("m_stop", "终止", s => s.ue_stop());
 			AddTool("m_postpone", "延期", s => s.ue_postpone());
+			AddTool("m_retrans", "重传", s => (s as w_basic_zgdatum)?.ue_retrans() ?? false); // 调拨失败重发's resend of the marked bills
 			AddTool("m_sort", "排序", s => s.ue_sort());
 			AddTool("m_custom", "定制", s => s.ue_costom());
 			AddTool("m_filter", "过滤", s => s.ue_filter());

@@ -29,3 +29,5 @@ CREATE TABLE billdata_fath (
 ) DEFAULT CHARSET=utf8mb4;
 ALTER TABLE billdata_fath ADD COLUMN IF NOT EXISTS billid varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS sourceid varchar(20) NOT NULL DEFAULT '';
 ALTER TABLE billdata_fath ADD COLUMN IF NOT EXISTS acc int NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS sort varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS sell_day int NOT NULL DEFAULT 0;
+-- 调拨失败重发 重传时记修改时间, 单据再次传送
+ALTER TABLE billdata_fath ADD COLUMN IF NOT EXISTS moditime datetime DEFAULT NULL;
