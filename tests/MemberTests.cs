@@ -83,7 +83,7 @@ namespace Tests
             string ls_discount = b.is_billid;
             Type(b.dw_1, b.dw_1.il_CurrentRow, "provider", "商品折扣");
             Type(b.dw_1, b.dw_1.il_CurrentRow, "vip_type", "TMBV");
-            NextLine(b.dw_2); // the type chosen reads the bill's lines afresh: Enter in the grid gives the first
+            Assert.Equal(1, b.dw_2.RowCount); // the type chosen keeps the new bill's line
             Type(b.dw_2, 1, "code", "TMB01");
             Type(b.dw_2, 1, "price_new", "9");
             Assert.True(b.ue_save());
@@ -94,7 +94,7 @@ namespace Tests
             string ls_rebate = w.is_billid;
             Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "商品折扣");
             Type(w.dw_1, w.dw_1.il_CurrentRow, "vip_type", "TMBV");
-            NextLine(w.dw_2);
+            Assert.Equal(1, w.dw_2.RowCount);
             Type(w.dw_2, 1, "code", "TMB01");
             Type(w.dw_2, 1, "agio", "5");
             Assert.True(w.ue_save());

@@ -116,12 +116,11 @@ namespace Jalmevik.Forest.Tiger
             switch (ls_data)
             {
                 case "provider":
-                    // The provider (discount type) is committed first so the tree refresh reads
-                    // the new value and swaps the detail dropdown.
+                    // The provider (discount type) is committed first and the detail dropdown
+                    // follows the new value; the lines (a new bill's empty one) stay as they are.
                     if (!dw_1.AcceptText())
                         return;
-                    RowFocusChangedEventArgs e1 = new RowFocusChangedEventArgs(e.RowNumber);
-                    dw_tree_RowFocusChanged(sender, e1);
+                    ModifyChildStyle(e.Data);
                     break;
             }
         }
@@ -336,12 +335,13 @@ namespace Jalmevik.Forest.Tiger
                 list = this.dw_2.GetChild("code");
                 list.Reset();
                 // Dropdown rows are loaded from a per-corp cached text file when it exists.
-                // Otherwise the list stays empty after Reset.
+                // Otherwise the list is read from the server.
                 path_file = ZGConvert.ApplicationPath + @"\temp\" + SYS.corpid + "_d_dddw_data\\" + ls_modify + ".txt";
                 if (File.Exists(path_file))
                 {
                     list.ImportFile(path_file, FileSaveAsType.Text);
                 }
+                else DataWindowChildLoadInfo(zg, dw_2, "code");
             }
             else
             {

@@ -135,11 +135,10 @@ namespace Jalmevik.Forest.Tiger
             switch (e.ColumnName)
             {
                 case "provider":
-                    // Changing the discount type commits the header edit and replays the tree
-                    // focus change so the detail layout follows the new type.
+                    // Changing the discount type commits the header edit, and the detail layout
+                    // follows the new type; the lines (a new bill's empty one) stay as they are.
                     if (!dw_1.AcceptText()) return;
-                    RowFocusChangedEventArgs rowe = new RowFocusChangedEventArgs(e.RowNumber);
-                    dw_tree_RowFocusChanged(sender, rowe);
+                    ModifyChildStyle(e.Data);
                     break;
             }
         }
@@ -397,12 +396,13 @@ namespace Jalmevik.Forest.Tiger
                 dwc = this.dw_2.GetChild("code");
                 dwc.Reset();
                 // Drop-down rows come from a per-corp cached text file under the application's
-                // temp folder; if the file is absent the list stays empty after Reset.
+                // temp folder; if the file is absent the list is read from the server.
                 filename = Jalmevik.NoName.ApplicationPath + "\\temp\\" + SYS.corpid + "_d_dddw_data\\" + type_dw + ".txt";
                 if (File.Exists(filename))
                 {
                     dwc.ImportFile(filename, Sybase.DataWindow.FileSaveAsType.Text);
                 }
+                else DataWindowChildLoadInfo(zg, dw_2, "code");
 
             }
             else
