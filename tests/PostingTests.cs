@@ -606,6 +606,27 @@ namespace Tests
             }
         }
 
+        const string Customer = "insert into batch_client(code,name,branch_id) values('U6C1','U6批发客户',''),('U6C101','U6批发客户','U6C1');",
+            CustomerClean = "delete from balance_chi where id in (select id from balance_fath where provider like 'U6C%'); delete from balance_fath where provider like 'U6C%'; delete from account_client where client like 'U6C%'; delete from batch_client where code like 'U6C%';";
+
+        [Fact]
+        public void WholesaleLinesShowTheGoodsNameAndTakeTheQuantityUnderItsTitle()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(Customer), Program.zg.ErrorMessage);
+            try
+            {
+                foreach (w_basic_zgdatum w in new w_basic_zgdatum[] { NewBill<w_bill_batchsale>("APP_130206", new[] { "export", "TPD", "provider", "U6C101" }),
+                    NewBill<w_bill_batchreced>("APP_130208", new[] { "provider", "U6C101", "client", "U6C1", "import", "TPD" }) })
+                {
+                    Type(w.dw_2, 1, "code", "TP01");
+                    Type(w.dw_2, 1, Titled(w.dw_2, "数量"), "2");
+                    Assert.Equal("登帐测试牛奶", w.dw_2.GetItemString(1, Titled(w.dw_2, "商品名称")));
+                    Assert.Equal("2.000", Get("select amount from billdata_chi where id='" + Verified(w) + "' and code='TP01'"));
+                }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CustomerClean); }
+        }
+
         [Fact]
         public void ShelfMapIsTurnedIntoACountSheetOfItsGoodsForTheChosenDay()
         {

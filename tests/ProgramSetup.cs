@@ -105,6 +105,9 @@ namespace Tests
             if (c.PreProcessControlMessage(ref m) != PreProcessControlState.MessageProcessed) c.WindowTarget.OnMessage(ref m);
         }
 
+        /// <summary>The column that a shown grid heads with as_title, as a user finds it.</summary>
+        public static string Titled(n_dwobject dw, string as_title) => dw.Controls.OfType<DataGridView>().Single().Columns.Cast<DataGridViewColumn>().Single(c => c.Visible && c.HeaderText == as_title).Name;
+
         /// <summary>The next line as a user adds it: Enter on the last column (EnterLastColumn) of the grid's last line.</summary>
         public static void NextLine(n_dwobject dw)
         {
