@@ -628,6 +628,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ClientSettlementTakesTheWholesaleCustomerAndSettlesItsDelivery()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(Customer), Program.zg.ErrorMessage);
+            try
+            {
+                string ls_sale = Verified(NewBill<w_bill_batchsale>("APP_130206", new[] { "export", "TPD", "provider", "U6C101" }, new[] { "code", "TP01", "amount", "3" }));
+                using (w_bill_balance_batch w = NewBill<w_bill_balance_batch>("APP_180102", new[] { "provider", "U6C1" }))
+                {
+                    Press(w, "检索数据");
+                    Assert.Equal(ls_sale + ":30.00", w.dw_2.GetItemString(1, "voucher") + ":" + w.dw_2.GetItemDecimal(1, "reced_sum").ToString("0.00"));
+                    Assert.True(w.ue_verify());
+                }
+                Assert.Equal("30.00 1", Get("select concat(sum_paid,' ',resu) from account_client where voucher='" + ls_sale + "' and client='U6C1'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CustomerClean); }
+        }
+
+        [Fact]
         public void ShelfMapIsTurnedIntoACountSheetOfItsGoodsForTheChosenDay()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into frame_fath(id,corpid,bill_type,organ_code,organ,depart,operator,verifier) values('TPHW1','100001','商品货位图设置','0001','0001','TPD','admin','admin');

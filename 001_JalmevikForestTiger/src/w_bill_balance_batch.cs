@@ -54,8 +54,9 @@ namespace Jalmevik.Forest.Tiger
         {
             base.OnLoad(e);
             DataWindowChild ldcw_child = this.dw_1.GetChild("provider");
-            // Only customers whose code is six characters long are offered.
-            ldcw_child.SetFilter("len(code)=6");
+            // The customers are offered (four-character codes, or rows with mj='否', as the 客户 of the
+            // wholesale bills), the code under which their bills are owed (account_client.client).
+            ldcw_child.SetFilter("len(code)=4 or mj='否'");
             ldcw_child.Filter();
 
             ldcw_child = dw_1.GetChild("zgcode");
