@@ -646,6 +646,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AccountTypeLineTakesTheSupplierTypedWhereTheCursorStands()
+        {
+            string ls_id = string.Empty;
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into provider(corpid,code,name,jyfs) values('100001','U6P1','U6供应商','经销');"), Program.zg.ErrorMessage);
+            try
+            {
+                w_bill_adjustacctype w = NewBill<w_bill_adjustacctype>("APP_140112", new[] { "organ", "0001", "type", "结算方式" });
+                Type(w.dw_2, 1, w.dw_2.EnterFirstColumn, "U6P1"); // where Enter from the head puts the cursor
+                Type(w.dw_2, 1, Titled(w.dw_2, "新结算方式"), "月结");
+                ls_id = Verified(w);
+                Assert.Equal("月结", Get("select disc_type from provider where code='U6P1'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "'; delete from provider where code='U6P1';"); }
+        }
+
+        [Fact]
         public void ShelfMapIsTurnedIntoACountSheetOfItsGoodsForTheChosenDay()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into frame_fath(id,corpid,bill_type,organ_code,organ,depart,operator,verifier) values('TPHW1','100001','商品货位图设置','0001','0001','TPD','admin','admin');
