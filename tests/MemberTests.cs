@@ -140,20 +140,21 @@ namespace Tests
             finally { Program.zg.ExecuteSQLTransaction("delete from integral_info where billid='TT5DH01'; delete from adjust_chi where id='TT5DH01'; delete from adjust_fath where id='TT5DH01';"); }
         }
 
-        /// <summary>A new bill of the window with two levels typed (the second begun by Enter) after a goods code typed into 编码, approved: the lines as saved.</summary>
-        static string TwoLevelsApproved<T>(string as_module, string as_col1, string as_col2) where T : w_basic_bill
+        /// <summary>A new bill of the window with two levels typed under the two titles (the second begun by Enter) after a goods code typed into 编码, approved: the lines as saved.</summary>
+        static string TwoLevelsApproved<T>(string as_module, string as_title1, string as_title2) where T : w_basic_bill
         {
             T w = Open<T>(as_module);
             Assert.True(w.ue_addtive());
+            string ls_col1 = Titled(w.dw_2, as_title1), ls_col2 = Titled(w.dw_2, as_title2);
             ClickCell(w.dw_2, 1, "code");
             PressEnter(w.dw_2, "TMB01"); // the level's number is the window's: the cell opens no edit
-            Type(w.dw_2, 1, as_col1, "100");
-            Type(w.dw_2, 1, as_col2, "5");
+            Type(w.dw_2, 1, ls_col1, "100");
+            Type(w.dw_2, 1, ls_col2, "5");
             NextLine(w.dw_2);
-            Type(w.dw_2, 2, as_col1, "200");
-            Type(w.dw_2, 2, as_col2, "12");
+            Type(w.dw_2, 2, ls_col1, "200");
+            Type(w.dw_2, 2, ls_col2, "12");
             Assert.True(w.ue_verify());
-            string ls_lines = Get(string.Format("select group_concat(concat(code,':',round({1}),':',round({2})) order by code) from adjust_chi where id='{0}'", w.is_billid, as_col1, as_col2));
+            string ls_lines = Get(string.Format("select group_concat(concat(code,':',round({1}),':',round({2})) order by code) from adjust_chi where id='{0}'", w.is_billid, ls_col1, ls_col2));
             Assert.Equal("系统管理员", Get("select verifier from adjust_fath where id='" + w.is_billid + "'"));
             Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + w.is_billid + "'; delete from adjust_fath where id='" + w.is_billid + "';");
             w.Close();
@@ -163,14 +164,14 @@ namespace Tests
         [Fact]
         public void PointsPaymentSettingTakesTwoLevelsAndIsApproved()
         {
-            Assert.Equal("001:100:5,002:200:12", TwoLevelsApproved<w_bill_integral_pay>("APP_170184", "costprice", "price"));
+            Assert.Equal("001:100:5,002:200:12", TwoLevelsApproved<w_bill_integral_pay>("APP_170184", "积分", "抵扣金额(元)"));
         }
 
         [Fact]
         public void RebateRedemptionRuleTakesTwoLevelsAndIsApproved()
         {
             // A new rule is of the type 返利 by default (DefaultType): its lines are levels.
-            Assert.Equal("001:100:5,002:200:12", TwoLevelsApproved<w_bill_integral_comm>("APP_170110", "price_new", "memp_new"));
+            Assert.Equal("001:100:5,002:200:12", TwoLevelsApproved<w_bill_integral_comm>("APP_170110", "兑换积分", "返利金额"));
         }
 
         [Fact]

@@ -102,7 +102,7 @@ namespace Sybase.DataWindow
                 gc.Name = o.Name;
                 gc.HeaderText = def.Obj(o.Name + "_t")?.Get("text") ?? o.Name;
                 gc.Width = int.TryParse(o.Get("width"), out int w) ? Math.Max(30, w / 4) : 90;
-                gc.Visible = !o.Get("visible", "1").StartsWith("0");
+                gc.Visible = !o.Get("visible", "1").StartsWith("0") && o.Get("width") != "0"; // a column of width 0 shows nothing, as in PowerBuilder
                 string tab = o.Get("tabsequence", "0");
                 gc.ReadOnly = ro || o.Kind != "column" || tab == "0" || tab == "32766" || o.Get("protect", "0").StartsWith("1");
                 gc.SortMode = DataGridViewColumnSortMode.NotSortable;
