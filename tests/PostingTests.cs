@@ -606,6 +606,61 @@ namespace Tests
             }
         }
 
+        const string Customer = "insert into batch_client(code,name,branch_id) values('U6C1','U6批发客户',''),('U6C101','U6批发客户','U6C1');",
+            CustomerClean = "delete from balance_chi where id in (select id from balance_fath where provider like 'U6C%'); delete from balance_fath where provider like 'U6C%'; delete from account_client where client like 'U6C%'; delete from batch_client where code like 'U6C%';";
+
+        [Fact]
+        public void WholesaleLinesShowTheGoodsNameAndTakeTheQuantityUnderItsTitle()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(Customer), Program.zg.ErrorMessage);
+            try
+            {
+                foreach (w_basic_zgdatum w in new w_basic_zgdatum[] { NewBill<w_bill_batchsale>("APP_130206", new[] { "export", "TPD", "provider", "U6C101" }),
+                    NewBill<w_bill_batchreced>("APP_130208", new[] { "provider", "U6C101", "client", "U6C1", "import", "TPD" }) })
+                {
+                    Type(w.dw_2, 1, "code", "TP01");
+                    Type(w.dw_2, 1, Titled(w.dw_2, "数量"), "2");
+                    Assert.Equal("登帐测试牛奶", w.dw_2.GetItemString(1, Titled(w.dw_2, "商品名称")));
+                    Assert.Equal("2.000", Get("select amount from billdata_chi where id='" + Verified(w) + "' and code='TP01'"));
+                }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CustomerClean); }
+        }
+
+        [Fact]
+        public void ClientSettlementTakesTheWholesaleCustomerAndSettlesItsDelivery()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(Customer), Program.zg.ErrorMessage);
+            try
+            {
+                string ls_sale = Verified(NewBill<w_bill_batchsale>("APP_130206", new[] { "export", "TPD", "provider", "U6C101" }, new[] { "code", "TP01", "amount", "3" }));
+                using (w_bill_balance_batch w = NewBill<w_bill_balance_batch>("APP_180102", new[] { "provider", "U6C1" }))
+                {
+                    Press(w, "检索数据");
+                    Assert.Equal(ls_sale + ":30.00", w.dw_2.GetItemString(1, "voucher") + ":" + w.dw_2.GetItemDecimal(1, "reced_sum").ToString("0.00"));
+                    Assert.True(w.ue_verify());
+                }
+                Assert.Equal("30.00 1", Get("select concat(sum_paid,' ',resu) from account_client where voucher='" + ls_sale + "' and client='U6C1'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CustomerClean); }
+        }
+
+        [Fact]
+        public void AccountTypeLineTakesTheSupplierTypedWhereTheCursorStands()
+        {
+            string ls_id = string.Empty;
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into provider(corpid,code,name,jyfs) values('100001','U6P1','U6供应商','经销');"), Program.zg.ErrorMessage);
+            try
+            {
+                w_bill_adjustacctype w = NewBill<w_bill_adjustacctype>("APP_140112", new[] { "organ", "0001", "type", "结算方式" });
+                Type(w.dw_2, 1, w.dw_2.EnterFirstColumn, "U6P1"); // where Enter from the head puts the cursor
+                Type(w.dw_2, 1, Titled(w.dw_2, "新结算方式"), "月结");
+                ls_id = Verified(w);
+                Assert.Equal("月结", Get("select disc_type from provider where code='U6P1'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "'; delete from provider where code='U6P1';"); }
+        }
+
         [Fact]
         public void ShelfMapIsTurnedIntoACountSheetOfItsGoodsForTheChosenDay()
         {
