@@ -51,6 +51,39 @@ namespace Tests
             Assert.Equal(string.Empty, Get($"select state from operator_pur where operator='{user}' and type='部门'"));
         }
     
+        const string U7Clean = "delete from personnel where code in ('U701','U702','OPU701'); delete from operator_pur_fd where operator like 'U7%'; delete from operator_organ where code like 'U7%'; delete from receiver_pur where code in ('U701','OPU701'); delete from operator_pur where operator='OPU701';";
+
+        /// <summary>Two operators as 操作员组 makes them: U701 of store 0002, U702 of 0001.</summary>
+        static void U7Operators() => Assert.True(Program.zg.ExecuteSQLTransaction(U7Clean + "insert into personnel(corpid,code,name,organ,type,state) values('100001','U701','分店员甲','0002','用户','正常'),('100001','U702','总店员乙','0001','用户','正常');"), Program.zg.ErrorMessage);
+
+        static void ClickOperator(w_operator_fd w, string as_code) => ClickCell(w.dw_1, w.dw_1.FindRow($"code='{as_code}'", 1, w.dw_1.RowCount), "name");
+
+        static int PurRow(w_operator_fd w, string as_id) => w.purinfo.dw_pur.FindRow($"subapp_id='{as_id}'", 1, w.purinfo.dw_pur.RowCount);
+
+        static string BranchRights(string as_where) => Get("select group_concat(concat(operator,':',organ,':',type,':',subapp_id,':',state) order by operator,subapp_id separator '|') from operator_pur_fd where operator like 'U7%' and " + as_where);
+
+        [Fact]
+        public void BranchRightsShowTheClickedOperatorsAndSaveTheirTicks()
+        {
+            U7Operators();
+            try
+            {
+                using (w_operator_fd w = Open<w_operator_fd>("APP_190104"))
+                {
+                    ClickOperator(w, "U701");
+                    Type(w.purinfo.dw_pur, PurRow(w, "APP_190101"), "state", "正常");
+                    ClickOperator(w, "U702");
+                    Assert.Equal("禁用", w.purinfo.dw_pur.GetItemString(PurRow(w, "APP_190101"), "state"));
+                    Type(w.purinfo.dw_pur, PurRow(w, "APP_190102"), "state", "正常");
+                    ClickOperator(w, "U701");
+                    Assert.Equal("正常", w.purinfo.dw_pur.GetItemString(PurRow(w, "APP_190101"), "state"));
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                }
+                Assert.Equal("U701:0002:权限:APP_190101:正常|U702:0001:权限:APP_190102:正常", BranchRights("state='正常'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(U7Clean); }
+        }
+
         [Fact]
         public void DayGraphDrawsTheSalesOfEachHourAgainstTheOtherDay()
         {

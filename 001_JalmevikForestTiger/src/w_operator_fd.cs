@@ -54,6 +54,9 @@ namespace Jalmevik.Forest.Tiger
             this.treeView1.Scrollable = true;
             this.treeView1.Click += new System.EventHandler(this.TreeView1_Click);
             this.treeView1.BeforeCollapse += new System.Windows.Forms.TreeViewCancelEventHandler(this.TreeView1_BeforeCollapse);
+            this.dw_1.RowFocusChanged += new Sybase.DataWindow.RowFocusChangedEventHandler(this.dw_1_RowFocusChanged);
+            // The layout below sizes the list and the rights from the sheet's size, as w_basic_pur's is.
+            this.Size = new System.Drawing.Size(1000, 600);
         }
 
         /// <summary>
@@ -146,6 +149,8 @@ namespace Jalmevik.Forest.Tiger
         {
             if (CenterID != string.Empty && CenterID.Length > 1) return;
             this.ue_query("   and 1=1       ", null, true);
+            // The list comes in on its first row without a row change: its rights are shown as a click would.
+            this.dw_1_RowFocusChanged(this.dw_1, new Sybase.DataWindow.RowFocusChangedEventArgs(this.dw_1.il_CurrentRow));
         }
 
         /// <summary>
@@ -170,6 +175,7 @@ namespace Jalmevik.Forest.Tiger
             this.dw_1.Width = 618;
             this.dw_1.Height = this.panel1.Height - this.QuickBox.Height - 15;
             this.dw_1.ScrollBars = Sybase.DataWindow.DataWindowScrollBars.Both;
+            this.panel1.Controls.Add(this.dw_1);
             if (this.WindowName == "w_operator_fd_pur")
             {
                 System.Windows.Forms.Panel pane2 = null;
@@ -307,6 +313,8 @@ namespace Jalmevik.Forest.Tiger
             {
                 return false;
             }
+            // The ticks made in the grid go back into the shown operator's entry first.
+            this.purinfo.SyncCurrent();
             if (this.purinfo.list == null)
             {
                 return true;
@@ -314,6 +322,7 @@ namespace Jalmevik.Forest.Tiger
             if (this.purinfo.list.Count == 0) return true;
             switch (this.WindowName)
             {
+                case "w_operator_fd":
                 case "w_operator_fd_pur":
                     foreach (var item in purinfo.list)
                     {
