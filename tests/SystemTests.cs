@@ -85,6 +85,29 @@ namespace Tests
         }
 
         [Fact]
+        public void BranchFunctionRightsListTheStoresDepartmentsAndSaveTheOnesTakenAway()
+        {
+            U7Operators();
+            try
+            {
+                using (w_operator_fd_func w = Open<w_operator_fd_func>("APP_190105"))
+                {
+                    ClickOperator(w, "U701");
+                    Assert.Equal("部门:000201:正常", string.Join("|", w.purinfo.dw_pur.ExportJson(1, w.purinfo.dw_pur.RowCount).Select(r => r.GetString("app_code") + ":" + r.GetString("subapp_id") + ":" + r.GetString("state"))));
+                    Type(w.purinfo.dw_pur, PurRow(w, "000201"), "state", "禁用");
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                }
+                Assert.Equal("U701:0002:部门:000201:禁用", BranchRights("1=1"));
+                using (w_operator_fd_func w = Open<w_operator_fd_func>("APP_190105"))
+                {
+                    ClickOperator(w, "U701");
+                    Assert.Equal("禁用", w.purinfo.dw_pur.GetItemString(PurRow(w, "000201"), "state"));
+                }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(U7Clean); }
+        }
+
+        [Fact]
         public void DayGraphDrawsTheSalesOfEachHourAgainstTheOtherDay()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from sell_waste_day where posid='TG01'; delete from sell_waste_all where posid='TG01'; delete from commodity where code='TG1';

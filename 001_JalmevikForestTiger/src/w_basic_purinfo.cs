@@ -34,11 +34,16 @@ namespace Jalmevik.Forest.Tiger
 			if (current == null)
 			{
 				string ls_table = as_table == string.Empty ? "operator_pur" : as_table;
-				List<xdic> rows = zg.GetSQLJSon(string.Format(@"select sys_module.type as app_code,sys_module.app_code as app,sys_module.subapp_id as frame,sys_module.module as subapp_id,sys_module.name as sub_name,
+				// 分店功能权限 (dw_operator_pur_func) shows the store's departments, the functions and the categories instead, each 正常 unless a row says otherwise.
+				string ls_sql = dw_pur.DataWindowObject == "dw_operator_pur_func" ? @"select t.app_code,t.subapp_id,t.sub_name,'' as funct,ifnull(p.state,'正常') as state
+					from (select '部门' as app_code,code as subapp_id,name as sub_name from sys_depart where organ='{2}' and state='正常'
+						union all select '功能',code,name from code_sys where class='02' and code<>'PUB' union all select '类别',code,name from comm_sort) t
+					left join {0} p on p.appname='{1}' and p.type=t.app_code and p.organ='{2}' and p.operator='{3}' and p.subapp_id=t.subapp_id
+					order by t.app_code,t.subapp_id" : @"select sys_module.type as app_code,sys_module.app_code as app,sys_module.subapp_id as frame,sys_module.module as subapp_id,sys_module.name as sub_name,
 						ifnull(p.funct,'') as funct,ifnull(p.state,'禁用') as state
 					from sys_module left join {0} p on p.appname='{1}' and p.type='权限' and p.organ='{2}' and p.operator='{3}' and p.subapp_id=sys_module.module
-					where sys_module.appname like '%{1}%' order by sys_module.app_code,sys_module.subapp_id,sys_module.module",
-					ls_table, Esc(Appname), Esc(as_organ), Esc(as_operator))) as List<xdic> ?? new List<xdic>();
+					where sys_module.appname like '%{1}%' order by sys_module.app_code,sys_module.subapp_id,sys_module.module";
+				List<xdic> rows = zg.GetSQLJSon(string.Format(ls_sql, ls_table, Esc(Appname), Esc(as_organ), Esc(as_operator))) as List<xdic> ?? new List<xdic>();
 				List<xdic> apps = rows.FindAll(r => r.GetString("app_code") == "APP");
 				foreach (xdic app in apps)
 				{
@@ -46,7 +51,7 @@ namespace Jalmevik.Forest.Tiger
 					foreach (xdic frame in app["items"] as List<xdic>)
 						frame["items"] = rows.FindAll(r => r.GetString("app_code") == "WINDOW" && r.GetString("frame") == frame.GetString("subapp_id"));
 				}
-				current = new xdic("operator", as_operator, "organ", as_organ, "items", apps);
+				current = new xdic("operator", as_operator, "organ", as_organ, "items", apps.Count > 0 ? apps : rows);
 				list.Add(current);
 			}
 			dw_pur.SetRedrawOff();
