@@ -108,6 +108,43 @@ namespace Tests
         }
 
         [Fact]
+        public void BranchRightsAreInheritedAndCopiedBetweenTheOperatorsOfTheStores()
+        {
+            U7Operators();
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into operator_organ(code,organ,state) values('U701','0002','正常'),('U702','0001','正常');"));
+            // the chooser lists the other operator's store: ticked; the question: yes
+            Action<Form> answer = d =>
+            {
+                if (d is w_basic_choose c)
+                {
+                    Type(c.dw_1, 1, "ifchoosed", "1");
+                    c.DialogResult = DialogResult.OK;
+                }
+                else if (d.Text == "提示") d.DialogResult = DialogResult.Yes;
+            };
+            try
+            {
+                using (w_operator_fd_pur w = Open<w_operator_fd_pur>("APP_190106"))
+                {
+                    ClickOperator(w, "U702");
+                    Type(w.purinfo.dw_pur, PurRow(w, "APP_190107"), "state", "正常");
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                    ClickOperator(w, "U701");
+                    WithDialog(answer, () => Press(w, "继承权限"));
+                    Assert.Equal("正常", w.purinfo.dw_pur.GetItemString(PurRow(w, "APP_190107"), "state"));
+                    Assert.Equal("U701:0002:权限:APP_190107:正常|U702:0001:权限:APP_190107:正常", BranchRights("state='正常'"));
+
+                    ClickOperator(w, "U702");
+                    Type(w.purinfo.dw_pur, PurRow(w, "APP_190108"), "state", "正常");
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                    WithDialog(answer, () => w.dw_1.RightMenuStrip().Items.Cast<ToolStripItem>().Single(i => i.Text == "权限复制").PerformClick());
+                }
+                Assert.Equal("正常", Get("select state from operator_pur_fd where operator='U701' and organ='0002' and subapp_id='APP_190108'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(U7Clean); }
+        }
+
+        [Fact]
         public void DayGraphDrawsTheSalesOfEachHourAgainstTheOtherDay()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from sell_waste_day where posid='TG01'; delete from sell_waste_all where posid='TG01'; delete from commodity where code='TG1';

@@ -13,7 +13,7 @@ namespace Jalmevik.Forest.Tiger
 		public n_dwobject dw_1 = new n_dwobject { Name = "dw_1", Dock = DockStyle.Fill };
 		public string is_LibraryList = string.Empty;
 		public string dwobject = string.Empty;
-		/// <summary>"all"/"json": every row back; "list": the ticked rows; otherwise the ticked codes joined by commas.</summary>
+		/// <summary>"all"/"json": every row back; "list": the ticked rows; "single": the first ticked (or current) row; otherwise the ticked codes joined by commas.</summary>
 		public string ReturnType = string.Empty;
 		public string SelectColumn = "ifchoosed";
 		public Dictionary<string, Func<object, object>> sFunc = null;
@@ -30,11 +30,11 @@ namespace Jalmevik.Forest.Tiger
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			// An opener that hands over an xdic names the object and the rows in it.
+			// An opener that hands over an xdic names the object (dwobject or DataWindowObject) and the rows in it.
 			xdic ld_args = Tag as xdic;
-			if (ld_args != null && ld_args.ContainsKey("dwobject"))
+			if (ld_args != null && (ld_args.ContainsKey("dwobject") || ld_args.ContainsKey("DataWindowObject")))
 			{
-				dwobject = ld_args.GetString("dwobject");
+				dwobject = ld_args.GetString(ld_args.ContainsKey("dwobject") ? "dwobject" : "DataWindowObject");
 				Tag = ld_args["list"];
 			}
 			if (is_LibraryList != string.Empty) dw_1.LibraryList = is_LibraryList;
@@ -71,6 +71,7 @@ namespace Jalmevik.Forest.Tiger
 				if (rows.Count == 0 && dw_1.il_CurrentRow > 0) rows.Add(dw_1.il_CurrentRow);
 				if (ReturnType == "all" || ReturnType == "json") Tag = dw_1.ExportJson(1, dw_1.RowCount);
 				else if (ReturnType == "list") Tag = rows.Select(r => dw_1.ExportJson(r, r)[0]).ToList();
+				else if (ReturnType == "single") Tag = rows.Select(r => dw_1.ExportJson(r, r)[0]).FirstOrDefault();
 				else Tag = string.Join(",", rows.Select(r => dw_1.GetItemString(r, "code")));
 			}
 			base.OnFormClosing(e);

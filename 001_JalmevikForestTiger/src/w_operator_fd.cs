@@ -182,7 +182,7 @@ namespace Jalmevik.Forest.Tiger
                 // Each button's Tag carries its caption, and RightMenuClicked switches on that
                 // text, so captions and case labels must match exactly.
                 pane2 = this.CreateVButtonPanel("清除口令,继承总部权限,继承权限", 5, -1);
-                this.Controls.Add(pane2);
+                this.panel1.Controls.Add(pane2);
                 pane2.Location = new System.Drawing.Point(this.dw_1.Right + 10, this.dw_1.Location.Y);
                 
                 // Menu entry texts are matched by RightMenuClicked on ToolStripMenuItem.Text;
