@@ -355,7 +355,6 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_19', 'APP_1901', 'APP_1901', '操作员与权限', 'FRAME', '', 2, 1),
   ('100001', 'maxmis', 'APP_19', 'APP_1901', 'APP_190101', '操作员权限', 'WINDOW', 'w_operator_pur', 3, 1),
   ('100001', 'maxmis', 'APP_19', 'APP_1901', 'APP_190102', '程序权限', 'WINDOW', 'w_operator_vpur', 3, 2),
-  ('100001', 'maxmis', 'APP_19', 'APP_1901', 'APP_190103', '部门功能权限', 'WINDOW', 'w_basic_operator_pur', 3, 3),
   ('100001', 'maxmis', 'APP_19', 'APP_1901', 'APP_190104', '分店权限', 'WINDOW', 'w_operator_fd', 3, 4),
   ('100001', 'maxmis', 'APP_19', 'APP_1901', 'APP_190105', '分店功能权限', 'WINDOW', 'w_operator_fd_func', 3, 5),
   ('100001', 'maxmis', 'APP_19', 'APP_1901', 'APP_190106', '分店操作权限', 'WINDOW', 'w_operator_fd_pur', 3, 6),
