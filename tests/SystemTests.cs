@@ -145,6 +145,35 @@ namespace Tests
         }
 
         [Fact]
+        public void MobileGroupTakesItsMembersAndGivesThemItsCashierRights()
+        {
+            Program.appconfig = Program.appconfig ?? new g.xdic();
+            U7Operators();
+            try
+            {
+                using (w_mobile_group w = Open<w_mobile_group>("APP_190113"))
+                {
+                    Assert.True(w.ue_addtive());
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "OPU701");
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "测试收款组");
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                    ClickCell(w.dw_1, w.dw_1.FindRow("code='OPU701'", 1, w.dw_1.RowCount), "name");
+                    WithDialog<w_basic_choose>(c =>
+                    {
+                        Type(c.dw_1, c.dw_1.FindRow("code='U701'", 1, c.dw_1.RowCount), "ifchoosed", "1");
+                        c.DialogResult = DialogResult.OK;
+                    }, () => w.dw_1.RightMenuStrip().Items.Cast<ToolStripItem>().Single(i => i.Text == "组成员设置").PerformClick());
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                    Assert.Equal("OPU701", Get("select pur_group from personnel where code='U701'"));
+                    Assert.True(Program.zg.ExecuteSQLTransaction("insert into receiver_pur(corpid,code,pur_grade) values('100001','OPU701','F01,F02'),('100001','U701','F09');"));
+                    w.RightMenuClicked(new ToolStripMenuItem("组权限覆盖操作员权限"), EventArgs.Empty); // the toolbar's command
+                }
+                Assert.Equal("F01,F02", Get("select pur_grade from receiver_pur where code='U701'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(U7Clean); }
+        }
+
+        [Fact]
         public void DayGraphDrawsTheSalesOfEachHourAgainstTheOtherDay()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from sell_waste_day where posid='TG01'; delete from sell_waste_all where posid='TG01'; delete from commodity where code='TG1';

@@ -92,6 +92,7 @@ namespace Jalmevik.Forest.Tiger
             dw_3.ScrollBars = (DataWindowScrollBars)4;
 
             dw_3.RightMenu = "新建";
+            dw_1.RightMenu = "组成员设置";
             // Adding dw_3 to dw_chi makes it a child window of the form.
             this.dw_chi.Add(this.dw_3);
         }
@@ -293,7 +294,7 @@ namespace Jalmevik.Forest.Tiger
                     break;
 
                  case "组权限覆盖操作员权限":
-                    // The statement below is only built; this case never executes it.
+                    // Each member's cashier rights (receiver_pur) take those of the group that 组成员设置 put it in.
                     ls_sql = string.Format(@"replace into receiver_pur(corpid,code,pur_grade,remark,moditime)
 select
 	personnel.corpid,
@@ -301,10 +302,15 @@ select
 	ifnull(receiver_group.pur_grade,receiver_pur.pur_grade) as pur_grade,
 	'',
 	now()
-from receiver_pur,personnel left join receiver_pur receiver_group on receiver_group.code=personnel.receive_group
+from receiver_pur,personnel left join receiver_pur receiver_group on receiver_group.code=personnel.pur_group
 where personnel.code=receiver_pur.code
 	and personnel.type<>'收银组'
 	");
+                    if (!zg.ExecuteSQLTransaction(ls_sql))
+                    {
+                        MsgBox.ShowError("组权限启用失败:" + zg.ErrorMessage);
+                        return;
+                    }
                     MsgBox.Show("组权限启用成功!");
                     break;
 
