@@ -51,6 +51,128 @@ namespace Tests
             Assert.Equal(string.Empty, Get($"select state from operator_pur where operator='{user}' and type='部门'"));
         }
     
+        const string U7Clean = "delete from personnel where code in ('U701','U702','OPU701'); delete from operator_pur_fd where operator like 'U7%'; delete from operator_organ where code like 'U7%'; delete from receiver_pur where code in ('U701','OPU701'); delete from operator_pur where operator='OPU701';";
+
+        /// <summary>Two operators as 操作员组 makes them: U701 of store 0002, U702 of 0001.</summary>
+        static void U7Operators() => Assert.True(Program.zg.ExecuteSQLTransaction(U7Clean + "insert into personnel(corpid,code,name,organ,type,state) values('100001','U701','分店员甲','0002','用户','正常'),('100001','U702','总店员乙','0001','用户','正常');"), Program.zg.ErrorMessage);
+
+        static void ClickOperator(w_operator_fd w, string as_code) => ClickCell(w.dw_1, w.dw_1.FindRow($"code='{as_code}'", 1, w.dw_1.RowCount), "name");
+
+        static int PurRow(w_operator_fd w, string as_id) => w.purinfo.dw_pur.FindRow($"subapp_id='{as_id}'", 1, w.purinfo.dw_pur.RowCount);
+
+        static string BranchRights(string as_where) => Get("select group_concat(concat(operator,':',organ,':',type,':',subapp_id,':',state) order by operator,subapp_id separator '|') from operator_pur_fd where operator like 'U7%' and " + as_where);
+
+        [Fact]
+        public void BranchRightsShowTheClickedOperatorsAndSaveTheirTicks()
+        {
+            U7Operators();
+            try
+            {
+                using (w_operator_fd w = Open<w_operator_fd>("APP_190104"))
+                {
+                    ClickOperator(w, "U701");
+                    Type(w.purinfo.dw_pur, PurRow(w, "APP_190101"), "state", "正常");
+                    ClickOperator(w, "U702");
+                    Assert.Equal("禁用", w.purinfo.dw_pur.GetItemString(PurRow(w, "APP_190101"), "state"));
+                    Type(w.purinfo.dw_pur, PurRow(w, "APP_190102"), "state", "正常");
+                    ClickOperator(w, "U701");
+                    Assert.Equal("正常", w.purinfo.dw_pur.GetItemString(PurRow(w, "APP_190101"), "state"));
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                }
+                Assert.Equal("U701:0002:权限:APP_190101:正常|U702:0001:权限:APP_190102:正常", BranchRights("state='正常'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(U7Clean); }
+        }
+
+        [Fact]
+        public void BranchFunctionRightsListTheStoresDepartmentsAndSaveTheOnesTakenAway()
+        {
+            U7Operators();
+            try
+            {
+                using (w_operator_fd_func w = Open<w_operator_fd_func>("APP_190105"))
+                {
+                    ClickOperator(w, "U701");
+                    Assert.Equal("部门:000201:正常", string.Join("|", w.purinfo.dw_pur.ExportJson(1, w.purinfo.dw_pur.RowCount).Select(r => r.GetString("app_code") + ":" + r.GetString("subapp_id") + ":" + r.GetString("state"))));
+                    Type(w.purinfo.dw_pur, PurRow(w, "000201"), "state", "禁用");
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                }
+                Assert.Equal("U701:0002:部门:000201:禁用", BranchRights("1=1"));
+                using (w_operator_fd_func w = Open<w_operator_fd_func>("APP_190105"))
+                {
+                    ClickOperator(w, "U701");
+                    Assert.Equal("禁用", w.purinfo.dw_pur.GetItemString(PurRow(w, "000201"), "state"));
+                }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(U7Clean); }
+        }
+
+        [Fact]
+        public void BranchRightsAreInheritedAndCopiedBetweenTheOperatorsOfTheStores()
+        {
+            U7Operators();
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into operator_organ(code,organ,state) values('U701','0002','正常'),('U702','0001','正常');"));
+            // the chooser lists the other operator's store: ticked; the question: yes
+            Action<Form> answer = d =>
+            {
+                if (d is w_basic_choose c)
+                {
+                    Type(c.dw_1, 1, "ifchoosed", "1");
+                    c.DialogResult = DialogResult.OK;
+                }
+                else if (d.Text == "提示") d.DialogResult = DialogResult.Yes;
+            };
+            try
+            {
+                using (w_operator_fd_pur w = Open<w_operator_fd_pur>("APP_190106"))
+                {
+                    ClickOperator(w, "U702");
+                    Type(w.purinfo.dw_pur, PurRow(w, "APP_190107"), "state", "正常");
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                    ClickOperator(w, "U701");
+                    WithDialog(answer, () => Press(w, "继承权限"));
+                    Assert.Equal("正常", w.purinfo.dw_pur.GetItemString(PurRow(w, "APP_190107"), "state"));
+                    Assert.Equal("U701:0002:权限:APP_190107:正常|U702:0001:权限:APP_190107:正常", BranchRights("state='正常'"));
+
+                    ClickOperator(w, "U702");
+                    Type(w.purinfo.dw_pur, PurRow(w, "APP_190108"), "state", "正常");
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                    WithDialog(answer, () => w.dw_1.RightMenuStrip().Items.Cast<ToolStripItem>().Single(i => i.Text == "权限复制").PerformClick());
+                }
+                Assert.Equal("正常", Get("select state from operator_pur_fd where operator='U701' and organ='0002' and subapp_id='APP_190108'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(U7Clean); }
+        }
+
+        [Fact]
+        public void MobileGroupTakesItsMembersAndGivesThemItsCashierRights()
+        {
+            Program.appconfig = Program.appconfig ?? new g.xdic();
+            U7Operators();
+            try
+            {
+                using (w_mobile_group w = Open<w_mobile_group>("APP_190113"))
+                {
+                    Assert.True(w.ue_addtive());
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "OPU701");
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "测试收款组");
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                    ClickCell(w.dw_1, w.dw_1.FindRow("code='OPU701'", 1, w.dw_1.RowCount), "name");
+                    WithDialog<w_basic_choose>(c =>
+                    {
+                        Type(c.dw_1, c.dw_1.FindRow("code='U701'", 1, c.dw_1.RowCount), "ifchoosed", "1");
+                        c.DialogResult = DialogResult.OK;
+                    }, () => w.dw_1.RightMenuStrip().Items.Cast<ToolStripItem>().Single(i => i.Text == "组成员设置").PerformClick());
+                    Assert.True(w.ue_save(), Program.zg.ErrorMessage);
+                    Assert.Equal("OPU701", Get("select pur_group from personnel where code='U701'"));
+                    Assert.True(Program.zg.ExecuteSQLTransaction("insert into receiver_pur(corpid,code,pur_grade) values('100001','OPU701','F01,F02'),('100001','U701','F09');"));
+                    w.RightMenuClicked(new ToolStripMenuItem("组权限覆盖操作员权限"), EventArgs.Empty); // the toolbar's command
+                }
+                Assert.Equal("F01,F02", Get("select pur_grade from receiver_pur where code='U701'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(U7Clean); }
+        }
+
         [Fact]
         public void DayGraphDrawsTheSalesOfEachHourAgainstTheOtherDay()
         {
