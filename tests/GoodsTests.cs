@@ -669,5 +669,31 @@ namespace Tests
             Program.zg.ExecuteSQLTransaction(clean);
             w.Close();
         }
+
+        [Fact]
+        public void BundledGoodsTakesTwoPartsTypedLineByLineAndIsReadBack()
+        {
+            const string clean = "delete from commodity where code like 'U4%'; delete from comm_barcode where code like 'U4%'; delete from commodity_chi where id like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('U4P1','甲件','U4B1','个','单品',2,1),('U4P2','乙件','U4B2','个','单品',3,2);");
+            w_datum_commodity_bind w = Open<w_datum_commodity_bind>("APP_130104");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "U4K1");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "U4礼盒");
+            PressEnter(w.dw_3); // the parts grid has no line yet: Enter gives its first
+            Type(w.dw_3, 1, "code", "U4P1");
+            Type(w.dw_3, 1, "amount", "2");
+            NextLine(w.dw_3);
+            Type(w.dw_3, 2, "code", "U4P2");
+            Type(w.dw_3, 2, "amount", "3");
+            Assert.True(w.ue_save());
+            Assert.Equal("U4P1:2.000,U4P2:3.000", Get("select group_concat(concat(code,':',amount) order by code) from commodity_chi where id='U4K1'"));
+            w.Close();
+            w = Open<w_datum_commodity_bind>("APP_130104");
+            Assert.True(w.ue_query(new g.xdic("code", "U4K1"), null, true));
+            Assert.Equal("U4P1,U4P2", string.Join(",", Enumerable.Range(1, w.dw_3.RowCount).Select(r => w.dw_3.GetItemString(r, "code"))));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
     }
 }

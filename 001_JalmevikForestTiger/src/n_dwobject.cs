@@ -72,8 +72,8 @@ namespace Jalmevik.Forest.Tiger
         /// <summary>
         /// Enter, after the window's own KeyDown: the typed text is taken (a window whose ItemChanged moved the input
         /// itself clears ib_EnterKey); on the last column (EnterLastColumn) of the last row of a grid that is not
-        /// read-only the input goes on to the empty line (is_FindStr), a new one when there is none, at EnterFirstColumn.
-        /// Elsewhere the grid moves down.
+        /// read-only the input goes on to the empty line (is_FindStr), a new one when there is none, at EnterFirstColumn;
+        /// so does Enter in such a grid that has no line yet (its first line). Elsewhere the grid moves down.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
@@ -84,7 +84,7 @@ namespace Jalmevik.Forest.Tiger
             bool lb_accepted = AcceptText();
             if (!ib_EnterKey) { e.Handled = true; return; }
             if (!lb_accepted || EnterLastColumn == string.Empty || is_FindStr == string.Empty || il_CurrentRow != RowCount || ReadOnly.StartsWith("y", StringComparison.OrdinalIgnoreCase)
-                || !string.Equals(is_CurrentColumn, EnterLastColumn, StringComparison.OrdinalIgnoreCase)) return;
+                || RowCount > 0 && !string.Equals(is_CurrentColumn, EnterLastColumn, StringComparison.OrdinalIgnoreCase)) return;
             int ll_row = FindRow(is_FindStr, 1, RowCount);
             if (ll_row <= 0) ll_row = InsertRow(0);
             ScrollToRow(ll_row);
