@@ -695,5 +695,22 @@ namespace Tests
             w.Close();
         }
 
+        [Fact]
+        public void WholeCaseAddedToAGoodsBecomesGoodsWithItsBarcode()
+        {
+            const string clean = "delete from commodity where code like 'U4%'; delete from comm_barcode where code like 'U4%'; delete from commodity_chi where code like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price,costprice,conversion) values('U4S1','U4矿泉水','U4B00012','瓶','单品',2,1.2,6);");
+            w_datum_commodity_single w = Open<w_datum_commodity_single>("APP_130101");
+            Assert.True(w.ue_query(new g.xdic("code", "U4S1"), null, true));
+            Press(w, "添加整件资料");
+            Type(w.dw_4, w.dw_4.il_CurrentRow, "main_barcode", "U4B00029");
+            string ls_id = w.dw_4.GetItemString(w.dw_4.il_CurrentRow, "id");
+            Assert.True(w.ue_save());
+            Assert.Equal("U4S1:6.000", Get("select concat(code,':',amount) from commodity_chi where id='" + ls_id + "'"));
+            Assert.Equal("[整件]U4矿泉水|组装商品|12.00|" + ls_id, Get("select concat(m.name,'|',m.nature,'|',m.price,'|',b.code) from commodity m join comm_barcode b on b.barcode='U4B00029' where m.code='" + ls_id + "'"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
     }
 }

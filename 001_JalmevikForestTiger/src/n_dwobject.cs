@@ -257,7 +257,7 @@ namespace Jalmevik.Forest.Tiger
         /// Rows start..end as xdic. as_filter is a DataWindow expression that rows must meet, or options
         /// "dddw=yes" (drop-down display text), "exportnull=yes" (null items too), "exportcolumn=a,b"
         /// (only these columns), "findstr=expr" (a filter), joined by '&amp;'. as_except names columns, or a
-        /// row number, to leave out.
+        /// row number, to leave out. An end row of 0 is the start row alone, as DataWindowGenerateCommitSQL takes it.
         /// </summary>
         public List<xdic> ExportJson(int al_start = 1, int al_end = -1, string as_filter = "", string as_except = "")
         {
@@ -277,7 +277,8 @@ namespace Jalmevik.Forest.Tiger
                 }
             }
             string ls_except = "," + (as_except ?? string.Empty) + ",";
-            if (al_end < 0 || al_end > RowCount) al_end = RowCount;
+            if (al_end == 0) al_end = Math.Min(al_start, RowCount);
+            else if (al_end < 0 || al_end > RowCount) al_end = RowCount;
             var list = new List<xdic>();
             for (int i = Math.Max(1, al_start); i <= al_end; i++)
             {
