@@ -712,5 +712,21 @@ namespace Tests
             w.Close();
         }
 
+        [Fact]
+        public void PagedGoodsRecordShowsTheGoodsOnItsBasicPage()
+        {
+            const string clean = "delete from commodity where code like 'U4%'; delete from comm_barcode where code like 'U4%'; delete from commodity_chi where id like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price) values('U4S1','U4矿泉水','U4B00012','瓶','单品',2),('U4Z1','[整件]U4矿泉水','U4B00029','箱','组装商品',12);
+                insert into comm_barcode(code,barcode) values('U4S1','U4B00012'); insert into commodity_chi(id,code,amount) values('U4Z1','U4S1',6);");
+            w_datum_commodity_cardtab w = Open<w_datum_commodity_cardtab>("APP_130112");
+            Assert.True(w.ue_query(new g.xdic("code", "U4S1"), null, true));
+            Assert.Same(w.tabControl1.TabPages[0], w.dw_1.Parent);
+            Assert.Equal("基本资料", w.tabControl1.TabPages[0].Text);
+            Assert.Equal("U4矿泉水|U4B00012|[整件]U4矿泉水", w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "name") + "|" + w.dw_2.GetItemString(1, "barcode") + "|" + w.dw_4.GetItemString(1, "name"));
+            Assert.Equal("dw_6", w.tabControl1.TabPages[1].Controls.Cast<Control>().Single().Name); // 分店进价查询
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
     }
 }

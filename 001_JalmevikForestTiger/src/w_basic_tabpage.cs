@@ -20,7 +20,7 @@ namespace Jalmevik.Forest.Tiger
 			SetDataWindowObject("dw_2", string.Empty, null);
 		}
 
-		/// <summary>Puts a grid on a page of its own (c names the page; none makes one titled by the grid).</summary>
+		/// <summary>Puts a grid on a page of its own (c: the page's option control), dw_N on page N as its callers caption and fill the pages by position (SetTabPageText, TabPages[N-1]).</summary>
 		public virtual void SetDataWindowObject(string as_dwname, string as_dataobject, Control c = null)
 		{
 			n_dwobject dw = dwctrls.Find(row => row.Name == as_dwname) ?? (as_dwname == "dw_1" ? dw_1 : as_dwname == "dw_2" ? dw_2 : as_dwname == "dw_3" ? dw_3 : as_dwname == "dw_4" ? dw_4 : as_dwname == "dw_5" ? dw_5 : null);
@@ -28,7 +28,8 @@ namespace Jalmevik.Forest.Tiger
 			if (as_dataobject != string.Empty) dw.DataWindowObject = as_dataobject;
 			if (dw.Parent is TabPage lp_old && lp_old.Controls.Count == 1) tabControl1.TabPages.Remove(lp_old); // the page it leaves empty goes
 			TabPage lp_page = new TabPage(as_dwname);
-			tabControl1.TabPages.Add(lp_page);
+			int li_page = int.TryParse(as_dwname.Substring(as_dwname.LastIndexOf('_') + 1), out int li_n) && li_n > 0 ? Math.Min(li_n - 1, tabControl1.TabPages.Count) : tabControl1.TabPages.Count;
+			tabControl1.TabPages.Insert(li_page, lp_page);
 			if (c != null) lp_page.Controls.Add(c); // c: the page's own option control, above the grid
 			if (c != null) c.Dock = DockStyle.Top;
 			dw.Dock = DockStyle.Fill;
