@@ -728,5 +728,23 @@ namespace Tests
             w.Close();
         }
 
+        [Fact]
+        public void GoodsTreeShowsTheCategoriesAndTheGoodsOfTheOneChosen()
+        {
+            const string clean = "delete from comm_sort where code like 'U4%'; delete from commodity where code like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into comm_sort(code,name,parent,grade) values('U4','U4饮料','',1),('U401','U4矿泉水类','U4',2),('U402','U4果汁类','U4',2);
+                insert into commodity(code,name,unit,nature,price,sort) values('U4S1','U4矿泉水','瓶','单品',2,'U401'),('U4S2','U4橙汁','瓶','单品',3,'U402');");
+            w_repo_commodity_treeview w = Open<w_repo_commodity_treeview>("APP_021565");
+            TreeView tv = w.panelTree.Controls.OfType<TreeView>().Single();
+            for (int i = 0; i < 250 && (tv.Nodes.Count == 0 || tv.Nodes[0].Nodes.Count == 0); i++) { Application.DoEvents(); Thread.Sleep(20); }
+            Assert.True(QueryInDialog(w, new g.xdic("sort", "U4")));
+            TreeNode ln_sort = tv.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "[U4]U4饮料");
+            ln_sort.Expand();
+            Assert.Equal("[U401]U4矿泉水类,[U402]U4果汁类", string.Join(",", ln_sort.Nodes.Cast<TreeNode>().Select(n => n.Text)));
+            tv.SelectedNode = ln_sort.Nodes[1];
+            Assert.Equal("U4S2", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "code"))));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
     }
 }

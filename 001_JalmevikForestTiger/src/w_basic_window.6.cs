@@ -955,12 +955,24 @@ namespace Jalmevik.Forest.Tiger
 			return string.Empty;
 		}
 
+		/// <summary>The goods categories as a tree (CategoryTree) on the sheet's left panel, panelTree; a category chosen goes to SortTreeSelectChanged.</summary>
 		public virtual void ShowSortTree()
 		{
+			if (panelTree.Controls.OfType<CategoryTree>().Any()) return;
+			CategoryTree ltv_sort = new CategoryTree { Dock = DockStyle.Fill };
+			ltv_sort.AfterSelect += (s, e) => SortTreeSelectChanged((e.Node.Tag as NodeTag)?.Data);
+			panelTree.Controls.Add(ltv_sort);
+			if (panelTree.Parent == null) Controls.Add(panelTree);
+			panelTree.SendToBack();
+			ltv_sort.LoadSQL(zg.GetSQLJSon("select code,name,parent,(case when exists(select 1 from comm_sort c1 where c1.parent=comm_sort.code) then '否' else '是' end) as grade from comm_sort where state='正常' order by code") as List<xdic> ?? new List<xdic>());
 		}
 
+		/// <summary>The report's goods of the category chosen and the categories under it (所有商品: all).</summary>
 		public virtual void SortTreeSelectChanged(xdic dic)
 		{
+			if (dic == null || !dw_report.DataWindowColumnExists("sort")) return;
+			dw_report.SetFilter(dic.GetString("code") == string.Empty ? string.Empty : "sort like '" + dic.GetString("code").Replace("~", "~~").Replace("'", "~'") + "%'");
+			dw_report.Filter();
 		}
 
 		public virtual void QuickBox_TextChanged(object sender, KeyEventArgs e)

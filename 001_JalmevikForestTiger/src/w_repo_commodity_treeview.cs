@@ -43,6 +43,7 @@ namespace Jalmevik.Forest.Tiger
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            ShowSortTree();
             panelTree.Visible = true;
             ue_resize();
 
