@@ -696,6 +696,23 @@ namespace Tests
         }
 
         [Fact]
+        public void BulkGoodsRefusesAnUnknownPartAndTakesTheNextOneTyped()
+        {
+            const string clean = "delete from commodity where code like 'U4%'; delete from commodity_chi where id like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price) values('U4P1','甲件','U4B1','kg','散货',2);");
+            w_datum_commodity_bulkcarin w = Open<w_datum_commodity_bulkcarin>("APP_130105");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "U4K3");
+            PressEnter(w.dw_3);
+            Type(w.dw_3, 1, "code", "U4XX9"); // 无效的商品编号: refused
+            Assert.Equal(string.Empty, w.dw_3.IsItemNull(1, "code") ? string.Empty : w.dw_3.GetItemString(1, "code"));
+            Type(w.dw_3, 1, "code", "U4P1");
+            Assert.Equal("U4P1", w.dw_3.GetItemString(1, "code"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
         public void WholeCaseAddedToAGoodsBecomesGoodsWithItsBarcode()
         {
             const string clean = "delete from commodity where code like 'U4%'; delete from comm_barcode where code like 'U4%'; delete from commodity_chi where code like 'U4%';";

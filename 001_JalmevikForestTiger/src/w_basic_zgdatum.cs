@@ -173,10 +173,12 @@ namespace Jalmevik.Forest.Tiger
 		public virtual void AddControlEvent()
 		{
 			void Changed(ItemChangedEventArgs e) { if (e.Action == ItemChangedAction.Accept) ue_setMenu("m_save", "enabled", "true"); } // an accepted change enables 保存 (also where a sheet's handler skips its base)
-			dw_1.ItemChanged += (s, e) => { dw_1_ItemChanged(s, e); Changed(e); };
-			dw_2.ItemChanged += (s, e) => { dw_2_ItemChanged(s, e); Changed(e); };
-			dw_3.ItemChanged += (s, e) => { dw_3_ItemChanged(s, e); Changed(e); };
-			dw_4.ItemChanged += (s, e) => { dw_4_ItemChanged(s, e); Changed(e); };
+			// a refusal a sheet's check throws (WarningException) rejects the value and is shown, as dw_1_DataChanged takes it
+			void Checked(Action<object, ItemChangedEventArgs> af_changed, object s, ItemChangedEventArgs e) { try { af_changed(s, e); } catch (WarningException ex) { e.Action = ItemChangedAction.Reject; MsgBox.ShowError(ex.Message); } }
+			dw_1.ItemChanged += (s, e) => { Checked(dw_1_ItemChanged, s, e); Changed(e); };
+			dw_2.ItemChanged += (s, e) => { Checked(dw_2_ItemChanged, s, e); Changed(e); };
+			dw_3.ItemChanged += (s, e) => { Checked(dw_3_ItemChanged, s, e); Changed(e); };
+			dw_4.ItemChanged += (s, e) => { Checked(dw_4_ItemChanged, s, e); Changed(e); };
 			dw_1.ButtonClicked += (s, e) => dw_1_ButtonClicked(s, e);
 			dw_1.RowFocusChanged += (s, e) => dw_1_RowFocusChanged(s, e);
 			dw_1.ItemFocusChanged += (s, e) => dw_1_ItemFocusChanged(s, e);
