@@ -669,5 +669,99 @@ namespace Tests
             Program.zg.ExecuteSQLTransaction(clean);
             w.Close();
         }
+
+        [Fact]
+        public void BundledGoodsTakesTwoPartsTypedLineByLineAndIsReadBack()
+        {
+            const string clean = "delete from commodity where code like 'U4%'; delete from comm_barcode where code like 'U4%'; delete from commodity_chi where id like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('U4P1','甲件','U4B1','个','单品',2,1),('U4P2','乙件','U4B2','个','单品',3,2);");
+            w_datum_commodity_bind w = Open<w_datum_commodity_bind>("APP_130104");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "U4K1");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "U4礼盒");
+            PressEnter(w.dw_3); // the parts grid has no line yet: Enter gives its first
+            Type(w.dw_3, 1, "code", "U4P1");
+            Type(w.dw_3, 1, "amount", "2");
+            NextLine(w.dw_3);
+            Type(w.dw_3, 2, "code", "U4P2");
+            Type(w.dw_3, 2, "amount", "3");
+            Assert.True(w.ue_save());
+            Assert.Equal("U4P1:2.000,U4P2:3.000", Get("select group_concat(concat(code,':',amount) order by code) from commodity_chi where id='U4K1'"));
+            w.Close();
+            w = Open<w_datum_commodity_bind>("APP_130104");
+            Assert.True(w.ue_query(new g.xdic("code", "U4K1"), null, true));
+            Assert.Equal("U4P1,U4P2", string.Join(",", Enumerable.Range(1, w.dw_3.RowCount).Select(r => w.dw_3.GetItemString(r, "code"))));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
+        public void BulkGoodsRefusesAnUnknownPartAndTakesTheNextOneTyped()
+        {
+            const string clean = "delete from commodity where code like 'U4%'; delete from commodity_chi where id like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price) values('U4P1','甲件','U4B1','kg','散货',2);");
+            w_datum_commodity_bulkcarin w = Open<w_datum_commodity_bulkcarin>("APP_130105");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "U4K3");
+            PressEnter(w.dw_3);
+            Type(w.dw_3, 1, "code", "U4XX9"); // 无效的商品编号: refused
+            Assert.Equal(string.Empty, w.dw_3.IsItemNull(1, "code") ? string.Empty : w.dw_3.GetItemString(1, "code"));
+            Type(w.dw_3, 1, "code", "U4P1");
+            Assert.Equal("U4P1", w.dw_3.GetItemString(1, "code"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
+        public void WholeCaseAddedToAGoodsBecomesGoodsWithItsBarcode()
+        {
+            const string clean = "delete from commodity where code like 'U4%'; delete from comm_barcode where code like 'U4%'; delete from commodity_chi where code like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price,costprice,conversion) values('U4S1','U4矿泉水','U4B00012','瓶','单品',2,1.2,6);");
+            w_datum_commodity_single w = Open<w_datum_commodity_single>("APP_130101");
+            Assert.True(w.ue_query(new g.xdic("code", "U4S1"), null, true));
+            Press(w, "添加整件资料");
+            Type(w.dw_4, w.dw_4.il_CurrentRow, "main_barcode", "U4B00029");
+            string ls_id = w.dw_4.GetItemString(w.dw_4.il_CurrentRow, "id");
+            Assert.True(w.ue_save());
+            Assert.Equal("U4S1:6.000", Get("select concat(code,':',amount) from commodity_chi where id='" + ls_id + "'"));
+            Assert.Equal("[整件]U4矿泉水|组装商品|12.00|" + ls_id, Get("select concat(m.name,'|',m.nature,'|',m.price,'|',b.code) from commodity m join comm_barcode b on b.barcode='U4B00029' where m.code='" + ls_id + "'"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
+        public void PagedGoodsRecordShowsTheGoodsOnItsBasicPage()
+        {
+            const string clean = "delete from commodity where code like 'U4%'; delete from comm_barcode where code like 'U4%'; delete from commodity_chi where id like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price) values('U4S1','U4矿泉水','U4B00012','瓶','单品',2),('U4Z1','[整件]U4矿泉水','U4B00029','箱','组装商品',12);
+                insert into comm_barcode(code,barcode) values('U4S1','U4B00012'); insert into commodity_chi(id,code,amount) values('U4Z1','U4S1',6);");
+            w_datum_commodity_cardtab w = Open<w_datum_commodity_cardtab>("APP_130112");
+            Assert.True(w.ue_query(new g.xdic("code", "U4S1"), null, true));
+            Assert.Same(w.tabControl1.TabPages[0], w.dw_1.Parent);
+            Assert.Equal("基本资料", w.tabControl1.TabPages[0].Text);
+            Assert.Equal("U4矿泉水|U4B00012|[整件]U4矿泉水", w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "name") + "|" + w.dw_2.GetItemString(1, "barcode") + "|" + w.dw_4.GetItemString(1, "name"));
+            Assert.Equal("dw_6", w.tabControl1.TabPages[1].Controls.Cast<Control>().Single().Name); // 分店进价查询
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
+        public void GoodsTreeShowsTheCategoriesAndTheGoodsOfTheOneChosen()
+        {
+            const string clean = "delete from comm_sort where code like 'U4%'; delete from commodity where code like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into comm_sort(code,name,parent,grade) values('U4','U4饮料','',1),('U401','U4矿泉水类','U4',2),('U402','U4果汁类','U4',2);
+                insert into commodity(code,name,unit,nature,price,sort) values('U4S1','U4矿泉水','瓶','单品',2,'U401'),('U4S2','U4橙汁','瓶','单品',3,'U402');");
+            w_repo_commodity_treeview w = Open<w_repo_commodity_treeview>("APP_021565");
+            TreeView tv = w.panelTree.Controls.OfType<TreeView>().Single();
+            for (int i = 0; i < 250 && (tv.Nodes.Count == 0 || tv.Nodes[0].Nodes.Count == 0); i++) { Application.DoEvents(); Thread.Sleep(20); }
+            Assert.True(QueryInDialog(w, new g.xdic("sort", "U4")));
+            TreeNode ln_sort = tv.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "[U4]U4饮料");
+            ln_sort.Expand();
+            Assert.Equal("[U401]U4矿泉水类,[U402]U4果汁类", string.Join(",", ln_sort.Nodes.Cast<TreeNode>().Select(n => n.Text)));
+            tv.SelectedNode = ln_sort.Nodes[1];
+            Assert.Equal("U4S2", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "code"))));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
     }
 }

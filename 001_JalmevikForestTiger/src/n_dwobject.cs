@@ -72,8 +72,8 @@ namespace Jalmevik.Forest.Tiger
         /// <summary>
         /// Enter, after the window's own KeyDown: the typed text is taken (a window whose ItemChanged moved the input
         /// itself clears ib_EnterKey); on the last column (EnterLastColumn) of the last row of a grid that is not
-        /// read-only the input goes on to the empty line (is_FindStr), a new one when there is none, at EnterFirstColumn.
-        /// Elsewhere the grid moves down.
+        /// read-only the input goes on to the empty line (is_FindStr), a new one when there is none, at EnterFirstColumn;
+        /// so does Enter in such a grid that has no line yet (its first line). Elsewhere the grid moves down.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
@@ -84,7 +84,7 @@ namespace Jalmevik.Forest.Tiger
             bool lb_accepted = AcceptText();
             if (!ib_EnterKey) { e.Handled = true; return; }
             if (!lb_accepted || EnterLastColumn == string.Empty || is_FindStr == string.Empty || il_CurrentRow != RowCount || ReadOnly.StartsWith("y", StringComparison.OrdinalIgnoreCase)
-                || !string.Equals(is_CurrentColumn, EnterLastColumn, StringComparison.OrdinalIgnoreCase)) return;
+                || RowCount > 0 && !string.Equals(is_CurrentColumn, EnterLastColumn, StringComparison.OrdinalIgnoreCase)) return;
             int ll_row = FindRow(is_FindStr, 1, RowCount);
             if (ll_row <= 0) ll_row = InsertRow(0);
             ScrollToRow(ll_row);
@@ -257,7 +257,7 @@ namespace Jalmevik.Forest.Tiger
         /// Rows start..end as xdic. as_filter is a DataWindow expression that rows must meet, or options
         /// "dddw=yes" (drop-down display text), "exportnull=yes" (null items too), "exportcolumn=a,b"
         /// (only these columns), "findstr=expr" (a filter), joined by '&amp;'. as_except names columns, or a
-        /// row number, to leave out.
+        /// row number, to leave out. An end row of 0 is the start row alone, as DataWindowGenerateCommitSQL takes it.
         /// </summary>
         public List<xdic> ExportJson(int al_start = 1, int al_end = -1, string as_filter = "", string as_except = "")
         {
@@ -277,7 +277,8 @@ namespace Jalmevik.Forest.Tiger
                 }
             }
             string ls_except = "," + (as_except ?? string.Empty) + ",";
-            if (al_end < 0 || al_end > RowCount) al_end = RowCount;
+            if (al_end == 0) al_end = Math.Min(al_start, RowCount);
+            else if (al_end < 0 || al_end > RowCount) al_end = RowCount;
             var list = new List<xdic>();
             for (int i = Math.Max(1, al_start); i <= al_end; i++)
             {
