@@ -396,6 +396,32 @@ namespace Tests
         }
 
         [Fact]
+        public void OldRequestProcessingDeliversTheCheckedRequestsAndVoidsThem()
+        {
+            Request(4);
+            Request(2);
+            w_sendapply_process_backup w = Open<w_sendapply_process_backup>("APP_150111");
+            Action<string> press = ls_button => WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () => Press(w, ls_button));
+            Func<string, int> refresh = ls_mode =>
+            {
+                foreach (GroupBox gb in w.panel1.Controls.OfType<GroupBox>()) foreach (RadioButton rb in gb.Controls.OfType<RadioButton>()) if (rb.Text == ls_mode) rb.PerformClick();
+                Type(w.dw_1, w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount), "ifchoosed", "1");
+                press("刷新数据");
+                return w.dw_report.FindRow("code='T9301'", 1, w.dw_report.RowCount);
+            };
+            int li_row = refresh("配送处理");
+            Assert.Equal("T93D 6", string.Format("{0} {1:0.##}", w.dw_report.GetItemString(li_row, "import"), w.dw_report.GetItemDecimal(li_row, "order_amou")));
+            press("生成票据");
+            Assert.Equal("商品配送单:T93D:6.000:40.0000", Get("select concat_ws(':',f.bill_type,f.import,c.amount,c.costprice) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='T9301' and f.remark='门店要货自动分货生成'"));
+            li_row = refresh("作废处理");
+            for (int i = 1; i <= w.dw_report.RowCount; i++) if (i != li_row) Type(w.dw_report, i, "ifchoosed", "0");
+            press("生成票据");
+            Assert.Equal("-1 T93D 6.000", Get("select concat_ws(' ',state,depart,amount) from sendapply_info where id='SYSTEM' and code='T9301'"));
+            Assert.Equal(0, refresh("作废处理"));
+            w.Close();
+        }
+
+        [Fact]
         public void StockLimitBillPutsTheNewLimitsIntoTheStoresSalesData()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,amount,min_stock,max_stock) values('0001','T93D',curdate(),'T9301',14,20,30);"), Program.zg.ErrorMessage);
