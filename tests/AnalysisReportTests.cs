@@ -315,5 +315,33 @@ namespace Tests
             Assert.Single(frame.browserContainer1.TabForms.OfType<w_sys_frame_set>());
             frame.Dispose();
         }
+
+        [Fact]
+        public void LicenceReportShowsTheLicencesTypedInTheSupplierRecordThatStartInItsDaysAndThoseSoonToExpire()
+        {
+            const string clean = "delete from provider_license where provider='U3P1'; delete from provider where code='U3P1';";
+            Program.zg.ExecuteSQLTransaction(clean);
+            w_datum_provider p = Open<w_datum_provider>("APP_010101");
+            Assert.True(p.ue_addtive());
+            foreach (var kv in new xdic("code", "U3P1", "name", "证照测试厂", "jyfs", "经销")) Type(p.dw_1, p.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+            Assert.True(p.ue_save()); // the saved supplier's licence grid gets its empty line
+            string[] today = { DateTime.Today.ToString("yyyy-MM-dd"), DateTime.Today.AddDays(3).ToString("yyyy-MM-dd"), DateTime.Today.AddDays(400).ToString("yyyy-MM-dd"), DateTime.Today.AddDays(-400).ToString("yyyy-MM-dd") };
+            string[][] licences = { new[] { "U3-1", today[0], today[1] }, new[] { "U3-2", today[0], today[2] }, new[] { "U3-3", today[3], today[2] } };
+            for (int i = 1; i <= licences.Length; i++)
+            {
+                if (i > 1) NextLine(p.dw_3);
+                foreach (var kv in new xdic("id_no", licences[i - 1][0], "name", "许可证", "startdate", licences[i - 1][1], "enddate", licences[i - 1][2])) Type(p.dw_3, i, kv.Key, (string)kv.Value);
+            }
+            Assert.True(p.ue_save());
+            p.Close();
+
+            w_repo_provider_license w = Open<w_repo_provider_license>("APP_140122");
+            Assert.True(QueryInDialog(w, new xdic("provider", "U3P1"))); // its own dates: today
+            Assert.Equal(new[] { "U3-1", "U3-2" }, Column(w.dw_report, "id_no").OrderBy(x => x));
+            w.panel1.Controls.OfType<GroupBox>().SelectMany(b => b.Controls.OfType<RadioButton>()).Single(b => b.Text == "即将过期").Checked = true;
+            Assert.Equal(new[] { "U3-1" }, Column(w.dw_report, "id_no"));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
     }
 }

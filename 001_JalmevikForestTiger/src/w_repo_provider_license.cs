@@ -68,10 +68,10 @@ namespace Jalmevik.Forest.Tiger
 				case "busdate1":
 					// A licence with no start date is treated as starting on a fixed date, so it
 					// is not dropped by the date range.
-					condition = string.Format(" and ifnull(provider_license.startdate,'2020-01-01')>='{0}' ", SqlText(ls_value));
+					condition = string.Format(" and ifnull(provider_license.startdate,'2020-01-01')>=date('{0}') ", SqlText(ls_value));
 					break;
 				case "busdate2":
-					condition = string.Format(" and ifnull(provider_license.startdate,'2020-01-01')<='{0}' ", SqlText(ls_value));
+					condition = string.Format(" and ifnull(provider_license.startdate,'2020-01-01')<=date('{0}') ", SqlText(ls_value));
 					break;
 				case "id_no":
 					condition = string.Format(" and provider_license.id_no='{0}' ", SqlText(ls_value));

@@ -231,6 +231,7 @@ namespace Sybase.DataWindow
                 case "date": return () => { var v = A(0); return v == null ? null : (object)Dt(v).Date; };
                 case "today": return () => DateTime.Today;
                 case "now": return () => DateTime.Now;
+                case "daysafter": return () => A(0) == null || A(1) == null ? null : (object)(decimal)(Dt(A(1)).Date - Dt(A(0)).Date).Days;
                 case "rgb": return () => Num(A(0)) + Num(A(1)) * 256 + Num(A(2)) * 65536;
                 case "lookupdisplay": { string col = t[p - 2]; return () => dw.LookupDisplay(row, col); }
                 case "sum": case "max": case "min": case "avg": case "count":
