@@ -599,7 +599,7 @@ namespace Tests
             w_acc_clientsell w = Open<w_acc_clientsell>("APP_130213");
             Assert.True(QueryInDialog(w, new g.xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "client", "TG4C1")));
             Assert.Equal(1, w.dw_report.RowCount);
-            Assert.Equal("TG4X1:4.00", w.dw_report.GetItemString(1, "id") + ":" + w.dw_report.GetItemDecimal(1, "sum_sell").ToString("0.00"));
+            Assert.Equal("TG4X1:4.00", w.dw_report.GetItemString(1, "billid") + ":" + w.dw_report.GetItemDecimal(1, "sum_price").ToString("0.00"));
             Program.zg.ExecuteSQLTransaction(clean);
             w.Close();
         }

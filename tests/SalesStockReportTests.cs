@@ -417,5 +417,72 @@ namespace Tests
             Assert.True(QueryInDialog(w, new xdic("startdate", Day1, "enddate", new DateTime(2001, 4, 30), "depart", "T92D", "rows", 1, "sortfs", "销售数量")));
             Assert.Equal(new[] { "T9201" }, Column(w.dw_report, "code"));
         }
+
+        static void Choose(w_basic_window w, string as_text) => w.panel1.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<RadioButton>()).First(b => b.Text == as_text).Checked = true;
+
+        /// <summary>A bill typed in the window of its menu row (lines by Enter), saved and approved.</summary>
+        static void Approved<T>(string as_module, string[] head, params string[][] lines) where T : w_basic_zgdatum
+        {
+            T w = Open<T>(as_module);
+            Assert.True(w.ue_addtive());
+            for (int i = 0; i < head.Length; i += 2) Type(w.dw_1, w.dw_1.il_CurrentRow, head[i], head[i + 1]);
+            for (int li_line = 0; li_line < lines.Length; li_line++)
+            {
+                if (li_line > 0) NextLine(w.dw_2);
+                for (int i = 0; i < lines[li_line].Length; i += 2) Type(w.dw_2, li_line + 1, lines[li_line][i], lines[li_line][i + 1]);
+            }
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            w.Close();
+        }
+
+        static IEnumerable<string> Rows(n_dwobject dw, string as_cols) => Enumerable.Range(1, dw.RowCount).Select(i => string.Join(" ", as_cols.Split(',').Select(c => dw.GetItemString(i, c))));
+
+        [Fact]
+        public void ClientSalesAndBalanceTotalInTheirSummaryModesAndTheOrderingWeekSuggestsTheSalesLessTheStock()
+        {
+            const string clean = @"delete from sell_chi where id in (select id from sell_fath where client like 'U3C%'); delete from sell_fath where client like 'U3C%'; delete from account_client where client like 'U3C%';
+                delete from billdata_chi where id in (select id from billdata_fath where export='U3D'); delete from billdata_fath where export='U3D'; delete from account where depart='U3D'; delete from cur_stock where depart='U3D'; delete from sell_data where depart='U3D';
+                delete from commodity where code like 'U3G%'; delete from sys_depart where code='U3D'; delete from batch_client where code like 'U3C%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','U3D','汇总测试部','0001','0001','S2','是');
+                insert into commodity(code,name,unit,price,costprice,conversion,nature,state) values('U3G1','汇总牛奶','盒',5,3,6,'单品','正常'),('U3G2','汇总面包','个',4,2,0,'单品','正常');
+                insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','U3D','U3G1',12,36),('100001','0001','U3D','U3G2',3,6);
+                insert into batch_client(code,corpid,name) values('U3C1','100001','汇总客户一'),('U3C101','100001','汇总客户一门店'),('U3C2','100001','汇总客户二');"), Program.zg.ErrorMessage);
+            try
+            {
+                Approved<w_bill_clientsell>("APP_130204", new[] { "client", "U3C1", "export", "U3D" }, new[] { "code", "U3G1", "amount", "5" }, new[] { "code", "U3G2", "amount", "2" });
+                Approved<w_bill_clientsell>("APP_130204", new[] { "client", "U3C2", "export", "U3D" }, new[] { "code", "U3G1", "amount", "3" });
+                Approved<w_bill_batchsale>("APP_130206", new[] { "export", "U3D", "client", "U3C1", "provider", "U3C101" }, new[] { "code", "U3G1", "amount", "1" });
+                Approved<w_bill_batchsale>("APP_130206", new[] { "export", "U3D", "client", "U3C1", "provider", "U3C101" }, new[] { "code", "U3G2", "amount", "2" });
+                xdic today = new xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "client", "U3C");
+
+                w_acc_clientsell c = Open<w_acc_clientsell>("APP_130213"); // 客户销售报表
+                Choose(c, "客户汇总");
+                Assert.True(QueryInDialog(c, today));
+                Assert.Equal(new[] { "U3C1 7.000 33.00", "U3C2 3.000 15.00" }, Rows(c.dw_report, "client,amount,sum_price"));
+                Choose(c, "商品汇总");
+                Assert.True(QueryInDialog(c, today));
+                Assert.Equal(new[] { "U3G1 8.000 40.00", "U3G2 2.000 8.00" }, Rows(c.dw_report, "code,amount,sum_price"));
+                Choose(c, "每日汇总");
+                Assert.True(QueryInDialog(c, today));
+                Assert.Equal(new[] { "10.000 48.00" }, Rows(c.dw_report, "amount,sum_price"));
+                c.Close();
+
+                w_batch_balance b = Open<w_batch_balance>("APP_180131"); // 客户余额报表, 汇总 as it opens
+                today["client"] = "U3C1";
+                Assert.True(QueryInDialog(b, today));
+                Assert.Equal(new[] { "U3C1 13.00" }, Rows(b.dw_report, "client,occur_sum").Where(x => x.StartsWith("U3C1 ")));
+                Choose(b, "明细");
+                Assert.True(QueryInDialog(b, today));
+                Assert.Equal(new[] { "U3C1 5.00", "U3C1 8.00" }, Rows(b.dw_report, "client,occur_sum").Where(x => x.StartsWith("U3C1 ")));
+                b.Close();
+
+                w_repo_fzdhzb z = Open<w_repo_fzdhzb>("APP_150121"); // 辅助订货周报: the day's sales less the stock left
+                Assert.True(QueryInDialog(z, new xdic("depart", "U3D")));
+                Assert.Equal(new[] { "U3G1 8.000 5.000 0.833", "U3G2 2.000 3.000 3.000" }, Enumerable.Range(1, z.dw_report.RowCount).Select(i => $"{z.dw_report.GetItemString(i, "code")} {z.dw_report.GetItemDecimal(i, "amou_sell"):0.000} {z.dw_report.GetItemDecimal(i, "amou_order"):0.000} {z.dw_report.GetItemDecimal(i, "pack_amount"):0.000}"));
+                z.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
     }
 }

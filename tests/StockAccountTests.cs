@@ -200,7 +200,7 @@ namespace Tests
 
         [Fact]
         public void ClientBalanceShowsTheAccountOfTheClientInTheDays() =>
-            Assert.Equal("TS4PF1:80.00", Rows("APP_180131", May("client", "TS4K"), "billid,occur_sum"));
+            Assert.Equal("TS4K:80.00", Rows("APP_180131", May("client", "TS4K"), "client,occur_sum")); // 汇总, as the window opens
 
         [Fact]
         public void PaymentMethodFeeRateIsSavedAndReadBack()
