@@ -560,17 +560,23 @@ namespace Tests
             w_bill_lose w = NewBill<w_bill_lose>("APP_160111", new string[0], new[] { "code", "TP01", "amount", "5" }, new[] { "code", "TP02", "amount", "1" });
             Type(w.dw_1, w.dw_1.il_CurrentRow, "export", "TPD");
             Assert.True(w.ue_save());
-            w.MdiParent = new Form { IsMdiContainer = true };
+            w_main_chrome frame = new w_main_chrome();
+            w.MdiParent = frame;
             for (int i = 0; i < 2; i++)
-                WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.OK; }, () => w.RightMenuClicked(new Button { Tag = "库存修正" }, EventArgs.Empty));
+                WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.OK; }, () => Press(w, "库存修正"));
             Assert.Equal("库存修正单 TPD TP01:3.000,TP02:1.000", Get("select concat(f.bill_type,' ',f.export,' ',group_concat(concat(c.code,':',c.amount) order by c.code)) from billdata_fath f join billdata_chi c on c.id=f.id where f.sourceid='" + w.is_billid + "' group by f.sourceid"));
-            using (w_bill_stockmodi m = Open<w_bill_stockmodi>("APP_160181"))
+            using (w_bill_stockmodi m = frame.browserContainer1.TabForms.OfType<w_bill_stockmodi>().Single()) // opened by the button with the correction bill
+            using (Form lw_host = new Form { IsMdiContainer = true })
             {
-                Assert.True(m.ue_query(new xdic("id", Get("select id from billdata_fath where sourceid='" + w.is_billid + "'")), null, true));
+                lw_host.Show(); // the frame isn't shown under test, so the sheet is shown in a host
+                m.MdiParent = lw_host;
+                m.Show();
+                Assert.Equal(Get("select id from billdata_fath where sourceid='" + w.is_billid + "'"), m.is_billid);
                 Assert.True(m.ue_verify());
             }
             Assert.Equal("5.000 1.000", Stock("TPD", "TP01") + " " + Stock("TPD", "TP02"));
             w.Close();
+            frame.Dispose();
         }
 
         [Fact]

@@ -266,12 +266,7 @@ namespace Jalmevik.Forest.Tiger
 						return;
 					}
 					
-					foreach(Form frm in MdiParent.MdiChildren) {
-						if( frm is w_surface ) {
-							(frm as w_surface).OpenChildWindow("w_bill_stockmodi","M","商品库存修正单",string.Format(" and '{0}' like concat('%,',billdata_fath.id,',%') ",ls_value),null,false,null);
-							break;
-						}
-					}
+					OpenChildWindow("w_bill_stockmodi","M","商品库存修正单",string.Format(" and '{0}' like concat('%,',billdata_fath.id,',%') ",ls_value),new xdic("jquery",new xdic()),false,null);
 					break;
 				case "汇总导出":
 					if( is_billid == string.Empty ) return ;

@@ -1,4 +1,4 @@
--- 库存修正 (出库类单据 w_bill_stockout): 单据出货部门 (export) 库存不足的商品按不足数量生成一张未审核的库存修正单 (来源单号为本单, 修正数量为不足数量, 审核即补足库存), 返回新单号;
+-- 库存修正 (出库类单据 w_bill_stockout): 单据出货部门 (export) 库存不足的商品按不足数量生成一张未审核的库存修正单 (来源单号为本单, 修正数量为不足数量, 审核即补足库存), 返回 ,新单号, (窗口据此列出修正单);
 -- 本单已有未审核的库存修正单时不再生成
 DROP PROCEDURE IF EXISTS up_bill_generate_stock;
 DELIMITER //
@@ -16,7 +16,7 @@ BEGIN
     INSERT INTO billdata_fath (id, corpid, bill_type, busdate, recdate, organ, organ_code, export, operator, sourceid, remark)
       SELECT ls_id, as_corpid, '库存修正单', CURDATE(), NOW(), organ, organ_code, export, as_operator, as_id, CONCAT(as_bill_type, as_id, '库存不足') FROM billdata_fath WHERE id = as_id;
     INSERT INTO billdata_chi (id, corpid, code, amount, price, costprice) SELECT ls_id, as_corpid, code, short, price, costprice FROM tmp_stock_short;
-    SELECT ls_id;
+    SELECT CONCAT(',', ls_id, ',');
   END IF;
   DROP TEMPORARY TABLE tmp_stock_short;
 END //
