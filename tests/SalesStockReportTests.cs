@@ -418,6 +418,14 @@ namespace Tests
             Assert.Equal(new[] { "T9201" }, Column(w.dw_report, "code"));
         }
 
+        [Fact]
+        public void TheReportTemplateIsNotOfferedOnTheMenu()
+        {
+            Program.GetWebAppMenu();
+            Assert.DoesNotContain(Program.mList, row => row.GetString("window") == "w_repo_demo");
+            Assert.Contains(Program.mList, row => row.GetString("window") == "w_bill_demo");
+        }
+
         static void Choose(w_basic_window w, string as_text) => w.panel1.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<RadioButton>()).First(b => b.Text == as_text).Checked = true;
 
         /// <summary>A bill typed in the window of its menu row (lines by Enter), saved and approved.</summary>

@@ -403,8 +403,7 @@ INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE
   ('100001', 'maxmis', 'APP_04', 'APP_0404', 'APP_190402', '报表格式设计', 'WINDOW', 'w_report_item', 3, 2),
   ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_190403', '自定义报表', 'WINDOW', 'w_basic_custrepo', 3, 3),
   ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_190404', '资料模板', 'WINDOW', 'w_datum_demo', 3, 4),
-  ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_190405', '单据模板', 'WINDOW', 'w_bill_demo', 3, 5),
-  ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_190406', '报表模板', 'WINDOW', 'w_repo_demo', 3, 6);
+  ('100001', 'maxmis', 'APP_19', 'APP_1904', 'APP_190405', '单据模板', 'WINDOW', 'w_bill_demo', 3, 5);
 INSERT INTO sys_module (CORPID, APPNAME, APP_CODE, SUBAPP_ID, MODULE, NAME, TYPE, Application, GRADE, SORT) VALUES
   ('100001', 'maxmis', 'APP_16', '', 'APP_16', '库存管理', 'APP', '', 1, 16),
   ('100001', 'maxmis', 'APP_17', '', 'APP_17', '会员与在线支付', 'APP', '', 1, 17),
