@@ -51,5 +51,21 @@ namespace Jalmevik.Forest.Tiger
 				throw new Jalmevik.WarningException("服务器连接失败!");
 			return true;
 		}
+
+		/// <summary>
+		/// 订货量 of the week: the sales of the days less the stock (订货件数 in packs), as 辅助订货建议's
+		/// up_repo_fzdh gives it; the order windows that share dw_repo_fzdh read it empty and fill it themselves.
+		/// </summary>
+		public override bool ue_retrieveend(IForestConnection zgpipe, string as_currentid = "", string as_redraw = "YES")
+		{
+			for (int li_row = 1; li_row <= dw_report.RowCount; li_row++)
+			{
+				decimal ld_order = Math.Max(dw_report.GetItemDecimal(li_row, "amou_sell") - dw_report.GetItemDecimal(li_row, "ava_amou"), 0);
+				decimal ld_conversion = dw_report.GetItemDecimal(li_row, "conversion");
+				dw_report.SetItemDecimal(li_row, "amou_order", ld_order);
+				dw_report.SetItemDecimal(li_row, "pack_amount", ld_order / (ld_conversion > 0 ? ld_conversion : 1));
+			}
+			return base.ue_retrieveend(zgpipe, as_currentid, as_redraw);
+		}
 	}
 }
