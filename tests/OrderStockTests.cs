@@ -320,11 +320,11 @@ namespace Tests
         /// <summary>A right-click on the grid and a click on its item of that text, as a user picks it.</summary>
         static void RightClick(n_dwobject dw, string as_item) => dw.RightMenuStrip().Items.Cast<ToolStripItem>().First(i => i.Text == as_item).PerformClick();
 
-        /// <summary>A 要货申请单 of the rice for T93D typed, saved and approved in the window of its menu row, then 复核ed through its lines' right-click menu.</summary>
+        /// <summary>A 要货申请单 of the rice for T93D from store 0002 typed, saved and approved in the window of its menu row, then 复核ed through its lines' right-click menu.</summary>
         static string Request(decimal ad_amount)
         {
             w_bill_sendapply w = Open<w_bill_sendapply>("APP_150106");
-            string ls_id = NewBill(w, "YH", ad_amount, "import", "T93D");
+            string ls_id = NewBill(w, "YH", ad_amount, "export", "0002", "import", "T93D");
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             Assert.Equal(string.Empty, Get("select id from sendapply_info where id='" + ls_id + "'"));
@@ -341,7 +341,7 @@ namespace Tests
             Type(w.dw_1, w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount), "ifchoosed", "1");
             Press(w, "刷新数据");
             int li_row = w.dw_report.FindRow("id='" + ls_id + "'", 1, w.dw_report.RowCount);
-            Assert.Equal("T9301 T93D 4", string.Format("{0} {1} {2:0.##}", w.dw_report.GetItemString(li_row, "code"), w.dw_report.GetItemString(li_row, "import"), w.dw_report.GetItemDecimal(li_row, "cur_amou")));
+            Assert.Equal("T9301 000201 T93D 4", string.Format("{0} {1} {2} {3:0.##}", w.dw_report.GetItemString(li_row, "code"), w.dw_report.GetItemString(li_row, "export"), w.dw_report.GetItemString(li_row, "import"), w.dw_report.GetItemDecimal(li_row, "cur_amou")));
             w.Close();
         }
 

@@ -63,7 +63,7 @@ BEGIN
   SELECT ls_ids;
 END //
 DELIMITER ;
--- 要货处理查询: 所选门店 (# 或 ; 分隔) 近7天待处理要货 (已生成单据的除外), 未被别的处理锁定的行记本次处理号 (as_uuid); 订货处理时发货方为要货单的调出部门 (没有时为要货部门)
+-- 要货处理查询: 所选门店 (# 或 ; 分隔) 近7天待处理要货 (已生成单据的除外), 未被别的处理锁定的行记本次处理号 (as_uuid); 发货方为要货单所要货的门店 (调出 export) 经营该商品的部门 (S2 先, 没有时为其管库存的部门; 没有调出门店时为要货部门)
 -- 要货处理(旧) (没有 as_version): 按部门和商品汇总, 减去近7天 (按记录时间) 作废的数量 (作废行 state=-1 不带单号和日期); 它按订货数量生成配送单, 所以配送处理的订货数量也是要货数量
 DROP PROCEDURE IF EXISTS up_sendapply_process;
 DELIMITER //
@@ -73,10 +73,12 @@ BEGIN
   UPDATE sendapply_info SET searchkey = as_uuid WHERE FIND_IN_SET(organ, REPLACE(REPLACE(as_organ, '#', ','), ';', ',')) AND (state = 1 AND busdate >= DATE_ADD(CURDATE(), INTERVAL -7 DAY) OR state = -1 AND recdate >= DATE_ADD(CURDATE(), INTERVAL -7 DAY)) AND searchkey IN ('', as_uuid);
   SELECT 1 AS ifchoosed, t.id, t.export, t.import, t.store_organ, t.provider, t.sortid, t.code, t.name, t.amount, IFNULL(k.amount, 0) AS stock_amou, IFNULL(k.amount, 0) AS vali_amou,
       IF(as_type = '订货处理' OR lb_old AND as_type = '配送处理', t.amount, 0) AS order_amou, IF(as_type = '配送处理', t.amount, 0) AS send_amou, t.amount AS cur_amou, t.depart, t.barcode, t.costprice, t.price, t.memprice, t.conversion, t.organ, '' AS contractid, t.barcode AS main_barcode, t.costprice AS imcomeprice
-  FROM (SELECT IF(lb_old, '', s.id) AS id, IF(IFNULL(MAX(f.export), '') <> '', MAX(f.export), s.depart) AS export, s.depart AS import, IFNULL(o.store_organ, '') AS store_organ, m.provider, m.sort AS sortid, s.code, m.name,
+  FROM (SELECT u.*, IF(u.export_organ = '', u.depart, IFNULL((SELECT d.code FROM sys_depart d LEFT JOIN sell_data e ON e.organ = d.organ AND e.depart = d.code AND e.code = u.code
+      WHERE d.organ = u.export_organ AND (e.code IS NOT NULL OR d.grade = '是') ORDER BY e.code IS NULL, d.nature <> 'S2', d.code LIMIT 1), u.export_organ)) AS export
+    FROM (SELECT IF(lb_old, '', s.id) AS id, IFNULL(MAX(f.export), '') AS export_organ, s.depart AS import, IFNULL(o.store_organ, '') AS store_organ, m.provider, m.sort AS sortid, s.code, m.name,
       SUM(s.amount * s.state) AS amount, s.depart, s.organ, IFNULL(m.main_barcode, '') AS barcode, m.costprice, m.price, m.memprice, m.conversion
     FROM sendapply_info s JOIN commodity m ON m.code = s.code LEFT JOIN billdata_fath f ON f.id = s.id LEFT JOIN sys_organ o ON o.code = s.organ
-    WHERE s.searchkey = as_uuid AND s.state <> 0 AND NOT EXISTS (SELECT 1 FROM billdata_acc a WHERE a.id = s.id AND a.code = s.code) GROUP BY IF(lb_old, '', s.id), s.depart, s.code HAVING SUM(s.amount * s.state) > 0) t
+    WHERE s.searchkey = as_uuid AND s.state <> 0 AND NOT EXISTS (SELECT 1 FROM billdata_acc a WHERE a.id = s.id AND a.code = s.code) GROUP BY IF(lb_old, '', s.id), s.depart, s.code HAVING SUM(s.amount * s.state) > 0) u) t
     LEFT JOIN (SELECT depart, code, SUM(amount) AS amount FROM cur_stock GROUP BY depart, code) k ON k.depart = t.export AND k.code = t.code
   ORDER BY t.export, t.import, t.code;
 END //
