@@ -347,6 +347,7 @@ namespace Tests
             Bill<w_bill_stock_set>("APP_150118", "KX", 0, 0, (w, ls_id) =>
             {
                 Assert.Equal(20m, w.dw_2.GetItemDecimal(1, "price_new"));
+                Assert.Equal("新最小库存|新最大库存", w.dw_2.Describe("price_new_t.text") + "|" + w.dw_2.Describe("memp_new_t.text")); // the limits are typed under their own titles
                 Type(w.dw_2, 1, "price_new", "5");
                 Type(w.dw_2, 1, "memp_new", "25");
                 Assert.True(w.ue_verify());

@@ -620,5 +620,29 @@ namespace Tests
             }
             Program.zg.ExecuteSQLTransaction("delete from kd_facct where code in ('T1405','T2202'); delete from kd_voucher_set_chi where code in ('T1405','T2202');");
         }
+
+        [Fact]
+        public void StandingStockBillTypedUnderItsTitlesMakesTheGoodsStandingWithItsLimits()
+        {
+            const string clean = "delete from commodity where code like 'U5%'; delete from sell_data where code like 'U5%'; delete from adjust_fath where id in (select id from adjust_chi where code like 'U5%'); delete from adjust_chi where code like 'U5%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('U5G1','测试常备','','个','单品',10,6);
+                insert into sell_data(organ,depart,busdate,code,min_stock,max_stock) values('0001','000101',curdate(),'U5G1',1,9);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_bill_stock_prop w = Open<w_bill_stock_prop>("APP_150119"); // 常备库存设置单
+                Assert.True(w.ue_addtive());
+                Type(w.dw_2, 1, "code", "U5G1");
+                Assert.Equal("新最小库存:1|新最大库存:9|常备:否", string.Join("|", new[] { "price_new", "memp_new", "state" }.Select(c => w.dw_2.Describe(c + "_t.text") + ":" + (c == "state" ? w.dw_2.GetItemString(1, c) : w.dw_2.GetItemDecimal(1, c).ToString("0")))));
+                Type(w.dw_2, 1, "price_new", "3");
+                Type(w.dw_2, 1, "memp_new", "30");
+                Type(w.dw_2, 1, "state", "是");
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("3.0000:30.0000:1", Get("select concat(min_stock,':',max_stock,':',mast_stock) from sell_data where code='U5G1'"));
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
     }
 }
