@@ -644,5 +644,28 @@ namespace Tests
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
+        [Fact]
+        public void CommissionSearchPutsTheStoresNewCategoriesUnderTheirColumnsAndSavesThem()
+        {
+            const string clean = "delete from comm_sort where code like 'U5%'; delete from percent_sort_set where sort like 'U5%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into comm_sort(code,name) values('U5','测试大类'),('U501','测试小类');"), Program.zg.ErrorMessage);
+            try
+            {
+                w_percent_sort_set w = Open<w_percent_sort_set>("APP_190203"); // 提成设置
+                ClickCell(w.dw_tree, w.dw_tree.FindRow("code='0001'", 1, w.dw_tree.RowCount), "code");
+                WithDialog<Form>(d =>
+                {
+                    if (d.Text != "查询条件" || d.DialogResult == DialogResult.OK) return;
+                    n_dwobject q = (n_dwobject)d.Controls.Find("dw_query", true)[0];
+                    foreach (string[] kv in new[] { new[] { "sort", "U5" }, new[] { "integral_line", "500" }, new[] { "integral", "1.5" } }) Type(q, 1, kv[0], kv[1]);
+                    d.DialogResult = DialogResult.OK;
+                }, () => Press(w, "自动检索新类别"));
+                Assert.True(w.ue_save());
+                Assert.Equal("0001:U5:类别提成设置:500.00:1.50,0001:U501:类别提成设置:500.00:1.50", Get("select group_concat(concat(organ,':',sort,':',bill_type,':',integral_line,':',integral) order by sort) from percent_sort_set where sort like 'U5%'"));
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
     }
 }

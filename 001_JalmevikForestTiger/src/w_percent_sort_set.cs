@@ -185,6 +185,7 @@ namespace Jalmevik.Forest.Tiger
                     ls_sql = string.Format("SELECT \r\n" +
                                 "\t\t\t'{0}' as organ,\r\n" +
                                 "\t\t\tcomm_sort.code as sort,\r\n" +
+                                "\t\t\t'类别提成设置' as bill_type,\r\n" +
                                 "\t\t {1} as integral_line,\r\n" +
                                 "\t\t {2} as integral,\r\n" +
                                 "\t\t '' as notes,\r\n" +
