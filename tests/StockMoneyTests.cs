@@ -667,5 +667,35 @@ namespace Tests
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
+        [Fact]
+        public void GoodsWithoutABarcodeTypedByCodeStayThemselvesOnARequestAndACount()
+        {
+            const string clean = @"delete from commodity where code like 'U5%'; delete from billdata_fath where id in (select id from billdata_chi where code like 'U5%'); delete from billdata_chi where code like 'U5%';
+                delete from check_fath where id in (select id from check_chi where code like 'U5%'); delete from check_chi where code like 'U5%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('U5G1','测试甲','','个','单品',10,6),('U5G2','测试乙','','个','单品',10,6);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_bill_stockapply a = Open<w_bill_stockapply>("APP_150105"); // 要货申请单
+                Assert.True(a.ue_addtive());
+                Type(a.dw_2, 1, "code", "U5G2");
+                Type(a.dw_2, 1, "amount", "2");
+                NextLine(a.dw_2);
+                Type(a.dw_2, 2, "code", "U5G1");
+                Type(a.dw_2, 2, "amount", "3");
+                Assert.True(a.ue_save());
+                Assert.Equal("U5G1:3.000,U5G2:2.000", Get("select group_concat(concat(code,':',amount) order by code) from billdata_chi where id='" + a.is_billid + "'"));
+                a.Close();
+                w_bill_check c = Open<w_bill_check>("APP_160118"); // 商品实盘单
+                Assert.True(c.ue_addtive());
+                Type(c.dw_1, c.dw_1.il_CurrentRow, "import", "000101");
+                Type(c.dw_2, 1, "code", "U5G2");
+                Type(c.dw_2, 1, "amount", "4");
+                Assert.True(c.ue_save());
+                Assert.Equal("U5G2:4.000", Get("select group_concat(concat(code,':',amount)) from check_chi where id='" + c.is_billid + "'"));
+                c.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
     }
 }

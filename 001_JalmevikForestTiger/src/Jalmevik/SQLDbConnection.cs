@@ -80,9 +80,9 @@ namespace Jalmevik
                     return is_refused;
                 case "alertnum":
                     return null;
-                case "commodity": // its row with the current prices as the old prices of a price bill's line (price_old ...)
+                case "commodity": // its row with the current prices as the old prices of a price bill's line (price_old ...); an empty barcode names no goods
                     xdic lx_args = a["args"] as xdic;
-                    List<xdic> ll_rows = Rows(ls_db, "select *,price as price_old,memprice as memp_old,costprice as cost_old from commodity where code=? or main_barcode=?", Str(lx_args, "code"), Str(lx_args, "barcode"));
+                    List<xdic> ll_rows = Rows(ls_db, "select *,price as price_old,memprice as memp_old,costprice as cost_old from commodity where code=? or (main_barcode=? and main_barcode<>'')", Str(lx_args, "code"), Str(lx_args, "barcode"));
                     if (ll_rows.Count == 0)
                         throw new Exception("商品不存在:" + Str(lx_args, "code"));
                     return xjson.to_string(ll_rows[0]);
