@@ -697,5 +697,39 @@ namespace Tests
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
+        [Fact]
+        public void CorrectionBillOfOnlyNegativeLinesIsApprovedAndTakesTheStockDown()
+        {
+            const string clean = @"delete from commodity where code like 'U5%'; delete from cur_stock where code like 'U5%'; delete from account where code like 'U5%';
+                delete from billdata_fath where id in (select id from billdata_chi where code like 'U5%'); delete from billdata_chi where code like 'U5%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('U5G1','测试甲','','个','单品',10,6),('U5G2','测试乙','','个','单品',10,6);
+                insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','000101','U5G1',5,30),('100001','0001','000101','U5G2',5,30);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_bill_stockmodi w = Open<w_bill_stockmodi>("APP_160181"); // 库存修正单
+                Assert.True(w.ue_addtive());
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "export", "000101");
+                Type(w.dw_2, 1, "code", "U5G1");
+                Type(w.dw_2, 1, "amount", "-1");
+                NextLine(w.dw_2);
+                Type(w.dw_2, 2, "code", "U5G2");
+                Type(w.dw_2, 2, "amount", "-2");
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("U5G1:4.000,U5G2:3.000", Get("select group_concat(concat(code,':',s) order by code) from (select code,sum(amount) s from cur_stock where depart='000101' and code like 'U5%' group by code) t"));
+                w.Close();
+                // the other postings still want a line above zero: a loss bill of a negative line is refused
+                w_bill_lose l = Open<w_bill_lose>("APP_160111"); // 商品报损单
+                Assert.True(l.ue_addtive());
+                Type(l.dw_1, l.dw_1.il_CurrentRow, "export", "000101");
+                Type(l.dw_2, 1, "code", "U5G1");
+                Type(l.dw_2, 1, "amount", "-1");
+                Assert.True(l.ue_save());
+                Assert.False(l.ue_verify());
+                l.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
     }
 }

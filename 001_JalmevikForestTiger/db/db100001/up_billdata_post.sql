@@ -5,7 +5,7 @@ BEGIN
   IF IFNULL(as_depart, '') = '' THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '请输入部门!';
   END IF;
-  IF NOT EXISTS (SELECT 1 FROM billdata_chi WHERE id = as_id AND amount > 0) THEN
+  IF NOT EXISTS (SELECT 1 FROM billdata_chi WHERE id = as_id AND (amount > 0 OR (as_resume = '库存修正' AND amount <> 0))) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有商品数量!';
   END IF;
   UPDATE billdata_chi SET sum_cost = ROUND(amount * costprice, 2), sum_sell = IF(sum_sell = 0, ROUND(amount * price, 2), sum_sell) WHERE id = as_id;
