@@ -731,5 +731,24 @@ namespace Tests
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
+        [Fact]
+        public void FinanceDepartmentMapTakesAChangedAndANewRowOnSave()
+        {
+            const string clean = "delete from kd_depart_set where code='U5D'; update kd_depart_set set kd_code='' where kd_code like 'U5%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean), Program.zg.ErrorMessage);
+            w_kd_depart_set w = Open<w_kd_depart_set>("APP_180206"); // 财务部门对照
+            try
+            {
+                Assert.True(QueryInDialog(w, new xdic()));
+                Type(w.dw_report, w.dw_report.FindRow("code='000101'", 1, w.dw_report.RowCount), "kd_code", "U5K1");
+                Assert.True(w.ue_addtive());
+                Type(w.dw_report, w.dw_report.il_CurrentRow, "code", "U5D");
+                Type(w.dw_report, w.dw_report.il_CurrentRow, "kd_code", "U5K2");
+                Assert.True(w.ue_save());
+                Assert.Equal("000101:U5K1|U5D:U5K2", Get("select group_concat(concat(code,':',kd_code) order by code separator '|') from kd_depart_set where kd_code like 'U5%'"));
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
     }
 }

@@ -52,7 +52,7 @@ namespace Jalmevik.Forest.Tiger
             }
             else
             {
-                if (IsDataManage != "YES") return false;
+                if (GetReadOnly()) return false;
 
                 lb_return = base.ue_addtive();
 
@@ -75,7 +75,7 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override bool ue_showMenu()
         {
-            if (this.IsDataManage != "YES") RemoveMenu("m_new,m_addtive,m_save,m_delete");
+            if (GetReadOnly()) RemoveMenu("m_new,m_addtive,m_save,m_delete");
 
             return base.ue_showMenu();
         }
