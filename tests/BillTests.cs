@@ -28,7 +28,7 @@ namespace Tests
             delete from code_list where class='SX' and code='T98TG'; delete from sell_waste_all where code like 'T98%'; delete from commodity_chi where id like 'T98%';
             delete from contract_organ where id in (select id from contract where provider='T981'); delete from contract where provider='T981'; delete from provider where code='T981';";
 
-        public BillTests() => Assert.True(Program.zg.ExecuteSQLTransaction(Clean + "insert into provider(code,name) values('T981','测试酱油厂');"), Program.zg.ErrorMessage);
+        public BillTests() => Assert.True(Program.zg.ExecuteSQLTransaction(Clean + "insert into provider(code,name,jyfs) values('T981','测试酱油厂','经销');"), Program.zg.ErrorMessage);
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
 

@@ -566,5 +566,26 @@ namespace Tests
             Assert.Equal("TU5CT1|-5.00", string.Join(",", Enumerable.Range(1, r.dw_report.RowCount).Select(i => r.dw_report.GetItemString(i, "billid") + "|" + r.dw_report.GetItemDecimal(i, "sum_cost").ToString("0.00"))));
             r.Close();
         }
+
+        [Fact]
+        public void LeaseContractTakesOnlyALeaseSupplier()
+        {
+            const string clean = "delete from contract_organ where id in (select id from contract where provider like 'U5P%'); delete from contract where provider like 'U5P%'; delete from provider where code like 'U5P%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into provider(code,corpid,name,jyfs) values('U5P1','100001','测试经销商','经销'),('U5P2','100001','测试租赁商','租赁');"), Program.zg.ErrorMessage);
+            try
+            {
+                w_datum_contract_zl w = Open<w_datum_contract_zl>("APP_140104"); // 租赁合同
+                Assert.True(w.ue_addtive());
+                int li_row = w.dw_1.il_CurrentRow;
+                Type(w.dw_1, li_row, "provider", "U5P1");
+                Assert.True(w.dw_1.IsItemNull(li_row, "provider") || w.dw_1.GetItemString(li_row, "provider") == string.Empty);
+                foreach (string[] kv in new[] { new[] { "provider", "U5P2" }, new[] { "startdate", "2026-01-01" }, new[] { "enddate", "2030-12-31" } }) Type(w.dw_1, li_row, kv[0], kv[1]);
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("U5P2:系统管理员", Get("select concat(provider,':',verifier) from contract where id='" + w.is_billid + "'"));
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
     }
 }

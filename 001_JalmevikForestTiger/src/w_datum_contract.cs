@@ -469,6 +469,23 @@ namespace  Jalmevik.Forest.Tiger
             }
             return ls_return;
         }
+        /// <summary>A typed supplier must be one of the suppliers this kind of contract takes (isProviderFilter).</summary>
+        public override void dw_1_ItemChanged(object sender, ItemChangedEventArgs e)
+        {
+            if (e.ColumnName == "provider" && isProviderFilter != string.Empty)
+            {
+                DataWindowChild ldwc_provider = dw_1.GetChild("provider");
+                ldwc_provider.SetFilter(isProviderFilter);
+                ldwc_provider.Filter();
+                if (ldwc_provider.FindRow("code='" + e.Data + "'", 1, ldwc_provider.RowCount) <= 0)
+                {
+                    MsgBox.ShowError("无效的供应商编号！");
+                    e.Action = ItemChangedAction.Reject;
+                    return;
+                }
+            }
+            base.dw_1_ItemChanged(sender, e);
+        }
         //dw_contract_fee
         public override void dw_4_ItemChanged(object sender, ItemChangedEventArgs e)
         {
