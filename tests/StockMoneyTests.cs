@@ -620,5 +620,135 @@ namespace Tests
             }
             Program.zg.ExecuteSQLTransaction("delete from kd_facct where code in ('T1405','T2202'); delete from kd_voucher_set_chi where code in ('T1405','T2202');");
         }
+
+        [Fact]
+        public void StandingStockBillTypedUnderItsTitlesMakesTheGoodsStandingWithItsLimits()
+        {
+            const string clean = "delete from commodity where code like 'U5%'; delete from sell_data where code like 'U5%'; delete from adjust_fath where id in (select id from adjust_chi where code like 'U5%'); delete from adjust_chi where code like 'U5%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('U5G1','测试常备','','个','单品',10,6);
+                insert into sell_data(organ,depart,busdate,code,min_stock,max_stock) values('0001','000101',curdate(),'U5G1',1,9);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_bill_stock_prop w = Open<w_bill_stock_prop>("APP_150119"); // 常备库存设置单
+                Assert.True(w.ue_addtive());
+                Type(w.dw_2, 1, "code", "U5G1");
+                Assert.Equal("新最小库存:1|新最大库存:9|常备:否", string.Join("|", new[] { "price_new", "memp_new", "state" }.Select(c => w.dw_2.Describe(c + "_t.text") + ":" + (c == "state" ? w.dw_2.GetItemString(1, c) : w.dw_2.GetItemDecimal(1, c).ToString("0")))));
+                Type(w.dw_2, 1, "price_new", "3");
+                Type(w.dw_2, 1, "memp_new", "30");
+                Type(w.dw_2, 1, "state", "是");
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("3.0000:30.0000:1", Get("select concat(min_stock,':',max_stock,':',mast_stock) from sell_data where code='U5G1'"));
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void CommissionSearchPutsTheStoresNewCategoriesUnderTheirColumnsAndSavesThem()
+        {
+            const string clean = "delete from comm_sort where code like 'U5%'; delete from percent_sort_set where sort like 'U5%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into comm_sort(code,name) values('U5','测试大类'),('U501','测试小类');"), Program.zg.ErrorMessage);
+            try
+            {
+                w_percent_sort_set w = Open<w_percent_sort_set>("APP_190203"); // 提成设置
+                ClickCell(w.dw_tree, w.dw_tree.FindRow("code='0001'", 1, w.dw_tree.RowCount), "code");
+                WithDialog<Form>(d =>
+                {
+                    if (d.Text != "查询条件" || d.DialogResult == DialogResult.OK) return;
+                    n_dwobject q = (n_dwobject)d.Controls.Find("dw_query", true)[0];
+                    foreach (string[] kv in new[] { new[] { "sort", "U5" }, new[] { "integral_line", "500" }, new[] { "integral", "1.5" } }) Type(q, 1, kv[0], kv[1]);
+                    d.DialogResult = DialogResult.OK;
+                }, () => Press(w, "自动检索新类别"));
+                Assert.True(w.ue_save());
+                Assert.Equal("0001:U5:类别提成设置:500.00:1.50,0001:U501:类别提成设置:500.00:1.50", Get("select group_concat(concat(organ,':',sort,':',bill_type,':',integral_line,':',integral) order by sort) from percent_sort_set where sort like 'U5%'"));
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void GoodsWithoutABarcodeTypedByCodeStayThemselvesOnARequestAndACount()
+        {
+            const string clean = @"delete from commodity where code like 'U5%'; delete from billdata_fath where id in (select id from billdata_chi where code like 'U5%'); delete from billdata_chi where code like 'U5%';
+                delete from check_fath where id in (select id from check_chi where code like 'U5%'); delete from check_chi where code like 'U5%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('U5G1','测试甲','','个','单品',10,6),('U5G2','测试乙','','个','单品',10,6);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_bill_stockapply a = Open<w_bill_stockapply>("APP_150105"); // 要货申请单
+                Assert.True(a.ue_addtive());
+                Type(a.dw_2, 1, "code", "U5G2");
+                Type(a.dw_2, 1, "amount", "2");
+                NextLine(a.dw_2);
+                Type(a.dw_2, 2, "code", "U5G1");
+                Type(a.dw_2, 2, "amount", "3");
+                Assert.True(a.ue_save());
+                Assert.Equal("U5G1:3.000,U5G2:2.000", Get("select group_concat(concat(code,':',amount) order by code) from billdata_chi where id='" + a.is_billid + "'"));
+                a.Close();
+                w_bill_check c = Open<w_bill_check>("APP_160118"); // 商品实盘单
+                Assert.True(c.ue_addtive());
+                Type(c.dw_1, c.dw_1.il_CurrentRow, "import", "000101");
+                Type(c.dw_2, 1, "code", "U5G2");
+                Type(c.dw_2, 1, "amount", "4");
+                Assert.True(c.ue_save());
+                Assert.Equal("U5G2:4.000", Get("select group_concat(concat(code,':',amount)) from check_chi where id='" + c.is_billid + "'"));
+                c.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void CorrectionBillOfOnlyNegativeLinesIsApprovedAndTakesTheStockDown()
+        {
+            const string clean = @"delete from commodity where code like 'U5%'; delete from cur_stock where code like 'U5%'; delete from account where code like 'U5%';
+                delete from billdata_fath where id in (select id from billdata_chi where code like 'U5%'); delete from billdata_chi where code like 'U5%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('U5G1','测试甲','','个','单品',10,6),('U5G2','测试乙','','个','单品',10,6);
+                insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','000101','U5G1',5,30),('100001','0001','000101','U5G2',5,30);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_bill_stockmodi w = Open<w_bill_stockmodi>("APP_160181"); // 库存修正单
+                Assert.True(w.ue_addtive());
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "export", "000101");
+                Type(w.dw_2, 1, "code", "U5G1");
+                Type(w.dw_2, 1, "amount", "-1");
+                NextLine(w.dw_2);
+                Type(w.dw_2, 2, "code", "U5G2");
+                Type(w.dw_2, 2, "amount", "-2");
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("U5G1:4.000,U5G2:3.000", Get("select group_concat(concat(code,':',s) order by code) from (select code,sum(amount) s from cur_stock where depart='000101' and code like 'U5%' group by code) t"));
+                w.Close();
+                // the other postings still want a line above zero: a loss bill of a negative line is refused
+                w_bill_lose l = Open<w_bill_lose>("APP_160111"); // 商品报损单
+                Assert.True(l.ue_addtive());
+                Type(l.dw_1, l.dw_1.il_CurrentRow, "export", "000101");
+                Type(l.dw_2, 1, "code", "U5G1");
+                Type(l.dw_2, 1, "amount", "-1");
+                Assert.True(l.ue_save());
+                Assert.False(l.ue_verify());
+                l.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void FinanceDepartmentMapTakesAChangedAndANewRowOnSave()
+        {
+            const string clean = "delete from kd_depart_set where code='U5D'; update kd_depart_set set kd_code='' where kd_code like 'U5%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean), Program.zg.ErrorMessage);
+            w_kd_depart_set w = Open<w_kd_depart_set>("APP_180206"); // 财务部门对照
+            try
+            {
+                Assert.True(QueryInDialog(w, new xdic()));
+                Type(w.dw_report, w.dw_report.FindRow("code='000101'", 1, w.dw_report.RowCount), "kd_code", "U5K1");
+                Assert.True(w.ue_addtive());
+                Type(w.dw_report, w.dw_report.il_CurrentRow, "code", "U5D");
+                Type(w.dw_report, w.dw_report.il_CurrentRow, "kd_code", "U5K2");
+                Assert.True(w.ue_save());
+                Assert.Equal("000101:U5K1|U5D:U5K2", Get("select group_concat(concat(code,':',kd_code) order by code separator '|') from kd_depart_set where kd_code like 'U5%'"));
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
     }
 }
