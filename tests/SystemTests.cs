@@ -51,7 +51,7 @@ namespace Tests
             Assert.Equal(string.Empty, Get($"select state from operator_pur where operator='{user}' and type='部门'"));
         }
     
-        const string U7Clean = "delete from personnel where code in ('U701','U702','OPU701'); delete from operator_pur_fd where operator like 'U7%'; delete from operator_organ where code like 'U7%'; delete from receiver_pur where code in ('U701','OPU701'); delete from operator_pur where operator='OPU701';";
+        const string U7Clean = "delete from personnel where code in ('U701','U702','OPU701'); delete from operator_pur_fd where operator like 'U7%'; delete from receiver_pur where code in ('U701','OPU701'); delete from operator_pur where operator='OPU701';";
 
         /// <summary>Two operators as 操作员组 makes them: U701 of store 0002, U702 of 0001.</summary>
         static void U7Operators() => Assert.True(Program.zg.ExecuteSQLTransaction(U7Clean + "insert into personnel(corpid,code,name,organ,type,state) values('100001','U701','分店员甲','0002','用户','正常'),('100001','U702','总店员乙','0001','用户','正常');"), Program.zg.ErrorMessage);
@@ -111,13 +111,12 @@ namespace Tests
         public void BranchRightsAreInheritedAndCopiedBetweenTheOperatorsOfTheStores()
         {
             U7Operators();
-            Assert.True(Program.zg.ExecuteSQLTransaction("insert into operator_organ(code,organ,state) values('U701','0002','正常'),('U702','0001','正常');"));
-            // the chooser lists the other operator's store: ticked; the question: yes
+            // the chooser lists the other operators with their stores: the other U7 operator's ticked; the question: yes
             Action<Form> answer = d =>
             {
                 if (d is w_basic_choose c)
                 {
-                    Type(c.dw_1, 1, "ifchoosed", "1");
+                    Type(c.dw_1, c.dw_1.FindRow("code like 'U7%'", 1, c.dw_1.RowCount), "ifchoosed", "1");
                     c.DialogResult = DialogResult.OK;
                 }
                 else if (d.Text == "提示") d.DialogResult = DialogResult.Yes;

@@ -12,3 +12,5 @@ CREATE TABLE personnel (
   PRIMARY KEY (code)
 ) DEFAULT CHARSET=utf8mb4;
 ALTER TABLE personnel ADD COLUMN IF NOT EXISTS pur_group varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS receive_group varchar(20) NOT NULL DEFAULT '';
+-- 操作员的门店 (分店操作权限的 继承权限/权限复制 在其中 state 正常 的操作员与门店间复制权限): 各用户及其所属门店
+CREATE OR REPLACE VIEW operator_organ AS SELECT code, organ, IFNULL(state, '正常') AS state FROM personnel WHERE IFNULL(type, '用户') IN ('用户', '');
