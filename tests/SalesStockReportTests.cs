@@ -492,5 +492,25 @@ namespace Tests
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
+
+        [Fact]
+        public void ClientBalanceShowsOnlyTheClientTypedInItsQueryWindow()
+        {
+            const string clean = @"delete from billdata_chi where id in (select id from billdata_fath where export='U9D'); delete from billdata_fath where export='U9D'; delete from account_client where client like 'U9C%';
+                delete from account where depart='U9D'; delete from cur_stock where depart='U9D'; delete from commodity where code='U9G1'; delete from sys_depart where code='U9D'; delete from batch_client where code like 'U9C%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','U9D','余额测试部','0001','0001','S2','是');
+                insert into commodity(code,name,unit,price,costprice,nature,state) values('U9G1','余额牛奶','盒',5,3,'单品','正常'); insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','U9D','U9G1',9,27);
+                insert into batch_client(code,corpid,name) values('U9C1','100001','余额客户一'),('U9C101','100001','余额客户一门店'),('U9C2','100001','余额客户二'),('U9C201','100001','余额客户二门店');"), Program.zg.ErrorMessage);
+            try
+            {
+                Approved<w_bill_batchsale>("APP_130206", new[] { "export", "U9D", "client", "U9C1" }, new[] { "code", "U9G1", "amount", "3" });
+                Approved<w_bill_batchsale>("APP_130206", new[] { "export", "U9D", "client", "U9C2" }, new[] { "code", "U9G1", "amount", "4" });
+                w_batch_balance b = Open<w_batch_balance>("APP_180131"); // 客户余额报表
+                Assert.True(QueryInDialog(b, new xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "client", "U9C1")));
+                Assert.Equal(new[] { "U9C1 15.00" }, Rows(b.dw_report, "client,occur_sum"));
+                b.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
     }
 }

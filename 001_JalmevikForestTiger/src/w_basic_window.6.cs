@@ -360,6 +360,7 @@ namespace Jalmevik.Forest.Tiger
 				case "organ":
 				case "depart":
 				case "provider":
+				case "client":
 					return string.Format(" and {0}{1}='{2}' ", ls_table, ls_item, ls_esc);
 				case "sort": // the category, name or barcode of the goods: of the goods list itself, or of the goods of the sales, stock, ledger and bill lines
 				case "name":
