@@ -587,5 +587,39 @@ namespace Tests
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
+
+        [Fact]
+        public void LicencesTypedInAContractGetItsSupplierAndShowInTheLicenceReport()
+        {
+            const string clean = "delete from provider_license where provider like 'U9P%'; delete from contract_organ where id in (select id from contract where provider like 'U9P%'); delete from contract where provider like 'U9P%'; delete from provider where code like 'U9P%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into provider(code,corpid,name,jyfs) values('U9P1','100001','证照经销商','经销'),('U9P2','100001','证照代销商','代销');"), Program.zg.ErrorMessage);
+            try
+            {
+                w_datum_contract_jy w = Open<w_datum_contract_jy>("APP_140102"); // 经销合同
+                n_dwobject dw_8 = w.dwctrls.Find(d => d.Name == "dw_8");
+                foreach (string ls_provider in new[] { "U9P1", "U9P2" }) // a second contract in the same sheet
+                {
+                    Assert.True(w.ue_addtive());
+                    foreach (var kv in new xdic("provider", ls_provider, "startdate", "2026-01-01", "enddate", "2030-12-31")) Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+                    Assert.True(w.ue_save());
+                    w.tabControl1.SelectedTab = (TabPage)dw_8.Parent; // 供应商证照
+                    PressEnter(dw_8); // its first line
+                    for (int i = 1; i <= 2; i++)
+                    {
+                        if (i > 1) NextLine(dw_8);
+                        foreach (var kv in new xdic("id_no", ls_provider + "-" + i, "name", "许可证", "startdate", DateTime.Today.ToString("yyyy-MM-dd"), "enddate", "2030-01-01")) Type(dw_8, i, kv.Key, (string)kv.Value);
+                    }
+                    Assert.Equal("true", w.MenuState["m_save.enabled"]);
+                    Assert.True(w.ue_save());
+                }
+                w.Close();
+                Assert.Equal("U9P1 U9P1-1,U9P1 U9P1-2,U9P2 U9P2-1,U9P2 U9P2-2", Get("select group_concat(concat(provider,' ',id_no) order by id_no) from provider_license where provider like 'U9P%'"));
+                w_repo_provider_license r = Open<w_repo_provider_license>("APP_140122"); // 供应商证照到期报表
+                Assert.True(QueryInDialog(r, new xdic("provider", "U9P2")));
+                Assert.Equal(new[] { "U9P2-1", "U9P2-2" }, Enumerable.Range(1, r.dw_report.RowCount).Select(i => r.dw_report.GetItemString(i, "id_no")).OrderBy(x => x));
+                r.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
     }
 }

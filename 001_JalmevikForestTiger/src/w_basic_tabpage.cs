@@ -24,7 +24,11 @@ namespace Jalmevik.Forest.Tiger
 		public virtual void SetDataWindowObject(string as_dwname, string as_dataobject, Control c = null)
 		{
 			n_dwobject dw = dwctrls.Find(row => row.Name == as_dwname) ?? (as_dwname == "dw_1" ? dw_1 : as_dwname == "dw_2" ? dw_2 : as_dwname == "dw_3" ? dw_3 : as_dwname == "dw_4" ? dw_4 : as_dwname == "dw_5" ? dw_5 : null);
-			if (dw == null) dwctrls.Add(dw = new n_dwobject { Name = as_dwname, LibraryList = is_LibraryList }); // a grid past dw_5 is made for the page
+			if (dw == null) // a grid past dw_5 is made for the page; what is typed in it goes to the sheet's DataWindowItemChanged
+			{
+				dwctrls.Add(dw = new n_dwobject { Name = as_dwname, LibraryList = is_LibraryList });
+				dw.ItemChanged += (s, e) => DataWindowItemChanged(s, e);
+			}
 			if (as_dataobject != string.Empty) dw.DataWindowObject = as_dataobject;
 			if (dw.Parent is TabPage lp_old && lp_old.Controls.Count == 1) tabControl1.TabPages.Remove(lp_old); // the page it leaves empty goes
 			TabPage lp_page = new TabPage(as_dwname);

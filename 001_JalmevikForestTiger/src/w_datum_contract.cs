@@ -82,6 +82,7 @@ namespace  Jalmevik.Forest.Tiger
             base.OnLoad(e);
             dw_4.is_FindStr = "isnull(code)";//查询门店合同费用时只是显示合同费用项目，不需要显示合同全部的项目
             dw_4.is_FirstColumn = "code"; dw_4.is_LastColumn = "enddate"; //结束日期上回车到下一行费用
+            dwctrls.Find(row => row.Name == "dw_8").is_FindStr = "isnull(id_no) or id_no=''"; //供应商证照: 最后一列上回车到下一行证照
             dw_tree.RightMenu = "复制,选择,-,升序,降序,-,查找,导出,删除,打印,Excel导出";
             dw_tree.RightMoreMenu = "SQL高级检索&-&设置供应商属性";
             dw_1.RightMoreMenu ="SQL高级检索&-&自动调整门店主供应商";
@@ -773,7 +774,7 @@ namespace  Jalmevik.Forest.Tiger
             string customstring = string.Empty;
             int li_find = 0;
             if (sender is n_dwobject) dw = sender as n_dwobject; else return;
-            customstring = dw_1.GetItemString(1, "provider");
+            customstring = dw_1.GetItemString(dw_1.il_CurrentRow, "provider"); // the supplier of the contract shown
             if (customstring == string.Empty || customstring.Length < 2) return;
             switch (e.ColumnName)
             {
@@ -796,6 +797,8 @@ namespace  Jalmevik.Forest.Tiger
             }
             dw.SetItemString(dw.CurrentRow, "corpid", is_corpid);
             dw.SetItemString(dw.CurrentRow, "provider", customstring);
+            //每行证照有自己的kd (证照表的主键, 如供应商资料的证照)
+            if (dw.IsItemNull(dw.CurrentRow, "kd") || dw.GetItemString(dw.CurrentRow, "kd") == string.Empty) dw.SetItemString(dw.CurrentRow, "kd", Guid.NewGuid().ToString().ToLower());
             ue_refresh();
             ue_setMenu("m_save", "enabled", "true");
         }

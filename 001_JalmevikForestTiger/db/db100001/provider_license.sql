@@ -8,4 +8,4 @@ CREATE TABLE provider_license (
   remark varchar(64) DEFAULT '',
   PRIMARY KEY (kd)
 ) DEFAULT CHARSET=utf8mb4;
-ALTER TABLE provider_license ADD COLUMN IF NOT EXISTS startdate date NULL;
+ALTER TABLE provider_license ADD COLUMN IF NOT EXISTS startdate date NULL, ADD COLUMN IF NOT EXISTS corpid varchar(20) NOT NULL DEFAULT '';
