@@ -109,6 +109,44 @@ namespace Tests
         }
 
         [Fact]
+        public void CardClassSupplierDiscountOfARateAloneIsApprovedForTheSuppliersGoods()
+        {
+            const string clean = "delete from commodity where code like 'U8%'; delete from provider where code like 'U8%'; delete from pop_info where code like 'U8%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into provider(code,name,jyfs) values('U8P1','卡类测试供应商一','经销'),('U8P2','卡类测试供应商二','经销');
+                insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('U8G1','卡类测试甲','U8B1','单品','U8P1',10,9,6,'正常'),('U8G2','卡类测试乙','U8B2','单品','U8P1',20,18,12,'正常'),('U8G3','卡类测试丙','U8B3','单品','U8P2',5,5,3,'正常');"), Program.zg.ErrorMessage);
+            w_bill_vipagio w = Open<w_bill_vipagio>("APP_170104"); // 会员卡类折扣促销
+            System.Collections.Generic.List<string> ids = new System.Collections.Generic.List<string>();
+            try
+            {
+                Assert.True(w.ue_addtive());
+                ids.Add(w.is_billid);
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "供应商折扣");
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "vip_type", "TMBV");
+                Type(w.dw_2, 1, "code", "U8P1");
+                Type(w.dw_2, 1, "agio", "90");
+                NextLine(w.dw_2);
+                Type(w.dw_2, 2, "code", "U8P2");
+                Type(w.dw_2, 2, "agio", "80");
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("U8G1 9.00 90.00 TMBV|U8G2 18.00 90.00 TMBV|U8G3 4.00 80.00 TMBV", Get("select group_concat(concat(code,' ',price,' ',agio,' ',vip_type) order by code separator '|') from pop_info where id='" + ids[0] + "' and depart='000101'"));
+                // a goods line still wants its price: a rate alone is refused there
+                Assert.True(w.ue_addtive());
+                ids.Add(w.is_billid);
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "商品折扣");
+                Type(w.dw_2, 1, "code", "U8G1");
+                Type(w.dw_2, 1, "agio", "90");
+                Assert.True(w.ue_save());
+                Assert.False(w.ue_verify());
+            }
+            finally
+            {
+                w.Close();
+                Program.zg.ExecuteSQLTransaction(clean + string.Format("delete from adjust_chi where id in ('{0}'); delete from adjust_fath where id in ('{0}');", string.Join("','", ids)));
+            }
+        }
+
+        [Fact]
         public void CouponIssuingGoodsAreInForceForTheDepartmentOnceApproved()
         {
             w_bill_sortfq w = Open<w_bill_sortfq>("APP_160261", "TMBCQ01", @"insert into salefq_fath(id,bill_type,type,organ_code,depart,startdate,enddate) values('TMBCQ01','商品促销送券设置','送券','0001','TMBD',curdate(),date_add(curdate(),interval 7 day));

@@ -25,7 +25,9 @@ proc: BEGIN
     LEAVE proc;
   END IF;
   -- 折扣率 (会员卡类返利的返利率, 只录它即可) 与单头卡类别 (空为所有顾客) 随促销商品写入
-  IF NOT EXISTS (SELECT 1 FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id WHERE c.id = as_id AND (c.price_new > 0 OR c.memp_new > 0 OR (f.bill_type = '会员卡类返利' AND c.agio > 0))) OR EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND enddate < startdate) THEN
+  -- 会员卡类折扣促销的供应商折扣: 明细编码是供应商 (w_bill_vipagio 的供应商下拉), 只录折扣率, 该供应商的商品按它写入
+  IF NOT EXISTS (SELECT 1 FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id WHERE c.id = as_id AND (c.price_new > 0 OR c.memp_new > 0 OR (f.bill_type = '会员卡类返利' AND c.agio > 0)
+      OR (f.bill_type = '会员卡类折扣促销' AND f.provider = '供应商折扣' AND c.agio > 0))) OR EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND enddate < startdate) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '促销价格或促销日期无效!';
   END IF;
   REPLACE INTO pop_info (id, depart, code, price, memprice, minamou_buy, agio, vip_type, startdate, enddate, bill_type, organ, kd)
@@ -35,6 +37,12 @@ proc: BEGIN
       INNER JOIN sys_depart d ON d.state = '正常' AND IF(IFNULL(f.depart, '') <> '', d.code = f.depart,
         IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) <> '', FIND_IN_SET(d.organ_code, TRIM(BOTH ',' FROM f.moreitem)) OR FIND_IN_SET(d.code, TRIM(BOTH ',' FROM f.moreitem)), d.organ_code = IF(f.organ_code <> '', f.organ_code, f.organ)))
     WHERE c.id = as_id AND (c.price_new > 0 OR c.memp_new > 0 OR (f.bill_type = '会员卡类返利' AND c.agio > 0));
+  REPLACE INTO pop_info (id, depart, code, price, agio, vip_type, startdate, enddate, bill_type, organ, kd)
+    SELECT c.id, d.code, g.code, ROUND(g.price * c.agio / 100, 2), c.agio, f.vip_type, f.startdate, f.enddate, f.bill_type, d.organ_code, UUID()
+    FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id INNER JOIN commodity g ON g.provider = c.code
+      INNER JOIN sys_depart d ON d.state = '正常' AND IF(IFNULL(f.depart, '') <> '', d.code = f.depart,
+        IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) <> '', FIND_IN_SET(d.organ_code, TRIM(BOTH ',' FROM f.moreitem)) OR FIND_IN_SET(d.code, TRIM(BOTH ',' FROM f.moreitem)), d.organ_code = IF(f.organ_code <> '', f.organ_code, f.organ)))
+    WHERE c.id = as_id AND f.bill_type = '会员卡类折扣促销' AND f.provider = '供应商折扣' AND c.agio > 0;
   UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 DELIMITER ;
