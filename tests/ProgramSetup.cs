@@ -32,6 +32,7 @@ namespace Tests
             NoName.ModuleFileName = "maxmis";
             StartSettings();
             Program.zg = Db();
+            Program.SYS.hc = Program.zg.Clone() as Jalmevik.Forest.IForestConnection; // as Program.ApplicationStart does: the store and department lists of SYS are read through it
             Program.is_Corpid = Program.zg.CorpID;
             Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
             Program.OrganInfo = (Program.zg.GetSQLJSon("select * from sys_organ where code='0001'") as List<xdic>)[0];

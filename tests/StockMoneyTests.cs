@@ -732,6 +732,30 @@ namespace Tests
         }
 
         [Fact]
+        public void CorrectionBillTakesTheStoresStockDepartmentTypedAfterAClickInItsCell()
+        {
+            w_bill_stockmodi w = Open<w_bill_stockmodi>("APP_160181"); // 库存修正单
+            Assert.True(w.ue_addtive());
+            int li_row = w.dw_1.il_CurrentRow;
+            List<string> messages = new List<string>();
+            WithDialog<Form>(d =>
+            {
+                if (!d.GetType().Name.Contains("MessageBox")) return;
+                messages.Add(Convert.ToString(d.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(d)));
+                d.DialogResult = DialogResult.OK;
+            }, () =>
+            {
+                // a click in 出库部门 narrows its list to the stock departments of the store's own stores (SYS.__sys_organ)
+                ClickCell(w.dw_1, li_row, "export");
+                Type(w.dw_1, li_row, "export", "000201"); // a department of store 0002
+                Type(w.dw_1, li_row, "export", "000101");
+            });
+            Assert.Equal(new[] { "无效的出货部门！" }, messages);
+            Assert.Equal("000101", w.dw_1.GetItemString(li_row, "export"));
+            w.Close();
+        }
+
+        [Fact]
         public void FinanceDepartmentMapTakesAChangedAndANewRowOnSave()
         {
             const string clean = "delete from kd_depart_set where code='U5D'; update kd_depart_set set kd_code='' where kd_code like 'U5%';";
