@@ -167,7 +167,7 @@ namespace Tests
         }
 
         /// <summary>A new bill of the menu row's window, its head codes typed, with lines (code typed, then the given items typed).</summary>
-        static T NewBill<T>(string as_module, string[] head, params string[][] lines) where T : w_basic_zgdatum
+        internal static T NewBill<T>(string as_module, string[] head, params string[][] lines) where T : w_basic_zgdatum
         {
             T w = Open<T>(as_module);
             Assert.True(w.ue_addtive());

@@ -431,14 +431,7 @@ namespace Tests
         /// <summary>A bill typed in the window of its menu row (lines by Enter), saved and approved.</summary>
         static void Approved<T>(string as_module, string[] head, params string[][] lines) where T : w_basic_zgdatum
         {
-            T w = Open<T>(as_module);
-            Assert.True(w.ue_addtive());
-            for (int i = 0; i < head.Length; i += 2) Type(w.dw_1, w.dw_1.il_CurrentRow, head[i], head[i + 1]);
-            for (int li_line = 0; li_line < lines.Length; li_line++)
-            {
-                if (li_line > 0) NextLine(w.dw_2);
-                for (int i = 0; i < lines[li_line].Length; i += 2) Type(w.dw_2, li_line + 1, lines[li_line][i], lines[li_line][i + 1]);
-            }
+            T w = PostingTests.NewBill<T>(as_module, head, lines);
             Assert.True(w.ue_save());
             Assert.True(w.ue_verify());
             w.Close();
