@@ -30,19 +30,17 @@ proc: BEGIN
       OR (f.bill_type = '会员卡类折扣促销' AND f.provider = '供应商折扣' AND c.agio > 0))) OR EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND enddate < startdate) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '促销价格或促销日期无效!';
   END IF;
+  -- 促销商品: 录了价格的明细商品, 和供应商折扣明细所写供应商的各商品 (按折扣率算出的新售价)
   REPLACE INTO pop_info (id, depart, code, price, memprice, minamou_buy, agio, vip_type, startdate, enddate, bill_type, organ, kd)
     SELECT c.id, d.code, c.code, IF(f.bill_type = '商品会员特价', 0, IFNULL(c.price_new, 0)), IF(f.bill_type = '商品会员特价' AND IFNULL(c.memp_new, 0) = 0, IFNULL(c.price_new, 0), IFNULL(c.memp_new, 0)),
       IFNULL(c.minamou_buy, 0), IFNULL(c.agio, 0), f.vip_type, f.startdate, f.enddate, f.bill_type, d.organ_code, UUID()
-    FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id
+    FROM (SELECT c.id, c.code, c.price_new, c.memp_new, c.minamou_buy, c.agio FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id
+        WHERE c.id = as_id AND (c.price_new > 0 OR c.memp_new > 0 OR (f.bill_type = '会员卡类返利' AND c.agio > 0))
+      UNION ALL SELECT c.id, g.code, ROUND(g.price * c.agio / 100, 2), 0, 0, c.agio FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id INNER JOIN commodity g ON g.provider = c.code
+        WHERE c.id = as_id AND f.bill_type = '会员卡类折扣促销' AND f.provider = '供应商折扣' AND c.agio > 0) c
+      INNER JOIN adjust_fath f ON f.id = c.id
       INNER JOIN sys_depart d ON d.state = '正常' AND IF(IFNULL(f.depart, '') <> '', d.code = f.depart,
-        IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) <> '', FIND_IN_SET(d.organ_code, TRIM(BOTH ',' FROM f.moreitem)) OR FIND_IN_SET(d.code, TRIM(BOTH ',' FROM f.moreitem)), d.organ_code = IF(f.organ_code <> '', f.organ_code, f.organ)))
-    WHERE c.id = as_id AND (c.price_new > 0 OR c.memp_new > 0 OR (f.bill_type = '会员卡类返利' AND c.agio > 0));
-  REPLACE INTO pop_info (id, depart, code, price, agio, vip_type, startdate, enddate, bill_type, organ, kd)
-    SELECT c.id, d.code, g.code, ROUND(g.price * c.agio / 100, 2), c.agio, f.vip_type, f.startdate, f.enddate, f.bill_type, d.organ_code, UUID()
-    FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id INNER JOIN commodity g ON g.provider = c.code
-      INNER JOIN sys_depart d ON d.state = '正常' AND IF(IFNULL(f.depart, '') <> '', d.code = f.depart,
-        IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) <> '', FIND_IN_SET(d.organ_code, TRIM(BOTH ',' FROM f.moreitem)) OR FIND_IN_SET(d.code, TRIM(BOTH ',' FROM f.moreitem)), d.organ_code = IF(f.organ_code <> '', f.organ_code, f.organ)))
-    WHERE c.id = as_id AND f.bill_type = '会员卡类折扣促销' AND f.provider = '供应商折扣' AND c.agio > 0;
+        IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) <> '', FIND_IN_SET(d.organ_code, TRIM(BOTH ',' FROM f.moreitem)) OR FIND_IN_SET(d.code, TRIM(BOTH ',' FROM f.moreitem)), d.organ_code = IF(f.organ_code <> '', f.organ_code, f.organ)));
   UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 DELIMITER ;
