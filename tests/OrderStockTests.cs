@@ -317,9 +317,6 @@ namespace Tests
             Assert.Equal(string.Empty, Get("select searchkey from sendapply_info where id='T93A1'"));
         }
 
-        /// <summary>A right-click on the grid and a click on its item of that text, as a user picks it.</summary>
-        static void RightClick(n_dwobject dw, string as_item) => dw.RightMenuStrip().Items.Cast<ToolStripItem>().First(i => i.Text == as_item).PerformClick();
-
         /// <summary>A 要货申请单 of the rice for T93D from store 0002 typed, saved and approved in the window of its menu row, then 复核ed through its lines' right-click menu.</summary>
         static string Request(decimal ad_amount)
         {

@@ -267,8 +267,6 @@ namespace Tests
             c.Close();
         }
 
-        static void Choose(w_basic_window w, string as_text) => w.panel1.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<RadioButton>()).First(b => b.Text == as_text).Checked = true;
-
         [Fact]
         public void RequestReportTotalsEachGoodsInItsSummaryAndEachBillInItsBillSummary()
         {

@@ -109,6 +109,12 @@ namespace Tests
         /// <summary>The column that a shown grid heads with as_title, as a user finds it.</summary>
         public static string Titled(n_dwobject dw, string as_title) => dw.Controls.OfType<DataGridView>().Single().Columns.Cast<DataGridViewColumn>().Single(c => c.Visible && c.HeaderText == as_title).Name;
 
+        /// <summary>A right-click on the grid and a click on its item of that text, as a user picks it.</summary>
+        public static void RightClick(n_dwobject dw, string as_item) => dw.RightMenuStrip().Items.Cast<ToolStripItem>().First(i => i.Text == as_item).PerformClick();
+
+        /// <summary>The report mode of that caption chosen among the radio buttons of the sheet's option panel.</summary>
+        public static void Choose(w_basic_window w, string as_text) => w.panel1.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<RadioButton>()).First(b => b.Text == as_text).Checked = true;
+
         /// <summary>The next line as a user adds it: Enter on the last column (EnterLastColumn) of the grid's last line.</summary>
         public static void NextLine(n_dwobject dw)
         {

@@ -426,8 +426,6 @@ namespace Tests
             Assert.Contains(Program.mList, row => row.GetString("window") == "w_bill_demo");
         }
 
-        static void Choose(w_basic_window w, string as_text) => w.panel1.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<RadioButton>()).First(b => b.Text == as_text).Checked = true;
-
         /// <summary>A bill typed in the window of its menu row (lines by Enter), saved and approved.</summary>
         static void Approved<T>(string as_module, string[] head, params string[][] lines) where T : w_basic_zgdatum
         {

@@ -114,7 +114,7 @@ namespace Tests
             ClickCell(w.dw_tree, li_row, "bill_type");
             Type(w.dw_tree, li_row, "manager", "YES"); // marked in the list's 负责人; U2DB1 is not
             Type(w.dw_2, w.dw_2.FindRow("code='TSA01'", 1, w.dw_2.RowCount), "rec_amou", "4");
-            w.dw_2.RightMenuStrip().Items.Cast<ToolStripItem>().First(i => i.Text == "复核").PerformClick();
+            RightClick(w.dw_2, "复核");
             Assert.Equal("U2DB1", Get("select group_concat(id) from billdata_fath where id in ('U2DB1','" + ls_move + "') and ifnull(treasurer,'')=''"));
             string ls_diff = Get("select id from billdata_fath where sourceid='" + ls_move + "'");
             Assert.Equal("调拨差异单 TSAD>TSAE TSA01:1.000/4.000 TSA02:0.000/4.000", Get("select concat(f.bill_type,' ',f.export,'>',f.import,' ',group_concat(concat(c.code,':',c.amount,'/',c.sent_amou) order by c.code separator ' ')) from billdata_fath f join billdata_chi c on c.id=f.id where f.id='" + ls_diff + "'"));
@@ -148,7 +148,7 @@ namespace Tests
                 Assert.Equal("1 U2DB3", w.dw_tree.RowCount + " " + w.dw_tree.GetItemString(1, "id"));
                 ClickCell(w.dw_tree, 1, "bill_type");
                 Type(w.dw_tree, 1, "manager", "YES");
-                w.dw_2.RightMenuStrip().Items.Cast<ToolStripItem>().First(i => i.Text == "复核").PerformClick(); // the receiving side failed: the transfer is taken back
+                RightClick(w.dw_2, "复核"); // the receiving side failed: the transfer is taken back
                 Assert.Equal(string.Empty, Get("select ifnull(verifier,'') from billdata_fath where id='U2DB3'"));
             }
             finally { frame.Dispose(); }
