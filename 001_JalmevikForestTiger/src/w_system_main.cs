@@ -96,7 +96,7 @@ namespace Jalmevik.Forest.Tiger
 			switch (as_property)
 			{
 				case "enabled": item.Enabled = as_value.ToLower() == "true"; break;
-				case "visible": item.Visible = as_value.ToLower() == "true"; break;
+				case "visible": item.Visible = as_value.ToLower() == "true" && !IsRemoved(this.ActiveMdiChild as wpfc_w_sheet, as_menu); break;
 				case "text": item.Text = as_value; break;
 			}
 		}
@@ -116,7 +116,13 @@ namespace Jalmevik.Forest.Tiger
 			sheet.ue_showMenu();
 		}
 
-		/// <summary>Shows the buttons named in the sheet's is_MenuItems (and 选项), with the states it set (ue_setMenu), then the sheet's own commands (CreateMenuList), whose click is the sheet's RightMenuClicked.</summary>
+		/// <summary>A button the sheet takes off (its RemoveMenuItems) stays off.</summary>
+		private bool IsRemoved(wpfc_w_sheet sheet, string as_menu)
+		{
+			return ("," + (sheet as w_basic_window)?.RemoveMenuItems + ",").IndexOf("," + as_menu + ",") >= 0;
+		}
+
+		/// <summary>Shows the buttons named in the sheet's is_MenuItems (and 选项) less those it removes, with the states it set (ue_setMenu), then the sheet's own commands (CreateMenuList), whose click is the sheet's RightMenuClicked.</summary>
 		public void ShowMenu(wpfc_w_sheet sheet)
 		{
 			string ls_items = "," + sheet.is_MenuItems + ",";
@@ -124,14 +130,14 @@ namespace Jalmevik.Forest.Tiger
 				toolStrip.Items.Remove(item); // the commands of the sheet shown before
 			foreach (ToolStripItem item in toolStrip.Items)
 			{
-				item.Visible = ls_items.IndexOf("," + item.Name + ",") >= 0 || item.Name == "m_option" && sheet is w_basic_window;
+				item.Visible = (ls_items.IndexOf("," + item.Name + ",") >= 0 || item.Name == "m_option" && sheet is w_basic_window) && !IsRemoved(sheet, item.Name);
 				item.Enabled = true;
 				item.Text = item.Tag as string;
 			}
 			foreach (g.xdic ls_menu in (sheet as w_basic_window)?.CreateMenuList(string.Empty) ?? new List<g.xdic>())
 			{
 				string ls_name = ls_menu.GetString("name");
-				if (ls_items.IndexOf("," + ls_name + ",") >= 0 || toolStrip.Items[ls_name] != null) continue;
+				if (ls_items.IndexOf("," + ls_name + ",") >= 0 || toolStrip.Items[ls_name] != null || IsRemoved(sheet, ls_name)) continue;
 				ToolStripMenuItem lm_item = new ToolStripMenuItem(ls_menu.GetString("title")) { Name = ls_name };
 				lm_item.Click += (s, e) => sheet.RightMenuClicked(s, e);
 				toolStrip.Items.Add(lm_item);
