@@ -40,6 +40,15 @@ namespace Tests
             return w;
         }
 
+        /// <summary>A grid a user sees: shown, at least ai_width wide, within what holds it (a page that scrolls holds more) and on top where it lies.</summary>
+        static void InSight(n_dwobject dw, int ai_width)
+        {
+            string ls_where = dw.Name + " " + dw.Bounds + " in " + dw.Parent.DisplayRectangle;
+            Assert.True(dw.Visible && dw.Width >= ai_width, ls_where);
+            Assert.True(dw.Parent.DisplayRectangle.Contains(dw.Bounds), ls_where);
+            Assert.Same(dw, dw.Parent.GetChildAtPoint(new Point(dw.Left + dw.Width / 2, dw.Top + dw.Height / 2)));
+        }
+
         [Fact]
         public void FrameLeavesOffTheButtonsASheetTakesOff()
         {
@@ -55,6 +64,33 @@ namespace Tests
                 Assert.True(bar["m_new"].Available && bar["m_verify"].Available);
                 Assert.False(bar["m_cancel"].Available);
             });
+        }
+
+        [Fact]
+        public void PagedGoodsShowsFormBarcodesCasesAndStockOnItsBasicPage()
+        {
+            const string clean = "delete from commodity where code like 'H1%'; delete from comm_barcode where code like 'H1%'; delete from commodity_chi where id like 'H1%'; delete from cur_stock where code like 'H1%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price) values('H1S1','H1矿泉水','H1B00012','瓶','单品',2),('H1Z1','[整件]H1矿泉水','H1B00029','箱','组装商品',12);
+                insert into comm_barcode(code,barcode) values('H1S1','H1B00012'),('H1S1','H1B00013'); insert into commodity_chi(id,code,amount) values('H1Z1','H1S1',6);
+                insert into cur_stock(depart,code,amount,sum_cost) values('000101','H1S1',30,45);"), Program.zg.ErrorMessage);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_datum_commodity_cardtab w = FromMenu<w_datum_commodity_cardtab>(frame);
+                    Assert.True(w.ue_query(new xdic("code", "H1S1"), null, true));
+                    Application.DoEvents();
+                    Assert.Equal("H1矿泉水|H1B00012,H1B00013|[整件]H1矿泉水|000101", w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "name") + "|" + w.dw_2.GetItemString(1, "barcode") + "," + w.dw_2.GetItemString(2, "barcode") + "|" + w.dw_4.GetItemString(1, "name") + "|" + w.dw_5.GetItemString(1, "depart"));
+                    n_dwobject[] grids = { w.dw_1, w.dw_2, w.dw_3, w.dw_4, w.dw_5 };
+                    foreach (n_dwobject dw in grids)
+                    {
+                        Assert.Same(w.tabControl1.TabPages[0], dw.Parent);
+                        InSight(dw, 200);
+                        Assert.DoesNotContain(grids, o => o != dw && o.Bounds.IntersectsWith(dw.Bounds));
+                    }
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
     }
 }

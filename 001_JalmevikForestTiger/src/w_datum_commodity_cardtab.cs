@@ -37,22 +37,22 @@ namespace Jalmevik.Forest.Tiger
             height = panel1.Height;
             //fixed child
             dw_2.Parent = dw_1.Parent;
+            dw_2.Dock = DockStyle.None; // undocked before it is placed: a docked grid drops the place it is given
             dw_2.Top = 245;
             dw_2.Left = 368;
             dw_2.Width = 240;
             dw_2.Height = 140;
             dw_2.BringToFront();
             dw_2.BorderStyle = DataWindowBorderStyle.None;
-            dw_2.Dock = DockStyle.None;
             dw_2.DataWindowObject = "dw_datum_comm_barcode";
 
             dw_3.Parent = dw_1.Parent;
+            dw_3.Dock = DockStyle.None;
             dw_3.Height = 100;
             dw_3.Location = new Point(dw_1.Left + 14, 271);
             dw_3.Width = dw_2.Left - dw_3.Left - 18;
             dw_3.BringToFront();
             dw_3.BorderStyle = DataWindowBorderStyle.None;
-            dw_3.Dock = DockStyle.None;
             dw_3.DataWindowObject = "dw_datum_provider_price";
 
 
@@ -157,7 +157,10 @@ namespace Jalmevik.Forest.Tiger
 
             tabControl1.SelectedIndex = 0;
 
-            dw_1.Dock = DockStyle.Fill;
+            dw_1.Dock = DockStyle.Top; // the form above the grids placed on its page, which scrolls to the stock grid
+            dw_1.Height = dw_2.Top - 5;
+            tabControl1.TabPages[0].AutoScroll = true;
+            splitContainer1.FixedPanel = FixedPanel.Panel1; // the list keeps its width when the sheet grows, the pages take the rest
             dw_tree.DataWindowObject = "dw_datum_commodity_list";
             if (OrganInfo.GetString("nature") == "8"
                 && Program.GetSystemConfig("JM_DisplayAll", "status", "") == "0"
