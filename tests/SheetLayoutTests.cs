@@ -40,6 +40,13 @@ namespace Tests
             return w;
         }
 
+        static void Click(w_main_chrome frame, string as_button)
+        {
+            ToolStripItem item = frame.toolStrip.Items[as_button];
+            Assert.True(item.Available && item.Enabled, as_button);
+            item.PerformClick();
+        }
+
         /// <summary>A grid a user sees: shown, at least ai_width wide, within what holds it (a page that scrolls holds more) and on top where it lies.</summary>
         static void InSight(n_dwobject dw, int ai_width)
         {
@@ -88,6 +95,39 @@ namespace Tests
                         InSight(dw, 200);
                         Assert.DoesNotContain(grids, o => o != dw && o.Bounds.IntersectsWith(dw.Bounds));
                     }
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void ManufacturedGoodsShowsThePartsTyped()
+        {
+            const string clean = "delete from commodity where code like 'H1%'; delete from commodity_form where id like 'H1%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('H1F1','H1面粉','H1FB0001','kg','单品',5,4),('H1F2','H1酵母','H1FB0002','包','单品',3,2);"), Program.zg.ErrorMessage);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_datum_commodity_form w = FromMenu<w_datum_commodity_form>(frame);
+                    Click(frame, "m_new");
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "H1M1");
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "H1馒头");
+                    w.dw_4.InsertRow(0); // the first line; the next by Enter on 数量
+                    foreach (string ls_barcode in new[] { "H1FB0001", "H1FB0002" })
+                    {
+                        ClickCell(w.dw_4, w.dw_4.RowCount, "main_barcode");
+                        PressEnter(w.dw_4, ls_barcode);
+                        ClickCell(w.dw_4, w.dw_4.RowCount, "amount");
+                        PressEnter(w.dw_4, "0.5");
+                    }
+                    Application.DoEvents();
+                    InSight(w.dw_4, 400);
+                    DataGridView grid = w.dw_4.Controls.OfType<DataGridView>().Single();
+                    foreach (string ls_col in new[] { "main_barcode", "name", "amount" })
+                        Assert.True(grid.GetColumnDisplayRectangle(grid.Columns[ls_col].Index, false).Width > 0, ls_col);
+                    Click(frame, "m_save");
+                    Assert.Equal("H1F1:0.5000,H1F2:0.5000", Get("select group_concat(concat(code,':',amount) order by code) from commodity_form where id='H1M1'"));
                 });
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
