@@ -132,5 +132,36 @@ namespace Tests
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
+
+        [Fact]
+        public void StoreInfoShowsTheChosenStoresDepartmentsAndSavesTwoAdded()
+        {
+            const string clean = "delete from sys_depart where code like 'H1%';";
+            Program.zg.ExecuteSQLTransaction(clean);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_organ_info w = FromMenu<w_organ_info>(frame);
+                    TreeNode ln_store = w.treeView1.Nodes[0];
+                    Point lp_at = new Point(ln_store.Bounds.X + 5, ln_store.Bounds.Y + 5);
+                    Assert.Same(w.treeView1, w.dw_tree.GetChildAtPoint(lp_at)); // the stores, not dw_tree's own grid
+                    typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(w.treeView1, new object[] { new MouseEventArgs(MouseButtons.Left, 1, lp_at.X, lp_at.Y, 0) });
+                    InSight(w.dw_2, 300);
+                    Assert.True(w.dw_2.FindRow("code='000101'", 1, w.dw_2.RowCount) > 0);
+                    foreach (string[] ls_depart in new[] { new[] { "H1D1", "H1生鲜部" }, new[] { "H1D2", "H1百货部" } })
+                    {
+                        Click(frame, "m_new");
+                        ClickCell(w.dw_2, w.dw_2.il_CurrentRow, "code");
+                        PressEnter(w.dw_2, ls_depart[0]);
+                        ClickCell(w.dw_2, w.dw_2.il_CurrentRow, "name");
+                        PressEnter(w.dw_2, ls_depart[1]);
+                    }
+                    Click(frame, "m_save");
+                    Assert.Equal("H1D1:H1生鲜部:0001,H1D2:H1百货部:0001", Get("select group_concat(concat(code,':',name,':',organ) order by code) from sys_depart where code like 'H1%'"));
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
     }
 }

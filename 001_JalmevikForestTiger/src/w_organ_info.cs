@@ -47,6 +47,7 @@ namespace Jalmevik.Forest.Tiger
 			this.dw_tree.ScrollBars = DataWindowScrollBars.None ;
 			this.treeView1.Parent = this.dw_tree ;
 			this.treeView1.Dock = DockStyle.Fill ;
+			this.treeView1.BringToFront() ; // over dw_tree's own (empty) grid, so that a store can be chosen
 			this.treeView1.Scrollable = false ;
 			this.dw_tree.ScrollBars = DataWindowScrollBars.None ;
 			
@@ -67,7 +68,6 @@ namespace Jalmevik.Forest.Tiger
 			this.dw_2.Height = 200 ;
 			this.dw_2.Location = new Point(this.dw_1.Left,this.dw_1.Bottom + 5) ;
 			this.dw_2.BorderStyle = DataWindowBorderStyle.Fixed3D;
-			this.dw_2.Visible = false ;
 			this.dw_1.ScrollBars = DataWindowScrollBars.Both ;
 			this.dw_commodity_list.Visible = false ;
 			this.splitContainer1.SplitterDistance = 150 ;
