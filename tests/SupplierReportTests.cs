@@ -1,4 +1,4 @@
-// Supplier reports behind the licence check: the goods cost report's choice of a main supplier.
+// Supplier reports behind the licence check: the goods cost report's choice of a main supplier, the supplier stock statistics.
 using System;
 using System.Linq;
 using g;
@@ -9,18 +9,21 @@ using static Tests.ProgramSetup;
 
 namespace Tests
 {
-    /// <summary>What Program sets up before the expiry check, the super user signed in, suppliers H6P1/H6P2 and goods H6C1 that both supply.</summary>
+    /// <summary>What Program sets up before the expiry check, the super user signed in, suppliers H6P1/H6P2, goods H6C1 that both supply, department H6D, a contract of H6P1.</summary>
     public class SupplierReportFixture : IDisposable
     {
-        const string Clean = "delete from provider where code like 'H6%'; delete from commodity where code like 'H6%'; delete from provider_price where code like 'H6%';";
+        const string Clean = @"delete from provider where code like 'H6%'; delete from commodity where code like 'H6%'; delete from provider_price where code like 'H6%'; delete from sys_depart where code='H6D'; delete from contract where id like 'H6%';
+            delete from account where depart='H6D'; delete from cur_stock where depart='H6D'; delete from billdata_chi where id in (select id from billdata_fath where import='H6D' or export='H6D'); delete from billdata_fath where import='H6D' or export='H6D';";
 
         public SupplierReportFixture()
         {
             SignIn();
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into provider(code,corpid,name,jyfs) values('H6P1','100001','华六食品厂','经销'),('H6P2','100001','华六饮料厂','经销');
-                insert into commodity(code,name,price,costprice,rate,provider) values('H6C1','华六果汁',9,5,13,'H6P1');
-                insert into provider_price(code,provider,organ,costprice,rate) values('H6C1','H6P1','',5,13),('H6C1','H6P2','',4.5,9);"), Program.zg.ErrorMessage);
+                insert into commodity(code,name,unit,nature,price,costprice,rate,provider,state) values('H6C1','华六果汁','瓶','单品',9,5,13,'H6P1','正常');
+                insert into provider_price(code,provider,organ,costprice,rate) values('H6C1','H6P1','',5,13),('H6C1','H6P2','',4.5,9);
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','H6D','华六柜组','0001','0001','S2','是');
+                insert into contract(id,provider,begindate,enddate,verifier) values('H6HT1','H6P1','2000-01-01','2099-12-31','admin');"), Program.zg.ErrorMessage);
         }
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
@@ -42,6 +45,31 @@ namespace Tests
                 Assert.Equal("H6P2", w.dw_report.GetItemString(1, "main_provider"));
                 w.ue_save();
                 Assert.Equal("H6P2 4.50 9.00", Get("select concat_ws(' ',provider,format(costprice,2),format(rate,2)) from commodity where code='H6C1'"));
+            }
+            finally { w.Close(); }
+        }
+
+        [Fact]
+        public void SupplierStockStatisticsNameTheSupplierOfACorrectionAndShowTheLinesOfAFigure()
+        {
+            string ls_spill = string.Empty;
+            foreach (w_basic_zgdatum b in new w_basic_zgdatum[] { PostingTests.NewBill<w_bill_spill>("APP_160112", new[] { "provider", "H6P1", "contractid", "H6HT1", "import", "H6D" }, new[] { "code", "H6C1", "amount", "2" }),
+                PostingTests.NewBill<w_bill_stockmodi>("APP_160181", new[] { "export", "H6D" }, new[] { "code", "H6C1", "amount", "3" }) }) // 报溢单, 库存修正单 (of 主供应商)
+            {
+                if (ls_spill == string.Empty) ls_spill = b.dw_1.GetItemString(1, "id");
+                Assert.True(b.ue_save());
+                Assert.True(b.ue_verify());
+                b.Close();
+            }
+            w_acc_provider_jxc1 w = Open<w_acc_provider_jxc1>("APP_021547");
+            try
+            {
+                Assert.True(QueryInDialog(w, new xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "depart", "H6D")));
+                Assert.Equal("H6P1 华六食品厂 10.00", $"{w.dw_report.GetItemString(1, "provider")} {w.dw_report.GetItemString(1, "provider_name")} {w.dw_report.GetItemDecimal(1, "sum_by1"):0.00}");
+                Assert.Equal(1, w.dw_report.RowCount);
+                string ls_detail = null;
+                WithDialog<w_basic_showdetail>(d => { ls_detail = d.as_data; d.DialogResult = System.Windows.Forms.DialogResult.OK; }, () => WindowSlipsTests.DoubleClick(w.dw_report, 1, "sum_by1"));
+                Assert.Contains(ls_spill, ls_detail);
             }
             finally { w.Close(); }
         }

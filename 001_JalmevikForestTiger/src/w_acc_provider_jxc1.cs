@@ -251,6 +251,10 @@ namespace Jalmevik.Forest.Tiger
                         case "sort":
                             ls_where += string.Format(" and commodity.{0} like '{1}%' ", p.Key, filtsql);
                             break;
+                        case "provider":
+                            // As the report: a line posted without a supplier counts to the goods' main supplier.
+                            ls_where += string.Format(" and ifnull(nullif(account.provider,''),commodity.c_provider) like '{0}%' ", filtsql);
+                            break;
                         case "shop":
                         case "operator":
                         case "verifier":
@@ -280,13 +284,15 @@ namespace Jalmevik.Forest.Tiger
                 // Quotes are kept in the caption here, so a list value shows as '盘盈','盘亏'.
                 er = ld_startdate.ToString("yyyy-MM-dd") + " -- " + ld_enddate.ToString("yyyy-MM-dd") + "    (" + stylename + ")";
 
+                // Only the sales posting writes account.jyfs: other lines take their supplier's.
+                string ls_jyfs = "ifnull(nullif(account.jyfs,''),(select jyfs from provider where provider.code=ifnull(nullif(account.provider,''),commodity.c_provider)))";
                 if (stylename.IndexOf(",") > 0)
                 {
-                    ls_where += string.Format(" and account.resume in ({0})  and account.jyfs in ('经销','代销') ", stylename);
+                    ls_where += string.Format(" and account.resume in ({0})  and {1} in ('经销','代销') ", stylename, ls_jyfs);
                 }
                 else
                 {
-                    ls_where += string.Format(" and account.resume='{0}'  and account.jyfs in ('经销','代销') ", stylename);
+                    ls_where += string.Format(" and account.resume='{0}'  and {1} in ('经销','代销') ", stylename, ls_jyfs);
                 }
 
                 // Unlike the standard window, no supplier condition is added, so the detail covers
