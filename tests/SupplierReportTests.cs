@@ -1,4 +1,4 @@
-// Supplier reports behind the licence check: the goods cost report's choice of a main supplier, the supplier stock statistics.
+// Supplier reports behind the licence check: the goods cost report's choice of a main supplier, the supplier stock statistics, the stock settlement report.
 using System;
 using System.Linq;
 using g;
@@ -12,7 +12,7 @@ namespace Tests
     /// <summary>What Program sets up before the expiry check, the super user signed in, suppliers H6P1/H6P2, goods H6C1 that both supply, department H6D, a contract of H6P1.</summary>
     public class SupplierReportFixture : IDisposable
     {
-        const string Clean = @"delete from provider where code like 'H6%'; delete from commodity where code like 'H6%'; delete from provider_price where code like 'H6%'; delete from sys_depart where code='H6D'; delete from contract where id like 'H6%';
+        const string Clean = @"delete from provider where code like 'H6%'; delete from commodity where code like 'H6%'; delete from provider_price where code like 'H6%'; delete from sys_depart where code='H6D'; delete from contract where id like 'H6%'; delete from balance_fath where id like 'H6%';
             delete from account where depart='H6D'; delete from cur_stock where depart='H6D'; delete from billdata_chi where id in (select id from billdata_fath where import='H6D' or export='H6D'); delete from billdata_fath where import='H6D' or export='H6D';";
 
         public SupplierReportFixture()
@@ -23,7 +23,9 @@ namespace Tests
                 insert into commodity(code,name,unit,nature,price,costprice,rate,provider,state) values('H6C1','华六果汁','瓶','单品',9,5,13,'H6P1','正常');
                 insert into provider_price(code,provider,organ,costprice,rate) values('H6C1','H6P1','',5,13),('H6C1','H6P2','',4.5,9);
                 insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','H6D','华六柜组','0001','0001','S2','是');
-                insert into contract(id,provider,begindate,enddate,verifier) values('H6HT1','H6P1','2000-01-01','2099-12-31','admin');"), Program.zg.ErrorMessage);
+                insert into contract(id,provider,begindate,enddate,verifier) values('H6HT1','H6P1','2000-01-01','2099-12-31','admin');
+                insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,busdate,sum_bala,operator,verifier) values('H6JS1','100001','厂商结算单','0001','0001','H6P1',curdate(),100,'admin','admin'),
+                  ('H6JS2','100001','厂商结算单','0001','0002','H6P1',curdate(),40,'admin','admin'),('H6JS3','100001','厂商结算单','0001','0001','H6P2',curdate(),7,'admin','admin'),('H6KJ1','100001','客户结算单','0001','0001','H6P1',curdate(),55,'admin','admin');"), Program.zg.ErrorMessage);
         }
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
@@ -70,6 +72,19 @@ namespace Tests
                 string ls_detail = null;
                 WithDialog<w_basic_showdetail>(d => { ls_detail = d.as_data; d.DialogResult = System.Windows.Forms.DialogResult.OK; }, () => WindowSlipsTests.DoubleClick(w.dw_report, 1, "sum_by1"));
                 Assert.Contains(ls_spill, ls_detail);
+            }
+            finally { w.Close(); }
+        }
+
+        [Fact]
+        public void StockSettlementReportTakesTheTypedStoreAndSupplierAndNoClientSettlement()
+        {
+            w_r_balance_invoice_two w = Open<w_r_balance_invoice_two>("APP_021491");
+            try
+            {
+                Assert.True(QueryInDialog(w, new xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "organ", "0001", "provider", "H6P1")));
+                Assert.Equal(1, w.dw_report.RowCount);
+                Assert.Equal("H6P1 0001 100.00", $"{w.dw_report.GetItemString(1, "provider")} {w.dw_report.GetItemString(1, "organ")} {w.dw_report.GetItemDecimal(1, "sum_bala"):0.00}");
             }
             finally { w.Close(); }
         }

@@ -298,14 +298,15 @@ BEGIN
   END IF;
   UPDATE contract SET verifier = '', ver_date = NULL WHERE id = as_id;
 END //
--- 结算与发票 (超市端): 期间内已审核结算单按供应商、门店合计结算、实付与发票金额; 门店列表以 # 分隔 (报表把逗号换成 #)
-CREATE PROCEDURE up_r_balance_invoice_two(IN as_corpid varchar(20), IN as_startdate date, IN as_enddate date, IN as_moreorgan varchar(2000))
+-- 结算与发票 (超市端): 期间内已审核的供应商结算单 (客户结算单除外) 按供应商、门店合计结算、实付与发票金额; 门店列表以 # 分隔 (报表把逗号换成 #), 门店、供应商按所输前缀
+CREATE PROCEDURE up_r_balance_invoice_two(IN as_corpid varchar(20), IN as_startdate date, IN as_enddate date, IN as_moreorgan varchar(2000), IN as_organ varchar(20), IN as_provider varchar(20))
 BEGIN
   SELECT f.provider, (SELECT p.name FROM provider p WHERE p.code = f.provider LIMIT 1) AS provider_name, f.organ,
     SUM(f.sum_bala) AS sum_bala, SUM(f.sum_pay) AS sum_pay, SUM(f.sum_invoice) AS sum_invoice
   FROM balance_fath f
-  WHERE f.corpid = as_corpid AND IFNULL(f.verifier, '') <> '' AND f.busdate >= as_startdate AND f.busdate <= as_enddate
+  WHERE f.corpid = as_corpid AND f.bill_type <> '客户结算单' AND IFNULL(f.verifier, '') <> '' AND f.busdate >= as_startdate AND f.busdate <= as_enddate
     AND (REPLACE(IFNULL(as_moreorgan, ''), '#', '') = '' OR INSTR(as_moreorgan, CONCAT('#', f.organ, '#')) > 0)
+    AND f.organ LIKE CONCAT(IFNULL(as_organ, ''), '%') AND f.provider LIKE CONCAT(IFNULL(as_provider, ''), '%')
   GROUP BY f.provider, f.organ;
 END //
 -- 联营结算单报表: 期间内已审核的联营供应商结算单及其结算的票据
