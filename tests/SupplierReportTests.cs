@@ -1,4 +1,4 @@
-// Supplier reports behind the licence check: the goods cost report's choice of a main supplier, the supplier stock statistics, the stock settlement report.
+// Supplier reports behind the licence check: the goods cost report's choice of a main supplier, the supplier stock statistics, the stock settlement report, the price change records.
 using System;
 using System.Linq;
 using g;
@@ -12,12 +12,14 @@ namespace Tests
     /// <summary>What Program sets up before the expiry check, the super user signed in, suppliers H6P1/H6P2, goods H6C1 that both supply, department H6D, a contract of H6P1.</summary>
     public class SupplierReportFixture : IDisposable
     {
-        const string Clean = @"delete from provider where code like 'H6%'; delete from commodity where code like 'H6%'; delete from provider_price where code like 'H6%'; delete from sys_depart where code='H6D'; delete from contract where id like 'H6%'; delete from balance_fath where id like 'H6%';
+        const string Clean = @"delete from provider where code like 'H6%'; delete from commodity where code like 'H6%'; delete from provider_price where code like 'H6%'; delete from sys_depart where code='H6D'; delete from contract where id like 'H6%'; delete from balance_fath where id like 'H6%'; delete from sell_data where depart='H6D';
+            delete from adjust_fath where id in (select id from adjust_chi where code='H6C1'); delete from adjust_chi where code='H6C1';
             delete from account where depart='H6D'; delete from cur_stock where depart='H6D'; delete from billdata_chi where id in (select id from billdata_fath where import='H6D' or export='H6D'); delete from billdata_fath where import='H6D' or export='H6D';";
 
         public SupplierReportFixture()
         {
             SignIn();
+            Program.OrganInfo["OrganDic"] = Program.zg.GetSQLJSon("select * from sys_organ order by code"); // as Program keeps the stores, for the department bill's store
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into provider(code,corpid,name,jyfs) values('H6P1','100001','华六食品厂','经销'),('H6P2','100001','华六饮料厂','经销');
                 insert into commodity(code,name,unit,nature,price,costprice,rate,provider,state) values('H6C1','华六果汁','瓶','单品',9,5,13,'H6P1','正常');
@@ -85,6 +87,26 @@ namespace Tests
                 Assert.True(QueryInDialog(w, new xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "organ", "0001", "provider", "H6P1")));
                 Assert.Equal(1, w.dw_report.RowCount);
                 Assert.Equal("H6P1 0001 100.00", $"{w.dw_report.GetItemString(1, "provider")} {w.dw_report.GetItemString(1, "organ")} {w.dw_report.GetItemDecimal(1, "sum_bala"):0.00}");
+            }
+            finally { w.Close(); }
+        }
+
+        [Fact]
+        public void PriceChangeRecordsListAPriceBillAndNoDepartmentBill()
+        {
+            foreach (w_basic_zgdatum b in new w_basic_zgdatum[] { PostingTests.NewBill<w_bill_msadjust>("APP_090101", new string[0], new[] { "code", "H6C1", "price_new", "11" }),
+                PostingTests.NewBill<w_bill_dataset>("APP_130128", new[] { "depart", "H6D" }, new[] { "code", "H6C1" }) }) // 商品售价变更单, 商品部门设置单
+            {
+                Assert.True(b.ue_save());
+                Assert.True(b.ue_verify());
+                b.Close();
+            }
+            w_repo_adjustinfo w = Open<w_repo_adjustinfo>("APP_140219");
+            try
+            {
+                Assert.True(QueryInDialog(w, new xdic("code", "H6C1")));
+                Assert.Equal(1, w.dw_report.RowCount);
+                Assert.Equal(11m, w.dw_report.GetItemDecimal(1, "price_new"));
             }
             finally { w.Close(); }
         }
