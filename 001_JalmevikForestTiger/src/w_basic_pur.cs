@@ -20,6 +20,8 @@ namespace Jalmevik.Forest.Tiger
 			panel2.Width = 420;
 			dw_1.RowFocusChanged += (s, e) => dw_1_RowFocusChanged(s, e);
 			dw_1.ItemChanged += (s, e) => dw_1_ItemChanged(s, e);
+			// A tick in the rights enables 保存 again, as a change in the list does.
+			purinfo.dw_pur.ItemChanged += (s, e) => ue_setMenu("m_save", "enabled", "true");
 			is_MenuItems = "m_new,m_delete,m_save,m_print,m_close";
 			// Wide enough for the list and the rights: a docked child form of negative width brings Mono down.
 			Size = new System.Drawing.Size(1000, 600);

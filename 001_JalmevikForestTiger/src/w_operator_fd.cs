@@ -75,6 +75,8 @@ namespace Jalmevik.Forest.Tiger
         protected override void OnLoad(EventArgs e)
         {
             if (this.purinfo == null) this.purinfo = new w_basic_purinfo();
+            // A tick in the rights enables 保存 again after a save.
+            this.purinfo.dw_pur.ItemChanged += (s, ev) => ue_setMenu("m_save", "enabled", "true");
             // The function variant has to switch purinfo to its own DataWindow before base.OnLoad
             // runs.
             if (this.WindowName == "w_operator_fd_func")
@@ -626,6 +628,8 @@ namespace Jalmevik.Forest.Tiger
                             else
                             {
                                 MsgBox.Show("权限复制成功！");
+                                // The targets' rights are read again when shown, so that 保存 doesn't write their old rights back.
+                                foreach (var row in list) purinfo.list.RemoveAll(item => item.GetString("operator") == ForestJson.GetItemString(row, "code") && item.GetString("organ") == ForestJson.GetItemString(row, "organ"));
                             }
                     break;
                 case "继承权限":
