@@ -1,4 +1,5 @@
-// Rights windows saved more than once (issue 56 item 7): a tick after a save enables the toolbar's 保存 again, and 权限复制 stays after the next 保存.
+// Rights windows saved more than once (issue 56 item 7): a tick after a save enables the toolbar's 保存 again, and 权限复制 stays after the next 保存;
+// in 操作员组 an operator typed after a group's 保存 is saved with 保存 (issue 58 item 11).
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -88,6 +89,33 @@ namespace Tests
             {
                 frame.Dispose();
                 Program.zg.ExecuteSQLTransaction(Clean);
+            }
+        }
+
+        [Fact]
+        public void OperatorTypedAfterANewGroupsSaveIsSavedWithTheToolbarsSave()
+        {
+            Program.zg.ExecuteSQLTransaction(Clean);
+            w_main_chrome frame = new w_main_chrome();
+            try
+            {
+                w_operator_group w = Sheet<w_operator_group>(frame, "w_operator_group", "操作员组", out ToolStripItemCollection bar);
+                bar["m_new"].PerformClick();
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "OPH301");
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "测试组H3");
+                Save(bar, "the new group");
+                w.dw_3.Focus();
+                RightClick(w.dw_3, "新建");
+                int row = w.dw_3.FindRow("isnull(code)", 1, w.dw_3.RowCount);
+                Type(w.dw_3, row, "code", "H304");
+                Type(w.dw_3, row, "name", "测试员H3");
+                Save(bar, "the operator typed after the group's save");
+                Assert.Equal("OPH301:操作组|H304:用户", Get("select group_concat(concat(code,':',type) order by code desc separator '|') from personnel where code in ('OPH301','H304')"));
+            }
+            finally
+            {
+                frame.Dispose();
+                Program.zg.ExecuteSQLTransaction(Clean + "delete from personnel where code='OPH301';");
             }
         }
     }

@@ -101,9 +101,10 @@ namespace Jalmevik.Forest.Tiger
             dw_3.Dock = DockStyle.Fill;
             dw_3.ScrollBars = DataWindowScrollBars.Vertical;
             dw_3.RightMenu = "新建";
-            // Registering dw_3 as a child window lets the inherited save and change tracking
-            // include its edits.
+            // Registering dw_3 as a child window lets the inherited save include its edits; a
+            // change in it enables 保存, as one in the group list does.
             dw_chi.Add(dw_3);
+            dw_3.ItemChanged += (s, e) => ue_setMenu("m_save", "enabled", "true");
         }
         public override void ue_initializtion()
         {
