@@ -353,7 +353,8 @@ namespace Jalmevik.Forest.Tiger
 					return string.Format(" and {0}busdate>='{1}' ", ls_table, ls_esc);
 				case "enddate":
 				case "busdate2":
-					return string.Format(" and {0}busdate<date_add('{1}',interval 1 day) ", ls_table, ls_esc);
+					// A plain date takes in its whole day; an end with a time ends at that time.
+					return string.Format(" and {0}busdate<date_add('{1}',interval if(timestamp('{1}')=date('{1}'),86400,1) second) ", ls_table, ls_esc);
 				case "code":
 					if (DSTable == "billdata_fath" || DSTable == "sell_fath" || DSTable == "adjust_fath") return string.Format(" and {0}.id in (select id from {1} where code='{2}') ", DSTable, DSTable.Replace("_fath", "_chi"), ls_esc);
 					goto case "organ";

@@ -256,7 +256,7 @@ namespace Jalmevik.Forest.Tiger
 count(distinct posid,receid,receipt) as kds,round(sum(sum_sell)/count(distinct posid,receid,receipt),2) as kdj from 
 (select (case when HOUR(selldate)<8 then 8 else HOUR(selldate)+1 end) as sd,
 		posid,receid,receipt,sum(sum_sell) as sum_sell
-	from sell_waste_day where selldate>='{0}' and selldate<date_add('{1}',INTERVAL 1 DAY)
+	from sell_waste_day where selldate>='{0}' and selldate<date_add('{1}',INTERVAL if(timestamp('{1}')=date('{1}'),86400,1) SECOND)
 			and type in ('单品销售','退货','更正','磨损折扣')
 			and depart in(select code from sys_depart where code like '{2}' and organ like '{3}') 
 			and code in(select code from commodity where sort like '{4}%')
@@ -264,7 +264,7 @@ count(distinct posid,receid,receipt) as kds,round(sum(sum_sell)/count(distinct p
 union all
 select (case when HOUR(selldate)<8 then 8 else HOUR(selldate)+1 end) as sd,
 		posid,receid,receipt,sum(sum_sell) as sum_sell
-	from sell_waste_all where selldate>='{0}' and selldate<date_add('{1}',INTERVAL 1 DAY)
+	from sell_waste_all where selldate>='{0}' and selldate<date_add('{1}',INTERVAL if(timestamp('{1}')=date('{1}'),86400,1) SECOND)
 			and type in ('单品销售','退货','更正','磨损折扣')
 			and depart in(select code from sys_depart where code like '{2}' and organ like '{3}') 
 			and code in(select code from commodity where sort like '{4}%')

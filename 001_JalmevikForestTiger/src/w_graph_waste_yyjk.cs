@@ -248,14 +248,14 @@ namespace Jalmevik.Forest.Tiger
                 case "收银机":
                     sql = string.Format(@"select posid as item,sum(sum_sell) as sum_sell from sell_waste_all sell
 						inner join commodity comm on sell.code=comm.code
-						where selldate>='{0}' and selldate<date_add('{1}',INTERVAL 1 DAY)
+						where selldate>='{0}' and selldate<date_add('{1}',INTERVAL if(timestamp('{1}')=date('{1}'),86400,1) SECOND)
 						and type in ('单品销售','退货','更正','磨损折扣')
 						and depart in(select code from sys_depart where organ like '{2}')
 						group by posid
 					union all
 						select posid as item,sum(sum_sell) as sum_sell from sell_waste_day sell
 						inner join commodity comm on sell.code=comm.code
-						where selldate>='{0}' and selldate<date_add('{1}',INTERVAL 1 DAY)
+						where selldate>='{0}' and selldate<date_add('{1}',INTERVAL if(timestamp('{1}')=date('{1}'),86400,1) SECOND)
 						and type in ('单品销售','退货','更正','磨损折扣')
 						and depart in(select code from sys_depart where organ like '{2}')
 						group by posid
@@ -270,7 +270,7 @@ namespace Jalmevik.Forest.Tiger
 						inner join (select code,name from comm_sort cs where exists(
 								select count(code) from comm_sort where length(code)<length(cs.code) and cs.code like concat(comm_sort.code,'%')
 								having count(code)=0)) sortx on comm.sort like concat(sortx.code,'%')						
-						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL 1 DAY)
+						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL if(timestamp('{1}')=date('{1}'),86400,1) SECOND)
 						and sell.type in ('单品销售','退货','更正','磨损折扣')
 						and sell.depart in(select code from sys_depart where organ like '{2}')
 						group by concat('[',sortx.code,']',sortx.name)
@@ -280,7 +280,7 @@ namespace Jalmevik.Forest.Tiger
 						inner join (select code,name from comm_sort cs where exists(
 								select count(code) from comm_sort where length(code)<length(cs.code) and cs.code like concat(comm_sort.code,'%')
 								having count(code)=0)) sortx on comm.sort like concat(sortx.code,'%')						
-						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL 1 DAY)
+						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL if(timestamp('{1}')=date('{1}'),86400,1) SECOND)
 						and sell.type in ('单品销售','退货','更正','磨损折扣')
 						and sell.depart in(select code from sys_depart where organ like '{2}')
 						group by concat('[',sortx.code,']',sortx.name)
@@ -290,14 +290,14 @@ namespace Jalmevik.Forest.Tiger
                     sql = string.Format(@"select concat('[',depart.code,']',depart.name) as item,sum(sum_sell) as sum_sell from sell_waste_all sell
 						inner join commodity comm on sell.code=comm.code
 						inner join (select code,name from sys_depart where organ like '{2}') depart on depart.code=sell.depart						
-						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL 1 DAY)
+						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL if(timestamp('{1}')=date('{1}'),86400,1) SECOND)
 						and sell.type in ('单品销售','退货','更正','磨损折扣')
 						group by concat('[',depart.code,']',depart.name)
 					union all
 						select concat('[',depart.code,']',depart.name) as item,sum(sum_sell) as sum_sell from sell_waste_day sell
 						inner join commodity comm on sell.code=comm.code
 						inner join (select code,name from sys_depart where organ like '{2}') depart on depart.code=sell.depart						
-						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL 1 DAY)
+						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL if(timestamp('{1}')=date('{1}'),86400,1) SECOND)
 						and sell.type in ('单品销售','退货','更正','磨损折扣')
 						group by concat('[',depart.code,']',depart.name)
 					", ls_startdate, ls_enddate, ls_organ);
@@ -306,7 +306,7 @@ namespace Jalmevik.Forest.Tiger
                     sql = string.Format(@"select concat('[',organ.code,']',organ.name) as item,sum(sum_sell) as sum_sell from sell_waste_all sell
 						inner join commodity comm on sell.code=comm.code
 						inner join (select code,name from sys_organ where code like '{2}') organ						
-						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL 1 DAY)
+						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL if(timestamp('{1}')=date('{1}'),86400,1) SECOND)
 						and sell.type in ('单品销售','退货','更正','磨损折扣')
 						and sell.depart in(select code from sys_depart where organ=organ.code)
 						group by concat('[',organ.code,']',organ.name)
@@ -314,7 +314,7 @@ namespace Jalmevik.Forest.Tiger
 						select concat('[',organ.code,']',organ.name) as item,sum(sum_sell) as sum_sell from sell_waste_day sell
 						inner join commodity comm on sell.code=comm.code
 						inner join (select code,name from sys_organ where code like '{2}') organ						
-						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL 1 DAY)
+						where sell.selldate>='{0}' and sell.selldate<date_add('{1}',INTERVAL if(timestamp('{1}')=date('{1}'),86400,1) SECOND)
 						and sell.type in ('单品销售','退货','更正','磨损折扣')
 						and sell.depart in(select code from sys_depart where organ=organ.code)
 						group by concat('[',organ.code,']',organ.name)

@@ -28,5 +28,12 @@ namespace Jalmevik.Forest.Tiger
             qs["startdate"] = System.DateTime.Today.AddDays(-1);
             qs["enddate"] = System.DateTime.Today.AddSeconds(-1);
         }
+
+        /// <summary>The end by the payment's time (busdate is its day), so that an end with a time ends at that time.</summary>
+        public override string AddCondition(string ls_item, string ls_value)
+        {
+            string ls_where = base.AddCondition(ls_item, ls_value);
+            return ls_item.ToLower() == "enddate" ? ls_where.Replace(".busdate<", ".selldate<") : ls_where;
+        }
     }
 }

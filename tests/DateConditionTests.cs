@@ -1,0 +1,54 @@
+// The dates typed into query windows (issue 58 items 9 and 10): an end with a time ends at that time, a plain end date takes in its day.
+using System;
+using System.Linq;
+using System.Windows.Forms.DataVisualization.Charting;
+using g;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+using static Tests.ProgramSetup;
+
+namespace Tests
+{
+    [Collection("Program")]
+    public class DateConditionTests : IClassFixture<RecordFixture>
+    {
+        static string[] Column(n_dwobject dw, string as_column, string as_filter) => dw.ExportJson(1, dw.RowCount, as_filter, "").Select(r => r.GetString(as_column)).ToArray();
+
+        [Fact]
+        public void PaymentDetailsEndAtTheirOwnDefaultAndAtATypedTimeAndAPlainEndDateTakesInItsDay()
+        {
+            const string clean = "delete from sell_waste_all where posid='H3P1';";
+            string ls_yesterday = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), ls_today = DateTime.Today.ToString("yyyy-MM-dd");
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + $"insert into sell_waste_all(selldate,posid,receid,receipt,type,payment,depart,sum_sell) values('{ls_yesterday} 10:00','H3P1','H3','H3R1','付款','现金','000101',10),('{ls_today} 00:30','H3P1','H3','H3R2','付款','现金','000101',20),('{ls_today} 15:00','H3P1','H3','H3R3','付款','现金','000101',30);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_sell_waste_payment w = Open<w_sell_waste_payment>("APP_100208");
+                Assert.True(QueryInDialog(w, new xdic())); // its own dates: yesterday 00:00:00 to 23:59:59
+                Assert.Equal(new[] { "H3R1" }, Column(w.dw_report, "receipt", "posid='H3P1'"));
+                Assert.True(QueryInDialog(w, new xdic("enddate", ls_today + " 12:00:00")));
+                Assert.Equal(new[] { "H3R1", "H3R2" }, Column(w.dw_report, "receipt", "posid='H3P1'"));
+                Assert.True(QueryInDialog(w, new xdic("enddate", DateTime.Today)));
+                Assert.Equal(new[] { "H3R1", "H3R2", "H3R3" }, Column(w.dw_report, "receipt", "posid='H3P1'"));
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void BusinessMonitorEndsAtTheTypedTime()
+        {
+            const string clean = "delete from sell_waste_all where posid='H3P2'; delete from commodity where code='H3G1';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name) values('H3G1','监控测试品');
+                insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values('2002-06-04 09:00','H3P2','H3','1','单品销售','000101','H3G1',1,5),('2002-06-04 15:00','H3P2','H3','2','单品销售','000101','H3G1',1,7);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_graph_waste_yyjk w = Open<w_graph_waste_yyjk>("APP_190315");
+                Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2002, 6, 4), "enddate", "2002-06-04 12:00:00", "organ", "0001", "item", "收银机")));
+                DataPoint p = w.Controls.OfType<Chart>().Single().Series[0].Points.Single(x => x.AxisLabel == "H3P2");
+                Assert.Equal(5.0, p.YValues[0]);
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+    }
+}
