@@ -1,4 +1,5 @@
-// The dates typed into query windows (issue 58 items 9 and 10): an end with a time ends at that time, a plain end date takes in its day.
+// The conditions typed into query windows (issue 58 items 9 and 10): an end with a time ends at that time, a plain end date takes in its day;
+// 进销存台帐 takes the dates, store and department.
 using System;
 using System.Linq;
 using System.Windows.Forms.DataVisualization.Charting;
@@ -46,6 +47,24 @@ namespace Tests
                 Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2002, 6, 4), "enddate", "2002-06-04 12:00:00", "organ", "0001", "item", "收银机")));
                 DataPoint p = w.Controls.OfType<Chart>().Single().Series[0].Points.Single(x => x.AxisLabel == "H3P2");
                 Assert.Equal(5.0, p.YValues[0]);
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void StockLedgerListsTheLinesOfTheTypedDatesStoreAndDepartment()
+        {
+            const string clean = "delete from account where code='H3G2'; delete from commodity where code='H3G2';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name) values('H3G2','台帐测试品');
+                insert into account(corpid,busdate,organ,depart,resume,billid,code,amount) values('100001','2002-06-08','0001','000101','销售','H3B1','H3G2',1),
+                  ('100001','2002-06-15','0001','000101','销售','H3B2','H3G2',1),('100001','2002-06-15','0001','000102','销售','H3B3','H3G2',1),('100001','2002-06-15','0002','000201','销售','H3B4','H3G2',1);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_acc_jxctz w = Open<w_acc_jxctz>("APP_021549");
+                DateTime ld_day = new DateTime(2002, 6, 15);
+                Assert.True(QueryInDialog(w, new xdic("startdate", ld_day, "enddate", ld_day, "organ", "0001", "depart", "000101", "code", "H3G2")));
+                Assert.Equal(new[] { "H3B2" }, Column(w.dw_report, "billid", "code='H3G2'"));
                 w.Close();
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }

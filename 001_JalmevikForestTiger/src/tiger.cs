@@ -354,15 +354,12 @@ namespace Jalmevik.Forest.Tiger {
 			ls_value = ls_value.Replace ("　"," ").Trim ();
 			if (ls_item == string.Empty || ls_value == string.Empty) return ls_where; else {
 				switch (ls_item.ToLower()) {
-					case "startdate":
-					case "enddate":
-					case "organ":
-					case "depart":
 					case "acceptid":
 					case "operator":
 						// A non-empty blank string makes these keys add no condition here while
-						// still marking them as handled, so the base class does not add its own
-						// filter for them.
+						// still marking them as handled: the grid's lines have no such column. The
+						// dates, store and department go to the base, on the lines' busdate,
+						// organ and depart.
 						ls_where = "  ";
 						break;
 					default:
