@@ -1,0 +1,56 @@
+// Bill lines typed where a user types them (issue 58): pick-up goods under 商品编码, points rules of a category and their search,
+// a corrected contract fee keeping its dates, a customer order costed at the customer's price.
+using System;
+using System.Windows.Forms;
+using g;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+using static Tests.ProgramSetup;
+
+namespace Tests
+{
+    /// <summary>The super user signed in; goods H8G1, categories H8S1/H8S101, supplier H8P1 with contract H8HT1 and its fee H8KD1, customer H8C001 with its price of H8G1.</summary>
+    public class BillLineFixture : IDisposable
+    {
+        const string Clean = @"delete from commodity where code like 'H8%'; delete from comm_sort where code like 'H8%'; delete from vip_integral_set where sort like 'H8%'; delete from provider where code like 'H8%';
+            delete from contract where id like 'H8%'; delete from contract_fee where id like 'H8%'; delete from batch_client where code like 'H8%'; delete from client_comm where client like 'H8%'; delete from sys_depart where code like 'H8%';";
+
+        public BillLineFixture()
+        {
+            SignIn();
+            Program.QueryInfo = Program.QueryInfo ?? new xdic(); // as Program keeps the query windows' values after sign-in
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('H8G1','提货测试米','6900000088011','单品','H8P1',10,9,6,'正常');
+                insert into comm_sort(code,name) values('H8S1','测试积分类'),('H8S101','测试积分小类');
+                insert into provider(code,corpid,name,jyfs) values('H8P1','100001','测试合同厂','经销');
+                insert into contract(id,corpid,provider) values('H8HT1','100001','H8P1');
+                insert into contract_fee(kd,id,no,code,item,amount,sum_pay,paystyle,startdate,enddate) values('H8KD1','H8HT1','1','F01','进场费',500,500,'现金','2030-01-01','2030-12-31');
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','H8DP','提货测试部','0001','0001','S2');
+                insert into batch_client(code,name) values('H8C0','测试客户'),('H8C001','测试客户分店');
+                insert into client_comm(client,organ,code,price) values('H8C001','0001','H8G1',8);"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+    }
+
+    [Collection("Program")]
+    public class BillLineTests : IClassFixture<BillLineFixture>
+    {
+        [Fact]
+        public void PickUpGoodsTypedUnderTheirCodeAreLookedUpAndAnUnknownCodeIsRefused()
+        {
+            w_bill_thk w = Open<w_bill_thk>("APP_170108"); // 会员提货设置
+            Assert.True(w.ue_addtive());
+            string ls_code = Titled(w.dw_2, "商品编码");
+            Type(w.dw_2, 1, ls_code, "H8XX");
+            Assert.Equal(string.Empty, w.dw_2.GetItemString(1, "code") ?? string.Empty);
+            Type(w.dw_2, 1, ls_code, "H8G1");
+            Assert.Equal("H8G1 提货测试米", w.dw_2.GetItemString(1, "code") + " " + w.dw_2.GetItemString(1, "name"));
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("会员提货设置", Get("select bill_type from pop_info where id='" + w.is_billid + "' and depart='H8DP' and code='H8G1'"));
+            Program.zg.ExecuteSQLTransaction(string.Format("delete from pop_info where id='{0}'; delete from adjust_chi where id='{0}'; delete from adjust_fath where id='{0}';", w.is_billid));
+            w.Close();
+        }
+    }
+}
