@@ -52,5 +52,42 @@ namespace Tests
             Program.zg.ExecuteSQLTransaction(string.Format("delete from pop_info where id='{0}'; delete from adjust_chi where id='{0}'; delete from adjust_fath where id='{0}';", w.is_billid));
             w.Close();
         }
+
+        [Fact]
+        public void CategoryPointsBillIsSavedAsItsTypeAndListedInThePointsBillReport()
+        {
+            w_bill_integral_sort w = Open<w_bill_integral_sort>("APP_170109"); // 卡类-类别积分设置
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "type", "GOLD");
+            Type(w.dw_2, 1, "code", "H8S1");
+            Type(w.dw_2, 1, "integral", "2");
+            Assert.True(w.ue_save());
+            w.Close();
+            w_repo_bill_integral r = Open<w_repo_bill_integral>("APP_170114"); // 积分单据报表
+            Assert.True(QueryInDialog(r, new xdic("startdate", DateTime.Today, "enddate", DateTime.Today)));
+            int li_row = r.dw_report.FindRow("id='" + ls_id + "'", 1, r.dw_report.RowCount);
+            Assert.True(li_row > 0);
+            Assert.Equal("卡类-类别积分设置", r.dw_report.GetItemString(li_row, "bill_type"));
+            Program.zg.ExecuteSQLTransaction(string.Format("delete from adjust_chi where id='{0}'; delete from adjust_fath where id='{0}';", ls_id));
+            r.Close();
+        }
+
+        [Fact]
+        public void PointsSearchGivesTheNewCategoriesOfTheTypedLengthTheTypedLineAndPoints()
+        {
+            w_vip_integral_set w = Open<w_vip_integral_set>("APP_170161"); // 会员积分设置
+            ClickCell(w.dw_tree, w.dw_tree.FindRow("code='0001'", 1, w.dw_tree.RowCount), "code");
+            WithDialog<Form>(d =>
+            {
+                if (d.Text != "查询条件" || d.DialogResult == DialogResult.OK) return;
+                n_dwobject q = (n_dwobject)d.Controls.Find("dw_query", true)[0];
+                foreach (string[] kv in new[] { new[] { "商品类别", "H8" }, new[] { "类别长度", "4" }, new[] { "消费金额", "100" }, new[] { "积分", "2" } }) Type(q, 1, Titled(q, kv[0]), kv[1]);
+                d.DialogResult = DialogResult.OK;
+            }, () => Press(w, "自动检索新类别"));
+            Assert.True(w.ue_save());
+            Assert.Equal("0001:H8S1:100.00:2.00", Get("select group_concat(concat(organ,':',sort,':',integral_line,':',integral) order by sort) from vip_integral_set where sort like 'H8%'"));
+            w.Close();
+        }
     }
 }
