@@ -89,5 +89,24 @@ namespace Tests
             Assert.Equal("0001:H8S1:100.00:2.00", Get("select group_concat(concat(organ,':',sort,':',integral_line,':',integral) order by sort) from vip_integral_set where sort like 'H8%'"));
             w.Close();
         }
+
+        [Fact]
+        public void CorrectedContractFeeKeepsItsPaymentStyleAndDates()
+        {
+            w_bill_contract_fee_modify w = Open<w_bill_contract_fee_modify>("APP_140106"); // 合同费用更正单
+            Assert.True(w.ue_addtive());
+            WithDialog<w_basic_batch>(d =>
+            {
+                Type(d.dw_preview, d.dw_preview.FindRow("contract_kd='H8KD1'", 1, d.dw_preview.RowCount), "ifchoosed", "1");
+                d.DialogResult = DialogResult.OK;
+            }, () => Type(w.dw_2, 1, "billid", "H8HT1"));
+            Type(w.dw_2, 1, "amount", "600");
+            Type(w.dw_2, 1, "sum_pay", "600");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("600.00 现金 2030-01-01 2030-12-31", Get("select concat_ws(' ',sum_pay,paystyle,startdate,enddate) from contract_fee where kd='H8KD1'"));
+            Program.zg.ExecuteSQLTransaction(string.Format("delete from contract_fee_chi where id='{0}'; delete from adjust_fath where id='{0}';", w.is_billid));
+            w.Close();
+        }
     }
 }
