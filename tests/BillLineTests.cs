@@ -108,5 +108,22 @@ namespace Tests
             Program.zg.ExecuteSQLTransaction(string.Format("delete from contract_fee_chi where id='{0}'; delete from adjust_fath where id='{0}';", w.is_billid));
             w.Close();
         }
+
+        [Fact]
+        public void CustomerOrderLinesAreCostedAtTheCustomersPrice()
+        {
+            w_bill_clientorder w = Open<w_bill_clientorder>("APP_130203"); // 客户订货申请单
+            Assert.True(w.ue_addtive());
+            string ls_id = w.is_billid;
+            Type(w.dw_1, 1, "provider", "H8C001");
+            Type(w.dw_1, 1, "import", "H8DP");
+            Type(w.dw_2, 1, "code", "H8G1");
+            Type(w.dw_2, 1, "amount", "5");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("8.00 40.00 30.00", Get("select concat_ws(' ',round(client_price,2),sum_sell,sum_cost) from billdata_chi where id='" + ls_id + "' and code='H8G1'"));
+            Program.zg.ExecuteSQLTransaction("delete from billdata_chi where id='" + ls_id + "'; delete from billdata_fath where id='" + ls_id + "';");
+            w.Close();
+        }
     }
 }

@@ -80,7 +80,7 @@ BEGIN
   CALL up_batch_client_post(as_corpid, as_id, 1, '软件销售');
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
--- 客户订货申请单审核: 须有客户、收货部门与订货数量, 单头记审核人 (审核后的申请单供批发出库引用)
+-- 客户订货申请单审核: 须有客户、收货部门与订货数量, 明细按进价与客户价计金额, 单头记审核人 (审核后的申请单供批发出库引用)
 CREATE PROCEDURE up_clientorder_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
@@ -92,6 +92,7 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_chi WHERE id = as_id AND amount > 0) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有商品数量!';
   END IF;
+  UPDATE billdata_chi SET sum_cost = ROUND(amount * costprice, 2), sum_sell = ROUND(amount * client_price, 2) WHERE id = as_id;
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 -- 客户订货申请单取消审核: 已被引用 (已处理) 的不能取消, 清除审核人
