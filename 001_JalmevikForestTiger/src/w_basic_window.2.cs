@@ -582,7 +582,7 @@ namespace Jalmevik.Forest.Tiger
           }
           if (ls_where == string.Empty)
               ls_where = string.Format(" and '{0}' like concat('%,',{1}.id,',%') ", ls_id, ls_table);
-              OpenChildWindow(ls_window, "M", "", ls_where, null);
+              OpenChildWindow(ls_window, "M", "", ls_where, new xdic("jquery", new xdic()));
               
       }
 

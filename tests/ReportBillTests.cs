@@ -1,0 +1,66 @@
+// Bills made from report rows and the summary modes of the ordering reports, behind the licence check: department H7D of store 0001 holds goods H7001/H7002 of supplier H7P (a spill bill approved in its window).
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using g;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+using static Tests.ProgramSetup;
+
+namespace Tests
+{
+    [Collection("Program")]
+    public class ReportBillTests : IClassFixture<BillFixture>, IDisposable
+    {
+        const string Clean = @"delete from billdata_fath where export='H7D' or import='H7D' or id='H7BY1'; delete from billdata_chi where code like 'H7%'; delete from cur_stock where depart='H7D'; delete from account where depart='H7D';
+            delete from adjust_fath where id in (select id from adjust_chi where code like 'H7%'); delete from adjust_chi where code like 'H7%'; delete from sell_data where depart='H7D';
+            delete from datachange_fath where id in (select id from datachange_chi where code like 'H7%'); delete from datachange_chi where code like 'H7%';
+            delete from commodity where code like 'H7%'; delete from provider where code='H7P'; delete from sys_depart where code='H7D';";
+
+        public ReportBillTests()
+        {
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','H7D','清退测试部','0001','0001','S2','是');
+                insert into provider(code,corpid,name) values('H7P','100001','清退测试供应商');
+                insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider,state) values('H7001','清退牛奶','69H7001','盒','单品',5,3,'H7P','正常'),('H7002','清退面包','69H7002','个','单品',4,2,'H7P','正常');
+                insert into sell_data(organ,depart,busdate,code) values('0001','H7D',curdate(),'H7001'),('0001','H7D',curdate(),'H7002');"), Program.zg.ErrorMessage);
+            using (w_bill_spill w = Open<w_bill_spill>("APP_160112", "H7BY1", @"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,operator) values('H7BY1','100001','商品报溢单',curdate(),'0001','0001','H7D','admin');
+                insert into billdata_chi(id,nd,code,amount,price,costprice) values('H7BY1',1,'H7001',10,5,3),('H7BY1',2,'H7002',4,4,2);"))
+                Assert.True(w.ue_verify());
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+
+        [Fact]
+        public void ClearingAndWithdrawingTickedReportRowsOpenTheReturnAndDepartmentBillsOfThoseGoods()
+        {
+            w_main_chrome frame = new w_main_chrome();
+            WithOptions("[Main]\r\nMainWindow=w_sys_app\r\n", () => frame.Show());
+            try
+            {
+                Assert.True(frame.browserContainer1.TabForms.OfType<w_sys_app>().Single().OpenChildWindow("w_repo_order_els", "M", "退货撤单报表"));
+                w_repo_order_els r = frame.browserContainer1.TabForms.OfType<w_repo_order_els>().Single();
+                Assert.True(QueryInDialog(r, new xdic("depart", "H7D")));
+                r.dw_report.SelectRow(r.dw_report.FindRow("code='H7001'", 1, r.dw_report.RowCount), true);
+                ToolStrip bar = frame.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip));
+                bar.Items["m_movetoacc"].PerformClick(); // 商品清退
+                w_bill_reced b = frame.browserContainer1.TabForms.OfType<w_bill_reced>().Single();
+                Assert.Equal("H7D H7P", b.dw_1.GetItemString(1, "export") + " " + b.dw_1.GetItemString(1, "provider"));
+                Assert.Equal("H7001 10.000", string.Join(",", Enumerable.Range(1, b.dw_2.RowCount).Select(i => b.dw_2.GetItemString(i, "code") + " " + b.dw_2.GetItemDecimal(i, "amount").ToString("0.000"))));
+                Assert.True(b.ue_verify());
+                Assert.Equal("0.000 4.000", Get("select group_concat(s order by code separator ' ') from (select code,sum(amount) s from cur_stock where depart='H7D' group by code) t"));
+
+                frame.browserContainer1.SelectTab(r);
+                r.dw_report.SelectRow(0, true);
+                bar.Items["m_accepttoadjust"].PerformClick(); // 商品撤柜
+                w_bill_dataset d = frame.browserContainer1.TabForms.OfType<w_bill_dataset>().Single();
+                Assert.Equal("商品部门撤除 H7D", d.dw_1.GetItemString(1, "type") + " " + d.dw_1.GetItemString(1, "moreitem"));
+                Assert.Equal("H7001,H7002", string.Join(",", Enumerable.Range(1, d.dw_2.RowCount).Select(i => d.dw_2.GetItemString(i, "code"))));
+                Assert.True(d.ue_verify());
+                Assert.Equal("0", Get("select count(*) from sell_data where depart='H7D'"));
+            }
+            finally { frame.Dispose(); }
+        }
+    }
+}
