@@ -12,7 +12,7 @@ namespace Tests
     [Collection("Program")]
     public class ReportBillTests : IClassFixture<BillFixture>, IDisposable
     {
-        const string Clean = @"delete from billdata_fath where export='H7D' or import='H7D' or id='H7BY1'; delete from billdata_chi where code like 'H7%'; delete from cur_stock where depart='H7D'; delete from account where depart='H7D';
+        const string Clean = @"delete from billdata_fath where export='H7D' or import='H7D'; delete from billdata_chi where code like 'H7%'; delete from cur_stock where depart='H7D'; delete from account where depart='H7D';
             delete from adjust_fath where id in (select id from adjust_chi where code like 'H7%'); delete from adjust_chi where code like 'H7%'; delete from sell_data where depart='H7D';
             delete from datachange_fath where id in (select id from datachange_chi where code like 'H7%'); delete from datachange_chi where code like 'H7%';
             delete from commodity where code like 'H7%'; delete from provider where code='H7P'; delete from sys_depart where code='H7D';";
@@ -61,6 +61,42 @@ namespace Tests
                 Assert.Equal("0", Get("select count(*) from sell_data where depart='H7D'"));
             }
             finally { frame.Dispose(); }
+        }
+
+        [Fact]
+        public void OrderAndClearanceReportsTotalTheirRowsByTheChosenSummary()
+        {
+            string[] ls_orders = new string[2];
+            foreach (int i in new[] { 0, 1 })
+            {
+                w_bill_orderapply o = i == 0 ? PostingTests.NewBill<w_bill_orderapply>("APP_150102", new[] { "provider", "H7P", "import", "H7D" }, new[] { "code", "69H7001", "amount", "6" }, new[] { "code", "69H7002", "amount", "2" })
+                    : PostingTests.NewBill<w_bill_orderapply>("APP_150102", new[] { "provider", "H7P", "import", "H7D" }, new[] { "code", "69H7001", "amount", "4" });
+                Assert.True(o.ue_save());
+                ls_orders[i] = o.is_billid;
+                o.Close();
+            }
+            w_repo_order_dhv r = Open<w_repo_order_dhv>("APP_150122");
+            Func<string, string> rows = as_key => string.Join(",", Enumerable.Range(1, r.dw_report.RowCount).Where(i => r.dw_report.GetItemString(i, as_key) != null && (r.dw_report.GetItemString(i, as_key).StartsWith("H7") || ls_orders.Contains(r.dw_report.GetItemString(i, as_key))))
+                .Select(i => r.dw_report.GetItemString(i, as_key) + " " + r.dw_report.GetItemDecimal(i, "amount").ToString("0.000")));
+            Choose(r, "商品汇总");
+            Assert.True(QueryInDialog(r, new xdic("organ", "0001")));
+            Assert.Equal("H7001 10.000,H7002 2.000", rows("code")); // the spill bill of the same goods is no order
+            Choose(r, "订单汇总");
+            Assert.True(QueryInDialog(r, new xdic("organ", "0001")));
+            Assert.Equal(ls_orders[0] + " 8.000," + ls_orders[1] + " 4.000", rows("id"));
+            Choose(r, "供应商汇总");
+            Assert.True(QueryInDialog(r, new xdic("organ", "0001")));
+            Assert.Equal("H7P 12.000", rows("provider"));
+            r.Close();
+
+            using (w_bill_spill w = Open<w_bill_spill>("APP_160112", "H7BY2", @"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,operator) values('H7BY2','100001','商品报溢单',curdate(),'0001','0001','H7D','admin');
+                insert into billdata_chi(id,nd,code,amount,price,costprice) values('H7BY2',1,'H7001',5,5,3);"))
+                Assert.True(w.ue_verify());
+            w_repo_order_els e = Open<w_repo_order_els>("APP_150123");
+            Choose(e, "商品汇总");
+            Assert.True(QueryInDialog(e, new xdic("depart", "H7D")));
+            Assert.Equal("H7001 15.000 45.00,H7002 4.000 8.00", string.Join(",", Enumerable.Range(1, e.dw_report.RowCount).Select(i => e.dw_report.GetItemString(i, "code") + " " + e.dw_report.GetItemDecimal(i, "amount").ToString("0.000") + " " + e.dw_report.GetItemDecimal(i, "sum_cost").ToString("0.00"))));
+            e.Close();
         }
     }
 }
