@@ -1,0 +1,79 @@
+// What promotion bills typed in their windows post to the promotion goods (pop_info) when approved: card-class discounts and rebates by supplier, category, department or store, the lines' 最低购买, and the dates a promotion wants.
+using System;
+using System.Collections.Generic;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+using static Tests.ProgramSetup;
+
+namespace Tests
+{
+    /// <summary>Signed in as the super user; goods H4G1 (category H4S101 under H4S1, supplier H4P1, 10/9), H4G2 (H4S2, H4P1, 20 without member price) and H4G3 (H4S101, H4P2, 5/4), of which department 000101 (store 0001) carries H4G1 and H4G2.</summary>
+    [Collection("Program")]
+    public class PromotionPostingTests : IDisposable
+    {
+        const string Clean = @"delete from pop_info where code like 'H4%'; delete from adjust_chi where id in (select id from adjust_fath where remark='H4'); delete from adjust_fath where remark='H4';
+            delete from sell_data where code like 'H4%'; delete from commodity where code like 'H4%'; delete from comm_sort where code like 'H4%'; delete from provider where code like 'H4%';";
+
+        public PromotionPostingTests()
+        {
+            SignIn();
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"insert into provider(code,name,jyfs) values('H4P1','促销登帐供应商一','经销'),('H4P2','促销登帐供应商二','经销');
+                insert into comm_sort(code,name,grade) values('H4S1','促销登帐大类',1),('H4S101','促销登帐中类',2),('H4S2','促销登帐另类',1);
+                insert into commodity(code,name,main_barcode,sort,nature,provider,price,memprice,costprice,state) values('H4G1','促销登帐甲','H4B1','H4S101','单品','H4P1',10,9,6,'正常'),
+                  ('H4G2','促销登帐乙','H4B2','H4S2','单品','H4P1',20,0,12,'正常'),('H4G3','促销登帐丙','H4B3','H4S101','单品','H4P2',5,4,3,'正常');
+                insert into sell_data(organ,depart,busdate,code,provider) values('0001','000101',curdate(),'H4G1','H4P1'),('0001','000101',curdate(),'H4G2','H4P1');"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+
+        /// <summary>A new bill of the sheet, its type typed into the head, its lines typed with Enter between them, saved; its id.</summary>
+        static string Typed(w_bill_adjust w, string as_type, params string[][] lines)
+        {
+            Assert.True(w.ue_addtive());
+            if (as_type != null) Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", as_type);
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "remark", "H4");
+            for (int li_line = 0; li_line < lines.Length; li_line++)
+            {
+                if (li_line > 0) NextLine(w.dw_2);
+                for (int i = 0; i < lines[li_line].Length; i += 2) Type(w.dw_2, li_line + 1, lines[li_line][i], lines[li_line][i + 1]);
+            }
+            Assert.True(w.ue_save());
+            return w.is_billid;
+        }
+
+        static string Posted(string as_id, string as_columns = "code,' ',price") => Get("select group_concat(concat(depart,' '," + as_columns + ") order by depart,code separator '|') from pop_info where id='" + as_id + "'");
+
+        [Fact]
+        public void CardClassDiscountOfACategoryOrStorePostsItsGoodsAtTheRate()
+        {
+            w_bill_vipagio w = Open<w_bill_vipagio>("APP_170104"); // 会员卡类折扣促销
+            try
+            {
+                string ls_sort = Typed(w, "类别折扣", new[] { "code", "H4S1", "agio", "80" }, new[] { "code", "H4S2", "agio", "50" });
+                Assert.True(w.ue_verify());
+                Assert.Equal("H4G1 8.00|H4G2 10.00|H4G3 4.00", Get("select group_concat(concat(code,' ',price) order by code separator '|') from pop_info where id='" + ls_sort + "' and depart='000101'"));
+                // 会员价折扣 of store 0001: the goods its departments carry, at the rate of the member price (the sale price where a goods has none)
+                string ls_store = Typed(w, "会员价折扣", new[] { "code", "0001", "agio", "90" });
+                Assert.True(w.ue_verify());
+                Assert.Equal("000101 H4G1 8.10|000101 H4G2 18.00", Posted(ls_store));
+            }
+            finally { w.Close(); }
+        }
+
+        [Fact]
+        public void CardClassRebateOfASupplierOrDepartmentPostsItsGoodsWithTheRebateRate()
+        {
+            w_bill_hyklfl w = Open<w_bill_hyklfl>("APP_170105"); // 会员卡类返利
+            try
+            {
+                string ls_provider = Typed(w, "供应商折扣", new[] { "code", "H4P1", "agio", "5" });
+                Assert.True(w.ue_verify());
+                Assert.Equal("H4G1 0.00 5.00|H4G2 0.00 5.00", Get("select group_concat(concat(code,' ',price,' ',agio) order by code separator '|') from pop_info where id='" + ls_provider + "' and depart='000101'"));
+                string ls_depart = Typed(w, "部门折扣", new[] { "code", "000101", "agio", "3" });
+                Assert.True(w.ue_verify());
+                Assert.Equal("000101 H4G1 3.00|000101 H4G2 3.00", Posted(ls_depart, "code,' ',agio"));
+            }
+            finally { w.Close(); }
+        }
+    }
+}
