@@ -75,5 +75,18 @@ namespace Tests
             }
             finally { w.Close(); }
         }
+
+        [Fact]
+        public void BuyAndGetPromotionPostsTheMinimumQuantityOfItsLines()
+        {
+            w_bill_getfree w = Open<w_bill_getfree>("APP_160211"); // 商品买赠促销单
+            try
+            {
+                string ls_id = Typed(w, null, new[] { "code", "H4G1", "price_new", "9", "minamou_buy", "2" }, new[] { "code", "H4G2", "minamou_buy", "1" });
+                Assert.True(w.ue_verify());
+                Assert.Equal("000101 H4G1 9.00 2.000|000101 H4G2 0.00 1.000", Posted(ls_id, "code,' ',price,' ',minamou_buy"));
+            }
+            finally { w.Close(); }
+        }
     }
 }

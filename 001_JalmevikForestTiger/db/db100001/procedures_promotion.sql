@@ -22,7 +22,7 @@ DROP PROCEDURE IF EXISTS up_senderr_verify;
 DROP PROCEDURE IF EXISTS up_buysend_verify;
 DROP PROCEDURE IF EXISTS up_repo_jfbg_qgl;
 DELIMITER //
--- 促销记帐: 未审核且日期有效的促销单, 每行按单头部门 (depart), 或 moreitem 所列门店/部门, 或单据门店的部门写入促销商品
+-- 促销记帐: 未审核且日期有效的促销单, 每行按单头部门 (depart), 或 moreitem 所列门店/部门, 或单据门店的部门写入促销商品 (带最低购买数量)
 CREATE PROCEDURE up_pop_post(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20), IN as_bill_type varchar(32))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
@@ -34,8 +34,8 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM adjust_chi WHERE id = as_id AND code <> '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据没有促销商品!';
   END IF;
-  REPLACE INTO pop_info (id, depart, code, price, startdate, enddate, bill_type, organ, kd)
-    SELECT c.id, d.code, c.code, IFNULL(c.price_new, 0), f.startdate, f.enddate, as_bill_type, d.organ_code, UUID()
+  REPLACE INTO pop_info (id, depart, code, price, minamou_buy, startdate, enddate, bill_type, organ, kd)
+    SELECT c.id, d.code, c.code, IFNULL(c.price_new, 0), IFNULL(c.minamou_buy, 0), f.startdate, f.enddate, as_bill_type, d.organ_code, UUID()
     FROM adjust_chi c INNER JOIN adjust_fath f ON f.id = c.id
       INNER JOIN sys_depart d ON d.state = '正常' AND IF(IFNULL(f.depart, '') <> '', d.code = f.depart,
         IF(TRIM(BOTH ',' FROM IFNULL(f.moreitem, '')) <> '', FIND_IN_SET(d.organ_code, TRIM(BOTH ',' FROM f.moreitem)) OR FIND_IN_SET(d.code, TRIM(BOTH ',' FROM f.moreitem)), d.organ_code = f.organ_code))
@@ -70,7 +70,6 @@ END //
 CREATE PROCEDURE up_dlcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   CALL up_pop_post(as_corpid, as_id, as_operator, '商品达量促销单');
-  UPDATE pop_info INNER JOIN adjust_chi ON adjust_chi.id = pop_info.id AND adjust_chi.code = pop_info.code SET pop_info.minamou_buy = IFNULL(adjust_chi.minamou_buy, 0) WHERE pop_info.id = as_id;
 END //
 -- 商品搭配促销审核
 CREATE PROCEDURE up_dpcx_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
