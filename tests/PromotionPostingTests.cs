@@ -88,5 +88,23 @@ namespace Tests
             }
             finally { w.Close(); }
         }
+
+        [Fact]
+        public void NearExpiryPromotionWantsItsDates()
+        {
+            w_bill_advent w = Open<w_bill_advent>("APP_160205"); // 临期商品促销单
+            try
+            {
+                string ls_id = Typed(w, null, new[] { "code", "H4G1", "price_new", "7" });
+                Assert.False(w.ue_verify()); // a new bill has no dates
+                Assert.Equal(string.Empty, Posted(ls_id));
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "startdate", DateTime.Today.ToString("yyyy-MM-dd"));
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "enddate", DateTime.Today.AddDays(3).ToString("yyyy-MM-dd"));
+                Assert.True(w.ue_save());
+                Assert.True(w.ue_verify());
+                Assert.Equal("000101 H4G1 7.00 " + DateTime.Today.AddDays(3).ToString("yyyy-MM-dd"), Posted(ls_id, "code,' ',price,' ',enddate"));
+            }
+            finally { w.Close(); }
+        }
     }
 }

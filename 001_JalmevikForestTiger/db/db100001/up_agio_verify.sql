@@ -24,7 +24,7 @@ proc: BEGIN
     UPDATE adjust_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
     LEAVE proc;
   END IF;
-  IF EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND enddate < startdate) THEN
+  IF EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND (startdate IS NULL OR enddate IS NULL OR enddate < startdate)) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '促销价格或促销日期无效!';
   END IF;
   -- 促销商品: 录了价格的明细商品 (会员卡类返利只录返利率即可), 折扣率与单头卡类别 (空为所有顾客) 随它写入;
