@@ -278,6 +278,8 @@ namespace Tests
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             Type(w.dw_1, w.dw_1.il_CurrentRow, "type", "商品");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "startdate", DateTime.Today.ToString("yyyy-MM-dd")); // a promotion wants its dates
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "enddate", DateTime.Today.ToString("yyyy-MM-dd"));
             if (w.dw_2.RowCount == 0) w.dw_2.InsertRow(0);
             Type(w.dw_2, 1, "code", "TMB01");
             Assert.Equal(10m, w.dw_2.GetItemDecimal(1, "price_old"));

@@ -451,7 +451,7 @@ namespace Tests
             w_repo_pop_info l = Open<w_repo_pop_info>("APP_160225");
             Assert.True(l.dw_main.FindRow("billid='" + ls_agio + "' and depart='TPD'", 1, l.dw_main.RowCount) > 0);
             l.Close();
-            string ls_member = Verified(NewBill<w_bill_hycx>("APP_170101", new[] { "depart", "TPD" }, new[] { "code", "TP02", "memp_new", "4" }));
+            string ls_member = Verified(NewBill<w_bill_hycx>("APP_170101", new[] { "depart", "TPD", "startdate", Today.ToString("yyyy-MM-dd"), "enddate", Today.ToString("yyyy-MM-dd") }, new[] { "code", "TP02", "memp_new", "4" }));
             Assert.Equal("0.00 4.00", Get("select concat(price,' ',memprice) from pop_info where id='" + ls_member + "' and code='TP02'"));
             string ls_quantity = Verified(NewBill<w_bill_alcx>("APP_160206", new[] { "depart", "TPD" }, new[] { "code", "TP01", "price_new", "8.5", "minamou_buy", "3" }));
             Assert.Equal("8.50 3.000", Get("select concat(price,' ',minamou_buy) from pop_info where id='" + ls_quantity + "' and code='TP01'"));

@@ -7,17 +7,18 @@ using static Tests.ProgramSetup;
 
 namespace Tests
 {
-    /// <summary>Signed in as the super user; goods H4G1 (category H4S101 under H4S1, supplier H4P1, 10/9), H4G2 (H4S2, H4P1, 20 without member price) and H4G3 (H4S101, H4P2, 5/4), of which department 000101 (store 0001) carries H4G1 and H4G2.</summary>
+    /// <summary>Signed in as the super user; goods H4G1 (category H4S101 under H4S1, supplier H4P1, 10/9), H4G2 (H4S2, H4P1, 20 without member price) and H4G3 (H4S101, H4P2, 5/4), of which department 000101 of store 0001 carries H4G1 and H4G2, and H4D of the same store none.</summary>
     [Collection("Program")]
     public class PromotionPostingTests : IDisposable
     {
         const string Clean = @"delete from pop_info where code like 'H4%'; delete from adjust_chi where id in (select id from adjust_fath where remark='H4'); delete from adjust_fath where remark='H4';
-            delete from sell_data where code like 'H4%'; delete from commodity where code like 'H4%'; delete from comm_sort where code like 'H4%'; delete from provider where code like 'H4%';";
+            delete from sell_data where code like 'H4%'; delete from commodity where code like 'H4%'; delete from comm_sort where code like 'H4%'; delete from provider where code like 'H4%'; delete from sys_depart where code='H4D';";
 
         public PromotionPostingTests()
         {
             SignIn();
-            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"insert into provider(code,name,jyfs) values('H4P1','促销登帐供应商一','经销'),('H4P2','促销登帐供应商二','经销');
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"insert into sys_depart(corpid,code,name,organ_code,organ,nature) values('100001','H4D','促销登帐部','0001','0001','S2');
+                insert into provider(code,name,jyfs) values('H4P1','促销登帐供应商一','经销'),('H4P2','促销登帐供应商二','经销');
                 insert into comm_sort(code,name,grade) values('H4S1','促销登帐大类',1),('H4S101','促销登帐中类',2),('H4S2','促销登帐另类',1);
                 insert into commodity(code,name,main_barcode,sort,nature,provider,price,memprice,costprice,state) values('H4G1','促销登帐甲','H4B1','H4S101','单品','H4P1',10,9,6,'正常'),
                   ('H4G2','促销登帐乙','H4B2','H4S2','单品','H4P1',20,0,12,'正常'),('H4G3','促销登帐丙','H4B3','H4S101','单品','H4P2',5,4,3,'正常');
@@ -41,7 +42,8 @@ namespace Tests
             return w.is_billid;
         }
 
-        static string Posted(string as_id, string as_columns = "code,' ',price") => Get("select group_concat(concat(depart,' '," + as_columns + ") order by depart,code separator '|') from pop_info where id='" + as_id + "'");
+        /// <summary>The goods the bill posted (in department 000101, or in each department where as_depart is null).</summary>
+        static string Posted(string as_id, string as_columns = "code,' ',price", string as_depart = "000101") => Get("select group_concat(concat(depart,' '," + as_columns + ") order by depart,code separator '|') from pop_info where id='" + as_id + "' and depart like '" + (as_depart ?? "%") + "'");
 
         [Fact]
         public void CardClassDiscountOfACategoryOrStorePostsItsGoodsAtTheRate()
@@ -51,11 +53,11 @@ namespace Tests
             {
                 string ls_sort = Typed(w, "类别折扣", new[] { "code", "H4S1", "agio", "80" }, new[] { "code", "H4S2", "agio", "50" });
                 Assert.True(w.ue_verify());
-                Assert.Equal("H4G1 8.00|H4G2 10.00|H4G3 4.00", Get("select group_concat(concat(code,' ',price) order by code separator '|') from pop_info where id='" + ls_sort + "' and depart='000101'"));
+                Assert.Equal("000101 H4G1 8.00|000101 H4G2 10.00|000101 H4G3 4.00", Posted(ls_sort));
                 // 会员价折扣 of store 0001: the goods its departments carry, at the rate of the member price (the sale price where a goods has none)
                 string ls_store = Typed(w, "会员价折扣", new[] { "code", "0001", "agio", "90" });
                 Assert.True(w.ue_verify());
-                Assert.Equal("000101 H4G1 8.10|000101 H4G2 18.00", Posted(ls_store));
+                Assert.Equal("000101 H4G1 8.10|000101 H4G2 18.00", Posted(ls_store, as_depart: null));
             }
             finally { w.Close(); }
         }
@@ -68,10 +70,10 @@ namespace Tests
             {
                 string ls_provider = Typed(w, "供应商折扣", new[] { "code", "H4P1", "agio", "5" });
                 Assert.True(w.ue_verify());
-                Assert.Equal("H4G1 0.00 5.00|H4G2 0.00 5.00", Get("select group_concat(concat(code,' ',price,' ',agio) order by code separator '|') from pop_info where id='" + ls_provider + "' and depart='000101'"));
+                Assert.Equal("000101 H4G1 0.00 5.00|000101 H4G2 0.00 5.00", Posted(ls_provider, "code,' ',price,' ',agio"));
                 string ls_depart = Typed(w, "部门折扣", new[] { "code", "000101", "agio", "3" });
                 Assert.True(w.ue_verify());
-                Assert.Equal("000101 H4G1 3.00|000101 H4G2 3.00", Posted(ls_depart, "code,' ',agio"));
+                Assert.Equal("000101 H4G1 3.00|000101 H4G2 3.00", Posted(ls_depart, "code,' ',agio", null));
             }
             finally { w.Close(); }
         }
@@ -97,7 +99,7 @@ namespace Tests
             {
                 string ls_id = Typed(w, null, new[] { "code", "H4G1", "price_new", "7" });
                 Assert.False(w.ue_verify()); // a new bill has no dates
-                Assert.Equal(string.Empty, Posted(ls_id));
+                Assert.Equal(string.Empty, Posted(ls_id, as_depart: null));
                 Type(w.dw_1, w.dw_1.il_CurrentRow, "startdate", DateTime.Today.ToString("yyyy-MM-dd"));
                 Type(w.dw_1, w.dw_1.il_CurrentRow, "enddate", DateTime.Today.AddDays(3).ToString("yyyy-MM-dd"));
                 Assert.True(w.ue_save());
