@@ -385,6 +385,7 @@ namespace Tests
             refresh();
             press("生成批发配送单");
             Assert.Equal("商品配送单:T93D:T93D:4.000:40.0000", Get("select concat_ws(':',f.bill_type,f.export,f.import,c.amount,c.costprice) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='T9301' and f.remark='门店要货自动分货生成'"));
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sendapply_info(id,organ,depart,code,busdate,bill_type,amount,state) values('T93A3','0001','T93D','T9301',curdate(),'商品要货申请单',4,1);"), Program.zg.ErrorMessage); // the delivered request is listed no more
             refresh();
             press("生成票据");
             Assert.Equal("T93P:T93D:4.000", Order());
@@ -393,7 +394,7 @@ namespace Tests
         }
 
         [Fact]
-        public void OldRequestProcessingDeliversTheCheckedRequestsAndVoidsThem()
+        public void OldRequestProcessingDeliversTheCheckedRequestsOnce()
         {
             Request(4);
             Request(2);
@@ -410,10 +411,6 @@ namespace Tests
             Assert.Equal("T93D 6", string.Format("{0} {1:0.##}", w.dw_report.GetItemString(li_row, "import"), w.dw_report.GetItemDecimal(li_row, "order_amou")));
             press("生成票据");
             Assert.Equal("商品配送单:T93D:6.000:40.0000", Get("select concat_ws(':',f.bill_type,f.import,c.amount,c.costprice) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='T9301' and f.remark='门店要货自动分货生成'"));
-            li_row = refresh("作废处理");
-            for (int i = 1; i <= w.dw_report.RowCount; i++) if (i != li_row) Type(w.dw_report, i, "ifchoosed", "0");
-            press("生成票据");
-            Assert.Equal("-1 T93D 6.000", Get("select concat_ws(' ',state,depart,amount) from sendapply_info where id='SYSTEM' and code='T9301'"));
             Assert.Equal(0, refresh("作废处理"));
             w.Close();
         }

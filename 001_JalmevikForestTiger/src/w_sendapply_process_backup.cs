@@ -1199,6 +1199,8 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 				}
 				ls_sql = ForestJson.to_sql(rows1,"billdata_chi","mariadb","corpid,id,code,barcode,acceptid,provider,amount,costprice,price,makedate,validate,conversion,contractid,acctype,jyfs,tax,tick,kd");
 				sb_sql.AppendLine(ls_sql);
+				// The requests delivered get their billdata_acc rows, as 要货处理 writes them, so neither list shows them again.
+				sb_sql.AppendLine(RequestDoneSQL(ls_billid,ls_bill_type,"s.depart='" + SqlText(ls_import) + "' and s.code in (select code from billdata_chi where id='" + SqlText(ls_billid) + "')"));
 				if(ls_bill_type == "商品批发配送单")
 				{
 				    ls_sql = string.Format("select organ from sys_depart where code='{0}'",SqlText(row.GetString("import")));
@@ -1267,8 +1269,7 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 		}
 		
 		/// <summary>
-		/// Voids the ticked report lines by writing offsetting request lines with state -1. The
-		/// summary query multiplies amounts by state, so each offset cancels the original. Rows
+		/// Voids the requests of the ticked report lines (RequestDoneSQL). Rows
 		/// with no store, no item or a zero amount are skipped.
 		/// </summary>
 		public void SendapplyDataDelete()
@@ -1287,6 +1288,7 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 			if(MessageBox.Show("是否确认将选中的缺货信息作废?","提示",
 			                   MessageBoxButtons.YesNo,MessageBoxIcon.Question) != DialogResult.Yes)
 			    return;
+			string ls_voidid = DateTime.Now.ToString("yyMMddHHmmss");
 			//获取已经选择的单据
 			for (int i = 1; i <= this.dw_report.RowCount; i++)
 			{
@@ -1302,8 +1304,8 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 				if(ls_organ == string.Empty || ls_code == string.Empty || ld_amount == 0)
 				    continue;
 				    
-				ls_expr = @"insert into sendapply_info(store_organ,id,busdate,RESUME,organ,depart,CODE,amount,state,recdate) values('{0}','SYSTEM',NULL,'作废','{1}','{2}','{3}',{4},-1,now());";
-			    ls_sql = string.Format(ls_expr,SqlText(ls_store_organ),SqlText(ls_organ),SqlText(ls_import),SqlText(ls_code),ld_amount);
+				// The voided requests get their billdata_acc rows, as 要货处理's 作废处理 writes them, so neither list shows them again.
+				ls_sql = RequestDoneSQL(ls_voidid,"门店要货作废","s.organ='" + SqlText(ls_organ) + "' and s.depart='" + SqlText(ls_import) + "' and s.code='" + SqlText(ls_code) + "'");
 					sb_sql.Append(ls_sql);
 			}
 			
@@ -1383,6 +1385,19 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 		    dw_1.UpdateFromJson(row,"organ","ifchoosed");
 		}
 		
+		/// <summary>
+		/// The billdata_acc rows (id the request, acceptid as_acceptid) of the requests this window's refresh tagged
+		/// (is_uuid) that as_where picks and that no bill or void has taken yet; up_sendapply_process leaves them out.
+		/// </summary>
+		private string RequestDoneSQL(string as_acceptid, string as_bill_type, string as_where)
+		{
+			return string.Format(@"insert into billdata_acc(corpid,id,code,acceptid,amount,DrugCode,bill_type,kd,tick)
+					select '{0}',s.id,s.code,'{1}',sum(s.amount),s.depart,'{2}',uuid(),100 from sendapply_info s
+					where s.searchkey='{3}' and s.state=1 and {4} and not exists(select 1 from billdata_acc a where a.id=s.id and a.code=s.code)
+					group by s.id,s.code,s.depart;",
+				SqlText(SYS.corpid),SqlText(as_acceptid),SqlText(as_bill_type),SqlText(is_uuid),as_where);
+		}
+
 		/// <summary>
 		/// Escapes a value for a single-quoted SQL literal: backslashes are doubled first, then
 		/// each quote becomes two quotes, so O'Neil\x turns into O''Neil\\x. Reversing the order

@@ -64,7 +64,8 @@ BEGIN
 END //
 DELIMITER ;
 -- 要货处理查询: 所选门店 (# 或 ; 分隔) 近7天待处理要货 (已生成单据的除外), 未被别的处理锁定的行记本次处理号 (as_uuid); 发货方为要货单所要货的门店 (调出 export) 经营该商品的部门 (S2 先, 没有时为其管库存的部门; 没有调出门店时为要货部门)
--- 要货处理(旧) (没有 as_version): 按部门和商品汇总, 减去近7天 (按记录时间) 作废的数量 (作废行 state=-1 不带单号和日期); 它按订货数量生成配送单, 所以配送处理的订货数量也是要货数量
+-- 生成单据或作废的要货 (两个窗口都为它写 billdata_acc 行) 不再列出
+-- 要货处理(旧) (没有 as_version): 按部门和商品汇总, 减去近7天 (按记录时间) 早先作废行 (state=-1 不带单号和日期) 的数量; 它按订货数量生成配送单, 所以配送处理的订货数量也是要货数量
 DROP PROCEDURE IF EXISTS up_sendapply_process;
 DELIMITER //
 CREATE PROCEDURE up_sendapply_process(IN as_organ text, IN as_type varchar(20), IN as_operator varchar(20), IN as_option varchar(64), IN as_version varchar(20), IN as_uuid varchar(64))

@@ -1,0 +1,68 @@
+// Store requests delivered or voided in 要货处理(旧) and listed in 要货处理; settings bills of stock limits and quick-delivery prices.
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using g;
+using Jalmevik.Forest.Tiger;
+using Xunit;
+using static Tests.ProgramSetup;
+
+namespace Tests
+{
+    [Collection("Program")]
+    public class RequestSettingsTests : IClassFixture<BillFixture>, IDisposable
+    {
+        const string Clean = @"delete from commodity where code like 'H5G%'; delete from sys_depart where code='H5D'; delete from provider where code='H5P';
+            delete from billdata_fath where id in (select id from billdata_chi where code like 'H5G%'); delete from billdata_chi where code like 'H5G%';
+            delete from sendapply_info where code like 'H5G%'; delete from billdata_acc where code like 'H5G%';";
+
+        public RequestSettingsTests()
+        {
+            Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
+            Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
+                insert into commodity(code,name,main_barcode,unit,nature,price,memprice,costprice,provider) values('H5G1','测试挂面','6900000051011','袋','单品',6,6,4,'H5P'),('H5G2','测试米粉','6900000051028','袋','单品',8,8,5,'H5P');
+                insert into provider(code,name,jyfs) values('H5P','测试面业','经销');
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','H5D','面食部','0001','0001','S2','是');"), Program.zg.ErrorMessage);
+        }
+
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+
+        /// <summary>The codes of the lines that a 要货处理 window lists for store 0001 after 刷新数据 in the mode as_mode (none for 要货处理).</summary>
+        static string Listed(w_basic_window w, string as_mode = null)
+        {
+            if (as_mode != null) foreach (RadioButton rb in w.panel1.Controls.OfType<GroupBox>().SelectMany(gb => gb.Controls.OfType<RadioButton>())) if (rb.Text == as_mode) rb.PerformClick();
+            Type(w.dw_1, w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount), "ifchoosed", "1");
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () => Press(w, "刷新数据"));
+            return string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(i => w.dw_report.GetItemString(i, "code")).Where(s => s != null && s.StartsWith("H5G")).OrderBy(s => s));
+        }
+
+        [Fact]
+        public void RequestDeliveredOrVoidedInTheOldWindowIsListedInNeither()
+        {
+            w_bill_sendapply b = PostingTests.NewBill<w_bill_sendapply>("APP_150106", new[] { "export", "0002", "import", "H5D" },
+                new[] { "code", "6900000051011", "amount", "4" }, new[] { "code", "6900000051028", "amount", "2" });
+            string ls_id = b.is_billid;
+            Assert.True(b.ue_save());
+            Assert.True(b.ue_verify());
+            RightClick(b.dw_2, "复核");
+            b.Close();
+
+            w_sendapply_process_backup w = Open<w_sendapply_process_backup>("APP_150111");
+            Action<string> press = ls_button => WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () => Press(w, ls_button));
+            Assert.Equal("H5G1,H5G2", Listed(w, "配送处理"));
+            for (int i = 1; i <= w.dw_report.RowCount; i++) if (w.dw_report.GetItemString(i, "code") != "H5G1") Type(w.dw_report, i, "order_amou", "0");
+            press("生成票据");
+            Assert.Equal("商品配送单:H5D:4.000", Get("select concat_ws(':',f.bill_type,f.import,c.amount) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='H5G1'"));
+            Assert.Equal("H5G2", Listed(w, "作废处理"));
+            for (int i = 1; i <= w.dw_report.RowCount; i++) if (w.dw_report.GetItemString(i, "code") != "H5G2") Type(w.dw_report, i, "ifchoosed", "0");
+            press("生成票据");
+            Assert.Equal(string.Empty, Listed(w, "配送处理"));
+            w.Close();
+
+            w_sendapply_process n = Open<w_sendapply_process>("APP_150110");
+            Assert.Equal(string.Empty, Listed(n));
+            n.Close();
+            Assert.Equal("H5G1 商品配送单,H5G2 门店要货作废", Get("select group_concat(concat(code,' ',bill_type) order by code) from billdata_acc where id='" + ls_id + "'"));
+        }
+    }
+}
