@@ -14,7 +14,8 @@ namespace Tests
     {
         const string Clean = @"delete from commodity where code like 'H5G%'; delete from sys_depart where code='H5D'; delete from provider where code='H5P';
             delete from billdata_fath where id in (select id from billdata_chi where code like 'H5G%'); delete from billdata_chi where code like 'H5G%';
-            delete from sendapply_info where code like 'H5G%'; delete from billdata_acc where code like 'H5G%';";
+            delete from sendapply_info where code like 'H5G%'; delete from billdata_acc where code like 'H5G%'; delete from cur_stock where code like 'H5G%';
+            delete from adjust_fath where id in (select id from adjust_chi where code like 'H5G%'); delete from adjust_chi where code like 'H5G%'; delete from sell_data where code like 'H5G%'; delete from commodity_data where code like 'H5G%';";
 
         public RequestSettingsTests()
         {
@@ -22,7 +23,8 @@ namespace Tests
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + @"
                 insert into commodity(code,name,main_barcode,unit,nature,price,memprice,costprice,provider) values('H5G1','测试挂面','6900000051011','袋','单品',6,6,4,'H5P'),('H5G2','测试米粉','6900000051028','袋','单品',8,8,5,'H5P');
                 insert into provider(code,name,jyfs) values('H5P','测试面业','经销');
-                insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','H5D','面食部','0001','0001','S2','是');"), Program.zg.ErrorMessage);
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','H5D','面食部','0001','0001','S2','是');
+                insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','H5D','H5G1',10,40);"), Program.zg.ErrorMessage);
         }
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
@@ -63,6 +65,23 @@ namespace Tests
             Assert.Equal(string.Empty, Listed(n));
             n.Close();
             Assert.Equal("H5G1 商品配送单,H5G2 门店要货作废", Get("select group_concat(concat(code,' ',bill_type) order by code) from billdata_acc where id='" + ls_id + "'"));
+        }
+
+        [Fact]
+        public void StockLimitsOfGoodsNeverSoldAreKeptAndShownInTheLimitsReport()
+        {
+            w_bill_stock_set b = PostingTests.NewBill<w_bill_stock_set>("APP_150118", new string[0],
+                new[] { "code", "6900000051011", "price_new", "8", "memp_new", "80" }, new[] { "code", "6900000051028", "price_new", "3", "memp_new", "30" });
+            Assert.True(b.ue_save());
+            Assert.True(b.ue_verify());
+            b.Close();
+            Assert.Equal("H5G1 H5D 8.0000 80.0000,H5G2 000101 3.0000 30.0000", Get("select group_concat(concat_ws(' ',code,depart,min_stock,max_stock) order by code) from sell_data where organ='0001' and code like 'H5G%'"));
+
+            using (w_repo_stock_set w = Open<w_repo_stock_set>("APP_150117")) // 库存上下限报表
+            {
+                Assert.True(QueryInDialog(w, new xdic("busdate1", DateTime.Today.AddDays(-29), "busdate2", DateTime.Today, "depart", "H5D")));
+                Assert.Equal("H5G1 8 80", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(i => string.Format("{0} {1:0.##} {2:0.##}", w.dw_report.GetItemString(i, "code"), w.dw_report.GetItemDecimal(i, "min_stock"), w.dw_report.GetItemDecimal(i, "max_stock")))));
+            }
         }
     }
 }

@@ -84,7 +84,8 @@ BEGIN
   ORDER BY t.export, t.import, t.code;
 END //
 DELIMITER ;
--- 库存上下限设置单 (bill_049)、常备库存设置单 (bill_070) 审核: 明细的新下限 price_new、新上限 memp_new (常备: state 是/否) 写入单头所列门店 (moreitem) 该商品的销售数据行
+-- 库存上下限设置单 (bill_049)、常备库存设置单 (bill_070) 审核: 明细的新下限 price_new、新上限 memp_new (常备: state 是/否) 写入单头所列门店 (moreitem) 该商品的销售数据行;
+-- 门店还没有该商品销售数据行时 (从未销售), 先在门店有其库存的部门 (没有时为门店管库存的部门, S2 先) 记一行当日无销售的, 并记其进销数据汇总 (门店现有的统计期间, 没有时近 30 天), 库存上下限报表读
 DROP PROCEDURE IF EXISTS up_stock_set_verify;
 DELIMITER //
 CREATE PROCEDURE up_stock_set_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
@@ -92,6 +93,22 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM adjust_fath WHERE id = as_id AND IFNULL(verifier, '') = '') THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据不存在或已审核!';
   END IF;
+  DROP TEMPORARY TABLE IF EXISTS tmp_stock_set;
+  CREATE TEMPORARY TABLE tmp_stock_set AS
+    SELECT t.organ, t.depart, t.code FROM (SELECT o.code AS organ, c.code,
+        (SELECT d.code FROM sys_depart d WHERE d.organ = o.code AND (d.grade = '是' OR EXISTS (SELECT 1 FROM cur_stock k WHERE k.depart = d.code AND k.code = c.code))
+          ORDER BY NOT EXISTS (SELECT 1 FROM cur_stock k WHERE k.depart = d.code AND k.code = c.code), d.nature <> 'S2', d.code LIMIT 1) AS depart
+      FROM adjust_fath f JOIN adjust_chi c ON c.id = f.id JOIN sys_organ o ON CONCAT(',', f.moreitem, ',') LIKE CONCAT('%,', o.code, ',%')
+      WHERE f.id = as_id AND NOT EXISTS (SELECT 1 FROM sell_data s WHERE s.organ = o.code AND s.code = c.code)) t
+    WHERE t.depart IS NOT NULL;
+  INSERT INTO sell_data(organ, depart, busdate, code, provider, costprice)
+    SELECT t.organ, t.depart, CURDATE(), t.code, m.provider, m.costprice FROM tmp_stock_set t JOIN commodity m ON m.code = t.code;
+  INSERT IGNORE INTO commodity_data(organ, depart, code, startdate, enddate, last_jamou, date_jh)
+    SELECT t.organ, t.depart, t.code, IFNULL(p.startdate, CURDATE() - INTERVAL 29 DAY), IFNULL(p.enddate, CURDATE()),
+      IFNULL((SELECT a.amount FROM account a WHERE a.depart = t.depart AND a.code = t.code AND a.resume = '进货' ORDER BY a.busdate DESC, a.nd DESC LIMIT 1), 0),
+      (SELECT MAX(a.busdate) FROM account a WHERE a.depart = t.depart AND a.code = t.code AND a.resume = '进货')
+    FROM tmp_stock_set t LEFT JOIN (SELECT organ, MAX(startdate) AS startdate, MAX(enddate) AS enddate FROM commodity_data GROUP BY organ) p ON p.organ = t.organ;
+  DROP TEMPORARY TABLE tmp_stock_set;
   UPDATE sell_data s JOIN adjust_chi c ON c.code = s.code JOIN adjust_fath f ON f.id = c.id
     SET s.min_stock = c.price_new, s.max_stock = c.memp_new, s.mast_stock = CASE c.state WHEN '是' THEN 1 WHEN '否' THEN 0 ELSE s.mast_stock END
     WHERE f.id = as_id AND CONCAT(',', f.moreitem, ',') LIKE CONCAT('%,', s.organ, ',%');
