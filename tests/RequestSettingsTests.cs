@@ -83,5 +83,17 @@ namespace Tests
                 Assert.Equal("H5G1 8 80", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(i => string.Format("{0} {1:0.##} {2:0.##}", w.dw_report.GetItemString(i, "code"), w.dw_report.GetItemDecimal(i, "min_stock"), w.dw_report.GetItemDecimal(i, "max_stock")))));
             }
         }
+
+        [Fact]
+        public void QuickDeliveryGoodsBillTakenBackGivesTheGoodsTheirPricesBack()
+        {
+            w_bill_commodity_mov b = PostingTests.NewBill<w_bill_commodity_mov>("APP_150112", new string[0], new[] { "code", "6900000051011", "price_new", "6.5", "memp_new", "6.2" });
+            Assert.True(b.ue_save());
+            Assert.True(b.ue_verify());
+            Assert.Equal("6.50/6.20", Get("select concat(price,'/',memprice) from commodity where code='H5G1'"));
+            Assert.True(b.ue_cancel());
+            b.Close();
+            Assert.Equal("6.00/6.00", Get("select concat(price,'/',memprice) from commodity where code='H5G1'"));
+        }
     }
 }
