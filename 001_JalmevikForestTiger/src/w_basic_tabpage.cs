@@ -1,4 +1,4 @@
-// The master-data sheet whose detail grids sit on the pages of a tab control, each read when its page is shown.
+// The master-data sheet whose detail grids sit on the pages of a tab control, read with the record (RetrieveDetail).
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -74,9 +74,9 @@ namespace Jalmevik.Forest.Tiger
 			return true;
 		}
 
+		/// <summary>A page change reads nothing: the pages hold the current record's details, read when it became current, with the rows typed since.</summary>
 		public virtual void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			if (!IsFormLoading && dw_1.il_CurrentRow > 0) RetrieveDetail(GetCorrelationData(dw_1.il_CurrentRow));
 		}
 
 		public virtual string GetTabRetrieveCondition(string dwname, string as_uncolumn = "", string as_fathcol = "")
