@@ -12,7 +12,8 @@ namespace Tests
     [Collection("Program")]
     public class SheetEditTests : IClassFixture<BillFixture>, IDisposable
     {
-        const string Clean = @"delete from commodity where code like 'H2G%'; delete from provider where code='H2P'; delete from contract_organ where id in (select id from contract where provider='H2P'); delete from contract where provider='H2P'; delete from sys_depart where code='H2D';";
+        const string Clean = @"delete from commodity where code like 'H2G%'; delete from provider where code='H2P'; delete from contract_organ where id in (select id from contract where provider='H2P'); delete from contract where provider='H2P'; delete from sys_depart where code='H2D';
+            delete from billdata_fath where id in (select id from billdata_chi where code like 'H2G%'); delete from billdata_chi where code like 'H2G%';";
 
         public SheetEditTests()
         {
@@ -24,6 +25,62 @@ namespace Tests
         }
 
         public void Dispose() => Program.zg.ExecuteSQLTransaction(Clean);
+
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr display);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
+        [System.Runtime.InteropServices.DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
+        [System.Runtime.InteropServices.DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool down, IntPtr delay);
+        [System.Runtime.InteropServices.DllImport("libXtst.so.6")] static extern int XTestFakeKeyEvent(IntPtr display, uint keycode, bool down, IntPtr delay);
+
+        static void Pump(int ai_ms)
+        {
+            for (int i = 0; i < ai_ms / 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+        }
+
+        /// <summary>A click of the X server's mouse on a cell of a shown grid, then Esc on its keyboard: the keys reach the grid's edit as a user's do (a message sent to the edit takes another path).</summary>
+        static void ClickAndEsc(n_dwobject dw, int row, string column)
+        {
+            IntPtr ld_display = XOpenDisplay(IntPtr.Zero);
+            Assert.NotEqual(IntPtr.Zero, ld_display);
+            DataGridView grid = dw.Controls.OfType<DataGridView>().Single();
+            ClickCell(dw, row, column); // in sight, so that the mouse finds it
+            Pump(200);
+            System.Drawing.Rectangle lr_cell = grid.RectangleToScreen(grid.GetCellDisplayRectangle(grid.Columns[column].Index, row - 1, false));
+            XTestFakeMotionEvent(ld_display, -1, lr_cell.X + lr_cell.Width / 2, lr_cell.Y + lr_cell.Height / 2, IntPtr.Zero);
+            XTestFakeButtonEvent(ld_display, 1, true, IntPtr.Zero);
+            XTestFakeButtonEvent(ld_display, 1, false, IntPtr.Zero);
+            XFlush(ld_display);
+            Pump(300);
+            Assert.True(grid.IsCurrentCellInEditMode);
+            uint li_esc = XKeysymToKeycode(ld_display, (IntPtr)0xff1b);
+            XTestFakeKeyEvent(ld_display, li_esc, true, IntPtr.Zero);
+            XTestFakeKeyEvent(ld_display, li_esc, false, IntPtr.Zero);
+            XFlush(ld_display);
+            Pump(300);
+        }
+
+        [Fact]
+        public void EscInALinesCellLeavesTheLine()
+        {
+            w_bill_itembuy w = Open<w_bill_itembuy>("APP_150207");
+            w.Bounds = new System.Drawing.Rectangle(0, 0, 1000, 700);
+            w.Activate();
+            Assert.True(w.ue_addtive());
+            Type(w.dw_1, 1, "provider", "H2P");
+            Type(w.dw_1, 1, "import", "H2D");
+            foreach (string ls_code in new[] { "H2G1", "H2G2", "H2G3" })
+            {
+                Type(w.dw_2, w.dw_2.RowCount, "code", ls_code);
+                Type(w.dw_2, w.dw_2.RowCount, "amount", "2");
+                NextLine(w.dw_2);
+            }
+            ClickAndEsc(w.dw_2, 1, "code");
+            Assert.False(w.dw_2.Controls.OfType<DataGridView>().Single().IsCurrentCellInEditMode);
+            Assert.True(w.ue_save());
+            Assert.Equal("H2G1 2.000,H2G2 2.000,H2G3 2.000", Get("select group_concat(concat(code,' ',amount) order by code) from billdata_chi where id='" + w.is_billid + "'"));
+            w.Close();
+        }
 
         [Fact]
         public void ContractKeepsItsStoresWhenAPageIsChosenBeforeTheFirstSave()

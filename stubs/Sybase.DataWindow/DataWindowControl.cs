@@ -47,6 +47,7 @@ namespace Sybase.DataWindow
             grid.MouseMove += (s, e) => OnMouseMove(e);
             grid.MouseWheel += (s, e) => OnMouseWheel(e);
             grid.KeyDown += (s, e) => { if (e.KeyCode != Keys.Enter) OnKeyDown(e); }; // Enter comes through ProcessCmdKey
+            grid.EditingControlShowing += (s, e) => { e.Control.KeyDown -= EditKeyDown; e.Control.KeyDown += EditKeyDown; };
             grid.GotFocus += (s, e) => OnGotFocus(e);
         }
 
@@ -60,6 +61,12 @@ namespace Sybase.DataWindow
                 if (e.Handled) return true;
             }
             return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        /// <summary>Esc in an open edit (which the grid's edit keeps under Mono) drops its text, as the DataWindow's own edit does: the item keeps its value, and no later AcceptText hands the text to ItemChanged.</summary>
+        void EditKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Escape && grid.IsCurrentCellInEditMode) e.Handled = grid.CancelEdit();
         }
 
         void Fill(bool shape)
