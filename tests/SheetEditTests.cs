@@ -29,6 +29,7 @@ namespace Tests
         [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr display);
         [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
         [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XSetInputFocus(IntPtr display, IntPtr window, int revert_to, IntPtr time);
         [System.Runtime.InteropServices.DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
         [System.Runtime.InteropServices.DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool down, IntPtr delay);
         [System.Runtime.InteropServices.DllImport("libXtst.so.6")] static extern int XTestFakeKeyEvent(IntPtr display, uint keycode, bool down, IntPtr delay);
@@ -53,6 +54,9 @@ namespace Tests
             XFlush(ld_display);
             Pump(300);
             Assert.True(grid.IsCurrentCellInEditMode);
+            XSetInputFocus(ld_display, dw.FindForm().Handle, 2, IntPtr.Zero); // the keyboard is the sheet's, as after a user's click on it
+            XFlush(ld_display);
+            Pump(100);
             uint li_esc = XKeysymToKeycode(ld_display, (IntPtr)0xff1b);
             XTestFakeKeyEvent(ld_display, li_esc, true, IntPtr.Zero);
             XTestFakeKeyEvent(ld_display, li_esc, false, IntPtr.Zero);
