@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 need=()
-for p in mono-devel libgdiplus xvfb xauth mariadb-server unixodbc odbc-mariadb gcc libc6-dev espeak-ng; do
+for p in mono-devel libgdiplus libxtst6 xvfb xauth mariadb-server unixodbc odbc-mariadb gcc libc6-dev espeak-ng; do
   dpkg -s "$p" >/dev/null 2>&1 || need+=("$p")
 done
 if [ ${#need[@]} -gt 0 ]; then
