@@ -63,6 +63,15 @@ namespace Tests
             return w;
         }
 
+        /// <summary>The main frame shown with its menu sheet, and fn run on it.</summary>
+        internal static void InFrame(Action<w_main_chrome> fn)
+        {
+            w_main_chrome frame = new w_main_chrome();
+            WithOptions("[Main]\r\nMainWindow=w_sys_app\r\n", () => frame.Show());
+            try { fn(frame); }
+            finally { frame.Dispose(); }
+        }
+
         /// <summary>The bill put in by as_sql, opened in the window of its menu row.</summary>
         public static T Open<T>(string as_module, string as_id, string as_sql, string as_item = "id") where T : w_basic_bill
         {

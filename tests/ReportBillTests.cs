@@ -35,9 +35,7 @@ namespace Tests
         [Fact]
         public void ClearingAndWithdrawingTickedReportRowsOpenTheReturnAndDepartmentBillsOfThoseGoods()
         {
-            w_main_chrome frame = new w_main_chrome();
-            WithOptions("[Main]\r\nMainWindow=w_sys_app\r\n", () => frame.Show());
-            try
+            InFrame(frame =>
             {
                 Assert.True(frame.browserContainer1.TabForms.OfType<w_sys_app>().Single().OpenChildWindow("w_repo_order_els", "M", "退货撤单报表"));
                 w_repo_order_els r = frame.browserContainer1.TabForms.OfType<w_repo_order_els>().Single();
@@ -59,8 +57,7 @@ namespace Tests
                 Assert.Equal("H7001,H7002", string.Join(",", Enumerable.Range(1, d.dw_2.RowCount).Select(i => d.dw_2.GetItemString(i, "code"))));
                 Assert.True(d.ue_verify());
                 Assert.Equal("0", Get("select count(*) from sell_data where depart='H7D'"));
-            }
-            finally { frame.Dispose(); }
+            });
         }
 
         [Fact]

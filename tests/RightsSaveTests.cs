@@ -14,10 +14,9 @@ namespace Tests
     {
         const string Clean = "delete from personnel where code like 'H3%'; delete from operator_pur_fd where operator like 'H3%'; delete from operator_pur where operator like 'H3%';";
 
-        /// <summary>The window of a menu row opened in a shown frame, with the frame's toolbar.</summary>
+        /// <summary>The window of a menu row opened in the shown frame (InFrame), with the frame's toolbar.</summary>
         static T Sheet<T>(w_main_chrome frame, string as_window, string as_name, out ToolStripItemCollection bar) where T : Form
         {
-            WithOptions("[Main]\r\nMainWindow=w_sys_app\r\n", () => frame.Show());
             Assert.True(frame.browserContainer1.TabForms.OfType<w_sys_app>().Single().OpenChildWindow(as_window, "M", as_name));
             bar = frame.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip)).Items;
             return frame.browserContainer1.TabForms.OfType<T>().Single();
@@ -37,22 +36,20 @@ namespace Tests
         public void ProgramRightsAreSavedAgainAfterATick()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(Clean + "insert into personnel(corpid,code,name,organ,type,state) values('100001','H303','总店员戊','0001','用户','正常');"), Program.zg.ErrorMessage);
-            w_main_chrome frame = new w_main_chrome();
             try
             {
-                w_operator_vpur w = Sheet<w_operator_vpur>(frame, "w_operator_vpur", "程序权限", out ToolStripItemCollection bar);
-                ClickCell(w.dw_1, w.dw_1.FindRow("code='H303'", 1, w.dw_1.RowCount), "name");
-                Tick(w.purinfo, "APP_190101");
-                Save(bar, "first tick");
-                Tick(w.purinfo, "APP_190102");
-                Save(bar, "tick after the save");
-                Assert.Equal("H303:APP_190101|H303:APP_190102", Rights("operator_pur"));
+                InFrame(frame =>
+                {
+                    w_operator_vpur w = Sheet<w_operator_vpur>(frame, "w_operator_vpur", "程序权限", out ToolStripItemCollection bar);
+                    ClickCell(w.dw_1, w.dw_1.FindRow("code='H303'", 1, w.dw_1.RowCount), "name");
+                    Tick(w.purinfo, "APP_190101");
+                    Save(bar, "first tick");
+                    Tick(w.purinfo, "APP_190102");
+                    Save(bar, "tick after the save");
+                    Assert.Equal("H303:APP_190101|H303:APP_190102", Rights("operator_pur"));
+                });
             }
-            finally
-            {
-                frame.Dispose();
-                Program.zg.ExecuteSQLTransaction(Clean);
-            }
+            finally { Program.zg.ExecuteSQLTransaction(Clean); }
         }
 
         [Fact]
@@ -69,54 +66,50 @@ namespace Tests
                 }
                 else if (d.Text == "提示") d.DialogResult = DialogResult.Yes;
             };
-            w_main_chrome frame = new w_main_chrome();
             try
             {
-                w_operator_fd_pur w = Sheet<w_operator_fd_pur>(frame, "w_operator_fd_pur", "分店操作权限", out ToolStripItemCollection bar);
-                ClickCell(w.dw_1, w.dw_1.FindRow("code='H301'", 1, w.dw_1.RowCount), "name");
-                Tick(w.purinfo, "APP_190101");
-                Save(bar, "H301's tick");
-                ClickCell(w.dw_1, w.dw_1.FindRow("code='H302'", 1, w.dw_1.RowCount), "name");
-                Tick(w.purinfo, "APP_190102");
-                Save(bar, "H302's tick after the save");
-                WithDialog(answer, () => RightClick(w.dw_1, "权限复制"));
-                Assert.Equal("H301:APP_190102|H302:APP_190102", Rights("operator_pur_fd"));
-                Tick(w.purinfo, "APP_190104");
-                Save(bar, "H302's tick after the copy");
-                Assert.Equal("H301:APP_190102|H302:APP_190102|H302:APP_190104", Rights("operator_pur_fd"));
+                InFrame(frame =>
+                {
+                    w_operator_fd_pur w = Sheet<w_operator_fd_pur>(frame, "w_operator_fd_pur", "分店操作权限", out ToolStripItemCollection bar);
+                    ClickCell(w.dw_1, w.dw_1.FindRow("code='H301'", 1, w.dw_1.RowCount), "name");
+                    Tick(w.purinfo, "APP_190101");
+                    Save(bar, "H301's tick");
+                    ClickCell(w.dw_1, w.dw_1.FindRow("code='H302'", 1, w.dw_1.RowCount), "name");
+                    Tick(w.purinfo, "APP_190102");
+                    Save(bar, "H302's tick after the save");
+                    WithDialog(answer, () => RightClick(w.dw_1, "权限复制"));
+                    Assert.Equal("H301:APP_190102|H302:APP_190102", Rights("operator_pur_fd"));
+                    Tick(w.purinfo, "APP_190104");
+                    Save(bar, "H302's tick after the copy");
+                    Assert.Equal("H301:APP_190102|H302:APP_190102|H302:APP_190104", Rights("operator_pur_fd"));
+                });
             }
-            finally
-            {
-                frame.Dispose();
-                Program.zg.ExecuteSQLTransaction(Clean);
-            }
+            finally { Program.zg.ExecuteSQLTransaction(Clean); }
         }
 
         [Fact]
         public void OperatorTypedAfterANewGroupsSaveIsSavedWithTheToolbarsSave()
         {
             Program.zg.ExecuteSQLTransaction(Clean);
-            w_main_chrome frame = new w_main_chrome();
             try
             {
-                w_operator_group w = Sheet<w_operator_group>(frame, "w_operator_group", "操作员组", out ToolStripItemCollection bar);
-                bar["m_new"].PerformClick();
-                Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "OPH301");
-                Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "测试组H3");
-                Save(bar, "the new group");
-                w.dw_3.Focus();
-                RightClick(w.dw_3, "新建");
-                int row = w.dw_3.FindRow("isnull(code)", 1, w.dw_3.RowCount);
-                Type(w.dw_3, row, "code", "H304");
-                Type(w.dw_3, row, "name", "测试员H3");
-                Save(bar, "the operator typed after the group's save");
-                Assert.Equal("OPH301:操作组|H304:用户", Get("select group_concat(concat(code,':',type) order by code desc separator '|') from personnel where code in ('OPH301','H304')"));
+                InFrame(frame =>
+                {
+                    w_operator_group w = Sheet<w_operator_group>(frame, "w_operator_group", "操作员组", out ToolStripItemCollection bar);
+                    bar["m_new"].PerformClick();
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "OPH301");
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "测试组H3");
+                    Save(bar, "the new group");
+                    w.dw_3.Focus();
+                    RightClick(w.dw_3, "新建");
+                    int row = w.dw_3.FindRow("isnull(code)", 1, w.dw_3.RowCount);
+                    Type(w.dw_3, row, "code", "H304");
+                    Type(w.dw_3, row, "name", "测试员H3");
+                    Save(bar, "the operator typed after the group's save");
+                    Assert.Equal("OPH301:操作组|H304:用户", Get("select group_concat(concat(code,':',type) order by code desc separator '|') from personnel where code in ('OPH301','H304')"));
+                });
             }
-            finally
-            {
-                frame.Dispose();
-                Program.zg.ExecuteSQLTransaction(Clean + "delete from personnel where code='OPH301';");
-            }
+            finally { Program.zg.ExecuteSQLTransaction(Clean + "delete from personnel where code='OPH301';"); }
         }
     }
 }

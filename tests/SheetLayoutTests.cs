@@ -19,15 +19,6 @@ namespace Tests
             Program.GetWebAppMenu();
         }
 
-        /// <summary>The main frame shown with its menu sheet, and fn run on it.</summary>
-        static void InFrame(Action<w_main_chrome> fn)
-        {
-            w_main_chrome frame = new w_main_chrome();
-            WithOptions("[Main]\r\nMainWindow=w_sys_app\r\n", () => frame.Show());
-            try { fn(frame); }
-            finally { frame.Dispose(); }
-        }
-
         /// <summary>The sheet of the menu row of that window, opened from the menu sheet and maximized, as a user does.</summary>
         static T FromMenu<T>(w_main_chrome frame) where T : Form
         {
