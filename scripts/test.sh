@@ -19,7 +19,8 @@ bash stubs/CardDevice/build.sh
 for p in stubs/*/*.csproj 002_Jalmevik/*.csproj 001_JalmevikForestTiger/Maxmis.csproj; do
   [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:NoSummary
 done
-xvfb-run -a dotnet test tests/Tests.csproj -nologo --filter 'FullyQualifiedName!~Tests.WebTests'
+# A test that waits on a window no one answers is stopped and named after 10 minutes.
+xvfb-run -a dotnet test tests/Tests.csproj -nologo --filter 'FullyQualifiedName!~Tests.WebTests' --blame-hang-timeout 10m --blame-hang-dump-type none
 # The web part's tests in a process of their own, as on its web server: once the client's code has
 # touched System.Web, Mono's web configuration takes over the process's connection strings.
 dotnet test tests/Tests.csproj -nologo --no-build --filter 'FullyQualifiedName~Tests.WebTests'

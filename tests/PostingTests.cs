@@ -46,7 +46,7 @@ namespace Tests
     {
         public PostingTests() => Program.CurrentOrgan = Program.branch_id = Program.SYS.organ = Program.SYS.organ_code = "0001";
 
-        public void Dispose() => Program.zg.ExecuteSQLTransaction(PostingFixture.Clean);
+        public void Dispose() => Program.zg.ExecuteSQLTransaction(PostingFixture.Clean + "update commodity set price=10,memprice=9 where code='TP01';"); // the prices a price bill gave TP01 go back for the other tests
 
         static readonly DateTime Today = DateTime.Today, Yesterday = DateTime.Today.AddDays(-1);
 

@@ -11,7 +11,7 @@ namespace Tests
     [Collection("Program")]
     public class PromotionPostingTests : IDisposable
     {
-        const string Clean = @"delete from pop_info where code like 'H4%'; delete from adjust_chi where id in (select id from adjust_fath where remark='H4'); delete from adjust_fath where remark='H4';
+        const string Clean = @"delete from pop_info where code like 'H4%' or id in (select id from adjust_fath where remark='H4'); delete from adjust_chi where id in (select id from adjust_fath where remark='H4'); delete from adjust_fath where remark='H4';
             delete from sell_data where code like 'H4%'; delete from commodity where code like 'H4%'; delete from comm_sort where code like 'H4%'; delete from provider where code like 'H4%'; delete from sys_depart where code='H4D';";
 
         public PromotionPostingTests()

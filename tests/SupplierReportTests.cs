@@ -50,7 +50,7 @@ namespace Tests
                 w.ue_save();
                 Assert.Equal("H6P2 4.50 9.00", Get("select concat_ws(' ',provider,format(costprice,2),format(rate,2)) from commodity where code='H6C1'"));
             }
-            finally { w.Close(); }
+            finally { w.Close(); Program.zg.ExecuteSQLTransaction("update commodity set provider='H6P1',costprice=5,rate=13 where code='H6C1'"); } // the class's goods as the other tests take them
         }
 
         [Fact]
