@@ -110,9 +110,9 @@ namespace Tests
             string ls_dir = NoName.ApplicationPath + "\\temp\\100001_d_dddw_data";
             System.IO.Directory.CreateDirectory(ls_dir);
             System.IO.File.WriteAllText(ls_dir + "\\d_dddw_provider.txt", "TD9P\t测试盘点供应商\r\nTD9Q\t另一供应商\r\n");
-            w_repo_check_pdss w = Open<w_repo_check_pdss>("APP_160162");
-            w.ModifyChildStyle("供应商");
-            System.IO.File.Delete(ls_dir + "\\d_dddw_provider.txt"); // the test's own cache: other windows read the suppliers of the database
+            w_repo_check_pdss w = null;
+            try { w = Open<w_repo_check_pdss>("APP_160162"); w.ModifyChildStyle("供应商"); }
+            finally { System.IO.File.Delete(ls_dir + "\\d_dddw_provider.txt"); } // the test's own cache: other windows read the suppliers of the database
             Assert.Equal(2, w.dw_report.GetChild("item").RowCount);
             Assert.Equal("另一供应商", w.dw_report.GetChild("item").GetItemString(2, "name"));
             w.radio_CheckedChanged("部门", EventArgs.Empty);
