@@ -72,6 +72,14 @@ namespace Tests
             finally { frame.Dispose(); }
         }
 
+        /// <summary>The sheet of window T, opened in the frame by the menu sheet as its rows do, and the frame's toolbar.</summary>
+        internal static T Sheet<T>(w_main_chrome frame, string as_name, out ToolStripItemCollection bar) where T : Form
+        {
+            Assert.True(frame.browserContainer1.TabForms.OfType<w_sys_app>().Single().OpenChildWindow(typeof(T).Name, "M", as_name));
+            bar = frame.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip)).Items;
+            return frame.browserContainer1.TabForms.OfType<T>().Single();
+        }
+
         /// <summary>The bill put in by as_sql, opened in the window of its menu row.</summary>
         public static T Open<T>(string as_module, string as_id, string as_sql, string as_item = "id") where T : w_basic_bill
         {

@@ -37,12 +37,10 @@ namespace Tests
         {
             InFrame(frame =>
             {
-                Assert.True(frame.browserContainer1.TabForms.OfType<w_sys_app>().Single().OpenChildWindow("w_repo_order_els", "M", "退货撤单报表"));
-                w_repo_order_els r = frame.browserContainer1.TabForms.OfType<w_repo_order_els>().Single();
+                w_repo_order_els r = Sheet<w_repo_order_els>(frame, "退货撤单报表", out ToolStripItemCollection bar);
                 Assert.True(QueryInDialog(r, new xdic("depart", "H7D")));
                 r.dw_report.SelectRow(r.dw_report.FindRow("code='H7001'", 1, r.dw_report.RowCount), true);
-                ToolStrip bar = frame.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip));
-                bar.Items["m_movetoacc"].PerformClick(); // 商品清退
+                bar["m_movetoacc"].PerformClick(); // 商品清退
                 w_bill_reced b = frame.browserContainer1.TabForms.OfType<w_bill_reced>().Single();
                 Assert.Equal("H7D H7P", b.dw_1.GetItemString(1, "export") + " " + b.dw_1.GetItemString(1, "provider"));
                 Assert.Equal("H7001 10.000", string.Join(",", Enumerable.Range(1, b.dw_2.RowCount).Select(i => b.dw_2.GetItemString(i, "code") + " " + b.dw_2.GetItemDecimal(i, "amount").ToString("0.000"))));
@@ -51,7 +49,7 @@ namespace Tests
 
                 frame.browserContainer1.SelectTab(r);
                 r.dw_report.SelectRow(0, true);
-                bar.Items["m_accepttoadjust"].PerformClick(); // 商品撤柜
+                bar["m_accepttoadjust"].PerformClick(); // 商品撤柜
                 w_bill_dataset d = frame.browserContainer1.TabForms.OfType<w_bill_dataset>().Single();
                 Assert.Equal("商品部门撤除 H7D", d.dw_1.GetItemString(1, "type") + " " + d.dw_1.GetItemString(1, "moreitem"));
                 Assert.Equal("H7001,H7002", string.Join(",", Enumerable.Range(1, d.dw_2.RowCount).Select(i => d.dw_2.GetItemString(i, "code"))));

@@ -1,7 +1,6 @@
 // Rights windows saved more than once (issue 56 item 7): a tick after a save enables the toolbar's 保存 again, and 权限复制 stays after the next 保存;
 // in 操作员组 an operator typed after a group's 保存 is saved with 保存 (issue 58 item 11).
 using System;
-using System.Linq;
 using System.Windows.Forms;
 using Jalmevik.Forest.Tiger;
 using Xunit;
@@ -13,14 +12,6 @@ namespace Tests
     public class RightsSaveTests : IClassFixture<RecordFixture>
     {
         const string Clean = "delete from personnel where code like 'H3%'; delete from operator_pur_fd where operator like 'H3%'; delete from operator_pur where operator like 'H3%';";
-
-        /// <summary>The window of a menu row opened in the shown frame (InFrame), with the frame's toolbar.</summary>
-        static T Sheet<T>(w_main_chrome frame, string as_window, string as_name, out ToolStripItemCollection bar) where T : Form
-        {
-            Assert.True(frame.browserContainer1.TabForms.OfType<w_sys_app>().Single().OpenChildWindow(as_window, "M", as_name));
-            bar = frame.Controls.OfType<ToolStrip>().First(t => !(t is StatusStrip)).Items;
-            return frame.browserContainer1.TabForms.OfType<T>().Single();
-        }
 
         static void Tick(w_basic_purinfo purinfo, string as_id) => Type(purinfo.dw_pur, purinfo.dw_pur.FindRow($"subapp_id='{as_id}'", 1, purinfo.dw_pur.RowCount), "state", "正常");
 
@@ -40,7 +31,7 @@ namespace Tests
             {
                 InFrame(frame =>
                 {
-                    w_operator_vpur w = Sheet<w_operator_vpur>(frame, "w_operator_vpur", "程序权限", out ToolStripItemCollection bar);
+                    w_operator_vpur w = Sheet<w_operator_vpur>(frame, "程序权限", out ToolStripItemCollection bar);
                     ClickCell(w.dw_1, w.dw_1.FindRow("code='H303'", 1, w.dw_1.RowCount), "name");
                     Tick(w.purinfo, "APP_190101");
                     Save(bar, "first tick");
@@ -70,7 +61,7 @@ namespace Tests
             {
                 InFrame(frame =>
                 {
-                    w_operator_fd_pur w = Sheet<w_operator_fd_pur>(frame, "w_operator_fd_pur", "分店操作权限", out ToolStripItemCollection bar);
+                    w_operator_fd_pur w = Sheet<w_operator_fd_pur>(frame, "分店操作权限", out ToolStripItemCollection bar);
                     ClickCell(w.dw_1, w.dw_1.FindRow("code='H301'", 1, w.dw_1.RowCount), "name");
                     Tick(w.purinfo, "APP_190101");
                     Save(bar, "H301's tick");
@@ -95,7 +86,7 @@ namespace Tests
             {
                 InFrame(frame =>
                 {
-                    w_operator_group w = Sheet<w_operator_group>(frame, "w_operator_group", "操作员组", out ToolStripItemCollection bar);
+                    w_operator_group w = Sheet<w_operator_group>(frame, "操作员组", out ToolStripItemCollection bar);
                     bar["m_new"].PerformClick();
                     Type(w.dw_1, w.dw_1.il_CurrentRow, "code", "OPH301");
                     Type(w.dw_1, w.dw_1.il_CurrentRow, "name", "测试组H3");
