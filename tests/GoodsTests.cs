@@ -753,7 +753,8 @@ namespace Tests
                 insert into commodity(code,name,unit,nature,price,sort) values('U4S1','U4矿泉水','瓶','单品',2,'U401'),('U4S2','U4橙汁','瓶','单品',3,'U402');");
             w_repo_commodity_treeview w = Open<w_repo_commodity_treeview>("APP_021565");
             TreeView tv = w.panelTree.Controls.OfType<TreeView>().Single();
-            for (int i = 0; i < 250 && (tv.Nodes.Count == 0 || tv.Nodes[0].Nodes.Count == 0); i++) { Application.DoEvents(); Thread.Sleep(20); }
+            // the tree, and the goods its own thread reads at load: the window is closed only once they are in (a later hand-over to the closed window ends the process)
+            for (int i = 0; i < 250 && (tv.Nodes.Count == 0 || tv.Nodes[0].Nodes.Count == 0 || w.dw_report.RowCount == 0); i++) { Application.DoEvents(); Thread.Sleep(20); }
             Assert.True(QueryInDialog(w, new g.xdic("sort", "U4")));
             TreeNode ln_sort = tv.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "[U4]U4饮料");
             ln_sort.Expand();

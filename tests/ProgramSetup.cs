@@ -17,7 +17,7 @@ namespace Tests
         /// <summary>A connection to the database of store 0001.</summary>
         public static SQLDbConnection Db()
         {
-            SQLDbConnection db = new SQLDbConnection { ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" };
+            SQLDbConnection db = new SQLDbConnection { ConnectionType = "ODBC", ServerName = "127.0.0.1", ServerPort = "3306", Logid = "maxmis", LogPass = "maxmis" }; // its kind, as Program.ReadConfig sets it from the settings
             db.Open(string.Empty, "0001", string.Empty);
             return db;
         }
