@@ -15,6 +15,7 @@ bash scripts/machine.sh
 export LANG=zh_CN.UTF-8 # the users' culture (scripts/machine.sh makes the locale)
 [ -x scripts/db.sh ] && scripts/db.sh
 export MONO_IOMAP=all
+export MONO_DEBUG=no-gdb-backtrace # a crash of the test host ends at once, without Mono's gdb dump (which can wait)
 bash stubs/CardDevice/build.sh
 for p in stubs/*/*.csproj 002_Jalmevik/*.csproj 001_JalmevikForestTiger/Maxmis.csproj; do
   [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:NoSummary
