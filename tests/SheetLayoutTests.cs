@@ -1,4 +1,4 @@
-// Sheets in the main frame as a user meets them (issue 56, 1-4): the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized.
+// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized.
 using System;
 using System.Drawing;
 using System.Linq;
@@ -19,14 +19,14 @@ namespace Tests
             Program.GetWebAppMenu();
         }
 
-        /// <summary>The sheet of the menu row of that window, opened from the menu sheet and maximized, as a user does.</summary>
-        static T FromMenu<T>(w_main_chrome frame) where T : Form
+        /// <summary>The sheet of the menu row of that window, opened from the menu sheet and (unless ab_maximize is false) maximized, as a user does.</summary>
+        static T FromMenu<T>(w_main_chrome frame, bool ab_maximize = true) where T : Form
         {
             w_sys_app menu = frame.browserContainer1.TabForms.OfType<w_sys_app>().Single();
             menu.ue_refresh();
             Assert.True(menu.OpenMenu(menu.tv_menu.Nodes.Cast<TreeNode>().SelectMany(a => a.Nodes.Cast<TreeNode>()).SelectMany(f => f.Nodes.Cast<TreeNode>()).First(n => ((xdic)n.Tag).GetString("window") == typeof(T).Name)));
             T w = frame.browserContainer1.TabForms.OfType<T>().Single();
-            w.WindowState = FormWindowState.Maximized;
+            if (ab_maximize) w.WindowState = FormWindowState.Maximized;
             Application.DoEvents();
             return w;
         }
@@ -61,6 +61,23 @@ namespace Tests
                 FromMenu<w_bill_stock_prop>(frame); // 常备库存设置单: no 取消审核
                 Assert.True(bar["m_new"].Available && bar["m_verify"].Available);
                 Assert.False(bar["m_cancel"].Available);
+            });
+        }
+
+        [Fact]
+        public void SheetsFillTheFrameUnderItsTabsWithTheirListsWidthAndSizedOnesStayCentred()
+        {
+            InFrame(frame =>
+            {
+                Form menu = frame.browserContainer1.TabForms.OfType<w_sys_app>().Single();
+                w_bill_itembuy bill = FromMenu<w_bill_itembuy>(frame, false); // 单品采购单 sets no size of its own
+                Assert.Equal(menu.Bounds, bill.Bounds);
+                Assert.Equal(220, bill.splitContainer1.SplitterDistance); // the bill list's width (w_basic_zgdatum), the head and lines take the rest
+                bill.Width += 200;
+                Assert.Equal(220, bill.splitContainer1.SplitterDistance);
+                w_poslist_main sized = FromMenu<w_poslist_main>(frame, false); // 收银机监控 sets its size
+                Assert.NotEqual(menu.Size, sized.Size);
+                Assert.Equal(new Point((frame.ClientSize.Width - sized.Width) / 2, (frame.ClientSize.Height - sized.Height) / 2), sized.Location);
             });
         }
 

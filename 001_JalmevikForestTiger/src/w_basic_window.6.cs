@@ -32,7 +32,7 @@ namespace Jalmevik.Forest.Tiger
 		public List<str_bill_print> xls_style => bill_style.FindAll(row => row.bill_type.ToUpper() == "XLS");
 		public n_dwobject dw_quick = new n_dwobject { Name = "dw_quick" };
 		public n_dwobject dw_commodity_list = new n_dwobject { Name = "dw_commodity_list", Visible = false };
-		public SplitContainer splitContainer1 = new SplitContainer { Dock = DockStyle.Fill, Visible = false };
+		public SplitContainer splitContainer1 = new SplitContainer { Dock = DockStyle.Fill, Visible = false, FixedPanel = FixedPanel.Panel1 }; // the left list keeps the width its sheet gives it, the right side takes the rest
 		public Panel panelTree = new Panel { Dock = DockStyle.Left, Width = 240, Visible = false };
 		public TextBox txtInput = new TextBox { Multiline = true, Dock = DockStyle.Fill, Visible = false };
 		public List<xdic> MixQueryItem = new List<xdic>();
@@ -113,6 +113,7 @@ namespace Jalmevik.Forest.Tiger
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
+			splitContainer1.Size = ClientSize; // the split starts at the sheet's size, so the list's width that CreateComponent sets stands
 			CreateComponent();
 			SetFormLayout();
 			ue_initializtion();

@@ -160,7 +160,6 @@ namespace Jalmevik.Forest.Tiger
             dw_1.Dock = DockStyle.Top; // the form above the grids placed on its page, which scrolls to the stock grid
             dw_1.Height = dw_2.Top - 5;
             tabControl1.TabPages[0].AutoScroll = true;
-            splitContainer1.FixedPanel = FixedPanel.Panel1; // the list keeps its width when the sheet grows, the pages take the rest
             dw_tree.DataWindowObject = "dw_datum_commodity_list";
             if (OrganInfo.GetString("nature") == "8"
                 && Program.GetSystemConfig("JM_DisplayAll", "status", "") == "0"

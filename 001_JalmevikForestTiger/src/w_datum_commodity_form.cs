@@ -63,7 +63,6 @@ namespace Jalmevik.Forest.Tiger
 			dw_4.Location = new Point(dw_1.Left + 22, dw_3.Bottom + 2);
 			dw_4.Width = dw_1.Width - 22;
 			dw_4.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right; // the width follows the sheet's, which it gets after this layout
-			splitContainer1.FixedPanel = FixedPanel.Panel1; // the list keeps its width when the sheet grows, the record's side takes the rest
 		}
 
 		public override string GetDetailDataWindowFilter(n_dwobject dwDetail, object obj)

@@ -205,6 +205,7 @@ namespace Jalmevik.Forest.Tiger
                         child2.is_sql_where = as_where;
                 }
                 // Only a normal-state sheet is centred; the division rounds toward zero.
+                child2.StartPosition = FormStartPosition.Manual; // placed here, not cascaded by the frame
                 if (child2.WindowState == FormWindowState.Normal)
                     child2.Location = new Point((this.ClientSize.Width - child2.Width) / 2, (this.ClientSize.Height - child2.Height) / 2);
 
@@ -214,6 +215,9 @@ namespace Jalmevik.Forest.Tiger
                 child2.BringToFront();
 
                 browserContainer1.AddTab("新窗口", child2);
+                // A sheet that has set no size of its own by now fills the area under the tabs, as the menu sheet does.
+                if (!child2.IsDisposed && child2.Size == DefaultSize)
+                    child2.Bounds = new Rectangle(0, 0, ClientSize.Width - 4, ClientSize.Height - toolStrip.Bottom - statusStrip.Height - 6);
 
 
                 return true;
