@@ -106,9 +106,9 @@ namespace Jalmevik.Forest.Tiger
                 this.iHeight = this.ClientSize.Height;
 
                 wm.Width = ClientSize.Width - 4;
-                // The height leaves out the tool strip, the status strip and a small margin so the
-                // menu sheet fits the client area.
-                wm.Height = ClientSize.Height - toolStrip.Bottom - statusStrip.Height - 6;
+                // The height leaves out the tool strip with the tabs under it, the status strip and a small
+                // margin so the menu sheet fits the client area.
+                wm.Height = ClientSize.Height - browserContainer1.Bottom - statusStrip.Height - 6;
                 wm.Location = new Point(0, 0);
                 wm.zg = Program.zg;
                 wm.OrganCode = Program.OrganInfo["code"] as String;
@@ -217,7 +217,7 @@ namespace Jalmevik.Forest.Tiger
                 browserContainer1.AddTab("新窗口", child2);
                 // A sheet that has set no size of its own by now fills the area under the tabs, as the menu sheet does.
                 if (!child2.IsDisposed && child2.Size == DefaultSize)
-                    child2.Bounds = new Rectangle(0, 0, ClientSize.Width - 4, ClientSize.Height - toolStrip.Bottom - statusStrip.Height - 6);
+                    child2.Bounds = new Rectangle(0, 0, ClientSize.Width - 4, ClientSize.Height - browserContainer1.Bottom - statusStrip.Height - 6);
 
 
                 return true;
