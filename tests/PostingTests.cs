@@ -464,6 +464,17 @@ namespace Tests
             c.Close();
         }
 
+        [Fact]
+        public void PriceRefusedBelowCostLeavesTheMemberPriceOfTheGoods()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into commodity(code,name,main_barcode,unit,nature,price,memprice,costprice,state) values('K401','变价测试','6900000041011','个','单品',2,1.9,1.65,'正常');"), Program.zg.ErrorMessage);
+            w_bill_msadjust w = NewBill<w_bill_msadjust>("APP_090101", new string[0], new[] { "code", "K401" });
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.No; }, () => Type(w.dw_2, 1, "price_new", "1.20")); // 新售价小于商品进价,是否继续? 否
+            string ls_id = Verified(w);
+            Assert.Equal("2.00 1.90", Get("select concat(price,' ',memprice) from commodity where code='K401'"));
+            Program.zg.ExecuteSQLTransaction("delete from commodity where code='K401'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';");
+        }
+
         /// <summary>The rows of 商品验收报表 for department TPD today.</summary>
         static List<xdic> ReceivingReport()
         {

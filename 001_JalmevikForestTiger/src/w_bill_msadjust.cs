@@ -157,8 +157,6 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_msadjust
 					ld_price_new = Math.Round(Double.Parse(e.Data), 2);
 					// Commits the edit so the rows read below see the new price.
 					if (!dw_2.AcceptText()) return;//u_dw_report_else_generic.ItemChanged修正未同步问题
-					ld_memp_new = ld_price_new;
-					if (GetWindowConfig("", "MempriceOpt", "message", "") != "保持不变") dw_2.SetItemDouble(e.RowNumber, "memp_new", Math.Round(ld_price_new, 2));
 					ls_commoditycode = dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : dw_2.GetItemString(e.RowNumber, "code");
 					ls_nature = dw_2.IsItemNull(e.RowNumber, "nature") ? string.Empty : dw_2.GetItemString(e.RowNumber, "nature");
 					if (ls_commoditycode == string.Empty) return;
@@ -215,6 +213,8 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_msadjust
 						}
 					}
 
+					ld_memp_new = ld_price_new;
+					if (GetWindowConfig("", "MempriceOpt", "message", "") != "保持不变") dw_2.SetItemDouble(e.RowNumber, "memp_new", Math.Round(ld_price_new, 2));
 					//组装商品处理
 					ls_sql = string.Empty;
 					switch (ls_nature)
