@@ -1,4 +1,4 @@
-// Bill lines typed where a user types them (issue 58): pick-up goods under 商品编码, points rules of a category and their search,
+// Bill lines typed where a user types them (issue 58): pick-up goods under 商品编码 (also where Enter leaves the cursor), points rules of a category and their search,
 // a corrected contract fee keeping its dates, a customer order costed at the customer's price.
 using System;
 using System.Windows.Forms;
@@ -50,6 +50,21 @@ namespace Tests
             Assert.True(w.ue_verify());
             Assert.Equal("会员提货设置", Get("select bill_type from pop_info where id='" + w.is_billid + "' and depart='H8DP' and code='H8G1'"));
             Program.zg.ExecuteSQLTransaction(string.Format("delete from pop_info where id='{0}'; delete from adjust_chi where id='{0}'; delete from adjust_fath where id='{0}';", w.is_billid));
+            w.Close();
+        }
+
+        [Fact]
+        public void PickUpGoodsTypedWhereEnterLeavesTheCursorAreSaved()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into commodity(code,name,main_barcode,nature,price,state) values('K6G1','提货甲','6900000066011','单品',10,'正常'),('K6G2','提货乙','6900000066028','单品',12,'正常');"), Program.zg.ErrorMessage);
+            w_bill_thk w = Open<w_bill_thk>("APP_170108"); // 会员提货设置
+            Assert.True(w.ue_addtive());
+            Type(w.dw_2, 1, Titled(w.dw_2, "商品编码"), "K6G1");
+            NextLine(w.dw_2);
+            PressEnter(w.dw_2, "K6G2");
+            Assert.True(w.ue_save());
+            Assert.Equal("K6G1,K6G2", Get("select group_concat(code order by code) from adjust_chi where id='" + w.is_billid + "'"));
+            Program.zg.ExecuteSQLTransaction(string.Format("delete from adjust_chi where id='{0}'; delete from adjust_fath where id='{0}'; delete from commodity where code like 'K6%';", w.is_billid));
             w.Close();
         }
 

@@ -91,6 +91,7 @@ namespace Jalmevik.Forest.Tiger
 
             this.dw_1.DataWindowObject = "dw_bill_thk_fath";
             this.dw_2.DataWindowObject = "dw_bill_thk_chi";
+            this.dw_2.is_FirstColumn = "item_target";
             this.dw_3.DataWindowObject = "dw_bill_thk_fath_foot";
             this.dw_tree.DataWindowObject = "dw_bill_thk_fath_tree";
         }
