@@ -1,6 +1,7 @@
-// Bill lines typed where a user types them (issue 58): pick-up goods under 商品编码 (also where Enter leaves the cursor), points rules of a category and their search,
+// Bill lines typed where a user types them (issue 58): pick-up goods under 商品编码 (also where Enter leaves the cursor) and 查询 of pick-up bills, points rules of a category and their search,
 // a corrected contract fee keeping its dates, a customer order costed at the customer's price.
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using g;
 using Jalmevik.Forest.Tiger;
@@ -65,6 +66,17 @@ namespace Tests
             Assert.True(w.ue_save());
             Assert.Equal("K6G1,K6G2", Get("select group_concat(code order by code) from adjust_chi where id='" + w.is_billid + "'"));
             Program.zg.ExecuteSQLTransaction(string.Format("delete from adjust_chi where id='{0}'; delete from adjust_fath where id='{0}'; delete from commodity where code like 'K6%';", w.is_billid));
+            w.Close();
+        }
+
+        [Fact]
+        public void PickUpSettingsQueryListsOnlyItsOwnBills()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into adjust_fath(id,corpid,organ_code,bill_type,busdate) values('K6TH1','100001','0001','会员提货设置',curdate()),('K6TJ1','100001','0001','商品售价变更单',curdate()),('K6MZ1','100001','0001','商品买赠促销单',curdate());"), Program.zg.ErrorMessage);
+            w_bill_thk w = Open<w_bill_thk>("APP_170108"); // 会员提货设置
+            Assert.True(QueryInDialog(w, new xdic()));
+            Assert.Equal("K6TH1", string.Join(",", Enumerable.Range(1, w.dw_tree.RowCount).Select(r => w.dw_tree.GetItemString(r, "id")).Where(id => id.StartsWith("K6"))));
+            Program.zg.ExecuteSQLTransaction("delete from adjust_fath where id like 'K6%';");
             w.Close();
         }
 
