@@ -1,5 +1,5 @@
 // The conditions typed into query windows (issue 58 items 9 and 10): an end with a time ends at that time, a plain end date takes in its day;
-// 进销存台帐 takes the dates, store and department.
+// 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing (issue 61 item 9).
 using System;
 using System.Linq;
 using System.Windows.Forms.DataVisualization.Charting;
@@ -47,6 +47,30 @@ namespace Tests
                 Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2002, 6, 4), "enddate", "2002-06-04 12:00:00", "organ", "0001", "item", "收银机")));
                 DataPoint p = w.Controls.OfType<Chart>().Single().Series[0].Points.Single(x => x.AxisLabel == "H3P2");
                 Assert.Equal(5.0, p.YValues[0]);
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Theory]
+        [InlineData("APP_190306")]
+        [InlineData("APP_190304")]
+        [InlineData("APP_190315")]
+        public void TicketAndMonitorChartsEmptyWhenAQueryFindsNothing(string as_module)
+        {
+            const string clean = "delete from sell_waste_all where posid='K8P1'; delete from commodity where code='K8G1';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name) values('K8G1','空图测试品');
+                insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values('2002-06-04 09:00','K8P1','K8','1','单品销售','000101','K8G1',1,5);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_basic_window w = Open<w_basic_window>(as_module);
+                Chart chart = (Chart)w.Controls.Find("chart1", true).Single();
+                xdic conditions = new xdic("startdate", new DateTime(2002, 6, 4), "enddate", new DateTime(2002, 6, 4), "organ", "0001");
+                Assert.True(QueryInDialog(w, conditions));
+                Assert.NotEmpty(chart.Series[0].Points);
+                conditions["organ"] = "9999";
+                Assert.True(QueryInDialog(w, conditions));
+                Assert.Empty(chart.Series[0].Points);
                 w.Close();
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }

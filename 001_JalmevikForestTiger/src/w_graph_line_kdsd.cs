@@ -274,10 +274,7 @@ group by sd;", uf_SqlEscape(ls_isretail), uf_SqlEscape(ls_enddate), uf_SqlEscape
             // This runs on the zg field rather than the zg1 argument, so the connection passed to
             // ue_query is never used here.
             List<xdic> list = zg.GetSQLJSon(ls_sql) as List<xdic>;
-            // ls_ser3 is cleared before the row check, so an empty result keeps the old chart data
-            // but blanks the total the next time the chart is bound.
             ls_ser3 = "";
-            if (list.Count > 0)
             {
                 mydt1.Clear();
                 mydt2.Clear();

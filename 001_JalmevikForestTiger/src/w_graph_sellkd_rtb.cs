@@ -299,9 +299,6 @@ namespace Jalmevik.Forest.Tiger
 			// appended above, which only widens the same prefix match.
 			ls_sql = string.Format(ls_sql, uf_SqlEscape(ls_startdate), uf_SqlEscape(ls_enddate), uf_SqlEscape(ls_depart), uf_SqlEscape(ls_organ), uf_SqlEscape(ls_sort), uf_SqlEscape(ls_provider));
 			result = zg.GetSQLJSon(ls_sql) as System.Collections.Generic.List<g.xdic>;
-			// On an empty result mydt is kept as it was, so the chart goes on showing the previous
-			// query's rows.
-			if (result.Count > 0)
 			{
 				mydt.Clear();
 				ue_ImportChart(result);

@@ -324,9 +324,6 @@ namespace Jalmevik.Forest.Tiger
             //Sql 拼接完成
             if (sql != string.Empty) sql = "select item,sum(sum_sell) as sum_sell from (" + sql + ") sell group by item";
             List<xdic> dic = zg.GetSQLJSon(sql) as List<xdic>;
-            // An empty result leaves the previous chart data and titles in place rather than
-            // clearing them.
-            if (dic.Count > 0)
             {
                 mydt.Clear();
                 ls_title = "营业监控占比图(" + ls_hztype+")";
