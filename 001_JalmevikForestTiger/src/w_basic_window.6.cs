@@ -92,6 +92,7 @@ namespace Jalmevik.Forest.Tiger
 		public w_basic_window()
 		{
 			WindowName = this.GetType().Name;
+			CenterID = OrganInfo.GetString("centerid"); // the signed-in store's center (its sys_organ row): empty at the center itself, the center's code at a branch
 			panel1.Dock = DockStyle.Top;
 			panel1.Height = 40;
 			label1.Text = "常用条件";

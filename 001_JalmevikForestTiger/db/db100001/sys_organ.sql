@@ -12,6 +12,6 @@ CREATE TABLE sys_organ (
   PRIMARY KEY (code)
 ) DEFAULT CHARSET=utf8mb4;
 INSERT INTO sys_organ (corpid, code, name, branch_id, nature) VALUES ('100001', '0001', '总店', '0001', '1');
--- 同一中心 (0001) 下的第二家门店
-INSERT INTO sys_organ (corpid, code, name, branch_id, nature) VALUES ('100001', '0002', '分店', '0001', '1');
+-- 同一中心 (0001) 下的第二家门店: 总店的分店
+INSERT INTO sys_organ (corpid, code, name, branch_id, centerid, nature) VALUES ('100001', '0002', '分店', '0001', '0001', '1');
 ALTER TABLE sys_organ ADD COLUMN IF NOT EXISTS store_organ varchar(20) NOT NULL DEFAULT '';
