@@ -1,4 +1,4 @@
-// Store requests delivered or voided in 要货处理(旧) and listed in 要货处理; settings bills of stock limits and quick-delivery prices.
+// Store requests delivered or voided in 要货处理(旧) and listed in 要货处理; settings bills of stock limits (goods never sold or put in a department by its bill) and quick-delivery prices.
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -81,6 +81,27 @@ namespace Tests
             {
                 Assert.True(QueryInDialog(w, new xdic("busdate1", DateTime.Today.AddDays(-29), "busdate2", DateTime.Today, "depart", "H5D")));
                 Assert.Equal("H5G1 8 80", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(i => string.Format("{0} {1:0.##} {2:0.##}", w.dw_report.GetItemString(i, "code"), w.dw_report.GetItemDecimal(i, "min_stock"), w.dw_report.GetItemDecimal(i, "max_stock")))));
+            }
+        }
+
+        [Fact]
+        public void StockLimitsOfGoodsPutInADepartmentByItsBillAreShownInTheLimitsReport()
+        {
+            Program.OrganInfo["OrganDic"] = Program.zg.GetSQLJSon("select * from sys_organ order by code"); // as Program keeps the stores, for the department bill's store
+            w_bill_dataset d = PostingTests.NewBill<w_bill_dataset>("APP_130128", new[] { "depart", "H5D" }, new[] { "code", "6900000051028" }); // 商品部门设置单
+            Assert.True(d.ue_save());
+            Assert.True(d.ue_verify());
+            d.Close();
+            w_bill_stock_set b = PostingTests.NewBill<w_bill_stock_set>("APP_150118", new string[0],
+                new[] { "code", "6900000051011", "price_new", "8", "memp_new", "80" }, new[] { "code", "6900000051028", "price_new", "3", "memp_new", "30" });
+            Assert.True(b.ue_save());
+            Assert.True(b.ue_verify());
+            b.Close();
+
+            using (w_repo_stock_set w = Open<w_repo_stock_set>("APP_150117")) // 库存上下限报表
+            {
+                Assert.True(QueryInDialog(w, new xdic("busdate1", DateTime.Today.AddDays(-29), "depart", "H5D")));
+                Assert.Equal("H5G1 8 80,H5G2 3 30", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(i => string.Format("{0} {1:0.##} {2:0.##}", w.dw_report.GetItemString(i, "code"), w.dw_report.GetItemDecimal(i, "min_stock"), w.dw_report.GetItemDecimal(i, "max_stock"))).OrderBy(x => x)));
             }
         }
 

@@ -85,7 +85,7 @@ BEGIN
 END //
 DELIMITER ;
 -- 库存上下限设置单 (bill_049)、常备库存设置单 (bill_070) 审核: 明细的新下限 price_new、新上限 memp_new (常备: state 是/否) 写入单头所列门店 (moreitem) 该商品的销售数据行;
--- 门店还没有该商品销售数据行时 (从未销售), 先在门店有其库存的部门 (没有时为门店管库存的部门, S2 先) 记一行当日无销售的, 并记其进销数据汇总 (门店现有的统计期间, 没有时近 30 天), 库存上下限报表读
+-- 门店还没有该商品销售数据行时 (从未销售), 先在门店有其库存的部门 (没有时为门店管库存的部门, S2 先) 记一行当日无销售的; 门店经营它的各部门在统计期间 (门店现有的, 没有时近 30 天) 还没有其进销数据汇总的 (如商品部门设置单新加的) 记一行, 库存上下限报表读
 DROP PROCEDURE IF EXISTS up_stock_set_verify;
 DELIMITER //
 CREATE PROCEDURE up_stock_set_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
@@ -107,7 +107,8 @@ BEGIN
     SELECT t.organ, t.depart, t.code, IFNULL(p.startdate, CURDATE() - INTERVAL 29 DAY), IFNULL(p.enddate, CURDATE()),
       IFNULL((SELECT a.amount FROM account a WHERE a.depart = t.depart AND a.code = t.code AND a.resume = '进货' ORDER BY a.busdate DESC, a.nd DESC LIMIT 1), 0),
       (SELECT MAX(a.busdate) FROM account a WHERE a.depart = t.depart AND a.code = t.code AND a.resume = '进货')
-    FROM tmp_stock_set t LEFT JOIN (SELECT organ, MAX(startdate) AS startdate, MAX(enddate) AS enddate FROM commodity_data GROUP BY organ) p ON p.organ = t.organ;
+    FROM (SELECT DISTINCT s.organ, s.depart, s.code FROM sell_data s JOIN adjust_chi c ON c.code = s.code JOIN adjust_fath f ON f.id = c.id WHERE f.id = as_id AND CONCAT(',', f.moreitem, ',') LIKE CONCAT('%,', s.organ, ',%')) t
+      LEFT JOIN (SELECT organ, MAX(startdate) AS startdate, MAX(enddate) AS enddate FROM commodity_data GROUP BY organ) p ON p.organ = t.organ;
   DROP TEMPORARY TABLE tmp_stock_set;
   UPDATE sell_data s JOIN adjust_chi c ON c.code = s.code JOIN adjust_fath f ON f.id = c.id
     SET s.min_stock = c.price_new, s.max_stock = c.memp_new, s.mast_stock = CASE c.state WHEN '是' THEN 1 WHEN '否' THEN 0 ELSE s.mast_stock END
