@@ -1,5 +1,6 @@
-// Bills made from report rows and the summary modes of the ordering reports, behind the licence check: department H7D of store 0001 holds goods H7001/H7002 of supplier H7P (a spill bill approved in its window).
+// Bills made from report rows (a return of corrected stock to the goods' main supplier, a refusal told and no sheet) and the summary modes of the ordering reports, behind the licence check: department H7D of store 0001 holds goods H7001/H7002 of supplier H7P (a spill bill approved in its window).
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using g;
@@ -56,6 +57,43 @@ namespace Tests
                 Assert.True(d.ue_verify());
                 Assert.Equal("0", Get("select count(*) from sell_data where depart='H7D'"));
             });
+        }
+
+        [Fact]
+        public void ClearingStockOfACorrectionReturnsItToTheMainSupplierAndARefusalOpensNoSheet()
+        {
+            const string clean = @"delete from billdata_chi where id in (select id from billdata_fath where export='K5D'); delete from billdata_fath where export='K5D'; delete from cur_stock where depart='K5D'; delete from account where depart='K5D';
+                delete from datachange_fath where id in (select id from datachange_chi where code='K5G1'); delete from datachange_chi where code='K5G1'; delete from commodity where code='K5G1'; delete from provider where code='K5P'; delete from sys_depart where code='K5D';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','K5D','修正清退部','0001','0001','S2','是');
+                insert into provider(code,corpid,name) values('K5P','100001','修正清退供应商');
+                insert into commodity(code,name,main_barcode,unit,nature,price,costprice,provider,state) values('K5G1','修正饼干','69K5001','包','单品',6,4,'K5P','正常');"), Program.zg.ErrorMessage);
+            try
+            {
+                using (w_bill_stockmodi m = PostingTests.NewBill<w_bill_stockmodi>("APP_160181", new[] { "export", "K5D" }, new[] { "code", "K5G1", "amount", "5" })) // 库存修正单, of 主供应商
+                    Assert.True(m.ue_verify());
+                InFrame(frame =>
+                {
+                    w_repo_order_els r = Sheet<w_repo_order_els>(frame, "退货撤单报表", out ToolStripItemCollection bar);
+                    Assert.True(QueryInDialog(r, new xdic("depart", "K5D")));
+                    r.dw_report.SelectRow(r.dw_report.FindRow("code='K5G1'", 1, r.dw_report.RowCount), true);
+                    bar["m_movetoacc"].PerformClick(); // 商品清退
+                    w_bill_reced b = frame.browserContainer1.TabForms.OfType<w_bill_reced>().Single();
+                    Assert.Equal("K5P K5P 5.000", b.dw_1.GetItemString(1, "provider") + " " + b.dw_2.GetItemString(1, "provider") + " " + b.dw_2.GetItemDecimal(1, "amount").ToString("0.000"));
+                    Assert.True(b.ue_verify());
+                    b.Close();
+
+                    Assert.True(QueryInDialog(r, new xdic("depart", "K5D")));
+                    r.dw_report.SelectRow(r.dw_report.FindRow("code='K5G1'", 1, r.dw_report.RowCount), true);
+                    TextWriter lw_out = Console.Out;
+                    StringWriter lw_log = new StringWriter();
+                    Console.SetOut(lw_log);
+                    try { bar["m_movetoacc"].PerformClick(); } // no stock left
+                    finally { Console.SetOut(lw_out); }
+                    Assert.Contains("所选商品没有库存!", lw_log.ToString());
+                    Assert.Empty(frame.browserContainer1.TabForms.OfType<w_bill_reced>());
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
         [Fact]

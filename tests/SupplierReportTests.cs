@@ -1,4 +1,4 @@
-// Supplier reports behind the licence check: the goods cost report's choice of a main supplier, the supplier stock statistics, the stock settlement report, the price change records.
+// Supplier reports behind the licence check: the goods cost report's choice of a main supplier, the supplier stock statistics (only suppliers, a figure's lines of its row's supplier), the stock settlement report, the price change records.
 using System;
 using System.Linq;
 using g;
@@ -76,6 +76,42 @@ namespace Tests
                 Assert.Contains(ls_spill, ls_detail);
             }
             finally { w.Close(); }
+        }
+
+        [Fact]
+        public void SupplierStockStatisticsListOnlySuppliersAndShowTheDoubleClickedSuppliersLines()
+        {
+            const string clean = @"delete from billdata_chi where id in (select id from billdata_fath where import='K5D' or export='K5D'); delete from billdata_fath where import='K5D' or export='K5D'; delete from account where depart='K5D'; delete from cur_stock where depart='K5D';
+                delete from account_client where client like 'K5C%'; delete from batch_client where code like 'K5C%'; delete from contract where id like 'K5%'; delete from commodity where code like 'K5%'; delete from provider where code like 'K5%'; delete from sys_depart where code='K5D';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into provider(code,corpid,name,jyfs) values('K5P1','100001','K5食品厂','经销'),('K5P2','100001','K5饮料厂','经销');
+                insert into commodity(code,name,unit,nature,price,costprice,provider,state) values('K5G1','K5饼干','包','单品',6,4,'K5P1','正常'),('K5G2','K5汽水','瓶','单品',3,2,'K5P2','正常');
+                insert into contract(id,provider,begindate,enddate,verifier) values('K5HT1','K5P1','2000-01-01','2099-12-31','admin'),('K5HT2','K5P2','2000-01-01','2099-12-31','admin');
+                insert into sys_depart(corpid,code,name,organ_code,organ,nature,grade) values('100001','K5D','K5柜组','0001','0001','S2','是');
+                insert into batch_client(code,corpid,name,branch_id) values('K5C1','100001','K5客户',''),('K5C101','100001','K5客户门店','K5C1');"), Program.zg.ErrorMessage);
+            try
+            {
+                string ls_spill = string.Empty;
+                foreach (w_basic_zgdatum b in new w_basic_zgdatum[] { PostingTests.NewBill<w_bill_spill>("APP_160112", new[] { "provider", "K5P1", "contractid", "K5HT1", "import", "K5D" }, new[] { "code", "K5G1", "amount", "2" }),
+                    PostingTests.NewBill<w_bill_spill>("APP_160112", new[] { "provider", "K5P2", "contractid", "K5HT2", "import", "K5D" }, new[] { "code", "K5G2", "amount", "4" }),
+                    PostingTests.NewBill<w_bill_batchsale>("APP_130206", new[] { "export", "K5D", "provider", "K5C101" }, new[] { "code", "K5G2", "amount", "1" }) }) // 报溢单 of each supplier, 批发出库单 to a customer's branch
+                {
+                    if (b is w_bill_spill) ls_spill = b.dw_1.GetItemString(1, "id");
+                    Assert.True(b.ue_save());
+                    Assert.True(b.ue_verify());
+                    b.Close();
+                }
+                w_acc_provider_jxc1 w = Open<w_acc_provider_jxc1>("APP_021547");
+                try
+                {
+                    Assert.True(QueryInDialog(w, new xdic("startdate", DateTime.Today, "enddate", DateTime.Today, "depart", "K5D")));
+                    Assert.Equal("K5P1 K5食品厂,K5P2 K5饮料厂", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(i => w.dw_report.GetItemString(i, "provider") + " " + w.dw_report.GetItemString(i, "provider_name"))));
+                    string ls_detail = null;
+                    WithDialog<w_basic_showdetail>(d => { ls_detail = d.as_data; d.DialogResult = System.Windows.Forms.DialogResult.OK; }, () => WindowSlipsTests.DoubleClick(w.dw_report, 2, "sum_by1"));
+                    Assert.Equal(ls_spill + " K5G2", string.Join(",", ls_detail.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split('\t')[4] + " " + l.Split('\t')[5])));
+                }
+                finally { w.Close(); }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
         [Fact]

@@ -7,8 +7,7 @@ using System.Windows.Forms;
 namespace Jalmevik.Forest.Tiger
 {
     /// <summary>
-    /// Like w_acc_provider_jxc, but the standard layout is dw_acc_shopjxc_xszb and the drill-down
-    /// has no supplier filter.
+    /// Like w_acc_provider_jxc, but the standard layout is dw_acc_shopjxc_xszb.
     /// </summary>
     class w_acc_provider_jxc1 : w_basic_zgreport
     {
@@ -295,8 +294,9 @@ namespace Jalmevik.Forest.Tiger
                     ls_where += string.Format(" and account.resume='{0}'  and {1} in ('经销','代销') ", stylename, ls_jyfs);
                 }
 
-                // Unlike the standard window, no supplier condition is added, so the detail covers
-                // every supplier that matches the query.
+                // The supplier condition keeps the drill-down to the row that was double-clicked
+                // (a line posted without a supplier is the goods' main supplier's, as in the report).
+                ls_where += string.Format(" and ifnull(nullif(account.provider,''),commodity.c_provider)='{0}' ", (dw_report.GetItemString(dw_report.il_CurrentRow, "provider") ?? string.Empty).Replace("'", "''"));
                 ls_sql1 = base_function.gf_add_where(ls_sql1, ls_where);
 
                 chartname = zg.GetSQLResult(ls_sql1);

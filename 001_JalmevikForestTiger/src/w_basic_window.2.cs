@@ -579,6 +579,11 @@ namespace Jalmevik.Forest.Tiger
               // The procedure returns one id per line. The ids are joined with commas so the where
               // clause below can match any of them.
               ls_id = zg.GetProcResult(ls_ret).Replace("\r\n", ",").Replace("\n", ",");
+              if (zg.IsCompleted != 1)
+              {
+                  System.MsgBox.ShowError(zg.ErrorMessage);
+                  return;
+              }
           }
           if (ls_where == string.Empty)
               ls_where = string.Format(" and '{0}' like concat('%,',{1}.id,',%') ", ls_id, ls_table);
