@@ -652,6 +652,31 @@ namespace Tests
         }
 
         [Fact]
+        public void NewManufacturedProductGoesOnFromTheHeadToItsRawMaterialsTypedByEnter()
+        {
+            const string clean = "delete from commodity where code like 'K9%'; delete from comm_barcode where code like 'K9%'; delete from commodity_form where id like 'K9%';";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('K9P1','K9面粉','K9B00001','kg','单品',5,4),('K9P2','K9酵母','K9B00002','包','单品',3,2);");
+            w_datum_commodity_form w = Open<w_datum_commodity_form>("APP_130109");
+            Assert.True(w.ue_addtive());
+            int row = w.dw_1.il_CurrentRow;
+            Type(w.dw_1, row, "code", "K9M1");
+            Type(w.dw_1, row, "name", "K9馒头");
+            Type(w.dw_1, row, "nature", "产成品");
+            ClickCell(w.dw_1, row, "state");
+            PressEnter(w.dw_1); // the head's last column: on to the raw materials, not to the barcodes this window hides
+            Assert.Same(w.dw_4, w.splitContainer1.ActiveControl);
+            PressEnter(w.dw_4); // no line yet: Enter gives its first
+            PressEnter(w.dw_4, "K9B00001");
+            ClickCell(w.dw_4, 1, "amount");
+            PressEnter(w.dw_4, "2");
+            PressEnter(w.dw_4, "K9B00002");
+            Assert.True(w.ue_save());
+            Assert.Equal("K9P1:2.0000,K9P2:1.0000", Get("select group_concat(concat(code,':',amount) order by code) from commodity_form where id='K9M1'"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
         public void FinishedProductShowsItsPartsAndSavesATypedPart()
         {
             const string clean = "delete from commodity where code like 'TG4A%'; delete from commodity_form where id like 'TG4A%';";

@@ -65,6 +65,15 @@ namespace Jalmevik.Forest.Tiger
 			dw_4.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right; // the width follows the sheet's, which it gets after this layout
 		}
 
+		/// <summary>Enter on the head's last column goes on to the raw materials (dw_4), as this window hides the barcodes (dw_2).</summary>
+		public override void SetNextControl(object obj)
+		{
+			if (obj != dw_1) { base.SetNextControl(obj); return; }
+			dw_4.Focus();
+			ActiveControl = dw_4;
+			dw_4.SetColumn(dw_4.EnterFirstColumn);
+		}
+
 		public override string GetDetailDataWindowFilter(n_dwobject dwDetail, object obj)
 		{
 			string filter = string.Empty;
