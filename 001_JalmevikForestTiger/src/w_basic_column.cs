@@ -35,7 +35,7 @@ namespace Jalmevik.Forest.Tiger
             // matching part of a longer name.
             ControlList += ",dw_tree,splitContainer1,";
 
-            is_MenuItems += "m_new,m_delete,m_save,m_saveas,m_savexls,m_refresh,m_query,m_first,m_prov,m_next,m_end,m_close";
+            is_MenuItems += ",m_new,m_delete,m_save,m_saveas,m_savexls,m_refresh,m_query,m_first,m_prov,m_next,m_end,m_close";
             is_main_dw = "dw_1";
 
             if (dw_1 != null)
