@@ -21,6 +21,7 @@ namespace Jalmevik.Forest.Tiger
 		public override void SetFormLayout()
 		{
 			splitContainer1.Visible = true;
+			splitContainer1.SplitterDistance = 220; // the list's width, as the bill sheets' (w_basic_zgdatum); a sheet may set its own after this
 			dw_tree.Dock = DockStyle.Fill;
 			splitContainer1.Panel1.Controls.Add(dw_tree);
 			splitContainer1.Panel2.Controls.Add(dw_report);
