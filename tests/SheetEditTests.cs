@@ -1,4 +1,4 @@
-// Edits a user leaves in a sheet: Esc in a bill's cell, a page change before a record's first save.
+// Edits a user leaves in a sheet: Esc in a bill's cell, a click that opens a line's cell before 保存, a page change before a record's first save.
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -13,7 +13,8 @@ namespace Tests
     public class SheetEditTests : IClassFixture<BillFixture>, IDisposable
     {
         const string Clean = @"delete from commodity where code like 'H2G%'; delete from provider where code='H2P'; delete from contract_organ where id in (select id from contract where provider='H2P'); delete from contract where provider='H2P'; delete from sys_depart where code='H2D';
-            delete from billdata_fath where id in (select id from billdata_chi where code like 'H2G%'); delete from billdata_chi where code like 'H2G%';";
+            delete from billdata_fath where id in (select id from billdata_chi where code like 'H2G%'); delete from billdata_chi where code like 'H2G%'; delete from account where code like 'H2G%'; delete from cur_stock where code like 'H2G%';
+            delete from check_fath where id in (select id from check_chi where code like 'H2G%'); delete from check_chi where code like 'H2G%';";
 
         public SheetEditTests()
         {
@@ -39,8 +40,8 @@ namespace Tests
             for (int i = 0; i < ai_ms / 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
         }
 
-        /// <summary>A click of the X server's mouse on a cell of a shown grid, then Esc on its keyboard: the keys reach the grid's edit as a user's do (a message sent to the edit takes another path).</summary>
-        static void ClickAndEsc(n_dwobject dw, int row, string column)
+        /// <summary>A click on a cell of a shown grid, then a click of the X server's mouse (button 1 left, 3 right) on it, as a user's second click reaches the grid (it opens the cell's edit under Mono).</summary>
+        static IntPtr SecondClick(n_dwobject dw, int row, string column, uint button)
         {
             IntPtr ld_display = XOpenDisplay(IntPtr.Zero);
             Assert.NotEqual(IntPtr.Zero, ld_display);
@@ -49,11 +50,18 @@ namespace Tests
             Pump(200);
             System.Drawing.Rectangle lr_cell = grid.RectangleToScreen(grid.GetCellDisplayRectangle(grid.Columns[column].Index, row - 1, false));
             XTestFakeMotionEvent(ld_display, -1, lr_cell.X + lr_cell.Width / 2, lr_cell.Y + lr_cell.Height / 2, IntPtr.Zero);
-            XTestFakeButtonEvent(ld_display, 1, true, IntPtr.Zero);
-            XTestFakeButtonEvent(ld_display, 1, false, IntPtr.Zero);
+            XTestFakeButtonEvent(ld_display, button, true, IntPtr.Zero);
+            XTestFakeButtonEvent(ld_display, button, false, IntPtr.Zero);
             XFlush(ld_display);
             Pump(300);
             Assert.True(grid.IsCurrentCellInEditMode);
+            return ld_display;
+        }
+
+        /// <summary>A second click on a cell of a shown grid, then Esc on the X server's keyboard: the keys reach the grid's edit as a user's do (a message sent to the edit takes another path).</summary>
+        static void ClickAndEsc(n_dwobject dw, int row, string column)
+        {
+            IntPtr ld_display = SecondClick(dw, row, column, 1);
             XSetInputFocus(ld_display, dw.FindForm().Handle, 2, IntPtr.Zero); // the keyboard is the sheet's, as after a user's click on it
             XFlush(ld_display);
             Pump(100);
@@ -64,25 +72,53 @@ namespace Tests
             Pump(300);
         }
 
-        [Fact]
-        public void EscInALinesCellLeavesTheLine()
+        /// <summary>A new bill of the window of a menu row, shown, with its head's items and three lines (2 each of H2G1..H2G3) entered by Enter.</summary>
+        static T ThreeLines<T>(string as_module, params string[] as_head) where T : w_basic_bill
         {
-            w_bill_itembuy w = Open<w_bill_itembuy>("APP_150207");
+            T w = Open<T>(as_module);
             w.Bounds = new System.Drawing.Rectangle(0, 0, 1000, 700);
             w.Activate();
             Assert.True(w.ue_addtive());
-            Type(w.dw_1, 1, "provider", "H2P");
-            Type(w.dw_1, 1, "import", "H2D");
+            for (int i = 0; i < as_head.Length; i += 2) Type(w.dw_1, 1, as_head[i], as_head[i + 1]);
             foreach (string ls_code in new[] { "H2G1", "H2G2", "H2G3" })
             {
                 Type(w.dw_2, w.dw_2.RowCount, "code", ls_code);
                 Type(w.dw_2, w.dw_2.RowCount, "amount", "2");
                 NextLine(w.dw_2);
             }
+            return w;
+        }
+
+        [Fact]
+        public void EscInALinesCellLeavesTheLine()
+        {
+            w_bill_itembuy w = ThreeLines<w_bill_itembuy>("APP_150207", "provider", "H2P", "import", "H2D");
             ClickAndEsc(w.dw_2, 1, "code");
             Assert.False(w.dw_2.Controls.OfType<DataGridView>().Single().IsCurrentCellInEditMode);
             Assert.True(w.ue_save());
             Assert.Equal("H2G1 2.000,H2G2 2.000,H2G3 2.000", Get("select group_concat(concat(code,' ',amount) order by code) from billdata_chi where id='" + w.is_billid + "'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void SecondClickOnALinesIdKeepsTheLineInTheBill()
+        {
+            w_bill_itembuy w = ThreeLines<w_bill_itembuy>("APP_150207", "provider", "H2P", "import", "H2D");
+            SecondClick(w.dw_2, 1, "id", 1);
+            Assert.True(w.ue_save());
+            Assert.Equal("H2G1,H2G2,H2G3", Get("select group_concat(code order by code) from billdata_chi where id='" + w.is_billid + "'"));
+            Assert.True(w.ue_verify());
+            Assert.Equal("3", Get("select count(*) from account where billid='" + w.is_billid + "'"));
+            w.Close();
+        }
+
+        [Fact]
+        public void RightClickOnALinesGoodsCodeLetsTheCountSheetSave()
+        {
+            w_bill_check w = ThreeLines<w_bill_check>("APP_160118", "import", "H2D");
+            SecondClick(w.dw_2, 1, "code", 3);
+            Assert.True(w.ue_save());
+            Assert.Equal("H2G1,H2G2,H2G3", Get("select group_concat(code order by code) from check_chi where id='" + w.is_billid + "'"));
             w.Close();
         }
 

@@ -32,7 +32,7 @@ namespace Sybase.DataWindow
             Controls.Add(preview);
             Dw.Changed += Fill;
             grid.CellValueNeeded += (s, e) => e.Value = CellText(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name);
-            grid.CellValuePushed += (s, e) => ApplyEdit(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name, Convert.ToString(e.Value));
+            grid.CellValuePushed += (s, e) => { if ((grid.EditingControl as IDataGridViewEditingControl)?.EditingControlValueChanged != false) ApplyEdit(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name, Convert.ToString(e.Value)); }; // an edit whose text nobody changed (a click opens one under Mono) hands nothing over, as the DataWindow's own edit raises no ItemChanged for it
             grid.CellFormatting += (s, e) => { if (Dw.Row(e.RowIndex + 1)?.Selected == true) e.CellStyle.BackColor = SystemColors.Highlight; };
             grid.CurrentCellChanged += (s, e) => { if (!filling && grid.CurrentCell != null) Focus(grid.CurrentCell.RowIndex + 1, grid.Columns[grid.CurrentCell.ColumnIndex].Name); };
             grid.CellContentClick += (s, e) =>
