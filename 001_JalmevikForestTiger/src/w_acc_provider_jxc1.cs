@@ -230,6 +230,8 @@ namespace Jalmevik.Forest.Tiger
                 dw_4.DataWindowObject = "dw_repo_commmx";
 
                 string ls_sql1 = dw_4.is_sql;
+                // As the report: a line posted without a supplier counts to the goods' main supplier.
+                string ls_provider = "ifnull(nullif(account.provider,''),commodity.c_provider)";
 
                 foreach (KeyValuePair<string, object> p in jquery)
                 {
@@ -251,8 +253,7 @@ namespace Jalmevik.Forest.Tiger
                             ls_where += string.Format(" and commodity.{0} like '{1}%' ", p.Key, filtsql);
                             break;
                         case "provider":
-                            // As the report: a line posted without a supplier counts to the goods' main supplier.
-                            ls_where += string.Format(" and ifnull(nullif(account.provider,''),commodity.c_provider) like '{0}%' ", filtsql);
+                            ls_where += string.Format(" and {0} like '{1}%' ", ls_provider, filtsql);
                             break;
                         case "shop":
                         case "operator":
@@ -284,7 +285,7 @@ namespace Jalmevik.Forest.Tiger
                 er = ld_startdate.ToString("yyyy-MM-dd") + " -- " + ld_enddate.ToString("yyyy-MM-dd") + "    (" + stylename + ")";
 
                 // Only the sales posting writes account.jyfs: other lines take their supplier's.
-                string ls_jyfs = "ifnull(nullif(account.jyfs,''),(select jyfs from provider where provider.code=ifnull(nullif(account.provider,''),commodity.c_provider)))";
+                string ls_jyfs = "ifnull(nullif(account.jyfs,''),(select jyfs from provider where provider.code=" + ls_provider + "))";
                 if (stylename.IndexOf(",") > 0)
                 {
                     ls_where += string.Format(" and account.resume in ({0})  and {1} in ('经销','代销') ", stylename, ls_jyfs);
@@ -294,9 +295,8 @@ namespace Jalmevik.Forest.Tiger
                     ls_where += string.Format(" and account.resume='{0}'  and {1} in ('经销','代销') ", stylename, ls_jyfs);
                 }
 
-                // The supplier condition keeps the drill-down to the row that was double-clicked
-                // (a line posted without a supplier is the goods' main supplier's, as in the report).
-                ls_where += string.Format(" and ifnull(nullif(account.provider,''),commodity.c_provider)='{0}' ", (dw_report.GetItemString(dw_report.il_CurrentRow, "provider") ?? string.Empty).Replace("'", "''"));
+                // The supplier condition keeps the drill-down to the row that was double-clicked.
+                ls_where += string.Format(" and {0}='{1}' ", ls_provider, (dw_report.GetItemString(dw_report.il_CurrentRow, "provider") ?? string.Empty).Replace("'", "''"));
                 ls_sql1 = base_function.gf_add_where(ls_sql1, ls_where);
 
                 chartname = zg.GetSQLResult(ls_sql1);
