@@ -968,6 +968,7 @@ namespace Jalmevik.Forest.Tiger
 			panelTree.Controls.Add(ltv_sort);
 			if (panelTree.Parent == null) Controls.Add(panelTree);
 			panelTree.SendToBack();
+			IntPtr lp_handle = ltv_sort.Handle; // made on the sheet's thread, so that the tree's loading thread hands its nodes over by Invoke (Invoke runs on the calling thread while a control has no handle)
 			ltv_sort.LoadSQL(zg.GetSQLJSon("select code,name,parent,(case when exists(select 1 from comm_sort c1 where c1.parent=comm_sort.code) then '否' else '是' end) as grade from comm_sort where state='正常' order by code") as List<xdic> ?? new List<xdic>());
 		}
 

@@ -205,9 +205,14 @@ short rf_write(long icdev, unsigned char addr, unsigned char *data)
     return save();
 }
 
+/* Two characters a byte and no terminator: the callers give asc exactly 2 * len bytes. */
 short hex_a(const unsigned char *hex, char *asc, short len)
 {
-    for (int i = 0; i < len; i++) sprintf(asc + 2 * i, "%02X", hex[i]);
+    for (int i = 0; i < len; i++)
+    {
+        asc[2 * i] = "0123456789ABCDEF"[hex[i] >> 4];
+        asc[2 * i + 1] = "0123456789ABCDEF"[hex[i] & 15];
+    }
     return 0;
 }
 
