@@ -16,6 +16,10 @@ export LANG=zh_CN.UTF-8 # the users' culture (scripts/machine.sh makes the local
 [ -x scripts/db.sh ] && scripts/db.sh
 export MONO_IOMAP=all
 export MONO_DEBUG=no-gdb-backtrace # a crash of the test host ends at once, without Mono's gdb dump (which can wait)
+# The test host ended now and then (about 1 run in 10) in libgdiplus: Mono's finalizer thread freed a Region or a
+# StringFormat of the drawing (double free or corruption) while the test thread drew. The finalizers run after a
+# collection; a nursery of 256 MB in place of 4 MB makes collections, and with them that meeting, far rarer.
+export MONO_GC_PARAMS=nursery-size=256m
 bash stubs/CardDevice/build.sh
 for p in stubs/*/*.csproj 002_Jalmevik/*.csproj 001_JalmevikForestTiger/Maxmis.csproj; do
   [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:NoSummary
