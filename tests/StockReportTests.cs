@@ -1,4 +1,4 @@
-// Stocktake, loss/overflow, purchase-sale-stock, branch goods, over-stock and supermarket stock reports behind the licence check, on rows the tests put in (key prefix T85).
+// Stocktake, loss/overflow, purchase-sale-stock, branch goods, over-stock, stock-limit and supermarket stock reports behind the licence check, on rows the tests put in (key prefix T85).
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -158,6 +158,37 @@ namespace Tests
             Assert.Equal(5m, w.dw_report.GetItemDecimal(li_row, "max_stock"));
             Assert.Equal(0, w.dw_report.FindRow("code='T8502'", 1, w.dw_report.RowCount));
             w.Close();
+        }
+
+        [Fact]
+        public void StockLimitsOfTheApprovedBillStayInTheReportWhenAnEarlierDayOfSalesIsPosted()
+        {
+            const string clean = @"delete from adjust_fath where id in (select id from adjust_chi where code='T8503'); delete from adjust_chi where code='T8503'; delete from commodity where code='T8503'; delete from sell_data where code='T8503';
+                delete from commodity_data where code='T8503'; delete from cur_stock where code='T8503'; delete from account where code='T8503'; delete from sell_waste_day where posid='T85P'; delete from sell_waste_all where posid='T85P';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + $@"insert into commodity(code,name,main_barcode,sort,unit,nature,provider,price,costprice,state) values('T8503','测试饼干','69T8503','01','包','单品','T85P',5,3,'正常');
+                insert into cur_stock(corpid,organ,depart,code,provider,amount,sum_cost) values('100001','0001','T85D','T8503','T85P',10,30);
+                insert into sell_waste_day(selldate,posid,receid,receipt,type,payment,depart,code,amount,sum_sell) values('{DateTime.Today.AddDays(-1):yyyy-MM-dd} 09:00:00','T85P','T85R','1','单品销售','','T85D','T8503',2,10);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_bill_stock_set b = PostingTests.NewBill<w_bill_stock_set>("APP_150118", new string[0], new[] { "code", "69T8503", "price_new", "4", "memp_new", "40" }); // 库存上下限设置单
+                Assert.True(b.ue_save());
+                Assert.True(b.ue_verify());
+                b.Close();
+                using (w_sell_acc a = Open<w_sell_acc>("APP_100226")) // 销售登帐 of yesterday's till sales, after the bill
+                {
+                    Press(a, "汇总登帐"); // with nothing ticked it lists the days not posted
+                    Type(a.dw_report, a.dw_report.FindRow("depart='T85D'", 1, a.dw_report.RowCount), "ifchoosed", "1");
+                    Press(a, "汇总登帐");
+                }
+                Assert.Equal("1", Get("select count(*) from sell_waste_all where posid='T85P'"));
+                using (w_repo_stock_set w = Open<w_repo_stock_set>("APP_150117")) // 库存上下限报表
+                {
+                    Assert.True(QueryInDialog(w, new xdic("busdate1", DateTime.Today.AddDays(-29), "depart", "T85D")));
+                    int li_row = w.dw_report.FindRow("code='T8503'", 1, w.dw_report.RowCount);
+                    Assert.Equal("4 40", string.Format("{0:0.##} {1:0.##}", w.dw_report.GetItemDecimal(li_row, "min_stock"), w.dw_report.GetItemDecimal(li_row, "max_stock")));
+                }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
         [Fact]

@@ -26,12 +26,13 @@ BEGIN
   DROP TEMPORARY TABLE tmp_sell_post;
 END //
 DROP PROCEDURE IF EXISTS up_sell_book //
--- 销售记帐 (登帐与销售单审核共用): 临时表 tmp_sell_post 的商品行 (单品销售/退货/更正) 按部门记入销售数据、进销存流水 (单号 as_billid, 商品类别, 客户 as_client; 摘要 as_resume, 为空时退货记销售退货、其余记销售, 不为空时如其他出库记为负数; 按进价记成本, 每行一个流水标识 kd) 并减库存
+-- 销售记帐 (登帐与销售单审核共用): 临时表 tmp_sell_post 的商品行 (单品销售/退货/更正) 按部门记入销售数据 (新一日的行带上该商品在部门已有行的系数与库存上下限)、进销存流水 (单号 as_billid, 商品类别, 客户 as_client; 摘要 as_resume, 为空时退货记销售退货、其余记销售, 不为空时如其他出库记为负数; 按进价记成本, 每行一个流水标识 kd) 并减库存
 CREATE PROCEDURE up_sell_book(IN as_corpid varchar(20), IN ad_busdate date, IN as_organ varchar(20), IN as_billid varchar(20), IN as_client varchar(20), IN as_resume varchar(20))
 BEGIN
-  INSERT INTO sell_data (organ, depart, busdate, code, provider, amount, sellmoney, costprice)
-    SELECT as_organ, t.depart, ad_busdate, t.code, MAX(c.provider), SUM(t.amount), SUM(t.sum_sell), MAX(c.costprice)
+  INSERT INTO sell_data (organ, depart, busdate, code, provider, amount, sellmoney, costprice, coefficient, min_stock, max_stock, mast_stock)
+    SELECT as_organ, t.depart, ad_busdate, t.code, MAX(c.provider), SUM(t.amount), SUM(t.sum_sell), MAX(c.costprice), IFNULL(MAX(l.coefficient), 1), IFNULL(MAX(l.min_stock), 0), IFNULL(MAX(l.max_stock), 0), IFNULL(MAX(l.mast_stock), 0)
     FROM tmp_sell_post t INNER JOIN commodity c ON c.code = t.code
+      LEFT JOIN (SELECT depart, code, MAX(coefficient) AS coefficient, MAX(min_stock) AS min_stock, MAX(max_stock) AS max_stock, MAX(mast_stock) AS mast_stock FROM sell_data WHERE organ = as_organ GROUP BY depart, code) l ON l.depart = t.depart AND l.code = t.code
     WHERE t.type IN ('单品销售', '退货', '更正') GROUP BY t.depart, t.code
     ON DUPLICATE KEY UPDATE amount = sell_data.amount + VALUES(amount), sellmoney = sell_data.sellmoney + VALUES(sellmoney), costprice = VALUES(costprice);
   INSERT INTO account (corpid, busdate, organ, depart, resume, billid, code, sort, provider, client, jyfs, price_statu, amount, sum_cost, sum_price, kd)
