@@ -1,4 +1,4 @@
-// Bills made from report rows (a return of corrected stock to the goods' main supplier, a refusal told and no sheet) and the summary modes of the ordering reports, behind the licence check: department H7D of store 0001 holds goods H7001/H7002 of supplier H7P (a spill bill approved in its window).
+// Bills made from report rows (a return of corrected stock to the goods' main supplier, a refusal told and no sheet), the summary modes of the ordering reports and the bill windows' 查询 of their own bills, behind the licence check: department H7D of store 0001 holds goods H7001/H7002 of supplier H7P (a spill bill approved in its window).
 using System;
 using System.IO;
 using System.Linq;
@@ -92,6 +92,29 @@ namespace Tests
                     Assert.Contains("所选商品没有库存!", lw_log.ToString());
                     Assert.Empty(frame.browserContainer1.TabForms.OfType<w_bill_reced>());
                 });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void BillWindowsListAndShowOnlyTheirOwnBills()
+        {
+            const string clean = "delete from balance_fath where id like 'H7JS%'; delete from pay_record where id like 'H7FK%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,operator) values('H7BS1','100001','商品报损单',curdate(),'0001','0001','H7D','admin'),
+                  ('H7PX1','100001','批发出库单',curdate(),'0001','0001','H7D','admin'),('H7PT1','100001','批发退货单',curdate(),'0001','0001','H7D','admin'),('H7PY1','100001','商品配送申请单',curdate(),'0001','0001','H7D','admin');
+                insert into balance_fath(id,corpid,bill_type,busdate,organ,organ_code,provider,operator) values('H7JS1','100001','厂商结算单',curdate(),'0001','0001','H7P','admin'),('H7JS2','100001','客户结算单',curdate(),'0001','0001','H7P','admin'),
+                  ('H7JS3','100001','厂商付款确认登记单',curdate(),'0001','0001','H7P','admin');
+                insert into pay_record(id,corpid,bill_type,busdate,organ,organ_code,provider,operator) values('H7FK1','100001','付款记录单',curdate(),'0001','0001','H7P','admin'),('H7FK2','100001','借款登记单',curdate(),'0001','0001','H7P','admin');"), Program.zg.ErrorMessage);
+            try
+            {
+                foreach (string[] m in new[] { new[] { "APP_130206", "批发出库单", "H7PX1" }, new[] { "APP_130208", "批发退货单", "H7PT1" }, new[] { "APP_160111", "商品报损单", "H7BS1" },
+                    new[] { "APP_180101", "厂商结算单", "H7JS1" }, new[] { "APP_180102", "客户结算单", "H7JS2" }, new[] { "APP_180107", "厂商付款确认登记单", "H7JS3" }, new[] { "APP_180191", "付款记录单", "H7FK1" } })
+                    using (w_basic_zgdatum w = Open<w_basic_zgdatum>(m[0]))
+                    {
+                        Assert.True(QueryInDialog(w, new xdic())); // the default dates
+                        Assert.Equal(m[1] + ", shows " + m[1] + ", lists " + m[2], string.Join("/", Enumerable.Range(1, w.dw_1.RowCount).Select(i => w.dw_1.GetItemString(i, "bill_type")).Distinct())
+                            + ", shows " + w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "bill_type") + ", lists " + w.dw_1.GetItemString(w.dw_1.FindRow("id='" + m[2] + "'", 1, w.dw_1.RowCount), "id"));
+                    }
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }

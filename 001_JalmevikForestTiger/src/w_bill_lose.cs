@@ -52,6 +52,7 @@ namespace Jalmevik.Forest.Tiger
             is_verify_proc = "up_lose_verify";
             is_cancel_proc = "up_lose_rollback";
             is_query_window = "dw_basic_bill_query";
+            is_sql_where = "billdata_fath.bill_type='" + is_bill_type + "'";
 
             dw_1.DataWindowObject = "dw_bill_lose_fath";
             dw_2.DataWindowObject = "dw_bill_lose_chi";
