@@ -1,4 +1,4 @@
-// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized.
+// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized; a sheet that arranges its own panel shows its report under it, and a click on an option's circle chooses that option (issue 64, 2 and 8).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -167,6 +167,36 @@ namespace Tests
                     }
                     Click(frame, "m_save");
                     Assert.Equal("H1D1:H1生鲜部:0001,H1D2:H1百货部:0001", Get("select group_concat(concat(code,':',name,':',organ) order by code) from sys_depart where code like 'H1%'"));
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+        [Fact]
+        public void SheetsThatArrangeTheirOwnPanelShowTheirReportUnderItAndSaveWhatIsTypedThere()
+        {
+            const string clean = "delete from kd_depart_set where code='H3X'; update kd_depart_set set kd_code='' where kd_code like 'H3%';";
+            Program.zg.ExecuteSQLTransaction(clean);
+            try
+            {
+                InFrame(frame =>
+                {
+                    foreach (w_basic_window o in new w_basic_window[] { FromMenu<w_facct_set>(frame), FromMenu<w_batch_treasurer>(frame), FromMenu<w_otherpay_fee_make>(frame), FromMenu<w_repo_plansell>(frame), FromMenu<w_repo_vipcard_mx>(frame), FromMenu<w_sell_payment_average>(frame) })
+                    {
+                        Assert.Same(o, o.panel1.Parent);
+                        InSight(o.dw_report, 200);
+                    }
+                    w_kd_depart_set w = FromMenu<w_kd_depart_set>(frame); // 财务部门对照
+                    Click(frame, "m_query");
+                    InSight(w.dw_report, 200);
+                    ClickCell(w.dw_report, w.dw_report.FindRow("code='000101'", 1, w.dw_report.RowCount), "kd_code");
+                    PressEnter(w.dw_report, "H3K1");
+                    Click(frame, "m_new");
+                    ClickCell(w.dw_report, w.dw_report.il_CurrentRow, "code");
+                    PressEnter(w.dw_report, "H3X");
+                    ClickCell(w.dw_report, w.dw_report.il_CurrentRow, "kd_code");
+                    PressEnter(w.dw_report, "H3K2");
+                    Click(frame, "m_save");
+                    Assert.Equal("000101:H3K1,H3X:H3K2", Get("select group_concat(concat(code,':',kd_code) order by code) from kd_depart_set where kd_code like 'H3%'"));
                 });
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }

@@ -118,6 +118,12 @@ namespace Jalmevik.Forest.Tiger
 			CreateComponent();
 			SetFormLayout();
 			ue_initializtion();
+			if (dw_report.Parent == null && dw_report.DataWindowObject != string.Empty) // a sheet that arranges its own panel and names a report shows it as the base does: filling the sheet under the panel
+			{
+				Controls.Add(dw_report);
+				dw_report.BringToFront();
+				if (panel1.Parent == null) Controls.Add(panel1);
+			}
 			SetDataObject(this);
 			SetOperatorMenu();
 			if (jquery != null) ue_query(jquery, null, true); else LoadDataWindowData(Tag); // what the opener handed over (OpenChildWindow's as_tag)
