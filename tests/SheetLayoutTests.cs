@@ -201,5 +201,21 @@ namespace Tests
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
+
+        [Fact]
+        public void AClickOnAChoicesCircleChoosesThatChoice()
+        {
+            InFrame(frame =>
+            {
+                w_repo_stock_set w = FromMenu<w_repo_stock_set>(frame); // 库存上下限报表
+                GroupBox lg_box = w.panel1.Controls.OfType<GroupBox>().Single(o => o.Text == "条件过滤");
+                foreach (RadioButton lr_choice in lg_box.Controls.OfType<RadioButton>().Reverse())
+                {
+                    Control lc_at = lg_box.GetChildAtPoint(new Point(lr_choice.Left + 6, lr_choice.Top + lr_choice.Height / 2)); // its circle, where a user clicks
+                    typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lc_at, new object[] { EventArgs.Empty });
+                    Assert.True(lr_choice.Checked, lr_choice.Text);
+                }
+            });
+        }
     }
 }

@@ -436,6 +436,7 @@ namespace Jalmevik.Forest.Tiger
 					(lb_item as CheckBox).CheckedChanged += (s, e) => chk1_CheckedChanged(s, e);
 				}
 				lg_box.Controls.Add(lb_item);
+				lb_item.Size = lb_item.PreferredSize; // Mono's auto-size only grows a box: at its default 104 px it lay over the next choice
 				int li_width = lb_item.PreferredSize.Width;
 				if (ls_item.Contains("***"))
 				{
