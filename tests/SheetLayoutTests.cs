@@ -203,6 +203,28 @@ namespace Tests
         }
 
         [Fact]
+        public void PlanCompletionKeepsTheRemarkTypedWhenItsTaskIsEnded()
+        {
+            const string clean = "delete from plan_fath where id='H3JX01'; delete from plan_chi where id='H3JX01';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into plan_fath(id,corpid,organ_code,type,startdate,enddate,operator,verifier,ver_date) values('H3JX01','100001','0001','部门',curdate(),curdate(),'admin','admin',now()); insert into plan_chi(id,code,name,sum_price) values('H3JX01','H3D','H3测试部',100);"), Program.zg.ErrorMessage);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_repo_plansell w = FromMenu<w_repo_plansell>(frame); // 销售计划完成
+                    Assert.True(QueryInDialog(w, new xdic("busdate1", DateTime.Today, "busdate2", DateTime.Today, "code", "H3D")));
+                    ClickCell(w.dw_report, 1, "ifchoosed");
+                    PressEnter(w.dw_report, "1");
+                    ClickCell(w.dw_report, 1, "result_remark");
+                    PressEnter(w.dw_report, "H3未达成");
+                    WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => Press(w, "结束计划任务"));
+                    Assert.Equal("1|H3未达成", Get("select concat(state,'|',result_remark) from plan_chi where id='H3JX01'"));
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
         public void AClickOnAChoicesCircleChoosesThatChoice()
         {
             InFrame(frame =>
