@@ -1,4 +1,4 @@
-// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized.
+// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized; a sheet that arranges its own panel shows its report under it, and a click on an option's circle chooses that option (issue 64, 2 and 8).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -170,6 +170,74 @@ namespace Tests
                 });
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+        [Fact]
+        public void SheetsThatArrangeTheirOwnPanelShowTheirReportUnderItAndSaveWhatIsTypedThere()
+        {
+            const string clean = "delete from kd_depart_set where code='H3X'; update kd_depart_set set kd_code='' where kd_code like 'H3%';";
+            Program.zg.ExecuteSQLTransaction(clean);
+            try
+            {
+                InFrame(frame =>
+                {
+                    foreach (w_basic_window o in new w_basic_window[] { FromMenu<w_facct_set>(frame), FromMenu<w_batch_treasurer>(frame), FromMenu<w_otherpay_fee_make>(frame), FromMenu<w_repo_plansell>(frame), FromMenu<w_repo_vipcard_mx>(frame), FromMenu<w_sell_payment_average>(frame) })
+                    {
+                        Assert.Same(o, o.panel1.Parent);
+                        InSight(o.dw_report, 200);
+                    }
+                    w_kd_depart_set w = FromMenu<w_kd_depart_set>(frame); // 财务部门对照
+                    Click(frame, "m_query");
+                    InSight(w.dw_report, 200);
+                    ClickCell(w.dw_report, w.dw_report.FindRow("code='000101'", 1, w.dw_report.RowCount), "kd_code");
+                    PressEnter(w.dw_report, "H3K1");
+                    Click(frame, "m_new");
+                    ClickCell(w.dw_report, w.dw_report.il_CurrentRow, "code");
+                    PressEnter(w.dw_report, "H3X");
+                    ClickCell(w.dw_report, w.dw_report.il_CurrentRow, "kd_code");
+                    PressEnter(w.dw_report, "H3K2");
+                    Click(frame, "m_save");
+                    Assert.Equal("000101:H3K1,H3X:H3K2", Get("select group_concat(concat(code,':',kd_code) order by code) from kd_depart_set where kd_code like 'H3%'"));
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void PlanCompletionKeepsTheRemarkTypedWhenItsTaskIsEnded()
+        {
+            const string clean = "delete from plan_fath where id='H3JX01'; delete from plan_chi where id='H3JX01';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into plan_fath(id,corpid,organ_code,type,startdate,enddate,operator,verifier,ver_date) values('H3JX01','100001','0001','部门',curdate(),curdate(),'admin','admin',now()); insert into plan_chi(id,code,name,sum_price) values('H3JX01','H3D','H3测试部',100);"), Program.zg.ErrorMessage);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_repo_plansell w = FromMenu<w_repo_plansell>(frame); // 销售计划完成
+                    Assert.True(QueryInDialog(w, new xdic("busdate1", DateTime.Today, "busdate2", DateTime.Today, "code", "H3D")));
+                    ClickCell(w.dw_report, 1, "ifchoosed");
+                    PressEnter(w.dw_report, "1");
+                    ClickCell(w.dw_report, 1, "result_remark");
+                    PressEnter(w.dw_report, "H3未达成");
+                    WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => Press(w, "结束计划任务"));
+                    Assert.Equal("1|H3未达成", Get("select concat(state,'|',result_remark) from plan_chi where id='H3JX01'"));
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void AClickOnAChoicesCircleChoosesThatChoice()
+        {
+            InFrame(frame =>
+            {
+                w_repo_stock_set w = FromMenu<w_repo_stock_set>(frame); // 库存上下限报表
+                GroupBox lg_box = w.panel1.Controls.OfType<GroupBox>().Single(o => o.Text == "条件过滤");
+                foreach (RadioButton lr_choice in lg_box.Controls.OfType<RadioButton>().Reverse())
+                {
+                    Control lc_at = lg_box.GetChildAtPoint(new Point(lr_choice.Left + 6, lr_choice.Top + lr_choice.Height / 2)); // its circle, where a user clicks
+                    typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lc_at, new object[] { EventArgs.Empty });
+                    Assert.True(lr_choice.Checked, lr_choice.Text);
+                }
+            });
         }
     }
 }
