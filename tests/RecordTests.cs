@@ -162,6 +162,25 @@ namespace Tests
         }
 
         [Fact]
+        public void CustomerSheetOpensOnItsFormPageWhichTakesTheContactTyped()
+        {
+            const string clean = "delete from batch_client where code like 'TR%'; delete from batch_organ where client like 'TR%';";
+            Program.zg.ExecuteSQLTransaction(clean);
+            InFrame(frame =>
+            {
+                w_datum_pf_client w = Sheet<w_datum_pf_client>(frame, "批发客户资料", out ToolStripItemCollection bar);
+                NoBox(() => bar["m_new"].PerformClick());
+                Assert.Equal("客户资料", w.tabControl1.SelectedTab.Text);
+                Assert.True(w.dw_1.Visible); // the page shown is the form's, not the empty one
+                int row = w.dw_1.il_CurrentRow;
+                foreach (var kv in new xdic("code", "TR5", "name", "测试客户", "contact", "张三", "phone", "13800000005")) Type(w.dw_1, row, kv.Key, (string)kv.Value);
+                NoBox(() => bar["m_save"].PerformClick());
+                Assert.Equal("张三:13800000005", Get("select concat(contact,':',phone) from batch_client where code like 'TR5%' and name='测试客户'"));
+            });
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
         public void StorageLevelsAddedWithNewAreKeptAndASecondSaveWritesOnlyTheNewOne()
         {
             Program.zg.ExecuteSQLTransaction("delete from sys_frame where code like 'TR%';");

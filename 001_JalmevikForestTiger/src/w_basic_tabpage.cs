@@ -34,6 +34,7 @@ namespace Jalmevik.Forest.Tiger
 			TabPage lp_page = new TabPage(as_dwname);
 			int li_page = int.TryParse(as_dwname.Substring(as_dwname.LastIndexOf('_') + 1), out int li_n) && li_n > 0 ? Math.Min(li_n - 1, tabControl1.TabPages.Count) : tabControl1.TabPages.Count;
 			tabControl1.TabPages.Insert(li_page, lp_page);
+			if (li_page == tabControl1.SelectedIndex && li_page + 1 < tabControl1.TabCount) { tabControl1.SelectedIndex = li_page + 1; tabControl1.SelectedIndex = li_page; } // a page put where the shown one was is shown in its place: Mono's TabControl shows a page only when the selection moves to it
 			if (c != null) lp_page.Controls.Add(c); // c: the page's own option control, above the grid
 			if (c != null) c.Dock = DockStyle.Top;
 			dw.Dock = DockStyle.Fill;
