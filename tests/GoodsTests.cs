@@ -1,6 +1,7 @@
 // Commodity, customer, promotion and member-card jobs behind the licence check: records saved and read back, bills and rules created, saved and verified, a card report.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -752,6 +753,31 @@ namespace Tests
             Assert.Equal("[整件]U4矿泉水|组装商品|12.00|" + ls_id, Get("select concat(m.name,'|',m.nature,'|',m.price,'|',b.code) from commodity m join comm_barcode b on b.barcode='U4B00029' where m.code='" + ls_id + "'"));
             Program.zg.ExecuteSQLTransaction(clean);
             w.Close();
+        }
+
+        [Fact]
+        public void GoodsRecordShowsItsBarcodesWholeCasesAndSupplierPricesSideBySide()
+        {
+            const string clean = "delete from commodity where code like 'U6%'; delete from comm_barcode where code like 'U6%'; delete from commodity_chi where id like 'U6%'; delete from provider_price where code like 'U6%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price) values('U6S1','U6矿泉水','U6B00012','瓶','单品',2),('U6Z1','[整件]U6矿泉水','U6B00029','箱','组装商品',12);
+                insert into comm_barcode(code,barcode) values('U6S1','U6B00012'); insert into commodity_chi(id,code,amount) values('U6Z1','U6S1',6);
+                insert into provider_price(code,provider,organ,costprice,rate) values('U6S1','U6P1','0001',1.2,10),('U6S1','U6P2','0001',1.1,12);");
+            InFrame(frame =>
+            {
+                w_datum_commodity_single w = Sheet<w_datum_commodity_single>(frame, "商品资料", out _);
+                Assert.True(w.ue_query(new g.xdic("code", "U6S1"), null, true));
+                Assert.Equal("1|2|1", w.dw_2.RowCount + "|" + w.dw_3.RowCount + "|" + w.dw_4.RowCount);
+                Rectangle ll_sheet = w.splitContainer1.Panel2.RectangleToScreen(w.splitContainer1.Panel2.ClientRectangle);
+                List<Control> ll_parts = new[] { w.dw_1, w.dw_2, w.dw_3, w.dw_4 }.Select(dw => (Control)dw.Controls.OfType<DataGridView>().Single()).ToList();
+                ll_parts.Add(w.splitContainer1.Panel2.Controls.OfType<Button>().Single(b => b.Text == "添加整件资料"));
+                List<Rectangle> ll_shown = ll_parts.Select(c => c.RectangleToScreen(c.ClientRectangle)).ToList();
+                for (int i = 0; i < ll_shown.Count; i++)
+                {
+                    Assert.True(ll_shown[i].Width > 0 && ll_shown[i].Height > 0 && ll_sheet.Contains(ll_shown[i]), i + ": " + ll_shown[i]);
+                    for (int j = i + 1; j < ll_shown.Count; j++) Assert.False(ll_shown[i].IntersectsWith(ll_shown[j]), i + ": " + ll_shown[i] + " lies on " + j + ": " + ll_shown[j]);
+                }
+            });
+            Program.zg.ExecuteSQLTransaction(clean);
         }
 
         [Fact]

@@ -127,14 +127,14 @@ namespace Jalmevik.Forest.Tiger {
 				&& ClassName != "w_datum_commodity_bulkcarin" && ClassName != "w_datum_commodity_single_tab" && ClassName != "w_datum_commodity_form"
 				&& ClassName != "w_datum_commodity_product") {
 				dw_1.Height += 80;
+				dw_2.Dock = DockStyle.Left; // the barcodes under the form on the left, the 整件 grid beside them above the supplier prices, which the base docks at the bottom
 				dw_4.ScrollBars = Sybase.DataWindow.DataWindowScrollBars.Both;
 				dw_4.Visible = true;
 				dw_4.BringToFront();
 				dw_4.Height = 120;
 				dw_4.LibraryList = is_LibraryList;
 				dw_4.DataWindowObject = "dw_datum_commodity_chi";
-				dw_4.Location = new Point(dw_1.Left + 8,dw_3.Bottom + 100);
-				dw_4.Width = dw_2.Right - dw_4.Left + 60;
+				dw_4.Dock = DockStyle.Fill;
 				dw_4.BorderStyle = Sybase.DataWindow.DataWindowBorderStyle.Raised;
 				dw_4.ScrollBars = Sybase.DataWindow.DataWindowScrollBars.Vertical;
 
@@ -149,7 +149,9 @@ namespace Jalmevik.Forest.Tiger {
 					b1.Font = new Font("宋体",8,FontStyle.Regular);
 					b1.Width = (ClassName == "w_datum_commodity_bulkcargo" ? 110 : 80);
 					b1.Height = 20;
-					b1.Location = new Point(dw_4.Right - b1.Width,dw_4.Top - b1.Height);
+					b1.Location = new Point(b1.Parent.Width - b1.Width,dw_4.Top);
+					b1.Anchor = AnchorStyles.Top | AnchorStyles.Right; // at the grid's right end as the sheet grows
+					dw_4.Padding = new Padding(0,b1.Height,0,0); // the grid's rows start below the button
 					b1.Click += new EventHandler(this.butx_Click);
 				}
 
