@@ -66,10 +66,10 @@ namespace Jalmevik.Forest.Tiger
 			base.SetDataObject(c);
 		}
 
-		/// <summary>A verified bill is read-only.</summary>
+		/// <summary>A verified bill is read-only; at a branch a bill is the branch's own work (the windows of the centre's data keep their own rule).</summary>
 		public override bool GetReadOnly()
 		{
-			return ib_verify || base.GetReadOnly();
+			return ib_verify;
 		}
 
 		/// <summary>The current bill: its id and whether it is verified.</summary>
