@@ -1,7 +1,10 @@
 // The conditions typed into query windows (issue 58 items 9 and 10): an end with a time ends at that time, a plain end date takes in its day;
-// 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing (issue 61 item 9).
+// 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing (issue 61 item 9);
+// 客单日同比 and 客单时段图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4).
 using System;
+using System.Drawing;
 using System.Linq;
+using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using g;
 using Jalmevik.Forest.Tiger;
@@ -74,6 +77,21 @@ namespace Tests
                 w.Close();
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void TicketChartsOpenedFromTheMenuSpanTheSheetTheFrameGivesThem()
+        {
+            InFrame(frame =>
+            {
+                foreach (Form w in new Form[] { Sheet<w_graph_sellkd_rtb>(frame, "客单日同比", out _), Sheet<w_graph_line_kdsd>(frame, "客单时段图", out _) })
+                {
+                    Rectangle[] charts = w.Controls.Find("chart1", true).Concat(w.Controls.Find("chart2", true)).Select(c => w.RectangleToClient(c.RectangleToScreen(c.ClientRectangle))).ToArray();
+                    string ls_where = w.Text + ": " + string.Join(", ", charts) + " in " + w.ClientRectangle;
+                    Assert.True(charts.All(r => w.ClientRectangle.Contains(r) && r.Width >= w.ClientSize.Width * 9 / 10), ls_where); // across the sheet, not a 300×300 form's 260
+                    Assert.True(charts.Max(r => r.Bottom) >= w.ClientSize.Height * 9 / 10, ls_where);
+                }
+            });
         }
 
         [Fact]

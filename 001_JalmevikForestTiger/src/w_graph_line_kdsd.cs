@@ -172,7 +172,6 @@ namespace Jalmevik.Forest.Tiger
             this.series1.Name = "客单数";
             this.series1.Color = System.Drawing.Color.Red;
             this.chart1.Series.Add(this.series1);
-            this.chart1.Size = new System.Drawing.Size(this.Width - 40, this.Height/2-30);
             this.chart1.TabIndex = 7;
             this.chart1.Text = "chart1";
             title1.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
@@ -205,9 +204,6 @@ namespace Jalmevik.Forest.Tiger
             legend2.Docking = System.Windows.Forms.DataVisualization.Charting.Docking.Right;
             legend2.Alignment = System.Drawing.StringAlignment.Center;
             chart2.Legends.Add(legend2);
-            // chart2 is placed 10 pixels below chart1, so chart1's size must already be set when
-            // this line runs.
-            this.chart2.Location = new System.Drawing.Point(chart1.Location.X, chart1.Location.Y + chart1.Height + 10);
             this.chart2.Name = "chart2";
             this.series2.ChartArea = "ChartArea2";
             this.series2.ChartType = System.Windows.Forms.DataVisualization.Charting.SeriesChartType.Spline;
@@ -216,9 +212,16 @@ namespace Jalmevik.Forest.Tiger
             this.series2.Legend = "Legend2";
             this.series2.Name = "客单价";
             this.chart2.Series.Add(this.series2);
-            this.chart2.Size = new System.Drawing.Size(this.Width - 40, this.Height / 2 - 20);
+            uf_StackCharts(chart1, chart2); // chart2 10 pixels below chart1
             this.chart2.TabIndex = 8;
             this.chart2.Text = "chart2";
+        }
+
+        /// <summary>The two charts follow the sheet's size.</summary>
+        protected override void ue_resize()
+        {
+            base.ue_resize();
+            uf_StackCharts(chart1, chart2);
         }
 
         /// <summary>

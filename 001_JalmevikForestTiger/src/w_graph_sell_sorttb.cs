@@ -32,8 +32,7 @@ namespace Jalmevik.Forest.Tiger
             this.QuickBox.Visible = false;
             this.label1.Visible = false;
             this.dw_report.Visible = false;
-            this.panel1.Width = this.Width - 5;
-            this.panel1.Height = this.Height - 3;
+            this.panel1.Dock = DockStyle.Fill; // the chart's panel takes the sheet at whatever size the frame gives it
             GroupBox localCollectBox = this.CreateHRedioBox("金额,毛利", "金额", 10, "");
             this.panel1.Controls.Add(localCollectBox);
             localCollectBox.Location = new System.Drawing.Point(10, 7);
@@ -119,7 +118,8 @@ namespace Jalmevik.Forest.Tiger
             series1.Name = "Series1";
             series1.XValueType = System.Windows.Forms.DataVisualization.Charting.ChartValueType.String;
             this.chart1.Series.Add(series1);
-            this.chart1.Size = new System.Drawing.Size(this.Width - 40, this.Height - 30);
+            this.chart1.Size = new System.Drawing.Size(this.ClientSize.Width - 40, this.ClientSize.Height - 30);
+            this.chart1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right; // follows the sheet's size, which the frame gives it after loading
             this.chart1.TabIndex = 0;
             this.chart1.Text = "chart1";
             this.title1.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));

@@ -53,8 +53,7 @@ namespace Jalmevik.Forest.Tiger
             this.label1.Visible = false;
             this.dw_report.Visible = false;
 
-            this.panel1.Width = this.Width - 5;
-            this.panel1.Height = this.Height - 3;
+            this.panel1.Dock = DockStyle.Fill; // the chart's panel takes the sheet at whatever size the frame gives it
 
             GroupBox ldg_type = CreateHRedioBox("金额,毛利,来客数", "金额", 10, "");
             this.panel1.Controls.Add(ldg_type);
@@ -175,7 +174,8 @@ namespace Jalmevik.Forest.Tiger
 			
 			this.chart1.Series.Add(series1);
 			
-			this.chart1.Size = new System.Drawing.Size(this.Width-40, this.Height-30);
+			this.chart1.Size = new System.Drawing.Size(this.ClientSize.Width-40, this.ClientSize.Height-30);
+			this.chart1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right; // follows the sheet's size, which the frame gives it after loading
 			this.chart1.TabIndex = 0;
 			this.chart1.Text = "chart1";
 			

@@ -32,8 +32,7 @@ namespace Jalmevik.Forest.Tiger
 			QuickBox.Visible = false;
 			label1.Visible = false;
 			dw_report.Visible = false;
-			panel1.Width = this.Width - 5;
-			panel1.Height = this.Height - 3;
+			panel1.Dock = System.Windows.Forms.DockStyle.Fill; // the chart's panel takes the sheet at whatever size the frame gives it
 			//=====
 			System.Windows.Forms.GroupBox gbx1 = CreateHRedioBox("全部,客单数,客单价", "全部", 10, "");
 			panel1.Controls.Add(gbx1);
@@ -171,9 +170,9 @@ namespace Jalmevik.Forest.Tiger
 			this.chart1.Series.Add(series1);
 			this.chart1.Series.Add(series2);
 			this.chart1.Series.Add(series3);
-			// The size comes from the window size at creation time and does not follow later
-			// resizes.
-			this.chart1.Size = new System.Drawing.Size(this.Width - 40, this.Height - 30);
+			// Sized from the sheet's inside as it loads; it follows the sheet's size, which the frame gives it after loading.
+			this.chart1.Size = new System.Drawing.Size(this.ClientSize.Width - 40, this.ClientSize.Height - 30);
+			this.chart1.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
 			this.chart1.TabIndex = 7;
 			this.chart1.Text = "chart1";
 			//--------标题

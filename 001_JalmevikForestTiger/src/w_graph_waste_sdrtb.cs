@@ -152,8 +152,9 @@ namespace Jalmevik.Forest.Tiger
 
             this.chart1.Series.Add(chart_Series);
             this.chart1.Series.Add(series2);
-            // The size is taken once, from the form size at the moment the chart is created.
-            this.chart1.Size = new System.Drawing.Size(this.Width-40, this.Height-30);
+            // Sized from the sheet's inside as it loads; it follows the sheet's size, which the frame gives it after loading.
+            this.chart1.Size = new System.Drawing.Size(this.ClientSize.Width-40, this.ClientSize.Height-30);
+            this.chart1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.chart1.TabIndex = 7;
             this.chart1.Text = "chart1";
             title1.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));

@@ -202,6 +202,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 				}
 				return;
 			}
+			area.Height -= Font.Height + 2; // the points' labels under the axis stay inside the chart
 			double max = Math.Max(1, Series.SelectMany(s => s.Points).Select(p => p.YValues[0]).DefaultIfEmpty(0).Max());
 			double min = Math.Min(0, Series.SelectMany(s => s.Points).Select(p => p.YValues[0]).DefaultIfEmpty(0).Min());
 			int n = Math.Max(1, Series.Max(s => s.Points.Count));
