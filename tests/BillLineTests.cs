@@ -1,5 +1,5 @@
 // Bill lines typed where a user types them (issue 58): pick-up goods under 商品编码 (also where Enter leaves the cursor) and 查询 of pick-up bills, points rules of a category and their search,
-// a corrected contract fee keeping its dates, a customer order costed at the customer's price.
+// a corrected contract fee keeping its dates, a customer order costed at the customer's price; a goods code left in a new line's cell at 保存 (issue 64).
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -66,6 +66,33 @@ namespace Tests
             Assert.True(w.ue_save());
             Assert.Equal("K6G1,K6G2", Get("select group_concat(code order by code) from adjust_chi where id='" + w.is_billid + "'"));
             Program.zg.ExecuteSQLTransaction(string.Format("delete from adjust_chi where id='{0}'; delete from adjust_fath where id='{0}'; delete from commodity where code like 'K6%';", w.is_billid));
+            w.Close();
+        }
+
+        [Fact]
+        public void GoodsCodeLeftInANewLinesCellAtSaveIsLookedUpAsEnterWould()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into commodity(code,name,main_barcode,nature,price,costprice,state) values('K7G1','留码甲','6900000077011','单品',10,6,'正常'),('K7G2','留码乙','6900000077028','单品',12,8,'正常');"), Program.zg.ErrorMessage);
+            w_bill_check w = Open<w_bill_check>("APP_160118"); // 商品实盘单
+            DataGridView grid = w.dw_2.Controls.OfType<DataGridView>().Single();
+            foreach (string ls_code in new[] { "K7G2", "K7XX" })
+            {
+                Assert.True(w.ue_addtive());
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "H8DP");
+                foreach (string ls_line in new[] { "H8G1", "K7G1" })
+                {
+                    Type(w.dw_2, w.dw_2.RowCount, "code", ls_line);
+                    Type(w.dw_2, w.dw_2.RowCount, "amount", "2");
+                    NextLine(w.dw_2);
+                }
+                ClickCell(w.dw_2, 3, "code");
+                Assert.True(grid.BeginEdit(true));
+                grid.EditingControl.Text = ls_code; // typed, no Enter
+                Assert.Equal(ls_code == "K7G2", w.ue_save()); // an unknown code is refused (无效的商品编号)
+                Assert.Equal(ls_code == "K7G2" ? "留码乙" : string.Empty, w.dw_2.GetItemString(3, "name") ?? string.Empty);
+            }
+            Assert.Equal("H8G1,K7G1,K7G2", Get("select group_concat(code order by code) from check_chi where id in (select id from check_fath where import='H8DP')"));
+            Program.zg.ExecuteSQLTransaction("delete from check_chi where id in (select id from check_fath where import='H8DP'); delete from check_fath where import='H8DP'; delete from commodity where code like 'K7%';");
             w.Close();
         }
 

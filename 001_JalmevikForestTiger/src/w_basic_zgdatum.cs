@@ -800,12 +800,16 @@ namespace Jalmevik.Forest.Tiger
 			return true;
 		}
 
-		/// <summary>Blank detail rows are dropped and the others carry the record's key before the SQL is built.</summary>
+		/// <summary>The detail grids' open edits are taken (a code left in its cell is looked up as Enter would), blank detail rows are dropped and the others carry the record's key before the SQL is built.</summary>
 		public override bool ue_save(ref IForestConnection zg1, bool ab_refresh)
 		{
 			if (!dw_1.AcceptText()) return false;
 			foreach (n_dwobject dw in dw_chi)
-				if (dw != dw_1 && dw.IsValid && !dw.IsShardData && dw.is_FindStr != string.Empty) dw.DeleteEmptyRow(dw.is_FindStr);
+				if (dw != dw_1 && dw.IsValid && !dw.IsShardData && dw.is_FindStr != string.Empty)
+				{
+					if (!dw.AcceptText()) return false;
+					dw.DeleteEmptyRow(dw.is_FindStr);
+				}
 			string ls_key = GetCorrelationData(Math.Max(1, dw_1.il_CurrentRow)) as string;
 			if (!string.IsNullOrEmpty(ls_key)) SetDetailKey(ls_key);
 			return base.ue_save(ref zg1, ab_refresh);

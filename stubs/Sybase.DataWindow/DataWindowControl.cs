@@ -126,13 +126,13 @@ namespace Sybase.DataWindow
             catch (ArgumentException) { return string.Empty; }
         }
 
-        /// <summary>A value typed by the user: ItemChanged decides; an accepted value goes into the buffer.</summary>
+        /// <summary>A value typed by the user: ItemChanged decides; an accepted value goes into the buffer. A value rejected with the focus let go (the handler set the item itself) ends the edit as taken, as the DataWindow's AcceptText then succeeds.</summary>
         int ApplyEdit(int row, string col, string text)
         {
             if (Dw.Row(row) == null) return -1;
             var e = new ItemChangedEventArgs(row, col, text, 0);
             ItemChanged?.Invoke(this, e);
-            lastEdit = -1;
+            lastEdit = e.Action == ItemChangedAction.RejectAndAllowFocusChange ? 1 : -1;
             if (e.Action != ItemChangedAction.Accept) { grid.InvalidateRow(row - 1); return -1; }
             try { Dw.SetItem(row, col, text); }
             catch (FormatException) { return -1; }
