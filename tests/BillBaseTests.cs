@@ -1,4 +1,4 @@
-// The bill bases the order, receiving, single-record finance and ordering-report windows stand on: a bill of each made, saved, verified, taken back and reopened.
+// The bill bases the order, receiving, single-record finance and ordering-report windows stand on: a bill of each made, saved, verified, taken back and reopened; a bill's foot row shown whole (issue 64).
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -222,6 +222,26 @@ namespace Tests
                 }
             }
             finally { frame.Dispose(); }
+        }
+
+        [Fact]
+        public void BillsFootShowsItsRowWholeAlsoUnderItsScrollBar()
+        {
+            ProgramSetup.InFrame(frame =>
+            {
+                w_bill_itembuy w = ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out ToolStripItemCollection bar);
+                bar["m_new"].PerformClick();
+                DataGridView grid = w.dw_3.Controls.OfType<DataGridView>().Single();
+                foreach (int li_width in new[] { 1000, 700 }) // the foot's columns fit, then overflow
+                {
+                    w.Width = li_width;
+                    Application.DoEvents();
+                    HScrollBar lh_scroll = grid.Controls.OfType<HScrollBar>().Single();
+                    Assert.Equal(li_width < 1000, lh_scroll.Visible);
+                    Assert.Equal("系统管理员", grid.Rows[grid.CurrentCell.RowIndex].Cells["operator"].FormattedValue);
+                    Assert.InRange(grid.GetRowDisplayRectangle(grid.CurrentCell.RowIndex, false).Bottom, 1, grid.ClientSize.Height - (lh_scroll.Visible ? lh_scroll.Height : 0)); // the row whole above the scroll bar
+                }
+            });
         }
 
         [Fact]

@@ -50,6 +50,7 @@ namespace Tests
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("delete from receiver where code like 'TW1%'; insert into receiver(code,name) values('TW11','收银员一'),('TW12','收银员二');"), Program.zg.ErrorMessage);
             w_bill_receiver_pur w = Open<w_bill_receiver_pur>("APP_100106");
+            w.Bounds = new Rectangle(0, 0, 1000, 700); // a sheet's size in the frame, where its lines show rows under the foot
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
             void Choose(string as_codes, int row, string column) => WithDialog<w_basic_choose>(d =>

@@ -17,6 +17,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			is_keycolumn = "id";
 			is_MenuItems = "m_new,m_delete,m_save,m_verify,m_cancel,m_query,m_print,m_close";
+			dw_3.AutoSize = true; // the foot under the lines (制单人, 审核人, dates) as high as its titles and row
 		}
 
 		/// <summary>The store servers' settings by corp id, from the ini section of each (MisType: the kind of store system; the program's own by default).</summary>

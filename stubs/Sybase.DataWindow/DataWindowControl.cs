@@ -190,6 +190,15 @@ namespace Sybase.DataWindow
         public bool MinimizeBox { get; set; }
         public bool MaximizeBox { get; set; }
 
+        /// <summary>The column titles and one row as the grid draws them, with the horizontal scroll bar when the columns are wider than the width offered (beside a vertical one): an AutoSize control (a bill's foot) shows its current row whole.</summary>
+        public override Size GetPreferredSize(Size proposedSize)
+        {
+            Size border = Size - ClientSize;
+            int width = (grid.RowHeadersVisible ? grid.RowHeadersWidth : 0) + grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).Sum(c => c.Width);
+            bool scroll = (grid.ScrollBars & System.Windows.Forms.ScrollBars.Horizontal) != 0 && proposedSize.Width > 0 && width > proposedSize.Width - border.Width - SystemInformation.VerticalScrollBarWidth;
+            return new Size(width + border.Width, (grid.ColumnHeadersVisible ? grid.ColumnHeadersHeight : 0) + grid.RowTemplate.Height + (scroll ? SystemInformation.HorizontalScrollBarHeight : 0) + border.Height);
+        }
+
         public int RowCount => Dw.B.P.Count;
         public int CurrentRow => Dw.Current;
         public int ModifiedCount => Dw.ModifiedCount;
