@@ -126,13 +126,13 @@ namespace Sybase.DataWindow
             catch (ArgumentException) { return string.Empty; }
         }
 
-        /// <summary>A value typed by the user: ItemChanged decides; an accepted value goes into the buffer.</summary>
+        /// <summary>A value typed by the user: ItemChanged decides; an accepted value goes into the buffer. A value rejected with the focus let go (the handler set the item itself) ends the edit as taken, as the DataWindow's AcceptText then succeeds.</summary>
         int ApplyEdit(int row, string col, string text)
         {
             if (Dw.Row(row) == null) return -1;
             var e = new ItemChangedEventArgs(row, col, text, 0);
             ItemChanged?.Invoke(this, e);
-            lastEdit = -1;
+            lastEdit = e.Action == ItemChangedAction.RejectAndAllowFocusChange ? 1 : -1;
             if (e.Action != ItemChangedAction.Accept) { grid.InvalidateRow(row - 1); return -1; }
             try { Dw.SetItem(row, col, text); }
             catch (FormatException) { return -1; }
@@ -189,6 +189,15 @@ namespace Sybase.DataWindow
         public bool ControlBox { get; set; }
         public bool MinimizeBox { get; set; }
         public bool MaximizeBox { get; set; }
+
+        /// <summary>The column titles and one row as the grid draws them, with the horizontal scroll bar when the columns are wider than the width offered (beside a vertical one): an AutoSize control (a bill's foot) shows its current row whole.</summary>
+        public override Size GetPreferredSize(Size proposedSize)
+        {
+            Size border = Size - ClientSize;
+            int width = (grid.RowHeadersVisible ? grid.RowHeadersWidth : 0) + grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).Sum(c => c.Width);
+            bool scroll = (grid.ScrollBars & System.Windows.Forms.ScrollBars.Horizontal) != 0 && proposedSize.Width > 0 && width > proposedSize.Width - border.Width - SystemInformation.VerticalScrollBarWidth;
+            return new Size(width + border.Width, (grid.ColumnHeadersVisible ? grid.ColumnHeadersHeight : 0) + grid.RowTemplate.Height + (scroll ? SystemInformation.HorizontalScrollBarHeight : 0) + border.Height);
+        }
 
         public int RowCount => Dw.B.P.Count;
         public int CurrentRow => Dw.Current;
