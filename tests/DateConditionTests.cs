@@ -1,6 +1,6 @@
 // The conditions typed into query windows (issue 58 items 9 and 10): an end with a time ends at that time, a plain end date takes in its day;
 // 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing (issue 61 item 9);
-// 客单日同比 and 客单时段图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4).
+// 客单日同比, 客单时段图, 日时段对比图, 周销售图, 月销售图, 毛利环比 and 星期销售图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -84,7 +84,8 @@ namespace Tests
         {
             InFrame(frame =>
             {
-                foreach (Form w in new Form[] { Sheet<w_graph_sellkd_rtb>(frame, "客单日同比", out _), Sheet<w_graph_line_kdsd>(frame, "客单时段图", out _) })
+                foreach (Form w in new Form[] { Sheet<w_graph_sellkd_rtb>(frame, "客单日同比", out _), Sheet<w_graph_line_kdsd>(frame, "客单时段图", out _), Sheet<w_graph_line_day>(frame, "日时段对比图", out _),
+                    Sheet<w_graph_line_week>(frame, "周销售图", out _), Sheet<w_graph_line_month>(frame, "月销售图", out _), Sheet<w_graph_sellml_hb>(frame, "毛利环比", out _), Sheet<w_graph_sell_ztb>(frame, "星期销售图", out _) })
                 {
                     Rectangle[] charts = w.Controls.Find("chart1", true).Concat(w.Controls.Find("chart2", true)).Select(c => w.RectangleToClient(c.RectangleToScreen(c.ClientRectangle))).ToArray();
                     string ls_where = w.Text + ": " + string.Join(", ", charts) + " in " + w.ClientRectangle;

@@ -58,8 +58,7 @@ namespace Jalmevik.Forest.Tiger
             this.QuickBox.Visible = false;
             this.label1.Visible = false;
             this.dw_report.Visible = false;
-            panel1.Width = this.Width - 5;
-            panel1.Height = this.Height - 3;
+            panel1.Dock = DockStyle.Fill; // the chart's panel takes the sheet at whatever size the frame gives it
 
             System.Windows.Forms.GroupBox hredio = CreateHRedioBox("销售额,客单数,客单价", "客单数", 10);
             panel1.Controls.Add(hredio);
@@ -174,7 +173,8 @@ namespace Jalmevik.Forest.Tiger
             chart1.Series.Add(series1);
             chart1.Series.Add(series2);
 
-            chart1.Size = new System.Drawing.Size(this.Width - 40, this.Height - 30);
+            chart1.Size = new System.Drawing.Size(this.ClientSize.Width - 40, this.ClientSize.Height - 30);
+            chart1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right; // follows the sheet's size, which the frame gives it after loading
             chart1.TabIndex = 7;
             chart1.Text = "chart1";
             title1.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));

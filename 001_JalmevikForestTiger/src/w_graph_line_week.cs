@@ -42,8 +42,7 @@ namespace Jalmevik.Forest.Tiger
             QuickBox.Visible = false;
             label1.Visible = false;
             dw_report.Visible = false;
-            panel1.Width = this.Width - 5;
-            panel1.Height = this.Height - 3;
+            panel1.Dock = DockStyle.Fill; // the chart's panel takes the sheet at whatever size the frame gives it
 
             GroupBox rbox = CreateHRedioBox("销售额,客单数,客单价", "客单数", 10, "");
             panel1.Controls.Add(rbox);
@@ -149,7 +148,8 @@ namespace Jalmevik.Forest.Tiger
             this.series2.Name = "S2_对比周";
             this.chart1.Series.Add(this.series1);
             this.chart1.Series.Add(this.series2);
-            this.chart1.Size = new System.Drawing.Size(this.Width - 40, this.Height - 30);
+            this.chart1.Size = new System.Drawing.Size(this.ClientSize.Width - 40, this.ClientSize.Height - 30);
+            this.chart1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right; // follows the sheet's size, which the frame gives it after loading
             this.chart1.TabIndex = 7;
             this.chart1.Text = "chart1";
             title1.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F,

@@ -191,7 +191,8 @@ namespace Jalmevik.Forest.Tiger
             chart1.Series.Add(series6);
             chart1.Series.Add(series7);
             chart1.Series.Add(series8);
-            chart1.Size = new System.Drawing.Size(this.Width - 40, this.Height - 30);
+            chart1.Size = new System.Drawing.Size(this.ClientSize.Width - 40, this.ClientSize.Height - 30);
+            chart1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right; // follows the sheet's size, which the frame gives it after loading
             chart1.TabIndex = 7;
             chart1.Text = "chart1";
             title1.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));

@@ -121,9 +121,9 @@ namespace Jalmevik.Forest.Tiger
             this.chart1.Series.Add(series1);
             this.chart1.Series.Add(series2);
             this.chart1.Series.Add(series3);
-            // Size is taken from the form size at creation time; later resizing of the form does
-            // not resize the chart.
-            this.chart1.Size = new System.Drawing.Size(Width - 40, Height - 30);
+            // Sized from the sheet's inside as it loads; it follows the sheet's size, which the frame gives it after loading.
+            this.chart1.Size = new System.Drawing.Size(ClientSize.Width - 40, ClientSize.Height - 30);
+            this.chart1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.chart1.TabIndex = 7;
             this.chart1.Text = "chart1";
             Title1.Name = "title";
