@@ -171,6 +171,7 @@ namespace Tests
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
+
         [Fact]
         public void SheetsThatArrangeTheirOwnPanelShowTheirReportUnderItAndSaveWhatIsTypedThere()
         {
