@@ -195,6 +195,26 @@ namespace Tests
         }
 
         [Fact]
+        public void LoanAndRepaymentQueriedWithATypedBillNumberListThatBillAlone()
+        {
+            foreach (string ls_module in new[] { "APP_180112", "APP_180113" })
+            {
+                w_basic_zgdatum w = Open<w_basic_zgdatum>(ls_module);
+                List<string> ls_ids = new List<string>();
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.True(w.ue_addtive());
+                    ls_ids.Add(w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "id"));
+                    foreach (var kv in new xdic("provider", "T97U", "bank_code", "TS4B", "sum_paid", "5")) Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+                    Assert.True(w.ue_save());
+                }
+                Assert.True(QueryInDialog(w, new xdic("id", ls_ids[0])));
+                Assert.Equal(ls_ids[0], string.Join(",", Enumerable.Range(1, w.dw_1.RowCount).Select(r => w.dw_1.GetItemString(r, "id"))));
+                w.Close();
+            }
+        }
+
+        [Fact]
         public void BankLedgerShowsTheRowsOfTheAccountInTheDays() =>
             Assert.Equal("TS4SR1:100.00", Rows("APP_180136", May("code", "TS4B"), "billid,sum_in"));
 

@@ -33,6 +33,8 @@ namespace Jalmevik.Forest.Tiger
             this.dw_1.is_FindStr = "isnull(id) or id=''";
             is_query_window = "dw_bill_loan_query";
             this.dw_1.DataWindowObject = "dw_bill_loan";
+            this.dw_1.is_KeyColumn = "id";
+            FathTable = "pay_record";
             this.dw_tree.DataWindowObject = "dw_bill_loanrepay_fath_tree";
             this.dw_1.BringToFront();
         }

@@ -33,6 +33,8 @@ namespace Jalmevik.Forest.Tiger
             // call resets it.
             this.dw_1.is_FindStr = "isnull(id) or id=''";
             this.dw_1.DataWindowObject = "dw_bill_loanrepay_fath";
+            this.dw_1.is_KeyColumn = "id";
+            FathTable = "pay_record";
 
             this.dw_tree.DataWindowObject = "dw_bill_loanrepay_fath_tree";
             this.dw_1.BringToFront();
