@@ -195,9 +195,9 @@ namespace Tests
         }
 
         [Fact]
-        public void LoanAndRepaymentQueriedWithATypedBillNumberListThatBillAlone()
+        public void LoanRepaymentAndAccountChangeBillsQueriedWithATypedBillNumberListThatBillAlone()
         {
-            foreach (string ls_module in new[] { "APP_180112", "APP_180113" })
+            foreach (string ls_module in new[] { "APP_180112", "APP_180113", "APP_180109" })
             {
                 w_basic_zgdatum w = Open<w_basic_zgdatum>(ls_module);
                 List<string> ls_ids = new List<string>();

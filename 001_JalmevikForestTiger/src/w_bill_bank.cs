@@ -44,6 +44,7 @@ namespace Jalmevik.Forest.Tiger
             dw_1.is_FindStr = "isnull(id) or id=''";
             dw_1.DataWindowObject = "dw_bill_bank_card";
             dw_1.is_KeyColumn = "id";
+            FathTable = "pay_record";
             dw_tree.DataWindowObject = "dw_bill_bank_card_list";
             dw_1.BringToFront();
         }
