@@ -18,7 +18,7 @@ namespace Tests
         public StartCommandTests(StartPathFixture f) { }
 
         [Fact]
-        public void HelpCatalogueListsTheSupportHostsHelpFiles()
+        public void HelpCatalogueListsTheSupportHostsHelpFilesOnOpenAndOnQuery()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("delete from unpointx.sys_help where code='T9H1'; insert into unpointx.sys_help(code,title,window,filename) values('T9H1','进货单帮助','w_bill_reced','T9进货单.doc');"), Program.zg.ErrorMessage);
             var listener = AppServer.Program.Start(new xdic("Port", ServerInfo.SupportHost.Split(':')[1], "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", "files"));
@@ -30,6 +30,10 @@ namespace Tests
                     w.Show();
                     for (int i = 0; i < 100 && w.dw_report.FindRow("code='T9H1'", 1, w.dw_report.RowCount) <= 0; i++) { Application.DoEvents(); Thread.Sleep(50); }
                     Assert.Equal("进货单帮助", w.dw_report.GetItemString(w.dw_report.FindRow("code='T9H1'", 1, w.dw_report.RowCount), "title"));
+                    Program.zg.ExecuteSQL("update unpointx.sys_help set title='进货单帮助二' where code='T9H1'");
+                    Assert.True(w.ue_query());
+                    for (int i = 0; i < 100 && w.dw_report.FindRow("title='进货单帮助二'", 1, w.dw_report.RowCount) <= 0; i++) { Application.DoEvents(); Thread.Sleep(50); }
+                    Assert.True(w.dw_report.FindRow("title='进货单帮助二'", 1, w.dw_report.RowCount) > 0);
                 }
             }
             finally

@@ -53,6 +53,13 @@ namespace Jalmevik.Forest.Tiger
             #endregion
         }
 
+        /// <summary>查询 reads the catalogue from the help host again, as the window's load does.</summary>
+        public override bool ue_query()
+        {
+            this.GetHelpFiles(this.Tag as g.xdic);
+            return true;
+        }
+
         public override void dw_report_DoubleClick(object sender, EventArgs e)
         {
             ObjectAtPointer mark = this.dw_report.ObjectUnderMouse;
