@@ -1,6 +1,7 @@
 // The conditions typed into query windows (issue 58 items 9 and 10): an end with a time ends at that time, a plain end date takes in its day;
 // 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing (issue 61 item 9);
-// 客单日同比, 客单时段图, 日时段对比图, 周销售图, 月销售图, 毛利环比 and 星期销售图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4).
+// 客单日同比, 客单时段图, 日时段对比图, 周销售图, 月销售图, 毛利环比 and 星期销售图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4);
+// 营业监控, 时段同比, 毛利环比, 星期销售图, 客单时段图 and 客单时段占比 draw their charts again at their new size when the sheet is made smaller (issue 67 item 4).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -91,6 +92,25 @@ namespace Tests
                     string ls_where = w.Text + ": " + string.Join(", ", charts) + " in " + w.ClientRectangle;
                     Assert.True(charts.All(r => w.ClientRectangle.Contains(r) && r.Width >= w.ClientSize.Width * 9 / 10), ls_where); // across the sheet, not a 300×300 form's 260
                     Assert.True(charts.Max(r => r.Bottom) >= w.ClientSize.Height * 9 / 10, ls_where);
+                }
+            });
+        }
+
+        [Fact]
+        public void ChartsMadeSmallerWithTheirSheetDrawTheirPictureAgain()
+        {
+            InFrame(frame =>
+            {
+                foreach (Form w in new Form[] { Sheet<w_graph_waste_yyjk>(frame, "营业监控", out _), Sheet<w_graph_waste_sdrtb>(frame, "时段同比", out _), Sheet<w_graph_sellml_hb>(frame, "毛利环比", out _),
+                    Sheet<w_graph_sell_ztb>(frame, "星期销售图", out _), Sheet<w_graph_line_kdsd>(frame, "客单时段图", out _), Sheet<w_graph_line_kdsdzb>(frame, "客单时段占比", out _) })
+                {
+                    Chart[] charts = w.Controls.Find("chart1", true).Concat(w.Controls.Find("chart2", true)).Cast<Chart>().ToArray();
+                    for (int i = 0; i < 10; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                    var drawn = charts.ToDictionary(c => c, c => Rectangle.Empty);
+                    foreach (Chart c in charts) c.Paint += (s, e) => drawn[c] = Rectangle.Union(drawn[c], e.ClipRectangle);
+                    w.Size = new Size(w.Width * 2 / 3, w.Height * 2 / 3); // the sheet's border dragged in
+                    for (int i = 0; i < 10; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                    Assert.True(charts.All(c => drawn[c].Contains(c.ClientRectangle)), w.Text + ": " + string.Join(", ", charts.Select(c => drawn[c] + " of " + c.ClientRectangle)));
                 }
             });
         }

@@ -137,6 +137,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		public Chart()
 		{
 			DoubleBuffered = true;
+			ResizeRedraw = true; // made smaller, it draws its picture again at its new size
 			BackColor = Color.White;
 		}
 		public void BeginInit() { }
