@@ -1,7 +1,8 @@
 // The conditions typed into query windows (issue 58 items 9 and 10): an end with a time ends at that time, a plain end date takes in its day;
 // 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing (issue 61 item 9);
 // 客单日同比, 客单时段图, 日时段对比图, 周销售图, 月销售图, 毛利环比 and 星期销售图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4);
-// 营业监控, 时段同比, 毛利环比, 星期销售图, 客单时段图 and 客单时段占比 draw their charts again at their new size when the sheet is made smaller (issue 67 item 4).
+// 营业监控, 时段同比, 毛利环比, 星期销售图, 客单时段图 and 客单时段占比 draw their charts again at their new size when the sheet is made smaller, 星期销售图
+// writes each week's total over it and 类别销售占比 names each slice of its pie (issue 67 item 4).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -18,6 +19,21 @@ namespace Tests
     public class DateConditionTests : IClassFixture<RecordFixture>
     {
         static string[] Column(n_dwobject dw, string as_column, string as_filter) => dw.ExportJson(1, dw.RowCount, as_filter, "").Select(r => r.GetString(as_column)).ToArray();
+
+        // Whether the chart's picture holds the text as its font writes it (each inked pixel dark, on any background).
+        static bool Shows(Chart chart, string as_text)
+        {
+            using (Bitmap picture = new Bitmap(chart.Width, chart.Height), text = new Bitmap(300, 30))
+            {
+                chart.DrawToBitmap(picture, chart.ClientRectangle);
+                using (Graphics gr = Graphics.FromImage(text)) { gr.Clear(Color.White); gr.DrawString(as_text, chart.Font, Brushes.Black, 0, 0); }
+                Func<Bitmap, bool[,]> dark = b => { bool[,] d = new bool[b.Width, b.Height]; for (int x = 0; x < b.Width; x++) for (int y = 0; y < b.Height; y++) { Color c = b.GetPixel(x, y); d[x, y] = Math.Max(c.R, Math.Max(c.G, c.B)) < 128; } return d; };
+                bool[,] pd = dark(picture), td = dark(text);
+                Point[] ink = (from x in Enumerable.Range(0, text.Width) from y in Enumerable.Range(0, text.Height) where td[x, y] select new Point(x, y)).ToArray();
+                int li_width = ink.Max(p => p.X) + 1, li_height = ink.Max(p => p.Y) + 1;
+                return (from x in Enumerable.Range(0, picture.Width - li_width) from y in Enumerable.Range(0, picture.Height - li_height) select new Point(x, y)).Any(o => ink.All(p => pd[o.X + p.X, o.Y + p.Y]));
+            }
+        }
 
         [Fact]
         public void PaymentDetailsEndAtTheirOwnDefaultAndAtATypedTimeAndAPlainEndDateTakesInItsDay()
@@ -94,6 +110,34 @@ namespace Tests
                     Assert.True(charts.Max(r => r.Bottom) >= w.ClientSize.Height * 9 / 10, ls_where);
                 }
             });
+        }
+
+        [Fact]
+        public void WeekChartWritesEachWeeksTotalAndSharePieNamesEachSlice()
+        {
+            const string clean = "delete from account where billid like 'H5B%'; delete from comm_sort where code in ('Q51','Q52');";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into comm_sort(code,name) values('Q51','饼干类'),('Q52','饮料类');
+                insert into account(corpid,busdate,organ,depart,resume,billid,code,sort,sum_price) values
+                  ('100001',curdate() - interval weekday(curdate()) + 7 day,'0002','000201','销售','H5B1','H5G1','',100),('100001',curdate() - interval weekday(curdate()) + 6 day,'0002','000201','销售','H5B2','H5G1','',65),
+                  ('100001',curdate() - interval weekday(curdate()) + 12 day,'0002','000201','销售','H5B3','H5G1','',20),('100001',curdate() - interval weekday(curdate()) + 11 day,'0002','000201','销售','H5B4','H5G1','',13),
+                  ('100001','2002-07-01','0001','000101','销售','H5B5','H5G1','Q51',120),('100001','2002-07-01','0001','000101','销售','H5B6','H5G2','Q52',45);"), Program.zg.ErrorMessage);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_graph_sell_ztb w = Sheet<w_graph_sell_ztb>(frame, "星期销售图", out _);
+                    Assert.True(QueryInDialog(w, new xdic("organ", "0002", "nums", "3")));
+                    Chart chart = w.Controls.OfType<Chart>().Single();
+                    // 总金额 draws a height (total / 7 + 200) and writes its second value, the week's total (#VALY2)
+                    Assert.True(Shows(chart, "165") && Shows(chart, "33"));
+                    Assert.False(Shows(chart, "223.57") || Shows(chart, "204.71"));
+                    w_graph_sell_sorttb pie = Sheet<w_graph_sell_sorttb>(frame, "类别销售占比", out _);
+                    Assert.True(QueryInDialog(pie, new xdic("startdate", "2002-07-01", "enddate", "2002-07-01", "organ", "0001", "item", "大类")));
+                    Chart slices = (Chart)pie.Controls.Find("chart1", true).Single();
+                    Assert.True(Shows(slices, "[Q51]饼干类: 120") && Shows(slices, "[Q52]饮料类: 45")); // #VALX: #VAL on each slice
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
         [Fact]

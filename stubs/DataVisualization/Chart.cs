@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace System.Windows.Forms.DataVisualization.Charting
 {
@@ -165,6 +166,14 @@ namespace System.Windows.Forms.DataVisualization.Charting
 			Invalidate();
 		}
 
+		// A point's label: the series' Label with its keywords replaced (#VALX the X value, #VAL or #VALY the first Y value, #VALY2 ... the others, each with a {format} if given), else its first value.
+		static string LabelText(Series s, DataPoint p)
+		{
+			if (s.Label == string.Empty) return p.YValues[0].ToString("0.##");
+			return Regex.Replace(s.Label, @"#VAL(X|Y(\d*))?(\{([^}]*)\})?", m => m.Groups[1].Value == "X" ? Convert.ToString(p.XValue)
+				: p.YValues[m.Groups[2].Value == string.Empty ? 0 : int.Parse(m.Groups[2].Value) - 1].ToString(m.Groups[4].Success ? m.Groups[4].Value : "0.##"));
+		}
+
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
@@ -190,16 +199,30 @@ namespace System.Windows.Forms.DataVisualization.Charting
 			if (area.Width <= 0 || area.Height <= 0 || Series.Count == 0) return;
 			if (Series.Any(s => s.ChartType == SeriesChartType.Pie || s.ChartType == SeriesChartType.Doughnut))
 			{
-				DataPointCollection pts = Series.First(s => s.ChartType == SeriesChartType.Pie || s.ChartType == SeriesChartType.Doughnut).Points;
+				Series ps = Series.First(s => s.ChartType == SeriesChartType.Pie || s.ChartType == SeriesChartType.Doughnut);
+				DataPointCollection pts = ps.Points;
 				double total = pts.Sum(p => Math.Abs(p.YValues[0]));
 				float start = 0;
-				int side = Math.Min(area.Width, area.Height);
+				bool outside = ps["PieLabelStyle"] == "Outside";
+				int side = Math.Min(area.Width, area.Height) * (outside ? 3 : 4) / 4; // room around the pie for labels outside it
+				float r = side / 2f, cx = area.Left + area.Width / 2f, cy = area.Top + area.Height / 2f;
+				float[] mid = new float[pts.Count];
 				for (int i = 0; i < pts.Count && total > 0; i++)
 				{
 					float sweep = (float)(Math.Abs(pts[i].YValues[0]) / total * 360);
 					using (Brush b = new SolidBrush(pts[i].Color.IsEmpty ? Palette[i % Palette.Length] : pts[i].Color))
-						gr.FillPie(b, area.Left, area.Top, side, side, start, sweep);
+						gr.FillPie(b, cx - r, cy - r, side, side, start, sweep);
+					mid[i] = (float)((start + sweep / 2) * Math.PI / 180);
 					start += sweep;
+				}
+				// Each slice's label on it, or beside it at the end of a line (PieLabelStyle Outside).
+				for (int i = 0; i < pts.Count && total > 0 && ps.IsValueShownAsLabel; i++)
+				{
+					string label = LabelText(ps, pts[i]);
+					SizeF size = gr.MeasureString(label, Font);
+					float cos = (float)Math.Cos(mid[i]), sin = (float)Math.Sin(mid[i]), lr = outside ? r * 1.1f : r * 0.6f;
+					if (outside) gr.DrawLine(Pens.Black, cx + r * cos, cy + r * sin, cx + lr * cos, cy + lr * sin);
+					gr.DrawString(label, Font, Brushes.Black, cx + lr * cos - (outside ? (cos < 0 ? size.Width : 0) : size.Width / 2), cy + lr * sin - size.Height / 2);
 				}
 				return;
 			}
@@ -221,9 +244,11 @@ namespace System.Windows.Forms.DataVisualization.Charting
 				Series s = Series[si];
 				Color c = s.Color.IsEmpty ? Palette[si % Palette.Length] : s.Color;
 				PointF[] pts = s.Points.Select((p, i) => new PointF(area.Left + (i + 0.5f) * step, ypos(p.YValues[0]))).ToArray();
+				float lx = 0; // a column's label stands over its own column
 				if (s.ChartType == SeriesChartType.Column || s.ChartType == SeriesChartType.StackedColumn || s.ChartType == SeriesChartType.Bar)
 				{
 					float w = step / (Series.Count + 1);
+					lx = w * (si + 1) - step / 2;
 					using (Brush b = new SolidBrush(c))
 						foreach (var pt in pts)
 							gr.FillRectangle(b, pt.X - step / 2 + w * (si + 0.5f), Math.Min(pt.Y, ypos(0)), w, Math.Abs(ypos(0) - pt.Y));
@@ -233,7 +258,10 @@ namespace System.Windows.Forms.DataVisualization.Charting
 						if (s.ChartType == SeriesChartType.Spline) gr.DrawCurve(pen, pts); else gr.DrawLines(pen, pts);
 				if (s.IsValueShownAsLabel)
 					for (int i = 0; i < pts.Length; i++)
-						gr.DrawString(s.Points[i].YValues[0].ToString("0.##"), Font, Brushes.Black, pts[i].X, pts[i].Y - Font.Height);
+					{
+						string label = LabelText(s, s.Points[i]);
+						gr.DrawString(label, Font, Brushes.Black, pts[i].X + lx - gr.MeasureString(label, Font).Width / 2, pts[i].Y - Font.Height);
+					}
 			}
 		}
 	}
