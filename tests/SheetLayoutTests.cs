@@ -1,4 +1,4 @@
-// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized; a sheet that arranges its own panel shows its report under it, and a click on an option's circle chooses that option (issue 64, 2 and 8).
+// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized; a sheet that arranges its own panel shows its report under it, and a click on an option's circle chooses that option (issue 64, 2 and 8); the list reports' grid lies under their condition panel (issue 67, 2).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -201,6 +201,21 @@ namespace Tests
                 });
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void ListReportsShowTheirTitlesAndFirstRowUnderTheConditionPanel()
+        {
+            InFrame(frame =>
+            {
+                foreach (Func<w_basic_window> open in new Func<w_basic_window>[] { () => FromMenu<w_acc_jxctz>(frame), () => FromMenu<w_repo_fzfh>(frame), () => FromMenu<w_repo_clientprice>(frame) })
+                {
+                    w_basic_window w = open();
+                    Assert.True(QueryInDialog(w, new xdic()));
+                    Assert.False(w.panel1.Bounds.IntersectsWith(w.dw_report.Bounds), w.GetType().Name + " " + w.dw_report.Bounds);
+                    InSight(w.dw_report, 400);
+                }
+            });
         }
 
         [Fact]

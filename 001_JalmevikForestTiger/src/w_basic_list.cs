@@ -26,6 +26,7 @@ namespace Jalmevik.Forest.Tiger
 			splitContainer1.Panel1.Controls.Add(dw_tree);
 			splitContainer1.Panel2.Controls.Add(dw_report);
 			splitContainer1.Panel2.Controls.Add(panel1);
+			dw_report.BringToFront(); // the grid fills what the panel leaves, also where a sheet put the panel here first (an Add of a control already here leaves it where it is)
 			Controls.Add(splitContainer1);
 		}
 	}
