@@ -1,4 +1,4 @@
-// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized; a sheet that arranges its own panel shows its report under it, and a click on an option's circle chooses that option (issue 64, 2 and 8); the list reports' grid lies under their condition panel (issue 67, 2).
+// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized; a sheet that arranges its own panel shows its report under it, and a click on an option's circle chooses that option (issue 64, 2 and 8); the list reports' grid lies under their condition panel, and the second lines grid of 商品加工转换单 and 订货计划单 under the first (issue 67, 2).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -216,6 +216,43 @@ namespace Tests
                     InSight(w.dw_report, 400);
                 }
             });
+        }
+
+        [Fact]
+        public void ConversionBillShowsTheGoodsItMakesUnderTheSourceGoodsAndSavesThem()
+        {
+            const string clean = "delete from freshprocess_fath where id in (select id from freshprocess_to where code like 'H2J%'); delete from freshprocess_from where code like 'H2J%'; delete from freshprocess_to where code like 'H2J%'; delete from commodity where code like 'H2J%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name,main_barcode,unit,nature,price,costprice,state) values('H2J1','H2整鸡','6900000022018','kg','单品',20,15,'正常'),('H2J2','H2鸡腿','6900000022025','kg','单品',25,0,'正常'),('H2J3','H2鸡翅','6900000022032','kg','单品',30,0,'正常');"), Program.zg.ErrorMessage);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_bill_order_fh o = FromMenu<w_bill_order_fh>(frame); // 订货计划单: the stores' request lines under the order lines
+                    Assert.False(o.dw_2.Bounds.IntersectsWith(o.dw_4.Bounds));
+                    InSight(o.dw_4, 400);
+                    w_bill_freshprocess w = FromMenu<w_bill_freshprocess>(frame); // 商品加工转换单
+                    Click(frame, "m_new");
+                    foreach (string ls_col in new[] { "export", "import" })
+                    {
+                        ClickCell(w.dw_1, w.dw_1.il_CurrentRow, ls_col);
+                        PressEnter(w.dw_1, "000101");
+                    }
+                    PressEnter(w.dw_4); // the made goods' first line
+                    foreach (var l in new[] { new { dw = w.dw_2, code = "H2J1", amount = "2" }, new { dw = w.dw_4, code = "H2J2", amount = "1.2" }, new { dw = w.dw_4, code = "H2J3", amount = "0.6" } })
+                    {
+                        ClickCell(l.dw, l.dw.RowCount, "code");
+                        PressEnter(l.dw, l.code);
+                        ClickCell(l.dw, l.dw.RowCount, "amount");
+                        PressEnter(l.dw, l.amount);
+                        NextLine(l.dw);
+                    }
+                    Assert.False(w.dw_2.Bounds.IntersectsWith(w.dw_4.Bounds));
+                    InSight(w.dw_4, 400);
+                    WithDialog<Form>(d => { if (d.Text == "错误") d.DialogResult = DialogResult.OK; }, () => Click(frame, "m_save"));
+                    Assert.Equal("H2J1:2.000|H2J2:1.200,H2J3:0.600", Get("select concat((select group_concat(concat(code,':',amount)) from freshprocess_from where id='" + w.is_billid + "'),'|',(select group_concat(concat(code,':',amount) order by code) from freshprocess_to where id='" + w.is_billid + "'))"));
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace Jalmevik.Forest.Tiger
 			base.SetFormLayout();
             // The finished grid shares the source grid's container so the resize below can stack
             // them.
+            this.dw_2.Dock=DockStyle.None; // placed by ue_resize, not filling the panel over the finished grid
             this.dw_4.Parent=this.dw_2.Parent;
             this.dw_4.Visible=true;
 			this.dw_4.BorderStyle=Sybase.DataWindow.DataWindowBorderStyle.FixedSingle;

@@ -29,6 +29,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			base.SetFormLayout();
  
+			dw_2.Dock = DockStyle.None; // placed by ue_resize, above the stores' lines
 			dw_4.Parent = dw_2.Parent;
 			dw_4.Visible = true;
 			
