@@ -1,4 +1,4 @@
-// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized; a sheet that arranges its own panel shows its report under it, and a click on an option's circle chooses that option (issue 64, 2 and 8).
+// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized; a sheet that arranges its own panel shows its report under it, and a click on an option's circle chooses that option (issue 64, 2 and 8); the grids of the goods records lie apart (issue 67, 2).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -238,6 +238,29 @@ namespace Tests
                     typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lc_at, new object[] { EventArgs.Empty });
                     Assert.True(lr_choice.Checked, lr_choice.Text);
                 }
+            });
+        }
+
+        /// <summary>The grids of a goods record that hold a DataWindow, each in sight beside the others.</summary>
+        static void GridsApart(w_basic_zgdatum w)
+        {
+            n_dwobject[] grids = new[] { w.dw_1, w.dw_2, w.dw_3, w.dw_4, w.dw_5 }.Where(dw => dw.Visible && dw.DataWindowObject != string.Empty).ToArray();
+            foreach (n_dwobject dw in grids)
+            {
+                InSight(dw, 200);
+                Assert.DoesNotContain(grids, o => o != dw && o.Bounds.IntersectsWith(dw.Bounds));
+            }
+        }
+
+        [Fact]
+        public void GoodsRecordsShowEachGridBesideTheOthersInTheFramesSheet()
+        {
+            InFrame(frame =>
+            {
+                GridsApart(FromMenu<w_datum_commodity_costume>(frame, false)); // barcodes, sizes, colours and the goods of each
+                GridsApart(FromMenu<w_datum_commodity_bulkcargo>(frame, false)); // 整件 and supplier prices
+                GridsApart(FromMenu<w_datum_commodity_bind>(frame, false)); // barcodes and bound goods, as 商品资料(关联单据), 成品资料 and 生鲜商品资料
+                GridsApart(FromMenu<w_shop_datum_commodity>(frame, false)); // goods and their barcodes
             });
         }
     }

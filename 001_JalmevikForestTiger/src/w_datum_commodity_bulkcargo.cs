@@ -35,7 +35,7 @@ namespace Jalmevik.Forest.Tiger
 			dw_2.Visible = false;
 			dw_3.ScrollBars = DataWindowScrollBars.Both;
 			dw_3.Visible = true;
-			dw_3.BringToFront();
+			dw_3.SendToBack(); // docked first: the supplier prices across the bottom, the 整件 grid fills above them
 			dw_3.Height = 100;
 			dw_3.Location = new Point(dw_1.Left + 24, 305);
 			dw_3.Width = dw_1.Width - 310;

@@ -71,7 +71,8 @@ namespace Jalmevik.Forest.Tiger
 		    this.dw_3.is_UpdateStatus  = "yes";
 		    this.dw_3.ReadOnly  = "no";
 		    this.dw_3.Top  = this.dw_3.Top + 90;
-		    this.dw_3.Width  = (this.dw_1.Width-30)/2;
+		    this.dw_3.Width  = 280;
+		    this.dw_3.Dock  = DockStyle.Left; // the sizes beside the barcodes, the colours fill beside them, the goods of each size and colour across the bottom
 		    this.dw_3.Height  = 200;
 		    this.dw_3.is_FindStr  = "(isnull(code) or code='')";
 		    this.dw_3.DoubleClick  += new EventHandler(this.dw_3_DoubleClick);
@@ -89,12 +90,13 @@ namespace Jalmevik.Forest.Tiger
 		    this.dw_5.Parent = dw_1.Parent;
 		    this.dw_5.DataWindowObject  = "dw_datum_commodity_costume_chi";
 		    this.dw_5.Width = dw_1.Width;
-		    this.dw_5.Height = 200;
+		    this.dw_5.Height = 120;
 		    this.dw_5.Top = this.dw_3.Bottom + 5;
 		    this.dw_5.Left = dw_1.Left;
 		    this.dw_5.is_FindStr  = "(isnull(code) or code='')";
 		    this.dw_5.OnDoubleClickClipboard  = false;
-		    this.dw_5.BringToFront();
+		    this.dw_5.Dock = DockStyle.Bottom;
+		    this.dw_4.BringToFront(); // docked last, after the bottom, the barcodes and the sizes
 		    this.dw_5.Visible  = true;
 		    this.dw_chi.Add(this.dw_5);
 		}

@@ -90,6 +90,7 @@ namespace Jalmevik.Forest.Tiger
             dw_2.Width = 240;
             dw_2.Height = 100;
             dw_2.Location = new System.Drawing.Point(403 + 2, 123 + 3);
+            dw_2.Dock = DockStyle.Top; // the barcodes under the form, the bound goods or parts filling the rest below them at the sheet's width
 
             dw_3.Visible = true;
             dw_3.ScrollBars = DataWindowScrollBars.None;
@@ -98,6 +99,7 @@ namespace Jalmevik.Forest.Tiger
             dw_3.Width = dw_2.Location.X + dw_2.Width - 17;
             dw_3.Height = 108;
             dw_3.Location = new System.Drawing.Point(20, 240);
+            dw_3.Dock = DockStyle.Fill;
         }
 
         /// <summary>

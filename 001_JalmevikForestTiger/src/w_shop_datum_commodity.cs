@@ -36,11 +36,12 @@ namespace Jalmevik.Forest.Tiger
 	      // call.
 	      this.dw_1.ShareData(this.dw_tree);
 
-	      // The barcode panel sits over the card at a fixed spot and size.
+	      // The barcodes along the bottom of the sheet, the card filling what they leave.
 	      this.dw_2.BringToFront();
    		  dw_2.Width=210 ;
 		  dw_2.Height=100 ;
-		  dw_2.Location=new System.Drawing.Point(372,274) ;    	      
+		  dw_2.Dock=DockStyle.Bottom ;
+		  dw_1.Dock=DockStyle.Fill ;
           base.DataWindowClearDate="YES";	      
 	      int ll_row=0;
 	      // Starts the card on one blank row.
@@ -58,12 +59,12 @@ namespace Jalmevik.Forest.Tiger
 	  
 	public override void ue_sharedata() {
 		base.ue_sharedata();
-		// Hiding and reshowing the card, then raising dw_2 again, keeps the barcode panel on top
-		// after sharing.
+		// Hiding and reshowing the card, then raising it, docks it last: it fills what the
+		// barcodes leave.
 		this.dw_1.Visible = false;
 		this.dw_2.Visible = true;
 		this.dw_1.Visible = true;
-		dw_2.BringToFront();
+		dw_1.BringToFront();
 	}
 	public override bool SetColumnVisible(IForestConnection zg1, string as_organ_code) {
 
