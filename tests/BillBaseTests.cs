@@ -245,6 +245,38 @@ namespace Tests
         }
 
         [Fact]
+        public void BillsFootShowsTheBillSavedLastAndTheOneClickedInTheList()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into contract(id,provider,begindate,enddate,verifier) values('TBBHT','TBBP','2000-01-01','2099-12-31','admin')"), Program.zg.ErrorMessage);
+            ProgramSetup.InFrame(frame =>
+            {
+                ToolStripItemCollection bar = null;
+                foreach (Func<w_basic_bill> af_open in new Func<w_basic_bill>[] { () => ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out bar), () => ProgramSetup.Sheet<w_bill_sendapply>(frame, "要货申请单", out bar) }) // the foot shared, and set only
+                {
+                    w_basic_bill w = af_open();
+                    DataGridView grid = w.dw_3.Controls.OfType<DataGridView>().Single();
+                    string ls_first = string.Empty;
+                    foreach (string ls_code in new[] { "TBB01", "TBB03" }) // the first approved
+                    {
+                        bar["m_new"].PerformClick();
+                        foreach (var kv in new xdic("provider", "TBBP", "contractid", "TBBHT", "import", "000101"))
+                            if (w.dw_1.DataWindowColumnExists(kv.Key)) Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+                        Type(w.dw_2, 1, "code", ls_code);
+                        Type(w.dw_2, 1, "amount", "2");
+                        bar["m_save"].PerformClick();
+                        if (ls_first != string.Empty) continue;
+                        bar["m_verify"].PerformClick();
+                        ls_first = w.is_billid;
+                    }
+                    Assert.Equal(w.is_billid + " ", grid.CurrentRow?.Cells["id"].FormattedValue + " " + grid.CurrentRow?.Cells["verifier"].FormattedValue);
+                    Assert.True(ProgramSetup.QueryInDialog(w, new xdic()));
+                    ProgramSetup.ClickCell(w.dw_tree, w.dw_tree.FindRow("id='" + ls_first + "'", 1, w.dw_tree.RowCount), "id");
+                    Assert.Equal(ls_first + " 系统管理员", grid.CurrentRow?.Cells["id"].FormattedValue + " " + grid.CurrentRow?.Cells["verifier"].FormattedValue);
+                }
+            });
+        }
+
+        [Fact]
         public void BankTransferIsTakenBackThroughItsRollbackProcedure()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sys_finance(corpid,organ,code,name) values('100001','0001','TBBK1','测试转出帐户'),('100001','0001','TBBK2','测试转入帐户');"), Program.zg.ErrorMessage);

@@ -51,6 +51,14 @@ namespace Jalmevik.Forest.Tiger
 			dw_2.CorrelationKeyColumn = "id";
 		}
 
+		/// <summary>The foot under the lines (dw_3) shows the head's rows, as the list does; RetrieveDetail and ue_addtive keep it on the current bill.</summary>
+		public override void ue_sharedata()
+		{
+			base.ue_sharedata();
+			if (dw_3.IsValid) dw_1.ShareData(dw_3);
+			dw_3.IsShardData = dw_3.IsValid;
+		}
+
 		/// <summary>The bills an opener hands over (their heads, as 要货处理 makes them) are listed.</summary>
 		public override void LoadDataWindowData(object obj1)
 		{
@@ -78,6 +86,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			is_billid = obj1 as string ?? string.Empty;
 			int li_row = dw_1.il_CurrentRow;
+			if (dw_3.IsShardData && li_row > 0) dw_3.ScrollToRow(li_row);
 			ib_verify = li_row > 0 && dw_1.DataWindowColumnExists("verifier") && !dw_1.IsItemNull(li_row, "verifier") && dw_1.GetItemString(li_row, "verifier") != string.Empty;
 			base.RetrieveDetail(obj1);
 			ue_setMenu("m_verify", "enabled", ib_verify ? "false" : "true");
@@ -97,6 +106,7 @@ namespace Jalmevik.Forest.Tiger
 				return false;
 			}
 			int li_row = dw_1.il_CurrentRow;
+			if (dw_3.IsShardData) dw_3.ScrollToRow(li_row);
 			dw_1.SetItem(li_row, "id", ls_id);
 			foreach (string ls_col in new[] { "organ", "organ_code" })
 				if (dw_1.DataWindowColumnExists(ls_col) && dw_1.IsItemNull(li_row, ls_col)) dw_1.SetItem(li_row, ls_col, SYS.organ_code);
