@@ -2,7 +2,7 @@
 // 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing (issue 61 item 9);
 // 客单日同比, 客单时段图, 日时段对比图, 周销售图, 月销售图, 毛利环比 and 星期销售图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4);
 // 营业监控, 时段同比, 毛利环比, 星期销售图, 客单时段图 and 客单时段占比 draw their charts again at their new size when the sheet is made smaller, 星期销售图
-// writes each week's total over it and 类别销售占比 names each slice of its pie (issue 67 item 4).
+// stacks each week's days and writes its total over the stack, and 类别销售占比 names each slice of its pie (issue 67 item 4).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -20,8 +20,9 @@ namespace Tests
     {
         static string[] Column(n_dwobject dw, string as_column, string as_filter) => dw.ExportJson(1, dw.RowCount, as_filter, "").Select(r => r.GetString(as_column)).ToArray();
 
-        // Whether the chart's picture holds the text as its font writes it (each inked pixel dark, on any background).
-        static bool Shows(Chart chart, string as_text)
+        // Whether the chart's picture holds the text as its font writes it (each inked pixel dark, on any background); Top: the top of its highest place, -1 if none.
+        static bool Shows(Chart chart, string as_text) => Top(chart, as_text) >= 0;
+        static int Top(Chart chart, string as_text)
         {
             using (Bitmap picture = new Bitmap(chart.Width, chart.Height), text = new Bitmap(300, 30))
             {
@@ -31,7 +32,7 @@ namespace Tests
                 bool[,] pd = dark(picture), td = dark(text);
                 Point[] ink = (from x in Enumerable.Range(0, text.Width) from y in Enumerable.Range(0, text.Height) where td[x, y] select new Point(x, y)).ToArray();
                 int li_width = ink.Max(p => p.X) + 1, li_height = ink.Max(p => p.Y) + 1;
-                return (from x in Enumerable.Range(0, picture.Width - li_width) from y in Enumerable.Range(0, picture.Height - li_height) select new Point(x, y)).Any(o => ink.All(p => pd[o.X + p.X, o.Y + p.Y]));
+                return (from x in Enumerable.Range(0, picture.Width - li_width) from y in Enumerable.Range(0, picture.Height - li_height) select new Point(x, y)).Where(o => ink.All(p => pd[o.X + p.X, o.Y + p.Y])).Select(o => o.Y).DefaultIfEmpty(-1).Min();
             }
         }
 
@@ -131,6 +132,8 @@ namespace Tests
                     // 总金额 draws a height (total / 7 + 200) and writes its second value, the week's total (#VALY2)
                     Assert.True(Shows(chart, "165") && Shows(chart, "33"));
                     Assert.False(Shows(chart, "223.57") || Shows(chart, "204.71"));
+                    int[] li_tops = { Top(chart, "33"), Top(chart, "13"), Top(chart, "20") }; // the week's 周三 20, 周四 13 stacked on it, the total over the stack
+                    Assert.True(li_tops[0] >= 0 && li_tops[0] < li_tops[1] && li_tops[1] < li_tops[2], string.Join(", ", li_tops));
                     w_graph_sell_sorttb pie = Sheet<w_graph_sell_sorttb>(frame, "类别销售占比", out _);
                     Assert.True(QueryInDialog(pie, new xdic("startdate", "2002-07-01", "enddate", "2002-07-01", "organ", "0001", "item", "大类")));
                     Chart slices = (Chart)pie.Controls.Find("chart1", true).Single();
