@@ -137,7 +137,7 @@ namespace Jalmevik.Forest.Tiger
 			foreach (g.xdic ls_menu in (sheet as w_basic_window)?.CreateMenuList(string.Empty) ?? new List<g.xdic>())
 			{
 				string ls_name = ls_menu.GetString("name");
-				if (ls_items.IndexOf("," + ls_name + ",") >= 0 || toolStrip.Items[ls_name] != null || IsRemoved(sheet, ls_name)) continue;
+				if (ls_items.IndexOf("," + ls_name + ",") >= 0 || toolStrip.Items.Find(ls_name, false).Any(i => !(i is ToolStripMenuItem) || i.Text == ls_menu.GetString("title")) || IsRemoved(sheet, ls_name)) continue; // a command named as another of the sheet's with its own title (尺码颜色设置 beside 添加商品图片) is its own
 				ToolStripMenuItem lm_item = new ToolStripMenuItem(ls_menu.GetString("title")) { Name = ls_name };
 				lm_item.Click += (s, e) => sheet.RightMenuClicked(s, e);
 				toolStrip.Items.Add(lm_item);
