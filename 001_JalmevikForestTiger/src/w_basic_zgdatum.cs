@@ -445,6 +445,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			// A record given as its row (xdic) is keyed by dw_1's CorrelationKeyColumn.
 			string ls_key = obj1 as string ?? (obj1 as xdic)?.GetString(dw_1.CorrelationKeyColumn) ?? string.Empty;
+			is_billid = ls_key; // the current record, as w_basic_column keeps it (its choosers, checks and prints read is_billid)
 			if (BillRetrieved == null) BillRetrieved = new List<string>();
 			if (ls_key != string.Empty && !BillRetrieved.Contains(ls_key)) BillRetrieved.Add(ls_key);
 			foreach (n_dwobject dw in dw_chi)
@@ -552,6 +553,7 @@ namespace Jalmevik.Forest.Tiger
 		/// <summary>Stamps the record's key (and corpid) on the detail rows added and filled in; untouched blank rows and stored rows are left as they are.</summary>
 		public virtual void SetDetailKey(string as_key)
 		{
+			is_billid = as_key; // a new record's typed key is the current record's
 			foreach (n_dwobject dw in dw_chi)
 			{
 				if (dw == dw_1 || !dw.IsValid || dw.IsShardData) continue;
