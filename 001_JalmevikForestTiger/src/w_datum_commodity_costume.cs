@@ -67,14 +67,14 @@ namespace Jalmevik.Forest.Tiger
 		    this.dw_3.is_FathColumns  = "id";
 		    this.dw_3.DataWindowObject  = "dw_datum_commodity_size";
 		    this.dw_3.is_Primary  = "id";
-		    this.dw_3.is_LastColumn  = "amount";
+		    this.dw_3.is_LastColumn  = "state";
 		    this.dw_3.is_UpdateStatus  = "yes";
 		    this.dw_3.ReadOnly  = "no";
 		    this.dw_3.Top  = this.dw_3.Top + 90;
 		    this.dw_3.Width  = 280;
 		    this.dw_3.Dock  = DockStyle.Left; // the sizes beside the barcodes, the colours fill beside them, the goods of each size and colour across the bottom
 		    this.dw_3.Height  = 200;
-		    this.dw_3.is_FindStr  = "(isnull(code) or code='')";
+		    this.dw_3.is_FindStr  = "(isnull(size) or size='')";
 		    this.dw_3.DoubleClick  += new EventHandler(this.dw_3_DoubleClick);
 		    this.dw_3.OnDoubleClickClipboard  = false;
 		    this.dw_4.DataWindowObject  = "dw_datum_commodity_color";
@@ -83,7 +83,7 @@ namespace Jalmevik.Forest.Tiger
 		    this.dw_4.Top  = this.dw_3.Top;
 		    this.dw_4.Left  = this.dw_3.Right+5;
 		    this.dw_4.Height  = 200;
-		    this.dw_4.is_FindStr  = "(isnull(code) or code='')";
+		    this.dw_4.is_FindStr  = "(isnull(color) or color='')";
 		    this.dw_4.DoubleClick  += new EventHandler(this.dw_3_DoubleClick);
 		    this.dw_4.OnDoubleClickClipboard  = false;
 		    //子码商品明细
