@@ -633,6 +633,47 @@ namespace Tests
         }
 
         [Fact]
+        public void ApparelStyleTakesTypedSizesAndAChosenColourAndMakesAGoodsOfEachSizeAndColour()
+        {
+            const string clean = "delete from commodity where code like 'V3C%'; delete from commodity_size where code like 'V3C%'; delete from commodity_chi where id like 'V3C%'; delete from code_list where class in ('SZ','CL');";
+            Program.zg.ExecuteSQLTransaction(clean + "insert into code_list(corpid,class,code,name) values('100001','SZ','02','M'),('100001','CL','11','红');");
+            InFrame(frame =>
+            {
+                w_datum_commodity_costume w = Sheet<w_datum_commodity_costume>(frame, "服装商品资料", out ToolStripItemCollection bar);
+                // 尺码颜色设置 (beside 添加商品图片): the size S typed into the editor's blank line
+                WithDialog<w_basic_edition>(d =>
+                {
+                    foreach (string[] ls_cell in new[] { new[] { "class", "SZ" }, new[] { "code", "01" }, new[] { "name", "S" }, new[] { "state", "正常" } })
+                    {
+                        ClickCell(d.dw_1, d.dw_1.RowCount, ls_cell[0]);
+                        PressEnter(d.dw_1, ls_cell[1]);
+                    }
+                    d.DialogResult = DialogResult.OK;
+                }, () => bar.Cast<ToolStripItem>().Single(i => i.Text == "尺码颜色设置" && i.Visible).PerformClick());
+                bar["m_new"].PerformClick();
+                int row = w.dw_1.il_CurrentRow;
+                foreach (string[] ls_cell in new[] { new[] { "code", "V3C1" }, new[] { "name", "V3衬衫" }, new[] { "sort", "V301" }, new[] { "unit", "件" } }) Type(w.dw_1, row, ls_cell[0], ls_cell[1]);
+                PressEnter(w.dw_3); // no size yet: Enter gives the first line
+                PressEnter(w.dw_3, "01");
+                NextLine(w.dw_3);
+                PressEnter(w.dw_3, "02");
+                Assert.True(w.ue_save());
+                Assert.True(QueryInDialog(w, new g.xdic("code", "V3C1"))); // the typed sizes with their names (S, M)
+                // a double-click on the colours: their chooser, 红 made 正常
+                WithDialog<w_basic_multiple_choose>(d =>
+                {
+                    ClickCell(d.dw_1, d.dw_1.FindRow("color='11'", 1, d.dw_1.RowCount), "state");
+                    PressEnter(d.dw_1, "正常");
+                    d.DialogResult = DialogResult.OK;
+                }, () => typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w.dw_4.Controls.OfType<DataGridView>().Single(), new object[] { EventArgs.Empty }));
+                Assert.True(w.ue_save());
+            });
+            Assert.Equal("01,02,11", Get("select group_concat(concat(size,color) order by concat(size,color)) from commodity_size where code='V3C1'"));
+            Assert.Equal("V3C10111:S/红,V3C10211:M/红", Get("select group_concat(concat(commodity.code,':',spec) order by commodity.code) from commodity_chi join commodity on commodity.code=commodity_chi.code where commodity_chi.id='V3C1'"));
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
         public void ManufacturedProductShowsItsRecipeAndTakesARawMaterialByBarcode()
         {
             const string clean = "delete from commodity where code like 'TG4A%'; delete from commodity_form where id like 'TG4A%';";
