@@ -264,6 +264,9 @@ namespace Jalmevik.Forest.Tiger
                         // "frame" and "billid" both filter by the start of the bill number.
                         ls_sql = string.Format(" and check_fath.billid like '{0}%' ", EscapeSqlText(ls_value));
                         break;
+                    default:
+                        ls_sql = base.AddCondition(ls_item, ls_value);
+                        break;
                 }
             }
 
