@@ -13,7 +13,8 @@ namespace Tests
     public class StockAccountFixture : IDisposable
     {
         const string Clean = @"delete from commodity where code like 'T97%'; delete from sys_depart where code='T97D'; delete from cur_stock where depart='T97D'; delete from provider where code='T97P'; delete from vip_type where type like 'T97%'; delete from personnel where code='T97U'; delete from operator_pur_fd where operator='T97U';
-            delete from pay_record where provider in ('TS4P','T97U'); delete from account_bank where code='TS4B'; delete from sys_finance where code='TS4B'; delete from account_client where client='TS4K'; delete from code_list where code like 'TS4%'; delete from sell_waste_all where posid='TS4';";
+            delete from pay_record where provider in ('TS4P','T97U'); delete from account_bank where code='TS4B'; delete from sys_finance where code='TS4B'; delete from account_client where client='TS4K'; delete from code_list where code like 'TS4%'; delete from sell_waste_all where posid='TS4';
+            delete from check_chi where id in (select id from check_fath where import='T97D'); delete from check_fath where import='T97D';";
 
         public StockAccountFixture()
         {
@@ -212,6 +213,30 @@ namespace Tests
                 Assert.Equal(ls_ids[0], string.Join(",", Enumerable.Range(1, w.dw_1.RowCount).Select(r => w.dw_1.GetItemString(r, "id"))));
                 w.Close();
             }
+        }
+
+        [Fact]
+        public void StockCountBillAndTheStockCountListQueriedWithATypedBillNumberListThatBillAlone()
+        {
+            w_bill_erpcheck w = Open<w_bill_erpcheck>("APP_160119");
+            List<string> ls_ids = new List<string>();
+            foreach (string ls_amount in new[] { "7", "9" })
+            {
+                Assert.True(w.ue_addtive());
+                ls_ids.Add(w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "id"));
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "T97D");
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "busdate", DateTime.Today.ToString("yyyy-MM-dd"));
+                Type(w.dw_2, 1, "code", "T9701");
+                Type(w.dw_2, 1, "amount", ls_amount);
+                Assert.True(w.ue_save());
+            }
+            Assert.True(QueryInDialog(w, new xdic("id", ls_ids[0])));
+            Assert.Equal(ls_ids[0], string.Join(",", Enumerable.Range(1, w.dw_1.RowCount).Select(r => w.dw_1.GetItemString(r, "id"))));
+            w.Close();
+            w_check_treasurer t = Open<w_check_treasurer>("APP_160124"); // 盘点财务单据
+            Assert.True(QueryInDialog(t, new xdic("id", ls_ids[1])));
+            Assert.Equal(ls_ids[1], string.Join(",", Enumerable.Range(1, t.dw_report.RowCount).Select(r => t.dw_report.GetItemString(r, "id"))));
+            t.Close();
         }
 
         [Fact]

@@ -99,6 +99,9 @@ namespace Jalmevik.Forest.Tiger
                     case "billid":
                         ls_filter = string.Format(" and check_fath.billid like '{0}%' ", ls_value);
                         break;
+                    case "id":
+                        ls_filter = string.Format(" and check_fath.id='{0}' ", ls_value);
+                        break;
                     case "organ":
                         ls_filter = string.Format(" and check_fath.organ like '{0}%' ", ls_value);
                         break;
