@@ -14,7 +14,8 @@ namespace Tests
     {
         const string Clean = @"delete from commodity where code like 'T97%'; delete from sys_depart where code='T97D'; delete from cur_stock where depart='T97D'; delete from provider where code='T97P'; delete from vip_type where type like 'T97%'; delete from personnel where code='T97U'; delete from operator_pur_fd where operator='T97U';
             delete from pay_record where provider in ('TS4P','T97U'); delete from account_bank where code='TS4B'; delete from sys_finance where code='TS4B'; delete from account_client where client='TS4K'; delete from code_list where code like 'TS4%'; delete from sell_waste_all where posid='TS4';
-            delete from check_chi where id in (select id from check_fath where import='T97D'); delete from check_fath where import='T97D';";
+            delete from check_chi where id in (select id from check_fath where import='T97D'); delete from check_fath where import='T97D'; delete from plan_fath where id like 'TS4%'; delete from plan_chi where id like 'TS4%'; delete from contract where id like 'TS4%'; delete from contract_organ where id like 'TS4%';
+            delete from billdata_fath where id like 'TS4%'; delete from billdata_chi where id like 'TS4%'; delete from adjust_fath where id like 'TS4%'; delete from adjust_chi where id like 'TS4%';";
 
         public StockAccountFixture()
         {
@@ -237,6 +238,26 @@ namespace Tests
             Assert.True(QueryInDialog(t, new xdic("id", ls_ids[1])));
             Assert.Equal(ls_ids[1], string.Join(",", Enumerable.Range(1, t.dw_report.RowCount).Select(r => t.dw_report.GetItemString(r, "id"))));
             t.Close();
+        }
+
+        [Fact]
+        public void PlanContractOrderAndDiscountReportsQueriedWithATypedBillNumberListThatBillsRowsAlone()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into plan_fath(id,corpid,organ_code,type,startdate,enddate) values('TS4JH1','100001','0001','部门',curdate(),curdate()),('TS4JH2','100001','0001','部门',curdate(),curdate());
+                insert into plan_chi(id,code,name,sum_price) values('TS4JH1','T97D','测试库存部',100),('TS4JH2','T97D','测试库存部',200);
+                insert into contract(id,corpid,provider,startdate,enddate) values('TS4HT1','100001','T97P',curdate(),curdate()),('TS4HT2','100001','T97P',curdate(),curdate());
+                insert into contract_organ(id,organ,corpid) values('TS4HT1','0001','100001'),('TS4HT2','0001','100001');
+                insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,import,provider) values('TS4DH1','100001','商品订货单',curdate(),'0001','0001','T97D','T97P'),('TS4DH2','100001','商品订货单',curdate(),'0001','0001','T97D','T97P');
+                insert into billdata_chi(id,nd,code,amount) values('TS4DH1',1,'T9701',3),('TS4DH2',1,'T9702',4);
+                insert into adjust_fath(id,corpid,organ_code,bill_type,busdate,startdate,enddate,verifier) values('TS4TJ1','100001','0001','商品特价促销单',curdate(),curdate(),curdate(),'admin'),('TS4TJ2','100001','0001','商品特价促销单',curdate(),curdate(),curdate(),'admin');
+                insert into adjust_chi(id,code,name,price_old,price_new) values('TS4TJ1','T9701','测试大米',30,28),('TS4TJ2','T9702','测试食用油',60,55);"), Program.zg.ErrorMessage);
+            foreach (string ls_module in new[] { "APP_021419:TS4JH1", "APP_140125:TS4HT1", "APP_150122:TS4DH1", "APP_160229:TS4TJ1" }) // 销售计划完成, 合同期限报表, 订单报表, 折扣销售报表
+            {
+                w_basic_zgreport w = Open<w_basic_zgreport>(ls_module.Split(':')[0]);
+                Assert.True(QueryInDialog(w, new xdic("id", ls_module.Split(':')[1])));
+                Assert.Equal(ls_module, ls_module.Split(':')[0] + ":" + string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "id"))));
+                w.Close();
+            }
         }
 
         [Fact]

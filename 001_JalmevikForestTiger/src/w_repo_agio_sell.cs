@@ -27,6 +27,11 @@ namespace Jalmevik.Forest.Tiger
             dw_report.LibraryList = this.is_LibraryList;
             dw_report.DataWindowObject = "dw_bill_agio_sell";
         }
+        public override string AddCondition(string ls_item, string ls_value)
+        {
+            if (ls_item.ToLower() == "id") return string.Format(" and adjust_fath.id='{0}' ", ls_value.Replace("\\", "\\\\").Replace("'", "''"));
+            return base.AddCondition(ls_item, ls_value);
+        }
 
     }
  

@@ -442,6 +442,9 @@ namespace Jalmevik.Forest.Tiger
                 case "type":
                     ls_add = string.Format(" and plan_fath.type='{0}' ", uf_sqlquote(ls_value));
                     break;
+                case "id":
+                    ls_add = string.Format(" and plan_fath.id='{0}' ", uf_sqlquote(ls_value));
+                    break;
                 case "code":
                     ls_add = string.Format(" and plan_fath.id in(select id from plan_chi where code='{0}') ", uf_sqlquote(ls_value));
                     break;
