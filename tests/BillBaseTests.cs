@@ -15,7 +15,8 @@ namespace Tests
             delete from billdata_fath where id in (select id from billdata_chi where code like 'TBB%'); delete from billdata_chi where code like 'TBB%';
             delete from check_fath where id in (select id from check_chi where code like 'TBB%'); delete from check_chi where code like 'TBB%';
             delete from cur_stock where depart='TBBD' or code like 'TBB%'; delete from account where depart='TBBD' or code like 'TBB%'; delete from sell_data where depart='TBBD';
-            delete from account_bank where code like 'TBB%'; delete from pay_record where bank_code like 'TBB%'; delete from sys_finance where code like 'TBB%';";
+            delete from account_bank where code like 'TBB%'; delete from pay_record where bank_code like 'TBB%'; delete from sys_finance where code like 'TBB%';
+            delete from commodity_req_chi where id in (select id from commodity_req_fath where provider='TBBP'); delete from commodity_req_fath where provider='TBBP';";
 
         public BillBaseTests()
         {
@@ -251,18 +252,19 @@ namespace Tests
             ProgramSetup.InFrame(frame =>
             {
                 ToolStripItemCollection bar = null;
-                foreach (Func<w_basic_bill> af_open in new Func<w_basic_bill>[] { () => ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out bar), () => ProgramSetup.Sheet<w_bill_sendapply>(frame, "要货申请单", out bar) }) // the foot shared, and set only
+                foreach (Func<w_basic_bill> af_open in new Func<w_basic_bill>[] { () => ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out bar), () => ProgramSetup.Sheet<w_bill_sendapply>(frame, "要货申请单", out bar), () => ProgramSetup.Sheet<w_bill_shop_commodity>(frame, "超市建档申请单", out bar) }) // the foot shared, set only, and scrolled by the window's own 新增
                 {
                     w_basic_bill w = af_open();
                     DataGridView grid = w.dw_3.Controls.OfType<DataGridView>().Single();
                     string ls_first = string.Empty;
                     foreach (string ls_code in new[] { "TBB01", "TBB03" }) // the first approved
                     {
+                        if (ls_first != string.Empty) System.Threading.Thread.Sleep(1000); // 超市建档申请单's 单号 is JD and the time to the second
                         bar["m_new"].PerformClick();
                         foreach (var kv in new xdic("provider", "TBBP", "contractid", "TBBHT", "import", "000101"))
                             if (w.dw_1.DataWindowColumnExists(kv.Key)) Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
                         Type(w.dw_2, 1, "code", ls_code);
-                        Type(w.dw_2, 1, "amount", "2");
+                        if (w.dw_2.DataWindowColumnExists("amount")) Type(w.dw_2, 1, "amount", "2");
                         bar["m_save"].PerformClick();
                         if (ls_first != string.Empty) continue;
                         bar["m_verify"].PerformClick();

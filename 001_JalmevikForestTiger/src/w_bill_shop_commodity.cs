@@ -35,6 +35,7 @@ namespace Jalmevik.Forest.Tiger
 				row=dw_1.FindRow("(isnull(id) or id='')",1,dw_1.RowCount);
 				if(row<=0) row=dw_1.InsertRow(0);
 				dw_1.ScrollToRow(row);
+				if(dw_3.IsShardData) dw_3.ScrollToRow(row);
 				dw_1.il_CurrentRow=row;
 				if(dw_1.DataWindowColumnExists("corpid")) dw_1.SetItemString(row,"corpid",SYS.corpid);
 				if(dw_1.DataWindowColumnExists("organ_code")) dw_1.SetItemString(row,"organ_code",SYS.organ_code);
