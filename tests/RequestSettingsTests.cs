@@ -14,7 +14,7 @@ namespace Tests
     {
         const string Clean = @"delete from commodity where code like 'H5G%'; delete from sys_depart where code='H5D'; delete from provider where code='H5P';
             delete from billdata_fath where id in (select id from billdata_chi where code like 'H5G%'); delete from billdata_chi where code like 'H5G%';
-            delete from sendapply_info where code like 'H5G%'; delete from billdata_acc where code like 'H5G%'; delete from cur_stock where code like 'H5G%';
+            delete from sendapply_info where code like 'H5G%'; delete from billdata_acc where code like 'H5G%'; delete from billapply_fath where id in (select id from billapply_chi where code like 'H5G%'); delete from billapply_chi where code like 'H5G%'; delete from cur_stock where code like 'H5G%';
             delete from adjust_fath where id in (select id from adjust_chi where code like 'H5G%'); delete from adjust_chi where code like 'H5G%'; delete from sell_data where code like 'H5G%'; delete from commodity_data where code like 'H5G%';";
 
         public RequestSettingsTests()
@@ -65,6 +65,36 @@ namespace Tests
             Assert.Equal(string.Empty, Listed(n));
             n.Close();
             Assert.Equal("H5G1 商品配送单,H5G2 门店要货作废", Get("select group_concat(concat(code,' ',bill_type) order by code) from billdata_acc where id='" + ls_id + "'"));
+        }
+
+        [Fact]
+        public void OrderPlanShowsEachStoreRequestOfTheClickedLineOnceAndSavesTheTypedQuantityOnIt()
+        {
+            w_bill_sendapply b = PostingTests.NewBill<w_bill_sendapply>("APP_150106", new[] { "export", "000101", "import", "H5D" },
+                new[] { "code", "6900000051011", "amount", "4" }, new[] { "code", "6900000051028", "amount", "2" });
+            Assert.True(b.ue_save());
+            Assert.True(b.ue_verify());
+            RightClick(b.dw_2, "复核");
+            b.Close();
+            w_sendapply_process_backup p = Open<w_sendapply_process_backup>("APP_150111");
+            Assert.Equal("H5G1,H5G2", Listed(p, "订货处理"));
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () => Press(p, "生成票据"));
+            p.Close();
+            string ls_order = Get("select max(f.id) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='H5G1' and f.bill_type='商品订货单'");
+
+            w_bill_order_fh w = Open<w_bill_order_fh>("APP_150104"); // 订货计划单: the stores' requests of the order line clicked, under the lines
+            Assert.True(QueryInDialog(w, new xdic("id", ls_order)));
+            Func<string> ls_requests = () => string.Join(",", Enumerable.Range(1, w.dw_4.RowCount).Select(i => w.dw_4.GetItemString(i, "organ") + "/" + w.dw_4.GetItemString(i, "depart") + "/" + w.dw_4.GetItemString(i, "code")));
+            Assert.Equal("0001/H5D/H5G1", ls_requests()); // the first line's, as the order is shown
+            ClickCell(w.dw_2, 2, "code");
+            Assert.Equal("0001/H5D/H5G2", ls_requests());
+            ClickCell(w.dw_2, 1, "code");
+            Assert.Equal("0001/H5D/H5G1", ls_requests());
+            ClickCell(w.dw_4, 1, "amount");
+            PressEnter(w.dw_4, "5");
+            Assert.True(w.ue_save());
+            w.Close();
+            Assert.Equal("0001 H5D H5G1 4.000 5.000 6.00 36,0001 H5D H5G2 2.000 2.000 8.00 36", Get("select group_concat(concat_ws(' ',organ,depart,code,order_amou,amount,memprice,length(kd)) order by code) from billapply_chi where id='" + ls_order + "'"));
         }
 
         [Fact]

@@ -54,6 +54,12 @@ namespace Jalmevik.Forest.Tiger
 			if (dw_4.IsValid) dw_chi.Add(dw_4);
 		}
 		
+		public override void RetrieveDetail(object obj1)
+		{
+			base.RetrieveDetail(obj1);
+			if(dw_2.RowCount > 0) dw_2_RowFocusChanged(dw_2, new RowFocusChangedEventArgs(Math.Max(1, dw_2.il_CurrentRow))); // dw_4 shows the request lines of the bill's current line, as after dw_2's retrieve
+		}
+		
 		public override void ue_initializtion() 
 		{  
 			DSTable = "billdata_fath";
@@ -274,12 +280,15 @@ namespace Jalmevik.Forest.Tiger
 			
 			pkKey = orderid + "." + code;
 			// The cache key is order id plus item code, so each item's requested-quantity rows are
-			// fetched from the server only once per window; later focus changes just re-filter
-			// dw_4.
+			// fetched from the server only once per window, and only when dw_4 holds none of them
+			// (the bill's own read brings its request lines, with store and department); later
+			// focus changes just re-filter dw_4.
 			dw_4.SetRedrawOff();  
 			vc_filterstr =  string.Format("id='{0}' and code='{1}'",orderid,code);
+			dw_4.SetFilter(vc_filterstr);
+			dw_4.Filter();
 			//先检查是否存在,如果不存在则	重新检索
-			if(! DetailRetrieved.Contains(pkKey)){
+			if(! DetailRetrieved.Contains(pkKey) && dw_4.RowCount == 0){
 				ls_sql = string.Format(@"select commodity.*,billapply_chi.order_amou,billapply_chi.amount from billapply_chi,commodity 
 							where billapply_chi.id='{0}' and billapply_chi.code='{1}' and commodity.code='{1}' and commodity.code=billapply_chi.code",orderid.Replace("'","''"),code.Replace("'","''"));
 				// For an order whose acc flag is 1, a second commodity row with zero quantities is
@@ -365,9 +374,9 @@ union all
 			List<xdic> lxd1 = dw_4.ExportJson( 1 , dw_4.RowCount,"isRowModified()","");//导出新增或修改的行
 			dw_4.SetFilter(filter);
 			dw_4.Filter();
-			// With replace, a line that was saved before is overwritten rather than added a second
-			// time, so the same row can be exported again after further edits.
-			sql_ac = ForestJson.to_sql(lxd1,"billapply_chi","replace","corpid,id,organ,depart,code,barcode,provider,order_amou,amount,costprice,spec_costprice,price,memprice,spec_price,kd,tick","",";");
+			// With replace, a line that was saved before is overwritten (by its key id and nd) rather
+			// than added a second time, so the same row can be exported again after further edits.
+			sql_ac = ForestJson.to_sql(lxd1,"billapply_chi","replace","corpid,id,nd,organ,depart,code,barcode,provider,order_amou,amount,costprice,spec_costprice,price,memprice,spec_price,kd,tick","",";");
 			nsql.AppendLine(sql_ac);
 			dw_4.SetRedrawOn();
 			// Under 10 characters means neither loop produced a statement; the save then only
