@@ -366,6 +366,7 @@ namespace Jalmevik.Forest.Tiger
 				case "code":
 					if (DSTable == "billdata_fath" || DSTable == "sell_fath" || DSTable == "adjust_fath") return string.Format(" and {0}.id in (select id from {1} where code='{2}') ", DSTable, DSTable.Replace("_fath", "_chi"), ls_esc);
 					goto case "organ";
+				case "id":
 				case "organ":
 				case "depart":
 				case "provider":

@@ -18,10 +18,5 @@ namespace Jalmevik.Forest.Tiger
             this.is_query_window = "dw_datum_contract_query";
             dw_report.DataWindowObject = "dw_repo_fylq";
         }
-        public override string AddCondition(string ls_item, string ls_value)
-        {
-            if (ls_item.ToLower() == "id") return string.Format(" and commodity.id='{0}' ", ls_value.Replace("\\", "\\\\").Replace("'", "''"));
-            return base.AddCondition(ls_item, ls_value);
-        }
     }
 }

@@ -31,11 +31,6 @@ namespace Jalmevik.Forest.Tiger
             this.dw_report.LibraryList = this.is_LibraryList;
             this.dw_report.DataWindowObject = "dw_repo_order_dhv";
         }
-        public override string AddCondition(string ls_item, string ls_value)
-        {
-            if (ls_item.ToLower() == "id") return string.Format(" and billdata_fath.id='{0}' ", ls_value.Replace("\\", "\\\\").Replace("'", "''"));
-            return base.AddCondition(ls_item, ls_value);
-        }
 
         public override void radio_CheckedChanged(object sender, EventArgs e)
         {
