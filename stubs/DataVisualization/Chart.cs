@@ -229,7 +229,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 			area.Height -= Font.Height + 2; // the points' labels under the axis stay inside the chart
 			// A stacked column's segment starts where the stacked series before it end at that point; the axis takes the stacks' tops.
 			Func<int, int, double> below = (si, i) => Series[si].ChartType != SeriesChartType.StackedColumn ? 0 : Series.Take(si).Where(o => o.ChartType == SeriesChartType.StackedColumn && i < o.Points.Count).Sum(o => o.Points[i].YValues[0]);
-			var tops = Series.SelectMany((s, si) => s.Points.Select((p, i) => below(si, i) + p.YValues[0])).DefaultIfEmpty(0);
+			var tops = Series.SelectMany((s, si) => s.Points.Select((p, i) => below(si, i) + p.YValues[0])).DefaultIfEmpty(0).ToArray();
 			double max = Math.Max(1, tops.Max());
 			double min = Math.Min(0, tops.Min());
 			int n = Math.Max(1, Series.Max(s => s.Points.Count));
@@ -247,6 +247,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 				Series s = Series[si];
 				Color c = s.Color.IsEmpty ? Palette[si % Palette.Length] : s.Color;
 				PointF[] pts = s.Points.Select((p, i) => new PointF(area.Left + (i + 0.5f) * step, ypos(below(si, i) + p.YValues[0]))).ToArray();
+				float[] foot = s.Points.Select((p, i) => ypos(below(si, i))).ToArray(); // where each point's column or segment starts
 				bool stacked = s.ChartType == SeriesChartType.StackedColumn; // the stacked series share one column per point
 				float lx = 0; // a column's label stands over its own column, a stacked one's in its own segment
 				if (s.ChartType == SeriesChartType.Column || stacked || s.ChartType == SeriesChartType.Bar)
@@ -255,7 +256,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 					lx = stacked ? 0 : w * (si + 1) - step / 2;
 					using (Brush b = new SolidBrush(c))
 						for (int i = 0; i < pts.Length; i++)
-							gr.FillRectangle(b, stacked ? pts[i].X - w / 2 : pts[i].X - step / 2 + w * (si + 0.5f), Math.Min(pts[i].Y, ypos(below(si, i))), w, Math.Abs(ypos(below(si, i)) - pts[i].Y));
+							gr.FillRectangle(b, stacked ? pts[i].X - w / 2 : pts[i].X - step / 2 + w * (si + 0.5f), Math.Min(pts[i].Y, foot[i]), w, Math.Abs(foot[i] - pts[i].Y));
 				}
 				else if (pts.Length > 1)
 					using (Pen pen = new Pen(c, s.BorderWidth))
@@ -264,7 +265,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 					for (int i = 0; i < pts.Length; i++)
 					{
 						string label = LabelText(s, s.Points[i]);
-						gr.DrawString(label, Font, Brushes.Black, pts[i].X + lx - gr.MeasureString(label, Font).Width / 2, stacked ? (pts[i].Y + ypos(below(si, i)) - Font.Height) / 2 : pts[i].Y - Font.Height);
+						gr.DrawString(label, Font, Brushes.Black, pts[i].X + lx - gr.MeasureString(label, Font).Width / 2, stacked ? (pts[i].Y + foot[i] - Font.Height) / 2 : pts[i].Y - Font.Height);
 					}
 			}
 		}
