@@ -120,6 +120,34 @@ namespace Tests
         }
 
         [Fact]
+        public void AdjustBillWindowsListAndShowOnlyTheirOwnBills()
+        {
+            // 收银员权限单, 商品售价变更单, 限时变价单 (the head of 商品售价变更单) and 会员卡类折扣促销: each saves a bill (新增, 保存), then each 查询 lists its own
+            string[][] ls_windows = { new[] { "APP_100106", "收银员权限设置单", "" }, new[] { "APP_090101", "商品售价变更单", "" }, new[] { "APP_140202", "商品限时变价单", "" }, new[] { "APP_170104", "会员卡类折扣促销", "" } };
+            try
+            {
+                foreach (string[] m in ls_windows)
+                    using (w_basic_bill w = Open<w_basic_bill>(m[0]))
+                    {
+                        Assert.True(w.ue_addtive() && w.ue_save());
+                        m[2] = w.is_billid;
+                    }
+                foreach (string[] m in ls_windows)
+                    using (w_basic_bill w = Open<w_basic_bill>(m[0]))
+                    {
+                        Assert.True(QueryInDialog(w, new xdic())); // the default dates
+                        Assert.Equal(m[1] + ", shows " + m[1] + ", lists " + m[2], string.Join("/", Enumerable.Range(1, w.dw_1.RowCount).Select(i => w.dw_1.GetItemString(i, "bill_type")).Distinct())
+                            + ", shows " + w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "bill_type") + ", lists " + w.dw_1.GetItemString(w.dw_1.FindRow("id='" + m[2] + "'", 1, w.dw_1.RowCount), "id"));
+                    }
+            }
+            finally
+            {
+                string ls_ids = "('" + string.Join("','", ls_windows.Select(m => m[2])) + "')";
+                Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id in " + ls_ids + "; delete from adjust_fath where id in " + ls_ids + ";");
+            }
+        }
+
+        [Fact]
         public void OrderAndClearanceReportsTotalTheirRowsByTheChosenSummary()
         {
             string[] ls_orders = new string[2];

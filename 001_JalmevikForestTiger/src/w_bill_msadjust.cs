@@ -59,6 +59,7 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_msadjust
 			DetailTable = "adjust_chi";
 
 			is_query_window = "dw_basic_bill_query";
+			is_sql_where = "adjust_fath.bill_type='" + is_bill_type + "'";
 			base.ue_initializtion();
 			//数据窗口对象赋值
 

@@ -22,6 +22,7 @@ namespace Jalmevik.Forest.Tiger
             DetailTable = "adjust_chi";
 
             is_query_window = "dw_basic_bill_query";
+            is_sql_where = "adjust_fath.bill_type='" + is_bill_type + "'";
 
             dw_1.DataWindowObject = "dw_bill_msadjust_fath";
             dw_2.DataWindowObject = "dw_bill_msadjust_chi";
