@@ -279,6 +279,26 @@ namespace Tests
         }
 
         [Fact]
+        public void ShopCommodityBillsNewBillAfterAnApprovedOneTakesItsLinesAndApproval()
+        {
+            ProgramSetup.InFrame(frame =>
+            {
+                w_bill_shop_commodity w = ProgramSetup.Sheet<w_bill_shop_commodity>(frame, "超市建档申请单", out ToolStripItemCollection bar);
+                foreach (string ls_code in new[] { "6900000097011", "6900000097035" }) // TBB01, then TBB03 after the first is approved
+                {
+                    if (ls_code.EndsWith("35")) System.Threading.Thread.Sleep(1000); // its 单号 is JD and the time to the second
+                    bar["m_new"].PerformClick();
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
+                    Type(w.dw_2, 1, "main_barcode", ls_code);
+                    ProgramSetup.ClickCell(w.dw_2, 1, "remark");
+                    ProgramSetup.PressEnter(w.dw_2); // Enter on the line's 备注: the next line
+                    Assert.Equal(ls_code + " 2 True", ls_code + " " + w.dw_2.RowCount + " " + bar["m_verify"].Enabled);
+                    bar["m_verify"].PerformClick();
+                }
+            });
+        }
+
+        [Fact]
         public void BankTransferIsTakenBackThroughItsRollbackProcedure()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sys_finance(corpid,organ,code,name) values('100001','0001','TBBK1','测试转出帐户'),('100001','0001','TBBK2','测试转入帐户');"), Program.zg.ErrorMessage);

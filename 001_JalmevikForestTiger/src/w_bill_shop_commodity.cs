@@ -63,6 +63,10 @@ namespace Jalmevik.Forest.Tiger
 					dw_1.Focus();
 				}
 				is_billid = id;
+				ib_verify = false; // a new bill is not verified: it takes typing and 审核, as w_basic_bill's 新增 has it
+				SetControlStyle(null);
+				ue_setMenu("m_verify", "enabled", "true");
+				ue_setMenu("m_cancel", "enabled", "false");
 				try 
 				{
 					// Matches the id either as typed or in upper case.
