@@ -241,6 +241,16 @@ namespace Tests
         }
 
         [Fact]
+        public void StockCountListHoldsTheCountsOfTheDaysTypedInItsQuery()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into check_fath(id,corpid,bill_type,organ_code,organ,import,billid,busdate) values('T97PD1','100001','商品实盘单','0001','0001','T97D','T97PD1','2020-01-15'),('T97PD2','100001','商品实盘单','0001','0001','T97D','T97PD2',curdate());"), Program.zg.ErrorMessage);
+            w_check_treasurer t = Open<w_check_treasurer>("APP_160124"); // 盘点财务单据
+            Assert.True(QueryInDialog(t, new xdic("startdate", new DateTime(2020, 1, 1), "enddate", new DateTime(2020, 1, 31))));
+            Assert.Equal("T97PD1", string.Join(",", Enumerable.Range(1, t.dw_report.RowCount).Select(r => t.dw_report.GetItemString(r, "id"))));
+            t.Close();
+        }
+
+        [Fact]
         public void PlanContractOrderAndDiscountReportsQueriedWithATypedBillNumberListThatBillsRowsAlone()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into plan_fath(id,corpid,organ_code,type,startdate,enddate) values('TS4JH1','100001','0001','部门',curdate(),curdate()),('TS4JH2','100001','0001','部门',curdate(),curdate());

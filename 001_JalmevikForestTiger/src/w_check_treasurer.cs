@@ -112,10 +112,12 @@ namespace Jalmevik.Forest.Tiger
 						                        "(select sys_depart.organ from sys_depart where sys_depart.code like '{0}%'))) ",ls_value);
 						break;						
 
+				    case "startdate":
 				    case "busdate1":
 					    ls_filter=string.Format(" and check_fath.busdate>='{0}' ", ls_value );
 					    
 				    	break ;
+				    case "enddate":
 				    case "busdate2":
 					   ls_filter=string.Format(" and check_fath.busdate<='{0}' ", ls_value );
 					    
