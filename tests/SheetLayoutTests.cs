@@ -313,6 +313,7 @@ namespace Tests
                 GridsApart(FromMenu<w_datum_commodity_bulkcargo>(frame, false)); // 整件 and supplier prices
                 GridsApart(FromMenu<w_datum_commodity_bind>(frame, false)); // barcodes and bound goods, as 商品资料(关联单据), 成品资料 and 生鲜商品资料
                 GridsApart(FromMenu<w_shop_datum_commodity>(frame, false)); // goods and their barcodes
+                GridsApart(FromMenu<w_datum_zgcode>(frame, false)); // 综购编码档案: the record and its categories
             });
         }
     }

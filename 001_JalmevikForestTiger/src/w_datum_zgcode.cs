@@ -51,13 +51,11 @@ namespace Jalmevik.Forest.Tiger
 
             this.dw_4.SetRedrawOff();
             this.dw_4.Visible = true;
-            this.dw_4.BringToFront();
-            this.dw_4.Top = this.dw_1.Top;
-            // dw_4 sits 4 pixels right of dw_1 and stretches to the right edge of dw_report, so
-            // dw_report must be placed first.
-            this.dw_4.Left = this.dw_1.Right + 4;
-            this.dw_4.Height = 174;
-            this.dw_4.Width = this.dw_report.Right - this.dw_4.Left;
+            // dw_4 stands at the right of the sheet, beside dw_1 and dw_report, which the base docks
+            // across the rest of it: it is docked first, at the back.
+            this.dw_4.Dock = DockStyle.Right;
+            this.dw_4.SendToBack();
+            this.dw_4.Width = 310;
             this.dw_4.ScrollBars = DataWindowScrollBars.Both;
             this.dw_4.SetRedrawOn();
         }
