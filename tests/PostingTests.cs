@@ -233,6 +233,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ReceivingApprovedAgainAfterItsApprovalIsTakenBackPostsItsPresentQuantity()
+        {
+            w_bill_accept w = NewBill<w_bill_accept>("APP_150214", new[] { "provider", "TPP", "contractid", "TPHT", "import", "TPD" },
+                new[] { "code", "TP01", "amount", "7" }, new[] { "code", "TP02", "amount", "2", "sum_sell", "12" }); // TP02's 售价金额 set on purpose
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.True(w.ue_cancel());
+            Type(w.dw_2, w.dw_2.FindRow("code='TP01'", 1, w.dw_2.RowCount), "amount", "9");
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            Assert.Equal("TP01 9.000 90.00|TP02 2.000 12.00", Get("select group_concat(concat(code,' ',amount,' ',sum_price) order by code separator '|') from account where billid='" + w.is_billid + "'"));
+            w.Close();
+        }
+
+        [Fact]
         public void RequestAndReceivingLinesCarryTheirAmountsAndOutgoingTransfersCountOnceInTheStock()
         {
             w_bill_sendapply a = NewBill<w_bill_sendapply>("APP_150106", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", "6" }, new[] { "code", "TP02", "amount", "2" });

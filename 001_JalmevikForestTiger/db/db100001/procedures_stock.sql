@@ -70,7 +70,7 @@ BEGIN
     FROM account WHERE billid = as_id;
   DELETE FROM account WHERE billid = as_id;
 END //
--- 库存单据取消审核: 已审核、未结算 (无处理人, 未记入供应商往来) 的单冲回记帐, 清除审核人
+-- 库存单据取消审核: 已审核、未结算 (无处理人, 未记入供应商往来) 的单冲回记帐, 审核按售价算出的售价金额归零 (再审核按当时的数量算; 另定的售价金额保留), 清除审核人
 CREATE PROCEDURE up_billdata_cancel(IN as_corpid varchar(20), IN as_id varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM billdata_fath WHERE id = as_id AND IFNULL(verifier, '') <> '') THEN
@@ -80,6 +80,7 @@ BEGIN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = '单据已经结算,不能取消审核!';
   END IF;
   CALL up_billdata_unpost(as_corpid, as_id);
+  UPDATE billdata_chi SET sum_sell = 0 WHERE id = as_id AND sum_sell = ROUND(amount * price, 2);
   UPDATE billdata_fath SET verifier = '', ver_date = NULL WHERE id = as_id;
 END //
 -- 不动库存的申请/通知单审核: 须有供应商、收货部门与数量, 明细按进价与售价记金额, 单头记审核人
