@@ -120,6 +120,34 @@ namespace Tests
         }
 
         [Fact]
+        public void FeeSalesAndClientBillWindowsListAndShowOnlyTheBillsTheySaved()
+        {
+            string clean = "delete from contract where id='H7HT'; delete from batch_client where code='H7C001'; delete from personnel where code='H7R'; delete from code_list where class='55' and code='H7F';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into contract(id,provider,begindate,enddate,verifier) values('H7HT','H7P','2000-01-01','2099-12-31','admin');
+                insert into batch_client(code,name) values('H7C001','清退批发客户'); insert into personnel(code,name) values('H7R','清退报销员'); insert into code_list(corpid,class,code,name,unit,option1) values('100001','55','H7F','清退陈列费','元',20);"), Program.zg.ErrorMessage);
+            string[] fee = { "provider", "H7P", "contractid", "H7HT", "type", "临时费用" }, sale = { "code", "H7001", "amount", "2" };
+            var bills = new[] { new { m = "APP_130203", type = "客户订货申请单", head = new[] { "provider", "H7C001" }, line = sale }, new { m = "APP_130209", type = "软件销售单", head = new[] { "client", "100001", "export", "H7D" }, line = sale },
+                new { m = "APP_140115", type = "厂商费用登记单", head = fee, line = new[] { "code", "H7F" } }, new { m = "APP_140116", type = "应付供应商费用登记单", head = fee, line = new[] { "code", "H7F" } },
+                new { m = "APP_140117", type = "厂商费用登记单(多门店)", head = fee, line = new[] { "code", "H7F" } }, new { m = "APP_180118", type = "现金费用登记单", head = fee, line = new[] { "code", "H7F" } },
+                new { m = "APP_180115", type = "费用报销单", head = new[] { "provider", "H7R" }, line = new[] { "occur_sum", "30" } }, new { m = "APP_180116", type = "经营费用登记单", head = new[] { "provider", "H7R" }, line = new[] { "occur_sum", "30" } },
+                new { m = "APP_100221", type = "销售小票调整单", head = new[] { "export", "H7D" }, line = sale }, new { m = "APP_100222", type = "销售小票调整通知单", head = new[] { "export", "H7D" }, line = sale },
+                new { m = "APP_130204", type = "客户批发销售单", head = new[] { "client", "H7C001", "export", "H7D" }, line = sale }, new { m = "APP_170191", type = "商品积分兑换登记单", head = new[] { "export", "H7D" }, line = sale } };
+            try
+            {
+                string[] ls_ids = bills.Select(b => { using (w_basic_zgdatum w = PostingTests.NewBill<w_basic_zgdatum>(b.m, b.head, b.line)) { Assert.True(w.ue_save()); return w.is_billid; } }).ToArray();
+                clean += string.Concat(new[] { "billdata", "fee", "balance", "sell" }.Select(t => $"delete from {t}_chi where id in ('{string.Join("','", ls_ids)}'); delete from {t}_fath where id in ('{string.Join("','", ls_ids)}');"));
+                for (int i = 0; i < bills.Length; i++)
+                    using (w_basic_zgdatum w = Open<w_basic_zgdatum>(bills[i].m))
+                    {
+                        Assert.True(QueryInDialog(w, new xdic())); // the default dates
+                        Assert.Equal(bills[i].type + ", shows " + bills[i].type + ", lists " + ls_ids[i], string.Join("/", Enumerable.Range(1, w.dw_1.RowCount).Select(r => w.dw_1.GetItemString(r, "bill_type")).Distinct())
+                            + ", shows " + w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "bill_type") + ", lists " + w.dw_1.GetItemString(w.dw_1.FindRow("id='" + ls_ids[i] + "'", 1, w.dw_1.RowCount), "id"));
+                    }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
         public void OrderAndClearanceReportsTotalTheirRowsByTheChosenSummary()
         {
             string[] ls_orders = new string[2];

@@ -39,6 +39,7 @@ namespace Jalmevik.Forest.Tiger
             FathTable   = "fee_fath";
             DetailTable = "fee_chi";
             is_query_window = "dw_bill_fee_prov_query";
+            is_sql_where = "fee_fath.bill_type='" + is_bill_type + "'";
             //
             //
             base.ue_initializtion();

@@ -9,6 +9,9 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 		}
 
 		public override void ue_initializtion() {
+			// w_bill_sell's initialisation sets its own bill (销售小票调整单, its code and procedures), so it runs first
+			// and this bill's settings follow it, as in 批发销售单 and 商品积分兑换登记单.
+			base.ue_initializtion();
 			//初始化前置条件			
 			is_bill_code = "bill_254";	//单据参数编码	
 			is_bill_type = "销售小票调整通知单";					//单据名称
@@ -20,9 +23,7 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 			FathTable = "sell_fath";					//主表数据表
 			DetailTable = "sell_chi";				//明细数据表
 			is_query_window = "dw_bill_sell_query";	//单据查询窗体
-			// Table and procedure names are set before the base initialisation; cancel is empty,
-			// so this bill has no cancel procedure.
-			base.ue_initializtion();
+			// cancel is empty, so this bill has no cancel procedure.
 			dw_1.DataWindowObject = "dw_bill_sell_pre_fath";	//主表信息界面
 			dw_2.DataWindowObject = "dw_bill_sell_chi";	//明细数据界面
 			dw_3.DataWindowObject = "dw_bill_sell_fath_foot";	//附表信息界面
