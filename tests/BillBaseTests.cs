@@ -150,7 +150,7 @@ namespace Tests
             Assert.True(w.dw_2.ContainsFocus || w.ActiveControl == w.dw_2);
             Assert.Equal("1:code", w.dw_2.il_CurrentRow + ":" + w.dw_2.is_CurrentColumn);
             Assert.Equal(1, w.dw_1.RowCount);
-            w.Close();
+            w.Dispose();
         }
 
         [Fact]
@@ -172,7 +172,7 @@ namespace Tests
                     Assert.Equal(w.dw_2.RowCount + ":code", w.dw_2.il_CurrentRow + ":" + w.dw_2.is_CurrentColumn);
                 }
                 Assert.Equal("TBB01,TBB03,", string.Join(",", Enumerable.Range(1, w.dw_2.RowCount).Select(r => w.dw_2.GetItemString(r, "code"))));
-                w.Close();
+                w.Dispose();
             }
         }
 
@@ -279,6 +279,23 @@ namespace Tests
         }
 
         [Fact]
+        public void BillTypedAndClosedAsksWhetherToSaveItCancelKeepsTheSheetAndYesSavesIt()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into contract(id,provider,begindate,enddate,verifier) values('TBBHT','TBBP','2000-01-01','2099-12-31','admin')"), Program.zg.ErrorMessage);
+            ProgramSetup.InFrame(frame =>
+            {
+                w_bill_itembuy w = ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out ToolStripItemCollection bar);
+                bar["m_new"].PerformClick();
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
+                Type(w.dw_2, 1, "code", "TBB01");
+                foreach (DialogResult li_answer in new[] { DialogResult.Cancel, DialogResult.Yes })
+                    ProgramSetup.WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox") && d.Text == "询问") d.DialogResult = li_answer; }, () => bar["m_close"].PerformClick());
+                Assert.True(w.IsDisposed);
+                Assert.Equal("TBBP", Get("select f.provider from billdata_fath f join billdata_chi c on c.id=f.id where c.code='TBB01'"));
+            });
+        }
+
+        [Fact]
         public void BankTransferIsTakenBackThroughItsRollbackProcedure()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sys_finance(corpid,organ,code,name) values('100001','0001','TBBK1','测试转出帐户'),('100001','0001','TBBK2','测试转入帐户');"), Program.zg.ErrorMessage);
@@ -340,7 +357,7 @@ namespace Tests
             Type(w.dw_1, 1, "provider", "TBBP");
             Type(w.dw_2, 1, "code", "6900000097028");
             Assert.Equal("TBB02", w.dw_2.GetItemString(1, "code"));
-            w.Close();
+            w.Dispose();
             Program.zg.ExecuteSQLTransaction(clean);
         }
     }

@@ -93,7 +93,7 @@ namespace Tests
             }
             Assert.Equal("H8G1,K7G1,K7G2", Get("select group_concat(code order by code) from check_chi where id in (select id from check_fath where import='H8DP')"));
             Program.zg.ExecuteSQLTransaction("delete from check_chi where id in (select id from check_fath where import='H8DP'); delete from check_fath where import='H8DP'; delete from commodity where code like 'K7%';");
-            w.Close();
+            w.Dispose();
         }
 
         [Fact]

@@ -123,7 +123,7 @@ namespace Tests
             Assert.Equal(new[] { "无效的供应商编号！" }, TypeHead(w, "provider", "TDDX"));
             Assert.Empty(TypeHead(w, "provider", "TDDP"));
             Assert.Equal("TDDP:TDDHT", Head(w, "provider") + ":" + Head(w, "contractid"));
-            w.Close();
+            w.Dispose();
         }
 
         [Theory]
@@ -137,7 +137,7 @@ namespace Tests
             Assert.Equal(new[] { as_message, as_message }, TypeHead(w, as_column, "TDDX", as_column, "TDDN"));
             Assert.Empty(TypeHead(w, as_column, "TDDA"));
             Assert.Equal("TDDA", Head(w, as_column));
-            w.Close();
+            w.Dispose();
         }
 
         [Fact]
@@ -228,7 +228,7 @@ namespace Tests
                 Assert.True(w.dw_4.IsItemNull(li_row, "code") || w.dw_4.GetItemString(li_row, "code") == string.Empty);
                 Type(w.dw_4, li_row, "code", "TDD2");
                 Assert.Equal("TDD2:测试堆头费:元/月:80", w.dw_4.GetItemString(li_row, "code") + ":" + w.dw_4.GetItemString(li_row, "item") + ":" + w.dw_4.GetItemString(li_row, "unit") + ":" + w.dw_4.GetItemDecimal(li_row, "amount").ToString("0"));
-                w.Close();
+                w.Dispose();
             }
             finally { Program.zg.ExecuteSQLTransaction("delete from code_list where class='55' and code='TDD2';"); }
         }

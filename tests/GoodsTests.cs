@@ -52,7 +52,7 @@ namespace Tests
                     typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w.label1, new object[] { EventArgs.Empty }); // a double-click on the label
                     int li_row = w.dw_3.FindRow("id='T9104'", 1, w.dw_3.RowCount);
                     Assert.Equal("T9103 6", w.dw_3.GetItemString(li_row, "code") + " " + w.dw_3.GetItemDecimal(li_row, "amount").ToString("0.##"));
-                    w.Close();
+                    w.Dispose();
                 });
             }
             finally
@@ -98,7 +98,7 @@ namespace Tests
                 Type(w.dw_2, 1, "main_barcode", "6901234567892");
                 for (int i = 0; i < 100 && w.dw_2.IsItemNull(1, "name"); i++) { Application.DoEvents(); Thread.Sleep(50); }
                 Assert.Equal("目录矿泉水|550ml|瓶", w.dw_2.GetItemString(1, "name") + "|" + w.dw_2.GetItemString(1, "spec") + "|" + w.dw_2.GetItemString(1, "unit"));
-                w.Close();
+                w.Dispose();
             });
         }
 
@@ -776,7 +776,7 @@ namespace Tests
             Type(w.dw_3, 1, "code", "U4P1");
             Assert.Equal("U4P1", w.dw_3.GetItemString(1, "code"));
             Program.zg.ExecuteSQLTransaction(clean);
-            w.Close();
+            w.Dispose();
         }
 
         [Fact]

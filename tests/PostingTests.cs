@@ -688,7 +688,7 @@ namespace Tests
             w.RightMenuClicked(lb_check, EventArgs.Empty);
             Type(w.dw_4, 1, "busdate", Today.ToString("yyyy-MM-dd"));
             w.RightMenuClicked(lb_check, EventArgs.Empty);
-            w.Close();
+            w.Dispose();
             Assert.Equal("商品实盘单 TPD " + Today.ToString("yyyy-MM-dd") + " TP01,TP02", Get("select concat(f.bill_type,' ',f.import,' ',f.busdate,' ',group_concat(c.code order by c.code)) from check_fath f join check_chi c on c.id=f.id where f.sourceid='TPHW1' group by f.sourceid"));
         }
     }

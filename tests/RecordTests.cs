@@ -55,7 +55,7 @@ namespace Tests
             Assert.True(lw_bill.ue_addtive());
             Type(lw_bill.dw_2, 1, "code", "TR02");
             Assert.Equal("测试商品TR02", lw_bill.dw_2.GetItemString(1, "name"));
-            lw_bill.Close();
+            lw_bill.Dispose();
             Program.zg.ExecuteSQLTransaction(clean);
         }
 
@@ -77,7 +77,7 @@ namespace Tests
             Assert.True(b.ue_addtive());
             NoBox(() => Type(b.dw_2, 1, "code", "TR05"));
             Assert.Equal("测试商品TR05", b.dw_2.GetItemString(1, "name"));
-            b.Close();
+            b.Dispose();
             Program.zg.ExecuteSQLTransaction(clean);
         }
 

@@ -15,7 +15,7 @@ namespace Tests
     [Collection("Program")]
     public class SheetCommandTests : IClassFixture<MemberFixture>, IDisposable
     {
-        const string Clean = "delete from billdata_chi where id like 'TSC%'; delete from billdata_fath where id like 'TSC%'; delete from salefq_chi where id like 'TSC%'; delete from salefq_fath where id like 'TSC%';";
+        const string Clean = "delete from billdata_chi where id like 'TSC%'; delete from billdata_fath where id like 'TSC%'; delete from salefq_chi where id like 'TSC%'; delete from salefq_fath where id like 'TSC%'; delete from comm_barcode where barcode='6900000096028';";
         readonly string is_dir = Path.Combine(Path.GetTempPath(), "TSC" + Guid.NewGuid().ToString("N").Substring(0, 6));
 
         public SheetCommandTests()
@@ -49,7 +49,7 @@ namespace Tests
         {
             WithDialog<Form>(f =>
             {
-                if (f is wpfc_w_master) return;
+                if (f is wpfc_w_master || f is w_system_main) return;
                 ComboBox lc_name = All(f).OfType<ComboBox>().First(c => c.Text.Contains(".xls"));
                 lc_name.Text = Path.Combine(is_dir, Path.GetFileName(lc_name.Text));
                 All(f).OfType<Button>().First(b => b.Text.Replace("&", string.Empty) == "Save").PerformClick();
@@ -135,6 +135,22 @@ namespace Tests
             Assert.Equal(1, w.dw_1.RowCount);
             Assert.Equal("TSC12", w.dw_1.GetItemString(1, "id"));
             w.Close();
+        }
+
+        [Fact]
+        public void SaveAsWritesTheGridTheUserIsIn()
+        {
+            InFrame(frame =>
+            {
+                Assert.True(Program.zg.ExecuteSQLTransaction("insert into comm_barcode(code,barcode) values('TMB01','6900000096028')"), Program.zg.ErrorMessage);
+                w_shop_datum_commodity w = Sheet<w_shop_datum_commodity>(frame, "超市商品资料", out ToolStripItemCollection bar);
+                Assert.True(QueryInDialog(w, new xdic("code", "TMB01")));
+                w.FormTitle = Path.Combine(is_dir, "超市商品资料");
+                ClickCell(w.dw_2, 1, "barcode"); // the goods' barcodes, not its card or the list
+                w.dw_2.Controls.OfType<DataGridView>().Single().Focus();
+                SaveAs(() => bar["m_saveas"].PerformClick());
+                Assert.Contains("<td>6900000096028</td>", File.ReadAllText(w.FormTitle + ".xls"));
+            });
         }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace Tests
             List<xdic> lines = new List<xdic> { new xdic("code", "A", "reced_sum", 10m, "resu", 0), new xdic("code", "B", "reced_sum", 0m, "resu", 0), new xdic("code", "C", "reced_sum", 0m, "resu", 1) };
             w.SetFasetReportJson(lines, "chi");
             Assert.Equal(new[] { "A", "C" }, lines.Select(r => r.GetString("code")));
-            w.Close();
+            w.Dispose();
         }
 
         [Fact]
@@ -118,7 +118,7 @@ namespace Tests
                 w_bill_send s = Open<w_bill_send>("APP_160103");
                 Assert.True(s.ue_addtive());
                 string ls_numbered = s.is_billid;
-                s.Close();
+                s.Dispose();
                 Assert.True(w.ue_verify());
                 string ls_ps = ls_numbered.Substring(0, 10) + (int.Parse(ls_numbered.Substring(10)) + 1).ToString("0000");
                 Assert.Equal("系统管理员", Get("select verifier from billapply_fath where id='" + ls_id + "'"));

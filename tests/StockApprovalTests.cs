@@ -118,7 +118,7 @@ namespace Tests
             Assert.Equal("U2DB1", Get("select group_concat(id) from billdata_fath where id in ('U2DB1','" + ls_move + "') and ifnull(treasurer,'')=''"));
             string ls_diff = Get("select id from billdata_fath where sourceid='" + ls_move + "'");
             Assert.Equal("调拨差异单 TSAD>TSAE TSA01:1.000/4.000 TSA02:0.000/4.000", Get("select concat(f.bill_type,' ',f.export,'>',f.import,' ',group_concat(concat(c.code,':',c.amount,'/',c.sent_amou) order by c.code separator ' ')) from billdata_fath f join billdata_chi c on c.id=f.id where f.id='" + ls_diff + "'"));
-            w.Close();
+            w.Dispose();
             w_bill_senderr e = Open<w_bill_senderr>("APP_160108");
             Assert.True(e.ue_query(new xdic("id", ls_diff), null, true));
             Assert.True(e.ue_verify());
@@ -127,7 +127,7 @@ namespace Tests
             Assert.True(e.ue_addtive());
             WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => Type(e.dw_1, e.dw_1.il_CurrentRow, "sourceid", ls_move)); // 调拨单/配送单已处理差异!
             Assert.NotEqual(ls_move, e.dw_1.GetItemString(e.dw_1.il_CurrentRow, "sourceid"));
-            e.Close();
+            e.Dispose();
         }
 
         [Fact]
@@ -179,7 +179,7 @@ namespace Tests
             w_bill_check c = Open<w_bill_check>("APP_160118");
             Assert.True(c.ue_addtive());
             Assert.Equal(DateTime.Today, c.dw_1.GetItemDateTime(c.dw_1.il_CurrentRow, "busdate"));
-            c.Close();
+            c.Dispose();
         }
 
         [Fact]
@@ -189,7 +189,7 @@ namespace Tests
             Assert.True(w.ue_addtive());
             Type(w.dw_2, 1, "code", "TSA01");
             Assert.Equal(10m, w.dw_2.GetItemDecimal(1, "client_price"));
-            w.Close();
+            w.Dispose();
         }
 
         [Fact]

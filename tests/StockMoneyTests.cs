@@ -112,7 +112,7 @@ namespace Tests
                     Assert.StartsWith("01", ls_id);
                     Assert.True(w.dw_2.FindRow("id='" + ls_id + "' and code='1405' and fdc='D'", 1, w.dw_2.RowCount) > 0);
                     Assert.True(w.dw_2.FindRow("id='" + ls_id + "' and code='2202' and fdc='C'", 1, w.dw_2.RowCount) > 0);
-                    w.Close();
+                    w.Dispose();
                 });
             }
             finally
@@ -752,7 +752,7 @@ namespace Tests
             });
             Assert.Equal(new[] { "无效的出货部门！" }, messages);
             Assert.Equal("000101", w.dw_1.GetItemString(li_row, "export"));
-            w.Close();
+            w.Dispose();
         }
 
         [Fact]

@@ -395,6 +395,29 @@ namespace Tests
         }
 
         [Fact]
+        public void SupplierCommandsOfTheSupplierRecordAndTheContractsOpenForTheSupplierClicked()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into contract_organ(id,organ,state) values('T95HT1','0001','正常')"), Program.zg.ErrorMessage);
+            InFrame(frame =>
+            {
+                foreach (string ls_sheet in new[] { "供应商资料", "经销合同" })
+                {
+                    w_basic_zgdatum w = ls_sheet == "供应商资料" ? (w_basic_zgdatum)Sheet<w_datum_provider>(frame, ls_sheet, out ToolStripItemCollection bar) : Sheet<w_datum_contract_jy>(frame, ls_sheet, out bar);
+                    Assert.True(QueryInDialog(w, new xdic()));
+                    string ls_column = ls_sheet == "供应商资料" ? "code" : "provider";
+                    ClickCell(w.dw_tree, w.dw_tree.FindRow(ls_column + "='T95P1'", 1, w.dw_tree.RowCount), ls_column);
+                    bar.Cast<ToolStripItem>().First(i => i.Text == "供应商证照及合同管理").PerformClick();
+                    w_bill_provider_picture p = frame.browserContainer1.TabForms.OfType<w_bill_provider_picture>().Single();
+                    Assert.Equal("T95P1", p.dw_tree.GetItemString(1, "code"));
+                    p.Close();
+                    string ls_chosen = string.Empty;
+                    WithDialog<w_basic_multiple_choose>(d => { ls_chosen = d.dw_1.GetItemString(1, "provider") + " " + d.dw_1.GetItemString(1, "organ"); d.DialogResult = DialogResult.Cancel; }, () => bar.Cast<ToolStripItem>().First(i => i.Text == "设置供应商属性").PerformClick());
+                    Assert.Equal("T95P1 0001", ls_chosen);
+                }
+            });
+        }
+
+        [Fact]
         public void PaymentsStartedFromTheSupplierSettlementPayWhatIsStillOwed()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into balance_fath(id,corpid,bill_type,organ_code,organ,provider,contractid,sum_bala,sum_fee,sum_pay,verifier) values('T95JS2','100001','厂商结算单','0001','0001','T95P1','T95HT1',300,20,30,'admin');"), Program.zg.ErrorMessage);

@@ -70,15 +70,6 @@ namespace Jalmevik.Forest.Tiger
 
         }
 
-        /// <summary>
-        /// Doubles single quotes so the value can sit inside a '...' SQL literal, for example
-        /// O'Brien becomes O''Brien. A null value passes through unchanged.
-        /// </summary>
-        private static string uf_sqlquote(string as_value)
-        {
-            return as_value == null ? as_value : as_value.Replace("'", "''");
-        }
-
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
@@ -1886,98 +1877,6 @@ namespace Jalmevik.Forest.Tiger
                 }
             }
             return true;
-        }
-
-        public override void RightMenuClicked(object sender, EventArgs e)
-        {
-            string ls_item = string.Empty;
-            List<xdic> list = new List<xdic>();
-            string ls_sql = string.Empty;
-            string code = string.Empty;
-            string ls_name = string.Empty;
-            string ls_code = string.Empty;
-
-            if (sender is ToolStripMenuItem)
-            {
-                ls_item = (sender as ToolStripMenuItem).Text;
-            }
-            switch (ls_item)
-            {
-                case "设置供应商属性":
-                    // Supplier contract settings can only be edited at headquarters, when CenterID
-                    // is empty.
-                    if (CenterID != string.Empty)
-                    {
-                        MsgBox.Show("供应商属性,只能在总部设置!");
-                        return;
-                    }
-                    // The supplier key is "code" on the provider table itself and "provider" on
-                    // the other tables.
-                    ls_name = DSTable == "provider" ? "code" : "provider";
-                    list = dw_tree.ExportJson(1, dw_tree.RowCount, "", "");
-                    string providers = "'" + string.Join("','", list.Select(row => uf_sqlquote(row.GetString(ls_name)))) + "'";
-                    ls_sql = string.Format(@"select
-contract.corpid,
-contract.id,
-contract.provider,
-contract_organ.organ,
-contract_organ.startdate,
-contract_organ.enddate,
-contract_organ.style,
-contract_organ.modiprice,
-contract_organ.accprice,
-contract_organ.xprc,
-contract_organ.pzs,
-contract_organ.state,
-contract_organ.remark,
-provider.code,
-provider.name
-from contract,contract_organ,provider
-where contract.provider in ({0})
-and contract.id=contract_organ.id
-and provider.code=contract.provider
-", providers);
-                    list = zg.GetSQLJSon(ls_sql) as List<xdic>;
-                    w_basic_multiple_choose lw_1 = new w_basic_multiple_choose();
-                    lw_1.is_LibraryList = is_LibraryList;
-                    lw_1.dataobject = "dw_contract_organ_xprc";
-                    // The chooser returns only the rows that were changed, and these are written
-                    // back with replace.
-                    lw_1.findstr = "isRowModified()";
-                    lw_1.Tag = list;
-                    if (lw_1.ShowDialog() != DialogResult.OK)
-                        return;
-                    list = lw_1.Tag as List<xdic>;
-                    if (list == null || !(list.Count > 0))
-                        return;
-                    ls_sql = ForestJson.to_sql(list, "contract_organ", "replace", "corpid,id,organ,startdate,enddate,balance,style,modiprice,accprice,xprc,pzs,state,remark");
-                    if (!zg.ExecuteSQLTransaction(ls_sql))
-                        MsgBox.ShowError("数据保存失败:" + zg.ErrorMessage);
-                    else
-                        MsgBox.Show("供应商属性设置成功!");
-                    return;
-                case "供应商证照及合同管理":
-                    if (dw_1.RowCount > 0 && dw_1.il_CurrentRow > 0)
-                    {
-                        // The supplier code column depends on which list is shown.
-                        if (dw_tree.DataWindowObject == "dw_datum_provider_list")
-                        {
-                            ls_code = dw_1.IsItemNull(dw_1.il_CurrentRow, "code") ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "code");
-                        }
-                        else if (dw_tree.DataWindowObject == "dw_datum_contract_list")
-                        {
-                            ls_code = dw_1.IsItemNull(dw_1.il_CurrentRow, "provider") ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "provider");
-                        }
-                        if (ls_code != string.Empty)
-                        {
-                            ls_sql = string.Format("select * from provider where code='{0}' and state='正常'", uf_sqlquote(ls_code));
-                            list = zg.GetSQLJSon(ls_sql) as List<xdic>;
-                        }
-                        OpenChildWindow("w_bill_provider_picture", "M", "供应商证照及合同管理", ls_code, list, false);
-                    }
-                    return;
-            }
-            base.RightMenuClicked(sender, e);
         }
     }
 }

@@ -850,9 +850,16 @@ namespace Jalmevik.Forest.Tiger
 		{
 		}
 
+		/// <summary>关闭 with typing not yet saved (rows changed, added or deleted in a grid that 保存 writes) asks whether to save it: 是 saves (a failed save keeps the sheet), 否 closes, 取消 keeps the sheet.</summary>
 		public virtual bool ue_CloseQuery()
 		{
-			return true;
+			if (!dw_chi.Exists(dw => dw != null && dw.IsValid && dw.is_UpdateTable != string.Empty && dw.AcceptText() && dw.ModifiedCount + dw.DeletedCount > 0)) return true;
+			switch (MessageBox.Show("数据已修改,是否保存?", "询问", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question))
+			{
+				case DialogResult.Yes: return ue_save();
+				case DialogResult.No: return true;
+				default: return false;
+			}
 		}
 
 		protected override void OnFormClosing(FormClosingEventArgs e)
@@ -902,9 +909,16 @@ namespace Jalmevik.Forest.Tiger
 			return true;
 		}
 
+		/// <summary>另存: the grid the user is in (the one last focused, else the main grid), as 导出 picks it.</summary>
+		public override bool ue_saveas()
+		{
+			n_dwobject ldw_save = GotFocusControl as n_dwobject ?? dw_main;
+			return ldw_save != null && ldw_save.IsValid && ue_saveas(ldw_save);
+		}
+
 		public virtual bool ue_saveas(n_dwobject dwo)
 		{
-			return ue_savexls();
+			return ue_savexls(dwo, null, string.Empty);
 		}
 
 		public virtual bool ue_show_billinfo(n_dwobject n_dws)
