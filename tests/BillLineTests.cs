@@ -1,5 +1,6 @@
 // Bill lines typed where a user types them (issue 58): pick-up goods under 商品编码 (also where Enter leaves the cursor) and 查询 of pick-up bills, points rules of a category and their search,
-// a corrected contract fee keeping its dates, a customer order costed at the customer's price; a goods code left in a new line's cell at 保存 (issue 64).
+// a corrected contract fee keeping its dates, a customer order costed at the customer's price; a goods code left in a new line's cell at 保存 (issue 64);
+// letters typed into a line's 数量 refused, kept in the cell and not saved (issue 70).
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -93,6 +94,31 @@ namespace Tests
             }
             Assert.Equal("H8G1,K7G1,K7G2", Get("select group_concat(code order by code) from check_chi where id in (select id from check_fath where import='H8DP')"));
             Program.zg.ExecuteSQLTransaction("delete from check_chi where id in (select id from check_fath where import='H8DP'); delete from check_fath where import='H8DP'; delete from commodity where code like 'K7%';");
+            w.Close();
+        }
+
+        [Fact]
+        public void LettersTypedIntoALinesQuantityAreRefusedAndKeptInTheCellUntilANumberIsTyped()
+        {
+            w_bill_check w = Open<w_bill_check>("APP_160118"); // 商品实盘单
+            DataGridView grid = w.dw_2.Controls.OfType<DataGridView>().Single();
+            int li_boxes = 0;
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox") && d.Text == "数据窗口") { li_boxes++; d.DialogResult = DialogResult.OK; } }, () =>
+            {
+                Assert.True(w.ue_addtive());
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "H8DP");
+                Type(w.dw_2, 1, "code", "H8G1");
+                ClickCell(w.dw_2, 1, "amount");
+                PressEnter(w.dw_2, "abc");
+                Assert.Equal("1 1:amount abc", li_boxes + " " + w.dw_2.il_CurrentRow + ":" + w.dw_2.is_CurrentColumn + " " + grid.EditingControl?.Text); // a message; the cell keeps its text and the focus
+                Assert.False(w.ue_save());
+                Assert.Equal("2 abc 0", li_boxes + " " + grid.EditingControl?.Text + " " + Get("select count(*) from check_chi where id='" + w.is_billid + "'"));
+                grid.EditingControl.Text = "2"; // typed over
+                PressEnter(w.dw_2);
+                Assert.True(w.ue_save());
+            });
+            Assert.Equal("H8G1 2.000", Get("select concat_ws(' ',code,amount) from check_chi where id='" + w.is_billid + "'"));
+            Program.zg.ExecuteSQLTransaction(string.Format("delete from check_chi where id='{0}'; delete from check_fath where id='{0}';", w.is_billid));
             w.Close();
         }
 

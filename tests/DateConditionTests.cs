@@ -2,7 +2,7 @@
 // 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing (issue 61 item 9);
 // 客单日同比, 客单时段图, 日时段对比图, 周销售图, 月销售图, 毛利环比 and 星期销售图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4);
 // 营业监控, 时段同比, 毛利环比, 星期销售图, 客单时段图 and 客单时段占比 draw their charts again at their new size when the sheet is made smaller, 星期销售图
-// stacks each week's days and writes its total over the stack, and 类别销售占比 names each slice of its pie (issue 67 item 4).
+// stacks each week's days and writes its total over the stack, and 类别销售占比 names each slice of its pie (issue 67 item 4); 营业监控 writes each till under its column (issue 70 item 7).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -21,8 +21,9 @@ namespace Tests
         static string[] Column(n_dwobject dw, string as_column, string as_filter) => dw.ExportJson(1, dw.RowCount, as_filter, "").Select(r => r.GetString(as_column)).ToArray();
 
         // Whether the chart's picture holds the text as its font writes it (each inked pixel dark, on any background); Top: the top of its highest place, -1 if none.
-        static bool Shows(Chart chart, string as_text) => Top(chart, as_text) >= 0;
-        static int Top(Chart chart, string as_text)
+        static bool Shows(Chart chart, string as_text) => Places(chart, as_text).Any();
+        static int Top(Chart chart, string as_text) => Places(chart, as_text).Select(r => r.Y).DefaultIfEmpty(-1).Min();
+        static Rectangle[] Places(Chart chart, string as_text)
         {
             using (Bitmap picture = new Bitmap(chart.Width, chart.Height), text = new Bitmap(300, 30))
             {
@@ -32,7 +33,7 @@ namespace Tests
                 bool[,] pd = dark(picture), td = dark(text);
                 Point[] ink = (from x in Enumerable.Range(0, text.Width) from y in Enumerable.Range(0, text.Height) where td[x, y] select new Point(x, y)).ToArray();
                 int li_width = ink.Max(p => p.X) + 1, li_height = ink.Max(p => p.Y) + 1;
-                return (from x in Enumerable.Range(0, picture.Width - li_width) from y in Enumerable.Range(0, picture.Height - li_height) select new Point(x, y)).Where(o => ink.All(p => pd[o.X + p.X, o.Y + p.Y])).Select(o => o.Y).DefaultIfEmpty(-1).Min();
+                return (from x in Enumerable.Range(0, picture.Width - li_width) from y in Enumerable.Range(0, picture.Height - li_height) select new Point(x, y)).Where(o => ink.All(p => pd[o.X + p.X, o.Y + p.Y])).Select(o => new Rectangle(o.X + ink.Min(p => p.X), o.Y, li_width - ink.Min(p => p.X), li_height)).ToArray();
             }
         }
 
@@ -68,6 +69,35 @@ namespace Tests
                 Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2002, 6, 4), "enddate", "2002-06-04 12:00:00", "organ", "0001", "item", "收银机")));
                 DataPoint p = w.Controls.OfType<Chart>().Single().Series[0].Points.Single(x => x.AxisLabel == "H3P2");
                 Assert.Equal(5.0, p.YValues[0]);
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void BusinessMonitorWritesEachTillUnderItsColumn()
+        {
+            const string clean = "delete from sell_waste_all where posid like 'H3Q%'; delete from commodity where code='H3G3';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name) values('H3G3','监控标签品');
+                insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values('2002-06-05 09:00','H3Q1','H3','1','单品销售','000101','H3G3',1,5),('2002-06-05 10:00','H3Q2','H3','2','单品销售','000101','H3G3',1,9);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_graph_waste_yyjk w = Open<w_graph_waste_yyjk>("APP_190315"); // 营业监控
+                Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2002, 6, 5), "enddate", new DateTime(2002, 6, 5), "organ", "0001", "item", "收银机")));
+                Chart chart = w.Controls.OfType<Chart>().Single();
+                using (Bitmap picture = new Bitmap(chart.Width, chart.Height))
+                {
+                    chart.DrawToBitmap(picture, chart.ClientRectangle);
+                    foreach (string ls_till in new[] { "H3Q1", "H3Q2" })
+                    {
+                        Rectangle r = Places(chart, ls_till).Single();
+                        int cx = r.Left + r.Width / 2, y = r.Top - 10, li_left = 0, li_right = 0; // the column's foot just over its label
+                        Func<int, bool> column = x => picture.GetPixel(x, y).ToArgb() == Color.SteelBlue.ToArgb();
+                        while (column(cx - li_left - 1)) li_left++;
+                        while (column(cx + li_right + 1)) li_right++;
+                        Assert.True(column(cx) && Math.Abs(li_left - li_right) <= 3, ls_till + " at " + r + ": column " + li_left + " left and " + li_right + " right of its middle");
+                    }
+                }
                 w.Close();
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }

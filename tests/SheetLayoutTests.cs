@@ -1,4 +1,4 @@
-// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized; a sheet that arranges its own panel shows its report under it, and a click on an option's circle chooses that option (issue 64, 2 and 8); the list reports' grid lies under their condition panel, and the second lines grid of 商品加工转换单 and 订货计划单 under the first, and the grids of the goods records lie apart (issue 67, 2).
+// Sheets in the main frame as a user meets them (issues 56, 1-4, and 61, 1): a sheet fills the frame under its tabs with its list at the width its code gives, the buttons a sheet takes off stay off the frame's toolbar, and the grids of 商品资料(分页), 加工商品资料 and 门店信息 are in sight once the sheet is maximized; a sheet that arranges its own panel shows its report under it, and a click on an option's circle chooses that option (issue 64, 2 and 8); the list reports' grid lies under their condition panel, and the second lines grid of 商品加工转换单 and 订货计划单 under the first, and the grids of the goods records lie apart (issue 67, 2); 订货计划单's head draws the bill clicked far down its list (issue 70, 6).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -250,6 +250,27 @@ namespace Tests
                     InSight(w.dw_4, 400);
                     WithDialog<Form>(d => { if (d.Text == "错误") d.DialogResult = DialogResult.OK; }, () => Click(frame, "m_save"));
                     Assert.Equal("H2J1:2.000|H2J2:1.200,H2J3:0.600", Get("select concat((select group_concat(concat(code,':',amount)) from freshprocess_from where id='" + w.is_billid + "'),'|',(select group_concat(concat(code,':',amount) order by code) from freshprocess_to where id='" + w.is_billid + "'))"));
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void PlanOrderShowsInItsHeadTheBillClickedFarDownItsList()
+        {
+            const string clean = "delete from billdata_fath where id like 'H3PL%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into billdata_fath(id,corpid,organ_code,organ,bill_type,busdate) values" + string.Join(",", Enumerable.Range(1, 60).Select(i => $"('H3PL{i:00}','100001','0001','0001','商品采购单',curdate())"))), Program.zg.ErrorMessage);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_bill_order_fh w = FromMenu<w_bill_order_fh>(frame); // 订货计划单
+                    Assert.True(QueryInDialog(w, new xdic()));
+                    int li_row = w.dw_tree.FindRow("id='H3PL35'", 1, w.dw_tree.RowCount);
+                    ClickCell(w.dw_tree, li_row, "id");
+                    Application.DoEvents();
+                    Assert.Equal("H3PL35", w.dw_1.GetItemString(w.dw_1.CurrentRow, "id"));
+                    Assert.True(w.dw_1.Controls.OfType<DataGridView>().Single().GetRowDisplayRectangle(li_row - 1, true).Height > 0); // the head draws that row
                 });
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }

@@ -240,7 +240,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 			for (int i = 0; i < n; i++)
 			{
 				DataPoint p = Series.Select(s => i < s.Points.Count ? s.Points[i] : null).FirstOrDefault(x => x != null);
-				if (p != null) gr.DrawString(p.AxisLabel, Font, Brushes.Black, area.Left + i * step, area.Bottom + 2);
+				if (p != null) gr.DrawString(p.AxisLabel, Font, Brushes.Black, area.Left + (i + 0.5f) * step - gr.MeasureString(p.AxisLabel, Font).Width / 2, area.Bottom + 2); // under its point, at the slot's centre
 			}
 			for (int si = 0; si < Series.Count; si++)
 			{

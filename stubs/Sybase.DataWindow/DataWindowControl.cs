@@ -2,6 +2,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Printing;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -34,6 +35,7 @@ namespace Sybase.DataWindow
             grid.CellValueNeeded += (s, e) => e.Value = CellText(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name);
             grid.CellValuePushed += (s, e) => { if ((grid.EditingControl as IDataGridViewEditingControl)?.EditingControlValueChanged != false) ApplyEdit(e.RowIndex + 1, grid.Columns[e.ColumnIndex].Name, Convert.ToString(e.Value)); }; // an edit whose text nobody changed (a click opens one under Mono) hands nothing over, as the DataWindow's own edit raises no ItemChanged for it
             grid.CellFormatting += (s, e) => { if (Dw.Row(e.RowIndex + 1)?.Selected == true) e.CellStyle.BackColor = SystemColors.Highlight; };
+            grid.CellValidating += (s, e) => e.Cancel = grid.IsCurrentCellInEditMode && (grid.EditingControl as IDataGridViewEditingControl)?.EditingControlValueChanged != false && Refused(grid.Columns[e.ColumnIndex].Name, Convert.ToString(e.FormattedValue)); // the edit stays open on its text
             grid.CurrentCellChanged += (s, e) => { if (!filling && grid.CurrentCell != null) Focus(grid.CurrentCell.RowIndex + 1, grid.Columns[grid.CurrentCell.ColumnIndex].Name); };
             grid.CellContentClick += (s, e) =>
             {
@@ -51,14 +53,14 @@ namespace Sybase.DataWindow
             grid.GotFocus += (s, e) => OnGotFocus(e);
         }
 
-        /// <summary>Enter raises KeyDown, in an open edit too (whose text a handler takes with AcceptText), as the DataWindow's own edit does; a handled Enter stays from the grid, else the grid ends the edit and moves down.</summary>
+        /// <summary>Enter raises KeyDown, in an open edit too (whose text a handler takes with AcceptText), as the DataWindow's own edit does; a handled Enter, or one on text that its column's type refuses, stays from the grid, else the grid ends the edit and moves down.</summary>
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
             if (keyData == Keys.Enter)
             {
                 var e = new KeyEventArgs(keyData);
                 OnKeyDown(e);
-                if (e.Handled) return true;
+                if (e.Handled || EditRefused) return true;
             }
             return base.ProcessCmdKey(ref msg, keyData);
         }
@@ -78,6 +80,7 @@ namespace Sybase.DataWindow
                 bool pages = Describe("DataWindow.Print.Preview").StartsWith("y", StringComparison.OrdinalIgnoreCase);
                 preview.Visible = pages;
                 grid.Visible = !pages;
+                var kept = EditRefused ? new { grid.CurrentCell.RowIndex, grid.Columns[grid.CurrentCell.ColumnIndex].Name, grid.EditingControl.Text } : null; // text its column's type refused stays in its cell's edit
                 if (shape || grid.Columns.Count == 0) Columns();
                 if (pages) preview.Document = Document();
                 grid.RowCount = grid.Columns.Count == 0 ? 0 : Dw.B.P.Count;
@@ -85,6 +88,7 @@ namespace Sybase.DataWindow
                 {
                     var col = grid.Columns.Contains(Dw.CurrentColumn) && grid.Columns[Dw.CurrentColumn].Visible ? grid.Columns[Dw.CurrentColumn] : grid.Columns.GetFirstColumn(DataGridViewElementStates.Visible);
                     if (col != null) grid.CurrentCell = grid.Rows[Dw.Current - 1].Cells[col.Index];
+                    if (kept != null && kept.RowIndex == Dw.Current - 1 && kept.Name == col?.Name && !grid.IsCurrentCellInEditMode && grid.BeginEdit(false)) grid.EditingControl.Text = kept.Text;
                 }
                 grid.Invalidate();
             }
@@ -95,7 +99,9 @@ namespace Sybase.DataWindow
         void Columns()
         {
             // An open edit would write its old text over the values that changed the shape; Mono's grid would leave the current cell of a row it has already dropped.
+            // Mono's grid scrolls to a current cell by steps from the first row it shows, which its rows going with the columns put back to the first while its scroll bar stays: brought to the top first, it scrolls the current row set again below into view.
             grid.CancelEdit();
+            if (grid.CurrentCell != null) grid.CurrentCell = grid.Rows[0].Cells[grid.CurrentCell.ColumnIndex];
             grid.CurrentCell = null;
             grid.Columns.Clear();
             var def = Dw.Def;
@@ -130,6 +136,11 @@ namespace Sybase.DataWindow
         int ApplyEdit(int row, string col, string text)
         {
             if (Dw.Row(row) == null) return -1;
+            if (Refused(col, text)) // typed by SetText: the cell's edit keeps the text, which AcceptText refuses again
+            {
+                if (!grid.IsCurrentCellInEditMode && grid.CurrentCell != null && grid.CurrentCell.RowIndex == row - 1 && grid.Columns[grid.CurrentCell.ColumnIndex].Name == col && grid.BeginEdit(false)) grid.EditingControl.Text = text;
+                return lastEdit = -1;
+            }
             var e = new ItemChangedEventArgs(row, col, text, 0);
             ItemChanged?.Invoke(this, e);
             lastEdit = e.Action == ItemChangedAction.RejectAndAllowFocusChange ? 1 : -1;
@@ -137,6 +148,22 @@ namespace Sybase.DataWindow
             try { Dw.SetItem(row, col, text); }
             catch (FormatException) { return -1; }
             return lastEdit = 1;
+        }
+
+        /// <summary>Whether typed text fits its column's type, as the DataWindow checks it before ItemChanged: a number column takes a number (or nothing). Refused: it does not, and a message says so.</summary>
+        bool Fits(string col, string text)
+        {
+            var c = Dw.Def.Col(col);
+            return c == null || !c.IsNumber || text.Trim() == string.Empty || decimal.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out _);
+        }
+
+        bool EditRefused => grid.IsCurrentCellInEditMode && !Fits(grid.Columns[grid.CurrentCell.ColumnIndex].Name, grid.EditingControl.Text);
+
+        bool Refused(string col, string text)
+        {
+            if (Fits(col, text)) return false;
+            MessageBox.Show((Dw.Def.Obj(col + "_t")?.Get("text") ?? col) + ": '" + text + "' 不是数值", "数据窗口", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            return true;
         }
 
         void Focus(int row, string col)
