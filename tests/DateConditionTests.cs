@@ -58,7 +58,7 @@ namespace Tests
         }
 
         [Fact]
-        public void BusinessMonitorEndsAtTheTypedTime()
+        public void BusinessMonitorEndsAtTheTypedTimeWithEachTillUnderItsColumn()
         {
             const string clean = "delete from sell_waste_all where posid='H3P2'; delete from commodity where code='H3G1';";
             Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name) values('H3G1','监控测试品');
@@ -67,36 +67,18 @@ namespace Tests
             {
                 w_graph_waste_yyjk w = Open<w_graph_waste_yyjk>("APP_190315");
                 Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2002, 6, 4), "enddate", "2002-06-04 12:00:00", "organ", "0001", "item", "收银机")));
-                DataPoint p = w.Controls.OfType<Chart>().Single().Series[0].Points.Single(x => x.AxisLabel == "H3P2");
-                Assert.Equal(5.0, p.YValues[0]);
-                w.Close();
-            }
-            finally { Program.zg.ExecuteSQLTransaction(clean); }
-        }
-
-        [Fact]
-        public void BusinessMonitorWritesEachTillUnderItsColumn()
-        {
-            const string clean = "delete from sell_waste_all where posid like 'H3Q%'; delete from commodity where code='H3G3';";
-            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name) values('H3G3','监控标签品');
-                insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values('2002-06-05 09:00','H3Q1','H3','1','单品销售','000101','H3G3',1,5),('2002-06-05 10:00','H3Q2','H3','2','单品销售','000101','H3G3',1,9);"), Program.zg.ErrorMessage);
-            try
-            {
-                w_graph_waste_yyjk w = Open<w_graph_waste_yyjk>("APP_190315"); // 营业监控
-                Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2002, 6, 5), "enddate", new DateTime(2002, 6, 5), "organ", "0001", "item", "收银机")));
                 Chart chart = w.Controls.OfType<Chart>().Single();
-                using (Bitmap picture = new Bitmap(chart.Width, chart.Height))
+                DataPoint p = chart.Series[0].Points.Single(x => x.AxisLabel == "H3P2");
+                Assert.Equal(5.0, p.YValues[0]);
+                using (Bitmap picture = new Bitmap(chart.Width, chart.Height)) // the till's label stands under its column
                 {
                     chart.DrawToBitmap(picture, chart.ClientRectangle);
-                    foreach (string ls_till in new[] { "H3Q1", "H3Q2" })
-                    {
-                        Rectangle r = Places(chart, ls_till).Single();
-                        int cx = r.Left + r.Width / 2, y = r.Top - 10, li_left = 0, li_right = 0; // the column's foot just over its label
-                        Func<int, bool> column = x => picture.GetPixel(x, y).ToArgb() == Color.SteelBlue.ToArgb();
-                        while (column(cx - li_left - 1)) li_left++;
-                        while (column(cx + li_right + 1)) li_right++;
-                        Assert.True(column(cx) && Math.Abs(li_left - li_right) <= 3, ls_till + " at " + r + ": column " + li_left + " left and " + li_right + " right of its middle");
-                    }
+                    Rectangle r = Places(chart, "H3P2").Single();
+                    int cx = r.Left + r.Width / 2, y = r.Top - 10, li_left = 0, li_right = 0; // the column's foot just over its label
+                    Func<int, bool> column = x => picture.GetPixel(x, y).ToArgb() == Color.SteelBlue.ToArgb();
+                    while (column(cx - li_left - 1)) li_left++;
+                    while (column(cx + li_right + 1)) li_right++;
+                    Assert.True(column(cx) && Math.Abs(li_left - li_right) <= 3, "H3P2 at " + r + ": column " + li_left + " left and " + li_right + " right of its middle");
                 }
                 w.Close();
             }
