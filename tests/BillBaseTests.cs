@@ -1,4 +1,4 @@
-// The bill bases the order, receiving, single-record finance and ordering-report windows stand on: a bill of each made, saved, verified, taken back and reopened; a bill's foot row shown whole (issue 64).
+// The bill bases the order, receiving, single-record finance and ordering-report windows stand on: a bill of each made, saved, verified, taken back and reopened; a bill's foot row shown whole (issue 64); 删除 of a listed bill and of a line (issue 70).
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -275,6 +275,69 @@ namespace Tests
                     ProgramSetup.ClickCell(w.dw_tree, w.dw_tree.FindRow("id='" + ls_first + "'", 1, w.dw_tree.RowCount), "id");
                     Assert.Equal(ls_first + " 系统管理员", grid.CurrentRow?.Cells["id"].FormattedValue + " " + grid.CurrentRow?.Cells["verifier"].FormattedValue);
                 }
+            });
+        }
+
+        [Fact]
+        public void DeleteOfAListedBillRemovesThatBillAndItsLinesAloneAndNotAnApprovedOne()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into contract(id,provider,begindate,enddate,verifier) values('TBBHT','TBBP','2000-01-01','2099-12-31','admin')"), Program.zg.ErrorMessage);
+            ProgramSetup.InFrame(frame =>
+            {
+                w_bill_itembuy w = ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out ToolStripItemCollection bar);
+                string[] ls_ids = new string[3];
+                for (int i = 0; i < 3; i++) // the third approved
+                {
+                    bar["m_new"].PerformClick();
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "000101");
+                    Type(w.dw_2, 1, "code", "TBB01");
+                    Type(w.dw_2, 1, "amount", "2");
+                    bar["m_save"].PerformClick();
+                    ls_ids[i] = w.is_billid;
+                }
+                bar["m_verify"].PerformClick();
+                Assert.True(ProgramSetup.QueryInDialog(w, new xdic()));
+                ProgramSetup.WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () =>
+                {
+                    foreach (string ls_id in ls_ids.Skip(1)) // 是 to 是否确定删除该票据？
+                    {
+                        ProgramSetup.ClickInto(w.dw_tree, w.dw_tree.FindRow("id='" + ls_id + "'", 1, w.dw_tree.RowCount), "id");
+                        bar["m_delete"].PerformClick();
+                    }
+                    bar["m_save"].PerformClick();
+                });
+                Assert.Equal(ls_ids[0] + " 1," + ls_ids[2] + " 1", Get("select group_concat(concat(id,' ',(select count(*) from billdata_chi c where c.id=f.id)) order by id) from billdata_fath f where id in ('" + string.Join("','", ls_ids) + "')"));
+                Assert.Equal("0", Get("select count(*) from billdata_chi where id='" + ls_ids[1] + "'"));
+            });
+        }
+
+        [Fact]
+        public void DeleteOfALineRemovesThatLineAndNotAnApprovedBillsLine()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into contract(id,provider,begindate,enddate,verifier) values('TBBHT','TBBP','2000-01-01','2099-12-31','admin')"), Program.zg.ErrorMessage);
+            ProgramSetup.InFrame(frame =>
+            {
+                w_bill_itembuy w = ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out ToolStripItemCollection bar);
+                bar["m_new"].PerformClick();
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "000101");
+                foreach (string ls_code in new[] { "TBB01", "TBB03" })
+                {
+                    Type(w.dw_2, w.dw_2.RowCount, "code", ls_code);
+                    Type(w.dw_2, w.dw_2.RowCount, "amount", "2");
+                    ProgramSetup.NextLine(w.dw_2);
+                }
+                bar["m_save"].PerformClick();
+                ProgramSetup.ClickInto(w.dw_2, 1, "code");
+                bar["m_delete"].PerformClick();
+                Assert.True(bar["m_save"].Enabled);
+                bar["m_save"].PerformClick();
+                bar["m_verify"].PerformClick();
+                ProgramSetup.ClickInto(w.dw_2, 1, "code"); // the approved bill's line stays
+                bar["m_delete"].PerformClick();
+                Assert.Equal("TBB03", w.dw_2.GetItemString(1, "code"));
+                Assert.Equal("TBB03 系统管理员", Get("select concat(group_concat(c.code),' ',f.verifier) from billdata_chi c join billdata_fath f on f.id=c.id where c.id='" + w.is_billid + "'"));
             });
         }
 

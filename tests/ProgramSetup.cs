@@ -113,6 +113,16 @@ namespace Tests
             grid.CurrentCell = grid.Rows[row - 1].Cells[column];
         }
 
+        /// <summary>A click on a cell of a shown grid that takes the focus as a user's click does (删除 acts on the grid focused last).</summary>
+        public static void ClickInto(n_dwobject dw, int row, string column)
+        {
+            ClickCell(dw, row, column);
+            (dw.TopLevelControl as Form)?.Activate();
+            dw.Controls.OfType<DataGridView>().Single().Focus();
+            Application.DoEvents();
+            Assert.Same(dw, ((w_basic_window)dw.FindForm()).GotFocusControl);
+        }
+
         /// <summary>Enter pressed in the current cell of a shown grid, as the message loop hands a key to the focused control (the cell's open edit, else the grid); as_text is first typed into the cell's edit.</summary>
         public static void PressEnter(n_dwobject dw, string as_text = null)
         {

@@ -1,4 +1,4 @@
-// Record windows behind the licence check (issue 28): records made one after the other in one sheet, 新增 on the list sheets, operators, accounts, fee codes, window options and the commands the sheets add.
+// Record windows behind the licence check (issue 28): records made one after the other in one sheet, 新增 on the list sheets, operators, accounts, fee codes, window options and the commands the sheets add; 删除 of a listed supplier (issue 70).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,6 +78,29 @@ namespace Tests
             NoBox(() => Type(b.dw_2, 1, "code", "TR05"));
             Assert.Equal("测试商品TR05", b.dw_2.GetItemString(1, "name"));
             b.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
+        public void DeleteOfAListedSupplierRemovesThatSupplierAloneAndTheEmptiedListSavesNoBlankRow()
+        {
+            const string clean = "delete from provider where code like 'TRD%'; delete from provider_item where provider like 'TRD%';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into provider(code,name,jyfs) values('TRD1','删除甲','经销'),('TRD2','删除乙','经销'); insert into provider_item(provider,line_no,contact) values('TRD1','1','张三'),('TRD2','1','李四');"), Program.zg.ErrorMessage);
+            InFrame(frame =>
+            {
+                w_datum_provider w = Sheet<w_datum_provider>(frame, "供应商资料", out ToolStripItemCollection bar);
+                WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () =>
+                {
+                    foreach (string ls_code in new[] { "TRD1", "TRD2" }) // TRD2 listed alone
+                    {
+                        Assert.True(QueryInDialog(w, new xdic("code", ls_code == "TRD1" ? "TRD" : ls_code)));
+                        ClickInto(w.dw_tree, w.dw_tree.FindRow("code='" + ls_code + "'", 1, w.dw_tree.RowCount), "code");
+                        bar["m_delete"].PerformClick();
+                        bar["m_save"].PerformClick();
+                        Assert.Equal(ls_code == "TRD1" ? "TRD2 1" : " 0", Get("select concat(ifnull(group_concat(code),''),' ',(select count(*) from provider_item where provider like 'TRD%')) from provider where code like 'TRD%'"));
+                    }
+                });
+            });
             Program.zg.ExecuteSQLTransaction(clean);
         }
 

@@ -178,16 +178,18 @@ namespace Jalmevik.Forest.Tiger
 			if (dwo.Name == "dw_1" || dwo.Name == "dw_tree" || dwo.Name == "dw_3")
 			{
 				// Header grids ask first, and the default button is No. On Yes, every child grid
-				// except dw_tree and dw_printnum is emptied.
+				// except dw_tree and dw_printnum is emptied; dw_1, whose rows the list shares, loses
+				// only the current bill, below.
 				if (MessageBox.Show("是否确定删除该票据？", "确认", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes) return false;
 				foreach (n_dwobject d in dw_chi)
 				{
 					//dw_3折叠的情况下，只删除当前行
 					if (dwo.Name == "dw_3" && !dwo.IsShardData) break;
 					if (d.Name == "dw_tree" || d.Name == "dw_printnum") continue;
+					if (d == dw_1 && dw_tree.IsShardData) continue;
 					if (d.LibraryList == string.Empty) continue;
 					if (d.DataWindowObject == string.Empty) continue;
-					if (dwo.il_CurrentRow > 0 && dwo.il_CurrentRow <= dwo.RowCount)
+					if (d.il_CurrentRow > 0 && d.il_CurrentRow <= d.RowCount)
 					{
 						if (dwo.Name == "dw_tree" && dwo.is_Primary == string.Empty)
 							dwo.is_Primary = dw_1.is_Primary;
@@ -260,6 +262,15 @@ namespace Jalmevik.Forest.Tiger
 			if (dwo.RowCount == 0) li_row = dwo.InsertRow(0);
 			if (li_row > dwo.RowCount) li_row = dwo.RowCount;
 			if (li_row > 0) dwo.ScrollToRow(li_row);
+			if (li_row > 0 && (dwo == dw_1 || dwo.IsShardData))
+			{
+				// The bill now current shows its own lines; the deleted bill's lines wait aside meanwhile, for 保存.
+				var ll_kept = dw_chi.Where(d => d != dw_1 && d.DeletedCount > 0).Select(d => Tuple.Create(d, d.DeletedCount, new DataStore())).ToList();
+				ll_kept.ForEach(t => t.Item1.RowsMove(1, t.Item2, DataBuffer.Deleted, t.Item3, 1, DataBuffer.Deleted));
+				dw_tree_RowFocusChanged(dw_tree, new RowFocusChangedEventArgs(li_row));
+				ll_kept.ForEach(t => t.Item3.RowsMove(1, t.Item2, DataBuffer.Deleted, t.Item1, 1, DataBuffer.Deleted));
+			}
+			ue_setMenu("m_save", "enabled", "true"); // the deletion is written by 保存
 			ue_refresh();
 
 			return true;
@@ -457,6 +468,7 @@ namespace Jalmevik.Forest.Tiger
 				{
 					for (int li_cnt = 1; li_cnt <= dw_main.RowCount; li_cnt++)
 					{
+						if (dw_main.GetRowStatus(li_cnt, DataBuffer.Primary) == RowStatus.New) continue; // a blank row nobody typed into is not written
 						if (dw_main.DataWindowColumnExists("nd"))
 						{
 							// A null or negative nd is stored as 0.

@@ -1318,7 +1318,7 @@ namespace Jalmevik.Forest.Tiger
 
 		public virtual bool CheckDataWindowDeleteStatus(string as_name)
 		{
-			return true;
+			return !ib_verify; // an approved bill is read-only (w_bill_treasurer allows it)
 		}
 
 		/// <summary>The operator's right to a command ("A" add, "D" delete ...) from the rights list of the login.</summary>

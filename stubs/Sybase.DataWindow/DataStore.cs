@@ -17,6 +17,7 @@ namespace Sybase.DataWindow
         public string Describe(string path) => Dw.Describe(path);
         public int ImportString(string text, FileSaveAsType type = FileSaveAsType.Text) => Dw.ImportString(text, type);
         public int SaveAs(string file, FileSaveAsType type) => Dw.SaveAs(file, type);
+        public int RowsMove(int start, int end, DataBuffer from, IDataWindowBase target, int before, DataBuffer to) => Dw.RowsMove(start, end, from, DataWindowControl.Of(target), before, to);
         public void Dispose() => Dw.Reset();
     }
 }

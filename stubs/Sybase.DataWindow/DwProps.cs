@@ -112,7 +112,7 @@ namespace Sybase.DataWindow
                 B.P.Add(r);
                 n++;
             }
-            if (Current == 0 && B.P.Count > 0) Current = 1;
+            foreach (var d in B.Users) if (d.Current == 0 && B.P.Count > 0) d.Current = 1; // row 1 is current in each DataWindow sharing the rows
             Notify();
             return n;
         }
