@@ -146,8 +146,7 @@ namespace Tests
                 w_shop_datum_commodity w = Sheet<w_shop_datum_commodity>(frame, "超市商品资料", out ToolStripItemCollection bar);
                 Assert.True(QueryInDialog(w, new xdic("code", "TMB01")));
                 w.FormTitle = Path.Combine(is_dir, "超市商品资料");
-                ClickCell(w.dw_2, 1, "barcode"); // the goods' barcodes, not its card or the list
-                w.dw_2.Controls.OfType<DataGridView>().Single().Focus();
+                ClickInto(w.dw_2, 1, "barcode"); // the goods' barcodes, not its card or the list
                 SaveAs(() => bar["m_saveas"].PerformClick());
                 Assert.Contains("<td>6900000096028</td>", File.ReadAllText(w.FormTitle + ".xls"));
             });

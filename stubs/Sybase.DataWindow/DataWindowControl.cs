@@ -2,7 +2,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Printing;
-using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -154,7 +153,7 @@ namespace Sybase.DataWindow
         bool Fits(string col, string text)
         {
             var c = Dw.Def.Col(col);
-            return c == null || !c.IsNumber || text.Trim() == string.Empty || decimal.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out _);
+            return c == null || !c.IsNumber || text.Trim() == string.Empty || DwExpr.IsNum(text);
         }
 
         bool EditRefused => grid.IsCurrentCellInEditMode && !Fits(grid.Columns[grid.CurrentCell.ColumnIndex].Name, grid.EditingControl.Text);

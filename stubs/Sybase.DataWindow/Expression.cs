@@ -280,7 +280,7 @@ namespace Sybase.DataWindow
             return Num(x).CompareTo(Num(y));
         }
 
-        static bool IsNum(object v) => !(v is string s) || decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out _);
+        internal static bool IsNum(object v) => !(v is string s) || decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out _);
 
         static bool Like(object v, object pattern)
         {
