@@ -1,6 +1,8 @@
 // Stocktake, loss/overflow, purchase-sale-stock, branch goods, over-stock, stock-limit and supermarket stock reports behind the licence check, on rows the tests put in (key prefix T85).
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using g;
 using Jalmevik.Forest.Tiger;
@@ -69,6 +71,37 @@ namespace Tests
             List<DateTime> dates = new List<DateTime>();
             for (int i = 1; i <= w.dw_tree.RowCount; i++) dates.Add(w.dw_tree.GetItemDateTime(i, "busdate"));
             Assert.InRange(dates.IndexOf(June30), 0, dates.IndexOf(new DateTime(2001, 5, 31)) - 1);
+            w.Close();
+        }
+
+        [Fact]
+        public void StocktakeDifferenceShowsItsCountDaysBesideTheGridAndQueriesTheDaysTickedThere()
+        {
+            w_repo_spyk w = Open<w_repo_spyk>("APP_021533");
+            w.WindowState = FormWindowState.Maximized;
+            Application.DoEvents();
+            Rectangle tree = w.dw_tree.RectangleToScreen(w.dw_tree.ClientRectangle), grid = w.dw_report.RectangleToScreen(w.dw_report.ClientRectangle);
+            Assert.True(w.dw_tree.Visible && w.dw_tree.FindForm() == w && tree.Width > 100 && tree.Right <= grid.Left, tree + " beside " + grid);
+            foreach (DateTime ld_day in new[] { June30, new DateTime(2001, 5, 31) })
+            {
+                ClickCell(w.dw_tree, Enumerable.Range(1, w.dw_tree.RowCount).First(r => w.dw_tree.GetItemDateTime(r, "busdate") == ld_day), "ifchoosed");
+                PressEnter(w.dw_tree, "1");
+            }
+            Assert.True(QueryInDialog(w, new xdic("depart", "T85D")));
+            Assert.Equal(new[] { "2001-05-31 T8501", "2001-06-30 T8501", "2001-06-30 T8502" }, Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemDateTime(r, "busdate").ToString("yyyy-MM-dd ") + w.dw_report.GetItemString(r, "code")));
+            w.Close();
+        }
+
+        [Fact]
+        public void StockLedgerListsTheGoodsOfItsLinesAndAGoodsClickedThereNarrowsTheLines()
+        {
+            w_acc_jxctz w = Open<w_acc_jxctz>("APP_021549");
+            Assert.True(QueryInDialog(w, new xdic("startdate", new DateTime(2001, 5, 1), "enddate", June30, "depart", "T85D")));
+            Assert.Equal(new[] { "T8501", "T8502" }, Column(w.dw_tree, "code").OrderBy(c => c));
+            ClickCell(w.dw_tree, w.dw_tree.FindRow("code='T8502'", 1, w.dw_tree.RowCount), "name");
+            Assert.Equal(new[] { "T85YS00" }, Column(w.dw_report, "billid"));
+            ClickCell(w.dw_tree, w.dw_tree.FindRow("code='T8501'", 1, w.dw_tree.RowCount), "name");
+            Assert.Equal(new[] { "T85YS01", "T85XS01" }, Column(w.dw_report, "billid"));
             w.Close();
         }
 

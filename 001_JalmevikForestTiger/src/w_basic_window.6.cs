@@ -196,6 +196,7 @@ namespace Jalmevik.Forest.Tiger
 				if (ls_errmsg != string.Empty) MsgBox.ShowError(ls_errmsg);
 				return false;
 			}
+			lqs = GetQuickObject(lqs); // what the sheet's own list adds (盘点差异: the days ticked in it)
 			if (!ModifyQueryData(lqs)) return false;
 			SetOtherQueryCondition(lqs);
 			return GetQueryResult(zg1 ?? zg, lqs, string.Empty);

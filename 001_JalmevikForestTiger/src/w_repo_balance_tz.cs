@@ -26,6 +26,7 @@ namespace Jalmevik.Forest.Tiger
             this.dw_report.LibraryList = is_LibraryList;
             this.dw_report.DataWindowObject = "dw_repo_balance_tz";
             this.dw_tree.DataWindowObject = "dw_datum_provider_list";
+            this.dw_report.CorrelationKeyColumn = "provider"; // the supplier of a list row (SetRightData) that its rows are narrowed to
             // "NO" is assigned to DataWindowClearDate during initialisation.
             DataWindowClearDate = "NO";
         }

@@ -8,7 +8,7 @@ using Sybase.DataWindow;
 
 namespace Jalmevik.Forest.Tiger
 {
-    class w_repo_spyk : w_basic_report
+    class w_repo_spyk : w_basic_list
     {
         /// <summary>
         /// Starts as summary to match the radio box default, and is passed to the query as as_type.
@@ -252,7 +252,8 @@ namespace Jalmevik.Forest.Tiger
                 switch (kv.Key.ToLower())
                 {
                     case "busdate":
-                        as_sql += string.Format(" and check_stock_all.{0}='{1}' ", kv.Key, value);
+                        // The days ticked in the list (moredate) stand for the one day of the query box.
+                        if (dic.GetString("moredate") == string.Empty) as_sql += string.Format(" and check_stock_all.{0}='{1}' ", kv.Key, value);
                         break;
                     case "organ":
                     case "depart":
@@ -290,12 +291,9 @@ namespace Jalmevik.Forest.Tiger
             List<xdic> jsonList = null;
             string ls_temp = string.Empty;
 
-            // The ticked dates are used first; if none is ticked, only the focused row is used.
+            // The ticked dates; if none is ticked, the day of the query box (busdate, by default the
+            // focused row's) is used: moredate is an empty string and AddCondition adds no condition for it.
             jsonList = dw_tree.ExportJson(1, dw_tree.RowCount, "ifchoosed=1", "");
-            if (jsonList == null || jsonList.Count <= 0)
-                jsonList = dw_tree.ExportJson(dw_tree.il_CurrentRow, dw_tree.il_CurrentRow, "", "");
-            // With no ticked row and no focused row, moredate is an empty string and AddCondition
-            // adds no date condition.
             ls_temp = string.Join(",", jsonList.Select(row => row.GetDateTime("busdate").ToString("yyyy-MM-dd")));
 
             qs["moredate"] = ls_temp;
