@@ -305,6 +305,21 @@ namespace Tests
         }
 
         [Fact]
+        public void StockLimitsAskBeforeListingEveryGoodsOfTheStoreDoubleClicked()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into commodity_data(organ,depart,code,startdate,enddate,amount) values('0001','T92D','T9203','2001-03-02','2001-03-02',1);"), Program.zg.ErrorMessage);
+            string ls_asked = string.Empty;
+            using (w_repo_stock_set w = Open<w_repo_stock_set>("APP_150117")) // 库存上下限报表
+            {
+                WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) { ls_asked = Convert.ToString(d.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(d)); d.DialogResult = DialogResult.OK; } },
+                    () => WindowSlipsTests.DoubleClick(w.dw_tree, w.dw_tree.FindRow("code='0001'", 1, w.dw_tree.RowCount), "name"));
+                Assert.Equal("是否检索选定门店的所有商品?", ls_asked);
+                Assert.Contains("T9203", Column(w.dw_report, "code"));
+            }
+            Program.zg.ExecuteSQL("delete from commodity_data where depart='T92D' and code='T9203'");
+        }
+
+        [Fact]
         public void FramePlacementListsOnlyTheCommoditiesSoldInTheDates()
         {
             w_repo_framecomm_info w = Open<w_repo_framecomm_info>("APP_021416");

@@ -56,6 +56,18 @@ namespace Tests
         }
 
         [Fact]
+        public void StockByStoreFindFromTheRightMenuGoesToTheRowOfTheConditionTyped()
+        {
+            using (w_repo_acc_stock w = Open<w_repo_acc_stock>("APP_021581")) // 商品库存查询
+            {
+                Assert.True(w.ue_query(new xdic("organ", "0001", "depart", "T97D"), null, true));
+                Assert.Equal(1, w.dw_report.il_CurrentRow);
+                WithDialog<w_basic_quick>(d => { d.Controls.OfType<System.Windows.Forms.TextBox>().Single().Text = "code='T9702'"; d.DialogResult = System.Windows.Forms.DialogResult.OK; }, () => RightClick(w.dw_report, "查找"));
+                Assert.Equal("T9702", w.dw_report.GetItemString(w.dw_report.il_CurrentRow, "code"));
+            }
+        }
+
+        [Fact]
         public void SupplierBalancePrintsTheSupplierHeadAndOnlyLinesWithAReceivedSum()
         {
             w_bill_balance_prov w = Open<w_bill_balance_prov>("APP_180181");

@@ -134,6 +134,7 @@ namespace Jalmevik.Forest.Tiger
 				case "审核": ue_verify( ); break;
 				case "取消审核": ue_cancel( ); break;
 				case "查询": ue_query( ); break;
+				case "查找": QuickFindRow( new List<object> { ln_object } ); break;
 				case "打印(已停用)": ue_print( ); break;
 				case "导出":
 				case "Excel导出": ue_savexls( ln_object ?? dw_main , ls_text , string.Empty ); break;

@@ -9,6 +9,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			dw_main = dw_report;
 			dw_report.RightMenu = "复制,-,升序,降序,-,查找,导出,打印,Excel导出";
+			dw_tree.DoubleClick += (s, e) => dw_tree_DoubleClick(s, e);
 			if (appconfig != null && !(appconfig[ClassName] is g.xdic)) appconfig[ClassName] = new g.xdic();
 		}
 

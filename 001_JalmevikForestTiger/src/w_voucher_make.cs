@@ -23,7 +23,6 @@ namespace Jalmevik.Forest.Tiger {
 
         public w_voucher_make() {
             is_MenuItems = "m_tree,m_delete,m_saveas,m_query,m_savexls,m_print,m_close";
-            dw_tree.DoubleClick += new EventHandler(dw_tree_DoubleClick);
             is_main_dw = "dw_report";
         }
         protected override void OnLoad(EventArgs e) {
