@@ -350,6 +350,32 @@ namespace Tests
         }
 
         [Fact]
+        public void SecondQueryMarksTheBillTheHeadShowsAndAClickOnAnotherShowsIt()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into contract(id,provider,begindate,enddate,verifier) values('TBBHT','TBBP','2000-01-01','2099-12-31','admin')"), Program.zg.ErrorMessage);
+            ProgramSetup.InFrame(frame =>
+            {
+                w_bill_itembuy w = ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out ToolStripItemCollection bar);
+                DataGridView grid = w.dw_tree.Controls.OfType<DataGridView>().Single();
+                for (int i = 0; i < 2; i++)
+                {
+                    bar["m_new"].PerformClick();
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "000101");
+                    Type(w.dw_2, 1, "code", "TBB01");
+                    bar["m_save"].PerformClick();
+                }
+                for (int i = 0; i < 2; i++) // 查询, the second bill clicked in the list, 查询 again
+                {
+                    Assert.True(ProgramSetup.QueryInDialog(w, new xdic()));
+                    Assert.Equal(w.is_billid, grid.CurrentRow?.Cells["id"].FormattedValue);
+                    ProgramSetup.ClickCell(w.dw_tree, 2, "id");
+                    Assert.Equal(w.dw_tree.GetItemString(2, "id"), w.is_billid);
+                }
+            });
+        }
+
+        [Fact]
         public void DeleteOfALineRemovesThatLineAndNotAnApprovedBillsLine()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into contract(id,provider,begindate,enddate,verifier) values('TBBHT','TBBP','2000-01-01','2099-12-31','admin')"), Program.zg.ErrorMessage);

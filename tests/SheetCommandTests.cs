@@ -146,7 +146,9 @@ namespace Tests
                 w_shop_datum_commodity w = Sheet<w_shop_datum_commodity>(frame, "超市商品资料", out ToolStripItemCollection bar);
                 Assert.True(QueryInDialog(w, new xdic("code", "TMB01")));
                 w.FormTitle = Path.Combine(is_dir, "超市商品资料");
-                ClickInto(w.dw_2, 1, "barcode"); // the goods' barcodes, not its card or the list
+                ClickInto(w.dw_tree, 1, "code"); // the list, then a click into the goods' barcode cell, whose edit opens: the barcodes, not the card or the list
+                ClickCell(w.dw_2, 1, "barcode");
+                Assert.True(w.dw_2.Controls.OfType<DataGridView>().Single().BeginEdit(true));
                 SaveAs(() => bar["m_saveas"].PerformClick());
                 Assert.Contains("<td>6900000096028</td>", File.ReadAllText(w.FormTitle + ".xls"));
             });

@@ -49,7 +49,7 @@ namespace Sybase.DataWindow
             grid.MouseWheel += (s, e) => OnMouseWheel(e);
             grid.KeyDown += (s, e) => { if (e.KeyCode != Keys.Enter) OnKeyDown(e); }; // Enter comes through ProcessCmdKey
             grid.EditingControlShowing += (s, e) => { e.Control.KeyDown -= EditKeyDown; e.Control.KeyDown += EditKeyDown; };
-            grid.GotFocus += (s, e) => OnGotFocus(e);
+            grid.Enter += (s, e) => OnGotFocus(e); // the focus entering the grid, on the grid or on its cell's edit box, as the DataWindow's getfocus
         }
 
         /// <summary>Enter raises KeyDown, in an open edit too (whose text a handler takes with AcceptText), as the DataWindow's own edit does; a handled Enter, or one on text that its column's type refuses, stays from the grid, else the grid ends the edit and moves down.</summary>

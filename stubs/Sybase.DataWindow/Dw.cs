@@ -174,7 +174,7 @@ namespace Sybase.DataWindow
         public void Reset()
         {
             B.P.Clear(); B.F.Clear(); B.D.Clear();
-            Current = 0;
+            foreach (var d in B.Users) d.Current = 0; // no row is current in any DataWindow sharing the rows, so the rows a retrieve reads start at row 1 in each
             Notify();
         }
 
