@@ -195,7 +195,7 @@ namespace Tests
         }
 
         /// <summary>ue_query through its query window: the conditions are typed into the dialog, which is then confirmed.</summary>
-        public static bool QueryInDialog(w_basic_window w, xdic conditions)
+        public static bool QueryInDialog(w_basic_window w, xdic conditions, Func<bool> open = null)
         {
             EventHandler fill = (s, e) =>
             {
@@ -205,7 +205,7 @@ namespace Tests
                 dialog.DialogResult = DialogResult.OK;
             };
             Application.Idle += fill;
-            try { return w.ue_query(); }
+            try { return open == null ? w.ue_query() : open(); }
             finally { Application.Idle -= fill; }
         }
     }

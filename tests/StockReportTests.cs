@@ -93,6 +93,16 @@ namespace Tests
         }
 
         [Fact]
+        public void CountDayDetailQueriesTheCountDayDoubleClickedInItsList()
+        {
+            w_repo_fzfh w = Open<w_repo_fzfh>("APP_021525"); // 按盘点日期明细
+            int li_row = Enumerable.Range(1, w.dw_tree.RowCount).First(r => w.dw_tree.GetItemDateTime(r, "busdate") == new DateTime(2001, 5, 31));
+            Assert.True(QueryInDialog(w, new xdic("depart", "T85D"), () => { WindowSlipsTests.DoubleClick(w.dw_tree, li_row, "busdate"); return true; }));
+            Assert.Equal(new[] { "T8501" }, Column(w.dw_report, "code"));
+            w.Close();
+        }
+
+        [Fact]
         public void StockLedgerListsTheGoodsOfItsLinesAndAGoodsClickedThereNarrowsTheLines()
         {
             w_acc_jxctz w = Open<w_acc_jxctz>("APP_021549");
