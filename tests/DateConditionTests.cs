@@ -2,7 +2,8 @@
 // 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing (issue 61 item 9);
 // 客单日同比, 客单时段图, 日时段对比图, 周销售图, 月销售图, 毛利环比 and 星期销售图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4);
 // 营业监控, 时段同比, 毛利环比, 星期销售图, 客单时段图 and 客单时段占比 draw their charts again at their new size when the sheet is made smaller, 星期销售图
-// stacks each week's days and writes its total over the stack, and 类别销售占比 names each slice of its pie (issue 67 item 4); 营业监控 writes each till under its column (issue 70 item 7).
+// stacks each week's days and writes its total over the stack, and 类别销售占比 names each slice of its pie (issue 67 item 4); 营业监控 writes each till under its column (issue 70 item 7);
+// 日时段对比图's smoothed curve stays above its axis (issue 73 item 12).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -172,6 +173,34 @@ namespace Tests
                     Assert.True(charts.All(c => drawn[c].Contains(c.ClientRectangle)), w.Text + ": " + string.Join(", ", charts.Select(c => drawn[c] + " of " + c.ClientRectangle)));
                 }
             });
+        }
+
+        [Fact]
+        public void DayChartsSmoothedCurveStaysAboveItsAxis()
+        {
+            const string clean = "delete from sell_waste_all where posid='H4P1'; delete from commodity where code='H4G2';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name) values('H4G2','曲线测试品');
+                insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values('2002-05-14 08:30','H4P1','H4','1','单品销售','000101','H4G2',1,100),
+                  ('2002-05-13 09:30','H4P1','H4','2','单品销售','000101','H4G2',1,1),('2002-05-13 10:30','H4P1','H4','3','单品销售','000101','H4G2',1,1);"), Program.zg.ErrorMessage);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_graph_line_day w = Sheet<w_graph_line_day>(frame, "日时段对比图", out _);
+                    Assert.True(QueryInDialog(w, new xdic("startdate", "2002-05-14", "enddate", "2002-05-13", "organ", "0001")));
+                    Chart chart = (Chart)w.Controls.Find("chart1", true).Single();
+                    Assert.Equal(new[] { 0.0, 0.0 }, chart.Series[0].Points.Skip(1).Select(p => p.YValues[0])); // a high point, then two zero ones: the curve swings down past the second
+                    using (Bitmap picture = new Bitmap(chart.Width, chart.Height))
+                    {
+                        chart.DrawToBitmap(picture, chart.ClientRectangle);
+                        Func<int, int, bool> black = (x, y) => picture.GetPixel(x, y).ToArgb() == Color.Black.ToArgb();
+                        int li_axis = Enumerable.Range(0, picture.Height).OrderByDescending(y => Enumerable.Range(0, picture.Width).Count(x => black(x, y))).First(); // the longest black line
+                        int li_under = (from x in Enumerable.Range(0, picture.Width) from y in Enumerable.Range(li_axis + 1, picture.Height - li_axis - 1) where picture.GetPixel(x, y).ToArgb() == Color.SteelBlue.ToArgb() select y).Count();
+                        Assert.True(li_under == 0, li_under + " pixels of the curve under the axis at " + li_axis);
+                    }
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
         [Fact]

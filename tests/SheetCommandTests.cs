@@ -1,6 +1,7 @@
-// The toolbar's 导出, 排序, 过滤, 预览 and 打印 on a sheet's main grid, on a report and on a bill, and the grid's right-click items reaching the window (printing needs a CUPS printer as the default).
+// The toolbar's 导出, 排序, 过滤, 预览 and 打印 on a sheet's main grid, on a report and on a bill, and the grid's right-click items reaching the window (printing needs a CUPS printer as the default); a report wider than the page prints every column with each value under its title (issue 73 item 5).
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
@@ -65,6 +66,24 @@ namespace Tests
             string ls_out = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             return ls_out.Split('\n').Count(l => l.Trim() != string.Empty);
+        }
+
+        /// <summary>The top half of a document's first page, drawn three times as large.</summary>
+        class TopOfFirstPage : PrintController
+        {
+            public Bitmap Page;
+
+            public override Graphics OnStartPage(PrintDocument document, PrintPageEventArgs e)
+            {
+                Bitmap lb_page = new Bitmap(e.PageBounds.Width * 3, e.PageBounds.Height * 3 / 2);
+                Page = Page ?? lb_page;
+                Graphics g = Graphics.FromImage(lb_page);
+                g.Clear(Color.White);
+                g.ScaleTransform(3, 3);
+                return g;
+            }
+
+            public override void OnEndPage(PrintDocument document, PrintPageEventArgs e) => e.Graphics.Dispose();
         }
 
         /// <summary>The pages the preview dialog shows.</summary>
@@ -163,6 +182,52 @@ namespace Tests
             var ws = lsp_book.Document.Worksheets[0];
             Assert.Equal(new[] { "TSC01", "TSC02" }, Enumerable.Range(1, 2).Select(r => Enumerable.Range(0, 20).Select(c => Convert.ToString(ws[r, c].Value)).First(v => v.StartsWith("TSC"))));
             w.Close();
+        }
+
+        [Fact]
+        public void WideReportPrintsEveryColumnWithEachValueUnderItsTitle()
+        {
+            const string clean = "delete from account where code='H4G1'; delete from commodity where code='H4G1';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,spec,unit) values('H4G1','台帐打印品','H4规格','H4个');
+                insert into account(corpid,busdate,organ,depart,resume,billid,provider,code,amount,sum_price,sum_cost) values('100001','2002-06-15','0001','000101','销售','H4B1','H4S1','H4G1',3,60.5,42.25);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_acc_jxctz w = Open<w_acc_jxctz>("APP_021549");
+                Assert.True(QueryInDialog(w, new xdic("startdate", "2002-06-15", "enddate", "2002-06-15", "organ", "0001", "code", "H4G1")));
+                string[] titles = null, values = null; // the visible columns' titles and the values the grid shows
+                Bitmap page = null; // the page of 预览, drawn as 打印 draws it
+                WithDialog<w_basic_print>(d =>
+                {
+                    if (page != null) return;
+                    DataGridView grid = d.dw_preview.Controls.OfType<DataGridView>().Single();
+                    DataGridViewColumn[] cols = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).ToArray();
+                    titles = cols.Select(c => c.HeaderText).ToArray();
+                    values = cols.Select(c => Convert.ToString(grid.Rows[0].Cells[c.Index].FormattedValue)).ToArray();
+                    TopOfFirstPage lc_pages = new TopOfFirstPage();
+                    PrintDocument doc = d.dw_preview.Controls.OfType<PrintPreviewControl>().Single(c => c.Visible).Document;
+                    doc.PrintController = lc_pages;
+                    doc.Print();
+                    page = lc_pages.Page;
+                    d.DialogResult = DialogResult.Cancel;
+                }, () => Assert.True(w.ue_printview()));
+                Assert.Contains("成本金额", titles);
+                // the header's and the first row's lines of ink; in each, a text starts at the line's first ink and after each of its widest blanks, one blank fewer than its texts
+                Func<int, int, bool> ink = (x, y) => page.GetPixel(x, y).GetBrightness() < 0.5;
+                int[] rows = Enumerable.Range(0, page.Height).Where(y => Enumerable.Range(0, page.Width).Any(x => ink(x, y))).ToArray();
+                int[] li_breaks = Enumerable.Range(1, rows.Length - 1).Where(i => rows[i] > rows[i - 1] + 1).Concat(new[] { rows.Length }).ToArray(); // where a line of ink begins after a blank
+                Func<int[], int, int[]> starts = (band, n) =>
+                {
+                    int[] xs = Enumerable.Range(0, page.Width).Where(x => band.Any(y => ink(x, y))).ToArray();
+                    return new[] { xs[0] }.Concat(Enumerable.Range(1, xs.Length - 1).OrderByDescending(i => xs[i] - xs[i - 1]).Take(n - 1).Select(i => xs[i])).OrderBy(x => x).ToArray();
+                };
+                int[] li_titles = starts(rows.Take(li_breaks[0]).ToArray(), titles.Length);
+                int[] li_values = starts(rows.Skip(li_breaks[0]).Take(li_breaks[1] - li_breaks[0]).ToArray(), values.Count(v => v != string.Empty));
+                string ls_at = string.Join(", ", titles.Zip(values, (t, v) => t + " " + v)) + ": titles at " + string.Join(" ", li_titles) + ", values at " + string.Join(" ", li_values);
+                int[] li_own = Enumerable.Range(0, titles.Length).Where(i => values[i] != string.Empty).Select(i => li_titles[i]).ToArray(); // the place of each shown value's own title
+                Assert.True(li_own.Zip(li_values, (t, v) => Math.Abs(t - v) <= 3).All(b => b), ls_at);
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
     }
 }

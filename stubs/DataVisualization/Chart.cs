@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -260,7 +261,12 @@ namespace System.Windows.Forms.DataVisualization.Charting
 				}
 				else if (pts.Length > 1)
 					using (Pen pen = new Pen(c, s.BorderWidth))
+					{
+						GraphicsState state = gr.Save();
+						gr.IntersectClip(area); // a smoothed curve swings past its points: it stays inside the plot area, off the axis' labels
 						if (s.ChartType == SeriesChartType.Spline) gr.DrawCurve(pen, pts); else gr.DrawLines(pen, pts);
+						gr.Restore(state);
+					}
 				if (s.IsValueShownAsLabel)
 					for (int i = 0; i < pts.Length; i++)
 					{

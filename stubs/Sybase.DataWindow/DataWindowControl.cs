@@ -307,29 +307,39 @@ namespace Sybase.DataWindow
             return 1;
         }
 
-        /// <summary>Prints the visible columns' header texts and rows as plain text lines.</summary>
+        /// <summary>Prints the visible columns' header texts and rows, each value under its header.</summary>
         public int Print()
         {
             using (var doc = Document()) doc.Print();
             return 1;
         }
 
-        /// <summary>The pages: the visible columns' header texts and rows as plain text lines, on the printer DataWindow.Printer names (the default one when none).</summary>
+        /// <summary>The pages: the visible columns' header texts and rows, each column at its grid width (or its longest text's) scaled to the page, on the printer DataWindow.Printer names (the default one when none).</summary>
         PrintDocument Document()
         {
             var cols = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).ToList();
-            var lines = new[] { string.Join("\t", cols.Select(c => c.HeaderText)) }
-                .Concat(Enumerable.Range(1, RowCount).Select(r => string.Join("\t", cols.Select(c => CellText(r, c.Name))))).ToList();
+            var lines = new[] { cols.Select(c => c.HeaderText).ToArray() }
+                .Concat(Enumerable.Range(1, RowCount).Select(r => cols.Select(c => CellText(r, c.Name)).ToArray())).ToList();
             int next = 0;
+            float[] widths = null; // each column's grid width, or its longest text's where that is wider
             var doc = new PrintDocument { DocumentName = Dw.Object };
             string printer = Describe("DataWindow.Printer");
             if (printer != "?" && printer != string.Empty) doc.PrinterSettings.PrinterName = printer;
-            doc.BeginPrint += (s, e) => next = 0;
+            doc.BeginPrint += (s, e) => { next = 0; widths = null; };
             doc.PrintPage += (s, e) =>
             {
-                float y = e.MarginBounds.Top;
-                for (; next < lines.Count && y < e.MarginBounds.Bottom; next++, y += Font.Height)
-                    e.Graphics.DrawString(lines[next], Font, Brushes.Black, e.MarginBounds.Left, y);
+                // each value at its column's place under its header, the columns scaled down with their font to the page's printable width;
+                // in points (the margins' hundredths of an inch × 0.72), the unit in which Mono's print surface draws text whatever the page's unit
+                e.Graphics.PageUnit = GraphicsUnit.Point;
+                widths = widths ?? cols.Select((c, i) => lines.Max(l => Math.Max(c.Width, e.Graphics.MeasureString(l[i], Font).Width + 8))).ToArray();
+                float scale = Math.Min(1f, e.MarginBounds.Width * 0.72f / Math.Max(1f, widths.Sum())), y = e.MarginBounds.Top * 0.72f;
+                using (var font = new Font(Font.FontFamily, Font.SizeInPoints * scale, Font.Style))
+                    for (; next < lines.Count && y < e.MarginBounds.Bottom * 0.72f; next++, y += Font.Height * scale)
+                    {
+                        float x = e.MarginBounds.Left * 0.72f;
+                        for (int i = 0; i < cols.Count; x += widths[i++] * scale)
+                            e.Graphics.DrawString(lines[next][i], font, Brushes.Black, x, y);
+                    }
                 e.HasMorePages = next < lines.Count;
             };
             return doc;
