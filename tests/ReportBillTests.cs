@@ -133,11 +133,14 @@ namespace Tests
                 new { m = "APP_100221", type = "销售小票调整单", head = new[] { "export", "H7D" }, line = sale }, new { m = "APP_100222", type = "销售小票调整通知单", head = new[] { "export", "H7D" }, line = sale },
                 new { m = "APP_130204", type = "客户批发销售单", head = new[] { "client", "H7C001", "export", "H7D" }, line = sale }, new { m = "APP_170191", type = "商品积分兑换登记单", head = new[] { "export", "H7D" }, line = sale },
                 new { m = "APP_100106", type = "收银员权限设置单", head = new string[0], line = new string[0] }, new { m = "APP_090101", type = "商品售价变更单", head = new string[0], line = new string[0] },
-                new { m = "APP_140202", type = "商品限时变价单", head = new string[0], line = new string[0] }, new { m = "APP_170104", type = "会员卡类折扣促销", head = new string[0], line = new string[0] } };
+                new { m = "APP_140202", type = "商品限时变价单", head = new string[0], line = new string[0] }, new { m = "APP_170104", type = "会员卡类折扣促销", head = new string[0], line = new string[0] },
+                new { m = "APP_140210", type = "特供价通知单", head = new[] { "provider", "H7P", "contractid", "H7HT" }, line = new[] { "code", "H7001", "spec_costprice", "1.8" } }, new { m = "APP_140215", type = "降扣申请单", head = new[] { "provider", "H7P" }, line = new[] { "code", "H7001", "cost_new", "12" } },
+                new { m = "APP_130210", type = "软件款收取登记单", head = new string[0], line = new[] { "provider", "100001", "money", "600" } },
+                new { m = "APP_180110", type = "收入登记单", head = new[] { "sum_paid", "40" }, line = new string[0] }, new { m = "APP_180111", type = "营业外支出登记单", head = new[] { "sum_paid", "25" }, line = new string[0] } };
             try
             {
                 string[] ls_ids = bills.Select(b => { using (w_basic_zgdatum w = PostingTests.NewBill<w_basic_zgdatum>(b.m, b.head, b.line)) { Assert.True(w.ue_save()); return w.is_billid; } }).ToArray();
-                clean += string.Concat(new[] { "billdata", "fee", "balance", "sell", "adjust" }.Select(t => $"delete from {t}_chi where id in ('{string.Join("','", ls_ids)}'); delete from {t}_fath where id in ('{string.Join("','", ls_ids)}');"));
+                clean += string.Concat(new[] { "billdata", "fee", "balance", "sell", "adjust" }.Select(t => $"delete from {t}_chi where id in ('{string.Join("','", ls_ids)}'); delete from {t}_fath where id in ('{string.Join("','", ls_ids)}');")) + $"delete from pay_record where id in ('{string.Join("','", ls_ids)}');";
                 for (int i = 0; i < bills.Length; i++)
                     using (w_basic_zgdatum w = Open<w_basic_zgdatum>(bills[i].m))
                     {

@@ -37,6 +37,7 @@ namespace Jalmevik.Forest.Tiger
         public override void ue_initializtion()
         {
             this.is_query_window = "dw_bill_income_query";
+            is_sql_where = "pay_record.bill_type='" + is_bill_type + "'";
             base.ue_initializtion();
             // Set again after base.ue_initializtion so the empty-id filter holds even if the base
             // call resets it.

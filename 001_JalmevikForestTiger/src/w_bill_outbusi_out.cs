@@ -43,6 +43,7 @@ namespace Jalmevik.Forest.Tiger
             // This screen uses the income query and card with the PAY_RECORD table; only the list
             // window differs.
             this.is_query_window = "dw_bill_income_query";
+            is_sql_where = "pay_record.bill_type='" + is_bill_type + "'";
             base.ue_initializtion();
             // Set again after base.ue_initializtion so the empty-id filter holds even if the base
             // call resets it.
