@@ -1,4 +1,4 @@
-// The bill and master-data bases behind the licence check: a price-change bill created, saved, verified and reopened; a new-commodity bill verified into commodities; suppliers, contracts and pack commodities added and edited; fees made.
+// The bill and master-data bases behind the licence check: a price-change bill created, saved, verified and reopened, and its lines given a column's value by 批量设置 (issue 73); a new-commodity bill verified into commodities; suppliers, contracts and pack commodities added and edited; fees made.
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -63,6 +63,35 @@ namespace Tests
             Assert.Equal("yes", w2.dw_2.Describe("DataWindow.ReadOnly"));
             w.Close();
             w2.Close();
+        }
+
+        [Fact]
+        public void PriceChangeBillsBatchSetGivesTheAskedColumnAndValueToItsLines()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into commodity(code,name,nature,price,costprice) values('T98B1','T98批量一','单品',10,6),('T98B2','T98批量二','单品',10,9),('T98B3','T98批量三','单品',10,3);"), Program.zg.ErrorMessage);
+            InFrame(frame =>
+            {
+                w_bill_msadjust w = Sheet<w_bill_msadjust>(frame, "商品售价变更单", out ToolStripItemCollection bar);
+                bar["m_new"].PerformClick();
+                for (int i = 1; i <= 3; i++)
+                {
+                    if (i > 1) NextLine(w.dw_2);
+                    Type(w.dw_2, i, "code", "T98B" + i);
+                }
+                bar["m_save"].PerformClick();
+                ClickCell(w.dw_2, 2, "price_new");
+                WithDialog<Form>(d =>
+                {
+                    if (d is w_basic_choice) d.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<RadioButton>().Single(r => r.Text == "新售价").Checked = true;
+                    else if (d is w_basic_quick) d.Controls.OfType<TextBox>().Single().Text = "12";
+                    else return;
+                    d.DialogResult = DialogResult.OK;
+                }, () => Press(w, "批量设置"));
+                Assert.Equal("12/50 12/25 12/75", string.Join(" ", Enumerable.Range(1, w.dw_2.RowCount).Select(i => w.dw_2.GetItemDecimal(i, "price_new").ToString("0") + "/" + w.dw_2.GetItemDecimal(i, "mlv").ToString("0"))));
+                bar["m_save"].PerformClick();
+                Assert.Equal("12.00/50.00 12.00/25.00 12.00/75.00", Get("select group_concat(concat(price_new,'/',mlv) order by code separator ' ') from adjust_chi where id='" + w.is_billid + "'"));
+                Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='" + w.is_billid + "'; delete from adjust_fath where id='" + w.is_billid + "';");
+            });
         }
 
         [Fact]

@@ -809,12 +809,6 @@ and provider.code=contract.provider
 			return true;
 		}
 
-		/// <summary>A value given to many rows at once; subclasses say which columns allow it.</summary>
-		public virtual bool BatchSetDataWindowData(int ai_row, string as_column, string as_data)
-		{
-			return false;
-		}
-
 		public virtual string GetButtonClickType(string as_name)
 		{
 			return as_name;

@@ -133,7 +133,33 @@ namespace Jalmevik.Forest.Tiger
 		public virtual bool ue_advance_query() { return true; }
 		public virtual bool ue_set_printstyle() { return true; }
 		public virtual bool ue_batch() { return true; }
-		public virtual bool ue_batch(object sender) { return true; }
+		/// <summary>批量设置 on the grid sender: a column (the one clicked stands first) and a value, given to each line whose BatchSetDataWindowData takes it.</summary>
+		public virtual bool ue_batch(object sender)
+		{
+			n_dwobject ldw_batch = sender as n_dwobject;
+			string ls_current = ldw_batch.is_CurrentColumn;
+			bool lb_set = false;
+			var ll_columns = ldw_batch.dwColumn.Where(c => c.Visible && c.Type == "column").OrderBy(c => c.ColumnName != ls_current);
+			w_basic_choice lw_column = new w_basic_choice { Tag = new g.xdic { { "title", "批量设置" }, { "text", "设置列:" },
+				{ "list", ll_columns.Select(c => new g.xdic { { "text", c.ColTitle != string.Empty ? c.ColTitle : c.ColumnName }, { "column", c.ColumnName } }).ToList() } } };
+			if (lw_column.ShowDialog() != DialogResult.OK) return false;
+			g.xdic lx_column = lw_column.Tag as g.xdic;
+			w_basic_quick lw_value = new w_basic_quick { Text = "批量设置", Tag = lx_column.GetString("text") + ":" };
+			if (lw_value.ShowDialog() != DialogResult.OK) return false;
+			try
+			{
+				for (int i = 1; i <= ldw_batch.RowCount; i++)
+					lb_set = BatchSetDataWindowData(i, lx_column.GetString("column"), lw_value.Tag as string) || lb_set;
+			}
+			catch (FormatException)
+			{
+				// The windows read the value as a number before they set any line.
+				MsgBox.ShowWarning(lx_column.GetString("text") + ": '" + lw_value.Tag + "' 不是数值");
+			}
+			return lb_set;
+		}
+		/// <summary>A value given to many rows at once; subclasses say which columns allow it.</summary>
+		public virtual bool BatchSetDataWindowData(int ai_row, string as_column, string as_data) { return false; }
 		#endregion
 	}
 }
