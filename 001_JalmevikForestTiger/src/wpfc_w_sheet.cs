@@ -146,16 +146,8 @@ namespace Jalmevik.Forest.Tiger
 			g.xdic lx_column = lw_column.Tag as g.xdic;
 			w_basic_quick lw_value = new w_basic_quick { Text = "批量设置", Tag = lx_column.GetString("text") + ":" };
 			if (lw_value.ShowDialog() != DialogResult.OK) return false;
-			try
-			{
-				for (int i = 1; i <= ldw_batch.RowCount; i++)
-					lb_set = BatchSetDataWindowData(i, lx_column.GetString("column"), lw_value.Tag as string) || lb_set;
-			}
-			catch (FormatException)
-			{
-				// The windows read the value as a number before they set any line.
-				MsgBox.ShowWarning(lx_column.GetString("text") + ": '" + lw_value.Tag + "' 不是数值");
-			}
+			for (int i = 1; i <= ldw_batch.RowCount; i++)
+				lb_set = BatchSetDataWindowData(i, lx_column.GetString("column"), lw_value.Tag as string) || lb_set;
 			return lb_set;
 		}
 		/// <summary>A value given to many rows at once; subclasses say which columns allow it.</summary>
