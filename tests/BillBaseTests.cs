@@ -103,8 +103,8 @@ namespace Tests
             foreach (w_basic_bill w in new w_basic_bill[] { Open<w_bill_provider_order>("APP_150101"), Open<w_bill_move>("APP_160101") })
             {
                 Assert.True(w.ue_addtive());
-                Type(w.dw_1, 1, w is w_bill_move ? "export" : "provider", w is w_bill_move ? "000101" : "TBBP");
-                Type(w.dw_1, 1, "import", "TBBD");
+                Type(w.dw_1, w.dw_1.il_CurrentRow, w is w_bill_move ? "export" : "provider", w is w_bill_move ? "000101" : "TBBP"); // 商品调拨单's new bill under those it lists on opening
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "TBBD");
                 w.dw_2.ScrollToRow(1);
                 foreach (string ls_code in new[] { "6900000097011", "TBB03", "TBB04" })
                 {
@@ -223,6 +223,25 @@ namespace Tests
                 }
             }
             finally { frame.Dispose(); }
+        }
+
+        [Fact]
+        public void TransferBillSavedUnapprovedIsListedWhenTheWindowIsOpenedAgain()
+        {
+            ProgramSetup.InFrame(frame =>
+            {
+                w_bill_move w = ProgramSetup.Sheet<w_bill_move>(frame, "商品调拨单", out ToolStripItemCollection bar);
+                bar["m_new"].PerformClick();
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "export", "000101");
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "TBBD");
+                Type(w.dw_2, 1, "code", "TBB01");
+                Type(w.dw_2, 1, "amount", "2");
+                bar["m_save"].PerformClick();
+                string ls_id = w.is_billid;
+                bar["m_close"].PerformClick();
+                w = ProgramSetup.Sheet<w_bill_move>(frame, "商品调拨单", out bar);
+                Assert.True(w.dw_tree.FindRow("id='" + ls_id + "'", 1, w.dw_tree.RowCount) > 0, ls_id);
+            });
         }
 
         [Fact]

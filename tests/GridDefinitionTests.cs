@@ -51,9 +51,9 @@ namespace Tests
             w_bill_move w = Open<w_bill_move>("APP_160101");
             Assert.True(w.ue_addtive());
             string ls_id = w.is_billid;
-            Type(w.dw_1, 1, "export", "000101");
-            Type(w.dw_1, 1, "import", "T26B");
-            Assert.Equal("T26B", w.dw_1.GetItemString(1, "imdepart"));
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "export", "000101"); // the new bill under those the window lists on opening
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "T26B");
+            Assert.Equal("T26B", w.dw_1.GetItemString(w.dw_1.il_CurrentRow, "imdepart"));
             Type(w.dw_2, 1, "code", "6900000090011");
             Assert.Equal("T9001", w.dw_2.GetItemString(1, "code"));
             Type(w.dw_2, 1, "amount", "3");

@@ -524,6 +524,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ExpenseClaimQueriedByALinesNameListsOnlyTheBillsWithSuchALine()
+        {
+            const string clean = "delete from balance_chi where id in (select id from balance_fath where provider='T9E2'); delete from balance_fath where provider='T9E2'; delete from personnel where code='T9E2';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into personnel(corpid,code,name,organ,type) values('100001','T9E2','报销员乙','0001','职员');"), Program.zg.ErrorMessage);
+            InFrame(frame =>
+            {
+                w_bill_fee w = Sheet<w_bill_fee>(frame, "费用报销单", out ToolStripItemCollection bar);
+                string[] ls_ids = new string[2];
+                for (int i = 0; i < 2; i++)
+                {
+                    bar["m_new"].PerformClick();
+                    Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "T9E2");
+                    Type(w.dw_2, 1, "voucher", i == 0 ? "T9E2会议费" : "T9E2办公费");
+                    Type(w.dw_2, 1, "occur_sum", "50");
+                    bar["m_save"].PerformClick();
+                    ls_ids[i] = w.is_billid;
+                }
+                Assert.True(QueryInDialog(w, new xdic("name", "T9E2会议")));
+                Assert.Equal(ls_ids[0], string.Join(",", Enumerable.Range(1, w.dw_tree.RowCount).Select(r => w.dw_tree.GetItemString(r, "id"))));
+            });
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
         public void BankPaymentPaysItsSettlementBillsOnVerifyAndRefusesMoreThanIsOwed()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("delete from balance_fath where id='T9PS1'; insert into balance_fath(id,corpid,bill_type,organ,provider,sum_bala,sum_pay,verifier) values('T9PS1','100001','厂商结算单','0001','T902',300,100,'admin');"), Program.zg.ErrorMessage);

@@ -435,14 +435,26 @@ and provider.code=contract.provider
 			return base.AddCondition(ls_item, ls_value);
 		}
 
+		/// <summary>The head's conditions, and the conditions the items put on the lines (AddDetailCondition) as GetDetailQueryString joins them.</summary>
+		public override string AddCondition(xdic dic)
+		{
+			string ls_detail_where = string.Empty;
+			if (dic != null)
+				foreach (KeyValuePair<string, object> de in dic)
+					if (de.Key.ToLower() != "where" && de.Value != null && !(de.Value is DBNull) && de.Value.ToString() != string.Empty)
+						ls_detail_where += AddDetailCondition(de.Key, de.Value is DateTime ? ((DateTime)de.Value).ToString("yyyy-MM-dd HH:mm:ss") : de.Value.ToString());
+			return base.AddCondition(dic) + (ls_detail_where == string.Empty ? string.Empty : GetDetailQueryString(ls_detail_where));
+		}
+
 		public virtual string AddDetailCondition(string ls_item, string ls_data)
 		{
 			return string.Empty;
 		}
 
+		/// <summary>The bills that have a line (of goods) the conditions take.</summary>
 		public virtual string GetDetailQueryString(string ls_detail_where)
 		{
-			return ls_detail_where;
+			return string.Format(" and exists(select 1 from {0} left join commodity on commodity.code={0}.code where {0}.id={2}.id {1} ) ", DetailTable, ls_detail_where, FathTable);
 		}
 
 		/// <summary>Rows of a text file, tab separated, whose columns as_config names in order; ai_skip header lines are left out.</summary>
@@ -474,6 +486,13 @@ and provider.code=contract.provider
 		public virtual string GetDefaultCondition()
 		{
 			return string.Empty;
+		}
+
+		/// <summary>A sheet that names the records it opens with (GetDefaultCondition) lists them.</summary>
+		public override void LoadDataWindowData(object obj1)
+		{
+			string ls_where = GetDefaultCondition();
+			if (ls_where != string.Empty) ue_query(ls_where, null, true);
 		}
 
 		public override string GetQuickQueryString(IForestConnection zg1, string as_info, ref string as_barcode, ref bool ab_choose, ref string as_errmsg)

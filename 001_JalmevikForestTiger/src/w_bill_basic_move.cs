@@ -812,7 +812,7 @@ limit 100
             // The default view shows the operator's own unverified bills, plus bills with no
             // treasurer received by this organ's departments, excluding departments disabled for
             // this operator.
-            filter_condition += String.Format(" or (billdata_fath.import not in (select subapp_id from operator_pur where operator_pur.operator='{1}' and operator_pur.organ='{2}' and operator_pur.type='部门' and operator_pur.state='禁用') and ifnull(billdata_fath.treasurer,'')='' and billdata_fath.import in (select code from sys_depart where organ_code='{0}') ) ", FathTable, SqlText(op_code), SqlText(SYS.organ_code));
+            filter_condition += String.Format(" or (billdata_fath.import not in (select subapp_id from operator_pur where operator_pur.operator='{1}' and operator_pur.organ='{2}' and operator_pur.type='部门' and operator_pur.state='禁用') and ifnull(billdata_fath.treasurer,'')='' and billdata_fath.import in (select code from sys_depart where organ_code='{2}') ) ", FathTable, SqlText(op_code), SqlText(SYS.organ_code));
 
 
             filter_condition = " and (" + filter_condition + ") ";

@@ -393,7 +393,7 @@ order by billdata_chi.tick,billdata_chi.nd", is_billid, SqlText(ls_receiveid), l
             // The default list is the operator's own unverified bills, or non-treasurer-checked
             // bills into this organ's departments that are not disabled for the operator.
             ret = string.Format(" ({0}.operator='{1}' and ({0}.verifier is null or {0}.verifier='')) ", FathTable, op_name);
-            ret += string.Format(" or (billdata_fath.import not in (select subapp_id from operator_pur where operator_pur.operator='{1}' and operator_pur.organ='{2}' and operator_pur.type='部门' and operator_pur.state='禁用') and ifnull(billdata_fath.treasurer,'')='' and billdata_fath.import in (select code from sys_depart where organ_code='{0}') ) ", FathTable, op_code, SYS.organ_code);
+            ret += string.Format(" or (billdata_fath.import not in (select subapp_id from operator_pur where operator_pur.operator='{1}' and operator_pur.organ='{2}' and operator_pur.type='部门' and operator_pur.state='禁用') and ifnull(billdata_fath.treasurer,'')='' and billdata_fath.import in (select code from sys_depart where organ_code='{2}') ) ", FathTable, op_code, SYS.organ_code);
             ret = " and (" + ret + ") ";
             return ret;
         }

@@ -3,6 +3,7 @@ CREATE TABLE sell_chi (
   id varchar(20) NOT NULL,
   code varchar(20) NOT NULL,
   barcode varchar(20) NOT NULL DEFAULT '',
+  provider varchar(20) NOT NULL DEFAULT '',
   amount decimal(14,3) NOT NULL DEFAULT 0,
   price decimal(12,2) NOT NULL DEFAULT 0,
   costprice decimal(14,4) NOT NULL DEFAULT 0,
