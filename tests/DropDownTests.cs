@@ -244,7 +244,7 @@ namespace Tests
             Assert.True(w.dw_report.IsItemNull(li_row, "depart"));
             Type(w.dw_report, li_row, "depart", "TDDA");
             Assert.Equal("TDDA", w.dw_report.GetItemString(li_row, "depart"));
-            w.Close();
+            w.Dispose();
         }
 
         [Fact]

@@ -88,7 +88,7 @@ namespace Tests
             Assert.Equal(26031m, w.dw_report.GetItemDecimal(li_plu, "plu"));
             Assert.Equal(7m, w.dw_report.GetItemDecimal(li_plu, "bzq"));
             Assert.Equal(0, w.dw_report.FindRow("code='T2604'", 1, w.dw_report.RowCount));
-            w.Close();
+            w.Dispose();
         }
 
         [Fact]

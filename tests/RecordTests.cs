@@ -1,4 +1,4 @@
-// Record windows behind the licence check (issue 28): records made one after the other in one sheet, 新增 on the list sheets, operators, accounts, fee codes, window options and the commands the sheets add; 删除 of a listed supplier (issue 70).
+// Record windows behind the licence check (issue 28): records made one after the other in one sheet, 新增 on the list sheets, operators, accounts, fee codes, window options and the commands the sheets add; 删除 of a listed supplier (issue 70); 关闭 with typing in a one-grid sheet (issue 73).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -269,7 +269,15 @@ namespace Tests
                         foreach (var kv in new xdic("organ", "0001", "type", "TRTK", "parm", "TRPARM")) Type(w.dw_report, row, kv.Key, (string)kv.Value);
                         Assert.True(w.ue_save());
                         Assert.Contains("TRPARM", xjson.to_string(Assert.Single(server.Posts("RegisterPay"))["data"]));
-                        w.Close();
+                        List<string> ls_shown = new List<string>();
+                        WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) { ls_shown.Add(d.Text); d.DialogResult = DialogResult.No; } }, () =>
+                        {
+                            w.QuickBox.Text = "100001";
+                            w.QuickBox_EditChanged(w.QuickBox, new KeyEventArgs(Keys.Enter)); // the company's tokens listed
+                            Assert.Equal("0001:TRTK", w.dw_report.GetItemString(1, "organ") + ":" + w.dw_report.GetItemString(1, "type"));
+                            w.Close();
+                        });
+                        Assert.Empty(ls_shown); // nothing typed since 保存: no 数据已修改,是否保存?
                     }
                 }
                 finally { Program.ApplicationConfig = null; }
@@ -366,6 +374,30 @@ namespace Tests
             Assert.Equal("55:TRF1:100001|56:TRF2:100001", Get("select group_concat(concat(class,':',code,':',corpid) order by code separator '|') from code_list where code like 'TRF%'"));
             w.Close();
             Program.zg.ExecuteSQLTransaction("delete from code_list where code like 'TRF%';");
+        }
+
+        [Fact]
+        public void FeeCodeTypedAndClosedAsksWhetherToSaveItAndNoClosesWithoutSavingOrAFurtherMessage()
+        {
+            Program.zg.ExecuteSQLTransaction("delete from code_list where code like 'TRF%';");
+            InFrame(frame =>
+            {
+                w_feeitem_set w = Sheet<w_feeitem_set>(frame, "费用项目", out ToolStripItemCollection bar);
+                bar["m_new"].PerformClick();
+                int row = w.dw_report.il_CurrentRow;
+                Type(w.dw_report, row, "code", "TRF3");
+                Type(w.dw_report, row, "name", "测试费用");
+                List<string> ls_shown = new List<string>();
+                WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) { ls_shown.Add(d.Text); d.DialogResult = d.Text != "询问" ? DialogResult.OK : ls_shown.Count == 1 ? DialogResult.Cancel : DialogResult.No; } }, () =>
+                {
+                    bar["m_close"].PerformClick(); // 取消: the sheet stays
+                    Type(w.dw_report, row, "option1", "1x"); // letters in 金额: refused, kept in the cell
+                    bar["m_close"].PerformClick(); // refused again, then 否
+                });
+                Assert.True(w.IsDisposed);
+                Assert.Equal("询问,数据窗口,数据窗口,询问", string.Join(",", ls_shown));
+            });
+            Assert.Equal("0", Get("select count(*) from code_list where code like 'TRF%'"));
         }
 
         [Fact]

@@ -188,6 +188,7 @@ namespace Jalmevik.Forest.Tiger
 				return false;
 			}
 			MsgBox.Show("支付参数配置成功!");
+			dw_report.ResetUpdateStatus();
 			ue_setMenu("m_save","enabled","false");
 			return true;
 		}
@@ -300,6 +301,7 @@ namespace Jalmevik.Forest.Tiger
 					dw_report.Reset();
 					// On success the grid holds only the tokens returned for that merchant.
 					dw_report.ImportJson(m["sys_token"]);
+					dw_report.ResetUpdateStatus();
 					dw_report.SetRedrawOn();
 				}
 				else //否则显示查询条件窗口

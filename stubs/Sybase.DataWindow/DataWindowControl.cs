@@ -161,7 +161,7 @@ namespace Sybase.DataWindow
         bool Refused(string col, string text)
         {
             if (Fits(col, text)) return false;
-            MessageBox.Show((Dw.Def.Obj(col + "_t")?.Get("text") ?? col) + ": '" + text + "' 不是数值", "数据窗口", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            if (FindForm()?.Visible != false) MessageBox.Show((Dw.Def.Obj(col + "_t")?.Get("text") ?? col) + ": '" + text + "' 不是数值", "数据窗口", MessageBoxButtons.OK, MessageBoxIcon.Warning); // a sheet that has closed (no longer shown) says nothing more: its edit goes with it
             return true;
         }
 
