@@ -498,6 +498,12 @@ namespace Jalmevik.Forest.Tiger
 
         public virtual string AddCondition(g.xdic dic)
         {
+            return AddCondition(dic, AddCondition);
+        }
+
+        /// <summary>The where that item makes of each condition of dic that holds a value (dates as yyyy-MM-dd HH:mm:ss).</summary>
+        public string AddCondition(g.xdic dic, Func<string, string, string> item)
+        {
             string ls_where = string.Empty;
             string ls_where_temp = string.Empty;
 
@@ -517,7 +523,7 @@ namespace Jalmevik.Forest.Tiger
                 if (de.Value is DateTime) ls_condition = ((DateTime)de.Value).ToString("yyyy-MM-dd HH:mm:ss"); else ls_condition = de.Value.ToString();
                 if (ls_condition == string.Empty) continue;
 
-                ls_condition = AddCondition(de.Key, ls_condition);
+                ls_condition = item(de.Key, ls_condition);
                 if (ls_condition != string.Empty) ls_where += ls_condition;
             }
             return ls_where;

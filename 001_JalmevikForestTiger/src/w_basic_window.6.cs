@@ -854,7 +854,7 @@ namespace Jalmevik.Forest.Tiger
 		/// <summary>关闭 with typing not yet saved (rows that 保存 would write in the main grid or another grid it writes, or text a grid refuses) asks whether to save it: 是 saves (a failed save keeps the sheet), 否 closes, 取消 keeps the sheet.</summary>
 		public virtual bool ue_CloseQuery()
 		{
-			if (!dw_chi.Append(dw_main).Any(dw => dw != null && dw.IsValid && dw.is_UpdateTable != string.Empty && (!dw.AcceptText() || dw.DataWindowGenerateCommitSQL() != string.Empty))) return true;
+			if (!dw_chi.Union(new[] { dw_main }).Any(dw => dw != null && dw.IsValid && dw.is_UpdateTable != string.Empty && (!dw.AcceptText() || dw.DataWindowGenerateCommitSQL() != string.Empty))) return true;
 			switch (MessageBox.Show("数据已修改,是否保存?", "询问", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question))
 			{
 				case DialogResult.Yes: return ue_save();

@@ -438,11 +438,7 @@ and provider.code=contract.provider
 		/// <summary>The head's conditions, and the conditions the items put on the lines (AddDetailCondition) as GetDetailQueryString joins them.</summary>
 		public override string AddCondition(xdic dic)
 		{
-			string ls_detail_where = string.Empty;
-			if (dic != null)
-				foreach (KeyValuePair<string, object> de in dic)
-					if (de.Key.ToLower() != "where" && de.Value != null && !(de.Value is DBNull) && de.Value.ToString() != string.Empty)
-						ls_detail_where += AddDetailCondition(de.Key, de.Value is DateTime ? ((DateTime)de.Value).ToString("yyyy-MM-dd HH:mm:ss") : de.Value.ToString());
+			string ls_detail_where = AddCondition(dic, AddDetailCondition);
 			return base.AddCondition(dic) + (ls_detail_where == string.Empty ? string.Empty : GetDetailQueryString(ls_detail_where));
 		}
 
