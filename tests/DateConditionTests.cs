@@ -3,7 +3,7 @@
 // 客单日同比, 客单时段图, 日时段对比图, 周销售图, 月销售图, 毛利环比 and 星期销售图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4);
 // 营业监控, 时段同比, 毛利环比, 星期销售图, 客单时段图 and 客单时段占比 draw their charts again at their new size when the sheet is made smaller, 星期销售图
 // stacks each week's days and writes its total over the stack, and 类别销售占比 names each slice of its pie (issue 67 item 4); 营业监控 writes each till under its column (issue 70 item 7);
-// 日时段对比图's smoothed curve stays above its axis (issue 73 item 12).
+// 日时段对比图's smoothed curve stays above its axis (issue 73 item 12), and runs whole between equal top points and along the axis only where its figures are 0 (issue 76 item 5).
 using System;
 using System.Drawing;
 using System.Linq;
@@ -197,6 +197,41 @@ namespace Tests
                         int li_axis = Enumerable.Range(0, picture.Height).OrderByDescending(y => Enumerable.Range(0, picture.Width).Count(x => black(x, y))).First(); // the longest black line
                         int li_under = (from x in Enumerable.Range(0, picture.Width) from y in Enumerable.Range(li_axis + 1, picture.Height - li_axis - 1) where picture.GetPixel(x, y).ToArgb() == Color.SteelBlue.ToArgb() select y).Count();
                         Assert.True(li_under == 0, li_under + " pixels of the curve under the axis at " + li_axis);
+                    }
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void DayChartsCurvesRunWholeBetweenEqualTopAndZeroPoints()
+        {
+            const string clean = "delete from sell_waste_all where posid='H5P1'; delete from commodity where code='H5G2';";
+            // receipts by hour, 9 to 13: the 14th's 2, 0, 0, 1; the 13th's 1, 1, 2, 2
+            string ls_sales = string.Join(",", new[] { "14 09:10", "14 09:20", "14 12:10", "13 09:10", "13 10:10", "13 11:10", "13 11:20", "13 12:10", "13 12:20" }.Select((t, i) => $"('2002-05-{t}','H5P1','H5','{i}','单品销售','000101','H5G2',1,10)"));
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into commodity(code,name) values('H5G2','曲线测试品'); insert into sell_waste_all(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values" + ls_sales + ";"), Program.zg.ErrorMessage);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_graph_line_day w = Sheet<w_graph_line_day>(frame, "日时段对比图", out _);
+                    Assert.True(QueryInDialog(w, new xdic("startdate", "2002-05-14", "enddate", "2002-05-13", "organ", "0001")));
+                    Chart chart = (Chart)w.Controls.Find("chart1", true).Single();
+                    Assert.Equal(new[] { 1.0, 1, 2, 2 }, chart.Series[1].Points.Select(p => p.YValues[0]));
+                    using (Bitmap picture = new Bitmap(chart.Width, chart.Height))
+                    {
+                        chart.DrawToBitmap(picture, chart.ClientRectangle);
+                        Func<int, int, Color, bool> ink = (x, y, c) => picture.GetPixel(x, y).ToArgb() == c.ToArgb();
+                        int li_axis = Enumerable.Range(0, picture.Height).OrderByDescending(y => Enumerable.Range(0, picture.Width).Count(x => ink(x, y, Color.Black))).First(); // the axes: the longest black lines
+                        int li_left = Enumerable.Range(0, picture.Width).OrderByDescending(x => Enumerable.Range(0, picture.Height).Count(y => ink(x, y, Color.Black))).First();
+                        int li_top = li_axis - Enumerable.Range(0, picture.Height).Count(y => ink(li_left, y, Color.Black)); // a row over the value axis' top, where a curve drawn at the top point has its upper half
+                        foreach (Color c in new[] { Color.SteelBlue, Color.OrangeRed }) // the 14th's (2, 0, 0, 1), the 13th's (1, 1, 2, 2)
+                        {
+                            int[] li_x = Enumerable.Range(li_left + 1, picture.Width - li_left - 1).Where(x => Enumerable.Range(li_top, li_axis - li_top + 1).Any(y => ink(x, y, c))).ToArray();
+                            Assert.True(li_x.Length > (picture.Width - li_left) / 2 && li_x.Length == li_x.Max() - li_x.Min() + 1, c.Name + ": a gap in the curve, drawn at " + li_x.Length + " of the columns from " + li_x.Min() + " to " + li_x.Max());
+                            Assert.False(Enumerable.Range(0, picture.Width).Any(x => Enumerable.Range(li_axis + 1, picture.Height - li_axis - 1).Any(y => ink(x, y, c))), c.Name + " under the axis");
+                        }
+                        Assert.False(Enumerable.Range(0, picture.Width).Any(x => ink(x, li_axis, Color.OrangeRed)), "the 13th's curve on the axis"); // none of its figures is 0
                     }
                 });
             }

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -262,10 +261,11 @@ namespace System.Windows.Forms.DataVisualization.Charting
 				else if (pts.Length > 1)
 					using (Pen pen = new Pen(c, s.BorderWidth))
 					{
-						GraphicsState state = gr.Save();
-						gr.IntersectClip(area); // a smoothed curve swings past its points: it stays inside the plot area, off the axis' labels
-						if (s.ChartType == SeriesChartType.Spline) gr.DrawCurve(pen, pts); else gr.DrawLines(pen, pts);
-						gr.Restore(state);
+						// A smoothed curve runs from point to point without swinging past them, so it stays inside the plot area: each point's slope is its neighbours' mean,
+						// flat at a top, a bottom or beside an equal point, and at most three times its smaller rise (the curve between two points stays between their heights).
+						Func<int, float> slope = i => { float d0 = i > 0 ? pts[i].Y - pts[i - 1].Y : 0, d1 = i < pts.Length - 1 ? pts[i + 1].Y - pts[i].Y : 0; return d0 * d1 <= 0 ? 0 : Math.Sign(d0) * Math.Min(Math.Abs(d0 + d1) / 2, 3 * Math.Min(Math.Abs(d0), Math.Abs(d1))); };
+						if (s.ChartType == SeriesChartType.Spline) gr.DrawBeziers(pen, Enumerable.Range(0, pts.Length * 3 - 2).Select(k => k % 3 == 0 ? pts[k / 3] : k % 3 == 1 ? new PointF(pts[k / 3].X + step / 3, pts[k / 3].Y + slope(k / 3) / 3) : new PointF(pts[k / 3 + 1].X - step / 3, pts[k / 3 + 1].Y - slope(k / 3 + 1) / 3)).ToArray());
+						else gr.DrawLines(pen, pts);
 					}
 				if (s.IsValueShownAsLabel)
 					for (int i = 0; i < pts.Length; i++)
