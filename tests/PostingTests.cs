@@ -373,6 +373,63 @@ namespace Tests
                 }
         }
 
+        /// <summary>10 of TP01 (supplier TPP) received into TPD by a 商品验收单, approved.</summary>
+        static void ReceiveTenOfTP01()
+        {
+            w_bill_accept w = NewBill<w_bill_accept>("APP_150214", new[] { "provider", "TPP", "contractid", "TPHT", "import", "TPD" }, new[] { "code", "TP01", "amount", "10" });
+            Assert.True(w.ue_save());
+            Assert.True(w.ue_verify());
+            w.Close();
+        }
+
+        /// <summary>商品库存查询 with 供应商 TPP: the stock of TP01 in the department.</summary>
+        static decimal SupplierStock(string as_depart)
+        {
+            using (w_repo_acc_stock w = Open<w_repo_acc_stock>("APP_021581"))
+            {
+                Assert.True(w.ue_query(new xdic("depart", as_depart, "provider", "TPP"), null, true));
+                return w.dw_report.ExportJson(1, w.dw_report.RowCount).Where(x => x.GetString("code") == "TP01").Sum(x => x.GetDecimal("amount"));
+            }
+        }
+
+        [Fact]
+        public void TransferredGoodsStayUnderTheirSupplierInTheStockAndTheLedgerOfBothDepartments()
+        {
+            ReceiveTenOfTP01();
+            w_bill_move m = NewBill<w_bill_move>("APP_160101", new string[0], new[] { "code", "TP01", "amount", "3" });
+            foreach (var kv in new xdic("export", "TPD", "import", "TPE")) Type(m.dw_1, m.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
+            Assert.True(m.ue_save());
+            Assert.True(m.ue_verify());
+            m.Close();
+            Assert.Equal("7 3", $"{SupplierStock("TPD"):0} {SupplierStock("TPE"):0}");
+            using (w_acc_jxctz j = Open<w_acc_jxctz>("APP_021549")) // 进销存台帐 under TPP
+            {
+                Assert.True(QueryInDialog(j, new xdic("startdate", Today, "enddate", Today, "organ", "0001", "provider", "TPP")));
+                Assert.Equal(new[] { "TPD 内部调出 -3", "TPD 进货 10", "TPE 内部调入 3" }, j.dw_report.ExportJson(1, j.dw_report.RowCount).Select(x => $"{x.GetString("depart")} {x.GetString("resume")} {x.GetDecimal("amount"):0}").OrderBy(x => x, StringComparer.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void StocktakePostedThroughTheFreezeStaysUnderTheGoodsSupplierInTheStock()
+        {
+            ReceiveTenOfTP01();
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,costprice) values('0001','TPD',curdate(),'TP01',6);"), Program.zg.ErrorMessage);
+            w_check_save f = Open<w_check_save>("APP_160123");
+            Assert.True(QueryInDialog(f, new xdic("organ", "0001", "depart", "TPD")));
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => ((Button)f.panel1.Controls.Find("butDo", true)[0]).PerformClick());
+            f.Close();
+            w_bill_check c = NewBill<w_bill_check>("APP_160118", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", "8" });
+            Assert.True(c.ue_save());
+            Assert.True(c.ue_verify());
+            c.Close();
+            w_check_acc a = Open<w_check_acc>("APP_160161");
+            Assert.True(a.ue_query(new xdic("depart", "TPD"), null, true));
+            Type(a.dw_report, a.dw_report.FindRow("depart='TPD'", 1, a.dw_report.RowCount), "ifchoosed", "1");
+            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => a.RightMenuClicked(new Button { Tag = "盘点入帐" }, EventArgs.Empty));
+            a.Close();
+            Assert.Equal(8m, SupplierStock("TPD"));
+        }
+
         /// <summary>The bill of the menu row's window, saved and verified.</summary>
         static string Verified<T>(T w) where T : w_basic_zgdatum
         {

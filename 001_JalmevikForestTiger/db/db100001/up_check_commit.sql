@@ -12,8 +12,8 @@ BEGIN
   INSERT INTO account (corpid, busdate, organ, depart, resume, billid, code, provider, amount, sum_cost)
     SELECT as_corpid, busdate, organ, depart, IF(dif_amou > 0, '盘盈', '盘亏'), CONCAT('PD', DATE_FORMAT(busdate, '%Y%m%d')), code, provider, dif_amou, dif_cost
     FROM check_balance WHERE busdate = as_busdate AND depart = as_depart AND state = 0 AND dif_amou <> 0;
-  INSERT INTO cur_stock (corpid, organ, depart, code, busdate, amount, sum_cost)
-    SELECT as_corpid, organ, depart, code, busdate, dif_amou, dif_cost
+  INSERT INTO cur_stock (corpid, organ, depart, code, provider, busdate, amount, sum_cost)
+    SELECT as_corpid, organ, depart, code, provider, busdate, dif_amou, dif_cost
     FROM check_balance WHERE busdate = as_busdate AND depart = as_depart AND state = 0 AND dif_amou <> 0;
   UPDATE check_balance SET state = 1 WHERE busdate = as_busdate AND depart = as_depart;
   REPLACE INTO check_stock_all (corpid, busdate, organ, depart, code, provider, degree, stock_amou, check_amou, acc_amou, dif_amou, stock_price, stock_sum)
