@@ -251,6 +251,36 @@ namespace Tests
         }
 
         [Fact]
+        public void ScalesSavedAreListedWhenOpenedAgainAndTheRowButtonResendsTheScaleClicked()
+        {
+            const string clean = "delete from sh_scale where code in (96,97);";
+            Program.zg.ExecuteSQLTransaction(clean);
+            w_sh_scale ws = Open<w_sh_scale>("APP_100110");
+            bool lb_saved = false;
+            foreach (string ls_code in new[] { "96", "97" })
+            {
+                Assert.True(ws.ue_addtive());
+                Type(ws.dw_report, ws.dw_report.il_CurrentRow, "code", ls_code);
+                Type(ws.dw_report, ws.dw_report.il_CurrentRow, "name", "秤" + ls_code);
+            }
+            NoBox(() => lb_saved = ws.ue_save());
+            Assert.True(lb_saved, Program.zg.ErrorMessage);
+            ws.Close();
+
+            ws = Open<w_sh_scale>("APP_100110"); // lists the scales saved
+            int row = ws.dw_report.FindRow("code=97", 1, ws.dw_report.RowCount);
+            Assert.True(row > 0);
+            Type(ws.dw_report, row, "name", "秤97改");
+            NoBox(() => lb_saved = ws.ue_save());
+            Assert.True(lb_saved, Program.zg.ErrorMessage);
+            DataGridView grid = ws.dw_report.Controls.OfType<DataGridView>().Single();
+            NoBox(() => typeof(DataGridView).GetMethod("OnCellContentClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.Columns["b_refresh"].Index, row - 1) })); // 资料刷新
+            Assert.Equal("96:秤96:|97:秤97改:2000-01-01", Get("select group_concat(concat(code,':',name,':',ifnull(date_format(lastdate,'%Y-%m-%d'),'')) order by code separator '|') from sh_scale where code in (96,97)"));
+            ws.Close();
+            Program.zg.ExecuteSQLTransaction(clean);
+        }
+
+        [Fact]
         public void PayTokenAddedWithNewIsRegisteredAtTheServiceHost()
         {
             string ls_host = Host();
