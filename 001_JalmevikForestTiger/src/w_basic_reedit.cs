@@ -22,6 +22,12 @@ namespace Jalmevik.Forest.Tiger
             dw_report.Location = new System.Drawing.Point(10, 6);
         }
 
+        public override void LoadDataWindowData(object obj1)
+        {
+            // The sheet offers no 查询: the rows of its own where (is_sql_where) are listed as it opens.
+            ue_query(is_sql_where, null, true);
+        }
+
         public override bool ue_refresh()
         {
             if (!base.ue_refresh())

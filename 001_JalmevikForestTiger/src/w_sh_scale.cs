@@ -38,11 +38,6 @@ namespace Jalmevik.Forest.Tiger
             DSTable = "sh_scale";
             dw_report.DataWindowObject = "dw_sh_scale_set";
         }
-        public override void LoadDataWindowData(object obj1)
-        {
-            // The window offers no 查询: the scales saved are listed as it opens.
-            ue_query(is_sql_where, null, true);
-        }
         public override void dw_report_ItemChanged(object sender, ItemChangedEventArgs e)
         {
             string ls_value = string.Empty;
