@@ -395,6 +395,28 @@ namespace Tests
         }
 
         [Fact]
+        public void ApproveAfterAQueryThatListsNothingApprovesNoBill()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into contract(id,provider,begindate,enddate,verifier) values('TBBHT','TBBP','2000-01-01','2099-12-31','admin')"), Program.zg.ErrorMessage);
+            ProgramSetup.InFrame(frame =>
+            {
+                w_bill_itembuy w = ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out ToolStripItemCollection bar);
+                bar["m_new"].PerformClick();
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "000101");
+                Type(w.dw_2, 1, "code", "TBB01");
+                Type(w.dw_2, 1, "amount", "2");
+                bar["m_save"].PerformClick();
+                string ls_id = w.is_billid;
+                foreach (string ls_query in new[] { ls_id, "TBBNONE" }) // the bill's 单号, then one no bill has
+                    Assert.True(ProgramSetup.QueryInDialog(w, new xdic("id", ls_query)));
+                bar["m_verify"].PerformClick();
+                Assert.Equal(string.Empty, Get("select verifier from billdata_fath where id='" + ls_id + "'"));
+                Assert.Equal(string.Empty, w.is_billid);
+            });
+        }
+
+        [Fact]
         public void DeleteOfALineRemovesThatLineAndNotAnApprovedBillsLine()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into contract(id,provider,begindate,enddate,verifier) values('TBBHT','TBBP','2000-01-01','2099-12-31','admin')"), Program.zg.ErrorMessage);

@@ -520,7 +520,7 @@ and provider.code=contract.provider
 			foreach (n_dwobject dw in dw_chi)
 				if (dw != dw_1) dw.Reset();
 			dw_1.ResetUpdateStatus();
-			if (dw_1.RowCount == 0) return true;
+			if (dw_1.RowCount == 0) { RetrieveDetail(string.Empty); return true; } // none listed: no record is current, as on opening
 			dw_1.ScrollToRow(li_row);
 			dw_tree_RowNumberFocusChanged(dw_tree, new RowFocusChangedEventArgs(li_row), as_redraw == "YES");
 			return true;
