@@ -422,8 +422,7 @@ namespace Tests
             Assert.True(c.ue_save());
             Assert.True(c.ue_verify());
             c.Close();
-            w_check_acc a = Open<w_check_acc>("APP_160161");
-            Assert.True(a.ue_query(new xdic("depart", "TPD"), null, true));
+            w_check_acc a = Open<w_check_acc>("APP_160161"); // it lists the counts to post as it opens
             Type(a.dw_report, a.dw_report.FindRow("depart='TPD'", 1, a.dw_report.RowCount), "ifchoosed", "1");
             WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => a.RightMenuClicked(new Button { Tag = "盘点入帐" }, EventArgs.Empty));
             a.Close();
