@@ -314,6 +314,31 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void FreshSlotAndCounterBillsShowTheirThirdGridBesideTheHead()
+        {
+            void Beside(w_basic_zgdatum w) { InSight(w.dw_4, 300); Assert.True(w.dw_1.Controls.OfType<DataGridView>().Single().Right <= w.dw_4.Left, w.dw_4.Bounds.ToString()); } // the head's grid ends where dw_4 begins
+            string ls_id = string.Empty;
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_bill_freshxs w = FromMenu<w_bill_freshxs>(frame); // 生鲜分时段价格单: the time slots
+                    Click(frame, "m_new");
+                    ls_id = w.is_billid;
+                    Beside(w);
+                    ClickCell(w.dw_4, 2, "remark");
+                    PressEnter(w.dw_4, "午市");
+                    Click(frame, "m_save");
+                    Assert.Equal("0002:午市", Get("select group_concat(concat(code,':',remark)) from adjust_acc where id='" + ls_id + "' and remark<>''"));
+                    w_bill_zgset z = FromMenu<w_bill_zgset>(frame); // 专柜设置: the counter's picture
+                    Click(frame, "m_new");
+                    Beside(z);
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from adjust_acc where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }
+        }
+
         /// <summary>The grids of a goods record that hold a DataWindow, each in sight beside the others.</summary>
         static void GridsApart(w_basic_zgdatum w)
         {

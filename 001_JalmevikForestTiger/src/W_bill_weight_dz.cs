@@ -27,8 +27,11 @@ namespace Jalmevik.Forest.Tiger
             base.CreateComponent();
             //保持原有的结构，在原有结构后面增加图片展示
             splitContainer1.Panel2.Controls.Add(dw_4);
+            dw_4.Visible = true;
+            dw_4.BringToFront();
             dw_4.BorderStyle = DataWindowBorderStyle.None;
             dw_4.Width = 300;
+            dw_1.Padding = new Padding(0, 0, dw_4.Width, 0); // the head's grid ends where the picture begins
             dw_4.Height = 160;
             dw_4.ScrollBars = DataWindowScrollBars.ScrollBarsOff;
         }
