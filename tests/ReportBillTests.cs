@@ -153,6 +153,20 @@ namespace Tests
         }
 
         [Fact]
+        public void PriceStallAndSoftwareFeeHeadsHideTheirBillTypeAndEnterOnTheirLastCellGoesToTheLines()
+        {
+            foreach (string[] m in new[] { new[] { "APP_140205", "主批发价调整单" }, new[] { "APP_140218", "生鲜分时段规则" }, new[] { "APP_140203", "商品限时特价单" }, new[] { "APP_100191", "卖场档口设置" }, new[] { "APP_130210", "软件款收取登记单" } })
+                using (w_basic_zgdatum w = Open<w_basic_zgdatum>(m[0]))
+                {
+                    Assert.True(w.ue_addtive());
+                    w.dw_1.SetColumn(w.dw_1.EnterLastColumn);
+                    PressEnter(w.dw_1, "头尾");
+                    Assert.Equal(m[1] + ", lines True, shown False", w.dw_1.GetItemString(1, "bill_type") + ", lines " + (w.dw_2.ContainsFocus || w.ActiveControl == w.dw_2)
+                        + ", shown " + w.dw_1.Controls.OfType<DataGridView>().Single().Columns.Cast<DataGridViewColumn>().Any(c => c.Visible && c.HeaderText == "单据类型"));
+                }
+        }
+
+        [Fact]
         public void OrderAndClearanceReportsTotalTheirRowsByTheChosenSummary()
         {
             string[] ls_orders = new string[2];
