@@ -1,4 +1,4 @@
-// The toolbar's 导出, 排序, 过滤, 预览 and 打印 on a sheet's main grid, on a report and on a bill, and the grid's right-click items reaching the window (printing needs a CUPS printer as the default); a report wider than the page prints every column with each value under its title (issue 73 item 5).
+// The toolbar's 导出, 排序, 过滤, 预览 and 打印 on a sheet's main grid, on a report and on a bill, and the grid's right-click items reaching the window (printing needs a CUPS printer as the default); a report wider than the page prints every column with each value under its title (issue 73 item 5), and a bill's printed values stay inside their columns (issue 76 item 4).
 using System;
 using System.Diagnostics;
 using System.Drawing;
@@ -230,6 +230,40 @@ namespace Tests
                 w.Close();
             }
             finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
+        public void PrintedBillKeepsEachValueInsideItsColumn()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into billdata_fath(id,corpid,bill_type,busdate,recdate,organ,operator,contractid) values('TSC2612160001','100001','商品采货单',curdate(),'2026-12-16 03:04:56','0001','admin','TSCHT00000001')"), Program.zg.ErrorMessage);
+            w_bill_itembuy w = Open<w_bill_itembuy>("APP_150207");
+            Assert.True(QueryInDialog(w, new xdic("id", "TSC2612160001")));
+            string ls_dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF"); // where the default printer (cups-pdf) puts the pages
+            string[] ls_before = Directory.Exists(ls_dir) ? Directory.GetFiles(ls_dir) : new string[0];
+            Assert.True(w.ue_print());
+            string ls_pdf = null;
+            for (int i = 0; i < 60 && ls_pdf == null; i++, System.Threading.Thread.Sleep(500))
+                ls_pdf = Directory.Exists(ls_dir) ? Directory.GetFiles(ls_dir).Except(ls_before).FirstOrDefault() : null;
+            Assert.NotNull(ls_pdf);
+            System.Threading.Thread.Sleep(1000); // written whole
+            string ls_png = Path.Combine(is_dir, "page.png");
+            Process.Start(new ProcessStartInfo("gs", "-q -dNOPAUSE -dBATCH -sDEVICE=pnggray -r300 -dLastPage=1 -sOutputFile=" + ls_png + " " + ls_pdf) { UseShellExecute = false }).WaitForExit();
+            string[] titles = w.dw_1.Controls.OfType<DataGridView>().Single().Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).Select(c => c.HeaderText).ToArray();
+            using (Bitmap page = new Bitmap(ls_png))
+            {
+                // the titles' line and the values' line of ink; a column's left edge where its title's ink starts (a title starts after each of the title line's widest blanks)
+                Func<int, int, bool> ink = (x, y) => page.GetPixel(x, y).GetBrightness() < 0.5;
+                int li_top = Enumerable.Range(0, page.Height).First(y => Enumerable.Range(0, page.Width).Any(x => ink(x, y)));
+                int[] li_title = Enumerable.Range(li_top, 60).TakeWhile(y => Enumerable.Range(0, page.Width).Any(x => ink(x, y))).ToArray();
+                int li_value = Enumerable.Range(li_title.Last() + 1, 60).First(y => Enumerable.Range(0, page.Width).Any(x => ink(x, y)));
+                int[] li_values = Enumerable.Range(li_value, 60).TakeWhile(y => Enumerable.Range(0, page.Width).Any(x => ink(x, y))).ToArray();
+                int[] xs = Enumerable.Range(0, page.Width).Where(x => li_title.Any(y => ink(x, y))).ToArray();
+                int[] li_edges = Enumerable.Range(1, xs.Length - 1).OrderByDescending(i => xs[i] - xs[i - 1]).Take(titles.Length - 1).Select(i => xs[i]).OrderBy(x => x).ToArray();
+                // no value's ink in the column's last dots (the next title's glyph starts a dot after its edge)
+                int[] li_over = li_edges.Where(e => Enumerable.Range(e - 6, 4).Any(x => li_values.Any(y => ink(x, y)))).ToArray();
+                Assert.True(li_over.Length == 0, "values run over the columns at " + string.Join(" ", li_over.Select(e => titles[Array.IndexOf(li_edges, e) + 1])));
+            }
+            w.Close();
         }
     }
 }

@@ -328,18 +328,21 @@ namespace Sybase.DataWindow
             doc.BeginPrint += (s, e) => { next = 0; widths = null; };
             doc.PrintPage += (s, e) =>
             {
-                // each value at its column's place under its header, the columns scaled down with their font to the page's printable width;
+                // each value at its column's place under its header, the columns scaled down with their font to the page's printable width by the page's
+                // transform: each text drawn in the font it was measured in, so inside its column (a smaller font draws wider than the measure scaled);
                 // in points (the margins' hundredths of an inch × 0.72), the unit in which Mono's print surface draws text whatever the page's unit
                 e.Graphics.PageUnit = GraphicsUnit.Point;
                 widths = widths ?? cols.Select((c, i) => lines.Max(l => Math.Max(c.Width, e.Graphics.MeasureString(l[i], Font).Width + 8))).ToArray();
-                float scale = Math.Min(1f, e.MarginBounds.Width * 0.72f / Math.Max(1f, widths.Sum())), y = e.MarginBounds.Top * 0.72f;
-                using (var font = new Font(Font.FontFamily, Font.SizeInPoints * scale, Font.Style))
-                    for (; next < lines.Count && y < e.MarginBounds.Bottom * 0.72f; next++, y += Font.Height * scale)
-                    {
-                        float x = e.MarginBounds.Left * 0.72f;
-                        for (int i = 0; i < cols.Count; x += widths[i++] * scale)
-                            e.Graphics.DrawString(lines[next][i], font, Brushes.Black, x, y);
-                    }
+                float scale = Math.Min(1f, e.MarginBounds.Width * 0.72f / Math.Max(1f, widths.Sum())), y = e.MarginBounds.Top * 0.72f / scale;
+                var state = e.Graphics.Save(); // the print surface's graphics serves every page
+                e.Graphics.ScaleTransform(scale, scale);
+                for (; next < lines.Count && y < e.MarginBounds.Bottom * 0.72f / scale; next++, y += Font.Height)
+                {
+                    float x = e.MarginBounds.Left * 0.72f / scale;
+                    for (int i = 0; i < cols.Count; x += widths[i++])
+                        e.Graphics.DrawString(lines[next][i], Font, Brushes.Black, x, y);
+                }
+                e.Graphics.Restore(state);
                 e.HasMorePages = next < lines.Count;
             };
             return doc;
