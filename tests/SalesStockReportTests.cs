@@ -315,6 +315,9 @@ namespace Tests
                     () => WindowSlipsTests.DoubleClick(w.dw_tree, w.dw_tree.FindRow("code='0001'", 1, w.dw_tree.RowCount), "name"));
                 Assert.Equal("是否检索选定门店的所有商品?", ls_asked);
                 Assert.Contains("T9203", Column(w.dw_report, "code"));
+                ls_asked = string.Empty;
+                SheetEditTests.ClickThenDoubleClick(w.dw_tree, w.dw_tree.il_CurrentRow, "name", d => { ls_asked = Convert.ToString(d.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(d)); d.DialogResult = DialogResult.OK; }); // the store listed, a click on it and a double-click
+                Assert.Equal("是否检索选定门店的所有商品?", ls_asked);
             }
             Program.zg.ExecuteSQL("delete from commodity_data where depart='T92D' and code='T9203'");
         }

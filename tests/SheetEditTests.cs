@@ -58,6 +58,26 @@ namespace Tests
             return ld_display;
         }
 
+        /// <summary>A click of the X server's mouse on a cell of a shown grid, then a double-click, each reaching what lies there then as a user's (the cell's edit, once a click has opened it); answer answers the dialogs they show (from a timer: they show while the events are pumped, where no Idle runs).</summary>
+        internal static void ClickThenDoubleClick(n_dwobject dw, int row, string column, Action<Form> answer)
+        {
+            IntPtr ld_display = XOpenDisplay(IntPtr.Zero);
+            DataGridView grid = dw.Controls.OfType<DataGridView>().Single();
+            System.Drawing.Rectangle lr_cell = grid.RectangleToScreen(grid.GetCellDisplayRectangle(grid.Columns[column].Index, row - 1, false));
+            XTestFakeMotionEvent(ld_display, -1, lr_cell.X + lr_cell.Width / 2, lr_cell.Y + lr_cell.Height / 2, IntPtr.Zero);
+            using (Timer lt_answer = new Timer { Interval = 100 })
+            {
+                lt_answer.Tick += (s, e) => { foreach (Form d in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList()) answer(d); };
+                lt_answer.Start();
+                foreach (int li_presses in new[] { 1, 2 })
+                {
+                    for (int i = 0; i < li_presses; i++) { XTestFakeButtonEvent(ld_display, 1, true, IntPtr.Zero); XTestFakeButtonEvent(ld_display, 1, false, IntPtr.Zero); }
+                    XFlush(ld_display);
+                    Pump(700); // past the double-click time: the click and the double-click stay apart
+                }
+            }
+        }
+
         /// <summary>A second click on a cell of a shown grid, then Esc on the X server's keyboard: the keys reach the grid's edit as a user's do (a message sent to the edit takes another path).</summary>
         static void ClickAndEsc(n_dwobject dw, int row, string column)
         {
