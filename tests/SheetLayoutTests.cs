@@ -317,8 +317,12 @@ namespace Tests
         [Fact]
         public void FreshSlotAndCounterBillsShowTheirThirdGridBesideTheHead()
         {
-            void Beside(w_basic_zgdatum w) { InSight(w.dw_4, 300); Assert.True(w.dw_1.Controls.OfType<DataGridView>().Single().Right <= w.dw_4.Left, w.dw_4.Bounds.ToString()); } // the head's grid ends where dw_4 begins
+            void Beside(w_basic_zgdatum w) { InSight(w.dw_4, 200); Assert.True(w.dw_1.Controls.OfType<DataGridView>().Single().Right <= w.dw_4.Left, w.dw_4.Bounds.ToString()); } // the head's grid ends where dw_4 begins
+            string[] Shown(n_dwobject dw, int row) { DataGridView grid = dw.Controls.OfType<DataGridView>().Single(); return grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible && grid.GetColumnDisplayRectangle(c.Index, true).Width == c.Width).Select(c => c.Name + " " + grid.Rows[row - 1].Cells[c.Index].FormattedValue).ToArray(); } // the columns in full sight and their text
+            const string clean = "delete from commodity where code='SL9G'; delete from batch_client where code='SL9C'; delete from billdata_chi where id='SL9YS'; delete from billdata_fath where id='SL9YS';";
             string ls_id = string.Empty;
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,unit,nature,price,costprice,state) values('SL9G','试用鲜鱼','kg','单品',20,12,'正常'); insert into batch_client(code,corpid,name) values('SL9C','100001','试用客户');
+                insert into billdata_fath(id,corpid,bill_type,busdate,provider,verifier) values('SL9YS','100001','商品验收单','2026-12-10','SL9P','admin'); insert into billdata_chi(id,corpid,code,provider,amount,costprice) values('SL9YS','100001','SL9G','SL9P',5,12.25);"), Program.zg.ErrorMessage);
             try
             {
                 InFrame(frame =>
@@ -327,16 +331,26 @@ namespace Tests
                     Click(frame, "m_new");
                     ls_id = w.is_billid;
                     Beside(w);
+                    ClickCell(w.dw_4, 2, "item_source");
+                    PressEnter(w.dw_4, "07:30");
                     ClickCell(w.dw_4, 2, "remark");
                     PressEnter(w.dw_4, "午市");
+                    Assert.Equal(new[] { "code 0002", "amount 4", "item_source 07:30:00", "item_target 23:59:59", "remark 午市" }, Shown(w.dw_4, 2));
                     Click(frame, "m_save");
-                    Assert.Equal("0002:午市", Get("select group_concat(concat(code,':',remark)) from adjust_acc where id='" + ls_id + "' and remark<>''"));
+                    Assert.Equal("0002:07:30:00:午市", Get("select group_concat(concat(code,':',item_source,':',remark)) from adjust_acc where id='" + ls_id + "' and remark<>''"));
                     w_bill_zgset z = FromMenu<w_bill_zgset>(frame); // 专柜设置: the counter's picture
                     Click(frame, "m_new");
                     Beside(z);
+                    w_bill_clientsell c = FromMenu<w_bill_clientsell>(frame); // 批发销售单: the goods' last receipts
+                    Click(frame, "m_new");
+                    Beside(c);
+                    Type(c.dw_1, 1, "client", "SL9C");
+                    Type(c.dw_2, 1, "code", "SL9G");
+                    for (int i = 0; i < 100 && c.dw_4.RowCount == 0; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); } // looked up on a thread of its own
+                    Assert.Equal(new[] { "busdate 2026-12-10", "provider SL9P", "costprice 12.2500" }, Shown(c.dw_4, 1));
                 });
             }
-            finally { Program.zg.ExecuteSQLTransaction("delete from adjust_acc where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }
+            finally { Program.zg.ExecuteSQLTransaction(clean + "delete from adjust_acc where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }
         }
 
         /// <summary>The grids of a goods record that hold a DataWindow, each in sight beside the others.</summary>

@@ -85,8 +85,11 @@ namespace Jalmevik.Forest.Tiger
         {
             base.CreateComponent();
             this.splitContainer1.Panel2.Controls.Add(this.dw_4);
+            this.dw_4.Visible = true;
+            this.dw_4.BringToFront();
             this.dw_4.BorderStyle = DataWindowBorderStyle.None;
             this.dw_4.Width = 200;
+            this.dw_1.Padding = new Padding(0, 0, this.dw_4.Width, 0); // the head's grid ends where dw_4 begins
             this.dw_4.Height = 160;
             this.dw_4.ScrollBars = DataWindowScrollBars.Vertical;
           

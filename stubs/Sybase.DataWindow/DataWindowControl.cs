@@ -127,7 +127,7 @@ namespace Sybase.DataWindow
             var o = Dw.Def.Obj(col);
             if (o?.Kind == "button") return null;
             if (o?.Get("edit.password", "no").StartsWith("y", StringComparison.OrdinalIgnoreCase) == true) return new string('*', DwExpr.Str(Dw.Value(row, col)).Length); // a password edit shows stars
-            try { return o != null && (o.Get("dddw.name") != null || o.Get("values") != null) ? Dw.LookupDisplay(row, col) : DwExpr.Str(Dw.Value(row, col)); }
+            try { return o != null && (o.Get("dddw.name") != null || o.Get("values") != null) ? Dw.LookupDisplay(row, col) : Dw.Def.Col(col)?.Type == "time" && Dw.Value(row, col) is DateTime t ? t.ToString("HH:mm:ss") : DwExpr.Str(Dw.Value(row, col)); } // a time column holds a time of day only
             catch (ArgumentException) { return string.Empty; }
         }
 
