@@ -319,9 +319,9 @@ namespace Tests
         {
             void Beside(w_basic_zgdatum w) { InSight(w.dw_4, 200); Assert.True(w.dw_1.Controls.OfType<DataGridView>().Single().Right <= w.dw_4.Left, w.dw_4.Bounds.ToString()); } // the head's grid ends where dw_4 begins
             string[] Shown(n_dwobject dw, int row) { DataGridView grid = dw.Controls.OfType<DataGridView>().Single(); return grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible && grid.GetColumnDisplayRectangle(c.Index, true).Width == c.Width).Select(c => c.Name + " " + grid.Rows[row - 1].Cells[c.Index].FormattedValue).ToArray(); } // the columns in full sight and their text
-            const string clean = "delete from commodity where code='SL9G'; delete from batch_client where code='SL9C'; delete from billdata_chi where id='SL9YS'; delete from billdata_fath where id='SL9YS';";
+            const string clean = "delete from commodity where code in ('SL9G','SL9H'); delete from batch_client where code='SL9C'; delete from billdata_chi where id='SL9YS'; delete from billdata_fath where id='SL9YS';";
             string ls_id = string.Empty;
-            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,unit,nature,price,costprice,state) values('SL9G','试用鲜鱼','kg','单品',20,12,'正常'); insert into batch_client(code,corpid,name) values('SL9C','100001','试用客户');
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,unit,nature,price,costprice,state) values('SL9G','试用鲜鱼','kg','单品',20,12,'正常'),('SL9H','试用虾','kg','单品',30,18,'正常'); insert into batch_client(code,corpid,name) values('SL9C','100001','试用客户');
                 insert into billdata_fath(id,corpid,bill_type,busdate,provider,verifier) values('SL9YS','100001','商品验收单','2026-12-10','SL9P','admin'); insert into billdata_chi(id,corpid,code,provider,amount,costprice) values('SL9YS','100001','SL9G','SL9P',5,12.25);"), Program.zg.ErrorMessage);
             try
             {
@@ -348,6 +348,17 @@ namespace Tests
                     Type(c.dw_2, 1, "code", "SL9G");
                     for (int i = 0; i < 100 && c.dw_4.RowCount == 0; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); } // looked up on a thread of its own
                     Assert.Equal(new[] { "busdate 2026-12-10", "provider SL9P", "costprice 12.2500" }, Shown(c.dw_4, 1));
+                    void Settle() { for (int i = 0; i < 10; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); } } // past the 300 ms the window leaves between two lookups
+                    Settle();
+                    NextLine(c.dw_2);
+                    Settle();
+                    Type(c.dw_2, 2, "code", "SL9H"); // a goods never received
+                    Settle();
+                    Assert.Equal(0, c.dw_4.RowCount);
+                    ClickCell(c.dw_2, 1, "code"); // back on the first line: its receipts again
+                    Settle();
+                    Assert.Equal("provider SL9P", Shown(c.dw_4, 1)[1]);
+                    Beside(FromMenu<w_bill_batchsale>(frame)); // 批发出库单: the same receipts
                 });
             }
             finally { Program.zg.ExecuteSQLTransaction(clean + "delete from adjust_acc where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }

@@ -102,8 +102,11 @@ namespace Jalmevik.Forest.Tiger
             base.CreateComponent();
 
             splitContainer1.Panel2.Controls.Add(dw_4);
+            dw_4.Visible = true;
+            dw_4.BringToFront();
             dw_4.BorderStyle = DataWindowBorderStyle.FixedSingle;
             dw_4.Width = 200;
+            dw_1.Padding = new Padding(0, 0, dw_4.Width, 0); // the head's grid ends where dw_4 begins
             dw_4.Height = 160;
             dw_4.ScrollBars = DataWindowScrollBars.HorizontalScrollBar;
         }

@@ -80,6 +80,7 @@ namespace Jalmevik.Forest.Tiger
 
 			};
 			(appconfig[this.ClassName] as xdic)["ApplicationConfig"] = items;
+			this.dw_2.RowFocusChanged += new RowFocusChangedEventHandler(dw_2_RowFocusChanged);
 		}
         public override void CreateComponent()
         {
