@@ -65,6 +65,18 @@ namespace Tests
             return w.is_billid;
         }
 
+        /// <summary>新增 in a shown 单品采购单, its head (TBBP into 000101) and a line of 2 TBB01 typed, 保存: the bill's id.</summary>
+        static string SavedItemBuyBill(w_bill_itembuy w, ToolStripItemCollection bar)
+        {
+            bar["m_new"].PerformClick();
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "000101");
+            Type(w.dw_2, 1, "code", "TBB01");
+            Type(w.dw_2, 1, "amount", "2");
+            bar["m_save"].PerformClick();
+            return w.is_billid;
+        }
+
         static T Reopen<T>(string as_module, string as_id) where T : w_basic_bill
         {
             T w = Open<T>(as_module);
@@ -343,15 +355,7 @@ namespace Tests
                 w_bill_itembuy w = ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out ToolStripItemCollection bar);
                 string[] ls_ids = new string[3];
                 for (int i = 0; i < 3; i++) // the third approved
-                {
-                    bar["m_new"].PerformClick();
-                    Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
-                    Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "000101");
-                    Type(w.dw_2, 1, "code", "TBB01");
-                    Type(w.dw_2, 1, "amount", "2");
-                    bar["m_save"].PerformClick();
-                    ls_ids[i] = w.is_billid;
-                }
+                    ls_ids[i] = SavedItemBuyBill(w, bar);
                 bar["m_verify"].PerformClick();
                 Assert.True(ProgramSetup.QueryInDialog(w, new xdic()));
                 ProgramSetup.WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () =>
@@ -401,13 +405,7 @@ namespace Tests
             ProgramSetup.InFrame(frame =>
             {
                 w_bill_itembuy w = ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out ToolStripItemCollection bar);
-                bar["m_new"].PerformClick();
-                Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
-                Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "000101");
-                Type(w.dw_2, 1, "code", "TBB01");
-                Type(w.dw_2, 1, "amount", "2");
-                bar["m_save"].PerformClick();
-                string ls_id = w.is_billid;
+                string ls_id = SavedItemBuyBill(w, bar);
                 foreach (string ls_query in new[] { ls_id, "TBBNONE" }) // the bill's 单号, then one no bill has
                     Assert.True(ProgramSetup.QueryInDialog(w, new xdic("id", ls_query)));
                 bar["m_verify"].PerformClick();
