@@ -410,7 +410,7 @@ namespace Tests
         }
 
         [Fact]
-        public void StocktakePostedThroughTheFreezeStaysUnderTheGoodsSupplierInTheStock()
+        public void StocktakePostedThroughTheFreezeStaysUnderTheGoodsSupplierAndCarriesItsDifferencesAtTheSalePrice()
         {
             ReceiveTenOfTP01();
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,costprice) values('0001','TPD',curdate(),'TP01',6);"), Program.zg.ErrorMessage);
@@ -418,7 +418,7 @@ namespace Tests
             Assert.True(QueryInDialog(f, new xdic("organ", "0001", "depart", "TPD")));
             WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => ((Button)f.panel1.Controls.Find("butDo", true)[0]).PerformClick());
             f.Close();
-            w_bill_check c = NewBill<w_bill_check>("APP_160118", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", "8" });
+            w_bill_check c = NewBill<w_bill_check>("APP_160118", new[] { "import", "TPD" }, new[] { "code", "TP01", "amount", "8" }, new[] { "code", "TP02", "amount", "3" });
             Assert.True(c.ue_save());
             Assert.True(c.ue_verify());
             c.Close();
@@ -427,6 +427,12 @@ namespace Tests
             WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => a.RightMenuClicked(new Button { Tag = "盘点入帐" }, EventArgs.Empty));
             a.Close();
             Assert.Equal(8m, SupplierStock("TPD"));
+            using (w_acc_commjxc j = Open<w_acc_commjxc>("APP_021544")) // 商品进销存: the differences at the goods' sale price, as a 实盘单 approved without a freeze gives them
+            {
+                Assert.True(j.ue_query(new xdic("startdate", Today, "enddate", Today, "depart", "TPD"), null, true));
+                Assert.Equal("-20.00 15.00", $"{j.dw_report.GetItemDecimal(j.dw_report.FindRow("code='TP01'", 1, j.dw_report.RowCount), "sum_pk2"):0.00} {j.dw_report.GetItemDecimal(j.dw_report.FindRow("code='TP02'", 1, j.dw_report.RowCount), "sum_py2"):0.00}");
+            }
+            Assert.Equal("15.00", Get("select sum(sum_price) from cur_stock where depart='TPD' and code='TP02'"));
         }
 
         /// <summary>The bill of the menu row's window, saved and verified.</summary>
