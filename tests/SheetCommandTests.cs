@@ -1,4 +1,4 @@
-// The toolbar's 导出, 排序, 过滤, 预览 and 打印 on a sheet's main grid, on a report and on a bill, and the grid's right-click items reaching the window (printing needs a CUPS printer as the default); a report wider than the page prints every column with each value under its title (issue 73 item 5), and a bill's printed values stay inside their columns (issue 76 item 4).
+// The toolbar's 导出, 排序, 过滤, 预览 and 打印 on a sheet's main grid, on a report and on a bill, and the grid's right-click items reaching the window (printing needs a CUPS printer as the default); a report wider than the page prints every column with each value under its title (issue 73 item 5), a bill's printed values stay inside their columns (issue 76 item 4), and a print of more than one page has the titles atop each page (issue 79 item 3).
 using System;
 using System.Diagnostics;
 using System.Drawing;
@@ -232,12 +232,9 @@ namespace Tests
             finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
 
-        [Fact]
-        public void PrintedBillKeepsEachValueInsideItsColumn()
+        /// <summary>The sheet's 打印 on the default printer (cups-pdf): its pages as images, in order.</summary>
+        string[] PrintedPages(w_basic_window w)
         {
-            Assert.True(Program.zg.ExecuteSQLTransaction("insert into billdata_fath(id,corpid,bill_type,busdate,recdate,organ,operator,contractid) values('TSC2612160001','100001','商品采货单',curdate(),'2026-12-16 03:04:56','0001','admin','TSCHT00000001')"), Program.zg.ErrorMessage);
-            w_bill_itembuy w = Open<w_bill_itembuy>("APP_150207");
-            Assert.True(QueryInDialog(w, new xdic("id", "TSC2612160001")));
             string ls_dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF"); // where the default printer (cups-pdf) puts the pages
             string[] ls_before = Directory.Exists(ls_dir) ? Directory.GetFiles(ls_dir) : new string[0];
             Assert.True(w.ue_print());
@@ -246,8 +243,17 @@ namespace Tests
                 ls_pdf = Directory.Exists(ls_dir) ? Directory.GetFiles(ls_dir).Except(ls_before).FirstOrDefault() : null;
             Assert.NotNull(ls_pdf);
             System.Threading.Thread.Sleep(1000); // written whole
-            string ls_png = Path.Combine(is_dir, "page.png");
-            Process.Start(new ProcessStartInfo("gs", "-q -dNOPAUSE -dBATCH -sDEVICE=pnggray -r300 -dLastPage=1 -sOutputFile=" + ls_png + " " + ls_pdf) { UseShellExecute = false }).WaitForExit();
+            Process.Start(new ProcessStartInfo("gs", "-q -dNOPAUSE -dBATCH -sDEVICE=pnggray -r300 -sOutputFile=" + Path.Combine(is_dir, "page%02d.png") + " " + ls_pdf) { UseShellExecute = false }).WaitForExit();
+            return Directory.GetFiles(is_dir, "page*.png").OrderBy(f => f).ToArray();
+        }
+
+        [Fact]
+        public void PrintedBillKeepsEachValueInsideItsColumn()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into billdata_fath(id,corpid,bill_type,busdate,recdate,organ,operator,contractid) values('TSC2612160001','100001','商品采货单',curdate(),'2026-12-16 03:04:56','0001','admin','TSCHT00000001')"), Program.zg.ErrorMessage);
+            w_bill_itembuy w = Open<w_bill_itembuy>("APP_150207");
+            Assert.True(QueryInDialog(w, new xdic("id", "TSC2612160001")));
+            string ls_png = PrintedPages(w)[0];
             string[] titles = w.dw_1.Controls.OfType<DataGridView>().Single().Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).Select(c => c.HeaderText).ToArray();
             using (Bitmap page = new Bitmap(ls_png))
             {
@@ -264,6 +270,32 @@ namespace Tests
                 Assert.True(li_over.Length == 0, "values run over the columns at " + string.Join(" ", li_over.Select(e => titles[Array.IndexOf(li_edges, e) + 1])));
             }
             w.Close();
+        }
+
+        [Fact]
+        public void LongReportPrintsTheTitlesAtopEachPage()
+        {
+            const string clean = "delete from sell_waste_day where receid='TSC79';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into sell_waste_day(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values"
+                + string.Join(",", Enumerable.Range(1, 80).Select(i => string.Format("(now(),'TSCP','TSC79','{0:D4}','单品销售','000101','TMB01',1,{0})", i))) + ";"), Program.zg.ErrorMessage);
+            try
+            {
+                w_sell_waste_day w = Open<w_sell_waste_day>("APP_100201");
+                Assert.True(QueryInDialog(w, new xdic("startdate", DateTime.Today, "enddate", DateTime.Today.AddDays(1), "receid", "TSC79")));
+                Assert.Equal(80, w.dw_report.RowCount);
+                string[] ls_pages = PrintedPages(w);
+                Assert.Equal(2, ls_pages.Length);
+                using (Bitmap first = new Bitmap(ls_pages[0]), second = new Bitmap(ls_pages[1]))
+                {
+                    // the first page's first line of ink (the titles) is on the second page as well, dot for dot
+                    Func<Bitmap, int, int, bool> ink = (b, x, y) => b.GetPixel(x, y).GetBrightness() < 0.5;
+                    int li_top = Enumerable.Range(0, first.Height).First(y => Enumerable.Range(0, first.Width).Any(x => ink(first, x, y)));
+                    int[] li_titles = Enumerable.Range(li_top, 60).TakeWhile(y => Enumerable.Range(0, first.Width).Any(x => ink(first, x, y))).ToArray();
+                    Assert.True(li_titles.All(y => Enumerable.Range(0, first.Width).All(x => ink(first, x, y) == ink(second, x, y))), "the second page has no titles' line");
+                }
+                w.Close();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
         }
     }
 }

@@ -314,18 +314,18 @@ namespace Sybase.DataWindow
             return 1;
         }
 
-        /// <summary>The pages: the visible columns' header texts and rows, each column at its grid width (or its longest text's) scaled to the page, on the printer DataWindow.Printer names (the default one when none).</summary>
+        /// <summary>The pages: the visible columns' header texts atop each page and the rows under them, each column at its grid width (or its longest text's) scaled to the page, on the printer DataWindow.Printer names (the default one when none).</summary>
         PrintDocument Document()
         {
             var cols = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).ToList();
             var lines = new[] { cols.Select(c => c.HeaderText).ToArray() }
                 .Concat(Enumerable.Range(1, RowCount).Select(r => cols.Select(c => CellText(r, c.Name)).ToArray())).ToList();
-            int next = 0;
+            int next = 1; // the next row's line; each page starts with the titles' line
             float[] widths = null; // each column's grid width, or its longest text's where that is wider
             var doc = new PrintDocument { DocumentName = Dw.Object };
             string printer = Describe("DataWindow.Printer");
             if (printer != "?" && printer != string.Empty) doc.PrinterSettings.PrinterName = printer;
-            doc.BeginPrint += (s, e) => { next = 0; widths = null; };
+            doc.BeginPrint += (s, e) => { next = 1; widths = null; };
             doc.PrintPage += (s, e) =>
             {
                 // each value at its column's place under its header, the columns scaled down with their font to the page's printable width by the page's
@@ -336,11 +336,11 @@ namespace Sybase.DataWindow
                 float scale = Math.Min(1f, e.MarginBounds.Width * 0.72f / Math.Max(1f, widths.Sum())), y = e.MarginBounds.Top * 0.72f / scale;
                 var state = e.Graphics.Save(); // the print surface's graphics serves every page
                 e.Graphics.ScaleTransform(scale, scale);
-                for (; next < lines.Count && y < e.MarginBounds.Bottom * 0.72f / scale; next++, y += Font.Height)
+                for (int l = 0; l < lines.Count && y < e.MarginBounds.Bottom * 0.72f / scale; l = l == 0 ? next : ++next, y += Font.Height)
                 {
                     float x = e.MarginBounds.Left * 0.72f / scale;
                     for (int i = 0; i < cols.Count; x += widths[i++])
-                        e.Graphics.DrawString(lines[next][i], Font, Brushes.Black, x, y);
+                        e.Graphics.DrawString(lines[l][i], Font, Brushes.Black, x, y);
                 }
                 e.Graphics.Restore(state);
                 e.HasMorePages = next < lines.Count;
