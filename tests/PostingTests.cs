@@ -564,6 +564,7 @@ namespace Tests
             string ls_adjust = a.is_billid;
             Verified(a);
             Assert.Equal("10.000 70.00", Get("select concat(sum(amount),' ',sum(sum_cost)) from cur_stock where depart='TPD' and code='TP01'"));
+            Assert.Equal("10.00", Get("select sum(sum_cost) from cur_stock where depart='TPD' and code='TP01' and provider='TPP'")); // the stock's cost adjustment under the bill's supplier, as its ledger row
             Assert.Equal(10m, ReceivingReport().Single(r => r.GetString("code") == "TP01").GetDecimal("sum_cost"));
             w_bill_costadjust c = Reopened<w_bill_costadjust>("APP_140211", ls_adjust);
             Assert.True(c.ue_cancel());

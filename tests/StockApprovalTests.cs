@@ -258,6 +258,40 @@ namespace Tests
         }
 
         [Fact]
+        public void ProcessingTypedInItsWindowPostsTheGoodsSupplierAndTheSaleAmount()
+        {
+            string ls_id = string.Empty;
+            InFrame(frame =>
+            {
+                w_bill_freshprocess w = Sheet<w_bill_freshprocess>(frame, "商品加工转换单", out ToolStripItemCollection bar);
+                bar["m_new"].PerformClick();
+                ls_id = w.is_billid;
+                foreach (var kv in new xdic("export", "TSAD", "import", "TSAE"))
+                {
+                    ClickCell(w.dw_1, w.dw_1.il_CurrentRow, kv.Key);
+                    PressEnter(w.dw_1, (string)kv.Value);
+                }
+                foreach (var l in new[] { new { dw = w.dw_2, code = "TSA01", amount = "2" }, new { dw = w.dw_4, code = "TSA02", amount = "5" } })
+                {
+                    if (l.dw.RowCount == 0) PressEnter(l.dw);
+                    ClickCell(l.dw, 1, "code");
+                    PressEnter(l.dw, l.code);
+                    ClickCell(l.dw, 1, "amount");
+                    PressEnter(l.dw, l.amount);
+                }
+                bar["m_save"].PerformClick();
+                bar["m_verify"].PerformClick();
+            });
+            const string ls_rows = "select group_concat(concat(depart,' ',code,' ',provider,' ',amount,' ',sum_price) order by depart) from ";
+            try
+            {
+                Assert.Equal("TSAD TSA01 TSAP -2.000 -20.00,TSAE TSA02 TSAP 5.000 20.00", Get(ls_rows + "account where billid='" + ls_id + "'"));
+                Assert.Equal("TSAD TSA01 TSAP -2.000 -20.00,TSAE TSA02 TSAP 5.000 20.00", Get(ls_rows + "cur_stock where depart like 'TSA%'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from freshprocess_from where id='" + ls_id + "'; delete from freshprocess_to where id='" + ls_id + "'; delete from freshprocess_fath where id='" + ls_id + "';"); }
+        }
+
+        [Fact]
         public void DisplayBillSchedulesTheGoodsOnTheShelfUntilTakenBack()
         {
             w_bill_framecomm w = Open<w_bill_framecomm>("APP_190208", "TSAHW01", @"insert into frame_fath(id,corpid,bill_type,organ_code,organ,code,busdate,startdate,enddate,operator) values('TSAHW01','100001','商品货位陈列设置','0001','0001','TSAF',curdate(),curdate(),date_add(curdate(),interval 30 day),'admin');

@@ -320,8 +320,8 @@ END //
 -- 成本调整记帐 (成本调整单与负库存成本调整单共用): 部门 (export) 库存成本按 数量 x (新进价 - 原进价) 调整 (数量不变), 记进货成本调整流水 (各进销存报表的成本调整栏)
 CREATE PROCEDURE up_costadjust_post(IN as_corpid varchar(20), IN as_id varchar(20))
 BEGIN
-  INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, busdate, amount, sum_cost)
-    SELECT as_corpid, IFNULL(d.organ, ''), f.export, c.code, c.acceptid, f.busdate, 0, ROUND(c.amount * (c.cost_new - c.costprice), 2)
+  INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, provider, busdate, amount, sum_cost)
+    SELECT as_corpid, IFNULL(d.organ, ''), f.export, c.code, c.acceptid, f.provider, f.busdate, 0, ROUND(c.amount * (c.cost_new - c.costprice), 2)
     FROM costadjust_chi c INNER JOIN costadjust_fath f ON f.id = c.id LEFT JOIN sys_depart d ON d.code = f.export WHERE c.id = as_id;
   INSERT INTO account (corpid, busdate, organ, depart, resume, billid, acceptid, code, provider, amount, sum_cost)
     SELECT as_corpid, f.busdate, IFNULL(d.organ, ''), f.export, '进货成本调整', as_id, c.acceptid, c.code, f.provider, 0, ROUND(c.amount * (c.cost_new - c.costprice), 2)
@@ -432,7 +432,7 @@ BEGIN
     SET cur_stock.makedate = IFNULL(c.makedate, cur_stock.makedate), cur_stock.validate = c.validate WHERE c.id = as_id;
   UPDATE billdata_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
--- 商品加工转换单审核: 原料 (freshprocess_from) 从 export 部门减库存, 成品 (freshprocess_to) 入 import 部门 (没有时入 export), 记加工流水
+-- 商品加工转换单审核: 原料 (freshprocess_from) 从 export 部门减库存, 成品 (freshprocess_to) 入 import 部门 (没有时入 export), 记加工流水 (库存与流水记商品的主供应商, 按售价记售价金额)
 CREATE PROCEDURE up_freshprocess_verify(IN as_corpid varchar(20), IN as_id varchar(20), IN as_operator varchar(20))
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM freshprocess_fath WHERE id = as_id AND IFNULL(verifier, '') = '' AND export <> '') THEN
@@ -443,14 +443,14 @@ BEGIN
   END IF;
   UPDATE freshprocess_from SET sum_cost = ROUND(amount * costprice, 2) WHERE id = as_id;
   UPDATE freshprocess_to SET sum_cost = ROUND(amount * costprice, 2) WHERE id = as_id;
-  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, acceptid, code, amount, sum_cost)
-    SELECT as_corpid, f.busdate, f.organ, f.export, '加工转出', as_id, c.acceptid, c.code, -c.amount, -c.sum_cost
-    FROM freshprocess_from c INNER JOIN freshprocess_fath f ON f.id = c.id WHERE c.id = as_id
+  INSERT INTO account (corpid, busdate, organ, depart, resume, billid, acceptid, code, provider, amount, sum_cost, sum_price)
+    SELECT as_corpid, f.busdate, f.organ, f.export, '加工转出', as_id, c.acceptid, c.code, IFNULL(m.provider, ''), -c.amount, -c.sum_cost, -ROUND(c.amount * c.price, 2)
+    FROM freshprocess_from c INNER JOIN freshprocess_fath f ON f.id = c.id LEFT JOIN commodity m ON m.code = c.code WHERE c.id = as_id
     UNION ALL
-    SELECT as_corpid, f.busdate, f.organ, IF(f.import = '', f.export, f.import), '加工转入', as_id, '', c.code, c.amount, c.sum_cost
-    FROM freshprocess_to c INNER JOIN freshprocess_fath f ON f.id = c.id WHERE c.id = as_id;
-  INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, busdate, amount, sum_cost)
-    SELECT corpid, organ, depart, code, acceptid, busdate, amount, sum_cost FROM account WHERE billid = as_id;
+    SELECT as_corpid, f.busdate, f.organ, IF(f.import = '', f.export, f.import), '加工转入', as_id, '', c.code, IFNULL(m.provider, ''), c.amount, c.sum_cost, ROUND(c.amount * c.price, 2)
+    FROM freshprocess_to c INNER JOIN freshprocess_fath f ON f.id = c.id LEFT JOIN commodity m ON m.code = c.code WHERE c.id = as_id;
+  INSERT INTO cur_stock (corpid, organ, depart, code, acceptid, provider, busdate, amount, sum_cost, sum_price)
+    SELECT corpid, organ, depart, code, acceptid, provider, busdate, amount, sum_cost, sum_price FROM account WHERE billid = as_id;
   UPDATE freshprocess_fath SET verifier = as_operator, ver_date = NOW() WHERE id = as_id;
 END //
 -- 商品加工转换单取消审核: 冲回原料与成品的库存
