@@ -392,11 +392,13 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void TransferredGoodsStayUnderTheirSupplierInTheStockAndTheLedgerOfBothDepartments()
+        [Theory]
+        [InlineData("APP_160101")] // 商品调拨单
+        [InlineData("APP_160105")] // 商品移库单
+        public void TransferredGoodsStayUnderTheirSupplierInTheStockAndTheLedgerOfBothDepartments(string as_module)
         {
             ReceiveTenOfTP01();
-            w_bill_move m = NewBill<w_bill_move>("APP_160101", new string[0], new[] { "code", "TP01", "amount", "3" });
+            w_bill_basic_move m = NewBill<w_bill_basic_move>(as_module, new string[0], new[] { "code", "TP01", "amount", "3" });
             foreach (var kv in new xdic("export", "TPD", "import", "TPE")) Type(m.dw_1, m.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
             Assert.True(m.ue_save());
             Assert.True(m.ue_verify());
