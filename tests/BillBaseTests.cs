@@ -65,12 +65,12 @@ namespace Tests
             return w.is_billid;
         }
 
-        /// <summary>新增 in a shown 单品采购单, its head (TBBP into 000101) and a line of 2 TBB01 typed, 保存: the bill's id.</summary>
-        static string SavedItemBuyBill(w_bill_itembuy w, ToolStripItemCollection bar)
+        /// <summary>新增 in a shown bill, its head's columns and values (pairs) and a line of 2 TBB01 typed, 保存: the bill's id.</summary>
+        static string SavedBill(w_basic_bill w, ToolStripItemCollection bar, params string[] head)
         {
             bar["m_new"].PerformClick();
-            Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
-            Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "000101");
+            for (int i = 0; i < head.Length; i += 2)
+                Type(w.dw_1, w.dw_1.il_CurrentRow, head[i], head[i + 1]);
             Type(w.dw_2, 1, "code", "TBB01");
             Type(w.dw_2, 1, "amount", "2");
             bar["m_save"].PerformClick();
@@ -243,13 +243,7 @@ namespace Tests
             ProgramSetup.InFrame(frame =>
             {
                 w_bill_move w = ProgramSetup.Sheet<w_bill_move>(frame, "商品调拨单", out ToolStripItemCollection bar);
-                bar["m_new"].PerformClick();
-                Type(w.dw_1, w.dw_1.il_CurrentRow, "export", "000101");
-                Type(w.dw_1, w.dw_1.il_CurrentRow, "import", "TBBD");
-                Type(w.dw_2, 1, "code", "TBB01");
-                Type(w.dw_2, 1, "amount", "2");
-                bar["m_save"].PerformClick();
-                string ls_id = w.is_billid;
+                string ls_id = SavedBill(w, bar, "export", "000101", "import", "TBBD");
                 bar["m_close"].PerformClick();
                 w = ProgramSetup.Sheet<w_bill_move>(frame, "商品调拨单", out bar);
                 Assert.True(w.dw_tree.FindRow("id='" + ls_id + "'", 1, w.dw_tree.RowCount) > 0, ls_id);
@@ -355,7 +349,7 @@ namespace Tests
                 w_bill_itembuy w = ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out ToolStripItemCollection bar);
                 string[] ls_ids = new string[3];
                 for (int i = 0; i < 3; i++) // the third approved
-                    ls_ids[i] = SavedItemBuyBill(w, bar);
+                    ls_ids[i] = SavedBill(w, bar, "provider", "TBBP", "import", "000101");
                 bar["m_verify"].PerformClick();
                 Assert.True(ProgramSetup.QueryInDialog(w, new xdic()));
                 ProgramSetup.WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () =>
@@ -405,7 +399,7 @@ namespace Tests
             ProgramSetup.InFrame(frame =>
             {
                 w_bill_itembuy w = ProgramSetup.Sheet<w_bill_itembuy>(frame, "单品采购单", out ToolStripItemCollection bar);
-                string ls_id = SavedItemBuyBill(w, bar);
+                string ls_id = SavedBill(w, bar, "provider", "TBBP", "import", "000101");
                 foreach (string ls_query in new[] { ls_id, "TBBNONE" }) // the bill's 单号, then one no bill has
                     Assert.True(ProgramSetup.QueryInDialog(w, new xdic("id", ls_query)));
                 bar["m_verify"].PerformClick();
