@@ -75,7 +75,7 @@ namespace Jalmevik.Forest.Tiger
 
             this.is_bill_code = "bill_044";
             this.is_bill_type = "进价调整单";
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_adjustcost_verify";
             this.is_cancel_proc = string.Empty;
             this.is_treasurer_proc = string.Empty;
@@ -355,7 +355,12 @@ namespace Jalmevik.Forest.Tiger
                     // The entered price is read from e.Data before AcceptText, because the buffer
                     // still holds the old value until the edit is accepted; a failed accept leaves
                     // the row unchanged and skips every check below.
-                    ld_price = Math.Round(Double.Parse(e.Data), 2);
+                    if (!Double.TryParse(e.Data, out ld_price))
+                    {
+                        e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
+                        return;
+                    }
+                    ld_price = Math.Round(ld_price, 2);
                     if (!this.dw_2.AcceptText()) return; //重要
                     this.dw_2.SetItemDouble(e.RowNumber, "memp_new", Math.Round(ld_price, 2));
 
@@ -455,11 +460,11 @@ namespace Jalmevik.Forest.Tiger
                         foreach (g.xdic r in rows)
                         {
                             ls_code = ForestJson.GetItem(r, "code");
-                            ls_message = ForestJson.GetItem(r, "price");
+                            string ls_price = ForestJson.GetItem(r, "price");
                             if (ls_code == string.Empty) continue;
 
-                            if (!base_function.IsNumber(ls_message)) continue;
-                            ld_price = double.Parse(ls_message);
+                            if (!base_function.IsNumber(ls_price)) continue;
+                            ld_price = double.Parse(ls_price);
 
                             ls_exp = string.Format("code='{0}'", ls_code);
                             rc = this.dw_2.FindRow(ls_exp, 1, this.dw_2.RowCount);
@@ -503,7 +508,12 @@ namespace Jalmevik.Forest.Tiger
                     #endregion
                     break;
                 case "cost_new":
-                    ldec_cost = Math.Round(Decimal.Parse(e.Data), 2);
+                    if (!Decimal.TryParse(e.Data, out ldec_cost))
+                    {
+                        e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
+                        return;
+                    }
+                    ldec_cost = Math.Round(ldec_cost, 2);
                     // As with price_new, the new cost comes from e.Data and is rounded to 2
                     // places, while linked costs below are derived at 4 places.
                     if (!this.dw_2.AcceptText()) return; //重要
