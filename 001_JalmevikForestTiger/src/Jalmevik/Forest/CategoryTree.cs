@@ -112,13 +112,13 @@ namespace Jalmevik.Forest
                 }
                 // Top-level rows are those with an empty parent. Each one gets a placeholder
                 // regardless of grade.
-                var nodes = _rows.FindAll((row) => row.GetString("parent") == "");
+                var nodes = (List<xdic>)this.Invoke(new Func<List<xdic>>(() => _rows.FindAll((row) => row.GetString("parent") == "")));
                 //Begin update
                 this.Invoke(begin_update, true);
                 foreach (var node in nodes)
                 {
                     this.Invoke(add_node, "[" + node.GetString("code") + "]" + node.GetString("name"), node);
-                    _rows.Remove(node);
+                    this.Invoke(new Action(() => _rows.Remove(node)));
                 }
                 //End update
                 this.Invoke(begin_update, false);
