@@ -77,7 +77,7 @@ namespace Jalmevik.Forest
 
         [DllImport("mwrf32.dll")]
         public static extern short rf_settime(IntPtr icdev, byte[] time);
-        [DllImport("mwrf32.dll", EntryPoint = "rf_ctl_mode", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("mwrf32.dll", EntryPoint = "rf_settimehex", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         public static extern short rf_settimehex(IntPtr icdev, String  time);
 
         [DllImport("mwrf32.dll", CharSet = CharSet.Auto, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
