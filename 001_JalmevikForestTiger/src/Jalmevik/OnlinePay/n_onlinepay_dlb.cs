@@ -346,7 +346,7 @@ namespace Jalmevik.OnlinePay
             ls_str = xjson.to_string(ljs);
             // The same Unix timestamp goes into both the signature and the header, so the two must
             // not be computed separately.
-            Timestamp = xapi.unixtime(js.GetDateTime("busdate"));
+            Timestamp = xapi.unixtime(DateTime.Now);
 
             // Query and ShopList are GET requests with the identifiers in the path and a null
             // body, so the signature leaves out the body part.
