@@ -275,7 +275,7 @@ namespace Jalmevik.OnlinePay
                 }
             }
             // Drops the trailing "&" before appending the secret.
-            ls_sign = ls_sign.Substring(0, ls_sign.Length - 1);
+            if (ls_sign.Length > 0) ls_sign = ls_sign.Substring(0, ls_sign.Length - 1);
             ls_sign = GenerateSign(ls_sign, AppSecret);
             ls_data = ls_data + "sign=" + ls_sign;
             xdic ret = null;
