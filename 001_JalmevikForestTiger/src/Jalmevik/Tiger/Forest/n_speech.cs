@@ -11,16 +11,20 @@ namespace Jalmevik.Tiger.Forest
     {
         public bool __init = false;
 
+        private static int __instances = 0;
+
         public n_speech()
         {
             // Calls the virtual Init from the constructor, so a subclass's Init runs before that
             // subclass's own constructor body.
+            System.Threading.Interlocked.Increment(ref __instances);
             this.Init();
         }
 
         ~n_speech()
         {
-            this.Close();
+            if (System.Threading.Interlocked.Decrement(ref __instances) == 0)
+                this.Close();
         }
 
         public virtual void Init() { }
