@@ -63,7 +63,7 @@ namespace Jalmevik.Tiger.Forest
 
         public override void Speak(string str, string FileName = "")
         {
-            Speak(str, false);
+            Speak(str, false, FileName);
         }
 
         public override void Speak(string str, bool solidvoice)
