@@ -1173,7 +1173,7 @@ order by
                 if (gdr.Count > 0)
                 {
                     ls_str = "," + ForestJson.GetItem(gdr[0], "message") + ",";
-                    if (ls_str.IndexOf("," + as_code + ",") >= 0 || ls_str == "%")
+                    if (ls_str.IndexOf("," + as_code + ",") >= 0 || ls_str == ",%,")
                     {
                         UserInfo["DataSplit"] = "YES";
                         if (NoName.ModuleFileName.ToLower() == @"elvatix")
