@@ -201,6 +201,7 @@ namespace Jalmevik.Forest.Tiger
             System.Text.StringBuilder sb_builder = new System.Text.StringBuilder();
             String as_PrefixCode = "bill_034";
             String ls_itemcode = string.Empty;
+            List<string> ls_stopped = new List<string>();
             String ls_filter = string.Empty;
             li_row = this.dw_report.FindRow("isSelected()", 1, this.dw_report.RowCount);
             if (li_row > 0)
@@ -225,6 +226,7 @@ namespace Jalmevik.Forest.Tiger
                         {
                             ls_name = ls_name + (ls_name == string.Empty ? "'" : ",'") + of_sqlstr(ls_itemcode) + "'";
                             ls_code = ls_code + (ls_code == string.Empty ? "'" : ",'") + of_sqlstr(ls_kd) + "'";
+                            ls_stopped.Add(ls_kd);
                             // The grid is changed before the SQL runs; if the transaction fails,
                             // the grid shows the new date until it is refreshed.
                             this.dw_report.SetItemDateTime(li_row, "enddate", DateTime.Today.AddDays(-1));
@@ -264,6 +266,8 @@ namespace Jalmevik.Forest.Tiger
                             ls_filter = "'" + string.Join("','", ldic_organ.Select(row => row.GetString("code"))) + "'";
 
                             var listdata = this.dw_report.ExportJson(1, this.dw_report.RowCount, "isSelected() and organ in (" + ls_filter + ")", "");
+                            if (listdata != null)
+                                listdata = listdata.FindAll(row => ls_stopped.Contains(row.GetString("kd")));
                             if (listdata != null && listdata.Count > 0)
                             {
                                 // One new bill per source bill, bill type and date range; e.g.
@@ -279,8 +283,9 @@ namespace Jalmevik.Forest.Tiger
                                     ld_enddate = p.Key.Item4;
                                     // The prefix is the organ code from its third character onward
                                     // plus the first two characters of the configured message;
-                                    // both Substring calls throw if those strings are too short.
-                                    ls_lsh = SYS.organ_code.Substring(2) + Program.GetSystemConfig(as_PrefixCode, "message", "").Substring(0, 2);
+                                    // Substring throws if the organ code is too short, and a
+                                    // shorter or unset message gives a shorter prefix.
+                                    ls_lsh = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(as_PrefixCode, "message", ""), 2);
                                     ls_newbillid = zg.GetServerBillid(SYS.corpid, as_PrefixCode, ls_lsh);
                                     if (ls_newbillid == string.Empty)
                                     {
@@ -312,7 +317,7 @@ namespace Jalmevik.Forest.Tiger
 
                                         ls_sql = string.Format(@"insert into adjust_fath(corpid,id,billid,provider,contractid,vip_type,type,busdate,agio,startdate,enddate,starttime,endtime,organ,depart,spfw,amount,sum_cost,sum_price,spec_price,manager,operator,verifier,treasurer,head_tre,recdate,ver_date,tre_date,hea_date,moreitem,remark,organ_code,bill_type)
 										select corpid,'{1}' as id,'{0}' as billid,bill_type as provider,contractid,vip_type,'终止' as type,busdate,agio,startdate,'{2}' as enddate,starttime,endtime,organ,depart,spfw,amount,sum_cost,sum_price,spec_price,manager,'{3}' as operator,'{3}' as verifier,'' as treasurer,head_tre,now() as recdate,now() as ver_date,tre_date,hea_date,'{4}' as moreitem,remark,organ_code,'特供价终止延期单' as bill_type from adjust_fath
-											where id='{0}';", of_sqlstr(ls_billid), ls_newbillid, ld_enddate, of_sqlstr(op_name), of_sqlstr(ls_organ));
+											where id='{0}';", of_sqlstr(ls_billid), ls_newbillid, ld_enddate.ToString("yyyy-MM-dd"), of_sqlstr(op_name), of_sqlstr(ls_organ));
                                         sb_builder.AppendLine(ls_sql);
                                     }
                                 }
@@ -439,7 +444,7 @@ namespace Jalmevik.Forest.Tiger
                         {
                             ls_billid = p.Key.Item1;
                             ls_bill_type = p.Key.Item2;
-                            ls_pref = SYS.organ_code.Substring(2) + Program.GetSystemConfig(as_PrefixCode, "message", "").Substring(0, 2);
+                            ls_pref = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(as_PrefixCode, "message", ""), 2);
                             ls_newbillid = zg.GetServerBillid(SYS.corpid, as_PrefixCode, ls_pref);
                             if (ls_newbillid == string.Empty)
                             {
@@ -463,7 +468,7 @@ namespace Jalmevik.Forest.Tiger
 
                                 ls_sql = string.Format(@"insert into adjust_fath(corpid,id,billid,provider,contractid,vip_type,type,busdate,agio,startdate,enddate,starttime,endtime,organ,depart,spfw,amount,sum_cost,sum_price,spec_price,manager,operator,verifier,treasurer,head_tre,recdate,ver_date,tre_date,hea_date,moreitem,remark,organ_code,bill_type)
 										select corpid,'{1}' as id,'{0}' as billid,bill_type as provider,contractid,vip_type,'延期' as type,busdate,agio,startdate,'{2}' as enddate,starttime,endtime,organ,depart,spfw,amount,sum_cost,sum_price,spec_price,manager,'{3}' as operator,'{3}' as verifier,'' as treasurer,head_tre,now() as recdate,now() as ver_date,tre_date,hea_date,'{4}' as moreitem,remark,organ_code,'特供价终止延期单' as bill_type from adjust_fath
-											where id='{0}';", of_sqlstr(ls_billid), ls_newbillid, ld_enddate, of_sqlstr(op_name), of_sqlstr(ls_organ));
+											where id='{0}';", of_sqlstr(ls_billid), ls_newbillid, ld_enddate.ToString("yyyy-MM-dd"), of_sqlstr(op_name), of_sqlstr(ls_organ));
                                 sb_builder.AppendLine(ls_sql);
 
                             }
