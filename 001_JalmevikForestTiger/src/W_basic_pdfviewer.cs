@@ -72,16 +72,16 @@ namespace Jalmevik.Forest.Tiger
 						// 提示下载状态
 						Text = Text + " - 正在加载...";
 						byte[] pdfData = client.DownloadData(url);
-						// The stream is disposed after Load returns, so the document must not need
-						// it afterwards.
-						using (MemoryStream pdfStream = new MemoryStream(pdfData))
+						// The stream is kept open because the document reads from it while
+						// pages are rendered.
+						MemoryStream pdfStream = new MemoryStream(pdfData);
 						{
-							// The previous document is disposed before loading so its native
-							// handle is released; if Load then throws, the viewer may still point
-							// at the disposed one.
+							// The previous document is disposed only after the new one has loaded
+							// and been handed to the viewer, so its native handle is released.
+							PdfDocument newDoc = PdfDocument.Load(pdfStream);
+							_pdfViewer.Document = newDoc;
 							_pdfDoc?.Dispose();
-							_pdfDoc = PdfDocument.Load(pdfStream);
-							_pdfViewer.Document = _pdfDoc;
+							_pdfDoc = newDoc;
 							// The title is replaced here, which also drops the loading suffix
 							// added above.
 							Text = $"PDF查看器 - {url}（共 {_pdfDoc.PageCount} 页）";
@@ -91,9 +91,10 @@ namespace Jalmevik.Forest.Tiger
 				else
 				{
 
+					PdfDocument newDoc = PdfDocument.Load(url);
+					_pdfViewer.Document = newDoc;
 					_pdfDoc?.Dispose();
-					_pdfDoc = PdfDocument.Load(url);
-					_pdfViewer.Document = _pdfDoc;
+					_pdfDoc = newDoc;
 
 				}
 			}
