@@ -66,9 +66,9 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_091";
             is_bill_type = "卖场档口设置";
             // The title takes organ_code from its third character onward and the first two
-            // characters of the configured message. Either call throws if its string is shorter
+            // characters of the configured message. Either part is shorter, or empty, if its string is shorter
             // than that.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = new string(SYS.organ_code.Skip(2).ToArray()) + new string(Program.GetSystemConfig(is_bill_code, "message", "").Take(2).ToArray());
             is_verify_proc = "up_zgset_verify";
             is_cancel_proc = "up_zgset_rollback";
             DSTable = "adjust_fath";
@@ -293,14 +293,21 @@ namespace Jalmevik.Forest.Tiger
                     string url = Jalmevik.ServerInfo.IotHost + "/bite/api/wxaqrcode";
                     // The request body is the counter's header row as JSON, extended with magic,
                     // organ and site_id (a copy of id).
-                    string result = n_httpobject.GetWebMethodResult(url, "POST", null, xjson.to_string(rowData));
-                    xdic iotResult = xjson.to_object(result) as xdic;
-                    string resultBuffer = iotResult.GetString("buffer");
-                    // The service returns the PNG as base64 in the buffer field. If the reply is
-                    // not a JSON object or buffer is missing, this step throws and nothing is
-                    // written to the cache.
-                    byte[] array = Convert.FromBase64String(resultBuffer);
-                    File.WriteAllBytes(datavalue, array);
+                    try
+                    {
+                        string result = n_httpobject.GetWebMethodResult(url, "POST", null, xjson.to_string(rowData));
+                        xdic iotResult = xjson.to_object(result) as xdic;
+                        string resultBuffer = iotResult.GetString("buffer");
+                        // The service returns the PNG as base64 in the buffer field. If the reply is
+                        // not a JSON object or buffer is missing, nothing is
+                        // written to the cache.
+                        byte[] array = Convert.FromBase64String(resultBuffer);
+                        File.WriteAllBytes(datavalue, array);
+                    }
+                    catch (Exception)
+                    {
+                        datavalue = string.Empty;
+                    }
                 }
                 // localFile carries the cached path into dw_4, which the double-click and save-as
                 // handlers read back as localfile.
@@ -589,7 +596,7 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             is_bill_code = "bill_114";
             is_bill_type = "联营商品验收单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = new string(SYS.organ_code.Skip(2).ToArray()) + new string(Program.GetSystemConfig(is_bill_code, "message", "").Take(2).ToArray());
             is_verify_proc = "up_accept_ly_verify";
             is_cancel_proc = "up_accept_ly_rollback";
             is_treasurer_proc = string.Empty;
