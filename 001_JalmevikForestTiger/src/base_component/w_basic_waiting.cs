@@ -15,6 +15,7 @@ namespace Jalmevik.Forest.Tiger.base_component
             cmbEnter.Click += new EventHandler(cmbEnter_Click);
             cmbEnter.KeyDown += new KeyEventHandler(cmbEnter_KeyDown);
             cmbCancel.Click += new EventHandler(cmbCancel_Click);
+            this.Disposed += (s, e) => timer.Dispose();
         }
         private Timer timer = new Timer();
         public int li_loop = 30;
@@ -50,6 +51,17 @@ namespace Jalmevik.Forest.Tiger.base_component
             timer.Interval = 1000;
             timer.Tick += new EventHandler(TimerHandler);
             timer.Enabled = true;
+        }
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            timer.Stop();
+            base.OnFormClosed(e);
+        }
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (this.Visible && !this.IsDisposed)
+                timer.Start();
         }
         private void TimerHandler(object sender, EventArgs e)
         {
