@@ -98,7 +98,7 @@ namespace if_jdy
                     {
                         // Spaces become %20 rather than '+', e.g. "a b" encodes once to "a%20b"
                         // and twice to "a%2520b".
-                        queryString += "&" + key + "=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(request.Params[key])).Replace("+", "%20");
+                        queryString += "&" + key + "=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(request.Params[key]).Replace("+", "%20"));
                     }
                     else
                     {
