@@ -225,7 +225,7 @@ namespace Jalmevik.Forest.Tiger
                     // Existing permissions for the chosen operators are removed before the
                     // replacement rows, and the statements run in this order inside one
                     // transaction.
-                    sql = string.Format(@"delete from operator_pur where appname='{0}' and operator in ('{1}');", Jalmevik.NoName.ModuleFileName,SqlText(ls_value).Replace(",", "','"));
+                    sql = string.Format(@"delete from operator_pur where appname='{0}' and operator in ('{1}') and organ='{2}';", Jalmevik.NoName.ModuleFileName,SqlText(ls_value).Replace(",", "','"),SqlText(SYS.organ_code));
                     sb.AppendLine(sql);
                     // Commas are wrapped around the list so matching is exact per code. With
                     // ",1,12," a search for ",1," does not also pick up "12".
