@@ -46,7 +46,7 @@ namespace Jalmevik.Forest.Tiger {
 		    is_bill_code			= "bill_172";
 
 		    is_bill_type			= "收银机商品设置";
-		    is_bill_title			= SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+		    is_bill_title			= SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 		    is_verify_proc			= "up_commodity_pos_verify";
 		    is_treasurer_proc		= "up_commodity_pos_treasurer";
 		    is_cancel_proc			= "up_commodity_pos_rollback";
@@ -132,14 +132,20 @@ namespace Jalmevik.Forest.Tiger {
 		    // A count other than zero means the bill holds bulk goods with a live promotion in one
 		    // of those departments.
 		    if (!ls_return.StartsWith("0")) {
-			    // Answering No sets lb_Return to false, but the value returned comes only from
-			    // base.ue_verify, so the prompt does not stop verification.
-			    if (!(MessageBox.Show("变价单中存在散货特价,是否终止?", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes))
+			    // Answering Yes ends those bulk promotions once the approval has gone through, as
+			    // w_bill_msadjust does; No leaves them running.
+			    if (MessageBox.Show("变价单中存在散货特价,是否终止?", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
 				    lb_Return	= false;
 		    }
 		    lb_return			= base.ue_verify();
 		    if (!lb_return)
 			    return false;
+		    if (!ls_return.StartsWith("0") && lb_Return) {
+			    // Sets the end date to yesterday, ending the promotion of these bulk goods in those
+			    // departments from today.
+			    ls_sql			= string.Format("update pop_info inner join adjust_chi on adjust_chi.id='{0}' and adjust_chi.code=pop_info.code set pop_info.enddate=date_add(date_format(now(),'%Y-%m-%d'),interval -1 day) where '{1}' like concat('%,',pop_info.depart,',%') and pop_info.enddate>=date_format(now(),'%Y-%m-%d') and exists(select 1 from sh_tld where sh_tld.code=pop_info.code);", SqlText(is_billid), SqlText(ls_depart));
+			    if (!zg.ExecuteSQLTransaction(ls_sql)) MsgBox.ShowError(zg.ErrorMessage);
+		    }
 
 		    return lb_return;
 	    }
@@ -258,7 +264,7 @@ namespace Jalmevik.Forest.Tiger {
                 s = string.Format(@"select * from provider where code='{0}' or name like '%{0}%'", SqlText(ls_code));
                 List<xdic> list = zg.GetSQLJSon(s) as List<xdic>;
         
-			    // With exactly one match nothing is filled in here; only a multi-match goes
+			    // With exactly one match it is filled in directly; only a multi-match goes
 			    // through the chooser.
 			    if (list.Count		> 1) {
 				    w_provider_choose win = new w_provider_choose();
@@ -273,22 +279,24 @@ namespace Jalmevik.Forest.Tiger {
 				    } else {
 					    ls_provider		= win.Tag as string;
                         js_data = list.FirstOrDefault(row => row.GetString("code") == ls_provider);
-					    if (js_data == null) {
+					    if (js_data == null)
 						    e.Action	= ItemChangedAction.Reject;
-					    } else {
-						    // The typed text is rejected in favour of the values set below, while
-						    // focus may still move on.
-						    e.Action	= ItemChangedAction.RejectAndAllowFocusChange;
-						    dw_2.SetItemString(e.RowNumber, "corpid", SYS.corpid);
-						    dw_2.SetItemString(e.RowNumber, "id", is_billid);
-                            dw_2.SetItemString(e.RowNumber, "code", js_data.GetString("code"));
-                            dw_2.SetItemString(e.RowNumber, "name", js_data.GetString("name"));
-						    dw_2.SetItemString(e.RowNumber, "kd", base_function.GenerateGUID());
-						    // Tick follows the row position, e.g. row 3 gets 300, in step with the
-						    // drag renumbering.
-						    dw_2.SetItemDecimal(e.RowNumber, "tick", e.RowNumber * 100);
-					    }
 				    }
+			    } else if (list.Count == 1) {
+				    js_data			= list[0];
+			    }
+			    if (js_data != null) {
+				    // The typed text is rejected in favour of the values set below, while
+				    // focus may still move on.
+				    e.Action		= ItemChangedAction.RejectAndAllowFocusChange;
+				    dw_2.SetItemString(e.RowNumber, "corpid", SYS.corpid);
+				    dw_2.SetItemString(e.RowNumber, "id", is_billid);
+				    dw_2.SetItemString(e.RowNumber, "code", js_data.GetString("code"));
+				    dw_2.SetItemString(e.RowNumber, "name", js_data.GetString("name"));
+				    dw_2.SetItemString(e.RowNumber, "kd", base_function.GenerateGUID());
+				    // Tick follows the row position, e.g. row 3 gets 300, in step with the
+				    // drag renumbering.
+				    dw_2.SetItemDecimal(e.RowNumber, "tick", e.RowNumber * 100);
 			    }
 		    } else {
 			    base.dw_2_ItemChanged(sender, e);
@@ -413,7 +421,7 @@ namespace Jalmevik.Forest.Tiger {
 		    is_bill_code			= "bill_273";
 
 		    is_bill_type			= "商品返利调整单";
-		    is_bill_title			= SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+		    is_bill_title			= SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 		    is_verify_proc			= "up_commodity_rate_verify";
 		    DSTable					= "adjust_fath";
 		    FathTable				= "adjust_fath";
