@@ -36,6 +36,8 @@ namespace Jalmevik.Forest.Tiger
 		public string ColumnConfig="";
 
 		public static int ino_id = 0;
+		private static string is_ino_key = string.Empty;
+		private static readonly object io_ino_lock = new object();
 		public string cAcc_Id = string.Empty;
 		public int CurrentYear = 0;
 		public int CurrentPeriod = 0;
@@ -55,11 +57,17 @@ namespace Jalmevik.Forest.Tiger
 			ldt = DateTime.Parse(as_date);
 			this.CurrentYear = ldt.Year;
 			this.CurrentPeriod = ldt.Month;
-			if (ino_id <= 0)
+			string ls_key = string.Format("{0}|{1}|{2}",cAcc_Id,this.CurrentYear,this.CurrentPeriod);
+			lock (io_ino_lock)
 			{
-				ls_syntax = string.Format("select max(ino_id) from kd_voucher_fath where cAcc_Id='{0}' and iYear={1} and iModiPeri={2}",
-					cAcc_Id,this.CurrentYear,this.CurrentPeriod);	ls_data = zg.GetSQLResult(ls_syntax).Replace("\r\n","").Replace("\n","");
-				if (ls_data != string.Empty) ino_id = int.Parse(ls_data);
+				if (ino_id <= 0 || is_ino_key != ls_key)
+				{
+					ino_id = 0;
+					ls_syntax = string.Format("select max(ino_id) from kd_voucher_fath where cAcc_Id='{0}' and iYear={1} and iModiPeri={2}",
+						cAcc_Id,this.CurrentYear,this.CurrentPeriod);	ls_data = zg.GetSQLResult(ls_syntax).Replace("\r\n","").Replace("\n","");
+					if (ls_data != string.Empty) ino_id = int.Parse(ls_data);
+					is_ino_key = ls_key;
+				}
 			}
 			dic = g.xjson.to_object("{" + this.ColumnConfig.Replace("\r\n","").Replace("'","\"") + "}") as dic;
 			
@@ -242,16 +250,28 @@ namespace Jalmevik.Forest.Tiger
 			string ls_guid = base_function.GenerateGUID().ToLower();
 			string ls_count=string.Empty;
 			ls_billid = this.NewBillid("");
-			if (ino_id <= 0)
+			int li_ino_id = 0;
+			decimal ldc_balance = 0;
+			lock (io_ino_lock)
 			{
-				ls_syntax = string.Format("select max(ino_id) from kd_voucher_fath where cAcc_Id='{0}' and iYear={1} and iModiPeri={2}",
-					cAcc_Id,this.CurrentYear,this.CurrentPeriod);	ls_data = zg.GetString(ls_syntax);	
-				if (base_function.IsNumber(ls_data)) ino_id = int.Parse(ls_data) + 1;
-				if (ino_id <= 0) ino_id = 1;
-			}
-			else
-			{
-				ino_id ++;
+				string ls_key = string.Format("{0}|{1}|{2}",cAcc_Id,this.CurrentYear,this.CurrentPeriod);
+				if (is_ino_key != ls_key)
+				{
+					ino_id = 0;
+					is_ino_key = ls_key;
+				}
+				if (ino_id <= 0)
+				{
+					ls_syntax = string.Format("select max(ino_id) from kd_voucher_fath where cAcc_Id='{0}' and iYear={1} and iModiPeri={2}",
+						cAcc_Id,this.CurrentYear,this.CurrentPeriod);	ls_data = zg.GetString(ls_syntax);	
+					if (base_function.IsNumber(ls_data)) ino_id = int.Parse(ls_data) + 1;
+					if (ino_id <= 0) ino_id = 1;
+				}
+				else
+				{
+					ino_id ++;
+				}
+				li_ino_id = ino_id;
 			}
 			
 			List<dic> datalist = (js["rule"] as List<dic>).FindAll(row => row.GetString("billtype") == ls_bill_type);
@@ -291,7 +311,7 @@ namespace Jalmevik.Forest.Tiger
 					jrow["iperiod"]=CurrentPeriod;
 					jrow["csign"]="记";
 					jrow["isignseq"]=1;
-					jrow["ino_id"]=ino_id;
+					jrow["ino_id"]=li_ino_id;
 					jrow["inid"]=li_inid;
 					jrow["dbill_date"]=new DateTime(CurrentYear,CurrentPeriod,1);//系统会计月
 					jrow["idoc"]=0;
@@ -307,6 +327,7 @@ namespace Jalmevik.Forest.Tiger
 					jrow["ccode"]=ForestJson.GetItem(row,"code");
 					jrow["cexch_name"]=null;
 					jrow["md"]=ForestJson.GetItem(row,"FDC")=="D"?jrow.GetDouble("sum_cost"):0;	jrow["mc"]=ForestJson.GetItem(row,"FDC")=="C"?jrow.GetDouble("sum_cost"):0;
+					if (jrow.GetString("corpid") != string.Empty) ldc_balance += ForestJson.GetItem(row,"FDC")=="D" ? jrow.GetDecimal("sum_cost") : (ForestJson.GetItem(row,"FDC")=="C" ? -jrow.GetDecimal("sum_cost") : 0);
 					jrow["md_f"]=0;	jrow["mc_f"]=0;	jrow["nfrat"]=0;	jrow["nd_s"]=0;	jrow["nc_s"]=0;
 					jrow["csettle"]=null;	jrow["cn_id"]=null;	jrow["dt_date"]=null;	jrow["cdept_id"]="";	jrow["cperson_id"]=null;	jrow["ccus_id"]=null;	
 					jrow["csup_id"]=ForestJson.GetItem(jrow,"provider");	jrow["citem_id"]=null;	jrow["citem_class"]=null;	
@@ -523,6 +544,7 @@ namespace Jalmevik.Forest.Tiger
 				lsb_sql.Append(ls_syntax);
 			}
 			
+			if (ldc_balance != 0) throw new Exception("借贷不平,请联系系统支持!");
 			if (zg.ExecuteSQLTransaction(lsb_sql.ToString()) == false) throw new Exception(zg.ErrorMessage);
 			
 			//检查
@@ -542,7 +564,7 @@ namespace Jalmevik.Forest.Tiger
 				{"iYear",CurrentYear},
 				{"iModiPeri",CurrentPeriod},
 				{"manager","AUTO"},
-				{"ino_id",ino_id},
+				{"ino_id",li_ino_id},
 				{"type",js["billtype"]},
 				{"bill_type","记帐凭证"},
 				{"CurrentOrgan",CurrentOrgan},
