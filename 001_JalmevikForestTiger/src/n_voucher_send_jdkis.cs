@@ -694,9 +694,11 @@ namespace Jalmevik.Forest.Tiger
             // joined in that order with no separator.
             s = d.GetString("KIS-State") + session_id + d.GetString("KIS-TraceID") + session_secret + d.GetString("KIS-Timestamp");
 
-            HMACSHA256 hmac = new HMACSHA256();
-            byte[] bx = hmac.ComputeHash(Encoding.UTF8.GetBytes(s));
-            return bx;
+            using (HMACSHA256 hmac = new HMACSHA256(Encoding.UTF8.GetBytes(session_secret ?? string.Empty)))
+            {
+                byte[] bx = hmac.ComputeHash(Encoding.UTF8.GetBytes(s));
+                return bx;
+            }
         }
 		
 		/// <summary>
