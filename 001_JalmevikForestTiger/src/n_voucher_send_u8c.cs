@@ -308,8 +308,8 @@ namespace Jalmevik.Forest.Tiger
 					bank = new xdic();
 					bank["accname"] = row["bank"];
 					bank["account"] = row["account"];
-					// This assignment replaces the bank value set just above.
-					bank["accname"] = "是";
+					// Marks this account as the default bank account.
+					bank["defflag"] = "是";
 					banks.Add(bank);   
 				}
 
