@@ -67,7 +67,7 @@ namespace Jalmevik.Forest.Tiger {
 			n_dwobject dw = null;
 			string mintColWidth = string.Empty;
 			RadioButton rdo = null;
-			if (sender != null && sender is string) { radio_text = sender as string; } 
+			if (sender != null && sender is string) { radio_text = sender as string; dw = dw_tree; } 
 			else if (sender is RadioButton) {
 				rdo = sender as RadioButton;
 				if (!rdo.Checked) return;
@@ -83,9 +83,9 @@ namespace Jalmevik.Forest.Tiger {
 				}
 			}
 			is_type = radio_text;
-			// dw stays null when sender is a string or a radio box whose group title is neither
-			// display-mode title, so this line throws in those cases; the only callers that reach
-			// it safely are the two grouped radio boxes.
+			// dw stays null when sender is a radio box whose group title is neither display-mode
+			// title, so this line throws in that case; a string sender uses dw_tree, like the
+			// raw-material view.
 			lsdw = dw.DataWindowObject;
 			// Clearing the object name first forces the temporary DataWindow to reload even when
 			// the same object is assigned again, so columns hidden by an earlier radio choice are
@@ -295,7 +295,7 @@ namespace Jalmevik.Forest.Tiger {
 				}
 			}
 			catch (Exception err) { Errmsg = err.Message; }
-			finally { dw_tree.ReadOnly = "yes"; }
+			finally { dw_tree.ReadOnly = "yes"; if (as_redraw == "YES") dw_tree.SetRedrawOn(); }
 			return true;
 		}
 	}
