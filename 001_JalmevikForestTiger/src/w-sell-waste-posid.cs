@@ -124,9 +124,13 @@ order by sksj asc"            ;
             // string literal; e.g. O'1 becomes 'O''1'.
             ls_tmp = ls_tmp + "'" + ls_posid.Replace("\\", "\\\\").Replace("'", "''") + "'";
         }
+        if (ls_tmp == string.Empty)
+        {
+            MsgBox.ShowError("请选择要导出的收款机！");
+            return false;
+        }
         // Dates are cut from the report's earliest start and latest end; the end bound adds one
-        // day so the whole last day is included. With no ticked till ls_tmp stays empty, giving
-        // "in ()".
+        // day so the whole last day is included. At least one ticked till is present here.
         ls_temp = string.Format(" and sell_waste_all.selldate>='{0}' and sell_waste_all.selldate<date_add('{1}',interval 1 day) and sell_waste_all.posid in ({2}) ", ls_startdate, ls_enddate, ls_tmp);
         ls_sql = base_function.gf_add_where(ls_sql, ls_temp);
         zg.SQLToXmlFile(ls_sql, "xh", dialog.FileName);
