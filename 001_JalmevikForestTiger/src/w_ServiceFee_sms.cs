@@ -182,11 +182,11 @@ namespace Jalmevik.Forest.Tiger
         }
 
         /// <summary>
-        /// Always grants permission for this screen.
+        /// Uses the standard permission check for this screen.
         /// </summary>
         public override bool uf_pur(string as_operator, string as_window, string PurCode, ref string as_Errmsg)
         {
-            return true;
+            return base.uf_pur(as_operator, as_window, PurCode, ref as_Errmsg);
         }
         public override bool ue_refresh()
         {
