@@ -159,10 +159,10 @@ namespace Jalmevik.Forest.Tiger
                         is_style = "";
                         break;
                 }
-                // The filter matches when the row's resume text occurs inside ",<is_style>,"; e.g.
-                // is_style "退货," gives ",退货,," which contains "退货". An empty is_style ("全部") makes
+                // The filter matches when ",<resume>," occurs inside ",<is_style>"; e.g.
+                // is_style "退货," gives ",退货," which contains ",退货,". An empty is_style ("全部") makes
                 // the second clause true, so every row shows.
-                ls_Clwhere = string.Format("(',{0},' like '%' + resume + '%') or '{0}'='' ", is_style);
+                ls_Clwhere = string.Format("(',{0}' like '%,' + resume + ',%') or '{0}'='' ", is_style);
                 this.dw_report.SetRedrawOff();
                 this.dw_report.SetFilter(ls_Clwhere);
                 this.dw_report.Filter();
