@@ -237,9 +237,9 @@ namespace Jalmevik.Forest.Tiger
                 case "积分兑换":
                 case "sum_jfdh1":
                 case "sum_jfdh2":
-                    // 积分兑换 filters on the same resume value as 赠品出库, so both totals open the same
+                    // 积分兑换 filters on its own resume value, so its total opens only its own
                     // detail rows.
-                    stylename = "赠品出库";
+                    stylename = "积分兑换";
                     break;
                 case "批发配送":
                 case "sum_pfps1":
