@@ -209,7 +209,7 @@ namespace Jalmevik.Forest.Tiger
                 case "积分兑换":
                 case "sum_jfdh1":
                 case "sum_jfdh2":
-                    stylename = "赠品出库";
+                    stylename = "积分兑换";
                     break;
                 case "批发配送":
                 case "sum_pfps1":
@@ -264,8 +264,8 @@ namespace Jalmevik.Forest.Tiger
                         case "dwobject":
                         case "op_code":
                         case "op_name":
-                            // sortlen is not skipped here, so a non-empty sortlen is pasted in as
-                            // an account.sortlen prefix condition.
+                        case "sortlen":
+                            // sortlen is skipped as well, since it is not an account column.
                             break;
                         default:
                             ls_where += string.Format(" and account.{0} like '{1}%' ", p.Key, filtsql);
