@@ -366,9 +366,9 @@ namespace Jalmevik.Forest.Tiger
                     ls_where = string.Format(" and account.busdate<='{0}' ", SqlText(ls_value));
                     break;
                 case "moredate":
-                    // Only digits and commas survive. Wrapping in 0...0 makes the list valid even
-                    // with stray commas: "日期:3,15" gives "in (03,150)".
-                    ls_where = string.Format(" and day(account.busdate) in (0{0}0) ", Regex.Replace(ls_value.Replace("日期:", ""), "[^0-9,]", ""));
+                    // Only digits and commas survive. Empty entries are dropped and a leading 0 keeps
+                    // the list valid even with stray commas: "日期:3,15" gives "in (0,3,15)".
+                    ls_where = string.Format(" and day(account.busdate) in (0{0}) ", string.Concat(Regex.Replace(ls_value.Replace("日期:", ""), "[^0-9,]", "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(d => "," + d)));
                     break;
                 case "provider":
                     // A comma list of 4 or more characters becomes an exact IN list; the first
@@ -574,6 +574,7 @@ namespace Jalmevik.Forest.Tiger
                 }
                 // Visitor counts are fetched only for supplier, store, category and department
                 // views, and never in the shopex module.
+                this.as_comers = 0;
                 if (ls_where != string.Empty && NoName.ModuleFileName.ToLower() != "shopex")
                 {
                     comers = GetCommerAll(jquery);
@@ -676,8 +677,8 @@ namespace Jalmevik.Forest.Tiger
             }
             if (ls_where != string.Empty) ls_sql2 = base_function.gf_add_where(ls_sql2, ls_where);
             ls_result = zg.GetSQLResult(ls_sql2);
-            // An empty or non-numeric result, such as SUM over no rows, returns 0 and leaves the
-            // previous as_comers in place.
+            // An empty or non-numeric result, such as SUM over no rows, returns 0; ModifyQueryResult
+            // has already cleared as_comers.
             if (ls_result == string.Empty || !base_function.IsNumber(ls_result))
             {
                 return 0;
