@@ -463,10 +463,10 @@ namespace Jalmevik.Forest.Tiger
 					ls_where = string.Format(" and account.busdate<='{0}' ",SqlText(ls_value));
 					break;
 				case "moredate":
-					// Only digits and commas are kept from the list of days. The leading and
-					// trailing 0 make "1,15" into "in (01,150)", so an empty list still gives
-					// valid SQL "in (00)".
-					ls_where = string.Format(" and day(account.busdate) in (0{0}0) ",Regex.Replace(ls_value.Replace("日期:",""),"[^0-9,]",""));
+					// Only digits and commas are kept from the list of days. Each day is prefixed
+					// with a comma after a leading 0, so "1,15" gives "in (0,1,15)" and an empty
+					// list still gives valid SQL "in (0)".
+					ls_where = string.Format(" and day(account.busdate) in (0{0}) ",string.Join("",Regex.Replace(ls_value.Replace("日期:",""),"[^0-9,]","").Split(new char[]{','},StringSplitOptions.RemoveEmptyEntries).Select(s => "," + s)));
 					break;
 				case "provider":
 					// A comma-separated list of supplier codes is matched by wrapping both the
@@ -545,6 +545,7 @@ namespace Jalmevik.Forest.Tiger
 			string ls_start = string.Empty;
 			string ls_end = string.Empty;
 			long ll_sumday = 1;
+			as_comers = 0L;
 			
 			// Stock figures are merged in every mode except detail. Rows are matched on the key
 			// columns built from the titles that are currently grouped.
@@ -691,8 +692,8 @@ namespace Jalmevik.Forest.Tiger
 			ls_data = zg.GetSQLResult(ls_sql);
 			if (ls_data == string.Empty || !base_function.IsNumber(ls_data))
 			{
-				// A non-numeric or empty result returns 0 without resetting as_comers, which keeps
-				// the value from the previous call.
+				// A non-numeric or empty result returns 0 and clears as_comers.
+				as_comers = 0L;
 				return 0;
 			}
 			ll_rtn = Convert.ToInt64(ls_data);
