@@ -43,10 +43,10 @@ namespace Jalmevik.Forest.Tiger
             bool bvalid = false;
             bvalid = base.ModifyQueryData(obj);
             // A new dictionary here is local, so "type" reaches the caller only when obj was
-            // passed in. The base result is ignored and true is always returned.
+            // passed in. The base result is returned so a rejected query is aborted.
             if (obj == null) obj = new g.xdic();
             obj["type"] = as_type;
-            return true;
+            return bvalid;
         }
     }
 
