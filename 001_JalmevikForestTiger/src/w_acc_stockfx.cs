@@ -102,10 +102,10 @@ public class w_acc_stockfx : w_basic_zgreport
 		{
 			System.DateTime lDate=System.DateTime.Today;
 			lDate = lDate.AddDays(-1);//昨天-早晨的数据不完整
-			// Taking the first 10 characters of the date string depends on the current culture's
+			// The end date is passed as a date value, independent of the current culture's
 			// date format.
-			sDate=lDate.ToString().Substring(0,10);
-			qs["enddate"]=System.DateTime.Parse(sDate);
+			sDate=lDate.ToString();
+			qs["enddate"]=lDate;
 		}
 	}
 	
