@@ -293,9 +293,10 @@ namespace Jalmevik.Forest.Tiger
             else
             {
                 rule = this.textResult.Text.Trim();
-                // Later rules nest into the innermost fallback. Cutting before the last "透明)" and
-                // appending "if( x ,蓝色,透明))" gives "if( qty>5 ,红色,if( x ,蓝色,透明))".
-                this.textResult.Text = g.xapi.left(rule, rule.LastIndexOf("透明)")) + g.xapi.left(syntax, syntax.Length - 1) + ",透明))";
+                // Later rules nest into the innermost fallback, keeping the closing brackets after
+                // it. Replacing the last "透明" with "if( x ,蓝色,透明)" gives "if( qty>5 ,红色,if( x ,蓝色,透明))".
+                int pos = rule.LastIndexOf("透明)");
+                this.textResult.Text = g.xapi.left(rule, pos) + g.xapi.left(syntax, syntax.Length - 1) + ",透明)" + (pos < 0 ? ")" : rule.Substring(pos + 2));
             }
             this.Tag = this.textResult.Text;
         }
