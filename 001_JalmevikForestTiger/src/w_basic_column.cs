@@ -980,15 +980,15 @@ namespace Jalmevik.Forest.Tiger
                     return false;
                 if (RecordPrintLog(ref zg1, ls_id, "", li_print_times))
                 {
-                    if (dw_main.DataWindowColumnExists("prncount"))
+                    if (dw_main.DataWindowColumnExists("prncount") && (li_row = dw_main.FindRow(string.Format("id='{0}'", ls_id), 1, dw_main.RowCount)) > 0)
                     {
                         // The row status is saved and then restored, so raising prncount does not
                         // mark the header as changed or prompt a save.
-                        RowStatus pvr_status = dw_main.GetRowStatus(dw_main.il_CurrentRow, DataBuffer.Primary);
-                        int pvr_printing_count = dw_main.IsItemNull(dw_main.il_CurrentRow, "prncount") ? 0 : (int)dw_main.GetItemDouble(dw_main.il_CurrentRow, "prncount");
+                        RowStatus pvr_status = dw_main.GetRowStatus(li_row, DataBuffer.Primary);
+                        int pvr_printing_count = dw_main.IsItemNull(li_row, "prncount") ? 0 : (int)dw_main.GetItemDouble(li_row, "prncount");
                         dw_main.SetRedrawOff();
-                        dw_main.SetItemDouble(dw_main.il_CurrentRow, "prncount", pvr_printing_count + li_print_times);
-                        dw_main.SetRowStatus(dw_main.il_CurrentRow, DataBuffer.Primary, pvr_status);
+                        dw_main.SetItemDouble(li_row, "prncount", pvr_printing_count + li_print_times);
+                        dw_main.SetRowStatus(li_row, DataBuffer.Primary, pvr_status);
                         dw_main.SetRedrawOn();
                     }
                 }
