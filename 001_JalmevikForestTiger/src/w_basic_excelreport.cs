@@ -237,7 +237,8 @@ namespace Jalmevik.Forest.Tiger
             // Reloading the template resets any earlier fill and restores the placeholder text.
             // The worksheet is fetched again because the old reference belongs to the replaced
             // document.
-            spc.LoadDocument(tmpFile);
+            if (System.IO.File.Exists(tmpFile))
+                spc.LoadDocument(tmpFile);
             ws = sp.Document.Worksheets[0];
             if (list != null && bf != null)
             {
@@ -255,6 +256,7 @@ namespace Jalmevik.Forest.Tiger
                 // Each listed total is recomputed from detail and overwrites whatever the caller
                 // put in bf. sum_ml is price minus cost, e.g. rows (price 10, cost 7) and (5, 3)
                 // give 5.
+                if (detail != null)
                 foreach (string col in skip)
                 {
                     switch (col)
@@ -489,7 +491,7 @@ namespace Jalmevik.Forest.Tiger
                 return false;
             SaveFileDialog ofd = new SaveFileDialog();
             ofd.InitialDirectory = base.CurrentDirectory;
-            ofd.Filter = "文本文件(*.txt)|*.txt|Excel文件(*.xls)|*.xls|报表文件(*.psr)|*.psr";
+            ofd.Filter = "文本文件(*.txt)|*.txt|Excel文件(*.xls)|*.xls";
             // FilterIndex is 1-based, so 2 preselects the Excel entry.
             ofd.FilterIndex = 2;
             ofd.RestoreDirectory = true;
