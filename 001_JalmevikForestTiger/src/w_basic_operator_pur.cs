@@ -466,6 +466,15 @@ namespace Jalmevik.Forest.Tiger
                 ldic = (panelMain.Tag as Label).Tag as g.xdic;
             if (ldic == null)
                 return string.Empty;
+            // Every category shown so far keeps its trees in its own dictionary, so each one is written.
+            List<g.xdic> lsdall = dicMain as List<g.xdic>;
+            if (lsdall == null || !lsdall.Contains(ldic))
+                lsdall = new List<g.xdic> { ldic };
+            foreach (g.xdic ldicall in lsdall)
+            {
+            ldic = ldicall;
+            ls_filter = string.Empty;
+            ls_sql = string.Empty;
             List<g.xdic> left = ldic["TreeLeft"] as List<g.xdic>;
             List<g.xdic> right = ldic["TreeRight"] as List<g.xdic>;
             if (left == null && right == null)
@@ -487,7 +496,7 @@ namespace Jalmevik.Forest.Tiger
                     break;
             }
             if (lsd == null)
-                return string.Empty;
+                continue;
             // A node with children contributes only its children's codes. A node without a child
             // list contributes its own code. For example, organ 01 with departments 0101 and 0102
             // gives "0101,0102,".
@@ -532,8 +541,9 @@ insert into operator_pur(appname, type, corpid, organ,operator, subapp_id, sub_n
                 default:
                     break;
             }
-            // The two statements are returned as one string for the caller to run.
+            // The statements of every category are returned as one string for the caller to run.
             lsb.Append(ls_sql);
+            }
             return lsb.ToString();
         }
     }
