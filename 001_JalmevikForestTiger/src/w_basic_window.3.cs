@@ -339,7 +339,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			string ls_sql_where = dwchild.Describe("DataWindow.Table.Select");
 
-			return DataWindowChildGetDataFromSQL(ref dwchild, zg1, ls_sql_where);
+			return DataWindowChildGetDataFromSQL(ref dwchild, zg1, string.Empty);
 		}
 		public bool DataWindowChildGetDataFromSQL(ref Sybase.DataWindow.DataWindowChild dwchild,
 			IForestConnection zg1,
@@ -542,7 +542,7 @@ namespace Jalmevik.Forest.Tiger
 			if (!lb_isconnect)
 			{
 				MessageBox.Show("保存失败:服务器连接失败!", "提示", MessageBoxButtons.OK, MessageBoxIcon.Error);
-
+				lb_return = false;
 				goto gt_return;
 			}
 
@@ -830,7 +830,7 @@ namespace Jalmevik.Forest.Tiger
 			if (!lb_isconnect)
 			{
 				MessageBox.Show("保存失败:服务器连接失败!", "提示", MessageBoxButtons.OK, MessageBoxIcon.Error);
-
+				lb_return = false;
 				goto gt_return;
 			}
 
