@@ -48,7 +48,7 @@ namespace Jalmevik.Forest.Tiger
 				sum(cur_stock.sum_cost) / sum(cur_stock.amount) as stock_costprice,
 				concat((case when '{0}' like '%,门店,%' then cur_stock.organ else '' end),',',
 					(case when '{0}' like '%,部门,%' then cur_stock.depart else '' end),',',
-					(case when '{0}' like '%,商品编号,%' then cur_stock.code else '' end),',',
+					(case when '{0}' like '%,商品编号,%' or '{0}' like '%,商品编码,%' then cur_stock.code else '' end),',',
 					(case when '{0}' like '%,批次,%' then cur_stock.acceptid else '' end),',',
 					(case when '{0}' like '%,供应商,%' then cur_stock.provider else '' end)) as kd
 			from cur_stock,commodity
