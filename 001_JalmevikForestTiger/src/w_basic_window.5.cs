@@ -261,14 +261,13 @@ namespace Jalmevik.Forest.Tiger
                 }
             }
             ls_text = ls_text_head + ls_rows + ls_text_tail1 + ls_text_tail;
-            // The output goes to TargetFile, not to the file picked in the dialog. The dialog only
-            // needs to be confirmed. If the existing file is open in another program, the delete
-            // throws and the export stops.
-            if (File.Exists(TargetFile))
+            // The output goes to the file picked in the dialog. If the existing file is open in
+            // another program, the delete throws and the export stops.
+            if (File.Exists(ls_targetfile))
             {
                 try
                 {
-                    File.Delete(TargetFile);
+                    File.Delete(ls_targetfile);
                 }
                 catch
                 {
@@ -276,7 +275,7 @@ namespace Jalmevik.Forest.Tiger
                     return false;
                 }
             }
-            base_function.ue_writeFile(TargetFile, ls_text);
+            base_function.ue_writeFile(ls_targetfile, ls_text);
             return true;
         }
         public virtual void SetFasetReportJson(object obj1, string as_type)
