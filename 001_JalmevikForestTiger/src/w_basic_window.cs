@@ -185,7 +185,7 @@ namespace Jalmevik.Forest.Tiger
 				case "导入":
 					// Import needs an open bill when the grid has an id column, and an unverified
 					// bill in every case.
-					if( ln_object.DataWindowColumnExists( "id" ) && is_billid == string.Empty )
+					if( ln_object != null && ln_object.DataWindowColumnExists( "id" ) && is_billid == string.Empty )
 						return;
 					if( ib_verify )
 						return;
@@ -220,12 +220,12 @@ namespace Jalmevik.Forest.Tiger
                     break;
 				case "取消保留结果":
 					dw_main.RightMenu = dw_main.RightMenu.Replace( "取消保留结果" , "保留查询结果" );
-					dw_main.RightMoreMenu = dw_main.RightMenu.Replace( "取消保留结果" , "保留查询结果" );
+					dw_main.RightMoreMenu = dw_main.RightMoreMenu.Replace( "取消保留结果" , "保留查询结果" );
 					RemeberLastResult = false;
 					break;
 				case "保留查询结果":
 					dw_main.RightMenu = dw_main.RightMenu.Replace( "保留查询结果" , "取消保留结果" );
-					dw_main.RightMoreMenu = dw_main.RightMenu.Replace( "保留查询结果" , "取消保留结果" );
+					dw_main.RightMoreMenu = dw_main.RightMoreMenu.Replace( "保留查询结果" , "取消保留结果" );
 					RemeberLastResult = true;
 					break;
 				case "引入商品": RetrieveCommodityList( ls_text , dw_main.ExportJson( dw_main.il_CurrentRow , dw_main.il_CurrentRow ) , "none" ); break;
@@ -407,10 +407,10 @@ namespace Jalmevik.Forest.Tiger
 								and pop_info.depart in (select code from sys_depart where sys_depart.organ_code='{3}')
 								and pop_info.code in (select code from {0} where corpid='{1}' and id='{2}') group by code " , DetailTable , SqlText( SYS.corpid ) , SqlText( is_billid ) , SqlText( SYS.organ_code ) );
 				// The query returns one code per line. The line breaks become commas, and a detail
-				// row matches when its code appears as a substring of that comma list. An empty
+				// row matches when its code appears as a whole item of that comma list. An empty
 				// result matches no row that has a non-empty code.
-				ls_codelist = zg.GetSQLResult( ls_sql ).Replace( "\r\n" , "," ).Replace( "\n" , "," );
-				ls_exp = string.Format( "'{0}' like '%' + code + '%'" , ls_codelist );
+				ls_codelist = "," + zg.GetSQLResult( ls_sql ).Replace( "\r\n" , "," ).Replace( "\n" , "," ) + ",";
+				ls_exp = string.Format( "'{0}' like '%,' + code + ',%'" , ls_codelist );
 			}
 			else if( as_type == "全部商品" )
 				ls_exp = "code<>''";
