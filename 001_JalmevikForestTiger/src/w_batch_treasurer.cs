@@ -88,14 +88,14 @@ namespace Jalmevik.Forest.Tiger
                     if (ls_value.StartsWith(",") ||
                         ls_value.IndexOf(",") >= 0)
                     {
-                        // Single quotes are doubled so a quote in user input stays inside the SQL
-                        // string literal.
+                        // Backslashes and single quotes are doubled so user input stays inside the
+                        // SQL string literal.
                         ls_condition = string.Format(" and  ',{0},' like concat('%,',billdata_fath.provider,',%') ",
-                            ls_value.Replace("'", "''"));
+                            ls_value.Replace("\\", "\\\\").Replace("'", "''"));
                     }
                     else
                         ls_condition = string.Format(" and billdata_fath.provider like '{0}%' ",
-                            ls_value.Replace("'", "''"));
+                            ls_value.Replace("\\", "\\\\").Replace("'", "''"));
                     break;
                 default:
                     ls_condition = base.AddCondition(ls_item, ls_value);
