@@ -26,7 +26,7 @@ namespace Jalmevik.Forest.Tiger
 			base.ue_initializtion();
 			is_bill_code = "bill_009";
 			is_bill_type = "商品供应商调整单";
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0,2);
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			is_verify_proc = "up_accept_verify";
 			is_cancel_proc = "up_accept_rollback";
 			is_treasurer_proc = string.Empty;
@@ -134,7 +134,7 @@ order by order_chi.tick,order_chi.nd
 							and provider='{1}' and contractid='{2}' and organ='{3}' and enddate>=date_format(now(),'%Y-%m-%d')
 							and startdate<date_add(now(),interval 4 day)
 							and spec_costprice>0
-						order by datediff(now(),(case when startdate<=now() then now() else startdate end)), 
+						order by datediff((case when startdate<=now() then now() else startdate end),now()), 
 						spec_costprice asc limit 1",EscapeSqlText(ls_code),EscapeSqlText(ls_provider),EscapeSqlText(ls_contractid),EscapeSqlText(ls_organ));
 						ls_cost = zg.GetSQLResult(ls_sql).Replace("\r\n","").Replace("\n","");
 						if(ls_cost.IsNumber())
