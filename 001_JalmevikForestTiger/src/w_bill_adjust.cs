@@ -108,8 +108,11 @@ namespace Jalmevik.Forest.Tiger
             {
             	if(dw_1.DataWindowColumnExists("startdate") && dw_1.DataWindowColumnExists("enddate") && dw_1.Describe("startdate.visible")=="1" && dw_1.Describe("enddate.visible")=="1")
             	{
+            		if(dw_1.il_CurrentRow>0 && dw_1.il_CurrentRow <= dw_1.RowCount)
+            		{
             		ld_date1 = dw_1.IsItemNull(dw_1.il_CurrentRow, "startdate") ? new DateTime(1900,1,1) : dw_1.GetItemDateTime(dw_1.il_CurrentRow,"startdate");
 					ld_date2 = dw_1.IsItemNull(dw_1.il_CurrentRow, "enddate") ? new DateTime(2099,12,31) : dw_1.GetItemDateTime(dw_1.il_CurrentRow,"enddate");
+            		}
 					js["startdate"] = ld_date1;
 					js["enddate"] = ld_date2;
             	}
