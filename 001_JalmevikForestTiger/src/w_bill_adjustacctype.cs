@@ -24,10 +24,11 @@ namespace Jalmevik.Forest.Tiger
 		{
 			is_bill_code = "bill_174";
 			is_bill_type = "ACCTYPE调整单";
-			// Title is the organ code after its first two characters plus the first two characters
-			// of the configured message; both Substring calls throw if those strings are shorter
-			// than that.
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			// Title is the organ code after its first two characters plus up to the first two
+			// characters of the configured message; the organ code Substring throws if that string
+			// is shorter than that.
+			string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
+			is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
 			is_verify_proc = "up_adjustacctype_verify";
 			is_treasurer_proc = "";
 			DSTable = "adjust_fath";
