@@ -16,7 +16,7 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_085";
             is_bill_type = "商品按量促销单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_agio_verify";
             DSTable = "adjust_fath";
             FathTable = "adjust_fath";
@@ -27,6 +27,9 @@ namespace Jalmevik.Forest.Tiger
             dw_2.DataWindowObject = "dw_bill_alcx_chi";
             dw_3.DataWindowObject = "dw_bill_msadjust_fath_foot";
             dw_tree.DataWindowObject = "dw_bill_msadjust_fath_tree";
+            dw_1.ShareData(dw_3);
+            dw_1.ShareData(dw_tree);
+            dw_1.InsertRow(0);
         }
         public override bool ue_addtive()
         {
