@@ -16,10 +16,11 @@ namespace Jalmevik.Forest.Tiger
             this.is_bill_code = "bill_021";                  // 单据编码，后续版本若更改此编号应变更此处的值
             this.is_bill_type = "厂商结算单";                       // 单据类型，后续版本若更改此编号应变更此处的值
             // The title is built from the organ code from the third character onward plus the
-            // first two characters of the configured message. Both Substring calls throw when
-            // those strings are too short.
+            // first two characters of the configured message. The organ code Substring call
+            // throws when that string is too short.
+            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
             this.is_bill_title = SYS.organ_code.Substring(2) +
-                Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+                ls_message.Substring(0, Math.Min(2, ls_message.Length));
 
             // 定义表身最后一项
             this.dw_2.is_LastColumn = "remark";
@@ -227,7 +228,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_provider = dw_1.IsItemNull(dw_1.il_CurrentRow, "provider") ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "provider");
             string ls_contractid = dw_1.IsItemNull(dw_1.il_CurrentRow, "contractid") ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "contractid");
             string ls_fath_organ = dw_1.IsItemNull(dw_1.il_CurrentRow, "organ") ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "organ");
-            DateTime ld_enddate = dw_1.IsItemNull(dw_1.il_CurrentRow, "enddate") ? DateTime.Today : dw_1.GetItemTime(dw_1.il_CurrentRow, "enddate");
+            DateTime ld_enddate = dw_1.IsItemNull(dw_1.il_CurrentRow, "enddate") ? DateTime.Today : dw_1.GetItemDateTime(dw_1.il_CurrentRow, "enddate");
             dt = dw_1.IsItemNull(dw_1.il_CurrentRow, "startdate") ? new DateTime(1990, 1, 1) : dw_1.GetItemDateTime(dw_1.il_CurrentRow, "startdate");
             if (ls_id == string.Empty || ls_provider == string.Empty)
                 return false;
