@@ -141,7 +141,7 @@ namespace Jalmevik.Forest.Tiger
             {
                 // With split printing turned on, a joint-operation or lease provider switches to
                 // its own print layout just for this call.
-                if (Program.GetSystemConfig("BALAPRINT_JYFS", "status", "") == "1" && ClassName == "w_bill_balance_prov")
+                if (GetWindowConfig("BALAPRINT_JYFS", "message", "") == "YES" && ClassName == "w_bill_balance_prov")
                 {
                     Sybase.DataWindow.DataWindowChild dwc = dw_1.GetChild("provider");
                     ll_row = dw_1.FindRow("id='" + as_billid + "'", 1, dw_1.RowCount);
@@ -391,7 +391,7 @@ namespace Jalmevik.Forest.Tiger
 
             // Under sales-commission terms, a settlement more than 20 above sales cost needs the
             // C2 right and an explicit confirmation.
-            if (Code.right(4) == "实销抽单" && ldec_compute_10 > ldec_SellCost + 20)
+            if (Code.right(4) == "实销抽成" && ldec_compute_10 > ldec_SellCost + 20)
             {
                 if (!uf_pur("C2"))
                 {
