@@ -16,7 +16,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			this.is_bill_code = "bill_325";
 			this.is_bill_type = "厂商付款确认登记单";
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 			this.dw_2.is_LastColumn = "remark";
 			this.dw_2.is_FirstColumn = "voucher";
 			this.dw_2.is_FindStr = "(isnull(voucher) or voucher='')";
@@ -183,8 +183,8 @@ namespace Jalmevik.Forest.Tiger
 			xdic account = null;
 			DialogResult dialogResult = DialogResult.Cancel;
 			List<xdic> list = null;
-			// These hold across loop passes, so a bill whose supplier has no account row takes the
-			// bank, account and payee of the last bill that did.
+			// These are set for each bill from its supplier's account row; a bill whose supplier has
+			// none gets an empty bank, account and payee.
 			string ls_bank = string.Empty;
 			string ls_account = string.Empty;
 			string ls_provider = string.Empty;
@@ -274,6 +274,12 @@ namespace Jalmevik.Forest.Tiger
 							ls_bank = account.GetString("bank");
 							ls_account = account.GetString("account");
 							ls_payee = account.GetString("bp");
+						}
+						else
+						{
+							ls_bank = string.Empty;
+							ls_account = string.Empty;
+							ls_payee = string.Empty;
 						}
 						item["bank"] = ls_bank;
 						item["account"] = ls_account;
