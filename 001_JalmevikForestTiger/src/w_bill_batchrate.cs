@@ -57,7 +57,7 @@ namespace Jalmevik.Forest.Tiger
             // base setup can read them.
             is_bill_code = "bill_041";
             is_bill_type = "批发配送加点设置";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2); ;
+            is_bill_title = SYS.organ_code.Substring(2) + new string(Program.GetSystemConfig(is_bill_code, "message", "").Take(2).ToArray()); ;
 
 
 
@@ -120,7 +120,7 @@ namespace Jalmevik.Forest.Tiger
                 case "type":
                     // The new type must be committed before the tree focus handler reads it to
                     // restyle the detail code column.
-                    if (!dw_1.AcceptText()) return;
+                    dw_1.SetItemString(e.RowNumber, "type", e.Data);
                     var ls = new RowFocusChangedEventArgs(e.RowNumber);
                     dw_tree_RowFocusChanged(sender, ls);
                     break;
