@@ -36,9 +36,9 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_008";
             is_bill_type = "批发退货单";
             // The title is built from the organ code without its first two characters, plus the
-            // first two characters of the bill's configured message. A message shorter than two
-            // characters throws here.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // first two characters of the bill's configured message (a shorter message is taken
+            // whole).
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
             dw_2.is_LastColumn = "remark";
             dw_2.is_FirstColumn = "code";
@@ -114,7 +114,7 @@ namespace Jalmevik.Forest.Tiger
 
             #region 双击选择货品条码
 
-            string ls_depart_code = string.Empty;
+            string ls_depart_code = SYS.organ_code;
             string ls_partment_code = string.Empty;
             string lsPriceType = string.Empty;
             // Detail edits are rejected until the header has a current row with an id, a provider
