@@ -117,7 +117,7 @@ namespace Jalmevik.Forest.Tiger
 
             is_bill_code = "bill_006";
             is_bill_type = "批发出库单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
             dw_2.is_LastColumn = "remark";
             dw_2.is_FirstColumn = "code";      //设置首行将条码指向code
@@ -623,6 +623,7 @@ order by billdata_fath.busdate desc limit 3", SqlText(as_code));
                 }
                 catch (Exception ex)
                 {
+                    _codelist.Remove(as_code);
                     g.xerr.save_exception(ex);
                 }
             });
@@ -642,9 +643,9 @@ order by billdata_fath.busdate desc limit 3", SqlText(as_code));
             is_bill_code = "bill_083";
             is_bill_type = "免单促销设置单";
             // The bill title is the organ code without its first two characters, followed by the
-            // first two characters of the bill's system config message. Both Substring calls throw
-            // if those strings are too short.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // first two characters of the bill's system config message. Substring throws if the
+            // organ code is too short.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
             is_verify_proc = "up_agio_verify";   //审核过程
             DSTable = "msadjust_fath";
