@@ -19,7 +19,7 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_167";
             is_bill_type = "现金费用收取确认单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             dw_2.is_LastColumn = "remark";
             dw_2.is_FirstColumn = "feecode";
             dw_2.is_FindStr = "(isnull(feecode) or feecode='')";
@@ -174,7 +174,7 @@ namespace Jalmevik.Forest.Tiger
                     if (imports == null || imports.Count <= 0) return;
                     // With a current provider, matching rows are merged into the current bill.
                     // Lines whose acckd already appears in dw_2 are skipped.
-                    if (option != null)
+                    if (option != null && ls_provider != string.Empty)
                     {
                         List<xdic> les = imports.FindAll(row => row.GetString("provider") == ls_provider);
                         if (les == null || les.Count() <= 0) return;
