@@ -38,9 +38,10 @@ namespace Jalmevik.Forest.Tiger
 			//调用基类
 			is_bill_code = "bill_153";
 			is_bill_type = "商品超额促销单";
-			// This throws if the organ code is shorter than two characters or the configured
-			// message is shorter than two characters.
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2);
+			// This throws if the organ code is shorter than two characters. A configured message
+			// shorter than two characters is used whole.
+			string ls_message = Program.GetSystemConfig(is_bill_code,"message","");
+			is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0,Math.Min(2,ls_message.Length));
 			is_verify_proc = "up_agio_verify";
 			
 			DSTable = "adjust_fath";
