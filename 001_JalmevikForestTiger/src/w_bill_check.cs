@@ -48,9 +48,9 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_015";
             is_bill_type = "商品实盘单";
             // The title is the organ code minus its first two characters, plus the first two
-            // characters of the configured message. Substring throws if the organ code or the
-            // message is shorter than two characters.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // characters of the configured message. Substring throws if the organ code is shorter
+            // than two characters.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_check_verify";
             is_cancel_proc = "up_check_rollback";
             DSTable = "check_fath";
@@ -503,8 +503,8 @@ namespace Jalmevik.Forest.Tiger
                                 dlg.MultipleChoose = true;
                                 DialogResult result = dlg.ShowDialog();
                                 // If the dialog is cancelled, the method returns without adding
-                                // any clothing rows and leaves e.Action unchanged.
-                                if (result != DialogResult.OK) return;
+                                // any clothing rows and rejects the typed value.
+                                if (result != DialogResult.OK) { e.Action = ItemChangedAction.Reject; return; }
                                 object v = dlg.Tag;
                                 if (v is List<g.xdic>)
                                 {
