@@ -83,7 +83,7 @@ namespace Jalmevik.Forest.Tiger
 			// 票据类型
 			is_bill_type = "客户验收单";
 			// 票据标题
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			// 确认处理方式
 			is_verify_proc = "none";
 			// 作废处理方式
@@ -311,7 +311,7 @@ namespace Jalmevik.Forest.Tiger
 				if (dw_1.il_CurrentRow < dw_1.RowCount)
 					li_rc += dw_1.FindRow(filter, dw_1.il_CurrentRow + 1, dw_1.RowCount);
 
-				ls_sql = string.Format("select count(*) from billdata_fath where sourceid='{0}' and bill_type='商品验收单'", ls_billid);
+				ls_sql = string.Format("select count(*) from billdata_fath where billid='{0}' and bill_type='{1}'", ls_billid, is_bill_type);
 				ls_code = zg.GetString(ls_sql);
 				if (!ls_code.StartsWith("0") || li_rc > 0)
 				{
@@ -341,7 +341,7 @@ namespace Jalmevik.Forest.Tiger
 					maxDays = 7;
 
 				if (temp[0].GetDateTime
-					("busdate") < DateTime.Today && temp[0].GetDateTime("recdate").AddDays(maxDays) > DateTime.Today) 
+					("busdate") < DateTime.Today && temp[0].GetDateTime("recdate").AddDays(maxDays) < DateTime.Today) 
 				{
 					MsgBox.ShowError("订单已过有效期,不允许验收!");
 					e.Action = ItemChangedAction.Reject;
@@ -428,6 +428,7 @@ from billdata_chi order_chi,commodity where order_chi.id='{0}' and commodity.cod
 						}
 
 						dw_2.SetItemDecimal(li_rc, "amount", o.GetDecimal("amount"));
+						costprice_def = 0;
 						if (costprice_def <= 0)
 							costprice_def = o.GetDouble("costprice");
 						dw_2.SetItemDouble(li_rc, "sum_cost", ForestJson.GetItemDouble(o, "amount")*costprice_def);
@@ -602,11 +603,12 @@ limit 100
 						}
 						if (ls_id == string.Empty)
 							return;
-						dw_1.SetItemString(dw_1.il_CurrentRow, "billid", ls_id);
 						ItemChangedEventArgs venum;
 						venum = new ItemChangedEventArgs(dw_1.il_CurrentRow, "billid", ls_id, 0);
 
 						dw_1_ItemChanged(sender, venum);
+						if (venum.Action != ItemChangedAction.Reject)
+							dw_1.SetItemString(dw_1.il_CurrentRow, "billid", ls_id);
 						return;
 					}
 					break;
