@@ -21,8 +21,8 @@ namespace Jalmevik.Forest.Tiger
 			this.is_bill_type = "客户订货申请单";
 			// Title is the organ code without its first two characters plus the first two
 			// characters of the bill's configured message. Substring throws if the organ code is
-			// shorter than 2 or the message shorter than 2.
-			this.is_bill_title = SYS.organ_code.Substring(2)+Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2);           
+			// shorter than 2.
+			this.is_bill_title = SYS.organ_code.Substring(2)+g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);           
 			this.dw_2.is_LastColumn = "remark";
 			this.dw_2.is_FirstColumn = "code";
 			// Marks a detail row as blank when its code is null or empty.
@@ -98,13 +98,15 @@ namespace Jalmevik.Forest.Tiger
 			}
             // After a valid customer is chosen, the contract dropdown is narrowed to that customer
             // and the first matching contract id is preset. If no contract matches, the field
-            // keeps its previous value.
+            // is cleared.
             ldwc = dw_1.GetChild("contractid");
             string ls_SQL = "provider='" + e.Data + "'";
             ldwc.SetFilter(ls_SQL);
             ldwc.Filter();
             if(ldwc.RowCount>0)
             dw_1.SetItemString(e.RowNumber, "contractid", ldwc.GetItemString(1, "id"));
+            else
+            dw_1.SetItemString(e.RowNumber, "contractid", "");
 		}
 		 public override void dw_1_ItemFocusChanged(object sender, ItemFocusChangedEventArgs e)
 		{
