@@ -111,9 +111,9 @@ namespace Jalmevik.Forest.Tiger
             this.is_bill_code = "bill_072";
             this.is_bill_type = "客户批发销售单";
             // The title is the organ code from its third character on, plus the first two
-            // characters of the bill's configured message; both strings must be long enough or
+            // characters of the bill's configured message; the organ code must be long enough or
             // Substring throws.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0,2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             this.dw_1.DataWindowObject = "dw_bill_clientsell_fath";
             this.dw_2.DataWindowObject = "dw_bill_sell_chi";
             this.dw_3.DataWindowObject = "dw_bill_clientsell_fath_foot";
@@ -326,6 +326,7 @@ namespace Jalmevik.Forest.Tiger
                     {
                         // Lookup failures are logged and leave dw_4 as it was.
                         xerr.save_exception(ex);
+                        _codelist.Remove(as_code);
                     }
                 }));
                 thread.IsBackground = true;
@@ -410,7 +411,7 @@ namespace Jalmevik.Forest.Tiger
 							commodity.provider,
 							(select disc_type from provider where code=commodity.provider) as acctype,
 							(select jyfs from provider where code=commodity.provider) as jyfs,
-							(select sum(amount)/sum(sum_cost) from cur_stock where cur_stock.organ=sell_fath.organ and cur_stock.code=commodity.code) as stock_costprice
+							(select sum(sum_cost)/sum(amount) from cur_stock where cur_stock.organ=sell_fath.organ and cur_stock.code=commodity.code) as stock_costprice
 						from sell_chi inner join commodity on commodity.code=sell_chi.code inner join sell_fath on sell_fath.id=sell_chi.id
 						where sell_chi.id in ({0})
 						group by
