@@ -54,9 +54,9 @@ namespace Jalmevik.Forest.Tiger
             //读出单据信息
             is_bill_code = "bill_016";
             is_bill_type = "商品货位图设置";
-            // This throws unless organ_code has at least 2 characters and the bill_016 "message"
-            // config has at least 2 characters.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // This throws unless organ_code has at least 2 characters; a shorter bill_016
+            // "message" config is taken whole.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             //单据表与单据窗口
             is_verify_proc = "up_comframe_verify";
             DSTable = "frame_fath";
@@ -250,9 +250,12 @@ namespace Jalmevik.Forest.Tiger
                         dw_4.LibraryList = is_LibraryList;
                         dw_4.DataWindowObject = "dw_check_busdate_choose";
                         dw_4.BringToFront();
-                        dw_4.Height = (sender as Button).Height - 2;
-                        dw_4.Location = 
-                        new System.Drawing.Point((sender as Button).Parent.Right - 5, (sender as Button).Parent.Bottom - dw_4.Height - 15);
+                        if (cmd_obj != null)
+                        {
+                            dw_4.Height = cmd_obj.Height - 2;
+                            dw_4.Location = 
+                            new System.Drawing.Point(cmd_obj.Parent.Right - 5, cmd_obj.Parent.Bottom - dw_4.Height - 15);
+                        }
                         dw_4.Width = 96;
                         dw_4.BorderStyle = DataWindowBorderStyle.Box;// Box
                         dw_4.InsertRow(0);
@@ -356,17 +359,17 @@ namespace Jalmevik.Forest.Tiger
                         // are selected.
                         ls_result = string.Format("select sourceid from check_fath where busdate='{0}' and ifnull(sourceid,'')<>''", ld_busdate.ToString("yyyy-MM-dd"));
                         ls_message = zg.GetSQLResult(ls_result);
-                        for (int ln_row = 1; ln_row <= dw_1.RowCount; ln_row++)
+                        for (int ln_row = 1; ln_row <= dw_tree.RowCount; ln_row++)
                         {
-                            ls_frame = dw_1.IsItemNull(ln_row, "id") ? string.Empty : dw_1.GetItemString(ln_row, "id");
+                            ls_frame = dw_tree.IsItemNull(ln_row, "id") ? string.Empty : dw_tree.GetItemString(ln_row, "id");
                             if (ls_frame == string.Empty) continue;
                             if (ls_message.IndexOf(ls_frame) >= 0)
                             {
-                                dw_1.SetItemDouble(ln_row, "choosed", 0);
+                                dw_tree.SetItemDouble(ln_row, "choosed", 0);
                             }
                             else
                             {
-                                dw_1.SetItemDouble(ln_row, "choosed", 1);
+                                dw_tree.SetItemDouble(ln_row, "choosed", 1);
                             }
                         }
                     }
