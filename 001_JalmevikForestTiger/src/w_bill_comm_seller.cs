@@ -39,9 +39,9 @@ namespace Jalmevik.Forest.Tiger
 			this.is_bill_code = "bill_020";
 			is_bill_type="营业员商品设置";
 			// The title is the organ code without its first two characters followed by the first
-			// two characters of the configured message, so an organ code shorter than 2 or a
-			// message shorter than 2 throws here.
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code,"message","").Substring(0,2);
+			// two characters of the configured message, so an organ code shorter than 2 throws
+			// here.
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);
 			is_verify_proc="up_commseller_verify";	
 			DSTable="frame_fath";
 			FathTable="frame_fath";
@@ -185,7 +185,7 @@ namespace Jalmevik.Forest.Tiger
 				// Picks one earlier assignment of this item in the organ: first one overlapping
 				// the bill's period, then one still running after the bill starts, then any other.
 				// Placeholder {3} is the bill end date and {2} the start date.
-				ls_sql = string.Format(@"select manager,ifnull(rate,0) as oldrate,startdate as rate from frame_dtl 
+				ls_sql = string.Format(@"select manager,ifnull(rate,0) as oldrate,startdate from frame_dtl 
 								where code='{0}' and organ='{1}' order by (case when startdate<='{3}' and enddate>='{2}' then 0 when enddate>='{2}' then 1 else 9999 end) limit 1 ",
 								new object[]{SqlEscape(ls_code),SqlEscape(ls_organ),startdate.ToString("yyyy-MM-dd"),ldt_enddate.ToString("yyyy-MM-dd")});
 				xdic obj = (zg.GetSQLJSon(ls_sql) as List<xdic>).FirstOrDefault();
