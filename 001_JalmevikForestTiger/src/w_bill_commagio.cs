@@ -36,9 +36,9 @@ namespace Jalmevik.Forest.Tiger
             //读出单据信息
             is_bill_code = "bill_141";
             is_bill_type = "商品自主打折促销";
-            // This throws unless organ_code has at least 2 characters and the bill_141 "message"
-            // config has at least 2 characters.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // This throws unless organ_code has at least 2 characters; a shorter bill_141
+            // "message" config is taken whole.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             //单据表与单据窗口
             is_verify_proc = "up_agio_verify";
             DSTable = "adjust_fath";
@@ -177,8 +177,13 @@ namespace Jalmevik.Forest.Tiger
                     break;
                 case "price_new":
                     // The entered price is rounded to 2 decimals before comparing. Non-numeric
-                    // input makes double.Parse throw.
-                    ld_price = Math.Round(double.Parse(e.Data), 2);
+                    // input is rejected.
+                    if (!double.TryParse(e.Data, out ld_price))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
+                    ld_price = Math.Round(ld_price, 2);
                     if (!dw_2.AcceptText()) return;
                     dw_2.SetItemDouble(e.RowNumber, "memp_new", 0);
                     ls_code = dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : dw_2.GetItemString(e.RowNumber, "code");
