@@ -166,7 +166,7 @@ namespace Jalmevik.Forest.Tiger
             // The bill title joins organ_code from its third character onward with the first two
             // characters of the bill_001 message. Both strings must be long enough for those
             // Substring calls.
-            this.is_bill_title = this.SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            this.is_bill_title = this.SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_bill_commodity_verify";
             this.DSTable = "commodity_req_fath";
             this.FathTable = "commodity_req_fath";
@@ -414,7 +414,7 @@ namespace Jalmevik.Forest.Tiger
                         {
                             row["corpid"] = this.SYS.corpid;
                             row["id"] = ls_billid;
-                            row["barcode"] = row["main_barcode"];
+                            row["barcode"] = row.GetString("barcode");
                             row["tick"] = rcnt * 10;
                             rcnt++;
                         }
@@ -628,14 +628,14 @@ namespace Jalmevik.Forest.Tiger
                         case "memprice":
                             if (e.ColumnName == "price")
                             {
-                                ls_price = Math.Round(double.Parse(e.Data), 2);
+                                ls_price = Math.Round(string.IsNullOrEmpty(e.Data) ? 0.0 : double.Parse(e.Data), 2);
                                 // Unless NoSyncMemp is YES, changing the price also sets the
                                 // member price to the same rounded value.
                                 ls_nosyncmemp = this.GetWindowConfig("w_bill_commodity", "NoSyncMemp", "message", "");
                                 if (ls_nosyncmemp != "YES")
                                     this.dw_2.SetItemDouble(e.RowNumber, "memprice", Math.Round(ls_price, 2));
                                 ld_costprice = this.dw_2.IsItemNull(e.RowNumber, "costprice") ? 0.0 : this.dw_2.GetItemDouble(e.RowNumber, "costprice");
-                                ls_price = Math.Round(double.Parse(e.Data), 2);
+                                ls_price = Math.Round(string.IsNullOrEmpty(e.Data) ? 0.0 : double.Parse(e.Data), 2);
                             }
                             else
                             {
