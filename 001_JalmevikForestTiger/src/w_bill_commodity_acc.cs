@@ -27,8 +27,8 @@ if(CenterID != string.Empty) RemoveMenuItems = RemoveMenuItems+",m_new,m_save,m_
 is_bill_code="bill_094";
 is_bill_type="商品资料配料表";
 // Title is the organ code minus its first two characters, then the first two characters of the
-// configured message; a config value shorter than two characters throws here.
-is_bill_title=SYS.organ_code.Substring(2)+Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2);
+// configured message; a config value shorter than two characters is used whole.
+is_bill_title=SYS.organ_code.Substring(2)+string.Concat(Program.GetSystemConfig(is_bill_code,"message","").Take(2));
 is_verify_proc="up_commodity_acc_verify";
 is_cancel_proc="up_commodity_acc_rollback";
 DSTable="adjust_fath";
@@ -87,8 +87,8 @@ e.Action=Sybase.DataWindow.ItemChangedAction.Reject;
 return;
 }
 if(lds is List<g.xdic>)lsList=lds as List<g.xdic>;
-// Throws if the lookup returned neither a cancel marker nor a list, since lsList is still null.
-g.xdic row=lsList.FirstOrDefault();
+// If the lookup returned neither a cancel marker nor a list, lsList is still null and the edit is rejected.
+g.xdic row=lsList?.FirstOrDefault();
 if(row==null)
 {
 e.Action=Sybase.DataWindow.ItemChangedAction.Reject;
