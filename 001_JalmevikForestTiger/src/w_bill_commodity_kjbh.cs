@@ -32,7 +32,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			is_bill_code = "bill_178";
 			is_bill_type = "生鲜快捷补货商品设置";
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2); 
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2); 
 			//单据特有属性
 			is_verify_proc = "up_commodity_kjbh_verify";
 			is_treasurer_proc = "up_commodity_kjbh_treasurer";
@@ -123,9 +123,10 @@ namespace Jalmevik.Forest.Tiger
 			if(!rtndata.StartsWith("0"))
 			{
 				if(MessageBox.Show("变价单中存在散货特价,是否终止?", "提示",
-							MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes) 
+							MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes) 
 					verify = false;
 			}
+			if (!verify) return false;
 			
 			ib_success = base.ue_verify();
 			if (!ib_success) return false;
