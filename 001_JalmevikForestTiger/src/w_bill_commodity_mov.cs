@@ -43,7 +43,7 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_177";
             is_bill_type = "快捷配送商品设置";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_commodity_pos_verify";
             is_treasurer_proc = "up_commodity_pos_treasurer";
             is_cancel_proc = "up_commodity_pos_rollback";
@@ -135,10 +135,11 @@ namespace Jalmevik.Forest.Tiger
             // pop_info promotion for one of these departments.
             if (!ls_sql.StartsWith("0"))
             {
-                if (MessageBox.Show("变价单中存在散货特价,是否终止?", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes) lb_ret_pop = false;
+                if (MessageBox.Show("变价单中存在散货特价,是否终止?", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes) lb_ret_pop = false;
             }
+            if (!lb_ret_pop) return false;
 
-            // Verification goes on to the base procedure whatever the answer to the prompt above.
+            // Verification goes on to the base procedure unless the prompt above was answered with terminate.
             lb_ret = base.ue_verify();
             if (!lb_ret) return false;
 
