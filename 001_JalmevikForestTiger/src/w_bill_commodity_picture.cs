@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -239,22 +238,8 @@ namespace Jalmevik.Forest.Tiger
                         }
                     }
 
-                    // Under the debugger the report is filled through Invoke on the UI thread;
-                    // otherwise it is filled directly from the loader thread.
-                    if (Debugger.IsAttached)
-                    {
-                        Action f1 = () =>
-                        {
-                            dw_report.SetRedrawOff();
-                            dw_report.Reset();
-                            dw_report.ImportJson(rss);
-                            dw_report.ResetUpdateStatus();
-
-                            dw_report.SetRedrawOn();
-                        };
-                        Invoke(f1);
-                    }
-                    else
+                    // The report is filled through Invoke on the UI thread.
+                    Action f1 = () =>
                     {
                         dw_report.SetRedrawOff();
                         dw_report.Reset();
@@ -262,9 +247,17 @@ namespace Jalmevik.Forest.Tiger
                         dw_report.ResetUpdateStatus();
 
                         dw_report.SetRedrawOn();
-                    }
+                    };
+                    Invoke(f1);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    try
+                    {
+                        BeginInvoke(new Action(() => MsgBox.ShowError(ex.Message)));
+                    }
+                    catch { }
+                }
             }));
             thread.IsBackground = true;
             thread.Start(); 
