@@ -49,7 +49,7 @@ namespace Jalmevik.Forest.Tiger
 			
 			is_bill_code="bill_187";
 			is_bill_type="商品调价权限设置";
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			is_verify_proc="up_commodity_prop_verify";
 			DSTable="adjust_fath";
 			FathTable="adjust_fath";
@@ -182,6 +182,7 @@ namespace Jalmevik.Forest.Tiger
 						{
 							MessageBox.Show("该商品售价为0,无法进行折扣!");
 							e.Action = ItemChangedAction.Reject;
+							dw_2.SetRedrawOn();
 							return ;
 						}
 						
@@ -258,11 +259,11 @@ namespace Jalmevik.Forest.Tiger
 						}
 						
 						DataWindowChild ldwc_1 = dw_2.GetChild("code");
-						if (ldwc_1 == null) return;						
+						if (ldwc_1 == null) { dw_2.SetRedrawOn(); return; }
 
 						// The typed code must match a row in the category dropdown. If it does
 						// not, the entry is rejected. A missing dropdown child returns at once,
-						// without rejecting and without turning redraw back on.
+						// without rejecting.
 						ls_find = "code='" + e.Data + "'";
 						j = ldwc_1.FindRow(ls_find, 1, ldwc_1.RowCount);
 
@@ -270,6 +271,7 @@ namespace Jalmevik.Forest.Tiger
 						{
 							MessageBox.Show("无效的数据输入");
 							e.Action = ItemChangedAction.Reject;
+							dw_2.SetRedrawOn();
 							return;
 						}
 					}					
