@@ -25,9 +25,9 @@ namespace Jalmevik.Forest.Tiger
 		{
 			is_bill_code = "bill_036"; //单据编码
 			is_bill_type = "合同费用修正单"; //票据类型
-			// Both Substring calls throw if organ_code is shorter than 2 characters or the
-			// configured message is shorter than 2.
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2) ;	//单据前头描述
+			// Substring throws if organ_code is shorter than 2 characters; a shorter configured
+			// message is taken whole.
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2) ;	//单据前头描述
 			
 			is_verify_proc = "up_contract_fee_modify_verify"; //审核存储过程
 			is_treasurer_proc = "";//出纳审核存储过程
@@ -406,7 +406,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			is_bill_code = "bill_032"; //单据编码
 			is_bill_type = "供应商合同修正单"; //票据类型
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2) ;	//单据前头描述
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2) ;	//单据前头描述
 			
 			is_verify_proc = "up_contract_modify_verify"; //审核存储过程
 			is_treasurer_proc = "";//出纳审核存储过程
@@ -560,7 +560,7 @@ namespace Jalmevik.Forest.Tiger
 						if(row==null) return; 
 					}
 					((DataWindowControl)dw_2).SetItemString(e.RowNumber, "code", row.GetString("id"));
-					e.Action = ItemChangedAction.SetData;
+					e.Action = ItemChangedAction.RejectAndAllowFocusChange;
 					dw_2.UpdateFromJson(row,"code","","",e.RowNumber,e.RowNumber);
 					((DataWindowControl)dw_2).SetItemString(e.RowNumber, "id", this.is_billid);
 					// Fills old and new value with the contract's current value for the chosen
