@@ -49,7 +49,8 @@ namespace Jalmevik.Forest.Tiger
 			// 初始化业务单据功能参数
 			this.is_bill_code = "bill_014";
 			is_bill_type="成本调整单";
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code,"message","").Substring(0,2);
+			string ls_message = Program.GetSystemConfig(this.is_bill_code,"message","");
+			this.is_bill_title = SYS.organ_code.Substring(2) + (ls_message.Length > 2 ? ls_message.Substring(0,2) : ls_message);
 			is_verify_proc="up_costadjust_verify";	
 			is_cancel_proc = "up_costadjust_rollback";
 			
@@ -280,7 +281,11 @@ namespace Jalmevik.Forest.Tiger
 			switch(e.ColumnName)
 			{
 				case "cost_new":
-					ldb_newprice = double.Parse(e.Data);
+					if(!double.TryParse(e.Data, out ldb_newprice))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
 					if(ldb_newprice < 0) 
 					{
 						MsgBox.ShowError("新进价不允许小于0!");
@@ -296,7 +301,11 @@ namespace Jalmevik.Forest.Tiger
 				//20110106 新进价根据调整价格变化	
 				case "adjust_price":
 					 ldb_oldprice = dw_2.IsItemNull(e.RowNumber,"costprice") ? 0 : dw_2.GetItemDouble(e.RowNumber,"costprice");
-					ldb_adjust_price =double.Parse(e.Data);
+					if(!double.TryParse(e.Data, out ldb_adjust_price))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
 					ldb_newprice= ldb_oldprice + ldb_adjust_price;
 					if(ldb_newprice < 0)
 					{
