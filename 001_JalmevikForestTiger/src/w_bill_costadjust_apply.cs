@@ -16,8 +16,8 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 			base.ue_initializtion();     //初始化前置条件 
 			is_bill_code = "bill_068";	//单据参数编码	
 			is_bill_type = "成本调整申请单";				//单据名称
-			// The prefix comes from the bill_068 message; a message under two characters throws.
-			is_bill_title = SYS.organ_code.Substring( 2 ) + GetSystemConfig( is_bill_code , "message" , "" ).Substring( 0 , 2 );		//单据前缀
+			// The prefix comes from the bill_068 message; a shorter message is taken whole.
+			is_bill_title = SYS.organ_code.Substring( 2 ) + g.xapi.left(GetSystemConfig( is_bill_code , "message" , "" ), 2);		//单据前缀
 			//调用复核后的存储过程名称集
 			is_verify_proc = "up_costadjust_apply_verify";			//复核存储过程	
 			is_treasurer_proc = "up_costadjust_apply_treasurer";		//审批存储过程					
@@ -111,10 +111,8 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 			}
 			switch(btntext) {
 			case "保存审批":
-				// The success message is shown right after ue_save without checking whether the
-				// save worked.
-				ue_save();
-				MsgBox.Show("数据保存成功!");
+				// The success message is shown only when ue_save reports that the save worked.
+				if( ue_save() ) MsgBox.Show("数据保存成功!");
 				break;
 
 			default:
@@ -132,8 +130,11 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 			
 			switch( e.ColumnName){
 				case "cost_new":
-					// Parses the typed value; text that is not a number throws here.
-					newdone=double.Parse(e.Data);
+					// Parses the typed value; an empty cell or text that is not a number is rejected.
+					if(!double.TryParse(e.Data,out newdone)){
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
 					if(newdone<0){
 						warnmsg="新进价不允许小于0!";
 						MsgBox.ShowError(warnmsg);
@@ -152,7 +153,10 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 					break;
 				case "adjust_price":
 					olddone= dw_2.IsItemNull( e.RowNumber , "costprice" )? 0:dw_2.GetItemDouble(e.RowNumber,"costprice");
-					adjustone=double.Parse(e.Data);
+					if(!double.TryParse(e.Data,out adjustone)){
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
 					// Works the other way round from the adjustment, e.g. cost 10 with an
 					// adjustment of -3 gives a new cost of 7, and any result below 0 is rejected.
 					newdone = olddone+ adjustone;
