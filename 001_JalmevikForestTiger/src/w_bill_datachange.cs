@@ -30,9 +30,9 @@ namespace Jalmevik.Forest.Tiger
 			base.ue_initializtion();
 			is_bill_code = "bill_064";
 			is_bill_type = "商品验收入库管理";
-			// Substring(2) and Substring(0,2) throw if the organ code or the configured message is
-			// shorter than two characters.
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0,2);
+			// Substring(2) throws if the organ code is shorter than two characters; a shorter
+			// configured message is taken whole.
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			is_verify_proc = "up_datachange_verify";
 			is_cancel_proc = "";
 			is_treasurer_proc =string.Empty;
@@ -111,12 +111,12 @@ namespace Jalmevik.Forest.Tiger
 					ls_code = dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : dw_2.GetItemString(e.RowNumber, "code");
 					if(ls_code == string.Empty) return;
 					
-					// A source id without "DH" makes the code lookup use the latest order bill for
-					// this organ's departments. Missing or non-date fields are left untouched.
+					// A source id without "DH" makes the code lookup read that order bill of this
+					// organ's departments. Missing or non-date fields are left untouched.
 					if(SYS.corpid == "502289" && ls_sourceid.IndexOf("DH") < 0)
 					{
-						ls_sql = string.Format(@"select billdata_chi.costprice,billdata_chi.makedate,billdata_chi.validate from billdata_chi inner join billdata_fath on billdata_fath.billid='{0}' and billdata_fath.bill_type='商品订货单' and billdata_fath.import in (select code from sys_depart where sys_depart.organ='{1}') and billdata_chi.id=billdata_fath.id
-									where billdata_chi.code='{0}' limit 1", EscapeSqlText(ls_code), EscapeSqlText(ls_import));
+						ls_sql = string.Format(@"select billdata_chi.costprice,billdata_chi.makedate,billdata_chi.validate from billdata_chi inner join billdata_fath on billdata_fath.billid='{2}' and billdata_fath.bill_type='商品订货单' and billdata_fath.import in (select code from sys_depart where sys_depart.organ='{1}') and billdata_chi.id=billdata_fath.id
+									where billdata_chi.code='{0}' limit 1", EscapeSqlText(ls_code), EscapeSqlText(ls_import), EscapeSqlText(ls_sourceid));
 						jdata = zg.GetSQLJSon(ls_sql) as List<g.xdic>;
 						if(jdata != null && jdata.Count > 0){
 							g.xdic jd = jdata.FirstOrDefault();
