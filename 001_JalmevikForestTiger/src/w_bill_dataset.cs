@@ -76,7 +76,7 @@ namespace Jalmevik.Forest.Tiger
             //
             this.is_bill_code = "bill_046";
             this.is_bill_type = "商品部门设置单";
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + new string(Program.GetSystemConfig(this.is_bill_code, "message", "").Take(2).ToArray());
             //
             this.is_verify_proc = "up_dataset_verify";
 
@@ -487,8 +487,8 @@ namespace Jalmevik.Forest.Tiger
             switch (ls_item)
 			{
 				case "organ":		//机构
-					ls_word = string.Format(" and id in (select r1.id from (select substring_index(substring_index(a.moreitem,',',b.help_topic_id + 1),',' ,- 1) AS name,a.id as id FROM adjust_fath a inner JOIN mysql.help_topic b ON b.help_topic_id < (length(a.moreitem) - length(REPLACE (a.moreitem, ',', '')) + 1) WHERE a.bill_type='商品部门设置单' GROUP BY b.NAME) AS r1 WHERE ifnull(r1.name,'')<>'' and exists(select 1 from sys_depart where sys_depart.state='正常' AND sys_depart.code=r1.name and sys_depart.organ='{1}'))"
-                                            + "  or id in (select id from adjust_fath  where bill_type='商品部门设置单' and ifnull(moreitem,'')='' and depart in (select code from sys_organ where organ='{1}' and state='正常')) or {0}.organ like concat('%','{1}','%')", this.FathTable, SqlEscape(ls_value));
+					ls_word = string.Format(" and (id in (select r1.id from (select substring_index(substring_index(a.moreitem,',',b.help_topic_id + 1),',' ,- 1) AS name,a.id as id FROM adjust_fath a inner JOIN mysql.help_topic b ON b.help_topic_id < (length(a.moreitem) - length(REPLACE (a.moreitem, ',', '')) + 1) WHERE a.bill_type='商品部门设置单' GROUP BY a.id, b.help_topic_id) AS r1 WHERE ifnull(r1.name,'')<>'' and exists(select 1 from sys_depart where sys_depart.state='正常' AND sys_depart.code=r1.name and sys_depart.organ='{1}'))"
+                                            + "  or id in (select id from adjust_fath  where bill_type='商品部门设置单' and ifnull(moreitem,'')='' and depart in (select code from sys_organ where organ='{1}' and state='正常')) or {0}.organ like concat('%','{1}','%')) ", this.FathTable, SqlEscape(ls_value));
 
 					break;
 				case "depart":		//部门
