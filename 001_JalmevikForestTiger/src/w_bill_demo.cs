@@ -20,10 +20,10 @@ namespace Jalmevik.Forest.Tiger
              //单据代码、单据类型、单据标题；请按需修改
              is_bill_code = "bill_089";
              is_bill_type = "24小时加点设置单";
-             // Substring(2) fails if organ_code is shorter than 2 characters, and Substring(0, 2)
-             // fails if the configured message is shorter than 2; e.g. organ "0105" with a message
+             // Substring(2) fails if organ_code is shorter than 2 characters, and a configured
+             // message shorter than 2 is used whole; e.g. organ "0105" with a message
              // starting "调价" gives "05调价".
-             is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+             is_bill_title = SYS.organ_code.Substring(2) + Strings.Left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
              is_verify_proc = "up_agio_verify";         //单据审核存储过程
              // An empty procedure name means this document has no unverify step.
