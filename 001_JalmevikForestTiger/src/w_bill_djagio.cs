@@ -83,8 +83,9 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_190";
             is_bill_type = "商品叠加特价促销";
             // Title is the organ code from its third character on plus the first two characters of
-            // the configured message; Substring throws on strings that are too short.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // the configured message; a shorter message is used whole, and a too-short organ code throws.
+            ls_swap = Program.GetSystemConfig(is_bill_code, "message", "");
+            is_bill_title = SYS.organ_code.Substring(2) + ls_swap.Substring(0, Math.Min(2, ls_swap.Length));
             is_verify_proc = "up_djagio_verify";
             DSTable = "adjust_fath";
             FathTable = "adjust_fath";
@@ -401,6 +402,11 @@ namespace Jalmevik.Forest.Tiger
                 }
                 
                 dw_2.Modify("code.width='380'");
+                dw_2.Modify("price_new.visible='1'");
+                dw_2.Modify("agio.visible='1'");
+                dw_2.Modify("date_1.visible='1'");
+                dw_2.Modify("minamou_buy.visible='1'");
+                dw_2.Modify("maxamou_buy.visible='1'");
                 dw_2.Modify("state.visible='0'");
             }
             dw_2.SetRedrawOn();
