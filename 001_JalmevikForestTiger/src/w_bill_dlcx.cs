@@ -22,7 +22,8 @@ namespace Jalmevik.Forest.Tiger
         {
             this.is_bill_code = "bill_074";
             this.is_bill_type = "商品达量促销单";
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            string ls_message = Program.GetSystemConfig(this.is_bill_code, "message", "");
+            this.is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
             this.is_verify_proc = "up_dlcx_verify";
             this.DSTable = "adjust_fath";
             this.FathTable = "adjust_fath";
