@@ -80,8 +80,8 @@ namespace Jalmevik.Forest.Tiger
             this.is_bill_type = "商品DM登记单";
             // Bill title is the organ code from its third character on, plus the first two
             // characters of the configured message. Substring throws if the organ code is under 2
-            // characters or the message under 2.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            // characters; a shorter message is taken whole.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_dminfo_verify";
             this.DSTable = "adjust_fath";
             this.FathTable = "adjust_fath";
@@ -545,7 +545,7 @@ namespace Jalmevik.Forest.Tiger
                         case "cost_new":
                             // Rounded to 2 decimals for the comparison only; the stored value is
                             // whatever the DataWindow accepts.
-                            num10 = Math.Round(Convert.ToDouble(e.Data), 2);
+                            num10 = string.IsNullOrWhiteSpace(e.Data) ? 0.0 : Math.Round(Convert.ToDouble(e.Data), 2);
                             num4 = base.dw_2.IsItemNull(e.RowNumber, "stock_costprice") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "stock_costprice");
                             num3 = base.dw_2.IsItemNull(e.RowNumber, "costprice") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "costprice");
                             // With no supplier cost, the stock cost is used as the reference.
@@ -562,7 +562,7 @@ namespace Jalmevik.Forest.Tiger
                             break;
 
                         case "price_new":
-                            num8 = Math.Round(Convert.ToDouble(e.Data), 2);
+                            num8 = string.IsNullOrWhiteSpace(e.Data) ? 0.0 : Math.Round(Convert.ToDouble(e.Data), 2);
                             num5 = base.dw_2.IsItemNull(e.RowNumber, "price_old") ? 0.0 : base.dw_2.GetItemDouble(e.RowNumber, "price_old");
                             // Commits the edit so later reads of the row see the new price;
                             // memp_new is then reset to 0.
