@@ -21,9 +21,10 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_162";
             is_bill_type = "内部领用单";
             // Title is the organ code minus its first two characters plus the first two characters
-            // of the configured message; Substring throws if the code is shorter than 2 characters
-            // or the message shorter than 2.
-            is_bill_title = ( SYS.organ_code.Substring( 2 ) + Program.GetSystemConfig( is_bill_code , "message", "" ).Substring( 0, 2 ) );
+            // of the configured message; a code of two or fewer characters adds nothing and a
+            // message shorter than 2 is used whole.
+            string ls_message = Program.GetSystemConfig( is_bill_code , "message", "" );
+            is_bill_title = ( ( SYS.organ_code.Length > 2 ? SYS.organ_code.Substring( 2 ) : string.Empty ) + ( ls_message.Length > 2 ? ls_message.Substring( 0, 2 ) : ls_message ) );
             dw_2.is_LastColumn = "remark"; 
             dw_2.is_FirstColumn = "code";
             // Detail rows whose code is null or empty count as blank, which is the condition used
