@@ -60,9 +60,9 @@ namespace Jalmevik.Forest.Tiger
   
             is_bill_code = "bill_024";
             is_bill_type = "降扣申请单";
-            // Throws if the organ code or configured message is shorter than 2 characters, as in
-            // the requisition form.
-            is_bill_title = ( SYS.organ_code.Substring( 2 ) + Program.GetSystemConfig( is_bill_code, "message", "" ).Substring(0, 2) );
+            // Throws if the organ code is shorter than 2 characters, as in the requisition form;
+            // a shorter configured message is taken whole.
+            is_bill_title = ( SYS.organ_code.Substring( 2 ) + g.xapi.left(Program.GetSystemConfig( is_bill_code, "message", "" ), 2) );
             
             is_verify_proc = "up_dropdisc_verify";
             is_treasurer_proc = "up_dropdisc_treasurer";
@@ -197,20 +197,28 @@ namespace Jalmevik.Forest.Tiger
         public override void dw_2_ItemChanged( object sender , ItemChangedEventArgs e )
         {
             // costprice is the base rate, and droprate plus cost_new always equals it: base 25 and
-            // droprate 3 give cost_new 22; entering cost_new 20 gives droprate 5. double.Parse
-            // throws on non-numeric input.
+            // droprate 3 give cost_new 22; entering cost_new 20 gives droprate 5. Empty or
+            // non-numeric input is rejected.
             double ld_cost_old = 0 , ld_olddrop , ld_newdrop ;
 
             switch (e.ColumnName)
             {
                 case "droprate": //投入扣率
                     ld_cost_old = this.dw_2.IsItemNull(e.RowNumber, "costprice") ? 0 : this.dw_2.GetItemDouble(e.RowNumber, "costprice"); //原进价
-                    ld_olddrop = double.Parse(e.Data);  //投入扣率
+                    if (!double.TryParse(e.Data, out ld_olddrop))  //投入扣率
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     ld_newdrop = ld_cost_old - ld_olddrop; //得到 新扣率
                     this.dw_2.SetItemDouble(e.RowNumber, "cost_new", ld_newdrop);
                     break;
                 case "cost_new":  //新扣率
-                    ld_newdrop = double.Parse(e.Data);
+                    if (!double.TryParse(e.Data, out ld_newdrop))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     ld_cost_old = this.dw_2.IsItemNull(e.RowNumber, "costprice") ? 0 : this.dw_2.GetItemDouble(e.RowNumber, "costprice");
                     ld_olddrop = ld_cost_old - ld_newdrop;
                     this.dw_2.SetItemDouble(e.RowNumber, "droprate", ld_olddrop);
@@ -381,17 +389,16 @@ namespace Jalmevik.Forest.Tiger
             }
             // Recomputes cost for sales and returns in the period: sum_cost = sum_price × (100 −
             // (contractrate − disc_rate)) / 100, rounded to 4 places. Contract rate 25 and
-            // reduction 3 give a 22 rate, so price 100 costs 78. This update covers only organs
-            // whose branch_id is the current organ, while the check above also includes the organ
-            // itself.
+            // reduction 3 give a 22 rate, so price 100 costs 78. This update covers the current
+            // organ and its branches, as the check above does.
             ls_sql = string.Format(@"update account inner join dropdisc_info on dropdisc_info.billid='{0}' and dropdisc_info.code=account.code and dropdisc_info.organ=account.organ and account.busdate>=dropdisc_info.startdate and account.busdate<=dropdisc_info.enddate
-					set account.sum_cost=round(account.sum_price * (100 - (dropdisc_info.contractrate - dropdisc_info.disc_rate) * 0.01,4)
+					set account.sum_cost=round(account.sum_price * (100 - (dropdisc_info.contractrate - dropdisc_info.disc_rate)) * 0.01,4)
 					where account.busdate>='{3}' 
 						and account.busdate<='{4}' 
 						and account.provider='{2}'
 						and account.resume in ('销售','销售退货')
 						and account.jyfs in ('联营','租赁')
-						and account.organ in (select code from sys_organ where branch_id='{1}');
+						and account.organ in (select code from sys_organ where branch_id='{1}' or code='{1}');
 					",this.is_billid , SYS.organ_code , ls_provider, ld_t1.ToString("yyyy-MM-dd"),ld_t2.ToString("yyyy-MM-dd")
 					);
             try
