@@ -15,7 +15,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			this.is_bill_code = "bill_056";
 			this.is_bill_type = "经营费用登记单";
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);		
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);		
 			this.dw_2.is_LastColumn = "remark";
 			this.dw_2.is_FirstColumn = "voucher";
 			this.dw_2.is_FindStr = "(isnull(voucher) or voucher='')";
@@ -99,8 +99,9 @@ namespace Jalmevik.Forest.Tiger
 		public override bool  ue_save()
 		{
 			double sell_cost = 0;
-			// compute_10 is read from detail row 1; this throws if there are no detail rows.
-			sell_cost = this.dw_2.GetItemDouble(1,"compute_10");
+			// compute_10 is read from detail row 1; with no detail rows the cost stays 0.
+			if(this.dw_2.RowCount > 0)
+				sell_cost = this.dw_2.GetItemDouble(1,"compute_10");
 			dw_1.SetItemDouble(dw_1.il_CurrentRow,"sell_cost",sell_cost);			
 			return base.ue_save();
 		}
