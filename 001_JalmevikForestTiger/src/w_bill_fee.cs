@@ -17,7 +17,8 @@ namespace Jalmevik.Forest.Tiger
 		{
 			this.is_bill_code = "bill_055";
 			this.is_bill_type = "费用报销单";
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+			string ls_message = Program.GetSystemConfig(this.is_bill_code, "message", "");
+			this.is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
 			this.dw_2.is_LastColumn = "remark";
 			this.dw_2.is_FirstColumn = "voucher";
 			this.dw_2.is_FindStr = "(isnull(voucher) or voucher='')";
@@ -110,8 +111,8 @@ namespace Jalmevik.Forest.Tiger
 		{
 			double sell_cost = 0;
 			double sell_cost_old = 0;
-			// compute_10 is read from detail row 1, so saving needs at least one detail row.
-			sell_cost = this.dw_2.GetItemDouble(1,"compute_10");
+			// compute_10 is read from detail row 1; with no detail rows the total is 0.
+			sell_cost = this.dw_2.RowCount > 0 ? this.dw_2.GetItemDouble(1,"compute_10") : 0;
 			sell_cost_old = this.dw_1.GetItemDouble(dw_1.il_CurrentRow,"sell_cost");
 			// The header is written only when the total changed, so an unchanged total does not
 			// mark it modified.
