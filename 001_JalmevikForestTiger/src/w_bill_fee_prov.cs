@@ -35,7 +35,7 @@ namespace Jalmevik.Forest.Tiger
             (appconfig[ClassName] as xdic)["ApplicationConfig"] = ls_json;
 			is_bill_code = "bill_155";
 			is_bill_type = "厂商费用登记单";
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
 			dw_2.is_LastColumn = "remark";
 			dw_2.is_FirstColumn = "code";
@@ -317,7 +317,7 @@ namespace Jalmevik.Forest.Tiger
 				: dw_1.GetItemString(row, "type");
 
 			if (ls_provider == string.Empty
-				|| ls_contractid == string.Empty)
+				|| (ls_contractid == string.Empty && ls_type != "临时费用"))
 				return;
 
 			dwchild = dw_2.GetChild(e.ColumnName);
