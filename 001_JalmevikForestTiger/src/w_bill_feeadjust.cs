@@ -13,9 +13,10 @@ namespace Jalmevik.Forest.Tiger {
 		public w_bill_feeadjust() : base() {
 			is_bill_code = "bill_158";
 			is_bill_type = "应付款专项调整单";
-			// Substring(2) and Substring(0, 2) throw when the organ code is shorter than two
-			// characters or the configured message is shorter than two.
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			// Substring(2) throws when the organ code is shorter than two characters; at most
+			// the first two characters of the configured message are used.
+			string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
+			is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
 			dw_2.is_LastColumn = "remark";
 			dw_2.is_FirstColumn = "code";
 			dw_2.is_FindStr = "(isnull(code) or code='')";
