@@ -25,9 +25,9 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_059";
             is_bill_type = "商品返利促销单";
             // Title is the store code without its first two characters plus the first two
-            // characters of the configured message; either Substring throws if its text is too
-            // short.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // characters of the configured message; Substring throws if the store code is too
+            // short, and a shorter message is taken whole.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_flcx_verify";
             DSTable = "adjust_fath";
             FathTable = "adjust_fath";
@@ -167,8 +167,12 @@ namespace Jalmevik.Forest.Tiger
 
                     break;
                 case "memp_new":
-                    // Double.Parse throws on empty or non-numeric input.
-                    ld_price = Double.Parse(e.Data);
+                    // Empty or non-numeric input is rejected.
+                    if (!Double.TryParse(e.Data, out ld_price))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     dw_2.SetItemDouble(e.RowNumber, "bprice_new", ld_price);
                     break;
                 default:
