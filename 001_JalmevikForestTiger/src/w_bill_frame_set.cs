@@ -52,7 +52,8 @@ namespace Jalmevik.Forest.Tiger
 			is_bill_code						=	"bill_352";
 			is_bill_type						=	"商品陈列位设置";
 			
-			is_bill_title						=	SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2);
+			string	ls_message					=	Program.GetSystemConfig(is_bill_code,"message","");
+			is_bill_title						=	SYS.organ_code.Substring(2) + (ls_message.Length > 2 ? ls_message.Substring(0,2) : ls_message);
 			is_verify_proc						=	"up_frame_set_verify";
 			
 			DSTable								=	"frame_fath";
@@ -394,7 +395,7 @@ namespace Jalmevik.Forest.Tiger
 			if(ls_comp.Length > 6)
 			{
 				ls_comm							=	ls_comp.Replace("'","").Replace(";",",");
-				list							=	new string[]{ls_comm};
+				list							=	ls_comm.Split(',');
 				dw_2.SetRedrawOff();
 				
 				foreach(string para in list)
