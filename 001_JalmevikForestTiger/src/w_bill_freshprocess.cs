@@ -44,9 +44,9 @@ namespace Jalmevik.Forest.Tiger
 			base.ue_initializtion();
 			is_bill_code = "bill_161";
 			is_bill_type = "商品加工转换单";
-            // Substring(2) and Substring(0,2) throw if the organ code or the configured message is
-            // shorter than 2 characters.
-            is_bill_title=SYS.organ_code.Substring(2)+Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2);
+            // Substring(2) throws if the organ code is shorter than 2 characters. The configured
+            // message adds at most its first 2 characters.
+            is_bill_title=SYS.organ_code.Substring(2)+new string(Program.GetSystemConfig(is_bill_code,"message","").Take(2).ToArray());
             
             is_verify_proc="up_freshprocess_verify";
 			is_cancel_proc="up_freshprocess_rollback";
