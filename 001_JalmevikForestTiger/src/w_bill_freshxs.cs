@@ -72,9 +72,10 @@ namespace Jalmevik.Forest.Tiger
 			this.is_bill_code = "bill_255";
 			this.is_bill_type = "生鲜分时段规则";
 			// Takes the organ code from its third character on and the first two characters of the
-			// bill message; Substring throws if the organ code is shorter than 2 or the message
-			// shorter than 2.
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			// bill message; Substring throws if the organ code is shorter than 2, and a message
+			// shorter than 2 is used whole.
+			string ls_bill_message = Program.GetSystemConfig(is_bill_code, "message", "");
+			this.is_bill_title = SYS.organ_code.Substring(2) + (ls_bill_message.Length > 2 ? ls_bill_message.Substring(0, 2) : ls_bill_message);
 			this.is_verify_proc = "up_freshxs_verify";
 			this.DSTable = "adjust_fath";
 			this.FathTable = "adjust_fath";
@@ -261,8 +262,13 @@ namespace Jalmevik.Forest.Tiger
 					break;
 				case "price_new":
 					// The entered price is rounded to 2 decimals before the comparisons;
-					// Double.Parse throws on non-numeric input.
-					price = Math.Round(Double.Parse(e.Data), 2);
+					// empty or non-numeric input is rejected.
+					if (!Double.TryParse(e.Data, out price))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
+					price = Math.Round(price, 2);
 					memp = this.dw_2.IsItemNull(e.RowNumber, "price_old") ? 0 : this.dw_2.GetItemDouble(e.RowNumber, "price_old");
 					// AcceptText commits the edit first so the reads below see the current row
 					// values.
