@@ -52,8 +52,8 @@ namespace Jalmevik.Forest.Tiger
             base.is_bill_type = "商品加倍积分单";
             // The title is the organ code without its first two characters, followed by the first
             // two characters of the configured bill message. It throws if the organ code is under
-            // two characters or the message is under two.
-            base.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(base.is_bill_code, "message", "").Substring(0, 2);
+            // two characters; a shorter message is taken whole.
+            base.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(base.is_bill_code, "message", ""), 2);
             base.is_verify_proc = "up_integral_info_verify";
             base.DSTable = "adjust_fath";
             base.FathTable = "adjust_fath";
@@ -164,7 +164,7 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_326";
             is_bill_type = "会员积分支付设置";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_integral_pay_verify";
             DSTable = "adjust_fath";
             FathTable = "adjust_fath";
@@ -306,9 +306,10 @@ namespace Jalmevik.Forest.Tiger
             if (is_billid == string.Empty) return;
             if (ib_verify) return;
 
-            // Here the button is matched on the sender converted to a string, while the card-type
-            // form reads the name of the object under the mouse.
-            switch (sender as string)
+            // Here the button is matched on the name of the object under the mouse, as in the
+            // card-type form.
+            s3 = dw_1.ObjectUnderMouse.Gob.Name;
+            switch (s3 as string)
             {
                 case "b_1":
 
@@ -388,7 +389,7 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_327";
             is_bill_type = "会员卡加倍积分单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_integral_set_verify";
             DSTable = "adjust_fath";
             FathTable = "adjust_fath";
