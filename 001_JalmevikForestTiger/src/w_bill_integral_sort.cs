@@ -20,9 +20,10 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_323";
             is_bill_type = "卡类-类别积分设置";
             // The title is the organ code without its first two characters plus the first two
-            // characters of the configured message, so an organ code shorter than two characters
-            // or a message shorter than two throws here.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // characters of the configured message; an organ code of two characters or fewer
+            // adds nothing, and a shorter message adds what it has.
+            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
+            is_bill_title = (SYS.organ_code.Length > 2 ? SYS.organ_code.Substring(2) : string.Empty) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
 
             is_verify_proc = "up_integral_sort_verify";
             DSTable = "adjust_fath";
