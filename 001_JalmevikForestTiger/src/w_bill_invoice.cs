@@ -22,9 +22,9 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_123";
             is_bill_type = "税票记录单";
             // The bill title is the organ code without its first two characters, followed by the
-            // first two characters of the configured message. Both strings must be long enough, or
-            // Substring throws.
-            is_bill_title = SYS.organ_code.Substring(2)  + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // first two characters of the configured message; a shorter message is taken whole.
+            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
+            is_bill_title = SYS.organ_code.Substring(2)  + ls_message.Substring(0, Math.Min(2, ls_message.Length));
             dw_1.is_FindStr = "isnull(id) or id=''";
             is_MenuItems += ",m_verify,";
             is_verify_proc = "up_invoice_verify";
@@ -109,9 +109,10 @@ namespace Jalmevik.Forest.Tiger
             string ls_id;
             ls_id = zg.GetServerBillid(SYS.corpid, is_bill_code, is_bill_title);
             // An empty result means the server gave no number. The add stops here, with redraw
-            // left off.
+            // turned back on.
             if (ls_id == string.Empty)
             {
+                dw_1.SetRedrawOn();
                 MessageBox.Show("获取票据号失败:" + zg.ErrorMessage, "错误");
                 return false;
             }
@@ -392,10 +393,11 @@ where balance_fath.provider=provider.code
                                 row["treasurer"] = "";
                                 row["pay_fee"] = 0;
                                 row["bill_type"] = "付款记录单";
-                                // Each imported row gets its own server-issued number. The value
-                                // is not checked here, so an empty string from a failed request
-                                // goes into the row unchanged.
-                                row["id"] = zg.GetServerBillid(SYS.corpid, is_bill_code, is_bill_title);
+                                // Each imported row gets its own server-issued number. An empty
+                                // string from a failed request stops the import.
+                                string ls_newid = zg.GetServerBillid(SYS.corpid, is_bill_code, is_bill_title);
+                                if (ls_newid == string.Empty) throw new Exception("获取票据号失败:" + zg.ErrorMessage);
+                                row["id"] = ls_newid;
                             }
                             // Empty rows are cleared first, so the imported rows do not sit beside
                             // a blank new row.
