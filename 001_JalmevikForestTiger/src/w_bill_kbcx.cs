@@ -46,7 +46,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			is_bill_code = "bill_084";
 			is_bill_type = "商品捆绑促销单";
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
 			is_verify_proc = "up_kbcx_verify";
 			DSTable = "adjust_fath";
@@ -118,7 +118,7 @@ namespace Jalmevik.Forest.Tiger
 					// Each row receives its share of the bundle price in proportion to its old
 					// line value. E.g. bundle price 90, total 100, a row of 2 at 25 gives
 					// 90*(50/100)/2 = 22.50.
-					ld_price = Math.Round(ld_price_kill * ((ld_price * ld_amount) / ld_change) / ld_amount, 2);
+					ld_price = Math.Round(ld_price_kill * ld_price / ld_change, 2);
 					dw_2.SetItemDecimal(i, "price_new", ld_price);
 				}
 				ld_change = dw_2.IsItemNull(1, "compute_3") ? 0 : dw_2.GetItemDecimal(1, "compute_3");
@@ -129,7 +129,7 @@ namespace Jalmevik.Forest.Tiger
 				{
 					ld_price = dw_2.IsItemNull(dw_2.RowCount, "price_new") ? 0 : dw_2.GetItemDecimal(dw_2.RowCount, "price_new");
 					ld_amount = dw_2.IsItemNull(dw_2.RowCount, "amount") ? 0 : dw_2.GetItemDecimal(dw_2.RowCount, "amount");
-					ld_price += (ld_price_kill - ld_change) / ld_amount;
+					if (ld_amount != 0) ld_price += (ld_price_kill - ld_change) / ld_amount;
 					dw_2.SetItemDecimal(dw_2.RowCount, "price_new", ld_price);
 				}
 
