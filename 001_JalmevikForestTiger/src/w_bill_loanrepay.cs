@@ -10,7 +10,8 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_052";
             is_bill_type = "还款登记单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
+            is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
             this.dw_1.is_FindStr = "isnull(id) or id=''";
             this.is_MenuItems += ",m_verify,";
             is_verify_proc = "up_loanrepay_verify";
