@@ -77,6 +77,7 @@ namespace Jalmevik.Forest.Tiger
         {
             string ls_sql = "";
             string ls_billid = "";
+            string ls_reverse = "";
             string ls_manager = "";
             int li_currt_row = 1;
             string ls_message = "";
@@ -166,6 +167,7 @@ namespace Jalmevik.Forest.Tiger
                     u_infobox.setinfo("正在" + ls_operate + "票据" + ls_billid + "......"); 
                     sb = new StringBuilder();
                     var detail = ljson_detail == null ? null : ljson_detail.FindAll(row => row.GetString("id") == ls_billid);
+                    ls_reverse = "";
                     // A discrepancy bill is only built when reviewing (not cancelling) and the
                     // bill has at least one exported detail line.
                     if(!(detail == null || detail.Count<=0 || ls_operate != "复核"))
@@ -220,6 +222,7 @@ namespace Jalmevik.Forest.Tiger
                             MsgBox.ShowError(zg.ErrorMessage);
                             return false;
                         }
+                        ls_reverse = reverse;
                         
                     }
 
@@ -234,6 +237,8 @@ namespace Jalmevik.Forest.Tiger
 
                         ls_message = FormTitle + "(" + ls_billid + ")" + ls_operate + "失败:" + zg.ErrorMessage;
                         CommitOperatoLog(zg, ls_message);
+                        if (ls_reverse != "")
+                            zg.ExecuteSQLTransaction(string.Format("delete from billdata_chi where id='{0}';delete from billdata_fath where id='{0}';", SqlText(ls_reverse)));
                         li_currt_row++;
                     }
                     else
