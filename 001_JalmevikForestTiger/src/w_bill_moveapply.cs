@@ -98,7 +98,7 @@ namespace Jalmevik.Forest.Tiger
 
             this.is_bill_code = "bill_030";
             this.is_bill_type = "商品分货单";
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 
             dw_2.is_LastColumn = "remark";
             dw_2.is_FirstColumn = "code";
@@ -391,11 +391,11 @@ namespace Jalmevik.Forest.Tiger
             if (!(ls_result = ue_save())) return false;
             if (!ue_busdate_check()) return false;
             string hc_errmsg = string.Empty;
-            if (this.hc == null)
             {
                 if (CenterID == string.Empty)
                 {
-                    this.hc = this.zg;
+                    if (this.hc == null)
+                        this.hc = this.zg;
                     ls_sql = string.Format(@"update billapply_chi inner join sell_data on sell_data.code=billapply_chi.code and sell_data.organ=billapply_chi.organ
 						set billapply_chi.depart=sell_data.depart
 						where billapply_chi.id='{0}';", is_billid);
@@ -417,11 +417,14 @@ namespace Jalmevik.Forest.Tiger
                     {
                         ls_server = ls_server + ":" + ls_port;
                     }
-                    this.hc = new HttpConnection();
-                    this.hc.Database = "db" + SYS.corpid;
-                    this.hc.Connect(ls_server);
+                    if (this.hc == null)
+                    {
+                        this.hc = new HttpConnection();
+                        this.hc.Database = "db" + SYS.corpid;
+                        this.hc.Connect(ls_server);
+                    }
                     ls_sql = string.Format(@"select * from billapply_chi where id='{0}'", is_billid);
-                    List<xdic> upline = hc.GetSQLJSon(ls_sql) as List<xdic>;
+                    List<xdic> upline = zg.GetSQLJSon(ls_sql) as List<xdic>;
                     ls_sql = ForestJson.to_sql(upline, "billapply_chi", "replace", "", "nd");
                     if (!this.hc.ExecuteSQL(ls_sql))
                     {
@@ -740,7 +743,7 @@ namespace Jalmevik.Forest.Tiger
 								COMMODITY.SPEC,
 								COMMODITY.UNIT,
 								SUM(BILLDATA_CHI.AMOUNT) AS STOCK_AMOU,
-								SYS_ORGAN.CODE AS DEPART,
+								SYS_ORGAN.CODE AS organ,
 								(select sum(s1.amount) from sendapply_data s1 where s1.code=commodity.code and s1.organ=sys_organ.code) AS AMOUNT,
 								COMMODITY.COSTPRICE,
 								COMMODITY.PRICE,
@@ -903,8 +906,10 @@ namespace Jalmevik.Forest.Tiger
                         dw_2.SetRedrawOn();
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    dw_2.SetRedrawOn();
+                    MsgBox.ShowError(ex.Message);
                 }
             }
             else
