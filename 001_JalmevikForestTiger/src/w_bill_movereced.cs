@@ -29,7 +29,7 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "商品内部退货单";
             // Same title rule as the other bills: organ code from its third character plus the
             // first two characters of the bill_122 message.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
             dw_2.is_LastColumn = "remark";
             dw_2.is_FirstColumn = "code";
@@ -76,9 +76,8 @@ namespace Jalmevik.Forest.Tiger
                     break;
                 case "export":
                     dwc_corp = dw_1.GetChild("export");
-                    // This search does not use e.Data, so it passes whenever the list holds any
-                    // non-M3 row of this organ.
-                    ls_sqlstr = string.Format("organ_code='{0}' and nature<>'M3'", SYS.organ_code);
+                    // e.Data goes into the find string without quote escaping.
+                    ls_sqlstr = string.Format("organ_code='{0}' and code='{1}' and nature<>'M3'", SYS.organ_code, e.Data);
                     li_row = dwc_corp.FindRow(ls_sqlstr, 1, dwc_corp.RowCount);
                     if (li_row > 0)
                     {
