@@ -50,7 +50,7 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_msadjust
 		{
 			is_bill_code = "bill_041";//账单默认打印格式
 			is_bill_type = "商品售价变更单";
-			is_bill_title = (SYS.organ_code).Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			is_bill_title = (SYS.organ_code).Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
 			is_verify_proc = "up_msadjust_verify";
 			is_treasurer_proc = "up_msadjust_treasurer";
@@ -155,7 +155,12 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_msadjust
 			switch ((e.ColumnName))
 			{
 				case "price_new":
-					ld_price_new = Math.Round(Double.Parse(e.Data), 2);
+					if (!Double.TryParse(e.Data, out ld_price_new))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
+					ld_price_new = Math.Round(ld_price_new, 2);
 					// Commits the edit so the rows read below see the new price.
 					if (!dw_2.AcceptText()) return;//u_dw_report_else_generic.ItemChanged修正未同步问题
 					ls_commoditycode = dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : dw_2.GetItemString(e.RowNumber, "code");
@@ -214,7 +219,7 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_msadjust
 						}
 					}
 
-					ld_memp_new = ld_price_new;
+					ld_memp_new = GetWindowConfig("", "MempriceOpt", "message", "") != "保持不变" ? ld_price_new : (dw_2.IsItemNull(e.RowNumber, "memp_new") ? 0 : dw_2.GetItemDouble(e.RowNumber, "memp_new"));
 					if (GetWindowConfig("", "MempriceOpt", "message", "") != "保持不变") dw_2.SetItemDouble(e.RowNumber, "memp_new", Math.Round(ld_price_new, 2));
 					//组装商品处理
 					ls_sql = string.Empty;
@@ -281,11 +286,15 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_msadjust
 					ld_price_new = Math.Round(Double.Parse(e.Data), 2);
 					break;
 				case "memp_new":
-					ld_memp_new = Double.Parse(e.Data);
+					if (!Double.TryParse(e.Data, out ld_memp_new))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
 					ld_price_new = dw_2.IsItemNull(e.RowNumber, "price_new") ? 0 : dw_2.GetItemDouble(e.RowNumber, "price_new");
 					break;
 				case "mlv":
-					if (double.Parse(e.Data) >= 100)
+					if (!double.TryParse(e.Data, out double ld_mlv) || ld_mlv >= 100)
 					{//取消此次修改
 						e.Action = ItemChangedAction.Reject;
 						return;
@@ -301,7 +310,7 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_msadjust
 					dw_2.SetItemDouble(e.RowNumber, "price_new", ld_price_new);
 					return;
 				case "hymlv":
-					if (double.Parse(e.Data) >= 100)
+					if (!double.TryParse(e.Data, out double ld_hymlv) || ld_hymlv >= 100)
 					{//取消此次修改
 						e.Action = ItemChangedAction.Reject;
 						return;
@@ -409,7 +418,7 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_msadjust
 			{
 				// Sets the end date to yesterday, ending the promotion for these goods in the
 				// bill's departments from today.
-				ls_sql = string.Format("update pop_info inner join adjust_chi on adjust_chi.id='{0}' and adjust_chi.code=pop_info.code\r\n\t\t\t\t\t\tset pop_info.enddate=date_add(date_format(now(),'%Y-%m-%d'),interval -1 day)\r\n\t\t\t\t\twhere '{1}' like concat('%,',pop_info.depart,',%');", is_billid, ls_branchlist.Replace("'", "''"));
+				ls_sql = string.Format("update pop_info inner join adjust_chi on adjust_chi.id='{0}' and adjust_chi.code=pop_info.code\r\n\t\t\t\t\t\tset pop_info.enddate=date_add(date_format(now(),'%Y-%m-%d'),interval -1 day)\r\n\t\t\t\t\twhere '{1}' like concat('%,',pop_info.depart,',%') and pop_info.enddate>=date_format(now(),'%Y-%m-%d') and exists(select 1 from sh_tld where sh_tld.code=pop_info.code);", is_billid, ls_branchlist.Replace("'", "''"));
 				if (!zg.ExecuteSQLTransaction(ls_sql)) MsgBox.ShowError(zg.ErrorMessage);
 			}
 			zg.Tips = "传送电子价签";
