@@ -47,8 +47,8 @@ namespace Jalmevik.Forest.Tiger
 			is_bill_code = "bill_048";
 			is_bill_type = "商品性质变更单";
 			// Title prefix is the store code after its first two characters plus the first two
-			// characters of the configured message; either being too short throws.
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			// characters of the configured message; a too short store code throws.
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
 			is_verify_proc = "up_nature_modify_verify";
 			is_treasurer_proc = "up_nature_modify_treasurer";
@@ -154,10 +154,10 @@ namespace Jalmevik.Forest.Tiger
 						MsgBox.Show("未找到对应的供应商");
 						return;
 					}
-					// The contract's trading mode becomes one of two groups: distribution and
-					// consignment count as self-run, everything else as joint operation.
+					// The contract's trading mode becomes one of two groups: distribution,
+					// consignment and self-run count as self-run, everything else as joint operation.
 					is_jyfs = dwc.IsItemNull(ll_find, "jyfs") ? string.Empty : dwc.GetItemString(ll_find, "jyfs");
-					if (is_jyfs == "经销" || is_jyfs == "代销")
+					if (is_jyfs == "经销" || is_jyfs == "代销" || is_jyfs == "自营")
 						is_jyfs = "自营";
 					else
 						is_jyfs = "联营";
@@ -254,7 +254,7 @@ namespace Jalmevik.Forest.Tiger
 			string ls_nature = "nature";
 			string ls_live = string.Empty;
 
-			lb_change = base.SetDataWindowCommodityInfo(dw_target, ai_row, dw_source, ai_current_row, ab_refresh);
+			lb_change = base.SetDataWindowCommodityInfo(dw_target, ai_row, dw_source, ai_current_row, ab_refresh, as_dropcolumn);
 			if (!lb_change)
 				return false;
 
