@@ -390,6 +390,7 @@ union all
 			if(! ConnectToServer(ref zg1,ls_organ))
 			{
 				MessageBox.Show("保存失败:服务器连接失败!","提示",MessageBoxButtons.OK,MessageBoxIcon.Error);
+				ib_ret = false;
 			}
 			else 
 			{ 
@@ -431,9 +432,10 @@ union all
 			
 			
 			jfb = dw_1.ExportJson(li_startrow,li_endrow,"dddw=yes&exportnull=yes","")[0];//得到单据数据
-			// All dw_4 rows are unfiltered here so that summary values and the printed detail
-			// cover every loaded line, not just the focused item.
-			dw_4.SetFilter("");
+			// All dw_4 rows of the printed bill are shown here so that summary values and the
+			// printed detail cover every loaded line of it, not just the focused item.
+			string filter4 = dw_4.Describe("DataWindow.Table.Filter");
+			dw_4.SetFilter(jfb.ContainsKey("id") ? string.Format("id='{0}'",jfb.GetString("id")) : "");
 			dw_4.Filter();
 			string[] cd4list = dw_4.ObjectList.Split(',');
 			foreach(string token in cd4list){
@@ -503,6 +505,8 @@ union all
 			
 			//打印主体
 			jfb["Detail"] = moveJsonAry;
+			dw_4.SetFilter(filter4);
+			dw_4.Filter();
 			return jfb;
 
 		 
