@@ -18,10 +18,10 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_023";
             is_bill_type = "付款记录单";
             // The title is the organ code minus its first two characters plus the first two
-            // characters of this bill's configured message. Substring throws if either string is
+            // characters of this bill's configured message. Substring throws if the organ code is
             // too short. Bill numbers are generated from this title, and ue_import assumes the
             // title plus six digits is ten characters long.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
             this.dw_1.is_FindStr = "isnull(id) or id=''";
 
@@ -1222,15 +1222,18 @@ where balance_fath.provider=provider.code
             List<xdic> contracts = zg.GetSQLJSon(ls_sql) as List<xdic>;
             foreach (var item in pros)
             {
-                // Only the first number is fetched from the server. Later numbers are computed
-                // locally, so they are not reserved on the server.
+                // Each row gets its own number reserved on the server.
+                if (ll_no > 0)
+                    ls_id = zg.GetServerBillid(SYS.corpid, is_bill_code, is_bill_title);
+                if (ls_id == string.Empty)
+                {
+                    MsgBox.ShowError("单据号获取失败");
+                    return false;
+                }
                 ls_address = ls_id.Replace(is_bill_title, "");
-                // The server bill number is the title followed by a numeric suffix. Each imported
-                // row gets that suffix plus its position, padded to six digits. For example, with
-                // a four-character title and a server id ending 000041, the first row gets
-                // ...000041 and the second ...000042. int.Parse throws if the remainder is not
-                // purely numeric.
-                ls_address = (int.Parse(ls_address) + ll_no).ToString().PadLeft(6, '0');
+                // The server bill number is the title followed by a numeric suffix, padded to six
+                // digits. int.Parse throws if the remainder is not purely numeric.
+                ls_address = int.Parse(ls_address).ToString().PadLeft(6, '0');
                 ls_filter = is_bill_title + ls_address;
                 // Any id that is not exactly ten characters aborts the whole import, so a title of
                 // any length other than four always fails here.
