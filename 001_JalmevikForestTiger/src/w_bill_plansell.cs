@@ -72,9 +72,9 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_253";
             is_bill_type = "销售计划设置";
             // The title joins the organ code from its third character on with the first two
-            // characters of the configured message. Both need to be long enough, or Substring
-            // throws.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // characters of the configured message. The organ code needs to be long enough, or
+            // Substring throws.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_plansell_verify";
             is_cancel_proc = "up_plansell_rollback";
             is_MenuItems += ",m_stop,";
@@ -328,7 +328,7 @@ namespace Jalmevik.Forest.Tiger
             // not stopped again. A null enddate counts as today and a null startdate as
             // 2000-01-01.
             if (ld_enddate < ld_startdate) return false;
-            ll_count = dw_2.FindRow("state=1", 1, dw_report.RowCount);
+            ll_count = dw_2.FindRow("state=1", 1, dw_2.RowCount);
             if (ll_count > 0 && MessageBox.Show("该销售计划己经有结束的任务数据，是否确认终止单据?", "询问", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
             {
                 return false;
