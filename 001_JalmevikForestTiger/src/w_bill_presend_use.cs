@@ -38,7 +38,8 @@ namespace Jalmevik.Forest.Tiger
             DSTable = "billdata_fath";
             FathTable = "billdata_fath";
             DetailTable = "billdata_chi";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
+            is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, System.Math.Min(2, ls_message.Length));
             is_verify_proc = "up_presend_use_verify";
             is_cancel_proc = "up_presend_use_rollback";
 
