@@ -24,9 +24,8 @@ namespace Jalmevik.Forest.Tiger
 			this.is_bill_code = "bill_095"; //票据代码
 			this.is_bill_type = "商品售价变更单"; //票据标题
 			// Title is the organ code from its third character plus the first two characters of
-			// the configured message; an organ code shorter than two characters or a message
-			// shorter than two throws here.
-			this.is_bill_title = SYS.organ_code.Substring(2)+ Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+			// the configured message; an organ code shorter than two characters throws here.
+			this.is_bill_title = SYS.organ_code.Substring(2)+ g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 			//数据源
 			this.is_verify_proc = "up_msadjust_verify";
 			this.DSTable = "adjust_fath";
@@ -94,19 +93,16 @@ namespace Jalmevik.Forest.Tiger
 			switch(e.ColumnName )
 			{
 				case "price_new":
-					// The typed price is rounded to two places. A non-numeric entry makes
-					// double.Parse throw.
-					ldec_priceNew = Math.Round(double.Parse(e.Data),2);
-                    // Commits the pending edit before other cells of the row are written; if that
-                    // fails, nothing further happens.
-                    if (!dw_2.AcceptText()) return;
-					// The member price follows the retail price on every retail edit, so any
-					// earlier member price is overwritten.
-					ldec_priceNewMem = ldec_priceNew;
-					dw_2.SetItemDouble(e.RowNumber,"memp_new", Math.Round(ldec_priceNew, 2) );
+					// The typed price is rounded to two places. An empty or non-numeric entry is
+					// rejected.
+					if (!double.TryParse(e.Data, out ldec_priceNew))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
+					ldec_priceNew = Math.Round(ldec_priceNew,2);
 					ls_code = (dw_2.IsItemNull(e.RowNumber, "code")) ? string.Empty : dw_2.GetItemString(e.RowNumber, "code");
 					ls_nature = (dw_2.IsItemNull(e.RowNumber, "nature")) ? string.Empty : dw_2.GetItemString(e.RowNumber, "nature");
-					if (ls_code == string.Empty)  return;
 					ldec_costPrice = (dw_2.IsItemNull(e.RowNumber, "costprice")) ? 0 : dw_2.GetItemDouble(e.RowNumber, "costprice");
 					if ( dw_2.DataWindowColumnExists("IsPLU") ) ldec_isPlu = (dw_2.IsItemNull(e.RowNumber, "IsPLU")) ? 0 : dw_2.GetItemDouble(e.RowNumber, "IsPLU");
 					// Joint-operation goods skip the below-cost checks, and for them the margin
@@ -165,6 +161,14 @@ namespace Jalmevik.Forest.Tiger
 							}
 						}
 					}
+                    // Commits the pending edit before other cells of the row are written; if that
+                    // fails, nothing further happens.
+                    if (!dw_2.AcceptText()) return;
+					// The member price follows the retail price on every retail edit, so any
+					// earlier member price is overwritten.
+					ldec_priceNewMem = ldec_priceNew;
+					dw_2.SetItemDouble(e.RowNumber,"memp_new", Math.Round(ldec_priceNew, 2) );
+					if (ls_code == string.Empty)  return;
 					//否定或整组成员同步
 					ls_sql = string.Empty;
 					// Pack-linked items can have their linked rows added automatically. For an
@@ -262,7 +266,11 @@ namespace Jalmevik.Forest.Tiger
 				case "memp_new":
 					// Unlike the retail price, the member price is not rounded and is not checked
 					// against cost.
-					ldec_priceNewMem = double.Parse(e.Data);
+					if (!double.TryParse(e.Data, out ldec_priceNewMem))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
 					ldec_priceNew = (dw_2.IsItemNull(e.RowNumber, "price_new")) ? 0 : dw_2.GetItemDouble(e.RowNumber, "price_new");
 
 					ls_nature = (dw_2.IsItemNull(e.RowNumber, "nature")) ? string.Empty : dw_2.GetItemString(e.RowNumber, "nature");
@@ -288,7 +296,7 @@ namespace Jalmevik.Forest.Tiger
 				case "mlv":
 					// A margin of 100 or more is refused, because the price formula below would
 					// divide by zero or give a negative price.
-					if (double.Parse(e.Data) >= 100)
+					if (!double.TryParse(e.Data, out double ldec_mlv) || ldec_mlv >= 100)
 					{
 						e.Action = ItemChangedAction.Reject;
 						return;
@@ -304,7 +312,7 @@ namespace Jalmevik.Forest.Tiger
 					break;
 
 				case "hymlv":
-					if (double.Parse(e.Data) >= 100)
+					if (!double.TryParse(e.Data, out double ldec_hymlv) || ldec_hymlv >= 100)
 					{
 						e.Action = ItemChangedAction.Reject;
 						return;
@@ -371,8 +379,8 @@ namespace Jalmevik.Forest.Tiger
 				  , SqlText(ls_depart_codes)
 			);
 			ldic_ret = zg.GetSQLJSon(ls_sql) as List<g.xdic>;
-			// PLU items under promotion get a Yes/No prompt; answering No sets lb_cont, and
-			// approval then goes ahead regardless.
+			// PLU items under promotion get a Yes/No prompt; answering Yes ends those promotions
+			// once the approval has gone through.
 			ls_children = string.Join(",", (from row in ldic_ret where row.GetInt32("isplu")==1 select row.GetString("code")) );
 			if (ls_children != string.Empty)
 			{
@@ -391,6 +399,16 @@ namespace Jalmevik.Forest.Tiger
 			lb_ret = base.ue_verify();
 			if (!lb_ret)
 				return false;
+			if (lb_cont && ldic_ret.Exists(row => row.GetInt32("isplu") == 1))
+			{
+				// Sets the end date to yesterday, ending the bulk promotions of these goods in the
+				// bill's departments from today, as w_bill_msadjust does.
+				ls_sql = string.Format("update pop_info inner join adjust_chi on adjust_chi.id='{0}' and adjust_chi.code=pop_info.code "
+					+ "set pop_info.enddate=date_add(date_format(now(),'%Y-%m-%d'),interval -1 day) "
+					+ "where '{1}' like concat('%,',pop_info.depart,',%') and pop_info.enddate>=date_format(now(),'%Y-%m-%d') and exists(select 1 from sh_tld where sh_tld.code=pop_info.code);"
+					, SqlText(is_billid), SqlText(ls_depart_codes));
+				if (!zg.ExecuteSQLTransaction(ls_sql)) MsgBox.ShowError(zg.ErrorMessage);
+			}
 			// The label push runs only after the base approval has succeeded.
 			zg.Tips = "传送电子价签";
 			zg.ServiceInvoke("SendCommodityPriceTag", null);
