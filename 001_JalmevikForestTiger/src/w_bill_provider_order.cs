@@ -27,7 +27,7 @@ namespace Jalmevik.Forest.Tiger
 
             is_bill_code = "bill_017";
             is_bill_type = "厂商订货申请单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message"), 2);
             is_verify_proc = "up_order_verify";
             is_cancel_proc = "up_order_rollback";
             dw_2.is_LastColumn = "remark";
@@ -196,16 +196,14 @@ namespace Jalmevik.Forest.Tiger
                     // Tracks the 1-based position of the current entry, so the last entry can
                     // trigger the final flush.
                     var bili = 1;
+                    // Entries without email, id or provider are left out first, so the last entry
+                    // left is the one that triggers the final flush.
+                    lds_bill_list = lds_bill_list.Where(d => ForestJson.GetItem(d, "email") != string.Empty && ForestJson.GetItem(d, "id") != string.Empty && ForestJson.GetItem(d, "provider") != string.Empty).ToList();
                     foreach (var ld_dic in lds_bill_list)
                     {
                         ls_curoganname = ForestJson.GetItem(ld_dic, "provider");
                         lref_provider = ForestJson.GetItem(ld_dic, "email");
                         ls_id = ForestJson.GetItem(ld_dic, "id");
-                        // Entries without email, id or provider are skipped and never queued. They
-                        // are also not counted as the last entry, because bili is not advanced for
-                        // them.
-                        if (lref_provider == string.Empty || ls_id == string.Empty || ls_curoganname == string.Empty)
-                            continue;
 
                         // Each entry queues its id, and the pending group is sent once the next
                         // entry shows a different provider. A list of A, A, B sends A's two bills
@@ -372,7 +370,7 @@ namespace Jalmevik.Forest.Tiger
         public override xdic NewRequestJson(string as_type = "", xdic js = null)
         {
             js = base.NewRequestJson(as_type);
-            js["Items"] = js["Items"]?.ToString() + ForestJson.GetItem(js, "Items") + ",sell_amou";
+            js["Items"] = ForestJson.GetItem(js, "Items") + ",sell_amou";
             js["BillShowDays"] = GetWindowConfig("w_bill_order", "billshowdays", "message", "");
             return js;
         }
@@ -485,10 +483,10 @@ namespace Jalmevik.Forest.Tiger
                     ls_sql = "     ";
                     break;
                 case "正常":
-                    ls_sql = " and billdata_fath.busdate>=date_format(now(),'%Y-%m-%') ";
+                    ls_sql = " and billdata_fath.busdate>=date_format(now(),'%Y-%m-%d') ";
                     break;
                 case "已逾期":
-                    ls_sql = " and billdata_fath.busdate<date_format(now(),'%Y-%m-%') and not exists(select 1 from billdata_fath accept_fath where accept_fath.sourceid=billdata_fath.id) ";
+                    ls_sql = " and billdata_fath.busdate<date_format(now(),'%Y-%m-%d') and not exists(select 1 from billdata_fath accept_fath where accept_fath.sourceid=billdata_fath.id) ";
                     break;
                 case "已送货":
                 case "未送货":
