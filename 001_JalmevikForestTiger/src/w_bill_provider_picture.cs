@@ -409,7 +409,7 @@ namespace Jalmevik.Forest.Tiger
             }
             // Without a centre id the local connection is cloned. With one, pictures come from the
             // head-office server over HTTP.
-            if (this.hc == null)
+            if ((this.hc == null) || !this.hc.IsConnected)
             {
                 if (SYS.centerid == string.Empty)
                 {
@@ -454,8 +454,12 @@ namespace Jalmevik.Forest.Tiger
                 {
                     str4 = string.Format("select * from PROVIDER_PICS where provider='{0}' and type='供应商证照' and state='正常'", (provider ?? string.Empty).Replace("'", "''"));
                     list = this.hc.GetSQLJSon(str4) as List<xdic>;
-                    // AddRange throws if the query returns null. The catch at this point does not
-                    // cover it, so the exception leaves this handler.
+                    // A failed query leaves the supplier unretrieved so a later focus tries again.
+                    if (list == null)
+                    {
+                        System.MsgBox.ShowError(this.hc.ErrorMessage, new object[0]);
+                        return;
+                    }
                     this.pList.AddRange(list);
                     this.BillRetrieved.Add(provider);
                 }
@@ -464,7 +468,7 @@ namespace Jalmevik.Forest.Tiger
                     list = this.pList.FindAll(delegate (xdic row) {
                         if (row.GetString("provider") == provider)
                         {
-                            return row.GetString("state") == "正常";
+                            return row.GetString("state") != "删除";
                         }
                         return false;
                     });
@@ -482,6 +486,10 @@ namespace Jalmevik.Forest.Tiger
                     // key is the hash-based path, so a cached file always matches its content.
                     foreach (xdic row in list)
                     {
+                        if (row.GetString("IsNewFile") == "YES")
+                        {
+                            continue;
+                        }
                         destinationFileName = str8 + row.GetString("path");
                         if (!File.Exists(destinationFileName))
                         {
