@@ -53,7 +53,7 @@ namespace Jalmevik.Forest.Tiger
             // values.
             is_bill_code = "bill_043";
             is_bill_type = "产品目录调整单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_provider_price_verify";
 
             DSTable = "adjust_fath";
@@ -229,6 +229,7 @@ namespace Jalmevik.Forest.Tiger
             string findfile = string.Empty;
             int li_find = 0;
             int li_count = 0;
+            decimal ld_value = 0;
             string kd = string.Empty;
             List<string> fathids = new List<string>();
             string pc = string.Empty;
@@ -337,9 +338,9 @@ namespace Jalmevik.Forest.Tiger
                         ls_alltexts.AppendLine(ls_sql);
 
 
-                        // Detail lines are deduplicated by code per supplier. Only the code is
-                        // inserted, so the cost_new and price_new values from the sheet are not
-                        // written here.
+                        // Detail lines are deduplicated by code per supplier. The cost_new and
+                        // price_new values from the first sheet row of each code are written
+                        // here.
                         var results2 =
                         from selectedItem in results
                         group selectedItem by Tuple.Create(selectedItem.GetString("code")) into groupByTypeCondition
@@ -354,8 +355,8 @@ namespace Jalmevik.Forest.Tiger
                             obj_detail["code"] = subrow2.Key.Item1;
                             obj_detail["barcode"] = subrow2.Key.Item1;
                             obj_detail["costprice"] = 0;
-                            obj_detail["cost_new"] = 0;
-                            obj_detail["price"] = 0;
+                            obj_detail["cost_new"] = decimal.TryParse(subrow2.First().GetString("cost_new"), out ld_value) ? ld_value : 0;
+                            obj_detail["price"] = decimal.TryParse(subrow2.First().GetString("price_new"), out ld_value) ? ld_value : 0;
                             obj_detail["memprice"] = 0;
                             // li_count is never incremented, so every line gets tick 0.
                             obj_detail["tick"] = li_count * 100;
@@ -364,8 +365,8 @@ namespace Jalmevik.Forest.Tiger
                             ls_alltexts.AppendLine(ls_sql);
                         }
                         // The first update turns a main barcode into the product code. The second
-                        // then copies current cost and prices into both the old and the working
-                        // columns. This order is required so that barcode rows match
+                        // then copies current cost and prices into the old columns and into the
+                        // working columns not set from the sheet. This order is required so that barcode rows match
                         // commodity.code.
                         ls_sql = string.Format(
                                         @"update adjust_chi inner join commodity on commodity.main_barcode=adjust_chi.code
@@ -373,7 +374,7 @@ namespace Jalmevik.Forest.Tiger
                                         update adjust_chi inner join commodity on commodity.code=adjust_chi.code
 											set adjust_chi.cost_old=commodity.costprice,
                                                 adjust_chi.costprice=commodity.costprice,
-											    adjust_chi.price=commodity.price,
+											    adjust_chi.price=if(adjust_chi.price=0,commodity.price,adjust_chi.price),
 											    adjust_chi.memprice=commodity.memprice,
 											    adjust_chi.price_old=commodity.price,
 											    adjust_chi.memp_old=commodity.memprice,
