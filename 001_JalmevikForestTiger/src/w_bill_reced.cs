@@ -171,6 +171,7 @@ namespace Jalmevik.Forest.Tiger
                     string ls_last_email = string.Empty;
                     string ls_provider=string.Empty;
                     int cnt=1;
+                    int li_valid = l_bills.Count(b => ForestJson.GetItem(b, "email") != string.Empty && ForestJson.GetItem(b, "id") != string.Empty && ForestJson.GetItem(b, "provider") != string.Empty);
                     bool lastend=false;
                     foreach (g.xdic rs in l_bills)
                     {
@@ -216,6 +217,12 @@ namespace Jalmevik.Forest.Tiger
                                         u_infobox.setinfo("");
                                         return;
                                     } 
+                                    if (!lb_ret)
+                                    {
+                                        u_infobox.setinfo("");
+                                        MsgBox.ShowError("单据生成表格失败！");
+                                        return;
+                                    }
                                     
                                     string ls_filename = Jalmevik.NoName.ApplicationPath + "\\temp\\" + id + ".xls";
                                     this.spc.Document.SaveDocument(ls_filename);
@@ -251,10 +258,9 @@ namespace Jalmevik.Forest.Tiger
                             arr_id.Add(ls_id);
                             ls_last_provider = ls_provider;
                             ls_last_email = ls_email;
-                            // cnt counts every bill, including those skipped for a missing email,
-                            // id or provider. If the last bill is skipped, the final group is
-                            // never flushed and goes unsent.
-                            if (cnt == l_bills.Count && !lastend)
+                            // cnt counts only bills with an email, id and provider, so the final
+                            // group is flushed on the last such bill.
+                            if (cnt == li_valid && !lastend)
                             {
                                 lastend = true;
                                 continue;
@@ -279,9 +285,9 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
 
             // The title is made from the organ code without its first two characters, plus the
-            // first two characters of the bill config message. This throws if either string is
+            // first two characters of the bill config message. This throws if the organ code is
             // shorter than 2.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 
             this.dw_2.is_LastColumn = "remark";
             this.dw_2.is_FirstColumn = "code";
