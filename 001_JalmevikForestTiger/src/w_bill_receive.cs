@@ -115,8 +115,8 @@ namespace Jalmevik.Forest.Tiger
                 {
                     return str2;
                 }
-                // Single quotes are doubled because the text is pasted into SQL.
-                object[] args = new object[] { (ls_data ?? string.Empty).Replace("'", "''") };
+                // Backslashes and single quotes are doubled because the text is pasted into SQL.
+                object[] args = new object[] { (ls_data ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''") };
                 // Matches item codes by prefix and barcodes by suffix, either on the line or among
                 // the item's registered barcodes, so the last digits of a serial are enough.
                 str2 = string.Format(" and (billdata_chi.code like '{0}%' or billdata_chi.barcode like '%{0}' or exists(select 1 from comm_barcode where comm_barcode.barcode like '%{0}' and comm_barcode.code=commodity.code)) ", args);
