@@ -36,7 +36,7 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_071";
             is_bill_type = "销售小票调整单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_sell_verify";
             is_cancel_proc = "up_sell_rollback";
 
@@ -228,7 +228,7 @@ namespace Jalmevik.Forest.Tiger
                     {
                         // A member card must exist and be in state 正常. Its card_money is copied
                         // into the sender column, and an empty card number clears that column.
-                        ls_sql = string.Format("select card_money,state from vip_cards where card_face='{0}';", ls_vipno.Replace("'", "''"));
+                        ls_sql = string.Format("select card_money,state from vip_cards where card_face='{0}';", SqlText(ls_vipno));
                         List<xdic> lt_rs = zg.GetSQLJSon(ls_sql) as List<xdic>;
                         if (lt_rs.Count > 0)
                         {
@@ -254,7 +254,7 @@ namespace Jalmevik.Forest.Tiger
                     break;
                 case "billid":
                     ls_billid =e.Data;
-                    ls_billid = ls_billid.Replace("'","''");
+                    ls_billid = SqlText(ls_billid);
                     ls_sql = string.Format("select count(*) from sell_fath where billid='{0}' and bill_type='客户批发销售单'",ls_billid);
                     ls_billid = zg.GetString(ls_sql);
                     // A count starting with "0" means no wholesale bill with this number exists,
@@ -542,9 +542,14 @@ namespace Jalmevik.Forest.Tiger
                     break;
                 case "sjprice":
                     // This is the reverse of the half-price rule: entering sjprice 10 gives
-                    // batch_price 20. It is doubled whatever the unit is, unlike the other paths,
-                    // which halve only for weight units.
-                    ldb_batch_price = double.Parse(e.Data) * 2;
+                    // batch_price 20. Like the other paths, it is doubled only for weight units.
+                    ls_unit = dw_2.IsItemNull(e.RowNumber, "unit") ? string.Empty : dw_2.GetItemString(e.RowNumber, "unit");
+                    if (!double.TryParse(e.Data, out ldb_batch_price))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
+                    ldb_batch_price = ("kg,KG,千克,公斤".Contains(ls_unit)) ? ldb_batch_price * 2 : ldb_batch_price;
                     ldb_amount = dw_2.IsItemNull(e.RowNumber, "amount") ? 0 : dw_2.GetItemDouble(e.RowNumber, "amount");
                     ldw_sum_sell = Math.Round(ldb_amount * ldb_batch_price, 2);
                     dw_2.SetItemDouble(e.RowNumber, "batch_price", ldb_batch_price);
@@ -552,7 +557,11 @@ namespace Jalmevik.Forest.Tiger
                     break;
                 case "batch_price":
                     ls_unit = dw_2.IsItemNull(e.RowNumber, "unit") ? string.Empty : dw_2.GetItemString(e.RowNumber, "unit");
-                    ldb_batch_price = double.Parse(e.Data);
+                    if (!double.TryParse(e.Data, out ldb_batch_price))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     if (dw_2.DataWindowColumnExists("sjprice"))
                         dw_2.SetItemDouble(e.RowNumber, "sjprice", ("kg,KG,千克,公斤".Contains(ls_unit)) ? ldb_batch_price * 0.5 : ldb_batch_price);
                     ldb_amount = dw_2.IsItemNull(e.RowNumber, "amount") ? 0 : dw_2.GetItemDouble(e.RowNumber, "amount");
@@ -576,9 +585,9 @@ namespace Jalmevik.Forest.Tiger
                             return;
                         }
                         ldb_price = double.Parse(e.Data);
-                        // A null conversion defaults to 10, and a value at or below zero is
+                        // A null conversion defaults to 1, and a value at or below zero is
                         // treated as 1. Example: 3 packs with conversion 12 give amount 36.
-                        ldb_pack_amou = dw_2.IsItemNull(e.RowNumber, "conversion") ? 10 : dw_2.GetItemDouble(e.RowNumber, "conversion");
+                        ldb_pack_amou = dw_2.IsItemNull(e.RowNumber, "conversion") ? 1 : dw_2.GetItemDouble(e.RowNumber, "conversion");
                         if (ldb_pack_amou <= 0)
                             ldb_pack_amou = 1;
                         ldb_amount = Math.Round(ldb_price * ldb_pack_amou, 2);
@@ -591,7 +600,11 @@ namespace Jalmevik.Forest.Tiger
                     }
                     break;
                 case "amount":
-                    ldb_amount = double.Parse(e.Data);
+                    if (!double.TryParse(e.Data, out ldb_amount))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
 
                     if (!dw_2.IsItemNull(e.RowNumber,"batch_price"))
                         ldb_batch_price = dw_2.GetItemDouble(e.RowNumber, "batch_price");
@@ -614,7 +627,11 @@ namespace Jalmevik.Forest.Tiger
                     break;
                 case "sum_sell":
                     ls_unit = dw_2.IsItemNull(e.RowNumber, "unit") ? string.Empty : dw_2.GetItemString(e.RowNumber, "unit");
-                    ldw_sum_sell = double.Parse(e.Data);
+                    if (!double.TryParse(e.Data, out ldw_sum_sell))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     ldb_amount = dw_2.IsItemNull(e.RowNumber, "amount") ? 0 : dw_2.GetItemDouble(e.RowNumber, "amount");
                     // With a known amount, the price is recalculated from the total. With a zero
                     // amount, the amount is worked out from the existing price instead, and only
@@ -795,7 +812,7 @@ namespace Jalmevik.Forest.Tiger
             switch (ls_item.ToLower())
             {
                 case "remark":
-                    ls_where = string.Format(" and sell_fath.remark like '%{0}%' ", ls_value.Replace("'", "''"));
+                    ls_where = string.Format(" and sell_fath.remark like '%{0}%' ", SqlText(ls_value));
                     break;
                 case "posid":
                 case "receid":
@@ -803,13 +820,13 @@ namespace Jalmevik.Forest.Tiger
                 case "client":
                 case "organ":
                 case "jyfs":
-                    ls_where = string.Format(" and sell_fath.{1} like '{0}%' ", ls_value.Replace("'", "''"),ls_item);
+                    ls_where = string.Format(" and sell_fath.{1} like '{0}%' ", SqlText(ls_value),ls_item);
                     break;
                 case "barcode":
-                    ls_where = string.Format(" and exists(select 1 from sell_chi where sell_chi.id=sell_fath.id and sell_chi.barcode like '%{0}%')", ls_value.Replace("'", "''"));
+                    ls_where = string.Format(" and exists(select 1 from sell_chi where sell_chi.id=sell_fath.id and sell_chi.barcode like '%{0}%')", SqlText(ls_value));
                     break;
                 case "provider":
-                    ls_where = string.Format(" and exists(select 1 from provider_price,sell_chi where provider_price.provider='{0}' and provider_price.state='正常' and sell_chi.code=provider_price.code and sell_chi.id=sell_fath.id)", ls_value.Replace("'", "''"));
+                    ls_where = string.Format(" and exists(select 1 from provider_price,sell_chi where provider_price.provider='{0}' and provider_price.state='正常' and sell_chi.code=provider_price.code and sell_chi.id=sell_fath.id)", SqlText(ls_value));
                     break;
                 default:
                     ls_where = base.AddCondition(ls_item, ls_value);
