@@ -63,7 +63,7 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             is_bill_code = "bill_004";
             is_bill_type = "销售成本调整单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message"), 2);
 
             is_verify_proc = "up_sellcost_adjust_verify";
             is_cancel_proc = "up_sellcost_adjust_rollback";
@@ -111,15 +111,15 @@ namespace Jalmevik.Forest.Tiger
             switch (e.ColumnName)
             {
                 // New cost and adjustment are kept consistent: adjust = new - cost, e.g. cost
-                // 8.50, new 9.00 gives 0.50; an empty or non-numeric entry throws in Double.Parse.
+                // 8.50, new 9.00 gives 0.50; an empty or non-numeric entry is rejected.
                 case "cost_new":
                     ld_cp = this.dw_2.IsItemNull(e.RowNumber, "costprice") ? 0 : this.dw_2.GetItemDouble(e.RowNumber, "costprice");
-                    ld_cost_new = Double.Parse(e.Data);
+                    if (!Double.TryParse(e.Data, out ld_cost_new)) { e.Action = ItemChangedAction.Reject; return; }
                     ld_adjust_price = ld_cost_new - ld_cp;
                     goto case "aaaaaaaaxsdddfaa";
                 case "adjust_price":
                     ld_cp = this.dw_2.IsItemNull(e.RowNumber, "costprice") ? 0 : this.dw_2.GetItemDouble(e.RowNumber, "costprice");
-                    ld_adjust_price = Double.Parse(e.Data);
+                    if (!Double.TryParse(e.Data, out ld_adjust_price)) { e.Action = ItemChangedAction.Reject; return; }
                     ld_cost_new = ld_cp + ld_adjust_price;
                     goto case "aaaaaaaaxsdddfaa";
                 // Shared tail of the two cases above; writes both values only if the pending edit
@@ -317,7 +317,8 @@ namespace Jalmevik.Forest.Tiger
                     DateTime d_busdate;
                     // Only the first ten characters are parsed as the date; an unparsable value
                     // falls back to today, and the business date follows the start date.
-                    if (!DateTime.TryParse(e.Data.Substring(0, 10), out d_busdate)) d_busdate = DateTime.Today;
+                    string ls_date = e.Data ?? string.Empty;
+                    if (!DateTime.TryParse(ls_date.Length > 10 ? ls_date.Substring(0, 10) : ls_date, out d_busdate)) d_busdate = DateTime.Today;
                     dw_1.SetItemDateTime(e.RowNumber, "busdate", d_busdate);
                     break;
             }
