@@ -70,8 +70,8 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "门店要货申请单";
             // The title is the organ code minus its first two characters, plus the first two
             // characters of the bill's "message" config. Substring throws if the organ code is
-            // shorter than 2 or the config is shorter than 2.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2);
+            // shorter than 2.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);
             is_verify_proc = "up_sendapply_verify";
             is_treasurer_proc = "up_sendapply_treasurer";
             DSTable = "billdata_fath";
@@ -340,7 +340,7 @@ namespace Jalmevik.Forest.Tiger
 FROM COMMODITY,ADJUST_CHI
 WHERE ADJUST_CHI.ID='{0}'
 	AND COMMODITY.CODE=ADJUST_CHI.CODE
-	and not exists(select 1 from adjust_chi a1 where a1.id='{1}' and a1.code=commodity.code)
+	and not exists(select 1 from billdata_chi a1 where a1.id='{1}' and a1.code=commodity.code)
 order by ADJUST_CHI.TICK,adjust_chi.nd", SqlText(ls_id), SqlText(is_billid), SqlText(ls_export));
 
                     lsx_DW = zg.GetSQLJSon(sqlx) as List<g.xdic>;
@@ -461,7 +461,8 @@ order by ADJUST_CHI.TICK,adjust_chi.nd", SqlText(ls_id), SqlText(is_billid), Sql
 
                 List<g.xdic> lsx_temp = lsx_DW.FindAll(row => row.GetString("class").ToLower() == "sz");
 
-                // With one option it is taken without asking. With none, lsx_temp[0] throws.
+                // With one option it is taken without asking. With none, the item is rejected.
+                if (lsx_temp.Count == 0) return false;
                 if (lsx_temp.Count>1)
                 {
                     w_basic_single_choose lw_temp = new w_basic_single_choose();
@@ -485,6 +486,7 @@ order by ADJUST_CHI.TICK,adjust_chi.nd", SqlText(ls_id), SqlText(is_billid), Sql
                 }
 
                 lsx_temp = lsx_DW.FindAll(row => row.GetString("class").ToLower() == "cl");
+                if (lsx_temp.Count == 0) return false;
 
                 if (lsx_temp.Count > 1)
                 {
