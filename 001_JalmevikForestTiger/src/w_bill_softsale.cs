@@ -12,10 +12,11 @@ namespace Jalmevik.Forest.Tiger
 		{
 			is_bill_code = "bill_078";
 			is_bill_type = "软件销售单";
-			// The title joins the organ code without its first two characters to the first two
-			// characters of the configured message, so both strings need at least two characters
+			// The title joins the organ code without its first two characters to at most the first two
+			// characters of the configured message, so the organ code needs at least two characters
 			// or Substring throws.
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
+			is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
 			dw_2.is_LastColumn = "remark";
 			dw_2.is_FirstColumn = "code";
 			dw_2.is_FindStr = "(isnull(code) or code='')";
@@ -138,7 +139,10 @@ namespace Jalmevik.Forest.Tiger
 					// edit before any catalogue lookup runs.
 					base.dw_2_ItemChanged(sender, e);
 					if (e.Action == Sybase.DataWindow.ItemChangedAction.Reject)
+					{
+						dw_2.SetRedrawOn();
 						return;
+					}
 					// The edited value is committed before it is read back, so the lookup below
 					// sees the new code.
 					dw_2.AcceptText();
@@ -147,7 +151,10 @@ namespace Jalmevik.Forest.Tiger
 						ls_code = (dw_2.IsItemNull(e.RowNumber, "code")) ? string.Empty
 							: dw_2.GetItemString(e.RowNumber, "code");
 						if (ls_code == string.Empty)
+						{
+							dw_2.SetRedrawOn();
 							return;
+						}
 
 						ls_client = (dw_1.IsItemNull(dw_1.il_CurrentRow, "client")) ? string.Empty
 							: dw_1.GetItemString(dw_1.il_CurrentRow, "client");
@@ -161,6 +168,7 @@ namespace Jalmevik.Forest.Tiger
 						List<xdic> dwjson = zg.GetSQLJSon(sql) as List<xdic>;
 						if (dwjson.Count < 1)
 						{
+							dw_2.SetRedrawOn();
 							return;
 						}
 						dw_2.SetItemString(e.RowNumber, "name", ForestJson.GetItemString(dwjson[0], "name"));
