@@ -35,7 +35,7 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             is_bill_code = "bill_045";
             is_bill_type = "特供价通知单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_specicost_verify";
             is_treasurer_proc = "up_specicost_treasurer";
             is_MenuItems += ",m_stop,m_postpone,";
@@ -132,7 +132,7 @@ namespace Jalmevik.Forest.Tiger
         }
         public override g.xdic NewRequestJson(string as_type = "",g.xdic js=null)
         {
-            js = base.NewRequestJson(as_type);
+            js = base.NewRequestJson(as_type, js);
             // Every request from this window asks for provider control.
             js["provider_ctrl"] = "YES";
             return js;
