@@ -24,8 +24,8 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_065";
 			is_bill_type = "商品报溢申请单";
             // Takes the organ code from its third character on, plus the first two characters of
-            // the configured message; either string being shorter than that throws.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message").Substring(0, 2);
+            // the configured message; an organ code shorter than that throws.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message"), 2);
 			is_verify_proc = "up_spillapply_fd_verify";		//存盘时检测存储过程
 			is_treasurer_proc = "up_spillapply_fd_treasurer";//复核时处理存储过程
 			
@@ -122,9 +122,9 @@ namespace Jalmevik.Forest.Tiger
             switch (text)
             {
                 case "保存审批":
-                    // The success message is shown whatever ue_save returns.
-                    ue_save();
-                    System.MsgBox.Show("数据保存成功!");
+                    // The success message is shown only when ue_save succeeds.
+                    if (ue_save())
+                        System.MsgBox.Show("数据保存成功!");
                     break;
                 default:
                     base.RightMenuClicked(sender, e);
