@@ -29,7 +29,7 @@ namespace Jalmevik.Forest.Tiger
             // characters of the bill's configured message; a configured message shorter than two
             // characters throws here.
             is_bill_title = SYS.organ_code.Substring(2) + 
-		        Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2); 	// 单据标题
+		        g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2); 	// 单据标题
 
 		    dw_2.is_LastColumn = "remark";         // 设置结尾列
 		    dw_2.is_FirstColumn = "code";          // 设置开始输入列
@@ -66,8 +66,8 @@ namespace Jalmevik.Forest.Tiger
                     dw_2.SetItemNull(e.RowNumber,"client_price");
                 break;
                 case "client_price":
-                    // Declining only leaves this handler; the new price has already been accepted.
-                    if (MessageBox.Show("修改退货价可能会造成帐务不平,请谨慎修改!\r\n是否确定继续?","询问",MessageBoxButtons.YesNo,MessageBoxIcon.Question,MessageBoxDefaultButton.Button2)!=DialogResult.Yes) return;
+                    // Declining rejects the new price.
+                    if (MessageBox.Show("修改退货价可能会造成帐务不平,请谨慎修改!\r\n是否确定继续?","询问",MessageBoxButtons.YesNo,MessageBoxIcon.Question,MessageBoxDefaultButton.Button2)!=DialogResult.Yes) { e.Action = ItemChangedAction.Reject; return; }
                  break;
             }
         }
