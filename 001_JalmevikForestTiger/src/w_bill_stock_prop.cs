@@ -32,9 +32,8 @@ namespace Jalmevik.Forest.Tiger
         public override void ue_initializtion() {
             this.is_bill_code = "bill_070";
             this.is_bill_type = "商品常备属性设置单";
-            // Substring throws if the organ code or the configured message is shorter than 2
-            // characters.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            // Substring throws if the organ code is shorter than 2 characters.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_stock_set_verify";
             this.DSTable = "adjust_fath";
             this.FathTable = "adjust_fath";
@@ -121,7 +120,7 @@ namespace Jalmevik.Forest.Tiger
                     // The lookup prefers the setting of this bill's store. Otherwise it takes the
                     // lowest organ, then depart. Quotes are doubled to keep the literals intact.
                     ls_sql = string.Format(@"select min_stock,max_stock,coefficient,mast_stock from sell_data 
-							where code='{0}' order by (case when sell_data.organ='{1}' then 0 else 1 end),sell_data.organ,sell_data.depart limit 1", ls_code.Replace("'", "''"), ls_organ.Replace("'", "''"));
+							where code='{0}' order by (case when sell_data.organ='{1}' then 0 else 1 end),sell_data.organ,sell_data.depart limit 1", ls_code.Replace("\\", "\\\\").Replace("'", "''"), ls_organ.Replace("'", "''"));
                     List<xdic> childjson = zg.GetSQLJSon(ls_sql) as List<xdic>;
                     if (childjson.Count > 0) {
                         xdic item = childjson[0] as xdic;
