@@ -37,7 +37,8 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "卖场补货单";
             // The title is the organisation code from its third character on, followed by the
             // first two characters of the bill's configured message.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
+            is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
             is_verify_proc = "up_stockapply_verify";
             DSTable = "billdata_fath";
             FathTable = "billdata_fath";
@@ -584,7 +585,7 @@ namespace Jalmevik.Forest.Tiger
                     sql += string.Format(" and (ifnull(verifier,'')<>'' or organ_code='{0}') ", SYS.organ_code);
                 }
             }
-            return as_sql;
+            return as_sql + sql;
         }
 
         public override xdic NewRequestJson(string as_type = "", xdic js = null)
