@@ -79,8 +79,8 @@ namespace Jalmevik.Forest.Tiger
                     dwc.SetFilter(strFilter1);
                     dwc.Filter();
 
-                    // With no contract row the supplier is accepted, and contractid keeps whatever
-                    // value it already had.
+                    // With no contract row the supplier is accepted, and contractid is cleared.
+                    if (dwc.RowCount <= 0) dw_1.SetItemString(e.RowNumber, "contractid", string.Empty);
                     if (dwc.RowCount > 0)
                     {
                         ls_state = dwc.IsItemNull(1, "state") ? "正常" : dwc.GetItemString(1, "state");
@@ -317,9 +317,17 @@ namespace Jalmevik.Forest.Tiger
                                 w.MultipleChoose = true;
 
                                 DialogResult li_rc = w.ShowDialog();
-                                // Cancelling the size picker leaves the handler without rejecting
-                                // and without adding any row.
-                                if (li_rc != DialogResult.OK) return;
+                                // Cancelling the size picker adds no size rows; with no other
+                                // goods the entry is rejected.
+                                if (li_rc != DialogResult.OK)
+                                {
+                                    if (lstBarcode.Count == 0)
+                                    {
+                                        e.Action = ItemChangedAction.Reject;
+                                        return;
+                                    }
+                                    w.Tag = new List<xdic>();
+                                }
                                 object chooseRs = w.Tag;
                                 if (chooseRs is List<xdic>)
                                 {
@@ -649,6 +657,7 @@ namespace Jalmevik.Forest.Tiger
                 // A configured row condition, with # standing in for a quote, exempts matching
                 // rows from the contract-cost permission and prompt.
                 ls_condition = Program.GetSystemConfig("Modi_CostCondition", "message", "").Replace("#", "'");
+                li_row = 0;
                 if (ls_condition != string.Empty)
                 {
                     li_row = dw_2.FindRow(ls_condition, e.RowNumber, e.RowNumber);
