@@ -57,7 +57,7 @@ namespace Jalmevik.Forest.Tiger
 			// This runs after base.ue_initializtion, so the base sees the inherited bill code
 			// during its own setup. The title gets the same two-character preconditions as the
 			// other bills.
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2);
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);
 			is_verify_proc = "up_stockmodi_verify";
 			is_cancel_proc = "up_stockmodi_rollback";
 			
@@ -149,9 +149,13 @@ namespace Jalmevik.Forest.Tiger
 					break ;
 				case "amount" ://
 					// The change column is a delta. For example, stock 10 with a change of -3
-					// gives target 7, and at price 2.5 the cost is 17.5. double.Parse throws on
-					// non-numeric text.
-					ld_amount1 = double.Parse(e.Data) ;
+					// gives target 7, and at price 2.5 the cost is 17.5. Empty or non-numeric
+					// text is rejected.
+					if (!double.TryParse(e.Data, out ld_amount1))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
 					ld_amount2 = dw_2.IsItemNull(e.RowNumber,"stock_amou")?0:dw_2.GetItemDouble(e.RowNumber,"stock_amou") ;
 					ld_amount = ld_amount1 + ld_amount2 ;
 					dw_2.SetItemDouble(e.RowNumber,"stock_now",ld_amount) ;
@@ -160,7 +164,11 @@ namespace Jalmevik.Forest.Tiger
 				case "stock_now":
 					// The target column is absolute, and the delta is derived from it. For
 					// example, target 4 against stock 10 stores a change of -6.
-					ld_Qty = double.Parse(e.Data) ;
+					if (!double.TryParse(e.Data, out ld_Qty))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
 					ld_amount2 = dw_2.IsItemNull(e.RowNumber,"stock_amou")?0:dw_2.GetItemDouble(e.RowNumber,"stock_amou") ;
 					ld_amount1 = ld_Qty - ld_amount2 ;
 					dw_2.SetItemDouble(e.RowNumber,"amount",ld_amount1) ;
@@ -346,6 +354,7 @@ namespace Jalmevik.Forest.Tiger
 		            	
 		            	// 开始导入!
 		            	lb_flag = ue_addtive();
+		            	if(!lb_flag) return ;
 		            	li_go = dw_1.il_CurrentRow ;
 		            	dw_1.ScrollToRow(li_go) ;
 		            	dw_1.SetColumn("provider");
