@@ -13,8 +13,8 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 			base.ue_initializtion();     //初始化前置条件			
 			is_bill_code="bill_066";	//单据参数编码	
 			is_bill_type="商品库存修正申请单";				//单据名称
-			// The prefix comes from the bill_066 message; a message under two characters throws.
-			is_bill_title=SYS.organ_code.Substring(2)+GetSystemConfig( is_bill_code , "message" , "" ).Substring( 0 , 2 );		//单据前缀
+			// The prefix comes from the bill_066 message; a shorter message is taken whole.
+			is_bill_title=SYS.organ_code.Substring(2)+g.xapi.left(GetSystemConfig( is_bill_code , "message" , "" ), 2);		//单据前缀
 			//调用复核后的存储过程名称集
 			is_verify_proc="up_stockmodi_apply_fd_verify";			//复核存储过程
 			is_treasurer_proc = "up_stockmodi_apply_fd_treasurer";		//审批存储过程						
@@ -100,9 +100,8 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 			}
 			switch(btntext) {
 			case "保存审批":
-				// The success message does not depend on whether ue_save succeeded.
-				ue_save();
-				MsgBox.Show("数据保存成功!");
+				// The success message is shown only when ue_save succeeded.
+				if( ue_save() ) MsgBox.Show("数据保存成功!");
 				break;
 
 			default:
