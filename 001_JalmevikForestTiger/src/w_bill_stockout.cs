@@ -213,7 +213,7 @@ namespace Jalmevik.Forest.Tiger
 						IForestConnection hc = null;
 						this.ConnectToServer(ref hc,"");
 						
-						this.DataWindowChildGetDataFromSQL(ref idwc_stock,hc,string.Format(" and cur_stock.corpid='{0}' and cur_stock.depart='{1}' and cur_stock.code='{2}' ",SYS.corpid,ls_export,ls_acceptid));
+						this.DataWindowChildGetDataFromSQL(ref idwc_stock,hc,string.Format(" and cur_stock.corpid='{0}' and cur_stock.depart='{1}' and cur_stock.code='{2}' ",SYS.corpid,ls_export.Replace("\\", "\\\\").Replace("'", "''"),ls_acceptid.Replace("\\", "\\\\").Replace("'", "''")));
 					}
 					break;
 			}
