@@ -77,7 +77,8 @@ namespace Jalmevik.Forest.Tiger
         {
             this.is_bill_code = "bill_248";
             this.is_bill_type = "会员提货设置";
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            string ls_message = Program.GetSystemConfig(this.is_bill_code, "message", "");
+            this.is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
             this.is_verify_proc = "up_thk_verify";
             this.DSTable = "adjust_fath";
             this.FathTable = "adjust_fath";
@@ -219,8 +220,8 @@ namespace Jalmevik.Forest.Tiger
                     }
                 }
                 // The first product uses the edited row, and each later product appends a new row.
-                // As written, ll_rownum never moves past e.RowNumber, so no rows are appended.
-                if (ll_rownum > e.RowNumber)
+                // ls_ref is still empty only while the first product is being handled.
+                if (ls_ref != string.Empty)
                     ll_rownum = dw_2.InsertRow(0);
                 lb_result = DataWindowCheckBeforeChanged(dw_2, ll_rownum, e.ColumnName, ls_code, ref ls_result);
                 if (!lb_result)
