@@ -67,10 +67,11 @@ namespace Jalmevik.Forest.Tiger
 
             is_bill_code = "bill_150";
             is_bill_type = "会员卡类折扣促销";
-            // The bill title combines the organ code minus its first two characters with the first
-            // two characters of the configured message; both must be long enough or Substring
-            // throws.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            // The bill title combines the organ code minus its first two characters with up to the
+            // first two characters of the configured message; the organ code must be long enough
+            // or Substring throws.
+            string ls_message = Program.GetSystemConfig(this.is_bill_code, "message", "");
+            is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
 
             is_verify_proc = "up_agio_verify";
             DSTable = "adjust_fath";
