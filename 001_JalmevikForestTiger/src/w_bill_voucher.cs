@@ -19,9 +19,9 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_510";
             is_bill_type = "记帐凭证";
             // The title takes the organ code from its third character on plus the first two
-            // characters of the configured message, so both must be at least that long or
-            // Substring throws.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // characters of the configured message; shorter values contribute what they have.
+            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
+            is_bill_title = (SYS.organ_code.Length >= 2 ? SYS.organ_code.Substring(2) : string.Empty) + (ls_message.Length >= 2 ? ls_message.Substring(0, 2) : ls_message);
             is_verify_proc = string.Empty;
             DSTable = "kd_voucher_fath";
             FathTable = "kd_voucher_fath";
