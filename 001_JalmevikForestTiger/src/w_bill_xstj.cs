@@ -80,8 +80,8 @@ namespace Jalmevik.Forest.Tiger
 			this.is_bill_code = "bill_060";
 			this.is_bill_type = "商品限时特价单";
 			// Title is the organ code minus its first two characters plus the first two characters
-			// of the configured message; both strings must be long enough or Substring throws.
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+			// of the configured message; the organ code must be long enough or Substring throws.
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 			this.is_verify_proc = "up_agio_verify";
 			this.DSTable = "adjust_fath";
 			this.FathTable = "adjust_fath";
@@ -207,7 +207,12 @@ namespace Jalmevik.Forest.Tiger
 				this.dw_2.SetItemNull(ll_row,"cost_new");
 				break;
 			case "price_new":	//单价
-				ld_new = Math.Round(double.Parse(e.Data),2);
+				if (!double.TryParse(e.Data, out ld_new))
+				{
+					e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
+					return;
+				}
+				ld_new = Math.Round(ld_new,2);
 				ld_old = this.dw_2.IsItemNull(ll_row,"price_old") ? 0 : this.dw_2.GetItemDouble(ll_row,"price_old");
 				// Commits the typed value so memp_new and the sync rows below work on the new
 				// price.
