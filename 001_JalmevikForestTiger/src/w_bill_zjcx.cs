@@ -20,10 +20,11 @@ namespace Jalmevik.Forest.Tiger {
             string message = string.Empty;			
             this.is_bill_code = "bill_090";
             this.is_bill_type = "消费中奖赠送促销";
-            // Substring(2) needs organ_code to be at least 2 characters, and Substring(0,2) needs
-            // the config message to be at least 2 characters. Otherwise
-            // ArgumentOutOfRangeException is thrown.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code,"message","").Substring(0,2);
+            // Substring(2) needs organ_code to be at least 2 characters, otherwise
+            // ArgumentOutOfRangeException is thrown. A config message shorter than 2 characters
+            // is used whole.
+            message = Program.GetSystemConfig(this.is_bill_code,"message","");
+            this.is_bill_title = SYS.organ_code.Substring(2) + (message.Length < 2 ? message : message.Substring(0,2));
             this.is_verify_proc = "up_zjcx_verify";
 			this.DSTable = "adjust_fath";
             this.FathTable = "adjust_fath";
@@ -90,8 +91,9 @@ namespace Jalmevik.Forest.Tiger {
 						// Each row gets the share of spec_price matching its share of compute_2,
 						// divided back to a unit price and rounded to 2 places. Example:
 						// spec_price 90, compute_2 100, price_old 20, amount 2 gives 90*(40/100)/2
-						// = 18.00. A zero amount makes this divide by zero, and DeleteEmptyRow
+						// = 18.00. Rows with a zero amount are skipped, and DeleteEmptyRow
 						// above runs first so blank rows are not included.
+						if(ldc_amount == 0) continue;
 						ldc_price_new = Math.Round((ldc_spec_price * (ldc_price_old * ldc_amount / ldc_goods_sell)) / ldc_amount,2);
 						this.dw_2.SetItemDecimal(i,"price_new",ldc_price_new);
 					}
@@ -100,9 +102,9 @@ namespace Jalmevik.Forest.Tiger {
 					if(ldc_goods_sell != ldc_spec_price && this.dw_2.RowCount > 0) {
 						ldc_price_new = this.dw_2.IsItemNull(this.dw_2.RowCount,"price_new") ? 0 : this.dw_2.GetItemDecimal(this.dw_2.RowCount,"price_new");
 						// Per-row rounding can leave compute_3 a few cents off spec_price. The
-						// whole gap is added to the last row's unit price, so the total matches
-						// only when that row's amount is 1.
-						ldc_price_new += (ldc_spec_price - ldc_goods_sell);//差额追加到最后一笔明细去
+						// gap is spread over the last row's amount and added to its unit price.
+						ldc_amount = this.dw_2.IsItemNull(this.dw_2.RowCount,"amount") ? 0 : this.dw_2.GetItemDecimal(this.dw_2.RowCount,"amount");
+						ldc_price_new += ldc_amount == 0 ? (ldc_spec_price - ldc_goods_sell) : Math.Round((ldc_spec_price - ldc_goods_sell) / ldc_amount,2);//差额追加到最后一笔明细去
 						this.dw_2.SetItemDecimal(this.dw_2.RowCount,"price_new",ldc_price_new);
 					}
 					if (this.dw_2.ModifiedCount > 0) ue_setMenu("m_save","enabled","true");
