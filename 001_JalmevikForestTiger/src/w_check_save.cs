@@ -224,11 +224,10 @@ namespace Jalmevik.Forest.Tiger
                     // starts as the negative of the stock amount and kd gets a fresh uuid per row.
                     ls_sql = string.Format("('{0}','{1}','{2}','{3}',{4},{5},{6},{7},{8},0 - {4},uuid())", ls_corpid, ibusdate.ToString("yyyy-MM-dd"), SqlText(ls_depart), SqlText(ls_commcode), ldc_stockamount.ToString("0.0000"),
                         ldc_cost.ToString(), ldc_price.ToString("0.00"), ldc_costprice.ToString("0.0000"), ldc_sellprice.ToString("0.00"));
-                    // A comma goes after every tuple except the last row's. If the last row is
-                    // skipped for an empty depart or code, the list ends in a comma and the
-                    // statement will not parse.
-                    if (rownum<this.dw_report.RowCount)
-                        ls_sql += ",";
+                    // A comma goes before every tuple except the first one written, so rows
+                    // skipped for an empty depart or code leave no stray comma.
+                    if (sb_sql1.Length > 0)
+                        sb_sql1.Append(",");
                     sb_sql1.Append(ls_sql).Append("\n");
 
                     rownum++;
@@ -417,7 +416,7 @@ namespace Jalmevik.Forest.Tiger
                     foreach (xdic dic in dt_json)
                     {
                         if (dic.GetInt32("ifchoosed") == 1)
-                            sortcode = sortcode + dic.GetInt32("code").ToString() + ",";
+                            sortcode = sortcode + Convert.ToString(dic["code"]) + ",";
                     }
                     // Nothing is queried when no category is ticked.
                     if (sortcode == string.Empty || sortcode.Length < 1)
