@@ -123,7 +123,7 @@ namespace Jalmevik.Forest.Tiger
 					    
 				    	break ;
 					case "recdate1":
-					    ls_filter=string.Format(" and check_fath.busdate>='{0}' ", ls_value );
+					    ls_filter=string.Format(" and check_fath.recdate>='{0}' ", ls_value );
 					    
 				    	break ;
 				    case "recdate2":
