@@ -80,7 +80,11 @@ namespace Jalmevik.Forest.Tiger
 					if (!dw_1.AcceptText()) return;
 					// The member price is overwritten with the new price every time the price
 					// changes; any member price entered earlier is lost.
-					memprice = double.Parse(e.Data);
+					if (!double.TryParse(e.Data, out memprice))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
 					dw_1.SetItemDouble(e.RowNumber, "memprice", memprice);
 					break;
 				default:
@@ -315,11 +319,11 @@ namespace Jalmevik.Forest.Tiger
 				ls_sql = string.Format("select count(*),min(code) from provider where code='{0}'", as_info);
 				result = zg1.GetSQLResult(ls_sql).Replace("\r\n", "").Replace("\n", "");
 				if (result.StartsWith("1\t")) {
-					// The OR has no parentheses around it, so the provider_price branch is not
+					// The OR is enclosed in parentheses, so the provider_price branch is also
 					// limited by the conditions that come before this filter.
-					filter = string.Format(" and commodity.provider='{0}' \r\n"
+					filter = string.Format(" and (commodity.provider='{0}' \r\n"
 						+ "\t\t\t\t\t\t\t\t\t\t\t\t\tor exists(select 1 from provider_price \r\n"
-						+ "\t\t\t\t\t\t\t\t\t\t\t\t\t\twhere provider_price.provider='{0}' and provider_price.code=commodity.code)", as_info);
+						+ "\t\t\t\t\t\t\t\t\t\t\t\t\t\twhere provider_price.provider='{0}' and provider_price.code=commodity.code)) ", as_info);
 					goto filter_condition;
 				}
 			}
