@@ -157,7 +157,11 @@ namespace Jalmevik.Forest.Tiger
 		    case "price":
 				    if(!this.dw_1.AcceptText()) return;
 		            // The member price is set to whatever was typed as the price.
-		            ldec_price = Double.Parse(e.Data);
+		            if(!Double.TryParse(e.Data, out ldec_price))
+		            {
+		                e.Action = ItemChangedAction.Reject;
+		                return;
+		            }
 		            this.dw_1.SetItemDouble(e.RowNumber,"memprice",ldec_price);
 		            return;
 		    case "code":
@@ -175,7 +179,7 @@ namespace Jalmevik.Forest.Tiger
                   this.dw_1.SetItemString(e.RowNumber,"sort",ls_sort);
                 }
                 //code一样的所有行
-                foreach (xdic row in LastColors)
+                foreach (xdic row in LastColors ?? new List<xdic>())
                 {
                   row["code"] = ls_code;
                 }
@@ -280,7 +284,7 @@ namespace Jalmevik.Forest.Tiger
 		          ls_barcode = this.dw_1.IsItemNull(dw_1.il_CurrentRow,"code")?string.Empty:this.dw_1.GetItemString(dw_1.il_CurrentRow,"code");
 		          ls_commodity = ls_barcode;
 		          ls_color = this.dw_4.IsItemNull(dw_4.il_CurrentRow,"color")?string.Empty:this.dw_4.GetItemString(dw_4.il_CurrentRow,"color");
-		          ls_state = this.dw_4.IsItemNull(dw_4.il_CurrentRow,"state")?string.Empty:this.dw_4.GetItemString(dw_4.il_CurrentRow,"state");
+		          ls_state = e.Data;
 		          ls_temp = string.Format("update commodity_size set state='{2}' where code='{0}' and color='{1}' ",SqlText(ls_commodity),SqlText(ls_color),SqlText(ls_state));
 		          zg.ExecuteSQL(ls_temp);
 		      break;
@@ -316,17 +320,17 @@ namespace Jalmevik.Forest.Tiger
 		              System.MsgBox.ShowError("该商品性质为"+ls_nature+",不允许为组装商品子码!");
 		              return;
 		          }
-		          lb_givevalue = SetDataWindowCommodityInfo(dw_3, e.RowNumber, dw_commodity_list,1,true,"");
+		          lb_givevalue = SetDataWindowCommodityInfo(dw_4, e.RowNumber, dw_commodity_list,1,true,"");
 		          if(lb_givevalue == false)
 		          {
 		              e.Action = ItemChangedAction.Reject;
 		              return;
 		          }
-		          this.dw_3.SetItemString(e.RowNumber,"code",ls_barcode);
+		          this.dw_4.SetItemString(e.RowNumber,"code",ls_barcode);
 		          e.Action = ItemChangedAction.RejectAndAllowFocusChange;
-		          this.dw_3.AcceptText();
-		          this.dw_3.SetItemString(e.RowNumber,"corpid",SYS.corpid);
-		          this.dw_3.SetItemString(e.RowNumber,"id",ls_id);
+		          this.dw_4.AcceptText();
+		          this.dw_4.SetItemString(e.RowNumber,"corpid",SYS.corpid);
+		          this.dw_4.SetItemString(e.RowNumber,"id",ls_id);
 		          break;
 		      default: break;
 		  }
@@ -472,7 +476,7 @@ namespace Jalmevik.Forest.Tiger
 			             ls_temp = zg1.GetSQLResult(ls_sql).Replace("\r\n","").Replace("\n","");
 			             if (ls_temp.StartsWith("1\t"))
 			               {  //本商品或本商品的子码采用全量条码
-			                  ls_commodity = string.Format(" and commodity.code in (select id from commodity_chi where code like '{0}%') or code in (select code from comm_barcode where barcode like '{0}%') ",ls_info);
+			                  ls_commodity = string.Format(" and (commodity.code in (select id from commodity_chi where code like '{0}%') or commodity.code in (select code from comm_barcode where barcode like '{0}%')) ",ls_info);
 			                  as_barcode = as_info;
 			                  return ls_commodity;
 			               }
@@ -523,7 +527,7 @@ namespace Jalmevik.Forest.Tiger
 		             ls_temp = zg1.GetSQLResult(ls_sql).Replace("\r\n","").Replace("\n","");
 		             if (ls_temp.StartsWith("1\t"))
 		                {
-		                     ls_commodity = string.Format(" and commodity.provider='{0}' \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tor exists(select 1 from provider_price \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\twhere provider_price.provider='{0}' and provider_price.code=commodity.code)",ls_info);
+		                     ls_commodity = string.Format(" and (commodity.provider='{0}' \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tor exists(select 1 from provider_price \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\twhere provider_price.provider='{0}' and provider_price.code=commodity.code))",ls_info);
 		                     return ls_commodity;
 		                }
 		        }
@@ -678,8 +682,8 @@ namespace Jalmevik.Forest.Tiger
 		  if(ll_Row<=0)  return;
 		  
 		  
-		  List<xdic> l_size = dw_3.ExportJson(1,dw_3.RowCount,"","").FindAll(row =>row.GetString("size") != string.Empty);
-		  List<xdic> l_color = dw_4.ExportJson(1,dw_4.RowCount,"","").FindAll(row =>row.GetString("color") != string.Empty);
+		  List<xdic> l_size = dw_3.ExportJson(1,dw_3.RowCount,"","").FindAll(row =>row.GetString("size") != string.Empty && row.GetString("state") != "禁用");
+		  List<xdic> l_color = dw_4.ExportJson(1,dw_4.RowCount,"","").FindAll(row =>row.GetString("color") != string.Empty && row.GetString("state") != "禁用");
 		  xdic data = dw_1.ExportJson(dw_1.il_CurrentRow,dw_1.il_CurrentRow,"","").FirstOrDefault();
 		  // The product code below uses the first four characters of sort. With a shorter sort, no
 		  // variants are generated.
@@ -732,6 +736,7 @@ namespace Jalmevik.Forest.Tiger
 		  {
 		      ls_classid = this.dw_5.IsItemNull(1, "id") ? string.Empty : this.dw_5.GetItemString(1, "id");
 		      ls_jsonfilter = "id='" + ls_classid + "'";
+		      String ls_masterid = ls_classid;
 		      // The filter is cleared so the loop sees the child rows of every loaded master. It
 		      // is put back afterwards, filtered by the id of the first row.
 		      this.dw_5.SetFilter("");
@@ -794,7 +799,7 @@ namespace Jalmevik.Forest.Tiger
 		      // is marked 删除 in commodity. The match is code like master code + size + '%'.
 		      ls_sql = string.Format(@"update commodity inner join commodity_size on commodity.code like concat(commodity_size.code,commodity_size.size,'%') and commodity_size.size<>'' and commodity_size.state='禁用'
 	set commodity.state='删除'
-	where commodity.code like '{0}%' and commodity.nature='服装商品明细';",SqlText(ls_classid));
+	where commodity.code like '{0}%' and commodity.nature='服装商品明细';",SqlText(ls_masterid));
 		      sb.AppendLine(ls_sql);
 		  }
 		  return sb.ToString();
