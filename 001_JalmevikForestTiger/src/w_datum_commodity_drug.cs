@@ -36,7 +36,7 @@ namespace Jalmevik.Forest.Tiger
                 dw_2.Filter();
                 if (dw_2.RowCount > 0) ls_barcode = dw_2.GetItemString(1, "barcode");
                 ls_code2 = dw_1.IsItemNull(ii, "ProductCode") ? string.Empty : dw_1.GetItemString(ii, "ProductCode");
-                if (ls_code2 == string.Empty) ls_code = System.DateTime.Now.ToString("yyyyMMddHHmmssfff").Substring(2, 15);
+                if (ls_code2 == string.Empty) ls_code = System.DateTime.Now.AddMilliseconds(ii).ToString("yyyyMMddHHmmssfff").Substring(2, 15);
                 else ls_code = ls_code2;
                 ls_sql = string.Format(@"insert into comm_barcode_FODDER(corpid,barcode,code)
 						select 'jalmevik','{0}','{1}' from sysobjects where name='sysobjects' 
