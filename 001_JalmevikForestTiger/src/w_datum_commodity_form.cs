@@ -167,9 +167,9 @@ namespace Jalmevik.Forest.Tiger
 
 			commodity_nature = ForestJson.GetItemString(ls[0], "nature");
 			code = ForestJson.GetItemString(ls[0], "code");
-			// The trailing comma on each listed nature stops a partial match, so "产成品" does not
+			// The commas around each listed nature stop a partial match, so "产成品" does not
 			// match inside a longer name.
-			if ("组装商品,产成品,生鲜成品,捆绑商品,联营号,租赁,".Contains(commodity_nature + ","))
+			if (",组装商品,产成品,生鲜成品,捆绑商品,联营号,租赁,".Contains("," + commodity_nature + ","))
 			{
 				MsgBox.ShowError("输入编码的性质为:" + commodity_nature + ",不能作为产成品的原料！");
 				return;
