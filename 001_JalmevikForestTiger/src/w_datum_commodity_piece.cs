@@ -114,8 +114,12 @@ namespace Jalmevik.Forest.Tiger
                 case "price":
                     //
                     if (!dw_1.AcceptText()) return;
-                    // e.Data is parsed directly, so non-numeric text throws here.
-                    ld_value = double.Parse(e.Data);
+                    // Text that is not a number is rejected.
+                    if (!double.TryParse(e.Data, out ld_value))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     dw_1.SetItemDouble(e.RowNumber, "memprice", ld_value);
                     break;
                 default:
@@ -252,7 +256,12 @@ namespace Jalmevik.Forest.Tiger
                         // The parent price becomes amount times the component's price. For example
                         // 6 × 2.50 gives 15.00. This happens only while the parent price is 0 or
                         // less.
-                        ld_value = decimal.Parse(e.Data) * ld_value2;
+                        if (!decimal.TryParse(e.Data, out ld_value))
+                        {
+                            e.Action = ItemChangedAction.Reject;
+                            return;
+                        }
+                        ld_value = ld_value * ld_value2;
                         dw_1.SetItemDecimal(dw_1.il_CurrentRow, "price", ld_value);
                     }
                     break;
@@ -438,12 +447,12 @@ namespace Jalmevik.Forest.Tiger
                     ls_sql_query = zg1.GetSQLResult(ls_sql).Replace("\r\n", "").Replace("\n", "");
                     if (ls_sql_query.StartsWith("1\t"))
                     {
-                        // The OR is not wrapped in brackets. When this text is appended after "
-                        // and ...", the provider_price branch binds outside the earlier
+                        // The OR is wrapped in brackets, so when this text is appended after "
+                        // and ...", the provider_price branch stays inside the earlier
                         // conditions.
-                        st = string.Format(" and commodity.provider='{0}' "
+                        st = string.Format(" and (commodity.provider='{0}' "
                             + "\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tor exists(select 1 from provider_price "
-                            + "\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\twhere provider_price.provider='{0}' and provider_price.code=commodity.code)", ls_info);
+                            + "\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\twhere provider_price.provider='{0}' and provider_price.code=commodity.code))", ls_info);
                         return st;
                     }
                 }
@@ -592,8 +601,7 @@ namespace Jalmevik.Forest.Tiger
                         dw_3.SetItemString(li, "id", ls_code);
                         dw_3.SetItemDouble(li, "amount", mamount);
                         dw_3.SetItemString(li, "remark", "自动提取");
-                        // Only the first matching entry is imported for each returned commodity.
-                        break;
+                        // Every matching entry is imported for each returned commodity.
                     }
                 }
                 ue_setMenu("m_save", "enabled", "true");
