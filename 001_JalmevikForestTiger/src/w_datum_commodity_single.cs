@@ -548,7 +548,7 @@ namespace Jalmevik.Forest.Tiger {
 					break;
 				case "price":
 					ldb_costprice = dw_1.IsItemNull(e.RowNumber,"costprice") ? 0 : dw_1.GetItemDouble(e.RowNumber,"costprice");
-					ldb_price = double.Parse(e.Data);
+					double.TryParse(e.Data,out ldb_price);
 					// Prices up to 0.02 below cost pass without a prompt, which absorbs rounding
 					// differences.
 					if(ldb_price < ldb_costprice - 0.02) {
@@ -580,7 +580,10 @@ namespace Jalmevik.Forest.Tiger {
 						dw_1.SetItemDouble(e.RowNumber,"jjfs",0);
 					break;
 				case "rash":
-					ldb_ratio = double.Parse(e.Data);
+					if(!double.TryParse(e.Data,out ldb_ratio)) {
+						e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
+						return;
+					}
 					ldb_costprice = dw_1.IsItemNull(e.RowNumber,"costprice") ? 0 : dw_1.GetItemDouble(e.RowNumber,"costprice");
 					if(ldb_ratio > 0 && ldb_ratio < 100 && ldb_costprice > 0) {
 						// Derive the price from the margin: price = cost / (1 - rash/100), rounded
@@ -590,12 +593,15 @@ namespace Jalmevik.Forest.Tiger {
 						ldb_price = Math.Round(ldb_costprice / ((100 - ldb_ratio) * 0.01),1);
 						dw_1.SetItemDouble(e.RowNumber,"price",ldb_price);
 						dw_1.SetItemDouble(e.RowNumber,"memprice",ldb_price);
-						ldb_ratio = Math.Round((ldb_price - ldb_costprice)/ldb_price * 100,0); 
+						ldb_ratio = Math.Round((ldb_price - ldb_costprice)/ldb_costprice * 100,0); 
 						dw_1.SetItemDouble(e.RowNumber,"rash_sj",ldb_ratio);
 					}
 					break;
 				case "rash_sj":
-					ldb_ratio = double.Parse(e.Data);
+					if(!double.TryParse(e.Data,out ldb_ratio)) {
+						e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
+						return;
+					}
 					ldb_costprice = dw_1.IsItemNull(e.RowNumber,"costprice") ? 0 : dw_1.GetItemDouble(e.RowNumber,"costprice");
 					if(ldb_ratio > 0 && ldb_costprice > 0) {
 						// Derive the price from the markup: price = cost * (1 + rash_sj/100),
@@ -603,7 +609,7 @@ namespace Jalmevik.Forest.Tiger {
 						ldb_price = Math.Round(ldb_costprice * ((100 + ldb_ratio)*0.01),1);
 						dw_1.SetItemDouble(e.RowNumber,"price",ldb_price);
 						dw_1.SetItemDouble(e.RowNumber,"memprice",ldb_price);
-						ldb_ratio = Math.Round((ldb_price - ldb_costprice)/ldb_costprice * 100,0);
+						ldb_ratio = Math.Round((ldb_price - ldb_costprice)/ldb_price * 100,0);
 						dw_1.SetItemDouble(e.RowNumber,"rash",ldb_ratio);
 					}
 					break;
@@ -960,7 +966,10 @@ namespace Jalmevik.Forest.Tiger {
 					dw_4.SetItemString(e.RowNumber,"barcode",e.Data.Trim());
 					break;
 				case "amount":
-					ldc_amount = decimal.Parse(e.Data);
+					if(!decimal.TryParse(e.Data,out ldc_amount)) {
+						e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
+						return;
+					}
 					ldc_wo_costprice = dw_1.IsItemNull(dw_1.il_CurrentRow,"costprice") ? 0 : dw_1.GetItemDecimal(dw_1.il_CurrentRow,"costprice");
 					ldc_costprice = dw_4.IsItemNull(e.RowNumber,"price") ? 0 : dw_4.GetItemDecimal(e.RowNumber,"price");
 					// 得到组装商品成本
@@ -991,12 +1000,11 @@ namespace Jalmevik.Forest.Tiger {
 			// Only rows that have no id yet get a server-generated number. Rows that already have
 			// an id keep it.
 			if(ls_string == string.Empty && ls_code != string.Empty) {
-				ls_n1 = ls_code.Substring(0,ai_masklen);
+				ls_n1 = ls_code.Substring(0,Math.Min(ai_masklen,ls_code.Length));
 				// Find a code prefix whose 7-character range is not full, trying at most 10
 				// prefixes. For example, with ai_masklen 2 and prefix "05", if the highest
 				// existing 7-character code is "0599999", the prefix moves on to "06". The prefix
-				// must be numeric for int.Parse, and the code must be at least ai_masklen
-				// characters long.
+				// must be numeric for int.Parse; a code shorter than ai_masklen is the prefix whole.
 				while(li_r2 < 10) {
 					ls_string = string.Format("select max(substring(code,1,7)) from commodity where code like '{0}%'",ls_n1.Replace("\\","\\\\").Replace("'","''"));
 					ls_code = PubFunction.GetString(ls_string);
@@ -1347,9 +1355,10 @@ namespace Jalmevik.Forest.Tiger {
 					if(dlg.ShowDialog(this) == DialogResult.OK) {
 						string[] ls_f = dlg.FileNames;
 						if(ls_f == null || ls_f.Length == 0) return;
-						webBrowser1.Visible = true;
-						// The first chosen picture is shown straight away in the browser panel.
-						webBrowser1.OpenUrl("file:///" + ls_f[0].Replace("\\","/"));
+						if(webBrowser1 != null) webBrowser1.Visible = true;
+						// The first chosen picture is shown straight away in the browser panel, when
+						// the panel exists.
+						webBrowser1?.OpenUrl("file:///" + ls_f[0].Replace("\\","/"));
 						foreach(string ls_n in ls_f) {
 							if(!File.Exists(ls_n)) continue;
 
