@@ -16,7 +16,7 @@ namespace Jalmevik.Forest.Tiger
 			StringBuilder sb = new StringBuilder();
 			List<string> query = new List<string>();
 			foreach (KeyValuePair<string, object> item in qs)
-				query.Add(item.Key + "=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(item.Value.ToString())).Replace("+", "%20"));
+				query.Add(item.Key + "=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(item.Value.ToString()).Replace("+", "%20")));
 			sb.Append(header.GetString("method").ToUpper()).Append('\n');
 			sb.Append(HttpUtility.UrlEncode("/" + header.GetString("url").TrimStart('/')).Replace("%2f", "%2F").Replace("%2d", "%2D").Replace("(", "%28").Replace(")", "%29")).Append('\n');
 			sb.Append(string.Join("&", query)).Append('\n');
