@@ -53,6 +53,18 @@ namespace Tests
         }
 
         [Fact]
+        public void DataSplitSetForAllOperatorsSplitsTheDataOfAnOrdinaryUser()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from system_config where code='DataSplit'; insert into system_config(corpid,code,status,message) values('100001','DataSplit',1,'%');"));
+            try
+            {
+                LogIn(user, "1234");
+                Assert.Equal("YES", Program.UserInfo.GetString("DataSplit"));
+            }
+            finally { Program.zg.ExecuteSQL("delete from system_config where code='DataSplit'"); }
+        }
+
+        [Fact]
         public void MenuRowsOfAnOrdinaryUserEnableOnlyHisWindowAndItsParents()
         {
             LogIn(user, "1234");
