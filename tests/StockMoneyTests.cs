@@ -57,8 +57,10 @@ namespace Tests
             n_voucher_make make = n_voucher_make.CreateObject("进货单") as n_voucher_make;
             make.zg = db; make.is_corpid = "100001"; make.OrganCode = "0001";
             make.GetAccountSub("0001", "2026-11");
+            string ls_lines = db.GetString("select count(*) from GL_accvouch");
             Exception e = Assert.Throws<Exception>(() => make.StartMakeVoucher(new xdic("organ", "0001", "billinfo", "'VM2'", "resume", "进货", "billtype", "进货单", "rule", Rules("1405|D|含税进价|"))));
             Assert.Equal("借贷不平,请联系系统支持!", e.Message);
+            Assert.Equal(ls_lines, db.GetString("select count(*) from GL_accvouch")); // the refused voucher leaves no lines behind
         }
     
         [Fact]
