@@ -225,6 +225,25 @@ namespace Tests
         }
 
         [Fact]
+        public void PosItemBillOfSuppliersTakesTheOnlySupplierMatchingTheTypedCode()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from provider where code='TT5Q'; insert into provider(corpid,code,name) values('100001','TT5Q','收银单一供应商');
+                delete from adjust_fath where id='TT5QB'; insert into adjust_fath(id,corpid,bill_type,organ_code,type,busdate) values('TT5QB','100001','收银机商品设置','0001','供应商',curdate());
+                delete from adjust_chi where id='TT5QB'; insert into adjust_chi(id,corpid,code,name,kd,tick) values('TT5QB','100001','P001','',uuid(),100);"));
+            try
+            {
+                using (w_bill_commodity_pos w = Open<w_bill_commodity_pos>("APP_100104"))
+                {
+                    Assert.True(w.ue_query(new g.xdic("id", "TT5QB"), null, true));
+                    Assert.Equal(1, w.dw_2.RowCount);
+                    Type(w.dw_2, 1, "code", "TT5Q");
+                    Assert.Equal("TT5Q|收银单一供应商", w.dw_2.GetItemString(1, "code") + "|" + w.dw_2.GetItemString(1, "name"));
+                }
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from provider where code='TT5Q'; delete from adjust_fath where id='TT5QB'; delete from adjust_chi where id='TT5QB';"); }
+        }
+
+        [Fact]
         public void PostingADayOfADepartmentPutsItsSalesIntoTheSalesDataAndArchivesItsLog()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from commodity where code='TT5C1'; insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TT5C1','收银测试一','6900000555011','单品','TT5P',10,9,6,'正常');
