@@ -11,7 +11,7 @@ namespace Jalmevik.Forest.Tiger
 		public override void ue_initializtion()
 		{
 			is_bill_code = "bill_007";
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			is_verify_proc = "up_accept_verify";
 			is_cancel_proc = "up_accept_rollback";
 			DSTable = FathTable = "billdata_fath";
