@@ -30,7 +30,7 @@ namespace Jalmevik.Forest.Tiger
 
             is_bill_code = "bill_120";
             is_bill_type = "商品验收入库通知单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_accept_pre_verify";
             is_cancel_proc = "up_accept_pre_rollback";
             is_treasurer_proc = "up_accept_pre_treasurer";
