@@ -28,9 +28,9 @@ namespace Jalmevik.Forest.Tiger
         {
             this.is_bill_code = "bill_145";
             this.is_bill_type = "主批发价调整单";
-            // Same length rules as the other bills: organ_code and the configured message need at
-            // least 2 characters.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            // Same length rules as the other bills: organ_code needs at least 2 characters; a
+            // shorter or unset message gives a shorter prefix.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_adjust_batchprice_verify";
             this.is_treasurer_proc = "none";
             this.DSTable = "adjust_fath";
