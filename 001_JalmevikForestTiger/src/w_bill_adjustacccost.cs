@@ -31,7 +31,7 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             this.is_bill_code = "bill_126";
             this.is_bill_type = "负库存成本调整单";
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 
 
             this.is_verify_proc = "up_adjustacccost_verify";
