@@ -26,7 +26,7 @@ namespace Jalmevik.Forest.Tiger
             // Code and type are set again after base initialisation, so these values win over
             // anything the base assigns.
             this.is_bill_code = "bill_146";
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_bill_type = "临期商品促销单";
             // Adds the stop and postpone menu items to the inherited list.
             this.is_MenuItems += ",m_stop,m_postpone,";
