@@ -34,9 +34,9 @@ namespace Jalmevik.Forest.Tiger
         {
 		    is_bill_code = "bill_143";
 			is_bill_type ="商品二次打折";
-			// Title is the organ code from its third character plus the first two characters of
-			// the configured message; both must be long enough or Substring throws.
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			// Title is the organ code from its third character plus the first two characters of the
+			// configured message; the organ code must be long enough or Substring throws.
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			is_verify_proc = "up_agio_verify";
 			DSTable = "adjust_fath";
 			FathTable = "adjust_fath";
