@@ -16,7 +16,7 @@ namespace Jalmevik.Forest.Tiger
             this.is_bill_code = "bill_022";                  // 单据编码，后续版本若更改此编号应变更此处的值
             this.is_bill_type = "客户结算单";                 // 单据类型，后续版本若更改此编号应变更此处的值
             this.is_bill_title = SYS.organ_code.Substring(2) +
-                Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+                g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
             this.is_verify_proc = "up_pf_balance_verify";
             this.is_cancel_proc = "up_pf_balance_rollback";
