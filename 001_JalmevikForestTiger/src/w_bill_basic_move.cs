@@ -15,9 +15,9 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_011";
             is_bill_type = "商品调拨单";
             // The title joins organ_code from its third character onward with the first two
-            // characters of the configured message. Either value being too short throws in the
+            // characters of the configured message. An organ code that is too short throws in the
             // constructor.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_move_verify";
             is_cancel_proc = "up_moveout_rollback";
             is_treasurer_proc = "up_movein_treasurer";
