@@ -62,7 +62,7 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             is_bill_code = "bill_010";
             is_bill_type = "商品批发配送单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_jdexp = Program.GetSystemConfig("SYS_JDEXP", "message", "");
             dw_2.is_LastColumn = "remark";
             dw_2.is_FirstColumn = "code";
