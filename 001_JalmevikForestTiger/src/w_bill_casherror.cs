@@ -32,9 +32,9 @@ namespace Jalmevik.Forest.Tiger {
             is_bill_code = "bill_029";
             is_bill_type = "收银员缴款单";
             // The title is the organ code from its third character onward, plus the first two
-            // characters of the configured message. Substring throws if either is shorter than
-            // that.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // characters of the configured message. Substring throws if the organ code is shorter
+            // than that.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_casherror_verify";
             is_cancel_proc = "up_casherror_rollback";
 
