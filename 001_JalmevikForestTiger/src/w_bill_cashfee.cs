@@ -12,9 +12,9 @@ namespace Jalmevik.Forest.Tiger
 			is_bill_code	 = "bill_157"   ;
 			is_bill_type	 = "现金费用登记单" ;
 			// The title is the organ code from its third character on, followed by the first two
-			// characters of the configured message; both strings need enough length or Substring
+			// characters of the configured message; the organ code needs enough length or Substring
 			// throws.
-			is_bill_title	 = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			is_bill_title	 = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
 			// 设置二楼数据窗口
 			dw_2.is_LastColumn	= "remark";
