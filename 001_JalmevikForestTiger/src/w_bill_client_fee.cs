@@ -19,8 +19,8 @@ namespace Jalmevik.Forest.Tiger
 			this.is_bill_type = "客户费用收取登记单";
 			// The title takes the organ code from its third character on plus the first two
 			// characters of the configured message; Substring throws if the organ code is shorter
-			// than 2 or the message shorter than 2.
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+			// than 2.
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 			this.dw_2.is_LastColumn = "remark";
 			this.dw_2.is_FirstColumn = "provider";
 			this.dw_2.is_FindStr = "(isnull(provider) or provider='')";
