@@ -30,9 +30,9 @@ namespace Jalmevik.Forest.Tiger
 			this.is_bill_code = "bill_005";
 			this.is_bill_type = "客户调价单";
             is_verify_proc = "up_clientprice_verify";
-            // Same title rule as the order bill. It throws on a config message shorter than 2
-            // characters.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // Same title rule as the order bill; a config message shorter than 2 characters gives a
+            // shorter prefix.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             dw_1.GotFocus += dw_1_GotFocus;
         }
         void dw_1_GotFocus(Object sender, EventArgs e)
