@@ -21,8 +21,8 @@ public override void ue_initializtion()
 if(CenterID != string.Empty) RemoveMenuItems = RemoveMenuItems+",m_new,m_save,m_delete,m_verify,m_cancel,";
 is_bill_code="bill_003";
 is_bill_type="资料删除申请单";
-// A configured message shorter than two characters makes Substring throw here.
-is_bill_title=SYS.organ_code.Substring(2)+Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2);
+// A configured message shorter than two characters gives a shorter prefix.
+is_bill_title=SYS.organ_code.Substring(2)+g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);
 is_verify_proc="up_commodity_delete_verify";
 DSTable="commodity_req_fath";
 FathTable="commodity_req_fath";
