@@ -38,9 +38,9 @@ namespace Jalmevik.Forest.Tiger
 			}
 			this.is_bill_code = "bill_097";
 			this.is_bill_type = "食品口味设置表";
-			// Both Substring calls throw if organ_code is shorter than 2 characters or the
-			// configured message is shorter than 2.
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+			// Substring throws if organ_code is shorter than 2 characters; a shorter configured
+			// message gives a shorter prefix.
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 			this.is_verify_proc = "up_commodity_set_verify";
 			this.is_cancel_proc = "up_commodity_set_rollback";
 			this.DSTable = "adjust_fath";
