@@ -15,7 +15,7 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_165";
             is_bill_type = "客户费用登记单(支出)";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             //
             this.dw_2.is_LastColumn = "remark";
             // Navigation and the primary column are keyed on provider, but empty rows are found by
