@@ -18,7 +18,7 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             is_bill_code = "bill_116";
             is_bill_type = "商品预录入单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "";
 
 
