@@ -40,9 +40,9 @@ namespace Jalmevik.Forest.Tiger
         {
             this.is_bill_code = "bill_047";
             this.is_bill_type = "商品部门修正单";
-            // Substring(2) needs an organ code of at least two characters, and Substring(0, 2)
-            // needs a configured message of at least two characters. Shorter values throw.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            // Substring(2) needs an organ code of at least two characters, or it throws; a
+            // configured message shorter than two characters gives a shorter prefix.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_depart_modify_verify";
             // With an empty CenterID, the single-store review procedure is used.
             if (this.CenterID == string.Empty) is_treasurer_proc = "up_depart_modify_head_treasurer";//单门店处理
