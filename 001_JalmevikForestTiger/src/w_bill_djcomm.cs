@@ -42,8 +42,8 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "商品叠加特价促销(商品)";
             // Title is the organ code from its third character on, followed by the first two
             // characters of the bill's configured message; Substring throws if the organ code is
-            // under 2 characters or the message under 2.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // under 2 characters.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_djcomm_verify";
             DSTable = "adjust_fath";
             FathTable = "adjust_fath";
