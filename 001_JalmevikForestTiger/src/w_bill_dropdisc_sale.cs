@@ -208,9 +208,9 @@ namespace Jalmevik.Forest.Tiger
         {
             this.is_bill_code = "bill_128";
             this.is_bill_type = "商品扣率调整单(销量)";
-            // Substring(2) and Substring(0, 2) throw if the organ code is shorter than 2
-            // characters or the configured message is shorter than 2 characters.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            // Substring(2) throws if the organ code is shorter than 2 characters; a shorter or
+            // unset message gives a shorter prefix.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_dropdisc_verify";
             this.is_treasurer_proc = "up_dropdisc_treasurer";
             this.DSTable = "adjust_fath";
