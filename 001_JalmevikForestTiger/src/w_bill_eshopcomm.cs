@@ -158,7 +158,7 @@ namespace Jalmevik.Forest.Tiger
             string str = string.Empty;
             this.is_bill_code = "bill_054";
             this.is_bill_type = "网上商城商品设置";
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_eshopcomm_verify";
             this.is_treasurer_proc = "up_eshopcomm_treasurer";
             this.DSTable = "adjust_fath";
