@@ -18,10 +18,9 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_244";
             is_bill_type = "商品分货单";
-            // Substring(2) throws if the organ code is shorter than 2 characters, and Substring(0,
-            // 2) throws if the configured message is shorter than 2, so both must be at least 2
-            // long.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // Substring(2) throws if the organ code is shorter than 2 characters; a shorter or
+            // unset message gives a shorter prefix.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_fhd_verify";
             is_cancel_proc = "up_fhd_rollback";
 
