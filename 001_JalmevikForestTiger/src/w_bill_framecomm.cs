@@ -20,9 +20,9 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 			//初始化前置条件
 			is_bill_code = "bill_069";										//单据参数编码	
 			is_bill_type = "商品货位陈列设置";									//单据名称
-			// Prefix is the organ code minus its first two characters plus the first two
-			// characters of the bill_069 message; a shorter message throws.
-			is_bill_title = SYS.organ_code.Substring(2) + GetSystemConfig( is_bill_code , "message" , "" ).Substring( 0 , 2 );				//单据前缀
+			// Prefix is the organ code minus its first two characters plus the first two characters
+			// of the bill_069 message; a shorter message gives a shorter prefix.
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(GetSystemConfig( is_bill_code , "message" , "" ), 2);				//单据前缀
 			//调用复核后的存储过程名称集
 			is_verify_proc = "up_framecomm_verify";			//复核存储过程					
 			is_cancel_proc = "up_framecomm_rollback";			//冲销存储过程	
