@@ -18,9 +18,9 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_058";
             is_bill_type = "货架费用登记单";
-            // Both Substring calls throw if the store code or the configured message is shorter
-            // than two characters.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // Substring throws if the store code is shorter than two characters; a shorter
+            // configured message gives a shorter prefix.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_agio_verify";
             DSTable = "adjust_fath";
             FathTable = "adjust_fath";
