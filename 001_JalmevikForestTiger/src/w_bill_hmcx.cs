@@ -24,9 +24,8 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 			is_bill_code = "bill_247";	//单据参数编码	
 			is_bill_type = "会员特价购";					//单据名称
 			// Prefix is the organ code without its first two characters plus the first two
-			// characters of the bill_247 message; a message shorter than two characters throws
-			// here.
-			is_bill_title = SYS.organ_code.Substring(2) + GetSystemConfig( is_bill_code , "message" , "" ).Substring( 0 , 2 );		//单据前缀
+			// characters of the bill_247 message; a shorter message gives a shorter prefix.
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(GetSystemConfig( is_bill_code , "message" , "" ), 2);		//单据前缀
 			//调用复核后的存储过程名称集
 			is_verify_proc = "up_hmcx_verify";			//复核存储过程					
 			DSTable = "adjust_fath";						//单据内容数据表
