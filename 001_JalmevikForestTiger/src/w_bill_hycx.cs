@@ -40,7 +40,7 @@ namespace Jalmevik.Forest.Tiger
 			base.ue_initializtion();
 			this.is_bill_code = "bill_173";
 			this.is_bill_type = "商品会员特价";
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code,"message","").Substring(0,2);
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);
 			this.is_MenuItems += ",m_stop,m_postpone,";
 			this.is_treasurer_proc = "up_agio_treasurer";
 			this.dw_1.DataWindowObject = "dw_bill_hycx_fath";
