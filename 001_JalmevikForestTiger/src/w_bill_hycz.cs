@@ -36,7 +36,7 @@ namespace Jalmevik.Forest.Tiger
 
             is_bill_code = "bill_186";
             is_bill_type = "会员充值规则设定";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message"), 2);
 
             is_verify_proc = "up_hycz_verify";
 
