@@ -53,9 +53,9 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_154";
             is_bill_type = "会员卡类返利";
             // The title is built from the organ code minus its first two characters plus the first
-            // two characters of the configured message. Both Substring calls throw if those
-            // strings are shorter than two characters.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // two characters of the configured message. Substring throws if the organ code is
+            // shorter than two characters.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
             this.is_verify_proc = "up_agio_verify";
             this.DSTable = "adjust_fath";
