@@ -18,7 +18,7 @@ namespace Jalmevik.Forest.Tiger
 		public override void ue_initializtion () {
 			this.is_bill_code = "bill_184";
 			this.is_bill_type = "会员限量促销";
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code,"message","").Substring(0,2);
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);
 			this.is_verify_proc = "up_agio_verify";
 			this.DSTable = "adjust_fath";
 			this.FathTable = "adjust_fath";
