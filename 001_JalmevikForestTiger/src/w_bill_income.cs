@@ -10,10 +10,10 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_053";
             is_bill_type = "收入登记单";
-            // Substring(2) needs an organ code of at least two characters, and Substring(0, 2)
-            // needs a configured message of at least two; a shorter value throws here while the
-            // form is being built.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // Substring(2) needs an organ code of at least two characters; a shorter value throws
+            // here while the form is being built. A shorter configured message gives a shorter
+            // prefix.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             // An unsaved bill is recognised by a null or empty id; ue_addtive reuses such a row
             // instead of inserting a second one.
             this.dw_1.is_FindStr = "isnull(id) or id=''";
