@@ -50,7 +50,7 @@ namespace Jalmevik.Forest.Tiger
 		public override void ue_initializtion () {
 			this.is_bill_code = "bill_086";
 			this.is_bill_type = "商品积分兑换规则设定";
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code,"message","").Substring(0,2);
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);
 			this.is_verify_proc = "up_integral_pay_verify";
 			this.is_treasurer_proc = "up_integral_pay_treasurer";
 			this.DSTable = "adjust_fath";
