@@ -49,7 +49,7 @@ namespace Jalmevik.Forest.Tiger
 
             is_bill_code = "bill_073";
             is_bill_type = "商品积分兑换登记单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             
             dw_1.DataWindowObject = "dw_bill_jfdh_fath";
             dw_2.DataWindowObject = "dw_bill_jfdh_chi";
