@@ -48,7 +48,7 @@ namespace Jalmevik.Forest.Tiger
             FathTable = "billdata_fath";
             DetailTable = "billdata_chi";
 
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_lose_verify";
             is_cancel_proc = "up_lose_rollback";
             is_query_window = "dw_basic_bill_query";
