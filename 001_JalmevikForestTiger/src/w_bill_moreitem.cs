@@ -14,7 +14,7 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             this.is_bill_code = "bill_353";
             this.is_bill_type = "商品拣货单";
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.dw_2.is_LastColumn = "remark";
             this.dw_2.is_FirstColumn = "code";
             // This finds detail rows whose code is null or blank.
