@@ -23,7 +23,7 @@ namespace Jalmevik.Forest.Tiger
 			// sibling windows.
 			is_bill_code = "bill_026";
 			is_bill_type = "商品调拨入库单";
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			dw_2.is_LastColumn = "remark";
 			dw_2.is_FirstColumn = "code";
             // The expression that finds rows with no code, used to spot empty detail rows.
