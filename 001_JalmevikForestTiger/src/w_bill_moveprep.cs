@@ -27,7 +27,7 @@ namespace Jalmevik.Forest.Tiger {
 			this.DSTable = "billdata_fath";
             this.FathTable = "billdata_fath";
             this.DetailTable = "billdata_chi";
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code,"message","").Substring(0,2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);
             
             this.is_verify_proc = "up_lose_verify";
             this.is_cancel_proc = "up_lose_rollback";
