@@ -31,9 +31,9 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_002";
             is_bill_type = "订货属性调整单";
-            // Throws if organ_code is shorter than 2 characters or the configured message is
-            // shorter than 2.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // Throws if organ_code is shorter than 2 characters; a shorter configured message gives
+            // a shorter prefix.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_permission_verify";
 
             DSTable = "adjust_fath";
