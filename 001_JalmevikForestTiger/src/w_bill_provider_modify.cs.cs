@@ -25,9 +25,8 @@ namespace Jalmevik.Forest.Tiger
 		{
 			this.is_bill_code = "bill_033"; //票据代码
 			this.is_bill_type = "供应商资料修正单"; //票据标题
-			// Same title rule as the price bill; a short organ code or a short message makes
-			// Substring throw.
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+			// Same title rule as the price bill; a short organ code makes Substring throw.
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 			this.is_verify_proc = "up_provider_modify_verify";
 			this.is_treasurer_proc = "";
 			//数据源
