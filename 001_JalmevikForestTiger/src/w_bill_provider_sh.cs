@@ -22,7 +22,7 @@ namespace Jalmevik.Forest.Tiger
 
 			is_bill_code = "bill_324";
 			is_bill_type = "供应商显示隐藏";
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			is_verify_proc = "up_provider_sh_verify";
 			is_treasurer_proc = "";
 
