@@ -22,8 +22,9 @@ namespace Jalmevik.Forest.Tiger
 			base.ue_initializtion();
 			this.is_bill_code = "bill_035";
 			this.is_bill_type = "商品快速盘点单";
-			// Throws if organ_code or the configured message is shorter than 2 characters.
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+			// Throws if organ_code is shorter than 2 characters; a shorter configured message gives
+			// a shorter prefix.
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 			this.is_verify_proc = "up_quickcheck_verify";
 			this.is_cancel_proc = "";
 			this.dw_1.DataWindowObject = "dw_bill_quickcheck_fath";
