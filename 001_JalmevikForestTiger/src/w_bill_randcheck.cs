@@ -18,7 +18,7 @@ namespace Jalmevik.Forest.Tiger
 			
 			this.is_bill_code = "bill_115";
 			is_bill_type="商品抽盘单";
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code,"message","").Substring(0,2);
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);
 			
 			//重新初始化DW
 			dw_1.is_sql = dw_1.is_sql.Replace("商品实盘单","商品抽盘单");
