@@ -20,8 +20,8 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "商品退货申请单";            
 
             // The title is the organ code minus its first two characters, plus the first two
-            // characters of the bill config message. This throws on shorter strings.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            // characters of the bill config message. This throws on a shorter organ code.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 
             is_verify_proc = "up_recedapply_verify";
             // An empty value means no treasurer procedure is run for this bill type.
