@@ -24,7 +24,7 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_354";
             is_bill_type = "收银员权限设置单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_receiver_pur_verify";
             is_cancel_proc = "";
             DSTable = "adjust_fath";
