@@ -29,7 +29,7 @@ namespace Jalmevik.Forest.Tiger
 
         public override void ue_initializtion()
         {
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             base.ue_initializtion();
             dw_1.DataWindowObject = "dw_bill_salefq_fath";
             dw_2.DataWindowObject = "dw_bill_salefq_chi";
@@ -154,7 +154,7 @@ namespace Jalmevik.Forest.Tiger
                     if (moreitems != null && moreitems.Count > 0)
                     {
                         //深夜发司补单
-                        ls_message = SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_bill_type, "message", "").Substring(0, 2);
+                        ls_message = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(ls_bill_type, "message", ""), 2);
 
                         // A bill number is taken before anything is written, so a failure here
                         // leaves the database unchanged.
@@ -270,7 +270,7 @@ namespace Jalmevik.Forest.Tiger
                 {
                     if (string.IsNullOrEmpty(ls_message))
                     {
-                        ls_message = SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_bill_type, "message", "").Substring(0, 2);
+                        ls_message = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(ls_bill_type, "message", ""), 2);
                     }
 
                     ls_billid = zg.GetServerBillid(SYS.corpid, ls_bill_type, ls_message);
