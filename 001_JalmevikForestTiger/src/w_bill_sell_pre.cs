@@ -15,7 +15,7 @@ namespace Jalmevik.Forest.Tiger { using static Jalmevik.Forest.Tiger.Program;
 			//初始化前置条件			
 			is_bill_code = "bill_254";	//单据参数编码	
 			is_bill_type = "销售小票调整通知单";					//单据名称
-			is_bill_title = SYS.organ_code.Substring(2) + GetSystemConfig( is_bill_code , "message" , "" ).Substring( 0 , 2 );		//单据前缀
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(GetSystemConfig( is_bill_code , "message" , "" ), 2);		//单据前缀
 			//调用复核后的存储过程名称集
 			is_verify_proc = "up_sell_pre_verify";			//复核存储过程					
 			is_cancel_proc = "";			//冲销存储过程					
