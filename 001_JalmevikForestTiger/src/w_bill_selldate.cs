@@ -47,7 +47,7 @@ namespace Jalmevik.Forest.Tiger
 
             is_bill_code = "bill_151";
             is_bill_type = "收银日期调整单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message"), 2);
 
             is_verify_proc = "up_selldate_verify";
             is_cancel_proc = "up_selldate_rollback";
