@@ -38,7 +38,7 @@ namespace Jalmevik.Forest.Tiger
        
             is_bill_code = "bill_111";
             is_bill_type = "商品配送单";
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message"), 2);
 
             // Menu texts must match the case labels in RightMenuClicked, which switches on the
             // item text.
