@@ -41,10 +41,9 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             is_bill_code = "bill_110";
             is_bill_type = "调拨差异单";
-            // The title is the organ code from its third character on plus the first two
-            // characters of the bill_110 message; an organ code shorter than 2 or a message
-            // shorter than 2 throws here.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // The title is the organ code from its third character on plus the first two characters
+            // of the bill_110 message; an organ code shorter than 2 throws here.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
             dw_2.is_LastColumn = "remark";
             dw_2.is_FirstColumn = "code";
