@@ -44,9 +44,9 @@ namespace Jalmevik.Forest.Tiger
         {
             this.is_bill_code = "bill_025";
             this.is_bill_type = "联营成本对帐单";
-            // Substring(2) throws if the organ code is shorter than two characters, and
-            // Substring(0, 2) throws if the configured message is shorter than two.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message").Substring(0, 2);
+            // Substring(2) throws if the organ code is shorter than 2 characters; a shorter or
+            // unset message gives a shorter prefix.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message"), 2);
             this.is_verify_proc = "up_shopsell_verify";
             this.is_cancel_proc = "up_shopsell_rollback";
             this.DSTable = "shopsell_fath";
