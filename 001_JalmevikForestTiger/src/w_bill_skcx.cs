@@ -40,10 +40,9 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_147";
             is_bill_type = "刷卡优惠促销";
-            // Substring(2) throws if organ_code is shorter than 2 characters, and Substring(0, 2)
-            // throws if the configured message is shorter than 2, so both must hold before this
-            // window opens.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // Substring(2) throws if organ_code is shorter than 2 characters, so that must hold
+            // before this window opens; a shorter configured message gives a shorter prefix.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_agio_verify";
             DSTable = "adjust_fath";//创建显示主表的Datastore
             FathTable = "adjust_fath";
