@@ -25,9 +25,9 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             is_bill_code = "bill_124";
             is_bill_type = "商品刷卡价格";
-            // Substring(0, 2) throws if the configured message is shorter than two characters, and
-            // Substring(2) throws if organ_code is shorter than two.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // Substring(2) throws if organ_code is shorter than two characters; a shorter
+            // configured message gives a shorter prefix.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_MenuItems += ",m_stop,m_postpone,";
             is_treasurer_proc = "up_agio_treasurer";
             dw_1.DataWindowObject = "dw_bill_skjg_fath";
