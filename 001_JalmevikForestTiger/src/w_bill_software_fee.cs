@@ -16,7 +16,7 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_163";
             is_bill_type = "软件款收取登记单";
-            is_bill_title = SYS.organ_code.Substring(2)+Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2)+g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             //
             this.dw_2.is_LastColumn = "remark";
             this.dw_2.is_FirstColumn = "provider";
