@@ -27,7 +27,7 @@ namespace Jalmevik.Forest.Tiger
 
         public override void ue_initializtion()
         {
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_sortfq_verify";
             is_treasurer_proc = "up_sortfq_treasurer";
 
