@@ -15,9 +15,9 @@ namespace Jalmevik.Forest.Tiger
 			// Set after the base call so these values replace the stock-in ones.
 			this.is_bill_code = "bill_028";
 			this.is_bill_type = "商品报溢单";
-			// Substring(2) and Substring(0, 2) throw if the organ code or configured message is
-			// shorter than two characters.
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+			// Substring(2) throws if the organ code is shorter than 2 characters; a shorter or
+			// unset message gives a shorter prefix.
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 			this.is_verify_proc = "up_spill_verify";
 			this.is_cancel_proc = "up_spill_rollback";
 			this.is_treasurer_proc = "";
