@@ -40,7 +40,7 @@ namespace Jalmevik.Forest.Tiger
 		    is_bill_type = "库存上下限设置单";
 
             is_bill_title =  SYS.organ_code.Substring(2) + 
-		        Program.GetSystemConfig(is_bill_code,"message","").Substring(0, 2);
+		        g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);
 
             this.is_verify_proc = "up_stock_set_verify"; 		// 审核调用的过程名,赋空值不调用
 		    this.DSTable  = "adjust_fath"; 	
