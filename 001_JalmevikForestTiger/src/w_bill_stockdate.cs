@@ -22,10 +22,10 @@ namespace Jalmevik.Forest.Tiger
 			DSTable = "billdata_fath";
 			FathTable = "billdata_fath";
 			DetailTable = "billdata_chi";
-			// The organ code must have at least two characters and the bill's "message" setting at
-			// least two, or Substring throws. The title is the organ code minus its first two
-			// characters, followed by the first two characters of the message.
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2);
+			// The organ code must have at least two characters, or Substring throws. The title is
+			// the organ code minus its first two characters, followed by the first two characters
+			// of the bill's "message" setting.
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);
 			is_verify_proc = "up_stockdate_verify";
 			is_cancel_proc = "";
 			is_query_window = "dw_basic_bill_query";
