@@ -12,7 +12,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			is_bill_code = "bill_112" ;
 			is_bill_type = "商品移库单" ;
-			is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code,"message","").Substring(0,2);
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);
 			is_verify_proc = "up_stockmove_verify";
 			// "none" is stored as the procedure name rather than left empty.
 			is_cancel_proc = "none";
