@@ -16,9 +16,9 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             this.is_bill_code = "bill_039";
             this.is_bill_type = "租赁供应商合同";
-            // Substring(0, 4) throws if the bill_039 config message is shorter than four
-            // characters.
-            this.is_bill_title = Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 4);
+            // The title is the first four characters of the bill_039 config message; a shorter
+            // message gives a shorter title.
+            this.is_bill_title = g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 4);
             this.is_verify_proc = "up_contract_verify";
             this.is_cancel_proc = "up_contract_rollback";
             this.is_treasurer_proc = string.Empty;
