@@ -415,7 +415,7 @@ namespace Jalmevik.Forest.Tiger
             if (ls_sender == "同步门店售价" || ls_sender == "同步门店售价x")
             {
                 ls_billname = "bill_041";
-                ls_fuhao = SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_billname, "message", "").Substring(0, 2);
+                ls_fuhao = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(ls_billname, "message", ""), 2);
                 ls_billid = zg.GetServerBillid(SYS.corpid, ls_billname, ls_fuhao);
                 if (ls_billid == string.Empty)
                 {
@@ -502,7 +502,7 @@ namespace Jalmevik.Forest.Tiger
                         if (ls_billid == string.Empty)
                         {
                             ls_billname = "bill_044";
-                            ls_fuhao = SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_billname, "message", "").Substring(0, 2);
+                            ls_fuhao = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(ls_billname, "message", ""), 2);
                             ls_billid = zg.GetServerBillid(SYS.corpid, ls_billname, ls_fuhao);
                         }
                         else
