@@ -291,9 +291,9 @@ namespace Jalmevik.Forest.Tiger
             string ls_msg = string.Empty;
 
             string ls_label_set = "bill_155";
-            // Prefix is the organ code after its first two characters plus the first two
-            // characters of the bill_155 message setting; Substring throws if either is too short.
-            string ls_prefix = SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_label_set, "message", "").Substring(0, 2);
+            // Prefix is the organ code after its first two characters plus the first two characters
+            // of the bill_155 message setting; Substring throws if the organ code is too short.
+            string ls_prefix = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(ls_label_set, "message", ""), 2);
             ls_item = "合同费用";
             ls_operator = op_name;
             ls_typeid = SYS.organ_code;
