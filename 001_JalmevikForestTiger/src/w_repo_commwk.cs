@@ -129,8 +129,8 @@ namespace Jalmevik.Forest.Tiger
                        
                         // Bill number prefix = organ_code without its first two characters + the
                         // first two characters of the bill_004 config message; the code throws if
-                        // either string is too short.
-                        bill_num = SYS.organ_code.Substring(2) + Program.GetSystemConfig(costProc, "message").Substring(0, 2);
+                        // the organ code is too short.
+                        bill_num = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(costProc, "message"), 2);
 
                         // Only chosen rows whose stock cost exceeds amount × spec_costprice are
                         // included; for example, sum_cost 120, amount 10, spec 11 gives 10 > 0.
