@@ -211,9 +211,9 @@ namespace Jalmevik.Forest.Tiger
                                     ld_enddate = item.Key.Item4;
                                     // The numbering prefix is the organ code from its third
                                     // character on, followed by the first two characters of the
-                                    // bill_034 "message" config. Substring throws if either string
+                                    // bill_034 "message" config. Substring throws if the organ code
                                     // is too short.
-                                    ls_nd = SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_config, "message", "").Substring(0, 2);
+                                    ls_nd = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(ls_config, "message", ""), 2);
                                     ls_id_new = zg.GetServerBillid(SYS.corpid, ls_config, ls_nd);
                                     // If the server returns no new bill id, that group gets no
                                     // follow-up bill. The pop_info updates and the log entries are
@@ -411,7 +411,7 @@ namespace Jalmevik.Forest.Tiger
                             ls_billid = item.Key.Item1;
                             ls_bill_type = item.Key.Item2;
                             ld_enddate = item.Key.Item3;
-                            ls_nd = SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_config, "message", "").Substring(0, 2);
+                            ls_nd = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(ls_config, "message", ""), 2);
                             ls_id_new = zg.GetServerBillid(SYS.corpid, ls_config, ls_nd);
                             if (ls_id_new == string.Empty)
                                 continue;
