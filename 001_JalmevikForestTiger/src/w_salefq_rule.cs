@@ -36,9 +36,9 @@ namespace Jalmevik.Forest.Tiger
 			this.is_bill_code="bill_230";  //单据代码
 			this.is_bill_type="促销送券规则设置";   //单据类型
 			// The title is the organ code after its first two characters, plus the first two
-			// characters of the bill's configured message. Both must be at least that long, or
-			// Substring throws.
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code,"message","").Substring(0,2);   //单据标题
+			// characters of the bill's configured message. The organ code must be at least that
+			// long, or Substring throws.
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);   //单据标题
 			this.dw_1.is_FindStr="isnull(id) or id=''";  		
 			this.is_keycolumn="id";
 			this.is_MenuItems+=",m_verify,m_stop,m_postpone,";
@@ -386,7 +386,7 @@ namespace Jalmevik.Forest.Tiger
 				// One adjustment bill number covers all target stores. With no target stores, no
 				// number is requested and only the end-date update runs.
 				if(ldic_other!=null && ldic_other.Count>0) { 
-					ls_serverbill_title = SYS.organ_code.Substring(2)+ Program.GetSystemConfig(bill_code,"message","").Substring(0,2);
+					ls_serverbill_title = SYS.organ_code.Substring(2)+ g.xapi.left(Program.GetSystemConfig(bill_code,"message",""), 2);
 					ls_serverbill=zg.GetServerBillid(SYS.corpid,bill_code,ls_serverbill_title);
 					if(ls_serverbill==string.Empty)
 					{
@@ -475,7 +475,7 @@ namespace Jalmevik.Forest.Tiger
 					(ls_moreitem.IndexOf(","+row.GetString("code")+",")>=0 || ls_moreitem==string.Empty));	//赋值门店或全门店
 				});
 			if(ldic_other!=null && ldic_other.Count>0) { 
-				ls_serverbill_title = SYS.organ_code.Substring(2)+ Program.GetSystemConfig(bill_code,"message","").Substring(0,2);
+				ls_serverbill_title = SYS.organ_code.Substring(2)+ g.xapi.left(Program.GetSystemConfig(bill_code,"message",""), 2);
 				ls_serverbill=zg.GetServerBillid(SYS.corpid,bill_code,ls_serverbill_title);
 				if(ls_serverbill==string.Empty)
 				{
