@@ -496,7 +496,7 @@ namespace Jalmevik.Forest.Tiger
                                 return;
 
                             }
-                            ls_statu = zg.GetServerBillid(SYS.corpid, ls_bill_type_text, SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_bill_type_text, "message", "").Substring(0, 2));
+                            ls_statu = zg.GetServerBillid(SYS.corpid, ls_bill_type_text, SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(ls_bill_type_text, "message", ""), 2));
                             if (ls_statu == string.Empty)
                             {
                                 MsgBox.ShowError("票据号获取失败!");
