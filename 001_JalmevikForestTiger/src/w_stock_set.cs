@@ -119,7 +119,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_bill_key = "bill_017";
             // The bill number prefix is the organ code after its first two characters plus the
             // first two characters of the bill setting's message.
-            string ls_billid_organ = SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_bill_key, "message", "").Substring(0, 2);
+            string ls_billid_organ = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(ls_bill_key, "message", ""), 2);
             string ls_billid = string.Empty;
 		    string ls_insert = string.Empty;
             System.Text.StringBuilder sb_sql = new System.Text.StringBuilder();
@@ -240,7 +240,7 @@ namespace Jalmevik.Forest.Tiger
 				break;
 				case "生成要货单":
                     ls_bill_key = "bill_019";
-                    ls_billid_organ = SYS.organ_code.Substring(2) + Program.GetSystemConfig(ls_bill_key, "message", "").Substring(0, 2);
+                    ls_billid_organ = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(ls_bill_key, "message", ""), 2);
         			// Rows must be sorted by depart so each department's lines are contiguous; a
         			// new requisition header is started only when depart changes, so unsorted rows
         			// would split one department over several bills.
