@@ -35,8 +35,8 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "计事项分录分录设置";
             // The bill title joins the organ code from its third character with the first two
             // characters of the bill's configured message. This throws if the organ code has fewer
-            // than 2 characters or the message has fewer than 2.
-            is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(is_bill_code, "message", "").Substring(0, 2);
+            // than 2 characters.
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_voucher_set_verify";
             is_cancel_proc = "up_voucher_set_rollback";
             DSTable = "KD_VOUCHER_SET_FATH";
