@@ -180,11 +180,10 @@ namespace Jalmevik.Forest.Tiger {
 						ls_where=string.Format (" and account.busdate<='{0}' ",ls_value.Replace("'", "''"));
 						break;
 					case "moredate":
-						// Only digits and commas are kept from the picked days. The list is
-						// wrapped in zeros, so "3,15" becomes "in (03,150)". Because of this
-						// wrapping, the first and last numbers are changed (150 is not 15), and an
-						// empty selection gives "in (00)".
-						ls_where=string.Format (" and day(account.busdate) in (0{0}0) ",Regex.Replace(ls_value.Replace ("日期:",""), "[^0-9,]", ""));
+						// Only digits and commas are kept from the picked days. Each day follows a
+						// leading 0 and a comma, so "3,15" becomes "in (0,3,15)" and an empty
+						// selection gives "in (0)".
+						ls_where=string.Format (" and day(account.busdate) in (0{0}) ",string.Concat(Regex.Replace(ls_value.Replace ("日期:",""), "[^0-9,]", "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(d => "," + d)));
 						break;
 					case "provider":
 						// Values of four or more characters are matched exactly, and shorter
