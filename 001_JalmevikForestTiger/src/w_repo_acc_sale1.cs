@@ -157,7 +157,7 @@ namespace Jalmevik.Forest.Tiger
 				lsRtn=string.Format(" and account.busdate<='{0}' ",ls_value);
 				break;
 			case "moredate":
-				lsRtn=string.Format(" and day(account.busdate) in (0{0}0) ",ls_value.Replace("日期:",""));
+				lsRtn=string.Format(" and day(account.busdate) in (0{0}) ",string.Concat(ls_value.Replace("日期:","").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(d => "," + d)));
 				break;
 			case "provider":
 				if(ls_value.Length>=4 && ls_value.Contains(","))
