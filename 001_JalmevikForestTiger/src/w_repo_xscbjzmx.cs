@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 namespace Jalmevik.Forest.Tiger {
 	internal class w_repo_xscbjzmx : w_basic_zgreport {
@@ -38,9 +39,8 @@ namespace Jalmevik.Forest.Tiger {
 					break;
 				case "moredate":
 					String ls_days = ls_value.Replace("日期:","");
-					// Only digits, commas and spaces pass; 5,12 becomes in (05,120) after the zero
-					// wrapping.
-					if(Regex.IsMatch(ls_days,@"^[0-9, ]*$")) lstr_condition = String.Format(" and day(account.busdate) in (0{0}0) ", ls_days);
+					// Only digits, commas and spaces pass; 5,12 becomes in (0,5,12).
+					if(Regex.IsMatch(ls_days,@"^[0-9, ]*$")) lstr_condition = String.Format(" and day(account.busdate) in (0{0}) ", String.Concat(ls_days.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(d => "," + d)));
 					break;
 				case "provider":
 				case "client":
