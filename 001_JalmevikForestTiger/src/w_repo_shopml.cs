@@ -490,7 +490,7 @@ namespace Jalmevik.Forest.Tiger
                 case "sum_jfdh1":
                 case "sum_jfdh2":
 
-                    ls_resume = "赠品出库";
+                    ls_resume = "积分兑换";
                     break;
 
                 case "批发配送":
