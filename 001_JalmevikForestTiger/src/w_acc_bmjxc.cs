@@ -321,8 +321,7 @@ internal class w_acc_bmjxc : w_basic_zgreport
        	case "积分兑换":
        	case "sum_jfdh1":
        	case "sum_jfdh2":
-       		// Points redemption drills into the same 赠品出库 lines as gift issues.
-       		itemType1 = "赠品出库";
+       		itemType1 = "积分兑换";
 			break;
        	case "sum_cbzr1":
        	case "sum_cbzr2":
