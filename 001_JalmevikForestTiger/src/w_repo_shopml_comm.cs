@@ -295,7 +295,7 @@ namespace Jalmevik.Forest.Tiger
                 case "积分兑换":
                 case "sum_jfdh1":
                 case "sum_jfdh2":
-                    bill = "赠品出库";
+                    bill = "积分兑换";
                     break;
                 case "批发配送":
                 case "sum_pfps1":
