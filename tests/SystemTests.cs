@@ -50,6 +50,22 @@ namespace Tests
             Assert.True(Program.zg.ExecuteSQLTransaction(w.GenarateUpdateSQL()));
             Assert.Equal(string.Empty, Get($"select state from operator_pur where operator='{user}' and type='部门'"));
         }
+
+        [Fact]
+        public void OperatorDepartMovesAreSavedAfterSwitchingToTheFunctionRights()
+        {
+            g.xdic ldic_func = new g.xdic("code", "GN", "name", "功能权限", "type", "功能");
+            w_basic_operator_pur w = Rights("U8OP1");
+            (w.dicMain as List<g.xdic>).Add(ldic_func);
+            try
+            {
+                Move(w, w.TreeRight, "butRemove_Click");
+                typeof(w_basic_operator_pur).GetMethod("Label_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { ldic_func, EventArgs.Empty });
+                Assert.True(Program.zg.ExecuteSQLTransaction(w.GenarateUpdateSQL()), Program.zg.ErrorMessage);
+                Assert.Equal("禁用", Get("select state from operator_pur where operator='U8OP1' and type='部门' and subapp_id='000101'"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from operator_pur where operator='U8OP1'"); }
+        }
     
         const string U7Clean = "delete from personnel where code in ('U701','U702','OPU701'); delete from operator_pur_fd where operator like 'U7%'; delete from receiver_pur where code in ('U701','OPU701'); delete from operator_pur where operator='OPU701';";
 
