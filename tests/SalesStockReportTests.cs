@@ -415,6 +415,16 @@ namespace Tests
         }
 
         [Fact]
+        public void SalesStatisticsTakeTheLastOfThePickedDaysToo()
+        {
+            foreach (w_basic_zgreport w in new w_basic_zgreport[] { Open<w_acc_sale>("APP_021444"), Open<w_acc_sell_backup>("APP_021443") })
+            {
+                Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", new DateTime(2001, 4, 30), "depart", "T92D", "moredate", "日期:2,10"), null, true));
+                Assert.Equal(4m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("code='T9202'", 1, w.dw_report.RowCount), "sum_price"));
+            }
+        }
+
+        [Fact]
         public void StoreSideSalesSummaryGroupsByTheChosenModeForTheSignedInCompany()
         {
             w_shop_acc_sale w = Open<w_shop_acc_sale>("APP_021460");
