@@ -89,6 +89,20 @@ namespace Tests
         }
 
         [Fact]
+        public void CommodityPriceFollowsATypedMarginOrMarkupAndShowsTheOtherRate()
+        {
+            w_datum_commodity_single w = Open<w_datum_commodity_single>("APP_130101");
+            Assert.True(w.ue_addtive());
+            int row = w.dw_1.il_CurrentRow;
+            w.dw_1.SetItemDecimal(row, "costprice", 10);
+            Type(w.dw_1, row, "rash", "20"); // a margin of 20 on the price
+            Assert.Equal("12.5 25", $"{w.dw_1.GetItemDecimal(row, "price"):0.##} {w.dw_1.GetItemDecimal(row, "rash_sj"):0}");
+            Type(w.dw_1, row, "rash_sj", "20"); // a markup of 20 on the cost
+            Assert.Equal("12 17", $"{w.dw_1.GetItemDecimal(row, "price"):0.##} {w.dw_1.GetItemDecimal(row, "rash"):0}");
+            w.Dispose();
+        }
+
+        [Fact]
         public void CommodityBillFillsANewBarcodesLineFromTheCatalogue()
         {
             WithOptions("[ServerInfo]\r\nCatalogHost=http://127.0.0.1:" + server.Port + "\r\n", () =>
