@@ -183,6 +183,18 @@ namespace Tests
         }
 
         [Fact]
+        public void StocktakeFreezeFindsTheGoodsOfATickedCategoryWhoseCodeBeginsWithZero()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from comm_sort where code='07'; insert into comm_sort(code,name) values('07','库存审核测试类'); insert into commodity(code,name,nature,sort,price,costprice,state) values('TSA07','库存审核测试糖','单品','0701',3,2,'正常'); insert into sell_data(organ,depart,busdate,code,costprice) values('0001','TSAD',curdate(),'TSA07',2);"), Program.zg.ErrorMessage);
+            w_check_save w = Open<w_check_save>("APP_160123");
+            w.dw_4.SetItem(w.dw_4.FindRow("code='07'", 1, w.dw_4.RowCount), "ifchoosed", 1);
+            w.RightMenuClicked(new Button { Text = "查询数据" }, EventArgs.Empty);
+            Assert.Equal("TSA07", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "code"))));
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from comm_sort where code='07'; delete from sell_data where code='TSA07';");
+        }
+
+        [Fact]
         public void WholesaleDeliveryLineOfGoodsWithoutBatchPriceGetsTheSalePriceForTheClient()
         {
             w_bill_batchmove w = Open<w_bill_batchmove>("APP_160102");
