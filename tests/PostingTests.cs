@@ -509,6 +509,15 @@ namespace Tests
         }
 
         [Fact]
+        public void SalesBillDisplayPriceOfGoodsSoldByThePieceIsItsBatchPrice()
+        {
+            w_bill_sell w = NewBill<w_bill_sell>("APP_100221", new[] { "export", "TPD" }, new[] { "code", "TP01", "amount", "2", "sjprice", "7" });
+            Assert.Equal("7.00 14.00", $"{w.dw_2.GetItemDecimal(1, "batch_price"):0.00} {w.dw_2.GetItemDecimal(1, "sum_sell"):0.00}");
+            Assert.True(w.ue_save());
+            w.Close();
+        }
+
+        [Fact]
         public void SalesAdjustmentMovesTheGoodsPostedSalesOfThePeriodToTheNewSupplier()
         {
             PostTwoDaysOfTill();
