@@ -75,6 +75,22 @@ namespace Tests
         }
 
         [Fact]
+        public void QuickRestockAddsNoGoodsTheSavedRequestAlreadyHolds()
+        {
+            w_bill_sendapply w = Open<w_bill_sendapply>("APP_150106");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_2, 1, "code", "TD902");
+            Type(w.dw_2, 1, "amount", "3");
+            Assert.True(w.ue_save());
+            WithDialog<w_data_choose>(d => { d.dw_1.ScrollToRow(d.dw_1.FindRow("id='TD9KJ01'", 1, d.dw_1.RowCount)); d.DialogResult = DialogResult.OK; },
+                () => w.RightMenuClicked(new Button { Text = "快捷补货" }, EventArgs.Empty));
+            Assert.Equal(1, Enumerable.Range(1, w.dw_2.RowCount).Count(i => w.dw_2.GetItemString(i, "code") == "TD902"));
+            Assert.True(w.ue_save());
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from billdata_fath where id='" + w.is_billid + "'");
+        }
+
+        [Fact]
         public void StocktakeIsRefreshedItsSurplusCostedByTheMethodChosenInTheProcessDialogAndPosted()
         {
             w_check_acc w = Open<w_check_acc>("APP_160161");
