@@ -87,6 +87,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ReplenishmentQueryLeavesOutAnotherStoresUnverifiedBill()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into billdata_fath(corpid,id,bill_type,organ_code,organ,busdate,import) values('100001','T93BH2','卖场补货单','0002','0002',curdate(),'T93D'); insert into billdata_chi(corpid,id,code,amount) values('100001','T93BH2','T9301',5);"), Program.zg.ErrorMessage);
+            w_bill_stockapply w = Open<w_bill_stockapply>("APP_150105");
+            w.ue_query(new xdic("id", "T93BH2"), null, true);
+            Assert.Equal(0, w.dw_1.FindRow("id='T93BH2'", 1, w.dw_1.RowCount));
+            w.Close();
+        }
+
+        [Fact]
         public void PurchaseBillPutsTheBoughtGoodsIntoTheReceivingDepartmentAtTheirCost()
         {
             Bill<w_bill_itembuy>("APP_150207", "CH", 4, 4, (w, ls_id) =>
