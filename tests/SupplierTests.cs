@@ -70,7 +70,7 @@ namespace Tests
         }
 
         /// <summary>Bill as_id sent by the menu item as_menu of its window to the SMTP stand-in (login bills/pw), the ini giving as_password; the messages it kept.</summary>
-        static List<SmtpStub.SmtpServer.Message> Send<W>(string as_module, string as_id, string as_menu, string as_password) where W : w_basic_bill
+        static List<SmtpStub.SmtpServer.Message> Send<W>(string as_module, string as_id, string as_menu, string as_password, xdic query = null, Action<w_bill_sendchoose> choose = null) where W : w_basic_bill
         {
             string ls_ini = NoName.ApplicationPath + "\\maxmis.ini", ls_start = File.ReadAllText(ls_ini);
             Program.zg.ExecuteSQLTransaction("delete from provider_send where id like 'T95%'");
@@ -79,8 +79,8 @@ namespace Tests
                 {
                     File.WriteAllText(ls_ini, "[SendMail]\r\nMailFrom=bills@shop.example\r\nMailFromName=门店\r\nSMTP=127.0.0.1\r\nPassword=" + as_password + "\r\nSmtpPort=" + smtp.Port + "\r\n");
                     W w = Open<W>(as_module);
-                    Assert.True(w.ue_query(new xdic("id", as_id), null, true));
-                    WithDialog<w_bill_sendchoose>(d => d.DialogResult = DialogResult.OK, () => Press(w, as_menu));
+                    Assert.True(w.ue_query(query ?? new xdic("id", as_id), null, true));
+                    WithDialog<w_bill_sendchoose>(d => { choose?.Invoke(d); d.DialogResult = DialogResult.OK; }, () => Press(w, as_menu));
                     w.Close();
                     return smtp.Messages;
                 }
@@ -96,6 +96,19 @@ namespace Tests
             Assert.Equal(new[] { "orders@t95.example" }, m.To);
             Assert.Contains("T95TH01.xls", m.Data);
             Assert.Equal("已发送", Get("select state from provider_send where id='T95TH01'"));
+        }
+
+        [Fact]
+        public void ReturnBillsTickedWithOneOfASupplierWithoutEmailLastStillMailTheOthers()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into billdata_fath(id,corpid,bill_type,organ_code,organ,busdate,provider,operator,verifier) values('T95TH02','100001','商品退货单','0001','0001',curdate(),'T95P2','admin','admin'); insert into billdata_chi(id,code,amount,costprice,price) values('T95TH02','T9501',1,6,9);"), Program.zg.ErrorMessage);
+            try
+            {
+                SmtpStub.SmtpServer.Message m = Assert.Single(Send<w_bill_reced>("APP_150209", "T95TH01", "发送邮件", "pw", new xdic("code", "T9501"),
+                    d => { for (int i = 1; i <= d.dw_1.RowCount; i++) d.dw_1.SetItem(i, "ifchoosed", 1); }));
+                Assert.Equal(new[] { "orders@t95.example" }, m.To);
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from billdata_chi where id='T95TH02'; delete from billdata_fath where id='T95TH02';"); }
         }
 
         [Fact]
