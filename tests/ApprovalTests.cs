@@ -88,6 +88,18 @@ namespace Tests
         }
 
         [Fact]
+        public void DropDiscountSyncRecomputesTheCostOfItsSalesAtTheLoweredRate()
+        {
+            w_bill_dropdisc w = Open<w_bill_dropdisc>("APP_140215", "TAPJD01", @"insert into adjust_fath(id,corpid,organ_code,bill_type,provider,startdate,enddate,operator) values('TAPJD01','100001','0001','降扣申请单','T981',date_add(curdate(),interval -9 day),date_add(curdate(),interval -1 day),'admin');
+                insert into adjust_chi(id,code,costprice,cost_new) values('TAPJD01','TAP01',25,22);
+                insert into account(corpid,busdate,organ,resume,billid,code,provider,jyfs,amount,sum_price,sum_cost) values('100001',date_add(curdate(),interval -5 day),'0001','销售','TAPJD01','TAP01','T981','联营',1,100,75);");
+            Assert.True(w.ue_verify());
+            w.RightMenuClicked(new System.Windows.Forms.ToolStripMenuItem("降扣同步销售"), EventArgs.Empty);
+            Assert.Equal("78.00", Get("select sum_cost from account where billid='TAPJD01'")); // rate 25 lowered by 3: 100 sold costs 78
+            w.Close();
+        }
+
+        [Fact]
         public void PromotionEndingBeforeItStartsIsRefused()
         {
             w_bill_dlcx w = Open<w_bill_dlcx>("APP_160207", "TAPDL02", @"insert into adjust_fath(id,corpid,organ_code,bill_type,startdate,enddate,operator) values('TAPDL02','100001','0001','商品达量促销单',curdate(),date_add(curdate(),interval -1 day),'admin');
