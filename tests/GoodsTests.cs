@@ -185,6 +185,20 @@ namespace Tests
         }
 
         [Fact]
+        public void DepartmentBillsQueriedByStoreAreOnlyDepartmentBills()
+        {
+            const string clean = "delete from adjust_fath where id in ('T97DS1','T97DS2');";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + "insert into adjust_fath(id,corpid,organ_code,organ,bill_type,busdate,operator) values('T97DS1','100001','0001','0001','商品部门设置单',curdate(),'admin'),('T97DS2','100001','0001','0001','商品售价变更单',curdate(),'admin');"), Program.zg.ErrorMessage);
+            w_bill_dataset w = Open<w_bill_dataset>("APP_130128");
+            Assert.True(w.ue_query(new g.xdic("organ", "0001"), null, true));
+            string ls_ids = string.Join(",", Enumerable.Range(1, w.dw_tree.RowCount).Select(r => w.dw_tree.GetItemString(r, "id")));
+            Assert.Contains("T97DS1", ls_ids);
+            Assert.DoesNotContain("T97DS2", ls_ids); // a 商品售价变更单 of the store is no department bill
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
         public void WholesaleReturnPutsTheGoodsBackCreditsTheClientAndIsTakenBack()
         {
             const string clean = "delete from billdata_chi where id='TPT01'; delete from billdata_fath where id='TPT01'; delete from cur_stock where depart='T97D'; delete from account where billid='TPT01'; delete from account_client where voucher='TPT01'; delete from sys_depart where code='T97D'; delete from batch_client where code='T97C';";
