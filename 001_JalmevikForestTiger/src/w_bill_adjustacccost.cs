@@ -74,12 +74,20 @@ namespace Jalmevik.Forest.Tiger
             {
                 case "cost_new":
                     ld_cost_old = dw_2.IsItemNull(e.RowNumber, "costprice") ? 0 : dw_2.GetItemDouble(e.RowNumber, "costprice");
-                    ld_cost_new = double.Parse(e.Data);
+                    if (!double.TryParse(e.Data, out ld_cost_new))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     ld_adjust_price = ld_cost_new - ld_cost_old;
                     break;
                 case "adjust_price":
                     ld_cost_old = dw_2.IsItemNull(e.RowNumber, "costprice") ? 0 : dw_2.GetItemDouble(e.RowNumber, "costprice");
-                    ld_adjust_price = double.Parse(e.Data);
+                    if (!double.TryParse(e.Data, out ld_adjust_price))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     ld_cost_new = ld_cost_old + ld_adjust_price;
                     break;
                 case "aaaaaaaaxsdddfaa":
