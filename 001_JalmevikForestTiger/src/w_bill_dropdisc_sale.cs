@@ -127,15 +127,22 @@ namespace Jalmevik.Forest.Tiger
                 case "droprate":
                     // A null costprice counts as 0, so cost_new then equals the rate entered.
                     num2 = !this.dw_2.IsItemNull(e.RowNumber, "costprice") ? this.dw_2.GetItemDouble(e.RowNumber, "costprice") : 0.0;
-                    // double.Parse throws on empty or non-numeric input, because nothing here
-                    // catches it.
-                    num3 = double.Parse(e.Data);
+                    // Empty or non-numeric input is rejected.
+                    if (!double.TryParse(e.Data, out num3))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     num = num2 + num3;
                     this.dw_2.SetItemDouble(e.RowNumber, "cost_new", num);
                     break;
 
                 case "cost_new":
-                    num = double.Parse(e.Data);
+                    if (!double.TryParse(e.Data, out num))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     num2 = !this.dw_2.IsItemNull(e.RowNumber, "costprice") ? this.dw_2.GetItemDouble(e.RowNumber, "costprice") : 0.0;
                     num3 = num - num2;
                     this.dw_2.SetItemDouble(e.RowNumber, "droprate", num3);
