@@ -545,8 +545,10 @@ where balance_fath.provider=provider.code
                             item["pay_fee"] = 0;
                             item["bill_type"] = "付款记录单";
                             // Each selected settlement becomes its own slip with its own server
-                            // bill number.
-                            item["id"] = zg.GetServerBillid(SYS.corpid, this.is_bill_code, this.is_bill_title);
+                            // bill number; an empty number from a failed request stops the import.
+                            string ls_newid = zg.GetServerBillid(SYS.corpid, this.is_bill_code, this.is_bill_title);
+                            if (ls_newid == string.Empty) throw new Exception("获取票据号失败:" + zg.ErrorMessage);
+                            item["id"] = ls_newid;
                         }
                         // The empty new-bill row is removed before import so it does not remain
                         // alongside the chosen settlements.
