@@ -124,6 +124,17 @@ namespace Tests
         }
 
         [Fact]
+        public void InternalReturnRefusesTheWholesaleDepartmentAsItsIssuingOne()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("update sys_depart set nature='M3' where code='T93E';"), Program.zg.ErrorMessage);
+            w_bill_movereced w = Open<w_bill_movereced>("APP_160106");
+            NewBill(w, "NT", 2, "export", "T93D");
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => Type(w.dw_1, 1, "export", "T93E")); // 出货部门不能是批发部
+            Assert.Equal("T93D", w.dw_1.GetItemString(1, "export"));
+            w.Dispose();
+        }
+
+        [Fact]
         public void RelocationBillMovesTheStockBetweenTwoDepartments()
         {
             Bill<w_bill_stockmove>("APP_160105", "YK", 6, 6, (w, ls_id) =>
