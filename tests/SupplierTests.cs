@@ -203,6 +203,19 @@ namespace Tests
         }
 
         [Fact]
+        public void OrderDueYesterdayAndNotReceivedIsListedAsOverdueAndNotAsOnTime()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,organ_code,organ,busdate,provider,operator,verifier) values('T95DH9','100001','商品订货单','0001','0001',date_sub(curdate(),interval 1 day),'T95P1','admin','admin');
+                insert into billdata_chi(id,code,amount,costprice,price) values('T95DH9','T9501',2,6,9);"), Program.zg.ErrorMessage);
+            w_bill_provider_order w = Open<w_bill_provider_order>("APP_150101");
+            Assert.True(w.ue_query(new xdic("id", "T95DH9", "status", "已逾期"), null, true));
+            Assert.True(w.dw_1.FindRow("id='T95DH9'", 1, w.dw_1.RowCount) > 0);
+            w.ue_query(new xdic("id", "T95DH9", "status", "正常"), null, true);
+            Assert.True(w.dw_1.FindRow("id='T95DH9'", 1, w.dw_1.RowCount) <= 0);
+            w.Close();
+        }
+
+        [Fact]
         public void OrderTheMailServerRefusesIsNotMarkedSent()
         {
             Assert.Empty(SendOrder("wrong"));
