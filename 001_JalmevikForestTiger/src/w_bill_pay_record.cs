@@ -150,10 +150,11 @@ namespace Jalmevik.Forest.Tiger
             this.dw_1.SetItemString(na, "bill_type", is_bill_type);
 
             // The bill number comes from the server. If it is empty, the add stops after the row
-            // is already inserted, with organ and type set.
+            // is already inserted, with organ and type set, and redraw turned back on.
             ls_billid = zg.GetServerBillid(SYS.corpid, is_bill_code, is_bill_title);
             if (ls_billid == string.Empty)
             {
+                this.dw_1.SetRedrawOn();
                 MessageBox.Show("获取票据号失败:" + zg.ErrorMessage, "错误");
                 return false;
             }
