@@ -122,7 +122,7 @@ namespace Jalmevik.Forest.Tiger
                     break;
                 case "export":
                     dwChild = dw_1.GetChild("export");
-                    ls_filter = string.Format("organ_code='{0}' and nature<>'M3'", SYS.organ_code);
+                    ls_filter = string.Format("organ_code='{0}' and code='{1}' and nature<>'M3'", SYS.organ_code, e.Data);
                     li_find = dwChild.FindRow(ls_filter, 1, dwChild.RowCount);
                     if (li_find > 0) { }
                     else
