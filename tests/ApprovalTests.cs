@@ -48,6 +48,17 @@ namespace Tests
         }
 
         [Fact]
+        public void BundlePriceIsBalancedOverItsLinesWhileOneLineHasNoAmountYet()
+        {
+            w_bill_kbcx w = Open<w_bill_kbcx>("APP_160208", "TAPKB01", @"insert into adjust_fath(id,corpid,organ_code,bill_type,moreitem,startdate,enddate,operator) values('TAPKB01','100001','0001','商品捆绑促销单','',curdate(),date_add(curdate(),interval 7 day),'admin');
+                insert into adjust_chi(id,code,price_old,amount,tick) values('TAPKB01','TAP01',10,3,100),('TAPKB01','TAP02',5,0,110);");
+            Type(w.dw_1, w.dw_1.il_CurrentRow, "spec_price", "40"); // 捆绑价
+            Press(w, "售价平衡");
+            Assert.Equal("13.33 6.67", w.dw_2.GetItemDecimal(1, "price_new").ToString("0.00") + " " + w.dw_2.GetItemDecimal(2, "price_new").ToString("0.00"));
+            w.Dispose();
+        }
+
+        [Fact]
         public void PromotionLinesGoToThePromotionTableForTheStoreDepartments()
         {
             w_bill_dlcx w = Open<w_bill_dlcx>("APP_160207", "TAPDL01", @"insert into adjust_fath(id,corpid,organ_code,bill_type,moreitem,startdate,enddate,operator) values('TAPDL01','100001','0001','商品达量促销单','',curdate(),date_add(curdate(),interval 7 day),'admin');
