@@ -472,9 +472,9 @@ namespace Jalmevik.Forest.Tiger
               foreach (var item in lx_grp)
               {
                   // The number prefix combines the organ code from the third character onward with
-                  // the first two characters of the bill type's message setting. Each needs at
-                  // least two characters, or Substring throws.
-                  ls_ret = SYS.organ_code.Substring(2)+Program.GetSystemConfig(ls_bill_type,"message","").Substring(0,2);
+                  // the first two characters of the bill type's message setting (what there is of it).
+                  // The organ code needs at least two characters, or Substring throws.
+                  ls_ret = SYS.organ_code.Substring(2)+g.xapi.left(Program.GetSystemConfig(ls_bill_type,"message",""), 2);
                   ls_id = zg.GetServerBillid(SYS.corpid, ls_bill_type, ls_ret);
                   if (ls_id == string.Empty)
                   {
