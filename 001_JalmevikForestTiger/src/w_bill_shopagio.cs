@@ -40,9 +40,9 @@ namespace Jalmevik.Forest.Tiger
         {
             this.is_bill_code = "bill_040";
             this.is_bill_type = "商场全场折扣促销";
-            // Substring(2) throws if the organ code is shorter than two characters, and
-            // Substring(0, 2) throws if the configured message is shorter than two.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message").Substring(0, 2);
+            // Substring(2) throws if the organ code is shorter than two characters; a configured
+            // message shorter than two is taken whole.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message"), 2);
             this.is_verify_proc = "up_shopagio_verify";
             this.DSTable = "adjust_fath";
             this.FathTable = "adjust_fath";
