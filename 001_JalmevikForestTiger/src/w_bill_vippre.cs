@@ -101,9 +101,9 @@ namespace Jalmevik.Forest.Tiger
             this.is_bill_code = "bill_170";
             this.is_bill_type = "会员返利支付设置";
             // Title is the organ code from its third character on, followed by the first two
-            // characters of the configured bill message. Both Substring calls throw if the organ
-            // code is shorter than 2 or the message is shorter than 2.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            // characters of the configured bill message. Substring throws if the organ code is
+            // shorter than 2.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_vippre_verify";
             this.DSTable = "adjust_fath";
             this.FathTable = "adjust_fath";
