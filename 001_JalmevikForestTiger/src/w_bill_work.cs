@@ -61,8 +61,8 @@ namespace Jalmevik.Forest.Tiger
 		{
 			this.is_bill_code = "bill_127";
 			this.is_bill_type = "营业员考勤登记单";
-			// Throws if the organ code or the configured message is shorter than 2 characters.
-			this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+			// Throws if the organ code is shorter than 2 characters.
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 
 			this.is_verify_proc = "up_work_verify";
 			this.DSTable = "work_fath";
