@@ -602,7 +602,7 @@ namespace Tests
                 // As the scale bill's 商品图片设置 opens it: the commodities in its Tag.
                 Assert.True(frame.OpenChildWindow("w_bill_commodity_picture", "M", "商品图片设置", "TG4A1", lo_commodities, false, lw_host));
                 w_bill_commodity_picture w = frame.browserContainer1.TabForms.OfType<w_bill_commodity_picture>().Single();
-                for (int i = 0; i < 500 && (w.dw_report.RowCount == 0 || w.dw_report.IsItemNull(1, "code") || w.dw_report.ModifiedCount > 0 || lb_again && w.dw_report.IsItemNull(1, "localfile")); i++) Thread.Sleep(20); // its loader thread fills the grid itself (a row first, then its values)
+                for (int i = 0; i < 500 && (w.dw_report.RowCount == 0 || w.dw_report.IsItemNull(1, "code") || w.dw_report.ModifiedCount > 0 || lb_again && w.dw_report.IsItemNull(1, "localfile")); i++) { Application.DoEvents(); Thread.Sleep(20); } // its loader thread fills the grid through the window's own thread
                 Assert.Equal("TG4A1", w.dw_report.GetItemString(1, "code"));
                 if (lb_again) Assert.EndsWith(ls_md5 + ".jpg", w.dw_report.GetItemString(1, "localfile"));
                 else
