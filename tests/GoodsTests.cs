@@ -505,6 +505,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ClientAcceptanceCostsEachLineOfTheWholesaleBillAtItsOwnCostPrice()
+        {
+            Program.zg.ExecuteSQLTransaction(@"delete from batch_client where code like 'T97C%'; insert into batch_client(code,name) values('T97C','测试客户'),('T97C01','测试客户分店');
+                delete from commodity where code='T97G2'; delete from billdata_chi where id='T97PF02'; delete from billdata_fath where id='T97PF02'; insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('T97G2','验收测试品','6901234597022','个','单品',2,1);
+                insert into billdata_fath(id,corpid,bill_type,busdate,recdate,organ,organ_code,export,provider,client,operator,verifier) values('T97PF02','100001','批发出库单',curdate(),now(),'0001','0001','000101','T97C01','T97C','admin','admin');
+                insert into billdata_chi(id,code,amount,price,costprice,batch_price,tick) values('T97PF02','T9101',4,2,1.2,2.5,1),('T97PF02','T97G2',4,2,1,2.5,2);");
+            w_bill_clientaccept w = Open<w_bill_clientaccept>("APP_130205");
+            Assert.True(w.ue_addtive());
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () => Type(w.dw_1, 1, "billid", "T97PF02"));
+            Assert.Equal(4m, w.dw_2.GetItemDecimal(w.dw_2.FindRow("code='T97G2'", 1, w.dw_2.RowCount), "sum_cost"));
+            Assert.True(w.ue_save());
+            w.Close();
+            Program.zg.ExecuteSQLTransaction("delete from batch_client where code like 'T97C%'; delete from commodity where code='T97G2'; delete from billdata_chi where id in ('T97PF02','" + w.is_billid + "'); delete from billdata_fath where id in ('T97PF02','" + w.is_billid + "');");
+        }
+
+        [Fact]
         public void SerialNumberSaleTakesOneUnitPerSerialOutChargesTheClientAndIsReopened()
         {
             const string clean = "delete from cur_stock where depart='T97D'; delete from account where depart='T97D'; delete from account_client where client='T97C'; delete from sys_depart where code='T97D'; delete from batch_client where code like 'T97C%';";
