@@ -31,9 +31,9 @@ namespace Jalmevik.Forest.Tiger
             // these values replace whatever the base set.
             this.is_bill_code = "bill_249";
             this.is_bill_type = "商品销售调整单";
-            // Substring(2) throws if organ_code is shorter than 2 characters, and Substring(0, 2)
-            // throws if the configured message is shorter than 2.
-            this.is_bill_title = SYS.organ_code.Substring(2) + Program.GetSystemConfig(this.is_bill_code, "message", "").Substring(0, 2);
+            // Substring(2) throws if organ_code is shorter than 2 characters; a configured message
+            // shorter than 2 is taken whole.
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_adjustsell_verify";
             this.is_cancel_proc = "";
             this.is_treasurer_proc = "";
