@@ -262,9 +262,13 @@ namespace Jalmevik.Forest.Tiger
                     break;
                 case "batch_price":
                     ls_batch_price = e.Data;
-                    // decimal.Parse throws on empty or non-numeric input. The base ItemChanged has
+                    // Empty or non-numeric input is rejected. The base ItemChanged has
                     // already run at this point.
-                    ldc_old_price = decimal.Parse(ls_batch_price);
+                    if (!decimal.TryParse(ls_batch_price, out ldc_old_price))
+                    {
+                        e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
+                        return;
+                    }
                     ldc_price = dw_2.IsItemNull(e.RowNumber, "costprice") ? 0 : dw_2.GetItemDecimal(e.RowNumber, "costprice");
                     // Entering a transfer price back-computes the markup percent against cost. For
                     // example, cost 10 and price 12 give 20. With zero cost the markup is set to
@@ -273,7 +277,11 @@ namespace Jalmevik.Forest.Tiger
                     dw_2.SetItemDecimal(e.RowNumber, "min_stock", ldc_jjdsl);
                     return;
                 case "min_stock":
-                    ldc_jjdsl = decimal.Parse(e.Data);
+                    if (!decimal.TryParse(e.Data, out ldc_jjdsl))
+                    {
+                        e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
+                        return;
+                    }
                     ldc_price = dw_2.IsItemNull(e.RowNumber, "costprice") ? 0 : dw_2.GetItemDecimal(e.RowNumber, "costprice");
                     // Entering a markup recomputes the price from cost. For example, cost 10 and
                     // 20 give 10 × 120 × 0.01 = 12. With zero cost the price becomes 0.
