@@ -79,7 +79,11 @@ namespace Jalmevik.Forest.Tiger
                     // The edit is committed before e.Data is parsed. A price that fails AcceptText
                     // leaves memprice unchanged.
                     if (!dw_1.AcceptText()) return;
-                    price = double.Parse(e.Data);
+                    if (!double.TryParse(e.Data, out price))
+                    {
+                        e.Action = ItemChangedAction.Reject;
+                        return;
+                    }
                     // The member price always follows the retail price whenever the price is
                     // edited.
                     dw_1.SetItemDouble(e.RowNumber, "memprice", price);
