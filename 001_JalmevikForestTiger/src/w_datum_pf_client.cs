@@ -260,6 +260,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_sql = string.Empty;
             int i = 0;
             double ldb_temp = 0;
+            decimal ldc_rate = 0;
             IForestConnection zgConn;
             string ll_id;
             string ls_stampcode;
@@ -340,12 +341,17 @@ namespace Jalmevik.Forest.Tiger
                     }
                     break;
                 case "rate":
+                    if (!decimal.TryParse(e.Data, out ldc_rate))
+                    {
+                        e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
+                        return;
+                    }
                     i = 1;
                     while (i <= dw_2.RowCount)
                     {
                         ldb_temp = dw_2.IsItemNull(i, "IsModified") ? 0 : dw_2.GetItemDouble(i, "IsModified");
                         if (ldb_temp != 1 || dw_2.RowCount <= 1)
-                            dw_2.SetItemDecimal(i, "rate", decimal.Parse(e.Data));
+                            dw_2.SetItemDecimal(i, "rate", ldc_rate);
                         i = i + 1;
                     }
                     break;
