@@ -112,9 +112,13 @@ namespace Jalmevik.Forest.Tiger
             if (ls_cola != "organ") return;
             ld_busdate = dw_report.IsItemNull(e.RowNumber, "busdate") ? new DateTime(1999, 1, 1) : dw_report.GetItemDateTime(e.RowNumber, "busdate");
             organ = dw_report.IsItemNull(e.RowNumber, "organ") ? string.Empty : dw_report.GetItemString(e.RowNumber, "organ");
-            // e.Data holds the new ifchoosed value as text, so a non-numeric value would throw
-            // here.
-            ll_1 = int.Parse(e.Data);
+            // e.Data holds the new ifchoosed value as text; an empty or non-numeric value is
+            // rejected.
+            if (!int.TryParse(e.Data, out ll_1))
+            {
+                e.Action = ItemChangedAction.Reject;
+                return;
+            }
             // The format placeholders are out of order on purpose: {1} is the choice and {2} the
             // store.
             ls_find = string.Format("busdate=date('{0}') and organ='{2}' and ifchoosed<>{1}", ld_busdate.ToString("yyyy-MM-dd"), ll_1.ToString(), organ);
