@@ -497,13 +497,21 @@ namespace Jalmevik.Forest.Tiger
 						// Typed pack counts become units through conversion, rounded except for
 						// goods sold by weight; a typed unit amount is shown back as packs to two
 						// decimals.
-						value = double.Parse(e.Data);
+						if(!double.TryParse(e.Data, out value))
+						{
+							e.Action = ItemChangedAction.Reject;
+							return;
+						}
 						value1 = value * value2;
 						if(ls_unit != "kg" && ls_unit != "千克" && ls_unit !="公斤") value1 = Math.Round(value1,0);
 						this.dw_report.SetItemDouble(e.RowNumber,"amou_order",value1);
 						break;
 					case "amou_order":
-						value1 = double.Parse(e.Data);
+						if(!double.TryParse(e.Data, out value1))
+						{
+							e.Action = ItemChangedAction.Reject;
+							return;
+						}
 						value = Math.Round(value1 / value2 , 2);
 						this.dw_report.SetItemDouble(e.RowNumber,"pack_amount",value);
 						break;
