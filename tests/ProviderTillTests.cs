@@ -174,10 +174,13 @@ namespace Tests
         public void LabelPrintWindowAddsNoBillButVerifiesASavedPriceChange()
         {
             w_bill_printlabel w = Open<w_bill_printlabel>("APP_140201", "T96TJ1", @"insert into adjust_fath(id,corpid,bill_type,organ_code,provider,busdate) values('T96TJ1','100001','商品售价变更单','0001','T96P1',curdate());
-                insert into adjust_chi(id,code,price_old,price_new) values('T96TJ1','T9601',8,9.5);");
+                insert into adjust_chi(id,code,price_old,price_new) values('T96TJ1','T9601',8,9.5),('T96TJ1','T9602',6,6);
+                insert into pop_info(id,depart,code,price,enddate) values('T96PO','000101','T9602',5,date_add(curdate(),interval 5 day));");
             Assert.False(w.ue_addtive());
-            Assert.True(w.ue_verify());
+            // 变价单中存在散货特价,是否终止? answered Yes: approved, and the bulk rice's promotion ends yesterday
+            WithDialog<Form>(d => { if (d.Text == "提示") d.DialogResult = DialogResult.Yes; }, () => Assert.True(w.ue_verify()));
             Assert.Equal("9.50", Sql("select price from commodity where code='T9601'"));
+            Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), Sql("select date_format(enddate,'%Y-%m-%d') from pop_info where id='T96PO'"));
             w.Close();
         }
 

@@ -204,7 +204,7 @@ namespace Tests
         public void PosItemBillIsSavedWithItsGoodsApprovedAndTakenBack()
         {
             string ls_id = string.Empty;
-            Assert.True(Program.zg.ExecuteSQLTransaction("delete from commodity where code='TT5C1'; insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TT5C1','收银测试一','6900000555011','单品','',10,9,6,'正常')"));
+            Assert.True(Program.zg.ExecuteSQLTransaction("delete from commodity where code='TT5C1'; insert into commodity(code,name,main_barcode,nature,provider,price,memprice,costprice,state) values('TT5C1','收银测试一','6900000555011','单品','',10,9,6,'正常'); delete from sh_tld where code='TT5C1'; insert into sh_tld(code,plu) values('TT5C1','55011'); delete from pop_info where id='TT5PO'; insert into pop_info(id,depart,code,price,enddate) values('TT5PO','000101','TT5C1',8,date_add(curdate(),interval 5 day));"));
             try
             {
                 using (w_bill_commodity_pos w = Open<w_bill_commodity_pos>("APP_100104"))
@@ -214,14 +214,16 @@ namespace Tests
                     Type(w.dw_2, 1, "code", "6900000555011");
                     Assert.Equal("收银测试一", w.dw_2.GetItemString(1, "name"));
                     Assert.True(w.ue_save());
-                    Assert.True(w.ue_verify());
+                    // 变价单中存在散货特价,是否终止? answered Yes: approved, and the bulk goods' promotion ends yesterday
+                    WithDialog<Form>(d => { if (d.Text == "提示") d.DialogResult = DialogResult.Yes; }, () => Assert.True(w.ue_verify()));
                 }
+                Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), Get("select date_format(enddate,'%Y-%m-%d') from pop_info where id='TT5PO'"));
                 Assert.Equal("TT5C1", Get("select code from adjust_chi where id='" + ls_id + "'"));
                 using (w_bill_commodity_pos w = Reopened<w_bill_commodity_pos>("APP_100104", ls_id))
                     Assert.True(w.ue_cancel());
                 Assert.Equal(string.Empty, Get("select verifier from adjust_fath where id='" + ls_id + "'"));
             }
-            finally { Program.zg.ExecuteSQLTransaction("delete from commodity where code='TT5C1'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }
+            finally { Program.zg.ExecuteSQLTransaction("delete from commodity where code='TT5C1'; delete from sh_tld where code='TT5C1'; delete from pop_info where id='TT5PO'; delete from adjust_chi where id='" + ls_id + "'; delete from adjust_fath where id='" + ls_id + "';"); }
         }
 
         [Fact]
