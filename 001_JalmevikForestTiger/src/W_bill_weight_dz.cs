@@ -68,7 +68,7 @@ namespace Jalmevik.Forest.Tiger
             // The title takes organ_code from its third character onward and the first two
             // characters of the configured message. Either part is shorter, or empty, if its string is shorter
             // than that.
-            is_bill_title = new string(SYS.organ_code.Skip(2).ToArray()) + new string(Program.GetSystemConfig(is_bill_code, "message", "").Take(2).ToArray());
+            is_bill_title = new string(SYS.organ_code.Skip(2).ToArray()) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_zgset_verify";
             is_cancel_proc = "up_zgset_rollback";
             DSTable = "adjust_fath";
@@ -596,7 +596,7 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             is_bill_code = "bill_114";
             is_bill_type = "联营商品验收单";
-            is_bill_title = new string(SYS.organ_code.Skip(2).ToArray()) + new string(Program.GetSystemConfig(is_bill_code, "message", "").Take(2).ToArray());
+            is_bill_title = new string(SYS.organ_code.Skip(2).ToArray()) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_accept_ly_verify";
             is_cancel_proc = "up_accept_ly_rollback";
             is_treasurer_proc = string.Empty;

@@ -27,8 +27,7 @@ namespace Jalmevik.Forest.Tiger
 			// Title is the organ code after its first two characters plus up to the first two
 			// characters of the configured message; the organ code Substring throws if that string
 			// is shorter than that.
-			string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-			is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			is_verify_proc = "up_adjustacctype_verify";
 			is_treasurer_proc = "";
 			DSTable = "adjust_fath";

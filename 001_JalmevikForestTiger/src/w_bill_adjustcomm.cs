@@ -64,7 +64,7 @@ namespace Jalmevik.Forest.Tiger
 			base.ue_initializtion();
 			is_bill_code = "bill_092";
 			is_bill_type = "商品价格调整单";
-			is_bill_title = SYS.organ_code.Substring(2) + new string(Program.GetSystemConfig(is_bill_code, "message", "").Take(2).ToArray());
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			DSTable = "adjust_fath";
 			FathTable = "adjust_fath";
 			DetailTable = "adjust_chi";

@@ -18,9 +18,8 @@ namespace Jalmevik.Forest.Tiger
             // The title is built from the organ code from the third character onward plus the
             // first two characters of the configured message. The organ code Substring call
             // throws when that string is too short.
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
             this.is_bill_title = SYS.organ_code.Substring(2) +
-                ls_message.Substring(0, Math.Min(2, ls_message.Length));
+                g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
             // 定义表身最后一项
             this.dw_2.is_LastColumn = "remark";

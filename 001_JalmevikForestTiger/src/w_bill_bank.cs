@@ -19,8 +19,7 @@ namespace Jalmevik.Forest.Tiger
             // The title is the organ code from its third character on, plus the first two
             // characters of the configured message. The first Substring call throws if the organ
             // code is shorter than 2 characters; a shorter message contributes what it has.
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             dw_1.is_FindStr = "isnull(id) or id=''";
             is_MenuItems += ",m_verify,";
             is_verify_proc = "up_bank_verify";

@@ -57,7 +57,7 @@ namespace Jalmevik.Forest.Tiger
             // base setup can read them.
             is_bill_code = "bill_041";
             is_bill_type = "批发配送加点设置";
-            is_bill_title = SYS.organ_code.Substring(2) + new string(Program.GetSystemConfig(is_bill_code, "message", "").Take(2).ToArray()); ;
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2); ;
 
 
 

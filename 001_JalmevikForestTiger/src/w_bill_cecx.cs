@@ -40,8 +40,7 @@ namespace Jalmevik.Forest.Tiger
 			is_bill_type = "商品超额促销单";
 			// This throws if the organ code is shorter than two characters. A configured message
 			// shorter than two characters is used whole.
-			string ls_message = Program.GetSystemConfig(is_bill_code,"message","");
-			is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0,Math.Min(2,ls_message.Length));
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);
 			is_verify_proc = "up_agio_verify";
 			
 			DSTable = "adjust_fath";

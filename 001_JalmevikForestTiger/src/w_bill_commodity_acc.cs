@@ -28,7 +28,7 @@ is_bill_code="bill_094";
 is_bill_type="商品资料配料表";
 // Title is the organ code minus its first two characters, then the first two characters of the
 // configured message; a config value shorter than two characters is used whole.
-is_bill_title=SYS.organ_code.Substring(2)+string.Concat(Program.GetSystemConfig(is_bill_code,"message","").Take(2));
+is_bill_title=SYS.organ_code.Substring(2)+g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);
 is_verify_proc="up_commodity_acc_verify";
 is_cancel_proc="up_commodity_acc_rollback";
 DSTable="adjust_fath";

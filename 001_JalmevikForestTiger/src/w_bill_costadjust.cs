@@ -49,8 +49,7 @@ namespace Jalmevik.Forest.Tiger
 			// 初始化业务单据功能参数
 			this.is_bill_code = "bill_014";
 			is_bill_type="成本调整单";
-			string ls_message = Program.GetSystemConfig(this.is_bill_code,"message","");
-			this.is_bill_title = SYS.organ_code.Substring(2) + (ls_message.Length > 2 ? ls_message.Substring(0,2) : ls_message);
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);
 			is_verify_proc="up_costadjust_verify";	
 			is_cancel_proc = "up_costadjust_rollback";
 			

@@ -76,7 +76,7 @@ namespace Jalmevik.Forest.Tiger
             //
             this.is_bill_code = "bill_046";
             this.is_bill_type = "商品部门设置单";
-            this.is_bill_title = SYS.organ_code.Substring(2) + new string(Program.GetSystemConfig(this.is_bill_code, "message", "").Take(2).ToArray());
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             //
             this.is_verify_proc = "up_dataset_verify";
 

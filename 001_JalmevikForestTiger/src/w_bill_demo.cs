@@ -23,7 +23,7 @@ namespace Jalmevik.Forest.Tiger
              // Substring(2) fails if organ_code is shorter than 2 characters, and a configured
              // message shorter than 2 is used whole; e.g. organ "0105" with a message
              // starting "调价" gives "05调价".
-             is_bill_title = SYS.organ_code.Substring(2) + Strings.Left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
+             is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
              is_verify_proc = "up_agio_verify";         //单据审核存储过程
              // An empty procedure name means this document has no unverify step.

@@ -84,8 +84,7 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "商品叠加特价促销";
             // Title is the organ code from its third character on plus the first two characters of
             // the configured message; a shorter message is used whole, and a too-short organ code throws.
-            ls_swap = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = SYS.organ_code.Substring(2) + ls_swap.Substring(0, Math.Min(2, ls_swap.Length));
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_djagio_verify";
             DSTable = "adjust_fath";
             FathTable = "adjust_fath";

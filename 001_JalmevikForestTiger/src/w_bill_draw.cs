@@ -23,8 +23,7 @@ namespace Jalmevik.Forest.Tiger
             // Title is the organ code minus its first two characters plus the first two characters
             // of the configured message; a code of two or fewer characters adds nothing and a
             // message shorter than 2 is used whole.
-            string ls_message = Program.GetSystemConfig( is_bill_code , "message", "" );
-            is_bill_title = ( ( SYS.organ_code.Length > 2 ? SYS.organ_code.Substring( 2 ) : string.Empty ) + ( ls_message.Length > 2 ? ls_message.Substring( 0, 2 ) : ls_message ) );
+            is_bill_title = ( ( SYS.organ_code.Length > 2 ? SYS.organ_code.Substring( 2 ) : string.Empty ) + g.xapi.left(Program.GetSystemConfig( is_bill_code , "message", "" ), 2) );
             dw_2.is_LastColumn = "remark"; 
             dw_2.is_FirstColumn = "code";
             // Detail rows whose code is null or empty count as blank, which is the condition used

@@ -17,8 +17,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			this.is_bill_code = "bill_055";
 			this.is_bill_type = "费用报销单";
-			string ls_message = Program.GetSystemConfig(this.is_bill_code, "message", "");
-			this.is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 			this.dw_2.is_LastColumn = "remark";
 			this.dw_2.is_FirstColumn = "voucher";
 			this.dw_2.is_FindStr = "(isnull(voucher) or voucher='')";

@@ -13,8 +13,7 @@ namespace Jalmevik.Forest.Tiger {
 		public w_bill_fee_item() : base() {
 			is_bill_code = "bill_156";
 			is_bill_type = "费用多厂商登记单";
-			string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-			is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			dw_2.is_LastColumn = "remark";
 			dw_2.is_FirstColumn = "provider";
 			dw_2.is_FindStr = "(isnull(provider) or provider='')";

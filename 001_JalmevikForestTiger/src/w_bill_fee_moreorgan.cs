@@ -19,8 +19,7 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "厂商费用登记单(多门店)";
             // A store code of two characters or fewer adds nothing, and a configured message
             // shorter than two characters is used whole.
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = (SYS.organ_code.Length > 2 ? SYS.organ_code.Substring(2) : string.Empty) + (ls_message.Length > 2 ? ls_message.Substring(0, 2) : ls_message);
+            is_bill_title = (SYS.organ_code.Length > 2 ? SYS.organ_code.Substring(2) : string.Empty) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             //
             this.dw_2.is_LastColumn = "remark";
             this.dw_2.is_FirstColumn = "code";

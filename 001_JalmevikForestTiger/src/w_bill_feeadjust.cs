@@ -15,8 +15,7 @@ namespace Jalmevik.Forest.Tiger {
 			is_bill_type = "应付款专项调整单";
 			// Substring(2) throws when the organ code is shorter than two characters; at most
 			// the first two characters of the configured message are used.
-			string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-			is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			dw_2.is_LastColumn = "remark";
 			dw_2.is_FirstColumn = "code";
 			dw_2.is_FindStr = "(isnull(code) or code='')";

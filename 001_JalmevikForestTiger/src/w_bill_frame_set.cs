@@ -52,8 +52,7 @@ namespace Jalmevik.Forest.Tiger
 			is_bill_code						=	"bill_352";
 			is_bill_type						=	"商品陈列位设置";
 			
-			string	ls_message					=	Program.GetSystemConfig(is_bill_code,"message","");
-			is_bill_title						=	SYS.organ_code.Substring(2) + (ls_message.Length > 2 ? ls_message.Substring(0,2) : ls_message);
+			is_bill_title						=	SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);
 			is_verify_proc						=	"up_frame_set_verify";
 			
 			DSTable								=	"frame_fath";

@@ -46,7 +46,7 @@ namespace Jalmevik.Forest.Tiger
 			is_bill_type = "商品加工转换单";
             // Substring(2) throws if the organ code is shorter than 2 characters. The configured
             // message adds at most its first 2 characters.
-            is_bill_title=SYS.organ_code.Substring(2)+new string(Program.GetSystemConfig(is_bill_code,"message","").Take(2).ToArray());
+            is_bill_title=SYS.organ_code.Substring(2)+g.xapi.left(Program.GetSystemConfig(is_bill_code,"message",""), 2);
             
             is_verify_proc="up_freshprocess_verify";
 			is_cancel_proc="up_freshprocess_rollback";

@@ -74,8 +74,7 @@ namespace Jalmevik.Forest.Tiger
 			// Takes the organ code from its third character on and the first two characters of the
 			// bill message; Substring throws if the organ code is shorter than 2, and a message
 			// shorter than 2 is used whole.
-			string ls_bill_message = Program.GetSystemConfig(is_bill_code, "message", "");
-			this.is_bill_title = SYS.organ_code.Substring(2) + (ls_bill_message.Length > 2 ? ls_bill_message.Substring(0, 2) : ls_bill_message);
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			this.is_verify_proc = "up_freshxs_verify";
 			this.DSTable = "adjust_fath";
 			this.FathTable = "adjust_fath";

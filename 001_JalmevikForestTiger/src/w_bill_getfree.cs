@@ -16,8 +16,7 @@ namespace Jalmevik.Forest.Tiger
 			// The title is the store code from its third character on plus the first two
 			// characters of the bill's configured message; the store code must be at least two
 			// characters long, or Substring throws, while a shorter message is used whole.
-			string ls_message = Program.GetSystemConfig(this.is_bill_code,"message","");
-			this.is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0,Math.Min(2,ls_message.Length));
+			this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);
 			this.is_verify_proc = "up_getfree_verify";
 			this.DSTable = "adjust_fath";
 			this.FathTable = "adjust_fath";

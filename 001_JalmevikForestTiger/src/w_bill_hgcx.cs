@@ -65,8 +65,7 @@ namespace Jalmevik.Forest.Tiger
 			// The title is the store code from its third character on, plus the first two
 			// characters of the bill's configured message. A string shorter than the index used
 			// contributes only the characters it has.
-			string ls_message = Program.GetSystemConfig(this.is_bill_code, "message","");
-			this.is_bill_title = (SYS.organ_code.Length > 2 ? SYS.organ_code.Substring(2) : string.Empty) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+			this.is_bill_title = (SYS.organ_code.Length > 2 ? SYS.organ_code.Substring(2) : string.Empty) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message",""), 2);
 			this.is_verify_proc = "up_hgcx_verify";
 			this.DSTable = "adjust_fath";
 			this.FathTable = "adjust_fath";

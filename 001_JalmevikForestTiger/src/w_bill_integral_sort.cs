@@ -22,8 +22,7 @@ namespace Jalmevik.Forest.Tiger
             // The title is the organ code without its first two characters plus the first two
             // characters of the configured message; an organ code of two characters or fewer
             // adds nothing, and a shorter message adds what it has.
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = (SYS.organ_code.Length > 2 ? SYS.organ_code.Substring(2) : string.Empty) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+            is_bill_title = (SYS.organ_code.Length > 2 ? SYS.organ_code.Substring(2) : string.Empty) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 
             is_verify_proc = "up_integral_sort_verify";
             DSTable = "adjust_fath";

@@ -23,8 +23,7 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "税票记录单";
             // The bill title is the organ code without its first two characters, followed by the
             // first two characters of the configured message; a shorter message is taken whole.
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = SYS.organ_code.Substring(2)  + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+            is_bill_title = SYS.organ_code.Substring(2)  + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             dw_1.is_FindStr = "isnull(id) or id=''";
             is_MenuItems += ",m_verify,";
             is_verify_proc = "up_invoice_verify";

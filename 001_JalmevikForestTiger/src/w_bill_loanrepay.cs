@@ -10,8 +10,7 @@ namespace Jalmevik.Forest.Tiger
         {
             is_bill_code = "bill_052";
             is_bill_type = "还款登记单";
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             this.dw_1.is_FindStr = "isnull(id) or id=''";
             this.is_MenuItems += ",m_verify,";
             is_verify_proc = "up_loanrepay_verify";

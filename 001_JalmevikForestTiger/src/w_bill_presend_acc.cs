@@ -26,8 +26,7 @@ namespace Jalmevik.Forest.Tiger
 
             is_bill_code = "bill_242";
             is_bill_type = "赠品入库单";
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_presend_acc_verify";
             is_cancel_proc = "up_presend_acc_rollback";
             dw_1.Modify("t_billname.text='赠品入库单'");

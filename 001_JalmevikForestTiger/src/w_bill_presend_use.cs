@@ -38,8 +38,7 @@ namespace Jalmevik.Forest.Tiger
             DSTable = "billdata_fath";
             FathTable = "billdata_fath";
             DetailTable = "billdata_chi";
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, System.Math.Min(2, ls_message.Length));
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_presend_use_verify";
             is_cancel_proc = "up_presend_use_rollback";
 

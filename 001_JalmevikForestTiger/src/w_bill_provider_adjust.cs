@@ -37,8 +37,7 @@ namespace Jalmevik.Forest.Tiger
             // Title is the organ code from its third character on, plus the first two characters
             // of the configured message. Organ codes shorter than 2 characters throw; a message
             // shorter than 2 characters is used whole.
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = SYS.organ_code.Substring(2) + (ls_message.Length >= 2 ? ls_message.Substring(0, 2) : ls_message);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_adjustprov_verify";
             // An empty cancel proc means this bill has no review-cancel step.
             is_cancel_proc = string.Empty;                    //无复核取消过程

@@ -21,8 +21,7 @@ namespace Jalmevik.Forest.Tiger
 
             base.ue_initializtion();
 
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            this.is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, System.Math.Min(2, ls_message.Length));
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             this.dw_2.is_LastColumn = "remark";
             this.dw_2.is_FirstColumn = "code";
             this.dw_2.is_FindStr = "(isnull(code) or code='')";

@@ -15,8 +15,7 @@ namespace Jalmevik.Forest.Tiger
             is_bill_code = "bill_113";
             is_bill_type = "商品退库单";
             // Same title rule as the request bill; strings shorter than 2 are taken as far as they go.
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = (SYS.organ_code.Length >= 2 ? SYS.organ_code.Substring(2) : string.Empty) + (ls_message.Length >= 2 ? ls_message.Substring(0, 2) : ls_message);
+            is_bill_title = (SYS.organ_code.Length >= 2 ? SYS.organ_code.Substring(2) : string.Empty) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
         }
 
         protected override void OnLoad(EventArgs e)

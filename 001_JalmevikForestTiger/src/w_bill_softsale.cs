@@ -15,8 +15,7 @@ namespace Jalmevik.Forest.Tiger
 			// The title joins the organ code without its first two characters to at most the first two
 			// characters of the configured message, so the organ code needs at least two characters
 			// or Substring throws.
-			string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-			is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+			is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
 			dw_2.is_LastColumn = "remark";
 			dw_2.is_FirstColumn = "code";
 			dw_2.is_FindStr = "(isnull(code) or code='')";

@@ -33,8 +33,7 @@ namespace Jalmevik.Forest.Tiger
             // The title is the organ code from its third character on, plus the first two
             // characters of the bill's configured message. A shorter organ code or message
             // contributes only what it has.
-            string ls_message = Program.GetSystemConfig(this.is_bill_code,"message","");
-            this.is_bill_title = (SYS.organ_code.Length >= 2 ? SYS.organ_code.Substring(2) : string.Empty) + (ls_message.Length >= 2 ? ls_message.Substring(0,2) : ls_message);
+            this.is_bill_title = (SYS.organ_code.Length >= 2 ? SYS.organ_code.Substring(2) : string.Empty) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);
 			this.is_verify_proc = "up_sortfq_verify";
 			this.is_treasurer_proc = "up_sortfq_treasurer";
 			this.DSTable = "salefq_fath";

@@ -37,8 +37,7 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "卖场补货单";
             // The title is the organisation code from its third character on, followed by the
             // first two characters of the bill's configured message.
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_stockapply_verify";
             DSTable = "billdata_fath";
             FathTable = "billdata_fath";

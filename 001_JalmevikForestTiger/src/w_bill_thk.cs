@@ -77,8 +77,7 @@ namespace Jalmevik.Forest.Tiger
         {
             this.is_bill_code = "bill_248";
             this.is_bill_type = "会员提货设置";
-            string ls_message = Program.GetSystemConfig(this.is_bill_code, "message", "");
-            this.is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_thk_verify";
             this.DSTable = "adjust_fath";
             this.FathTable = "adjust_fath";

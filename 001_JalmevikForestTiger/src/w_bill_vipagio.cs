@@ -70,8 +70,7 @@ namespace Jalmevik.Forest.Tiger
             // The bill title combines the organ code minus its first two characters with up to the
             // first two characters of the configured message; the organ code must be long enough
             // or Substring throws.
-            string ls_message = Program.GetSystemConfig(this.is_bill_code, "message", "");
-            is_bill_title = SYS.organ_code.Substring(2) + ls_message.Substring(0, Math.Min(2, ls_message.Length));
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
 
             is_verify_proc = "up_agio_verify";
             DSTable = "adjust_fath";

@@ -20,8 +20,7 @@ namespace Jalmevik.Forest.Tiger
             is_bill_type = "记帐凭证";
             // The title takes the organ code from its third character on plus the first two
             // characters of the configured message; shorter values contribute what they have.
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = (SYS.organ_code.Length >= 2 ? SYS.organ_code.Substring(2) : string.Empty) + (ls_message.Length >= 2 ? ls_message.Substring(0, 2) : ls_message);
+            is_bill_title = (SYS.organ_code.Length >= 2 ? SYS.organ_code.Substring(2) : string.Empty) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = string.Empty;
             DSTable = "kd_voucher_fath";
             FathTable = "kd_voucher_fath";

@@ -46,7 +46,7 @@ namespace Jalmevik.Forest.Tiger {
             // Bill title is the store code without its first two characters, followed by the first
             // two characters of the configured message. The store code must be at least 2 characters
             // long or Substring throws; a shorter message is used whole.
-            this.is_bill_title = SYS.organ_code.Substring(2) + LeftText(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
             this.is_verify_proc = "up_agio_verify";
             this.DSTable = "adjust_fath";
             this.FathTable = "adjust_fath";
@@ -212,11 +212,6 @@ namespace Jalmevik.Forest.Tiger {
             }
             return ls_type;
         }
-
-        private static string LeftText(string as_value, int ai_len) {
-            if (as_value == null) return string.Empty;
-            return as_value.Substring(0, Math.Min(ai_len, as_value.Length));
-        }
         /// <summary>
         /// 菜单事件
         /// </summary>
@@ -291,7 +286,7 @@ namespace Jalmevik.Forest.Tiger {
                     // values, so "2024-05-01 00:00:00" and "2024-05-01" land in one bill.
                     // A start or end value shorter than 10 characters is used whole.
                     var query_result = from row in jsonret
-                                       group row by new Tuple<string, string, string>(row.GetString("organ"), LeftText(row.GetString("startdate"), 10), LeftText(row.GetString("enddate"), 10)) into newGroup
+                                       group row by new Tuple<string, string, string>(row.GetString("organ"), g.xapi.left(row.GetString("startdate"), 10), g.xapi.left(row.GetString("enddate"), 10)) into newGroup
                                        select newGroup;
 
                     foreach (var rowitem in query_result) {
@@ -317,7 +312,7 @@ namespace Jalmevik.Forest.Tiger {
 
                         // Picks this bill's item rows by the same three keys as the grouping, so
                         // every imported row goes into exactly one bill.
-                        List<xdic> injson = jsonret.FindAll(row => row.GetString("organ") == lo_row_dic.GetString("organ") && LeftText(row.GetString("startdate"), 10) == lo_row_dic.GetString("startdate") && LeftText(row.GetString("enddate"), 10) == lo_row_dic.GetString("enddate"));
+                        List<xdic> injson = jsonret.FindAll(row => row.GetString("organ") == lo_row_dic.GetString("organ") && g.xapi.left(row.GetString("startdate"), 10) == lo_row_dic.GetString("startdate") && g.xapi.left(row.GetString("enddate"), 10) == lo_row_dic.GetString("enddate"));
 
                         ls_organ = lo_row_dic.GetString("organ");
                         li_pos1 = ls_organ.IndexOf("]");

@@ -14,8 +14,7 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             is_bill_code = "bill_341";
             is_bill_type = "商品限时变价单";
-            string ls_message = Program.GetSystemConfig(is_bill_code, "message", "");
-            is_bill_title = SYS.organ_code.Substring(2) + (ls_message.Length >= 2 ? ls_message.Substring(0, 2) : ls_message);
+            is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(is_bill_code, "message", ""), 2);
             is_verify_proc = "up_msadjust_verify";
             is_treasurer_proc = "up_msadjust_treasurer";
             DSTable = "adjust_fath";

@@ -23,8 +23,7 @@ namespace Jalmevik.Forest.Tiger {
             // Substring(2) needs organ_code to be at least 2 characters, otherwise
             // ArgumentOutOfRangeException is thrown. A config message shorter than 2 characters
             // is used whole.
-            message = Program.GetSystemConfig(this.is_bill_code,"message","");
-            this.is_bill_title = SYS.organ_code.Substring(2) + (message.Length < 2 ? message : message.Substring(0,2));
+            this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code,"message",""), 2);
             this.is_verify_proc = "up_zjcx_verify";
 			this.DSTable = "adjust_fath";
             this.FathTable = "adjust_fath";
