@@ -141,10 +141,7 @@ namespace Jalmevik.Forest.Tiger {
 		    if (!lb_return)
 			    return false;
 		    if (!ls_return.StartsWith("0") && lb_Return) {
-			    // Sets the end date to yesterday, ending the promotion of these bulk goods in those
-			    // departments from today.
-			    ls_sql			= string.Format("update pop_info inner join adjust_chi on adjust_chi.id='{0}' and adjust_chi.code=pop_info.code set pop_info.enddate=date_add(date_format(now(),'%Y-%m-%d'),interval -1 day) where '{1}' like concat('%,',pop_info.depart,',%') and pop_info.enddate>=date_format(now(),'%Y-%m-%d') and exists(select 1 from sh_tld where sh_tld.code=pop_info.code);", SqlText(is_billid), SqlText(ls_depart));
-			    if (!zg.ExecuteSQLTransaction(ls_sql)) MsgBox.ShowError(zg.ErrorMessage);
+			    EndBulkPromotions(ls_depart);
 		    }
 
 		    return lb_return;

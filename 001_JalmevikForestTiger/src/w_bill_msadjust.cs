@@ -416,10 +416,7 @@ namespace Jalmevik.Forest.Tiger// object: w_bill_msadjust
 			if (!ll_return) return false;
 			if (ls_list != string.Empty && ll_confim_exception)
 			{
-				// Sets the end date to yesterday, ending the promotion for these goods in the
-				// bill's departments from today.
-				ls_sql = string.Format("update pop_info inner join adjust_chi on adjust_chi.id='{0}' and adjust_chi.code=pop_info.code\r\n\t\t\t\t\t\tset pop_info.enddate=date_add(date_format(now(),'%Y-%m-%d'),interval -1 day)\r\n\t\t\t\t\twhere '{1}' like concat('%,',pop_info.depart,',%') and pop_info.enddate>=date_format(now(),'%Y-%m-%d') and exists(select 1 from sh_tld where sh_tld.code=pop_info.code);", is_billid, ls_branchlist.Replace("'", "''"));
-				if (!zg.ExecuteSQLTransaction(ls_sql)) MsgBox.ShowError(zg.ErrorMessage);
+				EndBulkPromotions(ls_branchlist);
 			}
 			zg.Tips = "传送电子价签";
 			// Verified prices are sent to electronic shelf labels on every successful verify.

@@ -401,13 +401,7 @@ namespace Jalmevik.Forest.Tiger
 				return false;
 			if (lb_cont && ldic_ret.Exists(row => row.GetInt32("isplu") == 1))
 			{
-				// Sets the end date to yesterday, ending the bulk promotions of these goods in the
-				// bill's departments from today, as w_bill_msadjust does.
-				ls_sql = string.Format("update pop_info inner join adjust_chi on adjust_chi.id='{0}' and adjust_chi.code=pop_info.code "
-					+ "set pop_info.enddate=date_add(date_format(now(),'%Y-%m-%d'),interval -1 day) "
-					+ "where '{1}' like concat('%,',pop_info.depart,',%') and pop_info.enddate>=date_format(now(),'%Y-%m-%d') and exists(select 1 from sh_tld where sh_tld.code=pop_info.code);"
-					, SqlText(is_billid), SqlText(ls_depart_codes));
-				if (!zg.ExecuteSQLTransaction(ls_sql)) MsgBox.ShowError(zg.ErrorMessage);
+				EndBulkPromotions(ls_depart_codes);
 			}
 			// The label push runs only after the base approval has succeeded.
 			zg.Tips = "传送电子价签";
