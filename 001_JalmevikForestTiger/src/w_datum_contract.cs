@@ -95,7 +95,7 @@ namespace  Jalmevik.Forest.Tiger
             SearchString = base.AddOperatorPurCondition(as_sql, as_operator);
             if (CenterID != string.Empty && GetWindowConfig("w_datum_provider", "HideOtherProvider", "message", "") == "YES")
             {
-                LimitLine = string.Format(" and not exists(select 1 from contract_organ where contract_organ.id=contract.id and contract_organ.state='禁用' and contract_organ.organ='{0}') ", SYS.organ_code);
+                LimitLine = string.Format(" and exists(select 1 from contract_organ where contract_organ.id=contract.id and contract_organ.state<>'禁用' and contract_organ.organ='{0}') ", SYS.organ_code);
                 SearchString = base_function.gf_add_where(SearchString, LimitLine);
             }
             return SearchString;
@@ -278,7 +278,7 @@ namespace  Jalmevik.Forest.Tiger
                 case "dw_4":
                     if (CenterID != string.Empty && GetWindowConfig("w_datum_provider", "HideOtherProvider", "",  "")=="YES")
                     {
-                        aa = string.Format(" and contract_fee.id='{0}' and (contract_fee.organ='' or contract_fee.organ='{1}')", objmain.GetString("id"), SYS.organ_code);
+                        aa = string.Format("id='{0}' and (organ='' or organ='{1}')", objmain.GetString("id"), SYS.organ_code);
                     }
                     else 
                         aa = base.GetDetailDataWindowFilter(dwDetail, obj);
@@ -616,7 +616,7 @@ namespace  Jalmevik.Forest.Tiger
                 case "provider":
                     if (ls_value.StartsWith(",") || ls_value.IndexOf(",") > 0)
                     {
-                        searchstring = string.Format(" and '{1}' like concat('%,',contract.{0},',%') ", ls_item, ls_value);
+                        searchstring = string.Format(" and concat(',','{1}',',') like concat('%,',contract.{0},',%') ", ls_item, ls_value);
                     }
                     else
                     {
