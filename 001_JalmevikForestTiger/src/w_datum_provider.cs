@@ -242,9 +242,9 @@ namespace Jalmevik.Forest.Tiger
 			//当前单位ID不为空,在使用服务器数据源情况下隐藏不属于当前门店的供货单位
 			if (CenterID != string.Empty && GetWindowConfig("HideOtherProvider", "message", "") == "YES")
 			{
-				// Suppliers whose contract at the current store is marked '禁用' are hidden. A
-				// supplier with no contract row for this store is still shown.
-				ls_cond = string.Format(" and not exists(select 1 from contract_organ,contract where contract.provider=provider.code and contract_organ.id=contract.id and contract_organ.state='禁用' and contract_organ.organ='{0}') ", SYS.organ_code);
+				// Suppliers with no contract row for the current store, or whose contract at the
+				// current store is marked '禁用', are hidden.
+				ls_cond = string.Format(" and exists(select 1 from contract_organ,contract where contract.provider=provider.code and contract_organ.id=contract.id and contract_organ.state<>'禁用' and contract_organ.organ='{0}') ", SYS.organ_code);
 				ls_sql = base_function.gf_add_where(ls_sql, ls_cond);
 			}
 			return ls_sql;
