@@ -604,7 +604,16 @@ namespace Jalmevik.Forest.Tiger
                 {
                     // 4.根据条码查询键代码
                     ls_sql = string.Format("select zgcode from zgcode_comm where code='{0}'", ls_code.Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace("'", "''"));
-                    ls_zgcode = lctl_conn.GetSQLResult(ls_sql).Replace("\r\n", "").Replace("\r", "").Replace("\n", "");
+                    string[] ls_zgcodes = lctl_conn.GetSQLResult(ls_sql).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                    ls_zgcode = string.Empty;
+                    foreach (string ls_item in ls_zgcodes)
+                    {
+                        if (this.dw_1.FindRow(string.Format("code='{0}'", ls_item), 1, this.dw_1.RowCount) > 0)
+                        {
+                            ls_zgcode = ls_item;
+                            break;
+                        }
+                    }
 
                     // 5.定位
                     if (ls_zgcode != string.Empty)
@@ -617,7 +626,7 @@ namespace Jalmevik.Forest.Tiger
                             // that record's data before the product row is searched.
                             this.dw_1_RowFocusChanged(this.dw_1, lctl_e);
 
-                            ll_row = this.dw_report.FindRow(string.Format("code='{0}'", ls_code), 1, this.dw_report.RowCount);
+                            ll_row = this.dw_report.FindRow(string.Format("code='{0}'", ls_code.Replace("\r\n", "").Replace("\r", "").Replace("\n", "")), 1, this.dw_report.RowCount);
                             if (ll_row > 0)
                             {
                                 this.dw_report.ScrollToRow(ll_row);
