@@ -64,7 +64,7 @@ namespace Jalmevik.Forest.Tiger
 				this.dw_tree.ResetUpdateStatus();
 				// Simulates focus on the first branch so the report is filtered and is_organ is
 				// set right after loading.
-				if (this.dw_report.RowCount > 0)
+				if (this.dw_tree.RowCount > 0)
 				{
 					RowFocusChangedEventArgs i_row = new RowFocusChangedEventArgs(1);
 					this.dw_tree_RowFocusChanged(this.dw_tree, i_row);
@@ -200,6 +200,7 @@ namespace Jalmevik.Forest.Tiger
 				rtn = this.dw_report.FindRow("depart ='" + e.Data + "' and sort='" + ls_sort +"'", 1, this.dw_report.RowCount);
 				if (rtn > 0)
 				{
+					e.Action = ItemChangedAction.Reject;
           System.MsgBox.ShowError("部门类别不允许重复！");
 					return;
 				}
