@@ -415,6 +415,7 @@ namespace Jalmevik.Forest.Tiger
                         // stored.
                         switch (ls_dbms)
                         {
+                            case "SYC":
                             case "ASE":
                                 ls_show = "Adaptive Server Enterprise(ASE)";
                                 break;
