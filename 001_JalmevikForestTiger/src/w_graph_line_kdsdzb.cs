@@ -125,8 +125,8 @@ namespace Jalmevik.Forest.Tiger
         public void uf_Bind_Chart()
         {
             // The charts are bound to the fields mydt1 and mydt2, which are cleared and refilled
-            // in place and never replaced. Only chart1 is rebound explicitly here, so chart2
-            // relies on its DataSource to pick up the new rows.
+            // in place and never replaced. Both charts are rebound explicitly here, so each
+            // picks up the new rows.
             chart1.DataSource = mydt1;
             chart2.DataSource = mydt2;
             // Series[0] and Series[1] rely on the order in which uf_CreateChart adds series1 and
@@ -144,6 +144,7 @@ namespace Jalmevik.Forest.Tiger
             chartArea1.AxisY.Title = ls_ser1;
             chartArea2.AxisY.Title = ls_ser2;
             chart1.DataBind();
+            chart2.DataBind();
         }
 
         /// <summary>
@@ -298,11 +299,7 @@ group by sd;", uf_SqlEscape(ls_isretail), uf_SqlEscape(ls_enddate), uf_SqlEscape
             // This runs on the zg field rather than the zg1 argument, so the connection passed to
             // ue_query is never used here.
             List<xdic> list = zg.GetSQLJSon(ls_sql) as List<xdic>;
-            // ls_ser3 is cleared before the row check, so an empty result leaves the old chart
-            // data in place but shows a blank total in the caption the next time the chart is
-            // bound.
             ls_ser3 = "";
-            if (list.Count > 0)
             {
                 mydt1.Clear();
                 mydt2.Clear();
