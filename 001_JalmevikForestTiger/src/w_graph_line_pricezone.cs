@@ -468,6 +468,11 @@ namespace Jalmevik.Forest.Tiger
                 ue_ImportChart(result);
                 uf_Bind_Chart();
             }
+            else
+            {
+                mydt.Clear();
+                uf_Bind_Chart();
+            }
 
             return true;
         }
