@@ -286,7 +286,6 @@ namespace Jalmevik.Forest.Tiger
 			") as sell\r\n" +
 				"group by day  order by (busdate+6)%7;", cur_week, db_week, depart, organ, sort);
             result = zg.GetSQLJSon(cmd) as List<g.xdic>;
-            if (result.Count > 0)
             {
                 mydt.Clear();
                 ls_ser1 = "销售周:" + cur_period;
