@@ -289,15 +289,14 @@ namespace Jalmevik.Forest.Tiger
 						sum(case date_format(busdate,'%w') when 0 then sum_price else 0 end) as '星期天',
 						sum(sum_price) as sum_hz
 						FROM account
-						WHERE busdate >= date_add(date_add(curdate(), interval - {0} week),interval - (date_format(curdate(),'%w')-1) day) and busdate<curdate()
+						WHERE busdate >= date_add(date_add(curdate(), interval - {0} week),interval - WEEKDAY(curdate()) day) and busdate<curdate()
 							and organ like '{1}' and depart like '{2}'
 							 and resume like '销售%'
 							and provider like '{3}' and sort like '{4}'
-						GROUP BY  DATE_FORMAT(busdate, '%Y%u')
-						ORDER BY DATE_FORMAT(busdate, '%Y%u') asc;"
+						GROUP BY  DATE_FORMAT(busdate, '%x%v')
+						ORDER BY DATE_FORMAT(busdate, '%x%v') asc;"
                                     , ll_num, ls_organ, ls_depart, ls_provider, ls_sort);
             var result = zg.GetSQLJSon(sql) as List<xdic>;
-            if (result.Count > 0)
             {
                 // 清空数据集
                 mydt.Clear();
