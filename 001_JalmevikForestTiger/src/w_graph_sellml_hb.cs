@@ -193,10 +193,10 @@ namespace Jalmevik.Forest.Tiger
             string type = aa.GetString("type");
             // Trailing "%" turns each filter into a prefix match; an empty filter becomes "%",
             // matching everything.
-            organ = (aa.GetString("organ") + "%").Replace("'", "''");
-            depart = (aa.GetString("depart") + "%").Replace("'", "''");
-            provider = (aa.GetString("provider") + "%").Replace("'", "''");
-            sort = (aa.GetString("sort") + "%").Replace("'", "''");
+            organ = (aa.GetString("organ") + "%").Replace("\\", "\\\\").Replace("'", "''");
+            depart = (aa.GetString("depart") + "%").Replace("\\", "\\\\").Replace("'", "''");
+            provider = (aa.GetString("provider") + "%").Replace("\\", "\\\\").Replace("'", "''");
+            sort = (aa.GetString("sort") + "%").Replace("\\", "\\\\").Replace("'", "''");
             nums = aa.GetInt32("nums");
 
             switch (type)
@@ -223,11 +223,11 @@ namespace Jalmevik.Forest.Tiger
 							DATE_FORMAT(date_sub(busdate, INTERVAL WEEKDAY(busdate) - 6 DAY), '%m.%d')) as busdate,
 						sum(sum_price) as sum_sell,sum(sum_price -sum_cost) as sum_ml
 						FROM account
-						WHERE busdate >= date_add(date_add(curdate(), interval - {0} week),interval - (date_format(curdate(),'%w')-1) day) and busdate<curdate()
+						WHERE busdate >= date_add(date_add(curdate(), interval - {0} week),interval - WEEKDAY(curdate()) day) and busdate<curdate()
 							and organ like '{1}' and depart like '{2}' and resume like '销售%'
 							and provider like '{3}' and sort like '{4}'
-						GROUP BY DATE_FORMAT(busdate, '%Y%u')
-						ORDER BY DATE_FORMAT(busdate, '%Y%u') asc;", nums, organ, depart, provider, sort);
+						GROUP BY DATE_FORMAT(busdate, '%x%v')
+						ORDER BY DATE_FORMAT(busdate, '%x%v') asc;", nums, organ, depart, provider, sort);
                     break;
                 // Months: from the first day of the month N-1 months back, so N=2 covers last
                 // month plus this month up to yesterday.
@@ -244,8 +244,6 @@ namespace Jalmevik.Forest.Tiger
                     break;
             }
             List<xdic> dic_value = zg.GetSQLJSon(sql_select) as List<xdic>;
-            // When no rows come back the previous chart data and caption are left as they were.
-            if (dic_value.Count > 0)
             {
                 mydt.Clear();
                 if (organ != "%")
