@@ -94,7 +94,7 @@ namespace Jalmevik.Forest.Tiger
 				string s1 = xjson.to_string(xd);
 				// Backslashes are doubled so the JSON survives inside the single-quoted script
 				// string.
-				this.Browser.ExecuteScript("load_menu('" + s1.Replace("\\", "\\\\") + "')");
+				this.Browser.ExecuteScript("load_menu('" + s1.Replace("\\", "\\\\").Replace("'", "\\'") + "')");
 			};
 			CreateBackgroundThread(GetAlterNum1, "", true);
 		}
