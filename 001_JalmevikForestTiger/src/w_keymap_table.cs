@@ -40,6 +40,7 @@ namespace Jalmevik.Forest.Tiger
             this.dw_1.ItemChanged+= new ItemChangedEventHandler(this.dw_1_ItemChanged);
             this.cmbEnter.Click+=new System.EventHandler(this.cmbEnter_Click);
             this.dw_1.DoubleClick += new System.EventHandler(this.dw_1_DoubleClick);
+            this.dw_1.RightMenuClick += new System.EventHandler(this.RightMenuClicked);
         }
 		#endregion
 		
@@ -439,8 +440,9 @@ namespace Jalmevik.Forest.Tiger
 
         private void cmbEnter_Click(object sender, EventArgs e)
         {
-            // Pending edits are written first, then the form closes with OK.
+            // Pending edits are written first, then the form closes with OK once nothing is left unsaved.
             if (this.SaveButton.Enabled == true) SaveButton_Click(null, null);
+            if (this.SaveButton.Enabled == true) return;
             this.DialogResult = DialogResult.OK;
         }
 
@@ -478,6 +480,7 @@ namespace Jalmevik.Forest.Tiger
 			if(ll_row<=0 ||ll_row >this.dw_1.RowCount) return;
 			this.dw_1.SetItemNull(ll_row,"keycode");
 			this.dw_1.SetItemNull(ll_row,"keytag");
+			this.SaveButton.Enabled = true;
 		}
 		
 		#endregion
