@@ -134,7 +134,7 @@ namespace Jalmevik.Forest.Tiger
                         // the loop goes on and a new tab is opened.
                         if (as_tag is g.xdic && WindowName == "w_basic_crepo" && val.GetType().Name == "w_basic_crepo")
                         {
-                            if ((as_tag as g.xdic).GetString("module") == (val.Tag as g.xdic).GetString("module"))
+                            if (val.Tag is g.xdic && (as_tag as g.xdic).GetString("module") == (val.Tag as g.xdic).GetString("module"))
                             {
                                 browserContainer1.SelectTab(val);
 
