@@ -424,7 +424,7 @@ where
 	and billdata_fath.bill_type in ('商品验收单','商品退货单','通讯类验收单','赠品入库单')
 	and billdata_fath.verifier is not null
 	and billdata_fath.verifier<>''
-	and not exists(select 1 from billapply_fath where (billapply_fath.verifier is null or billdata_fath.verifier='') and billapply_fath.appid like concat('%',billdata_fath.id,'%'))
+	and not exists(select 1 from billapply_fath where (billapply_fath.verifier is null or billapply_fath.verifier='') and billapply_fath.appid like concat('%',billdata_fath.id,'%'))
 group by 
 	billdata_fath.busdate,   
 	billdata_fath.id,   
@@ -560,7 +560,7 @@ limit 100
 					
 					rs1["corpid"] = SYS.corpid;
 					rs1["id"] = data["id"];
-					rs1["depart"] = row.GetString("depart");
+					rs1["depart"] = row.GetString("code");
 					// Every generated line gets its own lower-case GUID in kd and a tick of 100,
 					// and takes its bill id from the calling document rather than from the batch.
 					rs1["kd"] = base_function.GenerateGUID().ToLower();
