@@ -375,10 +375,8 @@ namespace Jalmevik.Forest.Tiger
                         ls_organ = ForestJson.GetItem(item, "organ");
                         if (ls_organ == string.Empty || ls_organ.Length < 2)
                         {
-                            // In this variant a short organ ends the whole save with true; the
-                            // batch is never executed, so entries handled earlier are not written
-                            // either.
-                            return true;
+                            // An entry with a short organ is skipped, as in the rights variant.
+                            continue;
                         }
                         if (this.WindowName == "w_operator_fd_func")
                         {
