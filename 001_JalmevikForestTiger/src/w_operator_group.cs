@@ -177,7 +177,7 @@ namespace Jalmevik.Forest.Tiger
                 if (ls_PUR_GROUP != string.Empty && ls_PUR_GROUP.Length >= 2)
                 {
                     // Operators with a null type count as users here.
-                    a_sql = string.Format("select count(*) from personnel where ifnull(type,'用户')='用户' and receive_group='{0}';", SqlText(ls_PUR_GROUP));
+                    a_sql = string.Format("select count(*) from personnel where ifnull(type,'用户')='用户' and pur_group='{0}';", SqlText(ls_PUR_GROUP));
                     ls_count = zg.GetSQLResult(a_sql).Replace("\r\n", "").Replace("\n", "");
                     // The scalar result arrives as text. Any value not starting with "0" is taken
                     // as "members exist".
