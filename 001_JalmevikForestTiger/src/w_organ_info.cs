@@ -181,7 +181,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			MouseEventArgs m = e as MouseEventArgs;
 			TreeViewHitTestInfo loinfo = treeView1.HitTest(m.Location);
-			if (loinfo.Node.Text != string.Empty)
+			if (loinfo.Node != null && loinfo.Node.Text != string.Empty)
 	 		{
 		 		if (loinfo.Node.Tag is xdic )
 		 		{
@@ -544,9 +544,9 @@ namespace Jalmevik.Forest.Tiger
 									adjust_chi.barcode=ifnull(commodity.main_barcode,'')
 							where adjust_chi.id='{0}';", ls_billid, ls_organ);
                         sb_sql.AppendLine(ls_sql);
-                        ls_sql = string.Format(@"update adjust_chi inner join provider_price on provider_price.id='{0}' and provider_price.code=adjust_chi.code and provider_price.organ='{1}'
+                        ls_sql = string.Format(@"update adjust_chi inner join provider_price on provider_price.id='{2}' and provider_price.code=adjust_chi.code and provider_price.organ='{1}'
 								set adjust_chi.cost_old=provider_price.costprice
-							where adjust_chi.id='{0}';", ls_billid, ls_organ);
+							where adjust_chi.id='{0}';", ls_billid, ls_organ, group.Key.Item1);
                         sb_sql.AppendLine(ls_sql);
                     }
                     if (sb_sql.Length < 10)
