@@ -154,6 +154,7 @@ namespace Jalmevik.Forest.Tiger
             menus.Add(js);
 
             js = new g.xdic() { { "name", "m_movetoacc" }, { "title", "支付通道随机启用设置" } };
+            menus.Add(js);
             js = new g.xdic() { { "name", "m_movetoacc" }, { "title", "微信/支付宝通道切换" } };
             menus.Add(js);
 
@@ -290,7 +291,7 @@ namespace Jalmevik.Forest.Tiger
             // string. When SYS.nature is "9", only registers whose serverid equals SYS.organ are
             // listed; otherwise '%' lets every serverid match.
             ls_sql = string.Format("select \r\n\tposlist.posid,\r\n\tposlist.remark,\r\n\t(select s1.receid from sell_waste_day s1 where s1.posid=poslist.posid order by selldate desc limit 1) as receid1,"+
-                "\r\n\t(select name from receiver where receiver.code=receid1) as name,\r\n\t(case when sell_waste_day.type in ('付款','找钱') then sell_waste_day.sum_sell else 0 end) as sum_sell,"+
+                "\r\n\t(select name from receiver where receiver.code=receid1) as name,\r\n\tsum(case when sell_waste_day.type in ('付款','找钱') then sell_waste_day.sum_sell else 0 end) as sum_sell,"+
                 "\r\n\t'' as state,\r\n\tdate_format(max(case when sell_waste_day.type='签到' then sell_waste_day.selldate else null end),'%Y-%m-%d %H:%i') as logtime,"+
                 "\r\n\t(case when max(case when sell_waste_day.type='交班' then sell_waste_day.selldate else null end)>max(case when sell_waste_day.type='签到' then sell_waste_day.selldate else null end) "+
                 "\r\n\t\t\tthen date_format(max(case when sell_waste_day.type='交班' then sell_waste_day.selldate else null end),'%Y-%m-%d %H:%i') else null end) as outtime,"+
@@ -837,6 +838,7 @@ namespace Jalmevik.Forest.Tiger
                         "\r\n\t\t\t\t\t\torder by (case when organ='{1}' then 0 else 1 end) limit 1",ls_organ, SYS.organ_code);
                     var u = zg.GetSQLJSon(ls_sql) as List<g.xdic>;
                     var tokenInfo = u.FirstOrDefault();
+                    if (tokenInfo == null) return;
                     file = tokenInfo.GetString("parm");
                     file = Jalmevik.xsec.v3decrypt(file, ls_password);
                                             
@@ -901,8 +903,8 @@ namespace Jalmevik.Forest.Tiger
                         var rs = ds10.Skip(li_type - 1).Take(1).FirstOrDefault();
                         if(rs!=null)
                         {
-                            item["option1_c"] = rs.GetString("optionc1_c");
-                            item["option2_c"] = rs.GetString("optionc2_c");
+                            item["option1_c"] = rs.GetString("option1_c");
+                            item["option2_c"] = rs.GetString("option2_c");
                         }
 
                     }
