@@ -219,7 +219,7 @@ namespace Jalmevik.Forest.Tiger
             }
             // Current rows, including their ifchoosed flags, are stored under the old type before
             // is_type changes, so switching back restores them.
-            ph = this.appconfig[this.OperationType] as xdic;
+            ph = this.appconfig == null ? null : this.appconfig[this.OperationType] as xdic;
             if (ph != null) 
 	        {
                 ph[this.is_type] = this.dw_1.ExportJson(1, this.dw_1.RowCount);
