@@ -100,7 +100,7 @@ namespace Jalmevik.Forest.Tiger
 					querySQL=string.Format(@"select organ,depart,code,spec_costprice from specicost_info where enddate>='{0}' and startdate<='{1}' and organ='{2}' ",sd.ToString("yyyy-MM-dd"),ed.ToString("yyyy-MM-dd"),SYS.organ_code);
 
 					sqladdwhere+="  and enddate>=startdate";
-					querySQL+=sqladdwhere+" order by (case when specicost_info.startdate<=date_format(now(),'%Y-%m-%d') then 99999 else 0 end) asc,specicost_info.startdate desc ";
+					querySQL+=sqladdwhere+" order by (case when specicost_info.startdate<=date_format(now(),'%Y-%m-%d') then 99999 else 0 end) asc,specicost_info.startdate asc ";
 					rows = zg.GetSQLJSon(querySQL) as List<xdic>;
 
 					change_json = "code";
@@ -140,6 +140,11 @@ namespace Jalmevik.Forest.Tiger
 			return true;
 		}
 
+		private static string EscapeSqlText(string s)
+		{
+			return s.Replace("\\", "\\\\").Replace("'", "''");
+		}
+
 		//override 添加自定义查询窗口条件
 		public override string AddCondition(string ls_item, string ls_value)
 		{
@@ -161,36 +166,36 @@ namespace Jalmevik.Forest.Tiger
 				break;
 			case "provider":
 				if(ls_value.Length>=4 && ls_value.Contains(","))
-					lsRtn=string.Format(" and '{1}' like concat('%,',account.{0},',%')",ls_item,","+ls_value+",");
+					lsRtn=string.Format(" and '{1}' like concat('%,',account.{0},',%')",ls_item,EscapeSqlText(","+ls_value+","));
 				else
-					lsRtn=string.Format(" and account.{0} like '{1}' ",ls_item,ls_value.Length>=4?ls_value:ls_value+"%");
+					lsRtn=string.Format(" and account.{0} like '{1}' ",ls_item,EscapeSqlText(ls_value.Length>=4?ls_value:ls_value+"%"));
 				break;
 			case "client":
 			case "contractid":
-				lsRtn=string.Format(" and account.{0} like '{1}' ",ls_item,ls_value.Length>=4?ls_value:ls_value+"%");
+				lsRtn=string.Format(" and account.{0} like '{1}' ",ls_item,EscapeSqlText(ls_value.Length>=4?ls_value:ls_value+"%"));
 				break;
 			case "organ":
 			case "depart":
 			case "jyfs":
-				lsRtn=string.Format(" and account.{0} like '{1}%' ",ls_item,ls_value);
+				lsRtn=string.Format(" and account.{0} like '{1}%' ",ls_item,EscapeSqlText(ls_value));
 				break;
 			case "price_statu":
 				lsRtn=decimal.Parse(ls_value)>=0?string.Format(" and account.price_statu={0} ",ls_value):string.Empty;
 				break;
 			case "acctype":
-				lsRtn=string.Format(" and account.{0} like '{1}%' ",ls_item,ls_value);
+				lsRtn=string.Format(" and account.{0} like '{1}%' ",ls_item,EscapeSqlText(ls_value));
 				break;
 			case "tax":
 				lsRtn=string.Format(" and account.{0}={1} ",ls_item,ls_value);
 				break;
 			case "frame":
-				lsRtn=string.Format(" and exists(select 1 from framecomm_info where framecomm_info.frame='{1}' and framecomm_info.code=account.code and framecomm_info.startdate<=account.busdate and framecomm_info.enddate>=account.busdate) ",ls_item,ls_value);
+				lsRtn=string.Format(" and exists(select 1 from framecomm_info where framecomm_info.frame='{1}' and framecomm_info.code=account.code and framecomm_info.startdate<=account.busdate and framecomm_info.enddate>=account.busdate) ",ls_item,EscapeSqlText(ls_value));
 				break;
 			case "mark":
-				lsRtn=string.Format(" and account.code in (select code  from commodity where mark='{0}' )",ls_value);
+				lsRtn=string.Format(" and account.code in (select code  from commodity where mark='{0}' )",EscapeSqlText(ls_value));
 				break;
 			case "derive":
-				lsRtn=string.Format(" and account.provider in(select code from provider where derive like '{0}%') ",ls_value);
+				lsRtn=string.Format(" and account.provider in(select code from provider where derive like '{0}%') ",EscapeSqlText(ls_value));
 				break;
 			case "billtype":
 				if(ls_value=="前台销售"){
