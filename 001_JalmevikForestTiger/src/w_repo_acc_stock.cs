@@ -138,10 +138,10 @@ namespace Jalmevik.Forest.Tiger
             {
                 case "barcode":
                     // The zero-stock select has no cur_stock table, so there the barcode test is
-                    // not tied to a stock row.
+                    // tied to the commodity row.
                     if (is_type == "零库存")
                     {
-                        lstr_where = string.Format(" and (exists(select 1 from comm_barcode where comm_barcode.barcode like '{0}') \r\n\t\t\t\t\t\tor exists(select 1 from comm_barcode,commodity_chi where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity_chi.id)) ", EscapeSql(as_value));
+                        lstr_where = string.Format(" and (exists(select 1 from comm_barcode where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity.code) \r\n\t\t\t\t\t\tor exists(select 1 from comm_barcode,commodity_chi where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity_chi.id and commodity_chi.code=commodity.code)) ", EscapeSql(as_value));
                     }
                     else
                     {
@@ -217,40 +217,40 @@ namespace Jalmevik.Forest.Tiger
                 }
                 else if (action == "barcode")
                 {
-                    // Here the barcode condition replaces lstr_clause rather than appending to it,
-                    // so the not-exists clause set above is dropped once a barcode is given.
+                    // Here the barcode condition is appended to lstr_clause, so the not-exists
+                    // clause set above is kept once a barcode is given.
                     if (is_type == "零库存")
-                        lstr_clause = string.Format(" and (exists(select 1 from comm_barcode where comm_barcode.barcode like '{0}') \r\n\t\t\t\t\t\tor exists(select 1 from comm_barcode,commodity_chi where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity_chi.id)) ", EscapeSql(ls_value));
+                        lstr_clause += string.Format(" and (exists(select 1 from comm_barcode where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity.code) \r\n\t\t\t\t\t\tor exists(select 1 from comm_barcode,commodity_chi where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity_chi.id and commodity_chi.code=commodity.code)) ", EscapeSql(ls_value));
                     else
-                        lstr_clause = string.Format(" and (exists(select 1 from comm_barcode where comm_barcode.barcode like '{0}' and comm_barcode.code=cur_stock.code) \r\n\t\t\t\t\t\tor exists(select 1 from comm_barcode,commodity_chi where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity_chi.id and commodity_chi.code=cur_stock.code)) ", EscapeSql(ls_value));
+                        lstr_clause += string.Format(" and (exists(select 1 from comm_barcode where comm_barcode.barcode like '{0}' and comm_barcode.code=cur_stock.code) \r\n\t\t\t\t\t\tor exists(select 1 from comm_barcode,commodity_chi where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity_chi.id and commodity_chi.code=cur_stock.code)) ", EscapeSql(ls_value));
                 }
                 else if (action == "mark")
                 {
-                    lstr_where = string.Format(" and sell_data.code in (select code  from commodity where mark='{0}' )", EscapeSql(ls_value));
+                    lstr_where += string.Format(" and sell_data.code in (select code  from commodity where mark='{0}' )", EscapeSql(ls_value));
                 }
                 else if (action == "frame")
                 {
                     if (ls_value == "已上架" || ls_value == "未上架")
                     {
-                        lstr_where = string.Format(" and {0} exists(select 1 from frame_comm where frame_comm.code=cur_stock.code) ", ls_value == "未上架" ? " not " : "");
+                        lstr_where += string.Format(" and {0} exists(select 1 from frame_comm where frame_comm.code=commodity.code) ", ls_value == "未上架" ? " not " : "");
                     }
                     else
                     {
-                        lstr_where = string.Format(" and exists(select 1 from frame_comm where frame_comm.frame='{0}' and frame_comm.code=cur_stock.code) ", EscapeSql(ls_value));
+                        lstr_where += string.Format(" and exists(select 1 from frame_comm where frame_comm.frame='{0}' and frame_comm.code=commodity.code) ", EscapeSql(ls_value));
                     }
                 }
                 else if (action == "size")
-                    lstr_where = string.Format(" and cur_stock.code in (select code from commodity_chi where substring(code,9,2) like '{0}%') ", EscapeSql(ls_value));
+                    lstr_where += string.Format(" and commodity.code in (select code from commodity_chi where substring(code,9,2) like '{0}%') ", EscapeSql(ls_value));
                 else if (action == "color")
-                    lstr_where = string.Format(" and cur_stock.code in (select code from commodity_chi where substring(code,11,2) like '{0}%') ", EscapeSql(ls_value));
+                    lstr_where += string.Format(" and commodity.code in (select code from commodity_chi where substring(code,11,2) like '{0}%') ", EscapeSql(ls_value));
                 else if (action == "class")
-                    lstr_where = string.Format(" and cur_stock.code in (select code from commodity where class like '{0}') ", EscapeSql(ls_value));
+                    lstr_where += string.Format(" and commodity.code in (select code from commodity where class like '{0}') ", EscapeSql(ls_value));
                 else if (action == "spfw")
                 {
                     switch (ls_value)
                     {
                         case "特价商品":
-                            lstr_where = string.Format(" and exists(select 1 from pop_info where pop_info.enddate>=date_format(now(),'%Y-%m-%d') and pop_info.code=cur_stock.code and pop_info.depart=cur_stock.depart) ");
+                            lstr_where += string.Format(" and exists(select 1 from pop_info where pop_info.enddate>=date_format(now(),'%Y-%m-%d') and pop_info.code=commodity.code and pop_info.depart=sell_data.depart) ");
                             break;
                         default:
                             break;
@@ -261,19 +261,19 @@ namespace Jalmevik.Forest.Tiger
                     switch (ls_value)
                     {
                         case "组装商品":
-                            lstr_where = string.Format(" and exists(select 1 from commodity_chi where commodity_chi.code=commodity.code and id in (select code from commodity where nature='{0}')) ", ls_value);
+                            lstr_where += string.Format(" and exists(select 1 from commodity_chi where commodity_chi.code=commodity.code and id in (select code from commodity where nature='{0}')) ", ls_value);
                             break;
                         case "捆绑商品":
-                            lstr_where = string.Format(" and exists(select 1 from commodity_chi where commodity_chi.code=commodity.code and id in (select code from commodity where nature='{0}')) ", ls_value);
+                            lstr_where += string.Format(" and exists(select 1 from commodity_chi where commodity_chi.code=commodity.code and id in (select code from commodity where nature='{0}')) ", ls_value);
                             break;
                         default:
-                            lstr_where = base.AddCondition(k.Key, ls_value);
+                            lstr_where += base.AddCondition(k.Key, ls_value);
                             break;
                     }
                 }
                 else if (action == "code")
                 {
-                    lstr_where = string.Format(" and commodity.code like '{0}%' ", EscapeSql(ls_value));
+                    lstr_where += string.Format(" and commodity.code like '{0}%' ", EscapeSql(ls_value));
                 }
             }
             // When either display-all setting is "0", only commodities with at least one sell_data
@@ -314,12 +314,12 @@ namespace Jalmevik.Forest.Tiger
             else if (action == "provider")
             {
                 // A comma in the value means a list of providers. The row matches when
-                // ",provider," appears in the value as given, so the list has to be entered with a
-                // comma before its first item and after its last. Without a comma, values shorter
+                // ",provider," appears in the value with a comma put before and after it, so P01,P02
+                // and ,P01,P02, match alike. Without a comma, values shorter
                 // than 4 characters are matched as a prefix, and longer ones as a LIKE pattern.
                 if (ls_value.StartsWith(",") || ls_value.IndexOf(",") > 0)
                 {
-                    lstr_where = string.Format(" and '{1}' like concat('%,',cur_stock.{0},',%') ", ls_item, EscapeSql(ls_value));
+                    lstr_where = string.Format(" and concat(',','{1}',',') like concat('%,',cur_stock.{0},',%') ", ls_item, EscapeSql(ls_value));
                 }
                 else
                 {
@@ -427,7 +427,7 @@ namespace Jalmevik.Forest.Tiger
             // This re-applies the last age filter or negative-stock filter after each query,
             // because a retrieve replaces the filtered rows. The positive-stock and shelf filters
             // are not re-applied here.
-            if (is_Filter != string.Empty && (dw_report.DataWindowObject == "dw_repo_acc_stock_mx" || is_fs == "负库存"))
+            if (is_Filter != string.Empty && (dw_report.DataWindowObject == "dw_repo_acc_stock_mx" || dw_report.DataWindowObject == "dw_repo_acc_stock_mx_costume" || is_fs == "负库存"))
             {
                 dw_report.SetRedrawOff();
                 dw_report.SetFilter(is_Filter);
@@ -582,7 +582,7 @@ namespace Jalmevik.Forest.Tiger
                         // The age filter is applied only to the detail DataWindow, because only
                         // that one is filtered here by busdate. is_Filter is still stored, so
                         // GetQueryResult can apply it after the next query.
-                        if (dw_report.DataWindowObject != "dw_repo_acc_stock_mx") return;
+                        if (dw_report.DataWindowObject != "dw_repo_acc_stock_mx" && dw_report.DataWindowObject != "dw_repo_acc_stock_mx_costume") return;
 
                         dw_report.SetRedrawOff();
                         dw_report.SetFilter(is_Filter);
@@ -914,7 +914,7 @@ namespace Jalmevik.Forest.Tiger
                 if (rows != null && rows.Count > 0)
                 {
                     ls_data = "'" + string.Join("','", rows.Select(row => EscapeSql(row.GetString("subapp_id")))) + "'";
-                    ls_condition += string.Format(" and {0}.provider not in ({1}) ", DSTable, ls_data);
+                    ls_condition += string.Format(" and commodity.provider not in ({0}) ", ls_data);
                 }
             }
             if (ls_condition != String.Empty) ls_where = base_function.gf_add_where(ls_where, ls_condition);
