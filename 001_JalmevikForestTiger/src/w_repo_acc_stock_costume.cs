@@ -107,12 +107,12 @@ namespace Jalmevik.Forest.Tiger {
 			string ls_result = string.Empty;
 			switch (as_item) {
 				case "barcode":
-					// Zero-stock rows have no cur_stock row to join, so the barcode here only has
-					// to exist. In the other modes it must belong to the stock row's code or to
-					// one of its child codes.
+					// Zero-stock rows have no cur_stock row to join, so the barcode here must
+					// belong to the commodity's code or to one of its child codes. In the other
+					// modes it must belong to the stock row's code or to one of its child codes.
 					if (is_type == "零库存") {
-						ls_result = string.Format(" and (exists(select 1 from comm_barcode where comm_barcode.barcode like '{0}') \r\n" +
-																"\t\t\t\t\t\tor exists(select 1 from comm_barcode,commodity_chi where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity_chi.id)) " ,
+						ls_result = string.Format(" and (exists(select 1 from comm_barcode where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity.code) \r\n" +
+																"\t\t\t\t\t\tor exists(select 1 from comm_barcode,commodity_chi where comm_barcode.barcode like '{0}' and comm_barcode.code=commodity_chi.id and commodity_chi.code=commodity.code)) " ,
 																	SqlEscape(as_value));
 					} else {
 						ls_result = string.Format(" and (exists(select 1 from comm_barcode where comm_barcode.barcode like '{0}' and comm_barcode.code=cur_stock.code) \r\n" +
@@ -195,7 +195,7 @@ namespace Jalmevik.Forest.Tiger {
 					// That list matches any stock row whose provider appears between two commas.
 					if (ls_value.StartsWith(",") || ls_value.IndexOf(",") > 0)
 					{
-						ls_filter = string.Format(" and '{1}' like concat('%,',cur_stock.{0},',%') ", ls_item, SqlEscape(ls_value));
+						ls_filter = string.Format(" and concat(',','{1}',',') like concat('%,',cur_stock.{0},',%') ", ls_item, SqlEscape(ls_value));
 					}
 					else
 					{
@@ -281,7 +281,7 @@ namespace Jalmevik.Forest.Tiger {
 			ls_result = base.GetQueryResult(zg1,qs,as_curentid);
 			if(!ls_result) return false;
 
-			if(is_Filter != string.Empty && (dw_report.DataWindowObject == "dw_repo_acc_stock_mx" || is_fs == "负库存") ) {
+			if(is_Filter != string.Empty && (dw_report.DataWindowObject == "dw_repo_acc_stock_mx" || dw_report.DataWindowObject == "dw_repo_acc_stock_mx_costume" || is_fs == "负库存") ) {
 				dw_report.SetRedrawOff();
 				dw_report.SetFilter(is_Filter);
 				dw_report.Filter();
@@ -379,7 +379,7 @@ namespace Jalmevik.Forest.Tiger {
 					int ll_day = -int.Parse(ls_day);
 					is_Filter = string.Format("busdate<date('{0}')",System.DateTime.Today.AddDays(ll_day).ToString("yyyy-MM-dd"));
 
-					if(dw_report.DataWindowObject != "dw_repo_acc_stock_mx") return;
+					if(dw_report.DataWindowObject != "dw_repo_acc_stock_mx" && dw_report.DataWindowObject != "dw_repo_acc_stock_mx_costume") return;
 					dw_report.SetRedrawOff();
 					dw_report.SetFilter(is_Filter);
 					dw_report.Filter();
@@ -523,7 +523,7 @@ namespace Jalmevik.Forest.Tiger {
 			StringBuilder lsb = new StringBuilder();
 
 			try {
-				if (dw_report.DataWindowObject == "dw_repo_acc_stock" || dw_report.DataWindowObject == "dw_repo_acc_stock_hz") {
+				if (dw_report.DataWindowObject == "dw_repo_acc_stock" || dw_report.DataWindowObject == "dw_repo_acc_stock_hz" || dw_report.DataWindowObject == "dw_repo_acc_stock_costume" || dw_report.DataWindowObject == "dw_repo_acc_stock_hz_costume") {
 					dw_temp.SetRedrawOff();
 
 					try {
@@ -604,7 +604,7 @@ namespace Jalmevik.Forest.Tiger {
 				}
 				if(operator_pur1 != null && operator_pur1.Count > 0) {
 					ls_provider = "'" + string.Join("','",operator_pur1.Select(row => SqlEscape(row.GetString("subapp_id")))) + "'";
-					ls_filter += string.Format(" and {0}.provider not in ({1}) ",DSTable,ls_provider);
+					ls_filter += string.Format(" and commodity.provider not in ({0}) ",ls_provider);
 				}
 			}
 			if(ls_filter != string.Empty) ls_result = base_function.gf_add_where(ls_result,ls_filter);
