@@ -64,8 +64,8 @@ namespace Jalmevik.Forest.Tiger
                     break;
                 case "organ":
                     // A comma list like "01,02" becomes "01','02" so it expands into several IN
-                    // items; values of 5 characters or fewer are taken as one code.
-                    if (ls_value.Length > 5) ls_sqlvalue = ls_sqlvalue.Replace(",", "','");
+                    // items; values without a comma are taken as one code.
+                    if (ls_value.Contains(",")) ls_sqlvalue = ls_sqlvalue.Replace(",", "','");
                     ls_wherestr = string.Format(" and balance_fath.organ in('{0}') ", ls_sqlvalue);
                     break;
                 default:
