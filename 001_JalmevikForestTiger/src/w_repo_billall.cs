@@ -115,7 +115,7 @@ namespace Jalmevik.Forest.Tiger
                     // trimming, clears the filter.
                     ls_Filter1 = " ";
                     break;
-                case "商品验收单":
+                case "验收单":
                     ls_Filter1 = " bill_type in ('商品验收单','通讯类验收单','联营商品验收单','商品验收入库通知单') ";
                     break;
                 case "退货单":
