@@ -404,9 +404,9 @@ namespace Jalmevik.Forest.Tiger
         {
             string as_menu = string.Empty;
             string ls_Filter = string.Empty;
-            // The millisecond part of the current time, 000 to 999, tags the rows of this cancel
-            // run and is passed to up_check_cancel.
-            string ls_cancel = System.DateTime.Now.ToString("fff");
+            // The millisecond part of the current time plus one, 1 to 1000, tags the rows of this
+            // cancel run and is passed to up_check_cancel.
+            string ls_cancel = (System.DateTime.Now.Millisecond + 1).ToString();
             int row = 0;
             StringBuilder kd_id = new StringBuilder();
             string ls_kd = string.Empty;
@@ -496,9 +496,8 @@ namespace Jalmevik.Forest.Tiger
                     if (ls_kd == string.Empty) continue;
                     kd_id.Append("'").Append(uf_sqlstr(ls_kd)).Append("',");
                 }
-                // A lone "'x'," is under 11 characters, so a single short kd does not reach the
-                // update.
-                if (kd_id.Length > 10)
+                // The update runs when at least one kd was collected.
+                if (kd_id.Length > 0)
                 {
                     // The trailing empty literal closes the list after the last comma.
                     kd_id.Append("''");
