@@ -375,14 +375,14 @@ namespace Jalmevik.Forest.Tiger
                             // first.
                             ls_temp = "'" + String.Join("','", ls_temp.Split(',')) + "'";
                             if (dic.GetString("provider_fw") == "所有商品")
-                                ls_sql += $" and (commodity.provider in ({ls_temp}) or exists(select 1 from provider_price where provider_price.provider in ({ls_temp}) and provider_price.organ='' and provider_price.code=commodity.code and provider_price.provider=commodity.provider and provider_price.state='正常')) ";
+                                ls_sql += $" and (commodity.provider in ({ls_temp}) or exists(select 1 from provider_price where provider_price.provider in ({ls_temp}) and provider_price.organ='' and provider_price.code=commodity.code and provider_price.state='正常')) ";
                             else
                                 ls_sql += $" and commodity.provider in ({ls_temp}) ";
                         }
                         else
                         {
                             if (dic.GetString("provider_fw") == "所有商品")
-                                ls_sql += $" and (commodity.provider like '{ls_temp}%' or exists(select 1 from provider_price where provider_price.provider like '{ls_temp}%' and provider_price.organ='' and provider_price.code=commodity.code and provider_price.provider=commodity.provider and provider_price.state='正常')) ";
+                                ls_sql += $" and (commodity.provider like '{ls_temp}%' or exists(select 1 from provider_price where provider_price.provider like '{ls_temp}%' and provider_price.organ='' and provider_price.code=commodity.code and provider_price.state='正常')) ";
                             else
                                 ls_sql += $" and commodity.provider like '{ls_temp}%' ";
                         }
@@ -467,9 +467,9 @@ namespace Jalmevik.Forest.Tiger
                     ls_sql = $"select organ,depart,code,spec_costprice from specicost_info where enddate>=date_format(now(),'%Y-%m-%d') and organ='{SYS.organ_code}' ";
                     if (ls_codepam != string.Empty) ls_temp += $" and specicost_info.code in ({ls_codepam}) ";
                     ls_temp += "  and enddate>=startdate";
-                    // Prices already started sort last and the newest start date first among them,
+                    // Prices already started sort last and the newest start date last among them,
                     // so if the last row per code wins, the current special price is kept.
-                    ls_sql += ls_temp + " order by (case when specicost_info.startdate<=date_format(now(),'%Y-%m-%d') then 99999 else 0 end) asc,specicost_info.startdate desc ";
+                    ls_sql += ls_temp + " order by (case when specicost_info.startdate<=date_format(now(),'%Y-%m-%d') then 99999 else 0 end) asc,specicost_info.startdate asc ";
 
                     jarr = zg.GetSQLJSon(ls_sql) as List<g.xdic>;
                 }
