@@ -281,6 +281,8 @@ namespace Jalmevik.Forest.Tiger
 
 			if(dic.GetString("depstate")=="未下部门" && dic.GetString("organ")==string.Empty)
 				dic["organ"]=SYS.organ_code;
+			organ=dic.GetString("organ").Replace("'","''");
+			depart=dic.GetString("depart").Replace("'","''");
 
 			foreach(KeyValuePair<string,object> set in dic)
 			{
@@ -306,43 +308,43 @@ namespace Jalmevik.Forest.Tiger
 				case "organ":
 					if(dic.GetString("depstate")=="未下部门")
 						ls_sql+=string.Format(" and not exists(select 1 from sell_data where sell_data.code=commodity.code and ifnull(sell_data.state,'') not in ('禁用','撤柜') and sell_data.organ like '{0}%' and sell_data.depart like '{1}%')"
-						,dic.GetString("organ"),dic.GetString("depart"));
+						,organ,depart);
 					else
 						ls_sql+=string.Format(" and exists(select 1 from sell_data where sell_data.code=commodity.code and ifnull(sell_data.state,'') not in ('禁用','撤柜') and sell_data.organ like '{0}%' and sell_data.depart like '{1}%')"
-						,dic.GetString("organ"),dic.GetString("depart"));
+						,organ,depart);
 					break;
 				case "depart":
 					//此段要求,当organ为空时剔除其他无本查询档口的商品
 					if(dic.GetString("organ")==string.Empty)
 						ls_sql+=string.Format(" and exists(select 1 from sell_data where sell_data.code=commodity.code and ifnull(sell_data.state,'') not in ('禁用','撤柜') and sell_data.depart like '{1}%')"
-						,dic.GetString("organ"),dic.GetString("depart"));
+						,organ,depart);
 					break;
 				case "stock_statu":
 					ls_value=set.Value.ToString();
 					if(ls_value=="无库存")
 					{
 						ls_sql+=string.Format(" and not exists(select 1 from cur_stock where cur_stock.code=commodity.code and cur_stock.organ like '{0}%' and cur_stock.depart like '{1}%') "
-						,dic.GetString("organ"),dic.GetString("depart"));
+						,organ,depart);
 					}if(ls_value=="有库存")
 					{
 						ls_sql+=string.Format(" and exists(select 1 from cur_stock where cur_stock.code=commodity.code and cur_stock.organ like '{0}%' and cur_stock.depart like '{1}%') "
-						,dic.GetString("organ"),dic.GetString("depart"));
+						,organ,depart);
 					}
 					if(ls_value=="负库存")
 					{
 						ls_sql+=string.Format(" and exists(select 1 from cur_stock where cur_stock.amount<0 and cur_stock.code=commodity.code  and cur_stock.organ like '{0}%' and cur_stock.depart like '{1}%') "
-						,dic.GetString("organ"),dic.GetString("depart"));
+						,organ,depart);
 					}if(ls_value.StartsWith(">") || ls_value.StartsWith("<") || ls_value.StartsWith(">"))
 					{
 						ls_sql+=string.Format(@" and exists(select 1 from cur_stock where cur_stock.code=commodity.code and cur_stock.organ like '{0}%' and cur_stock.depart like '{1}%'
-									group by cur_stock.code having sum(cur_stock.amount){2}) ",dic.GetString("organ"),dic.GetString("depart"),ls_value);
+									group by cur_stock.code having sum(cur_stock.amount){2}) ",organ,depart,ls_value);
 					}
 					break;
 				case "provider":
-					ls_value=set.Value.ToString();
+					ls_value=set.Value.ToString().Replace("'","''");
 					if(dic.GetString("provider_fw")=="所有商品")
 					{
-						ls_sql+=string.Format(" and (commodity.provider like '{0}%' or exists(select 1 from provider_price where provider_price.provider like '{0}%' and provider_price.organ='' and provider_price.code=commodity.code and provider_price.provider=commodity.provider and provider_price.state='正常')) ",ls_value);
+						ls_sql+=string.Format(" and (commodity.provider like '{0}%' or exists(select 1 from provider_price where provider_price.provider like '{0}%' and provider_price.organ='' and provider_price.code=commodity.code and provider_price.state='正常')) ",ls_value);
 					}else{
 						ls_sql+=string.Format(" and commodity.provider like '{0}%' ",ls_value);
 					}
@@ -350,7 +352,7 @@ namespace Jalmevik.Forest.Tiger
 				case "depstate":
 					break;
 				case "mark":
-					ls_value=set.Value.ToString();
+					ls_value=set.Value.ToString().Replace("'","''");
 					ls_sql+=string.Format(" and commodity.mark like '{0}%' ",ls_value);
 					break;
 				default:
@@ -413,7 +415,7 @@ namespace Jalmevik.Forest.Tiger
 
 
 					sqladdwhere+="  and enddate>=startdate";
-					querySQL+=sqladdwhere+" order by (case when specicost_info.startdate<=date_format(now(),'%Y-%m-%d') then 99999 else 0 end) asc,specicost_info.startdate desc ";
+					querySQL+=sqladdwhere+" order by (case when specicost_info.startdate<=date_format(now(),'%Y-%m-%d') then 99999 else 0 end) asc,specicost_info.startdate asc ";
 					rows = zg.GetSQLJSon(querySQL) as List<xdic>;
 				}catch{}
 
