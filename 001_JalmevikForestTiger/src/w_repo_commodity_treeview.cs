@@ -22,7 +22,7 @@ namespace Jalmevik.Forest.Tiger
                     try
                     {
                         result = ((string)e.Object);
-                        if (result.Length > 10)
+                        if (result.Length > 10 && !isRetreiveData)
                         {
                             dw_report.SetRedrawOff();
                             dw_report.Reset();
@@ -52,12 +52,19 @@ namespace Jalmevik.Forest.Tiger
             // load is still running.
             Thread td_loaddiy2 = new Thread(new ThreadStart(() =>
             {
-                IForestConnection zgCon1 = null;
-                string sql = string.Empty;
-                zgCon1 = InitFromIForestConnection(zg);
-                zgCon1.Connect();
-                sql = zgCon1.GetSQLResult(dw_report.is_sql);
-                this.Invoke(DataReadFinishEvent, null, new ProgressEventArgs { Object = sql});
+                try
+                {
+                    IForestConnection zgCon1 = null;
+                    string sql = string.Empty;
+                    zgCon1 = InitFromIForestConnection(zg);
+                    zgCon1.Connect();
+                    sql = zgCon1.GetSQLResult(dw_report.is_sql);
+                    this.Invoke(DataReadFinishEvent, null, new ProgressEventArgs { Object = sql});
+                }
+                catch (Exception)
+                {
+                    // The initial load is optional; the window may already be closed.
+                }
             }));
             td_loaddiy2.IsBackground = true;
             td_loaddiy2.Start();
