@@ -177,10 +177,10 @@ namespace Jalmevik.Forest.Tiger
                             head["bill_type"] = "销售成本调整单";
                             head["remark"] = head.GetString("sourceid") + "自动生成!";
                             head["organ_code"] = SYS.organ_code;
-                            // Members are picked again without acctype, so groups that differ only
-                            // in acctype share detail rows and those rows carry the id of the last
-                            // group.
-                            List<xdic> itemRow = itemRows.FindAll(row => row.GetString("provider") == head.GetString("provider")
+                            // Members are picked again from the rows of this group only, so each
+                            // detail row goes to exactly one bill.
+                            List<xdic> itemRow = itemRows.FindAll(row => item.Contains(row)
+                                        && row.GetString("provider") == head.GetString("provider")
                                         && row.GetString("contractid") == head.GetString("contractid")
                                         && row.GetString("depart") == head.GetString("export")
                                         && row.GetString("billid") == head.GetString("sourceid")
