@@ -43,7 +43,7 @@ namespace Jalmevik.Forest.Tiger
 					// A value holding a comma is read as a list of supplier codes: "A1,B2" matches
 					// a contract whose code appears between commas inside it.
 					if (ls_value.StartsWith(",") || ls_value.IndexOf(",") > 0)
-						condition = string.Format(" and '{1}' like concat('%,',contract.{0},',%') ", ls_item, SqlText(ls_value));
+						condition = string.Format(" and '{1}' like concat('%,',contract.{0},',%') ", ls_item, SqlText("," + ls_value + ","));
 					else
 						condition = string.Format(" and contract.{0} like '{1}%' ", ls_item, SqlText(ls_value));
 					return condition;
