@@ -330,19 +330,20 @@ namespace Jalmevik.Forest.Tiger
                  case "startdate":
                      // During ItemChanged the grid still holds the old value, so the edited date
                      // is taken from e.Data.
-                     dt1 = DateTime.Parse(e.Data);
+                     if (!DateTime.TryParse(e.Data, out dt1)) dt1 = new DateTime(2000,1,1);
                      break;
                  case "enddate":
-                     dt2 = DateTime.Parse(e.Data);
+                     if (!DateTime.TryParse(e.Data, out dt2)) dt2 = new DateTime(2099,12,31);
                      break;
                  case "xxx":
                      break;
                  default:
                      return null;
              }
-             // Month count uses integer arithmetic: the day difference adds a month only when it
-             // reaches 30. Example: the 1st to the 31st of the same month gives 0+30/30 = 1.
-             dm2 = (dt2.Year - dt1.Year)*12 + (dt2.Month - dt1.Month) + (dt2.Day -dt1.Day)/30 ;
+             // Month count uses integer arithmetic on the day after the end date: the day difference
+             // adds a month only when it reaches 30. Example: the 1st to the 31st of the same month gives 1+0/30 = 1.
+             DateTime dt3 = dt2.AddDays(1);
+             dm2 = (dt3.Year - dt1.Year)*12 + (dt3.Month - dt1.Month) + (dt3.Day -dt1.Day)/30 ;
 
              dm1 = dwo.IsItemNull(rr,"price")?0:dwo.GetItemDecimal(rr,"price");
              // Fee = monthly price × months, rounded to whole units; e.g. price 500 over 3 months
