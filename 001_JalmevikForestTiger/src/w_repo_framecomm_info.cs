@@ -75,8 +75,8 @@ namespace Jalmevik.Forest.Tiger
 				if (kvp.Key == string.Empty) continue;
 				if (kvp.Value == null || kvp.Value is DBNull) continue;
 				value = string.Empty;
-				// Dates are written with a time part; the end date at midnight keeps only sales up
-				// to the start of that day.
+				// Dates are written with a time part; busdate is a date, so the end date at
+				// midnight still takes in that day.
 				if (kvp.Value is DateTime) value = ((DateTime)kvp.Value).ToString("yyyy-MM-dd HH:mm:ss");
 				else value = kvp.Value.ToString();
 				if (value == string.Empty) continue;
