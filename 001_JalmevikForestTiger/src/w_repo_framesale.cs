@@ -310,9 +310,9 @@ commodity.style as style");
 				if(frame==String.Empty) {
 					// A missing date falls back to an open bound, 2000-01-01 to 2099-12-31, so the
 					// overlap test still works.
-					ls_where1 = ls_where1 + string.Format(" and not exists(select 1 from framecomm_info where framecomm_info.code=commodity.code and framecomm_info.enddate>='{2}' and framecomm_info.startdate<='{1}') ","",SqlText(jquery["startdate"]??"2000-01-01"),SqlText(jquery["enddate"]??"2099-12-31"));
+					ls_where1 = ls_where1 + string.Format(" and not exists(select 1 from framecomm_info where framecomm_info.code=commodity.code and framecomm_info.enddate>='{1}' and framecomm_info.startdate<='{2}') ","",SqlText(jquery["startdate"]??"2000-01-01"),SqlText(jquery["enddate"]??"2099-12-31"));
 				} else 
-					ls_where1 = ls_where1 + string.Format(" and exists(select 1 from framecomm_info where framecomm_info.frame='{0}' and framecomm_info.code=commodity.code and framecomm_info.enddate>='{2}' and framecomm_info.startdate<='{1}') ",SqlText(frame),SqlText(jquery["startdate"]??"2000-01-01"),SqlText(jquery["enddate"]??"2099-12-31"));
+					ls_where1 = ls_where1 + string.Format(" and exists(select 1 from framecomm_info where framecomm_info.frame='{0}' and framecomm_info.code=commodity.code and framecomm_info.enddate>='{1}' and framecomm_info.startdate<='{2}') ",SqlText(frame),SqlText(jquery["startdate"]??"2000-01-01"),SqlText(jquery["enddate"]??"2099-12-31"));
 				
 				sb.AppendLine("select").
 				   AppendLine(ls_arr[0]).
