@@ -13,6 +13,7 @@ namespace Jalmevik.Forest.Tiger
     public class w_repo_moveacc : w_basic_zgreport
     {
         public string is_type = string.Empty;//保存用户选择的查询方式
+        private string is_direction = "全部";//保存用户选择的调拨方式
 
 		public w_repo_moveacc()
 		{
@@ -68,6 +69,7 @@ namespace Jalmevik.Forest.Tiger
                 if (!(sender as RadioButton).Checked) return;
                 isType = (sender as RadioButton).Tag.ToString();
             }
+            if (isType == "调入" || isType == "调出" || isType == "全部") is_direction = isType;
             switch (isType)
             {
                 case "类别":
@@ -159,6 +161,8 @@ namespace Jalmevik.Forest.Tiger
             // Adds an empty row to the freshly reloaded report.
             dw_report.InsertRow(0);
             dw_report.SetRedrawOn();
+            // The reload clears the direction filter and widths, so the chosen direction is applied again.
+            radio_CheckedChanged(is_direction, null);
         }
 
         public override g.xdic GetQueryData(g.xdic qs, string QueryWindow = "")
