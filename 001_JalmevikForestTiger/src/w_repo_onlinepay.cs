@@ -158,6 +158,8 @@ select option1_c from code_list where class='wt' and option1_c like '{0}' group 
                         ls_sql = string.Format(@"select * from sys_token where type='SYSTEM' and organ like '{0}%' 
 				order by (case when organ='{1}' then 0 else 1 end) limit 1", SqlText(as_organ), SqlText(SYS.organ_code));
                         xdic sys_token = (zg.GetSQLJSon(ls_sql) as List<xdic>).FirstOrDefault();
+                        if (sys_token == null)
+                            continue;
                         ls_class = sys_token.GetString("parm");
                         // The token parm is stored encrypted with the AppSecrect service property
                         // and must be decrypted before it is parsed as a JSON array.
@@ -231,6 +233,8 @@ select option1_c from code_list where class='wt' and option1_c like '{0}' group 
                                 default:
                                     continue;
                             }
+                            if (interfaces == null)
+                                continue;
                             // interfaces is also handed to the provider as sys_config, so these
                             // keys, and the busdate and page set below, are what the provider sees
                             // on every call.
