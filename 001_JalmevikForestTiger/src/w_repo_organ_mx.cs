@@ -93,8 +93,8 @@ namespace Jalmevik.Forest.Tiger
 				case "amou_th":
 				case "cost_th":
 					ls_where_name="销售";
-					// Returns are the sales detail narrowed to records whose resume is 退货.
-					ls_where2=" and account.resume='退货' ";
+					// Returns are the sales detail narrowed to records whose resume is 销售退货.
+					ls_where2=" and account.resume='销售退货' ";
 					break;
 				case "price_tj":
 				case "amou_tj":
