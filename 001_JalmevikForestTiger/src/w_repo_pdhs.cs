@@ -187,6 +187,9 @@ namespace Jalmevik.Forest.Tiger
                         case "busdate":
                             ls_condition += string.Format(" and check_stock_all.busdate='{0}' ", ls_text);
                             break;
+                        case "startdate":
+                            ls_condition += string.Format(" and account.busdate>'{0}' ", ls_text);
+                            break;
                         case "enddate":
                             ls_condition += string.Format(" and account.busdate<='{0}' ", ls_text);
                             break;
