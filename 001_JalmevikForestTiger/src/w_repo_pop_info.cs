@@ -52,7 +52,8 @@ namespace Jalmevik.Forest.Tiger
         {
             string ls_where = string.Empty;
             string as_day = GetWindowConfig(this.Name, "pop_info_day", "message", "");
-            if (as_day == string.Empty)
+            int li_day;
+            if (!int.TryParse(as_day, out li_day))
                 ls_where = string.Format(@" and pop_info.enddate>=date_format(now(),'%Y-%m-%d') 
 				and commodity.code=pop_info.code
 				and exists(select 1 from sys_depart where sys_depart.branch_id='{0}' and sys_depart.code=pop_info.depart) ", SYS.organ_code);
@@ -60,7 +61,7 @@ namespace Jalmevik.Forest.Tiger
                 ls_where = string.Format(@" and pop_info.enddate>=date_format(now(),'%Y-%m-%d') 
 				and commodity.code=pop_info.code
 				and pop_info.enddate<=date_format(date_add(now(),interval {0} DAY),'%Y-%m-%d')
-				and exists(select 1 from sys_depart where sys_depart.branch_id='{1}' and sys_depart.code=pop_info.depart) ", as_day, SYS.organ_code);
+				and exists(select 1 from sys_depart where sys_depart.branch_id='{1}' and sys_depart.code=pop_info.depart) ", li_day, SYS.organ_code);
             ue_query(ls_where, null, true);
         }
     }
