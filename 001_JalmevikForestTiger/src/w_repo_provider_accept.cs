@@ -384,9 +384,9 @@ namespace Jalmevik.Forest.Tiger
             if (jquery == null) return;
             if (ls_columnname.ToLower() == "datawindow") return;
 
-            switch (dw_report.DataWindowObject)
+            switch (as_type)
             {
-                case "dw_repo_provider_accept_hz":
+                case "汇总":
                     ls_dwobject = "dw_repo_provider_accept_mx";
                     ls_provider = dw_report.IsItemNull(ll_rownumber, "provider") ? string.Empty : dw_report.GetItemString(ll_rownumber, "provider");
                     break;
