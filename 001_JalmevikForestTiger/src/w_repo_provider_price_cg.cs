@@ -34,6 +34,9 @@ namespace Jalmevik.Forest.Tiger
 			if(ls_item==string.Empty || ls_value==string.Empty)
 				return lsRtn;
 
+			string ls_raw = ls_value;
+			ls_value = ls_value.Replace("\\", "\\\\").Replace("'", "''");
+
 			switch(ls_item.ToLower())
 			{
 			case "id":
@@ -91,7 +94,7 @@ namespace Jalmevik.Forest.Tiger
 					,s);
 				break;
 			default:
-				lsRtn=base.AddCondition(ls_item,ls_value);
+				lsRtn=base.AddCondition(ls_item,ls_raw);
 				break;
 			}
 
