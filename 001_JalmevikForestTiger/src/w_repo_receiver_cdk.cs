@@ -251,9 +251,9 @@ namespace Jalmevik.Forest.Tiger
 			if ( ls_name == "收银员长短款统计" || ls_name == "收银员销售收入对帐表" || ls_name == "长短款日统计" )
 			{
                 // is_type still holds the previously selected view here. Coming back from the
-                // detail view needs the generated syntax restored before the columns can be
-                // toggled.
-                if (is_type == "长短款明细")
+                // detail view or the new summary view needs the generated syntax restored before
+                // the columns can be toggled.
+                if (is_type == "长短款明细" || is_type == "长短款统计表(新)")
                 {
                     dw_report.Create(iSyntax);
                     dw_report.config = null;
@@ -682,8 +682,7 @@ namespace Jalmevik.Forest.Tiger
                     // well.
                     if (payment == "其它")
                     {
-                        List<xdic> li1 = (this.dist as List<xdic>).FindAll(row => ("," + is_payment + ",").IndexOf("," + row.GetString("payment") + ",") >= 0);
-                        ls_column = string.Join("','", li1.Select(row => row.str("payment")));
+                        ls_column = string.Join("','", ("," + is_payment + ",").Replace(",云闪付,", ",银联云闪付,").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                         ls_column = "'" + ls_column + "'";
                         // The exists clause selects whole receipts that contain the payment, so
                         // all lines of such a receipt are listed.
