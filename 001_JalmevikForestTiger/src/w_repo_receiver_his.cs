@@ -105,7 +105,7 @@ new g.xdic(){{"name","fkxj"},{"payment","款小计"}}
 			if(dist_query is List<g.xdic>){
 				// The list is wrapped in commas on both sides so that only whole entries match.
 				// For example, "云闪付" is not found inside "银联云闪付".
-				dist_query = (dist_query as List<g.xdic>).FindAll(row=>("," + is_payment + ",").IndexOf("," + row.GetString("payment") + ",") >= 0);
+				this.dist = (dist_query as List<g.xdic>).FindAll(row=>("," + is_payment + ",").IndexOf("," + row.GetString("payment") + ",") >= 0);
 			}
 
 			this.dw_report.SetRedrawOn();
@@ -632,7 +632,7 @@ new g.xdic(){{"name","fkxj"},{"payment","款小计"}}
 				}
 
 				if(ls_organ != string.Empty)
-					ls_where = ls_where + string.Format(" and exists(select 1 from sys_depart where sys_depart.code='{0}' and sys_depart.code=sell_waste_day.depart) ", SqlText(ls_organ));
+					ls_where = ls_where + string.Format(" and exists(select 1 from sys_depart where sys_depart.organ='{0}' and sys_depart.code=sell_waste_day.depart) ", SqlText(ls_organ));
 
 				if(ls_receid != string.Empty)
 					ls_where = ls_where + string.Format(" and sell_waste_day.receid='{0}' ", SqlText(ls_receid));
@@ -648,6 +648,7 @@ new g.xdic(){{"name","fkxj"},{"payment","款小计"}}
 						ls_arg = String.Join("','", coltitile_list.Select(row=>SqlText(row.str("coltitle"))));
 						ls_arg = "'" + ls_arg + "'";
 						ls_where = ls_where + string.Format(" and exists(select 1 from sell_waste_day s1 where s1.selldate>='{0}' and s1.selldate<date_add('{1}',interval 1 day) and s1.type in ('付款','找钱') and s1.payment not in ({2}) and s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ) ",ldt_startdate,ldt_enddate,ls_arg);
+						ls_arg = string.Empty;
 					}
 					else
 					{
