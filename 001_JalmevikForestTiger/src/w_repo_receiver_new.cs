@@ -611,7 +611,7 @@ namespace Jalmevik.Forest.Tiger
                     // The reconciliation table is rebuilt for the current query's organ and date
                     // range.
                     s1 = string.Format("call up_receive_repo_genarate('{0}','{1}','{2}','{3}')", SYS.corpid,
-                        EscapeSql(jquery.GetString("organ")), jquery.GetDateTime("startdate").ToString("yyyy-MM-dd"), jquery.GetDateTime("enddate").ToString());
+                        EscapeSql(jquery.GetString("organ")), jquery.GetDateTime("startdate").ToString("yyyy-MM-dd"), jquery.GetDateTime("enddate").ToString("yyyy-MM-dd"));
                     try
                     {
                         u_infobox.setinfo("正在刷新收银员对帐表...");
@@ -658,7 +658,7 @@ namespace Jalmevik.Forest.Tiger
                         MsgBox.ShowError("仅超级用户允许保存配置!");
                         return;
                     }
-                    ss1 = string.Join(",", ld2.FindAll(row => row.GetInt32("ifchoosed") == 1).Select(row => row.GetString("name")));
+                    ss1 = string.Join(",", ld2.FindAll(row => row.GetInt32("ifchoosed") == 1).Select(row => row.GetString("coltitle")));
                     // A list of ten characters or fewer is not saved, which also stops an empty
                     // choice.
                     if (ss1.Length > 10)
