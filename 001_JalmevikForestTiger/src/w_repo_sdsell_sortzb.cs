@@ -139,6 +139,7 @@ namespace Jalmevik.Forest.Tiger {
 			} finally {
 				// The report is made read-only on every exit, including after an error.
 				dw_report.ReadOnly = "yes";
+				if(as_redraw=="YES") dw_report.SetRedrawOn();
 			}
 		}
 	}
