@@ -116,8 +116,8 @@ namespace Jalmevik.Forest.Tiger {
 					case "enddate":
 						if(base_function.IsDateTime(ls_bak)) {
 							if(Program.GetSystemConfig("SYS_24HOUR","status","")=="1") {
-								ls_singleCondition = String.Format(" and sell_waste_day.selldate<='{0}' ", ls_bak);
-								_sellcondition += String.Format(" and s1.selldate<='{0}' ", ls_bak);
+								ls_singleCondition = String.Format(" and sell_waste_day.selltime<='{0}' ", ls_bak);
+								_sellcondition += String.Format(" and s1.selltime<='{0}' ", ls_bak);
 							} else {
 								ls_singleCondition = String.Format(" and sell_waste_day.selldate<='{0}' ", ls_bak);
 								_sellcondition += String.Format(" and s1.selltime<='{0}' ", ls_bak);
@@ -204,7 +204,7 @@ namespace Jalmevik.Forest.Tiger {
 			// The sentinels -999999 and 999999 mean no bound; entering either limit adds a
 			// per-receipt sum test over pay and change rows.
 			if(d_begin>-999999 || d_end<999999) {
-				ls_condition += String.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... \r\n",
+				ls_condition += String.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and date_format(s1.selltime,'%Y-%m-%d')<=>date_format(sell_waste_day.selltime,'%Y-%m-%d') \r\n",
 					"",ls_tbname);
 					ls_condition += String.Format("\t\t\t\t\tand s1.type in ('付款','找钱') group by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) ",
 						"",ls_tbname,d_begin,d_end);
