@@ -86,6 +86,9 @@ namespace Jalmevik.Forest.Tiger
 					ls_visible_column = ",compute_1,organ,seller,amount,comer,sum_cost,sum_price,date_15,date_1,sum_item,sum_tc,";
 					dw_report.Modify("DataWindow.Trailer.1.Height=0");
 					break;
+				case "营业员考勤":
+					this.is_type = ls_radio_checked;
+					break;
 			}
 			if (ls_invisible_column != string.Empty)
 			{
