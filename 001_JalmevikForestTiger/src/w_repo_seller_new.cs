@@ -296,7 +296,7 @@ where sell_waste_all.type in ('单品销售','退货','更正','赠送')
 	        	"and s1.type in ('付款','找钱') " +
 	        	"group by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt " +
 	        	"having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={4}) "
-	        	, ls_selltimetemp, lsBrowseTable ,ld_from, string.Empty, ld_to);
+	        	, ls_selltimetemp, lsBrowseTable ,ld_from, " and date_format(s1.selltime,'%Y-%m-%d')<=>date_format(sell_waste_all.selltime,'%Y-%m-%d')", ld_to);
 	        
 	      	}
 			// Every {0} placeholder is swapped for the collected date bounds at once; with no
