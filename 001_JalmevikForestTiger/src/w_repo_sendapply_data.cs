@@ -151,8 +151,8 @@ namespace Jalmevik.Forest.Tiger
                     break;
             }
             DataWindowChildLoadInfo((object)"local");
-            // Replaces :as_type in any letter case with the raw tag, not is_type.
-            dw_report.is_sql = System.Text.RegularExpressions.Regex.Replace(dw_report.is_sql, ":as_type", "'" + tag + "'", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            // Replaces :as_type in any letter case with is_type, not the raw tag.
+            dw_report.is_sql = System.Text.RegularExpressions.Regex.Replace(dw_report.is_sql, ":as_type", "'" + is_type + "'", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             dw_report.SetRedrawOn();
         }
     }
