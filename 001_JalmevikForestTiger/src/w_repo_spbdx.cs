@@ -60,6 +60,7 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override xdic GetQueryData(xdic qs, string QueryWindow = "")
         {
+            qs = base.GetQueryData(qs, QueryWindow);
             qs.Remove("startdate");
             return qs;
 
