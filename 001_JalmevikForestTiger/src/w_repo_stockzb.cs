@@ -30,11 +30,13 @@ namespace Jalmevik.Forest.Tiger
                 //创建与中心的WEB 连接通道
                 if (__hc == null)
                 {
-                    __hc = new HttpConnection();
-                    __hc.Connect(center);
+                    HttpConnection lv_hc = new HttpConnection();
+                    zg1 = lv_hc;
+                    if (!lv_hc.Connect(center)) return false;
                     lv_message = "select message from system_config where code='corpid'";
-                    lv_corpid = __hc.GetString(lv_message);
-                    if (lv_corpid != String.Empty) __hc.Database = "db" + lv_corpid;
+                    lv_corpid = lv_hc.GetString(lv_message);
+                    if (lv_corpid != String.Empty) lv_hc.Database = "db" + lv_corpid;
+                    __hc = lv_hc;
                 }
                 zg1 = __hc;
             }
