@@ -9,6 +9,7 @@ namespace Jalmevik.Forest.Tiger
     {
         protected override void OnLoad(EventArgs e)
         {
+            base.OnLoad(e);
             // Maps sales and stock field names to the Chinese captions shown in the report; keys
             // must match the field names, and the map is only built here, never passed on.
             xdic custom = new xdic();
