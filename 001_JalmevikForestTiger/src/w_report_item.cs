@@ -189,7 +189,7 @@ namespace Jalmevik.Forest.Tiger
             // in any case, or "execute " in lower case, marks a procedure.
             if (ls_sql.ToLower().IndexOf("select") >= 0)
             {
-                dw_report.Modify("DataWindow.Table.Select=\'" + ls_sql + "\'");
+                dw_report.Modify("DataWindow.Table.Select=\'" + ls_sql.Replace("~", "~~").Replace("'", "~'") + "\'");
             }
             else if (ls_sql.ToLower().IndexOf("call ") >= 0 || ls_sql.IndexOf("execute ") >= 0)
             {
