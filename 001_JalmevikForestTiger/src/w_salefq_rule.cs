@@ -153,7 +153,7 @@ namespace Jalmevik.Forest.Tiger
 					filter=base.AddCondition(ls_item, ls_value);
 					break;
 				case "remark":					
-					filter=string.Format(" and salefq.remark like '%{0}%'",ls_value.Replace("'","''"));
+					filter=string.Format(" and salefq_fath.remark like '%{0}%'",ls_value.Replace("'","''"));
 					break;
 				default:
 					filter=String.Format(" and salefq_fath.{1} like '%{0}%' ", ls_value.Replace("'","''"),ls_item);
