@@ -156,7 +156,7 @@ namespace Jalmevik.Forest.Tiger
                         {
                             if (strs2 == string.Empty || strs2.Length < 2)
                             {
-                                sqlclass = string.Format(" and c2.sort like '{0}%' ", strs1);
+                                sqlclass = string.Format(" and c1.sort like '{0}%' ", strs1);
                             }
                             else
                             {
