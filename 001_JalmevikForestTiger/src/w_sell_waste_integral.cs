@@ -190,7 +190,7 @@ namespace Jalmevik.Forest.Tiger
                         ls_return = string.Format(" and account_integral_comm.code='{0}' ", ls_value);
                         break;
                     case "barcode":
-                        ls_return = string.Format(" and account_integral_comm.code in (select barcode from comm_barcode where barcode like '%{0}') ", ls_value);
+                        ls_return = string.Format(" and account_integral_comm.code in (select code from comm_barcode where barcode like '%{0}') ", ls_value);
                         break;
                     case "nature":
                         ls_return = string.Format(" and account_integral_comm.code in(select code from commodity where '{0}' like concat('%',substring(nature,1,2),'%')) ", ls_value);
