@@ -400,11 +400,14 @@ group by sendapply_info.organ having sum(sendapply_info.amount*state)>0";
         				{
         					u_infobox.setinfo("正在生成订单...");
         
-        					// is_uuid is cleared only when GenerateOrderID returns true, so the
-        					// next refresh tags the remaining requests under a fresh key. A false
-        					// return keeps the key so the same rows can be retried.
+        					// is_uuid is cleared only when GenerateOrderID returns true, after the requests that
+        					// got no order (statu 0) are released, so the next refresh tags them under a fresh key.
+        					// A false return keeps the key so the same rows can be retried.
         					if (GenerateOrderID())
+        					{
+        						zg.ExecuteSQLTransaction(string.Format("update sendapply_info set searchkey='' where searchkey='{0}' and statu=0", is_uuid));
         						is_uuid = string.Empty;
+        					}
         				}catch(Exception ex)
         				{
         					MessageBox.Show("订单生成失败：" + ex.Message);
@@ -689,8 +692,8 @@ group by sendapply_info.organ having sum(sendapply_info.amount*state)>0";
 					var rows1 = list.FindAll(row1 => row1.GetString("code") == row.GetString("code"));
 					g.xdic rowx = row;
 					// Sums the item's lines whose depart code occurs in the store's department
-					// list. IndexOf is a substring test, so "01" also matches inside "101,102".
-					rowx["apply_amou_" + organ] = rows1 == null ? null : (decimal?)rows1.Sum(row1 => config_row.GetString("sys_depart").IndexOf(row1.GetString("depart")) >= 0 ? row1.GetDecimal("amount") : 0);
+					// list. Codes are compared whole, so "01" does not match "101".
+					rowx["apply_amou_" + organ] = rows1 == null ? null : (decimal?)rows1.Sum(row1 => row1.GetString("depart") != string.Empty && config_row.GetString("sys_depart").Split(',').Contains(row1.GetString("depart")) ? row1.GetDecimal("amount") : 0);
 					row["amount_" + organ] = null;
 
 					workSheet[(int)ls_row,(int)ls_colindex].Value = row.GetString("apply_amou_" + organ);
@@ -1035,7 +1038,8 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 			    // bills, so either the bills and the flag are both written or neither is. Only
 			    // lines with statu=0 and state=1 are flipped, matching the ones copied into
 			    // billapply_chi.
-			    sb_sql.AppendFormat("update sendapply_info set statu=1 where searchkey='{0}' and statu=0 and state=1;",is_uuid);
+			    sb_sql.AppendFormat("update sendapply_info set statu=1 where searchkey='{0}' and statu=0 and state=1 and exists(select 1 from billdata_chi where billdata_chi.id in ({1}) and billdata_chi.code=sendapply_info.code);",
+			        is_uuid,"'" + string.Join("','",ls_config.Select(row1 => SqlText(row1.GetString("id")))) + "'");
 
 				try
 				{
@@ -1083,7 +1087,7 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 			string ls_dw_name = "bill_111";
 			string ls_bh = "PS";
 			// Only for this corporate id, the operator picks the bill type and confirms. The
-			// choice is still overridden per group by the SendType setting below.
+			// choice is kept for every group, and the SendType setting can still select wholesale.
 			if(SYS.corpid == "501671")
 			{
 			    List<g.xdic> list = new List<g.xdic>
@@ -1117,8 +1121,8 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 			}
             
 			// A wholesale request from the menu switches the bill series and number prefix. Each
-			// group's type still follows the SendType setting, and when that is not wholesale the
-			// group uses this series with type 商品配送单.
+			// group then builds wholesale bills, as it also does when the SendType setting is
+			// wholesale.
 			if(as_bill_type == "商品批发配送单")
 			{
 				ls_dw_name =  "bill_010";
@@ -1147,7 +1151,7 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 				ls_import = group.Key.Item2;
 				ls_groupid = group.Key.Item3;
     			//批发配送单
-				if(GetWindowConfig("w_sendapply_process","SendType","message","") == "商品批发配送单")
+				if(ls_bill_type == "商品批发配送单" || GetWindowConfig("w_sendapply_process","SendType","message","") == "商品批发配送单")
                 {
 				    ls_billid = zg.GetServerBillid(SYS.corpid,"bill_010",g.xapi.right(SYS.organ_code,2) + "PT");
 				    ls_bill_type = "商品批发配送单";
@@ -1212,10 +1216,10 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 				    sb_sql.AppendLine(ls_sql);
 				    
                     // Same price tiers as in order generation, applied here in increasing
-                    // priority: longest category prefix, then item code, then each matching
-                    // category row in turn, so the last one applied wins. These two updates also
-                    // store the markup rate in min_stock. Zero-cost lines end with price equal to
-                    // cost.
+                    // priority: longest category prefix, then item code; the category update after
+                    // them only touches lines without an item markup, using the longest prefix.
+                    // These two updates also store the markup rate in min_stock. Zero-cost lines
+                    // end with price equal to cost.
                     ls_sql = string.Format(@"update billdata_chi inner join batch_comm on batch_comm.code=billdata_chi.code and batch_comm.bill_type='批发配送加点设置' and batch_comm.type='商品编号'
 						set billdata_chi.batch_price=round(billdata_chi.costprice * (1 + batch_comm.rate * 0.01),4),billdata_chi.min_stock=batch_comm.rate
 						where billdata_chi.id='{0}' and batch_comm.provider=(select organ from sys_depart where code='{1}');",ls_billid,SqlText(ls_import));
@@ -1224,7 +1228,9 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
                     ls_sql = string.Format(@"update billdata_chi inner join batch_comm on batch_comm.bill_type='批发配送加点设置' and batch_comm.type='商品类别'
 						set billdata_chi.batch_price=round(billdata_chi.costprice * (1 + batch_comm.rate * 0.01),4),billdata_chi.min_stock=batch_comm.rate
 						where billdata_chi.id='{0}' and batch_comm.provider=(select organ from sys_depart where code='{1}') 
-							  and billdata_chi.code in (select code from commodity where sort like concat(batch_comm.code,'%'));",ls_billid,SqlText(ls_import));
+							  and billdata_chi.code in (select code from commodity where sort like concat(batch_comm.code,'%'))
+							  and not exists(select 1 from batch_comm b2 where b2.code=billdata_chi.code and b2.bill_type='批发配送加点设置' and b2.type='商品编号' and b2.provider=batch_comm.provider)
+							  and not exists(select 1 from batch_comm b3,commodity c3 where c3.code=billdata_chi.code and b3.bill_type='批发配送加点设置' and b3.type='商品类别' and b3.provider=batch_comm.provider and c3.sort like concat(b3.code,'%') and length(b3.code)>length(batch_comm.code));",ls_billid,SqlText(ls_import));
 				    sb_sql.AppendLine(ls_sql);
 				    
                     ls_sql = string.Format(@"update billdata_chi set billdata_chi.batch_price=billdata_chi.costprice where billdata_chi.id='{0}' and ifnull(billdata_chi.costprice,0)<=0;",ls_billid);
