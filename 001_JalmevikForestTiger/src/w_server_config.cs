@@ -192,8 +192,8 @@ namespace Jalmevik.Forest.Tiger
 						string ask_url = "http://" + ip + ":" + this.il_port.ToString() + "/Server/Token/TestHome?key=YOUR_SERVER_KEY";
 						string html = n_httpobject.GetWebMethodResult(ask_url, "GET", null, null);
 						// With both corpid and organ set, the page must contain both; with only
-						// corpid, it must contain corpid; with neither, any answering host is
-						// taken.
+						// corpid, it must contain corpid; with only organ, it must contain organ;
+						// with neither, any answering host is taken.
 						if (is_corpid != string.Empty || organ != string.Empty)
 						{
 							if (is_corpid != string.Empty && organ != string.Empty)
@@ -207,6 +207,14 @@ namespace Jalmevik.Forest.Tiger
 							else if (is_corpid != string.Empty)
 							{
 								if (html.IndexOf(is_corpid) > 0)
+								{
+									IsCompleted = true;
+									this.Invoke(this.ReadFinishEvent, null, new ProgressEventArgs() { Object = ip });
+								}
+							}
+							else
+							{
+								if (html.IndexOf(organ) > 0)
 								{
 									IsCompleted = true;
 									this.Invoke(this.ReadFinishEvent, null, new ProgressEventArgs() { Object = ip });
@@ -272,6 +280,14 @@ namespace Jalmevik.Forest.Tiger
 					// Success is reported only when the reply contains "corpid:".
 					if (html.IndexOf("corpid:") >= 0)
 					{
+						if (signal != null)
+							try
+							{
+								signal.Set();
+							}
+							catch
+							{
+							}
 						MsgBox.Show("当前服务器连接正常!");
 					}
 				}
