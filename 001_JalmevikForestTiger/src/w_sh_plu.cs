@@ -424,7 +424,7 @@ namespace Jalmevik.Forest.Tiger
 							if (base_function.IsNumber(ls_maxcode))
 							{
 								ln_max = int.Parse(ls_maxcode);
-								if (ln_max > int.Parse(ls_describe)) ls_describe = ls_maxcode;
+								if (!base_function.IsNumber(ls_describe) || ln_max > int.Parse(ls_describe)) ls_describe = ls_maxcode;
 								ls_maxcode = string.Empty;
 							}
 							
