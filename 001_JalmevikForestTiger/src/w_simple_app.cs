@@ -14,6 +14,7 @@ namespace Jalmevik.Forest.Tiger
 	class w_simple_app : w_surface
 	{
 		private System.ComponentModel.IContainer components = null;
+		private string menus = string.Empty;
 
 		public w_simple_app()
 		{
@@ -25,7 +26,6 @@ namespace Jalmevik.Forest.Tiger
 			string ls_config = string.Empty;
 			string ls_result = string.Empty;
 			string al_vari = string.Empty;
-			string menus = string.Empty;
 			string newUrl = string.Empty;
 			int li_loop = 0;
 			base.OnLoad(e);
@@ -34,9 +34,9 @@ namespace Jalmevik.Forest.Tiger
 
 			//加载菜单;
 			menus = ForestJson.GetItem(Program.OrganInfo, "MenuJSon");
-			// Polls every 200 ms until the menu JSON reaches 20 characters; OnLoad does not return
-			// before then.
-			while (menus.Length < 20)
+			// Reads the menu JSON once more after 200 ms if it is shorter than 20 characters; the
+			// file fallback below, and each activation of the window, handle it if it is still missing.
+			if (menus.Length < 20)
 			{
 				Thread.Sleep(200);
 				menus = ForestJson.GetItem(Program.OrganInfo, "MenuJSon");
@@ -99,6 +99,17 @@ namespace Jalmevik.Forest.Tiger
 		protected override void OnActivated(EventArgs e)
 		{
 			base.OnActivated(e);
+			// A menu JSON that had not arrived when the window loaded is read again each time the
+			// window is activated, until it is there.
+			if (menus.Length < 20)
+			{
+				menus = ForestJson.GetItem(Program.OrganInfo, "MenuJSon");
+				if (menus.Length >= 20)
+				{
+					((Sashulin.ChromeWebBrowser)Browser).ExecuteScript("load_menu('" + HttpUtility.JavaScriptStringEncode(menus) + "')");
+					((Sashulin.ChromeWebBrowser)Browser).SetPopupMenuVisible(false);
+				}
+			}
 			this.ue_refresh();
 		}
 
