@@ -98,6 +98,8 @@ namespace Jalmevik.Forest.Tiger
                 values.Append(sql);
             }
 
+            if (values.Length == 0) return true;
+
             // All rows go into a temporary table and are applied in a single joined update. The
             // indexes are built after the insert.
             sql = string.Format(@"drop table if exists t_sell_data;
