@@ -289,13 +289,13 @@ namespace Jalmevik.Forest.Tiger
 				return;
 			}
 			sql=string.Format(@"select
-				(case when exists(select 1 from sys_frame c1 where c1.code like concat(sys_frame.code,'_%'))  then '否' else '是'  end ) as grade,
-				ifnull((select c2.code from sys_frame c2 where c2.code<>sys_frame.code and sys_frame.code like concat(c2.code,'_%') order by length(c2.code)  desc limit 1),'') as parent,
+				(case when exists(select 1 from sys_frame c1 where c1.corpid=sys_frame.corpid and c1.code like concat(sys_frame.code,'_%'))  then '否' else '是'  end ) as grade,
+				ifnull((select c2.code from sys_frame c2 where c2.corpid=sys_frame.corpid and c2.code<>sys_frame.code and sys_frame.code like concat(c2.code,'_%') order by length(c2.code)  desc limit 1),'') as parent,
 				sys_frame.code as sort,
 				null as kxts,
 				sys_frame.*
 			from sys_frame
-			where state='正常'");
+			where state='正常' and sys_frame.corpid='{0}'",SYS.corpid);
 			List<xdic> list = zg.GetSQLJSon(sql) as List<xdic>;
 			object p1 = retval.Unwrap();
 			panelTree.Visible=true;
