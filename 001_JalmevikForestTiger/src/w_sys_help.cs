@@ -63,6 +63,8 @@ namespace Jalmevik.Forest.Tiger
                 if (!System.IO.File.Exists(ls_localfile))
                 {
                     thrdx.Join();
+                    if (!File.Exists(ls_localfile))
+                        return string.Empty;
                     File.Copy(ls_localfile, ls_tempfile, true);
                 }
             }
