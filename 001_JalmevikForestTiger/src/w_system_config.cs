@@ -136,9 +136,9 @@ namespace Jalmevik.Forest.Tiger
                 return false;
             }
             dic = xjson.to_object(ls_result) as xdic;
-            if (dic.GetString("ReturnCode") != "OK")
+            if (dic == null || dic.GetString("ReturnCode") != "OK")
             {
-                MsgBox.ShowError("保存失败:" + dic.GetString("ErrorMessage"));
+                MsgBox.ShowError("保存失败:" + dic?.GetString("ErrorMessage"));
                 return false;
             }
 
@@ -242,7 +242,7 @@ namespace Jalmevik.Forest.Tiger
                 if (rowstart > 0 && base_function.IsNumber(ls_bl))
                 {
                     this.dw_report.SetItemString(rowstart, "message", ls_displayoperator);
-                    this.dw_report.SetItemDecimal(rowstart, "status", int.Parse(ls_bl));
+                    this.dw_report.SetItemDecimal(rowstart, "status", decimal.Parse(ls_bl));
                 }
             }
             this.ue_refresh();
