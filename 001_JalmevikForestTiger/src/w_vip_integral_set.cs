@@ -122,7 +122,11 @@ namespace Jalmevik.Forest.Tiger
             ls_filter = "isnull(sort) or sort=''";
             il_row = dw_report.FindRow(ls_filter, 1, dw_report.RowCount);
             if (!(il_row > 0))
+            {
                 il_row = dw_report.InsertRow(0);
+                if (dw_tree.il_CurrentRow > 0 && dw_tree.il_CurrentRow <= dw_tree.RowCount && !dw_tree.IsItemNull(dw_tree.il_CurrentRow, "code"))
+                    dw_report.SetItemString(il_row, "organ", dw_tree.GetItemString(dw_tree.il_CurrentRow, "code"));
+            }
             dw_report.ScrollToRow(il_row);
             dw_report.SetColumn("sort");
             return true;
