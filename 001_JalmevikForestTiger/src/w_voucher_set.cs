@@ -141,8 +141,8 @@ namespace Jalmevik.Forest.Tiger
             string ls_dir = string.Empty;
             string ls_file = string.Empty;
 
-            // The object under the mouse is taken from dw_1, although the event belongs to dw_2.
-            Sybase.DataWindow.ObjectAtPointer pointer = dw_1.ObjectUnderMouse;
+            // The object under the mouse is taken from dw_2, the grid the event belongs to.
+            Sybase.DataWindow.ObjectAtPointer pointer = dw_2.ObjectUnderMouse;
             string ls_text = pointer.Gob.Name;
             if (ls_text.ToLower() == "source" || dw_2.is_CurrentColumn == "source")
             {
