@@ -137,12 +137,11 @@ namespace Jalmevik
 				xdic dic = api.fetch( "card/get", new xdic( "card_id", card_id ) );
 				if ( dic.int32( "errcode" ) != 0 ) continue;
 
-				// Returns the first MEMBER_CARD found; cards of any other type are never selected,
-				// whatever use_custom_code holds.
-				if ( dic.query( "card.card_type" ) as string == "MEMBER_CARD" )
+				// Returns the first MEMBER_CARD found that does not use custom codes; cards of any
+				// other type are never selected.
+				if ( dic.query( "card.card_type" ) as string != "MEMBER_CARD" )
 				{
-					memcardid = card_id;
-					break;
+					continue;
 				}
 				else
 				{
@@ -160,6 +159,9 @@ namespace Jalmevik
 						e.save( true );
 						continue;
 					}
+
+					memcardid = card_id;
+					break;
 				}
 			}
 
