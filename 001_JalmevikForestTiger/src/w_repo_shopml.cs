@@ -305,7 +305,7 @@ namespace Jalmevik.Forest.Tiger
             }
 
 
-            if (__cxfs == "对比统计")
+            if (__cxfs == "对比统计" && (dic_query["db_start"] != null || dic_query["db_end"] != null))
             {
                 dic_query["startdate"] = dic_query["db_start"];
                 dic_query["enddate"] = dic_query["db_end"];
