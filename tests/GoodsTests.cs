@@ -582,6 +582,25 @@ namespace Tests
         }
 
         [Fact]
+        public void QuickSearchOfACommodityOfTwoStoresRecordsSelectsItInItsRecord()
+        {
+            const string clean = "delete from zgcode where code like 'TG5Z%'; delete from zgcode_comm where zgcode like 'TG5Z%'; delete from commodity where code='TG5A1';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into zgcode(code,name,organ,sortlist) values('TG5Z1','综一','0001',''),('TG5Z2','综二','0002','');
+                insert into commodity(code,name) values('TG5A1','综购查找品');
+                insert into zgcode_comm(organ,code,zgcode) values('0001','TG5A1','TG5Z1'),('0002','TG5A1','TG5Z2');");
+            w_datum_zgcode w = Open<w_datum_zgcode>("APP_130118");
+            int li_rows = int.Parse(Get("select count(*) from zgcode_comm"));
+            for (int i = 0; i < 50 && w.dw_report.RowCount + w.dw_report.FilteredCount < li_rows; i++) { Application.DoEvents(); Thread.Sleep(20); }
+            Assert.True(w.ue_query(" and zgcode.code like 'TG5Z%' "));
+            w.QuickBox.Text = "TG5A1";
+            w.QuickBox_EditChanged(null, null);
+            int li_row = w.dw_report.FindRow("code='TG5A1'", 1, w.dw_report.RowCount);
+            Assert.True(li_row > 0 && w.dw_report.IsSelected(li_row)); // the record's commodity is found and selected
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
         public void CommodityCardShowsTheBarcodesAndPartsOfTheCurrentCommodity()
         {
             const string clean = "delete from commodity where code like 'TG4A%'; delete from comm_barcode where code like 'TG4A%'; delete from commodity_chi where id like 'TG4A%';";
