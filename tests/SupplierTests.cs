@@ -357,6 +357,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ContractQueryForAListOfSuppliersFindsTheContractsOfEach()
+        {
+            w_datum_contract w = Open<w_datum_contract>("APP_140102");
+            Assert.True(w.ue_query(new xdic("provider", "T95P1,T95P2"), null, true));
+            Assert.True(w.dw_tree.FindRow("id='T95HT1'", 1, w.dw_tree.RowCount) > 0);
+            w.Close();
+        }
+
+        [Fact]
         public void NatureChangeBillIsVerifiedIntoTheGoods()
         {
             w_bill_nature_modify w = Open<w_bill_nature_modify>("APP_130130");
