@@ -248,6 +248,21 @@ namespace Tests
         }
 
         [Fact]
+        public void DepartmentSortRefusesADepartmentAlreadyTypedForTheRowsCategory()
+        {
+            w_depart_sort w = Open<w_depart_sort>("APP_190202");
+            w.dw_tree_RowFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(w.dw_tree.FindRow("code='0001'", 1, w.dw_tree.RowCount)));
+            foreach (int li_pass in new[] { 1, 2 })
+            {
+                Assert.True(w.ue_addtive());
+                Type(w.dw_report, w.dw_report.il_CurrentRow, "sort", "TD");
+                Type(w.dw_report, w.dw_report.il_CurrentRow, "depart", "TDDA");
+            }
+            Assert.True(w.dw_report.IsItemNull(w.dw_report.il_CurrentRow, "depart")); // the second row's TDDA is refused
+            w.Dispose();
+        }
+
+        [Fact]
         public void DepartmentWindowSetsTheStockGradeOfADepartment()
         {
             w_organ_info w = Open<w_organ_info>("APP_190201");
