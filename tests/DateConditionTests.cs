@@ -89,6 +89,7 @@ namespace Tests
         [Theory]
         [InlineData("APP_190306")]
         [InlineData("APP_190304")]
+        [InlineData("APP_190305")]
         [InlineData("APP_190315")]
         public void TicketAndMonitorChartsEmptyWhenAQueryFindsNothing(string as_module)
         {
