@@ -323,6 +323,24 @@ namespace Tests
         }
 
         [Fact]
+        public void PosListShowsTheSumOfTheRegistersPaymentsLessChange()
+        {
+            const string CleanTill = CleanPos + "delete from sell_waste_day where posid='TT91';";
+            Program.zg.ExecuteSQLTransaction(CleanTill + @"insert into poslist(corpid,posid,serverid) values('100001','TT91','0001');
+                insert into sell_waste_day(selldate,posid,receid,type,sum_sell) values('2026-05-06 09:00:00','TT91','TT1','签到',0),
+                  ('2026-05-06 09:10:00','TT91','TT1','付款',30),('2026-05-06 09:10:00','TT91','TT1','找钱',-5),('2026-05-06 10:20:00','TT91','TT1','付款',12);");
+            try
+            {
+                using (w_poslist_main w = Shown(new w_poslist_main()))
+                {
+                    ListViewItem li = ((ListView)w.Controls.Find("PosList", true)[0]).FindItemWithText("TT91");
+                    Assert.Equal(37m, decimal.Parse(li.SubItems[4].Text, CultureInfo.InvariantCulture));
+                }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CleanTill); }
+        }
+
+        [Fact]
         public void PosSettingsAreSavedAndTheSharedOnesGoToEveryRegisterOfTheStore()
         {
             Program.zg.ExecuteSQLTransaction(CleanPos + "insert into poslist(corpid,posid,serverid) values('100001','TT91','TT9S'),('100001','TT92','TT9S'); insert into posetup values('TT91','OLD','1'),('TT92','KEEP','2');");
@@ -366,6 +384,25 @@ namespace Tests
                 Assert.Equal("13 Enter", Get("select concat(keycode,' ',keytag) from keymap where posid='TT91' and code='13'"));
                 using (w_keymap_table w = Shown(new w_keymap_table { Tag = new g.xdic("posid", "TT91", "corpid", "100001") }))
                     Assert.Equal(113m, w.dw_1.GetItemDecimal(w.dw_1.FindRow("code='F02'", 1, w.dw_1.RowCount), "keycode"));
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CleanPos); }
+        }
+
+        [Fact]
+        public void KeymapKeyClearedFromTheMenuIsSavedByEnter()
+        {
+            Program.zg.ExecuteSQLTransaction(CleanPos + "insert into keymap(corpid,posid,code,keycode,keytag,type) values('100001','TT91','F02',113,'F2','Function');");
+            try
+            {
+                using (w_keymap_table w = Shown(new w_keymap_table { Tag = new g.xdic("posid", "TT91", "corpid", "100001") }))
+                {
+                    int li_row = w.dw_1.FindRow("code='F02'", 1, w.dw_1.RowCount);
+                    Assert.Equal(113m, w.dw_1.GetItemDecimal(li_row, "keycode"));
+                    ClickCell(w.dw_1, li_row, "keytag");
+                    RightClick(w.dw_1, "清除");
+                    ((Button)w.Controls.Find("cmbEnter", true)[0]).PerformClick();
+                }
+                Assert.Equal("0", Get("select count(*) from keymap where posid='TT91' and code='F02' and keycode is not null"));
             }
             finally { Program.zg.ExecuteSQLTransaction(CleanPos); }
         }
