@@ -68,6 +68,32 @@ namespace Tests
         }
 
         [Fact]
+        public void ZeroStockListsOnlyGoodsWithoutStockThatMeetEveryConditionGiven()
+        {
+            const string ls_clean = "delete from sell_data where depart='T97D'; delete from provider_price where code like 'T97%'; delete from comm_barcode where code like 'T97%'; delete from commodity where code in ('T9703','T9704');";
+            Assert.True(Program.zg.ExecuteSQLTransaction(ls_clean + @"
+                insert into commodity(code,name,spec,unit,nature,provider) values('T9703','测试面粉','5kg','袋','单品','T97P'),('T9704','测试挂面','1kg','包','单品','T97Q');
+                insert into provider_price(code,provider) values('T9703','T97P'),('T9704','T97Q');
+                insert into comm_barcode(code,barcode) values('T9701','6900000097010');
+                insert into sell_data(organ,depart,busdate,code,amount,sellmoney) values('0001','T97D','2001-05-02','T9701',1,30),('0001','T97D','2001-05-02','T9703',1,20),('0001','T97D','2001-05-02','T9704',1,10);"), Program.zg.ErrorMessage);
+            try
+            {
+                using (w_repo_acc_stock w = Open<w_repo_acc_stock>("APP_021581")) // 商品库存查询, 零库存
+                {
+                    w.radio_CheckedChanged(new System.Windows.Forms.RadioButton { Text = "零库存", Checked = true }, EventArgs.Empty);
+                    Assert.True(w.ue_query(new xdic("depart", "T97D", "provider", "T97P", "code", "T97"), null, true));
+                    Assert.Equal(new[] { "T9703" }, Enumerable.Range(1, w.dw_report.RowCount).Select(i => w.dw_report.GetItemString(i, "code")));
+                    Assert.True(w.ue_query(new xdic("depart", "T97D", "barcode", "6900000097010"), null, true));
+                    Assert.Equal(0, w.dw_report.RowCount);
+                }
+            }
+            finally
+            {
+                Program.zg.ExecuteSQLTransaction(ls_clean);
+            }
+        }
+
+        [Fact]
         public void SupplierBalancePrintsTheSupplierHeadAndOnlyLinesWithAReceivedSum()
         {
             w_bill_balance_prov w = Open<w_bill_balance_prov>("APP_180181");
