@@ -290,14 +290,18 @@ namespace Tests
             w_repo_frame_fee w = Open<w_repo_frame_fee>("APP_140128");
             Assert.True(QueryInDialog(w, new xdic("code", "T35F")));
             Assert.Equal(1, w.dw_report.RowCount);
+            decimal ld_june = 0;
             WithDialog<w_frame_fee_set>(d =>
             {
                 Type(d.dw_1, 1, "provider", "T35P");
                 Type(d.dw_1, 1, "price", "500");
                 Type(d.dw_1, 1, "startdate", "2002-06-01");
+                Type(d.dw_1, 1, "enddate", "2002-06-30"); // the whole of June, a month of 30 days
+                ld_june = d.dw_1.GetItemDecimal(1, "sum_fee");
                 Type(d.dw_1, 1, "enddate", "2002-08-31");
                 d.DialogResult = DialogResult.OK;
             }, () => w.RightMenuClicked(new ToolStripMenuItem("分配给供应商"), EventArgs.Empty));
+            Assert.Equal(500m, ld_june);
             Assert.Equal("1500.00", Get("select sum_fee from frame_fee where code='T35F' and provider='T35P'"));
             Assert.True(QueryInDialog(w, new xdic("provider", "T35P")));
             Assert.Equal(new[] { "T35F" }, Column(w.dw_report, "code"));
