@@ -901,6 +901,23 @@ namespace Tests
         }
 
         [Fact]
+        public void GoodsPriceComparisonSetsTheSuppliersPriceAgainstTheCatalogueCostOfItsBarcode()
+        {
+            const string clean = "delete from commodity where code like 'U4%'; delete from comm_barcode where code like 'U4%';";
+            Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name,main_barcode,unit,nature,price,costprice) values('U4S1','U4矿泉水','U4B00012','瓶','单品',2,1.2);
+                insert into comm_barcode(code,barcode) values('U4S1','U4B00012');");
+            w_repo_commodity_jgbd w = Open<w_repo_commodity_jgbd>("APP_140224");
+            // a line of the supplier's list as imported: the barcode and the price offered
+            w.dw_report.InsertRow(0);
+            w.dw_report.SetItemString(1, "main_barcode", "U4B00012");
+            w.dw_report.SetItemString(1, "ghj", "1.5");
+            w.RightMenuClicked("开始价格比对", EventArgs.Empty); // in the default mode, against the catalogue cost
+            Assert.Equal("1.20", w.dw_report.IsItemNull(1, "costprice") ? "" : w.dw_report.GetItemDecimal(1, "costprice").ToString("0.00"));
+            Program.zg.ExecuteSQLTransaction(clean);
+            w.Close();
+        }
+
+        [Fact]
         public void GoodsTreeShowsTheCategoriesAndTheGoodsOfTheOneChosen()
         {
             const string clean = "delete from comm_sort where code like 'U4%'; delete from commodity where code like 'U4%';";
