@@ -125,6 +125,21 @@ namespace Tests
         }
 
         [Fact]
+        public void PaymentsReportRebuildsTheCashierTableOfTheQueriedDays()
+        {
+            using (w_repo_receiver_new w = Open<w_repo_receiver_new>("APP_100213"))
+            {
+                w.jquery = new g.xdic("organ", "0001", "startdate", Day, "enddate", Day);
+                // A PC set to US English.
+                CultureInfo lc_old = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                try { w.RightMenuClicked(new ToolStripMenuItem("刷新收银员对帐表"), EventArgs.Empty); }
+                finally { Thread.CurrentThread.CurrentCulture = lc_old; }
+                Assert.Equal("37.00", Get("select sum_all from receive_repo where code='TT1' and busdate='2026-05-06'"));
+            }
+        }
+
+        [Fact]
         public void CashierLogListsTheReceiptLinesOfOneCashierAndArchiveReadsPostedDays()
         {
             using (w_sell_waste_day w = new w_sell_waste_day())
