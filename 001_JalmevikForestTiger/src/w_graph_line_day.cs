@@ -232,7 +232,6 @@ select (case when HOUR(selldate)<8 then 8 else HOUR(selldate)+1 end) as sd,
 ) as sell
 group by sd;", ls_date1, ls_date2, ls_depart, ls_organ, ls_sort);
             Lsdic_result = zg.GetSQLJSon(sql) as List<xdic>;
-            if (Lsdic_result.Count > 0)
             {
                 // 清空数据集
                 mydt.Clear();

@@ -247,7 +247,6 @@ namespace Jalmevik.Forest.Tiger
 
 
             result = zg.GetSQLJSon(ls_sql) as List<g.xdic>;
-            if (result.Count > 0)
             {
                 this.mydt.Clear();
                 this.ls_ser1 = "销售月:" + ls_startdate.Substring(0, 7);

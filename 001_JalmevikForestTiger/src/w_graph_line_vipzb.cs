@@ -242,8 +242,6 @@ namespace Jalmevik.Forest.Tiger
                 return false;
             }
 			
-            // An empty result leaves the previous chart and legend as they were.
-            if (Lsdic_result.Count > 0)
             {
 				mydt.Clear();
 				

@@ -189,7 +189,6 @@ namespace Jalmevik.Forest.Tiger
                      break;
             }
             Lsdic_result = zg.GetSQLJSon(ls_sql) as List<g.xdic>;
-            if (Lsdic_result.Count > 0)
             {
                 this.mydt.Clear();
                 ls_title = "占比图(" + ls_item + ")";

@@ -229,12 +229,9 @@ namespace Jalmevik.Forest.Tiger
                 return false;
             }
 			
-            if (Lsdic_result.Count > 0)
             {
 				mydt.Clear();
 				
-				// A new title is set only when rows come back; an empty result keeps the old
-				// chart.
 				this.ls_title="占比图("+ls_item+")";
 				
 				ue_ImportChart(Lsdic_result);

@@ -354,10 +354,7 @@ namespace Jalmevik.Forest.Tiger
 					group by substring(selldate,1,10)) as sell
 			group by busdate,week order by busdate asc;",EscapeSql(ls_startdate),EscapeSql(ls_enddate),EscapeSql(ls_depart),EscapeSql(ls_organ),EscapeSql(ls_sort),EscapeSql(ls_starttime),EscapeSql(ls_endtime));
 
-            // The chart is refilled only when rows come back; an empty result leaves the previous
-            // chart on screen.
             List<g.xdic> lsdic = zg.GetSQLJSon(sql) as List<g.xdic>;
-            if (lsdic.Count > 0)
             {
                 mydt.Clear();
                 ls_title=ls_title="销售时段 "+ls_starttime+"至"+ls_endtime+"(不包括)";
