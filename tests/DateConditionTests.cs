@@ -91,6 +91,11 @@ namespace Tests
         [InlineData("APP_190304")]
         [InlineData("APP_190305")]
         [InlineData("APP_190315")]
+        [InlineData("APP_190301")]
+        [InlineData("APP_190303")]
+        [InlineData("APP_190308")]
+        [InlineData("APP_190312")]
+        [InlineData("APP_190314")]
         public void TicketAndMonitorChartsEmptyWhenAQueryFindsNothing(string as_module)
         {
             const string clean = "delete from sell_waste_all where posid='K8P1'; delete from commodity where code='K8G1';";
