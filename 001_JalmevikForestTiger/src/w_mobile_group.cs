@@ -173,7 +173,7 @@ namespace Jalmevik.Forest.Tiger
                 if (ls_key!=string.Empty&&ls_key.Length>=2)
                 {
 
-                    ls_sql = string.Format(@"select count(*) from personnel where ifnull(type,'用户')='用户' and receive_group='{0}';", SqlText(ls_key)); 
+                    ls_sql = string.Format(@"select count(*) from personnel where ifnull(type,'用户')='用户' and pur_group='{0}';", SqlText(ls_key)); 
                     ls_recordcount=zg.GetSQLResult(ls_sql).Replace("\r\n", "").Replace("\n", "");
                     // Any count not beginning with "0" means the group has members, and the user
                     // must confirm; No is the default button.
