@@ -627,9 +627,7 @@ namespace Jalmevik.Forest.Tiger {
 					// form's connection.
 					IForestConnection zg1 = zg.Clone() as IForestConnection;
 					zg1.Open();
-					// The start date is passed as a date only, while the end date uses the default
-					// DateTime text.
-					string ls_sql = string.Format("call up_receive_repo_genarate('{0}','{1}','{2}','{3}')", SYS.corpid, SqlText(this.jquery.GetString("organ")), this.jquery.GetDateTime("startdate").ToString("yyyy-MM-dd"), this.jquery.GetDateTime("enddate").ToString());
+					string ls_sql = string.Format("call up_receive_repo_genarate('{0}','{1}','{2}','{3}')", SYS.corpid, SqlText(this.jquery.GetString("organ")), this.jquery.GetDateTime("startdate").ToString("yyyy-MM-dd"), this.jquery.GetDateTime("enddate").ToString("yyyy-MM-dd"));
 					zg1.ExecuteSQL(ls_sql);
 				} catch (Exception err) { g.xerr.save_exception(err); }
 			});
@@ -655,7 +653,7 @@ namespace Jalmevik.Forest.Tiger {
 					if (this.jquery == null) return;
 					// This is the same rebuild call as after a query, but it runs on the form's
 					// own connection and reports success or the connection's error.
-					ls_sql = string.Format("call up_receive_repo_genarate('{0}','{1}','{2}','{3}')", SYS.corpid, SqlText(this.jquery.GetString("organ")), this.jquery.GetDateTime("startdate").ToString("yyyy-MM-dd"), this.jquery.GetDateTime("enddate").ToString());
+					ls_sql = string.Format("call up_receive_repo_genarate('{0}','{1}','{2}','{3}')", SYS.corpid, SqlText(this.jquery.GetString("organ")), this.jquery.GetDateTime("startdate").ToString("yyyy-MM-dd"), this.jquery.GetDateTime("enddate").ToString("yyyy-MM-dd"));
 					try {
 						u_infobox.setinfo("正在刷新收银员对帐表...");
 						if (zg.ExecuteSQL(ls_sql)) {
