@@ -217,7 +217,7 @@ namespace Jalmevik.Forest.Tiger
                 ls_filter += string.Format(" and sell_waste_payment.type not in ('单品销售','退货','更正','付款','找钱','签到','交班','费用收入','费用支出','会员充值') ");
                 if (ld_1 > -999999 || ld_2 < 999999)
                 {
-                    ls_filter += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_payment.posid and s1.receipt=sell_waste_payment.receipt ...result... " 
+                    ls_filter += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_payment.posid and s1.receipt=sell_waste_payment.receipt ...result... and date_format(s1.selltime,'%Y-%m-%d')<=>date_format(sell_waste_payment.selltime,'%Y-%m-%d') " 
                         + "\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tgroup by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) " , ks, tableName, ld_1, ld_2);
                 }
             }
@@ -225,7 +225,7 @@ namespace Jalmevik.Forest.Tiger
             {
                 if (ld_1 > -999999 || ld_2 < 999999)
                 {
-                    ls_filter += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_payment.posid and s1.receipt=sell_waste_payment.receipt ...result... " 
+                    ls_filter += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_payment.posid and s1.receipt=sell_waste_payment.receipt ...result... and date_format(s1.selltime,'%Y-%m-%d')<=>date_format(sell_waste_payment.selltime,'%Y-%m-%d') " 
                         + "\r\n\t\t\t\t\tand s1.type in ('付款','找钱') group by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) ", ks, tableName, ld_1, ld_2);
                 }
             }

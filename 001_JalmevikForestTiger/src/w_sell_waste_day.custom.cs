@@ -298,12 +298,12 @@ namespace Jalmevik.Forest.Tiger
                 text += string.Format(" and sell_waste_day.type not in ('单品销售','退货','更正','付款','找钱','签到','交班','费用收入','费用支出','会员充值') ", new object[0]);
                 if ((min > -999999.0) || (max < 999999.0))
                 {
-                    text += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tgroup by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) ", new object[] { str2, str4, min, max });
+                    text += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and date_format(s1.selltime,'%Y-%m-%d')<=>date_format(sell_waste_day.selltime,'%Y-%m-%d') \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tgroup by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) ", new object[] { str2, str4, min, max });
                 }
             }
             else if ((min > -999999.0) || (max < 999999.0))
             {
-                text += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... \r\n\t\t\t\t\tand s1.type in ('付款','找钱') group by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) ", new object[] { str2, str4, min, max });
+                text += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and date_format(s1.selltime,'%Y-%m-%d')<=>date_format(sell_waste_day.selltime,'%Y-%m-%d') \r\n\t\t\t\t\tand s1.type in ('付款','找钱') group by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) ", new object[] { str2, str4, min, max });
             }
             return Regex.Replace(text, "...result...", text4, RegexOptions.IgnoreCase);
         }
