@@ -42,6 +42,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CreateMemberCardPassesOverASubCardOfTheAccount()
+		{
+			addtoken( 100001 );
+			using ( startwechat() )
+			{
+				xdic subcard = new xdic( "card_type", "MEMBER_CARD", "member_card", new xdic( "base_info", new xdic( "use_custom_code", true ) ) );
+				string subcardid = new wxapi( data, code ).fetch( "card/create", new xdic( "card", subcard ) ).str( "card_id" );
+				Assert.NotEqual( subcardid, wxvipcard.CreateMemberCard( data, code ) );
+			}
+		}
+
+		[Fact]
 		public void ResetSystemConfigFdReplacesItsRow()
 		{
 			int corpid = new Random().Next( 100000, int.MaxValue );
