@@ -331,6 +331,24 @@ namespace Tests
         }
 
         [Fact]
+        public void HelpFileThatTheSupportHostDoesNotHoldOpensNoDocument()
+        {
+            string ls_files = Path.Combine(Path.GetTempPath(), "T9help");
+            Directory.CreateDirectory(Path.Combine(ls_files, "HelpFiles"));
+            File.Delete(NoName.ApplicationPath + "\\HelpFiles\\T9无此帮助.doc");
+            var listener = AppServer.Program.Start(new xdic("Port", ServerInfo.SupportHost.Split(':')[1], "DbServer", "127.0.0.1", "DbPort", "3306", "Logid", "maxmis", "LogPass", "maxmis", "Files", ls_files));
+            try
+            {
+                using (w_sys_help w = new w_sys_help { Tag = new xdic("WindowName", "w_bill_reced", "FormTitle", "进货单") })
+                {
+                    w.Show();
+                    Assert.Equal(string.Empty, w.OpenWordFile(xjson.to_string(new xdic("fname", "T9无此帮助", "md5", "-"))));
+                }
+            }
+            finally { listener.Close(); }
+        }
+
+        [Fact]
         public void BackupLogListsTheBackupsAndRemoteBackupIsRefusedOnTheServerItself()
         {
             string ls_ini = Path.GetTempFileName();
