@@ -959,7 +959,7 @@ namespace Jalmevik.Forest.Tiger
 
         public override void dw_2_DoubleClick(object sender, EventArgs e)
         {
-            ObjectAtPointer objectAtPointer = base.dw_1.ObjectUnderMouse;
+            ObjectAtPointer objectAtPointer = base.dw_2.ObjectUnderMouse;
             string controlname = objectAtPointer.Gob.Name;
             // Double-clicking sort in the detail grid reuses the header's sort picker by
             // forwarding with null event arguments.
