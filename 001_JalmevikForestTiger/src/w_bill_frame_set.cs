@@ -239,13 +239,13 @@ namespace Jalmevik.Forest.Tiger
 					if(framelist == null)
 					{
 						ls_sql							=	string.Format("select\r\n" +
-																			"				(case when exists(select 1 from sys_frame c1 where c1.code like concat(sys_frame.code,'_%'))  then '否' else '是'  end ) as grade,\r\n" +
-																			"				ifnull((select c2.code from sys_frame c2 where c2.code<>sys_frame.code and sys_frame.code like concat(c2.code,'_%') order by length(c2.code)  desc limit 1),'') as parent,\r\n" +
+																			"				(case when exists(select 1 from sys_frame c1 where c1.corpid=sys_frame.corpid and c1.code like concat(sys_frame.code,'_%'))  then '否' else '是'  end ) as grade,\r\n" +
+																			"				ifnull((select c2.code from sys_frame c2 where c2.corpid=sys_frame.corpid and c2.code<>sys_frame.code and sys_frame.code like concat(c2.code,'_%') order by length(c2.code)  desc limit 1),'') as parent,\r\n" +
 																			"				sys_frame.code as sort,\r\n" +
 																			"				null as kxts,\r\n" +
 																			"				sys_frame.*\r\n" +
 																			"			from sys_frame\r\n" +
-																			"			where state='正常'");
+																			"			where state='正常' and sys_frame.corpid='{0}'",SYS.corpid);
 						framelist				=	zg.GetSQLJSon(ls_sql) as List<xdic>;
 					}
 					
