@@ -639,9 +639,9 @@ namespace Jalmevik.Forest.Tiger
                         json_arg = g.xjson.to_object(ls_restult) as g.xdic;
 
                         // Any ReturnCode other than OK shows the server message and stops.
-                        if (json_arg.GetString("ReturnCode") != "OK")
+                        if (json_arg == null || json_arg.GetString("ReturnCode") != "OK")
                         {
-                            MsgBox.ShowError(json_arg.GetString("Message"));
+                            MsgBox.ShowError(json_arg?.GetString("Message"));
                             return;
                         }
                         MsgBox.Show("用户自定义报表保存成功!");
