@@ -948,7 +948,7 @@ namespace Jalmevik.Forest.Tiger
                 {
                     ls_mode = rs.GetString("organ");
 
-                    row["apply_amou_" + ls_mode] = list.FindAll(row1 => row1.GetString("code") == row.GetString("code"))?.Sum(row1 => rs.GetString("sys_depart").IndexOf(row1.GetString("depart")) >= 0 ? row1.GetDecimal("amount") : 0);
+                    row["apply_amou_" + ls_mode] = list.FindAll(row1 => row1.GetString("code") == row.GetString("code"))?.Sum(row1 => row1.GetString("depart") != string.Empty && rs.GetString("sys_depart").Split(',').Contains(row1.GetString("depart")) ? row1.GetDecimal("amount") : 0);
                     row["amount_" + ls_mode] = null;
                     worksheet[il_row, il_cell].Value = row.GetString("apply_amou_" + ls_mode);
                     if (il_row == 4)
@@ -1346,7 +1346,7 @@ namespace Jalmevik.Forest.Tiger
 
             if (sql1.Length > 0)
             {
-                varSqlCommand = $"update sendapply_info set statu=1 where searchkey='{is_uuid}' and statu=0 and state=1;";
+                varSqlCommand = $"update sendapply_info set statu=1 where searchkey='{is_uuid}' and statu=0 and state=1 and exists(select 1 from billdata_chi where billdata_chi.id in ('{string.Join("','", fathlist.Select(row => row.GetString("id")))}') and billdata_chi.code=sendapply_info.code);";
                 sql1.Append(varSqlCommand);
 
                 
@@ -1466,7 +1466,7 @@ namespace Jalmevik.Forest.Tiger
                 ls_groupid = group1.Key.Item3;
 
 
-                if (GetWindowConfig("w_sendapply_process", "SendType", "message", "") == "商品批发配送单")
+                if (in_bill_type == "商品批发配送单" || GetWindowConfig("w_sendapply_process", "SendType", "message", "") == "商品批发配送单")
                 {
                     ls_billid = zg.GetServerBillid(SYS.corpid,"bill_010", g.xapi.right(SYS.organ_code, 2) + "PT");
                     
@@ -1545,7 +1545,9 @@ namespace Jalmevik.Forest.Tiger
                     ssql = $"update billdata_chi inner join batch_comm on batch_comm.bill_type='批发配送加点设置' and batch_comm.type='商品类别'" +
                             $"\r\n\t\t\t\t\t\tset billdata_chi.batch_price=round(billdata_chi.costprice * (1 + batch_comm.rate * 0.01),4),billdata_chi.min_stock=batch_comm.rate" +
                             $"\r\n\t\t\t\t\t\twhere billdata_chi.id='{ls_billid}' and batch_comm.provider=(select organ from sys_depart where code='{ls_import}') " +
-                            $"\r\n\t\t\t\t\t\t\t  and billdata_chi.code in (select code from commodity where sort like concat(batch_comm.code,'%'));";
+                            $"\r\n\t\t\t\t\t\t\t  and billdata_chi.code in (select code from commodity where sort like concat(batch_comm.code,'%'))" +
+                            $"\r\n\t\t\t\t\t\t\t  and not exists(select 1 from batch_comm b2 where b2.code=billdata_chi.code and b2.bill_type='批发配送加点设置' and b2.type='商品编号' and b2.provider=batch_comm.provider)" +
+                            $"\r\n\t\t\t\t\t\t\t  and not exists(select 1 from batch_comm b3,commodity c3 where c3.code=billdata_chi.code and b3.bill_type='批发配送加点设置' and b3.type='商品类别' and b3.provider=batch_comm.provider and c3.sort like concat(b3.code,'%') and length(b3.code)>length(batch_comm.code));";
                     sql1.AppendLine(ssql);
 
                     ssql = $"update billdata_chi set billdata_chi.batch_price=billdata_chi.costprice where billdata_chi.id='{ls_billid}' and ifnull(billdata_chi.costprice,0)<=0;";
