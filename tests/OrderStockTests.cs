@@ -338,6 +338,30 @@ namespace Tests
             Assert.Equal(string.Empty, Get("select searchkey from sendapply_info where id='T93A1'"));
         }
 
+        [Theory]
+        [InlineData("APP_150110")]
+        [InlineData("APP_150111")]
+        public void RequestProcessingsWholesaleMenuMakesAWholesaleDeliveryPricedByTheItemsOwnMarkupOverItsCategorys(string as_module)
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("update commodity set sort='T9301' where code='T9301'; insert into sendapply_info(id,organ,depart,code,busdate,bill_type,amount,state) values('T93A4','0001','T93D','T9301',curdate(),'商品要货申请单',4,1);" +
+                "insert into batch_comm(bill_type,type,provider,code,rate) values('批发配送加点设置','商品编号','0001','T9301',10),('批发配送加点设置','商品类别','0001','T93',20),('批发配送加点设置','商品类别','0001','T930',5);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_basic_zgreport w = Open<w_basic_zgreport>(as_module); // 要货处理, 要货处理(旧)
+                w.dw_1.SetItem(w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount), "ifchoosed", 1);
+                WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => w.RightMenuClicked(new Button { Tag = "刷新数据" }, null));
+                w.dw_report.SetFilter("code='T9301'");
+                w.dw_report.Filter();
+                WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => w.RightMenuClicked(new Button { Tag = "生成批发配送单" }, null));
+                w.Close();
+                Assert.Equal("商品批发配送单:40.0000:44.0000:10.000", Get("select concat_ws(':',f.bill_type,c.costprice,c.batch_price,c.min_stock) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='T9301' and f.remark='门店要货自动分货生成'"));
+            }
+            finally
+            {
+                Program.zg.ExecuteSQLTransaction("delete from batch_comm where provider='0001' and code in ('T9301','T93','T930');");
+            }
+        }
+
         /// <summary>A 要货申请单 of the rice for T93D from store 0002 typed, saved and approved in the window of its menu row, then 复核ed through its lines' right-click menu.</summary>
         static string Request(decimal ad_amount)
         {
@@ -412,28 +436,6 @@ namespace Tests
             Assert.Equal("T93P:T93D:4.000", Order());
             w.Close();
             Program.zg.ExecuteSQLTransaction("delete from billapply_fath where id in (select id from billapply_chi where code='T9301'); delete from billapply_chi where code='T9301';");
-        }
-
-        [Fact]
-        public void OldRequestProcessingPricesAWholesaleDeliveryByTheItemsOwnMarkupOverItsCategorys()
-        {
-            Assert.True(Program.zg.ExecuteSQLTransaction("update commodity set sort='T9301' where code='T9301'; insert into sendapply_info(id,organ,depart,code,busdate,bill_type,amount,state) values('T93A4','0001','T93D','T9301',curdate(),'商品要货申请单',4,1);" +
-                "insert into batch_comm(bill_type,type,provider,code,rate) values('批发配送加点设置','商品编号','0001','T9301',10),('批发配送加点设置','商品类别','0001','T93',20),('批发配送加点设置','商品类别','0001','T930',5);"), Program.zg.ErrorMessage);
-            try
-            {
-                w_sendapply_process_backup w = Open<w_sendapply_process_backup>("APP_150111");
-                w.dw_1.SetItem(w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount), "ifchoosed", 1);
-                WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => w.RightMenuClicked(new Button { Tag = "刷新数据" }, null));
-                w.dw_report.SetFilter("code='T9301'");
-                w.dw_report.Filter();
-                WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => w.RightMenuClicked(new Button { Tag = "生成批发配送单" }, null));
-                w.Close();
-                Assert.Equal("商品批发配送单:40.0000:44.0000:10.000", Get("select concat_ws(':',f.bill_type,c.costprice,c.batch_price,c.min_stock) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='T9301' and f.remark='门店要货自动分货生成'"));
-            }
-            finally
-            {
-                Program.zg.ExecuteSQLTransaction("delete from batch_comm where provider='0001' and code in ('T9301','T93','T930');");
-            }
         }
 
         [Fact]
