@@ -12,12 +12,12 @@ namespace Tests
     [Collection("Program")]
     public class OrderStockTests : IClassFixture<BillFixture>, IDisposable
     {
-        const string Clean = @"delete from commodity where code='T9301'; delete from sys_depart where code in ('T93D','T93E','T93F'); delete from cur_stock where depart in ('T93D','T93E','T93F');
+        const string Clean = @"delete from commodity where code in ('T9301','T9302'); delete from sys_depart where code in ('T93D','T93E','T93F'); delete from cur_stock where depart in ('T93D','T93E','T93F');
             delete from account where depart in ('T93D','T93E','T93F'); delete from provider where code in ('T93P','T93Q'); delete from provider_price where code='T9301';
             delete from billdata_fath where id in (select id from billdata_chi where code='T9301'); delete from billdata_chi where code='T9301';
             delete from check_fath where id in (select id from check_chi where code='T9301'); delete from check_chi where code='T9301';
             delete from adjust_fath where id in (select id from adjust_chi where code='T9301'); delete from adjust_chi where code='T9301';
-            delete from sell_data where code='T9301'; delete from sendapply_info where code='T9301'; delete from billdata_acc where code='T9301'; delete from account_prov where provider='T93Q'; delete from contract where id='HT93Q';";
+            delete from sell_data where code='T9301'; delete from sendapply_info where code in ('T9301','T9302'); delete from billdata_acc where code='T9301'; delete from account_prov where provider='T93Q'; delete from contract where id='HT93Q';";
 
         public OrderStockTests()
         {
@@ -430,10 +430,15 @@ namespace Tests
             refresh();
             press("生成批发配送单");
             Assert.Equal("商品批发配送单:T93D:T93D:4.000:40.0000", Get("select concat_ws(':',f.bill_type,f.export,f.import,c.amount,c.costprice) from billdata_fath f join billdata_chi c on c.id=f.id where c.code='T9301' and f.remark='门店要货自动分货生成'"));
-            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sendapply_info(id,organ,depart,code,busdate,bill_type,amount,state) values('T93A3','0001','T93D','T9301',curdate(),'商品要货申请单',4,1);"), Program.zg.ErrorMessage); // the delivered request is listed no more
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into commodity(code,name,unit,nature,price,costprice,provider) values('T9302','测试小米','袋','单品',30,20,'T93P');" +
+                "insert into sendapply_info(id,organ,depart,code,busdate,bill_type,amount,state) values('T93A3','0001','T93D','T9301',curdate(),'商品要货申请单',4,1),('T93A5','0001','T93D','T9302',curdate(),'商品要货申请单',2,1);"), Program.zg.ErrorMessage); // the delivered request is listed no more
             refresh();
             press("生成票据");
             Assert.Equal("T93P:T93D:4.000", Order());
+            press("刷新数据");
+            w.dw_report.SetFilter("");
+            w.dw_report.Filter();
+            Assert.True(w.dw_report.FindRow("code='T9302'", 1, w.dw_report.RowCount) > 0); // the request left out of the order is listed again
             w.Close();
             Program.zg.ExecuteSQLTransaction("delete from billapply_fath where id in (select id from billapply_chi where code='T9301'); delete from billapply_chi where code='T9301';");
         }
