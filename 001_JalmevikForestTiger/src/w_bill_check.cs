@@ -315,7 +315,7 @@ namespace Jalmevik.Forest.Tiger
                         // ",P1,P2," matches provider P2 because it contains ",P2,". Any other
                         // value is matched as a provider prefix.
                         if (ls_value.StartsWith(",") || ls_value.IndexOf(",") >= 0)
-                            ls_str = string.Format(" and exists(select 1 from commodity,check_chi where concat(',','{0}',',') like concat('%,',commodity.provider,',%') and check_chi.code=commodity.code and check_chi.id=check_fath.id) ", SqlQuote(ls_value), ls_table);
+                            ls_str = string.Format(" and exists(select 1 from commodity,check_chi where '{0}' like concat('%,',commodity.provider,',%') and check_chi.code=commodity.code and check_chi.id=check_fath.id) ", "," + SqlQuote(ls_value) + ",", ls_table);
                         else
                             ls_str = string.Format(" and exists(select 1 from commodity,check_chi where commodity.provider like '{0}%' and check_chi.code=commodity.code and check_chi.id=check_fath.id) ", SqlQuote(ls_value), ls_table);
                         break;

@@ -89,8 +89,8 @@ namespace Jalmevik.Forest.Tiger
                         // matches when ",provider," appears inside it. Otherwise the value is
                         // matched as a prefix.
                         if (ls_value.StartsWith(",") || ls_value.IndexOf(",") >= 0)
-                            ls_filter = string.Format(" and exists(select 1 from commodity,check_chi where concat(',','{0}',',') like concat('%,',commodity.provider,',%') and " +
-		                         "check_chi.code=commodity.code and check_chi.id=check_fath.id) ", ls_value, ls_table);
+                            ls_filter = string.Format(" and exists(select 1 from commodity,check_chi where '{0}' like concat('%,',commodity.provider,',%') and " +
+		                         "check_chi.code=commodity.code and check_chi.id=check_fath.id) ", "," + ls_value + ",", ls_table);
 						else
 							ls_filter = string.Format(" and exists(select 1 from commodity,check_chi where commodity.provider like '{0}%' and " +
 		                         "check_chi.code=commodity.code and check_chi.id=check_fath.id) ", ls_value, ls_table);

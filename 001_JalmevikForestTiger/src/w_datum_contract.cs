@@ -616,7 +616,7 @@ namespace  Jalmevik.Forest.Tiger
                 case "provider":
                     if (ls_value.StartsWith(",") || ls_value.IndexOf(",") > 0)
                     {
-                        searchstring = string.Format(" and concat(',','{1}',',') like concat('%,',contract.{0},',%') ", ls_item, ls_value);
+                        searchstring = string.Format(" and '{1}' like concat('%,',contract.{0},',%') ", ls_item, "," + ls_value + ",");
                     }
                     else
                     {

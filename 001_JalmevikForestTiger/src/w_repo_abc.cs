@@ -250,8 +250,8 @@ namespace Jalmevik.Forest.Tiger
                     ls_type = ls_value.StartsWith(",") || ls_value.IndexOf(",") > 0 ? "mpt" : string.Empty;
                     if (ls_type == "mpt")
                     {
-                        ls_sql_filter = string.Format(" and ',{1},' like concat('%,',commodity.{0},',%') "
-                            , ls_item, ls_value.Replace("'", "''"));
+                        ls_sql_filter = string.Format(" and '{1}' like concat('%,',commodity.{0},',%') "
+                            , ls_item, "," + ls_value.Replace("'", "''") + ",");
                     }
                     else
                     {

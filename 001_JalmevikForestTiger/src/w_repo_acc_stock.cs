@@ -319,7 +319,7 @@ namespace Jalmevik.Forest.Tiger
                 // than 4 characters are matched as a prefix, and longer ones as a LIKE pattern.
                 if (ls_value.StartsWith(",") || ls_value.IndexOf(",") > 0)
                 {
-                    lstr_where = string.Format(" and concat(',','{1}',',') like concat('%,',cur_stock.{0},',%') ", ls_item, EscapeSql(ls_value));
+                    lstr_where = string.Format(" and '{1}' like concat('%,',cur_stock.{0},',%') ", ls_item, "," + EscapeSql(ls_value) + ",");
                 }
                 else
                 {

@@ -195,7 +195,7 @@ namespace Jalmevik.Forest.Tiger {
 					// That list matches any stock row whose provider appears between two commas.
 					if (ls_value.StartsWith(",") || ls_value.IndexOf(",") > 0)
 					{
-						ls_filter = string.Format(" and concat(',','{1}',',') like concat('%,',cur_stock.{0},',%') ", ls_item, SqlEscape(ls_value));
+						ls_filter = string.Format(" and '{1}' like concat('%,',cur_stock.{0},',%') ", ls_item, "," + SqlEscape(ls_value) + ",");
 					}
 					else
 					{

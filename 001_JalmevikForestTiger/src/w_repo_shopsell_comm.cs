@@ -59,7 +59,7 @@ namespace Jalmevik.Forest.Tiger
                     // appear between commas, e.g. ",01,02," matches provider "02".
                     if (ls_value.StartsWith(",") || ls_value.IndexOf(",") > 0)
                     {
-                        lsp_cond = String.Format(" and concat(',','{1}',',') like concat('%,',account.{0},',%') ", ls_item, ls_sqlvalue);
+                        lsp_cond = String.Format(" and '{1}' like concat('%,',account.{0},',%') ", ls_item, "," + ls_sqlvalue + ",");
                     }
                     else {
                         lsp_cond = String.Format(" and account.{0} like '{1}%' ", ls_item, ls_sqlvalue);
