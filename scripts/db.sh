@@ -16,7 +16,7 @@ fi
 mariadb -uroot -e "CREATE USER IF NOT EXISTS 'maxmis'@'localhost' IDENTIFIED BY 'maxmis';
   CREATE USER IF NOT EXISTS 'maxmis'@'127.0.0.1' IDENTIFIED BY 'maxmis';
   GRANT ALL ON *.* TO 'maxmis'@'localhost'; GRANT ALL ON *.* TO 'maxmis'@'127.0.0.1';"
-files=$(find 001_JalmevikForestTiger/db 002_Jalmevik/db -name '*.sql' 2>/dev/null | sort)
+files=$(for t in Jalmevik.Forest.Tiger Jalmevik; do find $t/db -name '*.sql' | sort; done 2>/dev/null)
 dbs=$( (for f in $files; do d=$(basename "$(dirname "$f")"); [ "$d" != db ] && echo "$d"; done
         grep -ohiP 'create database if not exists \K\w+' $files) | sort -u)
 for d in $dbs; do

@@ -9,9 +9,9 @@ export LANG=zh_CN.UTF-8 MONO_IOMAP=all
 scripts/machine.sh
 scripts/db.sh
 scripts/standins.sh
-dotnet build 001_JalmevikForestTiger/Maxmis.csproj -nologo -v q -clp:ErrorsOnly ${ART:+--artifacts-path "$ART"}
+dotnet build Jalmevik.Forest.Tiger/Maxmis.csproj -nologo -v q -clp:ErrorsOnly ${ART:+--artifacts-path "$ART"}
 dir=${ART:+$ART/bin/Maxmis/debug}
-dir=${dir:-001_JalmevikForestTiger/bin/Debug/net48}
+dir=${dir:-Jalmevik.Forest.Tiger/bin/Debug/net48}
 cp scripts/settings/maxmis.ini scripts/settings/Finanace.ini "$dir/"
 cd "$dir"
 if [ -n "${DISPLAY:-}" ]; then exec mono maxmis.exe; else exec xvfb-run -a mono maxmis.exe; fi

@@ -21,7 +21,7 @@ export MONO_DEBUG=no-gdb-backtrace # a crash of the test host ends at once, with
 # collection; a nursery of 256 MB in place of 4 MB makes collections, and with them that meeting, far rarer.
 export MONO_GC_PARAMS=nursery-size=256m
 bash stubs/CardDevice/build.sh
-for p in stubs/*/*.csproj 002_Jalmevik/*.csproj 001_JalmevikForestTiger/Maxmis.csproj; do
+for p in stubs/*/*.csproj Jalmevik/*.csproj Jalmevik.Forest.Tiger/Maxmis.csproj; do
   [ -f "$p" ] && dotnet build "$p" -nologo -v q -clp:NoSummary
 done
 # A test that waits on a window no one answers is stopped and named after 10 minutes.
