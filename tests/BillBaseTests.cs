@@ -1,4 +1,4 @@
-// The bill bases the order, receiving, single-record finance and ordering-report windows stand on: a bill of each made, saved, verified, taken back and reopened; a bill's foot row shown whole (issue 64).
+// The bill bases the order, receiving, single-record finance and ordering-report windows stand on: a bill of each made, saved, verified, taken back and reopened; a bill's foot row shown whole.
 using System;
 using System.Linq;
 using System.Windows.Forms;

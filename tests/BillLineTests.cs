@@ -1,6 +1,6 @@
-// Bill lines typed where a user types them (issue 58): pick-up goods under 商品编码 (also where Enter leaves the cursor) and 查询 of pick-up bills, points rules of a category and their search,
-// a corrected contract fee keeping its dates, a customer order costed at the customer's price; a goods code left in a new line's cell at 保存 (issue 64);
-// letters typed into a line's 数量 refused, kept in the cell and not saved (issue 70).
+// Bill lines typed where a user types them: pick-up goods under 商品编码 (also where Enter leaves the cursor) and 查询 of pick-up bills, points rules of a category and their search,
+// a corrected contract fee keeping its dates, a customer order costed at the customer's price; a goods code left in a new line's cell at 保存;
+// letters typed into a line's 数量 refused, kept in the cell and not saved.
 using System;
 using System.Linq;
 using System.Windows.Forms;

@@ -1,4 +1,4 @@
-// The bill and master-data bases behind the licence check: a price-change bill created, saved, verified and reopened, and its lines given a column's value by 批量设置 (issue 73); a new-commodity bill verified into commodities; suppliers, contracts and pack commodities added and edited; fees made.
+// The bill and master-data bases behind the licence check: a price-change bill created, saved, verified and reopened, and its lines given a column's value by 批量设置; a new-commodity bill verified into commodities; suppliers, contracts and pack commodities added and edited; fees made.
 using System;
 using System.Linq;
 using System.Windows.Forms;

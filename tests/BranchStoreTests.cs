@@ -1,4 +1,4 @@
-// A branch store (issue 61 item 3): 门店信息 lists 分店 0002 under its center 总店, and a user signed in at the branch gets its windows in the branch's mode, their CenterID the center's code; the branch's bills take typing (issue 64 item 1).
+// A branch store: 门店信息 lists 分店 0002 under its center 总店, and a user signed in at the branch gets its windows in the branch's mode, their CenterID the center's code; the branch's bills take typing.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,9 @@
-// The conditions typed into query windows (issue 58 items 9 and 10): an end with a time ends at that time, a plain end date takes in its day;
-// 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing (issue 61 item 9);
-// 客单日同比, 客单时段图, 日时段对比图, 周销售图, 月销售图, 毛利环比 and 星期销售图 opened from the menu draw their charts across the sheet the frame gives them (issue 64 item 4);
+// The conditions typed into query windows: an end with a time ends at that time, a plain end date takes in its day;
+// 进销存台帐 takes the dates, store and department; 客单日同比, 客单时段图 and 营业监控 show an empty chart for a query that finds nothing;
+// 客单日同比, 客单时段图, 日时段对比图, 周销售图, 月销售图, 毛利环比 and 星期销售图 opened from the menu draw their charts across the sheet the frame gives them;
 // 营业监控, 时段同比, 毛利环比, 星期销售图, 客单时段图 and 客单时段占比 draw their charts again at their new size when the sheet is made smaller, 星期销售图
-// stacks each week's days and writes its total over the stack, and 类别销售占比 names each slice of its pie (issue 67 item 4); 营业监控 writes each till under its column (issue 70 item 7);
-// 日时段对比图's smoothed curve stays above its axis (issue 73 item 12), and runs whole between equal top points and along the axis only where its figures are 0 (issue 76 item 5).
+// stacks each week's days and writes its total over the stack, and 类别销售占比 names each slice of its pie; 营业监控 writes each till under its column;
+// 日时段对比图's smoothed curve stays above its axis, and runs whole between equal top points and along the axis only where its figures are 0.
 using System;
 using System.Drawing;
 using System.Linq;

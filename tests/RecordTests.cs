@@ -1,4 +1,4 @@
-// Record windows behind the licence check (issue 28): records made one after the other in one sheet, 新增 on the list sheets, operators, accounts, fee codes, window options and the commands the sheets add; 删除 of a listed supplier (issue 70); 关闭 with typing in a one-grid sheet (issue 73).
+// Record windows behind the licence check: records made one after the other in one sheet, 新增 on the list sheets, operators, accounts, fee codes, window options and the commands the sheets add; 删除 of a listed supplier; 关闭 with typing in a one-grid sheet.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -389,7 +389,7 @@ namespace Tests
         {
             Program.zg.ExecuteSQLTransaction("delete from code_list where code like 'TRF%';");
             w_feeitem_set w = Open<w_feeitem_set>("APP_180127");
-            w.IsDataManage = "YES"; // a data manager of the head office (the setting is issue 31's)
+            w.IsDataManage = "YES"; // a data manager of the head office
             foreach (string[] fee in new[] { new[] { "供应商费用", "TRF1" }, new[] { "经营费用", "TRF2" } })
             {
                 All(w).OfType<RadioButton>().Single(b => b.Text == fee[0]).Checked = true;

@@ -1,5 +1,5 @@
-// Rights windows saved more than once (issue 56 item 7): a tick after a save enables the toolbar's 保存 again, and 权限复制 stays after the next 保存;
-// in 操作员组 an operator typed after a group's 保存 is saved with 保存 (issue 58 item 11).
+// Rights windows saved more than once: a tick after a save enables the toolbar's 保存 again, and 权限复制 stays after the next 保存;
+// in 操作员组 an operator typed after a group's 保存 is saved with 保存.
 using System;
 using System.Windows.Forms;
 using Jalmevik.Forest.Tiger;

@@ -1,4 +1,4 @@
-// The toolbar's 导出, 排序, 过滤, 预览 and 打印 on a sheet's main grid, on a report and on a bill, and the grid's right-click items reaching the window (printing needs a CUPS printer as the default); a report wider than the page prints every column with each value under its title (issue 73 item 5), a bill's printed values stay inside their columns (issue 76 item 4), and a print of more than one page has the titles atop each page (issue 79 item 3).
+// The toolbar's 导出, 排序, 过滤, 预览 and 打印 on a sheet's main grid, on a report and on a bill, and the grid's right-click items reaching the window (printing needs a CUPS printer as the default); a report wider than the page prints every column with each value under its title, a bill's printed values stay inside their columns, and a print of more than one page has the titles atop each page.
 using System;
 using System.Diagnostics;
 using System.Drawing;

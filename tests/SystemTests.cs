@@ -1,4 +1,4 @@
-// Operators, rights and system settings behind the licence check (issue 19).
+// Operators, rights and system settings behind the licence check.
 using System;
 using System.Collections.Generic;
 using System.Linq;

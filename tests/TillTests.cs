@@ -1,4 +1,4 @@
-// Till and cashier reports behind the licence check (issue 10): the cashier takings report from the day's sales log.
+// Till and cashier reports behind the licence check: the cashier takings report from the day's sales log.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -127,7 +127,7 @@ namespace Tests
                 Assert.True(r.ue_verify());
                 ls_bill = r.is_billid;
             }
-            // the sales day as 销售登帐 posts it into account (the posting procedures' issue)
+            // the sales day as 销售登帐 posts it into account
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into account(corpid,busdate,organ,depart,resume,billid,code,provider,amount,sum_cost,sum_price) values('100001','" + day + "','0001','T31D','销售','','T3101','T31P',1,700,900)"), Program.zg.ErrorMessage);
 
             w_main_chrome frame = new w_main_chrome();

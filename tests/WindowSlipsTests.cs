@@ -1,4 +1,4 @@
-// Slips seen in use (issue 30), each through its window behind the licence check: choosers, report conditions, query-window defaults, generated bills, quick-menu buttons.
+// Slips seen in use, each through its window behind the licence check: choosers, report conditions, query-window defaults, generated bills, quick-menu buttons.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
