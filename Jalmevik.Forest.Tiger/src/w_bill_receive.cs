@@ -19,10 +19,10 @@ namespace Jalmevik.Forest.Tiger
 
         public void dw_2_KeyDown(object sender, KeyEventArgs e)
         {
-            string str = string.Empty;
-            string str2 = string.Empty;
-            // 13 is Enter. Fewer than two rows leaves no earlier line to copy from.
-            if (e.KeyValue == 13)
+            string ls_code = string.Empty;
+            string ls_barcode = string.Empty;
+            // Fewer than two rows leaves no earlier line to copy from.
+            if (e.KeyCode == Keys.Enter)
             {
                 if (this.dw_2.RowCount >= 2)
                 {
@@ -34,35 +34,35 @@ namespace Jalmevik.Forest.Tiger
                         // Copying only happens while the cursor is in the barcode column of the
                         // last row.
                         if (this.dw_2.is_CurrentColumn != "barcode") return;
-                        str = this.dw_2.IsItemNull(this.dw_2.il_CurrentRow, "code") ? string.Empty : this.dw_2.GetItemString(this.dw_2.il_CurrentRow, "code");
+                        ls_code = this.dw_2.IsItemNull(this.dw_2.il_CurrentRow, "code") ? string.Empty : this.dw_2.GetItemString(this.dw_2.il_CurrentRow, "code");
                         // A last row that already has an item is left alone, so details that were
                         // typed in are never overwritten.
-                        if (str != string.Empty) return;
-                        int iSrow11 = this.dw_2.RowCount - 1;
-                        str = this.dw_2.IsItemNull(iSrow11, "code") ? string.Empty : this.dw_2.GetItemString(iSrow11, "code");
-                        if (str == string.Empty) return;
+                        if (ls_code != string.Empty) return;
+                        int li_prev_row = this.dw_2.RowCount - 1;
+                        ls_code = this.dw_2.IsItemNull(li_prev_row, "code") ? string.Empty : this.dw_2.GetItemString(li_prev_row, "code");
+                        if (ls_code == string.Empty) return;
                         // Commits the pending edit so the barcode that was just scanned can be
                         // read back. If the edit is rejected, nothing is copied.
                         if (!this.dw_2.AcceptText()) return;
-                        str2 = this.dw_2.IsItemNull(this.dw_2.il_CurrentRow, "barcode") ? string.Empty : this.dw_2.GetItemString(this.dw_2.il_CurrentRow, "barcode");
+                        ls_barcode = this.dw_2.IsItemNull(this.dw_2.il_CurrentRow, "barcode") ? string.Empty : this.dw_2.GetItemString(this.dw_2.il_CurrentRow, "barcode");
                         // A line with no barcode gets no copied details.
-                        if (str2 == string.Empty) return;
-                        str = this.dw_2.GetItemString(iSrow11, "code");
-                        this.dw_2.SetItemString(this.dw_2.RowCount, "code", str);
-                        string itemString11 = this.dw_2.GetItemString(iSrow11, "name");
-                        this.dw_2.SetItemString(this.dw_2.RowCount, "name", itemString11);
+                        if (ls_barcode == string.Empty) return;
+                        ls_code = this.dw_2.GetItemString(li_prev_row, "code");
+                        this.dw_2.SetItemString(this.dw_2.RowCount, "code", ls_code);
+                        string ls_name = this.dw_2.GetItemString(li_prev_row, "name");
+                        this.dw_2.SetItemString(this.dw_2.RowCount, "name", ls_name);
                         // Null prices and tax are written as 0 and null dates as 1900-01-01, so
                         // the new row always holds values, never nulls.
-                        double itemDouble11 = this.dw_2.IsItemNull(iSrow11, "costprice") ? ((double)0) : this.dw_2.GetItemDouble(iSrow11, "costprice");
-                        this.dw_2.SetItemDouble(this.dw_2.RowCount, "costprice", itemDouble11);
-                        itemDouble11 = this.dw_2.IsItemNull(iSrow11, "price") ? ((double)0) : this.dw_2.GetItemDouble(iSrow11, "price");
-                        this.dw_2.SetItemDouble(this.dw_2.RowCount, "price", itemDouble11);
-                        itemDouble11 = this.dw_2.IsItemNull(iSrow11, "tax") ? ((double)0) : this.dw_2.GetItemDouble(iSrow11, "tax");
-                        this.dw_2.SetItemDouble(this.dw_2.RowCount, "tax", itemDouble11);
-                        DateTime time11 = this.dw_2.IsItemNull(iSrow11, "makedate") ? DateTime.Parse("1900-01-01") : this.dw_2.GetItemDateTime(iSrow11, "makedate");
-                        this.dw_2.SetItemDateTime(this.dw_2.RowCount, "makedate", time11);
-                        time11 = this.dw_2.IsItemNull(iSrow11, "validate") ? DateTime.Parse("1900-01-01") : this.dw_2.GetItemDateTime(iSrow11, "validate");
-                        this.dw_2.SetItemDateTime(this.dw_2.RowCount, "validate", time11);
+                        double ld_value = this.dw_2.IsItemNull(li_prev_row, "costprice") ? 0 : this.dw_2.GetItemDouble(li_prev_row, "costprice");
+                        this.dw_2.SetItemDouble(this.dw_2.RowCount, "costprice", ld_value);
+                        ld_value = this.dw_2.IsItemNull(li_prev_row, "price") ? 0 : this.dw_2.GetItemDouble(li_prev_row, "price");
+                        this.dw_2.SetItemDouble(this.dw_2.RowCount, "price", ld_value);
+                        ld_value = this.dw_2.IsItemNull(li_prev_row, "tax") ? 0 : this.dw_2.GetItemDouble(li_prev_row, "tax");
+                        this.dw_2.SetItemDouble(this.dw_2.RowCount, "tax", ld_value);
+                        DateTime ldt_date = this.dw_2.IsItemNull(li_prev_row, "makedate") ? DateTime.Parse("1900-01-01") : this.dw_2.GetItemDateTime(li_prev_row, "makedate");
+                        this.dw_2.SetItemDateTime(this.dw_2.RowCount, "makedate", ldt_date);
+                        ldt_date = this.dw_2.IsItemNull(li_prev_row, "validate") ? DateTime.Parse("1900-01-01") : this.dw_2.GetItemDateTime(li_prev_row, "validate");
+                        this.dw_2.SetItemDateTime(this.dw_2.RowCount, "validate", ldt_date);
                         this.dw_2.SetItemString(this.dw_2.RowCount, "id", this.is_billid);
                         this.dw_2.SetItemString(this.dw_2.RowCount, "corpid", SYS.corpid);
                         // Moving down adds a fresh row, and focus goes back to its barcode for the
@@ -91,11 +91,10 @@ namespace Jalmevik.Forest.Tiger
         public override void dw_2_ItemChanged(object sender, ItemChangedEventArgs e)
         {
             base.dw_2_ItemChanged(sender, e);
-            string text = e.ColumnName;
-            string str2 = text;
-            if (str2 != null)
+            string ls_column = e.ColumnName;
+            if (ls_column != null)
             {
-                if (!(str2 == "code"))
+                if (ls_column != "code")
                 {
                     return;
                 }
@@ -106,22 +105,20 @@ namespace Jalmevik.Forest.Tiger
 
         public override string AddDetailCondition(string ls_item, string ls_data)
         {
-            string str = string.Empty;
-            string str2 = string.Empty;
-            string str3 = string.Empty;
+            string ls_condition = string.Empty;
             if (ls_item != null)
             {
-                if (!(ls_item == "code"))
+                if (ls_item != "code")
                 {
-                    return str2;
+                    return ls_condition;
                 }
                 // Backslashes and single quotes are doubled because the text is pasted into SQL.
                 object[] args = new object[] { (ls_data ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''") };
                 // Matches item codes by prefix and barcodes by suffix, either on the line or among
                 // the item's registered barcodes, so the last digits of a serial are enough.
-                str2 = string.Format(" and (billdata_chi.code like '{0}%' or billdata_chi.barcode like '%{0}' or exists(select 1 from comm_barcode where comm_barcode.barcode like '%{0}' and comm_barcode.code=commodity.code)) ", args);
+                ls_condition = string.Format(" and (billdata_chi.code like '{0}%' or billdata_chi.barcode like '%{0}' or exists(select 1 from comm_barcode where comm_barcode.barcode like '%{0}' and comm_barcode.code=commodity.code)) ", args);
             }
-            return str2;
+            return ls_condition;
         }
     }
 }
