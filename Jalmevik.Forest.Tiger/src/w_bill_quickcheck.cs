@@ -61,100 +61,87 @@ namespace Jalmevik.Forest.Tiger
 
 		public override bool ue_addtive()
 		{
-			bool result = false;
-			bool flag = base.ue_addtive();
-			bool result2;
-			if (flag)
+			bool result;
+			if (base.ue_addtive())
 			{
-				string text = string.Empty;
-				string text2 = string.Empty;
-				string text3 = string.Empty;
-				string text4 = string.Empty;
-				string text5 = string.Empty;
-				string text6 = string.Empty;
-				DateTime dateTime = DateTime.MinValue;
-				int num = 0;
-				int num2 = 0;
-				int num3 = 0;
-				num3 = this.dw_1.il_CurrentRow;
+				string ls_organ = string.Empty;
+				string ls_organs = string.Empty;
+				string ls_depart = string.Empty;
+				string ls_appid = string.Empty;
+				string ls_date = string.Empty;
+				DateTime ldt_busdate = DateTime.MinValue;
+				int li_row = 0;
+				int li_found = 0;
+				int li_cur_row = 0;
+				li_cur_row = this.dw_1.il_CurrentRow;
 				// The date is cleared, then filled only from a single 12-character appid of the
 				// form yyyyMMddHHmm, for example "202401150930" gives 2024-01-15.
-				this.dw_1.SetItemNull(num3, "busdate");
+				this.dw_1.SetItemNull(li_cur_row, "busdate");
 				DataWindowChild child = this.dw_1.GetChild("appid");
-				bool flag2 = child.RowCount == 1;
-				if (flag2)
+				if (child.RowCount == 1)
 				{
-					text5 = (child.IsItemNull(1, "appid") ? string.Empty : child.GetItemString(1, "appid"));
-					bool flag3 = text5.Length == 12;
-					if (flag3)
+					ls_appid = (child.IsItemNull(1, "appid") ? string.Empty : child.GetItemString(1, "appid"));
+					if (ls_appid.Length == 12)
 					{
-						text6 = text5.Substring(0, 4) + "-" + text5.Substring(4, 2) + "-" + text5.Substring(6, 2);
-						bool flag4 = base_function.IsDateTime(text6);
-						if (flag4)
+						ls_date = ls_appid.Substring(0, 4) + "-" + ls_appid.Substring(4, 2) + "-" + ls_appid.Substring(6, 2);
+						if (base_function.IsDateTime(ls_date))
 						{
-							dateTime = DateTime.Parse(text6);
-							this.dw_1.SetItemString(num3, "appid", text5);
-							this.dw_1.SetItemDateTime(num3, "busdate", dateTime);
+							ldt_busdate = DateTime.Parse(ls_date);
+							this.dw_1.SetItemString(li_cur_row, "appid", ls_appid);
+							this.dw_1.SetItemDateTime(li_cur_row, "busdate", ldt_busdate);
 						}
 					}
 				}
 				// With no appid rows at all, the appid defaults to yesterday's timestamp, the
 				// count date to yesterday, and that value is added to the list.
-				bool flag5 = child.RowCount == 0 && text5 == string.Empty;
-				if (flag5)
+				if (child.RowCount == 0 && ls_appid == string.Empty)
 				{
-					DateTime dateTime2 = DateTime.Now;
-					dateTime2 = dateTime2.AddDays(-1.0);
-					text5 = dateTime2.ToString("yyyyMMddHHmm");
-					this.dw_1.SetItemDateTime(num3, "busdate", DateTime.Today.AddDays(-1.0));
-					this.dw_1.SetItemString(num3, "appid", text5);
-					num = child.InsertRow(0);
-					child.SetItemString(num, "code", text5);
-					child.SetItemString(num, "name", text5);
+					DateTime ldt_yesterday = DateTime.Now;
+					ldt_yesterday = ldt_yesterday.AddDays(-1.0);
+					ls_appid = ldt_yesterday.ToString("yyyyMMddHHmm");
+					this.dw_1.SetItemDateTime(li_cur_row, "busdate", DateTime.Today.AddDays(-1.0));
+					this.dw_1.SetItemString(li_cur_row, "appid", ls_appid);
+					li_row = child.InsertRow(0);
+					child.SetItemString(li_row, "code", ls_appid);
+					child.SetItemString(li_row, "name", ls_appid);
 				}
 				// A "卖场" department is added at the top only when an M1 or M4 department exists
 				// and none is named that already.
-				num = this.idwc_depart.FindRow("nature='M1' or nature='M4'", 1, this.idwc_depart.RowCount);
-				num2 = this.idwc_depart.FindRow("depart='卖场'", 1, this.idwc_depart.RowCount);
-				bool flag6 = num > 0 && !(num2 > 0);
-				if (flag6)
+				li_row = this.idwc_depart.FindRow("nature='M1' or nature='M4'", 1, this.idwc_depart.RowCount);
+				li_found = this.idwc_depart.FindRow("depart='卖场'", 1, this.idwc_depart.RowCount);
+				if (li_row > 0 && !(li_found > 0))
 				{
-					num = this.idwc_depart.InsertRow(1);
-					this.idwc_depart.SetItemString(num, "depart", "卖场");
-					this.idwc_depart.SetItemString(num, "name", "[卖场]卖场");
+					li_row = this.idwc_depart.InsertRow(1);
+					this.idwc_depart.SetItemString(li_row, "depart", "卖场");
+					this.idwc_depart.SetItemString(li_row, "name", "[卖场]卖场");
 				}
-				num2 = 0;
-				for (num = 1; num <= this.idwc_depart.RowCount; num++)
+				li_found = 0;
+				for (li_row = 1; li_row <= this.idwc_depart.RowCount; li_row++)
 				{
-					text2 = (this.idwc_depart.IsItemNull(num, "organ") ? string.Empty : this.idwc_depart.GetItemString(num, "organ"));
-					bool flag7 = text2 == string.Empty;
-					if (!flag7)
+					ls_organ = (this.idwc_depart.IsItemNull(li_row, "organ") ? string.Empty : this.idwc_depart.GetItemString(li_row, "organ"));
+					if (ls_organ != string.Empty)
 					{
 						// Counts distinct organ values. IndexOf does substring matching, so an
 						// organ contained in one already listed is not counted.
-						bool flag8 = text3.IndexOf(text2) < 0;
-						if (flag8)
+						if (ls_organs.IndexOf(ls_organ) < 0)
 						{
-							text3 = text3 + text2 + ",";
-							num2++;
+							ls_organs = ls_organs + ls_organ + ",";
+							li_found++;
 						}
 					}
 				}
 				// An organ is pre-filled only when exactly one distinct organ exists. If a "卖场"
 				// department exists, it is chosen and the previous-row copy below is skipped.
-				bool flag9 = this.idwc_depart.RowCount >= 2;
-				if (flag9)
+				if (this.idwc_depart.RowCount >= 2)
 				{
-					num = this.idwc_depart.FindRow("depart<>'卖场'", 1, this.idwc_depart.RowCount);
-					bool flag10 = num > 0 && num2 == 1;
-					if (flag10)
+					li_row = this.idwc_depart.FindRow("depart<>'卖场'", 1, this.idwc_depart.RowCount);
+					if (li_row > 0 && li_found == 1)
 					{
-						text2 = (this.idwc_depart.IsItemNull(num, "organ") ? string.Empty : this.idwc_depart.GetItemString(num, "organ"));
-						this.dw_1.SetItemString(this.dw_1.il_CurrentRow, "organ", text2);
+						ls_organ = (this.idwc_depart.IsItemNull(li_row, "organ") ? string.Empty : this.idwc_depart.GetItemString(li_row, "organ"));
+						this.dw_1.SetItemString(this.dw_1.il_CurrentRow, "organ", ls_organ);
 					}
-					num = this.idwc_depart.FindRow("depart='卖场'", 1, this.idwc_depart.RowCount);
-					bool flag11 = num > 0;
-					if (flag11)
+					li_row = this.idwc_depart.FindRow("depart='卖场'", 1, this.idwc_depart.RowCount);
+					if (li_row > 0)
 					{
 						this.dw_1.SetItemString(this.dw_1.il_CurrentRow, "import", "卖场");
 						return true;
@@ -162,35 +149,31 @@ namespace Jalmevik.Forest.Tiger
 				}
 				// Otherwise organ and department are copied from the header row above. The first
 				// row gets empty values.
-				num = this.dw_1.il_CurrentRow - 1;
-				bool flag12 = num > 0;
-				if (flag12)
+				li_row = this.dw_1.il_CurrentRow - 1;
+				if (li_row > 0)
 				{
-					text2 = (this.dw_1.IsItemNull(num, "organ") ? string.Empty : this.dw_1.GetItemString(num, "organ"));
-					text4 = (this.dw_1.IsItemNull(num, "import") ? string.Empty : this.dw_1.GetItemString(num, "import"));
+					ls_organ = (this.dw_1.IsItemNull(li_row, "organ") ? string.Empty : this.dw_1.GetItemString(li_row, "organ"));
+					ls_depart = (this.dw_1.IsItemNull(li_row, "import") ? string.Empty : this.dw_1.GetItemString(li_row, "import"));
 				}
-				this.dw_1.SetItemString(this.dw_1.il_CurrentRow, "organ", text2);
-				this.dw_1.SetItemString(this.dw_1.il_CurrentRow, "import", text4);
-				result2 = true;
+				this.dw_1.SetItemString(this.dw_1.il_CurrentRow, "organ", ls_organ);
+				this.dw_1.SetItemString(this.dw_1.il_CurrentRow, "import", ls_depart);
+				result = true;
 			}
 			else
 			{
-				result2 = result;
+				result = false;
 			}
-			return result2;
+			return result;
 		}
 
 		public override void RightMenuClicked(object sender, EventArgs e)
 		{
-			string left = string.Empty;
-			bool flag = sender is ToolStripMenuItem;
-			if (flag)
+			string ls_text = string.Empty;
+			if (sender is ToolStripMenuItem)
 			{
-				left = (sender as ToolStripMenuItem).Text;
+				ls_text = (sender as ToolStripMenuItem).Text;
 			}
-			string a = left;
-			string a2 = a;
-			if (!(a2 == "盘点入帐"))
+			if (ls_text != "盘点入帐")
 			{
 				base.RightMenuClicked(sender, e);
 			}
