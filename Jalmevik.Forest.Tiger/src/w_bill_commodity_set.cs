@@ -31,8 +31,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			// A non-empty CenterID hides the new, save, delete, verify and cancel menu items, so
 			// this screen can only view.
-			bool flag = this.CenterID != string.Empty;
-			if (flag)
+			if (this.CenterID != string.Empty)
 			{
 				this.RemoveMenuItems += ",m_new,m_save,m_delete,m_verify,m_cancel,";
 			}
@@ -80,18 +79,14 @@ namespace Jalmevik.Forest.Tiger
 		public override void dw_1_ItemChanged(object sender, Sybase.DataWindow.ItemChangedEventArgs e)
 		{
 			base.dw_1_ItemChanged(sender, e);
-			bool flag = e.Action == ItemChangedAction.Reject;
-			if (!flag)
+			if (e.Action != ItemChangedAction.Reject)
 			{
 				string columnName = e.ColumnName;
-				string a = columnName;
 				// Only a change to "provider" refreshes the detail style. AcceptText commits the
 				// edit first, so the style code reads the new value.
-				bool flag2 = a == "provider";
-				if (flag2)
+				if (columnName == "provider")
 				{
-					bool flag3 = !this.dw_1.AcceptText();
-					if (!flag3)
+					if (this.dw_1.AcceptText())
 					{
 						RowFocusChangedEventArgs e2 = new RowFocusChangedEventArgs(e.RowNumber);
 						this.dw_tree_RowFocusChanged(sender, e2);
@@ -102,15 +97,14 @@ namespace Jalmevik.Forest.Tiger
 
 		public override void dw_tree_RowNumberFocusChanged(object sender, RowFocusChangedEventArgs e, bool ab_redraw = true)
 		{
-			string text = string.Empty;
+			string ls_provider = string.Empty;
 			base.dw_tree_RowNumberFocusChanged(sender, e, ab_redraw);
-			bool flag = this.dw_1.il_CurrentRow > 0 && this.dw_1.RowCount > 0;
-			if (flag)
+			if (this.dw_1.il_CurrentRow > 0 && this.dw_1.RowCount > 0)
 			{
 				// A null provider is treated as empty, and ModifyChildStyle ignores the empty
 				// value.
-				text = (this.dw_1.IsItemNull(this.dw_1.il_CurrentRow, "provider") ? string.Empty : this.dw_1.GetItemString(this.dw_1.il_CurrentRow, "provider"));
-				this.ModifyChildStyle(text);
+				ls_provider = (this.dw_1.IsItemNull(this.dw_1.il_CurrentRow, "provider") ? string.Empty : this.dw_1.GetItemString(this.dw_1.il_CurrentRow, "provider"));
+				this.ModifyChildStyle(ls_provider);
 			}
 		}
 
@@ -120,39 +114,33 @@ namespace Jalmevik.Forest.Tiger
 		/// </summary>
 		public void ModifyChildStyle(string ls_type)
 		{
-			string left = string.Empty;
-			string text = string.Empty;
-			string text2 = string.Empty;
+			string ls_dddw = string.Empty;
+			string ls_file = string.Empty;
 			DataWindowChild dataWindowChild = null;
-			bool flag = ls_type == this.is_type;
-			if (!flag)
+			if (ls_type != this.is_type)
 			{
-				bool flag2 = ls_type == string.Empty;
-				if (!flag2)
+				if (ls_type != string.Empty)
 				{
 					// is_type is cached before the type is checked, so an unknown type gets the
 					// plain-edit style only once.
 					this.is_type = ls_type;
-					string text3 = ls_type;
-					string a = text3;
-					if (!(a == "供应商"))
+					if (ls_type != "供应商")
 					{
-						if (a == "类别")
+						if (ls_type == "类别")
 						{
-							left = "d_dddw_comm_sort";
+							ls_dddw = "d_dddw_comm_sort";
 						}
 					}
 					else
 					{
-						left = "d_dddw_provider";
+						ls_dddw = "d_dddw_provider";
 					}
 					// Redraw stays off across the series of Modify calls, and SetRedrawOn below
 					// always runs on both branches.
 					this.dw_2.SetRedrawOff();
-					bool flag3 = left != string.Empty;
-					if (flag3)
+					if (ls_dddw != string.Empty)
 					{
-						this.dw_2.Modify(string.Format("barcode.dddw.name='{0}'", left));
+						this.dw_2.Modify(string.Format("barcode.dddw.name='{0}'", ls_dddw));
 						this.dw_2.Modify("barcode.dddw.displaycolumn=name");
 						this.dw_2.Modify("barcode.dddw.datacolumn=code");
 						this.dw_2.Modify("barcode.dddw.allowedit=yes");
@@ -163,29 +151,26 @@ namespace Jalmevik.Forest.Tiger
 						// temp\<corpid>_d_dddw_data\<name>.txt. If that file is missing, the list
 						// is left empty even though AutoRetrieve is set.
 						dataWindowChild.Reset();
-						text2 = NoName.ApplicationPath + "\\temp\\" + SYS.corpid + "_d_dddw_data\\" + left + ".txt";
-						bool flag4 = File.Exists(text2);
-						if (flag4)
+						ls_file = NoName.ApplicationPath + "\\temp\\" + SYS.corpid + "_d_dddw_data\\" + ls_dddw + ".txt";
+						if (File.Exists(ls_file))
 						{
-							dataWindowChild.ImportFile(text2, FileSaveAsType.Csv);
+							dataWindowChild.ImportFile(ls_file, FileSaveAsType.Csv);
 						}
 					}
 					else
 					{
 						// Any type other than the two named ones turns the drop-down back into a
 						// free-text edit and narrows the column from 896 to 380.
-						string[] array = "edit.limit=0 edit.case=any edit.focusrectangle=no edit.autoselect=yes".Split(new char[]
+						string[] ls_settings = "edit.limit=0 edit.case=any edit.focusrectangle=no edit.autoselect=yes".Split(new char[]
 						{
 							' '
 						});
-						string[] array2 = array;
-						for (int i = 0; i < array2.Length; i++)
+						for (int i = 0; i < ls_settings.Length; i++)
 						{
-							string text4 = array2[i];
-							bool flag5 = text4 == string.Empty;
-							if (!flag5)
+							string ls_setting = ls_settings[i];
+							if (ls_setting != string.Empty)
 							{
-								this.dw_2.Modify("barcode." + text4);
+								this.dw_2.Modify("barcode." + ls_setting);
 							}
 						}
 						this.dw_2.Modify("barcode.width='380'");
@@ -197,25 +182,21 @@ namespace Jalmevik.Forest.Tiger
 
 		public override void RightMenuClicked(object sender, EventArgs e)
 		{
-			string left = string.Empty;
-			string text = string.Empty;
+			string ls_text = string.Empty;
+			string ls_sql = string.Empty;
 			List<xdic> list = null;
-			xdic xdic = new xdic();
-			StringBuilder stringBuilder = new StringBuilder();
-			string str = string.Empty;
+			StringBuilder sqlBatch = new StringBuilder();
+			string ls_classes = string.Empty;
 			string dirPath = string.Empty;
-			bool flag = sender is ToolStripMenuItem;
-			if (flag)
+			if (sender is ToolStripMenuItem)
 			{
-				left = (sender as ToolStripMenuItem).Text;
+				ls_text = (sender as ToolStripMenuItem).Text;
 			}
-			string a = left;
-			string a2 = a;
-			if (a2 == "食品口味设置")
+			if (ls_text == "食品口味设置")
 			{
 				// Only these two code classes can be edited in the dialog. The same list is also
 				// written to the drop-down cache file.
-				List<xdic> list2 = new List<xdic>
+				List<xdic> classes = new List<xdic>
 				{
 					new xdic(new object[]
 					{
@@ -232,65 +213,57 @@ namespace Jalmevik.Forest.Tiger
 						"[CU]食品小料项目"
 					})
 				};
-				List<xdic> list3 = list2;
-				str = ForestJson.to_result(list3, "ALL", "\t");
+				ls_classes = ForestJson.to_result(classes, "ALL", "\t");
 				dirPath = NoName.ApplicationPath + "\\temp\\" + SYS.corpid + "_d_dddw_data\\";
-				bool flag2 = !Directory.Exists(dirPath);
-				if (flag2)
+				if (!Directory.Exists(dirPath))
 				{
 					Directory.CreateDirectory(dirPath);
 				}
 				dirPath += "d_dddw_payment_class.txt";
-				File.WriteAllText(dirPath, str);
+				File.WriteAllText(dirPath, ls_classes);
 				// Builds the IN list from the codes, for example "'CT','CU'". The same string is
 				// reused by the disable statement below.
-				str = "'" + string.Join("','", from row in list3
-				select row.GetString("code") into s
-				select s) + "'";
-				text = "select * from code_list where class in (" + str + ") and state='正常'";
-				list = (this.zg.GetSQLJSon(text) as List<xdic>);
-				w_basic_edition w_basic_edition = new w_basic_edition();
-				w_basic_edition.is_corpid = SYS.corpid;
-				w_basic_edition.is_LibraryList = this.is_LibraryList;
-				w_basic_edition.DataWindowObject = "dw_code_list_edition1";
-				w_basic_edition.FormTitle = "修改前,请了解修改规则";
-				w_basic_edition.Width = 800;
-				w_basic_edition.Tag = list;
-				bool flag3 = w_basic_edition.ShowDialog() == DialogResult.OK;
-				if (flag3)
+				ls_classes = "'" + string.Join("','", from row in classes
+				select row.GetString("code")) + "'";
+				ls_sql = "select * from code_list where class in (" + ls_classes + ") and state='正常'";
+				list = (this.zg.GetSQLJSon(ls_sql) as List<xdic>);
+				w_basic_edition lw_edition = new w_basic_edition();
+				lw_edition.is_corpid = SYS.corpid;
+				lw_edition.is_LibraryList = this.is_LibraryList;
+				lw_edition.DataWindowObject = "dw_code_list_edition1";
+				lw_edition.FormTitle = "修改前,请了解修改规则";
+				lw_edition.Width = 800;
+				lw_edition.Tag = list;
+				if (lw_edition.ShowDialog() == DialogResult.OK)
 				{
 					// Rows with an empty class, code or name are dropped before saving, so
 					// clearing any one of them removes that row.
-					List<xdic> list4 = (w_basic_edition.Tag as List<xdic>).FindAll((xdic row) => row.GetString("class") != string.Empty && row.GetString("code") != string.Empty && row.GetString("name") != string.Empty);
-					bool flag4 = list4 == null;
-					if (!flag4)
+					List<xdic> rows = (lw_edition.Tag as List<xdic>).FindAll((xdic row) => row.GetString("class") != string.Empty && row.GetString("code") != string.Empty && row.GetString("name") != string.Empty);
+					if (rows != null)
 					{
 						// Every code in both classes is disabled first. The replace statement then
 						// reactivates only the rows still in the edited list. Both statements run
 						// in one transaction, so a failure leaves the old list as it was.
-						text = "update code_list set state='禁用' where class in (" + str + ");";
-						stringBuilder.AppendLine(text);
-						bool flag5 = list4 != null && list4.Count > 0;
-						if (flag5)
+						ls_sql = "update code_list set state='禁用' where class in (" + ls_classes + ");";
+						sqlBatch.AppendLine(ls_sql);
+						if (rows != null && rows.Count > 0)
 						{
 							// Only the length is checked here, even though the message asks for
 							// digits as well. On failure, nothing has been executed yet.
-							List<xdic> list5 = list4.FindAll((xdic row) => row.GetString("code").Length != 4);
-							bool flag6 = list5 != null && list5.Count > 0;
-							if (flag6)
+							List<xdic> badRows = rows.FindAll((xdic row) => row.GetString("code").Length != 4);
+							if (badRows != null && badRows.Count > 0)
 							{
 								MsgBox.ShowError("代码必须为数字且长度为4!", new object[0]);
 								return;
 							}
-							foreach (xdic dic in list4)
+							foreach (xdic dic in rows)
 							{
 								dic["corpid"] = SYS.corpid;
 							}
-							text = ForestJson.to_sql(list4, "code_list", "replace", "corpid,class,code,name,option1_c,state,notes", "", ";", 0);
-							stringBuilder.AppendLine(text);
+							ls_sql = ForestJson.to_sql(rows, "code_list", "replace", "corpid,class,code,name,option1_c,state,notes", "", ";", 0);
+							sqlBatch.AppendLine(ls_sql);
 						}
-						bool flag7 = this.zg.ExecuteSQLTransaction(stringBuilder.ToString());
-						if (flag7)
+						if (this.zg.ExecuteSQLTransaction(sqlBatch.ToString()))
 						{
 							MsgBox.Show("数据保存成功!");
 						}
@@ -311,31 +284,29 @@ namespace Jalmevik.Forest.Tiger
 		{
 			List<xdic> list = null;
 			object commodityList = null;
-			xdic xdic = null;
-			string text = string.Empty;
-			string text2 = string.Empty;
-			int num = e.RowNumber;
-			bool flag = false;
-			string str = string.Empty;
-			string left = string.Empty;
-			string text3 = string.Empty;
-			int num2 = 0;
-			double num3 = 0.0;
-			string text4 = string.Empty;
-			string text5 = string.Empty;
+			xdic request = null;
+			string ls_msg = string.Empty;
+			string ls_code = string.Empty;
+			int li_row = e.RowNumber;
+			bool lb_ok = false;
+			string ls_dropcolumn = string.Empty;
+			string ls_barcode = string.Empty;
+			string ls_provider = string.Empty;
+			int li_edit_row = 0;
+			double ld_value = 0.0;
+			string ls_kd = string.Empty;
+			string ls_find = string.Empty;
 			// Detail edits are rejected until the header row has an id and a type ("provider").
-			string text6 = this.dw_1.IsItemNull(this.dw_1.il_CurrentRow, "id") ? string.Empty : this.dw_1.GetItemString(this.dw_1.il_CurrentRow, "id");
-			bool flag2 = text6 == string.Empty;
-			if (flag2)
+			string ls_id = this.dw_1.IsItemNull(this.dw_1.il_CurrentRow, "id") ? string.Empty : this.dw_1.GetItemString(this.dw_1.il_CurrentRow, "id");
+			if (ls_id == string.Empty)
 			{
 				MessageBox.Show("请先新增票据!");
 				e.Action = ItemChangedAction.Reject;
 			}
 			else
 			{
-				text3 = (this.dw_1.IsItemNull(this.dw_1.il_CurrentRow, "provider") ? string.Empty : this.dw_1.GetItemString(this.dw_1.il_CurrentRow, "provider"));
-				bool flag3 = text3 == string.Empty;
-				if (flag3)
+				ls_provider = (this.dw_1.IsItemNull(this.dw_1.il_CurrentRow, "provider") ? string.Empty : this.dw_1.GetItemString(this.dw_1.il_CurrentRow, "provider"));
+				if (ls_provider == string.Empty)
 				{
 					MessageBox.Show("请先设置折扣类型！");
 					e.Action = ItemChangedAction.Reject;
@@ -343,68 +314,57 @@ namespace Jalmevik.Forest.Tiger
 				else
 				{
 					string columnName = e.ColumnName;
-					string a = columnName;
-					bool flag4 = a == "barcode";
-					if (flag4)
+					if (columnName == "barcode")
 					{
-						bool flag5 = text3 == "商品";
-						if (flag5)
+						if (ls_provider == "商品")
 						{
-							bool flag6 = !this.IsAppEvent;
-							if (flag6)
+							if (!this.IsAppEvent)
 							{
 								// GetCommodityList may return a cancel marker, a list of matches,
 								// or something else. Anything other than a list leaves list null,
 								// which is reported as an invalid code.
-								commodityList = this.GetCommodityList(e.Data, xdic, true);
-								bool flag7 = (commodityList is xdic) && (commodityList as xdic).GetString("code") == "cancel";
-								if (flag7)
+								commodityList = this.GetCommodityList(e.Data, request, true);
+								if ((commodityList is xdic) && (commodityList as xdic).GetString("code") == "cancel")
 								{
 									e.Action = ItemChangedAction.Reject;
 									return;
 								}
-								bool flag8 = commodityList is List<xdic>;
-								if (flag8)
+								if (commodityList is List<xdic>)
 								{
 									list = (commodityList as List<xdic>);
 								}
 							}
 							else
 							{
-								bool flag9 = this.dw_commodity_list.RowCount > 0;
-								if (flag9)
+								if (this.dw_commodity_list.RowCount > 0)
 								{
 									list = this.dw_commodity_list.ExportJson(1, 1, "", "");
 								}
 							}
-							bool flag10 = list == null;
-							if (flag10)
+							if (list == null)
 							{
-								// xdic is still null at this point, so the message falls back to
+								// request is still null at this point, so the message falls back to
 								// the fixed text.
-								text = xdic?.GetString("Errmsg");
-								bool flag11 = string.IsNullOrEmpty(text);
-								if (flag11)
+								ls_msg = request?.GetString("Errmsg");
+								if (string.IsNullOrEmpty(ls_msg))
 								{
-									text = "无效的商品编号";
+									ls_msg = "无效的商品编号";
 								}
 								e.Action = ItemChangedAction.Reject;
-								throw new WarningException(text);
+								throw new WarningException(ls_msg);
 							}
-							xdic = this.NewRequestJson("", xdic);
-							foreach (xdic xdic2 in list)
+							request = this.NewRequestJson("", request);
+							foreach (xdic commodity in list)
 							{
-								xdic["code"] = xdic2["code"];
-								xdic["barcode"] = xdic2["main_barcode"];
-								xdic["nature"] = xdic2["nature"];
-								xdic2["comm_costprice"] = xdic2["costprice"];
-								xdic2["comm_rate"] = xdic2["rate"];
-								string commodityInfo = this.zg.GetCommodityInfo(xdic);
-								bool flag12 = this.zg.IsCompleted != 1;
-								if (flag12)
+								request["code"] = commodity["code"];
+								request["barcode"] = commodity["main_barcode"];
+								request["nature"] = commodity["nature"];
+								commodity["comm_costprice"] = commodity["costprice"];
+								commodity["comm_rate"] = commodity["rate"];
+								string commodityInfo = this.zg.GetCommodityInfo(request);
+								if (this.zg.IsCompleted != 1)
 								{
-									bool isShowAlert = this.zg.IsShowAlert;
-									if (!isShowAlert)
+									if (!this.zg.IsShowAlert)
 									{
 										throw new Exception(this.zg.ErrorMessage);
 									}
@@ -413,206 +373,182 @@ namespace Jalmevik.Forest.Tiger
 								}
 								else
 								{
-									xdic xdic3 = xjson.to_object(commodityInfo) as xdic;
-									xdic3.Remove("barcode");
-									foreach (KeyValuePair<string, object> keyValuePair in xdic3)
+									xdic info = xjson.to_object(commodityInfo) as xdic;
+									info.Remove("barcode");
+									foreach (KeyValuePair<string, object> entry in info)
 									{
-										xdic2[keyValuePair.Key] = keyValuePair.Value;
+										commodity[entry.Key] = entry.Value;
 									}
 									// When no special price is set, it is derived from a discount
 									// between 0 and 100. For example, price 12.50 with agio 80
 									// gives spec_price 10.00.
-									bool flag13 = xdic2.GetDecimal("spec_price") <= 0m && xdic2.GetDecimal("agio") > 0m && xdic2.GetDecimal("agio") < 100m;
-									if (flag13)
+									if (commodity.GetDecimal("spec_price") <= 0m && commodity.GetDecimal("agio") > 0m && commodity.GetDecimal("agio") < 100m)
 									{
-										xdic2["spec_price"] = Math.Round(xdic2.GetDecimal("price") * xdic2.GetDecimal("agio") * 0.01m, 2);
+										commodity["spec_price"] = Math.Round(commodity.GetDecimal("price") * commodity.GetDecimal("agio") * 0.01m, 2);
 									}
 									// Status flags are set only when they are absent, so values
 									// that came back from the lookup are kept.
-									bool flag14 = xdic2.ContainsKey("spec_price") && xdic2.GetDecimal("spec_price") > 0m && !xdic2.ContainsKey("price_statu");
-									if (flag14)
+									if (commodity.ContainsKey("spec_price") && commodity.GetDecimal("spec_price") > 0m && !commodity.ContainsKey("price_statu"))
 									{
-										xdic2["price_statu"] = 1;
+										commodity["price_statu"] = 1;
 									}
-									bool flag15 = xdic2.ContainsKey("spec_costprice") && xdic2.GetDecimal("spec_costprice") > 0m && !xdic2.ContainsKey("cost_statu");
-									if (flag15)
+									if (commodity.ContainsKey("spec_costprice") && commodity.GetDecimal("spec_costprice") > 0m && !commodity.ContainsKey("cost_statu"))
 									{
-										xdic2["cost_statu"] = 1;
+										commodity["cost_statu"] = 1;
 									}
-									bool flag16 = !this.VerifyCommodityInfo(xdic2, null, null);
-									if (flag16)
+									if (!this.VerifyCommodityInfo(commodity, null, null))
 									{
 										e.Action = ItemChangedAction.Reject;
 										return;
 									}
-									text2 = xdic2.GetString("code");
-									bool flag17 = text2 == string.Empty;
-									if (!flag17)
+									ls_code = commodity.GetString("code");
+									if (ls_code != string.Empty)
 									{
-										object commodityInfoEx = this.GetCommodityInfoEx(this.zg, xdic2);
-										bool flag18 = commodityInfoEx != null;
-										if (flag18)
+										object commodityInfoEx = this.GetCommodityInfoEx(this.zg, commodity);
+										if (commodityInfoEx != null)
 										{
-											object[] array = null;
+											object[] exRows = null;
 											if (commodityInfoEx is xdic)
 											{
-												array = new object[]
+												exRows = new object[]
 												{
 													commodityInfoEx as xdic
 												};
 											}
 											else if (commodityInfoEx is object[])
 											{
-												array = (commodityInfoEx as object[]);
+												exRows = (commodityInfoEx as object[]);
 											}
 											else if (commodityInfoEx is IList<object>)
 											{
-												array = (commodityInfoEx as IList<object>).ToArray<object>();
+												exRows = (commodityInfoEx as IList<object>).ToArray<object>();
 											}
-											bool flag19 = array != null && array.Length != 0;
-											if (flag19)
+											if (exRows != null && exRows.Length != 0)
 											{
-												foreach (KeyValuePair<string, object> keyValuePair2 in (array[0] as xdic))
+												foreach (KeyValuePair<string, object> exEntry in (exRows[0] as xdic))
 												{
-													xdic2[keyValuePair2.Key] = keyValuePair2.Value;
+													commodity[exEntry.Key] = exEntry.Value;
 												}
 											}
 										}
 										// The first match fills the edited row. Each later match
-										// gets a new row appended, because num has been advanced
+										// gets a new row appended, because li_row has been advanced
 										// past e.RowNumber.
-										bool flag20 = num > e.RowNumber;
-										if (flag20)
+										if (li_row > e.RowNumber)
 										{
-											num = this.dw_2.InsertRow(0);
+											li_row = this.dw_2.InsertRow(0);
 										}
-										flag = this.DataWindowCheckBeforeChanged(this.dw_2, num, e.ColumnName, text2, ref text);
-										bool flag21 = !flag;
-										if (flag21)
+										lb_ok = this.DataWindowCheckBeforeChanged(this.dw_2, li_row, e.ColumnName, ls_code, ref ls_msg);
+										if (!lb_ok)
 										{
 											e.Action = ItemChangedAction.Reject;
 											return;
 										}
-										left = text2;
-										xdic2["barcode"] = text2;
+										ls_barcode = ls_code;
+										commodity["barcode"] = ls_code;
 										// The line code is the row number times 100, padded to 4
 										// digits. Row 3 gives "0300", and row 100 gives "10000",
 										// which is not padded.
-										text2 = (num * 100).ToString().PadLeft(4, '0');
-										this.dw_2.SetItemString(num, "code", text2);
-										this.dw_2.SetItemString(num, "barcode", left);
+										ls_code = (li_row * 100).ToString().PadLeft(4, '0');
+										this.dw_2.SetItemString(li_row, "code", ls_code);
+										this.dw_2.SetItemString(li_row, "barcode", ls_barcode);
 										// The values were already written directly, so the typed
 										// text is rejected while focus can still move.
 										e.Action = ItemChangedAction.RejectAndAllowFocusChange;
-										str += ",code,barcode";
-										flag = this.SetDataWindowCommodityInfo(this.dw_2, num, xdic2, false, str);
-										bool flag22 = !flag;
-										if (flag22)
+										ls_dropcolumn += ",code,barcode";
+										lb_ok = this.SetDataWindowCommodityInfo(this.dw_2, li_row, commodity, false, ls_dropcolumn);
+										if (!lb_ok)
 										{
 											e.Action = ItemChangedAction.Reject;
 											return;
 										}
-										flag = this.SetDataWindowCommodityExInfo(this.dw_2, num, xdic2);
-										bool flag23 = !flag;
-										if (flag23)
+										lb_ok = this.SetDataWindowCommodityExInfo(this.dw_2, li_row, commodity);
+										if (!lb_ok)
 										{
 											e.Action = ItemChangedAction.Reject;
 											return;
 										}
-										foreach (object obj in this.dw_chi)
+										foreach (n_dwobject ldw_child in this.dw_chi)
 										{
-											n_dwobject n_dwobject = (n_dwobject)obj;
-											bool flag24 = n_dwobject.Name == "dw_2";
-											if (flag24)
+											if (ldw_child.Name == "dw_2")
 											{
-												bool flag25 = n_dwobject.DataWindowObjectExists("corpid");
-												if (flag25)
+												if (ldw_child.DataWindowObjectExists("corpid"))
 												{
-													n_dwobject.SetItemString(num, "corpid", SYS.corpid);
+													ldw_child.SetItemString(li_row, "corpid", SYS.corpid);
 												}
-												bool flag26 = this.is_keycolumn != string.Empty && this.dw_main.DataWindowObjectExists(this.is_keycolumn);
-												if (flag26)
+												if (this.is_keycolumn != string.Empty && this.dw_main.DataWindowObjectExists(this.is_keycolumn))
 												{
-													text6 = (this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, this.is_keycolumn) ? string.Empty : this.dw_main.GetItemString(this.dw_main.il_CurrentRow, this.is_keycolumn));
-													n_dwobject.SetItemString(num, this.is_keycolumn, text6);
+													ls_id = (this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, this.is_keycolumn) ? string.Empty : this.dw_main.GetItemString(this.dw_main.il_CurrentRow, this.is_keycolumn));
+													ldw_child.SetItemString(li_row, this.is_keycolumn, ls_id);
 												}
 												break;
 											}
 										}
 										// The row count advances only for matches with a non-empty
 										// code, so matches without a code get no row.
-										num++;
+										li_row++;
 									}
 								}
 							}
 							// Scrolls to the last row that was filled.
-							bool flag27 = num >= e.RowNumber + 1;
-							if (flag27)
+							if (li_row >= e.RowNumber + 1)
 							{
-								this.dw_2.ScrollToRow(num - 1);
+								this.dw_2.ScrollToRow(li_row - 1);
 							}
 						}
 						else
 						{
-							num2 = e.RowNumber;
-							bool flag28 = this.dw_2.DataWindowColumnExists("nd");
-							if (flag28)
+							li_edit_row = e.RowNumber;
+							if (this.dw_2.DataWindowColumnExists("nd"))
 							{
-								num3 = (this.dw_2.IsItemNull(num2, "nd") ? 0.0 : this.dw_2.GetItemDouble(num2, "nd"));
-								bool flag29 = num3 <= 0.0;
-								if (flag29)
+								ld_value = (this.dw_2.IsItemNull(li_edit_row, "nd") ? 0.0 : this.dw_2.GetItemDouble(li_edit_row, "nd"));
+								if (ld_value <= 0.0)
 								{
 									// For non-commodity types, "nd" and "TICK" default to the row
 									// number times 100, and "kd" defaults to a new lowercase GUID.
 									// Existing positive or non-empty values are kept.
-									num3 = (double)(num2 * 100);
-									this.dw_2.SetItemDouble(num2, "nd", num3);
+									ld_value = li_edit_row * 100;
+									this.dw_2.SetItemDouble(li_edit_row, "nd", ld_value);
 								}
 							}
-							bool flag30 = this.dw_2.DataWindowColumnExists("kd");
-							if (flag30)
+							if (this.dw_2.DataWindowColumnExists("kd"))
 							{
-								text4 = (this.dw_2.IsItemNull(num2, "kd") ? string.Empty : this.dw_2.GetItemString(num2, "kd"));
-								bool flag31 = text4 == string.Empty;
-								if (flag31)
+								ls_kd = (this.dw_2.IsItemNull(li_edit_row, "kd") ? string.Empty : this.dw_2.GetItemString(li_edit_row, "kd"));
+								if (ls_kd == string.Empty)
 								{
-									this.dw_2.SetItemString(num2, "kd", Guid.NewGuid().ToString().ToLower());
+									this.dw_2.SetItemString(li_edit_row, "kd", Guid.NewGuid().ToString().ToLower());
 								}
 							}
-							bool flag32 = this.dw_2.DataWindowColumnExists("TICK");
-							if (flag32)
+							if (this.dw_2.DataWindowColumnExists("TICK"))
 							{
-								num3 = (this.dw_2.IsItemNull(num2, "TICK") ? 0.0 : this.dw_2.GetItemDouble(num2, "TICK"));
-								bool flag33 = num3 <= 0.0;
-								if (flag33)
+								ld_value = (this.dw_2.IsItemNull(li_edit_row, "TICK") ? 0.0 : this.dw_2.GetItemDouble(li_edit_row, "TICK"));
+								if (ld_value <= 0.0)
 								{
-									num3 = (double)(num2 * 100);
-									this.dw_2.SetItemDouble(num2, "TICK", num3);
+									ld_value = li_edit_row * 100;
+									this.dw_2.SetItemDouble(li_edit_row, "TICK", ld_value);
 								}
 							}
 							DataWindowChild child = this.dw_2.GetChild("barcode");
-							bool flag34 = child == null;
-							if (flag34)
+							if (child == null)
 							{
 								return;
 							}
-							text5 = "code='" + e.Data + "'";
+							ls_find = "code='" + e.Data + "'";
 							// The entered value must exist in the current drop-down list. An empty
 							// list rejects every entry.
-							num = child.FindRow(text5, 1, child.RowCount);
-							bool flag35 = num <= 0;
-							if (flag35)
+							li_row = child.FindRow(ls_find, 1, child.RowCount);
+							if (li_row <= 0)
 							{
 								MessageBox.Show("无效的数据输入");
 								e.Action = ItemChangedAction.Reject;
 								return;
 							}
-							num = e.RowNumber;
-							text2 = (num * 100).ToString().PadLeft(4, '0');
-							this.dw_2.SetItemString(num, "code", text2);
+							li_row = e.RowNumber;
+							ls_code = (li_row * 100).ToString().PadLeft(4, '0');
+							this.dw_2.SetItemString(li_row, "code", ls_code);
 						}
 						this.dw_2.SetItemString(e.RowNumber, "corpid", SYS.corpid);
-						this.dw_2.SetItemString(e.RowNumber, "id", text6);
+						this.dw_2.SetItemString(e.RowNumber, "id", ls_id);
 					}
 					else
 					{
@@ -624,8 +560,7 @@ namespace Jalmevik.Forest.Tiger
 
 		public override void dw_2_DoubleClick(object sender, EventArgs e)
 		{
-			bool flag = this.dw_2.CurrentBand != BandType.Detail;
-			if (flag)
+			if (this.dw_2.CurrentBand != BandType.Detail)
 			{
 				base.dw_2_DoubleClick(sender, e);
 			}
@@ -633,15 +568,13 @@ namespace Jalmevik.Forest.Tiger
 			{
 				// The base double-click handler is skipped only for a valid detail row on
 				// "item_target".
-				bool flag2 = this.dw_2.il_CurrentRow <= 0 || this.dw_2.il_CurrentRow > this.dw_2.RowCount;
-				if (flag2)
+				if (this.dw_2.il_CurrentRow <= 0 || this.dw_2.il_CurrentRow > this.dw_2.RowCount)
 				{
 					base.dw_2_DoubleClick(sender, e);
 				}
 				else
 				{
-					bool flag3 = this.dw_2.CurrentObject != "item_target";
-					if (flag3)
+					if (this.dw_2.CurrentObject != "item_target")
 					{
 						base.dw_2_DoubleClick(sender, e);
 					}
