@@ -113,23 +113,22 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override string GetButtonClickType(string as_name)
         {
-            string str = as_name;
-            string str2 = str;
-            if (str2 != null)
+            string ls_type = as_name;
+            if (as_name != null)
             {
-                if (str2 != "moreitem")
+                if (as_name != "moreitem")
                 {
-                    if (str2 == "type")
+                    if (as_name == "type")
                     {
-                        str = "vip_type";
+                        ls_type = "vip_type";
                     }
                 }
                 else
                 {
-                    str = "organ";
+                    ls_type = "organ";
                 }
             }
-            return str;
+            return ls_type;
         }
 
         public override string GetWindowOptionEx(string as_type)
@@ -146,9 +145,9 @@ namespace Jalmevik.Forest.Tiger
         {
             string ls_sql = string.Empty;
             string ls_moreitem = string.Empty;
-            DateTime today = DateTime.Today;
+            DateTime ldt_start = DateTime.Today;
             string ls_value = string.Empty;
-            today = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "startdate") ? DateTime.Today :base.dw_1.GetItemDateTime(base.dw_1.il_CurrentRow, "startdate");
+            ldt_start = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "startdate") ? DateTime.Today :base.dw_1.GetItemDateTime(base.dw_1.il_CurrentRow, "startdate");
             ls_moreitem = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "moreitem") ? string.Empty :base.dw_1.GetItemString(base.dw_1.il_CurrentRow, "moreitem");
             // An empty or one-character store list falls back to the current organ.
             if (ls_moreitem.Length < 2)
@@ -178,10 +177,10 @@ namespace Jalmevik.Forest.Tiger
                                 }
                                 // "a,b" becomes 'a','b' for the IN list; an empty segment from
                                 // leading or trailing commas adds '' which matches no organ.
-                                string str = "'" + string.Join("','", SqlText(ls_moreitem).Split(new char[] { ',' })) + "'";
+                                string ls_organs = "'" + string.Join("','", SqlText(ls_moreitem).Split(new char[] { ',' })) + "'";
                                 // Strict "<" on startdate: a price starting on the bill's own
                                 // start date is not picked up.
-                                ls_sql = string.Format("select spec_costprice from specicost_info where code='{0}' and organ in ({1}) and startdate<'{2}' order by startdate desc,(case when organ='{3}' then 0 else 1 end)", new object[] { SqlText(as_code), str, today.ToString("yyyy-MM-dd"), SqlText(SYS.organ_code) });
+                                ls_sql = string.Format("select spec_costprice from specicost_info where code='{0}' and organ in ({1}) and startdate<'{2}' order by startdate desc,(case when organ='{3}' then 0 else 1 end)", new object[] { SqlText(as_code), ls_organs, ldt_start.ToString("yyyy-MM-dd"), SqlText(SYS.organ_code) });
                                 ls_value = this.hc1.GetString(ls_sql);
                                 if (base_function.IsNumber(ls_value))
                                 {
@@ -322,10 +321,10 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override void dw_1_ItemChanged(object sender, Sybase.DataWindow.ItemChangedEventArgs e)
         {
-            int num = 0;
-            int num2 = 1;
-            DateTime time = new DateTime(0x76c, 1, 1);
-            DateTime time2 = new DateTime(0x76c, 1, 1);
+            int li_last_row = 0;
+            int li_row = 1;
+            DateTime ldt_start = new DateTime(1900, 1, 1);
+            DateTime ldt_end = new DateTime(1900, 1, 1);
             // A rejection already decided for this value is passed through without running the
             // cascade.
             if (base.dw_1.DataChangedAction == Sybase.DataWindow.ItemChangedAction.RejectDataValue)
@@ -336,46 +335,45 @@ namespace Jalmevik.Forest.Tiger
             {
                 // With no coded detail row there is nothing to cascade, so only the base handler
                 // runs.
-                num = base.dw_2.FindRow("code<>''", 1, base.dw_2.RowCount);
-                if (num < 1)
+                li_last_row = base.dw_2.FindRow("code<>''", 1, base.dw_2.RowCount);
+                if (li_last_row < 1)
                 {
                     base.dw_1_ItemChanged(sender, e);
                 }
                 else
                 {
-                    num = base.dw_2.RowCount;
+                    li_last_row = base.dw_2.RowCount;
                     string columnName = e.ColumnName;
-                    string str2 = columnName;
-                    if (str2 != null)
+                    if (columnName != null)
                     {
-                        if (!(str2 == "startdate"))
+                        if (columnName != "startdate")
                         {
-                            if (str2 == "enddate")
+                            if (columnName == "enddate")
                             {
                                 // Only the first 10 characters ("yyyy-MM-dd") are parsed; a time
                                 // part in e.Data is ignored.
-                                time2 =Convert.ToDateTime(g.xapi.left(e.Data, 10));
+                                ldt_end =Convert.ToDateTime(g.xapi.left(e.Data, 10));
                                 if (MessageBox.Show("是否修改本单所有商品的特价结束日期？", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                                 {
-                                    while (num2 <= num)
+                                    while (li_row <= li_last_row)
                                     {
-                                        base.dw_2.SetItemDateTime(num2, "jedate", time2);
-                                        base.dw_2.SetItemDateTime(num2, "sedate", time2);
-                                        num2++;
+                                        base.dw_2.SetItemDateTime(li_row, "jedate", ldt_end);
+                                        base.dw_2.SetItemDateTime(li_row, "sedate", ldt_end);
+                                        li_row++;
                                     }
                                 }
                             }
                         }
                         else
                         {
-                            time =Convert.ToDateTime( g.xapi.left(e.Data, 10));
+                            ldt_start =Convert.ToDateTime( g.xapi.left(e.Data, 10));
                             if (MessageBox.Show("是否修改本单所有商品的特价开始日期？", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                             {
-                                while (num2 <= num)
+                                while (li_row <= li_last_row)
                                 {
-                                    base.dw_2.SetItemDateTime(num2, "jsdate", time);
-                                    base.dw_2.SetItemDateTime(num2, "ssdate", time);
-                                    num2++;
+                                    base.dw_2.SetItemDateTime(li_row, "jsdate", ldt_start);
+                                    base.dw_2.SetItemDateTime(li_row, "ssdate", ldt_start);
+                                    li_row++;
                                 }
                             }
                         }
@@ -394,24 +392,24 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override void dw_2_ItemChanged(object sender, Sybase.DataWindow.ItemChangedEventArgs e)
         {
-            DateTime time = new DateTime(0x76c, 1, 1);
-            DateTime time2 = new DateTime(0x76c, 1, 1);
-            string strValue = string.Empty;
-            string str2 = string.Empty;
-            string str4 = string.Empty;
-            DateTime time3 = new DateTime(1990, 1, 1);
-            int num = 0;
-            int num2 = 0;
-            string str5 = string.Empty;
-            double num3 = 0.0;
-            double num4 = 0.0;
-            double num5 = 0.0;
-            double num8 = 0.0;
-            double num10 = 0.0;
-            string str6 = string.Empty;
-            string str7 = string.Empty;
-            string str8 = string.Empty;
-            bool flag = false;
+            DateTime ldt_start = new DateTime(1900, 1, 1);
+            DateTime ldt_end = new DateTime(1900, 1, 1);
+            string ls_find = string.Empty;
+            string ls_code = string.Empty;
+            string ls_result = string.Empty;
+            DateTime ldt_date = new DateTime(1990, 1, 1);
+            int li_row = 0;
+            int li_start_add = 0;
+            string ls_price = string.Empty;
+            double ld_cost = 0.0;
+            double ld_stock_cost = 0.0;
+            double ld_price_old = 0.0;
+            double ld_price_new = 0.0;
+            double ld_cost_new = 0.0;
+            string ls_sql = string.Empty;
+            string ls_value = string.Empty;
+            string ls_msg = string.Empty;
+            bool lb_confirmed = false;
             // Detail edits need a current header row and a saved bill id; otherwise the value is
             // rejected.
             if (base.dw_1.il_CurrentRow < 1)
@@ -420,8 +418,8 @@ namespace Jalmevik.Forest.Tiger
             }
             else
             {
-                string str9 = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "id") ? string.Empty :base.dw_1.GetItemString(base.dw_1.il_CurrentRow, "id");
-                if (str9 == string.Empty)
+                string ls_id = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "id") ? string.Empty :base.dw_1.GetItemString(base.dw_1.il_CurrentRow, "id");
+                if (ls_id == string.Empty)
                 {
                     MessageBox.Show("请先新增票据!");
                     e.Action = Sybase.DataWindow.ItemChangedAction.RejectDataValue;
@@ -440,85 +438,85 @@ namespace Jalmevik.Forest.Tiger
                             }
                             if (base.dw_commodity_list.RowCount > 0)
                             {
-                                str7 = base.dw_commodity_list.IsItemNull(1, "nature") ? string.Empty :base.dw_commodity_list.GetItemString(1, "nature");
+                                ls_value = base.dw_commodity_list.IsItemNull(1, "nature") ? string.Empty :base.dw_commodity_list.GetItemString(1, "nature");
                                 // For "联营" items the cost is the commodity's rate, written into
                                 // all three cost columns.
-                                if (str7.StartsWith("联营"))
+                                if (ls_value.StartsWith("联营"))
                                 {
-                                    num3 = base.dw_commodity_list.IsItemNull(1, "rate") ? 0.0 :base.dw_commodity_list.GetItemDouble(1, "rate");
-                                    base.dw_2.SetItemDouble(e.RowNumber, "costprice", num3);
-                                    base.dw_2.SetItemDouble(e.RowNumber, "cost_new", num3);
-                                    base.dw_2.SetItemDouble(e.RowNumber, "cost_old", num3);
+                                    ld_cost = base.dw_commodity_list.IsItemNull(1, "rate") ? 0.0 :base.dw_commodity_list.GetItemDouble(1, "rate");
+                                    base.dw_2.SetItemDouble(e.RowNumber, "costprice", ld_cost);
+                                    base.dw_2.SetItemDouble(e.RowNumber, "cost_new", ld_cost);
+                                    base.dw_2.SetItemDouble(e.RowNumber, "cost_old", ld_cost);
                                 }
                             }
                             base.dw_2.SetItemNull(e.RowNumber, "memp_new");
                             base.dw_2.SetItemNull(e.RowNumber, "cost_new");
                             // Fallback start 1901-01-01 is later than fallback end 1900-01-01, so
-                            // with a missing header date the time2 >= time check fails and no
+                            // with a missing header date the ldt_end >= ldt_start check fails and no
                             // dates are defaulted.
-                            time = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "startdate") ? new DateTime(0x76d, 1, 1) :base.dw_1.GetItemDateTime(base.dw_1.il_CurrentRow, "startdate");
-                            time2 = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "enddate") ? new DateTime(0x76c, 1, 1) :base.dw_1.GetItemDateTime(base.dw_1.il_CurrentRow, "enddate");
+                            ldt_start = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "startdate") ? new DateTime(1901, 1, 1) :base.dw_1.GetItemDateTime(base.dw_1.il_CurrentRow, "startdate");
+                            ldt_end = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "enddate") ? new DateTime(1900, 1, 1) :base.dw_1.GetItemDateTime(base.dw_1.il_CurrentRow, "enddate");
                             // The handler sets the row values itself; this keeps the typed value
                             // from being applied again over them while still letting focus move.
                             e.Action = Sybase.DataWindow.ItemChangedAction.RejectAndAllowFocusChange;
                             base.dw_2.SetItemString(e.RowNumber, "corpid", SYS.corpid);
-                            base.dw_2.SetItemString(e.RowNumber, "id", str9);
+                            base.dw_2.SetItemString(e.RowNumber, "id", ls_id);
                             base.dw_2.AcceptText();
                             // This value is overwritten on the next line.
-                            num5 = base.dw_2.GetItemDouble(e.RowNumber, "price_old");
-                            num5 = base.dw_2.IsItemNull(e.RowNumber, "memp_old") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "memp_old");
-                            str2 = base.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty :base.dw_2.GetItemString(e.RowNumber, "code");
-                            str4 = GetWindowConfig("start_add", "message", "");
+                            ld_price_old = base.dw_2.GetItemDouble(e.RowNumber, "price_old");
+                            ld_price_old = base.dw_2.IsItemNull(e.RowNumber, "memp_old") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "memp_old");
+                            ls_code = base.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty :base.dw_2.GetItemString(e.RowNumber, "code");
+                            ls_result = GetWindowConfig("start_add", "message", "");
                             // start_add shifts only jsdate earlier. For example a start of
                             // 2024-05-10 with start_add 3 gives jsdate 2024-05-07, while ssdate
                             // stays 2024-05-10. A non-numeric setting throws in Convert.ToInt32.
-                            num2 = ((str4 == string.Empty) || (str4.Length < 1)) ? 0 :Convert.ToInt32(str4);
-                            if ((time2 >= time) && (str2 != string.Empty))
+                            li_start_add = ((ls_result == string.Empty) || (ls_result.Length < 1)) ? 0 :Convert.ToInt32(ls_result);
+                            if ((ldt_end >= ldt_start) && (ls_code != string.Empty))
                             {
                                 // The only row takes its missing dates from the header; existing
                                 // values are kept.
                                 if ((e.RowNumber == 1) && (base.dw_2.RowCount == 1))
                                 {
-                                    time3 = base.dw_2.IsItemNull(e.RowNumber, "jsdate") ? time.AddDays(-num2) :base.dw_2.GetItemDateTime(e.RowNumber, "jsdate");
-                                    base.dw_2.SetItemDateTime(e.RowNumber, "jsdate", time3);
-                                    time3 = base.dw_2.IsItemNull(e.RowNumber, "jedate") ? time2 :base.dw_2.GetItemDateTime(e.RowNumber, "jedate");
-                                    base.dw_2.SetItemDateTime(e.RowNumber, "jedate", time3);
-                                    time3 = base.dw_2.IsItemNull(e.RowNumber, "ssdate") ? time :base.dw_2.GetItemDateTime(e.RowNumber, "ssdate");
-                                    base.dw_2.SetItemDateTime(e.RowNumber, "ssdate", time3);
-                                    time3 = base.dw_2.IsItemNull(e.RowNumber, "sedate") ? time2 :base.dw_2.GetItemDateTime(e.RowNumber, "sedate");
-                                    base.dw_2.SetItemDateTime(e.RowNumber, "sedate", time3);
+                                    ldt_date = base.dw_2.IsItemNull(e.RowNumber, "jsdate") ? ldt_start.AddDays(-li_start_add) :base.dw_2.GetItemDateTime(e.RowNumber, "jsdate");
+                                    base.dw_2.SetItemDateTime(e.RowNumber, "jsdate", ldt_date);
+                                    ldt_date = base.dw_2.IsItemNull(e.RowNumber, "jedate") ? ldt_end :base.dw_2.GetItemDateTime(e.RowNumber, "jedate");
+                                    base.dw_2.SetItemDateTime(e.RowNumber, "jedate", ldt_date);
+                                    ldt_date = base.dw_2.IsItemNull(e.RowNumber, "ssdate") ? ldt_start :base.dw_2.GetItemDateTime(e.RowNumber, "ssdate");
+                                    base.dw_2.SetItemDateTime(e.RowNumber, "ssdate", ldt_date);
+                                    ldt_date = base.dw_2.IsItemNull(e.RowNumber, "sedate") ? ldt_end :base.dw_2.GetItemDateTime(e.RowNumber, "sedate");
+                                    base.dw_2.SetItemDateTime(e.RowNumber, "sedate", ldt_date);
                                 }
                                 else if ((e.RowNumber == base.dw_2.RowCount) && (e.RowNumber > 1))
                                 {
-                                    num = e.RowNumber - 1;
+                                    li_row = e.RowNumber - 1;
                                     if (base.dw_2.IsItemNull(e.RowNumber, "jsdate"))
                                     {
-                                        time3 = base.dw_2.IsItemNull(num, "jsdate") ? time.AddDays(-num2) :base.dw_2.GetItemDateTime(num, "jsdate");
-                                        base.dw_2.SetItemDateTime(e.RowNumber, "jsdate", time3);
+                                        ldt_date = base.dw_2.IsItemNull(li_row, "jsdate") ? ldt_start.AddDays(-li_start_add) :base.dw_2.GetItemDateTime(li_row, "jsdate");
+                                        base.dw_2.SetItemDateTime(e.RowNumber, "jsdate", ldt_date);
                                     }
                                     if (base.dw_2.IsItemNull(e.RowNumber, "jedate"))
                                     {
-                                        time3 = base.dw_2.IsItemNull(num, "jedate") ? time2 :base.dw_2.GetItemDateTime(num, "jedate");
-                                        base.dw_2.SetItemDateTime(e.RowNumber, "jedate", time3);
+                                        ldt_date = base.dw_2.IsItemNull(li_row, "jedate") ? ldt_end :base.dw_2.GetItemDateTime(li_row, "jedate");
+                                        base.dw_2.SetItemDateTime(e.RowNumber, "jedate", ldt_date);
                                     }
                                     if (base.dw_2.IsItemNull(e.RowNumber, "ssdate"))
                                     {
-                                        time3 = base.dw_2.IsItemNull(num, "ssdate") ? time :base.dw_2.GetItemDateTime(num, "ssdate");
-                                        base.dw_2.SetItemDateTime(e.RowNumber, "ssdate", time3);
+                                        ldt_date = base.dw_2.IsItemNull(li_row, "ssdate") ? ldt_start :base.dw_2.GetItemDateTime(li_row, "ssdate");
+                                        base.dw_2.SetItemDateTime(e.RowNumber, "ssdate", ldt_date);
                                     }
                                     if (base.dw_2.IsItemNull(e.RowNumber, "sedate"))
                                     {
-                                        time3 = base.dw_2.IsItemNull(num, "sedate") ? time2 :base.dw_2.GetItemDateTime(num, "sedate");
-                                        base.dw_2.SetItemDateTime(e.RowNumber, "sedate", time3);
+                                        ldt_date = base.dw_2.IsItemNull(li_row, "sedate") ? ldt_end :base.dw_2.GetItemDateTime(li_row, "sedate");
+                                        base.dw_2.SetItemDateTime(e.RowNumber, "sedate", ldt_date);
                                     }
                                 }
                             }
-                            str6 = "select provider from provider_price where code='" + SqlText(str2) + "'";
+                            ls_sql = "select provider from provider_price where code='" + SqlText(ls_code) + "'";
                             // Providers come back one per line and are stored comma-joined; the
                             // focus handler filters the provider dropdown against this string.
-                            str7 = this.zg.GetSQLResult(str6).Replace("\r\n", ",").Replace("\n", ",");
-                            base.dw_2.SetItemString(e.RowNumber, "provider_list", str7);
-                            this.DisplaySpecCostpriceInfo(e.RowNumber, str2);
+                            ls_value = this.zg.GetSQLResult(ls_sql).Replace("\r\n", ",").Replace("\n", ",");
+                            base.dw_2.SetItemString(e.RowNumber, "provider_list", ls_value);
+                            this.DisplaySpecCostpriceInfo(e.RowNumber, ls_code);
                             // With DefaultProvider set to "null", the provider the base filled is
                             // cleared so the user must choose one.
                             if (this.GetWindowConfig("DefaultProvider", "message", "") == "null")
@@ -528,42 +526,42 @@ namespace Jalmevik.Forest.Tiger
                             break;
 
                         case "provider":
-                            str2 = base.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : base.dw_2.GetItemString(e.RowNumber, "code");
+                            ls_code = base.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : base.dw_2.GetItemString(e.RowNumber, "code");
                             // Cost for this provider/code with state '正常'. "联营" items use rate
                             // instead of costprice. The current organ's row comes first, then the
                             // highest organ code, and only one row is taken.
-                            str6 = string.Format("select (case when commodity.nature like '联营%' then provider_price.rate else provider_price.costprice end) from provider_price,commodity \r\n\t\t\t\t\t\t\twhere provider_price.provider='{0}' and provider_price.code='{1}' and commodity.code='{1}'\r\n\t\t\t\t\t\t\t\tand provider_price.state='正常'\r\n\t\t\t\t\t\torder by (case when provider_price.organ='{2}' then 0 else 1 end) asc,provider_price.organ desc limit 1", SqlText(e.Data), SqlText(str2), SqlText(SYS.organ_code));
-                            str7 = this.zg.GetSQLResult(str6);
-                            if ((str7 != string.Empty) && base_function.IsNumber(str7))
+                            ls_sql = string.Format("select (case when commodity.nature like '联营%' then provider_price.rate else provider_price.costprice end) from provider_price,commodity \r\n\t\t\t\t\t\t\twhere provider_price.provider='{0}' and provider_price.code='{1}' and commodity.code='{1}'\r\n\t\t\t\t\t\t\t\tand provider_price.state='正常'\r\n\t\t\t\t\t\torder by (case when provider_price.organ='{2}' then 0 else 1 end) asc,provider_price.organ desc limit 1", SqlText(e.Data), SqlText(ls_code), SqlText(SYS.organ_code));
+                            ls_value = this.zg.GetSQLResult(ls_sql);
+                            if ((ls_value != string.Empty) && base_function.IsNumber(ls_value))
                             {
-                                num3 =Convert.ToDouble( str7);
-                                base.dw_2.SetItemDouble(e.RowNumber, "costprice", num3);
-                                base.dw_2.SetItemDouble(e.RowNumber, "cost_old", num3);
+                                ld_cost =Convert.ToDouble( ls_value);
+                                base.dw_2.SetItemDouble(e.RowNumber, "costprice", ld_cost);
+                                base.dw_2.SetItemDouble(e.RowNumber, "cost_old", ld_cost);
                             }
                             break;
 
                         case "cost_new":
                             // Rounded to 2 decimals for the comparison only; the stored value is
                             // whatever the DataWindow accepts.
-                            num10 = string.IsNullOrWhiteSpace(e.Data) ? 0.0 : Math.Round(Convert.ToDouble(e.Data), 2);
-                            num4 = base.dw_2.IsItemNull(e.RowNumber, "stock_costprice") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "stock_costprice");
-                            num3 = base.dw_2.IsItemNull(e.RowNumber, "costprice") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "costprice");
+                            ld_cost_new = string.IsNullOrWhiteSpace(e.Data) ? 0.0 : Math.Round(Convert.ToDouble(e.Data), 2);
+                            ld_stock_cost = base.dw_2.IsItemNull(e.RowNumber, "stock_costprice") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "stock_costprice");
+                            ld_cost = base.dw_2.IsItemNull(e.RowNumber, "costprice") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "costprice");
                             // With no supplier cost, the stock cost is used as the reference.
-                            if (num3 == 0.0)
+                            if (ld_cost == 0.0)
                             {
-                                num3 = num4;
+                                ld_cost = ld_stock_cost;
                             }
                             // Only a warning; the value is never rejected here.
-                            str7 = this.GetWindowConfig("", "NewSpeccostTip", "message", "");
-                            if ((num10 >= num3) && (str7 == "YES"))
+                            ls_value = this.GetWindowConfig("", "NewSpeccostTip", "message", "");
+                            if ((ld_cost_new >= ld_cost) && (ls_value == "YES"))
                             {
                                 MsgBox.Show("商品特供价高于或等于正常供价！");
                             }
                             break;
 
                         case "price_new":
-                            num8 = string.IsNullOrWhiteSpace(e.Data) ? 0.0 : Math.Round(Convert.ToDouble(e.Data), 2);
-                            num5 = base.dw_2.IsItemNull(e.RowNumber, "price_old") ? 0.0 : base.dw_2.GetItemDouble(e.RowNumber, "price_old");
+                            ld_price_new = string.IsNullOrWhiteSpace(e.Data) ? 0.0 : Math.Round(Convert.ToDouble(e.Data), 2);
+                            ld_price_old = base.dw_2.IsItemNull(e.RowNumber, "price_old") ? 0.0 : base.dw_2.GetItemDouble(e.RowNumber, "price_old");
                             // Commits the edit so later reads of the row see the new price;
                             // memp_new is then reset to 0.
                             if (!base.dw_2.AcceptText())
@@ -571,33 +569,33 @@ namespace Jalmevik.Forest.Tiger
                                 return;
                             }
                             base.dw_2.SetItemDouble(e.RowNumber, "memp_new", 0.0);
-                            str2 = base.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty :base.dw_2.GetItemString(e.RowNumber, "code");
-                            if (!(str2 == string.Empty))
+                            ls_code = base.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty :base.dw_2.GetItemString(e.RowNumber, "code");
+                            if (ls_code != string.Empty)
                             {
-                                num3 = base.dw_2.IsItemNull(e.RowNumber, "costprice") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "costprice");
-                                num10 = base.dw_2.IsItemNull(e.RowNumber, "cost_new") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "cost_new");
-                                num4 = base.dw_2.IsItemNull(e.RowNumber, "stock_costprice") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "stock_costprice");
-                                str7 = base.dw_2.IsItemNull(e.RowNumber, "nature") ? string.Empty :base.dw_2.GetItemString(e.RowNumber, "nature");
+                                ld_cost = base.dw_2.IsItemNull(e.RowNumber, "costprice") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "costprice");
+                                ld_cost_new = base.dw_2.IsItemNull(e.RowNumber, "cost_new") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "cost_new");
+                                ld_stock_cost = base.dw_2.IsItemNull(e.RowNumber, "stock_costprice") ? 0.0 :base.dw_2.GetItemDouble(e.RowNumber, "stock_costprice");
+                                ls_value = base.dw_2.IsItemNull(e.RowNumber, "nature") ? string.Empty :base.dw_2.GetItemString(e.RowNumber, "nature");
                                 // Only a warning. A special price above the original price is
                                 // still allowed.
-                                if ((num8 > num5) && (num5 > 0.0))
+                                if ((ld_price_new > ld_price_old) && (ld_price_old > 0.0))
                                 {
                                     MsgBox.Show("商品特价高于商品原售价，特价将不会被执行！");
                                 }
                                 // Reference cost precedence: cost_new if positive, else costprice,
                                 // else stock_costprice.
-                                if (num10 > 0.0)
+                                if (ld_cost_new > 0.0)
                                 {
-                                    num3 = num10;
+                                    ld_cost = ld_cost_new;
                                 }
-                                if (num3 == 0.0)
+                                if (ld_cost == 0.0)
                                 {
-                                    num3 = num4;
+                                    ld_cost = ld_stock_cost;
                                 }
                                 // "联营" items skip the below-cost checks.
-                                if (!str7.Contains("联营"))
+                                if (!ls_value.Contains("联营"))
                                 {
-                                    if (num3 > num8)
+                                    if (ld_cost > ld_price_new)
                                     {
                                         // Selling below cost needs the "FV" right and then
                                         // confirmation; without either the value is rejected.
@@ -615,12 +613,12 @@ namespace Jalmevik.Forest.Tiger
                                     }
                                     else
                                     {
-                                        str6 = "select sum(cur_stock.sum_cost) / sum(cur_stock.amount) from cur_stock,sys_depart \r\n\t\t\t\t\t\t\twhere cur_stock.code='" + SqlText(str2) + "' and cur_stock.depart=sys_depart.code and sys_depart.branch_id='" + SqlText(SYS.organ_code) + "' having sum(cur_stock.amount)>0 ";
-                                        str4 = this.zg.GetSQLResult(str6).Replace("\r\n", "").Replace("\n", "");
-                                        if ((str4 != string.Empty) && base_function.IsNumber(str4))
+                                        ls_sql = "select sum(cur_stock.sum_cost) / sum(cur_stock.amount) from cur_stock,sys_depart \r\n\t\t\t\t\t\t\twhere cur_stock.code='" + SqlText(ls_code) + "' and cur_stock.depart=sys_depart.code and sys_depart.branch_id='" + SqlText(SYS.organ_code) + "' having sum(cur_stock.amount)>0 ";
+                                        ls_result = this.zg.GetSQLResult(ls_sql).Replace("\r\n", "").Replace("\n", "");
+                                        if ((ls_result != string.Empty) && base_function.IsNumber(ls_result))
                                         {
-                                            num3 = Convert.ToDouble(str4);
-                                            if (num3 > num8)
+                                            ld_cost = Convert.ToDouble(ls_result);
+                                            if (ld_cost > ld_price_new)
                                             {
                                                 if (!this.uf_pur("FV"))
                                                 {
@@ -640,64 +638,64 @@ namespace Jalmevik.Forest.Tiger
                                 // Pack sync. For "组装商品" the pack price is divided by each
                                 // component amount, e.g. 12.00 / 6 = 2.0. For "单品" the unit price
                                 // is multiplied up into each pack, e.g. 2.00 * 6 = 12.0. Both
-                                // round to 1 decimal. Other natures leave str6 set by an earlier
+                                // round to 1 decimal. Other natures leave ls_sql set by an earlier
                                 // query.
-                                switch (str7)
+                                switch (ls_value)
                                 {
                                     case "组装商品":
-                                        str8 = "该商品为组装商品,是否同步单盒价格?";
-                                        str6 = "select commodity.code as code,Round(" + num8.ToString("0.00") + " / commodity_chi.amount,1) as price from commodity,commodity_chi where commodity.code=commodity_chi.code and commodity_chi.id='" + SqlText(str2) + "' and commodity_chi.amount > 0";
+                                        ls_msg = "该商品为组装商品,是否同步单盒价格?";
+                                        ls_sql = "select commodity.code as code,Round(" + ld_price_new.ToString("0.00") + " / commodity_chi.amount,1) as price from commodity,commodity_chi where commodity.code=commodity_chi.code and commodity_chi.id='" + SqlText(ls_code) + "' and commodity_chi.amount > 0";
                                         break;
 
                                     case "单品":
-                                        str8 = "该商品存在整件组合资料,是否同步整件价格?";
-                                        str6 = "select commodity_chi.id as code,round(" + num8.ToString("0.00") + " * commodity_chi.amount,1) as price from commodity_chi where commodity_chi.code='" + SqlText(str2) + "' and commodity_chi.amount>0 and exists(select 1 from commodity where commodity.code=commodity_chi.id and state='正常') ";
+                                        ls_msg = "该商品存在整件组合资料,是否同步整件价格?";
+                                        ls_sql = "select commodity_chi.id as code,round(" + ld_price_new.ToString("0.00") + " * commodity_chi.amount,1) as price from commodity_chi where commodity_chi.code='" + SqlText(ls_code) + "' and commodity_chi.amount>0 and exists(select 1 from commodity where commodity.code=commodity_chi.id and state='正常') ";
                                         break;
                                 }
                                 // IsAppCall blocks recursion: rows added here run this handler
                                 // with it set, so they trigger no further sync.
-                                if ((str6 != string.Empty) && !base.IsAppCall)
+                                if ((ls_sql != string.Empty) && !base.IsAppCall)
                                 {
-                                    List<g.xdic> lstItems = this.zg.GetSQLJSon(str6) as List<g.xdic>;
-                                    foreach (g.xdic xdic in lstItems)
+                                    List<g.xdic> lstItems = this.zg.GetSQLJSon(ls_sql) as List<g.xdic>;
+                                    foreach (g.xdic row in lstItems)
                                     {
-                                        str2 = ForestJson.GetItem(xdic, "code");
-                                        str5 = ForestJson.GetItem(xdic, "price");
-                                        if (str2 != string.Empty)
+                                        ls_code = ForestJson.GetItem(row, "code");
+                                        ls_price = ForestJson.GetItem(row, "price");
+                                        if (ls_code != string.Empty)
                                         {
-                                            if (!base_function.IsNumber(str5))
+                                            if (!base_function.IsNumber(ls_price))
                                             {
                                                 continue;
                                             }
-                                            num8 =Convert.ToDouble(str5);
-                                            strValue = "code='" + str2 + "'";
-                                            num = base.dw_2.FindRow(strValue, 1, base.dw_2.RowCount);
+                                            ld_price_new =Convert.ToDouble(ls_price);
+                                            ls_find = "code='" + ls_code + "'";
+                                            li_row = base.dw_2.FindRow(ls_find, 1, base.dw_2.RowCount);
                                             // Only codes not already on the bill are added;
                                             // existing rows keep their prices.
-                                            if (num <= 0)
+                                            if (li_row <= 0)
                                             {
                                                 // Asks once per edit; declining stops the loop for
                                                 // all remaining items.
-                                                if (!flag)
+                                                if (!lb_confirmed)
                                                 {
-                                                    if (MessageBox.Show(str8, "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
+                                                    if (MessageBox.Show(ls_msg, "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
                                                     {
                                                         break;
                                                     }
-                                                    flag = true;
+                                                    lb_confirmed = true;
                                                 }
-                                                num = base.dw_2.InsertRow(0);
+                                                li_row = base.dw_2.InsertRow(0);
                                                 // The flag is set before the synthetic code change
                                                 // so the nested call skips the sync block.
                                                 base.IsAppCall = true;
-                                                base.dw_2.SetItemString(num, "code", str2);
-                                                Sybase.DataWindow.ItemChangedEventArgs args2 = new Sybase.DataWindow.ItemChangedEventArgs(num, "code", str2, 4);
-                                                this.dw_2_ItemChanged(sender, args2);
+                                                base.dw_2.SetItemString(li_row, "code", ls_code);
+                                                Sybase.DataWindow.ItemChangedEventArgs args = new Sybase.DataWindow.ItemChangedEventArgs(li_row, "code", ls_code, 4);
+                                                this.dw_2_ItemChanged(sender, args);
                                                 base.IsAppCall = false;
                                                 // Prices are set after the nested handler, because
                                                 // the code setup clears memp_new.
-                                                base.dw_2.SetItemDouble(num, "price_new", num8);
-                                                base.dw_2.SetItemDouble(num, "memp_new", num8);
+                                                base.dw_2.SetItemDouble(li_row, "price_new", ld_price_new);
+                                                base.dw_2.SetItemDouble(li_row, "memp_new", ld_price_new);
                                             }
                                         }
                                     }
@@ -724,11 +722,11 @@ namespace Jalmevik.Forest.Tiger
         public override void dw_2_ItemFocusChanged(object sender, Sybase.DataWindow.ItemFocusChangedEventArgs e)
         {
             Sybase.DataWindow.DataWindowChild child = null;
-            string str = string.Empty;
-            string strValue = string.Empty;
-            string str4 = string.Empty;
-            string str5 = string.Empty;
-            string str6 = string.Empty;
+            string ls_filter = string.Empty;
+            string ls_code = string.Empty;
+            string ls_sql = string.Empty;
+            string ls_result = string.Empty;
+            string ls_provider_list = string.Empty;
             if (this.ib_verify || (base.dw_1.il_CurrentRow <= 0) || (base.dw_1.RowCount <= 0) || (this.is_billid == string.Empty))
             {
                 return;
@@ -736,24 +734,24 @@ namespace Jalmevik.Forest.Tiger
             child = base.dw_2.GetChild("provider");
             if (e.ColumnName == "provider")
             {
-                strValue = base.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : base.dw_2.GetItemString(e.RowNumber, "code");
-                if (strValue != string.Empty)
+                ls_code = base.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : base.dw_2.GetItemString(e.RowNumber, "code");
+                if (ls_code != string.Empty)
                 {
-                    str6 = base.dw_2.IsItemNull(e.RowNumber, "provider_list") ? string.Empty :base.dw_2.GetItemString(e.RowNumber, "provider_list");
+                    ls_provider_list = base.dw_2.IsItemNull(e.RowNumber, "provider_list") ? string.Empty :base.dw_2.GetItemString(e.RowNumber, "provider_list");
                     // The list is loaded lazily when the code handler did not fill it. This query
                     // keeps only state '正常', while the code handler takes every provider.
-                    if (str6 == string.Empty)
+                    if (ls_provider_list == string.Empty)
                     {
-                        str4 = "select provider from provider_price where code='" + SqlText(strValue) + "' and state='正常' group by provider";
-                        str5 = this.zg.GetSQLResult(str4).Replace("\r\n", ",").Replace("\n", ",");
-                        base.dw_2.SetItemString(e.RowNumber, "provider_list", str5);
-                        str6 = str5;
+                        ls_sql = "select provider from provider_price where code='" + SqlText(ls_code) + "' and state='正常' group by provider";
+                        ls_result = this.zg.GetSQLResult(ls_sql).Replace("\r\n", ",").Replace("\n", ",");
+                        base.dw_2.SetItemString(e.RowNumber, "provider_list", ls_result);
+                        ls_provider_list = ls_result;
                     }
                     // Substring match of the code inside the comma list, so a provider code
                     // contained in a longer one also passes. The list is not escaped, so a quote
                     // in it breaks the filter expression.
-                    str = "'" + str6 + "' like '%'+code+'%'";
-                    child.SetFilter(str);
+                    ls_filter = "'" + ls_provider_list + "' like '%'+code+'%'";
+                    child.SetFilter(ls_filter);
                     child.Filter();
                 }
                 return;
@@ -782,7 +780,7 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override bool ue_addtive()
         {
-            string str2 = string.Empty;
+            string ls_moreitem = string.Empty;
             if (!base.ue_addtive())
             {
                 return false;
@@ -790,30 +788,30 @@ namespace Jalmevik.Forest.Tiger
             // A short organ list (6 characters or fewer) is treated as a single store.
             if ((GetWindowConfig("MoreItem", "message", "") == "当前门店") || (OrganList.Length <= 6))
             {
-                str2 = "," + SYS.organ_code + ",";
+                ls_moreitem = "," + SYS.organ_code + ",";
             }
             else if (GetWindowConfig("MoreItem", "message", "") != "所有门店")
             {
-                str2 = UserInfo.GetString("organ");
+                ls_moreitem = UserInfo.GetString("organ");
                 List<g.xdic> list = (OrganInfo["OrganDic"] as List<g.xdic>).FindAll(delegate (g.xdic row) {
-                    return((row.GetString("branch_id") == SYS.organ_code) || (row.GetString("centerid") == SYS.organ_code)) && (row.GetString("code") ==  str2);
+                    return((row.GetString("branch_id") == SYS.organ_code) || (row.GetString("centerid") == SYS.organ_code)) && (row.GetString("code") ==  ls_moreitem);
                 });
                 if ((list == null) || (list.Count <= 0))
                 {
-                    str2 = SYS.organ_code;
+                    ls_moreitem = SYS.organ_code;
                 }
-                if ((OrganInfo.GetString("centerid") != string.Empty) && (str2 == string.Empty))
+                if ((OrganInfo.GetString("centerid") != string.Empty) && (ls_moreitem == string.Empty))
                 {
-                    str2 = OrganInfo.GetString("OrganList");
+                    ls_moreitem = OrganInfo.GetString("OrganList");
                 }
-                if (str2 != string.Empty)
+                if (ls_moreitem != string.Empty)
                 {
                     // The scope is stored wrapped in commas, e.g. "A,B" becomes ",A,B,", with any
                     // doubled comma collapsed.
-                    str2 = ("," + str2 + ",").Replace(",,", ",");
+                    ls_moreitem = ("," + ls_moreitem + ",").Replace(",,", ",");
                 }
             }
-            base.dw_1.SetItemString(base.dw_1.il_CurrentRow, "moreitem", str2);
+            base.dw_1.SetItemString(base.dw_1.il_CurrentRow, "moreitem", ls_moreitem);
             base.dw_1.SetItemDateTime(base.dw_1.il_CurrentRow, "startdate", DateTime.Today);
             base.dw_1.SetItemDateTime(base.dw_1.il_CurrentRow, "enddate", DateTime.Today.AddDays(7.0));
             return true;
@@ -825,17 +823,17 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override bool ue_CheckData(int ai_state)
         {
-            int num = 0;
+            int li_row = 0;
             if (ai_state != 2)
             {
                 return base.ue_CheckData(ai_state);
             }
-            num = base.dw_2.FindRow("amount>0", 1, base.dw_2.RowCount);
-            if (num > 0)
+            li_row = base.dw_2.FindRow("amount>0", 1, base.dw_2.RowCount);
+            if (li_row > 0)
             {
                 if (MessageBox.Show("单据录入了最低购买，请确定继续？", "提示", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.OK)
                 {
-                    base.dw_2.ScrollToRow(num);
+                    base.dw_2.ScrollToRow(li_row);
                     return false;
                 }
             }
@@ -848,68 +846,68 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override bool ue_verify()
         {
-            bool flag = false;
-            string strValue = string.Empty;
+            bool lb_ok = false;
+            string ls_sql = string.Empty;
             List<g.xdic> list = null;
-            string str2 = string.Empty;
-            string str3 = string.Empty;
-            string str4 = string.Empty;
-            DateTime today = DateTime.Today;
-            DateTime time2 = DateTime.Today;
-            string str5 = string.Empty;
-            today = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "startdate") ? DateTime.Today :base.dw_1.GetItemDateTime(base.dw_1.il_CurrentRow, "startdate");
-            time2 = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "enddate") ? DateTime.Today :base.dw_1.GetItemDateTime(base.dw_1.il_CurrentRow, "enddate");
+            string ls_id = string.Empty;
+            string ls_bill_type = string.Empty;
+            string ls_proc = string.Empty;
+            DateTime ldt_start = DateTime.Today;
+            DateTime ldt_end = DateTime.Today;
+            string ls_msg = string.Empty;
+            ldt_start = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "startdate") ? DateTime.Today :base.dw_1.GetItemDateTime(base.dw_1.il_CurrentRow, "startdate");
+            ldt_end = base.dw_1.IsItemNull(base.dw_1.il_CurrentRow, "enddate") ? DateTime.Today :base.dw_1.GetItemDateTime(base.dw_1.il_CurrentRow, "enddate");
             // Overlap test: the promotion starts on or before the bill end and ends on or after
             // the bill start. {2} is the end date and {1} the start date.
-            strValue = string.Format("select adjust_chi.code from adjust_chi where id='{0}' and exists(select 1 from pop_info where pop_info.code=adjust_chi.code and pop_info.startdate<='{2}' and pop_info.enddate>='{1}')", SqlText(this.is_billid), today.ToString("yyyy-MM-dd"), time2.ToString("yyyy-MM-dd"));
-            list = zg.GetSQLJSon(strValue) as List<g.xdic>;
+            ls_sql = string.Format("select adjust_chi.code from adjust_chi where id='{0}' and exists(select 1 from pop_info where pop_info.code=adjust_chi.code and pop_info.startdate<='{2}' and pop_info.enddate>='{1}')", SqlText(this.is_billid), ldt_start.ToString("yyyy-MM-dd"), ldt_end.ToString("yyyy-MM-dd"));
+            list = zg.GetSQLJSon(ls_sql) as List<g.xdic>;
             if ((list != null) && (list.Count > 0))
             {
                 // At most 5 codes are listed in the prompt.
-                str5 = string.Join("\r\n", list.Take<g.xdic>(5).Select<g.xdic, string>(delegate (g.xdic row) {
+                ls_msg = string.Join("\r\n", list.Take<g.xdic>(5).Select<g.xdic, string>(delegate (g.xdic row) {
                     return row.GetString("code");
                 }));
-                str5 = str5 + "\r\n正在执行特价,是否继续?";
-                if (MessageBox.Show(str5, "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+                ls_msg = ls_msg + "\r\n正在执行特价,是否继续?";
+                if (MessageBox.Show(ls_msg, "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                 {
                     return false;
                 }
             }
             // Related bills are verified only after this bill's verify succeeds.
-            flag = base.ue_verify();
-            if (!flag)
+            lb_ok = base.ue_verify();
+            if (!lb_ok)
             {
                 return false;
             }
             // Only bills recorded in the last month with an empty verifier are picked, so already
             // verified ones are not re-run.
-            strValue = string.Format("select * from adjust_fath where recdate>=date_add(now(),interval -1 month) and billid='{0}' and bill_type in ('商品特价促销单','特供价通知单','降扣申请单') and ifnull(verifier,'')='' ", SqlText(this.is_billid));
-            list = zg.GetSQLJSon(strValue) as List<g.xdic>;
+            ls_sql = string.Format("select * from adjust_fath where recdate>=date_add(now(),interval -1 month) and billid='{0}' and bill_type in ('商品特价促销单','特供价通知单','降扣申请单') and ifnull(verifier,'')='' ", SqlText(this.is_billid));
+            list = zg.GetSQLJSon(ls_sql) as List<g.xdic>;
             if (list != null)
             {
-                foreach(g.xdic xdic in list)
+                foreach(g.xdic bill in list)
                 {
-                    str2 = xdic.GetString("id");
-                    str3 = xdic.GetString("bill_type");
-                    if (str3 == "商品特价促销单")
+                    ls_id = bill.GetString("id");
+                    ls_bill_type = bill.GetString("bill_type");
+                    if (ls_bill_type == "商品特价促销单")
                     {
-                        str4 = "up_agio_verify";
+                        ls_proc = "up_agio_verify";
                         if (this.GetWindowConfig("", "AgioVerify", "message", "") != "YES")
                         {
                             continue;
                         }
                     }
-                    else if (str3 == "特供价通知单")
+                    else if (ls_bill_type == "特供价通知单")
                     {
-                        str4 = "up_specicost_verify";
+                        ls_proc = "up_specicost_verify";
                         if (this.GetWindowConfig("", "SpecicostVerify", "message", "") != "YES")
                         {
                             continue;
                         }
                     }
-                    else if (str3 == "降扣申请单")
+                    else if (ls_bill_type == "降扣申请单")
                     {
-                        str4 = "up_dropdisc_verify";
+                        ls_proc = "up_dropdisc_verify";
                         if (this.GetWindowConfig("", "DropdiscVerify", "message", "") != "YES")
                         {
                             continue;
@@ -919,9 +917,9 @@ namespace Jalmevik.Forest.Tiger
                     // finally still clears the status text.
                     try
                     {
-                        u_infobox.setinfo("正在审核" + str2 + "...");
-                        strValue = string.Format("execute {0} '{1}','{2}','{3}'", new object[] { str4, SqlText(SYS.corpid), SqlText(str2), SqlText(op_name) });
-                        zg.ExecuteProc(strValue);
+                        u_infobox.setinfo("正在审核" + ls_id + "...");
+                        ls_sql = string.Format("execute {0} '{1}','{2}','{3}'", new object[] { ls_proc, SqlText(SYS.corpid), SqlText(ls_id), SqlText(op_name) });
+                        zg.ExecuteProc(ls_sql);
                     }
                     finally
                     {
@@ -929,7 +927,7 @@ namespace Jalmevik.Forest.Tiger
                     }
                 }
             }
-            return flag;
+            return lb_ok;
         }
     }
 }
