@@ -21,8 +21,7 @@ namespace Jalmevik.Forest.Tiger
             list.Add(new xdic(new object[] { "code", "ShowProviderTrailer", "title", "显示供应商小计", "type", "checkbox", "text", "显示供应商小计", "value", "显示供应商小计\tYES/显示供应商小计\tNO", "default", "NO", "tips", "" }));
             list.Add(new xdic(new object[] { "code", "DBCExecType", "title", "双击执行操作", "type", "listbox", "value", "打印票据\t打印票据/显示票据\t显示票据/", "default", "打印票据", "tips", "双击票据号执行方式" }));
             list.Add(new xdic(new object[] { "code", "remark", "title", "备注", "type", "text", "value", "", "default", "" }));
-            List<xdic> list2 = list;
-            (this.appconfig[this.ClassName] as xdic)["ApplicationConfig"] = list2;
+            (this.appconfig[this.ClassName] as xdic)["ApplicationConfig"] = list;
         }
 
         protected static string uf_sqlvalue(string value)
@@ -43,8 +42,8 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             this.DSTable = "billdata_fath";
             this.is_query_window = "dw_bill_treasurer_query";
-            (this.dw_report as DataWindowControl).LibraryList = this.is_LibraryList;
-            (this.dw_report as DataWindowControl).DataWindowObject = "dw_bill_treasurer";
+            this.dw_report.LibraryList = this.is_LibraryList;
+            this.dw_report.DataWindowObject = "dw_bill_treasurer";
             s_jstime = Program.GetSystemConfig("SYS_JSTIME", "message", "");
             if (base_function.IsDateTime(s_jstime))
             {
@@ -69,7 +68,7 @@ namespace Jalmevik.Forest.Tiger
         {
             string s_proc = string.Empty;
             string op_name = this.op_name;
-            int num = 0;
+            int li_selected = 0;
             string corpid = SYS.corpid;
             string id = string.Empty;
             string s_error_text = string.Empty;
@@ -111,8 +110,8 @@ namespace Jalmevik.Forest.Tiger
                             // Undo here is driven by DataWindow row selection (isSelected), not by
                             // the ifchoosed column that ue_verify uses. A row counts only when
                             // FindRow in the range row..row returns a positive number.
-                            num = this.dw_report.FindRow("isSelected()", row, row);
-                            if (num <= 0)
+                            li_selected = this.dw_report.FindRow("isSelected()", row, row);
+                            if (li_selected <= 0)
                             {
                                 continue;
                             }
@@ -338,15 +337,15 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override void radio_CheckedChanged(object sender, EventArgs e)
         {
-            string str = string.Empty;
+            string ls_tag = string.Empty;
             // The handler fires for both the radio being cleared and the one being set. Acting
             // only on the checked one keeps the filter from being applied twice.
             if (!(sender as RadioButton).Checked)
             {
                 return;
             }
-            str = (sender as RadioButton).Tag.ToString();
-            switch (str)
+            ls_tag = (sender as RadioButton).Tag.ToString();
+            switch (ls_tag)
             {
                 case "所有票据":
                     this.ls_Filter1 = "";
@@ -422,41 +421,41 @@ namespace Jalmevik.Forest.Tiger
         public override void SetFormLayout()
         {
             base.SetFormLayout();
-            GroupBox control = base.CreateHRedioBox("所有票据,商品验收单,商品退货单,成本调整单", "所有票据", 10, "");
-            this.panel1.Controls.Add(control);
+            GroupBox billTypeBox = base.CreateHRedioBox("所有票据,商品验收单,商品退货单,成本调整单", "所有票据", 10, "");
+            this.panel1.Controls.Add(billTypeBox);
             this.QuickBox.Visible = false;
             this.label1.Visible = false;
             // The layout steps run in order. The button is placed against the group's height, then
             // the bill-type group is moved right of the button, and the posting-state group and
             // the hint label are placed from that group's Right.
-            control.Location = new Point(6, (this.panel1.Height - control.Height) / 2);
-            control.Text = "票据选择";
+            billTypeBox.Location = new Point(6, (this.panel1.Height - billTypeBox.Height) / 2);
+            billTypeBox.Text = "票据选择";
             // This button's text toggles between select all and select none in RightMenuClicked.
             Button button = this.CreateButton("全选");
             this.panel1.Controls.Add(button);
-            button.Location = new Point(6, (control.Top + ((control.Height - button.Height) / 2)) + 4);
-            control.Location = new Point(button.Right + 6, control.Location.Y);
-            GroupBox box2 = base.CreateHRedioBox("全部,未记帐,已记帐", "全部", 10, "");
-            this.panel1.Controls.Add(box2);
-            box2.Location = new Point(control.Right + 30, control.Location.Y);
-            box2.Text = "条件过滤";
+            button.Location = new Point(6, (billTypeBox.Top + ((billTypeBox.Height - button.Height) / 2)) + 4);
+            billTypeBox.Location = new Point(button.Right + 6, billTypeBox.Location.Y);
+            GroupBox stateBox = base.CreateHRedioBox("全部,未记帐,已记帐", "全部", 10, "");
+            this.panel1.Controls.Add(stateBox);
+            stateBox.Location = new Point(billTypeBox.Right + 30, billTypeBox.Location.Y);
+            stateBox.Text = "条件过滤";
             this.label1.Visible = true;
-            this.label1.Left = box2.Right + 30;
+            this.label1.Left = stateBox.Right + 30;
             this.label1.ForeColor = SystemColors.ButtonShadow;
             this.label1.Text = "提示:鼠标右击票据的序号,选中票据,点取消进行取消记帐!";
         }
 
         public override string AddCondition(xdic dic)
         {
-            string str = string.Empty;
+            string ls_condition = string.Empty;
             string ls_where = string.Empty;
             string ls_jsdd = string.Empty;
             if (dic == null)
             {
-                return str;
+                return ls_condition;
             }
             ls_jsdd = Program.GetSystemConfig("SYS_JSDD", "status", "");
-            str = base.AddCondition(dic);
+            ls_condition = base.AddCondition(dic);
             // SYS_JSDD picks the scope. "0" lists the organ's own bills plus head-office or branch
             // contract bills, depending on whether CenterID is empty. "1" returns rows only when
             // the current organ has no centerid. Any other value limits rows to the current organ,
@@ -496,23 +495,23 @@ namespace Jalmevik.Forest.Tiger
             }
             if (ls_where != string.Empty)
             {
-                str = str + ls_where;
+                ls_condition = ls_condition + ls_where;
             }
             // is_where comes from the posting-state radio and is appended after the scope clause.
             if (this.is_where != string.Empty)
             {
-                str = str + this.is_where;
+                ls_condition = ls_condition + this.is_where;
             }
-            return str;
+            return ls_condition;
         }
 
         public override string AddCondition(string ls_item, string ls_value)
         {
-            string str = string.Empty;
+            string ls_condition = string.Empty;
             // An empty item or value adds no condition.
             if ((ls_item == string.Empty) || (ls_value == string.Empty))
             {
-                return str;
+                return ls_condition;
             }
             string value = uf_sqlvalue(ls_value);
             switch (ls_item)
@@ -521,11 +520,11 @@ namespace Jalmevik.Forest.Tiger
                 case "verdate1":
                 case "ver_date1":
                 case "tre_date1":
-                    str = string.Format(" and {0}.{2}>='{1}'", this.DSTable, value, ls_item);
+                    ls_condition = string.Format(" and {0}.{2}>='{1}'", this.DSTable, value, ls_item);
                     // The trailing "1" is removed from the column name, so "recdate1" filters
                     // column recdate with >=. Every "1" in the string is replaced, but none of
                     // these names holds another 1.
-                    str = str.Replace(ls_item, ls_item.Replace("1", ""));
+                    ls_condition = ls_condition.Replace(ls_item, ls_item.Replace("1", ""));
                     break;
 
                 case "recdate2":
@@ -534,16 +533,16 @@ namespace Jalmevik.Forest.Tiger
                 case "tre_date2":
                     // The upper date bound is exclusive at the next day. So a value of 2020-01-05
                     // keeps every time on that day.
-                    str = string.Format(" and {0}.{2}<date_add('{1}',INTERVAL 1 DAY)", this.DSTable, value, ls_item);
-                    str = str.Replace(ls_item, ls_item.Replace("2", ""));
+                    ls_condition = string.Format(" and {0}.{2}<date_add('{1}',INTERVAL 1 DAY)", this.DSTable, value, ls_item);
+                    ls_condition = ls_condition.Replace(ls_item, ls_item.Replace("2", ""));
                     break;
 
                 case "organ":
-                    str = string.Format(" and (billdata_fath.import in (select code from sys_depart where organ like '{0}%') \r\nor billdata_fath.export in (select code from sys_depart where organ like '{0}%') or (billdata_fath.export='卖场' and organ='{0}')) ", value);
+                    ls_condition = string.Format(" and (billdata_fath.import in (select code from sys_depart where organ like '{0}%') \r\nor billdata_fath.export in (select code from sys_depart where organ like '{0}%') or (billdata_fath.export='卖场' and organ='{0}')) ", value);
                     break;
 
                 case "depart":
-                    str = string.Format(" and (billdata_fath.import like '{0}%' or billdata_fath.export like '{0}%') ", value);
+                    ls_condition = string.Format(" and (billdata_fath.import like '{0}%' or billdata_fath.export like '{0}%') ", value);
                     break;
 
                 case "provider":
@@ -552,36 +551,36 @@ namespace Jalmevik.Forest.Tiger
                     // goes through LIKE unchanged, so wildcards the user typed still work.
                     if (ls_value.StartsWith(",") || (ls_value.IndexOf(",") >= 0))
                     {
-                        str = string.Format(" and  ',{0},' like concat('%,',billdata_fath.provider,',%') ", value);
+                        ls_condition = string.Format(" and  ',{0},' like concat('%,',billdata_fath.provider,',%') ", value);
                     }
                     else
                     {
-                        str = string.Format(" and billdata_fath.provider like '{0}' ", value);
+                        ls_condition = string.Format(" and billdata_fath.provider like '{0}' ", value);
                     }
                     break;
 
                 case "jyfs":
-                    str = string.Format(" and billdata_fath.jyfs like '{0}%' ", value);
+                    ls_condition = string.Format(" and billdata_fath.jyfs like '{0}%' ", value);
                     break;
 
                 case "id":
-                    str = string.Format(" and billdata_fath.id like '{0}%' ", value);
+                    ls_condition = string.Format(" and billdata_fath.id like '{0}%' ", value);
                     break;
 
                 case "remark":
-                    str = string.Format(" and billdata_fath.remark like '%{0}%' ", value);
+                    ls_condition = string.Format(" and billdata_fath.remark like '%{0}%' ", value);
                     break;
 
                 case "operator":
                 case "verifier":
-                    str = string.Format(" and billdata_fath.{1}='{0}' ", value, ls_item);
+                    ls_condition = string.Format(" and billdata_fath.{1}='{0}' ", value, ls_item);
                     break;
 
                 default:
-                    str = base.AddCondition(ls_item, ls_value);
+                    ls_condition = base.AddCondition(ls_item, ls_value);
                     break;
             }
-            return str;
+            return ls_condition;
         }
 
         public override bool ue_CloseQuery()
@@ -595,7 +594,7 @@ namespace Jalmevik.Forest.Tiger
 
         public override string AddOtherCondition(xdic dic)
         {
-            string str3 = string.Empty;
+            string ls_condition = string.Empty;
             // Only the w_batch_treasurer window gets the extra client condition. It is based on
             // the first 4 characters of provider and on whether CenterID is empty. Every other
             // window adds nothing.
@@ -603,16 +602,16 @@ namespace Jalmevik.Forest.Tiger
             {
                 if ((this.CenterID == "") || (this.CenterID == string.Empty))
                 {
-                    str3 = string.Format(" and (organ_code='{0}' or left(billdata_fath.provider,4) in (select code from batch_client where ifnull(shop_code,'') = '总部'))", SYS.organ_code);
+                    ls_condition = string.Format(" and (organ_code='{0}' or left(billdata_fath.provider,4) in (select code from batch_client where ifnull(shop_code,'') = '总部'))", SYS.organ_code);
                 }
                 else
                 {
-                    str3 = string.Format("and (organ_code='{0}' and left(billdata_fath.provider,4) in (select code from batch_client where ifnull(shop_code,'') <> '总部'))", SYS.organ_code);
+                    ls_condition = string.Format("and (organ_code='{0}' and left(billdata_fath.provider,4) in (select code from batch_client where ifnull(shop_code,'') <> '总部'))", SYS.organ_code);
                 }
-                return str3;
+                return ls_condition;
             }
-            str3 = "";
-            return str3;
+            ls_condition = "";
+            return ls_condition;
         }
 
         public override string GenerateSQlQuery(xdic dic, string ls_sql)
@@ -636,23 +635,23 @@ namespace Jalmevik.Forest.Tiger
 
         public override void RightMenuClicked(object sender, EventArgs e)
         {
-            string str = string.Empty;
-            string item = string.Empty;
+            string ls_text = string.Empty;
+            string ls_treasurer = string.Empty;
             string ssql = string.Empty;
             Button button = null;
             if (sender is Button)
             {
                 button = sender as Button;
-                str = (sender as Button).Text;
+                ls_text = (sender as Button).Text;
                 // Select all and select none only change rows whose treasurer is empty, so posted
                 // bills are never ticked. The button text then flips to the opposite action.
-                if ((str == "全选") || (str == "全否"))
+                if ((ls_text == "全选") || (ls_text == "全否"))
                 {
                     int row = 1;
                     while (row <= this.dw_report.RowCount)
                     {
-                        item = this.dw_report.IsItemNull(row, "treasurer") ? string.Empty : this.dw_report.GetItemString(row, "treasurer", 0, false);
-                        if (item == string.Empty)
+                        ls_treasurer = this.dw_report.IsItemNull(row, "treasurer") ? string.Empty : this.dw_report.GetItemString(row, "treasurer", 0, false);
+                        if (ls_treasurer == string.Empty)
                         {
                             if (button.Text == "全选")
                             {
@@ -672,18 +671,18 @@ namespace Jalmevik.Forest.Tiger
                     base.RightMenuClicked(sender, e);
                 }
             }
-            // A Button sender falls through to here with str set to its caption. That caption
+            // A Button sender falls through to here with ls_text set to its caption. That caption
             // never equals the sync menu text, so it reaches the base handler a second time.
             if (sender is ToolStripMenuItem)
             {
-                ToolStripMenuItem item2 = sender as ToolStripMenuItem;
-                str = item2.Text;
+                ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
+                ls_text = menuItem.Text;
             }
             else if (sender is string)
             {
-                str = sender as string;
+                ls_text = sender as string;
             }
-            if (str == "同步单据记帐状态")
+            if (ls_text == "同步单据记帐状态")
             {
                 if (MessageBox.Show("是否同步单据记帐状态?", "提示", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
                 {
@@ -704,13 +703,13 @@ namespace Jalmevik.Forest.Tiger
 
         public override void dw_report_DoubleClick(object sender, EventArgs e)
         {
-            string itemString = string.Empty;
-            itemString = GetWindowConfig("DBCExecType", "message", "");
+            string ls_exec_type = string.Empty;
+            ls_exec_type = GetWindowConfig("DBCExecType", "message", "");
             // A double-click on a bill-number column opens the bill or its print preview,
             // depending on DBCExecType. A double-click anywhere else keeps the base behaviour.
             if (((this.dw_report.CurrentBand == BandType.Detail) && ((((this.dw_report.CurrentObject == "acceptid") || (this.dw_report.CurrentObject == "billid")) || (this.dw_report.CurrentObject == "id")) || (this.dw_report.CurrentObject == "voucher"))))
             {
-                switch (itemString)
+                switch (ls_exec_type)
                 {
                     case "显示票据":
                         RightMenuClicked("显示票据", e);
