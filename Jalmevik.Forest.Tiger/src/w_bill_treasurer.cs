@@ -101,10 +101,10 @@ namespace Jalmevik.Forest.Tiger
                 this.dw_report.SetRedrawOff();
                 for (int row = 1; row <= this.dw_report.RowCount; row++)
                 {
-                    string treasurer = this.dw_report.IsItemNull(row, "treasurer") ? string.Empty : this.dw_report.GetItemString(row, "treasurer", 0, false);
+                    string treasurer = this.dw_report.IsItemNull(row, "treasurer") ? string.Empty : this.dw_report.GetItemString(row, "treasurer", DataBuffer.Primary, false);
                     if (treasurer != string.Empty)
                     {
-                        id = this.dw_report.IsItemNull(row, "id") ? string.Empty : this.dw_report.GetItemString(row, "id", 0, false);
+                        id = this.dw_report.IsItemNull(row, "id") ? string.Empty : this.dw_report.GetItemString(row, "id", DataBuffer.Primary, false);
                         if (id != string.Empty)
                         {
                             // Undo here is driven by DataWindow row selection (isSelected), not by
@@ -115,7 +115,7 @@ namespace Jalmevik.Forest.Tiger
                             {
                                 continue;
                             }
-                            string billType = this.dw_report.IsItemNull(row, "bill_type") ? string.Empty : this.dw_report.GetItemString(row, "bill_type", 0, false);
+                            string billType = this.dw_report.IsItemNull(row, "bill_type") ? string.Empty : this.dw_report.GetItemString(row, "bill_type", DataBuffer.Primary, false);
                             if (billType == string.Empty)
                             {
                                 continue;
@@ -245,23 +245,23 @@ namespace Jalmevik.Forest.Tiger
                 {
                     // Only rows whose ifchoosed column is non-zero are posted. A null value counts
                     // as 0, so the row is skipped.
-                    if ((!this.dw_report.IsItemNull(row, "ifchoosed") ? ((int) this.dw_report.GetItemDouble(row, "ifchoosed", 0)) : 0) == 0)
+                    if ((!this.dw_report.IsItemNull(row, "ifchoosed") ? ((int) this.dw_report.GetItemDouble(row, "ifchoosed", DataBuffer.Primary)) : 0) == 0)
                     {
                         continue;
                     }
-                    string treasurer = this.dw_report.IsItemNull(row, "treasurer") ? string.Empty : this.dw_report.GetItemString(row, "treasurer", 0, false);
+                    string treasurer = this.dw_report.IsItemNull(row, "treasurer") ? string.Empty : this.dw_report.GetItemString(row, "treasurer", DataBuffer.Primary, false);
                     // A non-empty treasurer means the bill is already posted, so the row is
                     // skipped rather than posted twice.
                     if (treasurer != string.Empty)
                     {
                         continue;
                     }
-                    id = this.dw_report.IsItemNull(row, "id") ? string.Empty : this.dw_report.GetItemString(row, "id", 0, false);
+                    id = this.dw_report.IsItemNull(row, "id") ? string.Empty : this.dw_report.GetItemString(row, "id", DataBuffer.Primary, false);
                     if (id == string.Empty)
                     {
                         continue;
                     }
-                    string billType = this.dw_report.IsItemNull(row, "bill_type") ? string.Empty : this.dw_report.GetItemString(row, "bill_type", 0, false);
+                    string billType = this.dw_report.IsItemNull(row, "bill_type") ? string.Empty : this.dw_report.GetItemString(row, "bill_type", DataBuffer.Primary, false);
                     if (billType == string.Empty)
                     {
                         continue;
@@ -650,7 +650,7 @@ namespace Jalmevik.Forest.Tiger
                     int row = 1;
                     while (row <= this.dw_report.RowCount)
                     {
-                        ls_treasurer = this.dw_report.IsItemNull(row, "treasurer") ? string.Empty : this.dw_report.GetItemString(row, "treasurer", 0, false);
+                        ls_treasurer = this.dw_report.IsItemNull(row, "treasurer") ? string.Empty : this.dw_report.GetItemString(row, "treasurer", DataBuffer.Primary, false);
                         if (ls_treasurer == string.Empty)
                         {
                             if (button.Text == "全选")
