@@ -72,240 +72,236 @@ namespace Jalmevik.Forest.Tiger
 
         public override string AddCondition(xdic rq)
         {
-            string text = string.Empty;
-            string text2 = string.Empty;
-            string text3 = string.Empty;
-            string text4 = string.Empty;
-            string str2 = string.Empty;
-            string str3 = string.Empty;
-            string str4 = string.Empty;
+            string conditions = string.Empty;
+            string subqueryConditions = string.Empty;
+            string value = string.Empty;
+            string condition = string.Empty;
+            string tableName = string.Empty;
             double min = -999999.0;
             double max = 999999.0;
-            string text5 = string.Empty;
             if (this.is_tbname == string.Empty)
             {
-                str4 = (this.WindowName == "w_sell_waste_day") ? "sell_waste_day" : "sell_waste_all";
+                tableName = (this.WindowName == "w_sell_waste_day") ? "sell_waste_day" : "sell_waste_all";
             }
             else
             {
-                str4 = this.is_tbname;
+                tableName = this.is_tbname;
             }
             foreach (KeyValuePair<string, object> pair in rq)
             {
-                string str8 = string.Empty;
+                string rawValue = string.Empty;
                 if (pair.Value == null)
                 {
                     continue;
                 }
                 if (pair.Value is DateTime)
                 {
-                    str8 = ((DateTime)pair.Value).ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    rawValue = ((DateTime)pair.Value).ToString("yyyy-MM-dd HH:mm:ss.fff");
                 }
                 else
                 {
-                    str8 = pair.Value.ToString();
+                    rawValue = pair.Value.ToString();
                 }
-                str2 = SqlEscape(str8);
-                if (str2.ToString() == string.Empty)
+                value = SqlEscape(rawValue);
+                if (value.ToString() == string.Empty)
                 {
                     continue;
                 }
-                str3 = string.Empty;
-                string str7 = pair.Key;
-                switch (str7)
+                condition = string.Empty;
+                switch (pair.Key)
                 {
                     case "startdate":
-                        if (base_function.IsDateTime(str2))
+                        if (base_function.IsDateTime(value))
                         {
                             if (Program.GetSystemConfig("SYS_24HOUR", "status", "") == "1")
                             {
-                                str3 = string.Format(" and sell_waste_day.selltime>='{0}' ", str2);
-                                text4 += string.Format(" and s1.selltime>='{0}' ", str2);
+                                condition = string.Format(" and sell_waste_day.selltime>='{0}' ", value);
+                                subqueryConditions += string.Format(" and s1.selltime>='{0}' ", value);
                             }
                             else
                             {
-                                str3 = string.Format(" and sell_waste_day.selldate>='{0}' ", str2);
-                                text4 += string.Format(" and s1.selldate>='{0}' ", str2);
+                                condition = string.Format(" and sell_waste_day.selldate>='{0}' ", value);
+                                subqueryConditions += string.Format(" and s1.selldate>='{0}' ", value);
                             }
                         }
                         break;
 
                     case "enddate":
-                        if (base_function.IsDateTime(str2))
+                        if (base_function.IsDateTime(value))
                         {
                             if (Program.GetSystemConfig("SYS_24HOUR", "status", "") == "1")
                             {
-                                str3 = string.Format(" and sell_waste_day.selldate<='{0}' ", str2);
-                                text4 += string.Format(" and s1.selldate<='{0}' ", str2);
+                                condition = string.Format(" and sell_waste_day.selldate<='{0}' ", value);
+                                subqueryConditions += string.Format(" and s1.selldate<='{0}' ", value);
                             }
                             else
                             {
-                                str3 = string.Format(" and sell_waste_day.selldate<='{0}' ", str2);
-                                text4 += string.Format(" and s1.selltime<='{0}' ", str2);
+                                condition = string.Format(" and sell_waste_day.selldate<='{0}' ", value);
+                                subqueryConditions += string.Format(" and s1.selltime<='{0}' ", value);
                             }
                         }
                         break;
 
                     case "posid":
-                        str3 = string.Format(" and sell_waste_day.posid like '{0}' ", str2);
+                        condition = string.Format(" and sell_waste_day.posid like '{0}' ", value);
                         break;
 
                     case "receid":
-                        text += string.Format(" and sell_waste_day.receid like '{0}' ", str2);
+                        conditions += string.Format(" and sell_waste_day.receid like '{0}' ", value);
                         break;
 
                     case "organ":
-                        text += string.Format(" and sell_waste_day.depart in (select code from sys_depart where organ like '{0}%') ", str2);
+                        conditions += string.Format(" and sell_waste_day.depart in (select code from sys_depart where organ like '{0}%') ", value);
                         break;
 
                     case "depart":
-                        text += string.Format(" and sell_waste_day.depart like '{0}%' ", str2);
+                        conditions += string.Format(" and sell_waste_day.depart like '{0}%' ", value);
                         break;
 
                     case "receipt":
-                        str3 = string.Format(" and sell_waste_day.receipt like '{0}' ", str2);
+                        condition = string.Format(" and sell_waste_day.receipt like '{0}' ", value);
                         break;
 
                     case "seller":
-                        if (str2 == " ")
+                        if (value == " ")
                         {
-                            str3 = string.Format(" and ifnull(sell_waste_day.seller,' ') = ' ' ", new object[0]);
+                            condition = string.Format(" and ifnull(sell_waste_day.seller,' ') = ' ' ", new object[0]);
                         }
                         else
                         {
-                            str3 = string.Format(" and sell_waste_day.seller = '{0}' ", str2);
+                            condition = string.Format(" and sell_waste_day.seller = '{0}' ", value);
                         }
                         break;
 
                     case "selltype":
-                        switch (str2)
+                        switch (value)
                         {
                             case "46":
-                                str3 = " and ifnull(sell_waste_day.client,'')=''";
+                                condition = " and ifnull(sell_waste_day.client,'')=''";
                                 break;
 
                             case "47":
-                                str3 = " and ifnull(sell_waste_day.client,'')<>''";
+                                condition = " and ifnull(sell_waste_day.client,'')<>''";
                                 break;
 
                             case "100":
-                                str3 = " and sell_waste_day.selltype like '%' ";
+                                condition = " and sell_waste_day.selltype like '%' ";
                                 break;
 
                             default:
-                                str3 = this.AddCondition(pair.Key, str8);
+                                condition = this.AddCondition(pair.Key, rawValue);
                                 break;
                         }
-                        if (str3 == string.Empty)
+                        if (condition == string.Empty)
                         {
-                            str3 = string.Format(" and sell_waste_day.selltype='{0}' ", str2);
+                            condition = string.Format(" and sell_waste_day.selltype='{0}' ", value);
                         }
                         break;
 
                     case "type":
-                        if (str2.IndexOf(",") > 0)
+                        if (value.IndexOf(",") > 0)
                         {
-                            str2 = ("'" + str2 + "'").Replace(",", "','");
-                            str3 = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.type in ({0}) ) ", str2, str4, text4);
+                            value = ("'" + value + "'").Replace(",", "','");
+                            condition = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.type in ({0}) ) ", value, tableName, subqueryConditions);
                         }
-                        else if (str2 == "清除")
+                        else if (value == "清除")
                         {
-                            str3 = string.Format(" and not exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.type in ('单品销售','退货','付款','找钱','更正') ) ", str2, str4, text4);
+                            condition = string.Format(" and not exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.type in ('单品销售','退货','付款','找钱','更正') ) ", value, tableName, subqueryConditions);
                         }
                         else
                         {
-                            str3 = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.type like '%{0}%') ", str2, str4, text4);
+                            condition = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.type like '%{0}%') ", value, tableName, subqueryConditions);
                         }
                         if (pair.Value.ToString() == "清除")
                         {
-                            str3 = string.Format(" and sell_waste_day.region='{2}'", new object[] { str4, pair.Key, SqlEscape(pair.Value.ToString()) });
+                            condition = string.Format(" and sell_waste_day.region='{2}'", new object[] { tableName, pair.Key, SqlEscape(pair.Value.ToString()) });
                         }
                         else
                         {
-                            str3 = string.Format(" and sell_waste_day.type like '{2}'", new object[] { str4, pair.Key, SqlEscape(pair.Value.ToString()) });
+                            condition = string.Format(" and sell_waste_day.type like '{2}'", new object[] { tableName, pair.Key, SqlEscape(pair.Value.ToString()) });
                         }
                         break;
 
                     case "cardid":
-                        str3 = string.Format(" and (sell_waste_day.card_face like '{0}%' or sell_waste_day.cardid='{0}') ", str2);
-                        str3 = string.Format(" and exists(select 1 from {1} s1,vip_cards where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and vip_cards.card_id=s1.cardid and (vip_cards.card_face like '{0}%' or vip_cards.card_id='{0}')  ) ", str2, str4, text4);
+                        condition = string.Format(" and (sell_waste_day.card_face like '{0}%' or sell_waste_day.cardid='{0}') ", value);
+                        condition = string.Format(" and exists(select 1 from {1} s1,vip_cards where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and vip_cards.card_id=s1.cardid and (vip_cards.card_face like '{0}%' or vip_cards.card_id='{0}')  ) ", value, tableName, subqueryConditions);
                         break;
 
                     case "provider":
-                        str3 = string.Format(" and commodity.provider='{0}' ", str2);
+                        condition = string.Format(" and commodity.provider='{0}' ", value);
                         break;
 
                     case "payment":
                         if (this.dw_report.DataWindowObject == "dw_sell_waste_payment_mx")
                         {
-                            str3 = string.Format(" and sell_waste_day.payment like '{0}%' ", str2, str4, text4);
+                            condition = string.Format(" and sell_waste_day.payment like '{0}%' ", value, tableName, subqueryConditions);
                             if (rq.GetString("region") != string.Empty)
                             {
-                                str3 = str3 + string.Format(" and sell_waste_day.region='{0}' ", SqlEscape(rq.GetString("region")));
+                                condition = condition + string.Format(" and sell_waste_day.region='{0}' ", SqlEscape(rq.GetString("region")));
                             }
                         }
-                        else if (str2 == "提货卡返利")
+                        else if (value == "提货卡返利")
                         {
-                            str3 = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.payment like '%提货卡%' and s1.region=05 and s1.type<>'作废') ", str2, str4, text4);
+                            condition = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.payment like '%提货卡%' and s1.region=05 and s1.type<>'作废') ", value, tableName, subqueryConditions);
                         }
                         else
                         {
-                            str3 = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.payment like '%{0}%' and s1.type<>'作废') ", str2, str4, text4);
+                            condition = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.payment like '%{0}%' and s1.type<>'作废') ", value, tableName, subqueryConditions);
                         }
                         break;
 
                     case "sum_sell_1":
-                        if (base_function.IsNumber(str2))
+                        if (base_function.IsNumber(value))
                         {
-                            min = double.Parse(str2);
+                            min = double.Parse(value);
                         }
                         break;
 
                     case "sum_sell_2":
-                        if (base_function.IsNumber(str2))
+                        if (base_function.IsNumber(value))
                         {
-                            max = double.Parse(str2);
+                            max = double.Parse(value);
                         }
                         break;
 
                     case "code":
-                        str3 = string.Format(" and (sell_waste_day.code='{0}' or sell_waste_day.code in(select id from commodity_chi where code='{0}')) ", str2);
+                        condition = string.Format(" and (sell_waste_day.code='{0}' or sell_waste_day.code in(select id from commodity_chi where code='{0}')) ", value);
                         break;
 
                     case "barcode":
-                        str3 = string.Format(" and (sell_waste_day.barcode like '%{0}') ", str2);
+                        condition = string.Format(" and (sell_waste_day.barcode like '%{0}') ", value);
                         break;
 
                     case "nature":
-                        str3 = string.Format(" and sell_waste_day.code in(select code from commodity where '{0}' like concat('%',substring(nature,1,2),'%')) ", str2);
+                        condition = string.Format(" and sell_waste_day.code in(select code from commodity where '{0}' like concat('%',substring(nature,1,2),'%')) ", value);
                         break;
 
                     case "region":
-                        str3 = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.region='{0}' and s1.type<>'作废') ", str2, str4, text4);
+                        condition = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.region='{0}' and s1.type<>'作废') ", value, tableName, subqueryConditions);
                         break;
 
                     default:
-                        str3 = this.AddCondition(pair.Key, str8);
+                        condition = this.AddCondition(pair.Key, rawValue);
                         break;
                 }
-                if (str3 != string.Empty)
+                if (condition != string.Empty)
                 {
-                    text += str3;
+                    conditions += condition;
                 }
             }
             if (this.WindowName == "w_sell_waste_cancel")
             {
-                text += string.Format(" and sell_waste_day.type not in ('单品销售','退货','更正','付款','找钱','签到','交班','费用收入','费用支出','会员充值') ", new object[0]);
+                conditions += string.Format(" and sell_waste_day.type not in ('单品销售','退货','更正','付款','找钱','签到','交班','费用收入','费用支出','会员充值') ", new object[0]);
                 if ((min > -999999.0) || (max < 999999.0))
                 {
-                    text += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and date_format(s1.selltime,'%Y-%m-%d')<=>date_format(sell_waste_day.selltime,'%Y-%m-%d') \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tgroup by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) ", new object[] { str2, str4, min, max });
+                    conditions += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and date_format(s1.selltime,'%Y-%m-%d')<=>date_format(sell_waste_day.selltime,'%Y-%m-%d') \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tgroup by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) ", new object[] { value, tableName, min, max });
                 }
             }
             else if ((min > -999999.0) || (max < 999999.0))
             {
-                text += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and date_format(s1.selltime,'%Y-%m-%d')<=>date_format(sell_waste_day.selltime,'%Y-%m-%d') \r\n\t\t\t\t\tand s1.type in ('付款','找钱') group by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) ", new object[] { str2, str4, min, max });
+                conditions += string.Format(" and (select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and date_format(s1.selltime,'%Y-%m-%d')<=>date_format(sell_waste_day.selltime,'%Y-%m-%d') \r\n\t\t\t\t\tand s1.type in ('付款','找钱') group by date_format(s1.selltime,'%Y-%m-%d'),s1.posid,s1.receipt having sum(s1.sum_sell)>={2} and sum(s1.sum_sell)<={3}) ", new object[] { value, tableName, min, max });
             }
-            return Regex.Replace(text, "...result...", text4, RegexOptions.IgnoreCase);
+            return Regex.Replace(conditions, "...result...", subqueryConditions, RegexOptions.IgnoreCase);
         }
 
         public override void dw_report_DoubleClick(object sender, EventArgs e)
@@ -333,11 +329,11 @@ namespace Jalmevik.Forest.Tiger
 
         public override void radio_CheckedChanged(object sender, EventArgs e)
         {
-            string text = string.Empty;
-            string str2 = string.Empty;
-            string str3 = string.Empty;
-            string str4 = string.Empty;
-            bool flag = true;
+            string choice = string.Empty;
+            string dwObject = string.Empty;
+            string sql = string.Empty;
+            string sumType = string.Empty;
+            bool reload = true;
             if (sender is RadioButton)
             {
                 if (!(sender as RadioButton).Checked)
@@ -348,39 +344,38 @@ namespace Jalmevik.Forest.Tiger
             try
             {
                 this.dw_report.SetRedrawOff();
-                text = (sender as RadioButton).Text;
-                string str6 = text;
-                switch (str6)
+                choice = (sender as RadioButton).Text;
+                switch (choice)
                 {
                     case "明细":
-                        str2 = "dw_sell_waste_day";
+                        dwObject = "dw_sell_waste_day";
                         break;
 
                     case "小票汇总":
-                        str2 = "dw_sell_waste_receipt";
+                        dwObject = "dw_sell_waste_receipt";
                         break;
 
                     case "付款明细":
-                        str2 = "dw_sell_waste_payment_mx";
+                        dwObject = "dw_sell_waste_payment_mx";
                         break;
 
                     case "营业中":
-                        str2 = this.dw_report.DataWindowObject;
-                        this.is_type = text;
+                        dwObject = this.dw_report.DataWindowObject;
+                        this.is_type = choice;
                         break;
 
                     case "营业后":
-                        str2 = this.dw_report.DataWindowObject;
-                        this.is_type = text;
+                        dwObject = this.dw_report.DataWindowObject;
+                        this.is_type = choice;
                         break;
 
                     default:
                         return;
                 }
-                if (str2 == "dw_sell_waste_day")
+                if (dwObject == "dw_sell_waste_day")
                 {
-                    str4 = this.GetWindowConfig("SellhzType", "message", "");
-                    switch (str4)
+                    sumType = this.GetWindowConfig("SellhzType", "message", "");
+                    switch (sumType)
                     {
                         case "付款金额":
                             this.dw_report.Modify("compute_4.expression=\"sum(case(   type   when '付款' then  sum_sell when '找钱' then  sum_sell else 0 ) )\"");
@@ -391,13 +386,13 @@ namespace Jalmevik.Forest.Tiger
                             break;
                     }
                 }
-                if (this.dw_report.DataWindowObject == str2)
+                if (this.dw_report.DataWindowObject == dwObject)
                 {
-                    flag = false;
+                    reload = false;
                 }
                 else
                 {
-                    this.dw_report.DataWindowObject = str2;
+                    this.dw_report.DataWindowObject = dwObject;
                 }
                 if (this is w_sell_waste_all)
                 {
@@ -413,18 +408,18 @@ namespace Jalmevik.Forest.Tiger
                 {
                     if ((this.is_type == "营业中") || (this.is_type == string.Empty))
                     {
-                        str3 = this.dw_report.is_sql;
-                        str3 = Regex.Replace(str3, "FROM SELL_WASTE_ALL SELL_WASTE_DAY", "FROM SELL_WASTE_DAY", RegexOptions.IgnoreCase);
+                        sql = this.dw_report.is_sql;
+                        sql = Regex.Replace(sql, "FROM SELL_WASTE_ALL SELL_WASTE_DAY", "FROM SELL_WASTE_DAY", RegexOptions.IgnoreCase);
                         this.is_tbname = "sell_waste_day";
                     }
                     else
                     {
-                        str3 = Regex.Replace(this.dw_report.is_sql, "FROM SELL_WASTE_DAY", "FROM SELL_WASTE_ALL SELL_WASTE_DAY", RegexOptions.IgnoreCase);
+                        sql = Regex.Replace(this.dw_report.is_sql, "FROM SELL_WASTE_DAY", "FROM SELL_WASTE_ALL SELL_WASTE_DAY", RegexOptions.IgnoreCase);
                         this.is_tbname = "sell_waste_all";
                     }
-                    this.dw_report.is_sql = str3;
+                    this.dw_report.is_sql = sql;
                 }
-                if (flag)
+                if (reload)
                 {
                     this.DataWindowChildLoadInfo("local");
                 }
@@ -441,28 +436,28 @@ namespace Jalmevik.Forest.Tiger
 
         public override void RightMenuClicked(object sender, EventArgs e)
         {
-            string str = string.Empty;
-            string text2 = string.Empty;
+            string menuText = string.Empty;
+            string part = string.Empty;
             List<xdic> jsonData = null;
-            List<xdic> list2 = new List<xdic>();
-            StringBuilder builder = new StringBuilder();
-            StringBuilder builder2 = new StringBuilder();
-            int num = 0;
-            string text = string.Empty;
+            List<xdic> receipts = new List<xdic>();
+            StringBuilder integralSql = new StringBuilder();
+            StringBuilder wasteSql = new StringBuilder();
+            int selectedRow = 0;
+            string logText = string.Empty;
             if (sender is ToolStripMenuItem)
             {
                 ToolStripMenuItem item = sender as ToolStripMenuItem;
-                str = item.Text;
+                menuText = item.Text;
             }
             else if (sender is Button)
             {
-                str = (sender as Button).Text; // a quick-menu button
+                menuText = (sender as Button).Text; // a quick-menu button
             }
-            switch (str)
+            switch (menuText)
             {
                 case "推送电子收银条":
-                    num = this.dw_report.FindRow("isSelected()", 1, this.dw_report.RowCount);
-                    if (num <= 0)
+                    selectedRow = this.dw_report.FindRow("isSelected()", 1, this.dw_report.RowCount);
+                    if (selectedRow <= 0)
                     {
                         return;
                     }
@@ -472,33 +467,33 @@ namespace Jalmevik.Forest.Tiger
                         var source = from row in jsonData group row by new Tuple<string, string, string>(row.GetDateTime("selldate").ToString("yyyy-MM-dd"), row.GetString("posid"), row.GetString("receipt"));
                         foreach (var group in source)
                         {
-                            text2 = string.Format("select\r\n\t\t\t\t\t\t\t\t(select mobile from vip_customers where vip_customers.id=vip_cards.customer_id limit 1) as mobile,\r\n\t\t\t\t\t\t\t\tvip_cards.integral_all,\r\n\t\t\t\t\t\t\taccount_integral.* from account_integral,vip_cards\r\n\t\t\t\t\t\t\twhere account_integral.busdate>='{0}' and account_integral.busdate<date_add('{0}',interval 1 day) \r\n\t\t\t\t\t\t\t\t\tand account_integral.receipt='{2}' and account_integral.posid='{1}' and account_integral.resume='自动积分'\r\n\t\t\t\t\t\t\t\t\tand vip_cards.card_id=account_integral.card_id", group.Key.Item1, SqlEscape(group.Key.Item2), SqlEscape(group.Key.Item3));
-                            builder.AppendLine(text2);
-                            text2 = "union all";
-                            builder.AppendLine(text2);
-                            text2 = string.Format("select\r\n\t\t\t\t\t\t\t\tcommodity.name,\r\n\t\t\t\t\t\t\t\tcommodity.spec,\r\n\t\t\t\t\t\t\t\tcommodity.unit,\r\n\t\t\t\t\t\t\t\tsell_waste_day.*\r\n\t\t\t\t\t\t\tfrom sell_waste_day left join commodity on commodity.code=sell_waste_day.code\r\n\t\t\t\t\t\t\twhere sell_waste_day.selldate>='{0}' and sell_waste_day.selldate<date_add('{0}',interval 1 day) \r\n\t\t\t\t\t\t\t\t\tand sell_waste_day.receipt='{2}' and sell_waste_day.posid='{1}'", group.Key.Item1, SqlEscape(group.Key.Item2), SqlEscape(group.Key.Item3));
-                            builder2.AppendLine(text2);
-                            text2 = "union all";
-                            builder2.AppendLine(text2);
+                            part = string.Format("select\r\n\t\t\t\t\t\t\t\t(select mobile from vip_customers where vip_customers.id=vip_cards.customer_id limit 1) as mobile,\r\n\t\t\t\t\t\t\t\tvip_cards.integral_all,\r\n\t\t\t\t\t\t\taccount_integral.* from account_integral,vip_cards\r\n\t\t\t\t\t\t\twhere account_integral.busdate>='{0}' and account_integral.busdate<date_add('{0}',interval 1 day) \r\n\t\t\t\t\t\t\t\t\tand account_integral.receipt='{2}' and account_integral.posid='{1}' and account_integral.resume='自动积分'\r\n\t\t\t\t\t\t\t\t\tand vip_cards.card_id=account_integral.card_id", group.Key.Item1, SqlEscape(group.Key.Item2), SqlEscape(group.Key.Item3));
+                            integralSql.AppendLine(part);
+                            part = "union all";
+                            integralSql.AppendLine(part);
+                            part = string.Format("select\r\n\t\t\t\t\t\t\t\tcommodity.name,\r\n\t\t\t\t\t\t\t\tcommodity.spec,\r\n\t\t\t\t\t\t\t\tcommodity.unit,\r\n\t\t\t\t\t\t\t\tsell_waste_day.*\r\n\t\t\t\t\t\t\tfrom sell_waste_day left join commodity on commodity.code=sell_waste_day.code\r\n\t\t\t\t\t\t\twhere sell_waste_day.selldate>='{0}' and sell_waste_day.selldate<date_add('{0}',interval 1 day) \r\n\t\t\t\t\t\t\t\t\tand sell_waste_day.receipt='{2}' and sell_waste_day.posid='{1}'", group.Key.Item1, SqlEscape(group.Key.Item2), SqlEscape(group.Key.Item3));
+                            wasteSql.AppendLine(part);
+                            part = "union all";
+                            wasteSql.AppendLine(part);
                         }
-                        if (builder.Length >= 5)
+                        if (integralSql.Length >= 5)
                         {
-                            builder.Length -= 11;
-                            builder2.Length -= 11;
-                            list2 = zg.GetSQLJSon(builder.ToString()) as List<xdic>;
-                            jsonData = zg.GetSQLJSon(builder2.ToString()) as List<xdic>;
-                            foreach (xdic xdic in list2)
+                            integralSql.Length -= 11;
+                            wasteSql.Length -= 11;
+                            receipts = zg.GetSQLJSon(integralSql.ToString()) as List<xdic>;
+                            jsonData = zg.GetSQLJSon(wasteSql.ToString()) as List<xdic>;
+                            foreach (xdic receipt in receipts)
                             {
-                                List<xdic> receiptRows = jsonData.FindAll(row => ((row.GetDateTime("selldate") >= DateTime.Parse(xdic.GetDateTime("busdate").ToString("yyyy-MM-dd"))) && (row.GetString("posid") == xdic.GetString("posid"))) && (row.GetString("receipt") == xdic.GetString("receipt")));
-                                xdic["salesitems"] = receiptRows.FindAll(row => ((row.GetString("type") == "单品销售") || (row.GetString("type") == "退货")) || (row.GetString("type") == "赠送"));
-                                xdic["salestender"] = receiptRows.FindAll(row => (row.GetString("type") == "付款") || (row.GetString("type") == "找钱"));
+                                List<xdic> receiptRows = jsonData.FindAll(row => ((row.GetDateTime("selldate") >= DateTime.Parse(receipt.GetDateTime("busdate").ToString("yyyy-MM-dd"))) && (row.GetString("posid") == receipt.GetString("posid"))) && (row.GetString("receipt") == receipt.GetString("receipt")));
+                                receipt["salesitems"] = receiptRows.FindAll(row => ((row.GetString("type") == "单品销售") || (row.GetString("type") == "退货")) || (row.GetString("type") == "赠送"));
+                                receipt["salestender"] = receiptRows.FindAll(row => (row.GetString("type") == "付款") || (row.GetString("type") == "找钱"));
                             }
-                            object obj2 = zg.ServiceInvoke("PushReceiptInfo", list2);
-                            text2 = xjson.to_string(obj2);
-                            text = "Request:\r\n" + xjson.to_string(list2) + "\r\n\r\nResponse:\r\n" + text2;
-                            File.WriteAllText(Jalmevik.NoName.ApplicationPath + @"\temp\PushReceiptInfo_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".txt", text);
-                            Clipboard.SetText(text2);
-                            MsgBox.Show(text2);
+                            object response = zg.ServiceInvoke("PushReceiptInfo", receipts);
+                            part = xjson.to_string(response);
+                            logText = "Request:\r\n" + xjson.to_string(receipts) + "\r\n\r\nResponse:\r\n" + part;
+                            File.WriteAllText(Jalmevik.NoName.ApplicationPath + @"\temp\PushReceiptInfo_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".txt", logText);
+                            Clipboard.SetText(part);
+                            MsgBox.Show(part);
                         }
                     }
                     break;
@@ -510,25 +505,25 @@ namespace Jalmevik.Forest.Tiger
 
         public override bool CheckQuery(ref string as_errmsg, xdic qs)
         {
-            bool flag = false;
-            int num = 0;
-            flag = base.CheckQuery(ref as_errmsg, qs);
-            if (!flag)
+            bool passed = false;
+            int days = 0;
+            passed = base.CheckQuery(ref as_errmsg, qs);
+            if (!passed)
             {
                 return false;
             }
-            DateTime time = new DateTime(2000, 1, 1);
-            DateTime time2 = new DateTime(2099, 12, 31);
+            DateTime startDate = new DateTime(2000, 1, 1);
+            DateTime endDate = new DateTime(2099, 12, 31);
             if ((qs["startdate"] != null) &&  qs["startdate"] is DateTime)
             {
-                time = qs.GetDateTime("startdate");
+                startDate = qs.GetDateTime("startdate");
             }
             if ((qs["enddate"] != null) &&  qs["enddate"] is DateTime)
             {
-                time2 = qs.GetDateTime("enddate");
+                endDate = qs.GetDateTime("enddate");
             }
-            num = (time2 - time).Days;
-            if ((num > 90) && (MessageBox.Show("查询期间太长，可能无法查出结果，是否继续?", "询问", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes))
+            days = (endDate - startDate).Days;
+            if ((days > 90) && (MessageBox.Show("查询期间太长，可能无法查出结果，是否继续?", "询问", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes))
             {
                 return false;
             }
