@@ -63,32 +63,31 @@ namespace Jalmevik.Forest.Tiger
         public override void dw_1_ItemChanged(object sender, ItemChangedEventArgs e)
         {
             DataWindowChild child = null;
-            int num = 0;
-            string str = string.Empty;
-            string str2 = string.Empty;
+            int ll_row = 0;
+            string ls_jyfs = string.Empty;
+            string ls_contractid = string.Empty;
             // The base handler runs first and may already have rejected the change, which is
             // checked right after.
             base.dw_1_ItemChanged(sender, e);
             if (e.Action != ItemChangedAction.Reject)
             {
-                string str4 = e.ColumnName;
-                if (str4 != "provider")
+                if (e.ColumnName != "provider")
                 {
                     return;
                 }
                 child = this.dw_1.GetChild("provider");
                 // FindRow returns 0 or less when no dropdown row has this code, which is treated
                 // as an invalid supplier.
-                num = child.FindRow("code='" + e.Data + "'", 1, child.RowCount);
-                if (num <= 0)
+                ll_row = child.FindRow("code='" + e.Data + "'", 1, child.RowCount);
+                if (ll_row <= 0)
                 {
                     MsgBox.Show("无效的供应商,请检查!");
                     e.Action = ItemChangedAction.Reject;
                 }
                 else
                 {
-                    str = child.GetItemString(num, "jyfs");
-                    if ((str != "联营") && (str != "租赁"))
+                    ls_jyfs = child.GetItemString(ll_row, "jyfs");
+                    if ((ls_jyfs != "联营") && (ls_jyfs != "租赁"))
                     {
                         MsgBox.Show("该供应商非联营供应商,不允许进行本项操作!");
                         e.Action = ItemChangedAction.Reject;
@@ -104,8 +103,8 @@ namespace Jalmevik.Forest.Tiger
                         // several the user must choose.
                         if (child.RowCount == 1)
                         {
-                            str2 = child.GetItemString(1, "id");
-                            this.dw_1.SetItemString(e.RowNumber, "contractid", str2);
+                            ls_contractid = child.GetItemString(1, "id");
+                            this.dw_1.SetItemString(e.RowNumber, "contractid", ls_contractid);
                         }
                     }
                 }
@@ -119,33 +118,33 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override void dw_2_ItemChanged(object sender, ItemChangedEventArgs e)
         {
-            double num = 0.0;
-            double num2 = 0.0;
-            double num3 = 0.0;
+            double ld_costnew = 0.0;
+            double ld_costprice = 0.0;
+            double ld_droprate = 0.0;
             switch (e.ColumnName)
             {
                 case "droprate":
                     // A null costprice counts as 0, so cost_new then equals the rate entered.
-                    num2 = !this.dw_2.IsItemNull(e.RowNumber, "costprice") ? this.dw_2.GetItemDouble(e.RowNumber, "costprice") : 0.0;
+                    ld_costprice = !this.dw_2.IsItemNull(e.RowNumber, "costprice") ? this.dw_2.GetItemDouble(e.RowNumber, "costprice") : 0.0;
                     // Empty or non-numeric input is rejected.
-                    if (!double.TryParse(e.Data, out num3))
+                    if (!double.TryParse(e.Data, out ld_droprate))
                     {
                         e.Action = ItemChangedAction.Reject;
                         return;
                     }
-                    num = num2 + num3;
-                    this.dw_2.SetItemDouble(e.RowNumber, "cost_new", num);
+                    ld_costnew = ld_costprice + ld_droprate;
+                    this.dw_2.SetItemDouble(e.RowNumber, "cost_new", ld_costnew);
                     break;
 
                 case "cost_new":
-                    if (!double.TryParse(e.Data, out num))
+                    if (!double.TryParse(e.Data, out ld_costnew))
                     {
                         e.Action = ItemChangedAction.Reject;
                         return;
                     }
-                    num2 = !this.dw_2.IsItemNull(e.RowNumber, "costprice") ? this.dw_2.GetItemDouble(e.RowNumber, "costprice") : 0.0;
-                    num3 = num - num2;
-                    this.dw_2.SetItemDouble(e.RowNumber, "droprate", num3);
+                    ld_costprice = !this.dw_2.IsItemNull(e.RowNumber, "costprice") ? this.dw_2.GetItemDouble(e.RowNumber, "costprice") : 0.0;
+                    ld_droprate = ld_costnew - ld_costprice;
+                    this.dw_2.SetItemDouble(e.RowNumber, "droprate", ld_droprate);
                     break;
 
                 default:
@@ -169,18 +168,18 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override bool SetDataWindowCommodityInfo(n_dwobject dw_target, int ai_row, object obj, bool ab_refresh = true, string as_dropcolumn = "")
         {
-            bool flag = false;
-            double num = 0.0;
-            flag = base.SetDataWindowCommodityInfo(dw_target, ai_row, obj, ab_refresh, as_dropcolumn);
-            if (flag)
+            bool lb_return = false;
+            double ld_rate = 0.0;
+            lb_return = base.SetDataWindowCommodityInfo(dw_target, ai_row, obj, ab_refresh, as_dropcolumn);
+            if (lb_return)
             {
-                num = this.dw_2.IsItemNull(ai_row, "rate") ? 0.0 : this.dw_2.GetItemDouble(ai_row, "rate");
-                this.dw_2.SetItemDouble(ai_row, "cost_old", num);
-                this.dw_2.SetItemDouble(ai_row, "costprice", num);
-                this.dw_2.SetItemDouble(ai_row, "cost_new", num);
+                ld_rate = this.dw_2.IsItemNull(ai_row, "rate") ? 0.0 : this.dw_2.GetItemDouble(ai_row, "rate");
+                this.dw_2.SetItemDouble(ai_row, "cost_old", ld_rate);
+                this.dw_2.SetItemDouble(ai_row, "costprice", ld_rate);
+                this.dw_2.SetItemDouble(ai_row, "cost_new", ld_rate);
                 this.dw_2.SetItemDouble(ai_row, "agio", 100.0);
             }
-            return flag;
+            return lb_return;
         }
 
         /// <summary>
@@ -191,14 +190,13 @@ namespace Jalmevik.Forest.Tiger
         public override bool BatchSetDataWindowData(int ai_row, string as_column, string as_data)
         {
             ItemChangedEventArgs data = new ItemChangedEventArgs(ai_row, as_column, as_data, 0);
-            string str = as_column;
-            if (str == null)
+            if (as_column == null)
             {
                 return false;
             }
-            if (!(str == "droprate"))
+            if (as_column != "droprate")
             {
-                if (str != "cost_new")
+                if (as_column != "cost_new")
                 {
                     return false;
                 }
@@ -264,12 +262,12 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override bool ue_stop()
         {
-            bool flag = true;
-            string str = string.Empty;
-            DateTime time = new DateTime(0x7d0, 1, 1);
-            DateTime today = DateTime.Today;
-            string str2 = string.Empty;
-            string str3 = DateTime.Today.AddDays(-1.0).ToString("yyyy-MM-dd");
+            bool lb_success = true;
+            string ls_sql = string.Empty;
+            DateTime ldt_startdate = new DateTime(0x7d0, 1, 1);
+            DateTime ldt_enddate = DateTime.Today;
+            string ls_msg = string.Empty;
+            string ls_enddate = DateTime.Today.AddDays(-1.0).ToString("yyyy-MM-dd");
             if (!this.ib_verify)
             {
                 return false;
@@ -286,11 +284,11 @@ namespace Jalmevik.Forest.Tiger
             {
                 // A missing startdate falls back to 2000-01-01, and a missing enddate falls back
                 // to today.
-                time = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "startdate") ? DateTime.Parse("2000-01-01") : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "startdate");
+                ldt_startdate = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "startdate") ? DateTime.Parse("2000-01-01") : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "startdate");
             }
             if (this.dw_main.DataWindowColumnExists("enddate") && (this.dw_main.il_CurrentRow > 0))
             {
-                today = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "enddate") ? DateTime.Today : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "enddate");
+                ldt_enddate = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "enddate") ? DateTime.Today : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "enddate");
             }
             if (MessageBox.Show("是否确认终止单据?", "询问", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
             {
@@ -298,39 +296,39 @@ namespace Jalmevik.Forest.Tiger
             }
             // The window is only rewritten while enddate is not before startdate. For example,
             // startdate 2024-05-10 makes enddate 2024-05-09, so the range becomes empty.
-            if (today >= time)
+            if (ldt_enddate >= ldt_startdate)
             {
-                today = time.AddDays(-1.0);
-                str3 = today.ToString("yyyy-MM-dd");
-                str = string.Format("update {0} set enddate='{2}' where id='{1}';", this.FathTable, this.is_billid, str3);
-                if (!zg.ExecuteSQLTransaction(str))
+                ldt_enddate = ldt_startdate.AddDays(-1.0);
+                ls_enddate = ldt_enddate.ToString("yyyy-MM-dd");
+                ls_sql = string.Format("update {0} set enddate='{2}' where id='{1}';", this.FathTable, this.is_billid, ls_enddate);
+                if (!zg.ExecuteSQLTransaction(ls_sql))
                 {
                     MsgBox.ShowError("终止失败:" + zg.ErrorMessage, new object[0]);
                     return false;
                 }
-                str = string.Format("execute {0} '{1}','{2}','{3}'", this.is_verify_proc, SYS.corpid, this.is_billid, this.op_name);
-                flag = zg.ExecuteProc(str);
-                str2 = "终止" + this.FormTitle + ":" + this.is_billid + (flag ? "成功" : "失败");
-                str = this.GenerateOperatorLogSQL(null, str2);
+                ls_sql = string.Format("execute {0} '{1}','{2}','{3}'", this.is_verify_proc, SYS.corpid, this.is_billid, this.op_name);
+                lb_success = zg.ExecuteProc(ls_sql);
+                ls_msg = "终止" + this.FormTitle + ":" + this.is_billid + (lb_success ? "成功" : "失败");
+                ls_sql = this.GenerateOperatorLogSQL(null, ls_msg);
                 // The operator log is written whether or not the procedure succeeded.
-                zg.ExecuteSQLTransaction(str);
-                MsgBox.Show(str2);
-                if (!flag)
+                zg.ExecuteSQLTransaction(ls_sql);
+                MsgBox.Show(ls_msg);
+                if (!lb_success)
                 {
                     return false;
                 }
-                this.dw_main.SetItemDateTime(this.dw_main.il_CurrentRow, "enddate", DateTime.Parse(str3));
+                this.dw_main.SetItemDateTime(this.dw_main.il_CurrentRow, "enddate", DateTime.Parse(ls_enddate));
                 // The in-memory row is marked unmodified, because the database has already been
                 // updated directly and saving it again would be redundant.
                 this.dw_main.SetRowStatus(this.dw_main.il_CurrentRow, DataBuffer.Primary, RowStatus.NotModified);
             }
             this.ue_refresh();
-            return flag;
+            return lb_success;
         }
 
         public override string GetMenuConfig(string as_menu, string as_item)
         {
-            string @enabled = string.Empty;
+            string ls_enabled = string.Empty;
             if ((as_menu != "m_stop") || (as_item != "enabled"))
             {
                 return base.GetMenuConfig(as_menu, as_item);
@@ -341,14 +339,14 @@ namespace Jalmevik.Forest.Tiger
             }
             // The fallback dates make a row with a null enddate look already ended, because 1990
             // is earlier than 2000.
-            DateTime time = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "startdate") ? new DateTime(0x7d0, 1, 1) : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "startdate");
-            DateTime time2 = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "enddate") ? new DateTime(0x7c6, 1, 1) : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "enddate");
-            if (time2 >= time)
+            DateTime ldt_startdate = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "startdate") ? new DateTime(0x7d0, 1, 1) : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "startdate");
+            DateTime ldt_enddate = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "enddate") ? new DateTime(0x7c6, 1, 1) : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "enddate");
+            if (ldt_enddate >= ldt_startdate)
             {
-                @enabled = "true";
+                ls_enabled = "true";
             }
             this.ue_setMenu(as_menu, "enabled", "true");
-            return @enabled;
+            return ls_enabled;
         }
 
         /// <summary>
