@@ -159,7 +159,7 @@ namespace Jalmevik.Forest.Tiger
             Panel panel = CreateHButtonPanel("引入商品,批量设置", 3, 0);
             splitContainer1.Panel2.Controls.Add(panel);
             panel.BringToFront();
-            panel.Location = new Point(10, 0x19);
+            panel.Location = new Point(10, 25);
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace Jalmevik.Forest.Tiger
         {
             bool lb_success = true;
             string ls_sql = string.Empty;
-            DateTime ldt_startdate = new DateTime(0x7d0, 1, 1);
+            DateTime ldt_startdate = new DateTime(2000, 1, 1);
             DateTime ldt_enddate = DateTime.Today;
             string ls_msg = string.Empty;
             string ls_enddate = DateTime.Today.AddDays(-1.0).ToString("yyyy-MM-dd");
@@ -339,8 +339,8 @@ namespace Jalmevik.Forest.Tiger
             }
             // The fallback dates make a row with a null enddate look already ended, because 1990
             // is earlier than 2000.
-            DateTime ldt_startdate = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "startdate") ? new DateTime(0x7d0, 1, 1) : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "startdate");
-            DateTime ldt_enddate = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "enddate") ? new DateTime(0x7c6, 1, 1) : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "enddate");
+            DateTime ldt_startdate = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "startdate") ? new DateTime(2000, 1, 1) : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "startdate");
+            DateTime ldt_enddate = this.dw_main.IsItemNull(this.dw_main.il_CurrentRow, "enddate") ? new DateTime(1990, 1, 1) : this.dw_main.GetItemDateTime(this.dw_main.il_CurrentRow, "enddate");
             if (ldt_enddate >= ldt_startdate)
             {
                 ls_enabled = "true";
