@@ -33,7 +33,6 @@ namespace Jalmevik.Forest.Tiger
 
         public override void LoadDataWindowData(object obj)
         {
-            string str = string.Empty;
             int row = 1;
             // Tag carries preloaded supplier JSON; without it nothing is shown.
             if (this.Tag != null)
@@ -64,17 +63,17 @@ namespace Jalmevik.Forest.Tiger
 
         public override void QuickBox_EditChanged(object sender, KeyEventArgs e)
         {
-            List<xdic> sQLJSon;
-            string str = string.Empty;
+            List<xdic> providers;
+            string ls_sql = string.Empty;
             if (e.KeyCode == Keys.Return)
             {
                 // The Return key reloads only suppliers whose state is '正常'; the typed text is not
                 // used in the query.
-                str = string.Format("select * from provider where state='正常'", new object[0]);
-                sQLJSon = zg.GetSQLJSon(str) as List<xdic>;
+                ls_sql = string.Format("select * from provider where state='正常'", new object[0]);
+                providers = zg.GetSQLJSon(ls_sql) as List<xdic>;
                 this.dw_tree.SetRedrawOff();
                 this.dw_tree.Reset();
-                this.dw_tree.ImportJson(sQLJSon);
+                this.dw_tree.ImportJson(providers);
                 this.dw_tree.SetRedrawOn();
                 if (this.dw_tree.RowCount > 0)
                 {
@@ -85,25 +84,24 @@ namespace Jalmevik.Forest.Tiger
 
         public override void RightMenuClicked(object sender, EventArgs e)
         {
-            string str = string.Empty;
-            string str2 = string.Empty;
+            string ls_menu = string.Empty;
             string provider = string.Empty;
             int currentRow = this.dw_tree.il_CurrentRow;
-            List<xdic> list = new List<xdic>();
+            List<xdic> providers = new List<xdic>();
             string ls_md5 = string.Empty;
-            List<xdic> list2 = null;
-            string str5 = string.Empty;
-            string str6 = string.Empty;
+            List<xdic> pics = null;
+            string ls_localfile = string.Empty;
+            string ls_sql = string.Empty;
             string ls_kd = string.Empty;
             if (sender is ToolStripMenuItem)
             {
-                str = (sender as ToolStripMenuItem).Text;
+                ls_menu = (sender as ToolStripMenuItem).Text;
             }
             else if (sender is Button)
             {
-                str = (sender as Button).Text; // a quick-menu button
+                ls_menu = (sender as Button).Text; // a quick-menu button
             }
-            switch (str)
+            switch (ls_menu)
             {
                 case "添加新证照":
                 case "添加供应商证照":
@@ -116,23 +114,23 @@ namespace Jalmevik.Forest.Tiger
                     provider = this.dw_tree.IsItemNull(currentRow, "code") ? string.Empty : this.dw_tree.GetItemString(currentRow, "code");
                     if (provider == string.Empty)
                     {
-                        Jalmevik.Forest.Maxpos.w_invoice _invoice = new Jalmevik.Forest.Maxpos.w_invoice();
-                        _invoice.Title = "请输入供应商编号";
-                        DialogResult result = _invoice.ShowDialog();
+                        Jalmevik.Forest.Maxpos.w_invoice inputDialog = new Jalmevik.Forest.Maxpos.w_invoice();
+                        inputDialog.Title = "请输入供应商编号";
+                        DialogResult result = inputDialog.ShowDialog();
                         if (result != DialogResult.OK)
                         {
                             return;
                         }
-                        provider = _invoice.Tag as string;
+                        provider = inputDialog.Tag as string;
                         if (provider == string.Empty)
                         {
                             return;
                         }
                         // Single quotes are doubled so the typed code cannot break the SQL
                         // literal.
-                        str6 = "select * from provider where code='" + (provider ?? string.Empty).Replace("'", "''") + "'";
-                        list = zg.GetSQLJSon(str6) as List<xdic>;
-                        if ((list == null) || (list.Count <= 0))
+                        ls_sql = "select * from provider where code='" + (provider ?? string.Empty).Replace("'", "''") + "'";
+                        providers = zg.GetSQLJSon(ls_sql) as List<xdic>;
+                        if ((providers == null) || (providers.Count <= 0))
                         {
                             System.MsgBox.ShowError("无效的供应商编号!", new object[0]);
                             return;
@@ -141,7 +139,7 @@ namespace Jalmevik.Forest.Tiger
                         // The validated supplier row is added to the tree without clearing the
                         // suppliers already listed.
                         this.dw_tree.DeleteEmptyRow("");
-                        this.dw_tree.ImportJson(list);
+                        this.dw_tree.ImportJson(providers);
                         this.dw_tree.SetRedrawOn();
                     }
                     if (provider != string.Empty)
@@ -150,21 +148,21 @@ namespace Jalmevik.Forest.Tiger
                         {
                             Directory.CreateDirectory(Program.CurrentDirectory);
                         }
-                        OpenFileDialog dialog2 = new OpenFileDialog();
-                        dialog2.InitialDirectory = (Program.CurrentDirectory == string.Empty) || !Directory.Exists(Program.CurrentDirectory) ? Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) : Program.CurrentDirectory;
-                        string str3 = "图片文件|*.gif;*.jpg;*.jpeg;*.bmp;*.jfif;*.png;";
-                        dialog2.Multiselect = true;
-                        dialog2.Filter = str3;
-                        if (dialog2.ShowDialog(this) == DialogResult.OK)
+                        OpenFileDialog fileDialog = new OpenFileDialog();
+                        fileDialog.InitialDirectory = (Program.CurrentDirectory == string.Empty) || !Directory.Exists(Program.CurrentDirectory) ? Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) : Program.CurrentDirectory;
+                        string ls_filter = "图片文件|*.gif;*.jpg;*.jpeg;*.bmp;*.jfif;*.png;";
+                        fileDialog.Multiselect = true;
+                        fileDialog.Filter = ls_filter;
+                        if (fileDialog.ShowDialog(this) == DialogResult.OK)
                         {
-                            string[] fileNames = dialog2.FileNames;
+                            string[] fileNames = fileDialog.FileNames;
                             if ((fileNames != null) && (fileNames.Length != 0))
                             {
-                                foreach (string str7 in fileNames)
+                                foreach (string ls_file in fileNames)
                                 {
-                                    if (File.Exists(str7))
+                                    if (File.Exists(ls_file))
                                     {
-                                        ls_md5 = xapi.md5_file(str7);
+                                        ls_md5 = xapi.md5_file(ls_file);
                                         // The file MD5 is stored as "kd" and serves as the picture
                                         // identity. A file whose content already exists for this
                                         // supplier is skipped, so selecting the same image twice,
@@ -177,22 +175,22 @@ namespace Jalmevik.Forest.Tiger
                                             return false;
                                         }))
                                         {
-                                            FileInfo info = new FileInfo(str7);
+                                            FileInfo info = new FileInfo(ls_file);
                                             xdic item = new xdic();
                                             item["provider"] = provider;
                                             item["kd"] = ls_md5;
-                                            item["LocalFile"] = str7;
+                                            item["LocalFile"] = ls_file;
                                             item["IsNewFile"] = "YES";
                                             // Both flags are needed: the save menu filters on
                                             // IsModified, while the upload step checks IsNewFile.
                                             item["IsModified"] = "YES";
-                                            string dirctory = info.Name;
-                                            item["name"] = dirctory;
+                                            string ls_filename = info.Name;
+                                            item["name"] = ls_filename;
                                             // The server file name is the content hash plus the
                                             // original extension, e.g. a1b2...f.jpg. The display
                                             // name keeps the original file name.
-                                            dirctory = ls_md5 + info.Extension;
-                                            item["path"] = dirctory;
+                                            ls_filename = ls_md5 + info.Extension;
+                                            item["path"] = ls_filename;
                                             this.pList.Add(item);
                                         }
                                     }
@@ -200,12 +198,12 @@ namespace Jalmevik.Forest.Tiger
                                 // dw_report is rebuilt from the cache for this supplier, so
                                 // pictures that were marked deleted but are still cached show
                                 // again here.
-                                List<xdic> list4 = this.pList.FindAll(delegate (xdic row) {
+                                List<xdic> providerPics = this.pList.FindAll(delegate (xdic row) {
                                     return row.GetString("provider") == provider;
                                 });
                                 this.dw_report.SetRedrawOff();
                                 this.dw_report.Reset();
-                                this.dw_report.ImportJson(list4);
+                                this.dw_report.ImportJson(providerPics);
                                 this.dw_report.SetRedrawOn();
                             }
                         }
@@ -234,21 +232,21 @@ namespace Jalmevik.Forest.Tiger
                         {
                             // All cached records with the same supplier and hash are marked, so
                             // duplicate copies in pList are updated together.
-                            list2 = this.pList.FindAll(delegate (xdic row) {
+                            pics = this.pList.FindAll(delegate (xdic row) {
                                 if (row.GetString("provider") == provider)
                                 {
                                     return row.GetString("kd") == ls_kd;
                                 }
                                 return false;
                             });
-                            foreach (xdic item in list2)
+                            foreach (xdic item in pics)
                             {
                                 item["state"] = "删除";
                             }
                             // Writes only the state column, keyed on provider and kd, so server
                             // rows are soft-deleted and keep their record.
-                            str6 = ForestJson.to_updatesql(list2, "PROVIDER_PICS", "provider,kd", "state", "", ";");
-                            if (!this.hc.ExecuteSQLTransaction(str6))
+                            ls_sql = ForestJson.to_updatesql(pics, "PROVIDER_PICS", "provider,kd", "state", "", ";");
+                            if (!this.hc.ExecuteSQLTransaction(ls_sql))
                             {
                                 System.MsgBox.ShowError(this.hc.ErrorMessage, new object[0]);
                             }
@@ -268,7 +266,7 @@ namespace Jalmevik.Forest.Tiger
                         // A record qualifies when it has been deleted or modified, or when its key
                         // spells "isNewFile". It also needs a local file, which downloaded rows
                         // get in the focus handler, and a supplier.
-                        list2 = this.pList.FindAll(delegate (xdic row) {
+                        pics = this.pList.FindAll(delegate (xdic row) {
                             if (((row.GetString("state") != "删除") && (row.GetString("isNewFile") != "YES")) && (row.GetString("IsModified") != "YES"))
                             {
                                 return false;
@@ -279,9 +277,9 @@ namespace Jalmevik.Forest.Tiger
                             }
                             return row.GetString("provider") != string.Empty;
                         });
-                        if ((list2 != null) && (list2.Count > 0))
+                        if ((pics != null) && (pics.Count > 0))
                         {
-                            foreach (xdic item in list2)
+                            foreach (xdic item in pics)
                             {
                                 item["corpid"] = SYS.corpid;
                                 // Missing values are filled in with defaults, so the replace
@@ -293,8 +291,8 @@ namespace Jalmevik.Forest.Tiger
                                 // already-stored rows just have their record written again.
                                 if (item.GetString("IsNewFile") == "YES")
                                 {
-                                    str5 = item.GetString("LocalFile");
-                                    if ((str5 != string.Empty) && File.Exists(str5))
+                                    ls_localfile = item.GetString("LocalFile");
+                                    if ((ls_localfile != string.Empty) && File.Exists(ls_localfile))
                                     {
                                         item["ServerPath"] = "Picture\\db" + SYS.corpid + "\\provider\\";
                                         item["operator"] = op_name;
@@ -306,7 +304,7 @@ namespace Jalmevik.Forest.Tiger
                                             using (IForestConnection connection = hc.Clone() as IForestConnection)
                                             {
                                                 connection.Open();
-                                                if (!connection.UploadFile(str5, "picture", item))
+                                                if (!connection.UploadFile(ls_localfile, "picture", item))
                                                 {
                                                     System.MsgBox.ShowError("文件保存失败:" + zg.ErrorMessage, new object[0]);
                                                     // The first failed upload stops the whole save.
@@ -326,14 +324,14 @@ namespace Jalmevik.Forest.Tiger
                             }
                             // Uses a "replace" write over the listed columns, so records already
                             // on the server are overwritten instead of being duplicated.
-                            str6 = ForestJson.to_sql(list2, "PROVIDER_PICS", "replace", "corpid,provider,no,name,parm,path,type,state,operator,kd,remark", "", ";", 0);
-                            if (!this.hc.ExecuteSQLTransaction(str6))
+                            ls_sql = ForestJson.to_sql(pics, "PROVIDER_PICS", "replace", "corpid,provider,no,name,parm,path,type,state,operator,kd,remark", "", ";", 0);
+                            if (!this.hc.ExecuteSQLTransaction(ls_sql))
                             {
                                 System.MsgBox.ShowError("图片保存失败:" + this.hc.ErrorMessage, new object[0]);
                             }
                             else
                             {
-                                foreach (xdic item in list2)
+                                foreach (xdic item in pics)
                                 {
                                     // Clearing the flag stops a later save from uploading the same
                                     // file again. IsModified stays "YES", so these records are
@@ -380,14 +378,12 @@ namespace Jalmevik.Forest.Tiger
 
         public override void dw_tree_RowNumberFocusChanged(object sender, RowFocusChangedEventArgs e, bool ab_redraw = true)
         {
-            string str = string.Empty;
             string provider = string.Empty;
             string destinationFileName = string.Empty;
-            string str4 = string.Empty;
+            string ls_request = string.Empty;
             List<xdic> list = null;
-            string str6 = string.Empty;
-            string str7 = string.Empty;
-            string str11 = string.Empty;
+            string ls_server = string.Empty;
+            string ls_port = string.Empty;
             if ((e.RowNumber <= 0) || (e.RowNumber > this.dw_tree.RowCount))
             {
                 return;
@@ -420,20 +416,20 @@ namespace Jalmevik.Forest.Tiger
                 {
                     this.hc = new HttpConnection();
 
-                    str6 = Program.Options.GetString(CenterID, "Server");
+                    ls_server = Program.Options.GetString(CenterID, "Server");
                     // The port defaults to 7295 when none is configured. It is added only when a
                     // server comes from Options; the ZBSERVER system setting is used unchanged.
-                    str7 = Program.Options.GetString(CenterID, "Port", "7295");
-                    if (str6 == string.Empty)
+                    ls_port = Program.Options.GetString(CenterID, "Port", "7295");
+                    if (ls_server == string.Empty)
                     {
-                        str6 = Program.GetSystemConfig("ZBSERVER", "message", "");
+                        ls_server = Program.GetSystemConfig("ZBSERVER", "message", "");
                     }
                     else
                     {
-                        str6 = str6 + ":" + str7;
+                        ls_server = ls_server + ":" + ls_port;
                     }
                     this.hc.Database = "db" + SYS.corpid;
-                    if (!this.hc.Connect(str6))
+                    if (!this.hc.Connect(ls_server))
                     {
                         throw new Jalmevik.WarningException("总部服务器暂时无法连接,暂时不能取消!");
                     }
@@ -450,10 +446,10 @@ namespace Jalmevik.Forest.Tiger
             {
                 // Each supplier is fetched from the server only once per window. Later focus
                 // changes read the cache, which keeps local additions and deletions.
-                if (!this.BillRetrieved.Contains(provider as string))
+                if (!this.BillRetrieved.Contains(provider))
                 {
-                    str4 = string.Format("select * from PROVIDER_PICS where provider='{0}' and type='供应商证照' and state='正常'", (provider ?? string.Empty).Replace("'", "''"));
-                    list = this.hc.GetSQLJSon(str4) as List<xdic>;
+                    ls_request = string.Format("select * from PROVIDER_PICS where provider='{0}' and type='供应商证照' and state='正常'", (provider ?? string.Empty).Replace("'", "''"));
+                    list = this.hc.GetSQLJSon(ls_request) as List<xdic>;
                     // A failed query leaves the supplier unretrieved so a later focus tries again.
                     if (list == null)
                     {
@@ -477,10 +473,10 @@ namespace Jalmevik.Forest.Tiger
                 {
                     this.dw_1.SetRedrawOff();
                     u_infobox.setinfo("正在提取文件,请稍候...");
-                    string str8 = NoName.ApplicationPath + @"\temp\image\provider\";
-                    if (!Directory.Exists(str8))
+                    string ls_tempdir = NoName.ApplicationPath + @"\temp\image\provider\";
+                    if (!Directory.Exists(ls_tempdir))
                     {
-                        Directory.CreateDirectory(str8);
+                        Directory.CreateDirectory(ls_tempdir);
                     }
                     // Files already in the local temp folder are not downloaded again. The cache
                     // key is the hash-based path, so a cached file always matches its content.
@@ -490,14 +486,14 @@ namespace Jalmevik.Forest.Tiger
                         {
                             continue;
                         }
-                        destinationFileName = str8 + row.GetString("path");
+                        destinationFileName = ls_tempdir + row.GetString("path");
                         if (!File.Exists(destinationFileName))
                         {
                             using (IForestConnection connection = this.hc.Clone() as IForestConnection)
                             {
                                 connection.Open();
-                                str4 = "\\db" + SYS.corpid + @"\provider\" + row.GetString("path");
-                                if (!connection.GetFile("picture", str4, destinationFileName))
+                                ls_request = "\\db" + SYS.corpid + @"\provider\" + row.GetString("path");
+                                if (!connection.GetFile("picture", ls_request, destinationFileName))
                                 {
                                     System.MsgBox.ShowError(connection.ErrorMessage, new object[0]);
                                     return;
