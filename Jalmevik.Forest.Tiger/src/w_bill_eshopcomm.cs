@@ -58,9 +58,9 @@ namespace Jalmevik.Forest.Tiger
 
         public override void dw_2_ItemChanged(object sender, ItemChangedEventArgs e)
         {
-            string str;
-            string str2;
-            string str5;
+            string ls_id;
+            string ls_code;
+            string ls_amount;
             // Detail edits are rejected until a header row exists and has been given an id.
             if (this.dw_1.il_CurrentRow < 1)
             {
@@ -68,58 +68,57 @@ namespace Jalmevik.Forest.Tiger
             }
             else
             {
-                string str11;
-                ItemEventArgs args = e;
-                str = this.dw_1.IsItemNull(this.dw_1.il_CurrentRow, "id") ? string.Empty : this.dw_1.GetItemString(this.dw_1.il_CurrentRow, "id");
-                if (str == string.Empty)
+                string ls_sql;
+                ls_id = this.dw_1.IsItemNull(this.dw_1.il_CurrentRow, "id") ? string.Empty : this.dw_1.GetItemString(this.dw_1.il_CurrentRow, "id");
+                if (ls_id == string.Empty)
                 {
                     MessageBox.Show("请先新增票据!");
                     e.Action = ItemChangedAction.Reject;
                 }
                 else
                 {
-                    switch (args.ColumnName)
+                    switch (e.ColumnName)
                     {
                         case "code":
                             base.dw_2_ItemChanged(sender, e);
                             if (e.Action != ItemChangedAction.Reject)
                             {
-                                str2 = this.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : this.dw_2.GetItemString(e.RowNumber, "code");
+                                ls_code = this.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : this.dw_2.GetItemString(e.RowNumber, "code");
                                 // The new member price and new cost are cleared whenever the
                                 // product code changes, so values from the previous product are
                                 // not kept.
                                 this.dw_2.SetItemNull(e.RowNumber, "memp_new");
                                 this.dw_2.SetItemNull(e.RowNumber, "cost_new");
-                                if (str2 == string.Empty)
+                                if (ls_code == string.Empty)
                                 {
                                     return;
                                 }
                                 // This sums sales and sales returns for the product at this organ
                                 // from the first of the current month up to now, not including the
                                 // current moment.
-                                str11 = string.Format("select sum(amount) from account where code='{0}' and busdate>=date_format(now(),'%Y-%m-01') and busdate<now() and organ='{1}' and resume in ('销售','销售退货')", SqlText(str2), SqlText(SYS.organ_code));
-                                str5 = zg.GetString(str11);
+                                ls_sql = string.Format("select sum(amount) from account where code='{0}' and busdate>=date_format(now(),'%Y-%m-01') and busdate<now() and organ='{1}' and resume in ('销售','销售退货')", SqlText(ls_code), SqlText(SYS.organ_code));
+                                ls_amount = zg.GetString(ls_sql);
                                 // The amount is only set when the query returns a number; with no
                                 // sales the sum is null and the cell is left as it is.
-                                if (base_function.IsNumber(str5))
+                                if (base_function.IsNumber(ls_amount))
                                 {
-                                    this.dw_2.SetItemDecimal(e.RowNumber, "amount", decimal.Parse(str5));
+                                    this.dw_2.SetItemDecimal(e.RowNumber, "amount", decimal.Parse(ls_amount));
                                 }
                                 // This fetches the most recent online-shop price set for the
                                 // product, ordered by nd descending. Prices of zero or less are
                                 // ignored.
-                                str11 = string.Format("select price,memprice from salefq_info where code='{0}' and bill_type='网上商城商品设置' order by nd desc limit 1", SqlText(str2));
-                                xdic xdic = (zg.GetSQLJSon(str11) as List<xdic>).FirstOrDefault<xdic>();
-                                if (xdic != null)
+                                ls_sql = string.Format("select price,memprice from salefq_info where code='{0}' and bill_type='网上商城商品设置' order by nd desc limit 1", SqlText(ls_code));
+                                xdic priceRow = (zg.GetSQLJSon(ls_sql) as List<xdic>).FirstOrDefault<xdic>();
+                                if (priceRow != null)
                                 {
-                                    if (xdic.GetDecimal("price") > 0.0M)
+                                    if (priceRow.GetDecimal("price") > 0.0M)
                                     {
-                                        this.dw_2.SetItemDecimal(e.RowNumber, "bprice_old", xdic.GetDecimal("price"));
-                                        this.dw_2.SetItemDecimal(e.RowNumber, "price_new", xdic.GetDecimal("price"));
+                                        this.dw_2.SetItemDecimal(e.RowNumber, "bprice_old", priceRow.GetDecimal("price"));
+                                        this.dw_2.SetItemDecimal(e.RowNumber, "price_new", priceRow.GetDecimal("price"));
                                     }
-                                    if (xdic.GetDecimal("memprice") > 0.0M)
+                                    if (priceRow.GetDecimal("memprice") > 0.0M)
                                     {
-                                        this.dw_2.SetItemDecimal(e.RowNumber, "memp_new", xdic.GetDecimal("memprice"));
+                                        this.dw_2.SetItemDecimal(e.RowNumber, "memp_new", priceRow.GetDecimal("memprice"));
                                     }
                                 }
                                 break;
@@ -155,7 +154,7 @@ namespace Jalmevik.Forest.Tiger
 
         public override void ue_initializtion()
         {
-            string str = string.Empty;
+            string ls_mode = string.Empty;
             this.is_bill_code = "bill_054";
             this.is_bill_type = "网上商城商品设置";
             this.is_bill_title = SYS.organ_code.Substring(2) + g.xapi.left(Program.GetSystemConfig(this.is_bill_code, "message", ""), 2);
@@ -176,15 +175,15 @@ namespace Jalmevik.Forest.Tiger
             this.dw_1.InsertRow(0);
             // Unless the mode is independent online pricing, the new price and member price
             // columns become read-only by taking them out of the tab order.
-            str = this.GetWindowConfig("", "eShopPriceMode", "message", "");
-            if ((str != "线上商品独立定价") || (str == "同步线下价格模式"))
+            ls_mode = this.GetWindowConfig("", "eShopPriceMode", "message", "");
+            if ((ls_mode != "线上商品独立定价") || (ls_mode == "同步线下价格模式"))
             {
                 this.dw_2.Modify("price_new.tabsequence=0");
                 this.dw_2.Modify("memp_new.tabsequence=0");
             }
             // This key is lower-case while the constructor registers eShopSpecMode.
-            str = this.GetWindowConfig("", "eshopspecmode", "message", "");
-            if (str == "网上商城不执行特价")
+            ls_mode = this.GetWindowConfig("", "eshopspecmode", "message", "");
+            if (ls_mode == "网上商城不执行特价")
             {
                 this.dw_2.Modify("status.initial='0'");
             }
@@ -210,22 +209,22 @@ namespace Jalmevik.Forest.Tiger
         private object oFunc(object sender, object obj1)
         {
             DataWindowChild child;
-            int num;
-            n_dwobject p;
+            int li_row;
+            n_dwobject dw;
             object[] objArray = sender as object[];
-            p = objArray[0] as n_dwobject;
-            if (p == null)
+            dw = objArray[0] as n_dwobject;
+            if (dw == null)
             {
                 return null;
             }
-            if ((child = p.GetChild("nature")) != null)
+            if ((child = dw.GetChild("nature")) != null)
             {
-                num = child.InsertRow(0);
-                child.SetItemString(num, "code", "未上架商品");
-                child.SetItemString(num, "name", "未上架商品");
-                num = child.InsertRow(0);
-                child.SetItemString(num, "code", "已下架商品");
-                child.SetItemString(num, "name", "已下架商品");
+                li_row = child.InsertRow(0);
+                child.SetItemString(li_row, "code", "未上架商品");
+                child.SetItemString(li_row, "name", "未上架商品");
+                li_row = child.InsertRow(0);
+                child.SetItemString(li_row, "code", "已下架商品");
+                child.SetItemString(li_row, "name", "已下架商品");
             }
             return null;
         }
@@ -237,12 +236,12 @@ namespace Jalmevik.Forest.Tiger
 
         public override void RightMenuClicked(object sender, EventArgs e)
         {
-            string text = string.Empty;
+            string ls_menu = string.Empty;
             if (sender is ToolStripMenuItem)
             {
-                text = (sender as ToolStripMenuItem).Text;
+                ls_menu = (sender as ToolStripMenuItem).Text;
             }
-            switch (text)
+            switch (ls_menu)
             {
                 case "网上商城设置x":
                     break;
