@@ -149,7 +149,7 @@ namespace Jalmevik.Forest.Tiger
             Panel panel = CreateHButtonPanel("引入商品,批量设置", 3, 0);
             splitContainer1.Panel2.Controls.Add(panel);
             panel.BringToFront();
-            panel.Location = new Point(10, 0x19);
+            panel.Location = new Point(10, 25);
         }
 
         public override void ue_initializtion()
