@@ -77,26 +77,26 @@ namespace Jalmevik.Forest.Tiger
 
         public override bool ue_addtive()
         {
-            string text = string.Empty;
+            string organ = string.Empty;
             if (!base.ue_addtive())
             {
                 return false;
             }
-            text = base.UserInfo.GetString("organ");
+            organ = base.UserInfo.GetString("organ");
             // A user with no assigned organ falls back to the organ list, but only when a center
             // id is set. Otherwise the store range stays empty.
-            if (base.OrganInfo.GetString("centerid") != string.Empty && text == string.Empty)
+            if (base.OrganInfo.GetString("centerid") != string.Empty && organ == string.Empty)
             {
-                text = base.OrganInfo.GetString("OrganList");
+                organ = base.OrganInfo.GetString("OrganList");
             }
-            if (text != string.Empty)
+            if (organ != string.Empty)
             {
                 // Wrapping the list in commas and folding doubled ones gives exactly one comma at
                 // each end, so "A,B" becomes ",A,B,". This lets a whole code be matched by
                 // searching for ",code,".
-                text = ("," + text + ",").Replace(",,", ",");
+                organ = ("," + organ + ",").Replace(",,", ",");
             }
-            base.dw_1.SetItemString(base.dw_1.il_CurrentRow, "moreitem", text);
+            base.dw_1.SetItemString(base.dw_1.il_CurrentRow, "moreitem", organ);
             base.dw_1.SetItemDateTime(base.dw_1.il_CurrentRow, "startdate", DateTime.Today);
             // A new bill covers today through seven days ahead, eight calendar days counting both
             // ends.
@@ -115,15 +115,13 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override string GetButtonClickType(string as_name)
         {
-            string text = as_name;
-            string text2 = text;
-            if (text2 != null)
+            if (as_name != null)
             {
-                if (text2 == "type")
+                if (as_name == "type")
                 {
                     return "vip_type";
                 }
-                if (text2 == "moreitem")
+                if (as_name == "moreitem")
                 {
                     return "organ";
                 }
@@ -201,9 +199,9 @@ namespace Jalmevik.Forest.Tiger
         {
             string id = string.Empty;
 
-            double v = 0;
-            int r = 0;
-            string pkc1 = string.Empty;
+            double sortValue = 0;
+            int row = 0;
+            string kd = string.Empty;
 
             // Detail edits are refused until a header row is current and has an id, because every
             // detail row is stamped with that header id.
@@ -221,63 +219,63 @@ namespace Jalmevik.Forest.Tiger
                 e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
                 return;
             }
-            string plist;
+            string code;
             switch (e.ColumnName)
             {
                 case "price":
                 case "costprice":
                 case "remark":
                 case "code":
-                    plist = dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : dw_2.GetItemString(e.RowNumber, "code");
-                    if (plist == string.Empty)
+                    code = dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : dw_2.GetItemString(e.RowNumber, "code");
+                    if (code == string.Empty)
                     {
-                        plist = dw_2.GetColumnMaxvalue("code");
-                        if (plist == string.Empty)
+                        code = dw_2.GetColumnMaxvalue("code");
+                        if (code == string.Empty)
                         {
-                            plist = "001";
+                            code = "001";
                         }
                         else
                         {
                             // Detail codes are three-digit, zero-padded and one past the current
                             // maximum, so "007" gives "008" and an empty grid starts at "001".
                             // int.Parse throws if the maximum code holds anything but digits.
-                            plist = (int.Parse(plist) + 1).ToString("000");
+                            code = (int.Parse(code) + 1).ToString("000");
                         }
 
-                        dw_2.SetItemString(e.RowNumber, "code", plist);
+                        dw_2.SetItemString(e.RowNumber, "code", code);
                     }
 
-                    r = e.RowNumber;
-                    dw_2.SetItemString(r, "id", id);
+                    row = e.RowNumber;
+                    dw_2.SetItemString(row, "id", id);
                     // The optional columns are filled only when the DataWindow defines them, so
                     // one handler serves several layouts.
-                    if (dw_2.DataWindowColumnExists("corpid")) dw_2.SetItemString(r, "corpid", SYS.corpid);
+                    if (dw_2.DataWindowColumnExists("corpid")) dw_2.SetItemString(row, "corpid", SYS.corpid);
                     if (dw_2.DataWindowColumnExists("nd"))
                     {
-                        v = (dw_2.IsItemNull(r, "nd")) ? 0 : dw_2.GetItemDouble(r, "nd");
-                        if (v <= 0)
+                        sortValue = (dw_2.IsItemNull(row, "nd")) ? 0 : dw_2.GetItemDouble(row, "nd");
+                        if (sortValue <= 0)
                         {
                             // A missing or non-positive sort value becomes row times 100, so row 3
                             // gets 300, which leaves room to slot rows in between later.
-                            v = r * 100;
-                            dw_2.SetItemDouble(r, "nd", v);
+                            sortValue = row * 100;
+                            dw_2.SetItemDouble(row, "nd", sortValue);
                         }
                     }
 
                     if (dw_2.DataWindowColumnExists("kd"))
                     {
-                        pkc1 = dw_2.IsItemNull(r, "kd") ? string.Empty : dw_2.GetItemString(r, "kd");
+                        kd = dw_2.IsItemNull(row, "kd") ? string.Empty : dw_2.GetItemString(row, "kd");
                         // An empty key gets a new lowercase GUID. A key that is already set is
                         // kept.
-                        if (pkc1 == string.Empty) dw_2.SetItemString(r, "kd", Guid.NewGuid().ToString().ToLower());
+                        if (kd == string.Empty) dw_2.SetItemString(row, "kd", Guid.NewGuid().ToString().ToLower());
                     }
                     if (dw_2.DataWindowColumnExists("TICK"))
                     {
-                        v = (dw_2.IsItemNull(r, "TICK")) ? 0 : dw_2.GetItemDouble(r, "TICK");
-                        if (v <= 0)
+                        sortValue = (dw_2.IsItemNull(row, "TICK")) ? 0 : dw_2.GetItemDouble(row, "TICK");
+                        if (sortValue <= 0)
                         {
-                            v = r * 100;
-                            dw_2.SetItemDouble(r, "TICK", v);
+                            sortValue = row * 100;
+                            dw_2.SetItemDouble(row, "TICK", sortValue);
                         }
                     }
                     break;
@@ -295,10 +293,10 @@ namespace Jalmevik.Forest.Tiger
 
         public override void dw_1_ButtonClicked(object sender, Sybase.DataWindow.ButtonClickedEventArgs e)
         {
-            g.xdic xd = null;
+            g.xdic args = null;
 
-            string pkc1 = string.Empty;
-            object s3;
+            string spfw = string.Empty;
+            object value;
             // Button clicks are ignored with no valid current row, with no saved bill, or once the
             // bill is verified, so an approved bill cannot be edited.
             if (dw_1.RowCount <= 0) return;
@@ -308,29 +306,29 @@ namespace Jalmevik.Forest.Tiger
 
             // Here the button is matched on the name of the object under the mouse, as in the
             // card-type form.
-            s3 = dw_1.ObjectUnderMouse.Gob.Name;
-            switch (s3 as string)
+            value = dw_1.ObjectUnderMouse.Gob.Name;
+            switch (value as string)
             {
                 case "b_1":
 
-                    pkc1 = dw_1.IsItemNull(dw_1.il_CurrentRow, "spfw") ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "spfw");
-                    xd = new g.xdic();
-                    xd["Column"] = "code";
-                    xd["data"] = pkc1;
-                    xd["LibraryList"] = is_LibraryList;
-                    xd["DataWindowObject"] = "dw_weekday_list";
+                    spfw = dw_1.IsItemNull(dw_1.il_CurrentRow, "spfw") ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "spfw");
+                    args = new g.xdic();
+                    args["Column"] = "code";
+                    args["data"] = spfw;
+                    args["LibraryList"] = is_LibraryList;
+                    args["DataWindowObject"] = "dw_weekday_list";
                     
                     w_basic_choose dlg = new w_basic_choose();
                     dlg.is_corpid = SYS.corpid;
                     dlg.zg = zg;
-                    dlg.Tag = xd;
+                    dlg.Tag = args;
                     
                     // A cancelled dialog leaves the field as it is. On OK the dialog hands back
                     // its result string through Tag.
                     if (dlg.ShowDialog() != DialogResult.OK) return;
-                    s3 = dlg.Tag;
-                    pkc1 = s3 as string;
-                    dw_1.SetItemString(dw_1.il_CurrentRow, "spfw", pkc1);
+                    value = dlg.Tag;
+                    spfw = value as string;
+                    dw_1.SetItemString(dw_1.il_CurrentRow, "spfw", spfw);
                     ue_setMenu("m_save", "enabled", "true");
                     break;
                 default:
@@ -341,15 +339,13 @@ namespace Jalmevik.Forest.Tiger
 
         public override string GetButtonClickType(string as_name)
         {
-            string text = as_name;
-            string text2 = text;
-            if (text2 != null)
+            if (as_name != null)
             {
-                if (text2 == "type")
+                if (as_name == "type")
                 {
                     return "vip_type";
                 }
-                if (text2 == "moreitem")
+                if (as_name == "moreitem")
                 {
                     return "organ";
                 }
@@ -427,15 +423,15 @@ namespace Jalmevik.Forest.Tiger
         {
             string id = string.Empty;
 
-            string item = string.Empty;
+            string dddwName = string.Empty;
             string ptype = string.Empty;
-            string pka = string.Empty;
+            string code = string.Empty;
 
-            double v = 0;
-            int r = 0;
-            int maxrow = 0;
-            string pkc1 = string.Empty;
-            string pkc2 = string.Empty;
+            double sortValue = 0;
+            int row = 0;
+            int foundRow = 0;
+            string kd = string.Empty;
+            string findExpr = string.Empty;
 
             if (dw_1.il_CurrentRow < 1)
             {
@@ -443,7 +439,7 @@ namespace Jalmevik.Forest.Tiger
                 return;
             }
 
-            DateTime de, de1;
+            DateTime startDate, endDate;
 
             id = dw_1.IsItemNull(dw_1.il_CurrentRow, "id") ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "id");
 
@@ -469,8 +465,8 @@ namespace Jalmevik.Forest.Tiger
                 case "code":
                     try
                     {
-                        // Any error from Describe is swallowed, and item stays empty.
-                        item = dw_2.Describe("code.dddw.name");
+                        // Any error from Describe is swallowed, and dddwName stays empty.
+                        dddwName = dw_2.Describe("code.dddw.name");
                     }
                     catch
                     {
@@ -483,8 +479,8 @@ namespace Jalmevik.Forest.Tiger
                         if (e.Action == Sybase.DataWindow.ItemChangedAction.Reject) return;
                         // A missing start date falls back to 1901-01-01 and a missing end date to
                         // 1900-01-01, so an unset range always has its end before its start.
-                        de = dw_1.IsItemNull(dw_1.il_CurrentRow, "startdate") ? new DateTime(1901, 1, 1) : dw_1.GetItemDateTime(dw_1.il_CurrentRow, "startdate");
-                        de1 = dw_1.IsItemNull(dw_1.il_CurrentRow, "enddate") ? new DateTime(1900, 1, 1) : dw_1.GetItemDateTime(dw_1.il_CurrentRow, "enddate");
+                        startDate = dw_1.IsItemNull(dw_1.il_CurrentRow, "startdate") ? new DateTime(1901, 1, 1) : dw_1.GetItemDateTime(dw_1.il_CurrentRow, "startdate");
+                        endDate = dw_1.IsItemNull(dw_1.il_CurrentRow, "enddate") ? new DateTime(1900, 1, 1) : dw_1.GetItemDateTime(dw_1.il_CurrentRow, "enddate");
                         
                         // This setting is kept after the base handler has already filled the row.
                         // The edit is then not taken as typed, but focus can still move on. It is
@@ -499,32 +495,32 @@ namespace Jalmevik.Forest.Tiger
                         dw_2.SetItemDouble(e.RowNumber, "price_new", 0);
                         dw_2.SetItemNull(e.RowNumber, "memp_new");
                         dw_2.SetItemNull(e.RowNumber, "cost_new");
-                        pka = dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : dw_2.GetItemString(e.RowNumber, "code");
+                        code = dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : dw_2.GetItemString(e.RowNumber, "code");
                     }
                     else
                     {
-                        r = e.RowNumber;
+                        row = e.RowNumber;
                         if (dw_2.DataWindowColumnExists("nd"))
                         {
-                            v = (dw_2.IsItemNull(r, "nd")) ? 0 : dw_2.GetItemDouble(r, "nd");
-                            if (v <= 0)
+                            sortValue = (dw_2.IsItemNull(row, "nd")) ? 0 : dw_2.GetItemDouble(row, "nd");
+                            if (sortValue <= 0)
                             {
-                                v = r * 100;
-                                dw_2.SetItemDouble(r, "nd", v);
+                                sortValue = row * 100;
+                                dw_2.SetItemDouble(row, "nd", sortValue);
                             }
                         }
                         if (dw_2.DataWindowColumnExists("kd"))
                         {
-                            pkc1 = dw_2.IsItemNull(r, "kd") ? string.Empty : dw_2.GetItemString(r, "kd");
-                            if (pkc1 == string.Empty) dw_2.SetItemString(r, "kd", Guid.NewGuid().ToString().ToLower());
+                            kd = dw_2.IsItemNull(row, "kd") ? string.Empty : dw_2.GetItemString(row, "kd");
+                            if (kd == string.Empty) dw_2.SetItemString(row, "kd", Guid.NewGuid().ToString().ToLower());
                         }
                         if (dw_2.DataWindowColumnExists("TICK"))
                         {
-                            v = (dw_2.IsItemNull(r, "TICK")) ? 0 : dw_2.GetItemDouble(r, "TICK");
-                            if (v <= 0)
+                            sortValue = (dw_2.IsItemNull(row, "TICK")) ? 0 : dw_2.GetItemDouble(row, "TICK");
+                            if (sortValue <= 0)
                             {
-                                v = r * 100;
-                                dw_2.SetItemDouble(r, "TICK", v);
+                                sortValue = row * 100;
+                                dw_2.SetItemDouble(row, "TICK", sortValue);
                             }
                         }
 
@@ -534,11 +530,11 @@ namespace Jalmevik.Forest.Tiger
                         if (codeChild == null) return;
                         // The entered text is placed inside quotes in the find expression as it
                         // stands. A value that holds a quote changes the expression.
-                        pkc2 = "code='" + e.Data + "'";
-                        maxrow = codeChild.FindRow(pkc2, 1, codeChild.RowCount);
+                        findExpr = "code='" + e.Data + "'";
+                        foundRow = codeChild.FindRow(findExpr, 1, codeChild.RowCount);
                         // FindRow returns 0 when nothing matches and a negative number on error,
                         // and both reject the edit.
-                        if (!(maxrow > 0))
+                        if (!(foundRow > 0))
                         {
                             MessageBox.Show("无效的数据输入");
                             e.Action = Sybase.DataWindow.ItemChangedAction.Reject;
@@ -567,11 +563,9 @@ namespace Jalmevik.Forest.Tiger
             base.dw_1_ItemChanged(sender, e);
 
             if (e.Action == Sybase.DataWindow.ItemChangedAction.Reject) return;
-            string s5 = e.ColumnName;
-            string s1 = s5;
             // Only a change of discount type rebuilds the detail view, and only after the header
             // value has been accepted.
-            if (s1 != "provider") return;
+            if (e.ColumnName != "provider") return;
             if (!dw_1.AcceptText()) return;
 
             // A row-focus event is made up for the edited row so the detail style is rebuilt just
@@ -582,40 +576,40 @@ namespace Jalmevik.Forest.Tiger
 
         public override void dw_1_ButtonClicked(object sender, Sybase.DataWindow.ButtonClickedEventArgs e)
         {
-            g.xdic xd = null;
+            g.xdic args = null;
 
-            string pkc1 = string.Empty;
-            object s3;
+            string spfw = string.Empty;
+            object value;
             if (dw_1.RowCount <= 0) return;
             if (dw_1.il_CurrentRow <= 0 || dw_1.il_CurrentRow > dw_1.RowCount) return;
             if (is_billid == string.Empty) return;
             if (ib_verify) return;
 
-            s3 = dw_1.ObjectUnderMouse.Gob.Name;
-            switch (s3 as string)
+            value = dw_1.ObjectUnderMouse.Gob.Name;
+            switch (value as string)
             {
                 case "b_1":
 
-                    pkc1 = dw_1.IsItemNull(dw_1.il_CurrentRow, "spfw") ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "spfw");
+                    spfw = dw_1.IsItemNull(dw_1.il_CurrentRow, "spfw") ? string.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "spfw");
 
                     w_basic_datechoose dlg = new w_basic_datechoose();
 
-                    xd = new g.xdic();
-                    xd["Column"] = "code";
-                    xd["data"] = pkc1;
+                    args = new g.xdic();
+                    args["Column"] = "code";
+                    args["data"] = spfw;
                     // The dialog opens in weekday mode only when the stored text holds a weekday
                     // character and does not contain the word for "date". Anything else, including
                     // an empty value, opens in date mode.
-                    xd["ChooseType"] = pkc1.Any(c => "一二三四五六日".Contains(c)) && pkc1.IndexOf("日期") < 0 ? "星期" : "日期";
+                    args["ChooseType"] = spfw.Any(c => "一二三四五六日".Contains(c)) && spfw.IndexOf("日期") < 0 ? "星期" : "日期";
 
                     dlg.is_LibraryList = is_LibraryList;
 
                     dlg.zg = zg;
-                    dlg.Tag = xd;
+                    dlg.Tag = args;
                     if (dlg.ShowDialog() != DialogResult.OK) return;
-                    s3 = dlg.Tag;
-                    pkc1 = s3 as string;
-                    dw_1.SetItemString(dw_1.il_CurrentRow, "spfw", pkc1);
+                    value = dlg.Tag;
+                    spfw = value as string;
+                    dw_1.SetItemString(dw_1.il_CurrentRow, "spfw", spfw);
                     ue_setMenu("m_save", "enabled", "true");
                     break;
                 default:
@@ -638,15 +632,13 @@ namespace Jalmevik.Forest.Tiger
         }
         public override string GetButtonClickType(string as_name)
         {
-            string text = as_name;
-            string text2 = text;
-            if (text2 != null)
+            if (as_name != null)
             {
-                if (text2 == "type")
+                if (as_name == "type")
                 {
                     return "vip_type";
                 }
-                if (text2 == "moreitem")
+                if (as_name == "moreitem")
                 {
                     return "organ";
                 }
