@@ -592,7 +592,7 @@ UPDATE sell_data INNER JOIN provider_price ON provider_price.code=sell_data.code
 		sell_data.RATE=(case when IFNULL(p1.rate,-1)>=0 then p1.rate else provider_price.rate END)
 	where sell_data.organ='{0}';", SYS.organ);
                                                  if (!psc.ExecuteSQLTransaction(ls_result))
-                                                     throw psc.ex ?? new Exception(((ForestClient)psc).ErrorMessage);
+                                                     throw psc.ex ?? new Exception(psc.ErrorMessage);
                                              }
 
                                          }

@@ -132,7 +132,7 @@ namespace Jalmevik.Forest.Tiger
                     try {
                         // If the login form type cannot be loaded, init returns without a session
                         // and without throwing.
-                        objhandle = (ObjectHandle)Activator.CreateInstance(null, "Jalmevik.Forest.Tiger.w_basic_auth");  
+                        objhandle = Activator.CreateInstance(null, "Jalmevik.Forest.Tiger.w_basic_auth");  
                         
                     } catch (TypeLoadException) {
                         MsgBox.ShowWarning("请稍待，此功能()正在开发中。。。");

@@ -50,7 +50,7 @@ internal class w_acc_bmjxc : w_basic_zgreport
       groupbox = CreateHRedioBox("含税进价,无税进价", "含税进价", 10);
       panel1.Controls.Add(groupbox);
 
-      groupbox.Location = new Point(50, (int)((panel1.Height - groupbox.Height) / 2));
+      groupbox.Location = new Point(50, (panel1.Height - groupbox.Height) / 2);
       groupbox.Text = "成本核算";
 	}
 	

@@ -376,7 +376,7 @@ namespace Jalmevik.Forest.Tiger
             {
                 dw_report.SetRedrawOff();
                 dw_query.Reset();
-                dw_query.ImportJson((object)jquery);
+                dw_query.ImportJson(jquery);
                 // The title follows the query-window style field and falls back to 供应商 when it is
                 // null.
                 ls_querystyle = dw_query.IsItemNull(1, "style") ? "供应商" : dw_query.GetItemString(1, "style");

@@ -244,7 +244,7 @@ namespace Jalmevik.Forest.Tiger
 					
 					if( ! this.dw_report.IsItemNull( ll_row , "provider" ) )
 					{
-						ls_provider = ((Sybase.DataWindow.DataWindowControl)(this.dw_report)).GetItemString( ll_row, "provider") ;
+						ls_provider = this.dw_report.GetItemString( ll_row, "provider") ;
 					}
 					else
 					{
@@ -269,7 +269,7 @@ namespace Jalmevik.Forest.Tiger
 					}
 					else
 					{ 
-						ls_code = ((Sybase.DataWindow.DataWindowControl)(this.dw_report)).GetItemString( ll_row, "code") ;
+						ls_code = this.dw_report.GetItemString( ll_row, "code") ;
 					}
 					
 					if ( ls_code == string.Empty  )
@@ -288,7 +288,7 @@ namespace Jalmevik.Forest.Tiger
 					}
 					else
 					{
-						ls_sort = ((Sybase.DataWindow.DataWindowControl)(this.dw_report)).GetItemString( ll_row, "sort") ;
+						ls_sort = this.dw_report.GetItemString( ll_row, "sort") ;
 					}
 					
 					

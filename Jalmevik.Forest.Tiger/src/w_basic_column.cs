@@ -1854,7 +1854,7 @@ namespace Jalmevik.Forest.Tiger
             List<DataWindowColumn> ls_data = ls_dw.dwColumn;
             ObjectHandle ordering = null;
             Form aform = null;
-            ordering = Activator.CreateInstance((string)null, "Jalmevik.Forest.Tiger.w_basic_sort");
+            ordering = Activator.CreateInstance(null, "Jalmevik.Forest.Tiger.w_basic_sort");
             aform = (Form)ordering.Unwrap();
             aform.Tag = ls_data;
             DialogResult ret = aform.ShowDialog();

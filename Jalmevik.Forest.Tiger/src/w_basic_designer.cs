@@ -108,7 +108,7 @@ namespace Jalmevik.Forest.Tiger
             {
                 p = (sender as n_dwobject);
 
-                ls_act = (p as n_dwobject).Tag as string;
+                ls_act = p.Tag as string;
             }
 
             switch (ls_act)

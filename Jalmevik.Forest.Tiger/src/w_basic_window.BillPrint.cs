@@ -309,9 +309,9 @@ namespace Jalmevik.Forest.Tiger
             li_height = Program.PrintingSettings.PrinterSettings.DefaultPageSettings.PaperSize.Height;
             // Paper sizes are in hundredths of an inch, and this converts them to millimetres. For
             // example, 827 / 0.394 / 10 ≈ 209.9, which rounds to 210 mm.
-            wdth = Math.Round((decimal)li_with / (decimal)0.394 / 10, 0);
+            wdth = Math.Round(li_with / (decimal)0.394 / 10, 0);
             li_with = (int)wdth;
-            wdth = Math.Round((decimal)li_height / (decimal)0.394 / 10, 0);
+            wdth = Math.Round(li_height / (decimal)0.394 / 10, 0);
             li_height = (int)wdth;
             // Each object is added to the same DataSet, so its tables build up across loop passes.
             // The report is loaded again for every object.

@@ -421,7 +421,7 @@ namespace Jalmevik.Forest.Tiger
 			int li_x = 5, li_y = 12;
 			foreach (string ls_item in as_items.Split(','))
 			{
-				ButtonBase lb_item = ab_radio ? (ButtonBase)new RadioButton() : new CheckBox();
+				ButtonBase lb_item = ab_radio ? new RadioButton() : new CheckBox();
 				lb_item.Text = ls_item.Replace("***", string.Empty);
 				lb_item.Name = ls_item;
 				lb_item.Tag = ls_item;
@@ -1285,7 +1285,7 @@ namespace Jalmevik.Forest.Tiger
 		public virtual bool SetDataWindowCommodityInfo(n_dwobject dw_target, int ai_row, n_dwobject dw_source, int ai_current_row, bool ab_refresh = true, string as_dropcolumn = "")
 		{
 			if (ai_current_row < 1 || ai_current_row > dw_source.RowCount) return false;
-			return SetDataWindowCommodityInfo(dw_target, ai_row, (object)dw_source.ExportJson(ai_current_row, ai_current_row)[0], ab_refresh, as_dropcolumn);
+			return SetDataWindowCommodityInfo(dw_target, ai_row, dw_source.ExportJson(ai_current_row, ai_current_row)[0], ab_refresh, as_dropcolumn);
 		}
 
 		public virtual bool ue_import(object sender)

@@ -94,7 +94,7 @@ namespace Jalmevik.Forest.Tiger
 			if (!String.IsNullOrEmpty(title))
 			{
 				//设置页眉和页脚
-				PageHeaderFooter phf = composite1.PageHeaderFooter as PageHeaderFooter;
+				PageHeaderFooter phf = composite1.PageHeaderFooter;
 				// Header slots are left, centre, right; the title goes in the centre slot.
 				phf.Header.Content.Clear();
 				phf.Header.Content.AddRange(new[] { "", title, "" });

@@ -1006,7 +1006,7 @@ and provider.code=contract.provider
 		public new virtual bool SetDataWindowCommodityInfo(n_dwobject dw_target, int ai_row, n_dwobject dw_source, int ai_current_row, bool ab_refresh = true, string as_dropcolumn = "")
 		{
 			if (ai_current_row < 1 || ai_current_row > dw_source.RowCount) return false;
-			return SetDataWindowCommodityInfo(dw_target, ai_row, (object)dw_source.ExportJson(ai_current_row, ai_current_row)[0], ab_refresh, as_dropcolumn);
+			return SetDataWindowCommodityInfo(dw_target, ai_row, dw_source.ExportJson(ai_current_row, ai_current_row)[0], ab_refresh, as_dropcolumn);
 		}
 
 		public virtual bool SetDataWindowCommodityExInfo(n_dwobject dwo, int li_row, xdic dic)

@@ -198,7 +198,7 @@ namespace Jalmevik.Forest.Tiger
                     }
 
                     rt = ue_open_query("dw_sellcost_batchquery", "", null);
-                    if ((Object)rt == null)
+                    if (rt == null)
                         return;
                     ls_organ = rt.GetString("organ");
                     ls_depart = rt.GetString("depart");

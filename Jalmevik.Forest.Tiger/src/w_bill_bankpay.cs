@@ -157,7 +157,7 @@ namespace Jalmevik.Forest.Tiger
 				{
 					// The default sort weight follows the row position, e.g. row 3 gives 300, so
 					// new lines keep their entry order.
-					ld_tick = (double)e.RowNumber * 100.0;
+					ld_tick = e.RowNumber * 100.0;
 					this.dw_2.SetItemDouble(e.RowNumber, "TICK", ld_tick);
 				}
 			}
@@ -208,7 +208,7 @@ namespace Jalmevik.Forest.Tiger
 				{
 					return;
 				}
-				current = ((IEnumerable<xdic>)this.dw_1.ExportJson(this.dw_1.il_CurrentRow, this.dw_1.il_CurrentRow, "", "")).FirstOrDefault<xdic>();
+				current = this.dw_1.ExportJson(this.dw_1.il_CurrentRow, this.dw_1.il_CurrentRow, "", "").FirstOrDefault<xdic>();
 				w_basic_batch batch = new w_basic_batch();
 				batch.zg = this.zg;
 				batch.is_corpid = SYS.corpid;

@@ -433,7 +433,7 @@ namespace Jalmevik.Forest.Tiger
                                 // Whatever rule was configured, a zero or negative result falls
                                 // back to batch_price. batch_price is the commodity's batchprice,
                                 // or its plain price when batchprice is not positive.
-                                if (ll_price <= (double)0)
+                                if (ll_price <= 0)
                                 {
                                     rows1 = rows.FindAll(row => row.GetDecimal("batch_price") > (decimal.Zero));
                                     if (rows1.Count > 0) ll_price = rows1[0].GetDouble("batch_price");
@@ -445,7 +445,7 @@ namespace Jalmevik.Forest.Tiger
                             }
                             // If no row gave a positive price, the line keeps the price already
                             // set on the detail row, or 0 when that is null.
-                            if (ll_price <= (double)0)
+                            if (ll_price <= 0)
                                 ll_price = dw_2.IsItemNull(e.RowNumber, "price") ? 0 : dw_2.GetItemDouble(e.RowNumber, "price");
                             if (ll_memprice <= decimal.Zero)
                                 ll_memprice = dw_2.IsItemNull(e.RowNumber, "price") ? decimal.Zero : dw_2.GetItemDecimal(e.RowNumber, "price");

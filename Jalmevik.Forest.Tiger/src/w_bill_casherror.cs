@@ -108,7 +108,7 @@ namespace Jalmevik.Forest.Tiger {
             decimal ldec_sumsell =0;
             double ld_return = 0;
 
-            switch (((ItemEventArgs)e).ColumnName) {
+            switch (e.ColumnName) {
                 case "receiver":
 
                     ldwc_1 = dw_1.GetChild("receiver");

@@ -242,11 +242,11 @@ namespace Jalmevik.Forest.Tiger
             base.dw_2_ItemChanged(sender, e);
             if(e.Action == ItemChangedAction.Reject)
             return;
-            var ss1 = ((ItemEventArgs)e).ColumnName;
-            switch(((ItemEventArgs)e).ColumnName)
+            var ss1 = e.ColumnName;
+            switch(e.ColumnName)
             {
                 case "code":
-                    ls_code = this.dw_2.IsItemNull(((ItemEventArgs)e).RowNumber, "code") ? string.Empty : this.dw_2.GetItemString(((ItemEventArgs)e).RowNumber, "code");
+                    ls_code = this.dw_2.IsItemNull(e.RowNumber, "code") ? string.Empty : this.dw_2.GetItemString(e.RowNumber, "code");
                     DisplayProviderPirceInfo(ls_code);
                     break;
             }//switch
@@ -270,7 +270,7 @@ namespace Jalmevik.Forest.Tiger
             {
                 // The query runs on a background thread so the grid stays responsive; dw_4 is
                 // touched only via Invoke on the UI thread.
-                Thread thread = new Thread((ThreadStart)(() =>
+                Thread thread = new Thread(() =>
                 {
                     List<xdic> li = null;
                     try
@@ -293,27 +293,27 @@ namespace Jalmevik.Forest.Tiger
                                 // item, newest first; a verifier must be non-empty.
                                 ls_sql = "select\r\n \tbilldata_fath.busdate,\r\n\tbilldata_fath.id,\r\n\tbilldata_fath.provider,\r\n\tbilldata_chi.costprice,\r\n\tbilldata_chi.code\r\n" + "from billdata_fath,billdata_chi\r\nwhere billdata_chi.code='" + (as_code ?? string.Empty).Replace("'", "''") + "'\r\n\tand billdata_chi.id=billdata_fath.id\r\n\tand billdata_fath.bill_type='商品验收单'\r\n\tand billdata_fath.verifier<>''\r\n\tand billdata_fath.verifier is not null\r\n" + "order by billdata_fath.busdate desc limit 3";
                                 li = (hc1.GetSQLJSon(ls_sql)as List<xdic>);
-                                Action action = (Action)(() =>
+                                Action action = () =>
                                 {
                                     this.dw_4.SetRedrawOff();
                                     dw_4.ImportJson(li);
                                     this.dw_4.SetFilter(ls_filter);
                                     this.dw_4.Filter();
                                     this.dw_4.SetRedrawOn();
-                                });
+                                };
                                 this.Invoke(action);
                                 // Marked as fetched only after the rows reached dw_4.
                                 CodeRetrieved.Add(as_code);
                             }
                             else
                             {
-                                Action action = (Action)(() =>
+                                Action action = () =>
                                 {
                                     this.dw_4.SetRedrawOff();
                                     this.dw_4.SetFilter(ls_filter);
                                     this.dw_4.Filter();
                                     this.dw_4.SetRedrawOn();
-                                });
+                                };
                                 this.Invoke(action);
                             }
                             // Holding the code in _codelist a further 300 ms throttles lookups
@@ -328,7 +328,7 @@ namespace Jalmevik.Forest.Tiger
                         xerr.save_exception(ex);
                         _codelist.Remove(as_code);
                     }
-                }));
+                });
                 thread.IsBackground = true;
                 thread.Start();
             }

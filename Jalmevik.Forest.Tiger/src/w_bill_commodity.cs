@@ -1028,7 +1028,7 @@ namespace Jalmevik.Forest.Tiger
                         return;
                     }
                     dwo.OnDoubleClickClipboard = false;
-                    string ls_sort_org = ((Sybase.DataWindow.DataWindowControl)dwo).IsItemNull(dwo.il_CurrentRow, "sort") ? string.Empty : ((Sybase.DataWindow.DataWindowControl)dwo).GetItemString(dwo.il_CurrentRow, "sort");
+                    string ls_sort_org = dwo.IsItemNull(dwo.il_CurrentRow, "sort") ? string.Empty : dwo.GetItemString(dwo.il_CurrentRow, "sort");
                     ObjectHandle w_sort_tree_dynamic;
                     try
                     {
@@ -1054,7 +1054,7 @@ namespace Jalmevik.Forest.Tiger
                         ls_sort = ForestJson.GetItem(item as g.xdic, "code");
                         if (ls_sort != string.Empty)
                         {
-                            ((Sybase.DataWindow.DataWindowControl)dwo).SetItemString(dwo.il_CurrentRow, "sort", ls_sort);
+                            dwo.SetItemString(dwo.il_CurrentRow, "sort", ls_sort);
                             SetMenuEnabled("m_save");
                         }
                     }

@@ -40,18 +40,18 @@ namespace Jalmevik.Forest.Tiger
 			base.ue_initializtion(); //必须有
 			
 			//设置父子表的datawindow，必须在base.ue_initializtion()后面
-			((DataWindowControl)dw_1).DataWindowObject = "dw_bill_contract_fee_modify_fath";
-			((DataWindowControl)dw_2).DataWindowObject = "dw_bill_contract_fee_modify_chi";
-			((DataWindowControl)dw_3).DataWindowObject = "dw_bill_contract_fee_modify_fath_foot";
-			((DataWindowControl)dw_tree).DataWindowObject = "dw_bill_contract_fee_modify_fath_tree";
+			dw_1.DataWindowObject = "dw_bill_contract_fee_modify_fath";
+			dw_2.DataWindowObject = "dw_bill_contract_fee_modify_chi";
+			dw_3.DataWindowObject = "dw_bill_contract_fee_modify_fath_foot";
+			dw_tree.DataWindowObject = "dw_bill_contract_fee_modify_fath_tree";
 			
 			// Rows whose billid is null or empty count as blank rows for dw_2.
 			this.dw_2.is_FindStr = "(isnull(billid) or billid='')";
 			
-			((DataWindowControl)dw_1).ShareData((IDataWindowBase)dw_tree);
-			((DataWindowControl)dw_1).ShareData((IDataWindowBase)dw_3);
+			dw_1.ShareData(dw_tree);
+			dw_1.ShareData(dw_3);
 			
-			((DataWindowControl)dw_1).InsertRow(0);
+			dw_1.InsertRow(0);
 			
 			// With a CenterID set, the bill is read-only here: new, save, delete, verify and
 			// cancel are removed, and SetFormLayout adds no fetch button.
@@ -186,8 +186,8 @@ namespace Jalmevik.Forest.Tiger
 					{
 						// e.RowNumber is the row being edited; it gets the first fee instead of a
 						// fresh insert.
-						li_row = (int)e.RowNumber;
-						((DataWindowControl)dw_2).SetRedrawOff();
+						li_row = e.RowNumber;
+						dw_2.SetRedrawOff();
 					
 						// SetData keeps the typed text in billid only until SetItemJson overwrites
 						// the row with the chosen fee line.
@@ -204,7 +204,7 @@ namespace Jalmevik.Forest.Tiger
 			ls_sel = "contract_kd='"+contract_kd+"'";
 			// A fee line already in dw_2 with the same contract_kd is skipped, so picking the same
 			// fees twice adds no duplicate rows.
-			int fl_findrow = ((DataWindowControl)dw_2).FindRow(ls_sel,1,((DataWindowControl)dw_2).RowCount);
+			int fl_findrow = dw_2.FindRow(ls_sel,1,dw_2.RowCount);
 			if(fl_findrow>0) continue;
 						
 							// Each imported fee line gets its own lower-case GUID key, independent
@@ -218,7 +218,7 @@ namespace Jalmevik.Forest.Tiger
 							// only while more fees remain, so no empty row is left at the end. A
 							// skipped duplicate leaves li_row pointing at a row that the next fee
 							// will fill.
-							if(i<values.Count-1) li_row = ((DataWindowControl)dw_2).InsertRow(0);
+							if(i<values.Count-1) li_row = dw_2.InsertRow(0);
 						}
 					} finally{
 						dw_2.SetRedrawOn();
@@ -268,7 +268,7 @@ namespace Jalmevik.Forest.Tiger
 					if(values == null) return;
 									try
 					{
-						((DataWindowControl)dw_2).SetRedrawOff();
+						dw_2.SetRedrawOff();
 						// Blank rows are dropped before import so fetched lines do not sit after
 						// an empty row.
 						dw_2.DeleteEmptyRow("");
@@ -280,7 +280,7 @@ namespace Jalmevik.Forest.Tiger
 			contract_kd = row.GetString("contract_kd");
 			ls_sel = "contract_kd='"+contract_kd+"'";
 			// Duplicate fee lines, by contract_kd, are skipped as in dw_2_ItemChanged.
-			int fl_findrow = ((DataWindowControl)dw_2).FindRow(ls_sel,1,((DataWindowControl)dw_2).RowCount);
+			int fl_findrow = dw_2.FindRow(ls_sel,1,dw_2.RowCount);
 			if(fl_findrow>0) continue;
 						
 							row["kd"] = base_function.GenerateGUID().ToLower();
@@ -418,16 +418,16 @@ namespace Jalmevik.Forest.Tiger
 			base.ue_initializtion(); //必须有
 			
 			//设置父子表的datawindow，必须在base.ue_initializtion()后面
-			((DataWindowControl)dw_1).DataWindowObject = "dw_bill_contract_modify_fath";
-			((DataWindowControl)dw_2).DataWindowObject = "dw_bill_contract_modify_chi";
-			((DataWindowControl)dw_3).DataWindowObject = "dw_bill_contract_modify_fath_foot";
-			((DataWindowControl)dw_tree).DataWindowObject = "dw_bill_contract_modify_fath_tree";
+			dw_1.DataWindowObject = "dw_bill_contract_modify_fath";
+			dw_2.DataWindowObject = "dw_bill_contract_modify_chi";
+			dw_3.DataWindowObject = "dw_bill_contract_modify_fath_foot";
+			dw_tree.DataWindowObject = "dw_bill_contract_modify_fath_tree";
 			
 			
-			((DataWindowControl)dw_1).ShareData((IDataWindowBase)dw_tree);
-			((DataWindowControl)dw_1).ShareData((IDataWindowBase)dw_3);
+			dw_1.ShareData(dw_tree);
+			dw_1.ShareData(dw_3);
 			
-			((DataWindowControl)dw_1).InsertRow(0);
+			dw_1.InsertRow(0);
 			
 			if(this.CenterID!=string.Empty) this.RemoveMenuItems = this.RemoveMenuItems+",m_new,m_save,m_delete,m_verify,m_cancel,";
 		}
@@ -459,7 +459,7 @@ namespace Jalmevik.Forest.Tiger
 				// AcceptText commits the new type into dw_1 before dw_2 is restyled.
 				case "type":	//dw_2需要把类型代码转化为文字，必须转位文字是因为要区分类型内部代码和内部名称
 					
-					((DataWindowControl)this.dw_1).AcceptText();
+					this.dw_1.AcceptText();
 					ModifyChildStyle(e.Data);
 					break;
 			}
@@ -559,10 +559,10 @@ namespace Jalmevik.Forest.Tiger
 						row= ld_connet.FirstOrDefault(item=>item.GetString("id")==ls_contractid);
 						if(row==null) return; 
 					}
-					((DataWindowControl)dw_2).SetItemString(e.RowNumber, "code", row.GetString("id"));
+					dw_2.SetItemString(e.RowNumber, "code", row.GetString("id"));
 					e.Action = ItemChangedAction.RejectAndAllowFocusChange;
 					dw_2.UpdateFromJson(row,"code","","",e.RowNumber,e.RowNumber);
-					((DataWindowControl)dw_2).SetItemString(e.RowNumber, "id", this.is_billid);
+					dw_2.SetItemString(e.RowNumber, "id", this.is_billid);
 					// Fills old and new value with the contract's current value for the chosen
 					// field.
 					SetDataWindowCommodityInfo(this.dw_2,e.RowNumber,row);
@@ -581,7 +581,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			string ls_type = string.Empty;
 			base.dw_tree_RowFocusChanged(sender,e);
-			if(e.RowNumber > 0 && (((DataWindowControl)dw_1).RowCount)>0)
+			if(e.RowNumber > 0 && (dw_1.RowCount)>0)
 			{
 				ls_type = this.dw_1.IsItemNull(e.RowNumber,"type")?string.Empty:this.dw_1.GetItemString(e.RowNumber, "type");
 				ModifyChildStyle(ls_type);
@@ -604,7 +604,7 @@ namespace Jalmevik.Forest.Tiger
 					break;
 			}
 			
-			((DataWindowControl)dw_2).SetRedrawOff();
+			dw_2.SetRedrawOff();
 
 			// Column headers read "原" and "新" followed by the type name.
 			dw_2.Modify("item_source_t.text='原"+ls_type+"'");
@@ -670,8 +670,8 @@ namespace Jalmevik.Forest.Tiger
 					ls_value = row.GetString(ls_column);
 					break;
 			}
-			((DataWindowControl)dw_2).SetItemString(ai_row, "item_source", ls_value);
-			((DataWindowControl)dw_2).SetItemString(ai_row, "item_target", ls_value);
+			dw_2.SetItemString(ai_row, "item_source", ls_value);
+			dw_2.SetItemString(ai_row, "item_target", ls_value);
 			return true;
 		}
 	
@@ -703,7 +703,7 @@ namespace Jalmevik.Forest.Tiger
 					if(ib_verify) return; 
 					
 					
-						values =dw_2.ExportJson(1,((DataWindowControl)dw_2).RowCount);
+						values =dw_2.ExportJson(1,dw_2.RowCount);
 						ls_sql = string.Format("select * from sys_organ where state='正常'");
 
 						List<xdic> ls_list =  zg.GetSQLJSon(ls_sql) as List<xdic>;
@@ -712,7 +712,7 @@ namespace Jalmevik.Forest.Tiger
 						aff_task.items = ls_list;
 						aff_task.Tag = values;
 						aff_task.is_LibraryList = this.is_LibraryList;
-						aff_task.DataWindowObject = ((DataWindowControl)dw_2).DataWindowObject;
+						aff_task.DataWindowObject = dw_2.DataWindowObject;
 						aff_task.sTarget="item_target";
 						
 						if(aff_task.ShowDialog() != DialogResult.OK) return;
@@ -745,16 +745,16 @@ namespace Jalmevik.Forest.Tiger
 						sql = string.Format("select id from contract where provider='{0}'",EscapeSqlValue(as_contractid));
 						ls_contractid = zg.GetString(sql);
 						if(ls_contractid == string.Empty) continue;
-						ai_rows = ((DataWindowControl)dw_2).InsertRow(0);
-						((DataWindowControl)dw_2).ScrollToRow(ai_rows);
+						ai_rows = dw_2.InsertRow(0);
+						dw_2.ScrollToRow(ai_rows);
 						// Typing the id into code and calling AcceptText routes through
 						// dw_2_ItemChanged, which fills the row; a rejected value removes the row
 						// again.
 						dw_2.SetColumn("code");
-						((DataWindowControl)dw_2).SetText(ls_contractid);
-						if(!((DataWindowControl)dw_2).AcceptText())
+						dw_2.SetText(ls_contractid);
+						if(!dw_2.AcceptText())
 						{
-							((DataWindowControl)dw_2).DeleteRow(ai_rows);
+							dw_2.DeleteRow(ai_rows);
 						}
 					}
 					

@@ -291,7 +291,7 @@ namespace Jalmevik.Forest.Tiger
                 case "type":
                     dw_1.AcceptText();
                     //修改附表的样式
-                    ModifyChildStyle((string)e.Data);
+                    ModifyChildStyle(e.Data);
                     break;
             }
         }

@@ -492,7 +492,7 @@ namespace Jalmevik.Forest.Tiger
         /// <param name="list"></param>
         public void ExecJsonImport(List<xdic> list)
         {
-            this.dw_2.ImportJson((object)list);
+            this.dw_2.ImportJson(list);
             ue_setMenu("m_save", "enable", "true");
         }
         public override void dw_2_ItemChanged(object sender, Sybase.DataWindow.ItemChangedEventArgs e)

@@ -298,7 +298,7 @@ namespace Jalmevik.Forest.Tiger
 					obu["item_target"] = obu["nature"];
 				}
 
-				return base.SetDataWindowCommodityInfo(dw_target, ai_row, (object)objs, ab_refresh, as_dropcolumn);
+				return base.SetDataWindowCommodityInfo(dw_target, ai_row, objs, ab_refresh, as_dropcolumn);
 			}
 			catch (Exception e)
 			{

@@ -271,7 +271,7 @@ namespace Jalmevik.Forest.Tiger
 			int ldc_tick=100;
 			orderid = dw_2.IsItemNull(e.RowNumber,"id")?string.Empty:dw_2.GetItemString(e.RowNumber,"id");
 			code = dw_2.IsItemNull(e.RowNumber,"code")?string.Empty:dw_2.GetItemString(e.RowNumber,"code");
-			accFlag = dw_1.IsItemNull(dw_1.il_CurrentRow,"acc")?(Decimal)0:dw_1.GetItemDecimal(dw_1.il_CurrentRow,"acc");  
+			accFlag = dw_1.IsItemNull(dw_1.il_CurrentRow,"acc")?0:dw_1.GetItemDecimal(dw_1.il_CurrentRow,"acc");  
 			
 			// A row without an order id or item code has nothing to look up; dw_4 keeps whatever
 			// filter it had before.

@@ -204,7 +204,7 @@ namespace Jalmevik.Forest.Tiger
                 case "provider":
                     li_child = this.dw_1.GetChild("balaid");
                     if (li_child.RowCount <= 0)
-                        this.DataWindowChildLoadInfo((IForestConnection)null, (object)this.dw_1, "balaid", "server", "yes", "no");
+                        this.DataWindowChildLoadInfo(null, this.dw_1, "balaid", "server", "yes", "no");
                     break;
                 case "balaid":
                     li_child = this.dw_1.GetChild(e.ColumnName);
@@ -981,7 +981,7 @@ where balance_fath.provider=provider.code
                     {
                         w_basic_xlsprint lw_xls = new w_basic_xlsprint();
                         lw_xls.spc = spc;
-                        Program.PrintingSettings.CreateDocument((IPrintable)spc);
+                        Program.PrintingSettings.CreateDocument(spc);
                         lr_result = lw_xls.ShowDialog();
                         li_times = lw_xls.PrintedTimes;
                         // A preview that printed at least once counts as OK, so the print count is
@@ -990,7 +990,7 @@ where balance_fath.provider=provider.code
                             lr_result = DialogResult.OK;
                     }
                     if (lr_result == DialogResult.OK && !ab_preview)
-                        Program.PrintingSettings.Print((IPrintable)spc);
+                        Program.PrintingSettings.Print(spc);
                     break;
                 case "FastReport":
                     FR.Common.FastReportConfig.report.PrintSettings.Printer = this.PrintingSettings.PrinterSettings.PrinterName;

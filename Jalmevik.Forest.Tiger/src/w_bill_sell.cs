@@ -1209,14 +1209,14 @@ namespace Jalmevik.Forest.Tiger
                     continue;
                 try
                 {
-                    ls_type = ((Sybase.DataWindow.DataWindowControl)(dw_2)).Describe(str + ".Band");
+                    ls_type = dw_2.Describe(str + ".Band");
                     if (ls_type != "summary")
                         continue;
 
                     try
                     {
 
-                        ls_format = ((Sybase.DataWindow.DataWindowControl)(dw_2)).Describe(str + ".format");
+                        ls_format = dw_2.Describe(str + ".format");
                     }
                     catch { }
                     // A format starting with "?" or containing "general" is dropped so ToString
@@ -1226,19 +1226,19 @@ namespace Jalmevik.Forest.Tiger
                         ls_format = "";
                     try
                     {
-                        ls_type = ((Sybase.DataWindow.DataWindowControl)(dw_2)).GetItemDouble(1, str).ToString(ls_format);
+                        ls_type = dw_2.GetItemDouble(1, str).ToString(ls_format);
                     }
                     catch
                     {
                         try
                         {
-                            ls_type = ((Sybase.DataWindow.DataWindowControl)(dw_2)).GetItemString(1, str);
+                            ls_type = dw_2.GetItemString(1, str);
                         }
                         catch
                         {
                             try
                             {
-                                ls_type = ((Sybase.DataWindow.DataWindowControl)(dw_2)).Describe(str + ".text");
+                                ls_type = dw_2.Describe(str + ".text");
                             }
                             catch { }
                         }
@@ -1261,7 +1261,7 @@ namespace Jalmevik.Forest.Tiger
             lt_rs["verifier"] = lt_rs["verifier"] ?? "";
             if (!lt_rs.ContainsKey("billid"))
                 lt_rs["billid"] = lt_rs["id"];
-            ls_billid = ((Sybase.DataWindow.DataWindowControl)(dw_1)).IsItemNull(dw_1.il_CurrentRow, "import") ? string.Empty:((Sybase.DataWindow.DataWindowControl)(dw_1)).GetItemString(dw_1.il_CurrentRow, "import");
+            ls_billid = dw_1.IsItemNull(dw_1.il_CurrentRow, "import") ? string.Empty:dw_1.GetItemString(dw_1.il_CurrentRow, "import");
 
 
             //联系人电话

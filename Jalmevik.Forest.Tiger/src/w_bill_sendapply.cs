@@ -480,8 +480,8 @@ order by ADJUST_CHI.TICK,adjust_chi.nd", SqlText(ls_id), SqlText(is_billid), Sql
                 }
                 else
                 {
-                    ls_class_sz = ((object)lsx_temp[0]["code"]).ToString();
-                    rs["spec"] = ((object)lsx_temp[0]["name"]).ToString();
+                    ls_class_sz = lsx_temp[0]["code"].ToString();
+                    rs["spec"] = lsx_temp[0]["name"].ToString();
                     if (ls_class_sz == string.Empty) return false;
                 }
 
@@ -505,8 +505,8 @@ order by ADJUST_CHI.TICK,adjust_chi.nd", SqlText(ls_id), SqlText(is_billid), Sql
                 }
                 else
                 {
-                    ls_class_cl = ((object)lsx_temp[0]["code"]).ToString();
-                    rs["spec"] = rs["spec"].ToString() + "/" + ((object)lsx_temp[0]["name"]).ToString();
+                    ls_class_cl = lsx_temp[0]["code"].ToString();
+                    rs["spec"] = rs["spec"].ToString() + "/" + lsx_temp[0]["name"].ToString();
                     if (ls_class_cl == string.Empty) return false;
                 }
 

@@ -95,8 +95,8 @@ namespace Jalmevik.Forest.Tiger
             {
                 fs_cmdText = new xdic();
                 InitQuery(fs_cmdText);
-                (fs_cmdText as xdic)["startdate"] = DateTime.Today.AddDays(-8);
-                (fs_cmdText as xdic)["enddate"] = DateTime.Today.AddDays(-1);
+                fs_cmdText["startdate"] = DateTime.Today.AddDays(-8);
+                fs_cmdText["enddate"] = DateTime.Today.AddDays(-1);
             }
 
             //联营的条件
@@ -115,11 +115,11 @@ namespace Jalmevik.Forest.Tiger
             }
             this.QueryInfo[ls_key] = fs_cmdText;
 
-            ls_organ = (fs_cmdText as xdic).GetString("organ");
-            ls_depart = (fs_cmdText as xdic).GetString("depart");
-            ls_provider = (fs_cmdText as xdic).GetString("provider");
-            ldt_startdate = (fs_cmdText as xdic)["startdate"] == null ? DateTime.Today : (fs_cmdText as xdic).GetDateTime("startdate");
-            ldt_enddate = (fs_cmdText as xdic)["enddate"] == null ? DateTime.Today : (fs_cmdText as xdic).GetDateTime("enddate");
+            ls_organ = fs_cmdText.GetString("organ");
+            ls_depart = fs_cmdText.GetString("depart");
+            ls_provider = fs_cmdText.GetString("provider");
+            ldt_startdate = fs_cmdText["startdate"] == null ? DateTime.Today : fs_cmdText.GetDateTime("startdate");
+            ldt_enddate = fs_cmdText["enddate"] == null ? DateTime.Today : fs_cmdText.GetDateTime("enddate");
             // An end date later than tomorrow is pulled back to today.
             if (ldt_enddate > DateTime.Today.AddDays(1))
                 ldt_enddate = DateTime.Today;
@@ -132,15 +132,15 @@ namespace Jalmevik.Forest.Tiger
             {
                 // Keys are copied to an array first because removing from the dictionary while
                 // enumerating it would throw.
-                string[] keys = (from it in (fs_cmdText as xdic).Keys select it).ToArray<string>();
+                string[] keys = (from it in fs_cmdText.Keys select it).ToArray<string>();
                 foreach (string key in keys)
                 {
                     if (fs_cmdText[key] == null)
-                        (fs_cmdText as xdic).Remove(key);
+                        fs_cmdText.Remove(key);
                     // After a null entry is removed, this indexer read runs on a key that is no
                     // longer present.
                     if (fs_cmdText[key] is string && (fs_cmdText[key] as string) == string.Empty)
-                        (fs_cmdText as xdic).Remove(key);
+                        fs_cmdText.Remove(key);
                 }
                 string fs_info = string.Format("生成联联成本对帐单({0}):{1},data:{2}", this.WindowName, this.FormTitle, xjson.to_string(fs_cmdText));
                 // The operation is logged on a background thread so the form doesn't wait for it.

@@ -84,7 +84,7 @@ namespace Jalmevik.Forest.Tiger
             li_result = base.DataWindowCheckBeforeChanged(dwo, ai_row, as_column, as_data, ref as_errmsg);
             if (!li_result) return false;
 
-            if (((Control)dwo).Name == "dw_2")
+            if (dwo.Name == "dw_2")
             {
                if (dw_1.DataWindowColumnExists("provider"))
                {
@@ -99,7 +99,7 @@ namespace Jalmevik.Forest.Tiger
 
                if (dw_1.DataWindowColumnExists("contractid"))
                {
-                   ls_contractid = ((DataWindowControl)dw_1).IsItemNull(dw_1.il_CurrentRow,"contractid")? "":((DataWindowControl)dw_1).GetItemString(dw_1.il_CurrentRow,"contractid");
+                   ls_contractid = dw_1.IsItemNull(dw_1.il_CurrentRow,"contractid")? "":dw_1.GetItemString(dw_1.il_CurrentRow,"contractid");
                    ls_visible = dw_1.Describe("contractid.visible");
                    if (ls_contractid==string.Empty && ls_visible == "1")
                    {

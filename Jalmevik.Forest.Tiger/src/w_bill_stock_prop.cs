@@ -123,7 +123,7 @@ namespace Jalmevik.Forest.Tiger
 							where code='{0}' order by (case when sell_data.organ='{1}' then 0 else 1 end),sell_data.organ,sell_data.depart limit 1", ls_code.Replace("\\", "\\\\").Replace("'", "''"), ls_organ.Replace("'", "''"));
                     List<xdic> childjson = zg.GetSQLJSon(ls_sql) as List<xdic>;
                     if (childjson.Count > 0) {
-                        xdic item = childjson[0] as xdic;
+                        xdic item = childjson[0];
                         min_stock = item.GetDouble("min_stock");
                         max_stock = item.GetDouble("max_stock");
                         coefficient = item.GetDouble("coefficient");

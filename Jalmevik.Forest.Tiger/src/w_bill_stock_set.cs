@@ -93,7 +93,7 @@ namespace Jalmevik.Forest.Tiger
                 // contract, or an empty string when none exists.
                 case "provider":
 		            ldwc_temp = dw_1.GetChild(e.ColumnName);
-		            li_findrow = ldwc_temp.FindRow("code='" + (string)e.Data + "'",1,ldwc_temp.RowCount);
+		            li_findrow = ldwc_temp.FindRow("code='" + e.Data + "'",1,ldwc_temp.RowCount);
 		            if (li_findrow <= 0)
                     {
                        System.Windows.Forms.MessageBox.Show("无效的供应商编号！");
@@ -101,7 +101,7 @@ namespace Jalmevik.Forest.Tiger
                        break;
                     }
                     ldwc_temp =  dw_1.GetChild("contractid");
-                    ldwc_temp.SetFilter("provider='" + (string)e.Data + "'");
+                    ldwc_temp.SetFilter("provider='" + e.Data + "'");
                     ldwc_temp.Filter(); 
                     if (ldwc_temp.RowCount > 0)
 	                    ls_contractid = ldwc_temp.GetItemString(ldwc_temp.RowCount,"id");

@@ -750,7 +750,7 @@ namespace Jalmevik.Forest.Tiger
                 //服装商品明细需检查型号状态
                 code = rs.GetString("code");
                 sql = string.Format("select state from commodity where code='{0}'", code?.Replace("'", "''"));
-                state = zg.GetString(sql) as string;
+                state = zg.GetString(sql);
                 // Any state other than 正常, including no row found, blocks the item.
                 if (state != "正常")
                 {
@@ -760,11 +760,11 @@ namespace Jalmevik.Forest.Tiger
 
                 rs["code"] = code;
                 sql = string.Format("select barcode from comm_barcode where code in (select id from commodity_chi where code='{0}')", code?.Replace("'", "''"));
-                barcode = zg.GetString(sql) as string;
+                barcode = zg.GetString(sql);
                 rs["barcode"] = barcode;
                 rs["code"] = code;
                 sql = string.Format("select barcode from comm_barcode where code='{0}'", code?.Replace("'", "''"));
-                DrugCode = zg.GetString(sql) as string;
+                DrugCode = zg.GetString(sql);
                 rs["DrugCode"] = DrugCode;
                 return true;
             }

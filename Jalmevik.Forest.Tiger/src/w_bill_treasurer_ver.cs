@@ -11,8 +11,8 @@ namespace Jalmevik.Forest.Tiger
             base.ue_initializtion();
             // This is set after the base call, so it replaces the query window that the base set.
             base.is_query_window = "dw_bill_treasurer_ver_query";
-            (this.dw_report as Sybase.DataWindow.DataWindowControl).LibraryList = this.is_LibraryList;
-            (this.dw_report as Sybase.DataWindow.DataWindowControl).DataWindowObject = "dw_bill_treasurer";
+            this.dw_report.LibraryList = this.is_LibraryList;
+            this.dw_report.DataWindowObject = "dw_bill_treasurer";
         }
     }
 }

@@ -425,7 +425,7 @@ namespace Jalmevik.Forest.Tiger
                     // appears in the chosen list followed by a comma; the trailing comma added per
                     // code keeps "1" from matching inside "12".
                     ls_sort_cond = string.Format("'{0}' like concat('%',substring(commodity.sort,1,{1}),',%')", sortcode, this.li_sortlen);
-                    this.ue_query(ls_sort_cond, (IForestConnection)null, true);
+                    this.ue_query(ls_sort_cond, null, true);
                     break;
                 default:
                     base.RightMenuClicked(sender,e);

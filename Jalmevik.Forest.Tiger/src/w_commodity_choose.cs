@@ -47,7 +47,7 @@ namespace Jalmevik.Forest.Tiger
 				if (dw_1.IsSelected(li_row)) list.AddRange(dw_1.ExportJson(li_row, li_row));
 			if (list.Count == 0 && dw_1.il_CurrentRow > 0) list.AddRange(dw_1.ExportJson(dw_1.il_CurrentRow, dw_1.il_CurrentRow));
 			if (list.Count == 0) return;
-			Tag = MultipleChoose ? (object)list : list[0];
+			Tag = MultipleChoose ? list : list[0];
 			DialogResult = DialogResult.OK;
 		}
 	}

@@ -37,7 +37,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			int li_row = dw_1.il_CurrentRow;
 			if (DialogResult == DialogResult.OK && li_row > 0)
-				Tag = as_retType == "json" ? (object)dw_1.ExportJson(li_row, li_row)[0] : dw_1.GetItemString(li_row, "code");
+				Tag = as_retType == "json" ? dw_1.ExportJson(li_row, li_row)[0] : dw_1.GetItemString(li_row, "code");
 			base.OnFormClosing(e);
 		}
 	}

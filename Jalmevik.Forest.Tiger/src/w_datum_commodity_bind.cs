@@ -181,11 +181,11 @@ namespace Jalmevik.Forest.Tiger
             // Every log entry is keyed by dw_1's primary column, so detail changes are recorded
             // against their parent bundle.
             List<string> ls = dw_1.DataWindowOperationLog(0, 0, dw_1.is_Primary, dw_1.is_Primary, this.Text);
-            sql += GenerateOperatorLogSQL(sb, (object)ls);
+            sql += GenerateOperatorLogSQL(sb, ls);
             ls = dw_2.DataWindowOperationLog(0, 0, dw_1.is_Primary, dw_2.is_Primary, this.Text);
-            sql += GenerateOperatorLogSQL(sb, (object)ls);
+            sql += GenerateOperatorLogSQL(sb, ls);
 			ls = dw_3.DataWindowOperationLog(0, 0, dw_1.is_Primary, dw_3.is_Primary, this.Text);
-            sql += GenerateOperatorLogSQL(sb, (object)ls);
+            sql += GenerateOperatorLogSQL(sb, ls);
 			return sql;
 		}
 

@@ -868,7 +868,7 @@ namespace Jalmevik.Forest.Tiger {
 			if(ls_barcode == string.Empty) return;
 			// An int sender means a programmatic call that fills the current dw_4 row. A button
 			// click instead reuses an empty row or appends a new one.
-			if((sender as object) is int) {
+			if(sender is int) {
 				li_r = dw_4.il_CurrentRow;
 			} else {
 				if(ClassName == "w_datum_commodity_form")

@@ -284,7 +284,7 @@ namespace Jalmevik.Forest.Tiger
                     ll_id = zgConn.GetServerBillid(SYS.corpid, this.is_bill_code, g.xapi.left(e.Data, this.ai_masklen), 4);
                     if (ll_id == string.Empty)
                         return;
-                    ((Sybase.DataWindow.DataWindowControl)this.dw_1).SetItemString(e.RowNumber, "code", ll_id);
+                    this.dw_1.SetItemString(e.RowNumber, "code", ll_id);
                     // The generated code replaces what was typed, so the typed value is rejected
                     // while focus may still move on.
                     e.Action = Sybase.DataWindow.ItemChangedAction.RejectAndAllowFocusChange;

@@ -293,7 +293,7 @@ namespace Jalmevik.Forest.Tiger
 				e.Action = ItemChangedAction.Reject;
 				return;
 			}
-			ls_line_no = dw_2.IsItemNull((int)e.RowNumber, "line_no") ? string.Empty : dw_2.GetItemString((int)e.RowNumber, "line_no");
+			ls_line_no = dw_2.IsItemNull(e.RowNumber, "line_no") ? string.Empty : dw_2.GetItemString(e.RowNumber, "line_no");
 			if (ls_line_no == string.Empty)
 			{
 				// New rows get a line number one above the current maximum, padded to three
@@ -308,9 +308,9 @@ namespace Jalmevik.Forest.Tiger
 				{
 					ls_line_no = (Int32.Parse(ls_line_no) + 1).ToString("000");
 				}
-				dw_2.SetItemString((int)e.RowNumber, "line_no", ls_line_no);
+				dw_2.SetItemString(e.RowNumber, "line_no", ls_line_no);
 			}
-			li_row = (int)e.RowNumber;
+			li_row = e.RowNumber;
 			dw_2.SetItemString(li_row, "provider", ls_provider);
 			if (dw_2.DataWindowColumnExists("corpid"))
 				dw_2.SetItemString(li_row, "corpid", SYS.corpid);
@@ -365,7 +365,7 @@ namespace Jalmevik.Forest.Tiger
 				e.Action = ItemChangedAction.Reject;
 				return;
 			}
-			li_row = (int)e.RowNumber;
+			li_row = e.RowNumber;
 			dw_3.SetItemString(li_row, "provider", ls_provider);
 			if (dw_3.DataWindowColumnExists("corpid"))
 				dw_3.SetItemString(li_row, "corpid", SYS.corpid);
@@ -463,7 +463,7 @@ namespace Jalmevik.Forest.Tiger
 			else if (sender is ToolStripMenuItem)
 			{
 				ToolStripMenuItem menu = (ToolStripMenuItem)sender;
-				ls_name = (string)menu.Text;
+				ls_name = menu.Text;
 			}
 			switch (ls_name)
 			{

@@ -60,11 +60,11 @@ namespace Jalmevik.Forest.Tiger
 			// Editing must be reopened after the base add, since the grid is otherwise read-only.
 			dw_report.Modify("datawindow.Readonly='no'");
 			//设置默认值
-            ll_item = (dw_report as DataWindowControl).FindRow("isnull(code) or code=''", 1, (dw_report as DataWindowControl).RowCount);
+            ll_item = dw_report.FindRow("isnull(code) or code=''", 1, dw_report.RowCount);
             if (ll_item > 0)
             {
-                (dw_report as DataWindowControl).ScrollToRow(ll_item);
-                (dw_report as DataWindowControl).SetItemString(ll_item, "class", is_class);
+                dw_report.ScrollToRow(ll_item);
+                dw_report.SetItemString(ll_item, "class", is_class);
                 dw_report.SetColumn("code");
             }
             return lb_ret;
@@ -89,8 +89,8 @@ namespace Jalmevik.Forest.Tiger
 			is_sql_where = " and code_list.code<>'' ";
 			DSTable = "code_list";
 			base.ue_initializtion ();
-			(dw_report as DataWindowControl).LibraryList = is_LibraryList;
-			(dw_report as DataWindowControl).DataWindowObject = "dw_feeitem_set";
+			dw_report.LibraryList = is_LibraryList;
+			dw_report.DataWindowObject = "dw_feeitem_set";
 			dw_report.is_FindStr = "(isnull(code) or code='')";
 			dw_report.is_FirstColumn = "code";
 			dw_report.is_Primary = "code";
@@ -158,12 +158,12 @@ namespace Jalmevik.Forest.Tiger
 					//删除无效行
 					dw_report.DeleteEmptyRow("");
 					//检查公司ID字段，通用部分
-					for(int i=1;i<=(dw_report as DataWindowControl).RowCount;i++)
+					for(int i=1;i<=dw_report.RowCount;i++)
 					{
 						// A null corpid is read as empty so that both cases get the current
 						// company id.
-						ls_corpid = (dw_report as DataWindowControl).IsItemNull (i, "corpid")?string.Empty:(dw_report as DataWindowControl).GetItemString (i, "corpid");
-                        if (ls_corpid == string.Empty) (dw_report as DataWindowControl).SetItemString(i, "corpid", SYS.corpid);
+						ls_corpid = dw_report.IsItemNull (i, "corpid")?string.Empty:dw_report.GetItemString (i, "corpid");
+                        if (ls_corpid == string.Empty) dw_report.SetItemString(i, "corpid", SYS.corpid);
 					}
 					break;
 				default:
@@ -223,9 +223,9 @@ namespace Jalmevik.Forest.Tiger
                     ls_filter = "";
                     break;
             }
-            (dw_report as DataWindowControl).SetRedrawOff();
-            (dw_report as DataWindowControl).SetFilter(ls_filter);
-            (dw_report as DataWindowControl).Filter();
+            dw_report.SetRedrawOff();
+            dw_report.SetFilter(ls_filter);
+            dw_report.Filter();
             dw_report.SetRedrawOn();
         }
 	}

@@ -84,11 +84,11 @@ namespace Jalmevik.Forest.Tiger
 
             chart1.DataSource = mydt;
             //设定数据中y的值
-            ((System.Windows.Forms.DataVisualization.Charting.Series)(chart1.Series[0])).YValueMembers = "sell_sum";
-            ((System.Windows.Forms.DataVisualization.Charting.Series)(chart1.Series[1])).YValueMembers = "sell_sd";
+            chart1.Series[0].YValueMembers = "sell_sum";
+            chart1.Series[1].YValueMembers = "sell_sd";
             //设定x,y轴的文本
-            ((System.Windows.Forms.DataVisualization.Charting.Series)(chart1.Series[0])).XValueMember = "busdate";
-            ((System.Windows.Forms.DataVisualization.Charting.Series)(chart1.Series[1])).XValueMember = "week";
+            chart1.Series[0].XValueMember = "busdate";
+            chart1.Series[1].XValueMember = "week";
             this.title2.Text = this.ls_title;
             //绑定
             chart1.DataBind();

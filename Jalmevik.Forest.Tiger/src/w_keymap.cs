@@ -52,7 +52,7 @@ namespace Jalmevik.Forest.Tiger
 		public bool ue_save()
 		{
 			List<g.xdic> lt_rows = Buttons.Zip(it_functions, (kb, row) => new g.xdic("corpid", CorpID, "posid", PosID, "code", kb.Code, "program", row["program"], "notes", row["notes"],
-				"keycode", kb.KeyCode == Keys.None ? null : (object)(int)kb.KeyCode, "keytag", kb.KeyCode == Keys.None ? null : kb.IsModified || string.IsNullOrEmpty(kb.KeyTag) ? kb.KeyCode.ToString() : kb.KeyTag, "type", row["type"], "state", 0)).ToList();
+				"keycode", kb.KeyCode == Keys.None ? null : (int)kb.KeyCode, "keytag", kb.KeyCode == Keys.None ? null : kb.IsModified || string.IsNullOrEmpty(kb.KeyTag) ? kb.KeyCode.ToString() : kb.KeyTag, "type", row["type"], "state", 0)).ToList();
 			if (!zg.ExecuteSQLTransaction("delete from keymap where posid=" + base_function.AddToSQLString(PosID) + ";" + lt_rows.to_sql("keymap", string.Empty)))
 			{
 				MsgBox.ShowError("键位图保存失败:" + zg.ErrorMessage);

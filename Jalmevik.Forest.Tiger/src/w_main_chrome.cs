@@ -74,7 +74,7 @@ namespace Jalmevik.Forest.Tiger
                 // executing assembly and returns an ObjectHandle, so the name must be a type in
                 // this namespace. A missing type raises TypeLoadException, which becomes a warning
                 // and ends the load.
-                ohwin = (System.Runtime.Remoting.ObjectHandle)Activator.CreateInstance(null, @"Jalmevik.Forest.Tiger." + ls_module);
+                ohwin = Activator.CreateInstance(null, @"Jalmevik.Forest.Tiger." + ls_module);
             }
             catch (TypeLoadException)
             {
@@ -155,7 +155,7 @@ namespace Jalmevik.Forest.Tiger
             System.Runtime.Remoting.ObjectHandle ohini;
             try
             {
-                ohini = (System.Runtime.Remoting.ObjectHandle)Activator.CreateInstance(null, @"Jalmevik.Forest.Tiger." + WindowName);
+                ohini = Activator.CreateInstance(null, @"Jalmevik.Forest.Tiger." + WindowName);
             }
             catch (TypeLoadException)
             {

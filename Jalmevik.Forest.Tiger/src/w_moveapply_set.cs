@@ -379,7 +379,7 @@ namespace Jalmevik.Forest.Tiger
 						
 						// The checked store codes are stored in dw_1 as one comma-separated
 						// string, e.g. "S01,S03".
-						departs = string.Join(",",lista.FindAll(row1 =>((decimal)row1.GetDecimal("ifchoosed")==Decimal.One)).Select(row2=>row2.GetString("code")).ToArray());
+						departs = string.Join(",",lista.FindAll(row1 =>(row1.GetDecimal("ifchoosed")==Decimal.One)).Select(row2=>row2.GetString("code")).ToArray());
 						
 						this.dw_1.SetItemString(1,"depart",departs);
 						
@@ -477,7 +477,7 @@ limit 100
 					{
 						List<g.xdic> lista1 = ojson as List<g.xdic>;
 						
-						ids = string.Join(",",lista1.FindAll(row =>((int)row.GetInt32("ifchoosed")==1)).Select(row2=>row2.GetString("id")).ToArray());
+						ids = string.Join(",",lista1.FindAll(row =>(row.GetInt32("ifchoosed")==1)).Select(row2=>row2.GetString("id")).ToArray());
 					}
 					
 					this.dw_1.SetItemString(1,"id",ids);
@@ -550,7 +550,7 @@ limit 100
 			// stores give 6 lines. Each line is a clone, so the source row is never changed.
 			foreach(g.xdic rs in beforelist)
 			{
-				List<g.xdic> filted = this.cfg.FindAll(row1=>((decimal)row1.GetDecimal("ifchoosed")==Decimal.One));
+				List<g.xdic> filted = this.cfg.FindAll(row1=>(row1.GetDecimal("ifchoosed")==Decimal.One));
 				
 				foreach(g.xdic row in filted)
 				{

@@ -92,12 +92,12 @@ namespace Jalmevik.Forest.Tiger
             splitContainer1 = new SplitContainer {
                 SplitterDistance = 600, Dock = System.Windows.Forms.DockStyle.Fill
             };
-            this.Controls.Add((System.Windows.Forms.Control)splitContainer1);
-            splitContainer1.Panel1.Controls.Add((System.Windows.Forms.Control)panel2);
-            splitContainer1.Panel1.Controls.Add((System.Windows.Forms.Control)panel1);
-            splitContainer1.Panel1.Controls.Add((System.Windows.Forms.Control)purinfo);
+            this.Controls.Add(splitContainer1);
+            splitContainer1.Panel1.Controls.Add(panel2);
+            splitContainer1.Panel1.Controls.Add(panel1);
+            splitContainer1.Panel1.Controls.Add(purinfo);
             purinfo.BringToFront();
-            splitContainer1.Panel2.Controls.Add((System.Windows.Forms.Control)dw_3);
+            splitContainer1.Panel2.Controls.Add(dw_3);
             dw_3.Dock = DockStyle.Fill;
             dw_3.ScrollBars = DataWindowScrollBars.Vertical;
             dw_3.RightMenu = "新建";

@@ -230,7 +230,7 @@ namespace Jalmevik.Forest.Tiger
                     // Commas are wrapped around the list so matching is exact per code. With
                     // ",1,12," a search for ",1," does not also pick up "12".
                     ls_value = "," + ls_value + ",";
-                    var el0 = (list0 as IEnumerable<object>).Where(row => ls_value.IndexOf("," + (row as xdic).GetString("code") + ",")>=0);
+                    var el0 = list0.Where(row => ls_value.IndexOf("," + (row as xdic).GetString("code") + ",")>=0);
                     sql = ForestJson.to_sql(el0, "personnel", "replace");
                     sb.AppendLine(sql);
                     list0 = user["operator_pur"] as object[];
@@ -242,7 +242,7 @@ namespace Jalmevik.Forest.Tiger
                         row["organ"] = SYS.organ_code;
                         row["corpid"] = SYS.corpid;
                     }
-                    var el1 = (list0 as IEnumerable<object>).Where(row => ls_value.IndexOf("," + (row as xdic).GetString("operator") + ",") >= 0);
+                    var el1 = list0.Where(row => ls_value.IndexOf("," + (row as xdic).GetString("operator") + ",") >= 0);
                     sql = ForestJson.to_sql(el1, "operator_pur", "repalce", "appname,type,corpid,organ,operator,subapp_id,sub_name,funct,state");
                     sb.AppendLine(sql);
                     // Staff and permission statements commit together. If any statement fails,

@@ -528,7 +528,7 @@ namespace Jalmevik.Forest.Tiger {
 
 					try {
 						//设置门店库存
-						if((object)hc == null) {
+						if(hc == null) {
 							if(CenterID == string.Empty) {
 								hc = zg.Clone() as HttpConnection;
 								hc.Open();

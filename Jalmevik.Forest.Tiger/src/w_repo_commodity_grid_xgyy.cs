@@ -401,7 +401,7 @@ namespace Jalmevik.Forest.Tiger
 				{
 					if(dw_temp.RowCount<1000)
 					{
-						List<xdic> json = (List<xdic>)dw_temp.ExportJson(1,dw_temp.RowCount,"exportcolumn=,code,");
+						List<xdic> json = dw_temp.ExportJson(1,dw_temp.RowCount,"exportcolumn=,code,");
 						codes = "\'"+string.Join("\',\'",
 						                         json.Select((row)=>{return row.GetString("code");}))
 									+"\'";

@@ -111,7 +111,7 @@ namespace Jalmevik.Forest.Tiger
             List<xdic> loclist = dw_tree.ExportJson(dw_tree.il_CurrentRow, dw_tree.il_CurrentRow, "", "");
             // The export covers one row, so the list holds exactly one entry.
             xdic qs = loclist[0];
-            qs = ue_open_query(is_query_window, "", qs) as xdic;
+            qs = ue_open_query(is_query_window, "", qs);
             if (qs != null) ue_query(qs);
         }
 

@@ -130,7 +130,7 @@ namespace Jalmevik.Forest.Tiger
                     }
                 }
             }
-            DataWindowChildLoadInfo((object)"local");
+            DataWindowChildLoadInfo("local");
             // Inserts one empty row so the cleared report still shows a blank line.
             dw_report.InsertRow(0);
             dw_report.SetRedrawOn();

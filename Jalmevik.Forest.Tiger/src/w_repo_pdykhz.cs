@@ -92,7 +92,7 @@ namespace Jalmevik.Forest.Tiger
             if (dw_report.DataWindowObject == string.Empty) return;
             if (!(dw_report.RowCount > 0)) return;
 
-            if ((object)jquery == null) return;
+            if (jquery == null) return;
             // A click on empty report background returns the DataWindow itself, which maps to no
             // column.
             if (name.ToUpper() == "DATAWINDOW") return;

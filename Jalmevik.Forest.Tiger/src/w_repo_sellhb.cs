@@ -86,7 +86,7 @@ namespace Jalmevik.Forest.Tiger
             dw_report.DataWindowObject = ls_lib;
             dw_report.Reset();
             is_cxfs = tag;
-            DataWindowChildLoadInfo((object)"local");
+            DataWindowChildLoadInfo("local");
             dw_report.SetRedrawOn();
         }
 

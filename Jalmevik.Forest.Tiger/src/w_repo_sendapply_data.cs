@@ -150,7 +150,7 @@ namespace Jalmevik.Forest.Tiger
                     is_type = "商品汇总";
                     break;
             }
-            DataWindowChildLoadInfo((object)"local");
+            DataWindowChildLoadInfo("local");
             // Replaces :as_type in any letter case with is_type, not the raw tag.
             dw_report.is_sql = System.Text.RegularExpressions.Regex.Replace(dw_report.is_sql, ":as_type", "'" + is_type + "'", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             dw_report.SetRedrawOn();

@@ -104,7 +104,7 @@ namespace Jalmevik.Forest.Tiger
             // Set after the object switch, because assigning a new object drops earlier Modify
             // changes.
             dw_report.Modify("datawindow.Readonly='yes'");
-            DataWindowChildLoadInfo((object)"local");
+            DataWindowChildLoadInfo("local");
             dw_report.SetRedrawOn();
         }
 

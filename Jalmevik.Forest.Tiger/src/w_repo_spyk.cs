@@ -210,7 +210,7 @@ namespace Jalmevik.Forest.Tiger
                 return;
 
             xdic prowdic = dw_tree.ExportJson(dw_tree.il_CurrentRow, dw_tree.il_CurrentRow, "", "")[0];
-            prowdic = ue_open_query(is_query_window, "", prowdic) as xdic;
+            prowdic = ue_open_query(is_query_window, "", prowdic);
             if (prowdic == null)
                 return;
             ue_query(prowdic);

@@ -113,8 +113,8 @@ namespace Jalmevik.Forest.Tiger {
             }
             // A missing date falls back to 1990-01-01 before shifting. For example, "前一天" then
             // gives 1989-12-31.
-            ld_value1 = (object)this.jquery["startdate"] == null ? new DateTime(1990, 1, 1) : this.jquery.GetDateTime("startdate");
-            ld_value2 = (object)this.jquery["enddate"] == null ? new DateTime(1990, 1, 1) : this.jquery.GetDateTime("enddate");
+            ld_value1 = this.jquery["startdate"] == null ? new DateTime(1990, 1, 1) : this.jquery.GetDateTime("startdate");
+            ld_value2 = this.jquery["enddate"] == null ? new DateTime(1990, 1, 1) : this.jquery.GetDateTime("enddate");
             switch(ls_value) {
                 case "前一天":
                     ld_value1 = ld_value1.AddDays(-1);

@@ -42,7 +42,7 @@ namespace Jalmevik.Forest.Tiger
             // target tree's right edge.
             bx = TSource.Left + (TTarget.Right - TSource.Left - panelButton.Width) / 2;
             by = TSource.Top - 40;
-            panelButton.Location = new Point((int)bx, (int)by);
+            panelButton.Location = new Point(bx, by);
             this.Width = TTarget.Right + 50;
             this.Height = TTarget.Bottom + 100;
             #endregion

@@ -44,11 +44,11 @@ namespace Jalmevik.Forest.Tiger
 
 			if (menus.Length < 20 && File.Exists("menus.json") == true)
 			{
-				((Sashulin.ChromeWebBrowser)this.Browser).BrowserFrameLoadEnd += ((object s, EventArgs ev) =>
+				this.Browser.BrowserFrameLoadEnd += ((object s, EventArgs ev) =>
 				{
 					menus = File.ReadAllText("menus.json", Encoding.Default);
-					((Sashulin.ChromeWebBrowser)Browser).ExecuteScript("load_menu('" + HttpUtility.JavaScriptStringEncode(menus) + "')");
-					((Sashulin.ChromeWebBrowser)Browser).SetPopupMenuVisible(false);
+					Browser.ExecuteScript("load_menu('" + HttpUtility.JavaScriptStringEncode(menus) + "')");
+					Browser.SetPopupMenuVisible(false);
 				});
 				Thread thread_json = new Thread(new ThreadStart(() =>
 				{
@@ -62,8 +62,8 @@ namespace Jalmevik.Forest.Tiger
 							ls_result = Program.OrganInfo["ModuleText"] as string;
 							try
 							{
-								((Sashulin.ChromeWebBrowser)Browser).ExecuteScript("load_menu('" + HttpUtility.JavaScriptStringEncode(json) + "')");
-								((Sashulin.ChromeWebBrowser)Browser).SetPopupMenuVisible(false);
+								Browser.ExecuteScript("load_menu('" + HttpUtility.JavaScriptStringEncode(json) + "')");
+								Browser.SetPopupMenuVisible(false);
 							}
 							catch (Exception e1)
 							{
@@ -87,10 +87,10 @@ namespace Jalmevik.Forest.Tiger
 				// present; JavaScriptStringEncode keeps quotes in the JSON from ending the
 				// single-quoted argument.
 				Browser.OpenUrl(newUrl);
-				((Sashulin.ChromeWebBrowser)this.Browser).BrowserFrameLoadEnd += ((object s, EventArgs ev) =>
+				this.Browser.BrowserFrameLoadEnd += ((object s, EventArgs ev) =>
 				{
-					((Sashulin.ChromeWebBrowser)Browser).ExecuteScript("load_menu('" + HttpUtility.JavaScriptStringEncode(menus) + "')");
-					((Sashulin.ChromeWebBrowser)Browser).SetPopupMenuVisible(false);
+					Browser.ExecuteScript("load_menu('" + HttpUtility.JavaScriptStringEncode(menus) + "')");
+					Browser.SetPopupMenuVisible(false);
 				});
 			}
 		}
@@ -106,8 +106,8 @@ namespace Jalmevik.Forest.Tiger
 				menus = ForestJson.GetItem(Program.OrganInfo, "MenuJSon");
 				if (menus.Length >= 20)
 				{
-					((Sashulin.ChromeWebBrowser)Browser).ExecuteScript("load_menu('" + HttpUtility.JavaScriptStringEncode(menus) + "')");
-					((Sashulin.ChromeWebBrowser)Browser).SetPopupMenuVisible(false);
+					Browser.ExecuteScript("load_menu('" + HttpUtility.JavaScriptStringEncode(menus) + "')");
+					Browser.SetPopupMenuVisible(false);
 				}
 			}
 			this.ue_refresh();
@@ -121,7 +121,7 @@ namespace Jalmevik.Forest.Tiger
 		protected override void OnBrowserInit(g.CefWebBrowserSettings settings)
 		{
 			base.OnBrowserInit(settings);
-			((Sashulin.CSharpBrowserSettings)settings).DefaultUrl = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.ExecutablePath), Jalmevik.NoName.ApplicationPath + "\\w_simple_html\\home.htm");
+			settings.DefaultUrl = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.ExecutablePath), Jalmevik.NoName.ApplicationPath + "\\w_simple_html\\home.htm");
 		}
 
 		/// <summary>
@@ -130,7 +130,7 @@ namespace Jalmevik.Forest.Tiger
 		/// </summary>
 		public void set_context_menu(string type, string x, string data)
 		{
-			ContextMenu lm = ((Sashulin.ChromeWebBrowser)Browser).ContextMenu;
+			ContextMenu lm = Browser.ContextMenu;
 			if (lm == null)
 			{
 				lm = new ContextMenu();
@@ -146,11 +146,11 @@ namespace Jalmevik.Forest.Tiger
 					g.xmsgbox.info(data);
 				};
 				lm.MenuItems.Add(m);
-				((Sashulin.ChromeWebBrowser)Browser).SetPopupMenu(lm);
+				Browser.SetPopupMenu(lm);
 			}
 			else
 			{
-				((Sashulin.ChromeWebBrowser)Browser).SetPopupMenuVisible(false);
+				Browser.SetPopupMenuVisible(false);
 			}
 		}
 

@@ -202,7 +202,7 @@ namespace Jalmevik.Forest.Tiger
 										row1String = row["id"] as string;
 										padge = row.GetInt32("num");
 										s = string.Format("update_badge('{0}',{1})", row1String, padge);
-										(this.Browser as Sashulin.ChromeWebBrowser).ExecuteScript(s);
+										this.Browser.ExecuteScript(s);
 									}
 
 								}

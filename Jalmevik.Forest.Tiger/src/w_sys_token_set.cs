@@ -121,7 +121,7 @@ namespace Jalmevik.Forest.Tiger
 
 				// Headers are taken from the first row only, so every row is assumed to share the
 				// first row's columns.
-				var keys=((Dictionary<string,object>)list.First()).Keys.ToList();
+				var keys=list.First().Keys.ToList();
 				foreach(string key in keys)
 				{
 					// The first template entry whose title matches wins. A header that matches no
@@ -217,7 +217,7 @@ namespace Jalmevik.Forest.Tiger
 					{
 						foreach(var one in (Dictionary<string,object>)first)
 						{
-							if(((Dictionary<string,object>)item).ContainsKey(one.Key)) continue;
+							if(item.ContainsKey(one.Key)) continue;
 							item[one.Key]=one.Value;
 						}
 					}

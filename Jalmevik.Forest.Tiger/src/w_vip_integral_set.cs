@@ -249,7 +249,7 @@ namespace Jalmevik.Forest.Tiger
                     // comma-separated part of the sort_fj setting as the length, with 1 and 1 for
                     // the rates. When that setting has no comma, or the comma comes first, tmp_pm
                     // stays null and the dialog opens without defaults.
-                    if ((object)tmp_pm == null)
+                    if (tmp_pm == null)
                     {
                         ls_category = GetWindowConfig("w_sys_sort_set", "sort_fj", "message", "");
                         ll_row = ls_category.IndexOf(',');
@@ -257,7 +257,7 @@ namespace Jalmevik.Forest.Tiger
                             tmp_pm = new g.xdic(new object[] { "length", ls_category.Substring(0, ll_row), "integral_line", 1, "integral", 1 });
                     }
                     g.xdic tmp_query = ue_open_query(is_query_window, null, tmp_pm);
-                    if ((object)tmp_query == null) return;
+                    if (tmp_query == null) return;
                     ls_sort = tmp_query.GetString("sort");
                     ll_length = tmp_query.GetInt32("length");
                     // integral_line is read as an integer, so a fractional value can never reach
@@ -358,7 +358,7 @@ namespace Jalmevik.Forest.Tiger
             var ldw_old = dw_report.dwColumn;
             System.Runtime.Remoting.ObjectHandle tmp_o = null;
             w_basic_filter tmp_w = null;
-            tmp_o = Activator.CreateInstance((string)null, "Jalmevik.Forest.Tiger.w_basic_filter");
+            tmp_o = Activator.CreateInstance(null, "Jalmevik.Forest.Tiger.w_basic_filter");
             tmp_w = (w_basic_filter)tmp_o.Unwrap();
             tmp_w.datainfo = ls_open;
             // The length column, if it is the seventh column, is made visible so it can be used in

@@ -192,7 +192,7 @@ namespace Elvatix
             int devid = this.dev_id;
             // Absolute block address is sector*4+block, e.g. sector 15 block 0 gives 60 and block
             // 3 gives 63.
-            byte addr = (byte)((int)secnum * 4 + blocknum);
+            byte addr = (byte)(secnum * 4 + blocknum);
             CardType card_type = CardType.UNKNOWN;
             int errcode = rf_request(devid, RequestMode.ALL, out card_type);
             Debug.Print("rf_request: {0}, {1}", errcode, card_type);
@@ -234,7 +234,7 @@ namespace Elvatix
                 throw new ArgumentOutOfRangeException();
 
             int devid = this.dev_id;
-            byte addr = (byte)((int)secnum * 4 + blocknum);
+            byte addr = (byte)(secnum * 4 + blocknum);
             CardType card_type = CardType.UNKNOWN;
             int errcode = rf_request(devid, RequestMode.ALL, out card_type);
             Debug.Print("rf_request: {0}, {1}", errcode, card_type);

@@ -25,7 +25,7 @@ namespace System
                 return;
             }
             Form lw_box = Box();
-            lw_box.BeginInvoke((Action)(() =>
+            lw_box.BeginInvoke(() =>
             {
                 it_hide.Stop();
                 if (string.IsNullOrEmpty(info))
@@ -41,7 +41,7 @@ namespace System
                     it_hide.Interval = ai_ms;
                     it_hide.Start();
                 }
-            }));
+            });
         }
 
         static Form Box()

@@ -151,7 +151,7 @@ namespace Jalmevik.OnlinePay
 
                 if (ls_classname == string.Empty) ls_classname = as_provider;
 
-                obj = Activator.CreateInstance((string)null, "Jalmevik.OnlinePay." + ls_classname);
+                obj = Activator.CreateInstance(null, "Jalmevik.OnlinePay." + ls_classname);
 
                 n_conlinepay = (n_onlinepay)obj.Unwrap();
 
@@ -2976,7 +2976,7 @@ namespace Jalmevik.OnlinePay
 
                 if (binr.ReadByte() != 0x02)            //expect   an   Integer   for   the   exponent   data 
                     return null;
-                int expbytes = (int)binr.ReadByte();        // should   only   need   one   byte   for   actual   exponent   data   (for   all   useful   values) 
+                int expbytes = binr.ReadByte();        // should   only   need   one   byte   for   actual   exponent   data   (for   all   useful   values) 
                 byte[] exponent = binr.ReadBytes(expbytes);
 
                 RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();

@@ -265,8 +265,8 @@ namespace Jalmevik.OnlinePay
                 {
                     // detail is signed as raw JSON but sent URL-encoded. Other values are trimmed
                     // in both strings.
-                    ls_data += item.Key + "=" + n_httpobject.urlencode(xjson.to_string((object)item.Value)) + "&";
-                    ls_sign += item.Key + "=" + xjson.to_string((object)item.Value) + "&";
+                    ls_data += item.Key + "=" + n_httpobject.urlencode(xjson.to_string(item.Value)) + "&";
+                    ls_sign += item.Key + "=" + xjson.to_string(item.Value) + "&";
                 }
                 else
                 {
@@ -369,7 +369,7 @@ namespace Jalmevik.OnlinePay
                     // result.
                     File.WriteAllText(os_file_log,
                         ls_url + "\r\n\r\n"
-                        + xjson.to_string((object)js) + "\r\n\r\nstart:\r\n"
+                        + xjson.to_string(js) + "\r\n\r\nstart:\r\n"
                         + dt_execut_time.ToString("yyyy-MM-dd HH:mm:ss.fff")
                         + "\r\n\r\n" + ls_data + "\r\n\r\n"
                         + ls_result + "\r\n\r\nend:\r\n"
