@@ -159,8 +159,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
 				string lx = string.IsNullOrEmpty(s.XValueMember) ? xmember : s.XValueMember;
 				foreach (object row in rows)
 				{
-					object[] y = s.YValueMembers.Split(',').Select(m => value(row, m.Trim())).Select(v => v == null || v is DBNull || Convert.ToString(v) == string.Empty ? (object)0.0 : v).ToArray();
-					s.Points.AddXY(lx == null ? (object)(s.Points.Count + 1) : value(row, lx), y);
+					object[] y = s.YValueMembers.Split(',').Select(m => value(row, m.Trim())).Select(v => v == null || v is DBNull || Convert.ToString(v) == string.Empty ? 0.0 : v).ToArray();
+					s.Points.AddXY(lx == null ? s.Points.Count + 1 : value(row, lx), y);
 				}
 			}
 			Invalidate();

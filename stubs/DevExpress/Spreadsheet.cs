@@ -349,7 +349,7 @@ namespace DevExpress.XtraSpreadsheet.API.Native.Implementation
 
         public Color Color
         {
-            get => Cell.ToColor(Current is XSSFFont xf ? (IColor)xf.GetXSSFColor() : ((HSSFFont)Current).GetHSSFColor((HSSFWorkbook)cell.Book));
+            get => Cell.ToColor(Current is XSSFFont xf ? xf.GetXSSFColor() : ((HSSFFont)Current).GetHSSFColor((HSSFWorkbook)cell.Book));
             set => cell.Restyle("fontc" + value.ToArgb(), (s, f) =>
             {
                 if (f is XSSFFont xf) xf.SetColor(new XSSFColor(new[] { value.R, value.G, value.B }));

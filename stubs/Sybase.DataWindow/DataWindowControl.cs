@@ -110,7 +110,7 @@ namespace Sybase.DataWindow
             bool ro = Describe("DataWindow.ReadOnly").StartsWith("y", StringComparison.OrdinalIgnoreCase);
             foreach (var o in objs.OrderBy(o => int.TryParse(o.Get("x"), out int x) ? x : 0))
             {
-                DataGridViewColumn gc = o.Kind == "button" ? new DataGridViewButtonColumn { Text = o.Get("text", o.Name), UseColumnTextForButtonValue = true } : (DataGridViewColumn)new DataGridViewTextBoxColumn();
+                DataGridViewColumn gc = o.Kind == "button" ? new DataGridViewButtonColumn { Text = o.Get("text", o.Name), UseColumnTextForButtonValue = true } : new DataGridViewTextBoxColumn();
                 gc.Name = o.Name;
                 gc.HeaderText = def.Obj(o.Name + "_t")?.Get("text") ?? o.Name;
                 gc.Width = int.TryParse(o.Get("width"), out int w) ? Math.Max(30, w / 4) : 90;

@@ -133,12 +133,12 @@ namespace Sybase.DataWindow
             if (c == null) return value;
             if (c.IsNumber)
             {
-                if (value is string s) return s.Trim() == string.Empty ? null : (object)DwExpr.Num(s);
+                if (value is string s) return s.Trim() == string.Empty ? null : DwExpr.Num(s);
                 return DwExpr.Num(value);
             }
             if (c.IsDate)
             {
-                if (value is string s) return s.Trim() == string.Empty ? null : (object)DwExpr.Dt(s);
+                if (value is string s) return s.Trim() == string.Empty ? null : DwExpr.Dt(s);
                 return DwExpr.Dt(value);
             }
             return DwExpr.Str(value);
@@ -150,7 +150,7 @@ namespace Sybase.DataWindow
             foreach (var c in Def.Cols)
             {
                 string init = Def.Obj(c.Name)?.Get("initial");
-                r.Cur[c.Name] = init == null ? null : Convert(c.Name, init == "today" ? (object)DateTime.Today : init);
+                r.Cur[c.Name] = init == null ? null : Convert(c.Name, init == "today" ? DateTime.Today : init);
             }
             if (before <= 0 || before > B.P.Count) { B.P.Add(r); before = B.P.Count; }
             else B.P.Insert(before - 1, r);

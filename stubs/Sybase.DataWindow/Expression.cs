@@ -155,7 +155,7 @@ namespace Sybase.DataWindow
                     object x = l(), y = r();
                     if (x == null || y == null) return null;
                     if (op == "*") return Num(x) * Num(y);
-                    return Num(y) == 0 ? (object)null : Num(x) / Num(y);
+                    return Num(y) == 0 ? null : Num(x) / Num(y);
                 };
             }
             return a;
@@ -163,7 +163,7 @@ namespace Sybase.DataWindow
 
         Func<object> Unary()
         {
-            if (Is("-")) { var a = Unary(); return () => { var v = a(); return v == null ? null : (object)(-Num(v)); }; }
+            if (Is("-")) { var a = Unary(); return () => { var v = a(); return v == null ? null : -Num(v); }; }
             return Primary();
         }
 
@@ -208,7 +208,7 @@ namespace Sybase.DataWindow
                 case "getrow": return () => (decimal)row;
                 case "currentrow": return () => (decimal)dw.Current;
                 case "rowcount": return () => (decimal)dw.B.P.Count;
-                case "abs": return () => A(0) == null ? null : (object)Math.Abs(Num(A(0)));
+                case "abs": return () => A(0) == null ? null : Math.Abs(Num(A(0)));
                 case "mod": return () => Num(A(0)) % Num(A(1));
                 case "len": return () => (decimal)Str(A(0)).Length;
                 case "upper": return () => Str(A(0)).ToUpper();
@@ -227,11 +227,11 @@ namespace Sybase.DataWindow
                 case "match": return () => Regex.IsMatch(Str(A(0)), Str(A(1)));
                 case "string": return () => Str(A(0));
                 case "number": case "dec": case "long": case "integer": case "int": case "real": case "double":
-                    return () => A(0) == null ? null : (object)Num(A(0));
-                case "date": return () => { var v = A(0); return v == null ? null : (object)Dt(v).Date; };
+                    return () => A(0) == null ? null : Num(A(0));
+                case "date": return () => { var v = A(0); return v == null ? null : Dt(v).Date; };
                 case "today": return () => DateTime.Today;
                 case "now": return () => DateTime.Now;
-                case "daysafter": return () => A(0) == null || A(1) == null ? null : (object)(decimal)(Dt(A(1)).Date - Dt(A(0)).Date).Days;
+                case "daysafter": return () => A(0) == null || A(1) == null ? null : (decimal)(Dt(A(1)).Date - Dt(A(0)).Date).Days;
                 case "rgb": return () => Num(A(0)) + Num(A(1)) * 256 + Num(A(2)) * 65536;
                 case "lookupdisplay": { string col = t[p - 2]; return () => dw.LookupDisplay(row, col); }
                 case "sum": case "max": case "min": case "avg": case "count":
