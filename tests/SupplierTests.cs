@@ -437,7 +437,7 @@ namespace Tests
             {
                 foreach (string ls_sheet in new[] { "供应商资料", "经销合同" })
                 {
-                    w_basic_zgdatum w = ls_sheet == "供应商资料" ? (w_basic_zgdatum)Sheet<w_datum_provider>(frame, ls_sheet, out ToolStripItemCollection bar) : Sheet<w_datum_contract_jy>(frame, ls_sheet, out bar);
+                    w_basic_zgdatum w = ls_sheet == "供应商资料" ? Sheet<w_datum_provider>(frame, ls_sheet, out ToolStripItemCollection bar) : Sheet<w_datum_contract_jy>(frame, ls_sheet, out bar);
                     Assert.True(QueryInDialog(w, new xdic()));
                     string ls_column = ls_sheet == "供应商资料" ? "code" : "provider";
                     ClickCell(w.dw_tree, w.dw_tree.FindRow(ls_column + "='T95P1'", 1, w.dw_tree.RowCount), ls_column);
