@@ -788,7 +788,7 @@ namespace Jalmevik.Forest.Tiger
             // 
             // dw_1
             // 
-            this.dw_1.BorderStyle = (Sybase.DataWindow.DataWindowBorderStyle)1;
+            this.dw_1.BorderStyle = Sybase.DataWindow.DataWindowBorderStyle.Box;
             this.dw_1.ColumnObjectList = ",,";
             this.dw_1.config = null;
             this.dw_1.DataWindowObject = "";
@@ -830,7 +830,7 @@ namespace Jalmevik.Forest.Tiger
             // 
             // dw_2
             // 
-            this.dw_2.BorderStyle = (Sybase.DataWindow.DataWindowBorderStyle)1;
+            this.dw_2.BorderStyle = Sybase.DataWindow.DataWindowBorderStyle.Box;
             this.dw_2.ColumnObjectList = ",,";
             this.dw_2.config = null;
             this.dw_2.DataWindowObject = "";
