@@ -696,8 +696,7 @@ namespace Jalmevik.Forest.Tiger
 
             using (HMACSHA256 hmac = new HMACSHA256(Encoding.UTF8.GetBytes(session_secret ?? string.Empty)))
             {
-                byte[] bx = hmac.ComputeHash(Encoding.UTF8.GetBytes(s));
-                return bx;
+                return hmac.ComputeHash(Encoding.UTF8.GetBytes(s));
             }
         }
 		

@@ -1750,8 +1750,7 @@ namespace Jalmevik.Forest.Tiger
         }
         public virtual string GetButtonDataObject(string as_name)
         {
-            string ls_datawindowobject = "dw_organ_choose";
-            return ls_datawindowobject;
+            return "dw_organ_choose";
         }
         public override bool ue_batch_verify()
         {

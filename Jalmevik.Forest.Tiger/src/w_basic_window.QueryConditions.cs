@@ -280,8 +280,7 @@ namespace Jalmevik.Forest.Tiger
         // 多商户条件过滤
         public virtual string GetProviderList(string ls_organ_code)
         {
-            string ls_provider_list = string.Empty;
-            return ls_provider_list;
+            return string.Empty;
         }
 
         // 用于多商户条件过滤

@@ -455,8 +455,7 @@ namespace Jalmevik.Forest.Tiger
 		//返回本弹出窗口的DataWindowObject
 		public override string GetButtonDataObject(string as_name)
 		{
-			string ls_child = "dw_depart_choose";
-			return ls_child;
+			return "dw_depart_choose";
 		}
 		//请求服务器参数初始化
 		public override xdic NewRequestJson(string as_type = "", xdic js = null)

@@ -45,10 +45,8 @@ namespace Jalmevik.Forest.Tiger
         
         public override string AddOperatorTreePurCondition(string as_sql, string as_operator)
         {
-            string lsret = string.Empty;
-
             // Returns an empty string, so the tree adds no operator permission condition.
-            return lsret;
+            return string.Empty;
         }
     }
 }

@@ -2898,8 +2898,7 @@ namespace Jalmevik.OnlinePay
             byte[] pkcs8publickkey = Convert.FromBase64String(pemstr);
             if (pkcs8publickkey != null)
             {
-                RSACryptoServiceProvider rsa = DecodeRSAPublicKey(pkcs8publickkey);
-                return rsa;
+                return DecodeRSAPublicKey(pkcs8publickkey);
             }
             else
                 return null;
@@ -3067,8 +3066,7 @@ namespace Jalmevik.OnlinePay
                 //------  at   this   stage,   the   remaining   sequence   should   be   the   RSA   private   key 
 
                 byte[] rsaprivkey = binr.ReadBytes((int)(lenstream - mem.Position));
-                RSACryptoServiceProvider rsacsp = DecodeRsaPrivateKey(rsaprivkey);
-                return rsacsp;
+                return DecodeRsaPrivateKey(rsaprivkey);
             }
 
             finally { binr.Close(); }

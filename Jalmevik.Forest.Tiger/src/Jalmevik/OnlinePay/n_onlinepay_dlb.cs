@@ -669,8 +669,7 @@ namespace Jalmevik.OnlinePay
             // becomes a query, and billid is used as the order number.
             js["Func"] = js.GetString("Func") == "return_query" ? "return_query" : "query";
             Forest.ForestJson.SetItem(js, "order_sn", Forest.ForestJson.GetItem(js, "billid"));
-            object ljs = OnlinePay(js);
-            return ljs;
+            return OnlinePay(js);
         }
 
         public override object OnlinePayCancel(g.xdic js)
@@ -678,8 +677,7 @@ namespace Jalmevik.OnlinePay
             Forest.ForestJson.SetItem(js, "PayType", "cancel");
             Forest.ForestJson.SetItem(js, "Func", "cancel");
             Forest.ForestJson.SetItem(js, "order_sn", Forest.ForestJson.GetItem(js, "billid"));
-            object ljs = OnlinePay(js);
-            return ljs;
+            return OnlinePay(js);
         }
         public override string GetErrorReturnMessage(Exception ex)
         {
