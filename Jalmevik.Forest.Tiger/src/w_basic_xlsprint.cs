@@ -76,11 +76,10 @@ namespace Jalmevik.Forest.Tiger
 			PrintableComponentLink link = new PrintableComponentLink() { Component = panel };
 			// Print builds its own PrintingSystem and opens it in a separate preview form, apart
 			// from this window's viewer and buttons.
-			PrintableComponentLink link1 = link;
 			//将合成链接加入打印文档
 			printingSystem.Links.Add(composite1);
 			//将新的单一文档加入合成链接
-			composite1.Links.Add(link1);
+			composite1.Links.Add(link);
 			//设置为横向，默认是纵向
 			composite1.Landscape = true;
 			// Always landscape, whatever paper size is passed.

@@ -26,8 +26,7 @@ namespace Jalmevik.Forest.Tiger
             l.Add(new xdic("code", "DefaultNewPrice", "title", "特价默认为售价", "type", "checkbox", "text", "特价默认为售价", "value", "特价默认为售价\tYES/特价默认为售价\tNO","default", "NO", "tips", "勾选后,商品特默默认为原售价!"));
             l.Add(new xdic("code", "AutoTre", "title", "单据自动复核", "type", "checkbox", "text", "单据自动复核", "value", "单据自动复核\tYES/单据自动复核\tNO","default", "NO", "tips","慎重启用,自动复核后未及时更换价签,容易带来客诉!"));
             l.Add(new xdic("code", "remark", "title", "备注", "type", "text", "value", "", "default", ""));
-            List<xdic> bconfig = l;
-            ((xdic)appconfig[ClassName])["ApplicationConfig"] = bconfig;
+            ((xdic)appconfig[ClassName])["ApplicationConfig"] = l;
         }
         
         public override void ue_initializtion()

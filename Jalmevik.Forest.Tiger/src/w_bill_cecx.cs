@@ -27,10 +27,7 @@ namespace Jalmevik.Forest.Tiger
 			lxdic.Add (new xdic {{"code","AutoTre"},{"title","单据自动复核"},{"type","checkbox"},{"text","单据自动复核"},{"value","单据自动复核\tYES/单据自动复核\tNO"},{"default","NO"},{"tips","慎重启用,自动复核后未及时更换价签,容易带来客诉!"}});
 			lxdic.Add (new xdic {{"code","remark"},{"title","备注"},{"type","text"},{"value",""},{"default",""}});
 			
-			var al = lxdic;
-
-			
-			(appconfig[ClassName] as xdic)["ApplicationConfig"] = al;
+			(appconfig[ClassName] as xdic)["ApplicationConfig"] = lxdic;
 		}
 		
 		public override void ue_initializtion()

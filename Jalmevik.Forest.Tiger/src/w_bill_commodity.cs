@@ -109,8 +109,7 @@ namespace Jalmevik.Forest.Tiger
                     ""
                 }
             });
-            List<g.xdic> itemConfig = @this;
-            (base.appconfig[this.ClassName] as g.xdic)["ApplicationConfig"] = itemConfig;
+            (base.appconfig[this.ClassName] as g.xdic)["ApplicationConfig"] = @this;
         }
 
         protected override void OnLoad(EventArgs e)

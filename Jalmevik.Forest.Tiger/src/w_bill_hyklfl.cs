@@ -111,9 +111,7 @@ namespace Jalmevik.Forest.Tiger
             base.dw_1_ItemChanged(sender, e);
             if (e.Action == ItemChangedAction.Reject)
                 return;
-            String ls_data = e.ColumnName;
-
-            switch (ls_data)
+            switch (e.ColumnName)
             {
                 case "provider":
                     // The provider (discount type) is committed first and the detail dropdown
@@ -352,8 +350,7 @@ namespace Jalmevik.Forest.Tiger
         }
         public override string GetButtonClickType(string as_name)
         {
-            string as_name1 = as_name;
-            switch (as_name1)
+            switch (as_name)
             {
                 // Maps header column names to the choose-dialog kind the base uses: type becomes
                 // vip_type, and moreitem becomes organ.

@@ -29,9 +29,8 @@ namespace Jalmevik.Forest.Tiger
 			ywk.Add(new xdic("code" ,"ReasonList" ,"title" ,"修正原因列表" ,"type" ,"text" ,"value" ,"","tips","录入修正原因列表到此栏,以逗号分隔!"));
 			ywk.Add(new xdic("code" ,"ZG_PROVIDER" ,"title" ,"不控制商品厂编" ,"type" ,"text"  ,"value" ,"","tips" ,"不控制厂编的供应商,录入下面到此栏,多个供应商之间,以逗号分隔,如果所有厂商,均不控制则录入%!" ));
 			ywk.Add(new xdic("code" ,"remark" ,"title" ,"备注" ,"type" ,"text" ,"value" ,"" ,"default" ,"" ));
-			List<xdic> tianjia = ywk;
 			
-			(appconfig[ClassName] as xdic)["ApplicationConfig"] = tianjia;
+			(appconfig[ClassName] as xdic)["ApplicationConfig"] = ywk;
 			(appconfig[ClassName] as xdic)["jyfs"] = "经销,代销";
 		}
 		

@@ -39,8 +39,7 @@ namespace Jalmevik.Forest.Tiger
                 "default",
                 ""
             }));
-            List<g.xdic> value = list;
-            (this.appconfig[this.ClassName] as g.xdic)["ApplicationConfig"] = value;
+            (this.appconfig[this.ClassName] as g.xdic)["ApplicationConfig"] = list;
         }
 
         /// <summary>

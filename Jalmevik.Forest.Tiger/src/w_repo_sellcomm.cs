@@ -33,8 +33,7 @@ namespace Jalmevik.Forest.Tiger
 						
 			__config.Add(new g.xdic { {"code","remark"},{"title","备注"},{"type","text"},{"value",""},{"default",""} });
 							          
-			List<g.xdic> config = __config;
-			(appconfig[ClassName] as g.xdic)["ApplicationConfig"] = config;
+			(appconfig[ClassName] as g.xdic)["ApplicationConfig"] = __config;
 		}
 		public override void SetFormLayout() {
 			base.SetFormLayout();
