@@ -181,9 +181,7 @@ namespace Jalmevik.Forest.Tiger
         {
             // Only rows ticked with ifchoosed=1 are returned; the caller reads them from Tag after
             // OK.
-            List<xdic> lls_rows = dw_2.ExportJson(1, dw_2.RowCount, "ifchoosed=1", "");
-
-            this.Tag = lls_rows;
+            this.Tag = dw_2.ExportJson(1, dw_2.RowCount, "ifchoosed=1", "");
 
             DialogResult = System.Windows.Forms.DialogResult.OK;
         }

@@ -172,8 +172,7 @@ namespace Jalmevik.Forest.Tiger
 					fw_select.Tag = new xdic(new object[]{"provider",as_provider});
 					fw_select.is_LibraryList = this.is_LibraryList;
 					fw_select.is_ListWindow = "dw_bill_contract_fee_modify_list";
-					Func<object,object> sFunc = new Func<object,object>(this.sFunc);
-					fw_select.sFunc = sFunc;
+					fw_select.sFunc = new Func<object,object>(this.sFunc);
 					ldr_rtn = fw_select.ShowDialog();
 					
 					if(ldr_rtn!=DialogResult.OK) return;
@@ -257,8 +256,7 @@ namespace Jalmevik.Forest.Tiger
 					fw_batch.as_organ = SYS.organ_code;
 					fw_batch.is_LibraryList = this.is_LibraryList;
 					fw_batch.is_ListWindow = "dw_bill_contract_fee_modify_list";
-					Func<object,object> sFunc = new Func<object,object>(this.sFunc);
-					fw_batch.sFunc = sFunc;
+					fw_batch.sFunc = new Func<object,object>(this.sFunc);
 					ldr_rtn = fw_batch.ShowDialog();
 					
 					if(ldr_rtn!=DialogResult.OK) return;

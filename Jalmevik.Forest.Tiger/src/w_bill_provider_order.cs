@@ -493,8 +493,7 @@ namespace Jalmevik.Forest.Tiger
                     // "未送货" puts "not" in front of exists. "已送货" leaves the slot empty, so it
                     // requires at least one bill whose sourceid is this order.
                     var format = " and {0} exists(select 1 from billdata_fath accept_fath where accept_fath.sourceid=billdata_fath.id) ";
-                    var ls_ls = string.Format(format, ls_value == "未送货" ? "not" : "");
-                    ls_sql = ls_ls;
+                    ls_sql = string.Format(format, ls_value == "未送货" ? "not" : "");
                     break;
                 default:
                     break;

@@ -80,10 +80,9 @@ namespace Jalmevik.Forest.Tiger
 		protected override void Printbutton_Click(object sender, EventArgs e)
 		{
 			if(MessageBox.Show("确认数据正确并导入？","提示",MessageBoxButtons.YesNo,MessageBoxIcon.Question,MessageBoxDefaultButton.Button1) != DialogResult.Yes) return;
-			List<g.xdic> ls = dw_2.ExportJson(1, dw_2.RowCount, "", "");
 			// The caller reads the reviewed rows from Tag once DialogResult is OK. Nothing is
 			// written to the database here.
-			Tag = ls;
+			Tag = dw_2.ExportJson(1, dw_2.RowCount, "", "");
 			DialogResult = DialogResult.OK;
 		}
 	}

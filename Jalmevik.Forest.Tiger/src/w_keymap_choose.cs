@@ -63,10 +63,9 @@ namespace Jalmevik.Forest.Tiger
             // both keys.
             ldc_keycode = (this.dw_1.IsItemNull(li_row, "asc_code")) ? 0 : this.dw_1.GetItemDecimal(li_row, "asc_code");
             ls_keytag = (this.dw_1.IsItemNull(li_row, "Key_tag")) ? string.Empty : this.dw_1.GetItemString(li_row, "Key_tag");
-            xdic js = new xdic("keycode", ldc_keycode, "keytag", ls_keytag);
             // The result goes back to the caller as an xdic in Tag, with keys "keycode" and
             // "keytag". Setting DialogResult closes the dialog.
-            this.Tag = js;
+            this.Tag = new xdic("keycode", ldc_keycode, "keytag", ls_keytag);
             this.DialogResult = DialogResult.OK;
         }
 

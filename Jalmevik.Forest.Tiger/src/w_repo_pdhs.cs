@@ -145,8 +145,7 @@ namespace Jalmevik.Forest.Tiger
                 
                 ls_item = values.GetString("item");
 
-                string concensus = values.GetString("type");
-                switch (concensus)
+                switch (values.GetString("type"))
                 {
                     case "部门":
                         ls_text = NoName.GetQuoteID(ls_item);

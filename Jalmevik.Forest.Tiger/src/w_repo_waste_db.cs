@@ -35,8 +35,7 @@ namespace Jalmevik.Forest.Tiger {
             dic["title"] = title;
             dic["barHeigth"] = 25;
             dic["barMargin"] = 20;
-            List<g.xdic> items = new List<g.xdic>();
-            dic["items"] = items;
+            dic["items"] = new List<g.xdic>();
 
             browser.BrowserFrameLoadEnd += (object s1, EventArgs e1) => {
                 string json0 = g.xjson.to_string(dic);

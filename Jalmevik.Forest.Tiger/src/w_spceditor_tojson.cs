@@ -61,8 +61,7 @@ namespace Jalmevik.Forest.Tiger
                     MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != System.Windows.Forms.DialogResult.Yes)
                 return;
             // Exports rows 1 to RowCount; with an empty grid nothing is checked for here.
-            var lst = dw_2.ExportJson(1, dw_2.RowCount, "", "");
-            Tag = lst;
+            Tag = dw_2.ExportJson(1, dw_2.RowCount, "", "");
             DialogResult = DialogResult.OK;
         }
     }

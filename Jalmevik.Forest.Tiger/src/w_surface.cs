@@ -189,8 +189,7 @@ namespace Jalmevik.Forest.Tiger
 									}
 									else if (o2 is List<xdic>)
 									{
-										var pp = (o2 as List<xdic>).ToArray();
-										rs = pp;
+										rs = (o2 as List<xdic>).ToArray();
 									}
 
 									// Rows that are not xdic are skipped; each row calls

@@ -97,9 +97,7 @@ namespace Jalmevik
 						{
 							hc.Open();
 						}
-						List<xdic> data = hc.GetSQLJSon(sql) as List<xdic>;							
-						
-						p_sys_organ = data;
+						p_sys_organ = hc.GetSQLJSon(sql) as List<xdic>;							
 					}
 					catch(Exception e)
 					{

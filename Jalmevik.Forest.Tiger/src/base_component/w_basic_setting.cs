@@ -61,8 +61,7 @@ namespace Jalmevik.Forest.Tiger.base_component
         {
             // Rows 1 through RowCount means every row is exported, including rows added during
             // editing.
-            List<xdic> list = dw_1.ExportJson(1, dw_1.RowCount);
-            this.Tag = list;
+            this.Tag = dw_1.ExportJson(1, dw_1.RowCount);
             this.DialogResult = DialogResult.OK;
         }
         private void cmbCancel_Click(object sender, EventArgs e)
