@@ -485,13 +485,10 @@ namespace Jalmevik.Forest.Tiger
             string ls_button = string.Empty;
             string ls_sql = string.Empty;
             string ls_code = string.Empty;
-            string str5 = string.Empty;
             string ls_organ = string.Empty;
-            string str7 = string.Empty;
             string ls_h_code = string.Empty;
             string ls_h_organ = string.Empty;
             string ls_organ_code = string.Empty;
-            string str13 = string.Empty;
             string source = string.Empty;
             xdic fixedParameter = null;
             string ls_target = string.Empty;

@@ -345,7 +345,6 @@ select option1_c from code_list where class='wt' and option1_c like '{0}' group 
             List<xdic> vipOrders = null; 
             List<xdic> payments = null;            
             StringBuilder psql = new StringBuilder();
-            bool flag = true;
 
             xdic qs = ue_open_query("dw_repo_onlinepay_query", "", null);
             if (qs == null)
