@@ -29,22 +29,20 @@ namespace Jalmevik.Forest.Tiger
 
         public override string AddDetailCondition(string ls_item, string ls_data)
         {
-            string str = string.Empty;
-            string str2 = string.Empty;
-            string str3 = string.Empty;
+            string ls_condition = string.Empty;
             if (ls_item != null)
             {
                 if (!(ls_item == "code"))
                 {
-                    return str2;
+                    return ls_condition;
                 }
                 // Quotes are doubled before the text is put into the SQL filter.
                 object[] args = new object[] { (ls_data ?? string.Empty).Replace("'", "''") };
                 // Prefix match on the code and suffix match on barcodes, including those in
                 // comm_barcode.
-                str2 = string.Format(" and (billdata_chi.code like '{0}%' or billdata_chi.barcode like '%{0}' or exists(select 1 from comm_barcode where comm_barcode.barcode like '%{0}' and comm_barcode.code=commodity.code)) ", args);
+                ls_condition = string.Format(" and (billdata_chi.code like '{0}%' or billdata_chi.barcode like '%{0}' or exists(select 1 from comm_barcode where comm_barcode.barcode like '%{0}' and comm_barcode.code=commodity.code)) ", args);
             }
-            return str2;
+            return ls_condition;
         }
     }
 }
