@@ -76,11 +76,11 @@ namespace Sybase.DataWindow
                     continue;
                 }
                 int dot = path.IndexOf('.');
-                var obj = dot > 0 ? Def.Obj(path.Substring(0, dot)) : null;
-                if (obj == null) { err = "Unknown object " + path; continue; }
+                var dwobj = dot > 0 ? Def.Obj(path.Substring(0, dot)) : null;
+                if (dwobj == null) { err = "Unknown object " + path; continue; }
                 string prop = path.Substring(dot + 1).ToLower();
-                obj.P[prop] = value;
-                if (prop.StartsWith("dddw.")) children.Remove(obj.Name);
+                dwobj.P[prop] = value;
+                if (prop.StartsWith("dddw.")) children.Remove(dwobj.Name);
             }
             Notify(true);
             return err;
