@@ -319,7 +319,7 @@ namespace Jalmevik.Forest.Tiger
             {
                 vs_json = xjson.to_string(item);
                 list = JsonToDataTable.ToDataTableList("[" + vs_json + "]");
-                foreach (DataTable item1 in list) List1.Tables.Add(item1);
+                foreach (DataTable table in list) List1.Tables.Add(table);
 
                 Hashtable para = new Hashtable();
                 // In landscape the printer's width and height are swapped, so the report always
@@ -669,19 +669,19 @@ namespace Jalmevik.Forest.Tiger
                             lists1 = columns_body;
                             break;
                     }
-                    foreach (var item1 in item)
+                    foreach (var field in item)
                     {
                         xdic v = new xdic
-                        { { "name", item1.Key }, { "visible", "1" }, { "type", "column" }, { "band", "detail" }, { "width", 100 }
+                        { { "name", field.Key }, { "visible", "1" }, { "type", "column" }, { "band", "detail" }, { "width", 100 }
 
                         };
-                        if (item1.Value != null)
+                        if (field.Value != null)
                         {
-                            if (item1.Value is DateTime)
+                            if (field.Value is DateTime)
                             {
                                 v["coltype"] = "datetime";
                             }
-                            else if (item1.Value is decimal || item1.Value is double || item1.Value is int)
+                            else if (field.Value is decimal || field.Value is double || field.Value is int)
                             {
                                 v["coltype"] = "decimal";
                             }

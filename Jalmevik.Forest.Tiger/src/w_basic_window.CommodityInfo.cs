@@ -392,9 +392,9 @@ namespace Jalmevik.Forest.Tiger
           {
               // The dialog class is created by name from this namespace. ls_window must therefore
               // name a wpfc_w_master type in the same assembly, or the cast and creation fail.
-              System.Runtime.Remoting.ObjectHandle obj =
+              System.Runtime.Remoting.ObjectHandle objhandle =
               System.Activator.CreateInstance(null, "Jalmevik.Forest.Tiger." + ls_window);
-              rn_window = (wpfc_w_master)obj.Unwrap();
+              rn_window = (wpfc_w_master)objhandle.Unwrap();
               rn_window.zg = zg;
               rn_window.is_corpid = SYS.corpid;
               rn_window.args = xd;

@@ -214,11 +214,11 @@ namespace Jalmevik.Forest.Tiger
                 if (parm == null) return true;
                 foreach (System.Reflection.FieldInfo fi in this.GetType().GetFields())
                 {
-                    object obj = fi.GetValue(this);
-                    if (obj != null && (obj is string || obj is DateTime || obj.GetType().IsValueType))
+                    object fieldvalue = fi.GetValue(this);
+                    if (fieldvalue != null && (fieldvalue is string || fieldvalue is DateTime || fieldvalue.GetType().IsValueType))
                     {
                         if (parm.ContainsKey(fi.Name)) continue;
-                        if (obj is string || obj is DateTime || obj.GetType().IsValueType)
+                        if (fieldvalue is string || fieldvalue is DateTime || fieldvalue.GetType().IsValueType)
                             parm[fi.Name] = fi.GetValue(this);
                     }
                 }
@@ -438,15 +438,15 @@ namespace Jalmevik.Forest.Tiger
                 // 子类要使用的参数
                 foreach (FieldInfo fi in this.GetType().GetFields())
                 {
-                    object obj = fi.GetValue(this);
-                    if (obj != null && (obj is string || obj is DateTime || obj.GetType().IsValueType))
+                    object fieldvalue = fi.GetValue(this);
+                    if (fieldvalue != null && (fieldvalue is string || fieldvalue is DateTime || fieldvalue.GetType().IsValueType))
                     {
-                        if (obj is string || obj is DateTime)
+                        if (fieldvalue is string || fieldvalue is DateTime)
                         {
                             ls_sql = System.Text.RegularExpressions.Regex.Replace(ls_sql, ":as_" + fi.Name, "'" + fi.GetValue(this).ToString().Replace("'", "''") + "'");
                             ls_sql = System.Text.RegularExpressions.Regex.Replace(ls_sql, ":" + fi.Name, "'" + fi.GetValue(this).ToString().Replace("'", "''") + "'");
                         }
-                        else if (obj.GetType().IsValueType)
+                        else if (fieldvalue.GetType().IsValueType)
                         {
                             ls_sql = System.Text.RegularExpressions.Regex.Replace(ls_sql, ":as_" + fi.Name, fi.GetValue(this).ToString());
                             ls_sql = System.Text.RegularExpressions.Regex.Replace(ls_sql, ":il_" + fi.Name, fi.GetValue(this).ToString());

@@ -300,10 +300,10 @@ namespace Jalmevik.Forest.Tiger
 
 		private object oFunc(object sender, object obj)
 		{
-			// array[0] is the query panel and array[1] is the list; the selection column is shown
+			// dwobjects[0] is the query panel and dwobjects[1] is the list; the selection column is shown
 			// at the left of the list.
-			object[] array = sender as object[];
-			n_dwobject dwobject = array[1] as n_dwobject;
+			object[] dwobjects = sender as object[];
+			n_dwobject dwobject = dwobjects[1] as n_dwobject;
 			if (dwobject != null)
 			{
 				dwobject.SetRedrawOff();
@@ -311,7 +311,7 @@ namespace Jalmevik.Forest.Tiger
 				dwobject.Modify("ifchoosed.x=12");
 				dwobject.SetRedrawOn();
 			}
-			dwobject = (array[0] as n_dwobject);
+			dwobject = (dwobjects[0] as n_dwobject);
 			if (dwobject != null)
 			{
 				dwobject.SetRedrawOff();

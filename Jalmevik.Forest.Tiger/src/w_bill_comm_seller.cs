@@ -188,12 +188,12 @@ namespace Jalmevik.Forest.Tiger
 				ls_sql = string.Format(@"select manager,ifnull(rate,0) as oldrate,startdate from frame_dtl 
 								where code='{0}' and organ='{1}' order by (case when startdate<='{3}' and enddate>='{2}' then 0 when enddate>='{2}' then 1 else 9999 end) limit 1 ",
 								new object[]{SqlEscape(ls_code),SqlEscape(ls_organ),startdate.ToString("yyyy-MM-dd"),ldt_enddate.ToString("yyyy-MM-dd")});
-				xdic obj = (zg.GetSQLJSon(ls_sql) as List<xdic>).FirstOrDefault();
-				if(obj != null)
+				xdic previous = (zg.GetSQLJSon(ls_sql) as List<xdic>).FirstOrDefault();
+				if(previous != null)
 				{
-					ls_manager = ForestJson.GetItem(obj,"manager");
-					ld_oldrate = obj.GetDecimal("oldrate");
-					startdate = obj.GetDateTime("startdate");
+					ls_manager = ForestJson.GetItem(previous,"manager");
+					ld_oldrate = previous.GetDecimal("oldrate");
+					startdate = previous.GetDateTime("startdate");
 					// Previous manager and rate are shown only when a manager was found, so an
 					// empty manager leaves old_manager and old_rate untouched.
 					if(ls_manager != String.Empty)

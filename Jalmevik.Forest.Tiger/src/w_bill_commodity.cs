@@ -425,18 +425,18 @@ namespace Jalmevik.Forest.Tiger
                         // The new adjust_fath header is built from the current request header. Its
                         // original id is kept in remark, and it is stamped as already verified by
                         // the current operator.
-                        var item0 = ls_interfacejson.FirstOrDefault();
-                        item0["moreitem"] = barcodelist;
-                        item0["bill_type"] = "商品部门设置单";
-                        item0["remark"] = item0.GetString("id") + "自动生成";
-                        item0["id"] = ls_billid;
-                        item0["operator"] = this.op_name;
-                        item0["verifier"] = this.op_name;
-                        item0["ver_date"] = DateTime.Now;
-                        item0["rec_date"] = DateTime.Now;
-                        item0["organ"] = ls_organ;
-                        item0["depart"] = ls_depart;
-                        sql = ForestJson.to_sql(item0, "adjust_fath", "", "corpid,id,billid,provider,contractid,type,busdate,organ,manager,operator,verifier,treasurer,head_tre,recdate,ver_date,tre_date,hea_date,moreitem,remark,organ_code,bill_type", "", ";");
+                        var fath = ls_interfacejson.FirstOrDefault();
+                        fath["moreitem"] = barcodelist;
+                        fath["bill_type"] = "商品部门设置单";
+                        fath["remark"] = fath.GetString("id") + "自动生成";
+                        fath["id"] = ls_billid;
+                        fath["operator"] = this.op_name;
+                        fath["verifier"] = this.op_name;
+                        fath["ver_date"] = DateTime.Now;
+                        fath["rec_date"] = DateTime.Now;
+                        fath["organ"] = ls_organ;
+                        fath["depart"] = ls_depart;
+                        sql = ForestJson.to_sql(fath, "adjust_fath", "", "corpid,id,billid,provider,contractid,type,busdate,organ,manager,operator,verifier,treasurer,head_tre,recdate,ver_date,tre_date,hea_date,moreitem,remark,organ_code,bill_type", "", ";");
                         bigsql.AppendLine(sql);
                         // sell_data, adjust_chi and adjust_fath are submitted as one transaction,
                         // so a failure leaves none of the three written.
@@ -638,16 +638,16 @@ namespace Jalmevik.Forest.Tiger
                             }
                             else
                             {
-                                double num1;
+                                double ld_rowprice;
                                 if (this.dw_2.IsItemNull(e.RowNumber, "price"))
                                 {
-                                    num1 = 0;
+                                    ld_rowprice = 0;
                                 }
                                 else
                                 {
-                                    num1 = this.dw_2.GetItemDouble(e.RowNumber, "price");
+                                    ld_rowprice = this.dw_2.GetItemDouble(e.RowNumber, "price");
                                 }
-                                ls_price = num1;
+                                ls_price = ld_rowprice;
                             }
                             ls_nature = this.dw_2.IsItemNull(e.RowNumber, "nature") ? string.Empty : this.dw_2.GetItemString(e.RowNumber, "nature");
                             // For rows whose nature starts with 联营, mlv holds the cost price

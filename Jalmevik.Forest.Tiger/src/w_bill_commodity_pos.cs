@@ -150,7 +150,7 @@ namespace Jalmevik.Forest.Tiger {
 	    private void dw_2_MouseMove(object sender, MouseEventArgs e) {
 		    int ll_row					= 0;
 		    int ll_row2					= 0;
-		    ObjectAtPointer obj;
+		    ObjectAtPointer lo_undermouse;
 		    if (e.Button				== MouseButtons.Left) {
 			    // Dragging works only when a row is already selected; with no selected row the
 			    // move does nothing.
@@ -160,15 +160,15 @@ namespace Jalmevik.Forest.Tiger {
 
                 dw_2.Modify("DataWindow.pointer='HyperLink!'");
 			    IsRowMoving				= true;
-			    obj						= dw_2.ObjectUnderMouse;
-			    ll_row2					= obj.RowNumber;
+			    lo_undermouse					= dw_2.ObjectUnderMouse;
+			    ll_row2					= lo_undermouse.RowNumber;
 			    // Row 0 means the pointer is outside the rows: over the header it targets the top,
 			    // below the last row it targets RowCount + 1, the end of the list.
 			    if (ll_row2				== 0) {
-				    if (obj.Band.Type	== BandType.Header) {
+				    if (lo_undermouse.Band.Type	== BandType.Header) {
 					    ll_row2			= 1;
 				    }
-				    else if (obj.Band.Type == BandType.Foreground) {
+				    else if (lo_undermouse.Band.Type == BandType.Foreground) {
 					    ll_row2			= dw_2.RowCount + 1;
 				    }
 			    }

@@ -251,17 +251,17 @@ namespace Jalmevik.Forest.Tiger
 						// A line with no positive matching stock is zeroed; otherwise its amount
 						// is cut down only when it exceeds stock, e.g. 12 against 8 becomes 8,
 						// while 5 against 8 stays 5.
-						var obj = json.FirstOrDefault(row => row.GetString("code")==ls_code && row.GetString("acceptid")==ls_acceptid && row.GetDecimal("stock_amou")>0.00M);
-						if(obj == null)
+						var stockrow = json.FirstOrDefault(row => row.GetString("code")==ls_code && row.GetString("acceptid")==ls_acceptid && row.GetDecimal("stock_amou")>0.00M);
+						if(stockrow == null)
 						{
 							dw_2.SetItemDecimal(i,"stock_amou",0.00M);
 							dw_2.SetItemDecimal(i,"amount",0.00M);
 							continue;
 						}
-						if(ld_qty>obj.GetDecimal("stock_amou"))
+						if(ld_qty>stockrow.GetDecimal("stock_amou"))
 						{
-							dw_2.SetItemDecimal(i,"stock_amou",obj.GetDecimal("stock_amou"));
-							dw_2.SetItemDecimal(i,"amount",obj.GetDecimal("stock_amou"));
+							dw_2.SetItemDecimal(i,"stock_amou",stockrow.GetDecimal("stock_amou"));
+							dw_2.SetItemDecimal(i,"amount",stockrow.GetDecimal("stock_amou"));
 						}
 					}
 					break;

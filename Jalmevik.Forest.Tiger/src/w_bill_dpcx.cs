@@ -20,8 +20,8 @@ namespace Jalmevik.Forest.Tiger {
             // NO, separated by a tab and a slash, and defaults to NO.
             fields.Add(new g.xdic(new object[] { "code", "AutoTre", "title", "单据自动复核", "type", "checkbox", "text", "单据自动复核", "value", "单据自动复核\tYES/单据自动复核\tNO", "default", "NO", "tips", "慎重启用,自动复核后未及时更换价签,容易带来客诉!" }));
             fields.Add(new g.xdic(new object[] { "code", "remark", "title", "备注", "type", "text", "value", "", "default", "" }));
-            g.xdic obj = (appconfig[ClassName] as g.xdic);
-            obj["ApplicationConfig"] = fields;
+            g.xdic config = (appconfig[ClassName] as g.xdic);
+            config["ApplicationConfig"] = fields;
         }
 
         public override void ue_initializtion()

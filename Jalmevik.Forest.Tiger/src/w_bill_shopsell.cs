@@ -406,19 +406,19 @@ namespace Jalmevik.Forest.Tiger
             if (PanelTemp == null)
                 return lb_j;
 
-            foreach (Control obj in PanelTemp.Controls)
+            foreach (Control ctrl in PanelTemp.Controls)
             {
-                if (obj is Button)
+                if (ctrl is Button)
                 {
                     // The button reads cancel-all only while a verified bill is loaded; otherwise
                     // it reads verify-all.
                     if (this.ib_verify && is_billid != string.Empty)
                     {
-                        obj.Text = "全部取消";
+                        ctrl.Text = "全部取消";
                     }
                     else
                     {
-                        obj.Text = "全部审核";
+                        ctrl.Text = "全部审核";
                     }
                     break;
                 }

@@ -205,7 +205,7 @@ namespace Jalmevik.Forest.Tiger
             int nr = e.RowNumber;
             string ls_error = string.Empty;
             xdic js = new xdic();
-            object obj = null;
+            object lo_commodity = null;
             List<g.xdic> ll_list = null;
             xdic ll_lt = null;
             bool bRe = false;
@@ -227,13 +227,13 @@ namespace Jalmevik.Forest.Tiger
                         else
                         {
                             js["sender"] = (sender is n_dwobject) ? (sender as n_dwobject).Name : null;
-                            obj = GetCommodityList(e.Data, js, true);
-                            if (obj is xdic && (obj as xdic).GetString("code") == "cancel")
+                            lo_commodity = GetCommodityList(e.Data, js, true);
+                            if (lo_commodity is xdic && (lo_commodity as xdic).GetString("code") == "cancel")
                             {
                                 e.Action = ItemChangedAction.Reject;
                                 return;
                             }
-                            if (obj is List<xdic>) ll_list = obj as List<xdic>;
+                            if (lo_commodity is List<xdic>) ll_list = lo_commodity as List<xdic>;
                             List<xdic> ll_NewList = ll_list?.FindAll(row => row.GetString("nature") == "服装商品");
                             // Clothing style codes are swapped for their active detail items. Each
                             // detail gets its detail barcode and its own barcode (DrugCode) before
@@ -351,9 +351,9 @@ namespace Jalmevik.Forest.Tiger
                                 if (lo_old != null && lo_old.Length > 0)
                                 {
                                     // Only the first extra-info record is merged into the item.
-                                    foreach (KeyValuePair<string, object> obj1 in lo_old[0] as xdic)
+                                    foreach (KeyValuePair<string, object> field in lo_old[0] as xdic)
                                     {
-                                        ly[obj1.Key] = obj1.Value;
+                                        ly[field.Key] = field.Value;
                                     }
                                 }
                             }

@@ -465,7 +465,7 @@ namespace Jalmevik.Forest.Tiger
             if ((sender is string && (sender as string) == "b_1") || ls_window == "b_1")
             {
                 contractid = this.dw_1.IsItemNull(this.dw_1.il_CurrentRow, "contractid") ? string.Empty : this.dw_1.GetItemString(this.dw_1.il_CurrentRow, "contractid");
-                w_basic_datechoose obj = new w_basic_datechoose();
+                w_basic_datechoose datechoose = new w_basic_datechoose();
                 window_datum = new g.xdic();
 
                 window_datum["Column"] = "code";
@@ -474,12 +474,12 @@ namespace Jalmevik.Forest.Tiger
 
                 //不含一到日的星期字符,或者包含 日期 两字,那么就是日期,否则就是星期
                 window_datum["ChooseType"] = (!(contractid.Any(c1 => "一二三四五六日".Contains(c1)) && contractid.IndexOf("日期") < 0) ? "日期" : "星期");
-                obj.is_LibraryList = this.is_LibraryList;
-                obj.zg = this.zg;
-                obj.Tag = window_datum;
-                DialogResult dialogResult = obj.ShowDialog();
+                datechoose.is_LibraryList = this.is_LibraryList;
+                datechoose.zg = this.zg;
+                datechoose.Tag = window_datum;
+                DialogResult dialogResult = datechoose.ShowDialog();
                 if (dialogResult != System.Windows.Forms.DialogResult.OK) return;
-                ls_return = obj.Tag;
+                ls_return = datechoose.Tag;
                 contractid = ls_return as string;
                 this.dw_1.SetItemString(this.dw_1.il_CurrentRow, "contractid", contractid);
                 // Saving is re-enabled because the schedule was changed outside the normal

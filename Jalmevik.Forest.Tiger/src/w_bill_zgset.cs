@@ -301,8 +301,8 @@ namespace Jalmevik.Forest.Tiger
                         // The service returns the PNG as base64 in the buffer field. If the reply is
                         // not a JSON object or buffer is missing, nothing is
                         // written to the cache.
-                        byte[] array = Convert.FromBase64String(resultBuffer);
-                        File.WriteAllBytes(datavalue, array);
+                        byte[] filebytes = Convert.FromBase64String(resultBuffer);
+                        File.WriteAllBytes(datavalue, filebytes);
                     }
                     catch (Exception)
                     {

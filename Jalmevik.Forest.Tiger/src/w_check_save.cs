@@ -385,12 +385,12 @@ namespace Jalmevik.Forest.Tiger
         /// </summary>
         public override bool ue_refresh()
         {
-            bool flag = false;
-            flag = base.ue_refresh();
+            bool lb_return = false;
+            lb_return = base.ue_refresh();
             // The category grid is made editable so its ifchoosed column can be ticked.
             if (this.dw_4 != null && this.dw_4.DataWindowObject != string.Empty && this.dw_4.IsValid)
                 this.dw_4.Modify("DataWindow.Readonly=no");
-            return flag;
+            return lb_return;
         }
         /// <summary>
         /// 重载查询按钮响应

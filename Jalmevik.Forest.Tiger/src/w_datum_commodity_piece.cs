@@ -151,7 +151,7 @@ namespace Jalmevik.Forest.Tiger
 
             g.xdic dic = null;
             List<g.xdic> list = null;
-            object obj = null;
+            object lo_commodity = null;
             switch (e.ColumnName)
             {
                 case "code":
@@ -171,18 +171,18 @@ namespace Jalmevik.Forest.Tiger
                         return;
                     }
 
-                    obj = GetCommodityList(e.Data, dic, true);
+                    lo_commodity = GetCommodityList(e.Data, dic, true);
                     // The lookup returns an xdic with code "cancel" when the user backs out of the
                     // choice list, and a list when a product was found. Anything else counts as
                     // not found.
-                    if (obj is g.xdic && ((obj as g.xdic).GetString("code") == "cancel"))
+                    if (lo_commodity is g.xdic && ((lo_commodity as g.xdic).GetString("code") == "cancel"))
                     {
                         e.Action = ItemChangedAction.Reject;
                         return;
                     }
-                    else if (obj is List<g.xdic>)
+                    else if (lo_commodity is List<g.xdic>)
                     {
-                        list = (obj as List<g.xdic>);
+                        list = (lo_commodity as List<g.xdic>);
                     }
                     else
                     {
@@ -577,9 +577,9 @@ namespace Jalmevik.Forest.Tiger
             }
             mlist = ForestJson.to_xdiclist(ls_result);
             ls_result = string.Empty;
-            foreach (var obj in mlist)
+            foreach (var piece in mlist)
             {
-                ls_code = ForestJson.GetItem(obj, "ccode");
+                ls_code = ForestJson.GetItem(piece, "ccode");
                 if (ls_code == string.Empty) continue;
                 ls_result += "'" + ls_code.Replace("'", "''") + "',";
             }
@@ -589,12 +589,12 @@ namespace Jalmevik.Forest.Tiger
                 ls_result += "''";
                 ls_txt = string.Format("select corpid,code,main_barcode,name,provider,spec,unit,costprice,price from commodity where code in ({0})", ls_result);
                 var mc = zg.GetSQLJSon(ls_txt) as List<g.xdic>;
-                foreach (var obj in mc)
+                foreach (var comm in mc)
                 {
-                    var list1 = mlist.FindAll(row => row.GetString("ccode") == ForestJson.GetItem(obj, "code"));
+                    var list1 = mlist.FindAll(row => row.GetString("ccode") == ForestJson.GetItem(comm, "code"));
                     foreach (var dic2 in list1)
                     {
-                        dw_3.ImportJson(obj);
+                        dw_3.ImportJson(comm);
                         li = dw_3.RowCount;
                         mamount = ForestJson.GetItemDouble(dic2, "amount");
                         ls_code = ForestJson.GetItem(dic2, "mcode");

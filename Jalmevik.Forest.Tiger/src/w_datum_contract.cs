@@ -127,8 +127,8 @@ namespace  Jalmevik.Forest.Tiger
         {
             #region //复选框
             string str = string.Empty;
-            object obj2 = GetControlConfig(appconfig, "ContractFeeOption");
-            if (obj2 is xdic) str = (obj2 as xdic)?.GetString("checked")?.ToLower();
+            object feeoption = GetControlConfig(appconfig, "ContractFeeOption");
+            if (feeoption is xdic) str = (feeoption as xdic)?.GetString("checked")?.ToLower();
 
             chk1 = new CheckBox();
             chk1.Text = "仅显示有效合同费用";
@@ -203,11 +203,11 @@ namespace  Jalmevik.Forest.Tiger
             string result_condition = string.Empty;
             string where_condition = string.Empty;
             string DisplayFS = string.Empty;
-            xdic obj2 = obj as xdic;
+            xdic master = obj as xdic;
             switch (dwDetail.Name)
             {
                 case "dw_2":
-                    result_condition = string.Format(" and provider.code='{0}' ", obj2.GetString("provider"));
+                    result_condition = string.Format(" and provider.code='{0}' ", master.GetString("provider"));
                     break;
                 case "dw_4":
                     //门店检索条件
@@ -223,13 +223,13 @@ namespace  Jalmevik.Forest.Tiger
                         result_condition = base.GetDetailRetrieveCondition(dwDetail, obj);
                         break;
                     }
-                    result_condition = string.Format(" and contract_fee.id='{0}' and contract_fee.organ like '{1}%'  ", obj2.GetString("id"), EscapeSql(where_condition));
+                    result_condition = string.Format(" and contract_fee.id='{0}' and contract_fee.organ like '{1}%'  ", master.GetString("id"), EscapeSql(where_condition));
 
                     //仅显示有效合同费用
                     if (chk1 is CheckBox && chk1.Checked) result_condition += " and contract_fee.enddate>=date_format(now(),'%Y-01-01') ";
                     break;
                 case "dw_8":
-                    result_condition = string.Format(" and provider_license.provider='{0}' ",obj2.GetString("provider"));
+                    result_condition = string.Format(" and provider_license.provider='{0}' ",master.GetString("provider"));
                     break;
                 default:
                     result_condition = base.GetDetailRetrieveCondition(dwDetail, obj);
@@ -705,11 +705,11 @@ namespace  Jalmevik.Forest.Tiger
                     MsgBox.ShowWarning("请稍待，此功能(" + WindowName + ")正在开发中。。。");
                     return;
                 }
-                object obj1 = objHandle.Unwrap();
-                (obj1 as System.Windows.Forms.Form).Tag = Searchstring;
-                DialogResult li_rtn = (obj1 as System.Windows.Forms.Form).ShowDialog();
+                object window = objHandle.Unwrap();
+                (window as System.Windows.Forms.Form).Tag = Searchstring;
+                DialogResult li_rtn = (window as System.Windows.Forms.Form).ShowDialog();
                 if (li_rtn != DialogResult.OK) return;
-                object objresult = (obj1 as System.Windows.Forms.Form).Tag;
+                object objresult = (window as System.Windows.Forms.Form).Tag;
                 if (objresult is xdic)
                 {
                     Searchstring = (objresult as xdic).GetItem("code");

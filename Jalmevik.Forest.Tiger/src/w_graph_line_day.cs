@@ -251,7 +251,7 @@ group by sd;", ls_date1, ls_date2, ls_depart, ls_organ, ls_sort);
         {
             DataRow dr;
             decimal dec1 = 0, dec2 = 0, sum1 = 0, sum2 = 0;
-            int num1 = 0, num2 = 0, n1 = 0, n2 = 0;
+            int kds1 = 0, kds2 = 0, n1 = 0, n2 = 0;
             for (int i = 0; i < dic.Count; i++)
             {
                 dr = mydt.NewRow();
@@ -268,12 +268,12 @@ group by sd;", ls_date1, ls_date2, ls_depart, ls_organ, ls_sort);
                 if (n2 == 0) dr["kdj_y"] = 0; else dr["kdj_y"] = Math.Round(sum2 / n2, 2);
                 dec1 += sum1;
                 dec2 += sum2;
-                num1 += n1;
-                num2 += n2;
+                kds1 += n1;
+                kds2 += n2;
                 mydt.Rows.Add(dr);
             }
-            ls_ser1 = ls_ser1 + ",销售合计:" + dec1.ToString() + ",客单均价:" + (num1 == 0 ? 0 : Math.Round(dec1 / num1)).ToString();
-            ls_ser2 = ls_ser2 + ",销售合计:" + dec2.ToString() + ",客单均价:" + (num2 == 0 ? 0 : Math.Round(dec2 / num2)).ToString();
+            ls_ser1 = ls_ser1 + ",销售合计:" + dec1.ToString() + ",客单均价:" + (kds1 == 0 ? 0 : Math.Round(dec1 / kds1)).ToString();
+            ls_ser2 = ls_ser2 + ",销售合计:" + dec2.ToString() + ",客单均价:" + (kds2 == 0 ? 0 : Math.Round(dec2 / kds2)).ToString();
         }
 
         /// <summary>

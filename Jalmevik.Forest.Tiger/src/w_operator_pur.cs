@@ -93,7 +93,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_text = string.Empty;
             DialogResult b = DialogResult.Cancel;
             string ls_value = string.Empty;
-            System.Runtime.Remoting.ObjectHandle obj;
+            System.Runtime.Remoting.ObjectHandle objhandle;
             xdic user = null;
             string sql = string.Empty;
             string ls_operator = string.Empty;
@@ -112,7 +112,7 @@ namespace Jalmevik.Forest.Tiger
                 case "导出操作员权限":
                     try
                     {
-                        obj = Activator.CreateInstance(null, "Jalmevik.Forest.Tiger.w_basic_multiple_choose");
+                        objhandle = Activator.CreateInstance(null, "Jalmevik.Forest.Tiger.w_basic_multiple_choose");
                     }
                     catch
                     {
@@ -120,7 +120,7 @@ namespace Jalmevik.Forest.Tiger
                     }
                     // Every row in the list is offered to the chooser, not just the selected one.
                     List<xdic> list = dw_1.ExportJson(1, dw_1.RowCount);
-                    object o = obj.Unwrap();
+                    object o = objhandle.Unwrap();
                     user = new xdic("HttpConnection", zg, "is_LibraryList", is_LibraryList, "list",list);
                     (o as Form).Tag = user;
                     b = (o as Form).ShowDialog();
@@ -201,13 +201,13 @@ namespace Jalmevik.Forest.Tiger
 
                     try
                     {
-                        obj = Activator.CreateInstance(null, "Jalmevik.Forest.Tiger.w_basic_multiple_choose");
+                        objhandle = Activator.CreateInstance(null, "Jalmevik.Forest.Tiger.w_basic_multiple_choose");
                     }
                     catch
                     {
                         break;
                     }
-                    var o2 = obj.Unwrap();
+                    var o2 = objhandle.Unwrap();
                     xdic chooseArgs = new xdic("HttpConnection", zg, "is_LibraryList", is_LibraryList, "list", list0);
                     (o2 as Form).Tag = chooseArgs;
                     b = (o2 as Form).ShowDialog();

@@ -101,19 +101,19 @@ namespace Jalmevik.Forest.Tiger
             // ",organ_x,".
             ls_visible = ls_visible == string.Empty ? string.Empty : "," + ls_visible + ",";
 
-            foreach (DataWindowColumn obj in this.dw_report.dwColumn)
+            foreach (DataWindowColumn column in this.dw_report.dwColumn)
             {
-                if (obj.Visible)
+                if (column.Visible)
                 {
-                    if (ls_str != string.Empty && ls_str.IndexOf("," + obj.ColumnName + ",") < 0)
+                    if (ls_str != string.Empty && ls_str.IndexOf("," + column.ColumnName + ",") < 0)
                     {
-                        ls_modify = obj.ColumnName + ".visible=0";
+                        ls_modify = column.ColumnName + ".visible=0";
                         this.dw_report.Modify(ls_modify);
                     }
-                    if (ls_visible.IndexOf("," + obj.ColumnName + ",") >= 0)
+                    if (ls_visible.IndexOf("," + column.ColumnName + ",") >= 0)
                     {
                         // Columns in the list are hidden, not shown, despite the variable name.
-                        ls_modify = obj.ColumnName + ".visible=0";
+                        ls_modify = column.ColumnName + ".visible=0";
                         this.dw_report.Modify(ls_modify);
                     }
                 }

@@ -163,15 +163,15 @@ namespace Jalmevik.Forest.Tiger
 					if (rb.Tag == null) return;
 					string ls_where = string.Empty;
 					List<TextBox> arrtext=(rb.Tag) as List<TextBox>;
-					foreach (TextBox obj in arrtext)
+					foreach (TextBox txt in arrtext)
 					{
-						ls_value = obj.Text;
+						ls_value = txt.Text;
 						if (ls_value == string.Empty) continue;
 						if (!base_function.IsNumber(ls_value)) continue;
 						double val = double.Parse(ls_value) * 0.01;
 						ls_value = val.ToString("0.0000");
 
-						switch (obj.Name)
+						switch (txt.Name)
 						{
 						case "textBox0200":
 							ls_where = string.Format(" and (price - costprice) / price >= {0} ", ls_value);
@@ -272,7 +272,7 @@ namespace Jalmevik.Forest.Tiger
 		{
 			string ls_sql=string.Empty;
 			string ls_value=string.Empty;
-			string str2=string.Empty;
+			string ls_condition=string.Empty;
 			string depstate=string.Empty;
 			string organ=string.Empty;
 			string depart=string.Empty;
@@ -358,8 +358,8 @@ namespace Jalmevik.Forest.Tiger
 				default:
 					ls_value = set.Value.ToString();
 					if(set.Value is DateTime) ls_value=((DateTime)set.Value).ToString("yyyy-MM-dd HH:mm:ss");
-					str2 = AddCondition(set.Key, ls_value);
-					if(str2!=string.Empty) ls_sql+=str2;
+					ls_condition = AddCondition(set.Key, ls_value);
+					if(ls_condition!=string.Empty) ls_sql+=ls_condition;
 					break;
 				}
 			}

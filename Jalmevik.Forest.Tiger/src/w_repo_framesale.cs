@@ -278,18 +278,18 @@ commodity.style as style");
 				
 				ls_where1 = String.Empty;
 				// Only the date and organ filters from the last query carry into the drill-down.
-				foreach(KeyValuePair<string, Object> obj in jquery) {
-					if(obj.Value==null) continue;
-					if(obj.Value.ToString()== string.Empty) continue;
-					switch(obj.Key) {
+				foreach(KeyValuePair<string, Object> condition in jquery) {
+					if(condition.Value==null) continue;
+					if(condition.Value.ToString()== string.Empty) continue;
+					switch(condition.Key) {
 						case "startdate":
-							ls_where1 += String.Format(" and account.busdate>='{1}' ",obj.Key, SqlText(obj.Value));
+							ls_where1 += String.Format(" and account.busdate>='{1}' ",condition.Key, SqlText(condition.Value));
 							break;
 						case "enddate":
-							ls_where1 += String.Format(" and account.busdate<='{1}' ",obj.Key, SqlText(obj.Value));
+							ls_where1 += String.Format(" and account.busdate<='{1}' ",condition.Key, SqlText(condition.Value));
 							break;
 						case	"organ": 
-							ls_where1 += String.Format(" and account.{0} like '{1}%' ",obj.Key,SqlText(obj.Value));
+							ls_where1 += String.Format(" and account.{0} like '{1}%' ",condition.Key,SqlText(condition.Value));
 							break;
 						default:
 							break;

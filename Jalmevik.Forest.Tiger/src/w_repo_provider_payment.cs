@@ -77,18 +77,18 @@ namespace Jalmevik.Forest.Tiger
             // Commas on both sides make the lookup match whole column names, so "code" does not
             // match "main_barcode".
             s_keys = s_keys == string.Empty ? string.Empty : "," + s_keys + ",";
-            foreach (n_dwobject.DataWindowColumn obj in dw_report.dwColumn)
+            foreach (n_dwobject.DataWindowColumn column in dw_report.dwColumn)
             {
-                if (obj.Visible)
+                if (column.Visible)
                 {
-                    if (control != string.Empty && control.IndexOf("," + obj.ColumnName + ",") < 0)
+                    if (control != string.Empty && control.IndexOf("," + column.ColumnName + ",") < 0)
                     {
-                        s_modiyfy = obj.ColumnName + ".visible=0";
+                        s_modiyfy = column.ColumnName + ".visible=0";
                         dw_report.Modify(s_modiyfy);
                     }
-                    if (!(s_keys.IndexOf("," + obj.ColumnName + ",") < 0))
+                    if (!(s_keys.IndexOf("," + column.ColumnName + ",") < 0))
                     {
-                        s_modiyfy = obj.ColumnName + ".visible=0";
+                        s_modiyfy = column.ColumnName + ".visible=0";
                         dw_report.Modify(s_modiyfy);
                     }
                 }

@@ -76,7 +76,7 @@ namespace Jalmevik.Forest.Tiger
 
 		public override void ue_initializtion()
 		{
-			object obj1;
+			object payments;
 			string ls_columns = string.Empty;
 			string ls_buff = string.Empty;
 			base.ue_initializtion();
@@ -94,11 +94,11 @@ namespace Jalmevik.Forest.Tiger
 			// Gift cards and 收银存零 share one column, so both names must be in the list for the
 			// catch-all query to leave 收银存零 out of "other".
 			this.is_payment = this.is_payment.Replace("提货卡", "提货卡,收银存零");
-			obj1 = this.dist;
+			payments = this.dist;
 			if (dist is List<xdic>)
-				obj1 = (dist as List<xdic>).FindAll(row => ("," + this.is_payment + ",").IndexOf("," + row.GetString("payment") + ",") >= 0);
+				payments = (dist as List<xdic>).FindAll(row => ("," + this.is_payment + ",").IndexOf("," + row.GetString("payment") + ",") >= 0);
 			// 创建Column语句
-			this.CreateDataWindowColumn(dw_report, obj1);
+			this.CreateDataWindowColumn(dw_report, payments);
 		}
 
 		public void CreateDataWindowColumn(n_dwobject dwo, object obj1)

@@ -166,51 +166,51 @@ new g.xdic(){{"name","fkxj"},{"payment","款小计"}}
 				}
 			}
 
-			foreach(g.xdic obj in dist_query)
+			foreach(g.xdic payment in dist_query)
 			{
 				// Null entries in the list produce no columns and consume no ids.
-				if(obj==null)
+				if(payment==null)
 					continue;
 
-				ls_keyname=obj.GetString("name");
+				ls_keyname=payment.GetString("name");
 
 				//下部明细
-				ls_syntax=string.Format(" column=(type=decimal(2) updatewhereclause=yes name=sum_{0} dbname='sum_{0}' )",obj.GetString("name"));
+				ls_syntax=string.Format(" column=(type=decimal(2) updatewhereclause=yes name=sum_{0} dbname='sum_{0}' )",payment.GetString("name"));
 				lstr_detail.AppendLine(ls_syntax);
 				
-				ls_syntax=string.Format("column=(type=decimal(2) updatewhereclause=yes name={0}_act dbname='{0}_act' )",obj.GetString("name"));
+				ls_syntax=string.Format("column=(type=decimal(2) updatewhereclause=yes name={0}_act dbname='{0}_act' )",payment.GetString("name"));
 				lstr_detail.AppendLine(ls_syntax);
 
 				//表头
-				ls_syntax=string.Format("text(band=header alignment='2' text='应交{0}' border='0' color='0' x='{1}' y='284' height='56' width='{2}' html.valueishtml='0'  name=t_{3} visible='1'  font.face='宋体' font.height='-9' font.weight='700'  font.family='0' font.pitch='2' font.charset='134' background.mode='2' background.color='33554431' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",obj.GetString("payment"),li_vf_left,li_width,li_no);
+				ls_syntax=string.Format("text(band=header alignment='2' text='应交{0}' border='0' color='0' x='{1}' y='284' height='56' width='{2}' html.valueishtml='0'  name=t_{3} visible='1'  font.face='宋体' font.height='-9' font.weight='700'  font.family='0' font.pitch='2' font.charset='134' background.mode='2' background.color='33554431' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",payment.GetString("payment"),li_vf_left,li_width,li_no);
 				dw_command.Add(ls_syntax);
-				ls_syntax=string.Format("text(band=header alignment='2' text='实交{0}' border='0' color='0' x='{1}' y='364' height='56' width='{2}' html.valueishtml='0'  name=t_{3}_2 visible='1'  font.face='宋体' font.height='-9' font.weight='700'  font.family='0' font.pitch='2' font.charset='134' background.mode='2' background.color='15780518' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",obj.GetString("payment"),li_vf_left,li_width,li_no);
+				ls_syntax=string.Format("text(band=header alignment='2' text='实交{0}' border='0' color='0' x='{1}' y='364' height='56' width='{2}' html.valueishtml='0'  name=t_{3}_2 visible='1'  font.face='宋体' font.height='-9' font.weight='700'  font.family='0' font.pitch='2' font.charset='134' background.mode='2' background.color='15780518' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",payment.GetString("payment"),li_vf_left,li_width,li_no);
 				dw_command.Add(ls_syntax);
 				// Argument {4} adds "小计" only for the "款小计" entry. This text does not use the
 				// payment name itself.
-				ls_syntax=string.Format("text(band=header alignment='2' text='长短额{4}' border='0' color='0' x='{1}' y='444' height='56' width='{2}' html.valueishtml='0'  name=t_{3}_3 visible='1'  font.face='宋体' font.height='-9' font.weight='700'  font.family='0' font.pitch='2' font.charset='134' background.mode='2' background.color='33554431' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",obj.GetString("payment"),li_vf_left,li_width,li_no,(obj.GetString("payment")=="款小计"?"小计":""));
+				ls_syntax=string.Format("text(band=header alignment='2' text='长短额{4}' border='0' color='0' x='{1}' y='444' height='56' width='{2}' html.valueishtml='0'  name=t_{3}_3 visible='1'  font.face='宋体' font.height='-9' font.weight='700'  font.family='0' font.pitch='2' font.charset='134' background.mode='2' background.color='33554431' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",payment.GetString("payment"),li_vf_left,li_width,li_no,(payment.GetString("payment")=="款小计"?"小计":""));
 				dw_command.Add(ls_syntax);
 
-				ls_syntax=string.Format("line(band=header x1='{1}' y1='272' x2='{1}' y2='524'  name=l_{3}_1 visible='1' pen.style='0' pen.width='5' pen.color='0'  background.mode='2' background.color='16777215' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' )",obj.GetString("payment"),li_vf_left+li_width,li_width,li_no);
+				ls_syntax=string.Format("line(band=header x1='{1}' y1='272' x2='{1}' y2='524'  name=l_{3}_1 visible='1' pen.style='0' pen.width='5' pen.color='0'  background.mode='2' background.color='16777215' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' )",payment.GetString("payment"),li_vf_left+li_width,li_width,li_no);
 				dw_command.Add(ls_syntax);
 
 				//detail
-				ls_syntax=string.Format("column(band=detail id={0} alignment='1' tabsequence=32766 border='0' color='0' x='{1}' y='12' height='64' width='{2}' format='#,##0.00' html.valueishtml='0'  name=sum_{3} visible='1' edit.limit=0 edit.case=any edit.autoselect=yes  font.face='Arial' font.height='-8' font.weight='400'  font.family='2' font.pitch='2' font.charset='0' background.mode='2' background.color='33554431' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",li_id,li_vf_left,li_width,obj.GetString("name"));
+				ls_syntax=string.Format("column(band=detail id={0} alignment='1' tabsequence=32766 border='0' color='0' x='{1}' y='12' height='64' width='{2}' format='#,##0.00' html.valueishtml='0'  name=sum_{3} visible='1' edit.limit=0 edit.case=any edit.autoselect=yes  font.face='Arial' font.height='-8' font.weight='400'  font.family='2' font.pitch='2' font.charset='0' background.mode='2' background.color='33554431' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",li_id,li_vf_left,li_width,payment.GetString("name"));
 				dw_command.Add(ls_syntax);
 				li_id+= 1;
 
-				ls_syntax=string.Format("column(band=detail id={0} alignment='1' tabsequence=32766 border='0' color='0' x='{1}' y='88' height='64' width='{2}' format='#,##0.00' html.valueishtml='0'  name={3}_act visible='1' edit.limit=0 edit.case=any edit.autoselect=yes  font.face='Arial' font.height='-8' font.weight='400'  font.family='2' font.pitch='2' font.charset='0' background.mode='2' background.color='15780518' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",li_id,li_vf_left,li_width,obj.GetString("name"));
+				ls_syntax=string.Format("column(band=detail id={0} alignment='1' tabsequence=32766 border='0' color='0' x='{1}' y='88' height='64' width='{2}' format='#,##0.00' html.valueishtml='0'  name={3}_act visible='1' edit.limit=0 edit.case=any edit.autoselect=yes  font.face='Arial' font.height='-8' font.weight='400'  font.family='2' font.pitch='2' font.charset='0' background.mode='2' background.color='15780518' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",li_id,li_vf_left,li_width,payment.GetString("name"));
 				dw_command.Add(ls_syntax);
 
 				// The per-row difference is actual minus due, so a shortfall shows as a negative
 				// figure.
-				ls_syntax=string.Format("compute(band=detail alignment='1' expression='{3}_act  - sum_{3}'border='0' color='0' x='{1}' y='164' height='64' width='{2}' format='#,##0.00' html.valueishtml='0'  name=compute_{3}_act_{0}_2 visible='1'  font.face='Arial' font.height='-8' font.weight='400'  font.family='2' font.pitch='2' font.charset='0' background.mode='2' background.color='33554431' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",li_id,li_vf_left,li_width,obj.GetString("name"));
+				ls_syntax=string.Format("compute(band=detail alignment='1' expression='{3}_act  - sum_{3}'border='0' color='0' x='{1}' y='164' height='64' width='{2}' format='#,##0.00' html.valueishtml='0'  name=compute_{3}_act_{0}_2 visible='1'  font.face='Arial' font.height='-8' font.weight='400'  font.family='2' font.pitch='2' font.charset='0' background.mode='2' background.color='33554431' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",li_id,li_vf_left,li_width,payment.GetString("name"));
 				dw_command.Add(ls_syntax);
 
 				ls_syntax=
 
 					string.Format("line(band=detail x1='{1}' y1='0' x2='{1}' y2='236'  name=l_{0}_2 visible='1' pen.style='0' pen.width='5' pen.color='0'  background.mode='2' background.color='16777215' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' )",
-						li_id,li_vf_left+li_width,li_width,obj.GetString("name"));
+						li_id,li_vf_left+li_width,li_width,payment.GetString("name"));
 				dw_command.Add(ls_syntax);
 
 
@@ -218,25 +218,25 @@ new g.xdic(){{"name","fkxj"},{"payment","款小计"}}
 				ls_syntax=
 
 					string.Format("compute(band=summary alignment='1' expression='sum(sum_{3} for all)'border='0' color='0' x='{1}' y='8' height='64' width='{2}' format='#,##0.00' html.valueishtml='0'  name=compute_{0}_3_1 visible='1'  font.face='Arial' font.height='-8' font.weight='400'  font.family='2' font.pitch='2' font.charset='0' background.mode='2' background.color='33554431' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",
-						li_id,li_vf_left,li_width,obj.GetString("name"));
+						li_id,li_vf_left,li_width,payment.GetString("name"));
 				dw_command.Add(ls_syntax);
 
 				ls_syntax=
 
 					string.Format("compute(band=summary alignment='1' expression='sum({3}_act for all)'border='0' color='0' x='{1}' y='88' height='64' width='{2}' format='#,##0.00' html.valueishtml='0'  name=compute_{3}_act_{0}_3_2 visible='1'  font.face='Arial' font.height='-8' font.weight='400'  font.family='2' font.pitch='2' font.charset='0' background.mode='2' background.color='15780518' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",
-						li_id,li_vf_left,li_width,obj.GetString("name"));
+						li_id,li_vf_left,li_width,payment.GetString("name"));
 				dw_command.Add(ls_syntax);
 
 				ls_syntax=
 
 					string.Format("compute(band=summary alignment='1' expression='sum(  {3}_act -  sum_{3}    for all)'border='0' color='0' x='{1}' y='164' height='64' width='{2}' format='#,##0.00' html.valueishtml='0'  name=compute_{0}_act_3_3 visible='1'  font.face='Arial' font.height='-8' font.weight='400'  font.family='2' font.pitch='2' font.charset='0' background.mode='2' background.color='33554431' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' transparency='0' )",
-						li_id,li_vf_left,li_width,obj.GetString("name"));
+						li_id,li_vf_left,li_width,payment.GetString("name"));
 				dw_command.Add(ls_syntax);
 
 				ls_syntax=
 
 					string.Format("line(band=summary x1='{1}' y1='0' x2='{1}' y2='240'  name=l_{0}_3 visible='1' pen.style='0' pen.width='5' pen.color='0'  background.mode='2' background.color='16777215' background.transparency='0' background.gradient.color='8421504' background.gradient.transparency='0' background.gradient.angle='0' background.brushmode='0' background.gradient.repetition.mode='0' background.gradient.repetition.count='0' background.gradient.repetition.length='100' background.gradient.focus='0' background.gradient.scale='100' background.gradient.spread='100' tooltip.backcolor='134217752' tooltip.delay.initial='0' tooltip.delay.visible='32000' tooltip.enabled='0' tooltip.hasclosebutton='0' tooltip.icon='0' tooltip.isbubble='0' tooltip.maxwidth='0' tooltip.textcolor='134217751' tooltip.transparency='0' )",
-						li_id,li_vf_left+li_width,li_width,obj.GetString("name"));
+						li_id,li_vf_left+li_width,li_width,payment.GetString("name"));
 				dw_command.Add(ls_syntax);
 
 				li_no+= 1;
@@ -383,15 +383,15 @@ new g.xdic(){{"name","fkxj"},{"payment","款小计"}}
 			string ls_name="sum_credit,sum_debit,sum_djq,sum_dyq,sum_alipay,sum_wzf,sum_yzf,sum_ysf,sum_wkq,sum_dzq,sum_xyk,sum_ptzf,sum_ffzf,sum_sx,sum_other,";
 			string[] ls_array = ls_name.Split(',');
 
-			foreach(Control obj in panel1.Controls)
+			foreach(Control ctrl in panel1.Controls)
 			{
 				// Any control captioned "选项" is examined, but only a GroupBox can set the flag.
-				if(obj.Text!="选项")
+				if(ctrl.Text!="选项")
 					continue;
 
-				if(obj is GroupBox)
+				if(ctrl is GroupBox)
 				{
-					lb_hide=((obj as GroupBox).Controls[0] as CheckBox).Checked;
+					lb_hide=((ctrl as GroupBox).Controls[0] as CheckBox).Checked;
 				}
 			}
 

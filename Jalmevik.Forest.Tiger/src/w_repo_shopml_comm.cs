@@ -144,7 +144,7 @@ namespace Jalmevik.Forest.Tiger
 
             // Works on a copy so that the row-specific filter does not change the stored query
             // conditions.
-            g.xdic obj = ForestJson.Clone(this.jquery);
+            g.xdic drillquery = ForestJson.Clone(this.jquery);
             //如果单击的是表头，就跳过
             if (!(dw_report.il_CurrentRow > 0 && dw_report.il_CurrentRow <= dw_report.RowCount)) return;
 
@@ -154,23 +154,23 @@ namespace Jalmevik.Forest.Tiger
             switch (this.is_type)
             {
                 case "门店":
-                    obj["organ"] = dw_report.IsItemNull(dw_report.il_CurrentRow, "provider") ? 
+                    drillquery["organ"] = dw_report.IsItemNull(dw_report.il_CurrentRow, "provider") ? 
                         string.Empty : dw_report.GetItemString(dw_report.il_CurrentRow, "provider");
                     break;
                 case "部门":
-                    obj["depart"] = dw_report.IsItemNull(dw_report.il_CurrentRow, "provider") ? 
+                    drillquery["depart"] = dw_report.IsItemNull(dw_report.il_CurrentRow, "provider") ? 
                         string.Empty : dw_report.GetItemString(dw_report.il_CurrentRow, "provider");
                     break;
                 case "供应商":
-                    obj["provider"] = dw_report.IsItemNull(dw_report.il_CurrentRow, "provider") ? 
+                    drillquery["provider"] = dw_report.IsItemNull(dw_report.il_CurrentRow, "provider") ? 
                         string.Empty : dw_report.GetItemString(dw_report.il_CurrentRow, "provider");
                     break;
                 case "类别":
-                    obj["sort"] = dw_report.IsItemNull(dw_report.il_CurrentRow, "provider") ? 
+                    drillquery["sort"] = dw_report.IsItemNull(dw_report.il_CurrentRow, "provider") ? 
                         string.Empty : dw_report.GetItemString(dw_report.il_CurrentRow, "provider");
                     break;
                 case "商品":
-                    obj["code"] = dw_report.IsItemNull(dw_report.il_CurrentRow, "provider") ? 
+                    drillquery["code"] = dw_report.IsItemNull(dw_report.il_CurrentRow, "provider") ? 
                         string.Empty : dw_report.GetItemString(dw_report.il_CurrentRow, "provider");
                     break;
             }
@@ -321,7 +321,7 @@ namespace Jalmevik.Forest.Tiger
                 errmsg = dw_4.is_sql;
 
                 //获取查询条件
-                foreach (KeyValuePair<string, object> item in obj)
+                foreach (KeyValuePair<string, object> item in drillquery)
                 {
                     if (item.Value == null) continue;
                     // Backslashes and single quotes are doubled before being embedded in the SQL

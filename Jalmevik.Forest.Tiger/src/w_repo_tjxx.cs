@@ -227,9 +227,9 @@ namespace Jalmevik.Forest.Tiger
 
                                     ls_moreitem = "," + string.Join(",", ldic_map.Select(row => row.GetString("organ"))) + ",";
                                     var group1 = ldic_map.GroupBy(row => new Tuple<string>(row.GetString("organ")));
-                                    foreach (var item1 in group1)
+                                    foreach (var organgroup in group1)
                                     {
-                                        ls_moreitem = "," + string.Join(",", item1.Key.Item1) + ",";
+                                        ls_moreitem = "," + string.Join(",", organgroup.Key.Item1) + ",";
                                     }
                                     ls_moreitem = string.Join(",", group1.Select(row => row.Key.Item1));
 
@@ -422,9 +422,9 @@ namespace Jalmevik.Forest.Tiger
 
                             ls_organ = "," + string.Join(",", ldic_map.Select(row => row.GetString("organ"))) + ",";
                             var group1 = ldic_map.GroupBy(row => new Tuple<string>(row.GetString("organ")));
-                            foreach (var item1 in group1)
+                            foreach (var organgroup in group1)
                             {
-                                ls_organ = "," + string.Join(",", item1.Key.Item1) + ",";
+                                ls_organ = "," + string.Join(",", organgroup.Key.Item1) + ",";
                             }
                             ls_organ = string.Join(",", group1.Select(row => row.Key.Item1));
                             ls_kds = "'" + string.Join("','", ldic_map.Select(row => of_sql_escape(row.GetString("code")))) + "'";

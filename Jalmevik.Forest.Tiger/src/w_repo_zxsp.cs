@@ -38,18 +38,18 @@ namespace Jalmevik.Forest.Tiger
         {
             List<xdic> menus = null;
             menus =  base.CreateMenuList(as_menu);
-            xdic obj = new xdic
+            xdic menu = new xdic
             {
                 { "name", "m_movetoacc"},
                 { "title", "商品清退"}
             };
-            menus.Add(obj);
-            obj = new xdic
+            menus.Add(menu);
+            menu = new xdic
             {
                 { "name", "m_accepttoadjust"},
                 { "title", "商品撤柜"}
             };
-            menus.Add(obj);
+            menus.Add(menu);
             return menus;
         }
     }

@@ -62,25 +62,25 @@ namespace Jalmevik.Forest.Tiger
                 rqtmp[item.Key] = item.Value;
             }
 
-            foreach (KeyValuePair<string, object> obj in rqtmp)
+            foreach (KeyValuePair<string, object> condition in rqtmp)
             {
                 tmpstr = string.Empty;
                 // Null values are skipped except for the paired code keys, so a cleared "1" value
                 // still resets its variable before the matching "2" key builds the filter.
-                if (null == obj.Value && obj.Key != "code1" && obj.Key != "code2" &&
-                    obj.Key != "sort1" && obj.Key != "sort2" && obj.Key != "provider1" && obj.Key != "provider2")
+                if (null == condition.Value && condition.Key != "code1" && condition.Key != "code2" &&
+                    condition.Key != "sort1" && condition.Key != "sort2" && condition.Key != "provider1" && condition.Key != "provider2")
                     continue;
-                if (obj.Value is DateTime)
-                    tmpstr = ((DateTime)obj.Value).ToString("yyyy-MM-dd HH:mm:ss.fff");
+                if (condition.Value is DateTime)
+                    tmpstr = ((DateTime)condition.Value).ToString("yyyy-MM-dd HH:mm:ss.fff");
                 else
-                    tmpstr = obj.Value == null ? string.Empty : obj.Value.ToString();
+                    tmpstr = condition.Value == null ? string.Empty : condition.Value.ToString();
                 // Empty strings are skipped under the same rule as nulls: paired code keys always
                 // pass through.
-                if ((tmpstr.ToString() == string.Empty || tmpstr.Length < 1) && obj.Key != "code1" && obj.Key != "code2" &&
-                    obj.Key != "sort1" && obj.Key != "sort2" && obj.Key != "provider1" && obj.Key != "provider2")
+                if ((tmpstr.ToString() == string.Empty || tmpstr.Length < 1) && condition.Key != "code1" && condition.Key != "code2" &&
+                    condition.Key != "sort1" && condition.Key != "sort2" && condition.Key != "provider1" && condition.Key != "provider2")
                     continue;
                 sqlclass = string.Empty;
-                switch (obj.Key)
+                switch (condition.Key)
                 {
                     case "nums":
                         // A non-numeric "nums" value makes int.Parse throw; the value is kept on
@@ -196,7 +196,7 @@ namespace Jalmevik.Forest.Tiger
                     default:
                         // Keys not handled here fall through to the base overload taking a key and
                         // value.
-                        sqlclass = AddCondition(obj.Key, tmpstr);
+                        sqlclass = AddCondition(condition.Key, tmpstr);
                         break;
 
                 }

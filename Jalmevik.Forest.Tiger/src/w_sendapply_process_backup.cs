@@ -842,15 +842,15 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 				            && row1.GetString("depart") == row.GetString("import")
 				            && row1.GetString("contractid") == row.GetString("contractid"));
 				        
-				        foreach(var obj in lst)
+				        foreach(var line in lst)
 				        {
-				            obj["corpid"] = SYS.corpid;
-				            obj["id"] = ls_orderid;
-				            obj["barcode"] = obj["barcode"] ?? obj["main_barcode"];
-				            obj["jyfs"] = row.GetString("jyfs");
-				            obj["acctype"] = row.GetString("acctype");
-				            obj["tick"] = li_tick;
-				            obj["kd"] = base_function.GenerateGUID();
+				            line["corpid"] = SYS.corpid;
+				            line["id"] = ls_orderid;
+				            line["barcode"] = line["barcode"] ?? line["main_barcode"];
+				            line["jyfs"] = row.GetString("jyfs");
+				            line["acctype"] = row.GetString("acctype");
+				            line["tick"] = li_tick;
+				            line["kd"] = base_function.GenerateGUID();
 				            // Line numbers start at 100 and rise by 10. li_tick is not reset, so
 				            // the numbers keep rising across all orders in one run.
 				            li_tick += 10;
@@ -988,16 +988,16 @@ update sendapply_data inner join sys_depart on sys_depart.organ=sendapply_data.s
 				            && row1.GetString("depart") == ls_import
 				            && row1.GetString("sort") == row.GetString("sort")).OrderBy(row1 => row1.GetString("name"));
 				            
-				        foreach (var obj in result1)
+				        foreach (var line in result1)
 				        {
-				            obj["corpid"] = SYS.corpid;
-				            obj["id"] = ls_orderid;
-				            obj["acceptid"] = "";
-				            obj["contractid"] = "";
-				            obj["acctype"] = "A";
-				            obj["jyfs"] = "经销";
-				            obj["tick"] = li_tick;
-				            obj["kd"] = base_function.GenerateGUID().ToLower();
+				            line["corpid"] = SYS.corpid;
+				            line["id"] = ls_orderid;
+				            line["acceptid"] = "";
+				            line["contractid"] = "";
+				            line["acctype"] = "A";
+				            line["jyfs"] = "经销";
+				            line["tick"] = li_tick;
+				            line["kd"] = base_function.GenerateGUID().ToLower();
 				            li_tick += 20;
 				        }
 				        // The tick is reset per bill and rises by 20, so lines are numbered 100,

@@ -371,8 +371,8 @@ namespace Jalmevik.Forest.Tiger
                     // The comparison is >=, so suppliers changed exactly at the previous watermark
                     // are sent again.
                     ls_sql1 = string.Format("select * from provider where moditime>='{0}'",ls_busdate2);
-                    var obj = zg.GetSQLJSon(ls_sql1) as List<xdic>;
-                    mis.SendBaseData(obj, "provider");
+                    var lsprovider = zg.GetSQLJSon(ls_sql1) as List<xdic>;
+                    mis.SendBaseData(lsprovider, "provider");
 
                     var sqlTime = new xdic();
                     sqlTime["type"] = "SendVData";

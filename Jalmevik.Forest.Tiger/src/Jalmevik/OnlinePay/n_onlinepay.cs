@@ -104,7 +104,7 @@ namespace Jalmevik.OnlinePay
             string ls_temp = string.Empty;
             string token = string.Empty;
             int li_seed = 0;
-            ObjectHandle obj = null;
+            ObjectHandle objhandle = null;
 
             try
             {
@@ -151,9 +151,9 @@ namespace Jalmevik.OnlinePay
 
                 if (ls_classname == string.Empty) ls_classname = as_provider;
 
-                obj = Activator.CreateInstance(null, "Jalmevik.OnlinePay." + ls_classname);
+                objhandle = Activator.CreateInstance(null, "Jalmevik.OnlinePay." + ls_classname);
 
-                n_conlinepay = (n_onlinepay)obj.Unwrap();
+                n_conlinepay = (n_onlinepay)objhandle.Unwrap();
 
                 n_conlinepay.sProvider = token;
 

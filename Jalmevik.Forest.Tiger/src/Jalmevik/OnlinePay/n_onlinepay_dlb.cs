@@ -305,18 +305,18 @@ namespace Jalmevik.OnlinePay
                     object[] ar = js["salesitems"] as object[];
                     foreach (object o in ar)
                     {
-                        xdic obj = o as xdic;
-                        obj["goodsId"] = obj["code"];
-                        obj["goodsName"] = obj.GetString("name") == string.Empty 
+                        xdic goods = o as xdic;
+                        goods["goodsId"] = goods["code"];
+                        goods["goodsName"] = goods.GetString("name") == string.Empty 
                             ? "无名" 
-                            : obj.GetString("name").Replace("\"","#").Replace("&","").Replace("=","");
-                        obj["quantity"] = obj["amount"];
-                        obj["price"] = Math.Round(obj.GetDecimal("sum_sell") / obj.GetDecimal("amount"), 2);
-                        obj.Remove("barcode");
-                        obj.Remove("name");
-                        obj.Remove("amount");
-                        obj.Remove("sum_sell");
-                        obj.Remove("code");
+                            : goods.GetString("name").Replace("\"","#").Replace("&","").Replace("=","");
+                        goods["quantity"] = goods["amount"];
+                        goods["price"] = Math.Round(goods.GetDecimal("sum_sell") / goods.GetDecimal("amount"), 2);
+                        goods.Remove("barcode");
+                        goods.Remove("name");
+                        goods.Remove("amount");
+                        goods.Remove("sum_sell");
+                        goods.Remove("code");
                     }
                 }
             }
