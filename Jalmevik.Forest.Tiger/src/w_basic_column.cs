@@ -1701,7 +1701,7 @@ namespace Jalmevik.Forest.Tiger
             lw_1.Tag = li_json;
             lw_1.zg = zg;
             DialogResult ls_ret1 = lw_1.ShowDialog();
-            if (!(ls_ret1 == DialogResult.OK)) return;
+            if (ls_ret1 != DialogResult.OK) return;
 
             if (dw_1.DataWindowColumnExists("nd"))
             {

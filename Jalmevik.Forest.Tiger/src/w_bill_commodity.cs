@@ -125,7 +125,7 @@ namespace Jalmevik.Forest.Tiger
             {
                 // These dropdown columns are excluded from autoselect, which is set on every other
                 // detail column. Columns that reject the Modify are skipped.
-                if (!(column.ColumnName == "sort") && !(column.ColumnName == "style") && !(column.ColumnName == "season") && !(column.ColumnName == "class") && !(column.ColumnName == "sex") && !(column.ColumnName == "size") && !(column.ColumnName == "color"))
+                if (column.ColumnName != "sort" && column.ColumnName != "style" && column.ColumnName != "season" && column.ColumnName != "class" && column.ColumnName != "sex" && column.ColumnName != "size" && column.ColumnName != "color")
                 {
                     try
                     {

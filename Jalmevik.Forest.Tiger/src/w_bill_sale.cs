@@ -32,7 +32,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_condition = string.Empty;
             if (ls_item != null)
             {
-                if (!(ls_item == "code"))
+                if (ls_item != "code")
                 {
                     return ls_condition;
                 }

@@ -120,7 +120,7 @@ namespace Jalmevik.Forest.Tiger
 
                 lw_dates.Tag = lxdic_param;
                 DialogResult ldr = lw_dates.ShowDialog();
-                if (!(ldr == DialogResult.OK))
+                if (ldr != DialogResult.OK)
                     return;
                 lObj1 = lw_dates.Tag;
                 // The picker returns its choice as a string in Tag; a non-string result is stored

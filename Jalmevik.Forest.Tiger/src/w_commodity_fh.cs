@@ -62,7 +62,7 @@ namespace Jalmevik.Forest.Tiger
 			string bm = string.Empty;
 			List<g.xdic> list = null;
 			// Bound to KeyDown, so only Enter or Tab starts a lookup.
-			if (e.KeyCode != Keys.Return && !(e.KeyCode == Keys.Tab))
+			if (e.KeyCode != Keys.Return && e.KeyCode != Keys.Tab)
 				return;
 			// With no receiving departments chosen, the picker opens instead and this lookup is
 			// dropped; the code must be entered again.

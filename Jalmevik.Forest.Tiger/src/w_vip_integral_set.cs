@@ -369,7 +369,7 @@ namespace Jalmevik.Forest.Tiger
             DialogResult ls_dr = tmp_w.ShowDialog();
             // Cancelling clears the stored filter text for this window, but the current grid
             // filter is left as it is.
-            if (!(ls_dr == DialogResult.OK)) { ForestJson.SetItem(FilterInfo, WindowName, ""); return false; }
+            if (ls_dr != DialogResult.OK) { ForestJson.SetItem(FilterInfo, WindowName, ""); return false; }
             if (tmp_w.Tag == null) return false;
             ls_open = tmp_w.datainfo;
             ForestJson.SetItem(FilterInfo, WindowName, ls_open);
