@@ -58,17 +58,17 @@ namespace Jalmevik.Forest.Tiger
                     {
                         continue;
                     }
-                    string treasurer = this.dw_report.IsItemNull(row, "treasurer") ? string.Empty : this.dw_report.GetItemString(row, "treasurer", 0, false);
+                    string treasurer = this.dw_report.IsItemNull(row, "treasurer") ? string.Empty : this.dw_report.GetItemString(row, "treasurer", Sybase.DataWindow.DataBuffer.Primary, false);
                     if (treasurer == string.Empty)
                     {
                         continue;
                     }
-                    id = this.dw_report.IsItemNull(row, "id") ? string.Empty : this.dw_report.GetItemString(row, "id", 0, false);
+                    id = this.dw_report.IsItemNull(row, "id") ? string.Empty : this.dw_report.GetItemString(row, "id", Sybase.DataWindow.DataBuffer.Primary, false);
                     if (id == string.Empty)
                     {
                         continue;
                     }
-                    string billType = this.dw_report.IsItemNull(row, "bill_type") ? string.Empty : this.dw_report.GetItemString(row, "bill_type", 0, false);
+                    string billType = this.dw_report.IsItemNull(row, "bill_type") ? string.Empty : this.dw_report.GetItemString(row, "bill_type", Sybase.DataWindow.DataBuffer.Primary, false);
                     if (billType == string.Empty)
                     {
                         continue;
