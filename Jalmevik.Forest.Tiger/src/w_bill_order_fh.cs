@@ -337,7 +337,7 @@ union all
 			//1.返回值
 			int i;
 			int li_row=0,li_find=0;
-			string sql_ac="",here="",remark="",fathid="",num,temp_select="",userid,ysland="";
+			string sql_ac="",here="",remark="",fathid="",temp_select="",userid,ysland="";
 			string ls_id="",ls_code="",ls_organ="",ls_depart="";
 			decimal ldc_acc=0;
 			decimal ldc_num;

@@ -76,7 +76,6 @@ namespace Jalmevik.Forest.Tiger
         public override void ue_initializtion()
         {
             var s1 = string.Empty;
-            object obj = this.dist;
 
             //这个窗口直接存在
             is_query_window = "dw_repo_receiver_query";
