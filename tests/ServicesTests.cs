@@ -15,6 +15,8 @@ using static Tests.ProgramSetup;
 
 namespace Tests
 {
+    // Not run beside the Program collection: n_onlinepay_dlb keeps its merchant numbers in static fields, which StockMoneyTests' statement download sets too.
+    [Collection("Program")]
     public class ServicesTests
     {
         static readonly string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
