@@ -25,7 +25,7 @@ namespace Jalmevik.Forest.Tiger
 		/// </summary>
 		protected void EndBulkPromotions(string as_departs)
 		{
-			string ls_sql = string.Format("update pop_info inner join adjust_chi on adjust_chi.id='{0}' and adjust_chi.code=pop_info.code\r\n\t\t\t\t\t\tset pop_info.enddate=date_add(date_format(now(),'%Y-%m-%d'),interval -1 day)\r\n\t\t\t\t\twhere '{1}' like concat('%,',pop_info.depart,',%') and pop_info.enddate>=date_format(now(),'%Y-%m-%d') and exists(select 1 from sh_tld where sh_tld.code=pop_info.code);", is_billid, as_departs.Replace("'", "''"));
+			string ls_sql = string.Format("update pop_info inner join adjust_chi on adjust_chi.id='{0}' and adjust_chi.code=pop_info.code\r\n\t\t\t\t\t\tset pop_info.enddate=date_add(date_format(now(),'%Y-%m-%d'),interval -1 day)\r\n\t\t\t\t\twhere '{1}' like concat('%,',pop_info.depart,',%') and pop_info.enddate>=date_format(now(),'%Y-%m-%d') and exists(select 1 from sh_tld where sh_tld.code=pop_info.code);", EscapeSqlText(is_billid), EscapeSqlText(as_departs));
 			if (!zg.ExecuteSQLTransaction(ls_sql)) MsgBox.ShowError(zg.ErrorMessage);
 		}
 		public override void ue_initializtion()
