@@ -129,10 +129,10 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		public NamedCollection<Series> Series { get; } = new NamedCollection<Series>();
 		public NamedCollection<Legend> Legends { get; } = new NamedCollection<Legend>();
 		public NamedCollection<Title> Titles { get; } = new NamedCollection<Title>();
-		// A data source set and not yet bound is bound when the chart draws, as the real chart does.
+		// A data source set and not yet bound is bound when the chart draws, as the real chart does; the same source set again stays bound to its old rows.
 		object __source;
 		bool __bound;
-		public object DataSource { get => __source; set { __source = value; __bound = false; } }
+		public object DataSource { get => __source; set { if (value != __source) { __source = value; __bound = false; } } }
 		public Color BorderlineColor { get; set; }
 
 		public Chart()
