@@ -138,9 +138,9 @@ namespace Jalmevik.Forest.Tiger
                         id = this.dw_temp.IsItemNull(i, "code") ? string.Empty : this.dw_temp.GetItemString(i, "code");
                         if (id == string.Empty)
                             continue;
-                        // The trailing comma is skipped only on the last row, so a blank code in
-                        // the last row leaves a dangling comma.
-                        temp = temp + "'" + EscapeSql(id) + "'" + (i == this.dw_temp.RowCount ? string.Empty : ",");
+                        // A comma goes before every code but the first, so rows with a blank code
+                        // leave no dangling comma.
+                        temp = temp + (temp == string.Empty ? string.Empty : ",") + "'" + EscapeSql(id) + "'";
                     }
 
                     // With no codes at all, the list comes out empty.
