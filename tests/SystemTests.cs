@@ -223,7 +223,8 @@ namespace Tests
             const string clean = "delete from sell_waste_day where posid='TK01'; delete from commodity where code='TK1';";
             Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into commodity(code,name) values('TK1','客单测试品');
                 insert into sell_waste_day(selldate,posid,receid,receipt,type,depart,code,sum_sell) values
-                  ('2026-03-17 09:10:00','TK01','1','1','单品销售','000101','TK1',30),('2026-03-17 09:40:00','TK01','1','2','单品销售','000101','TK1',10),('2026-03-17 10:05:00','TK01','1','3','单品销售','000101','TK1',8);"), Program.zg.ErrorMessage);
+                  ('2026-03-17 09:10:00','TK01','1','1','单品销售','000101','TK1',30),('2026-03-17 09:40:00','TK01','1','2','单品销售','000101','TK1',10),('2026-03-17 10:05:00','TK01','1','3','单品销售','000101','TK1',8),
+                  ('2026-03-18 11:20:00','TK01','1','4','单品销售','000101','TK1',12);"), Program.zg.ErrorMessage);
             using (w_graph_line_kdsd w = Open<w_graph_line_kdsd>("APP_190304"))
             {
                 Assert.True(w.ue_query(new g.xdic("startdate", "2026-03-17", "enddate", "2026-03-17")));
@@ -232,6 +233,11 @@ namespace Tests
                 using (var bmp = new System.Drawing.Bitmap(400, 300))
                     w.chart2.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, 400, 300));
                 Assert.Equal(new[] { 20.0, 8.0 }, w.chart2.Series[0].Points.Select(p => p.YValues[0]).ToArray());
+                // a second query shows its own day, as the 客单数 chart does
+                Assert.True(w.ue_query(new g.xdic("startdate", "2026-03-18", "enddate", "2026-03-18")));
+                using (var bmp = new System.Drawing.Bitmap(400, 300))
+                    w.chart2.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, 400, 300));
+                Assert.Equal(new[] { 12.0 }, w.chart2.Series[0].Points.Select(p => p.YValues[0]).ToArray());
             }
             Program.zg.ExecuteSQLTransaction(clean);
         }

@@ -130,9 +130,9 @@ namespace Jalmevik.Forest.Tiger
             title2.Text = ls_ser3 + "元 (备注:跨时段销售的一张小票会拆分成两单)";
             chartArea1.AxisY.Title = ls_ser1;
             chartArea2.AxisY.Title = ls_ser2;
-            // Only chart1 is rebound explicitly, and chart2 relies on its DataSource to pick up
-            // the refilled mydt2.
+            // Both charts are rebound, so each shows the refilled table.
             chart1.DataBind();
+            chart2.DataBind();
         }
 
         /// <summary>
