@@ -228,6 +228,15 @@ namespace Tests
                 Assert.Single(smtp.Messages);
             }
         }
+
+        [Fact]
+        public void BillMailWithoutTheSendMailIniIsRefusedWithItsMessage()
+        {
+            // the sender and server stay empty when the ini is missing
+            Mail mail = new Mail { MailFrom = string.Empty, MailFromSmtp = string.Empty, MailTo = "sales@provider.example", Subject = "退货单", Body = "退货单见附件" };
+            Assert.False(mail.Send());
+            Assert.Equal("发送地址为空!", mail.ErrMsg);
+        }
     }
     [Collection("Program")]
     public class ServicesWindowTests : IClassFixture<StartPathFixture>

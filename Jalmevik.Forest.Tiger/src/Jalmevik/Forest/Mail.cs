@@ -91,7 +91,6 @@ namespace Jalmevik.Forest
         {
             // Builds a fresh message on every call.
             MailMessage msg = new MailMessage(); 
-            msg.From = new MailAddress(ls_MailFrom);
             int to_count = 0;
             // Recipients are split on ';', and entries that fail IsEmailAddress are skipped
             // silently. At least one valid address is required.
@@ -118,6 +117,7 @@ namespace Jalmevik.Forest
                 ErrMsg = "发件为不能为空!";
                 return false;
             }
+            msg.From = new MailAddress(ls_MailFrom);
             // The same local-part fallback as in Initializtion. It throws if the sender has no
             // '@'.
             if (ls_MailFromUserName == string.Empty) ls_MailFromUserName = ls_MailFrom.Substring(0, ls_MailFrom.IndexOf('@'));
