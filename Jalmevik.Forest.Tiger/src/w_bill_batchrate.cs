@@ -509,7 +509,7 @@ namespace Jalmevik.Forest.Tiger
                     list = zg.GetSQLJSon(pa_dept) as List<g.xdic>;
                     break;
                 case "sys_depart":case "depart":
-                    pa_dept = "select * from sys_organ where state='正常' order by organ,code";
+                    pa_dept = "select * from sys_depart where state='正常' order by organ,code";
                     list = zg.GetSQLJSon(pa_dept) as List<g.xdic>;
                     break;
                 default:
