@@ -83,6 +83,15 @@ namespace Tests
         }
 
         [Fact]
+        public void SellerResultsLabelTheComparisonPeriodOfTheCompareType()
+        {
+            w_repo_seller w = Open<w_repo_seller>("APP_021428");
+            w.dw_report.Modify("create text(band=header name=t_db text='')"); // the comparison-date label
+            Assert.True(w.ue_query(new xdic("startdate", Day1, "enddate", Day2, "depart", "T92D", "comptype", "周同比"), null, true));
+            Assert.Equal("对比日期:2001-02-22 -- 2001-02-23", w.dw_report.Describe("t_db.text"));
+        }
+
+        [Fact]
         public void StoreSalesByMonthNetSalesReturnsInTheirMonth()
         {
             w_repo_shopsale w = Open<w_repo_shopsale>("APP_021431");

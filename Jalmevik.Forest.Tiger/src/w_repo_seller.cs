@@ -151,9 +151,8 @@ namespace Jalmevik.Forest.Tiger
 					string ls_comper = string.Empty;
                     ld_enddate = jquery["enddate"] == null ? DateTime.Today : jquery.GetDateTime("enddate");
                     ld_startdate = jquery["startdate"] == null ? ld_enddate.AddMonths(-1) : jquery.GetDateTime("startdate");
-                    // The compare type is read from "type", the key that also holds the report
-                    // mode.
-                    ls_comptype = jquery.GetString("type");
+                    // The compare type has its own key; "type" holds the report mode.
+                    ls_comptype = jquery.GetString("comptype");
 					switch (ls_comptype)
 					{
 						case "日同比":
