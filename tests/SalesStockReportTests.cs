@@ -92,6 +92,23 @@ namespace Tests
         }
 
         [Fact]
+        public void StoreFiguresDetailListsTheSalesOfTheDoubleClickedRowsDayAndStore()
+        {
+            w_repo_organ_mx w = Open<w_repo_organ_mx>("APP_021556");
+            try
+            {
+                Assert.True(QueryInDialog(w, new xdic("startdate", Day2, "enddate", Day2, "depart", "T92D")));
+                int li_row = w.dw_report.FindRow("billid='T92XS01'", 1, w.dw_report.RowCount);
+                Assert.True(li_row > 0);
+                string ls_detail = null;
+                WithDialog<w_basic_showdetail>(d => { ls_detail = d.as_data; d.DialogResult = DialogResult.OK; }, () => WindowSlipsTests.DoubleClick(w.dw_report, li_row, "sum_price"));
+                Assert.Contains("T92XS01", ls_detail);
+                Assert.DoesNotContain("T92XS02", ls_detail); // the sale of 2001-04-10
+            }
+            finally { w.Close(); }
+        }
+
+        [Fact]
         public void StoreSalesByMonthNetSalesReturnsInTheirMonth()
         {
             w_repo_shopsale w = Open<w_repo_shopsale>("APP_021431");

@@ -130,9 +130,11 @@ namespace Jalmevik.Forest.Tiger
 				{
 					case "销售":
 						this.dw_4.DataWindowObject = "dw_repo_commmx";
+						ls_where2+=string.Format(" and account.busdate='{0}' and account.organ='{1}' ",dic.GetDateTime("busdate").ToString("yyyy-MM-dd"),dic.GetString("organ"));
 						break;
 					case "库存":
 						this.dw_4.DataWindowObject = "dw_repo_acc_stock_mx";
+						ls_where2+=string.Format(" and cur_stock.organ='{0}' ",dic.GetString("organ"));
 						break;
 					default:
 						return;
