@@ -161,6 +161,21 @@ namespace Tests
         }
     
         [Fact]
+        public void CashierLogOfALineTypeListsTheWholeReceiptsHoldingItAndTheClearedOnes()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_waste_day(selldate,posid,receid,receipt,type,payment,depart,sum_sell) values('2026-05-06 13:00:00','TT01','TT1','0006','清除','','000101',0); update sell_waste_day set selltime=selldate where posid='TT01';"), Program.zg.ErrorMessage);
+            using (w_sell_waste_day w = new w_sell_waste_day())
+            {
+                w.Show();
+                Func<string> lines = () => string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "receipt") + " " + w.dw_report.GetItemString(r, "type")).OrderBy(x => x));
+                Assert.True(w.ue_query(new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "receid", "TT1", "type", "找钱"), null, true));
+                Assert.Equal("0001 付款,0001 找钱", lines());
+                Assert.True(w.ue_query(new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "receid", "TT1", "type", "清除"), null, true));
+                Assert.Equal("0006 清除", lines());
+            }
+        }
+
+        [Fact]
         public void TillReportCountsTheReceiptsOfEachTillAndReturnsReportListsOnlyItsReturns()
         {
             g.xdic qs = new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "posid", "TT01");
@@ -171,6 +186,7 @@ namespace Tests
                 Assert.Equal(4m, w.dw_report.GetItemDecimal(1, "counts"));
                 Assert.Equal(-6m, w.dw_report.GetItemDecimal(1, "sum_sell"));
             }
+            Assert.True(Program.zg.ExecuteSQL("update sell_waste_day set selltime=selldate where posid='TT01'"));
             using (w_sell_waste_reced w = Open<w_sell_waste_reced>("APP_100206"))
             {
                 Assert.True(w.ue_query(qs, null, true));

@@ -212,14 +212,6 @@ namespace Jalmevik.Forest.Tiger
                         {
                             condition = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_day.posid and s1.receipt=sell_waste_day.receipt ...result... and s1.type like '%{0}%') ", value, tableName, subqueryConditions);
                         }
-                        if (pair.Value.ToString() == "清除")
-                        {
-                            condition = string.Format(" and sell_waste_day.region='{2}'", new object[] { tableName, pair.Key, SqlEscape(pair.Value.ToString()) });
-                        }
-                        else
-                        {
-                            condition = string.Format(" and sell_waste_day.type like '{2}'", new object[] { tableName, pair.Key, SqlEscape(pair.Value.ToString()) });
-                        }
                         break;
 
                     case "cardid":
