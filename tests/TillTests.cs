@@ -176,6 +176,25 @@ namespace Tests
         }
 
         [Fact]
+        public void LinkedSalesTakeTheSuppliersTypedForTheFirstAndSecondGoods()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from commodity where code like 'TT5G%';
+                insert into commodity(code,name,nature,provider,price,state) values('TT5G1','关联测试一','单品','TT5PA',1,'正常'),('TT5G2','关联测试二','单品','TT5PB',1,'正常'),('TT5G3','关联测试三','单品','TT5PB',1,'正常');
+                insert into sell_waste_day(selldate,posid,receid,receipt,type,depart,code,amount,sum_sell) values('2026-05-06 14:00:00','TT01','TT1','0011','单品销售','000101','TT5G1',1,1),('2026-05-06 14:00:00','TT01','TT1','0011','单品销售','000101','TT5G2',1,1),
+                  ('2026-05-06 14:10:00','TT01','TT1','0012','单品销售','000101','TT5G1',1,1),('2026-05-06 14:10:00','TT01','TT1','0012','单品销售','000101','TT5G2',1,1),('2026-05-06 14:20:00','TT01','TT1','0013','单品销售','000101','TT5G2',1,1),('2026-05-06 14:20:00','TT01','TT1','0013','单品销售','000101','TT5G3',1,1),
+                  ('2026-05-06 14:30:00','TT01','TT1','0014','单品销售','000101','TT5G2',1,1),('2026-05-06 14:30:00','TT01','TT1','0014','单品销售','000101','TT5G3',1,1);"), Program.zg.ErrorMessage);
+            try
+            {
+                using (w_sell_waste_glxs w = Open<w_sell_waste_glxs>("APP_100209"))
+                {
+                    Assert.True(w.ue_query(new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "provider1", "TT5PA", "providerlj", "and", "provider2", "TT5PB"), null, true));
+                    Assert.Equal("TT5G1 TT5G2 2", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => $"{w.dw_report.GetItemString(r, "code1")} {w.dw_report.GetItemString(r, "code2")} {w.dw_report.GetItemDecimal(r, "nums"):0}")));
+                }
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from commodity where code like 'TT5G%';"); }
+        }
+
+        [Fact]
         public void TillReportCountsTheReceiptsOfEachTillAndReturnsReportListsOnlyItsReturns()
         {
             g.xdic qs = new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "posid", "TT01");

@@ -178,18 +178,18 @@ namespace Jalmevik.Forest.Tiger
                             { }
                             else
                             {
-                                sqlclass = string.Format(" and c2.sort like '{0}%' ", strp2);
+                                sqlclass = string.Format(" and c2.provider like '{0}%' ", strp2);
                             }
                         }
                         else
                         {
                             if (strp2 == string.Empty || strp2.Length < 2)
                             {
-                                sqlclass = string.Format(" and c2.sort like '{0}%' ", strp1);
+                                sqlclass = string.Format(" and c1.provider like '{0}%' ", strp1);
                             }
                             else
                             {
-                                sqlclass = string.Format(" and (c1.sort like '{0}%' {1} c2.sort like '{2}%')", strp1, JoinOperator(plj), strp2);
+                                sqlclass = string.Format(" and (c1.provider like '{0}%' {1} c2.provider like '{2}%')", strp1, JoinOperator(plj), strp2);
                             }
                         }
                         break;
