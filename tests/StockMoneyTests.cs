@@ -280,6 +280,43 @@ namespace Tests
         }
 
         [Fact]
+        public void InvoiceRecordMadeCurrentShowsTheInvoicePageTheMallHostFinds()
+        {
+            string host = Host();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(host + "/");
+            listener.Start();
+            listener.BeginGetContext(r => // the mall host's invoice lookup: the page of the bill's invoice
+            {
+                HttpListenerContext ctx = listener.EndGetContext(r);
+                byte[] lb_reply = System.Text.Encoding.UTF8.GetBytes(xjson.to_string(new xdic("ReturnCode", "OK", "InvoiceInfo", new object[] { new xdic("url", host + "/TBV2.png") })));
+                ctx.Response.OutputStream.Write(lb_reply, 0, lb_reply.Length);
+                ctx.Response.Close();
+            }, null);
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into pay_record(id,corpid,bill_type,organ,provider,busdate,sum_paid) values('TBV2','100001','税票记录单','0001','TBVP',curdate(),3);"), Program.zg.ErrorMessage);
+            try
+            {
+                WithOptions("[ServerInfo]\r\nMallHost=" + host + "\r\n", () =>
+                {
+                    using (w_bill_invoice w = Open<w_bill_invoice>("APP_180114"))
+                    {
+                        Assert.True(w.ue_query(new xdic("id", "TBV2"), null, true));
+                        w.dw_tree_RowNumberFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(1));
+                        Control browser = w.splitContainer1.Panel2.Controls.OfType<CefWebBrowser>().Single();
+                        for (int i = 0; i < 100 && browser.Text == string.Empty; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                        Assert.Equal(host + "/TBV2.png", browser.Text);
+                        Assert.True(browser.Visible);
+                    }
+                });
+            }
+            finally
+            {
+                listener.Close();
+                Program.zg.ExecuteSQLTransaction("delete from pay_record where id='TBV2';");
+            }
+        }
+
+        [Fact]
         public void OnlinePayReportDownloadsTheProviderStatementIntoTheOrdersAndShowsIt()
         {
             string host = Host(), order = "OP" + DateTime.Now.Ticks, now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");

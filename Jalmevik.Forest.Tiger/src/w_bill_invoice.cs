@@ -446,8 +446,8 @@ where balance_fath.provider=provider.code
                 webBrowser1.BringToFront();
                 webBrowser1.Visible = false;
             }
-            // It stays hidden until a lookup has finished. The completion handler also keeps it
-            // hidden after loading a page.
+            // It stays hidden until a lookup has finished. The completion handler shows it with the
+            // page it found; without a URL it stays hidden.
             webBrowser1.Visible = false;
             //如果有明细信息的话.那么就显示先
             var row = dw_1.ExportJson(e.RowNumber, e.RowNumber, "","").FirstOrDefault();
@@ -483,7 +483,7 @@ where balance_fath.provider=provider.code
                         {
                             webBrowser1.Url = ls_url;
                             webBrowser1.OpenUrl(ls_url);
-                            webBrowser1.Visible = false;
+                            webBrowser1.Visible = true;
                         }
                         else
                         {
