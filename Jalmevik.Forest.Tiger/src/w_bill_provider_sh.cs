@@ -142,10 +142,10 @@ namespace Jalmevik.Forest.Tiger
 					ls_provider = e.Data;
 
 					// Builds the detail row from the provider table. Placeholders {1} and {4} both
-					// hold corpid. The second item_source alias comes from operator_pur for this
+					// hold corpid. item_source (原值) comes from operator_pur for this
 					// store, operator and supplier, and defaults to '正常'.
 					ls_sql = string.Format(
-						@"select '{0}' as id,corpid,code as provider,code,name,linkman as spec,handset as unit,disc_type as item_source,disc_type as item_target, 
+						@"select '{0}' as id,corpid,code as provider,code,name,linkman as spec,handset as unit,disc_type as item_target, 
 					ifnull((select state from operator_pur where appname='{3}' and type='供应商' and corpid='{4}' and organ='{5}' and operator='{6}' and subapp_id='{2}' limit 1),'正常') as item_source
 					from provider where corpid='{1}' and code='{2}'", ls_pid, SYS.corpid, ls_provider.Replace("\\", "\\\\").Replace("'", "''"), Jalmevik.NoName.ModuleFileName, SYS.corpid, ls_organ.Replace("\\", "\\\\").Replace("'", "''"), ls_operator_name.Replace("\\", "\\\\").Replace("'", "''")
 			     );
