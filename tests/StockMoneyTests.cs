@@ -288,6 +288,7 @@ namespace Tests
             listener.Start();
             listener.BeginGetContext(r => // the mall host's invoice lookup: the page of the bill's invoice
             {
+                if (!listener.IsListening) return; // closed unasked
                 HttpListenerContext ctx = listener.EndGetContext(r);
                 byte[] lb_reply = System.Text.Encoding.UTF8.GetBytes(xjson.to_string(new xdic("ReturnCode", "OK", "InvoiceInfo", new object[] { new xdic("url", host + "/TBV2.png") })));
                 ctx.Response.OutputStream.Write(lb_reply, 0, lb_reply.Length);
