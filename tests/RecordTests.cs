@@ -509,6 +509,11 @@ namespace Tests
             lb_refresh.PerformClick();
             Assert.Equal(2m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("sort='TR01'", 1, w.dw_report.RowCount), "nums"));
             Assert.Equal("2.00", Get("select nums from percent_sort_set where organ='0001' and sort='TR01' and bill_type='门店类别品项数'"));
+            // A standard typed in the report is saved when the next refresh is answered 是.
+            Type(w.dw_report, w.dw_report.FindRow("sort='TR01'", 1, w.dw_report.RowCount), "integral_line", "5");
+            WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.Yes; }, () => lb_refresh.PerformClick());
+            Assert.Equal("5.00", Get("select integral_line from percent_sort_set where organ='0001' and sort='TR01' and bill_type='门店类别品项数'"));
+            Assert.Equal(5m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("sort='TR01'", 1, w.dw_report.RowCount), "integral_line"));
             w.Close();
             Program.zg.ExecuteSQLTransaction(clean);
         }

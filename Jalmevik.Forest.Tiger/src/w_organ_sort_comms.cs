@@ -136,8 +136,8 @@ namespace Jalmevik.Forest.Tiger
                 System.Windows.Forms.Button aa = sender as System.Windows.Forms.Button;
                 ls_flag = aa.Tag.ToString();
             }
-            // Pending edits are committed first. If the user declines to save modified rows, the
-            // refresh is abandoned.
+            // Pending edits are committed first. Modified rows are saved when the user agrees; if the
+            // user declines or the save fails, the refresh is abandoned.
             if (!this.dw_report.AcceptText()) return;
             if (this.dw_report.ModifiedCount + this.dw_report.DeletedCount > 0)
             {
@@ -145,6 +145,7 @@ namespace Jalmevik.Forest.Tiger
                 {
                     return;
                 }
+                if (!this.ue_save()) return;
             }
             switch (ls_flag)
             {
