@@ -263,6 +263,21 @@ namespace Tests
         }
 
         [Fact]
+        public void CashierSettingOfADropDownGetsTheDropDownItsDefinitionNames()
+        {
+            const string clean = "delete from sys_config where code='TDDCFG';";
+            Assert.True(Program.zg.ExecuteSQLTransaction(clean + @"insert into sys_config(code,title,style,message,defvalue,state,sort) values('TDDCFG','测试部门','d_dddw','{""dddw.name"":""d_dddw_depart"",""dddw.datacolumn"":""code"",""dddw.displaycolumn"":""name""}','TDDA','正常',0);"), Program.zg.ErrorMessage);
+            try
+            {
+                w_pos_config_custome w = Open<w_pos_config_custome>("APP_100102");
+                Assert.Equal("d_dddw_depart", w.dw_report.Describe("TDDCFG.dddw.name"));
+                Assert.Contains("from sys_depart", w.dw_report.GetChild("TDDCFG").Describe("DataWindow.Table.Select")); // the child is the department list, ready to retrieve
+                w.Dispose();
+            }
+            finally { Program.zg.ExecuteSQLTransaction(clean); }
+        }
+
+        [Fact]
         public void DepartmentWindowSetsTheStockGradeOfADepartment()
         {
             w_organ_info w = Open<w_organ_info>("APP_190201");
