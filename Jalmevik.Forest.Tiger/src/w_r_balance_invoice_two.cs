@@ -42,10 +42,10 @@ namespace Jalmevik.Forest.Tiger
             String sold_query = dw_report.is_QueryType;
             bool result = false;
 
-            // Connects with whatever query type was set before, then leaves the report in "select"
-            // mode for later calls. The saved old type is not put back.
-            result = base.ConnectToServer(ref zg1, ShopCode);
+            // Connects in "select" mode, then puts back the query type that was set before.
             dw_report.is_QueryType = "select";
+            result = base.ConnectToServer(ref zg1, ShopCode);
+            dw_report.is_QueryType = sold_query;
 
             return result;
         }
