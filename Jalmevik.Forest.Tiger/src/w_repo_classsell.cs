@@ -107,8 +107,9 @@ namespace Jalmevik.Forest.Tiger // w_repo_classsell
                 insqltext.AppendLine("");
             }
 
-            // The completed script is built here but not passed on to base.ue_query.
+            // The completed script fills t_classsell before the normal query runs.
             ls_res = ls_res.Replace("-- condition", insqltext.ToString());
+            zg.ExecuteSQL(ls_res);
             return base.ue_query();
         }
 
