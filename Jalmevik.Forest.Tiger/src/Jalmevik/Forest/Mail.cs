@@ -161,10 +161,11 @@ namespace Jalmevik.Forest
             client.Port = li_SmtpPort;
             client.Credentials = new System.Net.NetworkCredential(ls_MailFromUserName, ls_MailFromPassword);
             // Any send exception is caught and its message stored in ErrMsg. The method returns
-            // false and does not rethrow.
+            // false and does not rethrow. Either way the attachments' files are released.
             try
             {
                 client.Send(msg);
+                msg.Attachments.Dispose();
             }
             catch (Exception ex)
             {
