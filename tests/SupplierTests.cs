@@ -95,6 +95,7 @@ namespace Tests
             SmtpStub.SmtpServer.Message m = Assert.Single(Send<w_bill_reced>("APP_150209", "T95TH01", "发送邮件", "pw"));
             Assert.Equal(new[] { "orders@t95.example" }, m.To);
             Assert.Contains("T95TH01.xls", m.Data);
+            using (File.Open(NoName.ApplicationPath + "\\temp\\T95TH01.xls", FileMode.Open, FileAccess.ReadWrite)) { } // released once sent, so the bill can be mailed again
             Assert.Equal("已发送", Get("select state from provider_send where id='T95TH01'"));
         }
 
