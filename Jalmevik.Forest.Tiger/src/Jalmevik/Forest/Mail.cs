@@ -165,13 +165,15 @@ namespace Jalmevik.Forest
             try
             {
                 client.Send(msg);
-                msg.Attachments.Dispose();
             }
             catch (Exception ex)
             {
                 ErrMsg = ex.Message;
-                msg.Attachments.Dispose();
                 return false;
+            }
+            finally
+            {
+                msg.Attachments.Dispose();
             }
             return true;
         }
