@@ -276,6 +276,9 @@ namespace Tests
                     w.QuickBox_EditChanged(null, null);
                     Assert.Equal(1, w.dw_report.RowCount);
                     Assert.Equal("T9PARM", w.dw_report.GetItemString(1, "parm"));
+                    w.dw_report.ScrollToRow(1);
+                    w.RightMenuClicked(new ToolStripMenuItem("支付通道切换") { Tag = w.dw_report }, EventArgs.Empty); // the grid's menu item
+                    Assert.Equal("100001", Assert.Single(server.Posts("ChangePayChannel"))["corpid"]);
                 }
             }
             finally

@@ -201,6 +201,7 @@ namespace Jalmevik.Forest.Tiger
 			string url=string.Empty;
 			string AppSecrect=string.Empty;
 			string json=string.Empty;
+			if(sender is ToolStripMenuItem) as_value=(sender as ToolStripMenuItem).Text;
 			switch(as_value)
 			{
 				case "支付通道切换":
