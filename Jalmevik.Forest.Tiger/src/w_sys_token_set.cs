@@ -276,7 +276,7 @@ namespace Jalmevik.Forest.Tiger
 				if(!ue_CloseQuery()) break;
 
 				//如果是编辑中保存超时或取消退出;
-				if(QuickBox.Text==string.Empty) return; 
+				if(QuickBox.Text==string.Empty) break; 
 				
 				// Single quotes are doubled before the value is sent as the merchant to look up.
 				as_corpid = QuickBox.Text.Trim().Replace("'","''");
