@@ -1,5 +1,6 @@
 // The shared dialogs through the windows that open them: send-apply bill and its chooser, stocktake with its costing dialog, cash-fee payment, filter, seller chooser, client price tree, drop-down cache file, send-apply processing.
 using System;
+using System.Data.Odbc;
 using System.Linq;
 using System.Windows.Forms;
 using g;
@@ -88,6 +89,25 @@ namespace Tests
             Assert.True(w.ue_save());
             w.Close();
             Program.zg.ExecuteSQLTransaction("delete from billdata_fath where id='" + w.is_billid + "'");
+        }
+
+        [Fact]
+        public void StocktakeHeldByAnotherUserIsNotLeftLockedByAFailedRefresh()
+        {
+            w_check_acc w = Open<w_check_acc>("APP_160161");
+            Assert.True(w.ue_query(new xdic("depart", "TD9D"), null, true));
+            string ls_wait = Get("select @@global.innodb_lock_wait_timeout");
+            using (OdbcConnection lcn_other = new OdbcConnection(((SQLDbConnection)Program.zg).ConnectionString)) // another user's open work holds the count's rows
+            {
+                lcn_other.Open();
+                OdbcTransaction ltr = lcn_other.BeginTransaction();
+                new OdbcCommand("select * from check_balance where depart='TD9D' for update", lcn_other, ltr).ExecuteNonQuery();
+                Assert.True(Program.zg.ExecuteSQL("set global innodb_lock_wait_timeout=1"), Program.zg.ErrorMessage);
+                try { WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => w.RightMenuClicked(new Button { Tag = "扎帐刷新" }, EventArgs.Empty)); }
+                finally { Program.zg.ExecuteSQL("set global innodb_lock_wait_timeout=" + ls_wait); ltr.Rollback(); }
+            }
+            Assert.Equal("0", Get("select count(*) from sys_lock"));
+            w.Close();
         }
 
         [Fact]

@@ -136,6 +136,7 @@ namespace Jalmevik.Forest.Tiger
                             {
                                 u_infobox.setinfo("");
                                 MsgBox.ShowError(zg.ErrorMessage);
+                                zg.ExecuteSQL("delete from sys_lock");
                                 return;
                             }
 
