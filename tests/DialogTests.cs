@@ -1,6 +1,7 @@
 // The shared dialogs through the windows that open them: send-apply bill and its chooser, stocktake with its costing dialog, cash-fee payment, filter, seller chooser, client price tree, drop-down cache file, send-apply processing.
 using System;
 using System.Data.Odbc;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using g;
@@ -92,21 +93,31 @@ namespace Tests
         }
 
         [Fact]
-        public void StocktakeHeldByAnotherUserIsNotLeftLockedByAFailedRefresh()
+        public void StocktakeHeldByAnotherUserIsNotLeftLockedByAFailedRefreshNorShownCostedByAFailedSurplusCosting()
         {
             w_check_acc w = Open<w_check_acc>("APP_160161");
             Assert.True(w.ue_query(new xdic("depart", "TD9D"), null, true));
             string ls_wait = Get("select @@global.innodb_lock_wait_timeout");
+            TextWriter lw_out = Console.Out;
+            StringWriter lw_log = new StringWriter();
             using (OdbcConnection lcn_other = new OdbcConnection(((SQLDbConnection)Program.zg).ConnectionString)) // another user's open work holds the count's rows
             {
                 lcn_other.Open();
                 OdbcTransaction ltr = lcn_other.BeginTransaction();
                 new OdbcCommand("select * from check_balance where depart='TD9D' for update", lcn_other, ltr).ExecuteNonQuery();
                 Assert.True(Program.zg.ExecuteSQL("set global innodb_lock_wait_timeout=1"), Program.zg.ErrorMessage);
-                try { WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => w.RightMenuClicked(new Button { Tag = "扎帐刷新" }, EventArgs.Empty)); }
-                finally { Program.zg.ExecuteSQL("set global innodb_lock_wait_timeout=" + ls_wait); ltr.Rollback(); }
+                try
+                {
+                    WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => w.RightMenuClicked(new Button { Tag = "扎帐刷新" }, EventArgs.Empty));
+                    Type(w.dw_report, w.dw_report.FindRow("depart='TD9D'", 1, w.dw_report.RowCount), "ifchoosed", "1");
+                    Console.SetOut(lw_log);
+                    WithDialog<w_check_process>(d => d.DialogResult = DialogResult.OK, () => w.RightMenuClicked(new Button { Tag = "盘盈成本处理" }, EventArgs.Empty));
+                }
+                finally { Console.SetOut(lw_out); Program.zg.ExecuteSQL("set global innodb_lock_wait_timeout=" + ls_wait); ltr.Rollback(); }
             }
             Assert.Equal("0", Get("select count(*) from sys_lock"));
+            Assert.Contains("[错误]", lw_log.ToString());
+            Assert.DoesNotContain("盘盈商品进价处理成功", lw_log.ToString());
             w.Close();
         }
 

@@ -432,9 +432,13 @@ namespace Jalmevik.Forest.Tiger
                                                     xd.GetDateTime("busdate").ToString("yyyy-MM-dd"),
                                                     uf_sqlstr(xd.GetString("depart")), uf_sqlstr(ls_pos_code));
                             u_infobox.setinfo(string.Format("正在计算{0}盘盈进价...", xd.GetString("depart")));
-                            // The result of each call is not checked, so every collected
-                            // department is processed and the success message follows regardless.
-                            zg.ExecuteProc(ls_sql);
+                            // A failed call shows its error and ends the action, before the
+                            // success message.
+                            if (!zg.ExecuteProc(ls_sql))
+                            {
+                                MsgBox.ShowError(zg.ErrorMessage);
+                                return;
+                            }
                         }
                     }
                     finally
