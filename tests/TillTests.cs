@@ -176,6 +176,29 @@ namespace Tests
         }
 
         [Fact]
+        public void CashierLogEndsItsRangeOnTheColumnItsStartReads()
+        {
+            using (w_sell_waste_day w = new w_sell_waste_day())
+            {
+                w.Show();
+                Func<string> receipts = () => string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "receipt")).Distinct().OrderBy(x => x));
+                Assert.True(w.ue_query(new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "receid", "TT1", "type", "找钱"), null, true)); // by the sale date, the lines carrying no sale time
+                Assert.Equal("0001", receipts());
+                // A 24-hour shop: by the sale time; a sale rung up after the end but booked to the 6th stays out.
+                Assert.True(Program.zg.ExecuteSQLTransaction("update sell_waste_day set selltime=selldate where posid='TT01'; insert into sell_waste_day(selldate,selltime,posid,receid,receipt,type,payment,depart,sum_sell) values('2026-05-06 23:00:00','2026-05-07 01:00:00','TT01','TT1','0007','付款','现金','000101',8);"), Program.zg.ErrorMessage);
+                Program.ApplicationConfig = null;
+                Program.GetSystemConfig("SYS_24HOUR", "status");
+                Program.ApplicationConfig["sys_24hour"] = new g.xdic("code", "SYS_24HOUR", "status", "1");
+                try
+                {
+                    Assert.True(w.ue_query(new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "receid", "TT1", "type", "付款"), null, true));
+                    Assert.Equal("0001,0002", receipts());
+                }
+                finally { Program.ApplicationConfig = null; }
+            }
+        }
+
+        [Fact]
         public void LinkedSalesTakeTheSuppliersTypedForTheFirstAndSecondGoods()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"delete from commodity where code like 'TT5G%';

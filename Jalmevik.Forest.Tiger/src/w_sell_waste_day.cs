@@ -131,13 +131,13 @@ namespace Jalmevik.Forest.Tiger
                         {
                             if (Program.GetSystemConfig("SYS_24HOUR", "status", "") == "1")
                             {
-                                condition = string.Format(" and sell_waste_day.selldate<='{0}' ", value);
-                                subqueryConditions += string.Format(" and s1.selldate<='{0}' ", value);
+                                condition = string.Format(" and sell_waste_day.selltime<='{0}' ", value);
+                                subqueryConditions += string.Format(" and s1.selltime<='{0}' ", value);
                             }
                             else
                             {
                                 condition = string.Format(" and sell_waste_day.selldate<='{0}' ", value);
-                                subqueryConditions += string.Format(" and s1.selltime<='{0}' ", value);
+                                subqueryConditions += string.Format(" and s1.selldate<='{0}' ", value);
                             }
                         }
                         break;
