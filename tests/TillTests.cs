@@ -274,6 +274,30 @@ namespace Tests
         }
 
         [Fact]
+        public void PostedReceiptsEndTheirRangeOnTheColumnTheirStartReads()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into sell_waste_all(selldate,posid,receid,receipt,type,payment,depart,sum_sell) select selldate,posid,receid,receipt,type,payment,depart,sum_sell from sell_waste_day where posid='TT01';"), Program.zg.ErrorMessage);
+            using (w_sell_waste_all_zj w = Open<w_sell_waste_all_zj>("APP_100207"))
+            {
+                Func<string> receipts = () => string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "receipt")).Distinct());
+                g.xdic q = new g.xdic("startdate", Day, "enddate", Day, "posid", "TT01", "payment", "现金");
+                Assert.True(QueryInDialog(w, q)); // by the business date, the lines carrying no sale time
+                Assert.Equal("0001", receipts());
+                // A 24-hour shop: by the sale time; a sale rung up after the end but booked to the 6th stays out.
+                Assert.True(Program.zg.ExecuteSQLTransaction("update sell_waste_all set selltime=selldate where posid='TT01'; insert into sell_waste_all(selldate,selltime,posid,receid,receipt,type,payment,depart,sum_sell) values('2026-05-06 23:00:00','2026-05-07 01:00:00','TT01','TT1','0007','付款','现金','000101',8);"), Program.zg.ErrorMessage);
+                Program.ApplicationConfig = null;
+                Program.GetSystemConfig("SYS_24HOUR", "status");
+                Program.ApplicationConfig["sys_24hour"] = new g.xdic("code", "SYS_24HOUR", "status", "1");
+                try
+                {
+                    Assert.True(QueryInDialog(w, new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "posid", "TT01", "payment", "现金")));
+                    Assert.Equal("0001", receipts());
+                }
+                finally { Program.ApplicationConfig = null; }
+            }
+        }
+
+        [Fact]
         public void PosItemBillIsSavedWithItsGoodsApprovedAndTakenBack()
         {
             string ls_id = string.Empty;

@@ -100,13 +100,13 @@ namespace Jalmevik.Forest.Tiger
                         {
                             if (Program.GetSystemConfig("SYS_24HOUR","status","") == "1")
                             {
-                                ls_key = string.Format(" and sell_waste_payment.busdate<='{0}' ", ks);
-                                ls_condition += string.Format(" and s1.busdate<='{0}' ", ks);
+                                ls_key = string.Format(" and sell_waste_payment.selltime<='{0}' ", ks);
+                                ls_condition += string.Format(" and s1.selltime<='{0}' ", ks);
                             }
                             else
                             {
                                 ls_key = string.Format(" and sell_waste_payment.busdate<='{0}' ", ks);
-                                ls_condition += string.Format(" and s1.selltime<='{0}' ", ks);
+                                ls_condition += string.Format(" and s1.busdate<='{0}' ", ks);
                             }
                         }
                         break;
