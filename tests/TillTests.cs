@@ -249,6 +249,8 @@ namespace Tests
                 Assert.Equal(1m, w.dw_report.GetItemDecimal(li_row, "amount"));
                 Assert.Equal(10m, w.dw_report.GetItemDecimal(li_row, "sum_sell"));
                 Assert.Equal(12m, w.dw_report.GetItemDecimal(w.dw_report.FindRow("receid='TT2' and code='TT5C1'", 1, w.dw_report.RowCount), "sum_sell"));
+                Assert.True(QueryInDialog(w, new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "payment", "信用卡"))); // by the sale date, the lines carrying no sale time
+                Assert.Equal("TT2", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "receid")).Distinct()));
                 Assert.True(Program.zg.ExecuteSQL("update sell_waste_day set selltime=selldate where posid='TT01'"));
                 Assert.True(QueryInDialog(w, new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "payment", "信用卡"))); // the receipts paid by card
                 Assert.Equal("TT2", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "receid")).Distinct()));

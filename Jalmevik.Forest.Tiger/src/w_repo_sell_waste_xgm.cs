@@ -120,7 +120,7 @@ namespace Jalmevik.Forest.Tiger {
 								_sellcondition += String.Format(" and s1.selltime<='{0}' ", ls_bak);
 							} else {
 								ls_singleCondition = String.Format(" and sell_waste_day.selldate<='{0}' ", ls_bak);
-								_sellcondition += String.Format(" and s1.selltime<='{0}' ", ls_bak);
+								_sellcondition += String.Format(" and s1.selldate<='{0}' ", ls_bak);
 							}
 						}
 						break;
