@@ -197,6 +197,16 @@ namespace Tests
         }
 
         [Fact]
+        public void CustomerBranchConditionRunsWhenNoListedCustomerHasACode()
+        {
+            w_datum_pf_client w = Open<w_datum_pf_client>("APP_130201");
+            w.dw_temp.Reset();
+            w.dw_temp.InsertRow(0); // only the new customer, code not yet typed
+            Assert.Equal("0", Get("select count(*) from batch_client f where 1=1" + w.GetTabRetrieveCondition("dw_2")));
+            w.Close();
+        }
+
+        [Fact]
         public void CustomerSheetOpensOnItsFormPageWhichTakesTheContactTyped()
         {
             const string clean = "delete from batch_client where code like 'TR%'; delete from batch_organ where client like 'TR%';";

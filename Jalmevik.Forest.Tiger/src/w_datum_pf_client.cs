@@ -143,8 +143,8 @@ namespace Jalmevik.Forest.Tiger
                         temp = temp + (temp == string.Empty ? string.Empty : ",") + "'" + EscapeSql(id) + "'";
                     }
 
-                    // With no codes at all, the list comes out empty.
-                    filter = string.Format(" and f.code in ("+temp+") ");
+                    // With no codes at all, the list holds only null, which matches no branch.
+                    filter = string.Format(" and f.code in ("+(temp == string.Empty ? "null" : temp)+") ");
                     break;
                 case "dw_3":
                     filter = base.GetTabRetrieveCondition(dwname, "BATCH_ORGAN.client", "code");
