@@ -83,6 +83,23 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void VoucherMakingKeepsToItsTransferDirectionWhenTheMadeFilterIsChanged()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into kd_voucher_set_fath(id,billtype,verifier) values('内部调出','内部调出','admin');
+                insert into billdata_fath(id,corpid,bill_type,busdate,organ,provider,verifier) values('T31B1','100001','商品调拨单','2001-03-01','0001','T31P','admin'),('T31B2','100001','商品调拨单','2001-03-02','0001','T31P','admin');
+                insert into account(corpid,busdate,organ,depart,resume,billid,code,provider,amount,sum_cost) values('100001','2001-03-01','0001','T31D','内部调出','T31B1','T3101','T31P',1,5),('100001','2001-03-02','0001','T31D','内部调入','T31B2','T3101','T31P',1,5);"), Program.zg.ErrorMessage);
+            using (w_voucher_make w = Open<w_voucher_make>("APP_180201"))
+            {
+                w.dw_tree_RowFocusChanged(w.dw_tree, new Sybase.DataWindow.RowFocusChangedEventArgs(w.dw_tree.FindRow("billtype='内部调出'", 1, w.dw_tree.RowCount)));
+                Assert.True(QueryInDialog(w, new xdic("busdate1", new DateTime(2001, 3, 1), "busdate2", new DateTime(2001, 3, 31))));
+                Func<string> ids = () => string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(i => w.dw_report.GetItemString(i, "id")));
+                Assert.Equal("T31B1", ids());
+                Choose(w, "全部"); // the outbound transfer alone, the inbound one not mixed in
+                Assert.Equal("T31B1", ids());
+            }
+        }
+
         static void Template(w_voucher_set w, string as_billtype, params string[] lines)
         {
             Assert.True(w.ue_addtive());

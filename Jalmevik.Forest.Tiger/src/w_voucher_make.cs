@@ -12,7 +12,7 @@ using static Jalmevik.Forest.Tiger.Program;
 
 namespace Jalmevik.Forest.Tiger {
     internal class w_voucher_make : w_basic_list {
-        public String is_Filter = "maker='' or isnull(maker)";
+        public String is_Filter = "(isnull(maker) or maker='')";
         public String is_bill_type = string.Empty;
         public string bill_type = string.Empty;
         public string is_where = string.Empty;
@@ -323,8 +323,10 @@ ORDER BY KD_VOUCHER_SET_FATH.ID,
             return true;
         }
         public void uf_Filter() {
+            string filts = is_Filter;
+            if (is_bill_type != string.Empty) filts += (filts == string.Empty ? "" : " and ") + is_bill_type;
             dw_report.SetRedrawOff();
-            dw_report.SetFilter(is_Filter);
+            dw_report.SetFilter(filts);
             dw_report.Filter();
             dw_report.SetRedrawOn();
         }
