@@ -276,10 +276,13 @@ namespace Jalmevik.Forest.Tiger
             ls_startdate = qs.GetString("startdate");
             ls_enddate = qs.GetString("enddate");
             DateTime ldt_startdate, ldt_enddate;
-            // Convert.ToDateTime throws on a date it cannot parse. The range counts both ends: the
-            // 1st to the 9th is 9 days and allowed, the 1st to the 10th is refused.
-            ldt_startdate = Convert.ToDateTime(ls_startdate);
-            ldt_enddate = Convert.ToDateTime(ls_enddate);
+            // A date that cannot be read stops the query with a message. The range counts both ends:
+            // the 1st to the 9th is 9 days and allowed, the 1st to the 10th is refused.
+            if (!DateTime.TryParse(ls_startdate, out ldt_startdate) || !DateTime.TryParse(ls_enddate, out ldt_enddate))
+            {
+                as_errmsg = "日期不正确!";
+                return false;
+            }
             ll_days = (ldt_enddate - ldt_startdate).Days + 1;
             if (ll_days > 9)
             {
