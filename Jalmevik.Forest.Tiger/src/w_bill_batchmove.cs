@@ -384,6 +384,7 @@ namespace Jalmevik.Forest.Tiger
                     }
                 }
                 catch (Exception exp) { xerr.save_exception(exp); }
+                finally { if (zg1 != null) zg1.Dispose(); }
             });
             t.IsBackground = true;
             t.Start();

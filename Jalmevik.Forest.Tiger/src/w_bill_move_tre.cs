@@ -354,6 +354,10 @@ namespace Jalmevik.Forest.Tiger
                 {
                     xerr.save_exception(ex);
                 }
+                finally
+                {
+                    if (zg1 != null) zg1.Dispose();
+                }
             });
             thread.IsBackground = true;
             thread.Start();
