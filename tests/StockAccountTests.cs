@@ -68,6 +68,24 @@ namespace Tests
         }
 
         [Fact]
+        public void SpecialPriceOnTheChosenStockRowsMakesAPromotionBillOfThoseGoods()
+        {
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_repo_acc_stock w = Sheet<w_repo_acc_stock>(frame, "商品库存查询", out _);
+                    Assert.True(w.ue_query(new xdic("organ", "0001", "depart", "T97D"), null, true));
+                    w.dw_report.SelectRow(0, true);
+                    w.RightMenuClicked(new System.Windows.Forms.ToolStripMenuItem("特价促销") { Tag = w.dw_report }, EventArgs.Empty);
+                    Assert.Single(frame.browserContainer1.TabForms.OfType<w_bill_agio>());
+                    Assert.Equal("商品特价促销单:T9701,T9702", Get("select concat(f.bill_type,':',group_concat(c.code order by c.code)) from adjust_fath f join adjust_chi c on c.id=f.id where c.code like 'T97%' group by f.id"));
+                });
+            }
+            finally { Program.zg.ExecuteSQLTransaction("delete from adjust_fath where id in (select id from adjust_chi where code like 'T97%'); delete from adjust_chi where code like 'T97%';"); }
+        }
+
+        [Fact]
         public void ZeroStockListsOnlyGoodsWithoutStockThatMeetEveryConditionGiven()
         {
             const string ls_clean = "delete from sell_data where depart='T97D'; delete from provider_price where code like 'T97%'; delete from comm_barcode where code like 'T97%'; delete from commodity where code in ('T9703','T9704');";

@@ -432,6 +432,10 @@ namespace Jalmevik.Forest.Tiger
                   ls_window = "w_bill_msadjust";
                   ls_table = "adjust_fath";
                   break;
+              case "特价促销":
+                  ls_window = "w_bill_agio";
+                  ls_table = "adjust_fath";
+                  break;
               case "商品补货":
               case "补货":
                   // Aliases are normalized so the data-change command and the later branch tests
