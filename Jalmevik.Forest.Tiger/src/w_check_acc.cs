@@ -225,7 +225,7 @@ namespace Jalmevik.Forest.Tiger
 								and not exists(select 1 from bill_treasurer where bill_treasurer.id=billdata_fath.id and bill_treasurer.state=1)
 								and exists(select 1 from billdata_chi where code in (select code from check_stock_cur where busdate='{1}' and depart='{2}' and organ='{0}')
 								and billdata_fath.id=billdata_chi.id);",
-                                        uf_sqlstr(SYS.organ_code), ldt_busdate, uf_sqlstr(ls_depart));
+                                        uf_sqlstr(SYS.organ_code), ldt_busdate.ToString("yyyy-MM-dd"), uf_sqlstr(ls_depart));
                                     var lst_check = hc.GetSQLJSon(ls_sql) as List<xdic>;
                                     // A null or empty result adds nothing, so that row passes this
                                     // check.
