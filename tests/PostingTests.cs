@@ -412,6 +412,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TransferBillsScanBoxIgnoresAnIdTooShortToBeOne()
+        {
+            w_bill_basic_move m = NewBill<w_bill_basic_move>("APP_160101", new[] { "export", "TPD", "import", "TPE" });
+            TextBox box = m.Controls.Find("批量调拨条件", true).OfType<TextBox>().Single();
+            box.Text = "12";
+            Message msg = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero); // WM_KEYDOWN
+            box.WindowTarget.OnMessage(ref msg);
+            Assert.DoesNotContain(Column(m.dw_2, "code"), c => !string.IsNullOrEmpty(c));
+            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.No; }, () => m.Close());
+        }
+
+        [Fact]
         public void StocktakePostedThroughTheFreezeStaysUnderTheGoodsSupplierAndCarriesItsDifferencesAtTheSalePrice()
         {
             ReceiveTenOfTP01();

@@ -632,7 +632,8 @@ limit 100
             if (is_billid == String.Empty) return;
             // The two characters after the first two pick the source type: YH for requisitions, RF
             // for allocation bills, and anything else for a receipt id read from current stock. An
-            // id shorter than 4 characters throws here.
+            // id shorter than 4 characters is none of these and imports nothing.
+            if (ls_acceptid.Length < 4) return;
             ls_tmp = ls_acceptid.Substring(2, 2);
             ls_exported = dw_1.IsItemNull(dw_1.il_CurrentRow, "export") ? String.Empty : dw_1.GetItemString(dw_1.il_CurrentRow, "export");
             if (ls_exported == String.Empty) return;
