@@ -615,6 +615,16 @@ namespace Tests
         }
 
         [Fact]
+        public void CostAdjustmentsStockRefreshTakesTheStockOfTheBillsDepartment()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into cur_stock(corpid,organ,depart,code,amount,sum_cost) values('100001','0001','TPD','TP01',10,60); replace into provider_price(code,provider,organ,costprice,id,state) values('TP01','TPP','0001',6,'TPHT','正常');"), Program.zg.ErrorMessage);
+            w_bill_costadjust a = NewBill<w_bill_costadjust>("APP_140211", new[] { "export", "TPD", "provider", "TPP", "contractid", "TPHT" }, new[] { "code", "TP01", "adjust_price", "1", "amount", "4" });
+            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.Yes; }, () => RightClick(a.dw_1, "刷新单据库存"));
+            Assert.Equal("10.000", Get("select amount from costadjust_chi where id='" + a.is_billid + "'"));
+            a.Close();
+        }
+
+        [Fact]
         public void ConsignmentReceiptsCarryTheCostOfTheSuppliersRateAndShelfFeesAreStoredForTheSupplier()
         {
             string ls_ly = Verified(NewBill<w_bill_accept_ly>("APP_150201", new[] { "provider", "TPL", "import", "TPD" }, new[] { "code", "6900000029035", "amount", "2" }));

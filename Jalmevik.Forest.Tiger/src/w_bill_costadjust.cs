@@ -201,9 +201,8 @@ namespace Jalmevik.Forest.Tiger
 						return;
 					}
 					
-					// Checks the export column but takes the department value, which is then
-					// matched against cur_stock.depart.
-					ls_organ = dw_1.IsItemNull(dw_1.il_CurrentRow,"export") ? String.Empty : dw_1.GetItemString(dw_1.il_CurrentRow,"depart");
+					// The bill's department (export) is matched against cur_stock.depart.
+					ls_organ = dw_1.IsItemNull(dw_1.il_CurrentRow,"export") ? String.Empty : dw_1.GetItemString(dw_1.il_CurrentRow,"export");
 					if(ib_verify) return;
 					if(is_billid == string.Empty) return ;
 					if(ls_organ == string.Empty) return;
