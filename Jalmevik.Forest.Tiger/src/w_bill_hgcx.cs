@@ -397,9 +397,9 @@ namespace Jalmevik.Forest.Tiger
 						{
 							// Condition codes are three-digit and zero-padded. An empty column
 							// starts at "001", otherwise the next code is max + 1, so "007" gives
-							// "008". This parse assumes every existing code is numeric. Past "999"
-							// the code grows to four digits, such as "1000".
-							ls_code = (int.Parse(ls_code) + 1).ToString("000");
+							// "008". A non-numeric max (a category or supplier code) leaves the code
+							// to be chosen. Past "999" the code grows to four digits, such as "1000".
+							ls_code = int.TryParse(ls_code, out i) ? (i + 1).ToString("000") : string.Empty;
 						}
 						this.dw_4.SetItemString(e.RowNumber, "code", ls_code);
 					}
