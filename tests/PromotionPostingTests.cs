@@ -92,6 +92,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ExchangePromotionKeepsTheSupplierCodesTypedAsItsConditions()
+        {
+            w_bill_hgcx w = Open<w_bill_hgcx>("APP_160210"); // 商品换购促销单
+            try
+            {
+                Assert.True(w.ue_addtive());
+                Type(w.dw_1, w.dw_1.il_CurrentRow, "type", "供应商");
+                NextLine(w.dw_4); // no line yet: Enter gives its first
+                Type(w.dw_4, 1, "code", "H4P1");
+                NextLine(w.dw_4);
+                Type(w.dw_4, 2, "code", "H4P2"); // the largest code so far is a supplier's, not a number
+                Assert.Equal("H4P1,H4P2", w.dw_4.GetItemString(1, "code") + "," + w.dw_4.GetItemString(2, "code"));
+            }
+            finally { w.Dispose(); }
+        }
+
+        [Fact]
         public void NearExpiryPromotionWantsItsDates()
         {
             w_bill_advent w = Open<w_bill_advent>("APP_160205"); // 临期商品促销单
