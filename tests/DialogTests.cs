@@ -215,6 +215,28 @@ namespace Tests
         }
 
         [Fact]
+        public void CashFeeChooserRetrievedAgainForAProviderWithNoFeesListsNone()
+        {
+            w_bill_cashfee_pay w = Open<w_bill_cashfee_pay>("APP_180161");
+            Assert.True(w.ue_addtive());
+            string ls_listed = string.Empty;
+            WithDialog<w_bill_cashfee_pay_batch>(d =>
+            {
+                n_dwobject ldw_cond = (n_dwobject)d.Controls.Find("dw_1", true)[0], ldw_fees = (n_dwobject)d.Controls.Find("dw_2", true)[0];
+                ls_listed = string.Empty;
+                foreach (string ls_provider in new[] { "TD9Q", "TD9Z" })
+                {
+                    Type(ldw_cond, 1, "provider", ls_provider);
+                    ((Button)d.Controls.Find("cmbRetrieve", true)[0]).PerformClick();
+                    ls_listed += ls_provider + ":" + ldw_fees.RowCount + " ";
+                }
+                d.DialogResult = DialogResult.Cancel;
+            }, () => w.RightMenuClicked("检索费用单", EventArgs.Empty));
+            Assert.Equal("TD9Q:1 TD9Z:0 ", ls_listed);
+            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.No; }, w.Close); // the new bill not saved
+        }
+
+        [Fact]
         public void ClientPriceReportListsTheClientsImportedIntoItsTreeAndShowsThePricesOfTheChosenOne()
         {
             w_repo_clientprice w = Open<w_repo_clientprice>("APP_130212");

@@ -168,11 +168,11 @@ namespace Jalmevik.Forest.Tiger
             if(ls_where != string.Empty) ls_sql = base_function.gf_add_where(ls_sql, ls_where);
             dw_2.SetRedrawOff();
             ls_return = zg.GetSQLResult(ls_sql);
-            // Only a result longer than 10 characters replaces the list; otherwise the rows
-            // already shown are left as they are.
+            // The list shows only this search's rows: it is emptied first, and a result longer
+            // than 10 characters is imported.
+            dw_2.Reset();
             if (ls_return.Length > 10)
             {
-                dw_2.Reset();
                 dw_2.ImportString(ls_return, FileSaveAsType.HtmlTable);
             }
             dw_2.SetRedrawOn();
