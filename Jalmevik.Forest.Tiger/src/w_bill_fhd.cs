@@ -436,7 +436,7 @@ order by billdata_chi.tick,billdata_chi.nd", is_billid, SqlText(ls_receiveid), l
 	billdata_fath.id,   
 	billdata_fath.provider,   
 	billdata_fath.contractid,    
-	(select code from sys_depart where organ=billdata_fath.organ) as depart ,
+	(select code from sys_depart where organ=billdata_fath.organ limit 1) as depart ,
 	bc.amount as amount,
 	bc.sum_cost as sum_cost,
 	bc.sum_price as sum_price,
