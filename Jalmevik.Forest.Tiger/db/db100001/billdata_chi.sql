@@ -22,3 +22,5 @@ ALTER TABLE billdata_chi ADD COLUMN IF NOT EXISTS client_price decimal(14,4) NOT
 ALTER TABLE billdata_chi ADD COLUMN IF NOT EXISTS batch_price decimal(14,4) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS sent_amou decimal(14,3) NOT NULL DEFAULT 0;
 -- 要货处理(旧) 生成的配送单行: 合同 contractid, 批发加点率 min_stock
 ALTER TABLE billdata_chi ADD COLUMN IF NOT EXISTS contractid varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS min_stock decimal(14,3) NOT NULL DEFAULT 0;
+-- 分货单从要货单带入的行 (w_bill_fhd): 部门 drugcode, 帐目 acckd, 称重商品 isplu
+ALTER TABLE billdata_chi ADD COLUMN IF NOT EXISTS drugcode varchar(20) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS acckd varchar(40) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS isplu int DEFAULT NULL;
