@@ -256,6 +256,33 @@ namespace Tests
             w.Close();
         }
 
+        /// <summary>A new distribution bill from T93D to T93E, after the verified requisitions T93YH1 and T93YH2 of store 0001 and T93YH3 of store 0002 (lines of 2, 3 and 4 rice); its condition box double-clicked, and the chooser answered.</summary>
+        static w_bill_fhd Requisitions(Action<w_basic_multiple_choose> answer)
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,organ,organ_code,busdate,verifier) values('T93YH1','100001','门店要货申请单','0001','0001',curdate(),'admin'),('T93YH2','100001','门店要货申请单','0001','0001',curdate(),'admin'),('T93YH3','100001','门店要货申请单','0002','0002',curdate(),'admin');
+                insert into billdata_chi(id,corpid,code,amount) values('T93YH1','100001','T9301',2),('T93YH2','100001','T9301',3),('T93YH3','100001','T9301',4);"), Program.zg.ErrorMessage);
+            w_bill_fhd w = Open<w_bill_fhd>("APP_150108");
+            Assert.True(w.ue_addtive());
+            Type(w.dw_1, 1, "export", "T93D");
+            Type(w.dw_1, 1, "import", "T93E");
+            WithDialog(answer, () => typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(w.Controls.Find("批量分货条件", true)[0], new object[] { EventArgs.Empty }));
+            return w;
+        }
+
+        [Fact]
+        public void DistributionBillTakesTheLinesOfEveryRequisitionTickedInItsChooser()
+        {
+            w_bill_fhd w = Requisitions(d =>
+            {
+                foreach (string ls_id in new[] { "T93YH1", "T93YH2" }) Type(d.dw_1, d.dw_1.FindRow("id='" + ls_id + "'", 1, d.dw_1.RowCount), "ifchoosed", "1");
+                d.DialogResult = DialogResult.OK;
+            });
+            Assert.Equal(2, w.dw_2.RowCount);
+            Assert.True(w.ue_save());
+            Assert.Equal("5.000", Get("select sum(amount) from billdata_chi where id='" + w.is_billid + "'"));
+            w.Close();
+        }
+
         [Fact]
         public void ReplenishmentProposalReadsOnlyTheSalesOfTheChosenDays()
         {

@@ -302,11 +302,11 @@ namespace Jalmevik.Forest.Tiger
             if (ls_export == string.Empty) return;
 
             ls_temp = ls_potor_id;
-            // The check uses the whole entered text as a single id. A comma-joined list from the
-            // chooser will not match unless only one bill was picked.
+            // A single entered id is checked; a comma-joined list from the chooser holds only
+            // offered requisitions and skips the check, as in w_bill_basic_move.
             ls_sql = string.Format("select 1 from billdata_fath where id='{0}' and bill_type='门店要货申请单'", SqlText(ls_temp));
 
-            if (zg.GetString(ls_sql) == string.Empty)
+            if (ls_temp.IndexOf(',') < 0 && zg.GetString(ls_sql) == string.Empty)
             {
                 MsgBox.ShowError("无效的要货单号!");
             }
@@ -317,7 +317,7 @@ namespace Jalmevik.Forest.Tiger
                 args = new g.xdic();
                 args["acceptid"] = ls_receiveid;
                 dw_1.SetItemString(dw_1.il_CurrentRow, "sourceid", ls_receiveid);
-                ls_receives = new string[] { ls_receiveid };
+                ls_receives = ls_receiveid.Split(',');
                 dw_2.SetRedrawOff();
                 // Blank placeholder rows are removed first so the imported lines are not mixed
                 // with empty ones.
