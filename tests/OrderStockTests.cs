@@ -284,6 +284,19 @@ namespace Tests
         }
 
         [Fact]
+        public void DistributionBillChooserOffersOnlyTheRequisitionsOfTheReceivingStore()
+        {
+            string ls_offered = null;
+            w_bill_fhd w = Requisitions(d =>
+            {
+                ls_offered = string.Join(",", Enumerable.Range(1, d.dw_1.RowCount).Select(r => d.dw_1.GetItemString(r, "id")).Where(id => id.StartsWith("T93YH")).OrderBy(id => id));
+                d.DialogResult = DialogResult.Cancel;
+            });
+            Assert.Equal("T93YH1,T93YH2", ls_offered);
+            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.No; }, w.Close); // the new bill not saved
+        }
+
+        [Fact]
         public void ReplenishmentProposalReadsOnlyTheSalesOfTheChosenDays()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sell_data(organ,depart,busdate,code,amount) values('0001','T93D',curdate(),'T9301',14),('0001','T93D',date_add(curdate(),interval -60 day),'T9301',100);"), Program.zg.ErrorMessage);

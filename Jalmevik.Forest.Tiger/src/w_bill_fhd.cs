@@ -426,9 +426,8 @@ order by billdata_chi.tick,billdata_chi.nd", is_billid, SqlText(ls_receiveid), l
                     ls_organ = ldw_child.GetItemString(li_find_row, "organ");
             }
 
-            // Offers up to 100 verified store requisitions from the last 3 days that no
-            // distribution bill cites as sourceid yet. The format arguments are not used by this
-            // SQL.
+            // Offers up to 100 verified requisitions of the receiving department's store ({2})
+            // from the last 3 days that no distribution bill cites as sourceid yet.
             ls_sql = string.Format(@"
   SELECT 
 	0 as ifchoosed,
@@ -461,10 +460,11 @@ FROM billdata_fath inner join (select corpid,id,sum(amount) as amount,sum(amount
 where 
 	billdata_fath.busdate>=date_add(now(),interval -3 day)
 	and billdata_fath.bill_type in ('门店要货申请单')
+	and billdata_fath.organ='{2}'
 	and billdata_fath.verifier is not null
 	and billdata_fath.verifier<>''
 	and not exists(select 1 from billdata_fath b1 where b1.sourceid=billdata_fath.id and b1.bill_type='商品分货单') limit 100"
-                                         , SYS.organ_code, ls_export, ls_organ);
+                                         , SYS.organ_code, ls_export, SqlText(ls_organ));
             List<g.xdic> ldw = zg.GetSQLJSon(ls_sql) as List<g.xdic>;
             w_basic_multiple_choose w = new w_basic_multiple_choose();
 
