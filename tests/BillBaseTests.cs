@@ -284,7 +284,6 @@ namespace Tests
                     string ls_first = string.Empty;
                     foreach (string ls_code in new[] { "TBB01", "TBB03" }) // the first approved
                     {
-                        if (ls_first != string.Empty) System.Threading.Thread.Sleep(1000); // 超市建档申请单's 单号 is JD and the time to the second
                         bar["m_new"].PerformClick();
                         foreach (var kv in new xdic("provider", "TBBP", "contractid", "TBBHT", "import", "000101"))
                             if (w.dw_1.DataWindowColumnExists(kv.Key)) Type(w.dw_1, w.dw_1.il_CurrentRow, kv.Key, (string)kv.Value);
@@ -311,7 +310,6 @@ namespace Tests
                 w_bill_shop_commodity w = ProgramSetup.Sheet<w_bill_shop_commodity>(frame, "超市建档申请单", out ToolStripItemCollection bar);
                 foreach (string ls_code in new[] { "6900000097011", "6900000097035" }) // TBB01, then TBB03 after the first is approved
                 {
-                    if (ls_code.EndsWith("35")) System.Threading.Thread.Sleep(1000); // its 单号 is JD and the time to the second
                     bar["m_new"].PerformClick();
                     Type(w.dw_1, w.dw_1.il_CurrentRow, "provider", "TBBP");
                     Type(w.dw_2, 1, "main_barcode", ls_code);
@@ -321,6 +319,23 @@ namespace Tests
                     bar["m_verify"].PerformClick();
                 }
             });
+        }
+
+        [Fact]
+        public void ShopCommodityBillsStartedTogetherInTwoSheetsAreSavedUnderTheirOwnNumbers()
+        {
+            w_bill_shop_commodity[] ws = { Open<w_bill_shop_commodity>("APP_130121"), Open<w_bill_shop_commodity>("APP_130121") };
+            foreach (w_bill_shop_commodity w in ws) Assert.True(w.ue_addtive()); // both 新增 in the same second
+            Assert.NotEqual(ws[0].is_billid, ws[1].is_billid);
+            string[] ls_codes = { "6900000097011", "6900000097035" };
+            for (int i = 0; i < 2; i++)
+            {
+                Type(ws[i].dw_1, ws[i].dw_1.il_CurrentRow, "provider", "TBBP");
+                Type(ws[i].dw_2, 1, "main_barcode", ls_codes[i]);
+                Assert.True(ws[i].ue_save());
+            }
+            Assert.Equal(string.Join(" ", ls_codes), string.Join(" ", ws.Select(w => Get("select group_concat(main_barcode) from commodity_req_chi where id='" + w.is_billid + "'"))));
+            foreach (w_bill_shop_commodity w in ws) w.Close();
         }
 
         [Fact]

@@ -41,9 +41,9 @@ namespace Jalmevik.Forest.Tiger
 				if(dw_1.DataWindowColumnExists("organ_code")) dw_1.SetItemString(row,"organ_code",SYS.organ_code);
 				if(dw_1.DataWindowColumnExists("bill_type")) dw_1.SetItemString(row,"bill_type",is_bill_type);
 				string id = string.Empty;
-				// The id is "JD" plus the time to the second; for example 3 March 2024 14:05:09
-				// gives JD240303140509, so two bills started in the same second get the same id.
-				id = "JD" + (DateTime.Now.ToString("yyMMddHHmmss"));
+				// The id comes from the server's bill number for the bill code and title, as
+				// w_basic_bill's 新增 takes it, so bills started together get their own ids.
+				id = zg.GetServerBillid(SYS.corpid, is_bill_code, is_bill_title);
 				if(id == string.Empty) 
 				{
 					MessageBox.Show("获取票据号失败:" + zg.ErrorMessage,"错误");
