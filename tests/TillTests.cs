@@ -175,6 +175,14 @@ namespace Tests
             }
         }
 
+        /// <summary>The shop's SYS_24HOUR setting on (the reports read it from the loaded settings); a finally puts ApplicationConfig back to null.</summary>
+        static void TwentyFourHourShop()
+        {
+            Program.ApplicationConfig = null;
+            Program.GetSystemConfig("SYS_24HOUR", "status");
+            Program.ApplicationConfig["sys_24hour"] = new g.xdic("code", "SYS_24HOUR", "status", "1");
+        }
+
         [Fact]
         public void CashierLogEndsItsRangeOnTheColumnItsStartReads()
         {
@@ -186,9 +194,7 @@ namespace Tests
                 Assert.Equal("0001", receipts());
                 // A 24-hour shop: by the sale time; a sale rung up after the end but booked to the 6th stays out.
                 Assert.True(Program.zg.ExecuteSQLTransaction("update sell_waste_day set selltime=selldate where posid='TT01'; insert into sell_waste_day(selldate,selltime,posid,receid,receipt,type,payment,depart,sum_sell) values('2026-05-06 23:00:00','2026-05-07 01:00:00','TT01','TT1','0007','付款','现金','000101',8);"), Program.zg.ErrorMessage);
-                Program.ApplicationConfig = null;
-                Program.GetSystemConfig("SYS_24HOUR", "status");
-                Program.ApplicationConfig["sys_24hour"] = new g.xdic("code", "SYS_24HOUR", "status", "1");
+                TwentyFourHourShop();
                 try
                 {
                     Assert.True(w.ue_query(new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "receid", "TT1", "type", "付款"), null, true));
@@ -287,9 +293,7 @@ namespace Tests
                 Assert.Equal("0001", receipts());
                 // A 24-hour shop: by the sale time; a sale rung up after the end but booked to the 6th stays out.
                 Assert.True(Program.zg.ExecuteSQLTransaction("update sell_waste_all set selltime=selldate where posid='TT01'; insert into sell_waste_all(selldate,selltime,posid,receid,receipt,type,payment,depart,sum_sell) values('2026-05-06 23:00:00','2026-05-07 01:00:00','TT01','TT1','0007','付款','现金','000101',8);"), Program.zg.ErrorMessage);
-                Program.ApplicationConfig = null;
-                Program.GetSystemConfig("SYS_24HOUR", "status");
-                Program.ApplicationConfig["sys_24hour"] = new g.xdic("code", "SYS_24HOUR", "status", "1");
+                TwentyFourHourShop();
                 try
                 {
                     Assert.True(QueryInDialog(w, new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "posid", "TT01", "payment", "现金")));
