@@ -233,7 +233,7 @@ namespace Tests
                 d.DialogResult = DialogResult.Cancel;
             }, () => w.RightMenuClicked("检索费用单", EventArgs.Empty));
             Assert.Equal("TD9Q:1 TD9Z:0 ", ls_listed);
-            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.No; }, w.Close); // the new bill not saved
+            CloseUnsaved(w);
         }
 
         [Fact]

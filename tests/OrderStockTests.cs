@@ -293,7 +293,7 @@ namespace Tests
                 d.DialogResult = DialogResult.Cancel;
             });
             Assert.Equal("T93YH1,T93YH2", ls_offered);
-            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.No; }, w.Close); // the new bill not saved
+            CloseUnsaved(w);
         }
 
         [Fact]

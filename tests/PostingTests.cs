@@ -420,7 +420,7 @@ namespace Tests
             Message msg = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero); // WM_KEYDOWN
             box.WindowTarget.OnMessage(ref msg);
             Assert.DoesNotContain(Column(m.dw_2, "code"), c => !string.IsNullOrEmpty(c));
-            WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.No; }, () => m.Close());
+            CloseUnsaved(m);
         }
 
         [Fact]

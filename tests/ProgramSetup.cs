@@ -162,6 +162,9 @@ namespace Tests
             finally { Application.Idle -= handle; }
         }
 
+        /// <summary>Closes a sheet whose new bill is not to be kept, answering 否 to its 询问 whether to save it.</summary>
+        public static void CloseUnsaved(Form w) => WithDialog<Form>(d => { if (d.Text == "询问") d.DialogResult = DialogResult.No; }, w.Close);
+
         /// <summary>Runs an action with Program.Options read from an ini of the text as_ini, and puts the former options back.</summary>
         public static void WithOptions(string as_ini, Action action)
         {

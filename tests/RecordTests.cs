@@ -185,23 +185,14 @@ namespace Tests
         }
 
         [Fact]
-        public void CustomerBranchConditionRunsWhenTheLastListedCustomerIsANewOneWithoutCode()
+        public void CustomerBranchConditionRunsWhenTheListedCustomersWithoutCodeComeLastOrAlone()
         {
             w_datum_pf_client w = Open<w_datum_pf_client>("APP_130201");
             w.dw_temp.Reset();
             w.dw_temp.SetItem(w.dw_temp.InsertRow(0), "code", "TR1");
             w.dw_temp.InsertRow(0); // the new customer, code not yet typed
-            string ls_cond = w.GetTabRetrieveCondition("dw_2");
-            Assert.Equal("0", Get("select count(*) from batch_client f where 1=1" + ls_cond));
-            w.Close();
-        }
-
-        [Fact]
-        public void CustomerBranchConditionRunsWhenNoListedCustomerHasACode()
-        {
-            w_datum_pf_client w = Open<w_datum_pf_client>("APP_130201");
-            w.dw_temp.Reset();
-            w.dw_temp.InsertRow(0); // only the new customer, code not yet typed
+            Assert.Equal("0", Get("select count(*) from batch_client f where 1=1" + w.GetTabRetrieveCondition("dw_2")));
+            w.dw_temp.DeleteRow(1); // only the new customer left
             Assert.Equal("0", Get("select count(*) from batch_client f where 1=1" + w.GetTabRetrieveCondition("dw_2")));
             w.Close();
         }
