@@ -264,7 +264,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PostedReceiptReportsTakeThePaymentAndSupplierTypedInTheirQueryWindows()
+        public void PostedReceiptReportsTakeThePaymentLineTypeAndSupplierTypedInTheirQueryWindows()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into commodity(code,name,nature,provider,price,state) values('TT5P1','收银测试二','单品','TT5P',8,'正常');
                 insert into sell_waste_all(selldate,selltime,posid,receid,receipt,type,payment,depart,code,amount,sum_sell) select selldate,selldate,posid,receid,receipt,type,payment,depart,code,amount,sum_sell from sell_waste_day where posid='TT01';
@@ -273,6 +273,12 @@ namespace Tests
             {
                 Assert.True(QueryInDialog(w, new g.xdic("startdate", Day, "enddate", Day.AddDays(1), "posid", "TT01", "payment", "信用卡")));
                 Assert.Equal("0003", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "receipt")).Distinct()));
+                // the whole receipts holding a line of a type typed, or of one of a list of types
+                Func<string> lines = () => string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "receipt") + " " + w.dw_report.GetItemString(r, "type")).OrderBy(x => x, StringComparer.Ordinal));
+                Assert.True(QueryInDialog(w, new g.xdic("startdate", Day, "enddate", Day, "posid", "TT01", "payment", "", "type", "找钱")));
+                Assert.Equal("0001 付款,0001 单品销售,0001 找钱", lines());
+                Assert.True(QueryInDialog(w, new g.xdic("startdate", Day, "enddate", Day, "posid", "TT01", "payment", "", "type", "付款,找钱")));
+                Assert.Equal("0001,0002,0003", string.Join(",", Enumerable.Range(1, w.dw_report.RowCount).Select(r => w.dw_report.GetItemString(r, "receipt")).Distinct().OrderBy(x => x)));
             }
             using (w_repo_vipcard_mx w = Open<w_repo_vipcard_mx>("APP_170118")) // 提货卡消费报表: the lines of the supplier's goods
             {

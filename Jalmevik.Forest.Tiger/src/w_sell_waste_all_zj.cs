@@ -153,7 +153,7 @@ namespace Jalmevik.Forest.Tiger
                         {
                             ls_key = string.Format(" and exists(select 1 from {1} s1 where s1.posid=sell_waste_payment.posid and s1.receipt=sell_waste_payment.receipt ...result... and s1.type like '%{0}%') ", ks, tableName, ls_condition);
                         }
-                        ls_key = string.Format(" and sell_waste_payment.type like '{2}'",tableName, item.Key, value.Replace("'", "''"));
+                        if (ls_key == string.Empty) ls_key = string.Format(" and sell_waste_payment.type like '{2}'",tableName, item.Key, value.Replace("'", "''"));
 
                         break;
                     case "cardid":
