@@ -476,7 +476,7 @@ namespace Jalmevik.Forest.Tiger
                             jsonData = zg.GetSQLJSon(wasteSql.ToString()) as List<xdic>;
                             foreach (xdic receipt in receipts)
                             {
-                                List<xdic> receiptRows = jsonData.FindAll(row => ((row.GetDateTime("selldate") >= DateTime.Parse(receipt.GetDateTime("busdate").ToString("yyyy-MM-dd"))) && (row.GetString("posid") == receipt.GetString("posid"))) && (row.GetString("receipt") == receipt.GetString("receipt")));
+                                List<xdic> receiptRows = jsonData.FindAll(row => ((row.GetDateTime("selldate") >= DateTime.Parse(receipt.GetDateTime("busdate").ToString("yyyy-MM-dd"))) && (row.GetDateTime("selldate") < DateTime.Parse(receipt.GetDateTime("busdate").ToString("yyyy-MM-dd")).AddDays(1)) && (row.GetString("posid") == receipt.GetString("posid"))) && (row.GetString("receipt") == receipt.GetString("receipt")));
                                 receipt["salesitems"] = receiptRows.FindAll(row => ((row.GetString("type") == "单品销售") || (row.GetString("type") == "退货")) || (row.GetString("type") == "赠送"));
                                 receipt["salestender"] = receiptRows.FindAll(row => (row.GetString("type") == "付款") || (row.GetString("type") == "找钱"));
                             }
