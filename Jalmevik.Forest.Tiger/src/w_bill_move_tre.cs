@@ -287,6 +287,7 @@ namespace Jalmevik.Forest.Tiger
             string ls_sql = "";
             string ls_result = "";
             IForestConnection zg1 = null;
+            HttpConnection th = null;
             base.LoadDataWindowData(obj);
 
             // The background copy only runs for the review option and only when a center is
@@ -300,7 +301,7 @@ namespace Jalmevik.Forest.Tiger
             {
                 try
                 {
-                    HttpConnection th = new HttpConnection();
+                    th = new HttpConnection();
                     Console.WriteLine("a");
                     // A cloned connection is used so the background work does not share the form's
                     // connection.
@@ -357,6 +358,7 @@ namespace Jalmevik.Forest.Tiger
                 finally
                 {
                     if (zg1 != null) zg1.Dispose();
+                    if (th != null) th.Dispose();
                 }
             });
             thread.IsBackground = true;
