@@ -453,6 +453,22 @@ namespace Tests
         }
 
         [Fact]
+        public void LineDeletedFromASavedBillIsGoneWhenThatBillAloneIsSaved()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(@"insert into billdata_fath(id,corpid,bill_type,busdate,organ,organ_code,export,operator) values('TBBPF01','100001','批发出库单',curdate(),'0001','0001','TBBD','admin');
+                insert into billdata_chi(id,nd,corpid,code,amount,price,costprice) values('TBBPF01',1,'100001','TBB01',3,8,6),('TBBPF01',2,'100001','TBB03',1,90,60);"), Program.zg.ErrorMessage);
+            ProgramSetup.InFrame(frame =>
+            {
+                w_bill_batchsale w = ProgramSetup.Sheet<w_bill_batchsale>(frame, "批发出库单", out ToolStripItemCollection bar);
+                Assert.True(w.ue_query(new xdic("id", "TBBPF01"), null, true));
+                ProgramSetup.ClickInto(w.dw_2, w.dw_2.FindRow("code='TBB01'", 1, w.dw_2.RowCount), "code");
+                bar["m_delete"].PerformClick();
+                w.RightMenuClicked("保存本张单据", EventArgs.Empty);
+                Assert.Equal("TBB03", Get("select group_concat(code) from billdata_chi where id='TBBPF01'"));
+            });
+        }
+
+        [Fact]
         public void BankTransferIsTakenBackThroughItsRollbackProcedure()
         {
             Assert.True(Program.zg.ExecuteSQLTransaction("insert into sys_finance(corpid,organ,code,name) values('100001','0001','TBBK1','测试转出帐户'),('100001','0001','TBBK2','测试转入帐户');"), Program.zg.ErrorMessage);

@@ -730,6 +730,9 @@ namespace Jalmevik.Forest.Tiger
 				{
 					continue;
 				}
+				// A deleted row is found by the grid's key columns, as the full save finds it.
+				ls_condition = string.Join(",", System.Text.RegularExpressions.Regex.Matches(dw.Describe("DataWindow.Syntax"), @"\bkey=yes name=(\w+)").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value));
+				ls_temp = ls_condition.Split(',');
 				rl_delete_count = 1;
 				while (rl_delete_count <= dw.DeletedCount)
 				{
@@ -752,7 +755,7 @@ namespace Jalmevik.Forest.Tiger
 						rl_delete_count++;
 						continue;
 					}
-					ls_sql = string.Format("delete from {0} where 1=1 ", ls_criteria);
+					ls_sql = string.Format("delete from {0} where 1=1 ", dw.is_UpdateTable);
 					foreach (string cri in ls_temp)
 					{
 						if (cri.Trim() == string.Empty)
