@@ -85,6 +85,42 @@ namespace Tests
             }
         }
 
+        // DER with a length of one to three bytes, enough for the PKCS#8 form of a 1024-bit key
+        static byte[] Der(byte tag, params byte[][] parts)
+        {
+            byte[] body = parts.SelectMany(p => p).ToArray();
+            byte[] len = body.Length < 0x80 ? new[] { (byte)body.Length } : body.Length < 0x100 ? new byte[] { 0x81, (byte)body.Length } : new byte[] { 0x82, (byte)(body.Length >> 8), (byte)body.Length };
+            return new[] { tag }.Concat(len).Concat(body).ToArray();
+        }
+
+        // the base64 PKCS#8 private key the providers take, and the key's public half to verify with
+        static string Pkcs8(out System.Security.Cryptography.RSAParameters pub)
+        {
+            using (var rsa = new System.Security.Cryptography.RSACryptoServiceProvider(1024))
+            {
+                var p = rsa.ExportParameters(true);
+                pub = rsa.ExportParameters(false);
+                Func<byte[], byte[]> n = v => Der(2, new byte[] { 0 }, v);
+                return Convert.ToBase64String(Der(0x30, Der(2, new byte[] { 0 }), Der(0x30, Der(6, new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x01 }), Der(5)),
+                    Der(4, Der(0x30, Der(2, new byte[] { 0 }), n(p.Modulus), n(p.Exponent), n(p.D), n(p.P), n(p.Q), n(p.DP), n(p.DQ), n(p.InverseQ)))));
+            }
+        }
+
+        [Fact]
+        public void TwoProvidersSignWithTheirOwnPrivateKeysInOneProcess()
+        {
+            System.Security.Cryptography.RSAParameters pub1, pub2;
+            string key1 = Pkcs8(out pub1), key2 = Pkcs8(out pub2), text = "order_sn=P1&total_amount=12.50";
+            string sign1 = n_onlinepay.GetInterFace("", "n_onlinepay_dlb").RSASign(text, key1, "RSA");
+            string sign2 = n_onlinepay.GetInterFace("", "n_onlinepay_dx").RSASign(text, key2, "RSA");
+            foreach (var k in new[] { Tuple.Create(pub1, sign1), Tuple.Create(pub2, sign2) })
+                using (var rsa = new System.Security.Cryptography.RSACryptoServiceProvider())
+                {
+                    rsa.ImportParameters(k.Item1);
+                    Assert.True(rsa.VerifyData(System.Text.Encoding.UTF8.GetBytes(text), "SHA256", Convert.FromBase64String(k.Item2)));
+                }
+        }
+
         [Fact]
         public void TheTillsTextRequestPaysAndQueriesThroughTheProvidersOwnCalls()
         {

@@ -45,6 +45,8 @@ namespace Jalmevik.OnlinePay
         public IForestConnection hc = null;
         public string sProvider = string.Empty;
         protected static RSACryptoServiceProvider _rsaCryptoServiceProvider = null;
+        protected static string _rsaPemKey = null;     //the key _rsaCryptoServiceProvider was decoded from
+        private static readonly object _rsaLock = new object();
 
         /// <summary>
         /// 通过各种方式获取支付渠道(最优通道)
@@ -3011,10 +3013,12 @@ namespace Jalmevik.OnlinePay
 
         protected virtual RSACryptoServiceProvider DecodePemPrivateKey(String pemstr)
         {
-            if (_rsaCryptoServiceProvider == null)
+            lock (_rsaLock)
+            if (_rsaCryptoServiceProvider == null || _rsaPemKey != pemstr)
             {
                 byte[] pkcs8privatekey = Convert.FromBase64String(pemstr);
                 _rsaCryptoServiceProvider = DecodePrivateKeyInfo(pkcs8privatekey);
+                _rsaPemKey = pemstr;
                 return _rsaCryptoServiceProvider;
             }
             else
