@@ -47,6 +47,10 @@ namespace Tests
                 res = pay.GetOnlinePayResult(new xdic("billid", order, "busdate", now)) as xdic;
                 Assert.Equal("FAIL", res["retcode"]);
                 Assert.Equal("订单已撤销", res["result_message"]);
+                // the refund query asks the provider for the order as the query does
+                res = pay.GetOnlinePayResult(new xdic("Func", "return_query", "billid", order, "busdate", now)) as xdic;
+                Assert.Equal("FAIL", res["retcode"]);
+                Assert.Equal("订单已撤销", res["result_message"]);
             }
         }
 
@@ -63,6 +67,7 @@ namespace Tests
                 Assert.Equal("支付宝", res["PayMent"]);
                 new WebClient().UploadString(host + "/buyer/pay?order=" + order, string.Empty);
                 Assert.Equal("OK", (pay.GetOnlinePayResult(new xdic("billid", order, "organ", "0001", "busdate", now)) as xdic)["retcode"]);
+                Assert.Equal("OK", (pay.GetOnlinePayResult(new xdic("Func", "return_query", "billid", order, "organ", "0001", "busdate", now)) as xdic)["retcode"]);
 
                 pay.sys_config["SecretKey"] = "S101";
                 res = pay.GetOnlinePayResult(new xdic("billid", order, "organ", "0001", "busdate", now)) as xdic;

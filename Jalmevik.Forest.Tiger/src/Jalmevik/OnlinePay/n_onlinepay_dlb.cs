@@ -259,6 +259,7 @@ namespace Jalmevik.OnlinePay
                     break;
                 case "query":
                 case "refresh":
+                case "return_query":
                     ls_valiablename = "agentNum,customerNum,shopNum,orderNum,requestNum,tradeNum,refundRequestNum";
 
                     ls_curl = "/v1/agent/order/payresult";  //支付结果查询
@@ -348,9 +349,9 @@ namespace Jalmevik.OnlinePay
             // not be computed separately.
             Timestamp = xapi.unixtime(DateTime.Now);
 
-            // Query and ShopList are GET requests with the identifiers in the path and a null
-            // body, so the signature leaves out the body part.
-            if (ls_Func == "query")
+            // Query, the refund query and ShopList are GET requests with the identifiers in the
+            // path and a null body, so the signature leaves out the body part.
+            if (ls_Func == "query" || ls_Func == "return_query")
             {
                 ls_curl = string.Format("/v1/agent/order/payresult/{0}/{1}/{2}/{3}", ljs_prod["agentNum"], CustomerNum, ShopNum, ls_order_sn);
                 ls_str = null;
@@ -665,7 +666,7 @@ namespace Jalmevik.OnlinePay
         public override object GetOnlinePayResult(g.xdic js)
         {
             Forest.ForestJson.SetItem(js, "PayType", "query");
-            // return_query is kept, though OnlinePay has no branch for it. Any other function
+            // return_query is kept, and OnlinePay sends it on the query's path. Any other function
             // becomes a query, and billid is used as the order number.
             js["Func"] = js.GetString("Func") == "return_query" ? "return_query" : "query";
             Forest.ForestJson.SetItem(js, "order_sn", Forest.ForestJson.GetItem(js, "billid"));

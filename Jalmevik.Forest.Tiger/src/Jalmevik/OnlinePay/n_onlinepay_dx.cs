@@ -176,6 +176,7 @@ namespace Jalmevik.OnlinePay
                     ls_url = "https://pay.sc.189.cn/haipay/refund";
                     break;
                 case "query":
+                case "return_query":
                     ls_method_param = "appid,sign,out_trade_no,trade_id,nonce_str,version";
                     ls_url = "https://pay.sc.189.cn/haipay/refresh";
                     break;
@@ -537,8 +538,8 @@ namespace Jalmevik.OnlinePay
         public override object GetOnlinePayResult(xdic js)
         {
             ForestJson.SetItem(js, "PayType", "query");
-            // return_query is kept so the caller can tell it apart, but OnlinePay has no case for
-            // it. It is sent with an empty parameter list and URL.
+            // return_query is kept so the caller can tell it apart; OnlinePay sends it with the
+            // query's parameter list and URL.
             js["Func"] = js.GetString("Func") == "return_query" ? "return_query" : "query";
             ForestJson.SetItem(js, "order_sn", ForestJson.GetItem(js, "billid"));
             var ret = this.OnlinePay(js);
