@@ -139,6 +139,7 @@ namespace Tests
                 Assert.Contains("PayMent:微信", ls_out);
                 new WebClient().UploadString(host + "/buyer/pay?order=" + order, string.Empty);
                 Assert.StartsWith("OK\n", pay.ExecFunction("Func:query\norder_sn:" + order));
+                Assert.StartsWith("OK\n", pay.ExecFunction("Func:refresh\norder_sn:" + order));
             }
         }
 

@@ -349,9 +349,9 @@ namespace Jalmevik.OnlinePay
             // not be computed separately.
             Timestamp = xapi.unixtime(DateTime.Now);
 
-            // Query, the refund query and ShopList are GET requests with the identifiers in the
-            // path and a null body, so the signature leaves out the body part.
-            if (ls_Func == "query" || ls_Func == "return_query")
+            // Query (also as refresh), the refund query and ShopList are GET requests with the
+            // identifiers in the path and a null body, so the signature leaves out the body part.
+            if (ls_Func == "query" || ls_Func == "refresh" || ls_Func == "return_query")
             {
                 ls_curl = string.Format("/v1/agent/order/payresult/{0}/{1}/{2}/{3}", ljs_prod["agentNum"], CustomerNum, ShopNum, ls_order_sn);
                 ls_str = null;
