@@ -402,6 +402,37 @@ namespace Tests
             }
         }
 
+        [Theory]
+        [InlineData("APP_150110")]
+        [InlineData("APP_150111")]
+        public void RequestProcessingsExcelAllocationSheetIsShownFilledInItsEditor(string as_module)
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction("insert into sendapply_info(id,organ,depart,code,busdate,bill_type,amount,state) values('T93A6','0001','T93D','T9301',curdate(),'商品要货申请单',4,1);"), Program.zg.ErrorMessage);
+            string ls_template = System.IO.Path.Combine(Jalmevik.NoName.ApplicationPath, "bill_excel", "0001", "门店商品缺货统计.xlsx"), ls_sheet = null;
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(ls_template));
+            var lsp_template = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
+            lsp_template.Document.Worksheets[0][0, 0].Value = "门店商品缺货统计";
+            lsp_template.SaveDocument(ls_template); // the store's template of the sheet
+            try
+            {
+                w_basic_zgreport w = Open<w_basic_zgreport>(as_module); // 要货处理, 要货处理(旧)
+                w.panel1.Controls.OfType<GroupBox>().SelectMany(gb => gb.Controls.OfType<RadioButton>()).First(rb => rb.Text == "配送处理").PerformClick();
+                Type(w.dw_1, w.dw_1.FindRow("organ='0001'", 1, w.dw_1.RowCount), "ifchoosed", "1");
+                WithDialog<Form>(d => { if (d.GetType().Name.Contains("MessageBox")) d.DialogResult = DialogResult.OK; }, () => Press(w, "刷新数据"));
+                WithDialog<w_basic_spceditor>(d =>
+                {
+                    if (ls_sheet != null) return;
+                    DevExpress.Spreadsheet.Worksheet ws = d.spc.Document.Worksheets[0];
+                    int li_row = ws.Search("T9301", new DevExpress.Spreadsheet.SearchOptions { MatchEntireCellContents = true }).Select(c => c.RowIndex).DefaultIfEmpty(-1).First();
+                    ls_sheet = string.Join(":", ws[0, 0].Value, ws[2, 7].Value, ws[3, 7].Value, li_row < 0 ? null : ws[li_row, 7].Value);
+                    d.DialogResult = DialogResult.OK;
+                }, () => Press(w, "导出Excel分货单"));
+                w.Close();
+            }
+            finally { System.IO.File.Delete(ls_template); }
+            Assert.Equal("门店商品缺货统计:0001:申请数量:4.000", ls_sheet); // the template, the store's columns and the rice's request in the editor shown
+        }
+
         /// <summary>A 要货申请单 of the rice for T93D from store 0002 typed, saved and approved in the window of its menu row, then 复核ed through its lines' right-click menu.</summary>
         static string Request(decimal ad_amount)
         {

@@ -915,6 +915,7 @@ namespace Jalmevik.Forest.Tiger
 
 
 
+            if (spc == null) spc = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
             spc.LoadDocument(ls_tmpFile);
             Worksheet worksheet = spc.Document.Worksheets[0];
 
@@ -969,6 +970,7 @@ namespace Jalmevik.Forest.Tiger
 
 
             var maintest = new w_basic_spceditor();
+            maintest.spc = spc;
             maintest.ShowDialog();
 
         }

@@ -655,6 +655,7 @@ group by sendapply_info.organ having sum(sendapply_info.amount*state)>0";
                     )
                 ): null;
             
+			if (spc == null) spc = new DevExpress.XtraSpreadsheet.SpreadsheetControl();
 			spc.LoadDocument(ls_tmpFile);	
 			Worksheet workSheet = spc.Document.Worksheets[0];
 				
@@ -719,6 +720,7 @@ group by sendapply_info.organ having sum(sendapply_info.amount*state)>0";
 			}
 
 			w_basic_spceditor spceditor = new w_basic_spceditor();
+			spceditor.spc = spc;
 			spceditor.ShowDialog();
 		}
 
