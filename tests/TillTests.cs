@@ -674,7 +674,7 @@ namespace Tests
             finally { Program.zg.ExecuteSQLTransaction("delete from adjust_chi where id='TT9ZG01'; delete from adjust_fath where id='TT9ZG01';"); }
         }
 
-            const string CleanSell = "delete from sell_chi where id in (select id from sell_fath where client='TT9C01'); delete from sell_fath where client='TT9C01'; delete from sell_data where code like 'TT90%'; delete from commodity where code like 'TT90%'; delete from client_comm where client='TT9C01'; delete from batch_client where code='TT9C01';";
+            const string CleanSell = "delete from sell_chi where id in (select id from sell_fath where client='TT9C01'); delete from sell_fath where client='TT9C01'; delete from sell_data where code like 'TT90%'; delete from commodity where code like 'TT90%'; delete from client_comm where client in ('TT9C01','TT9C'); delete from batch_client where code='TT9C01';";
 
         [Fact]
         public void WholesaleBillTakesTheClientsPriceIsSavedVerifiedIntoTheSalesAndCancelled()
@@ -717,6 +717,33 @@ namespace Tests
                     Assert.Equal("0.000", Get("select amount from sell_data where code='TT9001' and busdate=curdate()"));
                     Assert.Equal(string.Empty, Get("select verifier from sell_fath where id='" + ls_id + "'"));
                 }
+            }
+            finally { Program.zg.ExecuteSQLTransaction(CleanSell); }
+        }
+
+        [Fact]
+        public void WholesaleLineKeepsTheCustomersOwnPriceWhenTheGoodsIsTypedAgainOnAnotherLine()
+        {
+            Assert.True(Program.zg.ExecuteSQLTransaction(CleanSell + @"insert into commodity(code,name,main_barcode,nature,price,costprice,batchprice,unit) values('TT9001','批发饮料','6900000099011','单品',10,6,8,'瓶');
+                insert into batch_client(code,name) values('TT9C01','批发客户'); insert into client_comm(client,organ,code,price) values('TT9C01','0001','TT9001',7.5),('TT9C','0001','TT9001',9);"), Program.zg.ErrorMessage);
+            try
+            {
+                InFrame(frame =>
+                {
+                    w_bill_clientsell w = Sheet<w_bill_clientsell>(frame, "批发销售单", out ToolStripItemCollection bar);
+                    bar["m_new"].PerformClick();
+                    Type(w.dw_1, 1, "client", "TT9C01");
+                    Type(w.dw_2, 1, "code", "TT9001");
+                    Type(w.dw_2, 1, "amount", "4");
+                    // The goods typed again by mistake on the next line, and that line deleted: the first line keeps
+                    // the customer's own price, not the price of its parent customer TT9C.
+                    NextLine(w.dw_2);
+                    Type(w.dw_2, 2, "code", "TT9001");
+                    ClickInto(w.dw_2, 2, "code");
+                    bar["m_delete"].PerformClick();
+                    bar["m_save"].PerformClick();
+                    Assert.Equal("7.50 30.00", Get("select concat(batch_price,' ',sum_sell) from sell_chi where id='" + w.is_billid + "'"));
+                });
             }
             finally { Program.zg.ExecuteSQLTransaction(CleanSell); }
         }

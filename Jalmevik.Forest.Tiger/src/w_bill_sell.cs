@@ -790,11 +790,11 @@ namespace Jalmevik.Forest.Tiger
                                 break;
 
                         }
-                        // Each result row is merged back into the detail by code. batch_price is
-                        // replaced only when the chosen mode's price is positive, so otherwise the
-                        // commodity's base batch price is kept.
+                        // Only the first result row, the most preferred by the order by, is merged
+                        // back into the detail by code. batch_price is replaced only when the chosen
+                        // mode's price is positive, so otherwise the commodity's base batch price is kept.
                         dw_2.UpdateFromJson(row, "code");
-                        
+                        break;
                     }
                 
 
