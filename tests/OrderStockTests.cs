@@ -190,6 +190,8 @@ namespace Tests
             Type(w.dw_2, 1, "code", "6900000093018");
             Type(w.dw_2, 1, "cost_new", "42");
             Type(w.dw_2, 1, "price_new", "55");
+            Type(w.dw_2, 1, "price_new", string.Empty); // a cleared new price is refused
+            Assert.Equal(55m, w.dw_2.GetItemDecimal(1, "price_new"));
             Type(w.dw_2, 1, "memp_new", "52");
             Assert.True(w.ue_verify());
             Assert.Equal("42.0000 55.00 52.00", Get("select concat(costprice,' ',price,' ',memprice) from commodity where code='T9301'"));

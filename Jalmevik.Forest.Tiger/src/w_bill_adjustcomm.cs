@@ -116,9 +116,14 @@ namespace Jalmevik.Forest.Tiger
 			switch (e.ColumnName)
 			{
 				case "price_new":
-					// Rounded to 2 decimals before AcceptText; a non-numeric entry makes
-					// double.Parse throw.
-					ld_price = Math.Round(double.Parse(e.Data), 2);
+					// Rounded to 2 decimals before AcceptText; an empty or non-numeric entry is
+					// rejected.
+					if (!double.TryParse(e.Data, out ld_price))
+					{
+						e.Action = ItemChangedAction.Reject;
+						return;
+					}
+					ld_price = Math.Round(ld_price, 2);
 					if (!dw_2.AcceptText())
 						return;
 					// The member price follows the new price unless the setting for
