@@ -18,7 +18,8 @@ namespace Jalmevik.Forest.Tiger
 			lb_import.Click += (s, e) => Printbutton_Click(s, e);
 			lp_button.Controls.Add(lb_import);
 			lp_button.Controls.Add(lb_convert);
-			spc = spc ?? new SpreadsheetControl { Dock = DockStyle.Fill };
+			spc = spc ?? new SpreadsheetControl();
+			spc.Dock = DockStyle.Fill;
 			splitContainer1.Visible = true;
 			splitContainer1.Panel1.Controls.Add(spc);
 			Controls.Add(splitContainer1);
